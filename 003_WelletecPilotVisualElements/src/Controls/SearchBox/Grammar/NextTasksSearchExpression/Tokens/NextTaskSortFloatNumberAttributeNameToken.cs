@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens;
+
+namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSearchExpression.Tokens
+{
+    /// <summary>
+    /// Float attribute names end the criterion and then require a direction.
+    /// </summary>
+    public class NextTaskSortFloatNumberAttributeNameToken : SortFloatNumberAttributeNameToken
+    {
+        protected override List<Type> ValidNextTypes { get; } = new List<Type>
+        {
+            typeof (NextTaskAfterSortCriteriaWhitespaceToken), 
+        };
+    }
+}

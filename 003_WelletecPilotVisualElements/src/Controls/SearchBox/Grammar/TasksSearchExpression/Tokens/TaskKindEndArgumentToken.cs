@@ -1,0 +1,16 @@
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using System;
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
+{
+    public class TaskKindEndArgumentToken : EndToken
+    {
+        public override string Hint => LocalizationResources.TaskKindArgumentEndTokenHint;
+
+        /// <summary>
+        /// Closing the kind list returns to top-level task whitespace, where any keyword may start.
+        /// </summary>
+        protected override List<Type> ValidNextTypes => new List<Type>() { typeof(TaskWhitespaceToken) };
+    }
+}

@@ -1,0 +1,17 @@
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using System;
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
+{
+    public class TaskStateEndArgumentToken : EndToken
+    {
+        public override string Hint => LocalizationResources.TaskStateArgumentEndTokenHint;
+
+        /// <summary>
+        /// Closing the state list returns to top-level task whitespace, where any keyword may
+        /// start.
+        /// </summary>
+        protected override List<Type> ValidNextTypes => new List<Type>() { typeof(TaskWhitespaceToken) };
+    }
+}

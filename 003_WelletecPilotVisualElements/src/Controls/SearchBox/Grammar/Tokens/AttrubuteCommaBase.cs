@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
+{
+    /// <summary>
+    /// Shared base so every attribute comma shows the same localized hint.
+    /// </summary>
+    public abstract class AttrubuteCommaBase : CommaToken
+    {
+        public override string Hint => LocalizationResources.AttributeCommaTokenHint;
+    }
+}

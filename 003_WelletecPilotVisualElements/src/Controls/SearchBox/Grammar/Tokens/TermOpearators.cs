@@ -1,0 +1,3 @@
+namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
+{
+}

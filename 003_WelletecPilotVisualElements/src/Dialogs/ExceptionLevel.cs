@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.VisualElements.Dialogs
+{
+    /// <summary>
+    /// Severity of a reported exception or message.
+    /// </summary>
+    public enum ExceptionLevel
+    {
+        Exception,
+        Error,
+        Warning
+    }
+}

@@ -1,0 +1,11 @@
+namespace Welletec.Pilot.VisualElements.Dialogs
+{
+    /// <summary>
+    /// Chrome style of a dialog window.
+    /// </summary>
+    public enum WindowStyle
+    {
+        DialogWindow,
+        PureWindow
+    }
+}

@@ -1,0 +1,3 @@
+namespace Shell32
+{
+} // namespace Shell32

@@ -1,0 +1,5 @@
+using System.Windows.Controls;
+
+namespace Welletec.Pilot.VisualElements.Tools
+{
+}

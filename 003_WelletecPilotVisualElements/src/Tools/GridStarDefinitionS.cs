@@ -1,0 +1,11 @@
+using System;
+
+namespace Welletec.Pilot.VisualElements.Tools
+{
+    [Serializable]
+    public class GridStarDefinitionS
+    {
+        public int Index { get; set; }
+        public double StarLenght { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace Welletec.Pilot.VisualElements.Tools
+{
+    public class UppercaseConverter: IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Non-string and null input become an empty string, never null.
+            string str = "";
+            if (value is string) {
+                str = value as string;
+            }
+            return str.ToUpperInvariant();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

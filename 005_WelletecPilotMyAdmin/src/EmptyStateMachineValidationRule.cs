@@ -1,0 +1,36 @@
+using System.Globalization;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.AttributeOptions;
+using Welletec.Pilot.VisualElements.Properties;
+
+namespace Welletec.Pilot.MyAdmin
+{
+    /// <summary>
+    /// Passes only when the bound UserStateAttributeOptions has a state machine with a non-empty
+    /// Id. Any other input fails with the "cannot be empty" message.
+    /// </summary>
+    class EmptyStateMachineValidationRule : ValidationRule
+    {
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            var result = new ValidationResult(false, Resources.StringCanNotBeEmpty);
+            // The rule expects the binding expression itself as the value, not the bound value.
+            var expression = value as BindingExpression;
+            if (expression == null)
+            {
+                return result;
+            }
+            var obj = expression.DataItem as UserStateAttributeOptions;
+            if (obj == null)
+            {
+                return result;
+            }
+            if (obj.StateMachine != null && obj.StateMachine.Id != System.Guid.Empty)
+            {
+                return ValidationResult.ValidResult;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Welletec.Pilot.Core.Images;
+
+namespace Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.UserStates
+{
+    public partial class UserStateEditView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; the view has no logic of its own.
+        /// </summary>
+        public UserStateEditView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Welletec.Pilot.Pipes
+{
+    public interface IPipeServer
+    {
+        event EventHandler<MessageReceivedEventArgs> MessageReceivedEvent;
+        void Start();
+        void Stop();
+    }
+}

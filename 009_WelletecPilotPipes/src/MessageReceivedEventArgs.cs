@@ -1,0 +1,9 @@
+using System;
+
+namespace Welletec.Pilot.Pipes
+{
+    public class MessageReceivedEventArgs : EventArgs
+    {
+        public PipeCommand Message { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.BimServer.Process.BimSettings
+{
+    public interface ISettingsFilenameProvider
+    {
+        string ServiceSettingsFilename { get; }
+    }
+}

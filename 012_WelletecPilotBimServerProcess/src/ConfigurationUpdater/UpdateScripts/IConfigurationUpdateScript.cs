@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.BimServer.Process.ConfigurationUpdater.UpdateScripts
+{
+    public interface IConfigurationUpdateScript
+    {
+        int Version { get; }
+    }
+}

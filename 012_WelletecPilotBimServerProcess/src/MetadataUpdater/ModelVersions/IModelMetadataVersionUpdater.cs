@@ -1,0 +1,9 @@
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
+{
+    public interface IModelMetadataVersionUpdater
+    {
+        void Update(INObject coordinationModel);
+    }
+}

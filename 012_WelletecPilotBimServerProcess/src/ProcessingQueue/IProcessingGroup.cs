@@ -1,0 +1,9 @@
+using System;
+
+namespace Welletec.Pilot.BimServer.Process.ProcessingQueue
+{
+    internal interface IProcessingGroup
+    {
+        Guid Id { get; }
+    }
+}

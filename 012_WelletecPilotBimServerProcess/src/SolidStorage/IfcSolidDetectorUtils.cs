@@ -1,0 +1,26 @@
+using Welletec.Pilot.BimServer.Process.Data;
+using Welletec.Pilot.DataClasses;
+using System;
+
+
+namespace Welletec.Pilot.BimServer.Process.SolidStorage
+{
+	/// <summary>
+	/// Looks up the model part that solid detection works against and rejects it unless it exists
+	/// in a usable state.
+	/// </summary>
+	internal class IfcSolidDetectorUtils
+	{
+		public static INObject GetModelPartObject(Guid modelPartId, IDataSource dataSource)
+		{
+			INObject obj = dataSource.GetObject(modelPartId);
+			// Objects still in the Create or Destroy state count as absent here, the same as a
+			// missing object.
+			if (obj == null || obj.StateInfo.State == ObjectState.Create || obj.StateInfo.State == ObjectState.Destroy)
+			{
+				throw new Exception($"Model part {modelPartId} not found.");
+			}
+			return obj;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.BimServer.Process.Updater
+{
+    internal interface IClientUpdateRunner
+    {
+        void RunUpdate(string msiFilename);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.BimServer.Process.Updater
+{
+    internal interface IEnvironmentProvider
+    {
+        string GetEnvironment();
+    }
+}

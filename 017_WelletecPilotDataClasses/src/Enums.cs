@@ -1,0 +1,106 @@
+using System;
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses
+{
+    /// <summary>
+    /// Values are fixed as one byte and may be stored or sent, so existing numbers must not be
+    /// renumbered or reused.
+    /// </summary>
+    [ProtoContract]
+    public enum OrgUnitKind : byte
+    {
+        Department = 0,
+        Position = 1,
+        Group = 2
+    }
+
+    public static class Protocols
+    {
+        /// <summary>
+        /// Scheme prefix for links the application opens; the navigate form appends the action name
+        /// directly after the slashes.
+        /// </summary>
+        public const string PILOT_URI_PROTOCOL = "piloturi://";
+
+        public const string PILOT_URI_NAVIGATE_PROTOCOL = PILOT_URI_PROTOCOL + "navigate";
+    }
+
+    public enum ReferenceBookAttributeEditorType
+    {
+        Dialog,
+        ComboBox
+    }
+
+    public enum ReferenceBookConfigurationKind
+    {
+        Enum,
+        Object,
+        OrgUnit,
+        Type
+    }
+
+    [ProtoContract]
+    public enum RelationType
+    {
+        SourceFiles = 1,
+        TaskInitiatorAttachments = 2,
+        TaskExecutorAttachments = 3,
+        MessageAttachments = 4,
+        Custom = 5,
+        TaskAttachments = 6,
+        Publish = 7
+    }
+
+    [ProtoContract]
+    public enum SearchKind
+    {
+        Custom = 0,
+        RecycleBin = 1,
+        PilotStorageRecycleBin = 2,
+        FileContent = 3,
+        CustomRefreshable = 4,
+    }
+
+    /// <summary>
+    /// Stored under the task attribute key "state"; keep numbers stable, since zero means no state
+    /// set.
+    /// </summary>
+    public enum State
+    {
+        None = 0,
+        Assigned = 1,
+        InProgress = 2,
+        Revoked = 3,
+        OnValidation = 4,
+        Completed = 5,
+    }
+
+    public static class SystemRelationNames
+    {
+        /// <summary>
+        /// The suffix keeps this system relation name distinct from any user-defined relation name.
+        /// </summary>
+        public const string PUBLISHED_SOURCE_RELATION = "Publish_33E318D3-624A-4752-840A-14DA90211950";
+    }
+
+    public static class SystemTaskAttributes
+    {
+        public const string INITIATOR_POSITION = "initiator";
+        public const string EXECUTOR_POSITION = "executor";
+        public const string RESPONSIBLE_POSITION = "responsible";
+        public const string DATE_OF_ASSIGNMENT = "dateOfAssignment";
+        public const string DEADLINE_DATE = "deadlineDate";
+        public const string DEADLINE_DATE_FOR_TEMPLATE = "deadlineDateRelativeForTemplate";
+        public const string WORKING_DAYS_DEADLINE_DATE_FOR_TEMPLATE = "wdDeadlineTemplate";
+        public const string RELATIVE_DEADLINE = "relativeDeadlineDays";
+        public const string WORKING_DAYS_RELATIVE_DEADLINE = "wdRelativeDeadline";
+        public const string DATE_OF_COMPLETION = "dateOfCompletion";
+        public const string DATE_OF_REVOCATION = "dateOfRevocation";
+        public const string STATE = "state";
+        public const string STAGE_ORDER = "order";
+
+        public const string AUTO_COMPLETE_PARENT = "autoCompleteParent";
+        public const string ATTACHMENTS = "attachments";
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses
+{
+    /// <summary>
+    /// Only Integer is explicit, so inserting a member renumbers all later ones.
+    /// </summary>
+    [ProtoContract]
+    public enum MAttrType
+    {
+        Integer = 0,
+        Double,
+        DateTime,
+        String,
+        Decimal,
+        Numerator,
+        Array,
+        UserState,
+        OrgUnit,
+        ElementBook,
+        Inherited,
+        Boolean,
+        ByteArray
+    }
+}

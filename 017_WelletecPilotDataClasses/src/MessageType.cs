@@ -1,0 +1,21 @@
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses
+{
+    /// <summary>
+    /// Values are implicit from TextMessage = 0. New types go at the end.
+    /// </summary>
+    public enum MessageType
+    {
+        TextMessage,
+        ChatCreation,
+        ChatMembers,
+        MessageRead,
+        MessageAnswer,
+        ChatChanged,
+        ChatRelation,
+        MessageDropUnreadCounter,
+        EditTextMessage,
+        MessageReaction
+    }
+}

@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.DataClasses
+{
+    /// <summary>
+    /// Compared against stored long IntValue, so member order fixes the stored numbers.
+    /// </summary>
+    public enum TaskKind
+    {
+        Task,
+        Agreement,
+        Acquaintance
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses
+{
+    [ProtoContract]
+    public enum TypeKind
+    {
+        User,
+
+        System,
+
+        [Obsolete("Use the MType.IsService property instead")]
+        Service
+    }
+}

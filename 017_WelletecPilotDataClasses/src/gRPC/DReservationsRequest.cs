@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses.gRPC
+{
+    /// <summary>
+    /// No filter fields; the reply lists all reservations.
+    /// </summary>
+    [ProtoContract]
+    public sealed class DReservationsRequest
+    {
+    }
+
+    [ProtoContract]
+    public sealed class DReservationsResponse
+    {
+        /// <summary>
+        /// Initialised so no reservations reads as an empty list.
+        /// </summary>
+        [ProtoMember(1)]
+        public List<DReservation> Reservations { get; set; } = new List<DReservation>();
+    }
+}

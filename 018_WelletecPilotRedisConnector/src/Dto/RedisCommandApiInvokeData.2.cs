@@ -1,0 +1,33 @@
+using System;
+using ProtoBuf;
+
+namespace Welletec.Pilot.RedisConnector.Dto
+{
+    /// <summary>
+    /// Request to run a named server command on another node; RequestId ties the reply back to the
+    /// request.
+    /// </summary>
+    [ProtoContract]
+    internal class RedisCommandApiInvokeData
+    {
+        [ProtoMember(1)]
+        public string CommandName { get; set; }
+
+        [ProtoMember(2)]
+        public Guid RequestId { get; set; }
+
+        [ProtoMember(3)]
+        public byte[] Data { get; set; }
+
+        public RedisCommandApiInvokeData()
+        {
+        }
+
+        public RedisCommandApiInvokeData(string commandName, Guid requestId, byte[] data)
+        {
+            CommandName = commandName;
+            RequestId = requestId;
+            Data = data;
+        }
+    }
+}

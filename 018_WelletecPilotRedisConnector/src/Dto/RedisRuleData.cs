@@ -1,0 +1,27 @@
+using System;
+using Welletec.Pilot.DataClasses;
+using ProtoBuf;
+
+namespace Welletec.Pilot.RedisConnector.Dto
+{
+    /// <summary>
+    /// Reports a rule match, the rule's id with the changeset that matched it.
+    /// </summary>
+    [ProtoContract]
+    public class RedisRuleData
+    {
+        [ProtoMember(1)]
+        public Guid RuleId { get; }
+
+        [ProtoMember(2)]
+        public DChangesetData ChangesetData { get; }
+
+        public RedisRuleData() { }
+
+        public RedisRuleData(Guid ruleId, DChangesetData changesetData)
+        {
+            RuleId = ruleId;
+            ChangesetData = changesetData;
+        }
+    }
+}

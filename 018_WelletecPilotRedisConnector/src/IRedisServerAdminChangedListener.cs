@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.RedisConnector
+{
+    /// <summary>
+    /// Takes no payload; receivers must re-read the server administrator list.
+    /// </summary>
+    public interface IRedisServerAdminChangedListener
+    {
+        void OnChange();
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.ServiceProcess;
+
+namespace Welletec.Pilot.ServerAdmin
+{
+    /// <summary>
+    /// Wraps one ServiceController created in the constructor for a fixed service name.
+    /// </summary>
+    internal class PilotServiceController : IDisposable
+    {
+        private readonly ServiceController _service;
+
+        public PilotServiceController(string serviceName)
+        {
+            _service = new ServiceController(serviceName);
+        }
+
+        public ServiceController GetService()
+        {
+            return _service;
+        }
+
+        public string GetStatus()
+        {
+            // The constructor always assigns _service, so this branch is not taken with the shown
+            // constructor. A missing service shows up instead when Status is read.
+            if (_service == null)
+            {
+                return "not installed";
+            }
+            switch (_service.Status)
+            {
+                case ServiceControllerStatus.Running:
+                    return "running";
+                case ServiceControllerStatus.Stopped:
+                    return "stopped";
+                case ServiceControllerStatus.Paused:
+                    return "paused";
+                case ServiceControllerStatus.StopPending:
+                    return "stopping";
+                case ServiceControllerStatus.StartPending:
+                    return "starting";
+                default:
+                    // Covers the remaining states, such as continue-pending and pause-pending.
+                    return "status changing";
+            }
+        }
+
+        public string GetServiceVersion()
+        {
+
+            return "";
+        }
+
+        public void Dispose()
+        {
+            _service?.Dispose();
+        }
+
+    }
+}

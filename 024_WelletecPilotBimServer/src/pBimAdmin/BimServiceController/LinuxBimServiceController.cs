@@ -1,0 +1,6 @@
+namespace Welletec.Pilot.BimServer.pBimAdmin.BimServiceController
+{
+    partial class LinuxBimServiceController : IBimServiceController
+    {
+    }
+}

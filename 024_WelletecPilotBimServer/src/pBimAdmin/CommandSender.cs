@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.BimServer.pBimAdmin
+{
+    /// <summary>
+    /// Sends commands to the running server; its body is not shown here.
+    /// </summary>
+    class CommandSender
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server.Core
+{
+    /// <summary>
+    /// Stores the full list of reservations, read and saved as a whole.
+    /// </summary>
+    public interface IReservationSettingsDb
+    {
+        void Save(List<DReservation> reservations);
+        List<DReservation> Read();
+    }
+}

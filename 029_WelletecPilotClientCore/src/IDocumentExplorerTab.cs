@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.ClientCore
+{
+    public interface IDocumentExplorerTab
+    {
+        /// <summary>
+        /// Refreshes the preview for the selected document.
+        /// </summary>
+        void UpdateDocumentPreview();
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.ClientCore
+{
+    /// <summary>
+    /// Matches only "Chat_message_type". It takes a context, so its cache resets when the context
+    /// is initialized.
+    /// </summary>
+    public class TaskMessagesTypeFilter : TypeFilterBase
+    {
+        protected override IEnumerable<string> TypeNames { get; } = new HashSet<string>
+        {
+            "Chat_message_type",
+        };
+
+        public TaskMessagesTypeFilter(IContext context) : base(context)
+        {
+        }
+    }
+}

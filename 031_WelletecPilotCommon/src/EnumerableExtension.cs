@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+namespace Welletec.Pilot.Common
+{
+    public static class EnumerableExtension
+    {
+        /// <summary>
+        /// Returns one past the largest key, or 1 for an empty sequence, e.g. keys 3 and 7 give 8.
+        /// int.MaxValue wraps to a negative.
+        /// </summary>
+        public static long Next<T>(this IEnumerable<T> source, Func<T, long> func)
+        {
+            if (!source.Any())
+                return 1;
+            else
+                return source.Max(func) + 1;
+        }
+
+        public static int Next<T>(this IEnumerable<T> source, Func<T, int> func)
+        {
+            if (!source.Any())
+                return 1;
+            else
+                return source.Max(func) + 1;
+        }
+    }
+}

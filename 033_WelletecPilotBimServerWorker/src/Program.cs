@@ -1,0 +1,29 @@
+using System;
+using System.Threading;
+using log4net;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using ILogger = Welletec.Pilot.BimServer.Process.ILogger;
+
+namespace Welletec.Pilot.BimServer.Worker
+{
+    public class Program
+    {
+        public static async void Main(string[] args)
+        {
+            // The worker is driven directly rather than through the host that CreateHostBuilder
+            // configures.
+            var svc = new BimServerWorker();
+            await svc.StartAsync(CancellationToken.None);
+            await svc.StopAsync(CancellationToken.None);
+        }
+
+        /// <summary>
+        /// This registers the worker as a hosted service, so the host's start and stop calls reach
+        /// it.
+        /// </summary>
+        public static IHostBuilder CreateHostBuilder(string[] args) =>
+            Host.CreateDefaultBuilder(args)
+                .ConfigureServices(services => { services.AddHostedService<BimServerWorker>(); });
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.BimUtils
+{
+    public enum DisplayMode
+    {
+        FacesAndEdges = 0,
+        FacesOnly = 1,
+        EdgesOnly = 2
+    }
+}

@@ -1,0 +1,23 @@
+namespace Welletec.Pilot.BimUtils
+{
+    [System.Flags]
+    public enum IfcNodeState
+    {
+        Undefined = 0,
+        Added = 1,
+        Removed = 2,
+        /// <summary>
+        /// Equals Added | Removed (3), so HasFlag(Added) or HasFlag(Removed) is also true for this
+        /// value.
+        /// </summary>
+        AttributesModified = Added + Removed,
+        AttributesQuantitiesModified = 4,
+        PlacementModified = 8,
+        /// <summary>
+        /// Value 11 contains the Added and Removed bits, so it also matches AttributesModified with
+        /// HasFlag.
+        /// </summary>
+        PlacementAndAttributesModified = Added + Removed + PlacementModified,
+        PlacementAndAttributesQuantitiesModified = PlacementModified + 4
+    }
+}

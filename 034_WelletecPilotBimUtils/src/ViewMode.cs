@@ -1,0 +1,11 @@
+namespace Welletec.Pilot.BimUtils
+{
+    /// <summary>
+    /// Perspective = 0, so a default ViewMode is perspective.
+    /// </summary>
+    public enum ViewMode
+    {
+        Perspective,
+        Orthogonal
+    }
+}

@@ -1,0 +1,16 @@
+using Welletec.Pilot.Client.Automation;
+using Welletec.Pilot.DataModifier;
+
+namespace Welletec.Pilot.AutomationScripts
+{
+    /// <summary>
+    /// Adds no checks beyond the base source-type filter.
+    /// </summary>
+    public class AccessRecordChangedAutomationTrigger : AutomationTriggerBase
+    {
+        public AccessRecordChangedAutomationTrigger(IAutomationEventContext context, bool isCreation)
+            : base(TriggerNames.OnAccessRecordChanged,context,isCreation)
+        {
+        }
+    }
+}

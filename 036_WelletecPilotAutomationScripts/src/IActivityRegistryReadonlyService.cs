@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.AutomationScripts
+{
+    public interface IActivityRegistryReadonlyService
+    {
+        IReadOnlyList<T> GetActivitiesOfType<T>();
+    }
+}

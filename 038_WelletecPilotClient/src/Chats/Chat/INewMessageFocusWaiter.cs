@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.Client.Chats.Chat
+{
+    /// <summary>
+    /// Moves focus to the new message box.
+    /// </summary>
+    public interface INewMessageFocusWaiter
+    {
+        void FocusNewMessageInput();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Welletec.Pilot.Client.Controls.AnnotationsIndicator
+{
+    /// <summary>
+    /// Shows whether a document has annotations.
+    /// </summary>
+    public enum AnnotationIndicatorState
+    {
+        None,
+        HasAnnotations
+    }
+}

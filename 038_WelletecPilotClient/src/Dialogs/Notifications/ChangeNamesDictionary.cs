@@ -1,0 +1,17 @@
+using Welletec.Pilot.Core;
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.Client.Dialogs.Notifications
+{
+    /// <summary>
+    /// Label table for notification change kinds, filled in XAML.
+    /// </summary>
+    public class ChangeNamesDictionary : Dictionary<NotificationChangeKind, ChangeNameItem>
+    {
+    }
+
+    public class ChangeNameItem
+    {
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using Welletec.Pilot.Client.Properties;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.Theme.Tools;
+
+namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
+{
+    /// <summary>
+    /// Maps SignSaveMode values to localized captions for the format combo box.
+    /// </summary>
+    internal class SignSaveModeToStringConverter : BaseValueConverter
+    {
+        protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch ((SignSaveMode)value)
+            {
+                case SignSaveMode.DoNotSave:
+                    return Resources.SaveModeDoNotSave;
+                case SignSaveMode.OneFilePerSignature:
+                    return Resources.SignSaveModeSeparateFiles;
+                case SignSaveMode.OneFilePerDocument:
+                    return Resources.SignSaveModeMergeIntoOneFile;
+                case SignSaveMode.Attached:
+                    return Resources.SignSaveModeAttachToDocument;
+                default:
+                    // Any enum value not listed above fails at binding time.
+                    throw new NotSupportedException();
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Welletec.Pilot.Client
+{
+    public class EmptySelectionService : ISelectNode
+    {
+        public void SelectNode(Guid objectId)
+        {
+        }
+    }
+}

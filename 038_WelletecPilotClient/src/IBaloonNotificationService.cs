@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Client
+{
+    using Hardcodet.Wpf.TaskbarNotification;
+
+    /// <summary>
+    /// Shows a tray balloon with a title, message and icon.
+    /// </summary>
+    public interface IBaloonNotificationService
+    {
+        void ShowBaloon(string title, string message, BalloonIcon icon);
+    }
+}

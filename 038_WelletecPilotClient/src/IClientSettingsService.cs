@@ -1,0 +1,31 @@
+using System;
+
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// Contract for the client's autorun and notification settings; each property is paired with a
+    /// change event, so subscribers should be notified whenever the matching property changes.
+    /// </summary>
+    public interface IClientSettingsService
+    {
+        /// <summary>
+        ///     Происходит, когда меняется параметр автозапуска
+        /// </summary>
+        event EventHandler<EventArgs> IsAutorunChanged;
+
+        /// <summary>
+        ///     Происходит, когда меняется параметр отображения нотификаций
+        /// </summary>
+        event EventHandler<EventArgs> ShowNotificationsChanged;
+
+        /// <summary>
+        ///     Параметр автозапуска приложения
+        /// </summary>
+        bool IsAutoRun { get; set; }
+
+        /// <summary>
+        ///     Параметр отображения сообщений клиента
+        /// </summary>
+        bool ShowNotifications { get; set; }
+    }
+}

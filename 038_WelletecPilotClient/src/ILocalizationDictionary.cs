@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// Looks up a localized string by key.
+    /// </summary>
+    public interface ILocalizationDictionary
+    {
+        string GetLocalizedValue(string key);
+    }
+}

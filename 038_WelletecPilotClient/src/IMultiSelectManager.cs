@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.XpsRender.RenderToImage;
+
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// Combines signing, XPS saving, e-mail sending and file saving for a multiple selection.
+    /// </summary>
+    public interface IMultiSelectManager : IDocumentSigner, IXpsFileSaver
+    {
+        /// <summary>
+        /// These events repeat the IFileSaveProvider events so callers can subscribe on the manager
+        /// itself.
+        /// </summary>
+        event EventHandler<FileNameArgs> ShowErrorDialogEvent;
+        event EventHandler<PercentagesChangedEventArgs> SaveAsImageProgressChanged;
+
+        /// <summary>
+        /// Sends all selected documents in a single e-mail operation.
+        /// </summary>
+        Task SendByEmailAsync(IEnumerable<IDocumentObject> selectedObjects);
+
+        ZipManager.IZipManager ZipManager { get; }
+        IFileSaveProvider FileSaveProvider { get; }
+        IXpsFileContentProvider XpsFileContentProvider { get; }
+
+        IDocumentFileSaveProvider DocumentFileSaveProvider { get; }
+
+        /// <summary>
+        /// Receives exceptions raised during background operations of the manager.
+        /// </summary>
+        IExceptionListener ExceptionListener { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using Welletec.Pilot.ClientCore;
+
+namespace Welletec.Pilot.Client.Services.ChangeProcessorService
+{
+    public interface IChangeProcessorService
+    {
+        /// <summary>
+        /// Builds a change processor for the given repository and extensions.
+        /// </summary>
+        IChangeProcessor GetChangeProcessor(IProjectionsRepository repository, IExtensionsService extensionsService);
+    }
+}

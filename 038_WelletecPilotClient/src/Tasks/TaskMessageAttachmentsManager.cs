@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.Client.Common;
+using Welletec.Pilot.Client.Tasks.TaskAttachments;
+
+namespace Welletec.Pilot.Client.Tasks
+{
+    public class TaskMessageAttachmentsManager : AttachmentsManager
+    {
+        /// <summary>
+        /// Attachments are loaded once, when the manager is created.
+        /// </summary>
+        public TaskMessageAttachmentsManager(IEnumerable<Guid> attached, IViewModelContext viewModelContext, Guid sourceId)
+            : base(viewModelContext, sourceId)
+        {
+            LoadAttachments(attached);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Welletec.Pilot.ClientCore;
+
+namespace Welletec.Pilot.Client.Tasks.TaskTemplates
+{
+    public interface ITaskTemplatesObserver
+    {
+        void Load(IContextWrapper context);
+
+        void Unload();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Client.Tasks.TaskTemplates
+{
+    /// <summary>
+    /// Kind of workflow a task template creates.
+    /// </summary>
+    public enum WorkflowKind
+    {
+        Regular,        // Обычное
+        Agreement,      // Согласование
+        Review          // Обзор
+    }
+}

@@ -1,0 +1,35 @@
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Client.TasksNext
+{
+    public class GroupingField
+    {
+        public string Title { get; set; }
+
+        public string Name { get; set; }
+
+        public string LuceneName { get; set; }
+
+        public MAttrType AttributeType { get; set; }
+
+        public override string ToString()
+        {
+            return Title;
+        }
+
+        /// <summary>
+        /// Equality uses Title only, while the hash also mixes in AttributeType. Two fields with
+        /// the same title but different types are equal yet hash differently.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var field = obj as GroupingField;
+            return field != null && Title == field.Title;
+        }
+
+        public override int GetHashCode()
+        {
+            return (Title ?? string.Empty).GetHashCode() ^ (int)AttributeType;
+        }
+    }
+}

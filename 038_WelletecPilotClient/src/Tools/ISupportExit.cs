@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.Client.Tools
+{
+    public interface ISupportExit
+    {
+        /// <summary>
+        /// Asks the application to exit.
+        /// </summary>
+        void RequestExit();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Client.Xps.Barcode
+{
+    /// <summary>
+    /// Has no members or behaviour.
+    /// </summary>
+    internal class BarcodeLabelModifierBackend
+    {
+        public BarcodeLabelModifierBackend()
+        {
+        }
+    }
+}

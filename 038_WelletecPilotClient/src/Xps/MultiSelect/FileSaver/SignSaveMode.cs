@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
+{
+    /// <summary>
+    /// Values are fixed explicitly, so persisted or bound numbers keep their meaning.
+    /// </summary>
+    public enum SignSaveMode
+    {
+        DoNotSave = 0,
+        SaveAsSeparateFiles = 1,
+        MergeIntoSingleFile = 2,
+    }
+}

@@ -1,0 +1,31 @@
+using System.ComponentModel.Composition;
+using Welletec.Pilot.PluginObjects.CrossDomainWrappers.Menu;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Menu;
+
+// ReSharper disable once CheckNamespace
+namespace Welletec.Pilot.PluginObjects
+{
+    [ImportPartDefinitionType]
+    internal class TasksMenuImporter2 : IPartDefinitionImporter<IMenu<TasksViewContext2>>
+    {
+        /// <summary>
+        /// AllowDefault leaves the field null when no add-in exports a menu for this context,
+        /// instead of failing composition.
+        /// </summary>
+        [Import(typeof(IMenu<TasksViewContext2>), AllowDefault = true)]
+        private IMenu<TasksViewContext2> _menu;
+
+        public IMenu<TasksViewContext2> GetImport()
+        {
+            return _menu;
+        }
+
+        public void OnImportsSatisfied()
+        {
+            // Only a present menu is wrapped; GetImport returns the wrapper or null.
+            if (_menu != null)
+                _menu = new CrossDomainMenu<TasksViewContext2>(_menu);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.ComponentModel.Composition;
+using Welletec.Pilot.PluginObjects.CrossDomainWrappers;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Toolbar;
+
+// ReSharper disable once CheckNamespace
+namespace Welletec.Pilot.PluginObjects
+{
+    [ImportPartDefinitionType]
+    internal class XpsMergerToolbarImporter : IPartDefinitionImporter<IToolbar<XpsMergerContext>>
+    {
+        /// <summary>
+        /// AllowDefault leaves the field null when no add-in exports a toolbar for this context,
+        /// instead of failing composition.
+        /// </summary>
+        [Import(typeof(IToolbar<XpsMergerContext>), AllowDefault = true)]
+        private IToolbar<XpsMergerContext> _toolbar;
+
+        public IToolbar<XpsMergerContext> GetImport()
+        {
+            return _toolbar;
+        }
+
+        public void OnImportsSatisfied()
+        {
+            // Only a present toolbar is wrapped; GetImport returns the wrapper or null.
+            if (_toolbar != null)
+                _toolbar = new CrossDomainToolbar<XpsMergerContext>(_toolbar);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.ComponentModel.Composition;
+using Welletec.Pilot.PluginObjects.CrossDomainWrappers;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Toolbar;
+
+// ReSharper disable once CheckNamespace
+namespace Welletec.Pilot.PluginObjects
+{
+    [ImportPartDefinitionType]
+    internal class XpsRenderToolbarImporter : IPartDefinitionImporter<IToolbar<XpsRenderContext>>
+    {
+        /// <summary>
+        /// AllowDefault leaves the field null when no add-in exports a toolbar for this context,
+        /// instead of failing composition.
+        /// </summary>
+        [Import(typeof(IToolbar<XpsRenderContext>), AllowDefault = true)]
+        private IToolbar<XpsRenderContext> _toolbar;
+
+        public IToolbar<XpsRenderContext> GetImport()
+        {
+            return _toolbar;
+        }
+
+        public void OnImportsSatisfied()
+        {
+            // Only a present toolbar is wrapped; GetImport returns the wrapper or null.
+            if (_toolbar != null)
+                _toolbar = new CrossDomainToolbar<XpsRenderContext>(_toolbar);
+        }
+    }
+}

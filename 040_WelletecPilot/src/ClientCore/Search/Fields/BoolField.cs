@@ -1,0 +1,14 @@
+using Welletec.Pilot.Common.Search;
+
+namespace Welletec.Pilot.ClientCore.Search.Fields
+{
+    /// <summary>
+    /// Boolean field contract. Subclasses decide how true and false are stored in the index.
+    /// </summary>
+    public abstract class BoolField : IField<bool>
+    {
+        public abstract ISearchTerm Be(bool value);
+
+        public abstract ISearchTerm Exists();
+    }
+}

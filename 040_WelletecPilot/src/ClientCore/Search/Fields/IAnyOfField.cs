@@ -1,0 +1,12 @@
+using Welletec.Pilot.Common.Search;
+
+namespace Welletec.Pilot.ClientCore.Search.Fields
+{
+    /// <summary>
+    /// Client-side fields matching any one of several given values.
+    /// </summary>
+    public interface IAnyOfField<T>
+    {
+        ISearchTerm BeAnyOf(params T[] values);
+    }
+}

@@ -1,0 +1,12 @@
+using Welletec.Pilot.Common.Search;
+
+namespace Welletec.Pilot.ClientCore.Search.Fields
+{
+    /// <summary>
+    /// Range fields also inherit Exists from the base field interface.
+    /// </summary>
+    public interface IRangeField<T> : IField
+    {
+        ISearchTerm BeInRange(T from, T to);
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+
+namespace Welletec.Pilot.BimViewer.Tools.Search
+{
+    /// <summary>
+    /// Element book attribute name; only ElementBookAttributeWhitespaceToken may follow it.
+    /// </summary>
+    internal class ElementBookAttributeNameToken : AttributeNameTokenBase
+    {
+        protected override List<Type> ValidNextTypes { get; } = new List<Type>
+        {
+            typeof(ElementBookAttributeWhitespaceToken),
+        };
+    }
+}

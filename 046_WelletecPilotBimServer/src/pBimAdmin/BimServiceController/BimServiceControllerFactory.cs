@@ -1,0 +1,13 @@
+namespace Welletec.Pilot.BimServer.pBimAdmin.BimServiceController
+{
+    class BimServiceControllerFactory
+    {
+        /// <summary>
+        /// Chooses the Windows or Linux implementation for the given service name.
+        /// </summary>
+        public IBimServiceController CreateServiceController(string serviceName)
+        {
+            return null;
+        }
+    }
+}

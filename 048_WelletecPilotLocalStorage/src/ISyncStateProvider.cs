@@ -1,0 +1,28 @@
+using System;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.LocalStorage
+{
+    /// <summary>
+    /// Tracks each changeset from registration to completion, error or retry, and reports the state
+    /// for an id.
+    /// </summary>
+    public interface ISyncStateProvider
+    {
+        void RegisterChangeset(INChangesetData changeset);
+        void OnChangesetCompleted(Guid identity);
+        void OnChangesetError(Guid identity, Exception exception);
+        void OnChangesetRetry(Guid identity);
+        SynchronizationState GetSyncState(Guid id);
+    }
+
+    /// <summary>
+    /// A retry after SynchronizationAborted returns the state to AwaitingForSynchronization.
+    /// </summary>
+    public enum SynchronizationState
+    {
+        Synchronized,
+        AwaitingForSynchronization,
+        SynchronizationAborted
+    }
+}

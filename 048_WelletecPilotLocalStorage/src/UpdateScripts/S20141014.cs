@@ -1,0 +1,15 @@
+using System;
+
+namespace Welletec.Pilot.LocalStorage.UpdateScripts
+{
+    /// <summary>
+    /// Version marker with no script or pre-update work of its own.
+    /// </summary>
+    class S20141014 : UpdateDatabaseScript
+    {
+        public override long Version
+        {
+            get { return 20141014; }
+        }
+    }
+}

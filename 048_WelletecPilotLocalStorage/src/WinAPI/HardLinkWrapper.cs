@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Welletec.Pilot.LocalStorage.WinAPI
+{
+    public class HardLinkWrapper : IDisposable
+    {
+        private readonly string _hardlinkFilePath;
+
+        private HardLinkWrapper(string hardlinkFilePath, string filePath)
+        {
+            _hardlinkFilePath = hardlinkFilePath;
+            // The result of CreateHardLink is ignored, so a failed link surfaces only later, when
+            // the link path is opened.
+            Kernel32.CreateHardLink(hardlinkFilePath, filePath, IntPtr.Zero);
+        }
+
+        /// <summary>
+        /// Creates the hard link at hardlinkPath pointing to filePath, and removes the link when
+        /// the returned object is disposed.
+        /// </summary>
+        public static IDisposable Create(string hardlinkPath, string filePath)
+        {
+            return new HardLinkWrapper(hardlinkPath, filePath);
+        }
+
+        public void Dispose()
+        {
+            // Any error while deleting the link is swallowed, so Dispose never throws.
+            try
+            {
+                if(File.Exists(_hardlinkFilePath))
+                {
+                    File.Delete(_hardlinkFilePath);    
+                }                
+            }
+            catch
+            {
+
+            }
+        }
+
+        private static class Kernel32
+        {
+            [DllImport("Kernel32.dll", CharSet = CharSet.Unicode)]
+            public static extern bool CreateHardLink(
+                string lpFileName,
+                string lpExistingFileName,
+                IntPtr lpSecurityAttributes);
+        }
+
+    }
+}

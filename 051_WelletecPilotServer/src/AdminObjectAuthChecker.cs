@@ -1,0 +1,791 @@
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Api.Contracts;
+
+namespace Welletec.Pilot.Server;
+
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Linq;
+using System;
+
+/// <summary>
+/// Decorator over AdminObject: every member checks the signed-in administrator's rights before
+/// forwarding, so AdminObject itself is never reached without a check. Members that are not async
+/// throw AccessDenied or PilotServerException straight from the call, before any Task exists. The
+/// async ones, GetDatabaseInfoListAsync and GetServerAdministratorsAsync, put the exception into
+/// the returned task instead.
+/// </summary>
+internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
+{
+    private readonly IAuthenticationObject _auth;
+    /// <summary>
+    /// Read only through the AdminObject property, so that the sign-in check cannot be bypassed by
+    /// accident.
+    /// </summary>
+    private AdminObject _adminObjectUnchecked;
+
+    public AdminObjectAuthChecker(IAuthenticationObject auth, AdminObject adminObject)
+    {
+        // Authorization is not checked here: the object can be built before anyone signs in, and
+        // the check is made again on every call.
+        _auth = auth;
+        // Goes through the setter, which performs no check; only the getter enforces sign-in.
+        AdminObject = adminObject;
+    }
+
+    /// <summary>
+    /// Each read re-evaluates IsAdminAuthorized. A sign-out after construction therefore blocks
+    /// later calls without rebuilding this object.
+    /// </summary>
+    private AdminObject AdminObject
+    {
+        get
+        {
+            if (!_auth.IsAdminAuthorized)
+            {
+                throw new PilotServerException("There is no authorized administrator");
+            }
+            return _adminObjectUnchecked;
+        }
+        set => _adminObjectUnchecked = value;
+    }
+
+    /// <summary>
+    /// Every flag in the required value must be held. For a combined value such as A | B, both are
+    /// needed; use RequireAny when one is enough.
+    /// </summary>
+    private AdminObject Require(AdminAccess required)
+    {
+        // Read before the rights test so that a missing sign-in reports "no authorized
+        // administrator" rather than an access-denied message.
+        var adminObject = AdminObject;
+        if (!_auth.AdminAccess.Has(required))
+        {
+            // The flags value is formatted into the message, so a combined requirement lists every
+            // required right.
+            throw new AdminAccessDeniedException($"Access denied. The operation requires the access rights: {required}.");
+        }
+
+        return adminObject;
+    }
+
+    /// <summary>
+    /// Passes when at least one of the given flags is held. Used where several roles legitimately
+    /// need the same operation, such as folder browsing for both file and database administrators.
+    /// </summary>
+    private AdminObject RequireAny(AdminAccess required)
+    {
+        // Same order as Require: the sign-in failure takes precedence over the rights failure.
+        var adminObject = AdminObject;
+        if (!_auth.AdminAccess.HasAny(required))
+        {
+            throw new AdminAccessDeniedException($"Access denied. The operation requires any of the access rights: {required}.");
+        }
+
+        return adminObject;
+    }
+
+    public void AddDatabase(string databaseName, string databaseFilename, List<FileArchiveRecord> faFolders)
+    {
+        Require(AdminAccess.EditDatabases).AddDatabase(databaseName, databaseFilename, faFolders);
+    }
+
+    public Task AddDatabaseAsync(string databaseName, string databaseFilename, List<string> faFolders)
+    {
+        return Require(AdminAccess.EditDatabases).AddDatabaseAsync(databaseName, databaseFilename, faFolders);
+    }
+
+    public Task AddDatabase2Async(string databaseName, string databaseFilename, List<FileArchiveRecord> fileArchiveRecords)
+    {
+        return Require(AdminAccess.EditDatabases).AddDatabase2Async(databaseName, databaseFilename, fileArchiveRecords);
+    }
+
+    public Task AddDatabase3Async(AddDatabaseRequest addDatabaseRequest)
+    {
+        return Require(AdminAccess.EditDatabases).AddDatabase3Async(addDatabaseRequest);
+    }
+
+    public Task<Guid> AddFileArchiveToDatabaseAsync(string database, string faName, string faFolder)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).AddFileArchiveToDatabaseAsync(database, faName, faFolder);
+    }
+
+    public Task<Guid> AddFileArchiveToDatabase2Async(string databaseName, string faName, FileArchiveRecord faRecord)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).AddFileArchiveToDatabase2Async(databaseName, faName, faRecord);
+    }
+
+    public Task AttrSearchRebuildIndexAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).AttrSearchRebuildIndexAsync(databaseName);
+    }
+
+    public Task<bool> CanDeleteFileArchiveFromDatabaseAsync(string databaseName, Guid faId)
+    {
+        // Asking whether an archive can be deleted is gated by ViewSensitiveInformation, while the
+        // deletion itself requires ManageFilesOnServer. Holding one right does not grant the
+        // other.
+        return Require(AdminAccess.ViewSensitiveInformation).CanDeleteFileArchiveFromDatabaseAsync(databaseName, faId);
+    }
+
+    public Task<DOrgStructureChangeResult> ChangeOrganisationUnitsAsync(string databaseName, DOrganisationUnitChangeset changeset)
+    {
+        return Require(AdminAccess.EditPeople).ChangeOrganisationUnitsAsync(databaseName, changeset);
+    }
+
+    public Task<DPersonOrganisationUnitChangesetResult> ChangeOrganisationUnitAsync(string databaseName, DOrganisationUnitChangesetData changes)
+    {
+        return Require(AdminAccess.EditPeople).ChangeOrganisationUnitAsync(databaseName, changes);
+    }
+
+    public void CleanOperation(string databaseName)
+    {
+        Require(AdminAccess.ManageFilesOnServer).CleanOperation(databaseName);
+    }
+
+    public Task CleanOperationAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).CleanOperationAsync(databaseName);
+    }
+
+    public void CreateDatabase(string databaseName, string databaseDirectory, FileArchiveRecord fileArchiveFoldersList)
+    {
+        Require(AdminAccess.EditDatabases).CreateDatabase(databaseName, databaseDirectory, fileArchiveFoldersList);
+    }
+
+    public Task CreateDatabaseAsync(string databaseName, string databaseDirectory, string fileArchiveFoldersList)
+    {
+        return Require(AdminAccess.EditDatabases).CreateDatabaseAsync(databaseName, databaseDirectory, fileArchiveFoldersList);
+    }
+
+    public Task CreateDatabase2Async(string databaseName, string databaseDirectory, FileArchiveRecord fileArchiveRecord)
+    {
+        return Require(AdminAccess.EditDatabases).CreateDatabase2Async(databaseName, databaseDirectory, fileArchiveRecord);
+    }
+
+    public void CreateFolder(string path)
+    {
+        // Folder operations accept either ManageFilesOnServer or EditDatabases, because creating a
+        // database also requires choosing and preparing folders on the server.
+        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).CreateFolder(path);
+    }
+
+    public Task CreateFolderAsync(string path)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).CreateFolderAsync(path);
+    }
+
+    public Task<DPerson> CreatePersonAsync(string databaseName, DPerson person, string encryptedPassword)
+    {
+        return Require(AdminAccess.EditPeople).CreatePersonAsync(databaseName, person, encryptedPassword);
+    }
+
+    public void CreateServerAdministrator(DServerAdministrator admin, string protectedPassword)
+    {
+        Require(AdminAccess.EditAdmins).CreateServerAdministrator(admin, protectedPassword);
+    }
+
+    public Task CreateServerAdministratorAsync(DServerAdministrator admin, string protectedPassword)
+    {
+        return Require(AdminAccess.EditAdmins).CreateServerAdministratorAsync(admin, protectedPassword);
+    }
+
+    public Task DeleteCounterAsync(string databaseName, string counterName)
+    {
+        return Require(AdminAccess.EditCountersTemplates).DeleteCounterAsync(databaseName, counterName);
+    }
+
+    public Task<bool> DeleteFileArchiveFromDatabaseAsync(string databaseName, Guid faId)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).DeleteFileArchiveFromDatabaseAsync(databaseName, faId);
+    }
+
+    public void DeleteFolder(string path)
+    {
+        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).DeleteFolder(path);
+    }
+
+    public Task DeleteFolderAsync(string path)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).DeleteFolderAsync(path);
+    }
+
+    public Task DeleteLicenseFromServerAsync(Guid licenseId)
+    {
+        return Require(AdminAccess.ManageLicenses).DeleteLicenseFromServerAsync(licenseId);
+    }
+
+    public Task DeleteReservationByDataBaseIdAsync(Guid databaseId)
+    {
+        return Require(AdminAccess.ManageLicenses).DeleteReservationByDataBaseIdAsync(databaseId);
+    }
+
+    public Task DeleteReservationByIdAsync(Guid id)
+    {
+        return Require(AdminAccess.ManageLicenses).DeleteReservationByIdAsync(id);
+    }
+
+    public Task DeleteReservationByOrUnitIdAsync(Guid databaseId, int orgUnitId)
+    {
+        return Require(AdminAccess.ManageLicenses).DeleteReservationByOrUnitIdAsync(databaseId, orgUnitId);
+    }
+
+    /// <summary>
+    /// Forwards to the two-argument overload with Guid.Empty as the license id, under the same
+    /// ManageLicenses check as the overload at 437.
+    /// </summary>
+    public Task<Dictionary<int, int>> GetReservationsCountByProductsAsync(IEnumerable<int> products)
+    {
+        return Require(AdminAccess.ManageLicenses).GetReservationsCountByProductsAsync(products, Guid.Empty);
+    }
+
+    public void DeleteServerAdministrator(DServerAdministrator admin)
+    {
+        Require(AdminAccess.EditAdmins).DeleteServerAdministrator(admin);
+    }
+
+    public Task DeleteServerAdministratorAsync(DServerAdministrator admin)
+    {
+        return Require(AdminAccess.EditAdmins).DeleteServerAdministratorAsync(admin);
+    }
+
+    public Task DetachAsNewDatabaseAsync(string databaseName)
+    {
+        return Require(AdminAccess.EditDatabases).DetachAsNewDatabaseAsync(databaseName);
+    }
+
+    public Task DetachDatabaseAsync(string databaseName)
+    {
+        return Require(AdminAccess.EditDatabases).DetachDatabaseAsync(databaseName);
+    }
+
+    public Task<Dictionary<Guid, long>> FileArchiveCapacityAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).FileArchiveCapacityAsync(databaseName);
+    }
+
+    public IEnumerable<DActiveSession> GetActiveSessions(int productId)
+    {
+        return Require(AdminAccess.ManageSessions).GetActiveSessions(productId);
+    }
+
+    public Task<IEnumerable<DActiveSession>> GetActiveSessionsAsync(int productId)
+    {
+        return Require(AdminAccess.ManageSessions).GetActiveSessionsAsync(productId);
+    }
+
+    public Task<IEnumerable<DActiveSession>> GetActiveSessionsAsync()
+    {
+        return Require(AdminAccess.ManageSessions).GetActiveSessionsAsync();
+    }
+
+    public Task<List<DAdminAction>> GetAdminJournalItemsAsync(AdminJournalRequest request)
+    {
+        return Require(AdminAccess.ViewJournal).GetAdminJournalItemsAsync(request);
+    }
+
+    public Task<AdUser> GetAdUserAsync(string sid, string domainName)
+    {
+        // Directory lookups are open to both EditPeople and EditAdmins, since both importing
+        // people and creating administrators need to find directory accounts.
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetAdUserAsync(sid, domainName);
+    }
+
+    public Task<IEnumerable<LdapUser>> FindLdapUsersAsync(string searchRequest)
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).FindLdapUsersAsync(searchRequest);
+    }
+
+    public Task<LdapUser> FindLdapUserAsync(string userId)
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).FindLdapUserAsync(userId);
+    }
+
+    public Task<IEnumerable<AdUser>> GetAdUsersAsync(string domainName, string searchRequest)
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetAdUsersAsync(domainName, searchRequest);
+    }
+
+    public Task<IEnumerable<DCounter>> GetCountersAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewCountersTemplates).GetCountersAsync(databaseName);
+    }
+
+    public List<AdminDatabaseInfo> GetDatabaseInfoList()
+    {
+        // The ViewDatabases check comes first; the sensitive fields are then stripped according to
+        // a separate right, so a caller may see the list without its locations.
+        return WithoutDeniedDetails(Require(AdminAccess.ViewDatabases).GetDatabaseInfoList());
+    }
+
+    public async Task<List<AdminDatabaseInfo>> GetDatabaseInfoListAsync()
+    {
+        // Awaited before filtering so that stripping applies to the loaded list and not to the
+        // task.
+        var databases = await Require(AdminAccess.ViewDatabases).GetDatabaseInfoListAsync();
+        return WithoutDeniedDetails(databases);
+    }
+
+    /// <summary>
+    /// Hides storage and connection details from administrators without ViewSensitiveInformation.
+    /// The items are changed in place and the same list instance is returned, so any other holder
+    /// of those objects sees the cleared fields too. The list is assumed non-null: when the right
+    /// is missing, the foreach would throw on null.
+    /// </summary>
+    private List<AdminDatabaseInfo> WithoutDeniedDetails(List<AdminDatabaseInfo> databases)
+    {
+        if (_auth.AdminAccess.Has(AdminAccess.ViewSensitiveInformation))
+        {
+            // The list is returned untouched, including location, connection strings and file
+            // archives.
+            return databases;
+        }
+
+        foreach (var database in databases)
+        {
+            database.DatabaseLocation = null;
+            database.PostgresConnectionString = null;
+            database.RedisConnectionString = null;
+            // Replaced with an empty list rather than null, so callers that enumerate FileArchives
+            // keep working.
+            database.FileArchives = new List<DFileArchiveInfo>();
+        }
+
+        return databases;
+    }
+
+    public IEnumerable<string> GetDomains()
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetDomains();
+    }
+
+    public Task<IEnumerable<string>> GetDomainsAsync()
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetDomainsAsync();
+    }
+
+    public Task<byte[]> GetFileArchiveCheckResultAsync(string databaseName, DateTime checkTimestamp)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveCheckResultAsync(databaseName, checkTimestamp);
+    }
+
+    public Task<DFileArchiveCheckState> GetFileArchiveCheckStateAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveCheckStateAsync(databaseName);
+    }
+
+    public Task<byte[]> GetFileArchiveMigrationResultAsync(string databaseName, DateTime checkTimestamp)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveMigrationResultAsync(databaseName, checkTimestamp);
+    }
+
+    public Task<IEnumerable<DFileArchiveRecordData>> GetFileArchivesInfoAsync(string databaseName, string databaseFullPath)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchivesInfoAsync(databaseName, databaseFullPath);
+    }
+
+    public Task<IEnumerable<DFileArchiveRecordData>> GetFileArchivesInfoAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchivesInfoAsync(databaseName);
+    }
+
+    public Task<DFileArchiveCheckState> GetFileMigrationCheckStateAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).GetFileMigrationCheckStateAsync(databaseName);
+    }
+
+    public Task<IEnumerable<FileSystemNode>> GetFileSystemNodesAsync(FileSystemNode parent, string fileExtensionFilter,
+        bool showNetworkFolders)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases)
+            .GetFileSystemNodesAsync(parent, fileExtensionFilter, showNetworkFolders);
+    }
+
+    public long GetFreeSpace(string path)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetFreeSpace(path);
+    }
+
+    public Task<long> GetFreeSpaceAsync(string path)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetFreeSpaceAsync(path);
+    }
+
+    public Task<List<DUserAction>> GetJournalItemsAsync(string databaseName, JournalRequest request)
+    {
+        return Require(AdminAccess.ViewDatabaseJournal).GetJournalItemsAsync(databaseName, request);
+    }
+
+    public Task<LdapServer> GetLdapServerAsync()
+    {
+        // Reading the LDAP server settings is allowed to any of three rights. Changing them at 571
+        // requires ActiveDirSchemaEditingFull alone.
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetLdapServerAsync();
+    }
+
+    public Task<ActiveDirectoryAttributesMapping> GetActiveDirectoryAttributesMappingAsync()
+    {
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetActiveDirectoryAttributesMappingAsync();
+    }
+
+    public Task SetActiveDirectoryAttributesMappingAsync(ActiveDirectoryAttributesMapping activeDirectoryAttributesMapping)
+    {
+        // Writing the mapping requires the full schema-editing right, although reading it at 374
+        // is broader.
+        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetActiveDirectoryAttributesMappingAsync(activeDirectoryAttributesMapping);
+    }
+
+    public void GetLicenseConnections()
+    {
+        Require(AdminAccess.ManageLicenses).GetLicenseConnections();
+    }
+
+    public void GetLicenseConnections(Guid licenseId)
+    {
+        Require(AdminAccess.ManageLicenses).GetLicenseConnections(licenseId);
+    }
+
+    public Task GetLicenseConnectionsAsync()
+    {
+        return Require(AdminAccess.ManageLicenses).GetLicenseConnectionsAsync();
+    }
+
+    public Task GetLicenseConnectionsAsync(Guid licenseId)
+    {
+        return Require(AdminAccess.ManageLicenses).GetLicenseConnectionsAsync(licenseId);
+    }
+
+    public Task<byte[]> GetLicenseInformationAsync()
+    {
+        return Require(AdminAccess.ManageLicenses).GetLicenseInformationAsync();
+    }
+
+    public Task<List<byte[]>> GetLicensesInformationAsync()
+    {
+        return Require(AdminAccess.ManageLicenses).GetLicensesInformationAsync();
+    }
+
+    public DMetadata GetMetadata(string databaseName, long localVersion)
+    {
+        return Require(AdminAccess.ViewCountersTemplates).GetMetadata(databaseName, localVersion);
+    }
+
+    public Task<DMetadata> GetMetadataAsync(string databaseName, long localVersion)
+    {
+        return Require(AdminAccess.ViewCountersTemplates).GetMetadataAsync(databaseName, localVersion);
+    }
+
+    public Task<string> GetParentFolderAsync(string filePath)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetParentFolderAsync(filePath);
+    }
+
+    public IEnumerable<DReservation> GetReservations()
+    {
+        return Require(AdminAccess.ManageLicenses).GetReservations();
+    }
+
+    public Task<IEnumerable<DReservation>> GetReservationsAsync()
+    {
+        return Require(AdminAccess.ManageLicenses).GetReservationsAsync();
+    }
+
+    public Task<Dictionary<int, int>> GetReservationsCountByProductsAsync(IEnumerable<int> products, Guid licenseId)
+    {
+        return Require(AdminAccess.ManageLicenses).GetReservationsCountByProductsAsync(products, licenseId);
+    }
+
+    /// <summary>
+    /// No specific right is required, only a signed-in administrator. The list is narrowed instead
+    /// of the call being denied.
+    /// </summary>
+    public async Task<IEnumerable<DServerAdministrator>> GetServerAdministratorsAsync()
+    {
+        // The AdminObject property still enforces sign-in before anything is loaded.
+        var administrators = await AdminObject.GetServerAdministratorsAsync();
+        // With EditAdmins, every administrator account is returned.
+        if (_auth.AdminAccess.Has(AdminAccess.EditAdmins))
+        {
+            return administrators;
+        }
+        // Otherwise only the caller's own account is returned, matching Login to UserLogin
+        // case-insensitively. For example, "Admin" matches "admin". Where is lazy: the filter, and
+        // its read of _auth.UserLogin, runs when the caller enumerates, not when the task
+        // completes.
+        return administrators.Where(a => a.Login.Equals(_auth.UserLogin, StringComparison.InvariantCultureIgnoreCase));
+    }
+
+    public Task<List<DPerson>> LoadPeopleAsync(string databaseName, long lastKnownChange)
+    {
+        return Require(AdminAccess.ViewPeople).LoadPeopleAsync(databaseName, lastKnownChange);
+    }
+
+    public Task<DPerson> ImportAdPersonAsync(string databaseName, string sid, string domainName)
+    {
+        return Require(AdminAccess.EditPeople).ImportAdPersonAsync(databaseName, sid, domainName);
+    }
+
+    public Task<DPerson> ImportLdapPersonAsync(string databaseName, string ldapLogin)
+    {
+        return Require(AdminAccess.EditPeople).ImportLdapPersonAsync(databaseName, ldapLogin);
+    }
+
+
+    public List<ServerExtensionInfo> ListExtensions(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).ListExtensions(databaseName);
+    }
+
+    public Task<List<ServerExtensionInfo>> ListExtensionsAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewSensitiveInformation).ListExtensionsAsync(databaseName);
+    }
+
+    public Task<ScriptValidationResult> ValidateCSharpScriptAsync(string csharpScript)
+    {
+        // Script validation is gated by EditCountersTemplates, the same right as
+        // UpdateCounterAsync and UpdateMetadataAsync.
+        return Require(AdminAccess.EditCountersTemplates).ValidateCSharpScriptAsync(csharpScript);
+    }
+
+    public void OpenDatabase(string name)
+    {
+        // Opening a database needs only ViewDatabases, not EditDatabases.
+        Require(AdminAccess.ViewDatabases).OpenDatabase(name);
+    }
+
+    public List<DOrganisationUnit> LoadOrganisationUnits(string databaseName)
+    {
+        return Require(AdminAccess.ViewPeople).LoadOrganisationUnits(databaseName);
+    }
+
+    public Task<List<DOrganisationUnit>> LoadOrganisationUnitsAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewPeople).LoadOrganisationUnitsAsync(databaseName);
+    }
+
+    public Task<List<DOrganisationUnit>> LoadOrganisationUnitsAsync(string databaseName, long lastKnownChange)
+    {
+        return Require(AdminAccess.ViewPeople).LoadOrganisationUnitsAsync(databaseName, lastKnownChange);
+    }
+
+    public Task<DOrgStructureChangeResult> ChangePeopleAsync(string databaseName, DPersonChangeset changeset)
+    {
+        return Require(AdminAccess.EditPeople).ChangePeopleAsync(databaseName, changeset);
+    }
+
+    public List<DPerson> LoadPeople(string databaseName)
+    {
+        return Require(AdminAccess.ViewPeople).LoadPeople(databaseName);
+    }
+
+    public Task<List<DPerson>> LoadPeopleAsync(string databaseName)
+    {
+        return Require(AdminAccess.ViewPeople).LoadPeopleAsync(databaseName);
+    }
+
+    public Task<DPersonOrganisationUnitChangesetResult> MoveOrganisationUnitsAsync(string databaseName, IEnumerable<int> orgUnitsToMove, int newParent)
+    {
+        return Require(AdminAccess.EditPeople).MoveOrganisationUnitsAsync(databaseName, orgUnitsToMove, newParent);
+    }
+
+    public void RenameDatabase(string oldName, string newName)
+    {
+        Require(AdminAccess.EditDatabases).RenameDatabase(oldName, newName);
+    }
+
+    public Task RenameDatabaseAsync(string oldName, string newName)
+    {
+        return Require(AdminAccess.EditDatabases).RenameDatabaseAsync(oldName, newName);
+    }
+
+    public Task RenameFileArchiveAsync(string databaseName, Guid faId, string newName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).RenameFileArchiveAsync(databaseName, faId, newName);
+    }
+
+    public void RenameFolder(string oldPath, string newPath)
+    {
+        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).RenameFolder(oldPath, newPath);
+    }
+
+    public Task RenameFolderAsync(string oldPath, string newPath)
+    {
+        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).RenameFolderAsync(oldPath, newPath);
+    }
+
+    public Task ReplaceLicenseAsync(byte[] buffer, string fileName, Guid licenseToReplace)
+    {
+        return Require(AdminAccess.ManageLicenses).ReplaceLicenseAsync(buffer, fileName, licenseToReplace);
+    }
+
+    public void SetDatabaseState(string databaseName, int state)
+    {
+        Require(AdminAccess.EditDatabases).SetDatabaseState(databaseName, state);
+    }
+
+    public Task SetDatabaseStateAsync(string databaseName, int state)
+    {
+        return Require(AdminAccess.EditDatabases).SetDatabaseStateAsync(databaseName, state);
+    }
+
+    public Task SetFileArchiveAsWritableAsync(string databaseName, Guid selectedId)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).SetFileArchiveAsWritableAsync(databaseName, selectedId);
+    }
+
+    public Task SetLdapServerAsync(string url, bool enableSsl, string sslThumbprint, bool useVlv, string username,
+        string password, LdapParameters ldapParameters)
+    {
+        // The credentials and parameters are passed through unchanged; this layer only gates the
+        // call.
+        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetLdapServerAsync(url, enableSsl, sslThumbprint, useVlv, username, password, ldapParameters);
+    }
+
+    public Task<DPersonOrganisationUnitChangesetResult> SetPeopleOnPositionAsync(string databaseName, DPersonOnPositionData data)
+    {
+        return Require(AdminAccess.EditPeople).SetPeopleOnPositionAsync(databaseName, data);
+    }
+
+    public Task StartFileArchiveCheckAsync(string databaseName, bool validateChecksum, bool validateUnlinkedFiles = false)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveCheckAsync(databaseName, validateChecksum, validateUnlinkedFiles);
+    }
+
+    public Task StartFileArchiveCleanupAsync(string databaseName, string targetFolder)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveCleanupAsync(databaseName, targetFolder);
+    }
+
+    public Task StartFileArchiveMigrationAsync(string databaseName, Guid faFrom, Guid faTo,
+        DateTime @from, DateTime to,
+        bool all, bool actual, string extMask)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask);
+    }
+
+    public Task StartFileArchiveMigrationAsync(string databaseName, Guid faFrom, Guid faTo,
+        DateTime @from, DateTime to,
+        bool all, bool actual, string extMask, Guid parentObjectId)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask, parentObjectId);
+    }
+
+    public Task StartFileMigrationCheckAsync(string databaseName, Guid faFrom,
+        DateTime @from, DateTime to,
+        bool all, bool actual, string extMask)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask);
+    }
+
+    public Task StartFileMigrationCheckAsync(string databaseName, Guid faFrom,
+        DateTime @from, DateTime to,
+        bool all, bool actual, string extMask, Guid parentObjectId)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask, parentObjectId);
+    }
+
+    public Task StopFileArchiveCheckAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveCheckAsync(databaseName);
+    }
+
+    public Task StopFileArchiveCleanupAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveCleanupAsync(databaseName);
+    }
+
+    public Task StopFileArchiveMigrationAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveMigrationAsync(databaseName);
+    }
+
+    public Task StopFileMigrationCheckAsync(string databaseName)
+    {
+        return Require(AdminAccess.ManageFilesOnServer).StopFileMigrationCheckAsync(databaseName);
+    }
+
+    public Task SyncPeopleAsync(string databaseName, IEnumerable<DPerson> personsForSync)
+    {
+        return Require(AdminAccess.EditPeople).SyncPeopleAsync(databaseName, personsForSync);
+    }
+
+    public Task SyncAllPeopleAsync(string databaseName)
+    {
+        return Require(AdminAccess.EditPeople).SyncAllPeopleAsync(databaseName);
+    }
+
+    public Task UpdateCounterAsync(string databaseName, DCounter counter)
+    {
+        return Require(AdminAccess.EditCountersTemplates).UpdateCounterAsync(databaseName, counter);
+    }
+
+    public Task<long> UpdateMetadataAsync(string databaseName, DMetadata metadata)
+    {
+        return Require(AdminAccess.EditCountersTemplates).UpdateMetadataAsync(databaseName, metadata);
+    }
+
+    public Task<DPersonOrganisationUnitChangesetResult> UpdatePersonAsync(string databaseName, DPerson person,
+        string password = null)
+    {
+        // A null password is forwarded as null, so the change is applied with no password
+        // supplied.
+        return Require(AdminAccess.EditPeople).UpdatePersonAsync(databaseName, person, password);
+    }
+
+    public void UpdateReservations(DReservation reservation)
+    {
+        Require(AdminAccess.ManageLicenses).UpdateReservations(reservation);
+    }
+
+    public Task UpdateReservationsAsync(DReservation value)
+    {
+        return Require(AdminAccess.ManageLicenses).UpdateReservationsAsync(value);
+    }
+
+    public void UpdateServerAdministrator(DServerAdministrator admin, string protectedPassword)
+    {
+        Require(AdminAccess.EditAdmins).UpdateServerAdministrator(admin, protectedPassword);
+    }
+
+    public Task UpdateServerAdministratorAsync(DServerAdministrator admin, string protectedPassword)
+    {
+        return Require(AdminAccess.EditAdmins).UpdateServerAdministratorAsync(admin, protectedPassword);
+    }
+
+    public Task<string> UploadLicenseToServerAsync(byte[] buffer, string fileName)
+    {
+        return Require(AdminAccess.ManageLicenses).UploadLicenseToServerAsync(buffer, fileName);
+    }
+
+    public Task ReleaseSessionAsync(Guid sessionId)
+    {
+        // Releasing a session uses ReleaseSessions, a separate right from ManageSessions, which
+        // only lists sessions.
+        return Require(AdminAccess.ReleaseSessions).ReleaseSessionAsync(sessionId);
+    }
+
+    public Task<DImportConfiguration> ImportConfigurationAsync(DMetadata metadata, string databaseName)
+    {
+        return Require(AdminAccess.EditCountersTemplates).ImportConfigurationAsync(metadata, databaseName);
+    }
+
+    public Task<IdpImportMappings> GetIdpImportMappingsAsync()
+    {
+        // Import mappings are readable with any of the three directory-related rights, like
+        // GetLdapServerAsync.
+        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetIdpImportMappingsAsync();
+    }
+
+    public Task<UrlHandlerConfiguration> GetUrlHandlerConfigurationAsync()
+    {
+        // Both reading and writing the URL handler configuration require
+        // ActiveDirSchemaEditingFull.
+        return Require(AdminAccess.ActiveDirSchemaEditingFull).GetUrlHandlerConfigurationAsync();
+    }
+
+    public Task SetUrlHandlerConfigurationAsync(UrlHandlerConfiguration config)
+    {
+        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetUrlHandlerConfigurationAsync(config);
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server
+{
+    /// <summary>
+    /// Local folder volume with a writable flag. Status starts NotVerified until a marker check
+    /// fails.
+    /// </summary>
+    class FileArchiveWritable : FileArchive, IWritableFileArchive
+    {
+        public FileArchiveWritable(string folder, Guid id, bool checkMd5 = true) : base(folder, id, checkMd5)
+        {
+            Status = Verification.NotVerified;
+        }
+
+        public bool IsWritable { get; set; }
+
+        public Verification Status { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+global using System;
+global using System.Collections.Generic;
+global using Welletec.Pilot.AutomationScripts;
+global using Welletec.Pilot.Automation;

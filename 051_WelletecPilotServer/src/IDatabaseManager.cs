@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.Server.Core.gRPC;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server
+{
+    /// <summary>
+    /// Owns the lifecycle of all databases; states are read and changed by database name.
+    /// </summary>
+    public interface IDatabaseManager : IDatabaseProvider, IStartupInitializable, IDisposable
+    {
+        IEnumerable<string> GetDatabaseNames();
+        Welletec.Pilot.Core.IDatabaseStateValueReadOnly GetDatabaseState(string databaseName);
+        bool GetDatabaseIsClustered(string databaseName);
+        Dictionary<string, DatabaseState> GetDatabaseStates();
+        void RenameDatabase(string oldDatabaseName, string newDatabaseName);
+        void CompressDatabase(string databaseName);
+        void SetDatabaseState(string databaseName, DatabaseState state);
+        void StartDatabase(string databaseName);
+        void StopDatabase(string databaseName);
+        /// <summary>
+        /// When resetDatabaseId is true, the database id is reset as part of detaching.
+        /// </summary>
+        void DetachDatabase(string databaseName, bool resetDatabaseId);
+        void ReindexDatabase(string databaseName);
+        void AddDatabase(string databaseName, string databaseConnectionData, List<FileArchiveRecord> fileArchives, string indexPath = null);
+        /// <summary>
+        /// Loads and prepares all configured databases.
+        /// </summary>
+        void InitDatabases();
+    }
+}

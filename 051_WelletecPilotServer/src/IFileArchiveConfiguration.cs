@@ -1,0 +1,20 @@
+using Welletec.Pilot.RedisConnector;
+
+namespace Welletec.Pilot.Server
+{
+    /// <summary>
+    /// Supplies file archives per database, creating or returning cached instances.
+    /// </summary>
+    public interface IFileArchiveConfiguration
+    {
+        /// <summary>
+        /// A null Redis manager is allowed.
+        /// </summary>
+        IFileArchiveAsync GetFileArchive(string databaseName, Core.IServerStoragePool serverStorage, IRedisDatabaseManager redisManager = null);
+        /// <summary>
+        /// Returns only an already created archive.
+        /// </summary>
+        IFileArchiveAsync GetCachedFileArchive(string databaseName);
+        void DeleteDatabase(string databaseName);
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using Welletec.Pilot.Core;
+
+namespace Welletec.Pilot.Server
+{
+    class MPositionEqualityComparer : IEqualityComparer<MPosition>
+    {
+        /// <summary>
+        /// Two positions count as equal only when both their Order and Position values match.
+        /// </summary>
+        public bool Equals(MPosition x, MPosition y)
+        {
+            return x.Order == y.Order && x.Position == y.Position;;
+        }
+
+        public int GetHashCode(MPosition obj)
+        {
+            return obj.GetHashCode(); 
+        }
+    }
+}

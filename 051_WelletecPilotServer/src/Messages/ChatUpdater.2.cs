@@ -1,0 +1,54 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.Threading.Tasks;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server.Messages
+{
+    class ChatUpdater : IDisposable
+    {
+        private readonly SQLiteCommand _command;
+        private SQLiteParameter _paramId;
+        private SQLiteParameter _paramName;
+        private SQLiteParameter _paramDescription;
+        private SQLiteParameter _paramCreatorId;
+        private SQLiteParameter _paramType;
+        private SQLiteParameter _paramCreationDateUtc;
+
+        public ChatUpdater(SQLiteConnection connection)
+        {
+            _command = new SQLiteCommand(connection) { CommandText = "REPLACE INTO [chats] (id, name, description, [creator_id], [type], [creation_date_utc] ) VALUES (@id, @name, @description, @creatorId, @type, @creationDateUtc)" };
+            _paramId = new SQLiteParameter { DbType = DbType.Guid, ParameterName = "@id" };
+            _paramName = new SQLiteParameter { DbType = DbType.String, ParameterName = "@name" };
+            _paramDescription = new SQLiteParameter { DbType = DbType.String, ParameterName = "@description" };
+            _paramCreatorId = new SQLiteParameter { DbType = DbType.Int32, ParameterName = "@creatorId" };
+            _paramType = new SQLiteParameter { DbType = DbType.Int32, ParameterName = "@type" };
+            _paramCreationDateUtc = new SQLiteParameter { DbType = DbType.DateTime, ParameterName = "@creationDateUtc" };
+
+            _command.Parameters.Add(_paramId);
+            _command.Parameters.Add(_paramName);
+            _command.Parameters.Add(_paramDescription);
+            _command.Parameters.Add(_paramCreatorId);
+            _command.Parameters.Add(_paramType);
+            _command.Parameters.Add(_paramCreationDateUtc);
+        }
+
+        public async Task ExecuteAsync(DChat obj)
+        {
+            _paramId.Value = obj.Id;
+            _paramName.Value = obj.Name;
+            _paramDescription.Value = obj.Description;
+            _paramCreatorId.Value = obj.CreatorId;
+            _paramType.Value = obj.Type;
+            _paramCreationDateUtc.Value = obj.CreationDateUtc;
+
+            await _command.ExecuteNonQueryAsync();
+        }
+
+        public void Dispose()
+        {
+            _command.Dispose();
+        }
+    }
+}

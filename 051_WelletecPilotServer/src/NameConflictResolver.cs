@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Core;
+
+namespace Welletec.Pilot.Server
+{
+    internal class NameConflictResolver
+    {
+        private readonly IObjectLoader _objectLoader;
+
+        public NameConflictResolver(IObjectLoader objectLoader)
+        {
+            _objectLoader = objectLoader;
+        }
+
+        /// <summary>
+        /// Returns a renamed clone of whichever item in the first clash was created later, or the
+        /// object itself if there is no clash. Only the first clashing sibling is handled.
+        /// </summary>
+        public DObject GetObjectUniqueConflictName(DObject newObject, IEnumerable<DChange> changes)
+        {
+            if (newObject.IsInRecycleBin || 
+                IsRootObject(newObject) ||
+                newObject.IsDeleted)
+            {
+                return newObject;
+            }
+
+            // The object itself is left out of this list, so it never clashes with its own title.
+            var parentChildren = LoadParentChildren(newObject, changes).ToList();
+            var subFoldersTitles = from st in parentChildren
+                                   where st.Attributes.ContainsKey("Title")
+                                   select st.Attributes["Title"].StrValue;
+            foreach (var projectObject in parentChildren)
+            {
+                var newTitle = newObject.Attributes["Title"].StrValue;
+                var initialTitle = projectObject.Attributes["Title"].StrValue;
+                var isNameEqual = initialTitle.Equals(newTitle, StringComparison.InvariantCultureIgnoreCase);
+                if (isNameEqual)
+                {
+                    // The same creator saving twice within 5 seconds counts as a duplicate, not a
+                    // conflict, so no rename happens.
+                    if (newObject.CreatorId == projectObject.CreatorId &&
+                        Math.Abs((newObject.Created - projectObject.Created).TotalSeconds) < 5)
+                    {
+                        continue;
+                    }
+                    // A sibling is picked only if it was created strictly later. If both have the
+                    // same creation time, the object being changed is renamed.
+                    var conflictedObject = projectObject.Created.CompareTo(newObject.Created) == 1?
+                                           projectObject.Clone(): 
+                                           newObject.Clone();
+                    newTitle = conflictedObject.Attributes["Title"].StrValue;
+                    var uniqueConflictName = GetUniqueConflictName(newTitle, subFoldersTitles);
+                    conflictedObject.Attributes["Title"].StrValue = uniqueConflictName;
+                    return conflictedObject;
+                }
+            }
+            return newObject;
+        }
+        
+        private bool IsRootObject(DObject obj)
+        {
+            return obj.Id == DObject.RootId;
+        }
+
+        /// <summary>
+        /// Keeps the last extension after the suffix and compares names case-insensitively. For
+        /// example, "a.txt" becomes "a [Conflicted].txt", then "a [Conflicted 2].txt", then "a
+        /// [Conflicted 3].txt".
+        /// </summary>
+        private string GetUniqueConflictName(string name, IEnumerable<string> nameList)
+        {
+            var curDotIndex = name.LastIndexOf(".", StringComparison.Ordinal);
+            var nameWithoutExtension = name;
+            var extension = string.Empty;
+            var conflictedText = string.Empty;
+
+            if (curDotIndex != -1)
+            {
+                nameWithoutExtension = name.Remove(curDotIndex);
+                extension = name.Substring(curDotIndex);
+            }
+
+            var lowerCollection = new HashSet<string>(nameList.Select(x => x.ToLowerInvariant()));
+            for (var num = 2; num < int.MaxValue; num++)
+            {
+                var newTitle = string.Format("{0} [Conflicted{1}]{2}", nameWithoutExtension, conflictedText, extension);
+                if (!lowerCollection.Contains(newTitle.ToLowerInvariant()))
+                {
+                    return newTitle;
+                }
+                // The first attempt has no number, so numbering begins at 2.
+                conflictedText = string.Format(" {0}", num);
+            }
+            return name;
+        }
+
+        private IEnumerable<DObject> LoadParentChildren(DObject newObject, IEnumerable<DChange> changes)
+        {
+            var parent = _objectLoader.GetActualObject(newObject.ParentId, changes);
+            var children = parent.Children[LinkType.Child];
+            foreach (var childId in children)
+            {
+                if (childId != newObject.Id)
+                    yield return _objectLoader.GetActualObject(childId, changes);
+            }
+        }
+    }
+}

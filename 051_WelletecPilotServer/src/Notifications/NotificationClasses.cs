@@ -1,0 +1,27 @@
+using Welletec.Pilot.RedisConnector;
+using Welletec.Pilot.Server.Core;
+using Welletec.Pilot.Server.Rules;
+
+namespace Welletec.Pilot.Server.Notifications
+{
+    /// <summary>
+    /// Groups the notification services that are handed around together. Notifier is the only
+    /// settable member and is not set in the constructor, so it stays null until it is assigned.
+    /// </summary>
+    public class NotificationClasses : INotificationClasses
+    {
+        public INotificationService NotificationService { get; }
+        public IAdminNotificationService AdminNotificationService { get; }
+        public IRulesContainer Rules { get; }
+        public IPersonNotifier Notifier { get; set; }
+        public IRedisConnectionStateProvider RedisConnectionStateProvider { get; }
+
+        public NotificationClasses(INotificationService notificationService, IAdminNotificationService adminNotificationService, IRulesContainer rules, IRedisConnectionStateProvider redisConnectionStateProvider)
+        {
+            NotificationService = notificationService;
+            AdminNotificationService = adminNotificationService;
+            Rules = rules;
+            RedisConnectionStateProvider = redisConnectionStateProvider;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Marks readonly members and in parameters for runtimes that lack this attribute.
+    /// </summary>
+    internal sealed class IsReadOnlyAttribute : Attribute
+    {
+        public IsReadOnlyAttribute() { }
+    }
+}

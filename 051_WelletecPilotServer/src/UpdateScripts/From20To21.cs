@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    static class From20To21
+    {
+        /// <summary>
+        /// Only raises the schema version; no tables or data change.
+        /// </summary>
+        public const string UPDATE = @"
+PRAGMA user_version = 20141214;
+";
+    }
+}

@@ -1,0 +1,22 @@
+using System.Data.SQLite;
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    /// <summary>
+    /// Version-only step: it runs no SQL and just raises the schema version.
+    /// </summary>
+    class S14112013 : DatabaseUpdateScriptSimple
+    {
+        public override int PragmaToVersion => 14112013;
+
+        protected override string SQL
+        {
+            get
+            {
+                var result = "";
+                return result;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,21 @@
+using System.Data.SQLite;
+using System.Threading.Tasks;
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    /// <summary>
+    /// Version-only step: it does no work and only raises the schema version.
+    /// </summary>
+    class S20140619 : DatabaseUpdateScript
+    {
+        public override int PragmaToVersion
+        {
+            get { return 20140619; }
+        }
+
+        public override Task UpdateMainAsync(SQLiteConnection connection)
+        {
+            return Task.CompletedTask;
+        }
+    }
+}

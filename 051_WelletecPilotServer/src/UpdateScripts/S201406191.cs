@@ -1,0 +1,18 @@
+using System.Data.SQLite;
+using System.Threading.Tasks;
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    class S201406191 : DatabaseUpdateScript
+    {
+        public override int PragmaToVersion => 201406191;
+
+        /// <summary>
+        /// Returns an already completed task; this step changes no data.
+        /// </summary>
+        public override Task UpdateMainAsync(SQLiteConnection connection)
+        {
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    /// <summary>
+    /// Adds a key-value table in which each key holds at most one blob.
+    /// </summary>
+    internal class S20151123 : DatabaseUpdateScriptSimple
+    {
+        public override int PragmaToVersion => 20151123;
+        protected override string SQL => @"
+CREATE TABLE [settings] (
+    [key] TEXT PRIMARY KEY,
+    [data] BLOB
+);
+";
+    }
+}

@@ -1,0 +1,17 @@
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    /// <summary>
+    /// Adds a name-to-blob table for counters, with one row per name.
+    /// </summary>
+    internal class S20160125 : DatabaseUpdateScriptSimple
+    {
+        public override int PragmaToVersion => 20150125;
+
+        protected override string SQL => @"
+CREATE TABLE [counters] (
+    [name] TEXT PRIMARY KEY,
+    [data] BLOB
+);
+";
+    }
+}

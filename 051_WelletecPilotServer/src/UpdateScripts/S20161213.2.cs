@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Threading.Tasks;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    // Ядро многоуровневой задачи
+    public class S20161213 : DatabaseUpdateScript
+    {
+        /// <summary>
+        /// Type names this script extends; metadata types are matched by these exact names.
+        /// </summary>
+        public const string TASK = "Task";
+        public const string TASK_STAGE = "Task_Stage";
+        public const string TASK_WORKFLOW = "Task_Workflow";
+        public const string TASK_FOLDER = "Task_Folder";
+        public const string TASK_CHAT = "Chat_type";
+        public const string TASK_CHAT_MESSAGE = "Chat_message_type";
+        public override int PragmaToVersion => 20161213;
+
+        public override async Task UpdateMainAsync(System.Data.SQLite.SQLiteConnection connection)
+        {
+            using (var metaSelector = new MetadataSelector(connection.AsConnectionPool()))
+            using (var metaUpdater = new MetadataUpdater(connection))
+            {
+                var metadata = await metaSelector.SelectAsync();
+                // Missing metadata or any missing task type ends the step without writing
+                // anything.
+                if (metadata == null)
+                    return;
+
+                var taskType = metadata.Types.FirstOrDefault(t => t.Name == TASK);
+                var taskChatMessageType = metadata.Types.FirstOrDefault(t => t.Name == TASK_CHAT_MESSAGE);
+                var workflowType = metadata.Types.FirstOrDefault(t => t.Name == TASK_WORKFLOW);
+                var stageType = metadata.Types.FirstOrDefault(t => t.Name == TASK_STAGE);
+                var taskFolderType = metadata.Types.FirstOrDefault(t => t.Name == TASK_FOLDER);
+                var taskChatType = metadata.Types.FirstOrDefault(t => t.Name == TASK_CHAT);
+                
+                if (taskType == null || taskChatMessageType == null || workflowType == null
+                    || stageType == null || taskFolderType == null || taskChatType == null)
+                    return;
+
+                // Attributes are added by Name only when absent, so reruns do not duplicate them.
+                AddAttribute(taskType, "Executor 7620B1D4-B476-4169-8401-6A0C3D3A22F3", MAttrType.Int32);
+                AddAttribute(taskType, "ExecutorRole B9628414-E52A-483A-98B0-58C11ED1756B", MAttrType.String);
+                AddAttribute(taskType, "TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", MAttrType.String);
+                AddAttribute(taskType, "TaskDeadlineDate DE08B9D6-59AF-42BE-9DA9-2B327D439A05", MAttrType.DateTime);
+                AddAttribute(taskType, "TaskWithValidationPhase 7A626A12-E416-4F1C-BC8B-70F178DFD264", MAttrType.String);
+                AddAttribute(taskType, "Initiator CEA10431-5A8C-4F2A-965B-E780A58142B7", MAttrType.Int32);
+                AddAttribute(taskType, "Title 578C65E3-A95E-44A5-942A-D3FA04956B82", MAttrType.String);
+                AddAttribute(taskType, "Description 6589B3AC-CE5B-43B4-902B-F88A1F396E25", MAttrType.String);
+                AddAttribute(taskType, "DateOfAssignment B8A06EEF-8572-4875-B02D-BA3D37C31BDD", MAttrType.DateTime);
+                AddAttribute(taskType, "TaskAgreement B4B97159-8CED-48F8-BED2-521E632F7A21", MAttrType.String);
+                AddAttribute(taskType, "TaskByCopyTo 6B50090E-67DD-421E-8169-0BE25EB8F2E7", MAttrType.Object, "TaskAuditors");
+                AddAttribute(taskType, "TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD", MAttrType.Int32);
+                AddAttribute(taskType, "DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082", MAttrType.DateTime);
+                AddAttribute(taskType, "DateOfStart_697B8750-588C-4D70-8BCB-0F0D2BFDDEF0", MAttrType.DateTime);
+                AddAttribute(taskType, "DateOfRevocation_FC69398D-5C11-4274-B68C-A3B2C6FF6FA5", MAttrType.DateTime);
+                AddAttribute(taskType, "Tags_BCA19031-E5A1-49D3-A55F-47B30A8F7243", MAttrType.Object);
+                AddAttribute(taskType, "TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", MAttrType.Int32);
+                // A task may contain tasks and chats, a chat contains messages, a workflow
+                // contains stages, a stage contains tasks, and a task folder contains task folders
+                // and workflows.
+                AddChild(taskType, taskType);
+                AddChild(taskType, taskChatType);
+
+                AddAttribute(taskChatMessageType, "Task_message_text 05DD1EC5-6BC6-4901-B008-B1B648EC6ACD", MAttrType.String);
+                AddChild(taskChatType, taskChatMessageType);
+
+                AddAttribute(workflowType, "Title 578C65E3-A95E-44A5-942A-D3FA04956B82", MAttrType.String);
+                AddAttribute(workflowType, "Description 6589B3AC-CE5B-43B4-902B-F88A1F396E25", MAttrType.String);
+                AddAttribute(workflowType, "Initiator CEA10431-5A8C-4F2A-965B-E780A58142B7", MAttrType.Int32);
+                AddChild(workflowType, stageType);
+
+                AddAttribute(stageType, "Order F06F94A0-2C3B-4C0C-B900-4AE422F2FAC7", MAttrType.Int32);
+                AddChild(stageType, taskType);
+
+                AddAttribute(taskFolderType, "Name", MAttrType.String);
+                AddChild(taskFolderType, taskFolderType);
+                AddChild(taskFolderType, workflowType);
+
+                metadata.Version++;
+                await metaUpdater.UpdateAsync(metadata);
+            }
+        }
+
+        private static void AddAttribute(MType type, string name, MAttrType attrType, string attrTitle = null)
+        {
+            //add attribute if it is not present yet
+            if (!type.Attributes.Exists(a => a.Name == name))
+                type.Attributes.Add(CreateAttribute(name, attrType, attrTitle));
+        }
+
+        /// <summary>
+        /// Child type ids are added only once.
+        /// </summary>
+        private static void AddChild(MType parent, MType child)
+        {
+            if (!parent.Children.Contains(child.Id))
+                parent.Children.Add(child.Id);
+        }
+
+        /// <summary>
+        /// When no title is given, the title is taken from the attribute name.
+        /// </summary>
+        private static MAttribute CreateAttribute(string name, MAttrType type, string title = null)
+        {
+            if (string.IsNullOrEmpty(title))
+                title = GetTitle(name);
+            return new MAttribute
+            {
+                Name = name,
+                Title = title,
+                Type = type,
+                ShowInTree = false,
+            };
+        }
+
+        /// <summary>
+        /// The title is the part before the first space, or before the first underscore when there
+        /// is no space; "TaskIsVersion_EECBDB6A-..." gives "TaskIsVersion".
+        /// </summary>
+        private static string GetTitle(string name)
+        {
+            var words = name.Split(' ');
+            if (words.Length == 1)
+                words = name.Split('_');
+            return words.FirstOrDefault();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Data.SQLite;
+using System.Threading.Tasks;
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+    class S20181102 : DatabaseUpdateScript
+    {
+        public override int PragmaToVersion => 20181102;
+
+        /// <summary>
+        /// Only raises the stored version; schema and data stay unchanged.
+        /// </summary>
+        public override Task UpdateMainAsync(SQLiteConnection connection)
+        {
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.Threading.Tasks;
+
+
+namespace Welletec.Pilot.Server.UpdateScripts
+{
+	/// <summary>
+	/// Create history table
+	/// </summary>
+	internal class S20190514 : DatabaseUpdateScript
+	{
+		private const string CREATE_TABLE_SCRIPT =
+			@"
+CREATE TABLE IF NOT EXISTS [history_items](
+  [id] UNIQUEIDENTIFIER PRIMARY KEY NOT NULL UNIQUE, 
+  [object_id] UNIQUEIDENTIFIER NOT NULL REFERENCES [objects]([id]), 
+  [reason] TEXT, 
+  [creator_id] INT NOT NULL REFERENCES [people]([id]), 
+  [created] DATETIME NOT NULL, 
+  [object] BLOB NOT NULL);
+
+CREATE INDEX IF NOT EXISTS [idx_history_object] ON [history_items]([object_id]);
+
+PRAGMA foreing_keys = ON;
+";
+
+		public override int PragmaToVersion => 20190514;
+
+		public override async Task UpdateMainAsync(SQLiteConnection connection)
+		{
+			using (var command = new SQLiteCommand(CREATE_TABLE_SCRIPT, connection))
+			{
+
+				command.CommandType = CommandType.Text;
+				// The command text holds several statements, and all of them run in this one call.
+				await command.ExecuteNonQueryAsync();
+			}
+		}
+	}
+}

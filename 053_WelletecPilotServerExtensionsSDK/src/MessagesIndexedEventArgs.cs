@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.ServerExtensions.SDK
+{
+    /// <summary>
+    /// Argument order is messages count first, then queued tasks, unlike the changeset events.
+    /// </summary>
+    public class MessagesIndexedEventArgs : MessagesIndexQueueEventArgs
+    {
+        public MessagesIndexedEventArgs(int messagesCount, int queuedTasksCount) : base(messagesCount, queuedTasksCount)
+        {
+        }
+    }
+}

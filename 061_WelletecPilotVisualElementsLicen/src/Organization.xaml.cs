@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using Welletec.Pilot.Theme.Styles;
+
+namespace Welletec.Pilot.VisualElementsLicense
+{
+  public partial class Organization 
+  {
+    public Organization()
+    {
+      // Builds the four labelled fields, each bound to the DataContext and updated on every
+      // keystroke.
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,14 @@
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    /// <summary>
+    /// Unknown is the first member and therefore the default value of an uninitialised DataState
+    /// field.
+    /// </summary>
+    public enum DataState
+    {
+        /// <summary>
+        /// NoData and NonExistent are distinct states, so do not merge them when adding checks.
+        /// </summary>
+        Unknown, NoData, Loaded, NonExistent
+    }
+}

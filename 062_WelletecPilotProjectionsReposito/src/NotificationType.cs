@@ -1,0 +1,16 @@
+using System;
+
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    /// <summary>
+    /// The values are implicit: None=0, Object=1, SyncState=2. A further implicit member would get
+    /// 3, which equals Object|SyncState, so give it 4 explicitly.
+    /// </summary>
+    [Flags]
+    public enum NotificationType
+    {
+        None,
+        Object,
+        SyncState
+    }
+}

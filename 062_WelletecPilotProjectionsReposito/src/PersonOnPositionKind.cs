@@ -1,0 +1,11 @@
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    /// <summary>
+    /// Main is 0 and therefore the default.
+    /// </summary>
+    public enum PersonOnPositionKind
+    {
+        Main,
+        Active
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.DataModifier.NextTasks;
+using Welletec.Pilot.DataModifier.Objects;
+using Welletec.Pilot.Transport;
+
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    public static class ProjectionsRepositoryExtensions
+    {
+        /// <summary>
+        /// Internal and assignable, so modifier creation can be swapped from inside the assembly.
+        /// </summary>
+        internal static Func<IProjectionsRepository, ChangesetDataSource, MergeChangePolicy, IModifier> ModifierFactory = 
+            (repo, source, mergePolicy) => new Modifier(repo.AsBackend(), source, mergePolicy, true);
+
+        /// <summary>
+        /// Uses the current person's id at creation time; the person must already be available.
+        /// </summary>
+        internal static Func<IProjectionsRepository, IMessageModifier> MessageModifierFactory =
+            (repo) => new MessageModifier((IMessagesBackend)repo.AsBackend(), repo.CurrentPerson().Id);
+
+
+        public static IModifier NewModifier(this IProjectionsRepository repository, MergeChangePolicy mergePolicy = MergeChangePolicy.Local)
+        {
+            return ModifierFactory(repository, ChangesetDataSource.Local, mergePolicy);
+        }
+
+        /// <summary>
+        /// Same modifier as NewModifier, but changes are tagged as coming from import and the merge
+        /// policy is fixed to Local.
+        /// </summary>
+        public static IModifier NewImportModifier(this IProjectionsRepository repository)
+        {
+            return ModifierFactory(repository, ChangesetDataSource.Import, MergeChangePolicy.Local);
+        }
+
+        public static IPersonModifier NewPersonModifier(this IProjectionsRepository repository)
+        {
+            return new PersonModifier(repository.AsBackend());
+        }
+
+        public static IMessageModifier NewMessageModifier(this IProjectionsRepository repository)
+        {
+            return MessageModifierFactory(repository);
+        }
+
+        /// <summary>
+        /// Returns the concrete TaskModifier rather than an interface.
+        /// </summary>
+        public static TaskModifier NewNextTaskModifier(this IProjectionsRepository repository)
+        {
+            return new TaskModifier(repository.AsBackend());
+        }
+
+        public static IAnnotationModifier NewAnnotationModifier(this IProjectionsRepository repository)
+        {
+            return new AnnotationModifier(repository.AsBackend(), ChangesetDataSource.Local, MergeChangePolicy.Local);
+        }
+
+        /// <summary>
+        /// Forwards with a null second argument and the Local merge policy.
+        /// </summary>
+        public static Guid Apply(this IProjectionsRepository repository, IEnumerable<INChange> changes, ChangesetDataSource source = ChangesetDataSource.Local, Guid? extensionId = null)
+        {
+            return repository.Apply(changes, null, source, MergeChangePolicy.Local, extensionId);
+        }
+
+        /// <summary>
+        /// Builds a proxy for T whose calls go to the server through the repository; a null
+        /// processor name is passed.
+        /// </summary>
+        public static T GetServerCommandProxy<T>(this IProjectionsRepository repository) where T : class
+        {
+            return new Marshaller(new ServerCommandCallService<T>(repository, null)).Get<T>();
+        }
+
+        public static T GetServerCommandProxy<T>(this IProjectionsRepository repository, string processorName) where T : class
+        {
+            return new Marshaller(new ServerCommandCallService<T>(repository, processorName)).Get<T>();
+        }
+    }
+}

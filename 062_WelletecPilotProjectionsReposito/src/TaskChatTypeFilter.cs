@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Welletec.Pilot.Common;
+
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    /// <summary>
+    /// Empty name list, so this filter matches no type.
+    /// </summary>
+    public class TaskChatTypeFilter : TypeFilterBase
+    {
+        public override IEnumerable<string> TypeNames { get; } = new HashSet<string>();
+
+        public TaskChatTypeFilter(IProjectionsRepository repository, IContextThreadDispatcher dispatcher) : base(repository, dispatcher)
+        {
+        }
+    }
+}

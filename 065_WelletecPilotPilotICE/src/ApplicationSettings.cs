@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using Welletec.Pilot.Client;
+using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.VisualElements.Tools;
+
+namespace Welletec.Pilot.PilotICE
+{
+    /// <summary>
+    /// Settings persisted through the settings serializer; each property's attribute picks the
+    /// store, and the constructor supplies the values used before anything is restored.
+    /// </summary>
+    public class ApplicationSettings : IApplicationSettings, ISupportSettingsSerialization
+    {
+        [SerializableSetting(StoreKind.Roaming, false, 0, Version = 2)]
+        public string Language { get; set; }
+
+        [SerializableSetting(StoreKind.Roaming, false, 0, Version = 1)]
+        public string AutoimportDirectory { get; set; }
+
+        [SerializableSetting(StoreKind.Machine, false, 0, Version = 1)]
+        public ConnectionParams ConnectionSettings { get; set; }
+
+        [SerializableSetting(StoreKind.Machine, false, 0, Version = 2)]
+        public bool ShowNotifications { get; set; }
+
+        public ApplicationSettings()
+        {
+            // Never left null, so callers can read connection parameters before any stored value
+            // is applied.
+            ConnectionSettings = new ConnectionParams();
+            // Notifications are on until a stored value says otherwise.
+            ShowNotifications = true;
+        }
+
+        string ISupportSettingsSerialization.UniqueName
+        {
+            // Key under which these settings are stored; changing it orphans previously saved
+            // values.
+            get { return "Application Settings"; }
+        }
+
+        /// <summary>
+        /// Defaults come from the constructor, so nothing is added here.
+        /// </summary>
+        void ISupportSettingsSerialization.FillDefaultValues(Dictionary<string, object> defaultValuesByName)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Welletec.Pilot.Client.Services.FeatureService;
+
+namespace Welletec.Pilot.PilotEnterprise
+{
+    /// <summary>
+    /// Reports the enterprise feature set as always switched on.
+    /// </summary>
+    internal class PilotIceEnterpriseFeatureService : IFeatureService
+    {
+        public bool IsEnterprise
+        {
+            get { return true; }
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using Welletec.Pilot.Client.Reports;
+using DevExpress.XtraReports;
+using DevExpress.XtraReports.Extensions;
+using DevExpress.XtraReports.UI;
+
+namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
+{
+    /// <summary>
+    /// Layout storage for the designer: a report URL is the string form of the report object's
+    /// Guid, and anything that does not parse as a Guid is rejected.
+    /// </summary>
+    public class ReportDesignerStorageExtension : ReportStorageExtension
+    {
+        private readonly IReportStorage _reportStorage;
+
+        public ReportDesignerStorageExtension(IReportStorage reportStorage)
+        {
+            _reportStorage = reportStorage;
+        }
+
+        public override bool IsValidUrl(string url)
+        {
+            Guid guid;
+            return Guid.TryParse(url, out guid);
+        }
+
+        public override byte[] GetData(string url)
+        {
+            Guid guid;
+            if (!Guid.TryParse(url, out guid))
+                throw new FileNotFoundException($"Report url is not in valid format: {url}");
+
+            // The second argument is passed as null here; the storage decides what that means.
+            return _reportStorage.GetData(guid, null);
+        }
+
+        public override void SetData(XtraReport report, string url)
+        {
+            Guid guid;
+            if (!Guid.TryParse(url, out guid))
+                throw new FileNotFoundException($"Report url is not in valid format: {url}");
+
+            using (var stream = new MemoryStream())
+            {
+                // The layout is serialized before the extension association, so the association is
+                // not part of the saved bytes.
+                report.SaveLayoutToXml(stream);
+                ReportDesignExtension.AssociateReportWithExtension(report, "PilotReportContext");
+                _reportStorage.SetData(guid, stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Every URL is reported as writable; malformed ones fail later in SetData.
+        /// </summary>
+        public override bool CanSetData(string url)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// No list of standard URLs is offered, because layouts are addressed only by Guid.
+        /// </summary>
+        public override bool GetStandardUrlsSupported(ITypeDescriptorContext context)
+        {
+            return false;
+        }
+    }
+}

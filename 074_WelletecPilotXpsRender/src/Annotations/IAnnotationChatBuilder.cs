@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.XpsRender.Annotations
+{
+    public interface IAnnotationChatBuilder
+    {
+        void BuildChats();
+    }
+}

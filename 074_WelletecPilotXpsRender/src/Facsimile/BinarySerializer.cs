@@ -1,0 +1,40 @@
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace Welletec.Pilot.XpsRender.Facsimile
+{
+    public class BinarySerializer
+    {
+        public static Stream WriteToStream<T>(T objectToWrite)
+        {
+            var stream = new MemoryStream();
+            var bf = new BinaryFormatter();
+            bf.Serialize(stream, objectToWrite);
+            return stream;
+        }
+
+        public static T ReadFromStream<T>(Stream stream)
+        {
+            var bf = new BinaryFormatter();
+            var binder = new TypeConverter();
+            bf.Binder = binder;
+            var ts = (T)bf.Deserialize(stream);
+            return ts;
+        }
+    }
+
+    public class TypeConverter : SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            if (assemblyName.Contains("Welletec") || typeName.Contains("Welletec"))
+            {
+                typeName = "Welletec.Pilot.XpsRender.Facsimile.Facsimile";
+                assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
+            }
+            var typeToDeserialize = System.Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+            return typeToDeserialize;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System.IO;
+using System.Windows;
+
+namespace Welletec.Pilot.XpsRender.GraphicLayer
+{
+    /// <summary>
+    /// Builds element content from a content type and a raw stream, letting new content kinds be
+    /// added without touching the drawer.
+    /// </summary>
+    public interface IGraphicElementContentFactory
+    {
+        IGraphicLayerElementContent MakeContent(string contentType, Stream stream);
+    }
+
+    public interface IGraphicLayerDrawer
+    {
+        void DrawGraphicLayerElements(System.Collections.Generic.IList<GraphicLayerElement> graphicLayerElements);
+
+        void DrawGraphicLayerElement(GraphicLayerElement graphicLayerElement);
+        /// <summary>
+        /// isActual tells the drawer whether the modifier belongs to the current document state.
+        /// </summary>
+        void SetModifier(IGraphicLayerModifier graphicLayerModifier, bool isActual);
+        void RemoveGraphicLayerElements();
+        void RemoveGraphicLayerElement(GraphicLayerElement graphicLayerElement);
+
+        GraphicLayerElementAdorner GetGraphicLayerElementAdorner(System.Guid elementId);
+    }
+
+    public interface IGraphicLayerElementContent
+    {
+        FrameworkElement Element { get; }
+        /// <summary>
+        /// Returns the serialized content, so it can be saved back in the form MakeContent reads.
+        /// </summary>
+        Stream GetStream();
+    }
+}

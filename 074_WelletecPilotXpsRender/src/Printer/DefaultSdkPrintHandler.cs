@@ -1,0 +1,15 @@
+using Welletec.Pilot.Common;
+
+namespace Welletec.Pilot.XpsRender.Printer
+{
+    public class DefaultSdkPrintHandler : ISdkPrintHandler
+    {
+        /// <summary>
+        /// Returning false leaves every document to the normal print path.
+        /// </summary>
+        public bool Handled(IPrintedDocumentInfo printedDocInfo)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.XpsRender.Viewer
+{
+    /// <summary>
+    /// Rendering strategy. Regular, Optimized and Turbo are passed on to division and loading.
+    /// </summary>
+    public enum RenderMode
+    {
+        Regular,
+        Optimized,
+        Turbo
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.SDK
+{
+    /// <summary>
+    /// Интерфейс принтера, обрабатывающего печать документов
+    /// </summary>
+    public interface IPrintTicker
+    {
+    }
+}

@@ -1,0 +1,23 @@
+namespace Welletec.Pilot.XpsRender
+{
+    /// <summary>
+    /// Lists the viewer modes.
+    /// </summary>
+    public enum XpsRenderType
+    { 
+        Empty,
+        PilotIceViewer,
+        PilotIceEditMode,
+        PilotIceCreateMode,
+        PresentationMode,
+        PilotPdf,
+        LoodsmanPlm,
+        LoodsmanPgs,
+        XpsPrintPreview,
+        FullscreenPilotView,
+        DraftSearchPreview,
+        SdkViewer,
+        SdkPresentationMode,
+        XpsViewerBuiltInViaSdk,
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Threading.Tasks;
+using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.SDK;
+
+namespace Welletec.Pilot.PluginLoader.ClientHost
+{
+    /// <summary>
+    /// Lets an add-in save the merged document; the save runs in the background and its completion
+    /// is reported through the listener.
+    /// </summary>
+    public class PluginXpsMerger : IXpsMerger
+    {
+        private readonly IDocumentMergerTab _documentMergerTab;
+
+        public PluginXpsMerger(IDocumentMergerTab documentMergerTab)
+        {
+            _documentMergerTab = documentMergerTab;
+        }
+
+        public void SaveMergedXps(string filepath, IXpsMergerSaveListener saveListener)
+        {
+#pragma warning disable CS4014
+            // Deliberately not awaited, so this returns before the file is written.
+            SaveMergedXpsAsync(filepath, saveListener);
+#pragma warning restore CS4014
+        }
+
+        private async Task SaveMergedXpsAsync(string filepath, IXpsMergerSaveListener saveListener)
+        {
+            // If saving throws, OnSaveCompleted is never called and the exception stays in the
+            // unobserved task.
+            await _documentMergerTab.SaveToAsync(filepath);
+            saveListener.OnSaveCompleted(filepath);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

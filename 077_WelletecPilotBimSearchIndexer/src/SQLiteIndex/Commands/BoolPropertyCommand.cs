@@ -1,0 +1,36 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+
+namespace Welletec.Pilot.Bim.Search.Indexer.SQLiteIndex.Commands
+{
+    /// <summary>
+    /// Inserts a row with only the boolean column set, leaving every other typed column null so
+    /// only the boolean partial index covers it.
+    /// </summary>
+    public class BoolPropertyCommand : BasePropertyCommand, IDisposable
+    {
+        private readonly SQLiteParameter _paramValue;
+
+        public BoolPropertyCommand(SQLiteConnection connection) : base(connection)
+        {
+            _command.CommandText = "INSERT INTO [property_values] (element_id, name_id, category_id, boolean, is_empty) VALUES (@element_id, @name_id, @category_id, @value, @is_empty)";
+
+            _paramValue = new SQLiteParameter { DbType = DbType.Boolean, ParameterName = "@value" };
+            _command.Parameters.Add(_paramValue);
+        }
+
+        public void AddValue(int elementId, int name, int category, bool value, bool isEmpty)
+        {
+            SetBaseValues(elementId, name, category, isEmpty);
+            _paramValue.Value = value;
+
+            _command.ExecuteNonQuery();
+        }
+
+        public void Dispose()
+        {
+            _command?.Dispose();
+        }
+    }
+}

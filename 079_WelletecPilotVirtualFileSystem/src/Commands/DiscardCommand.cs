@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.ProjectionsRepository.Properties;
+
+namespace Welletec.Pilot.VirtualFileSystem.Commands
+{
+    /// <summary>
+    /// Discards local changes; shown only when every path carries the Edited, Outdated and Conflict
+    /// flags at once.
+    /// </summary>
+    internal class DiscardCommand : IPilotStorageCommand
+    {
+        private static readonly ProjectFileState[] VisibleStates = { ProjectFileState.Edited, ProjectFileState.Outdated, ProjectFileState.Conflict };
+
+        private readonly IPilotStorage _storage;
+
+        public DiscardCommand(IPilotStorage storage)
+        {
+            _storage = storage;
+        }
+
+        public Guid CommandId => CommandIds.Discard;
+
+        public string CommandName => CommandNames.Discard;
+
+        public byte[] GetIcon16X16(IEnumerable<PathInfo> paths)
+        {
+            return null;
+        }
+
+        public string GetCaption(IEnumerable<PathInfo> paths)
+        {
+            return Resources.DiscardCommand;
+        }
+
+        public bool IsEnabled(IEnumerable<PathInfo> paths)
+        {
+            return true;
+        }
+
+        public bool IsEnabled(IEnumerable<IObject> objects)
+        {
+            return false;
+        }
+
+        public bool IsVisible(IEnumerable<PathInfo> paths)
+        {
+            // All must match, not any, so a path with just one of these flags hides the item; an
+            // empty selection shows it.
+            return paths.All(x => VisibleStates.All(s => x.State.HasFlag(s)));
+        }
+
+        public bool IsVisible(IEnumerable<IObject> objects)
+        {
+            return false;
+        }
+
+        public byte[] Invoke(IEnumerable<string> paths, string extraArgs)
+        {
+            _storage.DiscardFiles(paths);
+            return null;
+        }
+
+        public byte[] Invoke(IEnumerable<IObject> objects, string extraArgs)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

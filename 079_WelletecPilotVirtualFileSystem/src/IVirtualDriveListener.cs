@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.VirtualFileSystem
+{
+    /// <summary>
+    /// Notified when the drive is written to.
+    /// </summary>
+    public interface IVirtualDriveListener
+    {
+        void OnWrite();
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Globalization;
+
+namespace Welletec.Pilot.Theme.Tools
+{
+    public class LowercaseConverter : BaseValueConverter
+    {
+        protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Non-string values, as well as null, give null.
+            var str = value as string;
+            if (str == null)
+                return null;
+
+            // The invariant culture is used, not the culture argument.
+            return str.ToLowerInvariant();
+        }
+    }
+}

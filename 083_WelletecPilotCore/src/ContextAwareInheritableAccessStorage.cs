@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Core
+{
+    public class ContextAwareInheritableAccessStorage : IInheritableAccessStorage
+    {
+        private readonly IInheritableAccessDataStorage _storage;
+        private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
+
+        public ContextAwareInheritableAccessStorage(IInheritableAccessDataStorage storage)
+        {
+            _storage = storage;
+        }
+
+        public virtual IReadOnlyCollection<AccessRecord> LoadAccess(INObject obj, bool ignoreSecretInfo = false)
+        {
+            try
+            {
+                _lock.EnterReadLock();
+                List<AccessRecord> result = null;
+                var secretParentId = obj.SecretInfo.SecretParentId;
+                var checkSecretId = obj.Id == secretParentId;
+                // Walks Context from last to first. After the secret parent's key is passed, later
+                // entries give only records with Inheritance This, unless ignoreSecretInfo is set.
+                for (int i = obj.Context.Count - 1; i >= 0; i--)
+                {
+                    var key = obj.Context[i];
+                    if (_storage.TryGetValue(key, out var access))
+                    {
+                        if (result == null)
+                            result = new List<AccessRecord>();
+
+                        var subAccess =
+                            (checkSecretId && !ignoreSecretInfo ? access.Where(x => x.Access.Inheritance == AccessInheritance.This) : access)
+                            .Where(x => x.Access.IsInheritable);
+                        result.AddRange(subAccess);
+                    }
+
+                    // This is set after the lookup, so the secret parent's own inheritable records
+                    // still pass unfiltered.
+                    if (key == secretParentId)
+                        checkSecretId = true;
+                }
+
+                // With no stored ancestor rights, the object's own collection is returned as is.
+                if (result == null)
+                    return obj.Access;
+
+                result.AddRange(obj.Access);
+                return result;
+            }
+            finally
+            {
+                _lock.ExitReadLock();
+            }
+        }
+
+        /// <summary>
+        /// Returns whether the stored inheritable set changed. An empty set is never stored, so
+        /// clearing it counts as a change.
+        /// </summary>
+        protected bool CalcInheritableAccessUpdated(INObject obj, out List<AccessRecord> newInheritableRecords)
+        {
+            try
+            {
+                _lock.EnterWriteLock();
+                newInheritableRecords = obj.Access.Where(x => x.Access.IsInheritable).ToList();
+                if (!_storage.TryGetValue(obj.Id, out var oldInheritableRecords))
+                {
+                    if (!newInheritableRecords.Any())
+                    {
+                        return false;
+                    }
+
+                    _storage.SetValue(obj.Id, newInheritableRecords);
+                    return true;
+                }
+
+                if (!newInheritableRecords.Any())
+                {
+                    _storage.Remove(obj.Id);
+                    return true;
+                }
+
+                _storage.SetValue(obj.Id, newInheritableRecords);
+                // The comparison depends on order. The new list is stored even when equal.
+                return !newInheritableRecords.SequenceEqual(oldInheritableRecords);
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
+            }
+        }
+    }
+}

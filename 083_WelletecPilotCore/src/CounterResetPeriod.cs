@@ -1,0 +1,16 @@
+using ProtoBuf;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// When a counter restarts its numbering.
+    /// </summary>
+    [ProtoContract(EnumPassthru = true)]
+    public enum CounterResetPeriod
+    {
+        None,
+        Monthly,
+        Quarterly,
+        Yearly,
+    }
+}

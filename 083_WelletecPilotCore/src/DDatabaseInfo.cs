@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using ProtoBuf;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// protobuf member numbers form the wire contract and must not be renumbered.
+    /// </summary>
+    [ProtoContract]
+    public class DDatabaseInfo
+    {
+        [ProtoMember(1)]
+        public long MetadataVersion { get; set; }
+
+        [ProtoMember(2)]
+        public DChangeset LastChangeset { get; set; }
+
+        [ProtoMember(3)]
+        public DPerson Person { get; set; }
+
+        [ProtoMember(4)]
+        public Guid DatabaseId { get; set; }
+
+        [ProtoMember(5)]
+        public long DatabaseVersion { get; set; }
+
+        [ProtoMember(6)]
+        public Dictionary<int, ushort> People { get; private set; }
+
+        [ProtoMember(7)]
+        public Dictionary<int, ushort> OrganisationUnits { get; private set; }
+
+        /// <summary>
+        /// Both dictionaries are created here, so they are never null even when a message carries
+        /// none of these fields.
+        /// </summary>
+        public DDatabaseInfo()
+        {
+            People = new Dictionary<int, ushort>();
+            OrganisationUnits = new Dictionary<int, ushort>();
+        }
+    }
+}

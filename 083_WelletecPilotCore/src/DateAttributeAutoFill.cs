@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// When a date attribute is filled in automatically.
+    /// </summary>
+    public enum DateAttributeAutoFill
+    {
+        OnOpen,
+        OnFocus,
+        Disabled,
+    }
+}

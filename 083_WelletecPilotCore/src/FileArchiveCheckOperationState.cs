@@ -1,0 +1,16 @@
+using ProtoBuf;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// Progress of a file archive check, including a failed finish.
+    /// </summary>
+    [ProtoContract(EnumPassthru = true)]
+    public enum FileArchiveCheckOperationState
+    {
+        NotStarted,
+        Running,
+        Completed,
+        CompletedWithError,
+    }
+}

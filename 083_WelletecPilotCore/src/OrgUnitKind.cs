@@ -1,0 +1,15 @@
+using ProtoBuf;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// Byte-backed wire values; keep existing numbers.
+    /// </summary>
+    [ProtoContract(EnumPassthru = true)]
+    public enum OrgUnitKind : byte
+    {
+        Department = 0,
+        Position = 1,
+        Group = 2
+    }
+}

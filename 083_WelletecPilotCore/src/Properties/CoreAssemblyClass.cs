@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.Core.Properties
+{
+    /// <summary>
+    /// Empty type, usable as a reference to this assembly.
+    /// </summary>
+    public class CoreAssemblyClass
+    {
+    }
+}

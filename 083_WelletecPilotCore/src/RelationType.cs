@@ -1,0 +1,17 @@
+namespace Welletec.Pilot.Core
+{
+    using ProtoBuf;
+
+    /// <summary>
+    /// Serialized numerically and starting at 1; zero is no defined relation.
+    /// </summary>
+    [ProtoContract(EnumPassthru = true)]
+    public enum RelationType
+    {
+        SourceFiles = 1,
+        TaskInitiatorAttachments = 2,
+        TaskExecutorAttachments = 3,
+        MessageAttachments = 4,
+        Custom = 5
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using ProtoBuf;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// Serialized numerically; Service stays defined so stored values still read.
+    /// </summary>
+    [ProtoContract(EnumPassthru = true)]
+    public enum TypeKind
+    {
+        User = 0,
+        System = 1,
+        [Obsolete("Use the MType.IsService property instead")]
+        Service = 2
+    }
+}
