@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Pipes
     {
         public NamedPipeServerStream CreateStream(string pipeName, int maxNumberOfServerInstances)
         {
-            return new NamedPipeServerStream(
+            return NamedPipeServerStreamAcl.Create(
                 pipeName, PipeDirection.InOut, 
                 maxNumberOfServerInstances, 
                 PipeTransmissionMode.Byte, 
