@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common.Search;
+using ISearchTerm = Welletec.Pilot.SDK.ISearchTerm;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.SDK.Search.Tools;

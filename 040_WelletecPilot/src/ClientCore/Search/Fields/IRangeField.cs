@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common.Search;
+using ISearchTerm = Welletec.Pilot.SDK.ISearchTerm;
 
 namespace Welletec.Pilot.ClientCore.Search.Fields
 {

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.ClientCore.Search.SearchTerms;
 using Welletec.Pilot.Common.Search;
+using ISearchTerm = Welletec.Pilot.SDK.ISearchTerm;
 using Welletec.Pilot.SDK.Search.Fields;
 
 namespace Welletec.Pilot.ClientCore.Search.Fields

@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Common.Search;
+using ISearchTerm = Welletec.Pilot.SDK.ISearchTerm;
 
 namespace Welletec.Pilot.ClientCore.Search.SearchTerms
 {
