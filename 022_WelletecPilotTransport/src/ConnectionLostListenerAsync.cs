@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Welletec.Pilot.Server.Api;
 
 namespace Welletec.Pilot.Transport
 {

@@ -141,7 +141,10 @@ namespace Welletec.Pilot.Transport
             var assembly = AppDomain.CurrentDomain.GetAssemblies()
                                .FirstOrDefault(a => a.GetName().Name == assemblyName)
                            ?? TryLoad(assemblyName);
-            var type = assembly?.GetType(typeName, throwOnError: false);
+            // Where the parts are built into one library, the type stands in the assembly that
+            // holds this binder instead of the one named in the list.
+            var type = assembly?.GetType(typeName, throwOnError: false)
+                       ?? typeof(ExceptionSerializationBinder).Assembly.GetType(typeName, throwOnError: false);
             // The type must keep its exact full name and derive from Exception; otherwise null is
             // returned and binding fails.
             return type?.FullName == typeName && typeof(Exception).IsAssignableFrom(type)

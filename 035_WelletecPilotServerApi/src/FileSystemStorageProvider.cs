@@ -61,6 +61,8 @@ namespace Welletec.Pilot.Server.Api
             catch { }
         }
 
+        public void OnDeleted(Guid objId, IEnumerable<Guid> fileIds) => ClearActualFileId(objId);
+
         public void Dispose()
         {
             _files.Clear();
