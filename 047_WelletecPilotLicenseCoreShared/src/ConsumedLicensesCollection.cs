@@ -13,7 +13,7 @@ namespace Welletec.Pilot.LicenseCoreShared
 
         public List<UserSession> ConsumeLicense(UserSession client, T key, Action consumeRule = null)
         {
-            var identity = new UserProductIdentity(client.LicenseType, client.DatabaseId, client.UserName);
+            var identity = new UserProductIdentity(client.LicenseType, client.DatabaseId, client.UserName, null, Guid.Empty);
 
             if (_consumedLicensesByKey.TryGetValue(key, out var licenses))
             {

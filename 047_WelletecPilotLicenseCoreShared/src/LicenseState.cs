@@ -87,6 +87,17 @@ namespace Welletec.Pilot.LicenseCoreShared
         /// <summary>
         /// Сервер вернул лицензии чужого типа
         /// </summary>
-        ServerRejects = 1 << 11
+        ServerRejects = 1 << 11,
+
+        /// <summary>
+        /// Names LicenseInformationResolver gives the same states: Production, Temporary and Trial
+        /// licences, Full while valid and Demo once expired.
+        /// </summary>
+        ProductionFull = Full,
+        ProductionDemo = FullExpired,
+        TemporaryFull = FullTemp,
+        TemporaryDemo = FullTempExpired,
+        TrialFull = Trial,
+        TrialDemo = TrialExpired
     }
 }

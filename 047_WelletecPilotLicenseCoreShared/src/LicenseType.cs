@@ -24,6 +24,16 @@ namespace Welletec.Pilot.LicenseCoreShared
         /// <summary>
         /// Профессиональная версия
         /// </summary>
-        RengaProfessional = 8
+        RengaProfessional = 8,
+
+        /// <summary>
+        /// The names LicenseProducts gives these product lines; same values as above.
+        /// </summary>
+        SolledorArchitecture = RengaArchitecture,
+        SolledorStructure = RengaStructure,
+        SolledorMep = RengaMep,
+        Solledor = Renga,
+        SolledorStandard = RengaStandard,
+        SolledorProfessional = RengaProfessional
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.JsonConverter;
 using Welletec.Pilot.JsonConverter.PublicNamespace;
 using Welletec.Pilot.LicenseCoreShared;
+using Nito.AsyncEx;
 
 namespace Hashing
 {

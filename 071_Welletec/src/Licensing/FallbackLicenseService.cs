@@ -11,7 +11,7 @@ namespace Licensing
     /// Refuses every consume with LicenseException and reports zero counts, no products and no
     /// consumed licenses. It also reports itself as cheated.
     /// </summary>
-    internal class FallbackLicenseService : LicenseService
+    internal class FallbackLicenseService : IPilotLicense
     {
         public System.Guid Key { get; }
 

@@ -114,7 +114,7 @@ namespace Licensing
             return Task.CompletedTask;
         }
 
-        public Task<(List<UserSession> InvalidSessions, LicenseDataEx LicenseDataEx)> ConsumeAsync(UserSession session, List<ReservationRule> rules = null)
+        public Task<(List<UserSession> consumedSessions, LicenseDataEx licenseData)> ConsumeAsync(UserSession session, List<ReservationRule> rules = null)
         {
             return _helper.ConsumeAsync(session, rules);
         }
@@ -212,7 +212,7 @@ namespace Licensing
 
         private static void ApplyCompatibilityFix(LicenseData licenseData)
         {
-            if (licenseData.Id == EmptyLicenseIds.GuidMin)
+            if (licenseData.Id == LicenseConstants.RevokedLicenseId)
             {
                 licenseData.License.ValidTo = DateTime.MinValue;
             }

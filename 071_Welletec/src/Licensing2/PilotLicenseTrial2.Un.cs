@@ -11,7 +11,7 @@ namespace Licensing2
     /// <summary>
     /// Trial license that stops granting leases once ValidTo is earlier than now.
     /// </summary>
-    internal sealed class TrialLicense : ExpiringLicense
+    internal sealed class TrialLicense : Licensing.ExpiringLicense
     {
         internal TrialLicense(LicenseData licenseData, License license, bool isCorrupted, ILicenseLeaseStore leaseStore)
             : base(licenseData, isCorrupted, leaseStore)

@@ -14,7 +14,7 @@ namespace Licensing2
     /// Standard license with per-product workplace limits. Requests carrying a ReservationRule take
     /// the reservation path.
     /// </summary>
-    internal class ReservedLicense : ExpiringLicense
+    internal class ReservedLicense : Licensing.ExpiringLicense
     {
         protected readonly IReservedProvider reservedProvider;
         protected readonly Dictionary<int, int> productLimits;

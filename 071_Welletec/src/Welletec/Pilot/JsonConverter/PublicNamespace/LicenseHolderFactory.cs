@@ -8,11 +8,11 @@ namespace Welletec.Pilot.JsonConverter.PublicNamespace
     public static class LicenseHolderFactory
     {
         /// <summary>
-        /// Both overloads wrap LicenseHolder in LicenseHolder2. Its constructor takes product first
+        /// Both overloads wrap LicenseHolder in LicenseHolderProxy. Its constructor takes product first
         /// here but last in the stream overload.
         /// </summary>
-        public static ILicenseHolder Create(ILicenseStorage licenseStorage = null, string product = "pilot-license") => new LicenseHolder2(new LicenseHolder(product, licenseStorage));
+        public static ILicenseHolder Create(ILicenseStorage licenseStorage = null, string product = "pilot-license") => new Hashing.LicenseHolderProxy(new LicenseHolder(product, licenseStorage));
 
-        public static ILicenseHolder Create(List<(Stream, string)> licenseStreams, IReservedProvider provider, ILicenseStorage licenseStorage = null, string product = "pilot-license") => new LicenseHolder2(new LicenseHolder(licenseStreams, provider, licenseStorage, product));
+        public static ILicenseHolder Create(List<(Stream, string)> licenseStreams, IReservedProvider provider, ILicenseStorage licenseStorage = null, string product = "pilot-license") => new Hashing.LicenseHolderProxy(new LicenseHolder(licenseStreams, provider, licenseStorage, product));
     }
 }

@@ -277,7 +277,7 @@ namespace Welletec.Pilot.JsonConverter.gRPC
 
         private static void FixLicense(LicenseData licenseData)
         {
-            if (licenseData.Id == EmptyLicenseIds.InvalidLicenseId)
+            if (licenseData.Id == LicenseConstants.RevokedLicenseId)
             {
                 licenseData.License.ValidTo = DateTime.MinValue;
             }

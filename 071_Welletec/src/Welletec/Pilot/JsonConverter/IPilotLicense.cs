@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Welletec.Pilot.LicenseCoreShared;
+
+namespace Welletec.Pilot.JsonConverter
+{
+    /// <summary>
+    /// One installed licence whose seats are kept in an ILicenseStorage. Consume methods throw a
+    /// LicenseException when they refuse; the flag is false when the session was already held.
+    /// </summary>
+    internal interface IPilotLicense
+    {
+        Guid Key { get; }
+
+        bool IsCheated();
+
+        Task<(List<UserSession> sessions, bool status)> ConsumeLicenseAsync(UserSession userSession);
+
+        Task<(List<UserSession> sessions, bool status)> ConsumeReservedLicenseAsync(UserSession userSession, ReservationRule reservationRule);
+
+        Task<bool> ReleaseLicenseAsync(Guid sessionId, int licenseType);
+
+        Task<int> GetConsumedCountAsync(int licenseType);
+
+        Task<List<ConsumedLicense>> GetConsumedLicensesAsync(int licenseType);
+
+        List<int> GetProductCodes();
+
+        LicenseDataEx CreateLicenseData();
+    }
+}
