@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Welletec.Pilot.DataClasses.Core;
 using ProtoBuf;
 
 namespace Welletec.Pilot.DataClasses

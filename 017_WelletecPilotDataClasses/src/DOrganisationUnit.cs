@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using Welletec.Pilot.DataClasses.Core;
 using ProtoBuf;
 
 namespace Welletec.Pilot.DataClasses

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using ProtoBuf;
+
+namespace Welletec.Pilot.DataClasses
+{
+    /// <summary>
+    /// A user found in an LDAP directory, with the attributes mapped by the LDAP parameters.
+    /// </summary>
+    [ProtoContract]
+    public class LdapUser
+    {
+        public LdapUser()
+        {
+            // Get-only list: protobuf-net fills the one created here.
+            OrgUnits = new List<string>();
+        }
+
+        [ProtoMember(1)]
+        public string UidLogin { get; set; }
+
+        /// <summary>
+        /// Distinguished name of the entry.
+        /// </summary>
+        [ProtoMember(2)]
+        public string UidDn { get; set; }
+
+        [ProtoMember(3)]
+        public string FullName { get; set; }
+
+        [ProtoMember(4)]
+        public string DisplayName { get; set; }
+
+        [ProtoMember(5)]
+        public string Email { get; set; }
+
+        [ProtoMember(6)]
+        public string Phone { get; set; }
+
+        [ProtoMember(7)]
+        public AccountStates AccountState { get; set; }
+
+        [ProtoMember(8)]
+        public List<string> OrgUnits { get; }
+    }
+}
