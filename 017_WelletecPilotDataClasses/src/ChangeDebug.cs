@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.DataClasses
 {

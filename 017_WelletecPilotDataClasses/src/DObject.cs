@@ -54,6 +54,11 @@ namespace Welletec.Pilot.DataClasses
             StateInfo = new DStateInfo();
             Context = new List<Guid>();
             HistoryItems = new List<Guid>();
+#pragma warning disable 618
+            Files = new List<DFile>();
+            OldRelations = new Dictionary<RelationType, List<Guid>>();
+            OldChildren = new OldChildrenLists();
+#pragma warning restore 618
         }
 
         [ProtoMember(1)]
@@ -119,6 +124,30 @@ namespace Welletec.Pilot.DataClasses
         [ProtoMember(19)]
         public List<Guid> HistoryItems { get; }
 
+        /// <summary>
+        /// Files of the format before file snapshots; update scripts move them into
+        /// ActualFileSnapshot. New objects leave it empty.
+        /// </summary>
+        [ProtoMember(20)]
+        [Obsolete("Use ActualFileSnapshot.Files instead")]
+        public List<DFile> Files { get; }
+
+        /// <summary>
+        /// Related object ids by relation type, the format before DRelation; update scripts turn
+        /// them into Relations. New objects leave it empty.
+        /// </summary>
+        [ProtoMember(21)]
+        [Obsolete("Use Relations instead")]
+        public Dictionary<RelationType, List<Guid>> OldRelations { get; }
+
+        /// <summary>
+        /// Child ids of the format before DChild, kept apart for the tree and for tasks; update
+        /// scripts turn them into Children. New objects leave it empty.
+        /// </summary>
+        [ProtoMember(22)]
+        [Obsolete("Use Children instead")]
+        public OldChildrenLists OldChildren { get; }
+
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         IReadOnlyList<DChild> INObject.Children => Children;
 
@@ -181,7 +210,44 @@ namespace Welletec.Pilot.DataClasses
             clone.Access.AddRange(Access);
             clone.Context.AddRange(Context);
             clone.HistoryItems.AddRange(HistoryItems);
+#pragma warning disable 618
+            clone.Files.AddRange(Files.Select(x => x.Clone()));
+            foreach (var relations in OldRelations)
+                clone.OldRelations.Add(relations.Key, new List<Guid>(relations.Value));
+            clone.OldChildren.Tree.AddRange(OldChildren.Tree);
+            clone.OldChildren.Tasks.AddRange(OldChildren.Tasks);
+#pragma warning restore 618
             return clone;
+        }
+
+        /// <summary>
+        /// Children lists of the format before DChild.
+        /// </summary>
+        [ProtoContract]
+        public class OldChildrenLists
+        {
+            public OldChildrenLists()
+            {
+                Tree = new List<Guid>();
+                Tasks = new List<Guid>();
+            }
+
+            [ProtoMember(1)]
+            public List<Guid> Tree { get; }
+
+            [ProtoMember(2)]
+            public List<Guid> Tasks { get; }
+
+            public IEnumerable<Guid> All()
+            {
+                return Tree.Concat(Tasks);
+            }
+
+            public void Clear()
+            {
+                Tree.Clear();
+                Tasks.Clear();
+            }
         }
     }
 }

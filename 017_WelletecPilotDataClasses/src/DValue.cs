@@ -136,6 +136,11 @@ namespace Welletec.Pilot.DataClasses
             }
         }
 
+        /// <summary>
+        /// True for a list value (strings or ints); a byte array is a single binary value.
+        /// </summary>
+        public bool IsArray => ArrayValue != null || ArrayIntValue != null;
+
         public static DValue GetDValue(object value)
         {
             return new DValue { Value = value };
@@ -265,6 +270,12 @@ namespace Welletec.Pilot.DataClasses
         public static implicit operator DValue(DateTime value) => new DValue { DateValue = value };
 
         public static implicit operator DValue(Guid value) => new DValue { GuidValue = value };
+
+        public static implicit operator DValue(string[] value) => new DValue { ArrayValue = value };
+
+        public static implicit operator DValue(int[] value) => new DValue { ArrayIntValue = value };
+
+        public static implicit operator DValue(byte[] value) => new DValue { ArrayByteValue = value };
 
         public static explicit operator string(DValue value) => value?.StrValue;
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Welletec.Pilot.DataClasses
 {
@@ -16,6 +18,14 @@ namespace Welletec.Pilot.DataClasses
         }
 
         /// <summary>
+        /// Ids of the file bodies in every snapshot of the object, each once.
+        /// </summary>
+        public static IEnumerable<Guid> GetFilesIds(this INObject obj)
+        {
+            return obj.AllSnapshots().SelectMany(x => x.Files).Select(x => x.Id).Distinct();
+        }
+
+        /// <summary>
         /// True when the object is the top of its own secret subtree.
         /// </summary>
         public static bool IsTopSecret(this INObject obj)
@@ -23,9 +33,26 @@ namespace Welletec.Pilot.DataClasses
             return obj.SecretInfo.IsTopSecret(obj.Id);
         }
 
-        public static bool IsEmpty(this INFilesSnapshot snapshot)
+        /// <summary>
+        /// Values of the type's attributes shown in the tree, in display order, joined with
+        /// " - "; attributes the object lacks are skipped.
+        /// </summary>
+        public static string GetTitle(this INObject obj, INType type)
         {
-            return snapshot.Files.Count == 0;
+            var values = type.Attributes
+                .Where(x => x.ShowInTree)
+                .OrderBy(x => x.DisplaySortOrder)
+                .Select(x => obj.Attributes.TryGetValue(x.Name, out var value) ? value?.ToString() : null)
+                .Where(x => !string.IsNullOrEmpty(x));
+            return string.Join(" - ", values);
+        }
+
+        /// <summary>
+        /// The object's access records that its children inherit.
+        /// </summary>
+        public static IReadOnlyList<AccessRecord> InheritableAccess(this INObject obj)
+        {
+            return obj.Access.Where(x => x.Access.IsInheritable).ToList();
         }
     }
 }

@@ -41,5 +41,27 @@ namespace Welletec.Pilot.DataClasses
 
         [ProtoMember(8)]
         public List<string> OrgUnits { get; }
+
+        /// <summary>
+        /// A new person for importing this user. FullNameOverride is set only for a non-empty
+        /// FullName; an inactive account gives an inactive person.
+        /// </summary>
+        public DPerson AsPerson()
+        {
+            var person = new DPerson
+            {
+                Login = UidLogin,
+                DisplayName = DisplayName,
+                UidDn = UidDn,
+                Email = Email,
+                Phone = Phone,
+                AccountState = AccountState
+            };
+            if (!string.IsNullOrEmpty(FullName))
+                person.FullNameOverride = FullName;
+            if (AccountState == AccountStates.Inactive)
+                person.IsInactive = true;
+            return person;
+        }
     }
 }
