@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Common.Connection
 {

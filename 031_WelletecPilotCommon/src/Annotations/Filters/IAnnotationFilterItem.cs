@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.Common.Annotations.Filters
+{
+    /// <summary>
+    /// One entry of the annotation filter list; Caption is what the user sees.
+    /// </summary>
+    public interface IAnnotationFilterItem
+    {
+        string Caption { get; }
+    }
+}
