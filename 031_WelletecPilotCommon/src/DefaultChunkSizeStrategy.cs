@@ -1,3 +1,5 @@
+using Welletec.Pilot.LocalStorage;
+
 namespace Welletec.Pilot.Common
 {
     public class DefaultChunkSizeStrategy : IChunkSizeStrategy
