@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace Welletec.Pilot.Common
 {
@@ -14,7 +13,6 @@ namespace Welletec.Pilot.Common
     public static class SpecialDirectoryProvider
     {
         private const string VENDOR_FOLDER = "WELLETEC";
-        private const string DEFAULT_PRODUCT_NAME = "Pilot";
         private const string SERVER_FOLDER = "Pilot-Server";
         private const string CAD_FARM_CONNECTOR_FOLDER = "CadFarmApp";
         private const string SETTINGS_FILE_NAME = "settings.xml";
@@ -24,11 +22,11 @@ namespace Welletec.Pilot.Common
         public const string FileStorageDatabaseFileExtension = ".files.dbp";
 
         /// <summary>
-        /// The product name of the running program (its AssemblyProduct), or "Pilot" when it has
-        /// none. It also names the key ring of the local data protection, so it must stay the same
-        /// between versions of a program.
+        /// The same for every program of the suite, because it also names the key ring of the local
+        /// data protection: a secret one program stores must stay readable by the others and by
+        /// later versions.
         /// </summary>
-        public static string ProductName { get; } = GetProductName();
+        public const string ProductName = "Pilot";
 
         public static string LocalApplicationData => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
@@ -155,11 +153,5 @@ namespace Welletec.Pilot.Common
         }
 
         private static string ProgramFolder => AppDomain.CurrentDomain.BaseDirectory;
-
-        private static string GetProductName()
-        {
-            var product = Assembly.GetEntryAssembly()?.GetCustomAttribute<AssemblyProductAttribute>()?.Product;
-            return string.IsNullOrWhiteSpace(product) ? DEFAULT_PRODUCT_NAME : product;
-        }
     }
 }
