@@ -1,5 +1,8 @@
 using Welletec.Pilot.DataClasses;
 using Npgsql;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

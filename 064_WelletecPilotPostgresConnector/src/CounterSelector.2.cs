@@ -1,5 +1,7 @@
 using Welletec.Pilot.DataClasses;
 using Npgsql;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector;
 

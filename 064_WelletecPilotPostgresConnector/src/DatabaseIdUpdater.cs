@@ -1,5 +1,7 @@
 using System.Data;
 using Npgsql;
+using System;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

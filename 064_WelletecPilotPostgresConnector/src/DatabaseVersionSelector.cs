@@ -1,5 +1,6 @@
 using Npgsql;
 using NpgsqlTypes;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -1,5 +1,6 @@
 using System.Data;
 using Npgsql;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

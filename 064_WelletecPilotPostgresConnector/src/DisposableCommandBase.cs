@@ -1,5 +1,6 @@
 using System.Data;
 using Npgsql;
+using System;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -1,4 +1,7 @@
 using Npgsql;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector;
 

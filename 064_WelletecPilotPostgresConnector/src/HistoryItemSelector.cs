@@ -1,6 +1,8 @@
 using System.Data;
 using Welletec.Pilot.DataClasses;
 using Npgsql;
+using System;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -4,6 +4,8 @@ using System.Linq;
 using Welletec.Pilot.DataClasses;
 using Npgsql;
 using NpgsqlTypes;
+using System;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

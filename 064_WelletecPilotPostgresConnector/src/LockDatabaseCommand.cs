@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using Npgsql;
+using System;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -11,7 +11,7 @@ namespace Welletec.Pilot.PostgresConnector;
 /// Every public query opens its own pooled connection through UseConnectionAsync and disposes it
 /// afterwards. Between calls the reader keeps no state besides the data source.
 /// </summary>
-public class MessageStorageReaderPg:IMessageStorageReader
+public partial class MessageStorageReaderPg:IMessageStorageReader
 {
     protected NpgsqlDataSource _dataSource;
 

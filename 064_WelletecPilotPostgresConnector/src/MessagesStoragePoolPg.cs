@@ -11,7 +11,7 @@ namespace Welletec.Pilot.PostgresConnector;
 /// Each call runs its action in one transaction. If the action throws, CommitAsync is skipped and
 /// the transaction is disposed uncommitted, which rolls it back.
 /// </summary>
-public class MessagesStoragePoolPg : IMessagesStoragePool
+public partial class MessagesStoragePoolPg : IMessagesStoragePool
 {
     private const int DEFAULT_LOCK_TIMEOUT = 120;
     private readonly SemaphoreSlim _exclusiveLocker = new(1, 1);

@@ -2,6 +2,8 @@ using Welletec.Pilot.DataClasses;
 using Npgsql;
 using System.Data;
 using System.Data.SqlTypes;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector;
 

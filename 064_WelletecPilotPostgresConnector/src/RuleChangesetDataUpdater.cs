@@ -1,4 +1,6 @@
 using Npgsql;
+using System;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -1,5 +1,7 @@
 using Npgsql;
 using NpgsqlTypes;
+using System;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

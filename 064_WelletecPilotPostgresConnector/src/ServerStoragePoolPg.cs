@@ -7,7 +7,7 @@ using Npgsql;
 
 namespace Welletec.Pilot.PostgresConnector
 {
-    public class ServerStoragePoolPg : IServerStoragePool
+    public partial class ServerStoragePoolPg : IServerStoragePool
     {
         private readonly NpgsqlDataSource _dataSource;
         

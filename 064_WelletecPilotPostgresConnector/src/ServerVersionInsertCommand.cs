@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using Npgsql;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -1,5 +1,6 @@
 using Welletec.Pilot.DataClasses;
 using Npgsql;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts;
 

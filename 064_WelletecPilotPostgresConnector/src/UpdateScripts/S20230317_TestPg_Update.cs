@@ -1,6 +1,7 @@
 using Welletec.Pilot.DataClasses;
 using Npgsql;
 using System;
+using System.Threading.Tasks;
 using Update = Welletec.Pilot.Server.Core.UpdateScripts.S20230317_TestPg_Update;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts;

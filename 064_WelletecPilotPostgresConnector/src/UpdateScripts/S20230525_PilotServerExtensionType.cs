@@ -1,5 +1,6 @@
 using Npgsql;
 using System;
+using System.Threading.Tasks;
 using Update = Welletec.Pilot.Server.Core.UpdateScripts.S20230525_PilotServerExtensionType;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts;

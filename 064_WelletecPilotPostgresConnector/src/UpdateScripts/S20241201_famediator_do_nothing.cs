@@ -1,4 +1,5 @@
 using Npgsql;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts
 {

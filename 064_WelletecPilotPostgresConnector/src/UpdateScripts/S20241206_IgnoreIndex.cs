@@ -1,4 +1,5 @@
 using Npgsql;
+using System.Threading.Tasks;
 using Update = Welletec.Pilot.Server.Core.UpdateScripts.S20241206_IgnoreIndex;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts

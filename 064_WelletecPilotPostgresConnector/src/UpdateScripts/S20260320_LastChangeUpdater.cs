@@ -6,6 +6,7 @@ using log4net;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 using Npgsql;
+using System;
 using DObjectLastChange = Welletec.Pilot.Server.Core.UpdateScripts.S20260320_LastChange.DObjectLastChange;
 
 namespace Welletec.Pilot.PostgresConnector.UpdateScripts;
