@@ -132,7 +132,7 @@ namespace Welletec.Pilot.PostgresConnector
             }
         }
 
-        public List<(string name, string data)> ReadLicenseConfig()
+        public List<(string FileName, string Content)> ReadLicenseConfig()
         {
             using (var connection = new NpgsqlConnection(ConnectionSettings.GetConnectionString(_configConnectionString)))
             using (var selector = new LicenseSelector(connection))

@@ -11,11 +11,11 @@ namespace Welletec.Pilot.PostgresConnector
     /// </summary>
     public class ConfigDatabaseCreator : IConfigDatabaseCreator
     {
-        private readonly Core.PgConnectionString _configConnectionString;
+        private readonly Server.Core.PgConnectionString _configConnectionString;
         private readonly string _dbName;
         
 
-        public ConfigDatabaseCreator(Core.PgConnectionString configConnectionString)
+        public ConfigDatabaseCreator(Server.Core.PgConnectionString configConnectionString)
         {
             _configConnectionString = configConnectionString;
             // The database name is read once, so the existence check and the creation use the same

@@ -133,7 +133,7 @@ public partial class MessageStorageReaderPg:IMessageStorageReader
         });
     }
 
-    public Task<List<(DMessage Message, DChatMember PersonMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
+    public Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
     {
         return this.UseConnectionAsync(async connection =>
         {

@@ -32,5 +32,9 @@ namespace Welletec.Pilot.PostgresConnector
         public bool IsClustered { get { return true; } }
         public string SnapshotPath { get; set; }
         public RedisConfig RedisConfig { get; set; }
+        public bool IsPostgres => true;
+        public string DatabaseName { get; set; }
+        public long? MaxDatabaseRequestSize { get; set; }
+        public int? WriteLockTimeoutSeconds { get; set; }
     }
 }

@@ -28,9 +28,6 @@ namespace Welletec.Pilot.PostgresConnector
         public RedisConfig RedisConfig { get; set; }
         public string DatabaseName { get; set; }
         public long? MaxDatabaseRequestSize { get; set; }
-        /// <summary>
-        /// Always throws; callers using this data must not read this property.
-        /// </summary>
-        public int? WriteLockTimeoutSeconds => throw new System.NotSupportedException();
+        public int? WriteLockTimeoutSeconds { get; set; }
     }
 }

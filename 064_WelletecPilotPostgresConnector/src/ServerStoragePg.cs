@@ -9,6 +9,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.PostgresConnector.Journal;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
+using DMetadata = Welletec.Pilot.DataClasses.DMetadata;
+using INChange = Welletec.Pilot.DataClasses.INChange;
 
 namespace Welletec.Pilot.PostgresConnector
 {
@@ -85,7 +88,7 @@ namespace Welletec.Pilot.PostgresConnector
       });
     }
 
-    public Task UpdateObjectsAsync(List<(DChange change, long previousChange)> items)
+    public Task UpdateObjectsAsync(List<(DChange changes, long previousLastChange)> items)
     {
       // A single item goes through the plain ObjectUpdater and skips serialization here. An empty
       // list takes the batch path, where the size stays 0 and one call is made with no tuples.
@@ -95,7 +98,7 @@ namespace Welletec.Pilot.PostgresConnector
         {
           using var updater = new ObjectUpdater(connection);
           var item = items.First();
-          await updater.UpdateAsync(item.change.New, item.previousChange);
+          await updater.UpdateAsync(item.changes.New, item.previousLastChange);
         });
       }
 
@@ -110,10 +113,10 @@ namespace Welletec.Pilot.PostgresConnector
           // The stream is reused for every object, so it is truncated first. Otherwise ToArray
           // would return the previous object's bytes as well.
           stream.SetLength(0);
-          var dbject = item.change.New;
+          var dbject = item.changes.New;
           ProtoSerializer.Serialize(stream, dbject);
           var temp = stream.ToArray();
-          tuples.Add((dbject.Id, dbject.LastChange, temp, item.previousChange));
+          tuples.Add((dbject.Id, dbject.LastChange, temp, item.previousLastChange));
           size += temp.Length;
         }
       }
@@ -148,7 +151,7 @@ namespace Welletec.Pilot.PostgresConnector
       });
     }
 
-    public Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange change, long previousChange)> items)
+    public Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange change, long lastChange)> items)
     {
       return UseConnectionAsync(async connection =>
       {

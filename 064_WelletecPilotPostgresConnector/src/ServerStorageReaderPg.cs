@@ -540,6 +540,15 @@ namespace Welletec.Pilot.PostgresConnector
         }
 
         /// <summary>
+        /// A file backup copies a SQLite database file; a PostgreSQL database has no such file and
+        /// is backed up with the database server's own tools.
+        /// </summary>
+        public void BackupDatabase(string backupname)
+        {
+            throw new NotSupportedException("A PostgreSQL database is backed up with the database server's tools, not to a file by the server.");
+        }
+
+        /// <summary>
         /// Holds nothing of its own to release, because connections are disposed after each call;
         /// virtual so derived readers can release their own resources.
         /// </summary>

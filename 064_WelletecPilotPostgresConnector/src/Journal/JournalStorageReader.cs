@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using Npgsql;
@@ -38,6 +39,12 @@ namespace Welletec.Pilot.PostgresConnector.Journal
                     return userActions;
                 }
             }
+        }
+
+        public Task<List<DUserAction>> GetUserActionsAsync(int? personId, EventKind[] eventKinds, DateTime? startDate,
+            DateTime? endDate, ulong? fromId, int count, int[] objectTypesIds)
+        {
+            return Task.FromResult(GetUserActions(personId, eventKinds, startDate, endDate, fromId, count, objectTypesIds));
         }
     }
 }
