@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Npgsql;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 
 namespace Welletec.Pilot.PostgresConnector
 {

@@ -6,6 +6,8 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using Npgsql;
+using DChat = Welletec.Pilot.DataClasses.DChat;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 using DChatRelation = Welletec.Pilot.DataClasses.DChatRelation;
 using DMessage = Welletec.Pilot.DataClasses.DMessage;
 
