@@ -11,7 +11,7 @@ namespace Welletec.Pilot.PostgresConnector;
 /// Every public query opens its own pooled connection through UseConnectionAsync and disposes it
 /// afterwards. Between calls the reader keeps no state besides the data source.
 /// </summary>
-public class MessageStorageReaderPg:IMessageStorageReader
+public partial class MessageStorageReaderPg:IMessageStorageReader
 {
     protected NpgsqlDataSource _dataSource;
 
@@ -133,7 +133,7 @@ public class MessageStorageReaderPg:IMessageStorageReader
         });
     }
 
-    public Task<List<(DMessage Message, DChatMember PersonMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
+    public Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
     {
         return this.UseConnectionAsync(async connection =>
         {
