@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

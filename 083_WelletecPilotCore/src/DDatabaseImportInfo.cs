@@ -1,4 +1,5 @@
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

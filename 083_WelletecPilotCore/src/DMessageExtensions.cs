@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

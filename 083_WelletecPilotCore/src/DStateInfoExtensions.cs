@@ -1,4 +1,5 @@
 using System.Linq;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

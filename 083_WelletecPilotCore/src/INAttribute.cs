@@ -1,4 +1,5 @@
 using System.Security.Permissions;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Welletec.Pilot.Core.WorkFlow;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core.Search
 {

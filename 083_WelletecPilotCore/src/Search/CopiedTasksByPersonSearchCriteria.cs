@@ -2,6 +2,7 @@ using System.Linq;
 using Welletec.Pilot.Core.WorkFlow;
 using Lucene.Net.Search;
 using Query = Lucene.Net.Search.Query;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core.Search
 {
