@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Core
     /// Composite levels contain every lower right; ViewEdit also includes Create.
     /// </summary>
     [Flags]
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum AccessLevel : byte
     {
         /// <summary>

@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Values start at 1, so a zero value matches no member.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum ActivityStatus
     {
         Active = 1,

@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Passed through protobuf as plain integers.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum ChatKind
     {
         Personal,

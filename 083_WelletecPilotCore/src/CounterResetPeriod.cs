@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// When a counter restarts its numbering.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum CounterResetPeriod
     {
         None,

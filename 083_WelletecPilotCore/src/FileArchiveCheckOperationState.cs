@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Progress of a file archive check, including a failed finish.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum FileArchiveCheckOperationState
     {
         NotStarted,

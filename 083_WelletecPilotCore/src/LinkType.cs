@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Core
     /// Numeric values are serialized as-is, so existing numbers must never be renumbered.
     /// </summary>
     [Obsolete("Use DChild instead")]
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum LinkType
     {
         Tree = 1,

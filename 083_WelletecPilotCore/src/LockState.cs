@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// EnumPassthru keeps these numbers on the wire; do not renumber.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum LockState
     {
         None = 0,

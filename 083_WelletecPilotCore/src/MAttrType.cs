@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Values are serialized as raw numbers; append new kinds rather than reordering.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum MAttrType
     {
         Integer = 0,

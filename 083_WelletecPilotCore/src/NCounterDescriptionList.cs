@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

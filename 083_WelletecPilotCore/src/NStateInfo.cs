@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Core
     /// construction.
     /// </summary>
     [DebuggerDisplay("State: {State} PersonId: {PersonId} Date: {Date}")]
-    public class NStateInfo
+    public class NStateInfo : INStateInfo
     {
         public NStateInfo(DStateInfo source)
         {

@@ -6,7 +6,7 @@ namespace Welletec.Pilot.Core
     /// Byte-backed and serialized numerically; values must stay within 0 to 255 and keep their
     /// numbers.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum ObjectState : byte
     {
         Alive = 0,

@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Serialized numerically and starting at 1; zero is no defined relation.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum RelationType
     {
         SourceFiles = 1,

@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Serialized numerically; Custom is zero, so an unset value means a custom search.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum SearchKind
     {
         Custom = 0,

@@ -6,7 +6,7 @@ namespace Welletec.Pilot.Core
     /// <summary>
     /// Serialized numerically; Service stays defined so stored values still read.
     /// </summary>
-    [ProtoContract(EnumPassthru = true)]
+    [ProtoContract]
     public enum TypeKind
     {
         User = 0,

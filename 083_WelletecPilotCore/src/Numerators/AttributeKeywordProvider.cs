@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core.Numerators
