@@ -1,4 +1,4 @@
-using Lucene.Net.Analysis.Tokenattributes;
+using Lucene.Net.Analysis.TokenAttributes;
 
 namespace Welletec.Pilot.Core.Search
 {
@@ -7,6 +7,6 @@ namespace Welletec.Pilot.Core.Search
         /// <summary>
         /// Returns true and sets result when a stemmed form exists.
         /// </summary>
-        bool Stem(ITermAttribute termAttribute, out string result);
+        bool Stem(ICharTermAttribute termAttribute, out string result);
     }
 }

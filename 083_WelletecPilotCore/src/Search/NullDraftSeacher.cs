@@ -26,6 +26,14 @@ namespace Welletec.Pilot.Core.Search
             return string.Empty;
         }
 
+        public void Disconnect()
+        {
+        }
+
+        public void RemoveDatabase()
+        {
+        }
+
         public void Dispose()
         {
         }
