@@ -31,6 +31,15 @@ namespace Welletec.Pilot.Core
             return Task.FromResult((value, records));
         }
 
+        /// <summary>
+        /// Gives null when no records are stored for the object.
+        /// </summary>
+        public Task<IReadOnlyList<AccessRecord>> LoadAsync(Guid objId)
+        {
+            _recordsByObject.TryGetValue(objId, out var records);
+            return Task.FromResult(records);
+        }
+
         public Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
         {
             var result = new Dictionary<Guid, IReadOnlyList<AccessRecord>>();
@@ -118,6 +127,16 @@ namespace Welletec.Pilot.Core
                 _cache.Set(objId, result.Exists, result.Records);
 
                 return result;
+            }
+
+            public async Task<IReadOnlyList<AccessRecord>> LoadAsync(Guid objId)
+            {
+                if (_cache.TryGet(objId, out var value))
+                    return value;
+
+                var records = await _storage.LoadAsync(objId);
+                _cache.Set(objId, records != null, records);
+                return records;
             }
 
             public async Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)

@@ -10,6 +10,9 @@ using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Core.Search
 {
+    using INType = Welletec.Pilot.DataClasses.INType;
+    using INUserState = Welletec.Pilot.DataClasses.INUserState;
+
     public abstract class SearchTypesCache : ISearchTypesCache
     {
         private readonly ConcurrentDictionary<string, Filter> _cachedTypeFilters = new ConcurrentDictionary<string, Filter>();
