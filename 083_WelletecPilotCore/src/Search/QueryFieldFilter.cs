@@ -19,6 +19,12 @@ namespace Welletec.Pilot.Core.Search
             return _fields.Contains(fieldName);
         }
 
+        public bool AcceptAttr(int typeId, string name)
+        {
+            // Attributes are not filtered here; only field names are.
+            return true;
+        }
+
         private static HashSet<string> GetFields(Query query)
         {
             var result = new HashSet<string>();
