@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Core
         /// <summary>
         /// Pages through objects: returns up to limit rows after skipping offset rows.
         /// </summary>
-        Task<IReadOnlyList<DObject>> SelectAsync(int limit, int offset, System.Threading.CancellationToken ct);
+        Task<IReadOnlyList<DObject>> SelectAsync(int limit, int offset, System.Threading.CancellationToken ct = default);
         Task<IReadOnlyList<DObject>> SelectAsync(IReadOnlyList<Guid> ids);
     }
 }
