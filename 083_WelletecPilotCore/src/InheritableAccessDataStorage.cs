@@ -122,7 +122,8 @@ namespace Welletec.Pilot.Core
                 if (_cache.TryGet(objId, out var value))
                     return (true, value);
 
-                var result = await _storage.TryGetValueAsync(objId);
+                var records = await _storage.LoadAsync(objId);
+                var result = (Exists: records != null, Records: records);
 
                 _cache.Set(objId, result.Exists, result.Records);
 
@@ -157,13 +158,12 @@ namespace Welletec.Pilot.Core
                 // When every id was a cache hit, the storage is not called at all.
                 if (toLoad.Any())
                 {
-                    var loadedRecords = await _storage.LoadAsync(toLoad);
-
                     foreach (var objId in toLoad)
                     {
                         // Ids the storage did not return are cached as absent with null records
                         // and are left out of the result.
-                        var exists = loadedRecords.TryGetValue(objId, out var loadedRecordsByObject);
+                        var loadedRecordsByObject = await _storage.LoadAsync(objId);
+                        var exists = loadedRecordsByObject != null;
 
                         if (exists)
                             result[objId] = loadedRecordsByObject;
