@@ -1,3 +1,4 @@
+using System;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
@@ -10,6 +11,7 @@ namespace Welletec.Pilot.Core
         public NChange(DChange source)
             : this(source.Old == null ? null : new NObject(source.Old), source.New == null ? null : new NObject(source.New))
         {
+            HistoryItemId = source.HistoryItemId;
         }
 
         public NChange(INObject old, INObject @new)
@@ -20,7 +22,13 @@ namespace Welletec.Pilot.Core
 
         public INObject Old { get; }
         public INObject New { get; }
+        public Guid HistoryItemId { get; }
 
-        public DChange Dto => new DChange(Old?.Dto, New?.Dto);
+        public DChange Dto => new DChange(Old?.Dto, New?.Dto, HistoryItemId);
+
+        public DChange Clone()
+        {
+            return new DChange(Old?.Clone(), New?.Clone(), HistoryItemId);
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace Welletec.Pilot.Core
             Created = source.Created;
             CreatorId = source.CreatorId;
             Reason = source.Reason;
+            IsDeleted = source.IsDeleted;
             _files = new ReadOnlyCollection<INFile>(
                 (source.Files ?? new List<DFile>()).Select(f => (INFile)new NFile(f)).ToList());
         }
@@ -25,6 +26,7 @@ namespace Welletec.Pilot.Core
         public DateTime Created { get; }
         public int CreatorId { get; }
         public string Reason { get; }
+        public bool IsDeleted { get; }
         public IReadOnlyList<INFile> Files => _files;
 
         /// <summary>
@@ -35,9 +37,12 @@ namespace Welletec.Pilot.Core
             snapshot.Created = Created;
             snapshot.CreatorId = CreatorId;
             snapshot.Reason = Reason;
+            snapshot.IsDeleted = IsDeleted;
             snapshot.Files.Clear();
             snapshot.Files.AddRange(_files.Select(f => f.Clone()));
         }
+
+        public DFilesSnapshot Dto => Clone();
 
         public DFilesSnapshot Clone()
         {

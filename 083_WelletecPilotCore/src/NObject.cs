@@ -47,6 +47,9 @@ namespace Welletec.Pilot.Core
         public INStateInfo StateInfo => _stateInfo;
         public SecretInfo SecretInfo => _object.SecretInfo;
         public IReadOnlyList<Guid> Context => _object.Context;
+        public int ModifiedBy => _object.ModifiedBy;
+        public DateTime ModifiedDate => _object.ModifiedDate;
+        public IReadOnlyList<Guid> HistoryItems => _object.HistoryItems;
 
         public DObject Dto => _object;
 

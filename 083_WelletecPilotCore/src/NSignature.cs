@@ -11,6 +11,7 @@ namespace Welletec.Pilot.Core
         public NSignature(DSignature source)
         {
             Id = source.Id;
+            ObjectId = source.ObjectId;
             DatabaseId = source.DatabaseId;
             PositionId = source.PositionId;
             Role = source.Role;
@@ -20,6 +21,7 @@ namespace Welletec.Pilot.Core
         }
 
         public Guid Id { get; }
+        public Guid ObjectId { get; }
         public Guid DatabaseId { get; }
         public int PositionId { get; }
         public string Role { get; }
@@ -32,6 +34,7 @@ namespace Welletec.Pilot.Core
             return new DSignature
             {
                 Id = Id,
+                ObjectId = ObjectId,
                 DatabaseId = DatabaseId,
                 PositionId = PositionId,
                 Role = Role,

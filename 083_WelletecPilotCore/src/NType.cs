@@ -40,6 +40,9 @@ namespace Welletec.Pilot.Core
         public IReadOnlyList<INAttribute> Attributes => _attributes;
         public byte[] Icon => _type.Icon;
         public bool IsMountable => _type.IsMountable;
+        public string Configuration => _type.Configuration;
+        public bool IsVisibleOnStorage => _type.IsVisibleOnStorage;
+        public Guid StateMachineId => _type.StateMachineId;
 
         public MType Clone()
         {
