@@ -31,6 +31,15 @@ namespace Welletec.Pilot.Core
             return Task.FromResult((value, records));
         }
 
+        /// <summary>
+        /// Gives null when no records are stored for the object.
+        /// </summary>
+        public Task<IReadOnlyList<AccessRecord>> LoadAsync(Guid objId)
+        {
+            _recordsByObject.TryGetValue(objId, out var records);
+            return Task.FromResult(records);
+        }
+
         public Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
         {
             var result = new Dictionary<Guid, IReadOnlyList<AccessRecord>>();
@@ -113,11 +122,22 @@ namespace Welletec.Pilot.Core
                 if (_cache.TryGet(objId, out var value))
                     return (true, value);
 
-                var result = await _storage.TryGetValueAsync(objId);
+                var records = await _storage.LoadAsync(objId);
+                var result = (Exists: records != null, Records: records);
 
                 _cache.Set(objId, result.Exists, result.Records);
 
                 return result;
+            }
+
+            public async Task<IReadOnlyList<AccessRecord>> LoadAsync(Guid objId)
+            {
+                if (_cache.TryGet(objId, out var value))
+                    return value;
+
+                var records = await _storage.LoadAsync(objId);
+                _cache.Set(objId, records != null, records);
+                return records;
             }
 
             public async Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
@@ -138,13 +158,12 @@ namespace Welletec.Pilot.Core
                 // When every id was a cache hit, the storage is not called at all.
                 if (toLoad.Any())
                 {
-                    var loadedRecords = await _storage.LoadAsync(toLoad);
-
                     foreach (var objId in toLoad)
                     {
                         // Ids the storage did not return are cached as absent with null records
                         // and are left out of the result.
-                        var exists = loadedRecords.TryGetValue(objId, out var loadedRecordsByObject);
+                        var loadedRecordsByObject = await _storage.LoadAsync(objId);
+                        var exists = loadedRecordsByObject != null;
 
                         if (exists)
                             result[objId] = loadedRecordsByObject;

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {
@@ -8,7 +9,7 @@ namespace Welletec.Pilot.Core
     /// construction.
     /// </summary>
     [DebuggerDisplay("State: {State} PersonId: {PersonId} Date: {Date}")]
-    public class NStateInfo
+    public class NStateInfo : INStateInfo
     {
         public NStateInfo(DStateInfo source)
         {
