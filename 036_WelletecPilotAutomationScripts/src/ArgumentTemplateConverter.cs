@@ -7,7 +7,7 @@ namespace Welletec.Pilot.AutomationScripts
     /// <summary>
     /// Конвертер объекта <see cref="ArgumentTemplate"/>.
     /// </summary>
-    public class ArgumentTemplateConverter : JsonConverter
+    public class ArgumentTemplateConverter : Newtonsoft.Json.JsonConverter
     {
         /// <summary>
         /// Свойство, указывающее можно ли писать в поток данный конвертер.

@@ -11,7 +11,7 @@ namespace Welletec.Pilot.AutomationScripts
     /// <summary>
     /// Конвертер автоматизаций.
     /// </summary>
-    public class AutomationActivityConverter : JsonConverter
+    public class AutomationActivityConverter : Newtonsoft.Json.JsonConverter
     {
         /// <summary>
         /// Base type this converter handles; also the fallback instantiation type.

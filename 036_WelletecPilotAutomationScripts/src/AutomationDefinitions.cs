@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Core;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
+using OrgUnitKind = Welletec.Pilot.DataClasses.OrgUnitKind;
 
 namespace Welletec.Pilot.AutomationScripts
 {

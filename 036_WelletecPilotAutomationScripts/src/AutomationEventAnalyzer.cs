@@ -383,7 +383,7 @@ namespace Welletec.Pilot.AutomationScripts
             foreach (var attributeResult in attributeResults)
             {
                 //taking attribute
-                var attribute = t.Attributes.FirstOrDefault(x => x.Name == attributeResult.AttributeName && x.Type == MAttrType.mat_org_unit);
+                var attribute = t.Attributes.FirstOrDefault(x => x.Name == attributeResult.AttributeName && x.Type == MAttrType.OrgUnit);
                 if (attribute == null)
                     continue;
 
@@ -456,7 +456,7 @@ namespace Welletec.Pilot.AutomationScripts
             foreach (var attributeResult in attributeResults)
             {
                 //taking attribute
-                var attribute = t.Attributes.FirstOrDefault(x => x.Name == attributeResult.AttributeName && x.Type == MAttrType.mat_user_state);
+                var attribute = t.Attributes.FirstOrDefault(x => x.Name == attributeResult.AttributeName && x.Type == MAttrType.UserState);
                 if (attribute == null)
                     continue;
 

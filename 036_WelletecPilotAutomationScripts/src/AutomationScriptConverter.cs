@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.AutomationScripts.Activities;
 using Newtonsoft.Json;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.AutomationScripts
 {
@@ -12,7 +13,7 @@ namespace Welletec.Pilot.AutomationScripts
     public class AutomationScriptConverter : IAutomationScriptConverter
     {
         private readonly IAutomationLogger _logger;
-        private readonly IList<JsonConverter> _converters;
+        private readonly IList<Newtonsoft.Json.JsonConverter> _converters;
 
         /// <summary>
         /// The activity converter needs both the external activity types and the SDK activity
@@ -20,7 +21,7 @@ namespace Welletec.Pilot.AutomationScripts
         /// </summary>
         public AutomationScriptConverter(Type[] externalActivityTypes, IExtensionActivity[] sdkActivityInstances, IAutomationLogger logger = null)
         {
-            var converters = new List<JsonConverter>
+            var converters = new List<Newtonsoft.Json.JsonConverter>
             {
                 new AutomationActivityConverter(typeof(IAutomationActivity),externalActivityTypes, sdkActivityInstances),
                 new AutomationScriptJsonConverter(),

@@ -5,7 +5,7 @@ using System;
 
 namespace Welletec.Pilot.AutomationScripts
 {
-    public class AutomationScriptJsonConverter : JsonConverter
+    public class AutomationScriptJsonConverter : Newtonsoft.Json.JsonConverter
     {
         public override bool CanWrite => true;
 

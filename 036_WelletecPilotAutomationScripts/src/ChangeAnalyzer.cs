@@ -125,12 +125,12 @@ namespace Welletec.Pilot.AutomationScripts
                 result.Added.AddRange(added);
                 result.Removed.AddRange(removed);
 
-                // A Related link whose target is unchanged but whose version differs shows up as
+                // A SourceFiles link whose target is unchanged but whose version differs shows up as
                 // one removal plus one addition. It is reported as Changed as well, and it still
                 // stays in Added and Removed.
-                foreach (var addedRelation in added.Where(x => x.Type == RelationType.Related))
+                foreach (var addedRelation in added.Where(x => x.Type == RelationType.SourceFiles))
                 {
-                    if (removed.Any(x => x.TargetId == addedRelation.TargetId && x.Type == RelationType.Related && x.VersionId != addedRelation.VersionId))
+                    if (removed.Any(x => x.TargetId == addedRelation.TargetId && x.Type == RelationType.SourceFiles && x.VersionId != addedRelation.VersionId))
                     {
                         result.Changed.Add(addedRelation);
                     }

@@ -1,3 +1,4 @@
+using System;
 using Welletec.Pilot.DataClasses;
 using System.Collections.Generic;
 
@@ -8,10 +9,16 @@ namespace Welletec.Pilot.AutomationScripts
         /// <summary>
         /// The collection is stored as given, with no copy, so later changes to it show through.
         /// </summary>
-        public ChangesetAutomationEventArgs(IReadOnlyCollection<INChange> changes)
+        public ChangesetAutomationEventArgs(IReadOnlyCollection<INChange> changes, Guid identity = default)
         {
             Changes = changes;
+            Identity = identity;
         }
+
+        /// <summary>
+        /// Identity of the changeset the changes belong to; Guid.Empty when the creator did not give it.
+        /// </summary>
+        public Guid Identity { get; }
 
         /// <summary>
         /// Список изменений в версии 

@@ -43,7 +43,7 @@ namespace Welletec.Pilot.AutomationScripts
     /// CanConvert matches only Dictionary&lt;string, object&gt;, so the generic reader is used only
     /// where it is named explicitly.
     /// </summary>
-    internal abstract class DictionaryConverterBase : JsonConverter
+    internal abstract class DictionaryConverterBase : Newtonsoft.Json.JsonConverter
     {
         public override bool CanWrite => true;
 

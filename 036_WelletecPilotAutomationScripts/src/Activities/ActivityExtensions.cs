@@ -37,9 +37,9 @@ namespace Welletec.Pilot.AutomationScripts.Activities
         /// <returns>A task representing the asynchronous operation, with an enumerable of <see cref="INObject"/> instances as result.</returns>
         public static async Task<IEnumerable<INObject>> GetObjectsToExecuteAsync(this IAutomationEventContext context, IModifierBackend backend, IAutomationActivity sourceActivity)
         {
-            // Relation targets are picked from the source's relations; a set change-kind filter
+            // Relations targets are picked from the source's relations; a set change-kind filter
             // compares old and new relation lists instead of taking all current relations.
-            if (sourceActivity.Target == TargetType.Relation)
+            if (sourceActivity.Target == TargetType.Relations)
             {
                 if (sourceActivity.RelationFilterByChangeKind != null)
                 {
@@ -49,15 +49,15 @@ namespace Welletec.Pilot.AutomationScripts.Activities
                 return await GetRelatedObjectsAsync(context, backend, sourceActivity);
             }
 
-            // Source target yields exactly one object and throws when the source cannot be loaded,
+            // Self target yields exactly one object and throws when the source cannot be loaded,
             // so callers never see an empty list here.
-            if (sourceActivity.Target == TargetType.Source)
+            if (sourceActivity.Target == TargetType.Self)
             {
                 var obj = await GetObjectAsync(context.Source.Id, backend);
                 return new[] { obj };
             }
 
-            // Any target other than Relation or Source falls through to the source's direct
+            // Any target other than Relations or Self falls through to the source's direct
             // children.
             return await GetChildrenObjectsAsync(context, backend, sourceActivity);
         }
@@ -189,7 +189,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
         /// <param name="sourceActivity">Automation activity for a modifier</param>
         /// <param name="sourceObject">Object that required signing</param>
         /// <returns>Unique positions/roles who need to sign the object</returns>
-        public static List<PositionSigner> GetSigners(AutomationActivity sourceActivity, INObject sourceObject)
+        public static List<PositionSigner> GetSigners(this AutomationActivity sourceActivity, INObject sourceObject)
         {
             List<PositionSigner> result = new List<PositionSigner>();
 
@@ -213,7 +213,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
                         string signerRole = string.Empty;
                         // Every signer shares the same role read from the role attribute; it stays
                         // empty when no role attribute is configured or the object lacks it.
-                        if (!string.IsNullOrEmpty(signingRoleAttribute)) signerRole = (string)sourceObject.Attributes.GetValueOrDefault(signingRoleAttribute, (DValue)signerRole);
+                        if (!string.IsNullOrEmpty(signingRoleAttribute)) signerRole = (string)System.Collections.Generic.CollectionExtensions.GetValueOrDefault(sourceObject.Attributes, signingRoleAttribute, (DValue)signerRole);
                         result.Add(new PositionSigner(position, signerRole, sourceObject.Id, default));
                     }
                 }

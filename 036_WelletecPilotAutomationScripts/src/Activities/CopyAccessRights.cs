@@ -1,5 +1,7 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using INChange = Welletec.Pilot.DataClasses.INChange;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using System;
@@ -91,7 +93,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
 
                         // Grants one missing flag per call, e.g. a parent record of Read|Write
                         // where the child has only Read grants just Write.
-                        await modifier.ImproveAccessRightsAsync(backend, new[] { nObject.Id }, existed.OrgUnitId,
+                        await AccessRightsHelper.ImproveAccessRightsAsync(modifier, backend, new[] { nObject.Id }, existed.OrgUnitId,
                             neededAccess, InheritableFilter);
                     }
                 }

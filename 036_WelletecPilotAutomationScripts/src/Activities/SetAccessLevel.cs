@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Core;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using OrgUnitKind = Welletec.Pilot.DataClasses.OrgUnitKind;
 using System.Collections.Generic;
 
 namespace Welletec.Pilot.AutomationScripts.Activities

@@ -12,6 +12,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using log4net;
 using Newtonsoft.Json;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Automation
 {
@@ -136,7 +137,7 @@ namespace Welletec.Pilot.Automation
 
                 anyAutomationDone = true;
                 var changes = modifier.Changes.Values.ToList();
-                args = new ChangesetAutomationEventArgs(changes);
+                args = new ChangesetAutomationEventArgs(changes, identity);
                 iterations++;
             }
 
