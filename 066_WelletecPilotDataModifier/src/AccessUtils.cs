@@ -10,12 +10,7 @@ namespace Welletec.Pilot.DataModifier
         {
             // Only inheritable, permanent access on the parent is carried into the new record.
             var inheritableAccess = await objectSecurity.CalcAccessAsync(parent, AccessSubject.ByPerson(person), AccessFlags.InheritableOnly | AccessFlags.PermanentOnly);
-            var topSecretAccessLevel = AccessLevel.Read | AccessLevel.Create | AccessLevel.Edit |
-                   AccessLevel.FileRead |
-                   AccessLevel.FileCreate |
-                   AccessLevel.FileEdit |
-                   AccessLevel.FileVersionCreate |
-                   AccessLevel.FileExportOriginal;
+            var topSecretAccessLevel = AccessLevel.View | AccessLevel.Create | AccessLevel.Edit;
 
             // The fixed level is widened by whatever the person already inherits from the parent,
             // never narrowed.
@@ -27,9 +22,9 @@ namespace Welletec.Pilot.DataModifier
                 new DataClasses.Access
                 {
                     AccessLevel = topSecretAccessLevel,
-                    Type = DataClasses.AccessType.Object,
+                    Type = DataClasses.AccessType.Allow,
                     ValidThrough = DateTime.MaxValue,
-                    Inheritance = AccessInheritance.Everything
+                    Inheritance = AccessInheritance.InheritWholeSubtree
                 });
         }
     }

@@ -68,7 +68,7 @@ namespace Welletec.Pilot.DataModifier
                         // Moving an object out of the recycle bin restores it to the None state.
                         if (newObj.StateInfo.State == ObjectState.InRecycleBin)
                         {
-                            newObj.StateInfo.SetState(ObjectState.None, context.Person);
+                            newObj.StateInfo.SetState(ObjectState.Alive, context.Person);
                         }
                     }
                 }

@@ -8,7 +8,7 @@ namespace Welletec.Pilot.DataModifier
     {
         public async Task ProcessAsync(INChange change, IChangesDetectorContext context)
         {
-            var oldState = change.Old?.StateInfo.State ?? ObjectState.None;
+            var oldState = change.Old?.StateInfo.State ?? ObjectState.Alive;
             var newState = change.New.StateInfo.State;
             // Runs only when the state enters or leaves DeletedPermanently.
             if (oldState == newState || 

@@ -10,11 +10,11 @@ namespace Welletec.Pilot.DataModifier
     {
         public async Task ProcessAsync(INChange change, IChangesDetectorContext context)
         {
-            var oldState = change.Old?.StateInfo.State ?? ObjectState.None;
+            var oldState = change.Old?.StateInfo.State ?? ObjectState.Alive;
             var newState = change.New.StateInfo.State;
             // Runs only when the state enters or leaves Freeze.
             if (oldState == newState ||
-                oldState != ObjectState.Freeze && newState != ObjectState.Freeze)
+                oldState != ObjectState.Frozen && newState != ObjectState.Frozen)
                 return;
 
             await TryChangeFreezeStateWithRelationsAsync(change.New, change.New.StateInfo, context);
@@ -49,9 +49,9 @@ namespace Welletec.Pilot.DataModifier
 
         private async Task TryChangeFreezeStateAsync(INObject obj, INStateInfo newState, IChangesDetectorContext context)
         {
-            // Objects the current person cannot edit keep their state without error.
+            // Objects the current person cannot freeze keep their state without error.
             var access = await context.CheckAccessAsync(obj);
-            if (access.HasFlag(AccessLevel.EditAccess))
+            if (access.HasFlag(AccessLevel.Freeze))
             {
                 if (IsStateChangeAllowed(obj.StateInfo.State, newState.State))
                 {
@@ -84,7 +84,7 @@ namespace Welletec.Pilot.DataModifier
             // File objects and types without files have no linked files to follow.
             if (!nObjType.HasFiles || nObjType.Name == "File")
                 return Enumerable.Empty<Guid>();
-            return obj.Relations.Where(x => x.Type == RelationType.Source).Select(x => x.TargetId);
+            return obj.Relations.Where(x => x.Type == RelationType.SourceFiles).Select(x => x.TargetId);
         }
     }
 }

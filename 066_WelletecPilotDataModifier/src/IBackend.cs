@@ -14,8 +14,8 @@ namespace Welletec.Pilot.DataModifier
         // не учитывать политики назначения доступа. Все изменения применяются в любом случае
         Guid Apply(
             IEnumerable<INChange> changes,
-            ChangesetDataSource source = ChangesetDataSource.None,
-            MergeChangePolicy mergePolicy = MergeChangePolicy.DiscardChanges,
+            ChangesetDataSource source = ChangesetDataSource.Native,
+            MergeChangePolicy mergePolicy = MergeChangePolicy.Deny,
             Guid? extensionId = null);
 
         void Apply(DPersonUpdateInfo updateInfo);

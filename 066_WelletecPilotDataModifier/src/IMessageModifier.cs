@@ -10,7 +10,7 @@ namespace Welletec.Pilot.DataModifier
     /// </summary>
     public interface IMessageModifier
     {
-        INChatInfo SendCreateChatMessage(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.GroupChat);
+        INChatInfo SendCreateChatMessage(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.Group);
 
         INChatInfo SendCreatePersonalChatMessage(int personId);
 

@@ -16,7 +16,7 @@ namespace Welletec.Pilot.DataModifier
             Guid chatId, 
             string name, 
             string description = null, 
-            ChatKind chatKind = ChatKind.GroupChat);
+            ChatKind chatKind = ChatKind.Group);
 
         Task<INChatInfo> SendCreatePersonalChatMessageAsync(int personId);
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.Core;
-using Welletec.Pilot.DataModifier.Utils;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier
@@ -208,7 +206,7 @@ namespace Welletec.Pilot.DataModifier
         /// <param name="validThrough">Access will be removed after specifying date</param>
         /// <param name="inheritance">Access inheritance context</param>
         /// <returns>The change builder interface</returns>
-        IObjectChangeBuilder AddAccessRecord(int positionId, AccessLevel level, DateTime validThrough, AccessInheritance inheritance = AccessInheritance.SelfObject, AccessType type = AccessType.Allow, int[] typeIds = null);
+        IObjectChangeBuilder AddAccessRecord(int positionId, AccessLevel level, DateTime validThrough, AccessInheritance inheritance = AccessInheritance.None, AccessType type = AccessType.Allow, int[] typeIds = null);
 
         /// <summary>
         /// Remove object access

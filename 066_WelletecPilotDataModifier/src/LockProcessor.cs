@@ -11,13 +11,13 @@ namespace Welletec.Pilot.DataModifier
             if (change.Old == null)
                 return;
             if (change.Old.StateInfo.State != change.New.StateInfo.State
-                && change.New.StateInfo.State == ObjectState.Locked)
+                && change.New.StateInfo.State == ObjectState.LockRequested)
             {
                 var access = await context.CheckAccessAsync(change.Old);
-                bool isLockingAllowed = access.HasFlag(AccessLevel.AllowLockAccess);
-                // Checked counts as already locked, so a new lock on it is undone.
-                bool isAlreadyLocked = change.Old.StateInfo.State == ObjectState.Checked;
-                // A lock without AllowLockAccess, or on a Checked object, is reverted to the old
+                bool isLockingAllowed = access.HasFlag(AccessLevel.EditFiles);
+                // LockAccepted counts as already locked, so a new lock on it is undone.
+                bool isAlreadyLocked = change.Old.StateInfo.State == ObjectState.LockAccepted;
+                // A lock without EditFiles, or on a LockAccepted object, is reverted to the old
                 // state.
                 if (!isLockingAllowed || isAlreadyLocked)
                 {

@@ -24,7 +24,7 @@ namespace Welletec.Pilot.DataModifier
             _currentPersonId = currentPersonId;
         }
 
-        public async Task<INChatInfo> SendCreateChatMessageAsync(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.Custom)
+        public async Task<INChatInfo> SendCreateChatMessageAsync(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.Group)
         {
             // The returned info wraps the chat from the creating message, with no unread messages.
             var message = await CreateChatMessageAsync(chatId, chatKind, name, description);
@@ -103,7 +103,7 @@ namespace Welletec.Pilot.DataModifier
         private async Task<INMessage> SendTextMessageAsync(Guid chatId, string text, List<Guid> attachmentIds, Guid id, bool isReadOnly, bool? isMarkdown)
         {
             // The caller-given id becomes the message id, so relations below share it.
-            var message = CreateMessageBody(chatId, MessageType.Text, id);
+            var message = CreateMessageBody(chatId, MessageType.TextMessage, id);
             var data = new DTextMessageData
             {
                 Text = text,
@@ -113,7 +113,7 @@ namespace Welletec.Pilot.DataModifier
             // A null attachment list leaves the attachments null rather than empty.
             var messageAttachmentsRelations = attachmentIds?.Select(x => new DChatRelation()
             {
-                Type = ChatRelationType.MessageAttachment,
+                Type = ChatRelationType.Attach,
                 ObjectId = x,
                 MessageId = id,
                 IsDeleted = false
@@ -168,7 +168,7 @@ namespace Welletec.Pilot.DataModifier
                 memberData.Changes.Add(change.Item2);
                 chatId = change.Item1;
             }
-            var message = CreateMessageBody(chatId, MessageType.ChatMembersChanged, Guid.NewGuid());
+            var message = CreateMessageBody(chatId, MessageType.ChatMembers, Guid.NewGuid());
             // A null server date leaves the message's server date unset.
             message.ServerDate = serverDateTime;
             message.SetMessageData(memberData);
@@ -187,7 +187,7 @@ namespace Welletec.Pilot.DataModifier
         public async Task SendReadMessageAsync(Guid chatId, Guid messageId)
         {
             // A read mark is its own message pointing at the last read message.
-            var readMessage = CreateMessageBody(chatId, MessageType.READ, Guid.NewGuid());
+            var readMessage = CreateMessageBody(chatId, MessageType.MessageRead, Guid.NewGuid());
             readMessage.RelatedMessageId = messageId;
             await _backend.SendMessageAsync(readMessage);
         }
@@ -206,7 +206,7 @@ namespace Welletec.Pilot.DataModifier
         {
             // An edit is a new message with its own id; the edited message is referenced through
             // RelatedMessageId.
-            var message = CreateMessageBody(chatId, MessageType.MODIFY, Guid.NewGuid());
+            var message = CreateMessageBody(chatId, MessageType.EditTextMessage, Guid.NewGuid());
             message.RelatedMessageId = messageId;
             var data = new DTextMessageData
             {
@@ -216,7 +216,7 @@ namespace Welletec.Pilot.DataModifier
             // Attachments are tied to the edit message's id, not the edited one.
             var messageAttachmentsRelations = attachmentIds?.Select(x => new DChatRelation()
             {
-                Type = ChatRelationType.MessageAttachment,
+                Type = ChatRelationType.Attach,
                 ObjectId = x,
                 MessageId = message.Id,
                 IsDeleted = false
@@ -243,7 +243,7 @@ namespace Welletec.Pilot.DataModifier
         private async Task<INMessage> SendReplyTextMessageAsync(Guid chatId, Guid messageId, string text, List<Guid> attachmentIds, bool? isMarkdown)
         {
             // A reply is a new message; RelatedMessageId names the message it answers.
-            var message = CreateMessageBody(chatId, MessageType.Response, Guid.NewGuid());
+            var message = CreateMessageBody(chatId, MessageType.MessageAnswer, Guid.NewGuid());
             message.RelatedMessageId = messageId;
             var data = new DTextMessageData()
             {
@@ -252,7 +252,7 @@ namespace Welletec.Pilot.DataModifier
             };
             var messageAttachmentsRelations = attachmentIds?.Select(x => new DChatRelation()
             {
-                Type = ChatRelationType.MessageAttachment,
+                Type = ChatRelationType.Attach,
                 ObjectId = x,
                 MessageId = message.Id,
                 IsDeleted = false
@@ -268,7 +268,7 @@ namespace Welletec.Pilot.DataModifier
         public async Task<INMessage> SendReactionMessageAsync(Guid chatId, Guid messageId, IEnumerable<string> emojis)
         {
             // Reactions are sent as a message referring to the message reacted to.
-            var message = CreateMessageBody(chatId, MessageType.Reaction, Guid.NewGuid());
+            var message = CreateMessageBody(chatId, MessageType.MessageReaction, Guid.NewGuid());
             message.RelatedMessageId = messageId;
             MessageReactions.SetReactionData(message, emojis);
             await _backend.SendMessageAsync(message);
@@ -277,7 +277,7 @@ namespace Welletec.Pilot.DataModifier
 
         public async Task SendDropUnreadCounterMessageAsync(Guid chatId, Guid relatedMsgId)
         {
-            var dropMessage = CreateMessageBody(chatId, MessageType.DropUnreadCounter, Guid.NewGuid());
+            var dropMessage = CreateMessageBody(chatId, MessageType.MessageDropUnreadCounter, Guid.NewGuid());
             dropMessage.RelatedMessageId = relatedMsgId;
             await _backend.SendMessageAsync(dropMessage);
         }
@@ -288,7 +288,7 @@ namespace Welletec.Pilot.DataModifier
             // already sent and the rest are not.
             foreach (var relatedObjectId in objectIds)
             {
-                var relationMessage = CreateMessageBody(chatId, MessageType.AddRelation, Guid.NewGuid());
+                var relationMessage = CreateMessageBody(chatId, MessageType.ChatRelation, Guid.NewGuid());
                 var relation = new DChatRelation
                 {
                     IsDeleted = false,
@@ -318,7 +318,7 @@ namespace Welletec.Pilot.DataModifier
                 CreationDateUtc = DateTime.UtcNow
             };
 
-            var chatMessage = CreateMessageBody(chat.Id, MessageType.CreateChat, Guid.NewGuid());
+            var chatMessage = CreateMessageBody(chat.Id, MessageType.ChatCreation, Guid.NewGuid());
             // The new chat lists its creating message as its latest message.
             chat.LastMessageId = chatMessage.Id;
             chatMessage.SetChatData(chat);
@@ -326,7 +326,7 @@ namespace Welletec.Pilot.DataModifier
 
             // A group chat also gets a relation to itself of the message type.
             if (kind == ChatKind.Group)
-                await SendAddRelationMessagesAsync(chatId, new[] { chatId }, ChatRelationType.Message);
+                await SendAddRelationMessagesAsync(chatId, new[] { chatId }, ChatRelationType.Relation);
 
 
             return chatMessage;
@@ -335,7 +335,7 @@ namespace Welletec.Pilot.DataModifier
         private async Task SendChangeMemberMessageAsync(Guid chatId, int personId)
         {
             // Adds the person with notifications on and full rights, not viewer only.
-            var message = CreateMessageBody(chatId, MessageType.ChatMembersChanged, Guid.NewGuid());
+            var message = CreateMessageBody(chatId, MessageType.ChatMembers, Guid.NewGuid());
             var change = new DMemberChange
             {
                 PersonId = personId,
@@ -396,7 +396,7 @@ namespace Welletec.Pilot.DataModifier
             _modifier = new MessageModifierAsync(adapter, currentPersonId);
         }
 
-        public INChatInfo SendCreateChatMessage(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.Custom)
+        public INChatInfo SendCreateChatMessage(Guid chatId, string name, string description = null, ChatKind chatKind = ChatKind.Group)
         {
             return _modifier.SendCreateChatMessageAsync(chatId, name, description, chatKind).GetAwaiter().GetResult();
         }

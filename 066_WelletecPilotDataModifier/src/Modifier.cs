@@ -10,7 +10,7 @@ namespace Welletec.Pilot.DataModifier
         protected readonly ChangesetDataSource _source;
         protected readonly MergeChangePolicy _mergePolicy;
 
-        public Modifier(IBackend backend, ChangesetDataSource source = ChangesetDataSource.CollaborationApi, MergeChangePolicy mergePolicy = MergeChangePolicy.Intersect, bool isMinimalistic = true) : base(backend, isMinimalistic)
+        public Modifier(IBackend backend, ChangesetDataSource source = ChangesetDataSource.Native, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, bool isMinimalistic = true) : base(backend, isMinimalistic)
         {
             _backend = backend;
             _source = source;

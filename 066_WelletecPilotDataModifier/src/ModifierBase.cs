@@ -67,7 +67,7 @@ namespace Welletec.Pilot.DataModifier
             var builder = EditObject(id)
                 .SetState(ObjectState.Alive)
                 .SetParent(parentId)
-                .AddAccessRecord(posId, AccessLevel.All, DateTime.MaxValue, AccessInheritance.Apply, AccessType.Allow)
+                .AddAccessRecord(posId, AccessLevel.Full, DateTime.MaxValue, AccessInheritance.InheritWholeSubtree, AccessType.Allow)
                 .SetTypeId(typeId)
                 .SetCreatorId(_backend.CurrentPerson().Id)
                 .SetCreated(DateTime.UtcNow);
@@ -160,7 +160,7 @@ namespace Welletec.Pilot.DataModifier
             // The former parent id is kept as an attribute so a restore can find where the object
             // came from.
             var obj = EditObject(id)
-                .SetState(ObjectState.Deleted)
+                .SetState(ObjectState.InRecycleBin)
                 .SetParent(Guid.Empty)
                 .SetAttribute("Delete_source_EFED1D30-E3E2-49E1-BDF3-13C544DADE9F", parentid.ToString());
 
@@ -232,7 +232,7 @@ namespace Welletec.Pilot.DataModifier
             _objectsIdsToDelete[id] = filesIds;
 
             var deleted = EditObject(id);
-            deleted.SetState(ObjectState.Purged).ClearRelations();
+            deleted.SetState(ObjectState.DeletedPermanently).ClearRelations();
             if (parentId != Guid.Empty) EditObject(parentId).RemoveChild(id, deleted.TypeId);
         }
 
@@ -270,8 +270,8 @@ namespace Welletec.Pilot.DataModifier
         {
             // Removes every existing source file link on the document before adding the single new
             // one.
-            EditObject(documentObjectId).ClearRelations(RelationType.SourceFile);
-            AddRelation(documentObjectId, sourceObjectId, RelationType.SourceFile, null);
+            EditObject(documentObjectId).ClearRelations(RelationType.SourceFiles);
+            AddRelation(documentObjectId, sourceObjectId, RelationType.SourceFiles, null);
         }
 
         public IObjectChangeBuilder CreatePublishRelation(Guid ecmDocId, string reason, Guid sourceFileId, DateTime lastFileChangedDate, bool createSnapshot = true)

@@ -277,7 +277,7 @@ namespace Welletec.Pilot.DataModifier
                                                     AccessLevel level,
                                                     DateTime validThrough,
                                                     AccessInheritance inheritance = AccessInheritance.None,
-                                                    AccessType type = AccessType.Object,
+                                                    AccessType type = AccessType.Allow,
                                                     int[] typeIds = null)
         {
             var grant = _backend.CurrentPerson().MainPosition();
@@ -329,7 +329,7 @@ namespace Welletec.Pilot.DataModifier
         public IObjectChangeBuilder Lock()
         {
             var person = _backend.CurrentPerson();
-            _change.New.StateInfo.SetState(ObjectState.Locked, person);
+            _change.New.StateInfo.SetState(ObjectState.LockRequested, person);
             _isDirty = true;
             return this;
         }
@@ -337,7 +337,7 @@ namespace Welletec.Pilot.DataModifier
         public IObjectChangeBuilder Unlock()
         {
             var person = _backend.CurrentPerson();
-            _change.New.StateInfo.SetState(ObjectState.Free, person);
+            _change.New.StateInfo.SetState(ObjectState.Alive, person);
             _isDirty = true;
             return this;
         }
@@ -379,7 +379,7 @@ namespace Welletec.Pilot.DataModifier
 
             foreach (var typeAttr in type.Value.Attributes)
             {
-                if (typeAttr.Type != MAttrType.Numeration) continue;
+                if (typeAttr.Type != MAttrType.Numerator) continue;
                 if (!_obj.Attributes.TryGetValue(typeAttr.Name, out var value)) continue;
                 if (value == null) continue;
                 // Only values carrying the deferred-numerator prefix are rewritten. The prefix is
@@ -563,7 +563,7 @@ namespace Welletec.Pilot.DataModifier
             {
                 Id = guidRelationForFile,
                 TargetId = fileId,
-                Type = RelationType.Explicit,
+                Type = RelationType.Custom,
                 VersionId = fileCreated,
                 Name = relationToCopy.Name,
                 SourceRelationId = relationToCopy.SourceRelationId != Guid.Empty 
@@ -579,7 +579,7 @@ namespace Welletec.Pilot.DataModifier
             {
                 Id = guidRelationForFile,
                 TargetId = Id,
-                Type = RelationType.Explicit,
+                Type = RelationType.Custom,
                 VersionId = ((IChangeHost) this).Change.New.ActualFileSnapshot.Created,
                 Name = relationToCopy.Name,
                 SourceRelationId = relationToCopy.SourceRelationId != Guid.Empty 
@@ -815,7 +815,7 @@ namespace Welletec.Pilot.DataModifier
             // Explicit relations of the stored object are followed back. Back relations on the
             // targets that point at this object with the given version are copied for the new
             // actual snapshot. Targets that can no longer be loaded are skipped.
-            var relations = _obj.Relations.Where(x => x.Type == RelationType.Explicit);
+            var relations = _obj.Relations.Where(x => x.Type == RelationType.Custom);
             foreach (var relation in relations)
             {
                 var objWithBackRelation = _backend.GetObject(relation.TargetId);
@@ -824,7 +824,7 @@ namespace Welletec.Pilot.DataModifier
 
                 var relationsToCopyCurrentFileBack =
                     objWithBackRelation.Relations
-                        .Where(x => x.TargetId == _change.New.Id && x.Type == RelationType.Explicit &&
+                        .Where(x => x.TargetId == _change.New.Id && x.Type == RelationType.Custom &&
                                     x.VersionId == versionDate).ToList();
 
                 foreach (var relationToCopy in relationsToCopyCurrentFileBack)

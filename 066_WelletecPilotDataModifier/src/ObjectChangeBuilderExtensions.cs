@@ -11,7 +11,7 @@ namespace Welletec.Pilot.DataModifier
     {
         public static void AddAccessRecord(this DObject obj, int orgUnitId, AccessLevel accessLevel, DateTime validThough,
             int recordOwnerPosition,
-            AccessInheritance inheritance = AccessInheritance.None, AccessType type = AccessType.Object,
+            AccessInheritance inheritance = AccessInheritance.None, AccessType type = AccessType.Allow,
             int[] typeIds = null)
         {
             // AddDistinct keeps an identical record from being stored twice.

@@ -72,7 +72,7 @@ namespace Welletec.Pilot.DataModifier
 
             // A permanently deleted object gives full access before the subject is checked, even
             // to a deleted subject.
-            if (obj.StateInfo.State == ObjectState.PermanentlyDeleted)
+            if (obj.StateInfo.State == ObjectState.DeletedPermanently)
                 return AccessLevel.Full;
 
             // A deleted subject gets nothing, even if it is an admin.
@@ -86,13 +86,13 @@ namespace Welletec.Pilot.DataModifier
 
             // In a deleted object, only the position in its state info keeps working access; it
             // has no Freeze, Approve or Share.
-            if (obj.StateInfo.State == ObjectState.Deleted)
+            if (obj.StateInfo.State == ObjectState.InRecycleBin)
                 return subject.IsMatch(obj.StateInfo.PositionId) ? AccessLevel.View | AccessLevel.Create | AccessLevel.EditAttributes | AccessLevel.EditFiles | AccessLevel.Delete : AccessLevel.None;
 
             return null;
         }
 
-        public async System.Threading.Tasks.Task<(bool CanChange, string ErrorMessage)> DemandChangeAsync(INObject obj, INChange change, IAccessSubject subject, IReadOnlyDictionary<Guid, INChange> allChangesById, IReadOnlyDictionary<int, INOrganisationUnit> organizationUnits)
+        public async System.Threading.Tasks.Task<(bool, string)> DemandChangeAsync(INObject obj, INChange change, IAccessSubject subject, IReadOnlyDictionary<Guid, INChange> allChangesById, IReadOnlyDictionary<int, INOrganisationUnit> organizationUnits)
         {
             if (change == null) throw new ArgumentNullException(nameof(change));
             if (subject == null) throw new ArgumentNullException(nameof(subject));
@@ -165,7 +165,7 @@ namespace Welletec.Pilot.DataModifier
 
             foreach (var record in accessRecords)
             {
-                if (record.Type == AccessType.Grant)
+                if (record.Type == AccessType.Allow)
                     allow |= record.AccessLevel;
                 if (record.Type == AccessType.Deny)
                     deny |= record.AccessLevel;
@@ -205,8 +205,8 @@ namespace Welletec.Pilot.DataModifier
 
         private static bool IsRestoringPermanentlyDeletedObject(INChange change)
         {
-            return change.Old != null && change.Old.StateInfo.State == ObjectState.PermanentlyDeleted
-                   && change.New.StateInfo.State != ObjectState.PermanentlyDeleted;
+            return change.Old != null && change.Old.StateInfo.State == ObjectState.DeletedPermanently
+                   && change.New.StateInfo.State != ObjectState.DeletedPermanently;
         }
 
         private static bool IsExpired(Access access)
@@ -238,8 +238,8 @@ namespace Welletec.Pilot.DataModifier
 
             if (change.Old.StateInfo.State != change.New.StateInfo.State)
             {
-                if (change.New.StateInfo.State == ObjectState.Deleted ||
-                    change.New.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (change.New.StateInfo.State == ObjectState.InRecycleBin ||
+                    change.New.StateInfo.State == ObjectState.DeletedPermanently)
                     return true;
             }
             
@@ -361,15 +361,15 @@ namespace Welletec.Pilot.DataModifier
                             // Яблоки с яблоками сравниваем -> совпадает InheritableAccessType
                             var isEqualInheritance = compareToRecord.Access.Inheritance == record.Access.Inheritance;
                             
-                            //  если у левого = Object, то у правого может быть Nested/InheritWholeSubtree
+                            //  если у левого = None, то у правого может быть InheritUntilSecret/InheritWholeSubtree
                             var isLowerInheritance =
-                                record.Access.Inheritance == AccessInheritance.Object &&
-                                (compareToRecord.Access.Inheritance == AccessInheritance.Nested ||
+                                record.Access.Inheritance == AccessInheritance.None &&
+                                (compareToRecord.Access.Inheritance == AccessInheritance.InheritUntilSecret ||
                                  compareToRecord.Access.Inheritance == AccessInheritance.InheritWholeSubtree);
 
-                            // A Nested record is also covered by an InheritWholeSubtree one, in
-                            // addition to the equal and Object cases above.
-                            var isHigherInheritance = record.Access.Inheritance == AccessInheritance.Nested &&
+                            // An InheritUntilSecret record is also covered by an InheritWholeSubtree one, in
+                            // addition to the equal and None cases above.
+                            var isHigherInheritance = record.Access.Inheritance == AccessInheritance.InheritUntilSecret &&
                                                       compareToRecord.Access.Inheritance ==
                                                       AccessInheritance.InheritWholeSubtree;
 
@@ -591,8 +591,8 @@ namespace Welletec.Pilot.DataModifier
                 var oldRights = oldAccess.Where(x => !IsExpired(x.Access)).ToList();
                 var newRights = newAccess.Where(x => !IsExpired(x.Access)).ToList();
 
-                var oldAllowRights = oldRights.Where(x => x.Access.Type == AccessType.Grant);
-                var newAllowRights = newRights.Where(x => x.Access.Type == AccessType.Grant);
+                var oldAllowRights = oldRights.Where(x => x.Access.Type == AccessType.Allow);
+                var newAllowRights = newRights.Where(x => x.Access.Type == AccessType.Allow);
 
                 var oldDenyRights = oldRights.Where(x => x.Access.Type == AccessType.Deny).ToList();
                 var newDenyRights = newRights.Where(x => x.Access.Type == AccessType.Deny).ToList();

@@ -100,7 +100,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks
             {
                 // если parentId == 0 - то добавляем АС, то есть устанавливаем права на СЕБЯ
                 obj.Access.Add(new AccessRecord(0, _modifierBackend.CurrentPerson().Positions.First(), obj.Id,
-                    new Access(AccessLevel.AllowAll, DateTime.MaxValue, AccessInheritance.ObjectOnly)));
+                    new Access(AccessLevel.Full, DateTime.MaxValue, AccessInheritance.None)));
             }
             else
             {

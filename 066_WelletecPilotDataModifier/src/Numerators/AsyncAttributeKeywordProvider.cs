@@ -66,7 +66,7 @@ namespace Welletec.Pilot.DataModifier.Numerators
 
             // A missing inherited value is read from the nearest ancestor of the configured type,
             // with depth carried on.
-            if (attr?.Type == MAttrType.inheritedAttribute)
+            if (attr?.Type == MAttrType.Inherited)
             {
                 var configuration = attr.ParsedConfiguration().InheritedAttributeConfiguration;
                 if (configuration == null) return null;

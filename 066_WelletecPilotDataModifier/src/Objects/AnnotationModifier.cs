@@ -16,8 +16,8 @@ namespace Welletec.Pilot.DataModifier.Objects
 
         public AnnotationModifier(
             IBackend backend,
-            ChangesetDataSource source = ChangesetDataSource.Unknown,
-            MergeChangePolicy mergePolicy = MergeChangePolicy.Default)
+            ChangesetDataSource source = ChangesetDataSource.Native,
+            MergeChangePolicy mergePolicy = MergeChangePolicy.Deny)
             : base(backend, source, mergePolicy, true)
         {
             _folderType = _backend.GetType(FolderTypeName);

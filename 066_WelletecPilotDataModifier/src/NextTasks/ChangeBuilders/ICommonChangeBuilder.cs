@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.DataModifier.Utils;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.DataModifier.Utils;
 
 namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
 {

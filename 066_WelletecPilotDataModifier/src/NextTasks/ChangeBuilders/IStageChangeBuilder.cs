@@ -1,5 +1,4 @@
 using System;
-using Welletec.Pilot.DataModifier.Utils;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders

@@ -1,4 +1,3 @@
-using Welletec.Pilot.DataModifier.Utils;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders

@@ -11,9 +11,9 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
     /// </summary>
     internal class NextTaskChangeBuilder : CommonChangeBuilder, INextTaskChangeBuilder
     {
-        private readonly IBackend _backend;
+        private readonly IModifierBackend _backend;
 
-        public NextTaskChangeBuilder(INObject obj, DChange change, IBackend backend, ICommonModifier modifier)
+        public NextTaskChangeBuilder(INObject obj, DChange change, IModifierBackend backend, ICommonModifier modifier)
             : base(obj, change, modifier)
         {
             _backend = backend;
@@ -23,7 +23,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
         /// The object goes in as the change's new state, so the task is saved as a creation and not
         /// as an edit.
         /// </summary>
-        public static NextTaskChangeBuilder CreateNewTask(DObject obj, IBackend backend, ICommonModifier modifier)
+        public static NextTaskChangeBuilder CreateNewTask(DObject obj, IModifierBackend backend, ICommonModifier modifier)
         {
             var change = new DChange() { New = obj };
             return new NextTaskChangeBuilder(obj, change, backend, modifier);

@@ -8,7 +8,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
     /// </summary>
     internal class StageChangeBuilder : CommonChangeBuilder, IStageChangeBuilder
     {
-        private readonly IBackend _backend;
+        private readonly IModifierBackend _backend;
         private readonly IWorkflowModifier _modifier;
         private readonly Guid _stageId;
 
@@ -16,7 +16,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
         /// stageCount becomes the stage's "order" attribute. The workflow builder passes 1, 2 and
         /// so on.
         /// </summary>
-        protected StageChangeBuilder(int stageCount, INObject obj, DChange change, IWorkflowModifier modifier, IBackend backend)
+        protected StageChangeBuilder(int stageCount, INObject obj, DChange change, IWorkflowModifier modifier, IModifierBackend backend)
             : base(obj, change, modifier)
         {
             _modifier = modifier;
@@ -44,7 +44,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
             int stageCount,
             INObject obj,
             IWorkflowModifier modifier,
-            IBackend backend)
+            IModifierBackend backend)
         {
             // The change takes the object's Dto as its new state, so the stage is saved as a
             // creation.
