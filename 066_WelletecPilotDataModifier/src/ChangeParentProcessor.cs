@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
@@ -19,8 +20,8 @@ namespace Welletec.Pilot.DataModifier
             {
                 // Keep only the records the old placement passed down to this object, so they can
                 // be carried to the new placement.
-                var oldInherited = (await context.ObjectSecurity.GetAccessRecordsWithInheritableAsync(oldObj)).Where(x => x.IsInherited(newObj.Id)).ToList();
-                var newAccessRecords = await context.ObjectSecurity.GetAccessRecordsWithInheritableAsync(newObj);
+                var oldInherited = (await context.ObjectSecurity.GetAccessRecordsWithInheritableAsync(oldObj, new Dictionary<Guid, INChange>())).Where(x => x.IsInherited(newObj.Id)).ToList();
+                var newAccessRecords = await context.ObjectSecurity.GetAccessRecordsWithInheritableAsync(newObj, new Dictionary<Guid, INChange>());
                 var newInherited = newAccessRecords.Where(x => x.IsInherited(newObj.Id)).ToList();
 
                 // Direct entries that the new parent already passes down are dropped, so they are

@@ -54,7 +54,7 @@ namespace Welletec.Pilot.DataModifier
         /// <summary>
         /// The clone keeps the caller's object untouched even if validation throws partway through.
         /// </summary>
-        public static DObject ApplyTo(INObject baseObject, INChange change)
+        public static DObject ApplyTo(this INObject baseObject, INChange change)
         {
             var result = baseObject.Clone();
             DoApplyTo(result, change);
@@ -86,7 +86,7 @@ namespace Welletec.Pilot.DataModifier
         /// was given and is never merged. The base is cloned once, on the first real change, so it
         /// is never mutated. Returns null if a real change arrives before any base exists.
         /// </summary>
-        public static INObject ApplyTo(INObject baseObject, IEnumerable<INChange> changes)
+        public static INObject ApplyTo(this INObject baseObject, IEnumerable<INChange> changes)
         {
             DObject modifiedResult = null;
             foreach (var change in changes)
@@ -274,10 +274,9 @@ namespace Welletec.Pilot.DataModifier
         }
 
         /// <summary>
-        /// Merges one file, its injected ids and its signature requests. The request sets are
-        /// compared by Equals, so a request whose fields changed appears in both the removed set
-        /// and the added set. The add step skips it because result already holds that Id, and the
-        /// remove step then deletes it.
+        /// Merges one file, its injected ids and its signature requests. The requests are matched
+        /// by Id: ids only in New are added, ids only in Old are removed, and a request present on
+        /// both sides whose fields changed is updated in place.
         /// </summary>
         private static void ApplyFileChanges(DFile oldFile, DFile newFile, DFile resultFile, List<DFile> resultAllFiles, INChange change)
         {
@@ -297,8 +296,8 @@ namespace Welletec.Pilot.DataModifier
             ApplyInjectedFiles(oldFile.InjectedFiles, newFile.InjectedFiles, resultFile);
 
             //Apply signature requests
-            var oldSignatureRequests = oldFile.SignatureRequests.ToHashSet();
-            var newSignatureRequests = newFile.SignatureRequests.ToHashSet();
+            var oldSignatureRequests = oldFile.SignatureRequests.Select(x => x.Id).ToHashSet();
+            var newSignatureRequests = newFile.SignatureRequests.Select(x => x.Id).ToHashSet();
 
             var addedSignatureRequestIds = newSignatureRequests.Except(oldSignatureRequests);
             //Add new Signature Requests
