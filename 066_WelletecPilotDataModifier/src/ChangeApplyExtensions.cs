@@ -31,6 +31,42 @@ namespace Welletec.Pilot.DataModifier
         }
 
         /// <summary>
+        /// The items of first that are not in second, in their order, each once, computed at once
+        /// with one hash set.
+        /// </summary>
+        public static List<T> FastExcept<T>(this IEnumerable<T> first, IEnumerable<T> second)
+        {
+            var seen = new HashSet<T>(second);
+            var result = new List<T>();
+            foreach (var item in first)
+            {
+                if (seen.Add(item))
+                    result.Add(item);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The last item by index; an empty list throws like Enumerable.Last.
+        /// </summary>
+        public static T FastLast<T>(this IReadOnlyList<T> items)
+        {
+            if (items.Count == 0)
+                throw new InvalidOperationException("Sequence contains no elements");
+            return items[items.Count - 1];
+        }
+
+        public static bool FastContains(this List<DChild> children, Guid objectId)
+        {
+            return children.Exists(x => x.ObjectId == objectId);
+        }
+
+        public static bool HasRelationId(this List<DRelation> relations, Guid relationId)
+        {
+            return relations.Exists(x => x.Id == relationId);
+        }
+
+        /// <summary>
         /// Files are matched by the id of their body.
         /// </summary>
         public static bool HasFileId(this List<DFile> files, Guid fileId)
