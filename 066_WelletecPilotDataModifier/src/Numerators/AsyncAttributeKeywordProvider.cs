@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
@@ -66,7 +68,7 @@ namespace Welletec.Pilot.DataModifier.Numerators
 
             // A missing inherited value is read from the nearest ancestor of the configured type,
             // with depth carried on.
-            if (attr?.Type == MAttrType.inheritedAttribute)
+            if (attr?.Type == MAttrType.Inherited)
             {
                 var configuration = attr.ParsedConfiguration().InheritedAttributeConfiguration;
                 if (configuration == null) return null;
