@@ -185,5 +185,9 @@ namespace Welletec.Pilot.DataClasses
         /// </summary>
         [ProtoEnum(Name = "57")]
         OrgStructChanged,
+        [ProtoEnum(Name = "58")] Logout,
+        [ProtoEnum(Name = "59")] FailedLogin,
+        [ProtoEnum(Name = "60")] AdminAdded,
+        [ProtoEnum(Name = "61")] AdminChanged,
     }
 }

@@ -70,6 +70,8 @@ namespace Welletec.Pilot.DataClasses
         /// <summary>
         /// Named "100", but its underlying enum value is the next in sequence, not 100.
         /// </summary>
-        [ProtoEnum(Name = "100")] ServerScriptEvent
+        [ProtoEnum(Name = "100")] ServerScriptEvent,
+        [ProtoEnum(Name = "101")] LicenseConsuming,
+        [ProtoEnum(Name = "102")] LicenseReleasing
     }
 }
