@@ -1,4 +1,5 @@
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace Welletec.Pilot.DataClasses
@@ -23,10 +24,14 @@ namespace Welletec.Pilot.DataClasses
         {
             var namespaces = new XmlSerializerNamespaces();
             namespaces.Add(string.Empty, string.Empty);
-            using (var writer = new StringWriter())
+            using (var text = new StringWriter())
             {
-                Serializer.Serialize(writer, this, namespaces);
-                return writer.ToString();
+                // No XML declaration, so the text can stand as an attribute configuration.
+                using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                {
+                    Serializer.Serialize(writer, this, namespaces);
+                }
+                return text.ToString();
             }
         }
 
