@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 using Welletec.Pilot.Server.Core;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
 
 namespace Welletec.Pilot.Server
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.Core
@@ -97,11 +96,11 @@ namespace Welletec.Pilot.Server.Core
 
         Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadInheritableAccessAsync(IEnumerable<Guid> objIds);
 
-        Task<IReadOnlyList<(Guid id, string name, DateTime timestamp, bool fIntegrity)>> GetFileArchivesAsync();
+        Task<IReadOnlyList<(Guid Id, string Name, DateTime CreationDate, bool IsWritable)>> GetFileArchivesAsync();
 
-        Task<IReadOnlyList<(Guid id, Guid faId, Guid fileId)>> GetAllFilesArchiveEntriesAsync(Guid faId);
+        Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId);
 
-        Task<IReadOnlyList<(Guid id, Guid faId, Guid fileId)>> GetAllFilesArchiveEntriesAsync();
+        Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync();
 
         Task<long> CountAllFilesArchiveEntriesAsync();
 

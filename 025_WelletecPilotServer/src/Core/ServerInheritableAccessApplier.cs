@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using INChange = Welletec.Pilot.DataClasses.INChange;
 
 namespace Welletec.Pilot.Server.Core
 {

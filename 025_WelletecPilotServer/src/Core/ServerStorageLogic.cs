@@ -1,4 +1,4 @@
-using Welletec.Pilot.Core;
+using ITransaction = Welletec.Pilot.Core.ITransaction;
 using Welletec.Pilot.DataClasses;
 using System;
 using System.Collections.Generic;
@@ -176,7 +176,7 @@ namespace Welletec.Pilot.Server.Core
         /// Unlike the single-change and changeset overloads, this batch update does not apply
         /// inherited access afterwards.
         /// </summary>
-        public async Task UpdateObjectsAsync(List<(DChange NewLocal, long PreviousLastChange)> items)
+        public async Task UpdateObjectsAsync(List<(DChange changes, long previousLastChange)> items)
         {
             await Storage.UpdateObjectsAsync(items);
         }
@@ -204,7 +204,7 @@ namespace Welletec.Pilot.Server.Core
         /// <summary>
         /// Returns the new changeset id, which storage assigns during the write.
         /// </summary>
-        public async Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange Change, long PreviousLastChange)> items)
+        public async Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange change, long lastChange)> items)
         {
             long id = await Storage.UpdateChangesetAsync(changeset, items).ConfigureAwait(false);
             // Each change is stamped with that changeset id before its inherited access is
@@ -212,8 +212,8 @@ namespace Welletec.Pilot.Server.Core
             // one in list order, and a failure stops the rest after storage has already committed.
             foreach(var change in items)
             {
-                change.Change.New.LastChange = id;
-                await _inheritableAccessApplier.ApplyAsync(this, change.Change).ConfigureAwait(false);
+                change.change.New.LastChange = id;
+                await _inheritableAccessApplier.ApplyAsync(this, change.change).ConfigureAwait(false);
             }
 
             return id;
@@ -442,17 +442,17 @@ namespace Welletec.Pilot.Server.Core
             return Storage.CountAllFilesArchiveEntriesAsync();
         }
 
-        public Task<IReadOnlyList<(Guid Id, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
         {
             return ((IServerStorageReader)Storage).GetAllFilesArchiveEntriesAsync(faId);
         }
 
-        public Task<IReadOnlyList<(Guid Id, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync()
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync()
         {
             return ((IServerStorageReader)Storage).GetAllFilesArchiveEntriesAsync();
         }
 
-        public Task<IReadOnlyList<(Guid FaId, string FaName, DateTime Date, bool IsWritable)>> GetFileArchivesAsync()
+        public Task<IReadOnlyList<(Guid Id, string Name, DateTime CreationDate, bool IsWritable)>> GetFileArchivesAsync()
         {
             return Storage.GetFileArchivesAsync();
         }
@@ -528,7 +528,7 @@ namespace Welletec.Pilot.Server.Core
             return Storage.TryAcquireLockAsync(lockId);
         }
 
-        public Task<(Guid oldFaId, Guid newFaId)> GetFaInfoByFileAsync(Guid fileId)
+        public Task<(Guid, Guid)> GetFaInfoByFileAsync(Guid fileId)
         {
             return Storage.GetFaInfoByFileAsync(fileId);
         }
