@@ -42,19 +42,18 @@ namespace Welletec.Pilot.ServerExtensions.SDK
         }
 
         /// <summary>
-        /// Translates the server-side state into the SDK enum, and the names differ, e.g.
-        /// NotLaunched becomes Stopped and BrokenInit becomes Broken. Any value not listed becomes
-        /// Unknown instead of throwing.
+        /// Translates the server-side state into the SDK enum member of the same name. Any value not
+        /// listed becomes Unknown instead of throwing.
         /// </summary>
         private DatabaseState SetState(DataClasses.DatabaseState databaseState)
         {
             switch (databaseState)
             {
                 case DataClasses.DatabaseState.Launched: return DatabaseState.Launched;
-                case DataClasses.DatabaseState.NotLaunched: return DatabaseState.Stopped;
-                case DataClasses.DatabaseState.BrokenInit: return DatabaseState.Broken;
+                case DataClasses.DatabaseState.Stopped: return DatabaseState.Stopped;
+                case DataClasses.DatabaseState.Broken: return DatabaseState.Broken;
                 case DataClasses.DatabaseState.Updating: return DatabaseState.Updating;
-                case DataClasses.DatabaseState.Initialization: return DatabaseState.Initializing;
+                case DataClasses.DatabaseState.Initializing: return DatabaseState.Initializing;
                 case DataClasses.DatabaseState.Indexing: return DatabaseState.Indexing;
                 default: return DatabaseState.Unknown;
             }

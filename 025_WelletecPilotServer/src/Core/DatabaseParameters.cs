@@ -59,7 +59,7 @@ namespace Welletec.Pilot.Server.Core
             Name = string.Empty;
             Filename = string.Empty;
             FileArchiveFolders = new FileArchivesList();
-            State = DatabaseState.Offline;
+            State = DatabaseState.Stopped;
             Version = 0;
             Id = Guid.Empty;
             WarmUp = true;

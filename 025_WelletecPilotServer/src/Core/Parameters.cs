@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Server.Core
             Position = "title";
             Mail = "mail";
             Phone = "telephoneNumber";
-            Scope = LdapScope.SubTree;
+            Scope = LdapScope.Sub;
             // The attribute whose value marks an account as locked.
             AccountLock = "nsAccountLock";
             Filter = string.Empty;

@@ -72,7 +72,7 @@ public static class S20230525_PilotServerExtensionType
                 Title = cyrillicHelper.IsCyrillic ? PILOT_SERVER_EXTENSION_TYPE_TITLE_RU : PILOT_SERVER_EXTENSION_TYPE_TITLE_EN,
                 Id = id,
                 Sort = sort,
-                Kind = TypeKind.Object,
+                Kind = TypeKind.User,
                 HasFiles = true,
                 Icon = IconLoader.LoadIcon(PILOT_SERVER_EXTENSION_TYPE_ICON),
                 Attributes =
@@ -113,7 +113,7 @@ public static class S20230525_PilotServerExtensionType
         // root.
         extensionsRootObj.Access.Add(new AccessRecord(0, 0,
             DObject.ExtensionRootId,
-            new Access(AccessLevel.Full, DateTime.MaxValue, AccessInheritance.Object, AccessType.Type,
+            new Access(AccessLevel.Full, DateTime.MaxValue, AccessInheritance.InheritUntilSecret, AccessType.Allow,
                 new[] { pilotServerExtensionTypeId })));
         await objectUpdater(extensionsRootObj);
     }
@@ -170,7 +170,7 @@ public static class S20230525_PilotServerExtensionType
                         Modified = timestamp,
                         Accessed = timestamp,
                         Size = fs.Length,
-                        Md5 = fs.ComputeMd5()
+                        Md5 = FileHelper.ComputeMd5(fs)
                     }
                 };
             }

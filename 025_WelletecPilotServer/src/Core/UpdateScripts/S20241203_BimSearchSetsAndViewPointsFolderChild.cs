@@ -107,7 +107,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(SEARCH_FOLDER_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -131,13 +131,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = SEARCH_REQUEST_ATTR_NAME,
                 Title = isCyrillic == true ? SEARCH_REQUEST_ATTR_TITLE_RU : SEARCH_REQUEST_ATTR_TITLE,
                 Obligatory = true,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 2,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
 
             var type = new MType
@@ -149,7 +149,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(SEARCH_SET_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -169,13 +169,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = NAME_ATTR,
                 Title = isCyrillic == true ? TITLE_ATTR_RU : TITLE_ATTR,
                 Obligatory = true,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 1,
                 ShowInTree = true,
                 DisplaySortOrder = 1,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
     }

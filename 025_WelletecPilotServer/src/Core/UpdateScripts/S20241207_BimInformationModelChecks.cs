@@ -115,7 +115,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(FOLDER_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -144,7 +144,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(ANALYTIC_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -171,7 +171,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(FOLDER_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -204,7 +204,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(MODEL_CHECK_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Dummy,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -224,13 +224,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_OBJECT_ATTRIBUTE_NAME,
                 Title = isCyrillic == true ? TITLE_ATTR_RU : TITLE_ATTR,
                 Obligatory = true,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 1,
                 ShowInTree = true,
                 DisplaySortOrder = 1,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -241,13 +241,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_OBJECT_ATTRIBUTE_DESCRIPTION,
                 Title = isCyrillic == true ? DESCR_ATTR_RU : DESCR_ATTR,
                 Obligatory = false,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 2,
                 ShowInTree = false,
                 DisplaySortOrder = 2,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -262,13 +262,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_OPERATION_ID,
                 Title = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_OPERATION_ID,
                 Obligatory = false,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 2,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -282,13 +282,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_PROCESS_STATE,
                 Title = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_PROCESS_STATE,
                 Obligatory = false,
-                Type = MAttrType.number,
+                Type = MAttrType.Integer,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 3,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -299,13 +299,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_UPDATED,
                 Title = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_UPDATED,
                 Obligatory = false,
-                Type = MAttrType.date,
+                Type = MAttrType.DateTime,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 4,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -319,13 +319,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_START_DETECTION_AUTOMATICALLY,
                 Title = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_START_DETECTION_AUTOMATICALLY,
                 Obligatory = false,
-                Type = MAttrType.number,
+                Type = MAttrType.Integer,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 5,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
 
@@ -336,13 +336,13 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_PROCESS_LAST_ERROR,
                 Title = BIM_INFORMATION_MODEL_CHECK_ATTRIBUTE_ISSUES_DETECTION_PROCESS_LAST_ERROR,
                 Obligatory = false,
-                Type = MAttrType.text,
+                Type = MAttrType.String,
                 DisplayHeight = 1,
                 ShowInTree = false,
                 DisplaySortOrder = 6,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
         }
     }

@@ -212,7 +212,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = "calendar_event_folder_2501",
                 Sort = ++currentSort,
                 Id = ++lastTypeId,
-                Kind = TypeKind.Folder,
+                Kind = TypeKind.User,
                 Icon = IconLoader.LoadIcon("folder.svg")
             };
             calendarFolderType.Attributes.Add(new MAttribute
@@ -262,7 +262,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Name = typeName,
                 Sort = ++currentSort,
                 Id = ++lastTypeId,
-                Kind = TypeKind.Folderless,
+                Kind = TypeKind.User,
                 HasFiles = false,
                 Icon = IconLoader.LoadIcon(iconName),
             };

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace Welletec.Pilot.Server.Core.UpdateScripts
 {
     /// <summary>
-    /// Update script that makes the calendar event folder type folderless.
+    /// Update script that sets the calendar event folder type to a user type kind.
     /// </summary>
     public class S20260313_CalendarFolder
     {
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
             if (folderType == null)
                 return;
 
-            folderType.Kind = TypeKind.Folderless;
+            folderType.Kind = TypeKind.User;
 
             meta.Version++;
 

@@ -101,7 +101,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(FOLDER_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Folderless,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false
@@ -133,7 +133,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 DisplaySortOrder = 2,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
 
             var type = new MType
@@ -145,7 +145,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(STYLE_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Folderless,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = true,
                 IsProject = false,
@@ -172,7 +172,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 DisplaySortOrder = 1,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
             };
             return nameAttr;
         }

@@ -55,8 +55,8 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                         IsService = false,
                         Name = BIM_REMARK_LOADED_STATES,
                         Title = helper.IsCyrillic ? "Загруженные части модели" : "Loaded model parts",
-                        Type = MAttrType.Model3dState,
-                        UniquenessType = AttributeUniquenessType.None,
+                        Type = MAttrType.Integer,
+                        UniquenessType = AttributeUniquenessType.NotUnique,
                         IgnoreIndex = true,
                         DisplaySortOrder = type.Attributes.Count + 1
                     };

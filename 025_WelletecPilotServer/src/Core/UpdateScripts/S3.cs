@@ -350,7 +350,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 Icon = IconLoader.LoadIcon(FOLDER_TYPE_ICON),
                 HasFiles = false,
                 IsDeleted = false,
-                Kind = TypeKind.Regular,
+                Kind = TypeKind.User,
                 IsMountable = false,
                 IsService = false,
                 IsProject = false
@@ -380,7 +380,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                 DisplaySortOrder = 1,
                 IsService = false,
                 JoinWithPrevious = false,
-                UniquenessType = AttributeUniquenessType.NoRestrictions
+                UniquenessType = AttributeUniquenessType.NotUnique
             };
         }
     }

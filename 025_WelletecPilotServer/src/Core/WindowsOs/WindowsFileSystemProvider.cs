@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                 var nodes = new List<FileSystemNode> { new FileSystemNode { Kind = FileSystemNodeKind.LocalComputer, HasChildren = true } };
                 if (showNetworkFolders)
                 {
-                    nodes.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkComputers, HasChildren = true });
+                    nodes.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkNode, HasChildren = true });
                 }
                 return nodes;
             }
@@ -47,14 +47,14 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                     case FileSystemNodeKind.LocalComputer:
                         return GetLocalComputerDrives(fileExtensionFilter);
 
-                    case FileSystemNodeKind.NetworkComputers:
+                    case FileSystemNodeKind.NetworkNode:
                         return GetNetworkComputers();
 
                     case FileSystemNodeKind.NetworkComputer:
                         return GetNetworkComputerSharedFolders(node);
 
                     case FileSystemNodeKind.Folder:
-                    case FileSystemNodeKind.Drive:
+                    case FileSystemNodeKind.Disk:
                         return GetInnerFoldersAndFiles(node, fileExtensionFilter);
 
                     // Files have no children; this throw is caught below and also becomes an empty
@@ -169,7 +169,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
             {
                 Name = drive.Name,
                 Path = drive.Name,
-                Kind = FileSystemNodeKind.Drive,
+                Kind = FileSystemNodeKind.Disk,
                 HasWritePermission = true,
                 HasChildren = !IsEmpty(drive.Name, fileExtensionFilter)
             });
@@ -229,7 +229,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
             {
                 // Level 100 with -1 as the preferred size lets the API allocate the whole list at
                 // once; the buffer is freed in finally.
-                if (NetApi32.NetServerEnum(null, 100, ref buffPtr, -1, ref entriesRead, ref totalEntries, 3, null, ref resumehandle)
+                if (NetApi32.NetServerEnum(null, 100, ref buffPtr, -1, out entriesRead, out totalEntries, 3, null, out resumehandle)
                     == NERR_Success)
                 {
                     // totalEntries is used as the loop bound, so this relies on the single call
@@ -266,11 +266,11 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
             {
                 // Level 2 needs administrative rights; on access denied the call is retried at
                 // level 1, which returns less data.
-                int retval = NetApi32.NetShareEnum(server, importLevel, ref bufPtr, -1, ref entriesread, ref totalentries, ref resume_handle);
+                int retval = NetApi32.NetShareEnum(server, importLevel, out bufPtr, -1, out entriesread, out totalentries, ref resume_handle);
                 if (ERROR_ACCESS_DENIED == retval)
                 {
                     importLevel = SHARE_INFO_LEVEL_1;
-                    retval = NetApi32.NetShareEnum(server, importLevel, ref bufPtr, -1, ref entriesread, ref totalentries, ref resume_handle);
+                    retval = NetApi32.NetShareEnum(server, importLevel, out bufPtr, -1, out entriesread, out totalentries, ref resume_handle);
                 }
                 if (NERR_Success == retval)
                 {
@@ -298,7 +298,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                             if (SHARE_INFO_LEVEL_1 == importLevel)
                             {
                                 var si1 = (NetApi32.ShareInfo1)Marshal.PtrToStructure(ptr, structType);
-                                if (si1.ShareType == NetApi32.ShareType.DiskTree)
+                                if (si1.ShareType == NetApi32.ShareType.Disk)
                                 {
                                     yield return si1.NetName;
                                 }
@@ -306,7 +306,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                             else
                             {
                                 var si2 = (NetApi32.ShareInfo2)Marshal.PtrToStructure(ptr, structType);
-                                if (si2.ShareType == NetApi32.ShareType.DiskTree)
+                                if (si2.ShareType == NetApi32.ShareType.Disk)
                                 {
                                     yield return si2.NetName;
                                 }
