@@ -106,7 +106,7 @@ namespace Welletec.Pilot.Server.Core
 
         Task<long> CountFilesArchiveEntriesAsync(Guid faId);
 
-        Task<(Guid, Guid)> GetFaInfoByFileAsync(Guid fileId);
+        Task<(Guid ObjectId, Guid FaId)> GetFaInfoByFileAsync(Guid fileId);
 
         Task<IReadOnlyCollection<int>> GetSubscribersAsync(IEnumerable<Guid> objIds);
 

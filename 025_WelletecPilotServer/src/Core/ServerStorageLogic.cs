@@ -528,7 +528,7 @@ namespace Welletec.Pilot.Server.Core
             return Storage.TryAcquireLockAsync(lockId);
         }
 
-        public Task<(Guid, Guid)> GetFaInfoByFileAsync(Guid fileId)
+        public Task<(Guid ObjectId, Guid FaId)> GetFaInfoByFileAsync(Guid fileId)
         {
             return Storage.GetFaInfoByFileAsync(fileId);
         }
