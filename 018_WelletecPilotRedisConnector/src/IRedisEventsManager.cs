@@ -17,7 +17,7 @@ namespace Welletec.Pilot.RedisConnector
     /// Server-wide events, as opposed to the per-database ones in IRedisDatabaseManager. Each
     /// Subscribe returns a subscription that removes the listener when disposed.
     /// </summary>
-    public interface IRedisEventsManager : IRedisManagerBase, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber
+    public partial interface IRedisEventsManager : IRedisManagerBase, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber
     {
         /// <summary>
         /// Notifies that some cached server admins should be refreshed.

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.RedisConnector
     /// kind. It also keeps a shared server version key so that an older node cannot start against
     /// newer data.
     /// </summary>
-    public class RedisEventsManager : RedisManagerBase, IRedisEventsManager, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber, IStartupInitializable
+    public partial class RedisEventsManager : RedisManagerBase, IRedisEventsManager, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber, IStartupInitializable
     {
         private const string SERVER_VERSION_STRING_KEY_NAME = "server:version";
 
@@ -635,6 +635,11 @@ namespace Welletec.Pilot.RedisConnector
         {
             LogReceivedEvent("License changed");
             foreach (var listener in _licenseChangedListeners)
+            {
+                EnqueueEvent(_eventsQueue, () => listener.OnLicenseChangedAsync());
+            }
+
+            foreach (var listener in _redisLicenseChangedListeners)
             {
                 EnqueueEvent(_eventsQueue, () => listener.OnLicenseChangedAsync());
             }
