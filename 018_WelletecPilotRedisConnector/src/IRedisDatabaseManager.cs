@@ -12,7 +12,6 @@ using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Sessions;
 using Welletec.Pilot.Transport;
 using StackExchange.Redis;
-using WinNotificationItem = Welletec.Pilot.Common.NotificationItem;
 using Welletec.Pilot.RedisConnector.Dto;
 
 namespace Welletec.Pilot.RedisConnector

@@ -8,7 +8,7 @@ using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Sessions;
 using Welletec.Pilot.Transport;
 using StackExchange.Redis;
-using WinNotificationItem = Welletec.Pilot.Common.NotificationItem;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
 
 namespace Welletec.Pilot.RedisConnector
 {

@@ -8,7 +8,6 @@ using Welletec.Pilot.Server.Core.gRPC.Events;
 using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Sessions;
 using Welletec.Pilot.Transport;
-using WinNotificationItem = Welletec.Pilot.Common.NotificationItem;
 using Welletec.Pilot.RedisConnector.Dto;
 
 namespace Welletec.Pilot.RedisConnector

@@ -7,7 +7,6 @@ using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Sessions;
 using Welletec.Pilot.Transport;
 using StackExchange.Redis;
-using WinNotificationItem = Welletec.Pilot.Common.NotificationItem;
 
 namespace Welletec.Pilot.RedisConnector
 {

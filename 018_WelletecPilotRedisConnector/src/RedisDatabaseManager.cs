@@ -11,6 +11,8 @@ using Welletec.Pilot.RedisConnector.Dto;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using StackExchange.Redis;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
 namespace Welletec.Pilot.RedisConnector
 {

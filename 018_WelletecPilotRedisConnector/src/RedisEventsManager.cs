@@ -2,7 +2,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.RedisConnector.Dto;
-using Welletec.Pilot.Server.Api.Authentication;
 using Welletec.Pilot.Server.Core.Config;
 using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Events;
@@ -17,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Transport;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
 
 namespace Welletec.Pilot.RedisConnector
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.RedisConnector.Dto;
 using Welletec.Pilot.Common;
 using StackExchange.Redis;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
 
 namespace Welletec.Pilot.RedisConnector
 {

@@ -6,13 +6,13 @@ using StackExchange.Redis;
 namespace Welletec.Pilot.RedisConnector
 {
     [SuppressMessage("Microsoft.Performance", "CA1823")]
-    public class RedisStatics
+    public static class RedisStatics
     {
         /// <summary>
         /// Only the encrypted password is kept in the result. A missing or empty password leaves
         /// EncryptedPassword unset.
         /// </summary>
-        public static RedisConnectionString GetRedisConnectionString(string connectionString)
+        public static RedisConnectionString GetRedisConnectionString(this string connectionString)
         {
             var res = CutPassword(connectionString, out var password);
             var rcs = new RedisConnectionString

@@ -172,14 +172,14 @@ return 1
             return state == "1";
         }
 
-        public Task<IReadOnlyList<SessionRecord>> GetActiveSessionsAsync(
+        public Task<System.Collections.Generic.IReadOnlyList<SessionRecord>> GetActiveSessionsAsync(
             CancellationToken cancellationToken = default)
         {
             return GetSessionsAsync(activeOnly: true, cancellationToken);
         }
 
-        public async Task<IReadOnlyList<SessionRecord>> GetActiveSessionsAsync(
-            IReadOnlyCollection<Guid> sessionIds,
+        public async Task<System.Collections.Generic.IReadOnlyList<SessionRecord>> GetActiveSessionsAsync(
+            System.Collections.Generic.IReadOnlyCollection<Guid> sessionIds,
             CancellationToken cancellationToken = default)
         {
             if (sessionIds == null)
@@ -199,7 +199,7 @@ return 1
                 cancellationToken);
         }
 
-        private async Task<IReadOnlyList<SessionRecord>> GetSessionsAsync(
+        private async Task<System.Collections.Generic.IReadOnlyList<SessionRecord>> GetSessionsAsync(
             Guid[] sessionIds,
             bool activeOnly,
             CancellationToken cancellationToken)
@@ -273,7 +273,7 @@ return 1
             return sessions;
         }
 
-        public Task<IReadOnlyList<SessionRecord>> GetAllSessionsAsync(
+        public Task<System.Collections.Generic.IReadOnlyList<SessionRecord>> GetAllSessionsAsync(
             CancellationToken cancellationToken = default)
         {
             return GetSessionsAsync(activeOnly: false, cancellationToken);
@@ -306,7 +306,7 @@ return 1
             return checked((int)counts.Sum());
         }
 
-        private async Task<IReadOnlyList<SessionRecord>> GetSessionsAsync(
+        private async Task<System.Collections.Generic.IReadOnlyList<SessionRecord>> GetSessionsAsync(
             bool activeOnly,
             CancellationToken cancellationToken)
         {
