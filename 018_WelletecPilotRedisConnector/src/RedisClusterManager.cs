@@ -32,7 +32,7 @@ namespace Welletec.Pilot.RedisConnector
             LicenseExpirationTime = config.LicenseExpirationTime ?? TimeSpan.FromMinutes(5);
         }
 
-        public async Task<(List<UserSession> Sessions, bool isConsumed)> ConsumeLicenseAsync(Guid licenseId, UserSession session, Action consumingRule)
+        public async Task<(List<UserSession>, bool)> ConsumeLicenseAsync(Guid licenseId, UserSession session, Action consumingRule)
         {
             var userProductIdentity = new UserProductIdentity(session.LicenseType, session.DatabaseId, session.UserName, null, licenseId);
             var sValues = await _db.SortedSetRangeByScoreAsync(GetLicensesSetKeyName(userProductIdentity));
@@ -134,7 +134,7 @@ namespace Welletec.Pilot.RedisConnector
             return (int)await _db.SortedSetLengthAsync(GetUserProductIdentitySetKeyName(licenseType, licenseId));
         }
 
-        public async Task<(List<UserSession> Sessions, bool isConsumed)> ConsumeReservedLicenseAsync(UserSession session, ReservationRule reservationRule, Action consumingRule)
+        public async Task<(List<UserSession>, bool)> ConsumeReservedLicenseAsync(UserSession session, ReservationRule reservationRule, Action consumingRule)
         {
             // The reservation id is part of the identity, so the same user reserved and unreserved
             // forms two separate identities.
