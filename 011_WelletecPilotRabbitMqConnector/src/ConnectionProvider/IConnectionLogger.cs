@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.RabbitMqConnector.ConnectionProvider
+{
+    public interface IConnectionLogger
+    {
+        void Info(string message);
+    }
+}
