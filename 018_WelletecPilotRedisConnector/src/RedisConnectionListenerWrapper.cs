@@ -8,28 +8,34 @@ namespace Welletec.Pilot.RedisConnector
         private readonly object _locker = new object();
 
         /// <summary>
-        /// Callbacks run under the lock. Because the lock is re-entrant, a listener that subscribes
-        /// or unsubscribes from its callback changes the list mid-loop and makes the foreach throw.
+        /// Callbacks run on a snapshot of the list, so a listener may subscribe or unsubscribe from
+        /// its callback; the change applies from the next event.
         /// </summary>
         public void OnConnectionLost()
         {
+            IRedisConnectionListener[] listeners;
             lock (_locker)
             {
-                foreach (var listener in _listeners)
-                {
-                    listener.OnConnectionLost();
-                }
+                listeners = _listeners.ToArray();
+            }
+
+            foreach (var listener in listeners)
+            {
+                listener.OnConnectionLost();
             }
         }
 
         public void OnConnectionRestored()
         {
+            IRedisConnectionListener[] listeners;
             lock (_locker)
             {
-                foreach (var listener in _listeners)
-                {
-                    listener.OnConnectionRestored();
-                }
+                listeners = _listeners.ToArray();
+            }
+
+            foreach (var listener in listeners)
+            {
+                listener.OnConnectionRestored();
             }
         }
 

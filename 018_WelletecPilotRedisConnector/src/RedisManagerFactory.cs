@@ -242,8 +242,9 @@ namespace Welletec.Pilot.RedisConnector
         }
 
         /// <summary>
-        /// Returns true only when the last usage of this manager goes. The multiplexer is disposed
-        /// when its own last usage goes. Channels are unsubscribed on every release.
+        /// Returns true only when the last usage of this manager goes; only then are its channels
+        /// unsubscribed, so users still sharing it keep their events. The multiplexer is disposed
+        /// when its own last usage goes.
         /// </summary>
         private static bool OnDispose(string multiplexerKey, string managerKey)
         {
@@ -252,9 +253,9 @@ namespace Welletec.Pilot.RedisConnector
             {
                 if (Managers.TryGetValue(managerKey, out var managerHolder))
                 {
-                    managerHolder.Instance.UnsubscribeChannels();
                     if (managerHolder.Usages == 1)
                     {
+                        managerHolder.Instance.UnsubscribeChannels();
                         Managers.Remove(managerKey);
                         isLastInstance = true;
                     }

@@ -11,10 +11,10 @@ namespace Welletec.Pilot.RedisConnector.Dto
     public class RedisRuleData
     {
         [ProtoMember(1)]
-        public Guid RuleId { get; }
+        public Guid RuleId { get; private set; }
 
         [ProtoMember(2)]
-        public DChangesetData ChangesetData { get; }
+        public DChangesetData ChangesetData { get; private set; }
 
         public RedisRuleData() { }
 

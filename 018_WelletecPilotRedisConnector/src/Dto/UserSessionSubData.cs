@@ -15,7 +15,7 @@ namespace Welletec.Pilot.RedisConnector.Dto
         public long Time { get; set; }
 
         [ProtoMember(2)]
-        public Guid SessionId { get; }
+        public Guid SessionId { get; private set; }
 
         [ProtoMember(3)]
         public Guid DatabaseId { get; set; }
@@ -33,7 +33,7 @@ namespace Welletec.Pilot.RedisConnector.Dto
         public string Position { get; set; }
 
         [ProtoMember(8)]
-        public int LicenseType { get; }
+        public int LicenseType { get; private set; }
 
         [ProtoMember(9)]
         public int OrgUnit { get; set; }
