@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.RedisConnector
 {
