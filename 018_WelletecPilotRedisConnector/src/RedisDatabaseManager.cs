@@ -246,7 +246,7 @@ namespace Welletec.Pilot.RedisConnector
             // A missing key or a value that is not a Guid both report "not supported" and set
             // handlerId to Guid.Empty.
             RedisValue value = _db.StringGet(GetShardedGlobalName(SUPPORTED_API_COMMANDS_STRING_KEY_NAME, commandName));
-            if (value != RedisValue.Null && Guid.TryParse(value, out handlerId))
+            if (value != RedisValue.Null && Guid.TryParse((string)value, out handlerId))
             {
                 return true;
             }
@@ -320,7 +320,7 @@ namespace Welletec.Pilot.RedisConnector
                 {
                     // Guid.Parse throws if the stored value is not a Guid. The lock is still
                     // released because it is held by a using block.
-                    setId = Guid.Parse(stateSetIdRedisValue);
+                    setId = Guid.Parse((string)stateSetIdRedisValue);
                 }
 
                 string personSetKey = GetShardedGlobalName(setId.ToString());
@@ -429,7 +429,7 @@ namespace Welletec.Pilot.RedisConnector
 
                 if (!stateSetIdRedisValue.IsNullOrEmpty)
                 {
-                    Guid setId = Guid.Parse(stateSetIdRedisValue);
+                    Guid setId = Guid.Parse((string)stateSetIdRedisValue);
                     string setKey = GetShardedGlobalName(setId.ToString());
 
                     await _db.SetRemoveAsync(setKey, personId);

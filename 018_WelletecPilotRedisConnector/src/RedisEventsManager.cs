@@ -17,6 +17,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Transport;
 using RedisConfig = Welletec.Pilot.Common.RedisConfig;
+using ProtoSerializer = Welletec.Pilot.Common.ProtoSerializer;
+using PilotServerOfflineException = Welletec.Pilot.Common.PilotServerOfflineException;
 
 namespace Welletec.Pilot.RedisConnector
 {
@@ -447,7 +449,7 @@ namespace Welletec.Pilot.RedisConnector
         {
             // StringGet yields a null string for a missing key, and Version.TryParse rejects it,
             // so absence and garbage are handled alike.
-            if (!Version.TryParse(_db.StringGet(GetShardedGlobalName(SERVER_VERSION_STRING_KEY_NAME)), out var version))
+            if (!Version.TryParse((string)_db.StringGet(GetShardedGlobalName(SERVER_VERSION_STRING_KEY_NAME)), out var version))
             {
                 return new Version("0.0.0.0");
             }
@@ -528,7 +530,7 @@ namespace Welletec.Pilot.RedisConnector
         /// </summary>
         protected override bool IsOwnKey(string key)
         {
-            return key.IndexOf(RedisManagerBase.HashTag, StringComparison.Ordinal) >= 0;
+            return key.IndexOf(HashTag, StringComparison.Ordinal) >= 0;
         }
 
         private void OnLdapChanged(RedisChannel channel, RedisValue value)

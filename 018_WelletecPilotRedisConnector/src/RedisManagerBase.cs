@@ -8,6 +8,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.RedisConnector.Dto;
 using StackExchange.Redis;
+using ProtoSerializer = Welletec.Pilot.Common.ProtoSerializer;
 
 namespace Welletec.Pilot.RedisConnector
 {

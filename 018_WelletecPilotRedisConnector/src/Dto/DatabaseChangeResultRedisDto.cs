@@ -27,7 +27,7 @@ namespace Welletec.Pilot.RedisConnector.Dto
 
         public DatabaseChangeResult ConvertToModel()
         {
-            return new DatabaseChangeResult(Changeset, Changes, MergedChanges, FileBodiesToDelete, SnapshotsDeletionResults);
+            return new DatabaseChangeResult(Changeset, Changes?.ToList(), MergedChanges?.ToList(), FileBodiesToDelete?.ToList(), SnapshotsDeletionResults?.ToList());
         }
 
         /// <summary>

@@ -309,7 +309,7 @@ return {1, redis.call('SCARD', KEYS[2])}
             var keys = new List<RedisKey>(members.Length);
             foreach (var member in members)
             {
-                if (!member.IsNullOrEmpty && Guid.TryParse(member, out var leaseId))
+                if (!member.IsNullOrEmpty && Guid.TryParse((string)member, out var leaseId))
                 {
                     keys.Add(_keys.Lease(leaseId));
                 }
@@ -354,7 +354,7 @@ return {1, redis.call('SCARD', KEYS[2])}
             var leaseIds = new List<Guid>(members.Length);
             foreach (var member in members)
             {
-                if (!member.IsNullOrEmpty && Guid.TryParse(member, out var leaseId))
+                if (!member.IsNullOrEmpty && Guid.TryParse((string)member, out var leaseId))
                 {
                     leaseIds.Add(leaseId);
                 }

@@ -459,7 +459,7 @@ return 1
                 throw new InvalidOperationException("Main license session binding payload is incomplete.");
             }
 
-            if (!int.TryParse(values[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out var licenseType))
+            if (!int.TryParse((string)values[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out var licenseType))
             {
                 throw new InvalidOperationException("Invalid main license session binding LicenseType.");
             }

@@ -205,7 +205,7 @@ namespace Welletec.Pilot.RedisConnector.gRPC.Licenses
 
         private static int ParseLicenseType(RedisValue value)
         {
-            if (value.HasValue && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var licenseType))
+            if (value.HasValue && int.TryParse((string)value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var licenseType))
             {
                 return licenseType;
             }

@@ -370,7 +370,7 @@ return 1
                 return null;
 
             if (!long.TryParse(
-                values[5],
+                (string)values[5],
                 NumberStyles.Integer,
                 CultureInfo.InvariantCulture,
                 out var lastSeenUtcTicks))
