@@ -8,7 +8,6 @@ using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Sessions;
 using Welletec.Pilot.Transport;
 using StackExchange.Redis;
-using WinNotificationItem = Welletec.Pilot.Common.NotificationItem;
 using Welletec.Pilot.RedisConnector.Dto;
 
 namespace Welletec.Pilot.RedisConnector
@@ -17,7 +16,7 @@ namespace Welletec.Pilot.RedisConnector
     /// Server-wide events, as opposed to the per-database ones in IRedisDatabaseManager. Each
     /// Subscribe returns a subscription that removes the listener when disposed.
     /// </summary>
-    public interface IRedisEventsManager : IRedisManagerBase, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber
+    public partial interface IRedisEventsManager : IRedisManagerBase, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber
     {
         /// <summary>
         /// Notifies that some cached server admins should be refreshed.
