@@ -16,6 +16,11 @@ namespace Welletec.Pilot.DataClasses
         ChatRelation,
         MessageDropUnreadCounter,
         EditTextMessage,
-        MessageReaction
+        MessageReaction,
+        File,
+        Location,
+        Unknown,
+        Encrypted,
+        TextOriginal
     }
 }

@@ -15,11 +15,11 @@ namespace Welletec.Pilot.DataClasses
         public GeometryKind GeometryKind
         {
             // An unset kind (None) falls back to IsStraightLine. Data that only sets that flag
-            // still resolves to StraightLine or FreeHand.
+            // still resolves to Line or Pencil (free hand).
             get
             {
                 if(_geometryKind == GeometryKind.None)
-                    return IsStraightLine ? GeometryKind.StraightLine : GeometryKind.FreeHand;
+                    return IsStraightLine ? GeometryKind.Line : GeometryKind.Pencil;
                 return _geometryKind;
             }
             set { _geometryKind = value; }

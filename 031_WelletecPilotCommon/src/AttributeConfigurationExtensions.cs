@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Common
         /// </summary>
         public static bool TryGetOrgUnitConfiguration(this INAttribute attribute, out OrgUnitAttributeConfiguration value)
         {
-            if (attribute.Type != MAttrType.attrOrgUnit)
+            if (attribute.Type != MAttrType.OrgUnit)
             {
                 value = null;
                 return false;
@@ -51,7 +51,7 @@ namespace Welletec.Pilot.Common
         }
         public static bool TryGetDateTimeConfiguration(this INAttribute attribute, out DateTimeAttributeConfiguration value)
         {
-            if (attribute.Type != MAttrType.attrDateTime)
+            if (attribute.Type != MAttrType.DateTime)
             {
                 value = null;
                 return false;

@@ -100,7 +100,7 @@ namespace Welletec.Pilot.Common
         /// </summary>
         public static bool ShouldGoToChatLastMessage(this INMessage message)
         {
-            if (message.Type == MessageType.Text || message.Type == MessageType.Location || message.Type == MessageType.File || message.Type == MessageType.Unknown)
+            if (message.Type == MessageType.TextMessage || message.Type == MessageType.Location || message.Type == MessageType.File || message.Type == MessageType.Unknown)
                 return true;
             return false;
         }
@@ -112,7 +112,7 @@ namespace Welletec.Pilot.Common
         {
             switch (message.Type)
             {
-                case MessageType.Text:
+                case MessageType.TextMessage:
                 case MessageType.File:
                 case MessageType.Encrypted:
                     return true;

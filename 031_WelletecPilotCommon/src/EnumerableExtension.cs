@@ -26,5 +26,14 @@ namespace Welletec.Pilot.Common
             else
                 return source.Max(func) + 1;
         }
+
+        /// <summary>
+        /// The source itself when it is already a HashSet (its comparer kept), else a new set of its
+        /// items.
+        /// </summary>
+        public static HashSet<T> AsHashSet<T>(this IEnumerable<T> source)
+        {
+            return source as HashSet<T> ?? new HashSet<T>(source);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace Welletec.Pilot.Common
                 return false;
             // Only text, edited-text and original-text messages can carry a mention, and every
             // other type returns false.
-            if (message.Type != MessageType.Text && message.Type != MessageType.TextEdited && message.Type != MessageType.TextOriginal)
+            if (message.Type != MessageType.TextMessage && message.Type != MessageType.EditTextMessage && message.Type != MessageType.TextOriginal)
                 return false;
             return message.GetMessageData<DTextMessageData>().IsPersonMentioned(login);
         }

@@ -131,7 +131,7 @@ namespace Welletec.Pilot.Common
             // first when descending). Then only each creator's newest message is kept, so a
             // person's latest reaction set replaces the earlier ones.
             return relatedMessages
-                .Where(x => x != null && x.Type == MessageType.ReactOnMessage)
+                .Where(x => x != null && x.Type == MessageType.MessageReaction)
                 .GroupBy(x => x.Id)
                 .Select(g => g.OrderByDescending(x => x.ServerDate.HasValue).First())
                 .GroupBy(x => x.CreatorId)

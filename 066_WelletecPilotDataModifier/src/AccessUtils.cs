@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using Welletec.Pilot.Common.Utils;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.DataModifier

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace Welletec.Pilot.DataClasses.Configuration
@@ -6,7 +7,8 @@ namespace Welletec.Pilot.DataClasses.Configuration
     /// <summary>
     /// Date-time attribute configuration, read from attributes of the root element:
     /// &lt;Attr AutoFill="OnFocus" UseExtendedDateTimeEditor="true" ShowDaysEditor="true"
-    /// ShowTimeEditor="false" AllowPastDates="false" /&gt;
+    /// ShowTimeEditor="false" AllowPastDates="false" DefaultValue="09:30" DefaultValueFormat="HH:mm"
+    /// DefaultDaysCount="2" /&gt;
     /// </summary>
     public class DateTimeAttributeConfiguration
     {
@@ -34,8 +36,23 @@ namespace Welletec.Pilot.DataClasses.Configuration
         public bool? AllowPastDates { get; private set; }
 
         /// <summary>
-        /// Null or empty text gives the defaults. Malformed XML, an unknown AutoFill name or a
-        /// non-boolean flag throws.
+        /// Default value text, read with DefaultValueFormat; null when not set.
+        /// </summary>
+        public string DefaultValue { get; private set; }
+
+        /// <summary>
+        /// Exact format of DefaultValue (invariant culture); null when not set.
+        /// </summary>
+        public string DefaultValueFormat { get; private set; }
+
+        /// <summary>
+        /// Days added to today for the default value; 0 when not set.
+        /// </summary>
+        public int DefaultDaysCount { get; private set; }
+
+        /// <summary>
+        /// Null or empty text gives the defaults. Malformed XML, an unknown AutoFill name, a
+        /// non-boolean flag or a non-integer DefaultDaysCount throws.
         /// </summary>
         public static DateTimeAttributeConfiguration Parse(string configuration)
         {
@@ -51,6 +68,11 @@ namespace Welletec.Pilot.DataClasses.Configuration
             config.ShowDaysEditor = GetBool(root, nameof(ShowDaysEditor));
             config.ShowTimeEditor = GetBool(root, nameof(ShowTimeEditor));
             config.AllowPastDates = GetBool(root, nameof(AllowPastDates));
+            config.DefaultValue = root.GetAttributeIgnoreCase(nameof(DefaultValue))?.Value;
+            config.DefaultValueFormat = root.GetAttributeIgnoreCase(nameof(DefaultValueFormat))?.Value;
+            var defaultDaysCount = root.GetAttributeIgnoreCase(nameof(DefaultDaysCount));
+            if (defaultDaysCount != null)
+                config.DefaultDaysCount = int.Parse(defaultDaysCount.Value, CultureInfo.InvariantCulture);
             return config;
         }
 

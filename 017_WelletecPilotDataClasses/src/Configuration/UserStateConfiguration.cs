@@ -81,9 +81,9 @@ namespace Welletec.Pilot.DataClasses.Configuration
             var autoFillStateName = innerNode.GetAttributeIgnoreCase("AutoFillStateName");
             configuration.ShowInListView = showInListViewAttr == null || bool.Parse(showInListViewAttr.Value);
             configuration.EnablePopupCommands = enablePopupCommandsAttr == null || bool.Parse(enablePopupCommandsAttr.Value);
-            // The name is matched with case; a missing or unknown value gives None, not the
-            // Disabled used as the field default.
-            configuration.AutoFill = autoFill != null && Enum.TryParse(autoFill.Value, out AttributeAutoFill value) ? value : AttributeAutoFill.None;
+            // The name is matched with case; a missing or unknown value gives Disabled, the
+            // field default.
+            configuration.AutoFill = autoFill != null && Enum.TryParse(autoFill.Value, out AttributeAutoFill value) ? value : AttributeAutoFill.Disabled;
             configuration.AutoFillStateName = autoFillStateName?.Value;
         }
     }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.DataClasses.Utils
 {

@@ -61,25 +61,25 @@ namespace Welletec.Pilot.Common.Signatures
         private static CadesType GetCadesType(SignerInformation signer)
         {
             if (signer.UnsignedAttributes == null)
-                return CadesType.Cades_X_Type1;
+                return CadesType.CadesBes;
 
-            CadesType type = CadesType.Cades_X_Type1;
+            CadesType type = CadesType.CadesBes;
 
             bool HasAttribute(DerObjectIdentifier oid) => signer.UnsignedAttributes.GetAll(oid)?.Count > 0;
 
             if (HasAttribute(PkcsObjectIdentifiers.IdAAEtsSigPolicyID))
-                type = CadesType.Cades_X_Type2;
+                type = CadesType.CadesEpes;
 
             bool hasTimestamp = HasAttribute(PkcsObjectIdentifiers.IdAASignatureTimeStampToken);
             if (hasTimestamp)
-                type = CadesType.Cades_X_Long_Type1;
+                type = CadesType.CadesT;
 
             bool hasValidationRefs = hasTimestamp
                 && HasAttribute(PkcsObjectIdentifiers.IdAAEtsCertificateRefs)
                 && HasAttribute(PkcsObjectIdentifiers.IdAAEtsRevocationRefs);
 
             if (hasValidationRefs)
-                type = CadesType.Cades_X_Long_Type2;
+                type = CadesType.CadesC;
 
             bool hasValidationValues = hasValidationRefs
                 && HasAttribute(PkcsObjectIdentifiers.IdAAEtsCertValues)
@@ -91,16 +91,16 @@ namespace Welletec.Pilot.Common.Signatures
 
             var hasEscTimestamp = HasAttribute(PkcsObjectIdentifiers.IdAAEtsEscTimeStamp);
             if (hasEscTimestamp)
-                type = CadesType.Cades_X_A_Type1;
+                type = CadesType.CadesXLT1;
 
             var hasArchiveCertTimestamp = HasAttribute(PkcsObjectIdentifiers.IdAAEtsCertCrlTimestamp);
             if (hasArchiveCertTimestamp)
-                type = CadesType.Cades_X_A_Type2;
+                type = CadesType.CadesXLT2;
 
             // Type3 requires an archive timestamp plus one of the two earlier timestamp kinds.
             if ((hasEscTimestamp || hasArchiveCertTimestamp)
                 && HasAttribute(PkcsObjectIdentifiers.IdAAEtsArchiveTimestamp))
-                type = CadesType.Cades_X_A_Type3;
+                type = CadesType.CadesA;
 
             return type;
         }

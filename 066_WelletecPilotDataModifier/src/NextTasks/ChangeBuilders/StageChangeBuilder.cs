@@ -1,6 +1,7 @@
 namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
 {
     using System;
+    using Welletec.Pilot.Core;
     using Welletec.Pilot.DataClasses;
 
     /// <summary>
