@@ -44,6 +44,11 @@ namespace Welletec.Pilot.DataClasses
         [ProtoMember(10)]
         public bool JoinWithPrevious { get; set; }
 
+        /// <summary>
+        /// Another name for JoinWithPrevious: the attribute joins the group of the one before it.
+        /// </summary>
+        public bool InGroup => JoinWithPrevious;
+
         [ProtoMember(11)]
         public AttributeUniquenessType UniquenessType { get; set; }
 
