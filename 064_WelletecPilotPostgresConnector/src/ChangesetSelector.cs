@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using Npgsql;
 using System.IO;
 using System.Data;

@@ -1,3 +1,4 @@
+using System;
 using Npgsql;
 
 namespace Welletec.Pilot.PostgresConnector

@@ -1,3 +1,4 @@
+using System;
 using Npgsql;
 using NpgsqlTypes;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Data;
 using Welletec.Pilot.DataClasses;
 using Npgsql;
@@ -40,7 +41,7 @@ namespace Welletec.Pilot.PostgresConnector
                 // The object column must not be null; the cast throws on DBNull.
                 using (var ms = new MemoryStream((byte[])reader["object"]))
                 {
-                    historyItem.Object = DataClasses.ProtoSerializer.Deserialize<DObject>(ms);
+                    historyItem.Object = Common.ProtoSerializer.Deserialize<DObject>(ms);
                 }
                 var dp = reader["due_to_person"];
                 // When no person is recorded, the change is attributed to the creator, so this

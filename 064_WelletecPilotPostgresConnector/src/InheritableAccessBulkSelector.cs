@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
@@ -44,7 +45,7 @@ namespace Welletec.Pilot.PostgresConnector
                     }
                     using (var ms = new MemoryStream(bytes))
                     {
-                        var acs = Welletec.Pilot.DataClasses.ProtoSerializer.Deserialize<List<AccessRecord>>(ms);
+                        var acs = Welletec.Pilot.Common.ProtoSerializer.Deserialize<List<AccessRecord>>(ms);
                         result.AddRange(acs);
                     }
                 }

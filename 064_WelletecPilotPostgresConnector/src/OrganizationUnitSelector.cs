@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;

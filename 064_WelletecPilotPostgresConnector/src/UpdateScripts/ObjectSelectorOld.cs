@@ -1,3 +1,5 @@
+using System.IO;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Npgsql;
 using System.Data;

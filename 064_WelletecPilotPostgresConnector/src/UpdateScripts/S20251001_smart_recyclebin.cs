@@ -1,3 +1,5 @@
+using System.IO;
+using Welletec.Pilot.Common;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;

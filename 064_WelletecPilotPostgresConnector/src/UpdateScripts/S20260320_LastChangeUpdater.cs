@@ -1,3 +1,5 @@
+using System.IO;
+using Welletec.Pilot.Common;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
