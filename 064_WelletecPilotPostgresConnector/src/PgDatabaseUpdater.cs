@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

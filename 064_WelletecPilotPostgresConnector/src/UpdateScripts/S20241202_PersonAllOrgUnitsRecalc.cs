@@ -25,7 +25,7 @@ namespace Welletec.Pilot.PostgresConnector.UpdateScripts
                 // Only people returned by the shared recalculation are written; everyone else
                 // keeps their stored data.
                 var personDataEx = await personFinder.SelectAsync(updatedPerson.Id);
-                await personUpdater.UpdateAsync(updatedPerson, personDataEx.Hash);
+                await personUpdater.UpdateAsync(updatedPerson, personDataEx.passwordHash);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             {
                 using (var writer = new AdminJournalWriter(connection))
                 {
-                    await writer.ExecuteAsync(AdminEventKind.AuthenticationFailed, userName, ip, dateTime, SerializeAdditionalData(additional));
+                    await writer.ExecuteAsync(AdminEventKind.FailedLogin, userName, ip, dateTime, SerializeAdditionalData(additional));
                 }
             });
         }
