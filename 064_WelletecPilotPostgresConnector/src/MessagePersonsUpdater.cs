@@ -42,7 +42,7 @@ namespace Welletec.Pilot.PostgresConnector
             _paramMessageId = new NpgsqlParameter { ParameterName = "@messageId", DbType = DbType.Guid };
             _paramChatId = new NpgsqlParameter { ParameterName = "@chatId", DbType = DbType.Guid };
             _paramMarkAsUnread = new NpgsqlParameter { ParameterName = "@markAsUnread", DbType = DbType.Boolean };
-            _paramDate = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTZ, ParameterName = "@date" };
+            _paramDate = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTz, ParameterName = "@date" };
             _paramMentionedPersonIds = new NpgsqlParameter { ParameterName = "@mentionedPersonIds", NpgsqlDbType = NpgsqlDbType.Integer | NpgsqlDbType.Array };
             _command.Parameters.Add(_paramPersonIds);
             _command.Parameters.Add(_paramMessageId);

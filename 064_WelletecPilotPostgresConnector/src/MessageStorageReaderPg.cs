@@ -306,7 +306,7 @@ public partial class MessageStorageReaderPg:IMessageStorageReader
 
     public Task<IReadOnlyList<DMessage>> LoadAllTextMessagesAsync(long limit, long offset, System.Threading.CancellationToken ct)
     {
-        return UseConnectionAsync(async connection =>
+        return UseConnectionAsync<IReadOnlyList<DMessage>>(async connection =>
         {
             using var selector = new AllTextMessagesWithoutRelatedSelector(connection);
             // The token reaches the query only; opening the connection is not cancellable through

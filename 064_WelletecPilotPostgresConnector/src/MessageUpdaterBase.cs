@@ -27,8 +27,8 @@ namespace Welletec.Pilot.PostgresConnector
             _paramId = new NpgsqlParameter { DbType = DbType.Guid, ParameterName = "@id" };
             _paramData = new NpgsqlParameter { DbType = DbType.Binary, ParameterName = "@data" };
             _paramCreator = new NpgsqlParameter { DbType = DbType.Int32, ParameterName = "@creatorId" };
-            _paramDateTimeServer = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTZ, ParameterName = "@dateTimeServer" };
-            _paramDateTimeLocal = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTZ, ParameterName = "@dateTimeLocal" };
+            _paramDateTimeServer = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTz, ParameterName = "@dateTimeServer" };
+            _paramDateTimeLocal = new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.TimestampTz, ParameterName = "@dateTimeLocal" };
             _paramChat = new NpgsqlParameter { DbType = DbType.Guid, ParameterName = "@chatId" };
             _paramRelatedMessage = new NpgsqlParameter { DbType = DbType.Guid, ParameterName = "@relatedMessageId" };
             _paramType = new NpgsqlParameter { DbType = DbType.Int16, ParameterName = "@type" };

@@ -23,7 +23,7 @@ namespace Welletec.Pilot.PostgresConnector
   /// <see cref="BeginTransactionAsync"/>.
   /// </summary>
   /// <remarks>The connection is released in the <see cref="Dispose"/> method.</remarks>
-  public class ServerStoragePg : ServerStorageReaderPg, IServerStorage
+  public class ServerStoragePg : ServerStorageReaderPg, IServerStorage, IJournalStorage
   {
 
 

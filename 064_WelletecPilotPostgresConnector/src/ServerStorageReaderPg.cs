@@ -143,7 +143,7 @@ namespace Welletec.Pilot.PostgresConnector
 
         public Task<IReadOnlyList<DChangeset>> LoadChangesetsAsync(long first, long last)
         {
-            return UseConnectionAsync(async connection =>
+            return UseConnectionAsync<IReadOnlyList<DChangeset>>(async connection =>
             {
                 using var loader = new ChangesetSelector(connection);
                 return await loader.SelectAsync(first, last);
@@ -274,7 +274,7 @@ namespace Welletec.Pilot.PostgresConnector
 
         public Task<long> GetDatabaseVersionAsync()
         {
-            return UseConnectionAsync(async connection =>
+            return UseConnectionAsync<long>(async connection =>
             {
                 using var databaseSelector = new DatabaseVersionSelector(connection);
                 return await databaseSelector.GetVersionAsync();
@@ -367,7 +367,7 @@ namespace Welletec.Pilot.PostgresConnector
         /// </summary>
         public Task<IReadOnlyList<DChangesetData>> GetChangesetsByRuleAsync(Guid rule, int changesetsLimit)
         {
-            return UseConnectionAsync(async connection =>
+            return UseConnectionAsync<IReadOnlyList<DChangesetData>>(async connection =>
             {
                 using var loader = new ChangesetDataByRuleIdWithLimitSelector(connection);
                 return await loader.SelectAsync(rule, changesetsLimit);
@@ -394,7 +394,7 @@ namespace Welletec.Pilot.PostgresConnector
 
         public Task<IReadOnlyList<AccessRecord>> LoadInheritableAccessAsync(Guid objectId)
         {
-            return UseConnectionAsync(async connection =>
+            return UseConnectionAsync<IReadOnlyList<AccessRecord>>(async connection =>
             {
                 using var loader = new InheritableAccessSelector(connection);
                 return await loader.SelectAsync(objectId);
@@ -415,7 +415,7 @@ namespace Welletec.Pilot.PostgresConnector
             });
         }
 
-        public Task<IReadOnlyList<(Guid id, string archiveName, DateTime sessionCreated, bool isLocked)>>
+        public Task<IReadOnlyList<(Guid Id, string Name, DateTime CreationDate, bool IsWritable)>>
             GetFileArchivesAsync()
         {
             return UseConnectionAsync(async connection =>
@@ -425,7 +425,7 @@ namespace Welletec.Pilot.PostgresConnector
             });
         }
 
-        public Task<IReadOnlyList<(Guid faId, Guid fileId, Guid version)>> GetAllFilesArchiveEntriesAsync(Guid faId)
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
         {
             return UseConnectionAsync(async connection =>
             {
@@ -434,7 +434,7 @@ namespace Welletec.Pilot.PostgresConnector
             });
         }
 
-        public Task<IReadOnlyList<(Guid faId, Guid fileId, Guid version)>> GetAllFilesArchiveEntriesAsync()
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync()
         {
             return UseConnectionAsync(async connection =>
             {
@@ -461,7 +461,7 @@ namespace Welletec.Pilot.PostgresConnector
             });
         }
 
-        public Task<(Guid faId, Guid version)> GetFaInfoByFileAsync(Guid fileId)
+        public Task<(Guid ObjectId, Guid FaId)> GetFaInfoByFileAsync(Guid fileId)
         {
             return UseConnectionAsync(async connection =>
             {

@@ -17,7 +17,7 @@ namespace Welletec.Pilot.PostgresConnector.UpdateScripts
     /// commands are built once and reused, so one instance must not run two selects at the same
     /// time on its connection.
     /// </summary>
-    public class ObjectsAllSelectorLimitOld : IObjectsAllSelectorLimit
+    public class ObjectsAllSelectorLimitOld : IObjectsAllSelectorLimit, IDisposable
     {
         private readonly NpgsqlCommand _command;
         private readonly NpgsqlParameter _paramLimit;

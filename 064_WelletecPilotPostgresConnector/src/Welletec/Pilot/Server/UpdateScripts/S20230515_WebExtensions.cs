@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Name = "WebExtension",
                 Sort = ++currentSort,
                 Id = ++lastTypeId,
-                Kind = TypeKind.Plugin,
+                Kind = TypeKind.System,
                 Icon = IconLoader.LoadIcon(WEB_EXTENSION_TYPE_ICON),
                 Attributes =
                 {
