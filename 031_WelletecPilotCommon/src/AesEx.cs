@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Common
         /// <summary>
         /// Changing it makes every stored encrypted value unreadable.
         /// </summary>
-        static readonly byte[] Key = SHA256.HashData(Encoding.UTF8.GetBytes("AES_KEY_PLACEHOLDER"));
+        static readonly byte[] Key = SHA256.HashData(Encoding.UTF8.GetBytes("Welletec.Pilot.AesEx shared key"));
 
         const int IvLength = 16;
 
