@@ -49,7 +49,11 @@ namespace Welletec.Pilot.DataClasses
         MessageAttachments = 4,
         Custom = 5,
         TaskAttachments = 6,
-        Publish = 7
+        Publish = 7,
+        SliceExecutors = 8,
+        Layer = 9,
+        LinkedTo = 10,
+        Section = 11
     }
 
     [ProtoContract]

@@ -48,13 +48,13 @@ namespace Welletec.Pilot.Core
             foreach (var id in ids)
             {
                 var obj = await backend.GetObjectAsync(id);
-                // With inheritable set, only inherited access is checked, matching the Descendants
+                // With inheritable set, only inheritable access is checked, matching the inheritable
                 // record that would be added.
                 var currentAccessLevel = await objectSecurity.CalcAccessPersonAwareAsync(obj,
                     orgUnit,
                     orgUnits,
                     people,
-                    inheritable ? AccessFlags.InheritedOnly : AccessFlags.Self);
+                    inheritable ? AccessFlags.InheritableOnly : AccessFlags.None);
 
                 // HasFlag needs every bit of accessLevel to be present already; a partial match
                 // still adds a record.
@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Core
                 var builder = modifier.EditObject(obj);
                 // DateTime.MaxValue gives the record no expiry.
                 builder.AddAccessRecord(orgUnitId, accessLevel, DateTime.MaxValue,
-                    inheritable ? AccessInheritance.Descendants : AccessInheritance.None);
+                    inheritable ? AccessInheritance.InheritUntilSecret : AccessInheritance.None);
                 changedObjects.Add(obj);
             }
 

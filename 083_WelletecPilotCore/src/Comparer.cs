@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {

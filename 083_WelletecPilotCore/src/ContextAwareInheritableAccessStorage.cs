@@ -25,17 +25,20 @@ namespace Welletec.Pilot.Core
                 var secretParentId = obj.SecretInfo.SecretParentId;
                 var checkSecretId = obj.Id == secretParentId;
                 // Walks Context from last to first. After the secret parent's key is passed, later
-                // entries give only records with Inheritance This, unless ignoreSecretInfo is set.
+                // entries give only records with Inheritance InheritWholeSubtree, unless
+                // ignoreSecretInfo is set.
                 for (int i = obj.Context.Count - 1; i >= 0; i--)
                 {
                     var key = obj.Context[i];
-                    if (_storage.TryGetValue(key, out var access))
+                    // The storage gives null for an object with no stored records.
+                    var access = _storage.LoadAsync(key).GetAwaiter().GetResult();
+                    if (access != null)
                     {
                         if (result == null)
                             result = new List<AccessRecord>();
 
                         var subAccess =
-                            (checkSecretId && !ignoreSecretInfo ? access.Where(x => x.Access.Inheritance == AccessInheritance.This) : access)
+                            (checkSecretId && !ignoreSecretInfo ? access.Where(x => x.Access.Inheritance == AccessInheritance.InheritWholeSubtree) : access)
                             .Where(x => x.Access.IsInheritable);
                         result.AddRange(subAccess);
                     }
@@ -69,7 +72,8 @@ namespace Welletec.Pilot.Core
             {
                 _lock.EnterWriteLock();
                 newInheritableRecords = obj.Access.Where(x => x.Access.IsInheritable).ToList();
-                if (!_storage.TryGetValue(obj.Id, out var oldInheritableRecords))
+                var oldInheritableRecords = _storage.LoadAsync(obj.Id).GetAwaiter().GetResult();
+                if (oldInheritableRecords == null)
                 {
                     if (!newInheritableRecords.Any())
                     {

@@ -206,7 +206,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
             int offset = 0;
             const int limit = 10000;
             // Objects are read in pages of 10000 by offset until a page comes back empty.
-            var selectedObjects = selectorLimit.Select(limit, offset, CancellationToken.None).ToArray();
+            var selectedObjects = selectorLimit.SelectAsync(limit, offset, CancellationToken.None).GetAwaiter().GetResult().ToArray();
             while (selectedObjects.Any())
             {
                 foreach (var selectedObject in selectedObjects)
@@ -220,7 +220,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                 }
 
                 offset += limit;
-                selectedObjects = selectorLimit.Select(limit, offset, CancellationToken.None).ToArray();
+                selectedObjects = selectorLimit.SelectAsync(limit, offset, CancellationToken.None).GetAwaiter().GetResult().ToArray();
             }
         }
 

@@ -26,8 +26,11 @@ namespace Welletec.Pilot.Core
         public string Configuration => _attribute.Configuration;
         public MAttrType Type => _attribute.Type;
         public int DisplayHeight => _attribute.DisplayHeight;
-        public bool InGroup => _attribute.InGroup;
+        public bool JoinWithPrevious => _attribute.JoinWithPrevious;
         public AttributeUniquenessType UniquenessType => _attribute.UniquenessType;
+        public string[] EditableForPositionsSource => _attribute.EditableForPositionsSource;
+        public string GroupTitle => _attribute.GroupTitle;
+        public bool IgnoreIndex => _attribute.IgnoreIndex;
 
         public MAttribute Clone()
         {
