@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Core
         public long LastChange => _object.LastChange;
         public IReadOnlyList<DChild> Children => _object.Children;
         public IReadOnlyList<DRelation> Relations => _object.Relations;
-        public IEnumerable<int> Subscribers => _object.Subscribers;
+        public IReadOnlyCollection<int> Subscribers => _object.Subscribers;
         public int CreatorId => _object.CreatorId;
         public IReadOnlyDictionary<string, DValue> Attributes => _object.Attributes;
         public INFilesSnapshot ActualFileSnapshot => _actualFileSnapshot;

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.Core
 {

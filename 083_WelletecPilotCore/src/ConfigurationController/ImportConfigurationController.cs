@@ -575,7 +575,7 @@ namespace Welletec.Pilot.Core.ConfigurationController
 
         private void RegisterNumerator(INAttribute resultAttr)
         {
-            if (resultAttr?.Type == MAttrType.Counter)
+            if (resultAttr?.Type == MAttrType.Numerator)
             {
                 // Counter attributes with no configuration declare no counters.
                 if (string.IsNullOrEmpty(resultAttr.Configuration))

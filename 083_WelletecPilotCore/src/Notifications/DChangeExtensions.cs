@@ -23,20 +23,20 @@ namespace Welletec.Pilot.Core.Notifications
         }
 
         /// <summary>
-        /// True whenever the new state is Deleted, including when the old state was already
-        /// Deleted.
+        /// True whenever the new state is InRecycleBin, including when the old state was already
+        /// InRecycleBin.
         /// </summary>
         public static bool HandleItemDeleted(INChange change)
         {
-            return change.New.StateInfo.State == ObjectState.Deleted;
+            return change.New.StateInfo.State == ObjectState.InRecycleBin;
         }
 
         /// <summary>
-        /// Only a Deleted to Alive change counts. Deleted to Frozen, for example, does not.
+        /// Only an InRecycleBin to Alive change counts. InRecycleBin to Frozen, for example, does not.
         /// </summary>
         public static bool HandleItemRestored(INChange change)
         {
-            return change.Old.StateInfo.State == ObjectState.Deleted && change.New.StateInfo.State == ObjectState.Alive;
+            return change.Old.StateInfo.State == ObjectState.InRecycleBin && change.New.StateInfo.State == ObjectState.Alive;
         }
 
         public static bool HandleItemMoved(INChange change)

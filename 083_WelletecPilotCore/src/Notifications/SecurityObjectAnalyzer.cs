@@ -48,15 +48,15 @@ namespace Welletec.Pilot.Core.Notifications
                     result.Add(subscriber);
                     continue;
                 }
-                // A subscriber who could read the object before it was deleted is still told about
-                // the deletion, even if the deleted state is no longer readable.
-                if (hasOldAccess && change.New != null && change.New.StateInfo.State == ObjectState.Deleted)
+                // A subscriber who could read the object before it went to the recycle bin is still
+                // told about the deletion, even if the deleted state is no longer readable.
+                if (hasOldAccess && change.New != null && change.New.StateInfo.State == ObjectState.InRecycleBin)
                 {
                     result.Add(subscriber);
                 }
 
                 // Likewise for restoration: readable now, even if the deleted state was not.
-                if (hasNewAccess && change.Old != null && change.Old.StateInfo.State == ObjectState.Deleted)
+                if (hasNewAccess && change.Old != null && change.Old.StateInfo.State == ObjectState.InRecycleBin)
                 {
                     result.Add(subscriber);
                 }
@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Core.Notifications
             if (!_persons.TryGetValue(subscriberId, out var subscriber))
                 return false;
             var access = await _objectSecurity.CalcAccessAsync(obj, AccessSubject.ByPerson(subscriber));
-            return access.HasFlag(AccessLevel.Read);
+            return access.HasFlag(AccessLevel.View);
         }
     }
 }

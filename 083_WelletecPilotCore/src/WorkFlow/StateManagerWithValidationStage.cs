@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Core.WorkFlow
             // Completed is reachable only from OnValidation, so a task in progress must pass
             // validation before it can be completed.
             var allowedActions = new List<Transition>();
-            allowedActions.Add(new Transition(State.New, Action.SetAssigned, State.Assigned));
+            allowedActions.Add(new Transition(State.None, Action.SetAssigned, State.Assigned));
             allowedActions.Add(new Transition(State.Assigned, Action.SetRevoked, State.Revoked));
             allowedActions.Add(new Transition(State.Assigned, Action.SetInProgress, State.InProgress));
             allowedActions.Add(new Transition(State.InProgress, Action.SetRevoked, State.Revoked));

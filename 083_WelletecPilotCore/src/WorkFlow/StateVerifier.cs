@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Core.WorkFlow
         {
             var actions = new List<Transition>()
             {
-                new Transition(State.PreAssigned, Action.SetAssigned, State.Assigned),
+                new Transition(State.None, Action.SetAssigned, State.Assigned),
                 new Transition(State.Assigned, Action.SetRevoked, State.Revoked),
                 new Transition(State.Assigned, Action.SetInProgress, State.InProgress),
                 new Transition(State.InProgress, Action.SetCompleted, State.Completed),

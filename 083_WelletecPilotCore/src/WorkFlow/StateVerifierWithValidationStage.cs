@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Core.WorkFlow
         {
             var actions = new List<Transition>();
 
-            actions.Add(new Transition(DataClasses.State.PreAssigned, Action.SetAssigned, DataClasses.State.Assigned));
+            actions.Add(new Transition(DataClasses.State.None, Action.SetAssigned, DataClasses.State.Assigned));
             actions.Add(new Transition(DataClasses.State.Assigned, Action.SetRevoked, DataClasses.State.Revoked));
             actions.Add(new Transition(DataClasses.State.Assigned, Action.SetInProgress, DataClasses.State.InProgress));
             actions.Add(new Transition(DataClasses.State.InProgress, Action.SetRevoked, DataClasses.State.Revoked));

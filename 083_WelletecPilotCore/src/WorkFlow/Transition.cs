@@ -25,9 +25,9 @@ namespace Welletec.Pilot.Core.WorkFlow
         public DataClasses.State ToState { get; set; }
 
         /// <summary>
-        /// If no target is given the transition leads to PreAssigned.
+        /// If no target is given the transition leads to None.
         /// </summary>
-        public Transition(DataClasses.State fromState, Action action, DataClasses.State toState = DataClasses.State.PreAssigned)
+        public Transition(DataClasses.State fromState, Action action, DataClasses.State toState = DataClasses.State.None)
         {
             FromState = fromState;
             Action = action;

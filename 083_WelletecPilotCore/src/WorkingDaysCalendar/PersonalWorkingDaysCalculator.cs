@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Core.WorkingDaysCalendar
         {
             // A change can make a schedule stop applying; in that case it is evicted in the branch
             // below.
-            if (e.ChangeKind == ChangeKind.Created || e.ChangeKind == ChangeKind.Changed)
+            if (e.ChangeKind == ChangeKind.Added || e.ChangeKind == ChangeKind.Updated)
             {
                 if (IsRelevant(e.Schedule))
                 {

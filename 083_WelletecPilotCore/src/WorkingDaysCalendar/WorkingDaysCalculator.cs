@@ -117,14 +117,14 @@ namespace Welletec.Pilot.Core.WorkingDaysCalendar
             WorkCalendarObjectInternal workCalendarObjectInternal;
             if (_workCalendars.TryRemove(id, out workCalendarObjectInternal))
             {
-                NotifySubscribers(new CalendarChangedEventArgs(id, ChangeKind.Deleted, null));
+                NotifySubscribers(new CalendarChangedEventArgs(id, ChangeKind.Removed, null));
             }
             else
             {
                 WorkCalendarExceptionObjectInternal workCalendarExceptionObjectInternal;
                 if (_workException.TryRemove(id, out workCalendarExceptionObjectInternal))
                 {
-                    NotifySubscribers(new CalendarChangedEventArgs(id, ChangeKind.Deleted, null));
+                    NotifySubscribers(new CalendarChangedEventArgs(id, ChangeKind.Removed, null));
                 }
             }
         }

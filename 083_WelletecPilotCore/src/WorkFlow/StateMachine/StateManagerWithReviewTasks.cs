@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Core.WorkFlow.StateMachine
         {
             var allowedActions = new List<Transition>
             {
-                new Transition(State.New, Action.SetAssigned, State.Assigned),
+                new Transition(State.None, Action.SetAssigned, State.Assigned),
                 new Transition(State.Assigned, Action.SetRevoked, State.Revoked),
                 new Transition( State.Revoked, Action.SetSendForRework, State.Assigned),
                 new Transition( State.Assigned, Action.SetCompleted, State.Completed) 

@@ -13,9 +13,9 @@ namespace Welletec.Pilot.Core.WorkFlow.StateMachine
         {
             var initState = initiaState ?? workFlowTask.State;
             IStateVerifier stateManager = null;
-            // Kind takes precedence: a ToReflect task uses the review lifecycle even when
+            // Kind takes precedence: an Acquaintance task uses the review lifecycle even when
             // WithValidationPhase is set.
-            if (workFlowTask.Kind == TaskKind.ToReflect)
+            if (workFlowTask.Kind == TaskKind.Acquaintance)
                 stateManager = new StateVerifierWithReviewTasks(initState);
             else
             {

@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Core.WorkFlow.StateMachine
         {
             var actions = new List<Transition>();
 
-            actions.Add(new Transition(State.PreAssigned, Action.SetAssigned, State.Assigned));
+            actions.Add(new Transition(State.None, Action.SetAssigned, State.Assigned));
             actions.Add(new Transition(State.Assigned, Action.SetRevoked, State.Revoked));
             actions.Add(new Transition(State.Revoked, Action.SetSendForRework, State.Assigned));
             actions.Add(new Transition(State.Assigned, Action.SetCompleted, State.Completed));
