@@ -1,6 +1,7 @@
 using System.Data.SQLite;
 using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

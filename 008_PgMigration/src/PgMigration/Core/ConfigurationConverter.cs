@@ -59,14 +59,14 @@ namespace PgMigration.Core
 
                 newDatabase.Id = database.Id;
                 newDatabase.Name = database.Name;
-                // Only databases in the Running state are marked as launched. The state itself is
+                // Only databases in the Launched state are marked as launched. The state itself is
                 // copied unchanged.
-                newDatabase.IsLaunched = database.State == Welletec.Pilot.DataClasses.DatabaseState.Running;
+                newDatabase.IsLaunched = database.State == Welletec.Pilot.DataClasses.DatabaseState.Launched;
                 newDatabase.State = database.State;
                 newDatabase.FileArchiveFolders = database.FileArchiveFolders;
 
                 connectionStringBuilder.Database = database.Name;
-                newDatabase.PgConnectionString = connectionStringBuilder.ToString().GetPgConnectionString();
+                newDatabase.PgConnectionString = ConnectionSettings.GetPgConnectionString(connectionStringBuilder.ToString());
 
                 // Warm-up is turned off for every migrated database.
                 newDatabase.WarmUp = false;

@@ -12,8 +12,44 @@ using Welletec.Pilot.Server;
 using Npgsql;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core.UpdateScripts;
-using Welletec.Pilot.Core.UpdateScripts.S20220210Core;
 using PostgresMigration;
+// The SQLite source is read with the server's selectors, the target written with the PostgreSQL connector's.
+using DatabaseConnector = Welletec.Pilot.Server.DatabaseConnector;
+using DatabaseVersionSelector = Welletec.Pilot.Server.DatabaseVersionSelector;
+using FAListSelector = Welletec.Pilot.Server.FAListSelector;
+using InheritableAccessAllSelector = Welletec.Pilot.Server.InheritableAccessAllSelector;
+using ObjectsAllGuidsSelector = Welletec.Pilot.Server.ObjectsAllGuidsSelector;
+using ObjectsAllSelectorLimit = Welletec.Pilot.Server.ObjectsAllSelectorLimit;
+using ObjectsCountSelector = Welletec.Pilot.Server.ObjectsCountSelector;
+using DatabaseIdSelector = Welletec.Pilot.Server.DatabaseIdSelector;
+using CounterAllSelector = Welletec.Pilot.Server.CounterAllSelector;
+using SettingsAllKeysSelector = Welletec.Pilot.Server.SettingsAllKeysSelector;
+using SettingsSelector = Welletec.Pilot.Server.SettingsSelector;
+using OrganizationUnitSelector = Welletec.Pilot.Server.OrganizationUnitSelector;
+using PersonSelector = Welletec.Pilot.Server.PersonSelector;
+using PersonFinder = Welletec.Pilot.Server.PersonFinder;
+using RulesAllSelector = Welletec.Pilot.Server.RulesAllSelector;
+using ChangesetDataByRuleIdSelector = Welletec.Pilot.Server.ChangesetDataByRuleIdSelector;
+using ChangesetSelector = Welletec.Pilot.Server.ChangesetSelector;
+using MetadataSelector = Welletec.Pilot.Server.MetadataSelector;
+using DisposableCommandBase = Welletec.Pilot.PostgresConnector.DisposableCommandBase;
+using FAListEntryInserter = Welletec.Pilot.PostgresConnector.FAListEntryInserter;
+using FAMediatorFilesAdder = Welletec.Pilot.PostgresConnector.FAMediatorFilesAdder;
+using HistoryItemUpdater = Welletec.Pilot.PostgresConnector.HistoryItemUpdater;
+using InheritableAccessUpdater = Welletec.Pilot.PostgresConnector.InheritableAccessUpdater;
+using SubscriptionsUpdater = Welletec.Pilot.PostgresConnector.SubscriptionsUpdater;
+using DatabaseIdUpdater = Welletec.Pilot.PostgresConnector.DatabaseIdUpdater;
+using CounterUpdater = Welletec.Pilot.PostgresConnector.CounterUpdater;
+using SettingsUpdater = Welletec.Pilot.PostgresConnector.SettingsUpdater;
+using NotificationInserter = Welletec.Pilot.PostgresConnector.NotificationInserter;
+using OrganizationUnitUpdater = Welletec.Pilot.PostgresConnector.OrganizationUnitUpdater;
+using PersonUpdater = Welletec.Pilot.PostgresConnector.PersonUpdater;
+using RuleUpdater = Welletec.Pilot.PostgresConnector.RuleUpdater;
+using RuleChangesetDataUpdater = Welletec.Pilot.PostgresConnector.RuleChangesetDataUpdater;
+using ChangesetDataUpdater = Welletec.Pilot.PostgresConnector.ChangesetDataUpdater;
+using MetadataUpdater = Welletec.Pilot.PostgresConnector.MetadataUpdater;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
+using ObjectUpdaterOld = Welletec.Pilot.PostgresConnector.UpdateScripts.ObjectUpdaterOld;
 
 namespace PgMigration.Core
 {
@@ -347,7 +383,7 @@ namespace PgMigration.Core
         private static async Task MigrateInheritableAccess(SQLiteConnection connection, NpgsqlConnection pgConnection, IProgress<double> progress)
         {
             using (var accessLoader = new InheritableAccessAllSelector(connection.AsConnectionPool()))
-            using (var accessUpdater = new InheritableAccessUpdater(pgConnection, isInfoBase: true))
+            using (var accessUpdater = new InheritableAccessUpdater(pgConnection, true))
             {
                 var inheritableAccessData = await accessLoader.SelectAsync();
                 double max = inheritableAccessData.Count;
@@ -365,7 +401,7 @@ namespace PgMigration.Core
             using (var objectGuidSelector = new ObjectsAllGuidsSelector(connection.AsConnectionPool()))
             using (var objectsSelector = new ObjectsAllSelectorLimit(connection.AsConnectionPool()))
             using (var objCountSelector = new ObjectsCountSelector(connection.AsConnectionPool()))
-            using (var objectUpdater = new ObjectUpdater(pgConnection))
+            using (var objectUpdater = new ObjectUpdaterOld(pgConnection))
             using (var subscriptionUpdater = new SubscriptionsUpdater(pgConnection))
             {
                 // The count is a double so that i / count is floating-point division; with
