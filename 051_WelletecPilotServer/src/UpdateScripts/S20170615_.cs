@@ -1,7 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.Threading.Tasks;
-using Welletec.Pilot.Core.Extensions;
+using static Welletec.Pilot.Core.Extensions;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts.Tools;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Server.Api.Updater;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

@@ -7,7 +7,6 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts

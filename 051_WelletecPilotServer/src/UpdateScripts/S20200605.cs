@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts

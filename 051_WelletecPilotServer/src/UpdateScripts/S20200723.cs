@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts

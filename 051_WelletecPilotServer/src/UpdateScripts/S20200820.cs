@@ -7,7 +7,6 @@ using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Messages;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 
 
 namespace Welletec.Pilot.Server.UpdateScripts

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts;
-using Welletec.Pilot.Core.UpdateScripts.SQLite;
 using Welletec.Pilot.DataClasses;
 using log4net;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Configuration;
 using Welletec.Pilot.Core.UpdateScripts.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Threading.Tasks;
-using Welletec.Pilot.Server.Core.DataLayer.Updaters;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

@@ -1,4 +1,5 @@
 using System.Data.SQLite;
+using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 

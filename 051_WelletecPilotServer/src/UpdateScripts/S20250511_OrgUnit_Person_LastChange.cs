@@ -1,7 +1,6 @@
 using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.Server.Core.DataLayer.Updaters;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 using System.Data.Common;
 using System.Data.SQLite;

@@ -1,5 +1,6 @@
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 

@@ -3,7 +3,6 @@ using Welletec.Pilot.Core.UpdateScripts;
 using System;
 using System.Data.SQLite;
 using System.Threading.Tasks;
-using Welletec.Pilot.Server.Core.DataLayer.Updaters;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

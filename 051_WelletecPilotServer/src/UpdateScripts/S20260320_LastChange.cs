@@ -1,5 +1,7 @@
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Threading;
+using System.Threading.Tasks;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 using DObjectLastChange = Welletec.Pilot.Server.Core.UpdateScripts.S20260320_LastChange.DObjectLastChange;
 
