@@ -1,3 +1,4 @@
+using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.Core.Search
 {
     /// <summary>
@@ -23,6 +24,14 @@ namespace Welletec.Pilot.Core.Search
         public string Connect()
         {
             return string.Empty;
+        }
+
+        public void Disconnect()
+        {
+        }
+
+        public void RemoveDatabase()
+        {
         }
 
         public void Dispose()
