@@ -5,6 +5,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

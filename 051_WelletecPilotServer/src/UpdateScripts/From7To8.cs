@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
+using DChat = Welletec.Pilot.DataClasses.DChat;
 using Welletec.Pilot.Server.Messages;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
 using System.Data.SQLite;
