@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 

@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.UpdateScripts

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 

@@ -2,6 +2,7 @@ using System.Data.SQLite;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using System.IO;
 using System.Data;

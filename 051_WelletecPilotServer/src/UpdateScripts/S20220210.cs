@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using log4net;
 

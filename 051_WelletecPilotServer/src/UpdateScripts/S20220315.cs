@@ -2,6 +2,8 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Utils;
+using DChat = Welletec.Pilot.DataClasses.DChat;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 using Welletec.Pilot.Server.Core;
 using log4net;
 using System;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using CoreExtensionType = Welletec.Pilot.Server.Core.UpdateScripts.S20230525_PilotServerExtensionType;

@@ -1,6 +1,8 @@
 using System.Data.Common;
 using System.Data.SQLite;
+using System.IO;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core.UpdateScripts;
 
