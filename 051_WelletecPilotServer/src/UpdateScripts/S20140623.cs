@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     // Names match exactly and case-sensitively; only these two types become
                     // folders.
                     if (type.Name == "File" || type.Name == "Project_folder")
-                        type.Kind = DataClasses.TypeKind.Folder;
+                        type.Kind = DataClasses.TypeKind.System;
                 }
                 await metadataUpdater.UpdateAsync(metadata);
             }

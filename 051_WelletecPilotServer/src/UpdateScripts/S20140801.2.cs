@@ -50,7 +50,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         // exactly one record for it.
                         obj.Access.RemoveAll(x => x.OrgUnitId == record.OrgUnitId);
                         obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, System.Guid.Empty,
-                           new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.No, AccessType.Allow)));
+                           new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.None, AccessType.Allow)));
                         // The object is saved after each changed record, not once per object.
                         await objectUpdater.UpdateAsync(obj);
                     }

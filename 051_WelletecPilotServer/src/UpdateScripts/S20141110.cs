@@ -68,7 +68,7 @@ CREATE TABLE [tasks] (
                     Name = TASK,
                     Sort = ++currentSort, 
                     Id = ++lastTypeId,
-                    Kind = TypeKind.Folder
+                    Kind = TypeKind.System
                 },
                 new MType
                 {
@@ -76,7 +76,7 @@ CREATE TABLE [tasks] (
                     Name = TASK_STAGE,
                     Sort = ++currentSort, 
                     Id = ++lastTypeId,
-                    Kind = TypeKind.Folder
+                    Kind = TypeKind.System
                 },
                 new MType
                 {
@@ -84,7 +84,7 @@ CREATE TABLE [tasks] (
                     Name = TASK_WORKFLOW,
                     Sort = ++currentSort, 
                     Id = ++lastTypeId,
-                    Kind = TypeKind.Folder
+                    Kind = TypeKind.System
                 }
             };
         }

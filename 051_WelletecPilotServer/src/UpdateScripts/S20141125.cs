@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     Name = TASK_FOLDER,
                     Sort = ++currentSort, 
                     Id = ++lastTypeId,
-                    Kind = TypeKind.Folder
+                    Kind = TypeKind.System
                 },
             };
         }

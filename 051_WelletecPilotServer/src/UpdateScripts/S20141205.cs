@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     Title = "Chat",
                     Name = TASK_CHAT,
                     Sort = ++currentSort,
-                    Kind = TypeKind.Folder,
+                    Kind = TypeKind.System,
                     Id = ++lastTypeId,
                 };
 

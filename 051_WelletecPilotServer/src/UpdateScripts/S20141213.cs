@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     Title = "Chat Message",
                     Name = TASK_CHAT_MESSAGE,
                     Sort = ++currentSort,
-                    Kind = TypeKind.Folder,
+                    Kind = TypeKind.System,
                     Id = ++lastTypeId,
                 };
 

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 taskRoot.Access.AddDistinct(new AccessRecord(
                     0, 0, 
                     Guid.Empty, 
-                    new Access((AccessLevel)199, DateTime.MaxValue, AccessInheritance.Tree, 0))
+                    new Access((AccessLevel)199, DateTime.MaxValue, AccessInheritance.InheritWholeSubtree, 0))
                 );
                 await oupdater.UpdateAsync(taskRoot);
             }

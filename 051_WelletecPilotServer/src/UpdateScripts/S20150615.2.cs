@@ -77,7 +77,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             };
 
             obj.Attributes["Extension_folder_name EE4DE4B7-FFB7-455E-8E15-C185CFDB34FA"] = "Root";
-            obj.Access.AddDistinct(new AccessRecord(0, 0, Guid.Empty, new Access(AccessLevel.NoAccess, DateTime.MaxValue, AccessInheritance.None, AccessType.Grant)));
+            obj.Access.AddDistinct(new AccessRecord(0, 0, Guid.Empty, new Access(AccessLevel.None, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow)));
             return obj;
         }
 
@@ -94,7 +94,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Id = ++lastTypeId,
                 Title = "Extension",
                 Name = "Extension",
-                Kind = TypeKind.File,
+                Kind = TypeKind.Service,
                 HasFiles = true,
                 Icon = IconLoader.LoadIcon("extension.svg"),
                 Attributes = {
@@ -121,7 +121,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Id = ++lastTypeId,
                 Title = "Extension Folder",
                 Name = "Extension_folder",
-                Kind = TypeKind.File,
+                Kind = TypeKind.Service,
                 Icon = IconLoader.LoadIcon("extension_folder.svg"),
                 Attributes = {
                         new MAttribute {

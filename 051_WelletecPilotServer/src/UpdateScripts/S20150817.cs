@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     Name = "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8",
                     Sort = ++currentSort,
                     Id = ++lastTypeId,
-                    Kind = TypeKind.SERVICE
+                    Kind = TypeKind.Service
                 }
             };
         }

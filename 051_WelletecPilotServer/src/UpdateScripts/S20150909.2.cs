@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Id = ++lastTypeId,
                 Title = "Report",
                 Name = "Report_6088AF81-061E-456E-9225-CF65B7B25368",
-                Kind = TypeKind.File,
+                Kind = TypeKind.Service,
                 HasFiles = true,
                 Icon = IconLoader.LoadIcon("report.svg"),
                 Attributes = {
@@ -103,7 +103,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Id = ++lastTypeId,
                 Title = "Report folder",
                 Name = "Report_Folder_F2CC6F1D-70E1-4E9B-B32F-BEB3E991318F",
-                Kind = TypeKind.File,
+                Kind = TypeKind.Service,
                 Icon = IconLoader.LoadIcon("report_folder.svg"),
                 Attributes = {
                         new MAttribute {

@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Name = "Task_template_folder_A0A09765-E6FB-4272-87EE-37793283DBC5",
                 Sort = (++currentSort),
                 Id = (++lastTypeId),
-                Kind = TypeKind.SystemCatalog,
+                Kind = TypeKind.System,
                 HasFiles = false,
                 Icon = IconLoader.LoadIcon("task_template_folder.svg"),
             };
@@ -68,7 +68,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Name = "Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5",
                 Sort = (++currentSort),
                 Id = (++lastTypeId),
-                Kind = TypeKind.SystemCatalog,
+                Kind = TypeKind.System,
                 Icon = IconLoader.LoadIcon("task_template.svg"),
             };
             templateType.Attributes.Add(new MAttribute { Title = "Name", Name = "Task_template_name_CE25F101-E758-4A68-9F16-E73B72F39FBC", Type = MAttrType.String, ShowInTree = true, Obligatory = true });

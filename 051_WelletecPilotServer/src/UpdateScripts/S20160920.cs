@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 // A root org unit with id 0 is written only when no org unit exists at all.
                 if (!orgUnitRoot.Any())
                 {
-                    await updater.UpdateAsync(new DOrganisationUnit { Id = 0, Kind = OrgUnitKind.Organization, IsDeleted = false, Title = "Root" });
+                    await updater.UpdateAsync(new DOrganisationUnit { Id = 0, Kind = OrgUnitKind.Department, IsDeleted = false, Title = "Root" });
                 }
             }
 

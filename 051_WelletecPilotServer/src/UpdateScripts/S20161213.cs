@@ -61,12 +61,12 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 AddAttribute(taskType, "TaskAgreement B4B97159-8CED-48F8-BED2-521E632F7A21", MAttrType.String);
                 // Only this attribute gets an explicit title; all the others derive theirs from
                 // the name.
-                AddAttribute(taskType, "TaskByCopyTo 6B50090E-67DD-421E-8169-0BE25EB8F2E7", MAttrType.Flags, "TaskAuditors");
+                AddAttribute(taskType, "TaskByCopyTo 6B50090E-67DD-421E-8169-0BE25EB8F2E7", MAttrType.Array, "TaskAuditors");
                 AddAttribute(taskType, "TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD", MAttrType.Integer);
                 AddAttribute(taskType, "DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082", MAttrType.DateTime);
                 AddAttribute(taskType, "DateOfStart_697B8750-588C-4D70-8BCB-0F0D2BFDDEF0", MAttrType.DateTime);
                 AddAttribute(taskType, "DateOfRevocation_FC69398D-5C11-4274-B68C-A3B2C6FF6FA5", MAttrType.DateTime);
-                AddAttribute(taskType, "Tags_BCA19031-E5A1-49D3-A55F-47B30A8F7243", MAttrType.Flags);
+                AddAttribute(taskType, "Tags_BCA19031-E5A1-49D3-A55F-47B30A8F7243", MAttrType.Array);
                 AddAttribute(taskType, "TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", MAttrType.Integer);
                 // The task type lists itself, so a task can hold sub-tasks.
                 AddChild(taskType, taskType);

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     return;
                 }
 
-                var hasAbstractType = meta.Types.Any(t => t.Kind == TypeKind.Abstract);
+                var hasAbstractType = meta.Types.Any(t => t.Kind == TypeKind.Service);
                 if (!hasAbstractType)
                 {
                     // Returns before the version bump, so nothing is written when no abstract
@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
                 foreach (var type in meta.Types)
                 {
-                    if (type.Kind != TypeKind.Abstract) continue;
+                    if (type.Kind != TypeKind.Service) continue;
                     type.Kind = TypeKind.System;
                 }
 

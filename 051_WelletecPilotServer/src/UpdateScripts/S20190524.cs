@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     foreach (var attribute in type.Attributes)
                     {
-                        if (attribute.Type == MAttrType.attrUserState)
+                        if (attribute.Type == MAttrType.UserState)
                         {
                             if (!_createdMachines.ContainsKey(attribute.Configuration))
                             {

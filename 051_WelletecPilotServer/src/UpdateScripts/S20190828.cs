@@ -63,12 +63,12 @@ namespace Welletec.Pilot.Server.UpdateScripts
         }
 
         /// <summary>
-        /// Simple means kind Task, exactly one stage and exactly one executor. One stage with two
+        /// Simple means kind Regular, exactly one stage and exactly one executor. One stage with two
         /// executors therefore becomes a common workflow.
         /// </summary>
         private bool IsSimpleTask(Workflow workflow)
         {
-            if (workflow.Kind != TaskKind.Task)
+            if (workflow.Kind != WorkflowKind.Regular)
                 return false;
             if (workflow.Stages.Count != 1)
                 return false;
@@ -91,7 +91,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
             foreach (var attachment in workflow.Attachments)
             {
-                task.Relations.Add(new DRelation { Id = Guid.NewGuid(), TargetId = attachment.Id, Type = RelationType.Attachment });
+                task.Relations.Add(new DRelation { Id = Guid.NewGuid(), TargetId = attachment.Id, Type = RelationType.TaskAttachments });
             }
 
             // The template holds a single change, for the one new task object.
@@ -139,7 +139,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     task.Attributes["signingRole"] = executor.Role;
                     foreach (var attachment in workflow.Attachments)
                     {
-                        task.Relations.Add(new DRelation { Id = Guid.NewGuid(), TargetId = attachment.Id, Type = RelationType.Attachment });
+                        task.Relations.Add(new DRelation { Id = Guid.NewGuid(), TargetId = attachment.Id, Type = RelationType.TaskAttachments });
                     }
                     stageObj.Children.Add(task);
                     tasks.Add(task);

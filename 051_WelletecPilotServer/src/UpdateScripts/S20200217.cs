@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     foreach (var attribute in type.Attributes)
                     {
-                        if (attribute.Type != MAttrType.attrState)
+                        if (attribute.Type != MAttrType.UserState)
                             continue;
 
                         // A state attribute's configuration holds its state machine id. Attributes

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
 using System.Data.SQLite;
@@ -24,7 +25,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     // The list is a copy, so obj.Relations can have items removed and added while
                     // it is looped over.
-                    var attachmentsRelations = obj.Relations.Where(r => r.Type == RelationType.Attachment).ToList();
+                    var attachmentsRelations = obj.Relations.Where(r => r.Type == RelationType.TaskAttachments).ToList();
 
                     if (!attachmentsRelations.Any())
                         continue;

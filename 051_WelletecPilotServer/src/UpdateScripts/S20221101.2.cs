@@ -93,13 +93,13 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     await faListCreator.CreateAsync();
                     // The name "File Archive 1" marks this as the first archive, and it is
-                    // registered as local.
+                    // registered as writable.
                     var name = isCyrillic ? "Файловый архив 1" : "File Archive 1";
                     await faListEntryInserter.InsertAsync(
                         uniqueFileArchiveGuid,
                         name,
                         DateTime.Now,
-                        isLocal: true);
+                        isWritable: true);
                 }
             }
             catch (Exception ex)

@@ -136,7 +136,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             {
                 Title = _cyrillicHelper.IsCyrillic ? "Состояние" : "State",
                 Name = STATE_ATTRIBUTE_NAME,
-                Type = MAttrType.attrStateMachine,
+                Type = MAttrType.UserState,
                 Configuration = autoFillString,
                 IsService = true,
             };

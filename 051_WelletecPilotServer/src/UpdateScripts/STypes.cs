@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     await updater.UpdateAsync(new DOrganisationUnit
                     {
                         Id = 0,
-                        Kind = OrgUnitKind.OrganisationUnit,
+                        Kind = OrgUnitKind.Department,
                         IsDeleted = false,
                         Title = "Root",
                     });
@@ -63,9 +63,9 @@ namespace Welletec.Pilot.Server.UpdateScripts
         internal static IEnumerable<MType> CreatePredefinedTypes()
         {
             var orderNumber = 0;
-            var rootObjectType = new MType { Title = "Root", Name = "Root_object_type", Sort = orderNumber, Id = 0, Kind = TypeKind.SystemType };
+            var rootObjectType = new MType { Title = "Root", Name = "Root_object_type", Sort = orderNumber, Id = 0, Kind = TypeKind.System };
 
-            var smartFolderType = new MType { Title = "Smart Folder", Name = "Smart_folder_type", Sort = ++orderNumber, Kind = TypeKind.SystemType, Id = 1 };
+            var smartFolderType = new MType { Title = "Smart Folder", Name = "Smart_folder_type", Sort = ++orderNumber, Kind = TypeKind.System, Id = 1 };
             var idTitle = smartFolderType.Id;
 
             // One attribute instance is shared by the project folder and file types.
@@ -76,7 +76,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Title = "Project folder",
                 Name = "Project_folder",
                 Sort = ++orderNumber,
-                Kind = TypeKind.SystemType,
+                Kind = TypeKind.System,
                 Icon = IconLoader.LoadIcon("folder.svg"),
                 Id = ++idTitle
             };
@@ -87,7 +87,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 Title = "File",
                 Name = "File",
                 Sort = ++orderNumber,
-                Kind = TypeKind.SystemType,
+                Kind = TypeKind.System,
                 Icon = IconLoader.LoadIcon("file.svg"),
                 Id = ++idTitle
             };
@@ -97,8 +97,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
             fileType.Attributes.Add(lastAccessTime);
             fileType.Attributes.Add(lastWriteTime);
 
-            var chatType = new MType { Title = "Chat", Name = TASK_CHAT, Sort = ++orderNumber, Kind = TypeKind.SystemType, Id = ++idTitle };
-            var chatMessageType = new MType { Title = "Chat Message", Name = TASK_CHAT_MESSAGE, Sort = ++orderNumber, Kind = TypeKind.SystemType, Id = ++idTitle };
+            var chatType = new MType { Title = "Chat", Name = TASK_CHAT, Sort = ++orderNumber, Kind = TypeKind.System, Id = ++idTitle };
+            var chatMessageType = new MType { Title = "Chat Message", Name = TASK_CHAT_MESSAGE, Sort = ++orderNumber, Kind = TypeKind.System, Id = ++idTitle };
 
             var types =
                 new[]
