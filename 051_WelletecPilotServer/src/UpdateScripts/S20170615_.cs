@@ -1,7 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.Threading.Tasks;
-using static Welletec.Pilot.Core.Extensions;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Server.UpdateScripts
 {
