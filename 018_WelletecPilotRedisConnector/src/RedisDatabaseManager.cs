@@ -11,6 +11,8 @@ using Welletec.Pilot.RedisConnector.Dto;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using StackExchange.Redis;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
 namespace Welletec.Pilot.RedisConnector
 {
@@ -244,7 +246,7 @@ namespace Welletec.Pilot.RedisConnector
             // A missing key or a value that is not a Guid both report "not supported" and set
             // handlerId to Guid.Empty.
             RedisValue value = _db.StringGet(GetShardedGlobalName(SUPPORTED_API_COMMANDS_STRING_KEY_NAME, commandName));
-            if (value != RedisValue.Null && Guid.TryParse(value, out handlerId))
+            if (value != RedisValue.Null && Guid.TryParse((string)value, out handlerId))
             {
                 return true;
             }
@@ -318,7 +320,7 @@ namespace Welletec.Pilot.RedisConnector
                 {
                     // Guid.Parse throws if the stored value is not a Guid. The lock is still
                     // released because it is held by a using block.
-                    setId = Guid.Parse(stateSetIdRedisValue);
+                    setId = Guid.Parse((string)stateSetIdRedisValue);
                 }
 
                 string personSetKey = GetShardedGlobalName(setId.ToString());
@@ -427,7 +429,7 @@ namespace Welletec.Pilot.RedisConnector
 
                 if (!stateSetIdRedisValue.IsNullOrEmpty)
                 {
-                    Guid setId = Guid.Parse(stateSetIdRedisValue);
+                    Guid setId = Guid.Parse((string)stateSetIdRedisValue);
                     string setKey = GetShardedGlobalName(setId.ToString());
 
                     await _db.SetRemoveAsync(setKey, personId);

@@ -2,7 +2,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.RedisConnector.Dto;
-using Welletec.Pilot.Server.Api.Authentication;
 using Welletec.Pilot.Server.Core.Config;
 using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.gRPC.Events;
@@ -17,6 +16,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Transport;
+using RedisConfig = Welletec.Pilot.Common.RedisConfig;
+using ProtoSerializer = Welletec.Pilot.Common.ProtoSerializer;
+using PilotServerOfflineException = Welletec.Pilot.Common.PilotServerOfflineException;
 
 namespace Welletec.Pilot.RedisConnector
 {
@@ -26,7 +28,7 @@ namespace Welletec.Pilot.RedisConnector
     /// kind. It also keeps a shared server version key so that an older node cannot start against
     /// newer data.
     /// </summary>
-    public class RedisEventsManager : RedisManagerBase, IRedisEventsManager, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber, IStartupInitializable
+    public partial class RedisEventsManager : RedisManagerBase, IRedisEventsManager, ISessionReleaseCommandListener, ISessionInvalidationNotifier, IServerEventPublisher, IServerEventSubscriber, IStartupInitializable
     {
         private const string SERVER_VERSION_STRING_KEY_NAME = "server:version";
 
@@ -447,7 +449,7 @@ namespace Welletec.Pilot.RedisConnector
         {
             // StringGet yields a null string for a missing key, and Version.TryParse rejects it,
             // so absence and garbage are handled alike.
-            if (!Version.TryParse(_db.StringGet(GetShardedGlobalName(SERVER_VERSION_STRING_KEY_NAME)), out var version))
+            if (!Version.TryParse((string)_db.StringGet(GetShardedGlobalName(SERVER_VERSION_STRING_KEY_NAME)), out var version))
             {
                 return new Version("0.0.0.0");
             }
@@ -528,7 +530,7 @@ namespace Welletec.Pilot.RedisConnector
         /// </summary>
         protected override bool IsOwnKey(string key)
         {
-            return key.IndexOf(RedisManagerBase.HashTag, StringComparison.Ordinal) >= 0;
+            return key.IndexOf(HashTag, StringComparison.Ordinal) >= 0;
         }
 
         private void OnLdapChanged(RedisChannel channel, RedisValue value)
@@ -635,6 +637,11 @@ namespace Welletec.Pilot.RedisConnector
         {
             LogReceivedEvent("License changed");
             foreach (var listener in _licenseChangedListeners)
+            {
+                EnqueueEvent(_eventsQueue, () => listener.OnLicenseChangedAsync());
+            }
+
+            foreach (var listener in _redisLicenseChangedListeners)
             {
                 EnqueueEvent(_eventsQueue, () => listener.OnLicenseChangedAsync());
             }
