@@ -21,6 +21,8 @@ namespace Welletec.Pilot.DataClasses
         ElementBook,
         Inherited,
         Boolean,
-        ByteArray
+        ByteArray,
+        Int64,
+        Json
     }
 }

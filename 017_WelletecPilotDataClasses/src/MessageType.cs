@@ -16,6 +16,7 @@ namespace Welletec.Pilot.DataClasses
         ChatRelation,
         MessageDropUnreadCounter,
         EditTextMessage,
-        MessageReaction
+        MessageReaction,
+        ForwardMessage
     }
 }

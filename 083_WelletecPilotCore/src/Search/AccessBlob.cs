@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Core.Search
 
         /// <summary>
         /// Splits obj.Context into two chains: below, whose records are always merged, and above,
-        /// of whose records only Inheritance==Enforce ones are merged.
+        /// of whose records only Inheritance==InheritWholeSubtree ones are merged.
         /// </summary>
         public static void SplitAncestors(INObject obj, List<Guid> below, List<Guid> above)
         {
@@ -156,32 +156,32 @@ namespace Welletec.Pilot.Core.Search
             var typeId = reader.ReadInt32();
             var positionId = reader.ReadInt32();
 
-            // State is checked before the subject, so locked objects give 255 even to deleted
-            // subjects.
-            if (state == ObjectState.Locked)
+            // State is checked before the subject, so permanently deleted objects give 255 even to
+            // deleted subjects.
+            if (state == ObjectState.DeletedPermanently)
                 return (AccessLevel)255;
 
             // A deleted subject is granted nothing and an administrator is granted everything.
             if (subject.IsDeleted)
-                return AccessLevel.Empty;
+                return AccessLevel.None;
             if (subject.IsAdmin)
                 return (AccessLevel)255;
 
-            // In Read state only the subject matching the stored position gets access, and ACL
+            // In the recycle bin only the subject matching the stored position gets access, and ACL
             // records are ignored.
-            if (state == ObjectState.Read)
-                return subject.IsMatch(positionId) ? (AccessLevel)199 : AccessLevel.Empty;
+            if (state == ObjectState.InRecycleBin)
+                return subject.IsMatch(positionId) ? (AccessLevel)199 : AccessLevel.None;
 
             var now = DateTime.UtcNow;
-            var allow = AccessLevel.Empty;
-            var deny = AccessLevel.Empty;
+            var allow = AccessLevel.None;
+            var deny = AccessLevel.None;
 
             for (int chain = 0; chain < ancestors.BelowCount; chain++)
             {
                 var above = ancestors.Below(chain);
-                // The chain did not decode - fail closed with Empty.
+                // The chain did not decode - fail closed with None.
                 if (above == null)
-                    return AccessLevel.Empty;
+                    return AccessLevel.None;
 
                 // Records in below chains are merged whatever their inheritance setting.
                 for (int i = 0; i < above.Count; i++)
@@ -192,13 +192,13 @@ namespace Welletec.Pilot.Core.Search
             {
                 var above = ancestors.Above(chain);
                 if (above == null)
-                    return AccessLevel.Empty;
+                    return AccessLevel.None;
 
                 for (int i = 0; i < above.Count; i++)
                 {
                     var record = above[i];
                     // Only enforced records pass down from this chain.
-                    if (record.Access.Inheritance != AccessInheritance.Enforce)
+                    if (record.Access.Inheritance != AccessInheritance.InheritWholeSubtree)
                         continue;
 
                     Accumulate(record.OrgUnitId, record.Access, subject, typeId, now, ref allow, ref deny);
@@ -213,8 +213,8 @@ namespace Welletec.Pilot.Core.Search
             // Deny wins bit by bit. Example: allow 0b0111 with deny 0b0010 gives 0b0101.
             var accessLevel = (AccessLevel)((byte)allow & ~(byte)deny);
 
-            // In Normal state only bits 4 and 8 of the result survive.
-            if (state == ObjectState.Normal)
+            // In Frozen state only bits 4 and 8 (View and Freeze) of the result survive.
+            if (state == ObjectState.Frozen)
                 accessLevel &= (AccessLevel)12;
 
             return accessLevel;
@@ -291,7 +291,7 @@ namespace Welletec.Pilot.Core.Search
         }
 
         /// <summary>
-        /// Decodes only the inheritable (Inheritance != Disable) records. Same byte format as Calc's inner loop.
+        /// Decodes only the inheritable (Inheritance != None) records. Same byte format as Calc's inner loop.
         /// </summary>
         public static IReadOnlyList<AccessRecord> ReadInheritableRecords(BytesRef blob)
         {
@@ -329,7 +329,7 @@ namespace Welletec.Pilot.Core.Search
                 }
 
                 var inheritance = (AccessInheritance)((flags & RECORD_INHERITANCE_MASK) >> RECORD_INHERITANCE_SHIFT);
-                if (inheritance == AccessInheritance.Disable)
+                if (inheritance == AccessInheritance.None)
                     continue;
 
                 var type = (flags & RECORD_DENY) != 0 ? AccessType.Deny : AccessType.Allow;

@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Core.Search
 
                 switch (sortDefinition.ComparerType)
                 {
-                    case ComparerType.OrgUnit:
+                    case ComparerType.OrgUnitTitle:
                         if (_getPeopleByPositions == null)
                             throw new ArgumentNullException(nameof(_getPeopleByPositions));
 
@@ -54,7 +54,7 @@ namespace Welletec.Pilot.Core.Search
                         var orgUnitField = new SortField(fieldName, orgUnitComparerSource, descending);
                         fields.Add(orgUnitField);
                         break;
-                    case ComparerType.UserState:
+                    case ComparerType.UserStateTitle:
                         if (_getUserStates == null)
                             throw new ArgumentNullException(nameof(_getUserStates));
 

@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Core.Search
         /// </summary>
         public static bool IsTask(this DObject obj)
         {
-            if (obj.Children[LinkType.Tasks].Count > 0)
+            if (obj.OldChildren.Tasks.Count > 0)
                 return true;
             if (obj.Attributes.Keys.Contains("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22"))
                 return true;

@@ -179,7 +179,8 @@ namespace Welletec.Pilot.Core.Search
         public void ClearLastSearchedDocumets(int personId)
         {
             var keys = _searches.Where(x => x.Key.personId == personId).ToList();
-            _searches.RemoveAll(keys);
+            foreach (var key in keys)
+                _searches.TryRemove(key.Key, out _);
         }
 
         private TopDocs Search(Guid searchId, int personId, Query query, Filter filter, Sort sort, int n, IndexSearcher searcher)
@@ -203,9 +204,9 @@ namespace Welletec.Pilot.Core.Search
 
             // Other message types are never indexed. This check runs after the lookup, so a
             // forward of any of these types still resolves its original first.
-            if (message.Type != MessageType.Text &&
-                message.Type != MessageType.Reply && 
-                message.Type != MessageType.Repost)
+            if (message.Type != MessageType.TextMessage &&
+                message.Type != MessageType.MessageAnswer && 
+                message.Type != MessageType.ForwardMessage)
                 return;
 
             var textData = message.GetMessageData<DTextMessageData>();
@@ -233,7 +234,7 @@ namespace Welletec.Pilot.Core.Search
             long previous = default;
             // Only moves the token forward, so writers finishing out of order cannot make a search
             // wait for an older generation.
-            InterlockedEx.TryUpdateIfGreater(ref _reopenToken, token, ref previous);
+            InterlockedEx.TryUpdateIfGreater(ref _reopenToken, token, out previous);
 
             _commiter.OnWriteActivity();
         }
@@ -244,7 +245,7 @@ namespace Welletec.Pilot.Core.Search
             var serverDate = message.ServerDate;
 
             // для пересланных сообщений надо происк/обновлять оригинальное
-            if (message.Type == MessageType.Repost && message.RelatedMessageId.HasValue)
+            if (message.Type == MessageType.ForwardMessage && message.RelatedMessageId.HasValue)
             {
                 var originMessage = await _getMessage(message.RelatedMessageId.Value);
                 // A forward whose original cannot be loaded is reported as Guid.Empty, and the

@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Core.Search
             if (type.Name == "File" || type.Name == "Project_folder")
                 return (typeFilterArray).Contains(type.Name);
 
-            return !type.IsService && type.Kind == TypeKind.Object;
+            return !type.IsService && type.Kind == TypeKind.User;
         }
 
         /// <summary>

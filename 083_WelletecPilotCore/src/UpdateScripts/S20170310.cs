@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
 		/// </summary>
 		public static DStateInfo GetState(DObject selectedObject)
         {
-            return new DStateInfo {State = ObjectState.Deleted, Date = GetDeleteDate(selectedObject), PersonId = GetDeletePersonId(selectedObject), PositionId = GetDeletePositionId(selectedObject)};
+            return new DStateInfo {State = ObjectState.InRecycleBin, Date = GetDeleteDate(selectedObject), PersonId = GetDeletePersonId(selectedObject), PositionId = GetDeletePositionId(selectedObject)};
         }
         private static int GetDeletePersonId(DObject selectedObject)
         {

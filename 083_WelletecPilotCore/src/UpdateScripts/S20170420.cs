@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                         signReq.PositionId,
                         signReq.PositionId,
                         selectedObject.Id,
-                        new Access(AccessLevel.ReadSecure, System.DateTime.MaxValue, AccessInheritance.OnlyWithThisFile));
+                        new Access(AccessLevel.View, System.DateTime.MaxValue, AccessInheritance.None));
                     // AddDistinct keeps a rerun from piling up duplicate records for the same
                     // position.
                     selectedObject.Access.AddDistinct(accessRecord);

@@ -23,7 +23,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
             int taskKind)
         {
             // The attribute is added to the type only if absent, so a rerun leaves the type alone.
-            AddAttribute(taskType, TASK_KIND, MAttrType.integer);
+            AddAttribute(taskType, TASK_KIND, MAttrType.Integer);
 
             // Only objects of the task type get a kind; others are left untouched.
             foreach (var selectedObject in selectorLimit.EnumerateToUpdate(guidsSelector).Where(x => x.TypeId == taskType.Id))

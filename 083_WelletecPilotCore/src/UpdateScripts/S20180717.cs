@@ -63,7 +63,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
         {
             foreach (var type in meta.Types)
             {
-                foreach (var attribute in type.Attributes.Where(a => a.Type == MAttrType.userState))
+                foreach (var attribute in type.Attributes.Where(a => a.Type == MAttrType.UserState))
                 {
                     var usc = GetNewUserStateConfiguration(attribute, meta);
                     attribute.Configuration = UserStatesConfigurationSerializer.Serialize(usc);

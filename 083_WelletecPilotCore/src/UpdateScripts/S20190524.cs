@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
         {
             // Skips the whole pass when no type declares a user-state attribute, so stores without
             // workflow states are never enumerated.
-            if (metadata.Types.All(x => x.Attributes.All(attr => attr.Type != MAttrType.mat_user_state))) return;
+            if (metadata.Types.All(x => x.Attributes.All(attr => attr.Type != MAttrType.UserState))) return;
 
             const int takeNum = 10000;
 
@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                 var type = metadata.Types.FirstOrDefault(x => x.Id == obj.TypeId);
                 if (type == null) continue;
 
-                var attrs = type.Attributes.Where(x => x.Type == MAttrType.mat_user_state);
+                var attrs = type.Attributes.Where(x => x.Type == MAttrType.UserState);
                 foreach (var attr in attrs)
                 {
                     // Objects whose attribute was never set are left untouched.

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                 INType type;
                 if (!types.TryGetValue(obj.TypeId, out type)) continue;
 
-                var attrs = type.Attributes.Where(x => x.Type == MAttrType.mat_user_state);
+                var attrs = type.Attributes.Where(x => x.Type == MAttrType.UserState);
                 foreach (var attr in attrs)
                 {
                     if (!obj.Attributes.ContainsKey(attr.Name)) continue;

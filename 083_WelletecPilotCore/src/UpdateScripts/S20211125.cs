@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
 
             // Share-read access on the root that never expires and is inherited by children. It is
             // added without checking for an existing record, so a rerun adds a duplicate.
-            obj.Access.Add(new AccessRecord(0, 0, obj.Id, new Access(AccessLevel.LevelShareRead, DateTime.MaxValue, AccessInheritance.Children, AccessType.TypeAllow, null)));
+            obj.Access.Add(new AccessRecord(0, 0, obj.Id, new Access(AccessLevel.View | AccessLevel.Share, DateTime.MaxValue, AccessInheritance.InheritUntilSecret, AccessType.Allow, null)));
             await updater(obj);
         }
     }

@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core.UpdateScripts

@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                         Name = NAME_ATTRIBUTE,
                         Title = recycleBinFolderTypeNameAttributeTitle,
                         ShowInTree = true,
-                        Type = MAttrType.attrString,
+                        Type = MAttrType.String,
                         Obligatory = true
                     }
                 }
@@ -86,7 +86,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                                 new Access
                                 {
                                     AccessLevel = (AccessLevel)5,
-                                    Inheritance = AccessInheritance.Default,
+                                    Inheritance = AccessInheritance.InheritUntilSecret,
                                     Type = AccessType.Allow
                                 })
                         },
@@ -127,7 +127,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
                                 new Access
                                 {
                                     AccessLevel = (AccessLevel)4,
-                                    Inheritance = AccessInheritance.Disable,
+                                    Inheritance = AccessInheritance.None,
                                     Type = AccessType.Allow
                                 })
                         }

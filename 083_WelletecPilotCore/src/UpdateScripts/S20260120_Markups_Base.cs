@@ -51,8 +51,8 @@ namespace Welletec.Pilot.Core.UpdateScripts
                     IsService = true,
                     Name = "markups",
                     Title = helper.IsCyrillic ? "Пометки" : "Markups",
-                    Type = MAttrType.attrJson,
-                    UniquenessType = AttributeUniquenessType.None,
+                    Type = MAttrType.Json,
+                    UniquenessType = AttributeUniquenessType.NotUnique,
                     IgnoreIndex = true,
                     DisplaySortOrder = type.Attributes.Count + 1
                 };

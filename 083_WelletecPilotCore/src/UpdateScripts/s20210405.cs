@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
             if (metadata == null) return;
             foreach (var type in metadata.Types)
             {
-                foreach (var attr in type.Attributes.Where(a => a.Type == MAttrType.mat_user_state))
+                foreach (var attr in type.Attributes.Where(a => a.Type == MAttrType.UserState))
                 {
                     // Only configurations that are a bare Guid are wrapped; those already in XML
                     // fail the parse and are left as is.

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Core.Search.QueryRunner
         public static IReadOnlyList<(BytesRef BytesRef, int Position)> GetFieldValues(this IIndexableField field, Analyzer analyzer)
         {
             var fieldType = field.IndexableFieldType;
-            var numericType = (fieldType as FieldType)?.NumericType ?? NumericType.NULL;
+            var numericType = (fieldType as FieldType)?.NumericType ?? NumericType.NONE;
             switch (numericType)
             {
                 case NumericType.INT32:
@@ -69,7 +69,7 @@ namespace Welletec.Pilot.Core.Search.QueryRunner
                                 (bytesRef, 0)
                             };
                     }
-                case NumericType.NULL:
+                case NumericType.NONE:
                     break;
                 // Numeric types other than those handled above, such as Single, are rejected
                 // rather than silently compared as text.

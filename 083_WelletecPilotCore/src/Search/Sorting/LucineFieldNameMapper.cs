@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.DataClasses;
 using J2N.Collections.Generic.Extensions;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Core.Search.Sorting
 {
@@ -61,18 +62,18 @@ namespace Welletec.Pilot.Core.Search.Sorting
             {
                 // Dates and user states share the string-sortable "s" prefix; integer and Int64
                 // both map to "i64".
-                case MAttrType.attrDateTime:
-                case MAttrType.attrUserState:
+                case MAttrType.DateTime:
+                case MAttrType.UserState:
                     return "s";
-                case MAttrType.attrString:
+                case MAttrType.String:
                     return "t";
-                case MAttrType.attrOrgUnit:
+                case MAttrType.OrgUnit:
                     return "i32";
-                case MAttrType.attrInteger:
-                case MAttrType.attrInt64:
+                case MAttrType.Integer:
+                case MAttrType.Int64:
                     return "i64";
-                case MAttrType.attrDouble:
-                case MAttrType.attrDecimal:
+                case MAttrType.Double:
+                case MAttrType.Decimal:
                     return "d";
                 default:
                     return null;
