@@ -21,6 +21,7 @@ namespace Welletec.Pilot.DataClasses
         Location,
         Unknown,
         Encrypted,
-        TextOriginal
+        TextOriginal,
+        ForwardMessage
     }
 }
