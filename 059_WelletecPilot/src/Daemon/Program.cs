@@ -24,6 +24,9 @@ using log4net;
 using log4net.Config;
 using Mono.Unix;
 using Mono.Unix.Native;
+using ConfigurationUpdater = Welletec.Pilot.Server.Config.UpdateScripts.ConfigurationUpdater;
+using DatabaseParameters = Welletec.Pilot.Server.Core.DatabaseParameters;
+using FileArchiveParameters = Welletec.Pilot.Server.Core.FileArchiveParameters;
 
 namespace Welletec.Pilot.Daemon
 {
@@ -138,7 +141,7 @@ namespace Welletec.Pilot.Daemon
 
         static void GetBasicConfiguration(out IDatabasesConfiguration configuration, out IReservationSettingsDb reservationSettingsDb)
         {
-            var configFileName = ConfigFileNameResolver.Resolve(Logger);
+            var configFileName = ConfigFileNameResolver.Resolve(Logger, string.Empty);
             ConfigurationUpdater.Update(configFileName);
 
             configuration = new ServerConfiguration(configFileName).DatabasesConfiguration;

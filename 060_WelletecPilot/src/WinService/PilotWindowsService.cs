@@ -25,6 +25,7 @@ using log4net.Appender;
 using log4net.Config;
 using log4net.Repository;
 using Welletec.Pilot.Updater.Interface;
+using ConfigurationUpdater = Welletec.Pilot.Server.Config.UpdateScripts.ConfigurationUpdater;
 
 namespace Welletec.Pilot.WinService
 {

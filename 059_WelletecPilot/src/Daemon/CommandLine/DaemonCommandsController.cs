@@ -15,6 +15,11 @@ using Welletec.Pilot.Server.Config.UpdateScripts;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.ServerAdmin;
 using log4net;
+using Configuration = Welletec.Pilot.Server.Core.Configuration;
+using ConfigurationUpdater = Welletec.Pilot.Server.Config.UpdateScripts.ConfigurationUpdater;
+using DatabaseParameters = Welletec.Pilot.Server.Core.DatabaseParameters;
+using FileArchiveParameters = Welletec.Pilot.Server.Core.FileArchiveParameters;
+using ServerAdministrator = Welletec.Pilot.Server.Core.ServerAdministrator;
 
 namespace Welletec.Pilot.Daemon.CommandLine
 {
@@ -303,7 +308,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
             }
 
             var loader = new ConfigDatabaseConnector(ConnectionSettings.GetPgConnectionString(args[1]));
-            var config = loader.ReadConfigString(SettingsKind.Configuration);
+            var config = loader.ReadConfigString(SettingsKind.Config);
             File.WriteAllText(args[2], config);
         }
 
@@ -346,7 +351,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
                     stream.Position = 0;
                     var cfgBytes = stream.ToArray();
 
-                    loader.WriteConfig(cfgBytes, SettingsKind.Configuration);
+                    loader.WriteConfig(cfgBytes, SettingsKind.Config);
                 }
             }
         }
@@ -410,7 +415,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
                 serializer.Serialize(stream, configuration);
                 stream.Position = 0;
                 var cfgBytes = stream.ToArray();
-                loader.WriteConfig(cfgBytes, SettingsKind.Configuration);
+                loader.WriteConfig(cfgBytes, SettingsKind.Config);
             }
 
             Console.WriteLine("Wrote new admin to configuration db.");
