@@ -293,7 +293,7 @@ namespace Welletec.Pilot.ServerAdmin
         private void PrintStatusCommand(string[] args)
         {
             // Reads the Status of the cached ServiceController. No Refresh() call is made here.
-            Console.WriteLine(_serviceController.GetService().ServiceName +
+            Console.WriteLine(_serviceController.ServiceName +
                               " service is " + _serviceController.GetStatus());
             Console.WriteLine();
         }
@@ -301,6 +301,11 @@ namespace Welletec.Pilot.ServerAdmin
         private void StartServiceCommand(string[] args)
         {
             var service = _serviceController.GetService();
+            if (service == null)
+            {
+                PrintStatusCommand(null);
+                return;
+            }
             if (service.Status == System.ServiceProcess.ServiceControllerStatus.Running
                 || service.Status == System.ServiceProcess.ServiceControllerStatus.StartPending)
             {
@@ -318,6 +323,11 @@ namespace Welletec.Pilot.ServerAdmin
         private void StopServiceCommand(string[] args)
         {
             var service = _serviceController.GetService();
+            if (service == null)
+            {
+                PrintStatusCommand(null);
+                return;
+            }
             if (service.Status == System.ServiceProcess.ServiceControllerStatus.Stopped
                 || service.Status == System.ServiceProcess.ServiceControllerStatus.StopPending)
             {

@@ -9,11 +9,18 @@ namespace Welletec.Pilot.ServerAdmin
     internal class PilotServiceController : IDisposable
     {
         private readonly ServiceController _service;
+        private readonly string _serviceName;
 
         public PilotServiceController(string serviceName)
         {
-            _service = new ServiceController(serviceName);
+            _serviceName = serviceName;
+            // Windows services exist only on Windows. Elsewhere no controller is made, and the
+            // service reads as not installed.
+            if (OperatingSystem.IsWindows())
+                _service = new ServiceController(serviceName);
         }
+
+        public string ServiceName => _serviceName;
 
         public ServiceController GetService()
         {
@@ -22,8 +29,8 @@ namespace Welletec.Pilot.ServerAdmin
 
         public string GetStatus()
         {
-            // The constructor always assigns _service, so this branch is not taken with the shown
-            // constructor. A missing service shows up instead when Status is read.
+            // Outside Windows there is no controller. On Windows a missing service shows up
+            // instead when Status is read.
             if (_service == null)
             {
                 return "not installed";
