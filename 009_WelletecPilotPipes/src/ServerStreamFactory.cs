@@ -8,6 +8,10 @@ namespace Welletec.Pilot.Pipes
     {
         public NamedPipeServerStream CreateStream(string pipeName, int maxNumberOfServerInstances)
         {
+            // Pipe ACLs exist only on Windows; elsewhere the socket file's permissions apply.
+            if (!System.OperatingSystem.IsWindows())
+                return new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumberOfServerInstances,
+                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous, PipeConsts.BufferSize, PipeConsts.BufferSize);
             return NamedPipeServerStreamAcl.Create(
                 pipeName, PipeDirection.InOut, 
                 maxNumberOfServerInstances, 
