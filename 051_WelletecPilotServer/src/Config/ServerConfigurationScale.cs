@@ -43,6 +43,7 @@ namespace Welletec.Pilot.Server.Config
             RedisConfig = new RedisConfig() { ConnectionString = Configuration.RedisConnectionString, ClusterId = GetClusterId() };
             _indexPath = param.IndexPath;
             _snapshotPath = param.SnapshotPath;
+            IsReadOnlyNode = param.IsReadOnlyNode;
             Configuration.ServerParamaters = param.ServerParameters;
             PipeName = string.IsNullOrEmpty(param.PipeName) ? "pilot_server_admin" : param.PipeName;
             // Without a given node id, each start gets a new random identity.

@@ -20,6 +20,8 @@ namespace Welletec.Pilot.Server.Config
         public string SnapshotPath { get; set; }
         public string LogFilePath { get; set; }
         public int LogFileSize { get; set; }
+
+        public bool IsReadOnlyNode { get; set; }
         public string PipeName { get; set; }
         public int CompletionPortThreads { get; set; } = 100;
         public int MinWorkerThreads { get; set; } = 100;

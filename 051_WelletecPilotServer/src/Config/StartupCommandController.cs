@@ -53,6 +53,9 @@ namespace Welletec.Pilot.Server.Config
                     case StartupCommandNames.LOGFILE_SIZE_COMMAND:
                         result.LogFileSize = int.Parse(val, CultureInfo.InvariantCulture);
                         break;
+                    case StartupCommandNames.READONLY_COMMAND:
+                        result.IsReadOnlyNode = bool.Parse(val);
+                        break;
                     case StartupCommandNames.PIPE_NAME_COMMAND:
                         result.PipeName = val;
                         break;
