@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -11,7 +12,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// field.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerActivityImporter : IPartDefinitionImporterMany<IServerActivity>
+    class ServerActivityImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IServerActivity>
     {
         [ImportMany(typeof(IServerActivity))]
         private IEnumerable<IServerActivity> _serverActivities;
@@ -36,7 +37,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// separate from plain activities.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerCommitActivityImporter : IPartDefinitionImporterMany<IServerCommitActivity>
+    class ServerCommitActivityImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IServerCommitActivity>
     {
         [ImportMany(typeof(IServerCommitActivity))]
         private IEnumerable<IServerCommitActivity> _serverActivities;

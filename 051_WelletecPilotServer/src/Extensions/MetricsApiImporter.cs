@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -11,7 +12,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// part.
     /// </summary>
     [ImportPartDefinitionType]
-    internal class MetricsApiImporter : IPartDefinitionImporterMany<IMetricsApi>
+    internal class MetricsApiImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IMetricsApi>
     {
         [ImportMany(typeof(IMetricsApi))]
         private IEnumerable<IMetricsApi> _metricsApis;

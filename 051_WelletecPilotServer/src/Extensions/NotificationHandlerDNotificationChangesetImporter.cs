@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -12,7 +13,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// finds it through its IPartDefinitionImporterMany type, so one importer per handler type.
     /// </summary>
     [ImportPartDefinitionType]
-    internal class NotificationHandlerDNotificationChangesetImporter : IPartDefinitionImporterMany<INotificationHandler<DNotificationChangeset>>,
+    internal class NotificationHandlerDNotificationChangesetImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<INotificationHandler<DNotificationChangeset>>,
         IPartImportsSatisfiedNotification, IServerImportConstraint<INotificationHandler<DNotificationChangeset>>
     {
         [ImportMany]

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -12,7 +13,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// matching this handler type.
     /// </summary>
     [ImportPartDefinitionType]
-    internal class NotificationHandlerNotifiableDMessageImporter : IPartDefinitionImporterMany<INotificationHandler<NotifiableDMessage>>,
+    internal class NotificationHandlerNotifiableDMessageImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<INotificationHandler<NotifiableDMessage>>,
         IPartImportsSatisfiedNotification, IServerImportConstraint<INotificationHandler<NotifiableDMessage>>
     {
         [ImportMany]

@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -11,7 +12,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// composition runs.
     /// </summary>
     [ImportPartDefinitionType]
-    class PostCommitListenerImporter : IPartDefinitionImporterMany<IPostCommitListener>
+    class PostCommitListenerImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IPostCommitListener>
     {
         [ImportMany(typeof(IPostCommitListener))]
         private IEnumerable<IPostCommitListener> _postCommitListeners;

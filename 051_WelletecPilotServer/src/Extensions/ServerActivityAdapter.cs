@@ -6,6 +6,9 @@ using Welletec.Pilot.AutomationScripts.Activities;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ServerExtensions.SDK;
+using TargetType = Welletec.Pilot.DataModifier.TargetType;
+using RelationFilterByChangeKind = Welletec.Pilot.DataModifier.RelationFilterByChangeKind;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Server.Extensions;
 

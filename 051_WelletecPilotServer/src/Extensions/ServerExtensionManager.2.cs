@@ -18,6 +18,7 @@ using Welletec.Pilot.ServerExtensions.SDK;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Core.ScriptCompiler;
 using log4net;
+using ExportsContainer = Welletec.Pilot.Common.Extensions.ExportsContainer;
 
 namespace Welletec.Pilot.Server.Extensions
 {

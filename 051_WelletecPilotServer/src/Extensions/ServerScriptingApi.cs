@@ -5,6 +5,7 @@ using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ServerExtensions.SDK;
+using ImportPartDefinitionTypeAttribute = Welletec.Pilot.Common.Extensions.ImportPartDefinitionTypeAttribute;
 
 namespace Welletec.Pilot.Server.Extensions
 {
@@ -12,7 +13,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// Collects server API factories from extensions. GetImport returns null before composition.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerApiFactoryImporter : IPartDefinitionImporterMany<IServerApiFactory>
+    class ServerApiFactoryImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IServerApiFactory>
     {
         [ImportMany(typeof(IServerApiFactory))]
         private IEnumerable<IServerApiFactory> _serverApiFactory;
@@ -34,7 +35,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// other importers.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerUserLogExtensionImporter : IPartDefinitionImporterMany<IUserActionLogExtension>
+    class ServerUserLogExtensionImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IUserActionLogExtension>
     {
         [ImportMany(typeof(IUserActionLogExtension))]
         private IEnumerable<IUserActionLogExtension> _extensions;
@@ -56,7 +57,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// interface, and vice versa.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerUserLogExtensionImporter2 : IPartDefinitionImporterMany<IUserActionLogExtension2>
+    class ServerUserLogExtensionImporter2 : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IUserActionLogExtension2>
     {
         [ImportMany(typeof(IUserActionLogExtension2))]
         private IEnumerable<IUserActionLogExtension2> _extensions;
@@ -77,7 +78,7 @@ namespace Welletec.Pilot.Server.Extensions
     /// into a list.
     /// </summary>
     [ImportPartDefinitionType]
-    class ServerUserLogAppenderImporter : IPartDefinitionImporterMany<IUserActionAppender>
+    class ServerUserLogAppenderImporter : Welletec.Pilot.Common.Extensions.IPartDefinitionImporterMany<IUserActionAppender>
     {
         [ImportMany(typeof(IUserActionAppender))]
         private IEnumerable<IUserActionAppender> _extensions;

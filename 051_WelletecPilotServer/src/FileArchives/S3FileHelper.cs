@@ -4,6 +4,7 @@ using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.FileArchives;
 

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Welletec.Pilot.DataClasses;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.FileArchives
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
-using Welletec.Pilot.Server.Authentication;
-using Welletec.Pilot.Server.Authentication.Providers;
 using Welletec.Pilot.Server.Config;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Core.Config;

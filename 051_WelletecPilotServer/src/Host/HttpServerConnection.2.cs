@@ -13,8 +13,6 @@ using Welletec.Pilot.Server.Info;
 using Welletec.Pilot.Server.Notifications;
 using Welletec.Pilot.Server.Rules;
 using Welletec.Pilot.Server.ServerCommandApi;
-using Welletec.Pilot.Server.Services;
-using Welletec.Pilot.Server.Shared;
 using Welletec.Pilot.Server.Update;
 using Welletec.Pilot.Server.Utils;
 using Welletec.Pilot.ServerExtensions.SDK;
@@ -28,6 +26,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Server.Transport;
+using HtmlOrUrl = Welletec.Pilot.Server.Transport.HtmlOrUrl;
 
 namespace Welletec.Pilot.Server.Host
 {

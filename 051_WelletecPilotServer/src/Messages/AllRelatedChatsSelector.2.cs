@@ -2,6 +2,7 @@ using System.Data;
 using System.Data.SQLite;
 using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.Messages;
 

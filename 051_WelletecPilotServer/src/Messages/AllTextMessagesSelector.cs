@@ -7,6 +7,7 @@ using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
 using System.Threading.Tasks;
 using System.Threading;
+using DMessage = Welletec.Pilot.DataClasses.DMessage;
 
 namespace Welletec.Pilot.Server.Messages
 {

@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 
 namespace Welletec.Pilot.Server.Messages
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using SQLiteParameter = System.Data.SQLite.SQLiteParameter;
+using DMessage = Welletec.Pilot.DataClasses.DMessage;
 
 namespace Welletec.Pilot.Server.Messages
 {

@@ -12,6 +12,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Threading.Tasks;
+using DMessage = Welletec.Pilot.DataClasses.DMessage;
+using ChatRelationType = Welletec.Pilot.DataClasses.ChatRelationType;
+using INMessage = Welletec.Pilot.Core.INMessage;
+using NotifiableDMessage = Welletec.Pilot.DataClasses.NotifiableDMessage;
 
 namespace Welletec.Pilot.Server.Messages
 {

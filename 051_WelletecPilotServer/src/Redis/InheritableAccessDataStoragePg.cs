@@ -19,14 +19,14 @@ namespace Welletec.Pilot.Server.Redis
             _reader = reader;
         }
 
-        public async Task<(bool, IReadOnlyList<AccessRecord>)> TryGetValueAsync(Guid objId)
+        public async Task<(bool, System.Collections.Generic.IReadOnlyList<AccessRecord>)> TryGetValueAsync(Guid objId)
         {
             var access = await _reader.LoadInheritableAccessAsync(objId);
             // A null result from the reader means no stored value, and reports false.
             return (access != null, access);
         }
 
-        public Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
+        public Task<IReadOnlyDictionary<Guid, System.Collections.Generic.IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
         {
             return _reader.LoadInheritableAccessAsync(objIds);
         }

@@ -17,6 +17,7 @@ using MailKit.Net.Smtp;
 using MailKit.Security;
 using MimeKit;
 using MimeKit.Text;
+using INObject = Welletec.Pilot.Core.INObject;
 
 namespace Welletec.Pilot.Server.Automation.Activities
 {

@@ -10,6 +10,7 @@ using log4net;
 using System.Linq;
 using Welletec.Pilot.Common;
 using MimeKit;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Server.Automation.Activities
 {

@@ -10,6 +10,8 @@ using Welletec.Pilot.Server.UpdateScripts;
 using System.Data;
 using System.Data.SQLite;
 using Welletec.Pilot.Common;
+using INObject = Welletec.Pilot.Core.INObject;
+using DChat = Welletec.Pilot.DataClasses.DChat;
 
 namespace Welletec.Pilot.Server.Messages.UpdateScripts
 {
@@ -128,7 +130,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
         }
 
         private static void CreateChat(IEnumerable<DObject> messages, DObject taskObj, ChatUpdater chatCreator, ChatRelationUpdater chatRelationCreator,
-            MessageUpdaterBeforeSeq messageCreator, ChatMemberUpdater memberUpdater, IReadOnlyList<DPerson> people)
+            MessageUpdaterBeforeSeq messageCreator, ChatMemberUpdater memberUpdater, System.Collections.Generic.IReadOnlyList<DPerson> people)
         {
             // The creation date and creator come from the first message in children order. The
             // caller must pass a non-empty list, because First throws on an empty one.
@@ -215,7 +217,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
         /// Only the task creator becomes admin. Every member gets the task creation time as its
         /// update date.
         /// </summary>
-        private static void AddMembers(DObject taskObj, ChatMemberUpdater memberUpdater, IReadOnlyList<DPerson> people, DChat chat)
+        private static void AddMembers(DObject taskObj, ChatMemberUpdater memberUpdater, System.Collections.Generic.IReadOnlyList<DPerson> people, DChat chat)
         {
             //add author
             var creator = new DChatMember
@@ -236,7 +238,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
                 AddPersonOnPosition(auditor, memberUpdater, people, chat, taskObj.Created);
             }
         }
-        private static void AddPersonOnPosition(int positionId, ChatMemberUpdater memberUpdater, IReadOnlyList<DPerson> people, DChat chat, DateTime date)
+        private static void AddPersonOnPosition(int positionId, ChatMemberUpdater memberUpdater, System.Collections.Generic.IReadOnlyList<DPerson> people, DChat chat, DateTime date)
         {
             // Only a person's first position is compared, and a person with no positions compares
             // as 0. When no one matches, the position is skipped.
