@@ -1,0 +1,13 @@
+// Stand-in for Pri.LongPath.Directory (the Pri.LongPath library, not served by any registry).
+// Each member hands on to System.IO.Directory.
+using System.IO;
+
+namespace Pri.LongPath
+{
+    public static class Directory
+    {
+        public static bool Exists(string path) => System.IO.Directory.Exists(path);
+
+        public static DirectoryInfo CreateDirectory(string path) => System.IO.Directory.CreateDirectory(path);
+    }
+}

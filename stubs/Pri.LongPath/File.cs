@@ -1,0 +1,17 @@
+// Stand-in for Pri.LongPath.File (the Pri.LongPath library, not served by any registry).
+// Each member hands on to System.IO.File.
+using System.IO;
+
+namespace Pri.LongPath
+{
+    public static class File
+    {
+        public static bool Exists(string path) => System.IO.File.Exists(path);
+
+        public static FileStream Open(string path, FileMode mode) => System.IO.File.Open(path, mode);
+
+        public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);
+
+        public static FileStream Open(string path, FileMode mode, FileAccess access, FileShare share) => System.IO.File.Open(path, mode, access, share);
+    }
+}
