@@ -13,9 +13,9 @@ using Welletec.Pilot.Server.Core.Security;
 using Welletec.Pilot.Server.Journal;
 using Welletec.Pilot.Server.Security;
 using log4net;
-using INType = Welletec.Pilot.Core.INType;
-using INObject = Welletec.Pilot.Core.INObject;
-using INChange = Welletec.Pilot.Core.INChange;
+using INType = Welletec.Pilot.DataClasses.INType;
+using INObject = Welletec.Pilot.DataClasses.INObject;
+using INChange = Welletec.Pilot.DataClasses.INChange;
 
 namespace Welletec.Pilot.Server.ActionsLogger
 {

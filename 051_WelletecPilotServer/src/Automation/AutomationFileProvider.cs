@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Server.Automation
             return isExists;
         }
 
-        public async Task<(bool isExists, Guid newId)> ExistsAsync(Guid fileId)
+        public async Task<(bool, Guid)> ExistsAsync(Guid fileId)
         {
             return await _fileArchive.ExistsAsync(fileId);
         }

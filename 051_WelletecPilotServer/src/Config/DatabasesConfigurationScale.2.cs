@@ -149,7 +149,7 @@ namespace Welletec.Pilot.Server.Config
             Save();
         }
 
-        public void SetDatabaseId(string databaseName, Guid id)
+        public virtual void SetDatabaseId(string databaseName, Guid id)
         {
             GetDatabaseItem(databaseName).Id = id;
             Save();

@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Server.Messages
     /// Base of the server-side message processors. Each processor names the message types it
     /// handles; a message of any other type is left alone and yields no messages.
     /// </summary>
-    abstract class MessageProcessor : IMessageProcessor
+    public abstract class MessageProcessor : IMessageProcessor
     {
         public abstract IEnumerable<MessageType> ProcessingMessageTypes { get; }
 

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server.Pipes
 	/// Dispatches administrator commands received by the pipe server and sends each command's
 	/// result or error text back to the admin client.
 	/// </summary>
-	public class PipeCommandController : IPipeCommandController
+	internal class PipeCommandController : IPipeCommandController
 	{
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(PipeCommandController));
 		private readonly IBackupLongRunningProcesses _longRunningProcesses;

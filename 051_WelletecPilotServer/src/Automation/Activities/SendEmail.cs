@@ -17,7 +17,7 @@ using MailKit.Net.Smtp;
 using MailKit.Security;
 using MimeKit;
 using MimeKit.Text;
-using INObject = Welletec.Pilot.Core.INObject;
+using INObject = Welletec.Pilot.DataClasses.INObject;
 
 namespace Welletec.Pilot.Server.Automation.Activities
 {
