@@ -3,6 +3,7 @@ using Welletec.Pilot.DataClasses;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.Messages
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.ServerExtensions.SDK;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.Journal.DAL
 {
