@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Server.Extensions;
 [ImportPartDefinitionType]
 internal class ExternalTasksApiImporter : IPartDefinitionImporterMany<IExternalTaskServiceAsync>,
     System.ComponentModel.Composition.IPartImportsSatisfiedNotification,
-    IServerImportConstraint<IExternalTaskServiceAsync>
+    Welletec.Pilot.ServerExtensions.SDK.IServerImportConstraint<IExternalTaskServiceAsync>
 {
     [System.ComponentModel.Composition.ImportMany(typeof(IExternalTaskServiceAsync))]
     private IEnumerable<IExternalTaskServiceAsync> _externalTasksApis;

@@ -1,6 +1,7 @@
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.Messages
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.Server.Model;
-using Welletec.Pilot.Server.Model.TransactionHandlers;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Security;
 using Welletec.Pilot.DataClasses;

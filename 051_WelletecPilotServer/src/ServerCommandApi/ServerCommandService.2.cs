@@ -3,8 +3,6 @@ using System.IO;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
-using Welletec.Pilot.Server.Model;
-using Welletec.Pilot.Server.Model.TransactionHandlers;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Security;
