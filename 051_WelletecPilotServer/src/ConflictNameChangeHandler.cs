@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

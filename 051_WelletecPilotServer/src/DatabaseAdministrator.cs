@@ -6,6 +6,8 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.Server.Api.Contracts;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

@@ -3,6 +3,7 @@ using System;
 using System.Threading;
 using System.Collections.Concurrent;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

@@ -1,6 +1,7 @@
 using Welletec.Pilot.Core;
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

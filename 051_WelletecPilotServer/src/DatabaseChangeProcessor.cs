@@ -8,6 +8,7 @@ using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Rules;
 using Welletec.Pilot.Transport;
 using log4net;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

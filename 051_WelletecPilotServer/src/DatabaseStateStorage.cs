@@ -7,6 +7,7 @@ using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.RedisConnector.Dto;
 using Welletec.Pilot.Server.Core;
 using log4net;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Server
 {

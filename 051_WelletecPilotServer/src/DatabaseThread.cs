@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Welletec.Pilot.Server
 {
-    static class Extensions
+    static class ServerObjectExtensions
     {
         public static IEnumerable<Guid> GetObjectFileBodies(this INObject obj)
         {

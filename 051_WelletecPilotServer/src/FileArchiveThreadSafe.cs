@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.DataClasses;
+using Nito.AsyncEx;
 
 namespace Welletec.Pilot.Server
 {

@@ -5,6 +5,7 @@ using System.Data.SqlTypes;
 using System.IO;
 using Welletec.Pilot.Core;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

@@ -9,6 +9,7 @@ using System.IO;
 using System.Security;
 using System.Security.Permissions;
 using Welletec.Pilot.Core.WinAPI;
+using Welletec.Pilot.DataClasses;
 using static Welletec.Pilot.Core.WinAPI.NetApi32;
 
 namespace Welletec.Pilot.Server

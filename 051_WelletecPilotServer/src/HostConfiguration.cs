@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Core;
+using Welletec.Pilot.Server.Core.Config;
 
 namespace Welletec.Pilot.Server
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api.Contracts;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
 {

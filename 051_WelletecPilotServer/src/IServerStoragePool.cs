@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

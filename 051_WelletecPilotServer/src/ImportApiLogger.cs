@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using log4net;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Server
 {

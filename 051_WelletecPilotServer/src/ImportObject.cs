@@ -6,6 +6,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.FileProvider;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Server
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server;
 

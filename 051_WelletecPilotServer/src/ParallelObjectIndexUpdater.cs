@@ -2,6 +2,7 @@ using System.Threading.Channels;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.DataClasses;
 using log4net;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server;
 

@@ -29,6 +29,7 @@ using Welletec.Pilot.DataClasses;
 using log4net;
 using Welletec.Pilot.Server.FileArchiveChecker;
 using Welletec.Pilot.Transport;
+using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.WorkFlow.Converters;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server
 {

@@ -1,6 +1,8 @@
 using System;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

@@ -2,6 +2,7 @@ using System.Linq;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server
 {
