@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Server
     /// Base for database settings lookups. Every query reads Configuration.Databases, skipping
     /// entries without connection data. Name lookups ignore case.
     /// </summary>
-    public abstract class DatabaseConfigurationData : IDatabaseConfigurationData
+    public abstract partial class DatabaseConfigurationData : IDatabaseConfigurationData
     {
         protected DatabaseParameters GetDatabaseParams(string connectionData, string name, 
             IServerStorageFactory storageFactory,

@@ -16,8 +16,8 @@ namespace Welletec.Pilot.Server
     Task UpdateUpToChangesetAsync(long changesetId);
 
     /// <summary>
-    /// Indexes messages up to the given server date.
+    /// Indexes messages up to and including the given message sequence.
     /// </summary>
-    Task UpdateMessagesUpToDateAsync(System.DateTime serverDate);
+    Task UpdateMessagesUpToSequenceAsync(long newSequence);
   }
 }
