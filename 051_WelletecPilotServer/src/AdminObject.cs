@@ -22,6 +22,7 @@ using Welletec.Pilot.Server.FileArchiveChecker;
 using Welletec.Pilot.Server.Security;
 using Welletec.Pilot.Transport;
 using log4net;
+using UrlHandlerConfiguration = Welletec.Pilot.DataClasses.UrlHandlerConfiguration;
 
 namespace Welletec.Pilot.Server
 {

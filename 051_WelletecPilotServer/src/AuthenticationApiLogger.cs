@@ -10,6 +10,7 @@ using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Transport;
 using log4net;
 using Npgsql;
+using DDatabaseInfo = Welletec.Pilot.DataClasses.DDatabaseInfo;
 
 namespace Welletec.Pilot.Server
 {

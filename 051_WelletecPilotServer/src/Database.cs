@@ -28,6 +28,7 @@ using log4net;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.Core.WorkingDaysCalendar;
+using DDatabaseInfo = Welletec.Pilot.DataClasses.DDatabaseInfo;
 
 namespace Welletec.Pilot.Server
 {

@@ -8,6 +8,8 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.ActionsLogger;
 using Welletec.Pilot.Server.Core;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
+using DDatabaseInfo = Welletec.Pilot.DataClasses.DDatabaseInfo;
 
 namespace Welletec.Pilot.Server
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using IMetadataChangedListener = Welletec.Pilot.DataModifier.IMetadataChangedListener;
 
 namespace Welletec.Pilot.Server
 {

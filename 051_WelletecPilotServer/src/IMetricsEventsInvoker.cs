@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server
 
     void RaiseLicenseConsumeError(string login, Guid sessionId, int licenseCode, int consumedCount, Exception exception);
 
-    void RaiseDatabaseStateChanged(string databaseName, DatabaseState newState, string reason);
+    void RaiseDatabaseStateChanged(string databaseName, DataClasses.DatabaseState newState, string reason);
 
     /// <summary>
     /// The date arguments are passed as long values, not as DateTime.

@@ -4,6 +4,8 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using System.Threading.Tasks;
+using DChat = Welletec.Pilot.DataClasses.DChat;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 
 namespace Welletec.Pilot.Server;
 

@@ -8,6 +8,8 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Messages;
+using DChat = Welletec.Pilot.DataClasses.DChat;
+using DChatMember = Welletec.Pilot.DataClasses.DChatMember;
 
 namespace Welletec.Pilot.Server
 {

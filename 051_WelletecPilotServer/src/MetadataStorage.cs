@@ -12,6 +12,8 @@ using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Server.Api;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
+using IMetadataChangedListener = Welletec.Pilot.DataModifier.IMetadataChangedListener;
 
 namespace Welletec.Pilot.Server
 {

@@ -12,6 +12,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Server.AdminJournal;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Common.Connection;
+using UrlHandlerConfiguration = Welletec.Pilot.DataClasses.UrlHandlerConfiguration;
 
 namespace Welletec.Pilot.Server
 {

@@ -11,6 +11,7 @@ using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Api.Dto;
 using Welletec.Pilot.Server.Core;
 using log4net;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
 namespace Welletec.Pilot.Server
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Transport;
 using System.Data.SQLite;
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
 namespace Welletec.Pilot.Server
 {

@@ -1,3 +1,4 @@
+using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 namespace Welletec.Pilot.Server
 {
     using Welletec.Pilot.Core;
