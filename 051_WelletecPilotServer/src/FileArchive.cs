@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Server
 
         public Guid Id { get;  }
 
-        public Task<(bool Exists, Guid IdIfExists)> ExistsAsync(Guid id)
+        public Task<(bool, Guid)> ExistsAsync(Guid id)
         {
             var exists = File.Exists(DirectoryHelper.GetFileArchivePath(id, RootFolder));
             return Task.FromResult((exists, exists ? Id : Guid.Empty));

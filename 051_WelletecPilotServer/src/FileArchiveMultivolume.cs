@@ -112,7 +112,7 @@ namespace Welletec.Pilot.Server
         /// Volumes are checked in list order and the first hit wins. The returned id is the
         /// volume's id, or Guid.Empty when no volume has the file.
         /// </summary>
-        public async Task<(bool isExist, Guid id)> ExistsAsync(Guid id)
+        public async Task<(bool, Guid)> ExistsAsync(Guid id)
         {
             foreach (var fa in _faList.Archives)
             {

@@ -49,7 +49,7 @@ namespace Welletec.Pilot.Server
             S3FileHelper = new FileArchives.S3FileHelper(S3Client, bucketName);
         }
         
-        public async Task<(bool isExist, Guid id)> ExistsAsync(Guid id)
+        public async Task<(bool, Guid)> ExistsAsync(Guid id)
         {
             var filePath = DirectoryHelper.GetFileArchivePathS3(id, RootFolder);
             // A zero-length object counts as absent, the same as a 404.

@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Server
         /// <summary>
         /// Each tuple holds the object, the caller's access level and a list of ids.
         /// </summary>
-        Task<List<(DObject, AccessLevel, List<int>)>> GetObjectsWithAccessRightsAsync(Guid[] ids, INPerson person);
+        Task<List<(DObject, AccessLevel, List<int> EnabledChildTypes)>> GetObjectsWithAccessRightsAsync(Guid[] ids, INPerson person);
         /// <summary>
         /// Applies a changeset on behalf of person; address is the client address passed along with
         /// the change.
@@ -48,7 +48,7 @@ namespace Welletec.Pilot.Server
         Task<IEnumerable<AccessRecord>> LoadAccessRecordsAsync(Guid objectId, INPerson person, bool ignoreSecretInfo = false);
         Task<AccessLevel> CalcAccessAsync(Guid objectId, INPerson person, IAccessSubject subject, AccessFlags flags);
         Task<IReadOnlyCollection<int>> GetSubscribersAsync(Guid objId);
-        Task<long> UpdateMetadataAsync(string adminIpAddress, string adminLogin, DMetadata metadata, IAdminActionLogger adminActionLogger);
+        Task<long> UpdateMetadataAsync(string adminIpAddress, string adminLogin, DMetadata metadata, IAdminActionLogger adminActionLogger, long expectedVersion = 0);
         Task<DDatabaseInfo> GetDatabaseInfoAsync();
         /// <summary>
         /// Admin and user variants differ in who is recorded and which logger receives the action.
@@ -83,11 +83,11 @@ namespace Welletec.Pilot.Server
         Task<IReadOnlyList<DNotificationChangeset>> GetNotificationsAsync(int personId);
 
         Task CreateRulesAsync(DRule[] rules);
-        Task<List<(Guid, DChangesetData[])>> GetChangesetsByRulesAsync(Guid[] rules);
+        Task<List<(Guid ruleId, DChangesetData[] changeset)>> GetChangesetsByRulesAsync(Guid[] rules);
         /// <summary>
         /// Same query as above, but returns at most changesetsLimit changesets.
         /// </summary>
-        Task<List<(Guid, DChangesetData[])>> GetChangesetsByRulesAsync(Guid[] rules, int changesetsLimit);
+        Task<List<(Guid ruleId, DChangesetData[] changeset)>> GetChangesetsByRulesAsync(Guid[] rules, int changesetsLimit);
         /// <summary>
         /// Marks the change as accepted for the given rule.
         /// </summary>

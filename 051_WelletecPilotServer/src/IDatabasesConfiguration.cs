@@ -20,7 +20,7 @@ namespace Welletec.Pilot.Server
         /// <summary>
         /// Registers a new database and its file archives; indexPath may be null.
         /// </summary>
-        System.Threading.Tasks.Task AddDatabaseAsync(string name, string connectionData, List<FileArchiveRecord> fileArchives, IServerStorageFactory storageFactory, string indexPath = null);
+        System.Threading.Tasks.Task AddDatabaseAsync(string name, string connectionData, List<FileArchiveRecord> fileArchives, IServerStorageFactory storageFactory, string indexPath = null, bool save = true);
 
         /// <summary>
         /// Passing save false lets several edits be batched before a single Save.

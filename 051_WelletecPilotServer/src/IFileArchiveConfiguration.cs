@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Server
         /// <summary>
         /// A null Redis manager is allowed.
         /// </summary>
-        IFileArchiveAsync GetFileArchive(string databaseName, Core.IServerStoragePool serverStorage, IRedisDatabaseManager redisManager = null);
+        IFileArchiveAsync GetFileArchive(string databaseName, IServerStoragePool serverStorage, IRedisDatabaseManager redisManager = null);
         /// <summary>
         /// Returns only an already created archive.
         /// </summary>

@@ -1,4 +1,3 @@
-using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 namespace Welletec.Pilot.Server
 {
     using Welletec.Pilot.Core;
@@ -11,6 +10,7 @@ namespace Welletec.Pilot.Server
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
+    using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 
     /// <summary>
     /// Read side of the server database. Each query kind has its own pool of reusable command

@@ -1,0 +1,53 @@
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Server
+{
+    /// <summary>
+    /// Stopping and detaching databases.
+    /// </summary>
+    internal partial class DatabaseManager
+    {
+        /// <summary>
+        /// Takes the database offline. The state change reaches this manager through the database
+        /// listeners (NotifyChanged), which removes the database from the pool and its archives.
+        /// </summary>
+        public void StopDatabase(string databaseName)
+        {
+            if (!_databaseStateStorage.Exists(databaseName))
+                throw new PilotServerException("Database [" + databaseName + "] not found");
+
+            _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OffLine, true);
+        }
+
+        /// <summary>
+        /// Stops the database and removes it from this server: the pool, the saved configuration
+        /// and its archive entries. Other nodes are then told to detach it as well. With
+        /// resetDatabaseId the stored database id is set to empty first, so the files are taken as
+        /// a new database when attached again. The call blocks until the removal is done.
+        /// </summary>
+        public void DetachDatabase(string databaseName, bool resetDatabaseId)
+        {
+            if (!_databaseStateStorage.Exists(databaseName))
+                throw new PilotServerException("Database [" + databaseName + "] not found");
+
+            var state = GetDatabaseState(databaseName).Value;
+            if (state != DatabaseState.OffLine && state != DatabaseState.OfflineError)
+                StopDatabase(databaseName);
+
+            if (resetDatabaseId)
+                ResetDatabaseIdAsync(databaseName).GetAwaiter().GetResult();
+
+            // Queued behind any work still pending for the database, like RemoveDatabase.
+            _backgroundWorker.EnqueueAsync(databaseName, () =>
+            {
+                _databasePool.RemoveDatabase(databaseName);
+                _databasesConfiguration.DeleteDatabase(databaseName);
+                _fileArchivesFactory.DeleteDatabase(databaseName);
+                _databaseRemoveNotifier.NotifyDatabaseRemoved(databaseName);
+                _backgroundWorker.RemoveQueue(databaseName);
+            }).GetAwaiter().GetResult(); // block until finished
+
+            _redisEventsManager?.NotifyDatabaseDetached(databaseName);
+        }
+    }
+}
