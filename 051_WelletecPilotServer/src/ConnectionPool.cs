@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Server
     /// Hands out pooled connections sized by POOL_SIZE. Each call holds a connection only for its
     /// callback and returns it in finally, even when the callback throws.
     /// </summary>
-    internal class ConnectionPool : Core.DefaultObjectPool<SQLiteConnection>, IConnectionPool
+    internal class ConnectionPool : Welletec.Pilot.Core.DefaultObjectPool<SQLiteConnection>, IConnectionPool
     {
         private const int POOL_SIZE = 10;
 

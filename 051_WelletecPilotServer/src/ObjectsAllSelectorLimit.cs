@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Server
     /// Pages through the objects table, either by LIMIT/OFFSET or by the last id seen, and fetches
     /// objects for a given list of ids.
     /// </summary>
-    public class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit
+    public class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit, IDisposable
     {
         private readonly IConnectionPool _connectionPool;
         private readonly SQLiteCommand _command;
