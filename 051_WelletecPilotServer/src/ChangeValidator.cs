@@ -9,7 +9,7 @@ using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
-using IObjectLoader = Welletec.Pilot.Core.IObjectLoader;
+using IObjectLoader = Welletec.Pilot.DataModifier.IObjectLoader;
 
 namespace Welletec.Pilot.Server
 {

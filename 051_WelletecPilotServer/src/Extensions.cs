@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Welletec.Pilot.Server
 {
-    static class ServerObjectExtensions
+    static class Extensions
     {
         public static IEnumerable<Guid> GetObjectFileBodies(this INObject obj)
         {

@@ -3,7 +3,7 @@ using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {
-    public interface IServerStoragePool : IStoragePool<IServerStorageReader, IServerStorage>, IDisposable
+    public interface IServerStoragePool : IStoragePool<IServerStorageReader, IServerStorage, IJournalStorage>, IDisposable
     {
     }
 }
