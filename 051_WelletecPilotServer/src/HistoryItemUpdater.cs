@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

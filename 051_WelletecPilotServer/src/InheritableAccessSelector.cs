@@ -6,6 +6,7 @@ using System.Data.SQLite;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

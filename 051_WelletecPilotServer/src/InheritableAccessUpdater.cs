@@ -6,6 +6,7 @@ using System.Linq;
 using System.Data;
 using System.Data.SQLite;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

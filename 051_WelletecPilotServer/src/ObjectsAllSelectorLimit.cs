@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using System.Linq;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {

@@ -9,6 +9,7 @@ using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.Server.Journal.DAL;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Utils;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Server
 {
