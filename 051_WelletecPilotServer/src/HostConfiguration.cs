@@ -3,6 +3,7 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Core.Config;
+using Welletec.Pilot.Server.Config;
 
 namespace Welletec.Pilot.Server
 {

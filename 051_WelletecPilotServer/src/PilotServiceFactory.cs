@@ -30,6 +30,7 @@ using log4net;
 using Welletec.Pilot.Server.FileArchiveChecker;
 using Welletec.Pilot.Transport;
 using System.Threading.Tasks;
+using System.IO;
 
 namespace Welletec.Pilot.Server;
 

@@ -69,10 +69,10 @@ public class UserChangesetQueue : IChangesetQueue, IAsyncDisposable
                 if (existingEntry.TryUse(out var queue))
                 {
                     // Queue is still usable, return it
-                    return queue.EnqueueAsync(async (token =>
+                    return queue.EnqueueAsync(async token =>
                     {
                         await processFunc(changesetData, token);
-                    }), ct);
+                    }, ct);
                 }
 
                 // TryUpdate succeeds only if the map still holds the entry read above. If another
