@@ -118,13 +118,13 @@ namespace Welletec.Pilot.Server
             _changedPeople[person.Id] = (person, hash);
         }
 
-        public IReadOnlyList<(INOrganisationUnit saved, INOrganisationUnit changed)> GetChangedOrgUnits()
+        public IReadOnlyList<(INOrganisationUnit Old, INOrganisationUnit New)> GetChangedOrgUnits()
         {
             var changed = new List<(INOrganisationUnit, INOrganisationUnit)>();
             foreach (var changedOrgUnit in _changedOrgUnits.Values)
             {
                 // Units that were cloned but are still equal to their stored version are skipped.
-                // For added units, saved is null.
+                // For added units, Old is null.
                 if (_storedOrgUnits.TryGetValue(changedOrgUnit.Id, out var saved) && saved.Equals(changedOrgUnit))
                     continue;
 
@@ -135,9 +135,9 @@ namespace Welletec.Pilot.Server
 
         /// <summary>
         /// Unlike GetChangedOrgUnits, no equality filter is applied. Every requested or added
-        /// person is returned, with saved null for new ones.
+        /// person is returned, with Old null for new ones.
         /// </summary>
-        public IReadOnlyDictionary<int, (INPerson saved, DPerson changed, string hash)> GetChangedPeople()
+        public IReadOnlyDictionary<int, (INPerson Old, DPerson Person, string PasswordHash)> GetChangedPeople()
         {
             var changed = new Dictionary<int, (INPerson, DPerson, string)>();
             foreach (var changedPerson in _changedPeople)
