@@ -1,12 +1,9 @@
 using System;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {
-    public interface IServerStoragePool : IStoragePool<IServerStorageReader, IServerStorage>, IDisposable
+    public interface IServerStoragePool : IStoragePool<IServerStorageReader, IServerStorage, IJournalStorage>, IDisposable
     {
-        /// <summary>
-        /// Hooks are exposed on the pool so subscribers outlive any single writer.
-        /// </summary>
-        IServerStorageHooks Hooks { get; }
     }
 }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using System.Linq;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Server
 {
@@ -15,7 +16,7 @@ namespace Welletec.Pilot.Server
     /// Pages through the objects table, either by LIMIT/OFFSET or by the last id seen, and fetches
     /// objects for a given list of ids.
     /// </summary>
-    public class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit
+    public class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit, IDisposable
     {
         private readonly IConnectionPool _connectionPool;
         private readonly SQLiteCommand _command;

@@ -29,6 +29,8 @@ using Welletec.Pilot.DataClasses;
 using log4net;
 using Welletec.Pilot.Server.FileArchiveChecker;
 using Welletec.Pilot.Transport;
+using System.Threading.Tasks;
+using System.IO;
 
 namespace Welletec.Pilot.Server;
 
