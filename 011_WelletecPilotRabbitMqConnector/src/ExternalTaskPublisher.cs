@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.RabbitMq.Interfaces;
 using log4net;

@@ -16,6 +16,23 @@ namespace Welletec.Pilot.Common
             ProtoBuf.Serializer.Serialize(destination, instance);
         }
 
+        public static byte[] Serialize<T>(T instance)
+        {
+            using (var stream = new MemoryStream())
+            {
+                Serialize(stream, instance);
+                return stream.ToArray();
+            }
+        }
+
+        public static T Deserialize<T>(byte[] data)
+        {
+            using (var stream = new MemoryStream(data))
+            {
+                return Deserialize<T>(stream);
+            }
+        }
+
         public static T Deserialize<T>(Stream stream)
         {
             ProtoBuf.Meta.RuntimeTypeModel.Default.IncludeDateTimeKind = true;
