@@ -49,7 +49,7 @@ namespace Welletec.Pilot.RabbitMqConnector.ConnectionProvider.Rules
             if (rule == null)
               return;
            
-            if (data.Source == ChangesetDataSource.User)
+            if (data.Source == ChangesetDataSource.Native)
               return;
 
             foreach (var change in data.Changes)
