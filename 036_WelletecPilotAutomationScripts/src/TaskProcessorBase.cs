@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core.WorkingDaysCalendar;
+using MetadataStateDataLoader = Welletec.Pilot.Core.MetadataStateDataLoader;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Common;

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Automation;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using System;
