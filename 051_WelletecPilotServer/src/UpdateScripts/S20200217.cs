@@ -7,7 +7,6 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts
@@ -36,7 +35,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     foreach (var attribute in type.Attributes)
                     {
-                        if (attribute.Type != MAttrType.attrState)
+                        if (attribute.Type != MAttrType.UserState)
                             continue;
 
                         // A state attribute's configuration holds its state machine id. Attributes

@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
+using DChat = Welletec.Pilot.DataClasses.DChat;
 using Welletec.Pilot.Server.Messages;
 using Welletec.Pilot.Server.Core.UpdateScripts.Utils;
-using Welletec.Pilot.Server.Core.Updater;
 using System.Data.SQLite;
 
 namespace Welletec.Pilot.Server.UpdateScripts

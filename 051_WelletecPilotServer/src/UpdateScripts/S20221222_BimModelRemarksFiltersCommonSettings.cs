@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Configuration;
 using Welletec.Pilot.Core.UpdateScripts.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
@@ -137,7 +136,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             {
                 Title = _cyrillicHelper.IsCyrillic ? "Состояние" : "State",
                 Name = STATE_ATTRIBUTE_NAME,
-                Type = MAttrType.attrStateMachine,
+                Type = MAttrType.UserState,
                 Configuration = autoFillString,
                 IsService = true,
             };
