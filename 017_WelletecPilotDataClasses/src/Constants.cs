@@ -20,5 +20,14 @@ namespace Welletec.Pilot.DataClasses
             MessageType.Location,
             MessageType.Encrypted
         };
+
+        /// <summary>
+        /// Characters that split attribute text into words for the full-text index: white space
+        /// and punctuation. Letters, digits and the underscore stay inside words.
+        /// </summary>
+        public static readonly char[] Separators =
+        {
+            ' ', '\t', '\r', '\n', '.', ',', ';', ':', '!', '?', '"', '\'', '(', ')', '[', ']', '{', '}', '<', '>', '/', '\\', '|', '-', '+', '=', '*', '&', '%', '#', '@', '~'
+        };
     }
 }

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Welletec.Pilot.DataModifier;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.ServerExtensions.SDK
 {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using TargetType = Welletec.Pilot.DataModifier.TargetType;
+using RelationFilterByChangeKind = Welletec.Pilot.DataModifier.RelationFilterByChangeKind;
 
 namespace Welletec.Pilot.ServerExtensions.SDK
 {

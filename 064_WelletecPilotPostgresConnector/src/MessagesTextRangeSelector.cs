@@ -9,7 +9,7 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.PostgresConnector
 {
     /// <summary>
-    /// Lists the text messages of all chats (text, replies and edits) in the window
+    /// Lists the messages of all chats that the search index loads (MessageTypeHelper) in the window
     /// (dateFrom, dateTo] by server time, oldest first, capped at limit rows.
     /// </summary>
     public class MessagesTextRangeSelector : IDisposable
@@ -26,7 +26,7 @@ namespace Welletec.Pilot.PostgresConnector
                 Connection = connection,
                 CommandText = "select id, data, creator_id, date_time_server_utc, date_time_local_utc, chat_id, related_message_id, type " +
                               "from messages where date_time_server_utc > @dateFrom and date_time_server_utc <= @dateTo and " +
-                              MessageTypeHelper.GetTextTypes("type") +
+                              MessageTypeHelper.GetTypesToLoadInSearchSqlRequest("type") +
                               " order by date_time_server_utc limit @limit"
             };
             _paramFromDate = new NpgsqlParameter { ParameterName = "@dateFrom", DbType = DbType.DateTime };

@@ -11,7 +11,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PostgresConnector.UpdateScripts;
 using Welletec.Pilot.Server;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.Server.UpdateScripts;
 using log4net;
 using Npgsql;
 

@@ -9,7 +9,7 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.PostgresConnector
 {
     /// <summary>
-    /// Lists the text messages (text, replies and edits) whose sequence lies in
+    /// Lists the messages the search index loads (MessageTypeHelper) whose sequence lies in
     /// (fromExclusive, toInclusive], in sequence order, capped at maxCount rows.
     /// </summary>
     public class TextMessagesBySequenceSelector : IDisposable
@@ -26,7 +26,7 @@ namespace Welletec.Pilot.PostgresConnector
                 Connection = connection,
                 CommandText = "select id, data, creator_id, date_time_server_utc, date_time_local_utc, chat_id, related_message_id, type " +
                               "from messages where sequence > @from and sequence <= @to and " +
-                              MessageTypeHelper.GetTextTypes("type") +
+                              MessageTypeHelper.GetTypesToLoadInSearchSqlRequest("type") +
                               " order by sequence limit @limit"
             };
             _paramFrom = new NpgsqlParameter { ParameterName = "@from", DbType = DbType.Int64 };

@@ -43,9 +43,11 @@ namespace Welletec.Pilot.Core.Messages
         };
 
         /// <summary>
-        /// Text-carrying messages including the edits that change their text.
+        /// Messages whose text goes into the message search index: new text messages, replies and
+        /// the edits that change their text. The server numbers them (messages.sequence) so the
+        /// index can catch up by sequence.
         /// </summary>
-        private static readonly MessageType[] TextTypes =
+        public static readonly IReadOnlySet<MessageType> IndexingTypes = new HashSet<MessageType>
         {
             MessageType.TextMessage,
             MessageType.MessageAnswer,
@@ -62,9 +64,12 @@ namespace Welletec.Pilot.Core.Messages
             return InCondition(column, TextTypesWithoutEdit);
         }
 
-        public static string GetTextTypes(string column)
+        /// <summary>
+        /// The messages the search index loads: the IndexingTypes.
+        /// </summary>
+        public static string GetTypesToLoadInSearchSqlRequest(string column)
         {
-            return InCondition(column, TextTypes);
+            return InCondition(column, IndexingTypes.OrderBy(t => t));
         }
 
         private static string InCondition(string column, IEnumerable<MessageType> types)

@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             return UseConnectionAsync(async (connection) =>
             {
-                using (var writer = new AdminJournalWriter(connection))
+                using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
                     await writer.ExecuteAsync(kind, userName, ip, dateTime, null);
                 }
@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             };
             return UseConnectionAsync(async connection =>
             {
-                using (var writer = new AdminJournalWriter(connection))
+                using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
                     await writer.ExecuteAsync(AdminEventKind.FailedLogin, userName, ip, dateTime, SerializeAdditionalData(additional));
                 }
@@ -95,7 +95,7 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             return UseConnectionAsync(async connection =>
             {
-                using (var writer = new AdminJournalWriter(connection))
+                using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
                     await writer.ExecuteAsync(AdminEventKind.AdminAdded, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(dAdminChangedAdditional));
                 }
@@ -106,7 +106,7 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             return UseConnectionAsync(async connection =>
             {
-                using (var writer = new AdminJournalWriter(connection))
+                using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
                     await writer.ExecuteAsync(AdminEventKind.AdminDeleted, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(dAdminChangedAdditional));
                 }
@@ -117,7 +117,7 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             return UseConnectionAsync(async connection =>
             {
-                using (var writer = new AdminJournalWriter(connection))
+                using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
                     await writer.ExecuteAsync(AdminEventKind.AdminChanged, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(dAdminChangedAdditional));
                 }

@@ -10,7 +10,7 @@ using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.PostgresConnector.UpdateScripts;
 
-namespace Welletec.Pilot.Server.UpdateScripts
+namespace Welletec.Pilot.PostgresConnector.UpdateScripts
 {
     /// <summary>
     /// Removes file-archive mediator entries whose file no longer appears in any snapshot of its

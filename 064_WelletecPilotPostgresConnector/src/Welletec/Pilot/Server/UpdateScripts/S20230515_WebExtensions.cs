@@ -1,3 +1,5 @@
+using Welletec.Pilot.Server;
+using Welletec.Pilot.Core.UpdateScripts.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PostgresConnector;
 using Npgsql;
@@ -5,7 +7,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Welletec.Pilot.Server.UpdateScripts
+namespace Welletec.Pilot.PostgresConnector.UpdateScripts
 {
     /// <summary>
     /// Adds a "WebExtension" plugin type under the type named "Extension_folder" and raises the
