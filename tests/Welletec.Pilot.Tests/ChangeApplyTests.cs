@@ -1,0 +1,89 @@
+using System;
+using System.Linq;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    public class ChangeApplyTests
+    {
+        private static DObject Stored()
+        {
+            return new DObject { Id = Guid.NewGuid(), TypeId = 5, ParentId = DObject.RootId, CreatorId = 2, Created = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc) };
+        }
+
+        [Fact]
+        public void Only_the_difference_is_applied_so_edits_made_meanwhile_survive()
+        {
+            var old = Stored();
+            old.Attributes["a"] = 1;
+            old.Attributes["b"] = 1;
+            old.Attributes["c"] = 1;
+            var stored = old.Clone();
+            stored.Attributes.Remove("c");
+            stored.Attributes["d"] = 9;
+            var otherChild = new DChild { ObjectId = Guid.NewGuid(), TypeId = 6 };
+            stored.Children.Add(otherChild);
+            var edited = old.Clone();
+            edited.Attributes["a"] = 2;
+            edited.Attributes.Remove("b");
+            edited.Attributes["c"] = 2;
+            edited.Attributes["e"] = "new";
+            var newChild = new DChild { ObjectId = Guid.NewGuid(), TypeId = 6 };
+            edited.Children.Add(newChild);
+
+            var result = stored.ApplyTo(new DChange(old, edited));
+
+            Assert.Equal(new[] { "a", "d", "e" }, result.Attributes.Keys.OrderBy(k => k));
+            Assert.Equal(2L, result.Attributes["a"].IntValue);
+            Assert.Equal(new[] { otherChild, newChild }, result.Children);
+            Assert.False(stored.Attributes.ContainsKey("e"));
+        }
+
+        [Fact]
+        public void Identity_and_a_set_creation_date_cannot_be_changed()
+        {
+            var old = Stored();
+            var otherId = old.Clone();
+            otherId.Id = Guid.NewGuid();
+            var otherDate = old.Clone();
+            otherDate.Created = otherDate.Created.AddDays(1);
+
+            Assert.Throws<ArgumentException>(() => old.ApplyTo(new DChange(old, otherId)));
+            Assert.Throws<ArgumentException>(() => old.ApplyTo(new DChange(old, otherDate)));
+        }
+
+        [Fact]
+        public void Removing_a_signed_file_is_refused()
+        {
+            var old = Stored();
+            var file = new DFile { Name = "a.pdf", Body = new DFileBody { Id = Guid.NewGuid(), Size = 10 } };
+            var request = new DSignatureRequest { Id = Guid.NewGuid(), PositionId = 3 };
+            request.Signs.Add("signature");
+            file.SignatureRequests.Add(request);
+            old.ActualFileSnapshot.Created = old.Created;
+            old.ActualFileSnapshot.AddFile(file, 2);
+            var edited = old.Clone();
+            edited.ActualFileSnapshot.Files.Clear();
+
+            Assert.Throws<PilotChangeException>(() => old.ApplyTo(new DChange(old, edited)));
+        }
+
+        [Fact]
+        public void History_is_replayed_from_its_creation_record_and_an_edit_without_a_base_gives_nothing()
+        {
+            var created = Stored();
+            created.Attributes["name"] = "Draft";
+            var renamed = created.Clone();
+            renamed.Attributes["name"] = "Final";
+            var rename = new DChange(created.Clone(), renamed);
+
+            var replayed = Change.ApplyTo(null, new INChange[] { new DChange { New = created }, rename });
+
+            Assert.Equal("Final", replayed.Attributes["name"].StrValue);
+            Assert.Null(Change.ApplyTo(null, new INChange[] { rename }));
+        }
+    }
+}
