@@ -43,7 +43,8 @@ namespace Welletec.Pilot.PostgresConnector
         /// <summary>
         /// Shared by the message and chat selectors: the row must expose the message columns under
         /// their own names (id, data, creator_id, date_time_server_utc, date_time_local_utc,
-        /// chat_id, related_message_id, type). NULL data or related_message_id stay null.
+        /// chat_id, related_message_id, type). NULL data, server time or related_message_id stay
+        /// null.
         /// </summary>
         public static DMessage GetMessage(DbDataReader reader)
         {
@@ -52,7 +53,7 @@ namespace Welletec.Pilot.PostgresConnector
                 Id = (Guid)reader["id"],
                 Data = reader["data"] as byte[],
                 CreatorId = Convert.ToInt32(reader["creator_id"]),
-                ServerDate = (DateTime)reader["date_time_server_utc"],
+                ServerDate = reader["date_time_server_utc"] as DateTime?,
                 LocalDate = (DateTime)reader["date_time_local_utc"],
                 ChatId = (Guid)reader["chat_id"],
                 Type = (MessageType)Convert.ToInt32(reader["type"]),
