@@ -15,7 +15,7 @@ namespace Welletec.Pilot.PostgresConnector
     /// </summary>
     public class ChangesetFinder : DisposableCommandBase
     {
-        private const string COMMAND = "SELECT data FROM changesets WHERE identity = @identity";       
+        private const string COMMAND = "SELECT data, id FROM changesets WHERE identity = @identity";       
         private readonly NpgsqlParameter _paramIdentity;
 
         public ChangesetFinder(NpgsqlConnection connection) : base(connection, COMMAND)
@@ -31,9 +31,11 @@ namespace Welletec.Pilot.PostgresConnector
             {
                 if (await reader.ReadAsync())
                 {
-                    // Unlike ChangesetSelector, Id and Identity are not refreshed from columns, so
-                    // only the values inside the blob are returned.
-                    return Deserialize((byte[])reader.GetValue(0));
+                    // The id is given by the database after the blob is written, so it comes from
+                    // its column.
+                    var changeset = Deserialize((byte[])reader.GetValue(0));
+                    changeset.Id = reader.GetInt64(1);
+                    return changeset;
                 }
                 return null;
             }

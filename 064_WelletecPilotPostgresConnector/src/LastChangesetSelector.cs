@@ -14,7 +14,7 @@ namespace Welletec.Pilot.PostgresConnector
         private readonly NpgsqlCommand _lastChangesetIdCommand;
         public LastChangesetSelector(NpgsqlConnection connection)
         {
-            _lastChangesetCommand = new NpgsqlCommand() { Connection = connection, CommandText = "SELECT data FROM changesets order by id desc limit 1" };
+            _lastChangesetCommand = new NpgsqlCommand() { Connection = connection, CommandText = "SELECT data, id FROM changesets order by id desc limit 1" };
             _lastChangesetIdCommand = new NpgsqlCommand() { Connection = connection, CommandText = "SELECT MAX(id) FROM changesets" };
         }
 
@@ -24,8 +24,11 @@ namespace Welletec.Pilot.PostgresConnector
             {
                 if (await reader.ReadAsync())
                 {                    
-                    // Id and Identity come only from the blob, not from the columns.
-                    return ChangesetSelector.Deserialize((byte[])reader.GetValue(0));
+                    // The id is given by the database after the blob is written, so it comes from
+                    // its column; Identity comes from the blob.
+                    var changeset = ChangesetSelector.Deserialize((byte[])reader.GetValue(0));
+                    changeset.Id = reader.GetInt64(1);
+                    return changeset;
                 }
                 return null;
             }

@@ -107,6 +107,13 @@ namespace Welletec.Pilot.Server.Core
 
             // The wrapping element must be named FileArchiveFolders, but WriteXml never writes it;
             // it relies on the enclosing element having that name.
+            // An empty <FileArchiveFolders /> has no end element: reading on would consume the
+            // parent's end element and lose the rest of the document.
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             reader.ReadStartElement("FileArchiveFolders");
 
             // Text and whitespace between items are skipped; each recognized element is consumed

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Npgsql;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.PostgresConnector;
+using Welletec.Pilot.Server.Core;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// Runs the PostgreSQL connector against a real server (.ci/postgres starts one): each test gets
+    /// a fresh database, created and opened the way the server and the migration tool do, and drops
+    /// it afterwards.
+    /// </summary>
+    public sealed class PostgresConnectorTests : IAsyncLifetime
+    {
+        private static readonly string ServerConnectionString =
+            Environment.GetEnvironmentVariable("PILOT_TEST_PG") is { Length: > 0 } fromEnv
+                ? fromEnv
+                : "Host=127.0.0.1;Port=5432;Username=pilot;Password=pilot;Database=postgres";
+
+        private static readonly Version ServerVersion = new Version(26, 1, 0, 0);
+
+        private readonly string _name = "pilot_test_" + Guid.NewGuid().ToString("N");
+        private readonly string _owner = new NpgsqlConnectionStringBuilder(ServerConnectionString).Username;
+        private readonly List<string> _created = new List<string>();
+        private NpgsqlDataSource _dataSource;
+
+        private string ConnectionStringOf(string database) =>
+            new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = database }.ToString();
+
+        private PgConnectionData ConnectionData => new PgConnectionData
+        {
+            PgConnectionString = ConnectionSettings.GetPgConnectionString(ConnectionStringOf(_name)),
+            DatabaseName = _name
+        };
+
+        /// <summary>
+        /// Creates the database and its schema as PostgresMigration (063) does.
+        /// </summary>
+        public async Task InitializeAsync()
+        {
+            await using (var server = new NpgsqlConnection(ServerConnectionString))
+            {
+                await server.OpenAsync();
+                using var creator = new DatabaseCreator(server);
+                await creator.CreateAsync(_name, _owner);
+                _created.Add(_name);
+            }
+            await using var connection = new NpgsqlConnection(ConnectionStringOf(_name));
+            await connection.OpenAsync();
+            using var schemaCreator = new DatabaseSchemaCreator(connection);
+            await schemaCreator.CreateSchemaAsync(_owner, DatabaseSchemaCreator.SCHEMA_FULL_NAME);
+        }
+
+        public async Task DisposeAsync()
+        {
+            _dataSource?.Dispose();
+            NpgsqlConnection.ClearAllPools();
+            await using var server = new NpgsqlConnection(ServerConnectionString);
+            await server.OpenAsync();
+            foreach (var name in _created)
+            {
+                using var delete = new DeleteDatabaseCommand(server);
+                try
+                {
+                    await delete.DeleteAsync(name);
+                }
+                catch (PostgresException e) when (e.SqlState == PostgresErrorCodes.InvalidCatalogName)
+                {
+                    // The test failed before creating it.
+                }
+            }
+        }
+
+        /// <summary>
+        /// The server's start of a database (DatabaseManager.InitDatabase): lock, then update.
+        /// </summary>
+        private void StartDatabase(Version serverVersion)
+        {
+            using var updater = new PgDatabaseUpdater(ConnectionData, () => { }, new List<IFileArchiveParameter>(), serverVersion, new LockDatabaseCommandFactory());
+            updater.PrepareDatabase();
+            updater.Update(Guid.NewGuid(), int.MaxValue);
+        }
+
+        /// <summary>
+        /// The storage pool as ServerStorageFactory (051) builds it: a data source whose search path
+        /// is the schema LoadSchema finds.
+        /// </summary>
+        private IServerStoragePool OpenStoragePool()
+        {
+            var connectionString = ConnectionData.ConnectionString;
+            using (var connection = new NpgsqlConnection(connectionString))
+            {
+                connection.Open();
+                var builder = new NpgsqlDataSourceBuilder(connectionString);
+                builder.ConnectionStringBuilder.SearchPath = new LoadSchema(connection).Load();
+                _dataSource = builder.Build();
+            }
+            return new ServerStoragePoolPg(_dataSource, new ServerInheritableAccessApplier(), null, null);
+        }
+
+        /// <summary>
+        /// Saves one change as DatabaseLogic.WriteChangesAsync does: the object with the LastChange
+        /// its stored state had, then the changeset that stamps it.
+        /// </summary>
+        private static Task<long> WriteAsync(IServerStoragePool pool, DObject old, DObject @new)
+        {
+            return pool.UseWriterAsync(async (writer, journal) =>
+            {
+                var items = new List<(DChange, long)> { (new DChange(old, @new), old?.LastChange ?? 0) };
+                await writer.UpdateObjectsAsync(items);
+                return await writer.UpdateChangesetAsync(new DChangeset(Guid.NewGuid(), new[] { @new.Id }), items);
+            });
+        }
+
+        private static DObject NewObject()
+        {
+            var obj = new DObject
+            {
+                Id = Guid.NewGuid(),
+                TypeId = 7,
+                ParentId = DObject.RootId,
+                CreatorId = 1,
+                Created = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc)
+            };
+            obj.Attributes["name"] = "Drawing A-1";
+            obj.Attributes["sheets"] = 12;
+            obj.Attributes["due"] = new DateTime(2026, 4, 1, 0, 0, 0, DateTimeKind.Utc);
+            obj.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 8 });
+            obj.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 9 });
+            return obj;
+        }
+
+        [Fact]
+        public async Task An_object_written_to_a_new_database_reads_back_equal()
+        {
+            StartDatabase(ServerVersion);
+            using var pool = OpenStoragePool();
+            var obj = NewObject();
+
+            var changesetId = await WriteAsync(pool, null, obj);
+
+            var read = await pool.Reader.LoadObjectAsync(obj.Id);
+            Assert.Equal(changesetId, read.LastChange);
+            Assert.True(Comparer.AreEqual(obj, read), Comparer.Compare(obj, read).ToString());
+        }
+
+        [Fact]
+        public async Task Each_changeset_is_numbered_in_turn_and_read_back_with_its_identity()
+        {
+            StartDatabase(ServerVersion);
+            using var pool = OpenStoragePool();
+            var obj = NewObject();
+            var first = await WriteAsync(pool, null, obj);
+            var edited = obj.Clone();
+            edited.Attributes["sheets"] = 13;
+
+            var second = await WriteAsync(pool, obj, edited);
+
+            Assert.Equal(first + 1, second);
+            var changesets = await pool.Reader.LoadChangesetsAsync(first, second);
+            Assert.Equal(new[] { first, second }, new[] { changesets[0].Id, changesets[1].Id });
+            var last = await pool.Reader.GetLastChangesetAsync();
+            Assert.Equal(second, last.Id);
+            Assert.Equal(last, await pool.Reader.FindChangesetByIdentityAsync(last.Identity));
+            Assert.Equal(new[] { obj.Id }, last.Changed);
+            Assert.Equal(13L, (await pool.Reader.LoadObjectAsync(obj.Id)).Attributes["sheets"].IntValue);
+        }
+
+        [Fact]
+        public async Task A_change_made_from_a_stale_state_is_refused_and_leaves_the_object_as_it_was()
+        {
+            StartDatabase(ServerVersion);
+            using var pool = OpenStoragePool();
+            var obj = NewObject();
+            await WriteAsync(pool, null, obj);
+            var stale = obj.Clone();
+            var edited = obj.Clone();
+            edited.Attributes["name"] = "Drawing A-2";
+            await WriteAsync(pool, obj, edited);
+            var late = stale.Clone();
+            late.Attributes["name"] = "Drawing A-3";
+
+            await Assert.ThrowsAsync<ConcurrentObjectChangeException>(() => WriteAsync(pool, stale, late));
+
+            var read = await pool.Reader.LoadObjectAsync(obj.Id);
+            Assert.Equal("Drawing A-2", read.Attributes["name"].StrValue);
+            Assert.Equal(edited.LastChange, (await pool.Reader.GetLastChangesetAsync()).Id);
+        }
+
+        [Fact]
+        public async Task Starting_a_new_database_stamps_its_id_and_server_version_and_an_older_server_is_refused()
+        {
+            StartDatabase(ServerVersion);
+
+            using var pool = OpenStoragePool();
+            Assert.NotEqual(Guid.Empty, await pool.Reader.GetDatabaseIdAsync());
+            Assert.Equal(20261026L, await pool.Reader.GetDatabaseVersionAsync());
+            await using (var connection = new NpgsqlConnection(ConnectionData.ConnectionString))
+            {
+                connection.Open();
+                Assert.Equal("dbp" + ServerVersion, new LoadSchema(connection).Load());
+            }
+            Assert.Throws<Welletec.Pilot.Common.PilotServerOfflineException>(() => StartDatabase(new Version(25, 0, 0, 0)));
+        }
+
+        [Fact]
+        public async Task The_configuration_database_is_created_and_its_settings_read_back()
+        {
+            var configName = _name + "_config";
+            var configuration = new Configuration
+            {
+                DefaultDbName = _name,
+                IsExtendedLoggingEnabled = true,
+                Databases = new List<DatabaseParameters> { new DatabaseParameters { Id = Guid.NewGuid(), Name = _name } },
+                AdministratorsPg = new List<ServerAdministratorPg> { new ServerAdministratorPg { Id = Guid.NewGuid(), Login = "root", DisplayName = "Root" } }
+            };
+
+            _created.Add(configName);
+            ConfigurationDatabaseWriter.CreateConfigDb(ServerConnectionString, configName, configuration);
+
+            var pgConnectionString = ConnectionSettings.GetPgConnectionString(ConnectionStringOf(configName));
+            using var connector = new ConfigDatabaseConnector(pgConnectionString);
+            var read = connector.ReadConfig();
+            Assert.Equal(_name, read.DefaultDbName);
+            Assert.True(read.IsExtendedLoggingEnabled);
+            Assert.Equal(configuration.Databases[0].Id, Assert.Single(read.Databases).Id);
+            Assert.Equal("root", Assert.Single(read.AdministratorsPg).Login);
+        }
+    }
+}
