@@ -35,5 +35,13 @@ namespace Welletec.Pilot.Common
         {
             return source as HashSet<T> ?? new HashSet<T>(source);
         }
+
+        /// <summary>
+        /// The source itself when it is already a List, else a new list of its items.
+        /// </summary>
+        public static List<T> AsList<T>(this IEnumerable<T> source)
+        {
+            return source as List<T> ?? new List<T>(source);
+        }
     }
 }

@@ -23,6 +23,8 @@ using Welletec.Pilot.Server.Security;
 using Welletec.Pilot.Transport;
 using log4net;
 using UrlHandlerConfiguration = Welletec.Pilot.DataClasses.UrlHandlerConfiguration;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 
 namespace Welletec.Pilot.Server
 {

@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Server
             {
                 await _serverStorage.UseWriterAsync(async writer =>
                 {
-                    await writer.UpdateFileArchiveRecordAsync(fa.Id, fa.Name, fa.Timestamp, fa.Id == id);
+                    await writer.UpdateFileArchiveRecordAsync(fa.Id, fa.Name, fa.CreationDate, fa.Id == id);
                 });
             }
             await _faManagement.SetWritableAsync(id);

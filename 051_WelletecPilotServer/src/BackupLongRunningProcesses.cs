@@ -500,13 +500,13 @@ namespace Welletec.Pilot.Server
 
         private static bool IsCompleteingState(FileArchiveCheckOperationState state)
         {
-            return (state == FileArchiveCheckOperationState.Done) ||
-                   (state == FileArchiveCheckOperationState.Error);
+            return (state == FileArchiveCheckOperationState.Completed) ||
+                   (state == FileArchiveCheckOperationState.CompletedWithError);
         }
 
         private bool OperationIsActive(String databaseName)
         {
-            return _fileArchiveOperationsPool.Open(databaseName) is { State: FileArchiveCheckOperationState.InProgress };
+            return _fileArchiveOperationsPool.Open(databaseName) is { State: FileArchiveCheckOperationState.Running };
         }
     }
 

@@ -9,6 +9,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.FileArchives;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 
 namespace Welletec.Pilot.Server
 {
@@ -70,10 +71,10 @@ namespace Welletec.Pilot.Server
                 res.Folder = fa.Folder;
                 res.IsWritable = fa.IsWritable;
                 res.Id = fa.Id;
-                res.Status = Verification.OK;
+                res.Status = Verification.Valid;
                 res.FreeSpace = FileHelper.GetFreeSpace(fa.Folder);
                 // Only S3 parameters map to the S3 type. Every other archive is reported as local.
-                res.FileArchiveType = fa is FileArchiveParametersS3 ? FileArchiveTypeEnum.S3Storage : FileArchiveTypeEnum.Local;
+                res.FileArchiveType = fa is FileArchiveParametersS3 ? FileArchiveTypeEnum.S3 : FileArchiveTypeEnum.FileSystem;
                 return res;
             }));
             // SQLite databases report their file size. Other connections expose their connection
