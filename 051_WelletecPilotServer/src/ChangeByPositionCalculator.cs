@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server

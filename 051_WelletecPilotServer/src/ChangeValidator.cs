@@ -134,7 +134,7 @@ namespace Welletec.Pilot.Server
             if (!_metadataStorage.TypesCache.Types.TryGetValue(change.New.TypeId, out var type))
                 throw new ChangeObjectException($"Unknown type {change.New.TypeId}", changesetIdentity);
 
-            foreach (var stateAttribute in type.Attributes.Where(x => x.Type == MAttrType.attrState))
+            foreach (var stateAttribute in type.Attributes.Where(x => x.Type == MAttrType.UserState))
             {
                 // A newly created object is treated as coming from NONE_STATE_ID, so its initial
                 // state must also be reachable by a transition.
@@ -294,7 +294,7 @@ namespace Welletec.Pilot.Server
                     // name has none.
                     var extension = Path.GetExtension(file.Name);
                     var allowanceResult = fileSizeLimitConf.CheckFileAllowance(extension, file.Size);
-                    if (allowanceResult == FileAllowanceResult.Disallowed)
+                    if (allowanceResult == FileAllowanceResult.FileExtensionNotAllowed)
                         throw new ChangeObjectException($"{extension} files are not allowed", changesetIdentity);
 
                     if (allowanceResult == FileAllowanceResult.SizeLimitExceeded)
@@ -344,9 +344,9 @@ namespace Welletec.Pilot.Server
         {
             // The denial reason from the security layer is passed through into the error message.
             var demandChangeResult = await _objectSecurity.DemandChangeAsync(storedObj, change, AccessSubject.ByPerson(person), changesById, organizationUnits);
-            if (!demandChangeResult.allow)
+            if (!demandChangeResult.Item1)
             {
-                throw new ChangeObjectException($"[{change.New.Id}] Change is not allowed: {demandChangeResult.reason}", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
+                throw new ChangeObjectException($"[{change.New.Id}] Change is not allowed: {demandChangeResult.Item2}", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
             }    
         }
 
@@ -724,7 +724,7 @@ namespace Welletec.Pilot.Server
                 {
                     // A numerator value change that needs registration skips the edit permission
                     // check.
-                    if (attr.Type == MAttrType.attrNumerator && NumeratorChangeHandler.RegistrationRequired(oldV, newV))
+                    if (attr.Type == MAttrType.Numerator && NumeratorChangeHandler.RegistrationRequired(oldV, newV))
                         continue;
 
                     // Edit rights are judged against the object as it was before the change.

@@ -61,7 +61,7 @@ internal class ChangesetProcessor : ChangeProcessorBase, IChangesetProcessor, ID
             // The error payload arrives serialized. It is deserialized for metrics and logging,
             // and the raw bytes go to the client.
             var e = ProtoExceptionInfo.Deserialize(result.Error);
-            _metricsEvents.RaiseOnChangeset(result.Identity, ChangesetStatus.Failed, e);
+            _metricsEvents.RaiseOnChangeset(result.Identity, ChangesetStatus.Error, e);
             _callback.NotifyChangeAsyncError(result.Identity, result.Error);
             _logger.Error("Database change result error: ", e);
         }

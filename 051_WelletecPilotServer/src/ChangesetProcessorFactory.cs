@@ -2,9 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.Server.ClientPipes;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.Server.FileTransfer;
 using Welletec.Pilot.Server.Rules;
 using log4net;
 

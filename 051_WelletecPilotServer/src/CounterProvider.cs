@@ -103,16 +103,16 @@ namespace Welletec.Pilot.Server
 
             switch (period)
             {
-                case CounterResetPeriod.CounterNeverResets:
+                case CounterResetPeriod.None:
                     // MaxValue is never exceeded, so such a counter is never reset.
                     return DateTime.MaxValue;
 
-                case CounterResetPeriod.CounterResetsEveryMonth:
+                case CounterResetPeriod.Monthly:
                     dt = new DateTime(dt.Year, dt.Month, 1);
                     dt = dt.AddMonths(1);
                     return dt.ToUniversalTime();
 
-                case CounterResetPeriod.CounterResetsEveryQuater:
+                case CounterResetPeriod.Quarterly:
                     var quarterStart = new DateTime(dt.Year, 1, 1);
                     // Start of the next quarter: for month 5, (5-1)/3*3+3 = 6 months after 1
                     // January, which is 1 July. For month 12 it is 12 months, which is 1 January
@@ -120,7 +120,7 @@ namespace Welletec.Pilot.Server
                     quarterStart = quarterStart.AddMonths((dt.Month - 1) / 3 * 3 + 3);
                     return quarterStart.ToUniversalTime();
 
-                case CounterResetPeriod.CounterResetsEveryYear:
+                case CounterResetPeriod.Yearly:
                     dt = new DateTime(dt.Year, 1, 1);
                     dt = dt.AddYears(1);
                     return dt.ToUniversalTime();

@@ -9,7 +9,6 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Automation;
 using Welletec.Pilot.Server.Automation.Activities;
-using Welletec.Pilot.Server.Common;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Extensions;
 using Welletec.Pilot.Server.ExternalTasks.Service;
@@ -137,8 +136,8 @@ namespace Welletec.Pilot.Server
             var activityRegistryService = new ActivityRegistryService();
             serviceProvider.RegisterService<IActivityRegistryService>(activityRegistryService);
             // Metadata reads MetadataStorage.Metadata, so this must come after MetadataStorage is
-            // assigned. Automation fires on the AfterChange trigger.
-            AutomationEventHandler = new AutomationEventHandler(serviceProvider, new AutomationEventAnalyzer(), Metadata, TriggerType.AfterChange, b => new ModifierBase(b, false));
+            // assigned. Automation fires on the Server trigger.
+            AutomationEventHandler = new AutomationEventHandler(serviceProvider, new AutomationEventAnalyzer(), Metadata, TriggerType.Server, b => new ModifierBase(b, false));
             MetadataStorage.AddMetadataChangedListener(AutomationEventHandler);
 
             SearchesHostUpdater = RedisManager == null ? (ISearchesHostUpdater)new MonolithSearchesHostUpdater(indexUpdater)
