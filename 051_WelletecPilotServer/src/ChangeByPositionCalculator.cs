@@ -47,7 +47,7 @@ namespace Welletec.Pilot.Server
             if (!_metadataStorage.TypesCache.Types.TryGetValue(change.New.TypeId, out var type)) return false;
 
             // Далее проверяем статусы
-            var stateAttrs = type.Attributes.Where(x => x.Type == MAttrType.attrState);
+            var stateAttrs = type.Attributes.Where(x => x.Type == MAttrType.UserState);
             foreach (var attr in stateAttrs)
             {
                 // Only state attributes whose value actually differs are checked. Each of them
