@@ -19,5 +19,36 @@ namespace Welletec.Pilot.DataClasses
 
             return change.New.GetFilesIds().Except(change.Old.GetFilesIds());
         }
+
+        /// <summary>
+        /// The files the change brings, once each: those in any snapshot of the new object whose
+        /// body is in no snapshot of the old one.
+        /// </summary>
+        public static IEnumerable<INFile> GetChangedFiles(this INChange change)
+        {
+            if (change.New == null)
+                return Enumerable.Empty<INFile>();
+
+            var oldFileIds = change.Old == null ? new HashSet<Guid>() : new HashSet<Guid>(change.Old.GetFilesIds());
+            var seen = new HashSet<Guid>();
+            return change.New.AllSnapshots()
+                .SelectMany(x => x.Files)
+                .Where(x => !oldFileIds.Contains(x.Id) && seen.Add(x.Id))
+                .ToList();
+        }
+
+        /// <summary>
+        /// Ids of the file bodies the change drops: those in some snapshot of the old object and in
+        /// none of the new one.
+        /// </summary>
+        public static IEnumerable<Guid> GetRemovedFiles(this INChange change)
+        {
+            if (change.Old == null)
+                return Enumerable.Empty<Guid>();
+            if (change.New == null)
+                return change.Old.GetFilesIds();
+
+            return change.Old.GetFilesIds().Except(change.New.GetFilesIds());
+        }
     }
 }

@@ -18,6 +18,8 @@ using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Security;
 using Duende.IdentityModel.OidcClient;
 using Duende.IdentityModel.OidcClient.Browser;
+using static Welletec.Pilot.Core.ImmutableExtensions;
+using OrganizationInfo = Welletec.Pilot.DataClasses.OrganizationInfo;
 
 namespace Welletec.Pilot.Server
 {
@@ -234,7 +236,7 @@ namespace Welletec.Pilot.Server
                 await _adminManager.AuthAsync(login, AesEx.DecryptAes(protectedPassword), _securityContext, _endPoint);
                 _isAdminAuthorized = true;
                 UserLogin = login;
-                _metricsEvents.RaiseOnAdministratorAuth(login, true, _sessionId);
+                _metricsEvents.RaiseOnAdministratorAuth(login, true, _sessionId, null);
             }
             catch (Exception ex)
             {
@@ -606,7 +608,7 @@ namespace Welletec.Pilot.Server
                 Person = person.Dto;
                 _authenticatedLogin = login;
                 _authenticatedDatabaseName = databaseName;
-                _metricsEvents.RaiseOnUserAuth(login, true, _sessionId);
+                _metricsEvents.RaiseOnUserAuth(login, true, _sessionId, null);
             }
             catch (Exception ex)
             {

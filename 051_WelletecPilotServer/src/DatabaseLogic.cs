@@ -89,7 +89,7 @@ namespace Welletec.Pilot.Server
             {
                 var comparison = Comparer.Compare(change.Old, change.New);
                 return comparison.HasFlag(ComparisonChanges.Attributes) ||
-                       comparison.HasFlag(ComparisonChanges.Files);
+                       comparison.HasFlag(ComparisonChanges.FileSnapshots);
             }
         }
 
@@ -776,9 +776,9 @@ namespace Welletec.Pilot.Server
                         enabledTypes.Add(childType);
                 }
 
-                // Without OpenBegin access only the forbidden form is returned. Access records are
+                // Without View access only the forbidden form is returned. Access records are
                 // cleared on the returned object in both cases.
-                var cloned = accessLevel.HasFlag(AccessLevel.OpenBegin) ? obj.Clone() : obj.ToForbidden();
+                var cloned = accessLevel.HasFlag(AccessLevel.View) ? obj.Clone() : obj.ToForbidden();
                 cloned.Access.Clear();
                 result.Add((cloned, accessLevel, enabledTypes));
             }
@@ -838,7 +838,7 @@ namespace Welletec.Pilot.Server
 
             var access = await _database.ObjectSecurity.CalcAccessAsync(obj, AccessSubject.ByPerson(person), AccessFlags.None);
 
-            if (!access.HasFlag(AccessLevel.OpenBegin))
+            if (!access.HasFlag(AccessLevel.View))
                 throw new PilotServerAccessDeniedException($"Access denied. Object id: {objectId}");
 
             return obj;
@@ -926,7 +926,7 @@ namespace Welletec.Pilot.Server
         private async Task UpdateSubscriptionsAsync(DChange change, IServerStorage writer)
         {
             // A new object has no old subscribers, so all of its subscribers are added.
-            var oldSubscribers = new HashSet<int>(change.Old?.Subscribers ?? Array.Empty<int>());
+            var oldSubscribers = new HashSet<int>(change.Old?.Subscribers ?? new HashSet<int>());
             var newSubscribers = new HashSet<int>(change.New.Subscribers);
             if (oldSubscribers.SetEquals(newSubscribers))
                 return;
@@ -990,7 +990,7 @@ namespace Welletec.Pilot.Server
                 return null;
 
             var accessLevel = await _database.ObjectSecurity.CalcAccessAsync(obj, accessSubject, AccessFlags.None);
-            if (!accessLevel.HasFlag(AccessLevel.OpenBegin))
+            if (!accessLevel.HasFlag(AccessLevel.View))
                 obj = obj.ToForbidden();
 
             return obj;
@@ -1756,9 +1756,9 @@ namespace Welletec.Pilot.Server
                 changed = true;
             }
 
-            changed |= orgUnit.VicePersons.RemoveAll(deletedPeopleIds);
-            changed |= orgUnit.PermanentVicePersons.RemoveAll(deletedPeopleIds);
-            changed |= orgUnit.GroupPersons.RemoveAll(deletedPeopleIds);
+            changed |= orgUnit.VicePersons.RemoveAll(deletedPeopleIds.Contains) > 0;
+            changed |= orgUnit.PermanentVicePersons.RemoveAll(deletedPeopleIds.Contains) > 0;
+            changed |= orgUnit.GroupPersons.RemoveAll(deletedPeopleIds.Contains) > 0;
 
             return changed;
         }

@@ -158,7 +158,7 @@ namespace Welletec.Pilot.Server
         private IDatabase GetDatabaseCore(string databaseName)
         {
             var database = _databasePool.GetDatabase(databaseName, _domainInfoProvider, _databaseStateStorage,
-                _databaseListener, _fileArchivesFactory, _metricsEvents, _serverApiFactoryRegistry).database;
+                _databaseListener, _fileArchivesFactory, _metricsEvents, _serverApiFactoryRegistry).Item1;
             return database;
         }
 
@@ -167,7 +167,7 @@ namespace Welletec.Pilot.Server
             CheckState(databaseName);
 
             var database = _databasePool.GetDatabase(databaseName, _domainInfoProvider, _databaseStateStorage,
-                _databaseListener, _fileArchivesFactory, _metricsEvents, _serverApiFactoryRegistry).messageDatabase;
+                _databaseListener, _fileArchivesFactory, _metricsEvents, _serverApiFactoryRegistry).Item2;
             return database;
         }
 
