@@ -51,7 +51,7 @@ namespace Welletec.Pilot.Server
             }
             // Any state other than Started removes the processor, so stopping a database detaches
             // it from Redis.
-            if (_databaseManager.GetDatabaseState(databaseName) == DatabaseState.Started)
+            if (_databaseManager.GetDatabaseState(databaseName) == DatabaseState.Launched)
             {
                 IDatabase database = _databaseManager.GetDatabase(databaseName);
                 // Databases without Redis keep local-only notifications.

@@ -34,9 +34,9 @@ namespace Welletec.Pilot.Server
             if (string.IsNullOrEmpty(databaseName))
                 return;
 
-            // Any state other than Online removes the subscriber, so its stream subscription ends
+            // Any state other than Launched removes the subscriber, so its stream subscription ends
             // before it leaves the map.
-            if (_databaseManager.GetDatabaseState(databaseName) == DatabaseState.Online)
+            if (_databaseManager.GetDatabaseState(databaseName) == DatabaseState.Launched)
             {
                 if (_processors.ContainsKey(databaseName))
                     return;

@@ -44,10 +44,10 @@ namespace Welletec.Pilot.Server
                 }
                 catch (Exception ex)
                 {
-                    // An InitializingFailed state already copied from the manager is kept. Any
-                    // other state becomes Error.
-                    if (dbInfo.State != DatabaseState.InitializingFailed)
-                        dbInfo.State = DatabaseState.Error;
+                    // The database is reported as Broken, whatever state was copied from the
+                    // manager.
+                    if (dbInfo.State != DatabaseState.Broken)
+                        dbInfo.State = DatabaseState.Broken;
                     dbInfo.InitializingError = ex.Message;
                 }
                 returnVal.Add(dbInfo);

@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Server
             if (!_databaseStateStorage.Exists(databaseName))
                 throw new PilotServerException("Database [" + databaseName + "] not found");
 
-            _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OffLine, true);
+            _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Stopped, true);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Server
                 throw new PilotServerException("Database [" + databaseName + "] not found");
 
             var state = GetDatabaseState(databaseName).Value;
-            if (state != DatabaseState.OffLine && state != DatabaseState.OfflineError)
+            if (state != DatabaseState.Stopped && state != DatabaseState.Broken)
                 StopDatabase(databaseName);
 
             if (resetDatabaseId)

@@ -196,7 +196,7 @@ namespace Welletec.Pilot.Server
 
         /// <summary>
         /// Only databases marked Launched in the configuration are initialised; others just get
-        /// their stored state. A failure marks that one database OfflineError and the loop
+        /// their stored state. A failure marks that one database Broken and the loop
         /// continues, and the listener is notified for every name.
         /// </summary>
         public void InitDatabases()
@@ -217,7 +217,7 @@ namespace Welletec.Pilot.Server
                 catch (Exception e)
                 {
                     Logger.Error("InitAsync database " + databaseName + " failed.", e);
-                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineError, true, e.Message);
+                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Broken, true, e.Message);
                 }
 
                 _databaseListener.NotifyChanged(databaseName);
@@ -231,7 +231,7 @@ namespace Welletec.Pilot.Server
             // database stays stopped after a rename.
             var oldState = GetDatabaseState(oldDatabaseName).Value;
             if (oldState == DatabaseState.Launched || oldState == DatabaseState.AdminLaunched)
-                SetDatabaseState(oldDatabaseName, DatabaseState.OffLine);
+                SetDatabaseState(oldDatabaseName, DatabaseState.Stopped);
             
             // save database params for other nodes
             RenameDatabaseInternal(oldDatabaseName, newDatabaseName);
@@ -295,7 +295,7 @@ namespace Welletec.Pilot.Server
             // state change cannot interleave with them.
             lock (_redisConnectionStateLocker)
             {
-                if (state == DatabaseState.OffLine)
+                if (state == DatabaseState.Stopped)
                 {
                     StopDatabase(databaseName);
                 }
@@ -306,7 +306,7 @@ namespace Welletec.Pilot.Server
                 }
 
                 // After a manual change the database is no longer marked as lost, so a restored
-                // connection will not relaunch it. States other than OffLine and Launched only
+                // connection will not relaunch it. States other than Stopped and Launched only
                 // clear this mark.
                 _connectionLostDatabases.Remove(databaseName);
             }
@@ -340,7 +340,7 @@ namespace Welletec.Pilot.Server
             catch (Exception e)
             {
                 Logger.Error("SetDatabaseLaunchedState", e);
-                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineError, true, e.Message);
+                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Broken, true, e.Message);
                 throw;
             }
         }
@@ -384,7 +384,7 @@ namespace Welletec.Pilot.Server
             // state is checked inside the queue so it sees the result of that work.
             _backgroundWorker.EnqueueAsync(oldDatabaseName, () =>
             {
-                CheckDatabaseState(oldDatabaseName, new[] { DatabaseState.Launched, DatabaseState.OffLine }, "can not be renamed");
+                CheckDatabaseState(oldDatabaseName, new[] { DatabaseState.Launched, DatabaseState.Stopped }, "can not be renamed");
 
                 //remove database with old name from pool
                 _databasePool.RemoveDatabase(oldDatabaseName);
@@ -418,9 +418,9 @@ namespace Welletec.Pilot.Server
             }
             catch (Exception ex)
             {
-                // On failure the database becomes OfflineError and only the message is kept in the
+                // On failure the database becomes Broken and only the message is kept in the
                 // rethrown exception.
-                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineError, true, ex.Message);
+                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Broken, true, ex.Message);
                 throw new PilotServerException(ex.Message);
             }
         }
@@ -506,7 +506,7 @@ namespace Welletec.Pilot.Server
             }
             // The update runs on this database's own queue and the returned task is not awaited.
             // InitDatabase therefore returns once the work is queued, and callers see a failure
-            // only through the OfflineError state set inside.
+            // only through the Broken state set inside.
             _backgroundWorker.EnqueueAsync(databaseName, () =>
             {
                 var sessionId = Guid.NewGuid();
@@ -521,7 +521,7 @@ namespace Welletec.Pilot.Server
                     catch (Exception e)
                     {
                         Logger.Error(nameof(InitDatabase), e);
-                        _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineError, true,
+                        _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Broken, true,
                             e.Message);
                         throw new PilotServerException(e.Message);
                     }
@@ -555,7 +555,7 @@ namespace Welletec.Pilot.Server
                 catch (Exception e)
                 {
                     Logger.Error(nameof(InitDatabase), e);
-                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineError, true, e.Message);
+                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Broken, true, e.Message);
                     throw new PilotServerException(e.Message);
                 }
 
@@ -588,13 +588,13 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// A database that went OffLine or OfflineError is removed from the pool and its archives.
+        /// A database that went Stopped or Broken is removed from the pool and its archives.
         /// The call blocks until the queued removal finishes.
         /// </summary>
         public void NotifyChanged(string databaseName)
         {
             var state = _databaseStateStorage.GetDatabaseState(databaseName);
-            if (state.Value == DatabaseState.OfflineError || state.Value == DatabaseState.OffLine)
+            if (state.Value == DatabaseState.Broken || state.Value == DatabaseState.Stopped)
                 RemoveDatabase(databaseName);
         }
 
@@ -670,7 +670,7 @@ namespace Welletec.Pilot.Server
                     if (!DatabaseStateMachine.BlockingStates.Contains(state.Value))
                     {
                         _connectionLostDatabases.Add(state.Key);
-                        _databaseStateStorage.SetDatabaseState(state.Key, DatabaseState.OfflineError, true,
+                        _databaseStateStorage.SetDatabaseState(state.Key, DatabaseState.Broken, true,
                             "Redis connection lost");
                     }
                 }

@@ -6,21 +6,21 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.Server
 {
     /// <summary>
-    /// The local table forms the cycle Offline → Loading → Loaded → Online → Loaded. Unknown and
-    /// the blocking states all lead to Offline.
+    /// The local table forms the cycle Stopped → Initializing → Loaded → Launched → Loaded. Unknown and
+    /// the blocking states all lead to Stopped.
     /// </summary>
     public class DatabaseStateMachine : IDatabaseStateMachine
     {
         private readonly IReadOnlyDictionary<DatabaseState, DatabaseState> _localStateTransitions = new Dictionary<DatabaseState, DatabaseState>
         {
-            {DatabaseState.Unknown, DatabaseState.Offline},
-            {DatabaseState.Online, DatabaseState.Loaded },
-            {DatabaseState.NodeBlocked, DatabaseState.Offline },
-            {DatabaseState.RunningCommand, DatabaseState.Offline },
-            {DatabaseState.Updating, DatabaseState.Offline },
-            {DatabaseState.Offline, DatabaseState.Loading },
-            {DatabaseState.Loaded, DatabaseState.Online },
-            {DatabaseState.Loading, DatabaseState.Loaded }
+            {DatabaseState.Unknown, DatabaseState.Stopped},
+            {DatabaseState.Launched, DatabaseState.Loaded },
+            {DatabaseState.NodeBlocked, DatabaseState.Stopped },
+            {DatabaseState.RunningCommand, DatabaseState.Stopped },
+            {DatabaseState.Updating, DatabaseState.Stopped },
+            {DatabaseState.Stopped, DatabaseState.Initializing },
+            {DatabaseState.Loaded, DatabaseState.Launched },
+            {DatabaseState.Initializing, DatabaseState.Loaded }
         };
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private readonly IReadOnlyList<DatabaseState> GlobalStates = new List<DatabaseState>
         {
-            DatabaseState.Online, DatabaseState.NodeBlocked
+            DatabaseState.Launched, DatabaseState.NodeBlocked
         };
 
         public DatabaseState GetNextLocalState(DatabaseState currentState)
@@ -59,13 +59,13 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// A cluster-wide NodeBlocked overrides a local Loading, Loaded or Online. Every other pair
-        /// keeps the local state, e.g. local Offline with global NodeBlocked stays Offline.
+        /// A cluster-wide NodeBlocked overrides a local Initializing, Loaded or Launched. Every other pair
+        /// keeps the local state, e.g. local Stopped with global NodeBlocked stays Stopped.
         /// </summary>
         public DatabaseState GetNextLocalState(DatabaseState currentLocalState, DatabaseState currentGlobalState)
         {
             if (currentGlobalState == DatabaseState.NodeBlocked 
-                && (currentLocalState == DatabaseState.Loaded || currentLocalState == DatabaseState.Loading || currentLocalState == DatabaseState.Online ))
+                && (currentLocalState == DatabaseState.Loaded || currentLocalState == DatabaseState.Initializing || currentLocalState == DatabaseState.Launched ))
                 return DatabaseState.NodeBlocked;
             return currentLocalState;
         }

@@ -71,7 +71,7 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Accepts only the next state of the local cycle or a blocking state. From Offline, for
+        /// Accepts only the next state of the local cycle or a blocking state. From Stopped, for
         /// example, that means Loading, RunningCommand, NodeBlocked or Updating.
         /// </summary>
         public void SetDatabaseState(string databaseName, DatabaseState databaseState, bool notify = true, string reason = null)
@@ -104,7 +104,7 @@ namespace Welletec.Pilot.Server
                 value.SetValue(databaseState, databaseName, notify, reason);
                 // Only these two states are written to the configuration, the same ones shared
                 // across nodes.
-                if (databaseState == DatabaseState.Online || databaseState == DatabaseState.NodeBlocked)
+                if (databaseState == DatabaseState.Launched || databaseState == DatabaseState.NodeBlocked)
                     _databasesConfiguration.SetDatabaseState(databaseName, databaseState);
 
                 _databaseListener.NotifyChanged(databaseName);
@@ -116,7 +116,7 @@ namespace Welletec.Pilot.Server
 
         /// <summary>
         /// Advances one step unless a blocking state holds. A blocked database stays put until
-        /// SetDatabaseState moves it to Offline. GetDatabaseState takes _lockState again, which
+        /// SetDatabaseState moves it to Stopped. GetDatabaseState takes _lockState again, which
         /// works because Monitor locks are re-entrant.
         /// </summary>
         public void MoveThroughStateMachine(string databaseName)
