@@ -377,7 +377,7 @@ namespace Welletec.Pilot.Server
                     throw new ChangeObjectException("DChild.TypeId is not correct", change.New.Id, changesetIdentity);
 
                 // A child in either deleted state can't be added.
-                if (childObj.StateInfo.State == ObjectState.Deleted || childObj.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (childObj.StateInfo.State == ObjectState.InRecycleBin || childObj.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("Unable to add deleted object into the child list", change.New.Id, changesetIdentity);
             }
 
@@ -446,10 +446,10 @@ namespace Welletec.Pilot.Server
         {
             // Once an object is permanently deleted, any further change that keeps that state is
             // rejected.
-            if (change.Old?.StateInfo.State == ObjectState.PermanentlyDeleted && change.New.StateInfo.State == ObjectState.PermanentlyDeleted)
+            if (change.Old?.StateInfo.State == ObjectState.DeletedPermanently && change.New.StateInfo.State == ObjectState.DeletedPermanently)
                 throw new ChangeObjectException("Deleted object can not be changed", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
 
-            if (IsRootObject(change.New) && change.New.StateInfo.State == ObjectState.Deleted)
+            if (IsRootObject(change.New) && change.New.StateInfo.State == ObjectState.InRecycleBin)
                 throw new ChangeObjectException("Impossible to set a flag IsInRecycleBin to the root object", change.New.Id, changesetIdentity);
 
             if (change.Old != null)
@@ -458,7 +458,7 @@ namespace Welletec.Pilot.Server
                 // person as the initiator and on the initiator position.
                 if (!change.Old.InRootRecycleBin() && change.New.InRootRecycleBin())
                 {
-                    if (change.New.StateInfo.State != ObjectState.Deleted)
+                    if (change.New.StateInfo.State != ObjectState.InRecycleBin)
                         throw new ChangeObjectException("Deleted object hasn't been marked as IsInRecycleBin", change.New.Id, changesetIdentity);
 
                     if (change.New.StateInfo.PersonId != person.Id)
@@ -485,14 +485,14 @@ namespace Welletec.Pilot.Server
                 // being permanently deleted.
                 if (change.Old.InRootRecycleBin() && !change.New.InRootRecycleBin() && !change.IsObjectPermanentlyDeleted())
                 {
-                    if (change.New.StateInfo.State == ObjectState.Deleted)
+                    if (change.New.StateInfo.State == ObjectState.InRecycleBin)
                         throw new ChangeObjectException("Restored object is still marked as IsInRecycleBin", change.New.Id, changesetIdentity);
                 }
 
                 // Any state info change that ends in Deleted needs a deleted top-level ancestor
                 // among the submitted changes. A single object can't be binned on its own while
                 // its parent stays outside the changeset.
-                if (!change.Old.StateInfo.Equals(change.New.StateInfo) && change.New.StateInfo.State == ObjectState.Deleted)
+                if (!change.Old.StateInfo.Equals(change.New.StateInfo) && change.New.StateInfo.State == ObjectState.InRecycleBin)
                 {
                     if (!IsInDeletedParentTree(change.New, changesById))
                         throw new ChangeObjectException("Deleted object is not in deleted tree", change.New.Id, changesetIdentity);
@@ -551,13 +551,13 @@ namespace Welletec.Pilot.Server
             // when it reaches a Deleted object with no parent. It is false as soon as an ancestor
             // is absent from the changeset. Example: A (Deleted, parent B) with B in the changeset
             // (Deleted, ParentId empty) gives true; if B is not in the changeset, it gives false.
-            if (obj == null || obj.StateInfo.State != ObjectState.Deleted)
+            if (obj == null || obj.StateInfo.State != ObjectState.InRecycleBin)
                 return false;
 
             INObject parent = obj;
             while (parent != null)
             {
-                if (parent.ParentId == Guid.Empty && parent.StateInfo.State == ObjectState.Deleted)
+                if (parent.ParentId == Guid.Empty && parent.StateInfo.State == ObjectState.InRecycleBin)
                     return true;
 
                 parent = changesById.TryGetValue(parent.ParentId, out var changedObj) ? changedObj.New : null;
@@ -619,7 +619,7 @@ namespace Welletec.Pilot.Server
             if (change.Old.StateInfo.Equals(change.New.StateInfo))
                 return;
 
-            if (change.New.StateInfo.State == ObjectState.SdkLocked)
+            if (change.New.StateInfo.State == ObjectState.LockAccepted)
                 throw new ChangeObjectException("Lock can be accepted by server only", change.New.Id, changesetIdentity);
 
             // Any state other than "no lock" must belong to the submitting person.
@@ -633,7 +633,7 @@ namespace Welletec.Pilot.Server
             {
                 // A created object can't start in a deleted state. Starting Frozen is rejected in
                 // ValidateFrozenState.
-                if (change.New.StateInfo.State == ObjectState.Deleted || change.New.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (change.New.StateInfo.State == ObjectState.InRecycleBin || change.New.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("New object can not be created as Deleted or Permanently deleted.", change.New.Id, changesetIdentity);
             }
             else
@@ -643,17 +643,17 @@ namespace Welletec.Pilot.Server
 
                 // Frozen objects can't go to Deleted or PermanentlyDeleted, and Deleted or
                 // PermanentlyDeleted objects can't become Frozen.
-                if (change.New.StateInfo.State == ObjectState.PermanentlyDeleted
+                if (change.New.StateInfo.State == ObjectState.DeletedPermanently
                     && change.Old.StateInfo.State == ObjectState.Frozen)
                     throw new ChangeObjectException("Frozen object can not be permanently deleted.", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Deleted && change.Old.StateInfo.State == ObjectState.Frozen)
+                if (change.New.StateInfo.State == ObjectState.InRecycleBin && change.Old.StateInfo.State == ObjectState.Frozen)
                     throw new ChangeObjectException("Frozen objects can not be moved to recycle bin.", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.Deleted)
+                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.InRecycleBin)
                     throw new ChangeObjectException("Object in recycle bin can not be frozen", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("Deleted object can not be frozen", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
             }
         }

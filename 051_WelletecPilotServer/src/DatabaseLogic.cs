@@ -914,7 +914,7 @@ namespace Welletec.Pilot.Server
                 Id = obj.Id,
             };
             cleared.StateInfo.SetState(
-                state: ObjectState.PermanentlyDeleted,
+                state: ObjectState.DeletedPermanently,
                 personId: person.Id,
                 positionId: person.Positions.First());
             changeInfo.AddChangedObject(obj, cleared, Guid.Empty, person.Id, modifiedDate);
@@ -1889,7 +1889,7 @@ namespace Welletec.Pilot.Server
                 }
 
                 // A disabled account forces IsInactive. Sync never clears IsInactive.
-                if (person.AccountState == AccountStates.AccountDisabled && !person.IsInactive)
+                if (person.AccountState == AccountStates.Inactive && !person.IsInactive)
                 {
                     person.IsInactive = true;
                     changed = true;

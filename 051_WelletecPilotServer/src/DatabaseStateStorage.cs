@@ -72,7 +72,7 @@ namespace Welletec.Pilot.Server
 
         /// <summary>
         /// Accepts only the next state of the local cycle or a blocking state. From Stopped, for
-        /// example, that means Loading, RunningCommand, NodeBlocked or Updating.
+        /// example, that means Initializing, RunningCommand, NodeBlocked or Updating.
         /// </summary>
         public void SetDatabaseState(string databaseName, DatabaseState databaseState, bool notify = true, string reason = null)
         {

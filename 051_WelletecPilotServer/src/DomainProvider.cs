@@ -205,14 +205,14 @@ namespace Welletec.Pilot.Server
             // attribute is missing or empty.
             user.UidDn = string.IsNullOrEmpty(distinguishedName) ? dn : distinguishedName;
 
-            // Attribute missing gives NotExist. "true" in any case, surrounding spaces allowed,
-            // gives Lock. Any other value, such as "false" or "1", gives Unlock.
+            // Attribute missing gives None. "true" in any case, surrounding spaces allowed,
+            // gives Inactive. Any other value, such as "false" or "1", gives Active.
             if (accountLock != null)
                 user.AccountState = bool.TryParse(accountLock, out var locked) && locked
-                    ? AccountStates.Lock
-                    : AccountStates.Unlock;
+                    ? AccountStates.Inactive
+                    : AccountStates.Active;
             else
-                user.AccountState = AccountStates.NotExist;
+                user.AccountState = AccountStates.None;
 
             var position = attributeSet.GetAttributeSafe(ldapParams.Position);
             // All values of the position attribute become one org unit. "Sales" and "North" give

@@ -67,7 +67,7 @@ namespace Welletec.Pilot.Server
         {
             get
             {
-                return (IsLockout || IsDisabled) ? AccountStates.Disabled : AccountStates.Enabled;
+                return (IsLockout || IsDisabled) ? AccountStates.Inactive : AccountStates.Active;
             }
         }
 
@@ -86,11 +86,11 @@ namespace Welletec.Pilot.Server
                 Sid = Sid,
                 Email = this.Email,
                 Phone = this.Phone,
-                AccountState = (IsLockout || IsDisabled) ? AccountStates.Disabled : AccountStates.Enabled
+                AccountState = (IsLockout || IsDisabled) ? AccountStates.Inactive : AccountStates.Active
             };
             if (!string.IsNullOrEmpty(FullName))
                 dper.FullNameOverride = FullName;
-            if(dper.AccountState==AccountStates.Disabled)
+            if(dper.AccountState==AccountStates.Inactive)
                 dper.IsInactive = true;
             return dper;
         }
