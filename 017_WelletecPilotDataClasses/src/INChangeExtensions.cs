@@ -21,6 +21,17 @@ namespace Welletec.Pilot.DataClasses
         }
 
         /// <summary>
+        /// True when the change moves the object into the permanently deleted state.
+        /// </summary>
+        public static bool IsObjectPermanentlyDeleting(this INChange change)
+        {
+            // A change of an object that is already permanently deleted is not a deletion.
+            return change.New != null
+                   && change.New.StateInfo.State == ObjectState.DeletedPermanently
+                   && change.Old?.StateInfo.State != ObjectState.DeletedPermanently;
+        }
+
+        /// <summary>
         /// The files the change brings, once each: those in any snapshot of the new object whose
         /// body is in no snapshot of the old one.
         /// </summary>

@@ -18,6 +18,15 @@ namespace Welletec.Pilot.DataClasses
         }
 
         /// <summary>
+        /// Every file of every snapshot of the object, oldest snapshot first, each with the creation
+        /// time of the snapshot that holds it. A file kept in several snapshots comes once for each.
+        /// </summary>
+        public static IEnumerable<(DateTime snapshotCreated, INFile file)> GetSnapshotsFiles(this INObject obj)
+        {
+            return obj.AllSnapshots().SelectMany(snapshot => snapshot.Files.Select(file => (snapshot.Created, file)));
+        }
+
+        /// <summary>
         /// Ids of the file bodies in every snapshot of the object, each once.
         /// </summary>
         public static IEnumerable<Guid> GetFilesIds(this INObject obj)

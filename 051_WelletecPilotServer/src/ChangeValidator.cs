@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
