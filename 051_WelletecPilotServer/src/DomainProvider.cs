@@ -6,6 +6,7 @@ namespace Welletec.Pilot.Server
     using System.Linq;
     using System.Runtime.InteropServices;
     using System.Security.Principal;
+    using Welletec.Pilot.Common;
     using Welletec.Pilot.DataClasses;
     using Welletec.Pilot.Server.Core;
     using log4net;
