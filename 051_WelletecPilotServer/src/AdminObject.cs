@@ -1152,7 +1152,7 @@ namespace Welletec.Pilot.Server
             // The compiler works in the system temp folder and is disposed when validation ends.
             using (var compiler = new CSharpCompiler(Path.GetTempPath()))
             {
-                var compileResult = compiler.Compile(csharpScript, CompilerMode.Validation);
+                var compileResult = compiler.Compile(csharpScript, CompilerMode.Diagnostics);
                 return Task.FromResult(compileResult.EmitResult.AsScriptValidationResult());
             }
         }
