@@ -23,6 +23,8 @@ using Welletec.Pilot.Server.Security;
 using Welletec.Pilot.Transport;
 using log4net;
 using UrlHandlerConfiguration = Welletec.Pilot.DataClasses.UrlHandlerConfiguration;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 
 namespace Welletec.Pilot.Server
 {
@@ -1150,7 +1152,7 @@ namespace Welletec.Pilot.Server
             // The compiler works in the system temp folder and is disposed when validation ends.
             using (var compiler = new CSharpCompiler(Path.GetTempPath()))
             {
-                var compileResult = compiler.Compile(csharpScript, CompilerMode.Validation);
+                var compileResult = compiler.Compile(csharpScript, CompilerMode.Diagnostics);
                 return Task.FromResult(compileResult.EmitResult.AsScriptValidationResult());
             }
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Server
@@ -46,7 +47,7 @@ namespace Welletec.Pilot.Server
             if (!_metadataStorage.TypesCache.Types.TryGetValue(change.New.TypeId, out var type)) return false;
 
             // Далее проверяем статусы
-            var stateAttrs = type.Attributes.Where(x => x.Type == MAttrType.attrState);
+            var stateAttrs = type.Attributes.Where(x => x.Type == MAttrType.UserState);
             foreach (var attr in stateAttrs)
             {
                 // Only state attributes whose value actually differs are checked. Each of them

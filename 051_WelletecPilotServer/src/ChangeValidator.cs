@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
@@ -134,7 +133,7 @@ namespace Welletec.Pilot.Server
             if (!_metadataStorage.TypesCache.Types.TryGetValue(change.New.TypeId, out var type))
                 throw new ChangeObjectException($"Unknown type {change.New.TypeId}", changesetIdentity);
 
-            foreach (var stateAttribute in type.Attributes.Where(x => x.Type == MAttrType.attrState))
+            foreach (var stateAttribute in type.Attributes.Where(x => x.Type == MAttrType.UserState))
             {
                 // A newly created object is treated as coming from NONE_STATE_ID, so its initial
                 // state must also be reachable by a transition.
@@ -294,7 +293,7 @@ namespace Welletec.Pilot.Server
                     // name has none.
                     var extension = Path.GetExtension(file.Name);
                     var allowanceResult = fileSizeLimitConf.CheckFileAllowance(extension, file.Size);
-                    if (allowanceResult == FileAllowanceResult.Disallowed)
+                    if (allowanceResult == FileAllowanceResult.FileExtensionNotAllowed)
                         throw new ChangeObjectException($"{extension} files are not allowed", changesetIdentity);
 
                     if (allowanceResult == FileAllowanceResult.SizeLimitExceeded)
@@ -344,9 +343,9 @@ namespace Welletec.Pilot.Server
         {
             // The denial reason from the security layer is passed through into the error message.
             var demandChangeResult = await _objectSecurity.DemandChangeAsync(storedObj, change, AccessSubject.ByPerson(person), changesById, organizationUnits);
-            if (!demandChangeResult.allow)
+            if (!demandChangeResult.Item1)
             {
-                throw new ChangeObjectException($"[{change.New.Id}] Change is not allowed: {demandChangeResult.reason}", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
+                throw new ChangeObjectException($"[{change.New.Id}] Change is not allowed: {demandChangeResult.Item2}", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
             }    
         }
 
@@ -377,7 +376,7 @@ namespace Welletec.Pilot.Server
                     throw new ChangeObjectException("DChild.TypeId is not correct", change.New.Id, changesetIdentity);
 
                 // A child in either deleted state can't be added.
-                if (childObj.StateInfo.State == ObjectState.Deleted || childObj.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (childObj.StateInfo.State == ObjectState.InRecycleBin || childObj.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("Unable to add deleted object into the child list", change.New.Id, changesetIdentity);
             }
 
@@ -446,10 +445,10 @@ namespace Welletec.Pilot.Server
         {
             // Once an object is permanently deleted, any further change that keeps that state is
             // rejected.
-            if (change.Old?.StateInfo.State == ObjectState.PermanentlyDeleted && change.New.StateInfo.State == ObjectState.PermanentlyDeleted)
+            if (change.Old?.StateInfo.State == ObjectState.DeletedPermanently && change.New.StateInfo.State == ObjectState.DeletedPermanently)
                 throw new ChangeObjectException("Deleted object can not be changed", change.New.Id, changesetIdentity, ChangeObjectErrorKind.NoPermission);
 
-            if (IsRootObject(change.New) && change.New.StateInfo.State == ObjectState.Deleted)
+            if (IsRootObject(change.New) && change.New.StateInfo.State == ObjectState.InRecycleBin)
                 throw new ChangeObjectException("Impossible to set a flag IsInRecycleBin to the root object", change.New.Id, changesetIdentity);
 
             if (change.Old != null)
@@ -458,7 +457,7 @@ namespace Welletec.Pilot.Server
                 // person as the initiator and on the initiator position.
                 if (!change.Old.InRootRecycleBin() && change.New.InRootRecycleBin())
                 {
-                    if (change.New.StateInfo.State != ObjectState.Deleted)
+                    if (change.New.StateInfo.State != ObjectState.InRecycleBin)
                         throw new ChangeObjectException("Deleted object hasn't been marked as IsInRecycleBin", change.New.Id, changesetIdentity);
 
                     if (change.New.StateInfo.PersonId != person.Id)
@@ -485,14 +484,14 @@ namespace Welletec.Pilot.Server
                 // being permanently deleted.
                 if (change.Old.InRootRecycleBin() && !change.New.InRootRecycleBin() && !change.IsObjectPermanentlyDeleted())
                 {
-                    if (change.New.StateInfo.State == ObjectState.Deleted)
+                    if (change.New.StateInfo.State == ObjectState.InRecycleBin)
                         throw new ChangeObjectException("Restored object is still marked as IsInRecycleBin", change.New.Id, changesetIdentity);
                 }
 
                 // Any state info change that ends in Deleted needs a deleted top-level ancestor
                 // among the submitted changes. A single object can't be binned on its own while
                 // its parent stays outside the changeset.
-                if (!change.Old.StateInfo.Equals(change.New.StateInfo) && change.New.StateInfo.State == ObjectState.Deleted)
+                if (!change.Old.StateInfo.Equals(change.New.StateInfo) && change.New.StateInfo.State == ObjectState.InRecycleBin)
                 {
                     if (!IsInDeletedParentTree(change.New, changesById))
                         throw new ChangeObjectException("Deleted object is not in deleted tree", change.New.Id, changesetIdentity);
@@ -551,13 +550,13 @@ namespace Welletec.Pilot.Server
             // when it reaches a Deleted object with no parent. It is false as soon as an ancestor
             // is absent from the changeset. Example: A (Deleted, parent B) with B in the changeset
             // (Deleted, ParentId empty) gives true; if B is not in the changeset, it gives false.
-            if (obj == null || obj.StateInfo.State != ObjectState.Deleted)
+            if (obj == null || obj.StateInfo.State != ObjectState.InRecycleBin)
                 return false;
 
             INObject parent = obj;
             while (parent != null)
             {
-                if (parent.ParentId == Guid.Empty && parent.StateInfo.State == ObjectState.Deleted)
+                if (parent.ParentId == Guid.Empty && parent.StateInfo.State == ObjectState.InRecycleBin)
                     return true;
 
                 parent = changesById.TryGetValue(parent.ParentId, out var changedObj) ? changedObj.New : null;
@@ -619,7 +618,7 @@ namespace Welletec.Pilot.Server
             if (change.Old.StateInfo.Equals(change.New.StateInfo))
                 return;
 
-            if (change.New.StateInfo.State == ObjectState.SdkLocked)
+            if (change.New.StateInfo.State == ObjectState.LockAccepted)
                 throw new ChangeObjectException("Lock can be accepted by server only", change.New.Id, changesetIdentity);
 
             // Any state other than "no lock" must belong to the submitting person.
@@ -633,7 +632,7 @@ namespace Welletec.Pilot.Server
             {
                 // A created object can't start in a deleted state. Starting Frozen is rejected in
                 // ValidateFrozenState.
-                if (change.New.StateInfo.State == ObjectState.Deleted || change.New.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (change.New.StateInfo.State == ObjectState.InRecycleBin || change.New.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("New object can not be created as Deleted or Permanently deleted.", change.New.Id, changesetIdentity);
             }
             else
@@ -643,17 +642,17 @@ namespace Welletec.Pilot.Server
 
                 // Frozen objects can't go to Deleted or PermanentlyDeleted, and Deleted or
                 // PermanentlyDeleted objects can't become Frozen.
-                if (change.New.StateInfo.State == ObjectState.PermanentlyDeleted
+                if (change.New.StateInfo.State == ObjectState.DeletedPermanently
                     && change.Old.StateInfo.State == ObjectState.Frozen)
                     throw new ChangeObjectException("Frozen object can not be permanently deleted.", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Deleted && change.Old.StateInfo.State == ObjectState.Frozen)
+                if (change.New.StateInfo.State == ObjectState.InRecycleBin && change.Old.StateInfo.State == ObjectState.Frozen)
                     throw new ChangeObjectException("Frozen objects can not be moved to recycle bin.", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.Deleted)
+                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.InRecycleBin)
                     throw new ChangeObjectException("Object in recycle bin can not be frozen", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
 
-                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.PermanentlyDeleted)
+                if (change.New.StateInfo.State == ObjectState.Frozen && change.Old.StateInfo.State == ObjectState.DeletedPermanently)
                     throw new ChangeObjectException("Deleted object can not be frozen", change.New.Id, changesetIdentity, ChangeObjectErrorKind.FrozenObject);
             }
         }
@@ -724,7 +723,7 @@ namespace Welletec.Pilot.Server
                 {
                     // A numerator value change that needs registration skips the edit permission
                     // check.
-                    if (attr.Type == MAttrType.attrNumerator && NumeratorChangeHandler.RegistrationRequired(oldV, newV))
+                    if (attr.Type == MAttrType.Numerator && NumeratorChangeHandler.RegistrationRequired(oldV, newV))
                         continue;
 
                     // Edit rights are judged against the object as it was before the change.

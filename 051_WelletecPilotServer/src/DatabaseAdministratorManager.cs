@@ -9,6 +9,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.FileArchives;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 
 namespace Welletec.Pilot.Server
 {
@@ -43,10 +44,10 @@ namespace Welletec.Pilot.Server
                 }
                 catch (Exception ex)
                 {
-                    // An InitializingFailed state already copied from the manager is kept. Any
-                    // other state becomes Error.
-                    if (dbInfo.State != DatabaseState.InitializingFailed)
-                        dbInfo.State = DatabaseState.Error;
+                    // The database is reported as Broken, whatever state was copied from the
+                    // manager.
+                    if (dbInfo.State != DatabaseState.Broken)
+                        dbInfo.State = DatabaseState.Broken;
                     dbInfo.InitializingError = ex.Message;
                 }
                 returnVal.Add(dbInfo);
@@ -70,10 +71,10 @@ namespace Welletec.Pilot.Server
                 res.Folder = fa.Folder;
                 res.IsWritable = fa.IsWritable;
                 res.Id = fa.Id;
-                res.Status = Verification.OK;
+                res.Status = Verification.Valid;
                 res.FreeSpace = FileHelper.GetFreeSpace(fa.Folder);
                 // Only S3 parameters map to the S3 type. Every other archive is reported as local.
-                res.FileArchiveType = fa is FileArchiveParametersS3 ? FileArchiveTypeEnum.S3Storage : FileArchiveTypeEnum.Local;
+                res.FileArchiveType = fa is FileArchiveParametersS3 ? FileArchiveTypeEnum.S3 : FileArchiveTypeEnum.FileSystem;
                 return res;
             }));
             // SQLite databases report their file size. Other connections expose their connection
