@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace Welletec.Pilot.Server
 {
     internal static class EnumerableEx

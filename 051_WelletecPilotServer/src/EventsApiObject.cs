@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Server
             var result = new List<Tuple<Guid, DChangesetData[]>>(preResult.Count);
             foreach (var item in preResult)
             {
-                result.Add(Tuple.Create(item.RuleId, item.Changesets));
+                result.Add(Tuple.Create(item.ruleId, item.changeset));
             }
             return result;
         }
@@ -79,7 +79,7 @@ namespace Welletec.Pilot.Server
             var result = new List<Tuple<Guid, DChangesetData[]>>(preResult.Count);
             foreach (var item in preResult)
             {
-                result.Add(Tuple.Create(item.RuleId, item.Changesets));
+                result.Add(Tuple.Create(item.ruleId, item.changeset));
             }
             return result;
         }

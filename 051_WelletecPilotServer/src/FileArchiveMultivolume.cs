@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Utils;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
@@ -68,18 +69,18 @@ namespace Welletec.Pilot.Server
         private async Task RestoreWritablilityFromDatabaseAsync(string databasePath)
         {
             var faRecords = await _serverStorage.Reader.GetFileArchivesAsync();
-            var currentFa = faRecords.FirstOrDefault(fa => fa.current);
+            var currentFa = faRecords.FirstOrDefault(fa => fa.IsWritable);
             if (faRecords.Count == 0)
                 throw new PilotServerException(FA_COLLECTION_MEDIATOR_EMPTY);
-            if (currentFa.faGuid == Guid.Empty && currentFa.name == null && currentFa.timestamp == default)
-                if (!currentFa.current)
+            if (currentFa.Id == Guid.Empty && currentFa.Name == null && currentFa.CreationDate == default)
+                if (!currentFa.IsWritable)
                     throw new PilotServerException(FAS_NO_WRITABLE_ENTRY_IN_DB);
             // More than one current record is ambiguous, so construction fails.
-            if (faRecords.Count(fa => fa.current) > 1)
+            if (faRecords.Count(fa => fa.IsWritable) > 1)
                 throw new PilotServerException(FAS_MANY_WRITABLE);
 
-            await _faList.SetWritableAsync(currentFa.faGuid);
-            _writableFaGuid = currentFa.faGuid;
+            await _faList.SetWritableAsync(currentFa.Id);
+            _writableFaGuid = currentFa.Id;
 
             // The current id from the database may name a volume that is not in the settings. In
             // that case no volume becomes writable, so the known volumes are logged before
@@ -87,7 +88,7 @@ namespace Welletec.Pilot.Server
             if (!_faList.Archives.Any(fa => fa.IsWritable))
             {
                 _logger.Warn(string.Format(FAS_NO_WRITABLE, databasePath));
-                _logger.Warn("[FileArchiveMultivolume]: Writable id from mediator = " + currentFa.faGuid);
+                _logger.Warn("[FileArchiveMultivolume]: Writable id from mediator = " + currentFa.Id);
                 foreach (var fa in _faList.Archives)
                     _logger.Warn("[FileArchiveMultivolume]: available: " + fa.Id + "/" + fa.RootFolder);
 

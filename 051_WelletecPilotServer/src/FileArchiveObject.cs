@@ -7,7 +7,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.ActionsLogger;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.Server.Core.Configuration;
 using Welletec.Pilot.Server.Utils;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataModifier;

@@ -269,13 +269,13 @@ namespace Welletec.Pilot.Server
                         if (1 == level)
                         {
                             var item = (ShareInfo1)Marshal.PtrToStructure(pItem, infoType);
-                            if (item.ShareType == ShareType.Disktree)
+                            if (item.ShareType == ShareType.Disk)
                                 yield return item.NetName;
                         }
                         else
                         {
                             var item = (ShareInfo2)Marshal.PtrToStructure(pItem, infoType);
-                            if (item.ShareType == ShareType.Disktree)
+                            if (item.ShareType == ShareType.Disk)
                                 yield return item.NetName;
                         }
                     }

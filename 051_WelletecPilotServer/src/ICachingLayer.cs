@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.RedisConnector;
-using Welletec.Pilot.RedisConnector.Protos;
 using Welletec.Pilot.Server.ActionsLogger;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core;

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.Server.Feed;
 
 namespace Welletec.Pilot.Server
 {
@@ -39,7 +38,7 @@ namespace Welletec.Pilot.Server
         IFileArchiveAsync FileArchive { get; }
         IDomainInfoProvider DomainInfoProvider { get; }
         ExtendedLog.IObjectChangeLogger ObjectChangeLogger { get; }
-        Automation.IAutomationEventHandler AutomationEventHandler { get; }
+        Welletec.Pilot.Automation.IAutomationEventHandler AutomationEventHandler { get; }
         AutomationScripts.AutomationServiceProvider AutomationServiceProvider { get; }
         ServerCommandApi.IServerCommandService ServerCommandService { get; }
         Extensions.IServerExtensionManager ServerExtensionManager { get; }

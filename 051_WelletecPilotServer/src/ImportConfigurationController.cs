@@ -98,7 +98,7 @@ namespace Welletec.Pilot.Server
             foreach (var type in newMetadata.Types)
             {
                 var stateMachineAttributes = type.Attributes
-                    .Where(x => x.Type == MAttrType.attrUserState);
+                    .Where(x => x.Type == MAttrType.UserState);
 
                 foreach (var attribute in stateMachineAttributes)
                 {
@@ -150,7 +150,7 @@ namespace Welletec.Pilot.Server
         {
             foreach (var attribute in typeAttributes)
             {
-                if (attribute.Type != MAttrType.attrInherited)
+                if (attribute.Type != MAttrType.Inherited)
                 {
                     continue;
                 }
@@ -390,7 +390,7 @@ namespace Welletec.Pilot.Server
             }
             foreach (var attribute in type.Attributes)
             {
-                if (attribute.Type == MAttrType.attrInherited)
+                if (attribute.Type == MAttrType.Inherited)
                 {
                     var id = InheritedAttributeConfiguration.Deserialize(attribute.Configuration).TypeId;
                     if (_inheritedTypes.TryGetValue(id, out var links))
@@ -542,7 +542,7 @@ namespace Welletec.Pilot.Server
                 {
                     // Only entries of the form "&" plus the name of an org-unit attribute of the
                     // same type are kept; all others are removed.
-                    var orgUnitAttrsLocalRolesNames = attrs.Where(attr => attr.Type == MAttrType.attrOrgUnit).Select(y => "&" + y.Name);
+                    var orgUnitAttrsLocalRolesNames = attrs.Where(attr => attr.Type == MAttrType.OrgUnit).Select(y => "&" + y.Name);
                     attr.EditableForPositionsSource = source.Where(x => orgUnitAttrsLocalRolesNames.Contains(x)).ToArray();
                 }
                 else
@@ -558,7 +558,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private void RegisterNumerator(INAttribute resultAttr)
         {
-            if (resultAttr != null && resultAttr.Type == MAttrType.attrNumerator)
+            if (resultAttr != null && resultAttr.Type == MAttrType.Numerator)
             {
                 if (string.IsNullOrEmpty(resultAttr.Configuration))
                 {
