@@ -306,7 +306,7 @@ namespace Welletec.Pilot.Server
 
         public Task ValidateAsync(INMessage message)
         {
-            return message.ValidateAsync(_storagePool.Reader, _loadObj);
+            return MessageValidator.ValidateAsync(message, _storagePool.Reader, _loadObj);
         }
 
         private async Task<List<DMessage>> GetRelatedMessagesAsync(DMessage message, int personId)
@@ -343,9 +343,16 @@ namespace Welletec.Pilot.Server
 
         private async Task EnqueueSetAllIsSentAsync(int personId, DateTime toDate)
         {
-            await _setAllIsSentQueue.EnqueueAsync(
-                async _ => await SetAllIsSentAsync(personId, toDate),
-                exceptionHandler: ex => Logger.Error($"Set all messages as sent in background is failed. {toDate.ToLongTimeString()}", ex));
+            try
+            {
+                await _setAllIsSentQueue.EnqueueAsync(
+                    async _ => await SetAllIsSentAsync(personId, toDate),
+                    System.Threading.CancellationToken.None);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Set all messages as sent in background is failed. {toDate.ToLongTimeString()}", ex);
+            }
         }
 
         public async Task<DMessage> GetLastUnreadMessageAsync(Guid chatId, int personId)

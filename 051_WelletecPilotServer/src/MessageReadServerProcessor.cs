@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
+using Welletec.Pilot.Server.Messages;
 
 namespace Welletec.Pilot.Server
 {

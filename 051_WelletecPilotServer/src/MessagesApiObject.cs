@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Server
             {
                 // With too many missed messages, the client gets a LimitsReached notification for
                 // chats and its last message date is moved to the newest server date.
-                _callback.CreateNotification(new DNotification { ChangeKind = NotificationChangeKind.LimitsReached, SourceKind = NotificationSourceKind.Chats });
+                _callback.CreateNotification(new DNotification { ChangeKind = NotificationChangeKind.LimitsReached, SourceKind = NotificationSourceKind.Message });
                 _callback.UpdateLastMessageDate(maxServerDate.Value);
             }
 

@@ -1,6 +1,8 @@
 using System.Data;
+using System.Linq;
 using System.Data.SQLite;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using System.Threading.Tasks;
@@ -79,6 +81,18 @@ public class MessagesStorage : MessagesStorageReader, IMessageStorage
     public async Task UpdateChatAsync(DChat chat)
     {
         await _chatUpdater.ExecuteAsync(chat);
+    }
+
+    /// <summary>
+    /// Messages of an indexing type get the next sequence number, which is written back onto the
+    /// message; all others are stored without one.
+    /// </summary>
+    public async Task AddMessageAsync(DMessage message)
+    {
+        if (MessageTypeHelper.IndexingTypes.Contains(message.Type))
+            message.Sequence = await AddMessageWithSequenceAsync(message);
+        else
+            await AddMessageWithoutSequenceAsync(message);
     }
 
     public async Task<long> AddMessageWithSequenceAsync(DMessage message)

@@ -191,7 +191,7 @@ namespace Welletec.Pilot.Server
             return await _messagesSelector.ReadListAsync(x => x.SelectAsync(chatId, dateFromUtc, dateToUtc, maxCount, descendingOrder));
 		}
 	    
-        public async Task<List<(DMessage message, DChatMember state)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
+        public async Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
         {
             return await _messagePersonSelector.ReadListAsync(x => x.ExecuteAsync(personId, fromDate));
         }

@@ -1,3 +1,5 @@
+using System.Linq;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server
@@ -142,7 +144,7 @@ namespace Welletec.Pilot.Server
             foreach (var typeId in addedTypeIds)
             {
                 var newType = newMetadata.Types.First(x => x.Id == typeId);
-                if (newType.Kind == TypeKind.TypeAsWell)
+                if (newType.Kind == TypeKind.System)
                     throw new PilotServerException("System type MayBeRoot can not be changed");
             }
 
@@ -150,7 +152,7 @@ namespace Welletec.Pilot.Server
             foreach (var typeId in removedTypeIds)
             {
                 var localType = localMetadata.Types.First(x => x.Id == typeId);
-                if (localType.Kind == TypeKind.TypeAsWell)
+                if (localType.Kind == TypeKind.System)
                     throw new PilotServerException("System type MayBeRoot can not be changed");
             }
         }
@@ -161,7 +163,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private static void CheckSystemTypes(DMetadata newMetadata, DMetadata localMetadata)
         {
-            foreach (var localType in localMetadata.Types.Where(x => x.Kind == TypeKind.TypeAsWell))
+            foreach (var localType in localMetadata.Types.Where(x => x.Kind == TypeKind.System))
             {
                 var newType = newMetadata.Types.FirstOrDefault(x => x.Name == localType.Name);
                 if (newType == null)
