@@ -5,8 +5,6 @@ using Welletec.Pilot.JsonConverter.PublicNamespace;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Pipes;
 using Welletec.Pilot.RedisConnector;
-using Welletec.Pilot.RedisConnector.Storage;
-using Welletec.Pilot.RedisConnector.Storage.StorageClasses;
 using Welletec.Pilot.Server.AdminJournal;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Auth;
@@ -17,13 +15,10 @@ using Welletec.Pilot.Server.Core.gRPC;
 using Welletec.Pilot.Server.Core.WindowsOs;
 using Welletec.Pilot.Server.Host;
 using Welletec.Pilot.Server.License;
-using Welletec.Pilot.Server.Logging;
 using Welletec.Pilot.Server.Notifications;
 using Welletec.Pilot.Server.Pipes;
 using Welletec.Pilot.Server.Rules;
 using Welletec.Pilot.Server.ServerNotifications;
-using Welletec.Pilot.Server.Storages;
-using Welletec.Pilot.Server.Web;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.DataClasses;
 using log4net;
@@ -172,7 +167,7 @@ public class PilotServiceFactory : IDisposable
             _serverAdminConfiguration = new ServerAdminConfiguration(_configuration);
             _ldapConfiguration = new LdapConfiguration(_configuration);
             _adAttributesMappingManager = new ADAttributesMappingManager(_configuration);
-            _urlHandlerConfiguration = new UrlHandlerConfiguration(_configuration);
+            _urlHandlerConfiguration = new Config.UrlHandlerConfiguration(_configuration);
             _adminJournal = new AdminJournal.AdminJournal(databasesConfiguration.GetAdminJournalPath());
         }
         else
