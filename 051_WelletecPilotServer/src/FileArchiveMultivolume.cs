@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Utils;
 using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 using Welletec.Pilot.Core;

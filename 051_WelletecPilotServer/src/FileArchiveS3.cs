@@ -10,6 +10,7 @@ using System.Net;
 using Amazon.Runtime;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Common;
+using PilotException = Welletec.Pilot.Common.PilotException;
 using log4net;
 
 namespace Welletec.Pilot.Server

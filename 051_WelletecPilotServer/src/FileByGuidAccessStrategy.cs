@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;
 using log4net;
@@ -31,20 +32,20 @@ namespace Welletec.Pilot.Server
 
             // The file counts as missing only when both FA and Mediator are default; an entry with
             // just one of them set goes on to the access check.
-            if (info.FA == default && info.Mediator == default)
+            if (info.ObjectId == default && info.FaId == default)
                 throw new PilotServerNotFoundException(string.Format(FAS_NO_FILE_ENTRY_IN_DB, fileId, fileAccess.UserLogin));
 
             // Access is checked before the archive is looked up, so a user without access gets
             // access denied even when the archive is missing.
-            if (!await fileAccess.ValidateAccessAsync(fileId, info.FA))
+            if (!await fileAccess.ValidateAccessAsync(fileId, info.ObjectId))
                 throw new PilotServerAccessDeniedException(string.Format(FAS_NO_ACCESS, fileId, fileAccess.UserLogin));
 
             // The archive is matched by Mediator; FA is used only for the access check.
-            var faRead = _container.Archives.FirstOrDefault(fa => fa.Id == info.Mediator);
+            var faRead = _container.Archives.FirstOrDefault(fa => fa.Id == info.FaId);
             if (faRead == null)
             {
                 // Archive id and user go to the log; the thrown message names only the file.
-                Logger.Error($"{string.Format(FAS_NO_FA_ID_IN_FAS, info.Mediator, fileAccess.UserLogin)}. File [{fileId}]");
+                Logger.Error($"{string.Format(FAS_NO_FA_ID_IN_FAS, info.FaId, fileAccess.UserLogin)}. File [{fileId}]");
                 throw new PilotServerException(string.Format(FAS_ARCHIVE_UNAVAILABLE, fileId));
             }
 

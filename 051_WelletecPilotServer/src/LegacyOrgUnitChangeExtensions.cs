@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Core;

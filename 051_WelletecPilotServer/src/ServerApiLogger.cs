@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.JsonConverter;

@@ -202,13 +202,13 @@ namespace Welletec.Pilot.Server
         /// interleaves. No transaction is opened here, so a failure part-way leaves earlier items
         /// written unless the caller wraps the call in one. An empty list writes nothing.
         /// </summary>
-        public async Task UpdateObjectsAsync(List<(DChange change, long previousLastChange)> items)
+        public async Task UpdateObjectsAsync(List<(DChange changes, long previousLastChange)> items)
         {
             using (await _writeLock.LockAsync())
             {
                 foreach(var item in items)
                 {
-                    await _objectUpdater.UpdateAsync(item.change.New, item.previousLastChange);
+                    await _objectUpdater.UpdateAsync(item.changes.New, item.previousLastChange);
                 }
             }
         }
@@ -218,7 +218,7 @@ namespace Welletec.Pilot.Server
         /// updater receives for each object. That id is passed along with the previousLastChange
         /// the caller supplied. Returns the new id.
         /// </summary>
-        public async Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange change, long previousLastChange)> items)
+        public async Task<long> UpdateChangesetAsync(DChangeset changeset, List<(DChange change, long lastChange)> items)
         {
             using (await _writeLock.LockAsync())
             {
@@ -226,7 +226,7 @@ namespace Welletec.Pilot.Server
                 await _changesetUpdater.UpdateAsync(changeset);
                 foreach (var item in items)
                 {
-                    await _lastChangeUpdater.UpdateAsync(item.change.New.Id, id, item.previousLastChange);
+                    await _lastChangeUpdater.UpdateAsync(item.change.New.Id, id, item.lastChange);
                 }
                 return id;
             }

@@ -90,7 +90,7 @@ namespace Welletec.Pilot.Server
         {
             if (redisConfig == null)
                 return;
-            using (var redis = redisDatabaseManagerFactory.Create(nodeId, redisConfig))
+            using (var redis = redisDatabaseManagerFactory.Create(nodeId, redisConfig, null))
             {
                 redis.DeleteKeys();
             }

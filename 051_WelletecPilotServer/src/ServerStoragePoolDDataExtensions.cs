@@ -8,14 +8,14 @@ namespace Welletec.Pilot.Server
     {
         /// <summary>
         /// Wraps the object in a change with no previous state, so hooks see it as having no old
-        /// version.
+        /// version. The previous last change is 0, as for a newly created object.
         /// </summary>
         public static async Task UpdateObjectAsync(this IServerStoragePool storagePool, DObject obj)
         {
             // Each call takes its own writer from the pool; several calls do not share one writer.
             await storagePool.UseWriterAsync(async writer =>
             {
-                await writer.UpdateObjectAsync(new DChange { Old = null, New = obj });
+                await writer.UpdateObjectAsync(new DChange { Old = null, New = obj }, 0);
             });
         }
 
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         public static async Task UpdateObjectAsync(this IServerStorage storage, DObject obj)
         {
-            await storage.UpdateObjectAsync(new DChange { Old = null, New = obj });
+            await storage.UpdateObjectAsync(new DChange { Old = null, New = obj }, 0);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Server
         {
             await storagePool.UseWriterAsync(async writer =>
             {
-                await writer.AddChangesetAsync(changeset);
+                await writer.UpdateChangesetAsync(changeset, new List<(DChange change, long lastChange)>());
             });
         }
 

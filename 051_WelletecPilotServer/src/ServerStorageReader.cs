@@ -372,17 +372,17 @@ namespace Welletec.Pilot.Server
             return result;
         }
 
-        public Task<IReadOnlyList<(Guid Id, string Name, DateTime Created, bool standalone)>> GetFileArchivesAsync()
+        public Task<IReadOnlyList<(Guid Id, string Name, DateTime CreationDate, bool IsWritable)>> GetFileArchivesAsync()
         {
             return _fasSelector.ReadReadOnlyListAsync(x => x.SelectAsync());
         }
 
-        public Task<IReadOnlyList<(Guid archiveId, Guid fileId, Guid objectId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
         {
             return _faMediatorSelector.ReadReadOnlyListAsync(selector => selector.SelectAsync(faId));
         }
 
-        public Task<IReadOnlyList<(Guid archiveId, Guid fileId, Guid objectId)>> GetAllFilesArchiveEntriesAsync()
+        public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync()
         {
             return _faMediatorAllSelector.ReadReadOnlyListAsync(selector => selector.SelectAsync());
         }
@@ -397,7 +397,7 @@ namespace Welletec.Pilot.Server
             return _faMediatorArchiveCounter.ReadStructAsync(x => x.CountAsync(faId));
         }
 
-        public Task<(Guid archiveId, Guid objectId)> GetFaInfoByFileAsync(Guid fileId)
+        public Task<(Guid ObjectId, Guid FaId)> GetFaInfoByFileAsync(Guid fileId)
         {
             return _faMediatorGetFaByFile.ReadStructAsync(async x => await x.SelectAsync(fileId));
         }
