@@ -8,7 +8,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.RedisConnector.Dto;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.Server.Api.Dto;
 using Welletec.Pilot.Server.Core;
 using log4net;
 using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
@@ -336,7 +335,7 @@ namespace Welletec.Pilot.Server
         }
 
         protected override Task<IReadOnlyList<DMessage>> LoadAllTextMessagesAsync(long limit, long offset)
-                    => _messageStorage.LoadAllTextMessagesAsync(limit, offset);
+                    => _messageStorage.LoadAllTextMessagesAsync(limit, offset, System.Threading.CancellationToken.None);
 
         /// <summary>
         /// Only changeset notifications drive catch-up here. Message catch-up is driven only
