@@ -1,4 +1,5 @@
 using Welletec.Pilot.RedisConnector;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server
 {

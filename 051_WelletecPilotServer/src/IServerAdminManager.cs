@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Auth;
 using Welletec.Pilot.Server.Core;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
 
 namespace Welletec.Pilot.Server
 {

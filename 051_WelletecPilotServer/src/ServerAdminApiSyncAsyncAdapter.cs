@@ -13,8 +13,8 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.SharedCore.DependencyInjection;
 using Welletec.Pilot.Transport;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
 
 namespace Welletec.Pilot.Server
 {

@@ -13,6 +13,7 @@ using Welletec.Pilot.Server.AdminJournal;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Common.Connection;
 using UrlHandlerConfiguration = Welletec.Pilot.DataClasses.UrlHandlerConfiguration;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
 
 namespace Welletec.Pilot.Server
 {
