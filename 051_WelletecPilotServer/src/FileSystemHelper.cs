@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Server
             {
                 var nodes = new List<FileSystemNode> { new FileSystemNode { Kind = FileSystemNodeKind.LocalComputer, HasChildren = true } };
                 if (showNetworkFolders)
-                    nodes.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkComputerGroup, HasChildren = true });
+                    nodes.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkNode, HasChildren = true });
                 return nodes;
             }
             try
@@ -33,11 +33,11 @@ namespace Welletec.Pilot.Server
                 {
                     case FileSystemNodeKind.LocalComputer:
                         return GetLocalComputerDrives(fileExtensionFilter);
-                    case FileSystemNodeKind.NetworkComputerGroup:
+                    case FileSystemNodeKind.NetworkNode:
                         return GetNetworkComputers();
                     case FileSystemNodeKind.NetworkComputer:
                         return GetNetworkComputerSharedFolders(node);
-                    case FileSystemNodeKind.Drive:
+                    case FileSystemNodeKind.Disk:
                     case FileSystemNodeKind.Folder:
                         return GetInnerFoldersAndFiles(node, fileExtensionFilter);
                     case FileSystemNodeKind.File:
@@ -143,7 +143,7 @@ namespace Welletec.Pilot.Server
                                             {
                                                 Name = drive.Name,
                                                 Path = drive.Name,
-                                                Kind = FileSystemNodeKind.Drive,
+                                                Kind = FileSystemNodeKind.Disk,
                                                 HasWritePermission = true,
                                                 HasChildren = !IsEmpty(drive.Name, fileExtensionFilter)
                                             });

@@ -71,9 +71,9 @@ namespace Welletec.Pilot.Server
         public DatabaseStateValue(string databaseName)
         {
             DatabaseName = databaseName;
-            // A new value starts in Started, the same state InitDatabases gives each configured
+            // A new value starts in Launched, the same state InitDatabases gives each configured
             // database.
-            Value = DatabaseState.Started;
+            Value = DatabaseState.Launched;
             Reason = null;
         }
 

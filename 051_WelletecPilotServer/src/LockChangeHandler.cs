@@ -12,8 +12,8 @@ namespace Welletec.Pilot.Server
             if (change.Old != null && change.Old.StateInfo.Equals(change.New.StateInfo))
                 return Task.CompletedTask;
 
-            if (change.New.StateInfo.State == ObjectState.LockedForStageChange)
-                obj.StateInfo.State = ObjectState.Locked;
+            if (change.New.StateInfo.State == ObjectState.LockRequested)
+                obj.StateInfo.State = ObjectState.LockAccepted;
 
             return Task.CompletedTask;
         }

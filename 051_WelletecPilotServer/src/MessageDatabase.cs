@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Server
                 var creator = await storage.LoadMessageAsync(message.RelatedMessageId.Value);
                 personsToNotify = new Dictionary<int, bool> { { creator.CreatorId, false } };
             }
-            if (message.Type == MessageType.ChatMemberChanged)
+            if (message.Type == MessageType.ChatMembers)
             {
                 var removedMembers = GetRemovedMembers(message.GetChatMemberData());
                 foreach (var removedMember in removedMembers)
@@ -163,7 +163,7 @@ namespace Welletec.Pilot.Server
             var personIds = personsToNotify.Keys.Where(x => x != message.CreatorId).ToList();
             if (personIds.Count > 0)
             {
-                var isText = message.Type == MessageType.Text || message.Type == MessageType.Reply;
+                var isText = message.Type == MessageType.TextMessage || message.Type == MessageType.MessageAnswer;
                 var mentionedPersonIds = isText
                     ? await GetMentionedPersonIdsAsync(message, personIds)
                     : new List<int>();
@@ -173,7 +173,7 @@ namespace Welletec.Pilot.Server
 
             // An edit recomputes mentions on the original message, using the new text. For
             // example, removing "@ann" from the text clears Ann's mention.
-            if (personIds.Count > 0 && message.Type == MessageType.MessageEdited && message.RelatedMessageId.HasValue)
+            if (personIds.Count > 0 && message.Type == MessageType.EditTextMessage && message.RelatedMessageId.HasValue)
             {
                 await storage.SetMessagePersonsMentionAsync(message.RelatedMessageId.Value,
                     await GetMentionedPersonIdsAsync(message, personIds));
@@ -313,7 +313,7 @@ namespace Welletec.Pilot.Server
         {
             var list = new List<DMessage>();
             list.AddRange(await _storagePool.Reader.GetRelatedMessagesAsync(message.Id));
-            if (message.Type == MessageType.Reply)
+            if (message.Type == MessageType.MessageAnswer)
             {
                 // A reply must carry RelatedMessageId. GetMessageAsync checks access again and
                 // loads that message's own related messages. A chain of replies is therefore
@@ -374,7 +374,7 @@ namespace Welletec.Pilot.Server
         public async Task SendInitiatedMessagesAsync(INMessage message, IMessagesBackendAsync backend)
         {
             // Only text and replies can turn a viewer into an active member.
-            if (message.Type != MessageType.Text && message.Type != MessageType.Reply) return;
+            if (message.Type != MessageType.TextMessage && message.Type != MessageType.MessageAnswer) return;
 
             var chat = await _storagePool.Reader.SelectChatAsync(message.ChatId);
             await SendUnmuteOnFirstMessageAsync(message, backend, chat);
@@ -422,11 +422,11 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// In a public chat, the sender's first post makes them a notified, non-viewer member.
+        /// In an object-related (public) chat, the sender's first post makes them a notified, non-viewer member.
         /// </summary>
         private async Task SendUnmuteOnFirstMessageAsync(INMessage message, IMessagesBackendAsync backend, DChat chat)
         {
-            if (chat.Type != ChatKind.Public) return;
+            if (chat.Type != ChatKind.ObjectRelated) return;
 
             var member = await _storagePool.Reader.GetChatMemberAsync(chat.Id, message.CreatorId);
             // A member who is already notifiable needs no change.
@@ -437,7 +437,7 @@ namespace Welletec.Pilot.Server
             // change is sent.
             if (!isMemberViewer)
                 isMemberViewer = (await _storagePool.Reader.GetMessagesCountAsync(message.ChatId, DateTime.MinValue,
-                DateTime.UtcNow, message.CreatorId, MessageType.Text)) == 0;
+                DateTime.UtcNow, message.CreatorId, MessageType.TextMessage)) == 0;
 
             if (isMemberViewer)
             {

@@ -18,11 +18,11 @@ namespace Welletec.Pilot.Server
             _storage = storage;
         }
 
-        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.Read, MessageType.ReadAllChatMessages };
+        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.MessageRead, MessageType.MessageDropUnreadCounter };
 
         protected override async Task<List<DMessage>> ProcessInternalAsync(NotifiableDMessage message)
         {
-            if (message.Message.Type == MessageType.ReadAllChatMessages)
+            if (message.Message.Type == MessageType.MessageDropUnreadCounter)
             {
                 // With no related message the cutoff is the current UTC time; otherwise it is that
                 // message's server time, and .Value throws if that time is null.

@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Server
             if (!metadataStorage.TypesCache.Types.TryGetValue(obj.TypeId, out var type))
                 return;
 
-            foreach (var attribute in type.Attributes.Where(x => x.Type == MAttrType.attrDeferredNumerator))
+            foreach (var attribute in type.Attributes.Where(x => x.Type == MAttrType.Numerator))
             {
                 DValue oldValue = null;
                 // An attribute missing from either side counts as null. When both are null they

@@ -99,12 +99,12 @@ namespace Welletec.Pilot.Server
 
                 // Logged only after AuthMethods.AuthAsync returns; an exception there takes the
                 // failed-login path instead.
-                if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.AdminLoggedIn))
-                    await _adminJournal.LogEventAsync(AdminEventKind.AdminLoggedIn, login, ipEndPoint.ToString(), DateTime.UtcNow);
+                if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.Login))
+                    await _adminJournal.LogEventAsync(AdminEventKind.Login, login, ipEndPoint.ToString(), DateTime.UtcNow);
             }
             catch (Exception e)
             {
-                if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.AdminLogInFailed))
+                if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.FailedLogin))
                     await _adminJournal.LogFailedLoginAsync(login, ipEndPoint.ToString(), DateTime.UtcNow, e.Message);
                 // A bare throw keeps the original exception and stack trace for the caller.
                 throw;
@@ -153,7 +153,7 @@ namespace Welletec.Pilot.Server
         {
             var config = new UrlHandlerConfiguration();
             foreach (var urlHandler in _urlHandlerConfiguration.GetUrlHandlers())
-                config.UrlHandlers.Add(new UrlHandler
+                config.UrlHandlers.Add(new DataClasses.UrlHandler
                 {
                     Name = urlHandler.Name,
                     Uri = urlHandler.Uri
@@ -249,8 +249,8 @@ namespace Welletec.Pilot.Server
         
         public async Task LogoutAsync(string userName, IPEndPoint ipEndPoint)
         {
-            if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.AdminLoggedOut))
-                await _adminJournal.LogEventAsync(AdminEventKind.AdminLoggedOut, userName, ipEndPoint.ToString(), DateTime.UtcNow);
+            if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.Logout))
+                await _adminJournal.LogEventAsync(AdminEventKind.Logout, userName, ipEndPoint.ToString(), DateTime.UtcNow);
         }
 
 
@@ -285,7 +285,7 @@ namespace Welletec.Pilot.Server
 
             _configuration.DeleteAdministrator(admin.Id);
             
-            if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.AdminDeleted))
+            if (!_configuration.GetIgnoreAdminEvents().Contains(AdminEventKind.AdminRemoved))
             {
                 // Names come from the snapshot taken before deletion. The call blocks until the
                 // journal write finishes, and if it throws, the administrator is already deleted.
@@ -415,11 +415,11 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private void EnsureAdministratorsRemainManageable(IAdministrator target, AdminAccess newAccess)
         {
-            if (newAccess.Has(AdminAccess.ManageAdmins))
+            if (newAccess.Has(AdminAccess.ManageAdministrators))
                 return;
 
             var remainingManagers = _configuration.GetServerAdministrators()
-                .Any(a => a.Id != target.Id && a.Access.Has(AdminAccess.ManageAdmins));
+                .Any(a => a.Id != target.Id && a.Access.Has(AdminAccess.ManageAdministrators));
             if (!remainingManagers)
                 throw new PilotServerException("At least one administrator must be able to manage administrators");
         }

@@ -226,8 +226,8 @@ namespace Welletec.Pilot.Server
             catch (Exception ex)
             {
                 // Failures before ReindexCoreAsync starts, such as reading or setting state, mark
-                // the database Faulted.
-                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Faulted, true);
+                // the database Broken.
+                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Broken, true);
                 Logger.Error($"Database [{_databaseName}] indexing error", ex);
             }
         }
@@ -237,9 +237,9 @@ namespace Welletec.Pilot.Server
             try
             {
                 var state = _databaseStateProvider.GetDatabaseState(_databaseName);
-                // A database already Faulted or Offline is not reindexed, even though its state
+                // A database already Broken or Stopped is not reindexed, even though its state
                 // was just set to Indexing.
-                if (state.Value == DatabaseState.Faulted || state.Value == DatabaseState.Offline)
+                if (state.Value == DatabaseState.Broken || state.Value == DatabaseState.Stopped)
                 {
                     Logger.Warn($"Unable to reindex [{_databaseName}] in {state} state");
                     return;
@@ -259,7 +259,7 @@ namespace Welletec.Pilot.Server
             }
             catch (Exception ex)
             {
-                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Faulted, true, ex.Message);
+                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Broken, true, ex.Message);
                 Logger.Error($"Database [{_databaseName}] indexing error", ex);
             }
         }

@@ -149,7 +149,7 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Every database must be Regular, DisconnectedRegular or Offline. With no databases the
+        /// Every database must be Launched, NodeBlocked or Stopped. With no databases the
         /// result is true.
         /// </summary>
         private bool CheckDatabasesStates()
@@ -159,9 +159,9 @@ namespace Welletec.Pilot.Server
 
             foreach (var state in databasesState)
             {
-                if (state.Value != DatabaseState.Regular
-                    && state.Value != DatabaseState.DisconnectedRegular
-                    && state.Value != DatabaseState.Offline)
+                if (state.Value != DatabaseState.Launched
+                    && state.Value != DatabaseState.NodeBlocked
+                    && state.Value != DatabaseState.Stopped)
                 {
                     result = false;
                     break;
