@@ -5,7 +5,6 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Server.Core.gRPC;
-using Welletec.Pilot.Server.Core.Pool;
 
 namespace Welletec.Pilot.Server
 {

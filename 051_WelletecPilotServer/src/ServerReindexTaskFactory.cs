@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Server
         private Task _indexingTask = Task.CompletedTask;
 
         public CancellationToken CancellationToken => _cts.Token;
-        public Task RunAsync(Action action)
+        public Task RunAsync(Func<Task> func)
         {
             // After Dispose has cancelled the token, new runs throw here instead of being
             // scheduled.
@@ -33,10 +33,10 @@ namespace Welletec.Pilot.Server
 
                 // Chaining onto the finished task keeps one task reference for Dispose and
                 // WaitForCompleted to wait on.
-                _indexingTask = _indexingTask.ContinueWith(t =>
-                {
-                    action();
-                }, _cts.Token, TaskContinuationOptions.LongRunning, TaskScheduler.Default);
+                // Unwrap makes the stored task finish when func's task finishes, not when the
+                // continuation returns it.
+                _indexingTask = _indexingTask.ContinueWith(t => func(),
+                    _cts.Token, TaskContinuationOptions.LongRunning, TaskScheduler.Default).Unwrap();
                 return _indexingTask;
             }
         }
