@@ -47,6 +47,8 @@ namespace Welletec.Pilot.Server
         private readonly ReadCommandPool<LastMessageSequenceSelector> _lastMessageSequenceSelector;
         private readonly ReadCommandPool<TextMessagesBySequenceSelector> _textMessagesBySequenceSelector;
         private readonly ReadCommandPool<MaxSequenceUpToServerDateSelector> _lastMessageSequenceUpToDateSelector;
+        private readonly ReadCommandPool<MessagesAllRangeSelector> _messagesAllRangeSelector;
+        private readonly ReadCommandPool<MessagesTextRangeSelector> _messagesTextRangeSelector;
 
         public MessagesStorageReader(string fileName, bool readOnly) : this(CreateConnectionPool(fileName, readOnly)) { }
 
@@ -85,6 +87,8 @@ namespace Welletec.Pilot.Server
             _lastMessageSequenceSelector = new ReadCommandPool<LastMessageSequenceSelector>(() => new LastMessageSequenceSelector(ConnectionPool));
             _textMessagesBySequenceSelector = new ReadCommandPool<TextMessagesBySequenceSelector>(() => new TextMessagesBySequenceSelector(ConnectionPool));
             _lastMessageSequenceUpToDateSelector = new ReadCommandPool<MaxSequenceUpToServerDateSelector>(() => new MaxSequenceUpToServerDateSelector(ConnectionPool));
+            _messagesAllRangeSelector = new ReadCommandPool<MessagesAllRangeSelector>(() => new MessagesAllRangeSelector(ConnectionPool));
+            _messagesTextRangeSelector = new ReadCommandPool<MessagesTextRangeSelector>(() => new MessagesTextRangeSelector(ConnectionPool));
         }
 
         public virtual void Dispose()
@@ -119,6 +123,8 @@ namespace Welletec.Pilot.Server
                 _lastMessageSequenceSelector.Dispose();
                 _textMessagesBySequenceSelector.Dispose();
                 _lastMessageSequenceUpToDateSelector.Dispose();
+                _messagesAllRangeSelector.Dispose();
+                _messagesTextRangeSelector.Dispose();
                 // The pool is disposed last because every command pool above was built with a
                 // reference to it. This class owns the pool, including one passed in by a derived
                 // class.
@@ -191,6 +197,22 @@ namespace Welletec.Pilot.Server
             return await _messagesSelector.ReadListAsync(x => x.SelectAsync(chatId, dateFromUtc, dateToUtc, maxCount, descendingOrder));
 		}
 	    
+        /// <summary>
+        /// Messages of every chat and type with a server time in (dateFrom, dateTo], newest first.
+        /// </summary>
+        public Task<List<DMessage>> GetMessagesAsync(DateTime dateFromUtc, DateTime dateToUtc, int maxCount)
+        {
+            return _messagesAllRangeSelector.ReadListAsync(x => x.ExecuteAsync(dateFromUtc, dateToUtc, maxCount));
+        }
+
+        /// <summary>
+        /// Messages of the searchable types with a server time in (dateFrom, dateTo].
+        /// </summary>
+        public Task<List<DMessage>> GetTextMessagesAsync(DateTime dateFromUtc, DateTime dateToUtc, int maxCount)
+        {
+            return _messagesTextRangeSelector.ReadListAsync(x => x.ExecuteAsync(dateFromUtc, dateToUtc, maxCount));
+        }
+
         public async Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)
         {
             return await _messagePersonSelector.ReadListAsync(x => x.ExecuteAsync(personId, fromDate));
