@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Server
                 return new OverflowCountServerLicenseException(
                     overflowLicenseCountException.Type,
                     overflowLicenseCountException.MaxLicenses,
-                    (DLicenseType)overflowLicenseCountException.LicenseType);
+                    overflowLicenseCountException.LicenseType);
 
             if (exception is OutOfDateLicenseException outOfDateLicenseException)
                 return new OutOfDateServerLicenseException(outOfDateLicenseException.ExpirationDate);

@@ -151,7 +151,7 @@ namespace Welletec.Pilot.Server
 
 		public async Task<NotifiableDChatInfo> LoadChatAsync(Guid chatId, int personId)
 		{
-            var chatInfo = await _chatInfoSelector.ReadDtoAsync(async x => await x.ExecuteAsync(chatId, personId));
+            var chatInfo = await _chatInfoSelector.ReadAsync(async x => await x.ExecuteAsync(chatId, personId));
             // An unknown chat yields an empty wrapper rather than null. Callers must check the
             // inner chat instead of the returned reference.
             if (chatInfo == null)
