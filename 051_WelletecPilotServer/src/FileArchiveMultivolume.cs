@@ -99,7 +99,7 @@ namespace Welletec.Pilot.Server
 
         /// <summary>
         /// Runs for every configured volume, not only the writable one. A marker that cannot be
-        /// confirmed sets that volume's Status to Failed instead of throwing.
+        /// confirmed sets that volume's Status to WriteAccessForbidden instead of throwing.
         /// </summary>
         private void EnsureFoldersAreReady()
         {
@@ -306,14 +306,14 @@ namespace Welletec.Pilot.Server
                     await fileArchiveS3.S3FileHelper.WriteToFileAsync(s3MarkerPath, faInfo);
                     var isFileExist = await fileArchiveS3.S3FileHelper.IsFileExistAsync(s3MarkerPath);
                     if (!isFileExist)
-                        fa.Status = Verification.Failed;
+                        fa.Status = Verification.WriteAccessForbidden;
                     break;
                 default:
                 {
                     // пишем маркерный файл, но предварительно удалив его (атрибуты)
                     if (File.Exists(innerMarkerFile)) FileHelper.DeleteFile(innerMarkerFile);
                     FaMarkerInfo.WriteToFile(innerMarkerFile, faMarkerInfo);
-                    if (!File.Exists(innerMarkerFile)) fa.Status = Verification.Failed;
+                    if (!File.Exists(innerMarkerFile)) fa.Status = Verification.WriteAccessForbidden;
                     break;
                 }
             }
