@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Messages;
@@ -55,7 +56,7 @@ namespace Welletec.Pilot.Server
             {
                 // With too many missed messages, the client gets a LimitsReached notification for
                 // chats and its last message date is moved to the newest server date.
-                _callback.CreateNotification(new DNotification { ChangeKind = NotificationChangeKind.LimitsReached, SourceKind = NotificationSourceKind.Chats });
+                _callback.CreateNotification(new DNotification { ChangeKind = NotificationChangeKind.LimitsReached, SourceKind = NotificationSourceKind.Message });
                 _callback.UpdateLastMessageDate(maxServerDate.Value);
             }
 

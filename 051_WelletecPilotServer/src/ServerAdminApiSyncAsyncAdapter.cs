@@ -6,14 +6,15 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LicenseCore;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Core;
-using Welletec.Pilot.SharedCore.DependencyInjection;
 using Welletec.Pilot.Transport;
+using LdapServer = Welletec.Pilot.DataClasses.LdapServer;
 
 namespace Welletec.Pilot.Server
 {
