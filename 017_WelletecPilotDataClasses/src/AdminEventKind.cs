@@ -189,5 +189,6 @@ namespace Welletec.Pilot.DataClasses
         [ProtoEnum(Name = "59")] FailedLogin,
         [ProtoEnum(Name = "60")] AdminAdded,
         [ProtoEnum(Name = "61")] AdminChanged,
+        [ProtoEnum(Name = "62")] AdminRemoved,
     }
 }

@@ -16,6 +16,12 @@ namespace Welletec.Pilot.DataClasses
         Importing,
         Updating,
         Indexing,
-        Initializing
+        Initializing,
+        AdminLaunched,
+        Loaded,
+        NodeBlocked,
+        RunningCommand,
+        OfflineMaintenance,
+        Resetted
     }
 }

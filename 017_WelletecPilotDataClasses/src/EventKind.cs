@@ -72,6 +72,7 @@ namespace Welletec.Pilot.DataClasses
         /// </summary>
         [ProtoEnum(Name = "100")] ServerScriptEvent,
         [ProtoEnum(Name = "101")] LicenseConsuming,
-        [ProtoEnum(Name = "102")] LicenseReleasing
+        [ProtoEnum(Name = "102")] LicenseReleasing,
+        [ProtoEnum(Name = "103")] UnsuccessfulChangeset
     }
 }

@@ -22,6 +22,10 @@ namespace Welletec.Pilot.DataClasses
         Unknown,
         Encrypted,
         TextOriginal,
-        ForwardMessage
+        ForwardMessage,
+        Notification,
+        ReceiveRequest,
+        ReceiveProhibited,
+        StatusDelivered
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Core.Search
 {

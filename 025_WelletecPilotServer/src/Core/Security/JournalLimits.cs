@@ -208,13 +208,13 @@ using System; using System.Collections; using System.Collections.Concurrent; usi
  			{
  				case EventKind.AttributeChanging: return typeof(DAttributeChangingAdditional);
  				case EventKind.AccessChanging:
- 				case EventKind.ObjectPermissionChanging: return typeof(DAccessChangingActionAdditional);
- 				case EventKind.ConsumeUsingLicenseEnd:
- 				case EventKind.ReleaseUsingLicenseEnd: return typeof(DConsumedLicenseActionAdditional);
+ 					return typeof(DAccessChangingActionAdditional);
+ 				case EventKind.LicenseConsuming:
+ 				case EventKind.LicenseReleasing: return typeof(DConsumedLicenseActionAdditional);
  				case EventKind.AuthenticationError: return typeof(DAuthenticationErrorAdditional);
  				case EventKind.TaskStatusChanging: return typeof(DTaskStatusChangingAdditional);
  				case EventKind.PositionChanged: return typeof(DPositionChangeAdditional);
- 				case EventKind.SecretChanging: return typeof(DSecretStatusChangingAdditional);
+ 				case EventKind.SecretStatusChanging: return typeof(DSecretStatusChangingAdditional);
  				case EventKind.SnapshotsDeletion: return typeof(DSnapshotsDeletionAdditional);
  				case EventKind.FileRead: return typeof(DFileReadAdditional);
  				case EventKind.MetadataChanged: return typeof(DMetadataChangedAdditional);
@@ -288,8 +288,8 @@ using System; using System.Collections; using System.Collections.Concurrent; usi
  			Type type = null;
  			// Only these admin event kinds carry a details contract; any other kind has its
  			// details dropped.
- 			if (value.EventKind == AdminEventKind.AdminActionCompleteWithException) type = typeof(DFailedAdminActionAdditional);
- 			if (value.EventKind == AdminEventKind.AdminAdded || value.EventKind == AdminEventKind.AdminDeleted || value.EventKind == AdminEventKind.AdminUpdated) type = typeof(DAdminChangedAdditional);
+ 			if (value.EventKind == AdminEventKind.FailedLogin) type = typeof(DFailedAdminActionAdditional);
+ 			if (value.EventKind == AdminEventKind.AdminAdded || value.EventKind == AdminEventKind.AdminRemoved || value.EventKind == AdminEventKind.AdminChanged) type = typeof(DAdminChangedAdditional);
  			bool omitted;
  			var result = new DAdminAction { Id = value.Id, EventKind = value.EventKind, ServerDateTime = value.ServerDateTime, UserName = JournalText.Preview(value.UserName, JournalText.MaxLoginLength), Ip = JournalText.Preview(value.Ip, JournalText.MaxAddressLength), AdditionalInfo = NormalizeDetails(value.AdditionalInfo, type, out omitted) };
  			if (EventBytes(result) > MaxEventBytes) throw new InvalidDataException("Journal event budget invariant.");
