@@ -31,6 +31,12 @@ namespace Welletec.Pilot.DataClasses
         public MessageType Type { get; set; }
         [ProtoMember(9)]
         public List<DMessage> RelatedMessages { get; set; }
+        /// <summary>
+        /// Order number the server gives a message of an indexing type when it stores it; the
+        /// search index is brought up to it. Null for other messages and before storing.
+        /// </summary>
+        [ProtoMember(10)]
+        public long? Sequence { get; set; }
 
         public DMessage()
         {

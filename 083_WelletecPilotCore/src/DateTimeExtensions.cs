@@ -31,5 +31,14 @@ namespace Welletec.Pilot.Core
             }
             return dt.AddDays(-1 * num).Date;
         }
+
+        /// <summary>
+        /// Reads the wall clock of dateTime as a time in the given time zone (see
+        /// TimeZoneHandler.ShiftToTimeZone); an empty or unknown zone leaves it as it is.
+        /// </summary>
+        public static DateTime ShiftToTimeZone(this DateTime dateTime, string timezoneId)
+        {
+            return TimeZoneHandler.ShiftToTimeZone(dateTime, timezoneId);
+        }
     }
 }

@@ -51,6 +51,15 @@ namespace Welletec.Pilot.Core
         }
 
         /// <summary>
+        /// True for the top object of a binned subtree: it is in the recycle bin and has been
+        /// taken out of its parent (ParentId empty). Its binned descendants keep their parents.
+        /// </summary>
+        public static bool InRootRecycleBin(this INObject obj)
+        {
+            return obj.StateInfo.State == ObjectState.InRecycleBin && obj.ParentId == Guid.Empty;
+        }
+
+        /// <summary>
         /// Only permanent deletion counts; an object in the recycle bin returns false.
         /// </summary>
         public static bool IsDeleted(this INObject obj)

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts.Utils
     {
         public const string TYPE_CONFIGURATION_ROOT_ELEMENT_DEFAULT_NAME = "Configuration";
 
-        public static System.Xml.XmlNode ParseNode(string configuration)
+        public static System.Xml.XmlNode ParseNode(this string configuration)
         {
             try
             {
@@ -27,7 +27,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts.Utils
             }
         }
 
-        public static XElement ParseXml(string configuration)
+        public static XElement ParseXml(this string configuration)
         {
             // Checked first, so empty input returns null without starting the parser.
             if (string.IsNullOrEmpty(configuration))
