@@ -13,11 +13,13 @@ namespace Welletec.Pilot.Core.Messages
     public static class MessageTypeHelper
     {
         /// <summary>
-        /// Messages that carry text of their own and go into the search index.
+        /// Messages that carry text and go into the search index (an edit changes the text of the
+        /// message it edits).
         /// </summary>
         public static readonly IReadOnlyCollection<MessageType> IndexingTypes = new[]
         {
             MessageType.TextMessage,
+            MessageType.MessageAnswer,
             MessageType.EditTextMessage,
             MessageType.ForwardMessage
         };
