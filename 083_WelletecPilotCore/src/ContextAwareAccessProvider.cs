@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.Core
+{
+    /// <summary>
+    /// Works out the access records of an object: its own records plus the inheritable records of
+    /// the ancestors listed in its Context. An ancestor changed in the changeset being checked
+    /// gives the inheritable records of its new version; any other ancestor gives what the
+    /// storage holds for it. Past the secret parent only records inherited by the whole subtree
+    /// pass, unless ignoreSecretInfo is set (the same rule as ContextAwareInheritableAccessStorage).
+    /// </summary>
+    public class ContextAwareAccessProvider : IAccessProvider
+    {
+        private readonly IInheritableAccessDataStorage _storage;
+
+        public ContextAwareAccessProvider(IInheritableAccessDataStorage storage)
+        {
+            _storage = storage ?? throw new ArgumentNullException(nameof(storage));
+        }
+
+        public async Task<IReadOnlyCollection<AccessRecord>> LoadAccessAsync(INObject obj,
+            IReadOnlyList<INChange> changes,
+            bool ignoreSecretInfo = false)
+        {
+            if (obj == null) throw new ArgumentNullException(nameof(obj));
+
+            var changed = new Dictionary<Guid, INObject>();
+            if (changes != null)
+            {
+                foreach (var change in changes)
+                {
+                    if (change?.New != null)
+                        changed[change.New.Id] = change.New;
+                }
+            }
+
+            List<AccessRecord> result = null;
+            var secretParentId = obj.SecretInfo.SecretParentId;
+            var checkSecretId = obj.Id == secretParentId;
+            for (var i = obj.Context.Count - 1; i >= 0; i--)
+            {
+                var key = obj.Context[i];
+                var access = changed.TryGetValue(key, out var changedAncestor)
+                    ? changedAncestor.Access.Where(x => x.Access.IsInheritable).ToList()
+                    : await _storage.LoadAsync(key);
+                if (access != null)
+                {
+                    if (result == null)
+                        result = new List<AccessRecord>();
+
+                    var subAccess =
+                        (checkSecretId && !ignoreSecretInfo ? access.Where(x => x.Access.Inheritance == AccessInheritance.InheritWholeSubtree) : access)
+                        .Where(x => x.Access.IsInheritable);
+                    result.AddRange(subAccess);
+                }
+
+                // Set after the lookup, so the secret parent's own inheritable records pass
+                // unfiltered.
+                if (key == secretParentId)
+                    checkSecretId = true;
+            }
+
+            if (result == null)
+                return obj.Access;
+
+            result.AddRange(obj.Access);
+            return result;
+        }
+    }
+}
