@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.DataClasses
 {

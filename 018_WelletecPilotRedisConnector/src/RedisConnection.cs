@@ -45,7 +45,7 @@ namespace Welletec.Pilot.RedisConnector
         {
             // Raised from the multiplexer's event thread, not from a caller, so no caller of this
             // class can catch it.
-            throw new Common.PilotServerException("Redis disconnected");
+            throw new DataClasses.PilotServerException("Redis disconnected");
         }
 
         public bool IsConnected()

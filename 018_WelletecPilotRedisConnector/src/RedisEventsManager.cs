@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Transport;
 using RedisConfig = Welletec.Pilot.Common.RedisConfig;
 using ProtoSerializer = Welletec.Pilot.Common.ProtoSerializer;
-using PilotServerOfflineException = Welletec.Pilot.Common.PilotServerOfflineException;
+using PilotServerOfflineException = Welletec.Pilot.DataClasses.PilotServerOfflineException;
 
 namespace Welletec.Pilot.RedisConnector
 {

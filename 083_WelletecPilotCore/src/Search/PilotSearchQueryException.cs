@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core.Search
 {
