@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Core
     /// storage holds for it. Past the secret parent only records inherited by the whole subtree
     /// pass, unless ignoreSecretInfo is set (the same rule as ContextAwareInheritableAccessStorage).
     /// </summary>
-    public class ContextAwareAccessProvider : IAccessProvider
+    public class ContextAwareAccessProvider : Welletec.Pilot.DataModifier.IAccessProvider
     {
         private readonly IInheritableAccessDataStorage _storage;
 
@@ -23,20 +23,10 @@ namespace Welletec.Pilot.Core
         }
 
         public async Task<IReadOnlyCollection<AccessRecord>> LoadAccessAsync(INObject obj,
-            IReadOnlyList<INChange> changes,
+            IReadOnlyDictionary<Guid, INChange> changesById,
             bool ignoreSecretInfo = false)
         {
             if (obj == null) throw new ArgumentNullException(nameof(obj));
-
-            var changed = new Dictionary<Guid, INObject>();
-            if (changes != null)
-            {
-                foreach (var change in changes)
-                {
-                    if (change?.New != null)
-                        changed[change.New.Id] = change.New;
-                }
-            }
 
             List<AccessRecord> result = null;
             var secretParentId = obj.SecretInfo.SecretParentId;
@@ -44,8 +34,8 @@ namespace Welletec.Pilot.Core
             for (var i = obj.Context.Count - 1; i >= 0; i--)
             {
                 var key = obj.Context[i];
-                var access = changed.TryGetValue(key, out var changedAncestor)
-                    ? changedAncestor.Access.Where(x => x.Access.IsInheritable).ToList()
+                var access = changesById != null && changesById.TryGetValue(key, out var change) && change?.New != null
+                    ? change.New.Access.Where(x => x.Access.IsInheritable).ToList()
                     : await _storage.LoadAsync(key);
                 if (access != null)
                 {
