@@ -19,5 +19,32 @@ namespace Welletec.Pilot.DataClasses
 
             return change.New.GetFilesIds().Except(change.Old.GetFilesIds());
         }
+
+        /// <summary>
+        /// Files of the new actual snapshot that the old actual snapshot does not hold: newly
+        /// uploaded files and earlier versions made actual again.
+        /// </summary>
+        public static IEnumerable<INFile> GetChangedFiles(this INChange change)
+        {
+            if (change.New?.ActualFileSnapshot == null)
+                return Enumerable.Empty<INFile>();
+            var oldIds = change.Old?.ActualFileSnapshot == null
+                ? new HashSet<Guid>()
+                : new HashSet<Guid>(change.Old.ActualFileSnapshot.Files.Select(f => f.Id));
+            return change.New.ActualFileSnapshot.Files.Where(f => !oldIds.Contains(f.Id));
+        }
+
+        /// <summary>
+        /// Ids of the file bodies the old object held in any snapshot and the new one holds in
+        /// none (deleted snapshots); all of them when the object is deleted for good.
+        /// </summary>
+        public static IEnumerable<Guid> GetRemovedFiles(this INChange change)
+        {
+            if (change.Old == null)
+                return Enumerable.Empty<Guid>();
+            if (change.New == null || change.New.StateInfo.State == ObjectState.DeletedPermanently)
+                return change.Old.GetFilesIds();
+            return change.Old.GetFilesIds().Except(change.New.GetFilesIds());
+        }
     }
 }

@@ -48,6 +48,32 @@ namespace Welletec.Pilot.DataClasses
         }
 
         /// <summary>
+        /// Every file of every snapshot of the object with the creation date of its snapshot,
+        /// oldest snapshot first (see AllSnapshots).
+        /// </summary>
+        public static IEnumerable<(DateTime snapshotCreated, INFile file)> GetSnapshotsFiles(this INObject obj)
+        {
+            return obj.AllSnapshots().SelectMany(s => s.Files.Select(f => (s.Created, f)));
+        }
+
+        /// <summary>
+        /// The form of the object shown to someone who may not open it: its place in the tree
+        /// (id, parent, children, context) and nothing else, so IsForbidden holds for it.
+        /// </summary>
+        public static DObject ToForbidden(this INObject obj)
+        {
+            var forbidden = new DObject
+            {
+                Id = obj.Id,
+                ParentId = obj.ParentId,
+                LastChange = obj.LastChange
+            };
+            forbidden.Children.AddRange(obj.Children);
+            forbidden.Context.AddRange(obj.Context);
+            return forbidden;
+        }
+
+        /// <summary>
         /// The object's access records that its children inherit.
         /// </summary>
         public static IReadOnlyList<AccessRecord> InheritableAccess(this INObject obj)

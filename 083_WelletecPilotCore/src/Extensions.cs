@@ -53,5 +53,24 @@ namespace Welletec.Pilot.Core
             }
             return -1;
         }
+
+        /// <summary>
+        /// The text with every character that may not stand in a file name left out.
+        /// </summary>
+        public static string RemoveInvalidFileNameCharacters(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return text;
+            var invalid = System.IO.Path.GetInvalidFileNameChars();
+            return new string(text.Where(c => !invalid.Contains(c)).ToArray());
+        }
+
+        /// <summary>
+        /// True when the text holds any whitespace character.
+        /// </summary>
+        public static bool IsContainWhiteSpace(this string text)
+        {
+            return text != null && text.Any(char.IsWhiteSpace);
+        }
     }
 }
