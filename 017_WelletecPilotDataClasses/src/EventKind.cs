@@ -73,6 +73,6 @@ namespace Welletec.Pilot.DataClasses
         [ProtoEnum(Name = "100")] ServerScriptEvent,
         [ProtoEnum(Name = "101")] LicenseConsuming,
         [ProtoEnum(Name = "102")] LicenseReleasing,
-        [ProtoEnum(Name = "103")] ObjectPermissionChanging
+        [ProtoEnum(Name = "103")] UnsuccessfulChangeset
     }
 }

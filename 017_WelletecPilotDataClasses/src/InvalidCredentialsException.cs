@@ -4,8 +4,7 @@ using System.Runtime.Serialization;
 namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
-    /// The login or password given is empty, malformed or wrong. Handlers of
-    /// PilotSecurityAccessDeniedException catch it too.
+    /// The login or password is wrong or empty. Sent to the client as PilotSecurityAccessDeniedException.
     /// </summary>
     [Serializable]
     public class InvalidCredentialsException : PilotSecurityAccessDeniedException

@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.Serialization;
-using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
-    /// Raised when authentication is refused (wrong credentials, unknown account, failed single
-    /// sign-on). The more specific login failures derive from it, and the server sends them to
-    /// clients as this type.
+    /// Authentication or authorisation of a client failed. An inner exception of the same type, if any,
+    /// is the reason that may be shown to the client (the outer one is only logged).
     /// </summary>
     [Serializable]
     public class PilotSecurityAccessDeniedException : PilotServerException

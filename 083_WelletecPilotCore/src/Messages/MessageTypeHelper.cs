@@ -5,20 +5,29 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.Core.Messages
 {
     /// <summary>
-    /// Message-type filters shared by the message queries. Each Get...(column) method returns an
-    /// SQL condition "column IN (...)" over the integer values of MessageType, to be spliced into a
-    /// WHERE clause (it needs no extra brackets). The values are fixed constants, never input.
+    /// Which message types are shown, indexed and searched, and the matching SQL conditions on a
+    /// type column (the type is stored as its number). The SQL is built only from enum numbers,
+    /// so it holds no outside text. A partial index built with one of these conditions serves
+    /// only queries that repeat the same condition, so the lists must not change order.
     /// </summary>
     public static class MessageTypeHelper
     {
         /// <summary>
-        /// Types that can stand as a chat's last message in chat lists: what people write (text,
-        /// replies, files, locations, encrypted and unknown content) and the visible chat events
-        /// (creation, members, changes, relations). A chat's first message is its ChatCreation, so
-        /// every chat has one. Read marks, unread-counter drops, edits, reactions and the kept
-        /// original text of an edit are service records and never count.
+        /// Messages that carry text and go into the search index (an edit changes the text of the
+        /// message it edits).
         /// </summary>
-        private static readonly MessageType[] LastMessageInChatTypes =
+        public static readonly IReadOnlyCollection<MessageType> IndexingTypes = new[]
+        {
+            MessageType.TextMessage,
+            MessageType.MessageAnswer,
+            MessageType.EditTextMessage,
+            MessageType.ForwardMessage
+        };
+
+        /// <summary>
+        /// Messages shown in a chat. Read marks, counters and service messages are left out.
+        /// </summary>
+        public static readonly IReadOnlyCollection<MessageType> TypesToLoad = new[]
         {
             MessageType.TextMessage,
             MessageType.ChatCreation,
@@ -26,55 +35,40 @@ namespace Welletec.Pilot.Core.Messages
             MessageType.MessageAnswer,
             MessageType.ChatChanged,
             MessageType.ChatRelation,
+            MessageType.EditTextMessage,
+            MessageType.MessageReaction,
             MessageType.File,
             MessageType.Location,
-            MessageType.Unknown,
-            MessageType.Encrypted
+            MessageType.Encrypted,
+            MessageType.ForwardMessage
         };
 
         /// <summary>
-        /// Messages that carry text of their own: new text messages and replies. Edits
-        /// (EditTextMessage) only change an earlier message's text.
+        /// Messages that can stand as the last message of a chat in the chat list: those shown in
+        /// the chat that are not edits of or reactions to another message.
         /// </summary>
-        private static readonly MessageType[] TextTypesWithoutEdit =
-        {
-            MessageType.TextMessage,
-            MessageType.MessageAnswer
-        };
+        private static readonly IReadOnlyCollection<MessageType> LastMessageInChatTypes = TypesToLoad
+            .Where(t => t != MessageType.EditTextMessage && t != MessageType.MessageReaction)
+            .ToArray();
+
+        private static readonly IReadOnlyCollection<MessageType> TextTypesWithoutEdit = IndexingTypes
+            .Where(t => t != MessageType.EditTextMessage)
+            .ToArray();
+
+        public static string GetTypesToLoadInSqlRequest(string column) => InCondition(column, TypesToLoad);
 
         /// <summary>
-        /// Messages whose text goes into the message search index: new text messages, replies and
-        /// the edits that change their text. The server numbers them (messages.sequence) so the
-        /// index can catch up by sequence.
+        /// The text messages a search reads, edits included.
         /// </summary>
-        public static readonly IReadOnlySet<MessageType> IndexingTypes = new HashSet<MessageType>
-        {
-            MessageType.TextMessage,
-            MessageType.MessageAnswer,
-            MessageType.EditTextMessage
-        };
+        public static string GetTypesToLoadInSearchSqlRequest(string column) => InCondition(column, IndexingTypes);
 
-        public static string GetTypesForLastMessageInChat(string column)
-        {
-            return InCondition(column, LastMessageInChatTypes);
-        }
+        public static string GetTextTypesWithoutEdit(string column) => InCondition(column, TextTypesWithoutEdit);
 
-        public static string GetTextTypesWithoutEdit(string column)
-        {
-            return InCondition(column, TextTypesWithoutEdit);
-        }
-
-        /// <summary>
-        /// The messages the search index loads: the IndexingTypes.
-        /// </summary>
-        public static string GetTypesToLoadInSearchSqlRequest(string column)
-        {
-            return InCondition(column, IndexingTypes.OrderBy(t => t));
-        }
+        public static string GetTypesForLastMessageInChat(string column) => InCondition(column, LastMessageInChatTypes);
 
         private static string InCondition(string column, IEnumerable<MessageType> types)
         {
-            return column + " IN (" + string.Join(", ", types.Select(t => ((int)t).ToString(System.Globalization.CultureInfo.InvariantCulture))) + ")";
+            return column + " IN (" + string.Join(", ", types.Select(t => (int)t)) + ")";
         }
     }
 }

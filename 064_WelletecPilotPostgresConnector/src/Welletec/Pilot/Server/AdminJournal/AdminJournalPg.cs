@@ -108,7 +108,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             {
                 using (var writer = new PostgresConnector.AdminJournalWriter(connection))
                 {
-                    await writer.ExecuteAsync(AdminEventKind.AdminDeleted, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(dAdminChangedAdditional));
+                    await writer.ExecuteAsync(AdminEventKind.AdminRemoved, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(dAdminChangedAdditional));
                 }
             });
         }
