@@ -57,15 +57,6 @@ namespace Welletec.Pilot.DataClasses
         }
 
         /// <summary>
-        /// Every file of every snapshot of the object with the creation date of its snapshot,
-        /// oldest snapshot first (see AllSnapshots).
-        /// </summary>
-        public static IEnumerable<(DateTime snapshotCreated, INFile file)> GetSnapshotsFiles(this INObject obj)
-        {
-            return obj.AllSnapshots().SelectMany(s => s.Files.Select(f => (s.Created, f)));
-        }
-
-        /// <summary>
         /// The form of the object shown to someone who may not open it: its place in the tree
         /// (id, parent, children, context) and nothing else, so IsForbidden holds for it.
         /// </summary>

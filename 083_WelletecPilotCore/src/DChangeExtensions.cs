@@ -13,15 +13,6 @@ namespace Welletec.Pilot.Core
             return change.New != null && change.Old != null && change.New.StateInfo.State == ObjectState.DeletedPermanently && change.New.Id != DObject.RootId;
         }
 
-        /// <summary>
-        /// True for the change that deletes the object for good (the state becomes
-        /// DeletedPermanently now); the root object is never deleted.
-        /// </summary>
-        public static bool IsObjectPermanentlyDeleting(this INChange change)
-        {
-            return change.IsObjectPermanentlyDeleted() && change.Old.StateInfo.State != ObjectState.DeletedPermanently;
-        }
-
         public static bool IsMovingToRecycleBin(this INChange change)
         {
             return change.Old != null && change.New != null && change.Old.StateInfo.State != ObjectState.InRecycleBin && change.New.StateInfo.State == ObjectState.InRecycleBin;
