@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Server.Transport
             // The desktop entry always comes first, ahead of the supplied handlers.
             var allUrlHandlers = new List<IUrlHandler>
             {
-                new UrlHandler { Name = PILOT_URI_DESKTOP_CAPTION, Uri = PILOT_URI },
+                new Core.UrlHandler { Name = PILOT_URI_DESKTOP_CAPTION, Uri = PILOT_URI },
             };
             foreach (var handler in handlers)
             {
