@@ -39,7 +39,7 @@ internal class AllRelatedChatsSelector : IDisposable
                                "  order by m.date_time_server_utc desc limit 1 ) " +
                                "where [relations].[type] = @relationType and " +
                                $"( [chat_members].[chat_id] is not null " +
-                               $" or chatType = {(int)ChatKind.Public})";
+                               $" or chatType = {(int)ChatKind.ObjectRelated})";
     /// <summary>
     /// Parameter values are overwritten on every call, so they are shared state across calls.
     /// </summary>

@@ -15,13 +15,13 @@ namespace Welletec.Pilot.Server.Messages
             Func<int, Task<INPerson>> loadPerson)
         {
             if (member.IsNotifiable &&
-                message.Type is MessageType.Text or MessageType.File)
+                message.Type is MessageType.TextMessage or MessageType.File)
                 return true;
 
             if (member.IsDeleted)
                 return false;
 
-            if (message.Type is MessageType.Text or MessageType.File)
+            if (message.Type is MessageType.TextMessage or MessageType.File)
             {
                 var textData = message.GetMessageData<DTextMessageData>();
                 if (MessageMentions.IsPersonMentioned(textData, (await loadPerson(member.PersonId)).Login))
@@ -35,14 +35,14 @@ namespace Welletec.Pilot.Server.Messages
                     return true;
             }
 
-            if (message.Type == MessageType.Edit && message.RelatedMessageId.HasValue)
+            if (message.Type == MessageType.EditTextMessage && message.RelatedMessageId.HasValue)
             {
                 var textData = message.GetMessageData<DTextMessageData>();
                 var person = await loadPerson(member.PersonId);
                 if (MessageMentions.IsPersonMentioned(textData, person.Login))
                 {
                     var related = await loadMessage(message.RelatedMessageId.Value);
-                    var lastEdit = related.RelatedMessages.Where(x => x.Type == MessageType.Edit && x.ServerDate.HasValue)
+                    var lastEdit = related.RelatedMessages.Where(x => x.Type == MessageType.EditTextMessage && x.ServerDate.HasValue)
                         .OrderByDescending(x => x.ServerDate.Value)
                         .FirstOrDefault();
 

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Server.Messages
 
             var duplicatedChat = new DChatInfo();
 
-            if (chat.Type == ChatKind.Multi)
+            if (chat.Type == ChatKind.Group)
             {
                 var addedPerson = chatMembersData.Changes.FirstOrDefault(x => x.IsAdded == true);
                 if (addedPerson != null)

@@ -16,12 +16,12 @@ namespace Welletec.Pilot.Server.Messages
             _storage = storage;
         }
 
-        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.Text };
+        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.TextMessage };
 
         protected override async Task<List<DMessage>> ProcessInternalAsync(NotifiableDMessage  message)
         {
             var chat = await _storage.SelectChatAsync(message.Message.ChatId);
-            if (chat.Type == ChatKind.Multi)
+            if (chat.Type == ChatKind.Group)
             {
                 var members = await _storage.GetChatMembersAsync(chat.Id, System.DateTime.MinValue, true, false);
                 if (members.All(x => x.IsDeleted))

@@ -18,10 +18,10 @@ namespace Welletec.Pilot.Server.Messages
         {
             MessageInputValidator.Validate(message);
             // The chat is looked up from the creator's point of view, so IsMember, IsAdmin and
-            // IsLastAdmin describe the sender. CreateGlobalChat is the one type allowed to name a
+            // IsLastAdmin describe the sender. ChatCreation is the one type allowed to name a
             // chat that does not exist yet.
             var currentChat = await storage.SelectChatAsync(message.ChatId, message.CreatorId);
-            if (message.Type != MessageType.CreateGlobalChat)
+            if (message.Type != MessageType.ChatCreation)
             {
                 if (currentChat == null)
                     throw new PilotServerNotFoundException("Chat not found");
@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Server.Messages
 
                 // For an object chat the chat id doubles as the object id, so the object itself
                 // must still exist.
-                if (currentChat.DChat.Type == ChatKind.Objects)
+                if (currentChat.DChat.Type == ChatKind.ObjectRelated)
                 {
                     await ValidateObjectRelatedChatAsync(message, getObj);
                 }
@@ -41,7 +41,7 @@ namespace Welletec.Pilot.Server.Messages
 
             switch (message.Type)
             {
-                case MessageType.ChatProperties:
+                case MessageType.ChatChanged:
                     var chatChange = message.GetMessageData<DChatChange>();
                     // The chat type is fixed at creation; only its other properties can change,
                     // and only through an admin.
@@ -125,7 +125,7 @@ namespace Welletec.Pilot.Server.Messages
 
                     break;
 
-                case MessageType.Text:
+                case MessageType.TextMessage:
                     var text = message.GetMessageData<DTextMessageData>().Text;
                     // A null text passes, because a lifted comparison with null is false.
                     if (text?.Length > ServerInputLimits.Current.MaxMessageTextLength)
@@ -133,14 +133,12 @@ namespace Welletec.Pilot.Server.Messages
                     break;
 
                 case MessageType.ChatRelation:
-                    break;
-                case MessageType.ObjectRelatedChat:
-                    if (currentChat.DChat.Type == ChatKind.Objects)
+                    if (currentChat.DChat.Type == ChatKind.ObjectRelated)
                     {
                         var chatRelation = message.GetChatRelationData();
                         // A relation of Object type must point at the same object the chat belongs
                         // to.
-                        if (chatRelation.Type == ChatRelationType.Object && chatRelation.ObjectId != currentChat.DChat.Id)
+                        if (chatRelation.Type == ChatRelationType.Relation && chatRelation.ObjectId != currentChat.DChat.Id)
                             throw new PilotServerException("Object related chat id must be equal to object id.");
                     }
 
@@ -183,7 +181,7 @@ namespace Welletec.Pilot.Server.Messages
                     if (targetMessage == null || targetMessage.ChatId != message.ChatId)
                         throw new PilotServerException("Reacted message not found in the chat.");
 
-                    if (targetMessage.Type is not (MessageType.Text or MessageType.EditTextMessage))
+                    if (targetMessage.Type is not (MessageType.TextMessage or MessageType.EditTextMessage))
                         throw new PilotServerException("Impossible to react to this message.");
 
                     if (message.Data == null)

@@ -14,7 +14,7 @@ using System.Security.AccessControl;
 using System.Threading.Tasks;
 using DMessage = Welletec.Pilot.DataClasses.DMessage;
 using ChatRelationType = Welletec.Pilot.DataClasses.ChatRelationType;
-using INMessage = Welletec.Pilot.Core.INMessage;
+using INMessage = Welletec.Pilot.DataClasses.INMessage;
 using NotifiableDMessage = Welletec.Pilot.DataClasses.NotifiableDMessage;
 
 namespace Welletec.Pilot.Server.Messages
@@ -51,11 +51,11 @@ namespace Welletec.Pilot.Server.Messages
             if (!unsentMessages.Any())
                 return (false, missedMessages, null);
             var notifiableMessages = unsentMessages
-                .Where(m => !IsHiddenMessage(m.Message))
+                .Where(m => !IsHiddenMessage(m.Item1))
                 .ToList();
 
             var hiddenMessages = unsentMessages
-                .Where(m => IsHiddenMessage(m.Message))
+                .Where(m => IsHiddenMessage(m.Item1))
                 .ToList();
 
             var messagesToSend = new List<Tuple<NotifiableDMessage, DChatMember>>();
@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Server.Messages
             // test does not change inside the loop, so messages of non-deleted members are added
             // all together or not at all.
             var messagesCount = toSendCount - hiddenMessages.Count;
-            var maxServerDate = unsentMessages.Max(x => x.Message.ServerDate);
+            var maxServerDate = unsentMessages.Max(x => x.Item1.ServerDate);
             var tooManyMissedMessages = toSendCount >= maxNotificationCount;
             foreach (var message in messagesToSend)
             {
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.Server.Messages
             if (message.Type != MessageType.ChatMembers)
                 return false;
 
-            var data = message.GetChatMemberData();
+            var data = Welletec.Pilot.Common.DMessageExtensions.GetChatMemberData(message);
             if (data.Changes.Any(x => x.IsDeleted == true && x.PersonId == _person.Id))
                 return true;
             return false;
@@ -135,7 +135,7 @@ namespace Welletec.Pilot.Server.Messages
             // reports them as a member.
             if (chat.IsMember == false)
             {
-                if (chat.DChatInfo.Chat.Type != ChatKind.System || !await CanViewObjectAsync(chatId, objDatabase))
+                if (chat.DChatInfo.Chat.Type != ChatKind.ObjectRelated || !await CanViewObjectAsync(chatId, objDatabase))
                     return null;
 
                 await AddViewerAsync(chatId, chat.DChatInfo.Chat.Name, backend);
@@ -173,7 +173,7 @@ namespace Welletec.Pilot.Server.Messages
             {
                 // Opening a related system chat joins a non-member as a viewer. IsMember stays
                 // false in the returned entry.
-                if (chat.DChatInfo.Chat.Type == ChatKind.System && !chat.IsMember)
+                if (chat.DChatInfo.Chat.Type == ChatKind.ObjectRelated && !chat.IsMember)
                 {
                     await AddViewerAsync(chat.DChatInfo.Chat.Id, chat.DChatInfo.Chat.Name, backend);
                     chat.DChatInfo.IsViewerOnly = true;
@@ -282,7 +282,7 @@ namespace Welletec.Pilot.Server.Messages
 
         private async Task FillRelatedMessagesAsync(INMessage message)
         {
-            if (message.Type == MessageType.Answer)
+            if (message.Type == MessageType.MessageAnswer)
             {
                 // An answer must name the message it replies to; that message is then attached to
                 // the DTO's related messages.

@@ -4,6 +4,7 @@ using Welletec.Pilot.DataModifier.Messages;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Extensions;
 using Welletec.Pilot.Server.Notifications;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Welletec.Pilot.Server.Messages

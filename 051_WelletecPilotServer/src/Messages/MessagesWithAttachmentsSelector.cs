@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Server.Messages
                                  ") and " +
                                  $"[date_time_server_utc] > @dateFrom and " +
                                  $"[date_time_server_utc] <= @dateTo and " +
-                                 $"relations.type = {(int)ChatRelationType.Attachment} " +
+                                 $"relations.type = {(int)ChatRelationType.Attach} " +
                                  "order by [date_time_server_utc] {0} " +
                                  "limit @limit";
             

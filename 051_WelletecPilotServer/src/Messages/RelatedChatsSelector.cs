@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Server.Messages
                         " order by m.date_time_server_utc desc limit 1 ) " +
                     "where [relations].[object_id] = @objectId and [relations].[type] = @relationType and " 
                     + $"( [chat_members].[chat_id] is not null " 
-                        + $" or chatType = {(int)ChatKind.System})"
+                        + $" or chatType = {(int)ChatKind.ObjectRelated})"
             };
             _paramPersonId = new SQLiteParameter(DbType.Int32) { ParameterName = "@personId" };
             _paramObjId = new SQLiteParameter(DbType.Guid) { ParameterName = "@objectId" };

@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Server.Messages
             _storage = storage;
         }
 
-        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.Text, MessageType.EditTextMessage };
+        public override IEnumerable<MessageType> ProcessingMessageTypes => new[] { MessageType.TextMessage, MessageType.EditTextMessage };
 
         protected override async Task<List<DMessage>> ProcessInternalAsync(NotifiableDMessage message)
         {

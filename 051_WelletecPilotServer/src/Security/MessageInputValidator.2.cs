@@ -33,23 +33,23 @@ namespace Welletec.Pilot.Server.Security
                 throw new PilotServerException("InputLimitExceeded: message depth.");
             switch (message.Type)
             {
-                case MessageType.Text:
+                case MessageType.TextMessage:
                 case MessageType.PersonalTextMessage:
                 case MessageType.PersonToChatMessage:
                     var text = Read<DTextMessageData>(message);
                     if (text.Text != null && text.Text.Length > ServerInputLimits.Current.MaxMessageTextLength) throw new PilotServerException("Chat message text is too long! Maximum is " + ServerInputLimits.Current.MaxMessageTextLength);
                     PersistedInputValidator.Validate(text);
                     break;
-                case MessageType.LikeChange:
+                case MessageType.MessageReaction:
                     var reactions = Read<DMessageReactionData>(message);
                     // Up to 3 reactions, each at most 16 UTF-16 code units.
                     if (reactions.Emojis.Count > 3) throw new PilotServerException("Too much reactions. Maximum is " + 3);
                     if (reactions.Emojis.Any(x => x.Length > 16)) throw new PilotServerException("Emoji is too long. Maximum length is " + 16);
                     break;
-                case MessageType.Chat:
+                case MessageType.ChatCreation:
                     PersistedInputValidator.Validate(Read<DChat>(message));
                     break;
-                case MessageType.ChatChange:
+                case MessageType.ChatChanged:
                     PersistedInputValidator.Validate(Read<DChatChange>(message));
                     break;
                 case MessageType.ChatMembers:

@@ -10,7 +10,7 @@ using Welletec.Pilot.Server.UpdateScripts;
 using System.Data;
 using System.Data.SQLite;
 using Welletec.Pilot.Common;
-using INObject = Welletec.Pilot.Core.INObject;
+using INObject = Welletec.Pilot.DataClasses.INObject;
 using DChat = Welletec.Pilot.DataClasses.DChat;
 
 namespace Welletec.Pilot.Server.Messages.UpdateScripts
@@ -140,7 +140,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
                 Id = Guid.NewGuid(),
                 CreationDateUtc = firstMessage.Created,
                 CreatorId = firstMessage.CreatorId,
-                Type = ChatKind.Online,
+                Type = ChatKind.ObjectRelated,
                 Name = GetTaskTitle(taskObj)
             };
             // The chat is written here, before its relation, members and messages, and written
@@ -149,7 +149,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
 
             var relation = new DChatRelation
             {
-                Type = ChatRelationType.Task,
+                Type = ChatRelationType.Relation,
                 ObjectId = taskObj.Id
             };
             chatRelationCreator.ExecuteAsync(relation, chat.Id).GetAwaiter().GetResult();
@@ -162,7 +162,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
                     Id = Guid.NewGuid(),
                     ChatId = chat.Id,
                     CreatorId = item.CreatorId,
-                    Type = MessageType.Text,
+                    Type = MessageType.TextMessage,
                     LocalDate = item.Created,
                     ServerDate = item.Created
                 };
@@ -172,7 +172,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
                 // the new message id.
                 var chatRelations = attachments.Select(attachment => new DChatRelation
                 {
-                    Type = ChatRelationType.Attachment,
+                    Type = ChatRelationType.Attach,
                     ObjectId = attachment,
                     MessageId = newMessage.Id
                 }).ToList();
@@ -182,7 +182,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
                     Text = GetMessageText(item),
                     Attachments = chatRelations
                 };
-                newMessage.SetTextData(messageData);
+                Welletec.Pilot.Common.DMessageExtensions.SetTextData(newMessage, messageData);
 
                 messageCreator.ExecuteAsync(newMessage).GetAwaiter().GetResult();
                 // After the loop this holds the last message in children order.
