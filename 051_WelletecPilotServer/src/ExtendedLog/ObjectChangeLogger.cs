@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using ProtoBuf;
 using System;

@@ -253,7 +253,7 @@ namespace Welletec.Pilot.Server.Journal
         public static UserActionProcessorsAdapter Create(
             IModifierBackend backend, IServerExtensionManager manager)
         {
-            var logHandlers = manager.GetUserActionLoggers().ToArray();
+            var logHandlers = UserActionLogExt.GetUserActionLoggers(manager).ToArray();
             var appenders = manager.Resolve<IUserActionAppender>().ToArray();
             return new UserActionProcessorsAdapter(logHandlers, appenders, backend);
         }

@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Server.Journal
         {
             // Both lists are captured once, at creation. This instance never sees extensions
             // registered afterwards.
-            var handlers = manager.GetUserActionLoggers().ToArray();
+            var handlers = UserActionLogExt.GetUserActionLoggers(manager).ToArray();
             var appenders = manager.Resolve<IUserActionAppender>().ToArray();
             return new UserActionProcessorsAdapter(handlers, appenders, backend);
         }

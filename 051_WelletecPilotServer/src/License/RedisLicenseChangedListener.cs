@@ -35,12 +35,12 @@ namespace Welletec.Pilot.Server.License
                 using (var stream = new MemoryStream())
                 using (var writer = new StreamWriter(stream))
                 {
-                    await writer.WriteAsync(license.licenseValue);
+                    await writer.WriteAsync(license.Item1);
                     // StreamWriter buffers, so it must be flushed before rewinding, or the stream
                     // would be empty.
                     await writer.FlushAsync();
                     stream.Position = 0;
-                    await _licensePool.AddLicenseAsync(stream, license.licenseId);
+                    await _licensePool.AddLicenseAsync(stream, license.Item2);
                 }
             }
         }

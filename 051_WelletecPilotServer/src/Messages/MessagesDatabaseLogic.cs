@@ -63,16 +63,16 @@ namespace Welletec.Pilot.Server.Messages
             {
                 // Messages without a member record are left out of the result, but they still
                 // count towards maxServerDate.
-                var currentMember = message.Member;
+                var currentMember = message.Item2;
                 if (currentMember == null)
                     continue;
                 var notifiableMessage = new NotifiableDMessage
                 {
                     IsNotifiable = await currentMember.IsNotifiableAsync(
-                        message.Message,
+                        message.Item1,
                         async messageId => await _database.GetMessageAsync(messageId, _person.Id),
                         i => Task.FromResult(objDatabase.People[i])),
-                    Message = message.Message
+                    Message = message.Item1
                 };
                 messagesToSend.Add(Tuple.Create(notifiableMessage, currentMember));
             }
@@ -102,7 +102,7 @@ namespace Welletec.Pilot.Server.Messages
             // Hidden messages are always returned, marked not notifiable, whatever the limit.
             foreach (var message in hiddenMessages)
             {
-                missedMessages.Add(new NotifiableDMessage { IsNotifiable = false, Message = message.Message });
+                missedMessages.Add(new NotifiableDMessage { IsNotifiable = false, Message = message.Item1 });
             }
             return (tooManyMissedMessages, missedMessages, maxServerDate);
         }

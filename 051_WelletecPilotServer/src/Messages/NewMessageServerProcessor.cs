@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Core.Messages;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
+using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Transport;
 

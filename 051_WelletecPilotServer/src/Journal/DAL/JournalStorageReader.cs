@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
@@ -43,7 +44,7 @@ namespace Welletec.Pilot.Server.Journal.DAL
                 endDate,
                 fromId ,
                 count,
-                objectTypesIds)).AsList());
+                objectTypesIds)).ToList());
         }
 
         public virtual void Dispose()
