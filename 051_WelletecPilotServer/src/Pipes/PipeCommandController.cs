@@ -192,10 +192,10 @@ namespace Welletec.Pilot.Server.Pipes
 		{
 			EnsureHaveParameter(command, "configfile", "Configuration file is not specified", out var configFile);
 			if (!(_dbConfig is DatabasesConfigurationScale scale)) throw new ApplicationException("Pilot-Server is not clustered.");
-			var ser = new XmlSerializer(typeof(Configuration));
+			var ser = new XmlSerializer(typeof(Core.Configuration));
 			using (var sr = new StreamReader(configFile))
 			{
-				var configurations = (Configuration)ser.Deserialize(sr);
+				var configurations = (Core.Configuration)ser.Deserialize(sr);
 				ConfigurationDatabaseWriter.UpdateConfigDb(scale.ConfigDbConnector, configurations);
 			}
 			_pipeAdminServer.SendToAdminClient("Success");
@@ -260,7 +260,7 @@ namespace Welletec.Pilot.Server.Pipes
 			}, errorMessage =>
 			{
 				_pipeAdminServer.SendToAdminClient(errorMessage);
-			}, useYearFolder: true, isForCompress: true);
+			}, backupMessages: true, backupJournal: true);
 		}
 
 		private void RunBackupCommand(PipeCommand command)
@@ -274,7 +274,7 @@ namespace Welletec.Pilot.Server.Pipes
 			}, errorMessage =>
 			{
 				_pipeAdminServer.SendToAdminClient(errorMessage);
-			}, useYearFolder: true, isForCompress: false);
+			}, backupMessages: true, backupJournal: false);
 
 		}
 		private async Task RunAttachPgDatabaseCommandAsync(PipeCommand command)

@@ -26,6 +26,11 @@ namespace Welletec.Pilot.Server.Redis
             return (access != null, access);
         }
 
+        public Task<IReadOnlyList<AccessRecord>> LoadAsync(Guid objId)
+        {
+            return _reader.LoadInheritableAccessAsync(objId);
+        }
+
         public Task<IReadOnlyDictionary<Guid, System.Collections.Generic.IReadOnlyList<AccessRecord>>> LoadAsync(IEnumerable<Guid> objIds)
         {
             return _reader.LoadInheritableAccessAsync(objIds);

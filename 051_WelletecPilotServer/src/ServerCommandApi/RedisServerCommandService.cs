@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
                         // store or no handler remains, so they can report it unavailable or resend
                         // requests.
                         notifyRemoteNodes = _redisDatabaseManager.RemoveSupportedCommand(commandName, handlerIdentity) ||
-                                            !_redisDatabaseManager.IsCommandSupported(commandName, ref supportedHandlerIdentity);
+                                            !_redisDatabaseManager.IsCommandSupported(commandName, out supportedHandlerIdentity);
                     }
                 }
 
@@ -99,7 +99,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
             var supportedHandlerIdentity = Guid.Empty;
             // Fails fast when no node serves the command, so no request is left pending with no
             // handler.
-            var isCommandSupported = _redisDatabaseManager.IsCommandSupported(commandName, ref supportedHandlerIdentity);
+            var isCommandSupported = _redisDatabaseManager.IsCommandSupported(commandName, out supportedHandlerIdentity);
             if (!isCommandSupported)
                 throw new PilotServerException($"Command {commandName} handler is not registered");
             // Stored before the invoke is published so that a result or a re-registration arriving
@@ -129,7 +129,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
             lock (_registrationLock)
             {
                 if (!_availableOnNodeCommandHandlers.TryGetValue(commandName, out localRegistration) ||
-                    !database.IsCommandSupported(commandName, ref supportedCommandHandlerIdentity) ||
+                    !database.IsCommandSupported(commandName, out supportedCommandHandlerIdentity) ||
                     localRegistration.Identity != supportedCommandHandlerIdentity)
                     return;
             }
@@ -176,7 +176,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
             var handlerIdentity = Guid.Empty;
             lock (_registrationLock)
             {
-                isCommandAvailable = database.IsCommandSupported(commandName, ref handlerIdentity);
+                isCommandAvailable = database.IsCommandSupported(commandName, out handlerIdentity);
                 if (isCommandAvailable &&
                     _availableOnNodeCommandHandlers.TryGetValue(commandName, out var localRegistration) &&
                     localRegistration.Identity != handlerIdentity)

@@ -78,7 +78,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
     /// Cluster variant. Results go to the database's command service instead of a local map, so
     /// they can reach a caller on another node.
     /// </summary>
-    class RedisServerCommandObject : ServerCommandObject
+    class RedisServerCommandObject : ServerCommandObject, IServerCommandResultRoutedHandler
     {
         readonly IServerCommandResultCallback _resultCallback;
 
