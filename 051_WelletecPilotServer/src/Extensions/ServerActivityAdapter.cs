@@ -74,7 +74,7 @@ internal class ServerActivityAdapter : IExtensionActivity
         // throw InvalidCastException.
         var context = new ServerActivityContext(
             (Dictionary<string, object>)extensionActivityContext.Params, extensionActivityContext.SourceTypes,
-            extensionActivityContext.Target, extensionActivityContext.RelationType, extensionActivityContext.RelationFilterByChangeKind,
+            (TargetType?)extensionActivityContext.Target, extensionActivityContext.RelationType, (RelationFilterByChangeKind?)extensionActivityContext.RelationFilterByChangeKind,
             extensionActivityContext.Errors,
             automationServiceProvider, automationEventContext.ChangesetIdentity);
 

@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Server.Extensions
             {
                 // Exported types that the exports container cannot build (null) are left out of
                 // composition.
-                var instance = TypeResolver.Resolve(part, exportsContainer);
+                var instance = Welletec.Pilot.Common.Extensions.TypeResolver.Resolve(part, exportsContainer);
                 if (instance != null)
                     AttributedModelServices.AddPart(batch, instance);
             }
