@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             foreach (var file in faList)
             {
                 // Add throws if two archives share an id.
-                result.Add(file.Id, file.Path);
+                result.Add(file.Id, file.Name);
             }
             return result;
         }

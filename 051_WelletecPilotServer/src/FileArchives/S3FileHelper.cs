@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using System.Text;
 using Amazon.S3;
 using Amazon.S3.Model;

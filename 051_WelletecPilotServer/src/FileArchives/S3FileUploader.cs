@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Welletec.Pilot.DataClasses;

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Core;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 using Welletec.Pilot.Server.FileArchiveChecker.Exceptions;
 using System;
 using System.IO;

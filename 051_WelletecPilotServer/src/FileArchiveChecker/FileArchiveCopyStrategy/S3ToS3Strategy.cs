@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Amazon.S3.Model;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Core;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
 using Welletec.Pilot.Server.FileArchiveChecker.Exceptions;
 using System.IO;
 
