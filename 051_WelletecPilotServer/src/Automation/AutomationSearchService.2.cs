@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Server.Automation
             var request = new DSearchRequest
             {
                 SearchString = query,
-                SearchKind = SearchKind.Default,
+                SearchKind = SearchKind.Custom,
                 MaxResults = maxResults,
                 TypeFilter = filter ?? "documents"
             };
