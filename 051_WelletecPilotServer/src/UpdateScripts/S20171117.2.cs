@@ -28,9 +28,9 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 foreach (var person in people)
                 {
                     var data = await personFinder.SelectAsync(person.Id);
-                    // The photo id is read separately and passed back, so rewriting a person keeps
-                    // the photo.
-                    await personUpdater.UpdateAsync(person, data.PhotoId);
+                    // The stored password hash is read separately and passed back, so rewriting a person
+                    // keeps it.
+                    await personUpdater.UpdateAsync(person, data.Item2);
                 }
 
                 var organizationUnits = await organisationUnitSelector.SelectAsync();

@@ -72,7 +72,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 foreach (var person in people)
                 {
                     var data = await personFinder.SelectAsync(person.Id);
-                    await personUpdater.UpdateAsync(person, data.PhotoId);
+                    await personUpdater.UpdateAsync(person, data.Item2);
                 }
 
                 // Every unit is written, including units no one claimed.

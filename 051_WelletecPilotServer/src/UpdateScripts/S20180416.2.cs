@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     }
 
                     var data = await personFinder.SelectAsync(person.Id);
-                    await personUpdater.UpdateAsync(person, data.PhotoId);
+                    await personUpdater.UpdateAsync(person, data.Item2);
                 }
             }
         }

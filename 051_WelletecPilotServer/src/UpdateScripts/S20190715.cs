@@ -201,7 +201,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     // Each task is written before its stage, whose update comes after the loop.
                     // The task's ParentId points at a stage not yet stored.
                     await WriteTaskAsync(newTask, historyItems, objectSelector, objectUpdaterOld, historyItemUpdater);
-                    newStage.Children.Add(newTask);
+                    DataClassesExtensions.Add(newStage.Children, newTask);
                 }
 
                 // With no tasks the aggregator returns workflowCompleted, because _areAllCompleted
@@ -214,7 +214,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 newStage.Attributes["actualFor"] = GetActualFor(newStage, metadata);
                 workflowState.AddState(stageStateId);
                 await objectUpdaterOld.UpdateAsync(newStage);
-                newWorkflow.Children.Add(newStage);
+                DataClassesExtensions.Add(newWorkflow.Children, newStage);
             }
 
             var workflowStateId = workflowState.GetAggregatedState();

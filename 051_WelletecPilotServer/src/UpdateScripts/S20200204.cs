@@ -48,7 +48,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     }
 
                     // Objects are written only when the ancestor set differs, order ignored.
-                    if (!context.SequenceEqualIgnoreOrder(obj.Context))
+                    if (!Welletec.Pilot.Common.SequenceExtensions.SequenceEqualIgnoreOrder(context, obj.Context))
                     {
                         obj.Context.Clear();
                         obj.Context.AddRange(context);

@@ -60,7 +60,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         foreach (var fileArchive in fileArchives)
                         {
                             var existrResult = await fileArchive.ExistsAsync(fileId);
-                            if (existrResult.exist)
+                            if (existrResult.Item1)
                             {
                                 fa = fileArchive;
                                 break;
