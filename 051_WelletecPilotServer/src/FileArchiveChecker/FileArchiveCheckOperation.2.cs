@@ -92,7 +92,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
                 TotalCount = 0;
                 CheckedCount = 0;
                 Stage = "Checking cancelled by user";
-                State = FileArchiveCheckOperationState.Canceled;
+                State = FileArchiveCheckOperationState.Break;
             }
             finally
             {

@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
     protected override async Task StartWorkAsync()
     {
       MatchedCount = TotalSize = 0;
-      State = FileArchiveCheckOperationState.InProgress;
+      State = FileArchiveCheckOperationState.Running;
       CheckedCount = 0;
       HasErrors = false;
 
@@ -68,7 +68,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
       }
 
       // A single failed move marks the whole run as Error, though the other files are still moved.
-      State = !HasErrors ? FileArchiveCheckOperationState.Finished : FileArchiveCheckOperationState.Error;
+      State = !HasErrors ? FileArchiveCheckOperationState.Completed : FileArchiveCheckOperationState.CompletedWithError;
     }
 
     private async Task EnumerateOverFileArchiveOnDiskAsync(HashSet<Guid> files2FaMap)

@@ -77,14 +77,14 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
     private FileArchiveMigrationDiagnostics PrepareDiagnosticInfoMessage()
     {
       // For example, if some files pass the date check but none pass the extension check, the
-      // result is ExtensionNotMatched.
+      // result is FileExtensionMismatch.
       if (!_isAnySnapshotVerionmatched)
-        return FileArchiveMigrationDiagnostics.NoOneArchiveFilesMatched;
+        return FileArchiveMigrationDiagnostics.VersionMismatch;
       if (!_anyDateRangedMatched)
-        return FileArchiveMigrationDiagnostics.DateRangeNotMatched;
+        return FileArchiveMigrationDiagnostics.DateIntervalMismatch;
       if (!_anyextensionMatched)
-        return FileArchiveMigrationDiagnostics.ExtensionNotMatched;
-      return FileArchiveMigrationDiagnostics.NoMismatch;
+        return FileArchiveMigrationDiagnostics.FileExtensionMismatch;
+      return FileArchiveMigrationDiagnostics.NoDiag;
     }
   }
 }

@@ -63,7 +63,7 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
   protected override async Task StartWorkAsync()
   {
     MatchedCount = TotalSize = CheckedCount = 0;
-    State = FileArchiveCheckOperationState.InProgress;
+    State = FileArchiveCheckOperationState.Running;
     try
     {
       using (var pool = _storageFactory.GetStoragePool(_connectionData))
@@ -76,12 +76,12 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
         TotalCount = allMediatorData.Count;
 
         await EnumerateOverDatabaseAsync(storageReader, metadata, allMediatorData);
-        State = FileArchiveCheckOperationState.Finished;
+        State = FileArchiveCheckOperationState.Completed;
       }
     }
     catch (OperationCanceledException)
     {
-      State = FileArchiveCheckOperationState.Cancelled;
+      State = FileArchiveCheckOperationState.Break;
     }
     finally
     {

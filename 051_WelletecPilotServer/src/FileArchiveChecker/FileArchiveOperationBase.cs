@@ -43,8 +43,8 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             _connectionData = connectionData;
             _logger = logger;
             StartTime = DateTime.UtcNow;
-            State = FileArchiveCheckOperationState.New;
-            MismatchDiagnostics = FileArchiveMigrationDiagnostics.None;
+            State = FileArchiveCheckOperationState.NotStarted;
+            MismatchDiagnostics = FileArchiveMigrationDiagnostics.NoDiag;
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             catch (Exception e)
             {
                 Error = e;
-                State = FileArchiveCheckOperationState.Error;
+                State = FileArchiveCheckOperationState.CompletedWithError;
                 throw;
             }
         }

@@ -27,7 +27,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
                 // Only an operation still InProgress blocks a new one. A finished or cancelled one
                 // is replaced.
                 if (_operations.TryGetValue(databaseName, out var operationRunning) &&
-                    operationRunning.State == FileArchiveCheckOperationState.InProgress)
+                    operationRunning.State == FileArchiveCheckOperationState.Running)
                 {
                     throw new InvalidOperationException($"FileArchiveCheckOperation is already running on {databaseName} database");
                 }

@@ -23,14 +23,14 @@ namespace Welletec.Pilot.Server.FileProvider
                 // not the file system.
                 var res = new List<FileSystemNode>
                 {
-                    new () {Kind = FileSystemNodeKind.Computer, HasChildren = true}
+                    new () {Kind = FileSystemNodeKind.LocalComputer, HasChildren = true}
                 };
 
                 if (showNetworkFolders)
                 {
                     res.Add(new FileSystemNode
                     {
-                        Kind = FileSystemNodeKind.NetworkRoot,
+                        Kind = FileSystemNodeKind.NetworkNode,
                         HasChildren = true
                     });
                 }
@@ -41,12 +41,12 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                 switch (node.Kind)
                 {
-                    case FileSystemNodeKind.Computer:
+                    case FileSystemNodeKind.LocalComputer:
                         return GetLocalComputerDrives(fileExtensionFilter);
                     case FileSystemNodeKind.Folder:
-                    case FileSystemNodeKind.Drive:
+                    case FileSystemNodeKind.Disk:
                     case FileSystemNodeKind.UncRoot:
-                    case FileSystemNodeKind.NetworkRoot:
+                    case FileSystemNodeKind.NetworkNode:
                         return GetInnerFoldersAndFiles(node, fileExtensionFilter);
                     case FileSystemNodeKind.File:
                         // This exception is caught just below, so asking for the children of a
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                 Name = drive.Name,
                 Path = drive.Name,
-                Kind = FileSystemNodeKind.Drive,
+                Kind = FileSystemNodeKind.Disk,
                 HasWritePermission = true,
                 HasChildren = !IsEmpty(drive.Name, fileExtensionFilter)
             });

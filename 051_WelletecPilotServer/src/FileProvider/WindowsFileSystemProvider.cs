@@ -28,9 +28,9 @@ namespace Welletec.Pilot.Server.FileProvider
             // root appears only when showNetworkFolders is true.
             if (node == null)
             {
-                var list = new List<FileSystemNode> { new FileSystemNode { Kind = FileSystemNodeKind.LocalMachineRoot, HasChildren = true } };
+                var list = new List<FileSystemNode> { new FileSystemNode { Kind = FileSystemNodeKind.LocalComputer, HasChildren = true } };
                 if (showNetworkFolders)
-                    list.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkRoot, HasChildren = true});
+                    list.Add(new FileSystemNode { Kind = FileSystemNodeKind.NetworkNode, HasChildren = true});
                 return list;
             }
 
@@ -40,14 +40,14 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                switch (node.Kind)
                {
-                   case FileSystemNodeKind.LocalMachineRoot:
+                   case FileSystemNodeKind.LocalComputer:
                        return GetLocalComputerDrives(fileExtensionFilter);
-                   case FileSystemNodeKind.NetworkRoot:
+                   case FileSystemNodeKind.NetworkNode:
                        return GetNetworkComputers();
-                   case FileSystemNodeKind.NetworkMachine:
+                   case FileSystemNodeKind.NetworkComputer:
                        return GetNetworkComputerSharedFolders(node);
                    case FileSystemNodeKind.Folder:
-                   case FileSystemNodeKind.Drive:
+                   case FileSystemNodeKind.Disk:
                        return GetInnerFoldersAndFiles(node, fileExtensionFilter);
                    case FileSystemNodeKind.File:
                        // Files have no children; this throw is caught just below, so callers still
@@ -160,7 +160,7 @@ namespace Welletec.Pilot.Server.FileProvider
             return serverNames.Select(x => new FileSystemNode
             {
                 Name = x,
-                Kind = FileSystemNodeKind.NetworkMachine,
+                Kind = FileSystemNodeKind.NetworkComputer,
                 HasChildren = true
             });
         }
@@ -179,7 +179,7 @@ namespace Welletec.Pilot.Server.FileProvider
                 {
                     Name = drive.Name,
                     Path = drive.Name,
-                    Kind = FileSystemNodeKind.Drive,
+                    Kind = FileSystemNodeKind.Disk,
                     HasWritePermission = true,
                     HasChildren = !IsEmpty(drive.Name, fileExtensionFilter)
                 };
