@@ -96,7 +96,7 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
   {
     foreach (var record in mediatorData)
     {
-      // Checked per record. The exception becomes the Cancelled state in StartWorkAsync.
+      // Checked per record. The exception becomes the Break state in StartWorkAsync.
       _cts.Token.ThrowIfCancellationRequested();
       var obj = await reader.LoadObjectAsync(record.objectId);
       // Entries whose object cannot be loaded are skipped without reaching ProcessFARecordAsync.

@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
         {
             lock (_operations)
             {
-                // Only an operation still InProgress blocks a new one. A finished or cancelled one
+                // Only an operation still Running blocks a new one. A finished or cancelled one
                 // is replaced.
                 if (_operations.TryGetValue(databaseName, out var operationRunning) &&
                     operationRunning.State == FileArchiveCheckOperationState.Running)
