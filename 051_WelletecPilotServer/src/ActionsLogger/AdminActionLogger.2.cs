@@ -60,7 +60,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
         public async Task LogPersonChangeAsync(string adminIpAddress, string adminLogin, DateTime dateTimeUtc, INPerson old,
             INPerson @new, Core.IJournalStorage storage)
         {
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PeopleChanged))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PersonChanged))
                 return;
 
             var dAction = LoggerExt.BuildPeopleChangeAction(adminIpAddress, adminLogin, dateTimeUtc, old, @new, null, _database);
@@ -72,7 +72,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
 
         public async Task LogOrgUnitChangeAsync(string adminIpAddress, string adminLogin, DateTime dateTimeUtc, INOrganisationUnit old, INOrganisationUnit @new, Core.IJournalStorage storage)
         {
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.OrgUnitChanged))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PositionChanged))
                 return;
 
             // Attribute changes are logged as their own entry first; that entry is skipped when

@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
 
             var action = new DUserAction
             {
-                EventKind = EventKind.PersonChange,
+                EventKind = EventKind.PersonChanged,
                 ServerDateTime = dateTimeUtc,
                 Ip = changedByIp,
                 PersonId = changedByPerson?.Id ?? -1
@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
         /// </summary>
         internal static DUserAction GetPositionChangeAction(string ipAddress, DateTime dateTimeUtc, int changedByPersonId)
         {
-            return new DUserAction {EventKind = EventKind.PersonOnPositionChange, ServerDateTime = dateTimeUtc, Ip = ipAddress, PersonId = changedByPersonId};
+            return new DUserAction {EventKind = EventKind.ViceChanged, ServerDateTime = dateTimeUtc, Ip = ipAddress, PersonId = changedByPersonId};
         }
         /// <summary>
         /// Fills in and stores the given action. TryWriteVicesChangeActionAsync passes the same

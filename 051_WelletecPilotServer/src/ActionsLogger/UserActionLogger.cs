@@ -46,12 +46,12 @@ namespace Welletec.Pilot.Server.ActionsLogger
         {
             // The ignore check comes first so that extensions are never called for a switched-off
             // kind.
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.LicenseConsume))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.LicenseConsuming))
                 return;
 
             var action = new DUserAction
             {
-                EventKind = EventKind.LicenseConsume,
+                EventKind = EventKind.LicenseConsuming,
                 ServerDateTime = dateTimeUtc,
                 PersonId = person.Id,
                 Ip = ipAddress
@@ -89,12 +89,12 @@ namespace Welletec.Pilot.Server.ActionsLogger
                                                    INPerson person,
                                                    IJournalStorage storage)
         {
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.LicenseUnconsume))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.LicenseReleasing))
                 return;
 
             var action = new DUserAction
             {
-                EventKind = EventKind.LicenseUnconsume,
+                EventKind = EventKind.LicenseReleasing,
                 ServerDateTime = dateTimeUtc,
                 PersonId = person.Id,
                 Ip = ipAddress
@@ -155,14 +155,14 @@ namespace Welletec.Pilot.Server.ActionsLogger
         /// </summary>
         public async Task LogSnapshotsDeletionAsync(string ipAddress, DateTime dateTimeUtc, IEnumerable<SnapshotsDeletionResult> snapshotsDeletionResults, INPerson person, IJournalStorage storage)
         {
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.SnapshotDelete))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.SnapshotsDeletion))
                 return;
 
             foreach (var snapshotsDeletionResult in snapshotsDeletionResults)
             {
                 var action = new DUserAction
                 {
-                    EventKind = EventKind.SnapshotDelete,
+                    EventKind = EventKind.SnapshotsDeletion,
                     ServerDateTime = dateTimeUtc,
                     Ip = ipAddress,
                     ObjectId = snapshotsDeletionResult.ObjectId,
@@ -188,8 +188,8 @@ namespace Welletec.Pilot.Server.ActionsLogger
 
         public async Task LogOrgUnitChangeAsync(string ipAddress, DateTime dateTimeUtc, INOrganisationUnit old, INOrganisationUnit @new, INPerson changedByPerson, IJournalStorage storage)
         {
-            // This checks PersonOnPositionChange, the kind that the vice entries are written with.
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PersonOnPositionChange))
+            // This checks ViceChanged, the kind that the vice entries are written with.
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.ViceChanged))
                 return;
 
             // changedByPerson must not be null here, unlike in TryWriteVicesChangeActionAsync,
@@ -278,22 +278,22 @@ namespace Welletec.Pilot.Server.ActionsLogger
 
                 // These checks read the stored kind, so failed changesets (Error) get no
                 // kind-specific additional data.
-                if (action.EventKind == EventKind.AccessAdd || action.EventKind == EventKind.AccessDelete)
+                if (action.EventKind == EventKind.AccessChanging)
                 {
                     action.SetAdditionalDataBounded(changeAttribute.DAccessChangingActionAdditional);
                 }
 
-                if (action.EventKind == EventKind.TaskStatusChange)
+                if (action.EventKind == EventKind.TaskStatusChanging)
                 {
                     action.SetAdditionalDataBounded(changeAttribute.TaskStatusChangingAdditional);
                 }
 
-                if (action.EventKind == EventKind.AttributeChange)
+                if (action.EventKind == EventKind.AttributeChanging)
                 {
                     action.SetAdditionalDataBounded(changeAttribute.AttributeChangingAdditional);
                 }
 
-                if (action.EventKind == EventKind.ObjectChangeSecretStatus)
+                if (action.EventKind == EventKind.SecretStatusChanging)
                 {
                     action.SetAdditionalDataBounded(changeAttribute.SecretStatusChangingAdditional);
                 }
@@ -309,7 +309,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
         /// </summary>
         public async Task LogPersonChangeAsync(string ipAddress, DateTime dateTimeUtc, INPerson old, INPerson @new, INPerson changedByPerson, IJournalStorage storage)
         {
-            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PersonChange))
+            if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(EventKind.PersonChanged))
                 return;
 
             var action = LoggerExt.BuildPeopleChangeAction(ipAddress, changedByPerson.Login, dateTimeUtc, old, @new, changedByPerson, _database);
