@@ -71,7 +71,7 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             using (await _writeLock.LockAsync())
             {
-                await _writer.ExecuteAsync(AdminEventKind.AdminDeleted, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(additional));
+                await _writer.ExecuteAsync(AdminEventKind.AdminCardDeleted, creatorUserName, creatorIp, dateTime, SerializeAdditionalData(additional));
             }
         }
 

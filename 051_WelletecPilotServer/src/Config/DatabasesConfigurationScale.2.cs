@@ -49,7 +49,7 @@ namespace Welletec.Pilot.Server.Config
                     // of position.
                     ms.Position = 0;
 
-                    ConfigDbConnector.WriteConfig(ms.ToArray(), SettingsKind.UserConfig);
+                    ConfigDbConnector.WriteConfig(ms.ToArray(), SettingsKind.Config);
                 }
             }
             catch (Exception ex)

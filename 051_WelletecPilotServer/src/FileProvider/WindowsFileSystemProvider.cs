@@ -304,13 +304,13 @@ namespace Welletec.Pilot.Server.FileProvider
                         var info = (NetApi32.ShareInfo1)Marshal.PtrToStructure(item, infoType);
                         // Only disk-tree shares are returned; printer and other share types are
                         // skipped.
-                        if (info.ShareType == NetApi32.ShareType.STYPE_DISKTREE)
+                        if (info.ShareType == NetApi32.ShareType.Disk)
                             yield return info.NetName;
                     }
                     else
                     {
                         var info = (NetApi32.ShareInfo2)Marshal.PtrToStructure(item, infoType);
-                        if (info.ShareType == NetApi32.ShareType.STYPE_DISKTREE)
+                        if (info.ShareType == NetApi32.ShareType.Disk)
                             yield return info.NetName;
                     }
 

@@ -208,7 +208,7 @@ namespace Welletec.Pilot.Server.Pipes
 		{
 			EnsureHaveParameter(command, "configfile", "Configuration file is not specified", out var configFile);
 			if (!(_dbConfig is DatabasesConfigurationScale scale)) throw new ApplicationException("Pilot-Server is not clustered.");
-			var conf = scale.ConfigDbConnector.ReadConfigString(SettingsKind.Primary);
+			var conf = scale.ConfigDbConnector.ReadConfigString(SettingsKind.Config);
 			File.WriteAllText(configFile, conf);
 			_pipeAdminServer.SendToAdminClient("Success");
 		}
@@ -225,12 +225,12 @@ namespace Welletec.Pilot.Server.Pipes
 			if (_dbConfig is DatabasesConfigurationScale)
 			{
 				using (var adminConfiguration = new ServerAdminConfigurationPg(_dbConfig, _redisEventsManager, _dbConfig.ConfigDbConnector))
-					adminConfiguration.CreateAdministrator(Guid.NewGuid(), login, "Server Administrator", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, password, AdminAccess.All);
+					adminConfiguration.CreateAdministrator(Guid.NewGuid(), login, "Server Administrator", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, password, AdminAccess.Full);
 			}
 			else if (_dbConfig is DatabasesConfiguration)
 			{
 				using (var adminConfiguration = new ServerAdminConfiguration(_dbConfig))
-					adminConfiguration.CreateAdministrator(Guid.NewGuid(), login, "Server Administrator", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, password, AdminAccess.All);
+					adminConfiguration.CreateAdministrator(Guid.NewGuid(), login, "Server Administrator", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, password, AdminAccess.Full);
 			}
 			_pipeAdminServer.SendToAdminClient("Success");
 		}
@@ -402,7 +402,7 @@ namespace Welletec.Pilot.Server.Pipes
 			if (!databases.TryGetValue(databaseName, out var state))
 				throw new ApplicationException($"Database [{databaseName}] not found");
 
-			if (state == DatabaseState.Connected)
+			if (state == DatabaseState.Launched)
 			{
 				_databaseManager.StopDatabase(databaseName);
 			}
