@@ -121,7 +121,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             IServerStorageReader reader)
         {
             // Deleted objects can not be checked
-            if (obj.StateInfo.State == ObjectState.Deleted) 
+            if (obj.StateInfo.State == ObjectState.DeletedPermanently) 
                 return true;
 
             bool hasErrors = false;

@@ -189,7 +189,7 @@ namespace Welletec.Pilot.Server.Messages
             if (obj == null)
                 return false;
             var access = await objDatabase.ObjectSecurity.CalcAccessAsync(obj, AccessSubject.ByPerson(_person), AccessFlags.None);
-            return access.HasFlag(AccessLevel.Read);
+            return access.HasFlag(AccessLevel.View);
         }
 
         private async Task AddViewerAsync(Guid chatId, string chatName, IMessagesBackendAsync backend)

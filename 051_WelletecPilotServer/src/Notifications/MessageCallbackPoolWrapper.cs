@@ -127,8 +127,8 @@ namespace Welletec.Pilot.Server.Notifications
             // Non-clustered databases never get a Redis subscription here.
             if (!isCluster) return;
             var state = _databaseManager.GetDatabaseState(databaseName);
-            // Any state other than Running drops and disposes that database's subscription.
-            if (state.Value != DatabaseState.Running)
+            // Any state other than Launched drops and disposes that database's subscription.
+            if (state.Value != DatabaseState.Launched)
             {
                 if (_redisMessagesSubscriptions.TryRemove(databaseName, out var disposable)) disposable.Dispose();
             }

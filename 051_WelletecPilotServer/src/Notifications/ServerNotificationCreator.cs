@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Server.Notifications
                         ChangesetId = changesetId,
                         TypeId = type.Id,
                         ChangeKind = NotificationChangeKind.Automation,
-                        SourceKind = NotificationSourceKind.System,
+                        SourceKind = NotificationSourceKind.Object,
                         Message = x.Message,
                         NotificationName = x.NotificationName
                     };

@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Server.Rules
                 if (obj == null)
                     return false;
 
-                var access = await _security.CalcAccessAsync(obj, AccessSubject.ByPerson(_person), AccessFlags.Default);
+                var access = await _security.CalcAccessAsync(obj, AccessSubject.ByPerson(_person), AccessFlags.None);
                 if (!access.HasFlag(AccessLevel.View))
                     return false;
             }

@@ -138,9 +138,9 @@ namespace Welletec.Pilot.Server.Automation.Activities
                 if (part == Parts.TASKATTACHMENTS)
                 {
                     var type = _backend.GetType(_obj.TypeId);
-                    // Only irregular relations count, and their targets are fetched concurrently.
+                    // Only task attachment relations count, and their targets are fetched concurrently.
                     // When the type is unknown, nothing is returned.
-                    var relations = await Task.WhenAll(_obj.Relations.Where(x => x.Type == RelationType.Irregular).Select(r => _backend.GetObjectAsync(r.TargetId)));
+                    var relations = await Task.WhenAll(_obj.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(r => _backend.GetObjectAsync(r.TargetId)));
                     if (type != null)
                         return new[] { new TaskAttachmentsResolver(relations) };
                 }
@@ -225,19 +225,19 @@ namespace Welletec.Pilot.Server.Automation.Activities
                 if (_obj.Attributes.TryGetValue(part, out DValue value))
                     switch (attribute.Type)
                     {
-                        case MAttrType.date:
+                        case MAttrType.DateTime:
                             // A missing date or integer still yields a value, DateTime.MinValue or
                             // 0, rather than an empty result.
                             return new[] { new SimplePartResolver<DateTime>(value.DateValue.GetValueOrDefault()) };
-                        case MAttrType.integer:
+                        case MAttrType.Integer:
                             return new[] { new SimplePartResolver<long>(value.IntValue.GetValueOrDefault()) };
-                        case MAttrType.stringCollection:
+                        case MAttrType.Array:
                             if (value.ArrayValue == null)
                                 return Enumerable.Empty<IPartResolver>();
                             return value.ArrayValue.Select(x => new SimplePartResolver<string>(x));
                         // A data-source value is the Guid of a user state in the metadata. An
                         // unknown id resolves to nothing.
-                        case MAttrType.dataSource:
+                        case MAttrType.UserState:
                             if (!value.GuidValue.HasValue)
                                 return Enumerable.Empty<IPartResolver>();
                             var metadata = _backend.GetMetadata();
@@ -245,13 +245,13 @@ namespace Welletec.Pilot.Server.Automation.Activities
                             if (userState == null) 
                                 return Enumerable.Empty<IPartResolver>();
                             return new IPartResolver[] { new UserStatePartResolver(userState) };
-                        case MAttrType.orgUnitCollection:
+                        case MAttrType.OrgUnit:
                             if (value.ArrayIntValue == null)
                                 return Enumerable.Empty<IPartResolver>();
                             // Each int is an organisation unit id. The lookups run lazily, when
                             // the caller enumerates.
                             return value.ArrayIntValue.Select(x => new OrgUnitPartResolver(_backend.GetOrganisationUnit(x), _backend));
-                        case MAttrType.objectsCollection:
+                        case MAttrType.ElementBook:
                             if (value.ArrayValue == null)
                                 return Enumerable.Empty<IPartResolver>();
 
@@ -270,7 +270,7 @@ namespace Welletec.Pilot.Server.Automation.Activities
                             return new[] { new SimplePartResolver<string>(value.ToString()) };
                     }
 
-                if (attribute.Type == MAttrType.inheritable)
+                if (attribute.Type == MAttrType.Inherited)
                 {
                     // Finds the nearest ancestor of the configured type and resolves the
                     // configured attribute name there. That attribute may itself be inheritable,

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server.ExternalTasks.Sequence
             {
                 var activeTasksInGroup =
                     await _externalTasksDbManager.LoadExternalTasksByStateAndGroupIdAsync(
-                        ExternalTaskState.Active, externalTask.GroupId.Value);
+                        ExternalTaskState.InProgress, externalTask.GroupId.Value);
 
                 // The count is greater than 1 because the task being published is assumed to
                 // already be stored as Active. For example, a count of 1 means it is the only one
