@@ -1,5 +1,4 @@
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using System;
@@ -343,7 +342,7 @@ namespace Welletec.Pilot.Server.Automation.Activities
 
                 if (part == Parts.MAIN_POSITION)
                 {
-                    var position = _backend.GetOrganisationUnit(_person.MainPosition());
+                    var position = _backend.GetOrganisationUnit(Welletec.Pilot.Core.ImmutableExtensions.MainPosition(_person));
                     if (position != null)
                         yield return new OrgUnitPartResolver(position, _backend);
                 }

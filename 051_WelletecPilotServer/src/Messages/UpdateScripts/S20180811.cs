@@ -280,7 +280,7 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
         private static IEnumerable<Guid> GetMessageAttachments(DObject messageObj)
         {
             return messageObj.Relations
-                .Where(x => x.Type == RelationType.Attach)
+                .Where(x => x.Type == RelationType.MessageAttachments)
                 .Select(x => x.TargetId);
         }
     }
