@@ -1,4 +1,5 @@
 using System.Linq;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server.Config.UpdateScripts
 {

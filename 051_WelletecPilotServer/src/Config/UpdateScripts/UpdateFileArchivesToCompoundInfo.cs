@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using log4net;
+using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server.Config.UpdateScripts
 {
