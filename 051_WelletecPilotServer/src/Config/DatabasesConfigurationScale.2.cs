@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Server.Config
         /// Registers a database, marks one of its archives writable and saves at once; no check for
         /// an existing database of the same name.
         /// </summary>
-        public async Task AddDatabaseAsync(string name, string connectionData, List<FileArchiveRecord> fileArchives, IServerStorageFactory storageFactory, string indexPath)
+        public async Task AddDatabaseAsync(string name, string connectionData, List<FileArchiveRecord> fileArchives, IServerStorageFactory storageFactory, string indexPath, bool save = true)
         {
             var database = new DatabaseParameters
             {
@@ -85,7 +85,7 @@ namespace Welletec.Pilot.Server.Config
                     foreach (var archive in await serverStorage.Reader.GetFileArchivesAsync())
                         if (archive.IsWritable)
                         {
-                            writableFileArchiveId = archive.FileArchiveId;
+                            writableFileArchiveId = archive.Id;
                             break;
                         }
             }
@@ -118,7 +118,8 @@ namespace Welletec.Pilot.Server.Config
             database.FileArchiveFolders = new FileArchivesList(fileArchiveFolders);
 
             Configuration.Databases.Add(database);
-            Save();
+            if (save)
+                Save();
         }
 
         public void DeleteDatabase(string databaseName, bool save = true)
