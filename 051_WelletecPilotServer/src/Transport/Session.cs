@@ -33,6 +33,7 @@ namespace Welletec.Pilot.Server.Transport
         private readonly Timer _sessionTimer;
         private readonly Timer _callbackTimer;
         private Context _waitingContext;
+        private bool _waitingAcknowledges;
         private long _lastPacketId;
         private int _activeRequests;
         private bool _callbacksRestored;
@@ -89,11 +90,12 @@ namespace Welletec.Pilot.Server.Transport
             Touch();
             var acknowledged = ParseCallbackId(context.GetCookie(CALLBACK_ID_COOKIE));
             var replies = new List<ResponseInfo>();
+            var closed = false;
             lock (_locker)
             {
                 if (_closed)
                 {
-                    replies.Add(new ResponseInfo(context, null));
+                    closed = true;
                 }
                 else
                 {
@@ -119,9 +121,16 @@ namespace Welletec.Pilot.Server.Transport
                     else
                     {
                         _waitingContext = context;
+                        _waitingAcknowledges = acknowledged.HasValue;
                         _callbackTimer.Change(_callbackTimeout, Timeout.Infinite);
                     }
                 }
+            }
+
+            if (closed)
+            {
+                context.BadSession();
+                return;
             }
 
             foreach (var reply in replies)
@@ -158,6 +167,9 @@ namespace Welletec.Pilot.Server.Transport
                 if (_waitingContext != null)
                 {
                     reply = new ResponseInfo(_waitingContext, packet);
+                    // A client that does not acknowledge gets each packet once.
+                    if (!_waitingAcknowledges)
+                        _packets.RemoveLast();
                     _waitingContext = null;
                     _callbackTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
