@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     {
                         // A record is rewritten only if it is inheritable, the parent also has a
                         // record for the same org unit, and both objects have the same secrecy.
-                        if (!record.Access.IsInheritable || !parent.Access.Any(x => x.OrgUnitId == record.OrgUnitId) || obj.IsSecret != parent.IsSecret)
+                        if (!record.Access.IsInheritable || !parent.Access.Any(x => x.OrgUnitId == record.OrgUnitId) || obj.SecretInfo.IsSecret != parent.SecretInfo.IsSecret)
                         {
                             continue;
                         }
