@@ -92,7 +92,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
                 TotalCount = 0;
                 CheckedCount = 0;
                 Stage = "Checking cancelled by user";
-                State = FileArchiveCheckOperationState.Canceled;
+                State = FileArchiveCheckOperationState.Break;
             }
             finally
             {
@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             foreach (var file in faList)
             {
                 // Add throws if two archives share an id.
-                result.Add(file.Id, file.Path);
+                result.Add(file.Id, file.Name);
             }
             return result;
         }
@@ -121,7 +121,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             IServerStorageReader reader)
         {
             // Deleted objects can not be checked
-            if (obj.StateInfo.State == ObjectState.Deleted) 
+            if (obj.StateInfo.State == ObjectState.DeletedPermanently) 
                 return true;
 
             bool hasErrors = false;

@@ -63,7 +63,7 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
   protected override async Task StartWorkAsync()
   {
     MatchedCount = TotalSize = CheckedCount = 0;
-    State = FileArchiveCheckOperationState.InProgress;
+    State = FileArchiveCheckOperationState.Running;
     try
     {
       using (var pool = _storageFactory.GetStoragePool(_connectionData))
@@ -76,12 +76,12 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
         TotalCount = allMediatorData.Count;
 
         await EnumerateOverDatabaseAsync(storageReader, metadata, allMediatorData);
-        State = FileArchiveCheckOperationState.Finished;
+        State = FileArchiveCheckOperationState.Completed;
       }
     }
     catch (OperationCanceledException)
     {
-      State = FileArchiveCheckOperationState.Cancelled;
+      State = FileArchiveCheckOperationState.Break;
     }
     finally
     {
@@ -96,7 +96,7 @@ public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBa
   {
     foreach (var record in mediatorData)
     {
-      // Checked per record. The exception becomes the Cancelled state in StartWorkAsync.
+      // Checked per record. The exception becomes the Break state in StartWorkAsync.
       _cts.Token.ThrowIfCancellationRequested();
       var obj = await reader.LoadObjectAsync(record.objectId);
       // Entries whose object cannot be loaded are skipped without reaching ProcessFARecordAsync.

@@ -24,10 +24,10 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
         {
             lock (_operations)
             {
-                // Only an operation still InProgress blocks a new one. A finished or cancelled one
+                // Only an operation still Running blocks a new one. A finished or cancelled one
                 // is replaced.
                 if (_operations.TryGetValue(databaseName, out var operationRunning) &&
-                    operationRunning.State == FileArchiveCheckOperationState.InProgress)
+                    operationRunning.State == FileArchiveCheckOperationState.Running)
                 {
                     throw new InvalidOperationException($"FileArchiveCheckOperation is already running on {databaseName} database");
                 }
