@@ -88,127 +88,127 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public void AddDatabase(string databaseName, string databaseFilename, List<FileArchiveRecord> faFolders)
     {
-        Require(AdminAccess.EditDatabases).AddDatabase(databaseName, databaseFilename, faFolders);
+        Require(AdminAccess.ManageDatabases).AddDatabase(databaseName, databaseFilename, faFolders);
     }
 
     public Task AddDatabaseAsync(string databaseName, string databaseFilename, List<string> faFolders)
     {
-        return Require(AdminAccess.EditDatabases).AddDatabaseAsync(databaseName, databaseFilename, faFolders);
+        return Require(AdminAccess.ManageDatabases).AddDatabaseAsync(databaseName, databaseFilename, faFolders);
     }
 
     public Task AddDatabase2Async(string databaseName, string databaseFilename, List<FileArchiveRecord> fileArchiveRecords)
     {
-        return Require(AdminAccess.EditDatabases).AddDatabase2Async(databaseName, databaseFilename, fileArchiveRecords);
+        return Require(AdminAccess.ManageDatabases).AddDatabase2Async(databaseName, databaseFilename, fileArchiveRecords);
     }
 
     public Task AddDatabase3Async(AddDatabaseRequest addDatabaseRequest)
     {
-        return Require(AdminAccess.EditDatabases).AddDatabase3Async(addDatabaseRequest);
+        return Require(AdminAccess.ManageDatabases).AddDatabase3Async(addDatabaseRequest);
     }
 
     public Task<Guid> AddFileArchiveToDatabaseAsync(string database, string faName, string faFolder)
     {
-        return Require(AdminAccess.ManageFilesOnServer).AddFileArchiveToDatabaseAsync(database, faName, faFolder);
+        return Require(AdminAccess.ManageDatabaseInfo).AddFileArchiveToDatabaseAsync(database, faName, faFolder);
     }
 
     public Task<Guid> AddFileArchiveToDatabase2Async(string databaseName, string faName, FileArchiveRecord faRecord)
     {
-        return Require(AdminAccess.ManageFilesOnServer).AddFileArchiveToDatabase2Async(databaseName, faName, faRecord);
+        return Require(AdminAccess.ManageDatabaseInfo).AddFileArchiveToDatabase2Async(databaseName, faName, faRecord);
     }
 
     public Task AttrSearchRebuildIndexAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).AttrSearchRebuildIndexAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).AttrSearchRebuildIndexAsync(databaseName);
     }
 
     public Task<bool> CanDeleteFileArchiveFromDatabaseAsync(string databaseName, Guid faId)
     {
-        // Asking whether an archive can be deleted is gated by ViewSensitiveInformation, while the
-        // deletion itself requires ManageFilesOnServer. Holding one right does not grant the
+        // Asking whether an archive can be deleted is gated by ViewDatabaseInfo, while the
+        // deletion itself requires ManageDatabaseInfo. Holding one right does not grant the
         // other.
-        return Require(AdminAccess.ViewSensitiveInformation).CanDeleteFileArchiveFromDatabaseAsync(databaseName, faId);
+        return Require(AdminAccess.ViewDatabaseInfo).CanDeleteFileArchiveFromDatabaseAsync(databaseName, faId);
     }
 
     public Task<DOrgStructureChangeResult> ChangeOrganisationUnitsAsync(string databaseName, DOrganisationUnitChangeset changeset)
     {
-        return Require(AdminAccess.EditPeople).ChangeOrganisationUnitsAsync(databaseName, changeset);
+        return Require(AdminAccess.EditOrgStructure).ChangeOrganisationUnitsAsync(databaseName, changeset);
     }
 
     public Task<DPersonOrganisationUnitChangesetResult> ChangeOrganisationUnitAsync(string databaseName, DOrganisationUnitChangesetData changes)
     {
-        return Require(AdminAccess.EditPeople).ChangeOrganisationUnitAsync(databaseName, changes);
+        return Require(AdminAccess.EditOrgStructure).ChangeOrganisationUnitAsync(databaseName, changes);
     }
 
     public void CleanOperation(string databaseName)
     {
-        Require(AdminAccess.ManageFilesOnServer).CleanOperation(databaseName);
+        Require(AdminAccess.ManageDatabaseInfo).CleanOperation(databaseName);
     }
 
     public Task CleanOperationAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).CleanOperationAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).CleanOperationAsync(databaseName);
     }
 
     public void CreateDatabase(string databaseName, string databaseDirectory, FileArchiveRecord fileArchiveFoldersList)
     {
-        Require(AdminAccess.EditDatabases).CreateDatabase(databaseName, databaseDirectory, fileArchiveFoldersList);
+        Require(AdminAccess.ManageDatabases).CreateDatabase(databaseName, databaseDirectory, fileArchiveFoldersList);
     }
 
     public Task CreateDatabaseAsync(string databaseName, string databaseDirectory, string fileArchiveFoldersList)
     {
-        return Require(AdminAccess.EditDatabases).CreateDatabaseAsync(databaseName, databaseDirectory, fileArchiveFoldersList);
+        return Require(AdminAccess.ManageDatabases).CreateDatabaseAsync(databaseName, databaseDirectory, fileArchiveFoldersList);
     }
 
     public Task CreateDatabase2Async(string databaseName, string databaseDirectory, FileArchiveRecord fileArchiveRecord)
     {
-        return Require(AdminAccess.EditDatabases).CreateDatabase2Async(databaseName, databaseDirectory, fileArchiveRecord);
+        return Require(AdminAccess.ManageDatabases).CreateDatabase2Async(databaseName, databaseDirectory, fileArchiveRecord);
     }
 
     public void CreateFolder(string path)
     {
-        // Folder operations accept either ManageFilesOnServer or EditDatabases, because creating a
+        // Folder operations accept either ManageDatabaseInfo or ManageDatabases, because creating a
         // database also requires choosing and preparing folders on the server.
-        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).CreateFolder(path);
+        RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).CreateFolder(path);
     }
 
     public Task CreateFolderAsync(string path)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).CreateFolderAsync(path);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).CreateFolderAsync(path);
     }
 
     public Task<DPerson> CreatePersonAsync(string databaseName, DPerson person, string encryptedPassword)
     {
-        return Require(AdminAccess.EditPeople).CreatePersonAsync(databaseName, person, encryptedPassword);
+        return Require(AdminAccess.EditOrgStructure).CreatePersonAsync(databaseName, person, encryptedPassword);
     }
 
     public void CreateServerAdministrator(DServerAdministrator admin, string protectedPassword)
     {
-        Require(AdminAccess.EditAdmins).CreateServerAdministrator(admin, protectedPassword);
+        Require(AdminAccess.ManageAdministrators).CreateServerAdministrator(admin, protectedPassword);
     }
 
     public Task CreateServerAdministratorAsync(DServerAdministrator admin, string protectedPassword)
     {
-        return Require(AdminAccess.EditAdmins).CreateServerAdministratorAsync(admin, protectedPassword);
+        return Require(AdminAccess.ManageAdministrators).CreateServerAdministratorAsync(admin, protectedPassword);
     }
 
     public Task DeleteCounterAsync(string databaseName, string counterName)
     {
-        return Require(AdminAccess.EditCountersTemplates).DeleteCounterAsync(databaseName, counterName);
+        return Require(AdminAccess.EditConfiguration).DeleteCounterAsync(databaseName, counterName);
     }
 
     public Task<bool> DeleteFileArchiveFromDatabaseAsync(string databaseName, Guid faId)
     {
-        return Require(AdminAccess.ManageFilesOnServer).DeleteFileArchiveFromDatabaseAsync(databaseName, faId);
+        return Require(AdminAccess.ManageDatabaseInfo).DeleteFileArchiveFromDatabaseAsync(databaseName, faId);
     }
 
     public void DeleteFolder(string path)
     {
-        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).DeleteFolder(path);
+        RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).DeleteFolder(path);
     }
 
     public Task DeleteFolderAsync(string path)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).DeleteFolderAsync(path);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).DeleteFolderAsync(path);
     }
 
     public Task DeleteLicenseFromServerAsync(Guid licenseId)
@@ -242,74 +242,74 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public void DeleteServerAdministrator(DServerAdministrator admin)
     {
-        Require(AdminAccess.EditAdmins).DeleteServerAdministrator(admin);
+        Require(AdminAccess.ManageAdministrators).DeleteServerAdministrator(admin);
     }
 
     public Task DeleteServerAdministratorAsync(DServerAdministrator admin)
     {
-        return Require(AdminAccess.EditAdmins).DeleteServerAdministratorAsync(admin);
+        return Require(AdminAccess.ManageAdministrators).DeleteServerAdministratorAsync(admin);
     }
 
     public Task DetachAsNewDatabaseAsync(string databaseName)
     {
-        return Require(AdminAccess.EditDatabases).DetachAsNewDatabaseAsync(databaseName);
+        return Require(AdminAccess.ManageDatabases).DetachAsNewDatabaseAsync(databaseName);
     }
 
     public Task DetachDatabaseAsync(string databaseName)
     {
-        return Require(AdminAccess.EditDatabases).DetachDatabaseAsync(databaseName);
+        return Require(AdminAccess.ManageDatabases).DetachDatabaseAsync(databaseName);
     }
 
     public Task<Dictionary<Guid, long>> FileArchiveCapacityAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).FileArchiveCapacityAsync(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).FileArchiveCapacityAsync(databaseName);
     }
 
     public IEnumerable<DActiveSession> GetActiveSessions(int productId)
     {
-        return Require(AdminAccess.ManageSessions).GetActiveSessions(productId);
+        return Require(AdminAccess.ViewActiveSessions).GetActiveSessions(productId);
     }
 
     public Task<IEnumerable<DActiveSession>> GetActiveSessionsAsync(int productId)
     {
-        return Require(AdminAccess.ManageSessions).GetActiveSessionsAsync(productId);
+        return Require(AdminAccess.ViewActiveSessions).GetActiveSessionsAsync(productId);
     }
 
     public Task<IEnumerable<DActiveSession>> GetActiveSessionsAsync()
     {
-        return Require(AdminAccess.ManageSessions).GetActiveSessionsAsync();
+        return Require(AdminAccess.ViewActiveSessions).GetActiveSessionsAsync();
     }
 
     public Task<List<DAdminAction>> GetAdminJournalItemsAsync(AdminJournalRequest request)
     {
-        return Require(AdminAccess.ViewJournal).GetAdminJournalItemsAsync(request);
+        return Require(AdminAccess.ViewAdminJournal).GetAdminJournalItemsAsync(request);
     }
 
     public Task<AdUser> GetAdUserAsync(string sid, string domainName)
     {
-        // Directory lookups are open to both EditPeople and EditAdmins, since both importing
+        // Directory lookups are open to both EditOrgStructure and ManageAdministrators, since both importing
         // people and creating administrators need to find directory accounts.
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetAdUserAsync(sid, domainName);
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).GetAdUserAsync(sid, domainName);
     }
 
     public Task<IEnumerable<LdapUser>> FindLdapUsersAsync(string searchRequest)
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).FindLdapUsersAsync(searchRequest);
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).FindLdapUsersAsync(searchRequest);
     }
 
     public Task<LdapUser> FindLdapUserAsync(string userId)
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).FindLdapUserAsync(userId);
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).FindLdapUserAsync(userId);
     }
 
     public Task<IEnumerable<AdUser>> GetAdUsersAsync(string domainName, string searchRequest)
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetAdUsersAsync(domainName, searchRequest);
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).GetAdUsersAsync(domainName, searchRequest);
     }
 
     public Task<IEnumerable<DCounter>> GetCountersAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewCountersTemplates).GetCountersAsync(databaseName);
+        return Require(AdminAccess.ViewConfiguration).GetCountersAsync(databaseName);
     }
 
     public List<AdminDatabaseInfo> GetDatabaseInfoList()
@@ -328,14 +328,14 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
     }
 
     /// <summary>
-    /// Hides storage and connection details from administrators without ViewSensitiveInformation.
+    /// Hides storage and connection details from administrators without ViewDatabaseInfo.
     /// The items are changed in place and the same list instance is returned, so any other holder
     /// of those objects sees the cleared fields too. The list is assumed non-null: when the right
     /// is missing, the foreach would throw on null.
     /// </summary>
     private List<AdminDatabaseInfo> WithoutDeniedDetails(List<AdminDatabaseInfo> databases)
     {
-        if (_auth.AdminAccess.Has(AdminAccess.ViewSensitiveInformation))
+        if (_auth.AdminAccess.Has(AdminAccess.ViewDatabaseInfo))
         {
             // The list is returned untouched, including location, connection strings and file
             // archives.
@@ -357,83 +357,83 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public IEnumerable<string> GetDomains()
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetDomains();
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).GetDomains();
     }
 
     public Task<IEnumerable<string>> GetDomainsAsync()
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.EditAdmins).GetDomainsAsync();
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageAdministrators).GetDomainsAsync();
     }
 
     public Task<byte[]> GetFileArchiveCheckResultAsync(string databaseName, DateTime checkTimestamp)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveCheckResultAsync(databaseName, checkTimestamp);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileArchiveCheckResultAsync(databaseName, checkTimestamp);
     }
 
     public Task<DFileArchiveCheckState> GetFileArchiveCheckStateAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveCheckStateAsync(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileArchiveCheckStateAsync(databaseName);
     }
 
     public Task<byte[]> GetFileArchiveMigrationResultAsync(string databaseName, DateTime checkTimestamp)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchiveMigrationResultAsync(databaseName, checkTimestamp);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileArchiveMigrationResultAsync(databaseName, checkTimestamp);
     }
 
     public Task<IEnumerable<DFileArchiveRecordData>> GetFileArchivesInfoAsync(string databaseName, string databaseFullPath)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchivesInfoAsync(databaseName, databaseFullPath);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileArchivesInfoAsync(databaseName, databaseFullPath);
     }
 
     public Task<IEnumerable<DFileArchiveRecordData>> GetFileArchivesInfoAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileArchivesInfoAsync(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileArchivesInfoAsync(databaseName);
     }
 
     public Task<DFileArchiveCheckState> GetFileMigrationCheckStateAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).GetFileMigrationCheckStateAsync(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).GetFileMigrationCheckStateAsync(databaseName);
     }
 
     public Task<IEnumerable<FileSystemNode>> GetFileSystemNodesAsync(FileSystemNode parent, string fileExtensionFilter,
         bool showNetworkFolders)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases)
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases)
             .GetFileSystemNodesAsync(parent, fileExtensionFilter, showNetworkFolders);
     }
 
     public long GetFreeSpace(string path)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetFreeSpace(path);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).GetFreeSpace(path);
     }
 
     public Task<long> GetFreeSpaceAsync(string path)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetFreeSpaceAsync(path);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).GetFreeSpaceAsync(path);
     }
 
     public Task<List<DUserAction>> GetJournalItemsAsync(string databaseName, JournalRequest request)
     {
-        return Require(AdminAccess.ViewDatabaseJournal).GetJournalItemsAsync(databaseName, request);
+        return Require(AdminAccess.ViewUserActionJournal).GetJournalItemsAsync(databaseName, request);
     }
 
     public Task<LdapServer> GetLdapServerAsync()
     {
         // Reading the LDAP server settings is allowed to any of three rights. Changing them at 571
-        // requires ActiveDirSchemaEditingFull alone.
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetLdapServerAsync();
+        // requires ManageServerSettings alone.
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageServerSettings | AdminAccess.ManageAdministrators).GetLdapServerAsync();
     }
 
     public Task<ActiveDirectoryAttributesMapping> GetActiveDirectoryAttributesMappingAsync()
     {
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetActiveDirectoryAttributesMappingAsync();
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageServerSettings | AdminAccess.ManageAdministrators).GetActiveDirectoryAttributesMappingAsync();
     }
 
     public Task SetActiveDirectoryAttributesMappingAsync(ActiveDirectoryAttributesMapping activeDirectoryAttributesMapping)
     {
         // Writing the mapping requires the full schema-editing right, although reading it at 374
         // is broader.
-        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetActiveDirectoryAttributesMappingAsync(activeDirectoryAttributesMapping);
+        return Require(AdminAccess.ManageServerSettings).SetActiveDirectoryAttributesMappingAsync(activeDirectoryAttributesMapping);
     }
 
     public void GetLicenseConnections()
@@ -468,17 +468,17 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public DMetadata GetMetadata(string databaseName, long localVersion)
     {
-        return Require(AdminAccess.ViewCountersTemplates).GetMetadata(databaseName, localVersion);
+        return Require(AdminAccess.ViewConfiguration).GetMetadata(databaseName, localVersion);
     }
 
     public Task<DMetadata> GetMetadataAsync(string databaseName, long localVersion)
     {
-        return Require(AdminAccess.ViewCountersTemplates).GetMetadataAsync(databaseName, localVersion);
+        return Require(AdminAccess.ViewConfiguration).GetMetadataAsync(databaseName, localVersion);
     }
 
     public Task<string> GetParentFolderAsync(string filePath)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).GetParentFolderAsync(filePath);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).GetParentFolderAsync(filePath);
     }
 
     public IEnumerable<DReservation> GetReservations()
@@ -504,8 +504,8 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
     {
         // The AdminObject property still enforces sign-in before anything is loaded.
         var administrators = await AdminObject.GetServerAdministratorsAsync();
-        // With EditAdmins, every administrator account is returned.
-        if (_auth.AdminAccess.Has(AdminAccess.EditAdmins))
+        // With ManageAdministrators, every administrator account is returned.
+        if (_auth.AdminAccess.Has(AdminAccess.ManageAdministrators))
         {
             return administrators;
         }
@@ -518,101 +518,101 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public Task<List<DPerson>> LoadPeopleAsync(string databaseName, long lastKnownChange)
     {
-        return Require(AdminAccess.ViewPeople).LoadPeopleAsync(databaseName, lastKnownChange);
+        return Require(AdminAccess.ViewOrgStructure).LoadPeopleAsync(databaseName, lastKnownChange);
     }
 
     public Task<DPerson> ImportAdPersonAsync(string databaseName, string sid, string domainName)
     {
-        return Require(AdminAccess.EditPeople).ImportAdPersonAsync(databaseName, sid, domainName);
+        return Require(AdminAccess.EditOrgStructure).ImportAdPersonAsync(databaseName, sid, domainName);
     }
 
     public Task<DPerson> ImportLdapPersonAsync(string databaseName, string ldapLogin)
     {
-        return Require(AdminAccess.EditPeople).ImportLdapPersonAsync(databaseName, ldapLogin);
+        return Require(AdminAccess.EditOrgStructure).ImportLdapPersonAsync(databaseName, ldapLogin);
     }
 
 
     public List<ServerExtensionInfo> ListExtensions(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).ListExtensions(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).ListExtensions(databaseName);
     }
 
     public Task<List<ServerExtensionInfo>> ListExtensionsAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewSensitiveInformation).ListExtensionsAsync(databaseName);
+        return Require(AdminAccess.ViewDatabaseInfo).ListExtensionsAsync(databaseName);
     }
 
     public Task<ScriptValidationResult> ValidateCSharpScriptAsync(string csharpScript)
     {
-        // Script validation is gated by EditCountersTemplates, the same right as
+        // Script validation is gated by EditConfiguration, the same right as
         // UpdateCounterAsync and UpdateMetadataAsync.
-        return Require(AdminAccess.EditCountersTemplates).ValidateCSharpScriptAsync(csharpScript);
+        return Require(AdminAccess.EditConfiguration).ValidateCSharpScriptAsync(csharpScript);
     }
 
     public void OpenDatabase(string name)
     {
-        // Opening a database needs only ViewDatabases, not EditDatabases.
+        // Opening a database needs only ViewDatabases, not ManageDatabases.
         Require(AdminAccess.ViewDatabases).OpenDatabase(name);
     }
 
     public List<DOrganisationUnit> LoadOrganisationUnits(string databaseName)
     {
-        return Require(AdminAccess.ViewPeople).LoadOrganisationUnits(databaseName);
+        return Require(AdminAccess.ViewOrgStructure).LoadOrganisationUnits(databaseName);
     }
 
     public Task<List<DOrganisationUnit>> LoadOrganisationUnitsAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewPeople).LoadOrganisationUnitsAsync(databaseName);
+        return Require(AdminAccess.ViewOrgStructure).LoadOrganisationUnitsAsync(databaseName);
     }
 
     public Task<List<DOrganisationUnit>> LoadOrganisationUnitsAsync(string databaseName, long lastKnownChange)
     {
-        return Require(AdminAccess.ViewPeople).LoadOrganisationUnitsAsync(databaseName, lastKnownChange);
+        return Require(AdminAccess.ViewOrgStructure).LoadOrganisationUnitsAsync(databaseName, lastKnownChange);
     }
 
     public Task<DOrgStructureChangeResult> ChangePeopleAsync(string databaseName, DPersonChangeset changeset)
     {
-        return Require(AdminAccess.EditPeople).ChangePeopleAsync(databaseName, changeset);
+        return Require(AdminAccess.EditOrgStructure).ChangePeopleAsync(databaseName, changeset);
     }
 
     public List<DPerson> LoadPeople(string databaseName)
     {
-        return Require(AdminAccess.ViewPeople).LoadPeople(databaseName);
+        return Require(AdminAccess.ViewOrgStructure).LoadPeople(databaseName);
     }
 
     public Task<List<DPerson>> LoadPeopleAsync(string databaseName)
     {
-        return Require(AdminAccess.ViewPeople).LoadPeopleAsync(databaseName);
+        return Require(AdminAccess.ViewOrgStructure).LoadPeopleAsync(databaseName);
     }
 
     public Task<DPersonOrganisationUnitChangesetResult> MoveOrganisationUnitsAsync(string databaseName, IEnumerable<int> orgUnitsToMove, int newParent)
     {
-        return Require(AdminAccess.EditPeople).MoveOrganisationUnitsAsync(databaseName, orgUnitsToMove, newParent);
+        return Require(AdminAccess.EditOrgStructure).MoveOrganisationUnitsAsync(databaseName, orgUnitsToMove, newParent);
     }
 
     public void RenameDatabase(string oldName, string newName)
     {
-        Require(AdminAccess.EditDatabases).RenameDatabase(oldName, newName);
+        Require(AdminAccess.ManageDatabases).RenameDatabase(oldName, newName);
     }
 
     public Task RenameDatabaseAsync(string oldName, string newName)
     {
-        return Require(AdminAccess.EditDatabases).RenameDatabaseAsync(oldName, newName);
+        return Require(AdminAccess.ManageDatabases).RenameDatabaseAsync(oldName, newName);
     }
 
     public Task RenameFileArchiveAsync(string databaseName, Guid faId, string newName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).RenameFileArchiveAsync(databaseName, faId, newName);
+        return Require(AdminAccess.ManageDatabaseInfo).RenameFileArchiveAsync(databaseName, faId, newName);
     }
 
     public void RenameFolder(string oldPath, string newPath)
     {
-        RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).RenameFolder(oldPath, newPath);
+        RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).RenameFolder(oldPath, newPath);
     }
 
     public Task RenameFolderAsync(string oldPath, string newPath)
     {
-        return RequireAny(AdminAccess.ManageFilesOnServer | AdminAccess.EditDatabases).RenameFolderAsync(oldPath, newPath);
+        return RequireAny(AdminAccess.ManageDatabaseInfo | AdminAccess.ManageDatabases).RenameFolderAsync(oldPath, newPath);
     }
 
     public Task ReplaceLicenseAsync(byte[] buffer, string fileName, Guid licenseToReplace)
@@ -622,17 +622,17 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public void SetDatabaseState(string databaseName, int state)
     {
-        Require(AdminAccess.EditDatabases).SetDatabaseState(databaseName, state);
+        Require(AdminAccess.ManageDatabases).SetDatabaseState(databaseName, state);
     }
 
     public Task SetDatabaseStateAsync(string databaseName, int state)
     {
-        return Require(AdminAccess.EditDatabases).SetDatabaseStateAsync(databaseName, state);
+        return Require(AdminAccess.ManageDatabases).SetDatabaseStateAsync(databaseName, state);
     }
 
     public Task SetFileArchiveAsWritableAsync(string databaseName, Guid selectedId)
     {
-        return Require(AdminAccess.ManageFilesOnServer).SetFileArchiveAsWritableAsync(databaseName, selectedId);
+        return Require(AdminAccess.ManageDatabaseInfo).SetFileArchiveAsWritableAsync(databaseName, selectedId);
     }
 
     public Task SetLdapServerAsync(string url, bool enableSsl, string sslThumbprint, bool useVlv, string username,
@@ -640,90 +640,90 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
     {
         // The credentials and parameters are passed through unchanged; this layer only gates the
         // call.
-        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetLdapServerAsync(url, enableSsl, sslThumbprint, useVlv, username, password, ldapParameters);
+        return Require(AdminAccess.ManageServerSettings).SetLdapServerAsync(url, enableSsl, sslThumbprint, useVlv, username, password, ldapParameters);
     }
 
     public Task<DPersonOrganisationUnitChangesetResult> SetPeopleOnPositionAsync(string databaseName, DPersonOnPositionData data)
     {
-        return Require(AdminAccess.EditPeople).SetPeopleOnPositionAsync(databaseName, data);
+        return Require(AdminAccess.EditOrgStructure).SetPeopleOnPositionAsync(databaseName, data);
     }
 
     public Task StartFileArchiveCheckAsync(string databaseName, bool validateChecksum, bool validateUnlinkedFiles = false)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveCheckAsync(databaseName, validateChecksum, validateUnlinkedFiles);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileArchiveCheckAsync(databaseName, validateChecksum, validateUnlinkedFiles);
     }
 
     public Task StartFileArchiveCleanupAsync(string databaseName, string targetFolder)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveCleanupAsync(databaseName, targetFolder);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileArchiveCleanupAsync(databaseName, targetFolder);
     }
 
     public Task StartFileArchiveMigrationAsync(string databaseName, Guid faFrom, Guid faTo,
         DateTime @from, DateTime to,
         bool all, bool actual, string extMask)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask);
     }
 
     public Task StartFileArchiveMigrationAsync(string databaseName, Guid faFrom, Guid faTo,
         DateTime @from, DateTime to,
         bool all, bool actual, string extMask, Guid parentObjectId)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask, parentObjectId);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileArchiveMigrationAsync(databaseName, faFrom, faTo, from, to, all, actual, extMask, parentObjectId);
     }
 
     public Task StartFileMigrationCheckAsync(string databaseName, Guid faFrom,
         DateTime @from, DateTime to,
         bool all, bool actual, string extMask)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask);
     }
 
     public Task StartFileMigrationCheckAsync(string databaseName, Guid faFrom,
         DateTime @from, DateTime to,
         bool all, bool actual, string extMask, Guid parentObjectId)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask, parentObjectId);
+        return Require(AdminAccess.ManageDatabaseInfo).StartFileMigrationCheckAsync(databaseName, faFrom, from, to, all, actual, extMask, parentObjectId);
     }
 
     public Task StopFileArchiveCheckAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveCheckAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).StopFileArchiveCheckAsync(databaseName);
     }
 
     public Task StopFileArchiveCleanupAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveCleanupAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).StopFileArchiveCleanupAsync(databaseName);
     }
 
     public Task StopFileArchiveMigrationAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StopFileArchiveMigrationAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).StopFileArchiveMigrationAsync(databaseName);
     }
 
     public Task StopFileMigrationCheckAsync(string databaseName)
     {
-        return Require(AdminAccess.ManageFilesOnServer).StopFileMigrationCheckAsync(databaseName);
+        return Require(AdminAccess.ManageDatabaseInfo).StopFileMigrationCheckAsync(databaseName);
     }
 
     public Task SyncPeopleAsync(string databaseName, IEnumerable<DPerson> personsForSync)
     {
-        return Require(AdminAccess.EditPeople).SyncPeopleAsync(databaseName, personsForSync);
+        return Require(AdminAccess.EditOrgStructure).SyncPeopleAsync(databaseName, personsForSync);
     }
 
     public Task SyncAllPeopleAsync(string databaseName)
     {
-        return Require(AdminAccess.EditPeople).SyncAllPeopleAsync(databaseName);
+        return Require(AdminAccess.EditOrgStructure).SyncAllPeopleAsync(databaseName);
     }
 
     public Task UpdateCounterAsync(string databaseName, DCounter counter)
     {
-        return Require(AdminAccess.EditCountersTemplates).UpdateCounterAsync(databaseName, counter);
+        return Require(AdminAccess.EditConfiguration).UpdateCounterAsync(databaseName, counter);
     }
 
     public Task<long> UpdateMetadataAsync(string databaseName, DMetadata metadata)
     {
-        return Require(AdminAccess.EditCountersTemplates).UpdateMetadataAsync(databaseName, metadata);
+        return Require(AdminAccess.EditConfiguration).UpdateMetadataAsync(databaseName, metadata);
     }
 
     public Task<DPersonOrganisationUnitChangesetResult> UpdatePersonAsync(string databaseName, DPerson person,
@@ -731,7 +731,7 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
     {
         // A null password is forwarded as null, so the change is applied with no password
         // supplied.
-        return Require(AdminAccess.EditPeople).UpdatePersonAsync(databaseName, person, password);
+        return Require(AdminAccess.EditOrgStructure).UpdatePersonAsync(databaseName, person, password);
     }
 
     public void UpdateReservations(DReservation reservation)
@@ -746,12 +746,12 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public void UpdateServerAdministrator(DServerAdministrator admin, string protectedPassword)
     {
-        Require(AdminAccess.EditAdmins).UpdateServerAdministrator(admin, protectedPassword);
+        Require(AdminAccess.ManageAdministrators).UpdateServerAdministrator(admin, protectedPassword);
     }
 
     public Task UpdateServerAdministratorAsync(DServerAdministrator admin, string protectedPassword)
     {
-        return Require(AdminAccess.EditAdmins).UpdateServerAdministratorAsync(admin, protectedPassword);
+        return Require(AdminAccess.ManageAdministrators).UpdateServerAdministratorAsync(admin, protectedPassword);
     }
 
     public Task<string> UploadLicenseToServerAsync(byte[] buffer, string fileName)
@@ -761,32 +761,32 @@ internal class AdminObjectAuthChecker : IAdminObject, IServerAdminAsyncApi
 
     public Task ReleaseSessionAsync(Guid sessionId)
     {
-        // Releasing a session uses ReleaseSessions, a separate right from ManageSessions, which
+        // Releasing a session uses TerminateSessions, a separate right from ViewActiveSessions, which
         // only lists sessions.
-        return Require(AdminAccess.ReleaseSessions).ReleaseSessionAsync(sessionId);
+        return Require(AdminAccess.TerminateSessions).ReleaseSessionAsync(sessionId);
     }
 
     public Task<DImportConfiguration> ImportConfigurationAsync(DMetadata metadata, string databaseName)
     {
-        return Require(AdminAccess.EditCountersTemplates).ImportConfigurationAsync(metadata, databaseName);
+        return Require(AdminAccess.EditConfiguration).ImportConfigurationAsync(metadata, databaseName);
     }
 
     public Task<IdpImportMappings> GetIdpImportMappingsAsync()
     {
         // Import mappings are readable with any of the three directory-related rights, like
         // GetLdapServerAsync.
-        return RequireAny(AdminAccess.EditPeople | AdminAccess.ActiveDirSchemaEditingFull | AdminAccess.EditAdmins).GetIdpImportMappingsAsync();
+        return RequireAny(AdminAccess.EditOrgStructure | AdminAccess.ManageServerSettings | AdminAccess.ManageAdministrators).GetIdpImportMappingsAsync();
     }
 
     public Task<UrlHandlerConfiguration> GetUrlHandlerConfigurationAsync()
     {
         // Both reading and writing the URL handler configuration require
-        // ActiveDirSchemaEditingFull.
-        return Require(AdminAccess.ActiveDirSchemaEditingFull).GetUrlHandlerConfigurationAsync();
+        // ManageServerSettings.
+        return Require(AdminAccess.ManageServerSettings).GetUrlHandlerConfigurationAsync();
     }
 
     public Task SetUrlHandlerConfigurationAsync(UrlHandlerConfiguration config)
     {
-        return Require(AdminAccess.ActiveDirSchemaEditingFull).SetUrlHandlerConfigurationAsync(config);
+        return Require(AdminAccess.ManageServerSettings).SetUrlHandlerConfigurationAsync(config);
     }
 }
