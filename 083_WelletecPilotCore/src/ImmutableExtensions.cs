@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.DataClasses;
 
@@ -10,21 +9,6 @@ namespace Welletec.Pilot.Core
         public static bool IsUnique(this INAttribute attribute)
         {
             return attribute.UniquenessType != AttributeUniquenessType.NotUnique;
-        }
-
-        /// <summary>
-        /// True when the person may edit the attribute of the object: the attribute names no
-        /// org units it is editable for, or the person holds one of them (the fixed ones and those
-        /// read from the object's org unit attributes, see AttributePermissionInfo).
-        /// </summary>
-        public static bool CanEdit(this INAttribute attribute, INPerson person, INObject obj)
-        {
-            var permissions = new AttributePermissionInfo(attribute);
-            if (!permissions.OrgUnits.Any() && !permissions.OrgUnitAttributes.Any())
-                return true;
-
-            var allowed = new HashSet<int>(permissions.ExtractAllOrgUnits(obj));
-            return person.AllOrgUnits.Any(allowed.Contains);
         }
 
         public static string ActualName(this INPerson person)
