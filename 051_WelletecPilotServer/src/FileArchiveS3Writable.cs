@@ -4,8 +4,8 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.Server
 {
     /// <summary>
-    /// S3 volume with a writable flag. Status starts NotVerified and becomes Failed when its marker
-    /// cannot be confirmed in the bucket.
+    /// S3 volume with a writable flag. Status starts Valid and becomes WriteAccessForbidden when its
+    /// marker cannot be confirmed in the bucket (the marker check changes it only on failure).
     /// </summary>
     class FileArchiveS3Writable : FileArchiveS3, IWritableFileArchive
     {
@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Server
             string tempFolder, bool isVirtualHostedStyle, string region, Guid id)
             : base(bucketName, accessKeyId, secretAccessKey, url, rootFolder, tempFolder, isVirtualHostedStyle, region, id)
         {
-            Status = Verification.NotVerified;
+            Status = Verification.Valid;
         }
 
         public bool IsWritable { get; set; }
