@@ -5,6 +5,7 @@ using System.Security.Claims;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Auth;
+using Welletec.Pilot.Server.Authentication;
 using Welletec.Pilot.Server.Config;
 using System.Linq;
 using System.Collections.Generic;
