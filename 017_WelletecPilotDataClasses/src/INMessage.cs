@@ -25,5 +25,10 @@ namespace Welletec.Pilot.DataClasses
         MessageType Type { get; }
 
         IEnumerable<INMessage> RelatedMessages { get; }
+
+        /// <summary>
+        /// Order number given when a message of an indexing type is stored; null otherwise.
+        /// </summary>
+        long? Sequence { get; }
     }
 }

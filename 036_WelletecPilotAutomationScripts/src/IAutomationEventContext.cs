@@ -25,6 +25,11 @@ namespace Welletec.Pilot.AutomationScripts
         INPerson InitiatingPerson { get; }
 
         /// <summary>
+        /// Получает идентификатор набора изменений, вызвавшего событие.
+        /// </summary>
+        Guid ChangesetIdentity { get; }
+
+        /// <summary>
         /// Получает дату и время возникновения события.
         /// </summary>
         DateTime EventDate { get; }

@@ -74,6 +74,24 @@ namespace Welletec.Pilot.PostgresConnector
             });
         }
 
+        public Task<long> AddMessageWithSequenceAsync(DMessage message)
+        {
+            return UseConnectionAsync(async connection =>
+            {
+                using var updater = new MessageWithSequenceUpdater(connection);
+                return await updater.UpdateAsync(message);
+            });
+        }
+
+        public Task AddMessageWithoutSequenceAsync(DMessage message)
+        {
+            return UseConnectionAsync(async connection =>
+            {
+                using var updater = new MessageUpdaterWithoutSequence(connection);
+                await updater.UpdateAsync(message);
+            });
+        }
+
         public Task AddMessagePersonsAsync(Guid messageId, IReadOnlyCollection<int> personIds, Guid chatId, bool markAsUnread, DateTime messageDateTime,
             IReadOnlyCollection<int> mentionedPersonIds)
         {

@@ -31,6 +31,7 @@ namespace Welletec.Pilot.PostgresConnector
     private NpgsqlConnection? _connection;
     private const string PEOPLE_TABLE_NAME = "people";
     private const string ORG_UNITS_TABLE_NAME = "organisationunits";
+    private const string METADATA_TABLE_NAME = "metadata";
     private const long CHANGESET_LOCK_ID = 77788889999L;
     private const int BATCH_SIZE = 10000;
     public ServerStoragePg(NpgsqlDataSource dataSource, long? maxRequestSize = default) : base(dataSource)
@@ -203,6 +204,17 @@ namespace Welletec.Pilot.PostgresConnector
       return UseConnectionAsync(async connection =>
       {
         using var lockCommand = new LockTableCommand(connection, ORG_UNITS_TABLE_NAME);
+        await lockCommand.LockTableAsync();
+      });
+    }
+
+    public Task LockMetadataTableAsync()
+    {
+      return UseConnectionAsync(async connection =>
+      {
+        // Held to the end of the transaction, so metadata updates (version check and increment)
+        // run one at a time.
+        using var lockCommand = new LockTableCommand(connection, METADATA_TABLE_NAME);
         await lockCommand.LockTableAsync();
       });
     }

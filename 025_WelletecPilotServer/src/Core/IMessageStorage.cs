@@ -12,6 +12,11 @@ namespace Welletec.Pilot.Server.Core
     {
         Task AddMessageAsync(DMessage message);
         /// <summary>
+        /// Stores the message with the next message sequence number and returns that number.
+        /// </summary>
+        Task<long> AddMessageWithSequenceAsync(DMessage message);
+        Task AddMessageWithoutSequenceAsync(DMessage message);
+        /// <summary>
         /// Adds recipients to a message; mentioned people are given as their own list, and
         /// markAsUnread sets their read state.
         /// </summary>

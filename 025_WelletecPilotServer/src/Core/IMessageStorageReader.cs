@@ -38,6 +38,15 @@ namespace Welletec.Pilot.Server.Core
         Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate);
         Task<DChat> SelectChatAsync(Guid id);
         Task<long> GetAllMessagesCountAsync();
+        Task<long> GetLastMessageSequenceAsync();
+        /// <summary>
+        /// Text messages with sequences in (fromExclusive, toInclusive], at most maxCount.
+        /// </summary>
+        Task<IReadOnlyList<DMessage>> GetTextMessagesBySequenceAsync(long fromExclusive, long toInclusive, int maxCount);
+        /// <summary>
+        /// The highest sequence of the messages whose server date is up to upToUtc.
+        /// </summary>
+        Task<long> GetMaxSequenceUpToServerDateAsync(DateTime upToUtc);
         /// <summary>
         /// Deleted members and viewers are left out unless asked for.
         /// </summary>

@@ -32,6 +32,7 @@ namespace Welletec.Pilot.Server.Core
         /// </summary>
         Task LockPeopleTableAsync();
         Task LockOrgUnitTableAsync();
+        Task LockMetadataTableAsync();
         Task UpdateOrganisationUnitAsync(DOrganisationUnit organisationUnit);
         Task DeleteNotificationsAsync(int personId);
         Task InsertNotificationAsync(int userId, DNotificationChangeset notifications);

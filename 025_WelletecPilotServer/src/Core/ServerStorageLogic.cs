@@ -301,6 +301,11 @@ namespace Welletec.Pilot.Server.Core
             await Storage.LockOrgUnitTableAsync();
         }
 
+        public async Task LockMetadataTableAsync()
+        {
+            await Storage.LockMetadataTableAsync();
+        }
+
 
         public async Task UpdateOrganisationUnitAsync(DOrganisationUnit organisationUnit)
         {
