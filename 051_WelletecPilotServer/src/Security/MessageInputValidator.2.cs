@@ -34,8 +34,6 @@ namespace Welletec.Pilot.Server.Security
             switch (message.Type)
             {
                 case MessageType.TextMessage:
-                case MessageType.PersonalTextMessage:
-                case MessageType.PersonToChatMessage:
                     var text = Read<DTextMessageData>(message);
                     if (text.Text != null && text.Text.Length > ServerInputLimits.Current.MaxMessageTextLength) throw new PilotServerException("Chat message text is too long! Maximum is " + ServerInputLimits.Current.MaxMessageTextLength);
                     PersistedInputValidator.Validate(text);
@@ -57,11 +55,6 @@ namespace Welletec.Pilot.Server.Security
                     break;
                 case MessageType.ChatRelation:
                     PersistedInputValidator.Validate(Read<DChatRelation>(message));
-                    break;
-                case MessageType.ChatJoin:
-                case MessageType.ChatLeave:
-                    // Join and leave messages carry no data; any payload is rejected.
-                    if (message.Data != null && message.Data.Length != 0) throw new PilotServerException("Unexpected message payload.");
                     break;
                 default:
                     // Unknown types are rejected outright, so a new message type must be added
