@@ -241,7 +241,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
             {
                 // If the changeset failed, every entry is logged as Error. The ignore set is then
                 // checked against Error, not the change type.
-                var eventKind = exception == null ? changeAttribute.Type : EventKind.Error;
+                var eventKind = exception == null ? changeAttribute.Type : EventKind.UnsuccessfulChangeset; // old EventKind.Error
 
                 if (_userActionsIgnoreLog != null && _userActionsIgnoreLog.Contains(eventKind))
                     continue;

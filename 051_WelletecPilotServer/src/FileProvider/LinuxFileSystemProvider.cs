@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Server.FileProvider
                         return GetLocalComputerDrives(fileExtensionFilter);
                     case FileSystemNodeKind.Folder:
                     case FileSystemNodeKind.Disk:
-                    case FileSystemNodeKind.UncRoot:
+                    case FileSystemNodeKind.NetworkComputer: // old FileSystemNodeKind.UncRoot
                     case FileSystemNodeKind.NetworkNode:
                         return GetInnerFoldersAndFiles(node, fileExtensionFilter);
                     case FileSystemNodeKind.File:

@@ -33,9 +33,7 @@ namespace Welletec.Pilot.Server.Security
                 throw new PilotServerException("InputLimitExceeded: message depth.");
             switch (message.Type)
             {
-                case MessageType.TextMessage:
-                case MessageType.PersonalTextMessage:
-                case MessageType.PersonToChatMessage:
+                case MessageType.TextMessage: // also the old PersonalTextMessage and PersonToChatMessage
                     var text = Read<DTextMessageData>(message);
                     if (text.Text != null && text.Text.Length > ServerInputLimits.Current.MaxMessageTextLength) throw new PilotServerException("Chat message text is too long! Maximum is " + ServerInputLimits.Current.MaxMessageTextLength);
                     PersistedInputValidator.Validate(text);
@@ -58,11 +56,7 @@ namespace Welletec.Pilot.Server.Security
                 case MessageType.ChatRelation:
                     PersistedInputValidator.Validate(Read<DChatRelation>(message));
                     break;
-                case MessageType.ChatJoin:
-                case MessageType.ChatLeave:
-                    // Join and leave messages carry no data; any payload is rejected.
-                    if (message.Data != null && message.Data.Length != 0) throw new PilotServerException("Unexpected message payload.");
-                    break;
+                // The old ChatJoin and ChatLeave messages are ChatMembers now, validated above.
                 default:
                     // Unknown types are rejected outright, so a new message type must be added
                     // here before it can be accepted.

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
     using System.Threading.Tasks;
 
     /// <summary>
-    /// Sets each object's state: deleted objects become Deleted, and objects in the recycle bin
+    /// Sets each object's state: deleted objects become InRecycleBin (the old Deleted state), and objects in the recycle bin
     /// take the state returned by the core S20170310 step.
     /// </summary>
     internal class S20170401 : DatabaseUpdateScript
@@ -35,13 +35,13 @@ namespace Welletec.Pilot.Server.UpdateScripts
             {
                 foreach (var selectedObject in storage.EnumerateToUpdate(guidsSelector, CancellationToken.None, LIMIT))
                 {
-                    if (selectedObject.IsDeleted)
+                    if (selectedObject.IsDeleted())
                     {
-                        selectedObject.StateInfo.State = ObjectState.Deleted;
+                        selectedObject.StateInfo.State = ObjectState.InRecycleBin; // old ObjectState.Deleted
                     }
                     // Checked after IsDeleted, so an object that is both deleted and in the
                     // recycle bin ends with the recycle-bin state.
-                    if (selectedObject.IsInRecycleBin)
+                    if (selectedObject.IsInRecycleBin())
                     {
                         var newState = Welletec.Pilot.Core.UpdateScripts.S20170310.GetState(selectedObject);
                         selectedObject.StateInfo.SetState(newState.State, newState.PersonId, newState.PositionId, newState.Date);
@@ -54,8 +54,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         private static ObjectState GetState(LockState lockState)
         {
-            if (lockState == LockState.Locked)
-                return ObjectState.Normal;
+            if (lockState == LockState.Accepted) // old LockState.Locked
+                return ObjectState.Alive; // old ObjectState.Normal
             if (lockState == LockState.Archived)
                 return ObjectState.Archived;
             throw new System.Exception("Incorrect lock state");

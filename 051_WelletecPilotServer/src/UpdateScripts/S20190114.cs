@@ -86,8 +86,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     {
                         var child = await objSelector.SelectAsync(childGuid);
                         // Live children stay listed even when their links disagree. Only None or
-                        // Deleted children are removed.
-                        if (child != null && (child.StateInfo.State == ObjectState.None || child.StateInfo.State == ObjectState.Deleted))
+                        // Deleted (now Alive or InRecycleBin) children are removed.
+                        if (child != null && (child.StateInfo.State == ObjectState.Alive || child.StateInfo.State == ObjectState.InRecycleBin)) // old None, Deleted
                         {
                             parent.Children.RemoveAll(c => c.ObjectId == childGuid);
                             parent.LastChange = changeset.Id;

@@ -173,7 +173,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         private SConfiguration GetConfiguration(string resourceName)
         {
             var conf = new XmlSerializer(typeof(SConfiguration));
-            using (var stream = GetResourceStream(typeof(ServerObject).Assembly, resourceName))
+            using (var stream = GetResourceStream(typeof(S20190712).Assembly, resourceName))
             using (var reader = XmlReader.Create(stream))
             {
                 return (SConfiguration)conf.Deserialize(reader);

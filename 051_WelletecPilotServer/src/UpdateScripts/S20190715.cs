@@ -315,7 +315,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             // become responsible. The indexer throws KeyNotFoundException when the executor id is
             // absent from OrgUnits.
             newTask.Attributes["state"] = GetTaskState(GetTaskState(task), kind, metadata);
-            if (metadata.OrgUnits[executor].Kind == OrgUnitKind.OrgUnit)
+            if (metadata.OrgUnits[executor].Kind == OrgUnitKind.Department) // old OrgUnitKind.OrgUnit
             {
                 newTask.Attributes["responsible"] = GetBosses(executor, metadata);
                 newTask.Attributes["state"] = metadata.NoExecutorStateId;
@@ -510,7 +510,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         /// </summary>
         private Guid GetTaskState(State state, TaskKind kind, CachedMetadata metadata)
         {
-            if (state == State.Created)
+            if (state == State.None) // old State.Created (0: not assigned yet)
                 return SystemStates.NONE_STATE_ID;
             if (state == State.Revoked)
                 return SystemStates.TASK_REVOKED_STATE_ID;
@@ -522,19 +522,19 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     return metadata.InProgressStateId;
                 if (state == State.OnValidation)
                     return metadata.OnValidationStateId;
-                if (state == State.Done)
+                if (state == State.Completed)
                     return metadata.DoneStateId;
             }
             if (kind == TaskKind.Agreement)
             {
                 if (state == State.InProgress)
                     return metadata.InProgressStateId;
-                if (state == State.OnValidation || state == State.Done)
+                if (state == State.OnValidation || state == State.Completed)
                     return metadata.ApprovedStateId;
             }
             if (kind == TaskKind.Acquaintance)
             {
-                if (state == State.InProgress || state == State.OnValidation || state == State.Done)
+                if (state == State.InProgress || state == State.OnValidation || state == State.Completed)
                     return metadata.ReadStateId;
             }
             throw new NotSupportedException();

@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         // replacing the original relation.
                         if (relation.VersionId == DateTime.MaxValue)
                             continue;
-                        var clone = relation.Clone();
+                        var clone = relation; // DRelation is a struct: the copy is the clone
                         clone.VersionId = DateTime.MinValue;
                         obj.Relations.Remove(relation);
                         obj.Relations.Add(clone);

@@ -48,12 +48,12 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         if (index == 0)
                         {
                             firsChat.Id = dObject.Id;
-                            firsChat.Type = ChatKind.ChatObject;
+                            firsChat.Type = ChatKind.ObjectRelated; // old ChatKind.ChatObject
                             // change chat type && id for first history chat
                             await chatUpdater.ExecuteAsync(firsChat);
                         }
                         // create new relation between our new chat && task
-                        DChatRelation relation = new DChatRelation {Type = ChatRelationType.Object, ObjectId = dObject.Id};
+                        DChatRelation relation = new DChatRelation {Type = ChatRelationType.Relation, ObjectId = dObject.Id}; // old ChatRelationType.Object
                         // Runs once per source chat, always with the merged chat id.
                         await chatRelationUpdater.ExecuteAsync(relation, firsChat.Id);
                         
@@ -83,8 +83,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     CommandText = $"select [relations].[chat_id] as chatId, [chats].name as chatName, " +
                                   $"[chats].description as chatDescription, [chats].[creator_id] as chatCreator, [chats].[type] as chatType, [chats].[creation_date_utc] as creationDateUtc " +
-                                  $"from [chats] inner join [relations] on [relations].chat_id = [chats].id and [relations].type = {(int)ChatRelationType.Object} " +
-                                  $"where [relations].object_id = @objId and [chats].type = {(int)ChatKind.ChatTask}"
+                                  $"from [chats] inner join [relations] on [relations].chat_id = [chats].id and [relations].type = {(int)ChatRelationType.Relation /* old Object */} " +
+                                  $"where [relations].object_id = @objId and [chats].type = {(int)ChatKind.ObjectRelated /* old ChatTask */}"
                 };
                 _paramObjId = new System.Data.SQLite.SQLiteParameter(System.Data.DbType.Guid) { ParameterName = "@objId" };
                 _command.Parameters.Add(_paramObjId);

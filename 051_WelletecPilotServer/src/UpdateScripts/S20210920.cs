@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
                         // A state other than New becomes an AcceptObject entry, while a New state
                         // keeps its kind. Both branches drop the stored info.
-                        if (oldValue.State != ObjectState.New)
+                        if (oldValue.State != ObjectState.Alive) // old ObjectState.New
                         {
                             //Setting to NULL
                             using (var updateCommand = new SQLiteCommand(journalConnection)

@@ -93,9 +93,9 @@ FROM [user_actions]";
                         }
 
                         ProcessAccessRecords(accessChanges.AddedAccess, EventKind.AccessChanging, user_action, writer);
-                        // Added records keep AccessChanging and removed ones become AccessUnset,
-                        // so one old row can yield many new rows or none.
-                        ProcessAccessRecords(accessChanges.RemovedAccess, EventKind.AccessUnset, user_action, writer);
+                        // Added and removed records both become AccessChanging (the old AccessUnset has no
+                        // own member now), so one old row can yield many new rows or none.
+                        ProcessAccessRecords(accessChanges.RemovedAccess, EventKind.AccessChanging /* old EventKind.AccessUnset */, user_action, writer);
                     }
                     else
                     {

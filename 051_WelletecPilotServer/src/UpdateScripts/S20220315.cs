@@ -117,7 +117,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
                     foreach (var orgUnitId in rootOrgUnit.Children)
                     {
                         var orgUnit = await orgUnitSelectorFinder.FindAsync(orgUnitId);
-                        if (orgUnit.Kind.Equals(OrgUnitKind.Organization))
+                        if (orgUnit.Kind.Equals(OrgUnitKind.Department)) // old OrgUnitKind.Organization
                         {
                             var settingCollectionKey = SettingsHelper.GetUserKeyByOrganisationUnitId(orgUnitId);
                             var settingsCollection = allSettingsCollections.Contains(settingCollectionKey)
@@ -586,7 +586,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
                 return;
             var accessRecord = new AccessRecord
             {
-                Access = new Access(AccessLevel.Full_194, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow),
+                Access = new Access((AccessLevel)194, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow), // old AccessLevel.Full_194
                 OrgUnitId = person.MainPosition(),
                 RecordOwnerPosition = person.MainPosition(),
                 InheritanceSource = folderObj.Id
@@ -901,7 +901,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
                     CreationDateUtc = DateTime.UtcNow,
                     CreatorId = annotationObject.CreatorId,
                     Name = annotationInnerText,
-                    Type = ChatKind.AnnotationChat
+                    Type = ChatKind.ObjectRelated // old ChatKind.AnnotationChat
                 };
 
                 chatUpdater.ExecuteAsync(chat).GetAwaiter().GetResult();
@@ -918,7 +918,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
 
                 var relation = new DChatRelation
                 {
-                    Type = ChatRelationType.ObjectOrVersion,
+                    Type = ChatRelationType.Relation, // old ChatRelationType.ObjectOrVersion
                     ObjectId = annotationObject.Id
                 };
 
@@ -940,7 +940,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
                             ChatId = chat.Id,
                             CreatorId = chat.CreatorId,
                             Id = Guid.NewGuid(),
-                            Type = MessageType.StringPlain,
+                            Type = MessageType.TextMessage, // old MessageType.StringPlain
                             LocalDate = now,
                             ServerDate = now
                         };
@@ -1026,7 +1026,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
             if (_personel.TryGetValue(annotationObject.CreatorId, out var person) && person.Positions.Any())
             {
                 annotationObject.Access.Add(new AccessRecord(person.MainPosition(), person.MainPosition(), Guid.Empty,
-                    new Access(AccessLevel.Full_194, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow)));
+                    new Access((AccessLevel)194, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow))); // old AccessLevel.Full_194
                 annotationObject.Attributes.Add(INITIATOR_ATTRIBUTE_NAME, new[] {person.MainPosition()});
             }
             if (_personel.TryGetValue(dObject.CreatorId, out var executor) && executor.Positions.Any())
@@ -1093,9 +1093,9 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
             var sourceAccess = LoadAccess(dObject, inheritableAccess);
             // Readers and full-access holders of the document are copied as inheritable records;
             // Option_1 holders get a non-inheritable record on the folder only.
-            CopyAccess(sourceAccess, folderObj, AccessLevel.Read_4, AccessLevel.Read_4, true);
-            CopyAccess(sourceAccess, folderObj, AccessLevel.Option_1, AccessLevel.Option_1, false);
-            CopyAccess(sourceAccess, folderObj, AccessLevel.Full_194, AccessLevel.Full_194, true);
+            CopyAccess(sourceAccess, folderObj, (AccessLevel)4, (AccessLevel)4, true); // old AccessLevel.Read_4
+            CopyAccess(sourceAccess, folderObj, (AccessLevel)1, (AccessLevel)1, false); // old AccessLevel.Option_1
+            CopyAccess(sourceAccess, folderObj, (AccessLevel)194, (AccessLevel)194, true); // old AccessLevel.Full_194
 
             // The folder's context is the document's context followed by the document id, so the
             // nearest ancestor is always last.
@@ -1157,7 +1157,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
                     var root = new AccessRecord
                     {
                         Access = new Access(level, accessRecord.Access.ValidThrough,
-                            inheritance ? AccessInheritance.Inherit : AccessInheritance.None, AccessType.Allow),
+                            inheritance ? AccessInheritance.InheritWholeSubtree : AccessInheritance.None, AccessType.Allow), // old AccessInheritance.Inherit
                         OrgUnitId = accessRecord.OrgUnitId,
                         RecordOwnerPosition = accessRecord.RecordOwnerPosition,
                         InheritanceSource = folderObj.Id
@@ -1176,7 +1176,7 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
         private SConfiguration GetConfiguration(string resourceName)
         {
             XmlSerializer ser = new XmlSerializer(typeof(SConfiguration));
-            using (Stream stream = GetResourceStream(typeof(ServerObject).Assembly, resourceName))
+            using (Stream stream = GetResourceStream(typeof(S20220315).Assembly, resourceName))
             using (XmlReader xmlReader = XmlReader.Create(stream))
             {
                 return (SConfiguration)ser.Deserialize(xmlReader);

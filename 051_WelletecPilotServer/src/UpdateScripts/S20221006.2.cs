@@ -207,7 +207,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         private SConfiguration GetConfiguration(string resourceName)
         {
             var deserializer = new XmlSerializer(typeof(SConfiguration));
-            using (Stream stream = GetResourceStream(typeof(ServerObject).Assembly, resourceName))
+            using (Stream stream = GetResourceStream(typeof(S20221006).Assembly, resourceName))
             using (var reader = System.Xml.XmlReader.Create(stream))
             {
                 return (SConfiguration)deserializer.Deserialize(reader);
