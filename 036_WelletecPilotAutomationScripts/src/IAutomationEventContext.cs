@@ -25,6 +25,11 @@ namespace Welletec.Pilot.AutomationScripts
         INPerson InitiatingPerson { get; }
 
         /// <summary>
+        /// Identity of the changeset that raised the event.
+        /// </summary>
+        Guid ChangesetIdentity { get; }
+
+        /// <summary>
         /// Получает дату и время возникновения события.
         /// </summary>
         DateTime EventDate { get; }

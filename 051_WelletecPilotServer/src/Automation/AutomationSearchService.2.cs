@@ -29,7 +29,8 @@ namespace Welletec.Pilot.Server.Automation
                 MaxResults = maxResults,
                 TypeFilter = filter ?? "documents"
             };
-            var searchObjects = new SearchCriteriaFactory(null).Create(request, null, IndexOrderSortFactory.Instance);
+            // A custom request with no person: the custom criteria, in index order, with no access check.
+            var searchObjects = new CustomRefreshableSearchCriteria(request, SortFactory.IndexOrder);
             return searchObjects.Run(_searchIndex);
         }
 

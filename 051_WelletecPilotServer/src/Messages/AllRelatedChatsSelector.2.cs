@@ -22,7 +22,7 @@ internal class AllRelatedChatsSelector : IDisposable
     /// A row appears only if the person is a live (not deleted) member or the chat is public. The
     /// inner join on messages drops chats that have no message of a qualifying type.
     /// </summary>
-    private const string Sql = @"select [relations].[chat_id] as chatId, " +
+    private static readonly string Sql = @"select [relations].[chat_id] as chatId, " +
                                "[chats].name as chatName, " +
                                "[chats].description as chatDescription, " +
                                "[chats].[creator_id] as chatCreator, " +

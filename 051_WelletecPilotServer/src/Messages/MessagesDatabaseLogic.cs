@@ -274,8 +274,8 @@ namespace Welletec.Pilot.Server.Messages
             if (!message.ServerDate.HasValue)
                 throw new InvalidOperationException("message.ServerDate is null");
 
-            if (message.Sequence != null) 
-                _database.ServerSearchIndexUpdater.UpdateMessagesUpToSequenceAsync(message.Sequence.Value);
+            if (message.Dto.Sequence != null) 
+                _database.ServerSearchIndexUpdater.UpdateMessagesUpToSequenceAsync(message.Dto.Sequence.Value);
 
             return result;
         }

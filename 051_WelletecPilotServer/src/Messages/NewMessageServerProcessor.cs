@@ -24,18 +24,9 @@ namespace Welletec.Pilot.Server.Messages
         protected override async Task<List<DMessage>> ProcessInternalAsync(NotifiableDMessage m)
         {
             var message = m.Message;
-            // Indexing types get a sequence number from storage. It is written back onto the
-            // message so later processing and responses carry it.
-            if (MessageTypeHelper.IndexingTypes.Contains(message.Type))
-            {
-                var sequence = await _storage.AddMessageWithSequenceAsync(message);
-
-                message.Sequence = sequence;
-            }
-            else
-            {
-                await _storage.AddMessageWithoutSequenceAsync(message);
-            }
+            // Indexing types get a sequence number from storage: the storage's AddMessageAsync
+            // writes it back onto the message so later processing and responses carry it.
+            await _storage.AddMessageAsync(message);
 
             // Storing produces no extra response messages.
             return new List<DMessage>();

@@ -615,7 +615,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             // Grants Execute, Read and Write with no expiry (DateTime.MaxValue), applying only to
             // this object.
             obj.Access.Add(new AccessRecord(0, 0, obj.Id,
-                new Access(AccessLevel.Execute | AccessLevel.Read | AccessLevel.Write, DateTime.MaxValue, AccessInheritance.OnlyThisObject, AccessType.Allow, null)));
+                new Access(AccessLevel.Execute | AccessLevel.View | AccessLevel.Edit, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow, null)));
         }
 
         private class HistoryItemUpdaterOld : IDisposable

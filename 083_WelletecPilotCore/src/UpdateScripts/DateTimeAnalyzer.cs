@@ -55,6 +55,59 @@ namespace Welletec.Pilot.Core.UpdateScripts
             }
         }
 
+        /// <summary>
+        /// The record's access expiry date. AccessRecord is a struct, so the changed copy is returned.
+        /// </summary>
+        public static AccessRecord SpecifyDateTimeKind(AccessRecord record)
+        {
+            var access = record.Access;
+            access.ValidThrough = ToUtc(access.ValidThrough);
+            record.Access = access;
+            return record;
+        }
+
+        /// <summary>
+        /// The counter's next reset time.
+        /// </summary>
+        public static void SpecifyDateTimeKind(DCounter counter)
+        {
+            if (counter == null)
+                return;
+
+            counter.NextResetTime = ToUtc(counter.NextResetTime);
+        }
+
+        /// <summary>
+        /// The changeset's creation date and the dates of the old and new objects of its changes.
+        /// </summary>
+        public static void SpecifyDateTimeKind(DChangesetData changesetData)
+        {
+            if (changesetData == null)
+                return;
+
+            changesetData.Created = ToUtc(changesetData.Created);
+            foreach (var change in changesetData.Changes)
+            {
+                SpecifyDateTimeKind(change.Old);
+                SpecifyDateTimeKind(change.New);
+            }
+        }
+
+        /// <summary>
+        /// The date and version time of each notification of the changeset.
+        /// </summary>
+        public static void SpecifyDateTimeKind(DNotificationChangeset changeset)
+        {
+            if (changeset?.Changed == null)
+                return;
+
+            foreach (var notification in changeset.Changed)
+            {
+                notification.DateTime = ToUtc(notification.DateTime);
+                notification.VersionTime = ToUtc(notification.VersionTime);
+            }
+        }
+
         private static void SpecifyDateTimeKind(DFilesSnapshot snapshot)
         {
             if (snapshot == null)
