@@ -522,19 +522,19 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     return metadata.InProgressStateId;
                 if (state == State.OnValidation)
                     return metadata.OnValidationStateId;
-                if (state == State.Completed)
+                if (state == State.Completed) // old State.Done
                     return metadata.DoneStateId;
             }
             if (kind == TaskKind.Agreement)
             {
                 if (state == State.InProgress)
                     return metadata.InProgressStateId;
-                if (state == State.OnValidation || state == State.Completed)
+                if (state == State.OnValidation || state == State.Completed) // old State.Done
                     return metadata.ApprovedStateId;
             }
             if (kind == TaskKind.Acquaintance)
             {
-                if (state == State.InProgress || state == State.OnValidation || state == State.Completed)
+                if (state == State.InProgress || state == State.OnValidation || state == State.Completed) // old State.Done
                     return metadata.ReadStateId;
             }
             throw new NotSupportedException();
