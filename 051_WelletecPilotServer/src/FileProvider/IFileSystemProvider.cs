@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Server.FileProvider
         IFileSystemProvider GetFileSystemProvider();
     }
 
-    public interface IFileSystemProvider
+    public interface IFileSystemProvider : Core.IFileSystemProvider
     {
         /// <summary>
         /// A null node returns the roots; see WindowsFileSystemProvider.

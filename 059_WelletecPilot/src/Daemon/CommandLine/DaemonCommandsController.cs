@@ -268,7 +268,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
                 DisplayName = "Server Administrator",
                 Login = login,
                 PasswordHash = PasswordEx.CreateHash(password),
-                Access = AdminAccess.All
+                Access = AdminAccess.Full
             };
 
             // Removing any administrator with the same login before adding makes the command an
@@ -402,7 +402,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
                 DisplayName = "Server Administrator",
                 Login = login,
                 PasswordHash = PasswordEx.CreateHash(password),
-                Access = AdminAccess.All
+                Access = AdminAccess.Full
             };
 
             // Same upsert rule as the settings-file path, applied to the Postgres administrator
