@@ -38,6 +38,7 @@ namespace Welletec.Pilot.Server
         private readonly HashSet<EventKind> _ignoreUserActionsLogging;
         private readonly ChangesetProcessorFactory _processorFactory = new ChangesetProcessorFactory();
         private readonly object _locker = new object();
+        private readonly System.Threading.SemaphoreSlim _processorLock = new System.Threading.SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Built on the first call that needs it (OpenDatabaseAsync or a change); it also registers
@@ -45,7 +46,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private IChangesetProcessor _processor;
         private bool _callbackRegistered;
-        private bool _isDisposed;
+        private volatile bool _isDisposed;
 
         /// <summary>
         /// Searches and custom notification subscriptions made by this session; only these can be
@@ -118,23 +119,28 @@ namespace Welletec.Pilot.Server
         /// </summary>
         private async Task<IChangesetProcessor> EnsureRegisteredAsync(IDatabase database)
         {
-            lock (_locker)
+            // One processor a session: concurrent first calls wait here, so the person notifier
+            // gets the session callback once.
+            await _processorLock.WaitAsync();
+            try
             {
+                if (_isDisposed)
+                    throw new ObjectDisposedException(nameof(ServerObject));
+
                 if (!_callbackRegistered)
                 {
                     _callbackPool.RegisterCallback(database.Name, _auth.UserLogin, _auth.Token, _auth.SessionId, _callback, _auth.UserSessions.Values.ToList());
                     _callbackRegistered = true;
                 }
-                if (_processor != null)
-                    return _processor;
-            }
 
-            var processor = await _processorFactory.CreateAsync(database, _callback, _databaseLogicFactory, _auth, _callbackPool, _rulesCollection, _notifier, _databaseManager, _metricsEvents);
-            lock (_locker)
-            {
-                _processor = processor;
+                if (_processor == null)
+                    _processor = await _processorFactory.CreateAsync(database, _callback, _databaseLogicFactory, _auth, _callbackPool, _rulesCollection, _notifier, _databaseManager, _metricsEvents);
+                return _processor;
             }
-            return processor;
+            finally
+            {
+                _processorLock.Release();
+            }
         }
 
         /// <summary>
@@ -566,31 +572,42 @@ namespace Welletec.Pilot.Server
         /// Drops the session's callback registrations, searches and custom notification
         /// subscriptions.
         /// </summary>
-        public ValueTask DisposeAsync()
+        public async ValueTask DisposeAsync()
         {
             List<Guid> searches;
             List<string> notifications;
             IChangesetProcessor processor;
             bool registered;
-            lock (_locker)
+
+            await _processorLock.WaitAsync();
+            try
             {
-                if (_isDisposed)
-                    return default;
-                _isDisposed = true;
-                searches = _searches.ToList();
-                notifications = _customNotifications.ToList();
-                _searches.Clear();
-                _customNotifications.Clear();
+                lock (_locker)
+                {
+                    if (_isDisposed)
+                        return;
+                    _isDisposed = true;
+                    searches = _searches.ToList();
+                    notifications = _customNotifications.ToList();
+                    _searches.Clear();
+                    _customNotifications.Clear();
+                }
                 processor = _processor;
                 _processor = null;
                 registered = _callbackRegistered;
                 _callbackRegistered = false;
+            }
+            finally
+            {
+                _processorLock.Release();
             }
 
             try
             {
                 if (registered)
                     _callbackPool.UnregisterCallback(_callback);
+                // The processor (callback registrator) unregisters the person notifier; the
+                // factory disposes the processor behind it.
                 processor?.Dispose();
                 _processorFactory.Dispose();
 
@@ -607,7 +624,6 @@ namespace Welletec.Pilot.Server
             {
                 Logger.Error("Error while disposing server object", e);
             }
-            return default;
         }
     }
 }
