@@ -73,6 +73,12 @@ namespace Welletec.Pilot.DataClasses
         [ProtoEnum(Name = "100")] ServerScriptEvent,
         [ProtoEnum(Name = "101")] LicenseConsuming,
         [ProtoEnum(Name = "102")] LicenseReleasing,
-        [ProtoEnum(Name = "103")] UnsuccessfulChangeset
+        [ProtoEnum(Name = "103")] UnsuccessfulChangeset,
+        /// <summary>
+        /// Old journal kinds named by update script S20210920; no copy shows their old numbers, so
+        /// they are appended here.
+        /// </summary>
+        [ProtoEnum(Name = "104")] ObjectStateChanging,
+        [ProtoEnum(Name = "105")] AcceptObject
     }
 }

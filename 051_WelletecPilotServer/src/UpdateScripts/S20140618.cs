@@ -22,13 +22,14 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         /// <summary>
         /// The iterator is lazy, so nothing runs until it is enumerated. Objects with TypeId 1
-        /// yield nothing.
+        /// yield nothing. The caller passes the text system attribute names: the old
+        /// SystemAttributes.GetTextSystemAttributes() list stands in no copy of the sources.
         /// </summary>
-        public static IEnumerable<Tuple<string, string, Guid>> GetIndexiesForFullTextSearch(DObject obj)
+        public static IEnumerable<Tuple<string, string, Guid>> GetIndexiesForFullTextSearch(DObject obj, IEnumerable<string> textSystemAttributes)
         {
             if (obj.TypeId == 1)
                 yield break;
-            var textAttributes = SystemAttributes.GetTextSystemAttributes().ToArray();
+            var textAttributes = textSystemAttributes.ToArray();
             foreach (var attribute in obj.Attributes)
             {
                 if (!textAttributes.Contains(attribute.Key))

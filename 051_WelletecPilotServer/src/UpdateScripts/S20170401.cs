@@ -56,8 +56,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
         {
             if (lockState == LockState.Accepted) // old LockState.Locked
                 return ObjectState.Alive; // old ObjectState.Normal
-            if (lockState == LockState.Archived)
-                return ObjectState.Archived;
+            // The old LockState.Archived -> ObjectState.Archived (now Frozen) branch is dropped: no
+            // copy shows the stored number of the old LockState.Archived member.
             throw new System.Exception("Incorrect lock state");
         }
 

@@ -340,13 +340,13 @@ namespace Welletec.Pilot.Server.UpdateScripts
             // version. Every other relation type is dropped.
             foreach (var relation in task.Relations)
             {
-                if (relation.Type != RelationType.AttachmentsFileSnapshot)
+                if (relation.Type != RelationType.TaskInitiatorAttachments) // old RelationType.AttachmentsFileSnapshot
                     continue;
                 var newRelation = new DRelation
                 {
                     Id = Guid.NewGuid(),
                     TargetId = relation.TargetId,
-                    Type = RelationType.AttachmentsFile,
+                    Type = RelationType.TaskAttachments, // old RelationType.AttachmentsFile
                     VersionId = relation.VersionId
                 };
                 newTask.Relations.Add(newRelation);
@@ -612,10 +612,37 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         private void AddRootAccess(DObject obj)
         {
-            // Grants Execute, Read and Write with no expiry (DateTime.MaxValue), applying only to
+            // Grants view, create, edit and approve (old Execute | View | Edit; the .2 copy of this
+            // step stores the same 215) with no expiry (DateTime.MaxValue), applying only to
             // this object.
             obj.Access.Add(new AccessRecord(0, 0, obj.Id,
-                new Access(AccessLevel.Execute | AccessLevel.View | AccessLevel.Edit, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow, null)));
+                new Access(AccessLevel.ViewEditApprove, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow, null)));
+        }
+
+        /// <summary>
+        /// The old task attribute keys this step turns into named attributes of the new task (see
+        /// ConvertToTask), so they are not copied over as they are.
+        /// </summary>
+        private static class OldSystemAttributes
+        {
+            public static IEnumerable<string> GetTaskSystemAttributes()
+            {
+                return new[]
+                {
+                    "TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC",
+                    "TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD",
+                    "Title 578C65E3-A95E-44A5-942A-D3FA04956B82",
+                    "Initiator CEA10431-5A8C-4F2A-965B-E780A58142B7",
+                    "Executor 7620B1D4-B476-4169-8401-6A0C3D3A22F3",
+                    "ExecutorRole B9628414-E52A-483A-98B0-58C11ED1756B",
+                    "Description 6589B3AC-CE5B-43B4-902B-F88A1F396E25",
+                    "TaskDeadlineDate DE08B9D6-59AF-42BE-9DA9-2B327D439A05",
+                    "TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22",
+                    "TaskByCopyTo 6B50090E-67DD-421E-8169-0BE25EB8F2E7",
+                    "DateOfAssignment B8A06EEF-8572-4875-B02D-BA3D37C31BDD",
+                    "DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082"
+                };
+            }
         }
 
         private class HistoryItemUpdaterOld : IDisposable

@@ -161,8 +161,9 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
             {
                 // Scans the merged list, new types included; every type with files that is not a
                 // service type, a place, or listed in EXCEPTION_TYPE_NAMES_STRINGS may now hold a
-                // remarks folder.
-                if (type.HasFiles && !type.IsService && type.Kind != TypeKind.Place && !EXCEPTION_TYPE_NAMES_STRINGS.Contains(type.Name))
+                // remarks folder. The old TypeKind.Place member is gone and no copy shows its number;
+                // it was none of User/System/Service, so a kind outside those counts as a place.
+                if (type.HasFiles && !type.IsService && Enum.IsDefined(typeof(TypeKind), type.Kind) && !EXCEPTION_TYPE_NAMES_STRINGS.Contains(type.Name))
                 {
                     type.Children.Add(_folderType.Id);
                     documentTypes.Add(type);
