@@ -206,7 +206,7 @@ namespace Welletec.Pilot.Tests
                 connection.Open();
                 Assert.Equal("dbp" + ServerVersion, new LoadSchema(connection).Load());
             }
-            Assert.Throws<Welletec.Pilot.Common.PilotServerOfflineException>(() => StartDatabase(new Version(25, 0, 0, 0)));
+            Assert.Throws<Welletec.Pilot.DataClasses.PilotServerOfflineException>(() => StartDatabase(new Version(25, 0, 0, 0)));
         }
 
         [Fact]
