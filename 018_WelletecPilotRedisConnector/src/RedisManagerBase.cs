@@ -176,7 +176,7 @@ namespace Welletec.Pilot.RedisConnector
             var errorCount = 10;
             // The server is picked by the hash-tag slot, so only the node that holds this
             // manager's keys is scanned.
-            var server = _multiplexer.GetServer((RedisKey)HashTag);
+            var server = _multiplexer.GetServer(_db.IdentifyEndpoint((RedisKey)HashTag));
             while (true)
             {
 
