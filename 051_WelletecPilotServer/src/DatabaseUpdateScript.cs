@@ -37,6 +37,9 @@ namespace Welletec.Pilot.Server
 
         protected async Task ExecuteSqlAsync(SQLiteConnection connection, string sql)
         {
+            // A version-only step has no SQL; System.Data.SQLite fails on an empty command text.
+            if (string.IsNullOrWhiteSpace(sql))
+                return;
             using (var command = new SQLiteCommand(sql, connection))
             {
                 command.CommandType = CommandType.Text;
