@@ -1,4 +1,5 @@
 using System.IO;
+using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.Server.Config
@@ -20,10 +21,36 @@ namespace Welletec.Pilot.Server.Config
             _serializer = new ConfigurationSerializer(configFileName);
             var configuration = _serializer.Deserialize();
             ApplyInputLimits(configuration);
+            foreach (var db in configuration.Databases)
+                db.DatabaseConnectionData = GetConnectionData(db);
             DatabasesConfiguration = new DatabasesConfiguration(Save, configuration, Path.ChangeExtension(configFileName, ADMIN_JOURNAL_EXTENSION));
         }
 
         public DatabasesConfiguration DatabasesConfiguration { get; }
+
+        /// <summary>
+        /// The connection data the server opens an entry with: a SQLite file when the entry names
+        /// one, otherwise its PostgreSQL connection string, with the search indexes under
+        /// IndexPath/Id (".attrindex" and ".msgindex") as DatabaseConfigurationData lays them out.
+        /// An entry with neither gets none and is not served.
+        /// </summary>
+        private static IDatabaseConnectionData GetConnectionData(DatabaseParameters db)
+        {
+            if (!string.IsNullOrEmpty(db.Filename))
+                return new SqliteConnectionData(db.Filename, db.Name);
+            if (db.PgConnectionString == null)
+                return null;
+            var rootIndexPath = db.IndexPath != null ? Path.Combine(db.IndexPath, db.Id.ToString()) : null;
+            return new PgConnectionData
+            {
+                PgConnectionString = db.PgConnectionString,
+                RootIndexPath = rootIndexPath,
+                IndexPath = rootIndexPath != null ? Path.Combine(rootIndexPath, ".attrindex") : null,
+                MessageIndexPath = rootIndexPath != null ? Path.Combine(rootIndexPath, ".msgindex") : null,
+                DatabaseName = db.Name,
+                MaxDatabaseRequestSize = db.MaxRequestSizeBytes != 0 ? db.MaxRequestSizeBytes : null
+            };
+        }
 
         public void Save()
         {
