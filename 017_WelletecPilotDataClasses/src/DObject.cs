@@ -73,10 +73,10 @@ namespace Welletec.Pilot.DataClasses
         /// <summary>
         /// Number of the last changeset that touched this object.
         /// </summary>
-        [ProtoMember(4)]
+        [ProtoMember(5)]
         public long LastChange { get; set; }
 
-        [ProtoMember(5)]
+        [ProtoMember(4)]
         public List<DChild> Children { get; }
 
         [ProtoMember(6)]
