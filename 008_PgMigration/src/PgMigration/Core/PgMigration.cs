@@ -50,6 +50,7 @@ using ChangesetDataUpdater = Welletec.Pilot.PostgresConnector.ChangesetDataUpdat
 using MetadataUpdater = Welletec.Pilot.PostgresConnector.MetadataUpdater;
 using DChangeset = Welletec.Pilot.DataClasses.DChangeset;
 using ObjectUpdaterOld = Welletec.Pilot.PostgresConnector.UpdateScripts.ObjectUpdaterOld;
+using ObjectUpdaterWithLastChange = Welletec.Pilot.PostgresConnector.UpdateScripts.ObjectUpdaterWithLastChange;
 
 namespace PgMigration.Core
 {
@@ -402,6 +403,7 @@ namespace PgMigration.Core
             using (var objectsSelector = new ObjectsAllSelectorLimit(connection.AsConnectionPool()))
             using (var objCountSelector = new ObjectsCountSelector(connection.AsConnectionPool()))
             using (var objectUpdater = new ObjectUpdaterOld(pgConnection))
+            using (var lastChangeUpdater = new ObjectUpdaterWithLastChange(pgConnection))
             using (var subscriptionUpdater = new SubscriptionsUpdater(pgConnection))
             {
                 // The count is a double so that i / count is floating-point division; with
@@ -413,6 +415,8 @@ namespace PgMigration.Core
                     // The object is written before its subscriptions so each subscription row can
                     // refer to an existing object.
                     await objectUpdater.UpdateAsync(o);
+                    // The PostgreSQL reader takes LastChange from its column, not from the blob.
+                    await lastChangeUpdater.UpdateAsync(o.Id, o.LastChange);
                     foreach (var subscriber in o.Subscribers)
                     {
                         await subscriptionUpdater.UpdateAsync(o.Id, subscriber);
