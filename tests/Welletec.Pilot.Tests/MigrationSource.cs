@@ -32,7 +32,9 @@ namespace Welletec.Pilot.Tests
             Directory.CreateDirectory(folder);
             var source = new MigrationSource { Folder = folder, DatabaseFile = Path.Combine(folder, databaseName + ".dbp"), DatabaseId = Guid.NewGuid() };
             var connectionData = new SqliteConnectionData(source.DatabaseFile, databaseName);
-            using (new DatabaseConnector().Connect(connectionData, new List<IFileArchiveParameter>(), version))
+            // A server database has at least one file archive; S20221101 takes the first one's id.
+            var fileArchives = new List<IFileArchiveParameter> { new FileArchiveParameters { Folder = Path.Combine(folder, "archive"), Id = Guid.NewGuid(), IsWritable = true } };
+            using (new DatabaseConnector().Connect(connectionData, fileArchives, version))
             {
             }
 
@@ -61,7 +63,7 @@ namespace Welletec.Pilot.Tests
                 await pool.UseWriterAsync(async (writer, journal) => await writer.UpdateMetadataAsync(metadata));
 
                 source.Person = new DPerson { Id = await pool.Reader.GetMaxPersonIdAsync() + 1, Login = "jsmith", DisplayName = "John Smith", Email = "jsmith@example.org" };
-                await pool.UseWriterAsync(async (writer, journal) => await writer.UpdatePersonAsync(source.Person, null));
+                await pool.UseWriterAsync(async (writer, journal) => await writer.UpdatePersonAsync(source.Person, string.Empty));
 
                 source.Object = new DObject
                 {

@@ -82,13 +82,11 @@ namespace Welletec.Pilot.Tests
             new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = database }.ToString();
 
         /// <summary>
-        /// The furthest version the server's update scripts reach here: S20190712 and later merge
-        /// configurations embedded in the server (nextTasksEtalon_*.pilotcfx, Remarks_*.pilotcfx,
-        /// bim_modelRemark_*.pilotcfx) that are not in the source.
+        /// A version older than the one PostgresMigration reads.
         /// </summary>
-        private const int ReachableVersion = 20190524;
+        private const int OlderVersion = 20190524;
 
-        [Fact(Skip = "A new SQLite database cannot reach 20261026 here: the update scripts' embedded configurations (*.pilotcfx) are not in the source")]
+        [Fact]
         public async Task A_database_made_by_the_server_is_migrated_and_its_object_person_and_type_read_back()
         {
             var source = await MigrationSource.CreateAsync(_folder, _name);
@@ -124,7 +122,7 @@ namespace Welletec.Pilot.Tests
         [Fact]
         public async Task Too_few_arguments_a_missing_settings_file_and_a_connection_string_without_a_database_are_refused()
         {
-            var source = await MigrationSource.CreateAsync(_folder, _name, ReachableVersion);
+            var source = await MigrationSource.CreateAsync(_folder, _name, OlderVersion);
             var withoutDatabase = new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = null }.ToString();
 
             Assert.Equal(IncorrectParameters, Run(source.SettingsFile, ServerConnectionString, "").Trim());
@@ -141,12 +139,12 @@ namespace Welletec.Pilot.Tests
         [Fact]
         public async Task A_database_of_another_version_is_refused_before_anything_is_copied()
         {
-            var source = await MigrationSource.CreateAsync(_folder, _name, ReachableVersion);
+            var source = await MigrationSource.CreateAsync(_folder, _name, OlderVersion);
 
             var printed = Run(source.SettingsFile, ServerConnectionString, "", "");
 
             Assert.Contains($"Database {_name} created.", printed);
-            Assert.Contains($"Version error. Pilot database version is {ReachableVersion}. Expected version is {MigrationSource.Version}", printed);
+            Assert.Contains($"Version error. Pilot database version is {OlderVersion}. Expected version is {MigrationSource.Version}", printed);
             Assert.DoesNotContain("Metadata migrated", printed);
             Assert.DoesNotContain($"Migration of {_name} completed.", printed);
         }
