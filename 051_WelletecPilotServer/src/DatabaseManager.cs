@@ -532,6 +532,9 @@ namespace Welletec.Pilot.Server
                     updater.Dispose();
                 }
 
+                // The update may have renamed the schema that a pool built before it searches.
+                _storageFactory.ForgetStoragePool(config);
+
                 // The schema update is done but the database is not yet usable. GetDatabaseCore
                 // skips CheckState, so it still works in this state.
                 _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineMaintenance, true);
@@ -550,6 +553,7 @@ namespace Welletec.Pilot.Server
                     _databasesConfiguration.SetDatabaseId(databaseName, dbInfo.DatabaseId);
                     _databasesConfiguration.SetSessionId(databaseName, sessionId);
                     _databasesConfiguration.SetDatabaseVersion(databaseName, dbInfo.DatabaseVersion);
+                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Launched, true);
                     _databaseListener.NotifyChanged(databaseName);
                 }
                 catch (Exception e)

@@ -37,6 +37,9 @@ namespace Welletec.Pilot.Server
 
         protected async Task ExecuteSqlAsync(SQLiteConnection connection, string sql)
         {
+            // A step without SQL only carries its version; SQLite cannot run an empty text.
+            if (string.IsNullOrWhiteSpace(sql))
+                return;
             using (var command = new SQLiteCommand(sql, connection))
             {
                 command.CommandType = CommandType.Text;

@@ -16,5 +16,11 @@ namespace Welletec.Pilot.Server
     /// The queue is built over a pool, so get the pool first.
     /// </summary>
     IChangesetQueue GetChangesetQueue(IServerStoragePool pool, IDatabaseConnectionData config);
+
+    /// <summary>
+    /// Forgets what was cached for the database's connection, so the next pool reads its schema
+    /// again (an update renames the schema).
+    /// </summary>
+    void ForgetStoragePool(IDatabaseConnectionData config);
   }
 }

@@ -86,6 +86,12 @@ namespace Welletec.Pilot.Server
             return new UserChangesetQueue();
         }
 
+        public void ForgetStoragePool(IDatabaseConnectionData config)
+        {
+            if (config.ConnectionString != null && PgDataSources.TryRemove(config.ConnectionString, out var dataSource))
+                dataSource.Dispose();
+        }
+
         private static void ClearRedis(RedisConfig redisConfig, Guid nodeId, IRedisDatabaseManagerFactory redisDatabaseManagerFactory)
         {
             if (redisConfig == null)
