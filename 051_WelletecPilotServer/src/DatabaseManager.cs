@@ -534,7 +534,7 @@ namespace Welletec.Pilot.Server
 
                 // The schema update is done but the database is not yet usable. GetDatabaseCore
                 // skips CheckState, so it still works in this state.
-                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Stopped, true);
+                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineMaintenance, true);
 
                 try
                 {
@@ -562,6 +562,10 @@ namespace Welletec.Pilot.Server
                 // This runs only when both the update and the info read succeeded. RenameDatabase
                 // uses it so other nodes hear of a rename only after the new name is up.
                 afterUpdate?.Invoke();
+                // A rebuild of the search indexes started by GetDatabaseCore moves the database to
+                // Launched when it ends.
+                if (_databaseStateStorage.GetDatabaseState(databaseName).Value != DatabaseState.Indexing)
+                    _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Launched, true);
                 Logger.InfoFormat("UpdateDatabases: {0} is launched", databaseName);
             });
         }

@@ -7,7 +7,8 @@ namespace Welletec.Pilot.Server
 {
     /// <summary>
     /// The local table forms the cycle Stopped → Initializing → Loaded → Launched → Loaded. Unknown and
-    /// the blocking states all lead to Stopped.
+    /// the blocking states lead to Stopped, except OfflineMaintenance (a database whose schema update is
+    /// done), which leads to Launched; Indexing, entered from any state, leads back to Launched.
     /// </summary>
     public class DatabaseStateMachine : IDatabaseStateMachine
     {
@@ -20,7 +21,10 @@ namespace Welletec.Pilot.Server
             {DatabaseState.Updating, DatabaseState.Stopped },
             {DatabaseState.Stopped, DatabaseState.Initializing },
             {DatabaseState.Loaded, DatabaseState.Launched },
-            {DatabaseState.Initializing, DatabaseState.Loaded }
+            {DatabaseState.Initializing, DatabaseState.Loaded },
+            {DatabaseState.OfflineMaintenance, DatabaseState.Launched },
+            {DatabaseState.Indexing, DatabaseState.Launched },
+            {DatabaseState.Broken, DatabaseState.Stopped }
         };
 
         /// <summary>
@@ -29,7 +33,8 @@ namespace Welletec.Pilot.Server
         /// </summary>
         public static readonly IReadOnlyList<DatabaseState> BlockingStates = new List<DatabaseState>
         {
-            DatabaseState.RunningCommand, DatabaseState.NodeBlocked, DatabaseState.Updating
+            DatabaseState.RunningCommand, DatabaseState.NodeBlocked, DatabaseState.Updating,
+            DatabaseState.OfflineMaintenance, DatabaseState.Broken
         };
 
         /// <summary>

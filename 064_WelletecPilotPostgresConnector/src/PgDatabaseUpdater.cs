@@ -97,6 +97,27 @@ namespace Welletec.Pilot.PostgresConnector
             }
 
             base.Update(sessionId, maxVersion);
+            RegisterFileArchives();
+        }
+
+        /// <summary>
+        /// A database with no file-archive entries (a fresh schema, or one attached in the old
+        /// format) gets the settings' writable archive, or else the first one, as its single writable
+        /// entry "File Archive 1", as S20221101 does for a SQLite database.
+        /// </summary>
+        private void RegisterFileArchives()
+        {
+            if (_fileArchives == null || _fileArchives.Count == 0)
+                return;
+            using (var selector = new FAListSelector(Connection))
+            {
+                if (selector.SelectAsync().GetAwaiter().GetResult().Count != 0)
+                    return;
+            }
+            var archive = _fileArchives.FirstOrDefault(fa => fa.IsWritable) ?? _fileArchives.First();
+            using (var inserter = new FAListEntryInserter(Connection))
+                inserter.InsertAsync(archive.Id, "File Archive 1", DateTime.Now.ToUniversalTime(), true).GetAwaiter().GetResult();
+            _logger.Info($"Database [{DatabaseName}]: file archive {archive.Id} ({archive.Folder}) registered as writable");
         }
 
         private void SetSchema()

@@ -78,12 +78,23 @@ namespace Welletec.Pilot.Tests
             {
                 factory.GetPipeServer().Start();
 
-                var client = new PipeClient("pilot_server_admin");
-                client.Start(5000);
-                var answer = client.SendMessage(new PipeCommand { CommandName = PipeCommandNames.LIST_DATABASES_COMMAND_SHORT });
-                client.Stop();
+                // The database is opened in the background; ServerAdmin's -l lists it as n/a until
+                // it is Launched, then with its Guid and its one file archive.
+                string answer = null;
+                for (var i = 0; i < 300; i++)
+                {
+                    // One connection a command, as ServerAdmin makes it.
+                    var client = new PipeClient("pilot_server_admin");
+                    client.Start(5000);
+                    answer = client.SendMessage(new PipeCommand { CommandName = PipeCommandNames.LIST_DATABASES_COMMAND_SHORT });
+                    client.Stop();
+                    if (!answer.Contains("n/a"))
+                        break;
+                    await Task.Delay(100);
+                }
 
-                Assert.Contains(_name, answer);
+                Assert.Matches(_name + @"\s+" + configuration.GetDatabaseId(_name) + @"\s+1\s", answer);
+                Assert.NotEqual(Guid.Empty, configuration.GetDatabaseId(_name));
             }
         }
 

@@ -20,6 +20,9 @@ CREATE TABLE dbp.metadata (
     id integer NOT NULL CONSTRAINT metadata_pk PRIMARY KEY,
     data bytea NOT NULL
 );
+-- Row 1 is the database's metadata (MetadataSelector reads only it): an empty protobuf message,
+-- metadata version 0 with no types, states or scripts, until a configuration is loaded.
+INSERT INTO dbp.metadata (id, data) VALUES (1, ''::bytea);
 
 CREATE TABLE dbp.changesets (
     id bigint NOT NULL CONSTRAINT changesets_pk PRIMARY KEY,
