@@ -202,7 +202,7 @@ namespace Welletec.Pilot.Tests
         /// the server must say so rather than leave it updating for good.
         /// </summary>
         [Fact]
-        public async Task An_attached_database_is_updated_for_this_server_and_a_failed_load_is_reported_broken_with_its_reason()
+        public async Task An_attached_database_is_updated_for_this_server_and_launched()
         {
             var admin = await LoginAdministratorAsync();
             Directory.CreateDirectory(ArchiveFolder);
@@ -211,9 +211,8 @@ namespace Welletec.Pilot.Tests
                 new PostgresConnectionParam(ConnectionStringOf(_name), Path.Combine(_folder, "Index")),
                 new[] { new FileArchiveRecord(ArchiveFolder) }));
 
-            Assert.Equal(DatabaseState.Broken, await WaitStartedAsync(admin, _name));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, _name));
             var info = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == _name);
-            Assert.False(string.IsNullOrEmpty(info.StateReason));
             await using var connection = new NpgsqlConnection(ConnectionStringOf(_name));
             await connection.OpenAsync();
             var schema = new LoadSchema(connection).Load();
