@@ -537,7 +537,7 @@ namespace Welletec.Pilot.Server
 
                 // The schema update is done but the database is not yet usable. GetDatabaseCore
                 // skips CheckState, so it still works in this state.
-                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Stopped, true);
+                _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.OfflineMaintenance, true);
 
                 try
                 {

@@ -7,8 +7,8 @@ namespace Welletec.Pilot.Server
 {
     /// <summary>
     /// The local table forms the cycle Stopped → Initializing → Loaded → Launched → Loaded. Unknown and
-    /// the blocking states lead to Stopped, but OfflineMaintenance (updated, being loaded) leads to
-    /// Launched, and Broken leads nowhere.
+    /// the blocking states lead to Stopped, but OfflineMaintenance (updated, being loaded) and Indexing
+    /// lead to Launched, and Broken leads nowhere.
     /// </summary>
     public class DatabaseStateMachine : IDatabaseStateMachine
     {
@@ -22,7 +22,8 @@ namespace Welletec.Pilot.Server
             {DatabaseState.Stopped, DatabaseState.Initializing },
             {DatabaseState.Loaded, DatabaseState.Launched },
             {DatabaseState.Initializing, DatabaseState.Loaded },
-            {DatabaseState.OfflineMaintenance, DatabaseState.Launched }
+            {DatabaseState.OfflineMaintenance, DatabaseState.Launched },
+            {DatabaseState.Indexing, DatabaseState.Launched }
         };
 
         /// <summary>
@@ -31,7 +32,7 @@ namespace Welletec.Pilot.Server
         /// </summary>
         public static readonly IReadOnlyList<DatabaseState> BlockingStates = new List<DatabaseState>
         {
-            DatabaseState.RunningCommand, DatabaseState.NodeBlocked, DatabaseState.Updating, DatabaseState.OfflineMaintenance, DatabaseState.Broken
+            DatabaseState.RunningCommand, DatabaseState.NodeBlocked, DatabaseState.Updating, DatabaseState.OfflineMaintenance, DatabaseState.Broken, DatabaseState.Indexing
         };
 
         /// <summary>

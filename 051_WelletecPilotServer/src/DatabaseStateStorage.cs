@@ -77,8 +77,7 @@ namespace Welletec.Pilot.Server
         public void SetDatabaseState(string databaseName, DatabaseState databaseState, bool notify = true, string reason = null)
         {
             var currentState = GetDatabaseState(databaseName);
-            var next = _stateMachine.GetNextLocalState(currentState.Value);
-            if (databaseState != next && !DatabaseStateMachine.BlockingStates.Contains(databaseState))
+            if (!DatabaseStateMachine.BlockingStates.Contains(databaseState) && databaseState != _stateMachine.GetNextLocalState(currentState.Value))
                 throw new System.ArgumentOutOfRangeException(nameof(databaseState), databaseState, $"Incorrect state from {currentState.Value} to {databaseState} transition for {databaseName}");
 
             SetDatabaseStateInternal(databaseName, databaseState, notify, reason);

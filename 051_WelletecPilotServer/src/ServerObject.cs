@@ -194,9 +194,12 @@ namespace Welletec.Pilot.Server
 
         public async Task<DDatabaseInfo> OpenDatabaseAsync()
         {
-            var (database, logic, _) = GetDatabase();
+            var (database, logic, person) = GetDatabase();
             await EnsureRegisteredAsync(database);
-            return await logic.GetDatabaseInfoAsync();
+            // The client learns from it which person it is connected as.
+            var info = await logic.GetDatabaseInfoAsync();
+            info.Person = database.People[person.Id].Dto;
+            return info;
         }
 
         /// <summary>

@@ -207,6 +207,7 @@ namespace Welletec.Pilot.Server
                     return;
                 }
 
+                var stateBefore = state.Value;
                 _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Indexing);
 
                 if (parameters.NeedReindexObjects || parameters.NeedReindexMessages)
@@ -216,8 +217,10 @@ namespace Welletec.Pilot.Server
 
                 Logger.Info($"Indexing {_databaseName} is completed");
                 // Reached after ReindexCoreAsync returns, including when it logged and swallowed
-                // its own failure.
-                _databaseStateProvider.MoveThroughStateMachine(_databaseName);
+                // its own failure (then the state is Broken). The database goes back to the state it
+                // had, unless that was changed meanwhile (a starting database launched meanwhile).
+                if (_databaseStateProvider.GetDatabaseState(_databaseName).Value == DatabaseState.Indexing)
+                    _databaseStateProvider.SetDatabaseState(_databaseName, stateBefore);
             }
             catch (OperationCanceledException)
             {
@@ -227,7 +230,7 @@ namespace Welletec.Pilot.Server
             {
                 // Failures before ReindexCoreAsync starts, such as reading or setting state, mark
                 // the database Broken.
-                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Broken, true);
+                _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Broken, true, ex.Message);
                 Logger.Error($"Database [{_databaseName}] indexing error", ex);
             }
         }

@@ -21,6 +21,10 @@ namespace Welletec.Pilot.Core
         /// </summary>
         public static ComparisonChanges Compare(INObject a, INObject b, bool ignoreLastChange = false)
         {
+            // A creation has no old object: it differs from null in every part.
+            if (a == null || b == null)
+                return a == b ? ComparisonChanges.None : ComparisonChanges.All;
+
             var result = ComparisonChanges.None;
             // All scalar fields feed a single Fields flag. The result does not tell you which
             // field differed.
