@@ -223,6 +223,60 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(info.Id, await idReader.GetIdAsync());
         }
 
+        private static async Task<int> CreateOrgUnitAsync(IServerAdminAsyncApi admin, string database, int parent, string title, OrgUnitKind kind)
+        {
+            // The admin API names the parent of a new unit in Updated.
+            var result = await admin.ChangeOrganisationUnitAsync(database, new DOrganisationUnitChangesetData
+            {
+                Updated = new DOrganisationUnit { Id = parent },
+                Created = new DOrganisationUnit { Title = title, Kind = kind }
+            });
+            return result.CreatedId.Value;
+        }
+
+        /// <summary>
+        /// The administrator creates a database through the admin API and a person in it; that
+        /// person logs in, opens the database, creates an object by a changeset and loads it back.
+        /// </summary>
+        [Fact]
+        public async Task A_person_created_by_the_administrator_logs_in_creates_an_object_and_loads_it_back()
+        {
+            var admin = await LoginAdministratorAsync();
+            const string database = "jobs";
+            await admin.CreateDatabase2Async(database, Path.Combine(_folder, "Databases"), new FileArchiveRecord(ArchiveFolder));
+            await WaitStartedAsync(admin, database);
+            var started = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == database);
+            Assert.True(started.State == DatabaseState.Launched, started.StateReason + " | " + started.InitializingError);
+            var person = await admin.CreatePersonAsync(database, new DPerson { Login = "ivanov", DisplayName = "Ivanov", IsAdmin = true }, "person-pass-1".EncryptAes());
+            var department = await CreateOrgUnitAsync(admin, database, DOrganisationUnit.ROOT_ID, "Design", OrgUnitKind.Department);
+            var position = await CreateOrgUnitAsync(admin, database, department, "Engineer", OrgUnitKind.Position);
+            await admin.SetPeopleOnPositionAsync(database, new DPersonOnPositionData { PositionId = position, Person = person.Id });
+
+            var client = await ConnectAsync();
+            await client.Get<IAuthenticationAsyncApi>().LoginWithIdentityAsync(database, "ivanov", "person-pass-1".EncryptAes(), null);
+            var server = client.Get<IServerAsyncApi>();
+            var info = await server.OpenDatabaseAsync();
+            Assert.Equal(person.Id, info.Person.Id);
+
+            var metadata = await server.GetMetadataAsync(0);
+            var root = (await server.GetObjectsAsync(new[] { DObject.RootId })).Single();
+            var folderType = metadata.Types.Single(t => t.Name == "Project_folder");
+            var created = new DObject { Id = Guid.NewGuid(), TypeId = folderType.Id, ParentId = DObject.RootId, CreatorId = person.Id, Created = DateTime.UtcNow };
+            created.Attributes["$Title"] = "Project A";
+            created.Context.AddRange(root.Context.Append(root.Id));
+            var changeset = new DChangesetData { Identity = Guid.NewGuid(), CreatorId = person.Id };
+            changeset.Changes.Add(new DChange(null, created));
+            // The parent lists the new child in the same changeset.
+            var newRoot = root.Clone();
+            newRoot.Children.Add(new DChild { ObjectId = created.Id, TypeId = created.TypeId });
+            changeset.Changes.Add(new DChange(root, newRoot));
+            await server.ChangeAsync(changeset);
+
+            var loaded = (await server.GetObjectsAsync(new[] { created.Id })).Single();
+            Assert.Equal(ComparisonChanges.None, Welletec.Pilot.Core.Comparer.Compare(created, loaded, ignoreLastChange: true));
+            Assert.Equal("Project A", loaded.Attributes["$Title"].StrValue);
+        }
+
         [Fact]
         public async Task An_administrator_login_with_a_wrong_password_is_refused_and_leaves_the_session_without_admin_rights()
         {
