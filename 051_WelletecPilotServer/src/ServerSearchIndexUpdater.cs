@@ -207,7 +207,6 @@ namespace Welletec.Pilot.Server
                     return;
                 }
 
-                var stateBefore = state.Value;
                 _databaseStateProvider.SetDatabaseState(_databaseName, DatabaseState.Indexing);
 
                 if (parameters.NeedReindexObjects || parameters.NeedReindexMessages)
@@ -217,10 +216,8 @@ namespace Welletec.Pilot.Server
 
                 Logger.Info($"Indexing {_databaseName} is completed");
                 // Reached after ReindexCoreAsync returns, including when it logged and swallowed
-                // its own failure (then the state is Broken). The database goes back to the state it
-                // had, unless that was changed meanwhile (a starting database launched meanwhile).
-                if (_databaseStateProvider.GetDatabaseState(_databaseName).Value == DatabaseState.Indexing)
-                    _databaseStateProvider.SetDatabaseState(_databaseName, stateBefore);
+                // its own failure.
+                _databaseStateProvider.MoveThroughStateMachine(_databaseName);
             }
             catch (OperationCanceledException)
             {
