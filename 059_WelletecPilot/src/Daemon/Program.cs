@@ -233,9 +233,8 @@ namespace Welletec.Pilot.Daemon
             }
             if (!string.IsNullOrWhiteSpace(serverStartupParameters.AuthenticationMode))
             {
-                // Enum.Parse is case-sensitive here and throws on an unknown name, which aborts
-                // the configure run before anything is written.
-                dbConfiguration.Configuration.AuthenticationMode = Enum.Parse<Welletec.Pilot.Common.Connection.AuthenticationMode>(serverStartupParameters.AuthenticationMode);
+                // Names are matched ignoring case, as StartupCommandController accepted them.
+                dbConfiguration.Configuration.AuthenticationMode = Enum.Parse<Welletec.Pilot.Common.Connection.AuthenticationMode>(serverStartupParameters.AuthenticationMode, true);
             }
             // All changes are written to the configuration database in one call at the end, so a
             // failure earlier leaves the stored settings unchanged.
