@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.JsonConverter;
 using Welletec.Pilot.LicenseCoreShared;
-using Welletec.Pilot.Resources;
 
 namespace Licensing
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 
 namespace Licensing
 {

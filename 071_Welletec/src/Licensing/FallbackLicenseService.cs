@@ -5,7 +5,6 @@ namespace Licensing
     using System.Collections.Generic;
     using Welletec.Pilot.JsonConverter;
     using Welletec.Pilot.LicenseCoreShared;
-    using Welletec.Pilot.Resources;
 
     /// <summary>
     /// Refuses every consume with LicenseException and reports zero counts, no products and no

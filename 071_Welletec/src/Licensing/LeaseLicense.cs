@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Welletec.Pilot.JsonConverter;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 
 namespace Licensing {
     internal class LeaseLicense : LicenseBase {

@@ -9,7 +9,6 @@ using System.Xml;
 using Welletec.Pilot.JsonConverter;
 using Welletec.Pilot.JsonConverter.PublicNamespace;
 using Welletec.Pilot.LicenseCoreShared;
-using Welletec.Pilot.Resources;
 using log4net;
 
 namespace Licensing

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 using JsonConverter = Welletec.Pilot.JsonConverter;
 
 namespace Licensing

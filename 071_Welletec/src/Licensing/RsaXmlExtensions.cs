@@ -1,4 +1,3 @@
-using Welletec.Pilot.Resources;
 using System;
 using System.Security.Cryptography;
 using System.Xml;

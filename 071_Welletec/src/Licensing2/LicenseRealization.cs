@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.JsonConverter;
 using Welletec.Pilot.LicenseCoreShared;
-using Welletec.Pilot.Resources;
 using Licensing;
 
 namespace Licensing2

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 using Licensing;
 using JsonConverter = Welletec.Pilot.JsonConverter;
 

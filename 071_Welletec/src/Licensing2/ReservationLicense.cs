@@ -6,7 +6,6 @@ namespace Licensing2
     using System.Threading.Tasks;
     using Welletec.Pilot.JsonConverter;
     using Welletec.Pilot.LicenseCoreShared;
-    using Welletec.Pilot.Resources;
     using Licensing;
 
     /// <summary>

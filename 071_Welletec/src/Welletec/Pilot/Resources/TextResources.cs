@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Welletec.Pilot.Resources
+namespace Licensing
 {
     /// <summary>
     /// Holds 41 UTF-8 text entries packed back to back in one byte array. Each GetStringN returns

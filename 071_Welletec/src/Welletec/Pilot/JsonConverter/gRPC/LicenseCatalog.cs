@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Xml;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 using Licensing;
 using log4net;
 

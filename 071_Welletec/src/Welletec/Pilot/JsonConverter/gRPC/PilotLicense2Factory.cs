@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.LicenseCoreShared.gRPC;
-using Welletec.Pilot.Resources;
 using Licensing;
 using Licensing2;
 
