@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Updater
 {
     public class ServiceUpdater
     {
-        private ServiceHost _serviceHost;
+        private UpdaterPipeHost _serviceHost;
 
         public void OnStart()
         {
@@ -48,20 +48,13 @@ namespace Welletec.Pilot.Updater
 
         private void StartPilotUpdater()
         {
-            if (_serviceHost != null && _serviceHost.State != CommunicationState.Opened)
-            {
-                _serviceHost = null;
-            }
             if (_serviceHost != null) return;
 
             try
             {
-                _serviceHost = new ServiceHost(typeof(UpdaterService), new Uri[0]);
-                var netPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
-                {
-                    ReceiveTimeout = new TimeSpan(0, 0, 10, 0)
-                };
-                _serviceHost.AddServiceEndpoint(typeof(IUpdaterServiceContract), netPipeBinding, "net.pipe://localhost/PilotUpdater/WindowsService");
+                // The contract is served on the updater's pipe, which the clients call (a WCF
+                // named-pipe host is not available on .NET).
+                _serviceHost = new UpdaterPipeHost(new UpdaterService());
                 _serviceHost.Open();
             }
             catch (Exception)

@@ -78,7 +78,7 @@ namespace Welletec.Pilot.Updater.Interfaces
 
         public void Dispose()
         {
-            _zipFile.Dispose();
+            _zipFile?.Dispose();
         }
     }
 }

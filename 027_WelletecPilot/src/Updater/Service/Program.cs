@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Threading;
 using System.ServiceProcess;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
@@ -46,6 +48,13 @@ namespace Welletec.Pilot.Updater.Service
             Logger.Info(LocalEnvironment.GetInfo());
             try
             {
+                // Without a service control manager (started from a console, or not on Windows)
+                // the service's handler runs in this process until Ctrl+C or SIGTERM.
+                if (Environment.UserInteractive)
+                {
+                    RunAsConsole();
+                    return;
+                }
                 // Blocks until every service in the array has stopped.
                 ServiceBase.Run(
                     new ServiceBase[]
@@ -58,6 +67,21 @@ namespace Welletec.Pilot.Updater.Service
             {
                 Logger.Error(e.Message, e);
                 throw;
+            }
+        }
+
+        private static void RunAsConsole()
+        {
+            var service = new ServiceUpdater();
+            using (var stopped = new ManualResetEventSlim())
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; stopped.Set(); }))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; stopped.Set(); }))
+            {
+                Logger.InfoFormat("{0} OnStart (console)", SERVICE_NAME);
+                service.OnStart();
+                stopped.Wait();
+                Logger.InfoFormat("{0} OnStop (console)", SERVICE_NAME);
+                service.OnStop();
             }
         }
 

@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Updater.Service
 {
     public class UpdateService : ServiceBase
     {
-        private readonly ServiceHandler _service;
+        private readonly ServiceUpdater _service;
 
         /// <summary>
         /// The service name set below must match the one used here when logging.
@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Updater.Service
 
         public UpdateService()
         {
-            _service = new ServiceHandler();
+            _service = new ServiceUpdater();
         }
 
         /// <summary>

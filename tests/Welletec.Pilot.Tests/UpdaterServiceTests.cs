@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Ionic.Zip;
+using Welletec.Pilot.Pipes;
+using Welletec.Pilot.UpdateManager;
+using Welletec.Pilot.Updater;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// The updater service's side of an update: the client's connection (045) sends its commands
+    /// over the updater pipe to the service's handler (002 ServiceUpdater), started as the service
+    /// (027 UpdateService.OnStart) and its console host start it.
+    /// </summary>
+    public class UpdaterServiceTests : IClassFixture<UpdaterServiceTests.StartedService>, IDisposable
+    {
+        // The handler serves the updater's fixed pipe for the rest of the test run.
+        public class StartedService
+        {
+            public StartedService()
+            {
+                new ServiceUpdater().OnStart();
+            }
+        }
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "wp-updater-" + Guid.NewGuid().ToString("N"));
+
+        public UpdaterServiceTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        private string MakePackage(params string[] entryNames)
+        {
+            var path = Path.Combine(_folder, "Pilot-update_25.1.zip");
+            using (var zip = new ZipFile())
+            {
+                foreach (var name in entryNames)
+                {
+                    zip.AddEntry(name, Encoding.UTF8.GetBytes("content of " + name));
+                }
+                zip.Save(path);
+            }
+            return path;
+        }
+
+        private static string Unzip(string zipPath)
+        {
+            using (var connection = new PilotUpdaterConnection())
+            {
+                return connection.UnzipPackage(zipPath, "Pilot-ICE_", "x64");
+            }
+        }
+
+        private string[] FilesInFolder()
+        {
+            return Directory.GetFiles(_folder, "*", SearchOption.AllDirectories)
+                .Select(f => Path.GetRelativePath(_folder, f).Replace('\\', '/'))
+                .OrderBy(f => f, StringComparer.Ordinal)
+                .ToArray();
+        }
+
+        [Fact]
+        public void The_package_sent_by_the_client_is_unpacked_beside_it_and_its_installer_named()
+        {
+            var package = MakePackage("source/Pilot-ICE_x64.msi", "source/docs/readme.txt", "notes/skipped.txt");
+
+            var installer = Unzip(package);
+
+            Assert.Equal(Path.Combine(_folder, "Pilot-ICE_x64.msi"), installer);
+            Assert.Equal("content of source/Pilot-ICE_x64.msi", File.ReadAllText(installer));
+            Assert.Equal(new[] { "Pilot-ICE_x64.msi", "Pilot-update_25.1.zip", "docs/readme.txt" }, FilesInFolder());
+        }
+
+        [Fact]
+        public void A_damaged_package_or_one_reaching_outside_its_folder_is_refused_and_nothing_unpacked()
+        {
+            var damaged = Path.Combine(_folder, "Pilot-update_25.1.zip");
+            File.WriteAllBytes(damaged, Encoding.UTF8.GetBytes("PK this is no zip archive"));
+
+            var answer = Unzip(damaged);
+
+            Assert.Equal("Cannot read that as a ZipFile", answer);
+            Assert.Equal(new[] { "Pilot-update_25.1.zip" }, FilesInFolder());
+
+            var escaping = MakePackage("source/Pilot-ICE_x64.msi", "source/../../escaped.msi");
+
+            answer = Unzip(escaping);
+
+            Assert.Contains("outside of the target directory", answer);
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(_folder), "escaped.msi")));
+            Assert.Equal(new[] { "Pilot-update_25.1.zip" }, FilesInFolder());
+        }
+
+        [Fact]
+        public void An_unknown_command_is_answered_with_an_error()
+        {
+            var client = new PipeClient("welletec_pilot_updater_pipe");
+            try
+            {
+                client.Start();
+                var answer = client.SendMessage(new PipeCommand { CommandName = "RemoveServer" });
+
+                Assert.Equal("Unknown command: RemoveServer", answer);
+            }
+            finally
+            {
+                client.Stop();
+            }
+        }
+    }
+}
