@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.BimUtils.SettingsData;
 
 namespace PilotFilesListener.Settings
 {
