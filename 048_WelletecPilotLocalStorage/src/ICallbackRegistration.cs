@@ -1,3 +1,4 @@
+using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Transport;
 

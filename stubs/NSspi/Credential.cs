@@ -1,4 +1,4 @@
-// Stand-in for NSspi.Credentials.Credential and ServerCurrentCredential (the NSspi wrapper over
+// Stand-in for NSspi.Credentials.Credential, ServerCurrentCredential and ClientCurrentCredential (the NSspi wrapper over
 // Windows SSPI, not served by any registry). There is no SSPI here: a credential only keeps the
 // security package name it was asked for and holds no handle to release.
 using System;
@@ -22,6 +22,14 @@ namespace NSspi.Credentials
     public class ServerCurrentCredential : Credential
     {
         public ServerCurrentCredential(string package)
+            : base(package)
+        {
+        }
+    }
+
+    public class ClientCurrentCredential : Credential
+    {
+        public ClientCurrentCredential(string package)
             : base(package)
         {
         }

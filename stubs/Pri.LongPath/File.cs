@@ -13,5 +13,9 @@ namespace Pri.LongPath
         public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);
 
         public static FileStream Open(string path, FileMode mode, FileAccess access, FileShare share) => System.IO.File.Open(path, mode, access, share);
+
+        public static byte[] ReadAllBytes(string path) => System.IO.File.ReadAllBytes(path);
+
+        public static void WriteAllBytes(string path, byte[] bytes) => System.IO.File.WriteAllBytes(path, bytes);
     }
 }
