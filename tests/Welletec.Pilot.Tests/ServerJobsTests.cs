@@ -3,17 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Daemon;
 using Welletec.Pilot.Daemon.CommandLine;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.RedisConnector;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Server;
+using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Config;
 using Welletec.Pilot.Server.FileProvider;
@@ -30,7 +32,8 @@ namespace Welletec.Pilot.Tests
     /// The server started as the daemon starts it (059 Daemon/Program.cs): a settings file read by
     /// ServerConfiguration, an administrator added by the daemon's own "-a" command, the services
     /// joined by PilotServiceFactory and HttpPilotServer listening on a free loopback port. Clients
-    /// talk to it through the transport's marshaller (022) and the API contracts (035). Each test
+    /// talk to it through the client's connection (035 HttpPilotClient, 048 ClientApi) and the API
+    /// contracts (035). Each test
     /// gets a fresh PostgreSQL database, created as PostgresMigration (063) creates one, and drops it.
     /// The settings list no database: one listed there is not opened yet (its connection data is
     /// never built from the settings, issue 5), so the test attaches it through the admin API.
@@ -134,45 +137,14 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
-        /// The client's end of the transport: /connect opens a session (its SID cookie), each
-        /// marshalled call is posted to /call, and an error reply carries the server's exception.
+        /// A client connection as the programs open one: HttpPilotClient's session on the server.
         /// </summary>
-        private sealed class HttpCallService : ICallService, IDisposable
+        private async Task<HttpPilotClient> ConnectAsync()
         {
-            private readonly HttpClient _client;
-            private readonly string _url;
-
-            private HttpCallService(string url)
-            {
-                _url = url;
-                _client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), UseCookies = true });
-            }
-
-            public static async Task<(HttpCallService, IGetService)> ConnectAsync(string url)
-            {
-                var service = new HttpCallService(url);
-                (await service._client.PostAsync(url + "/connect", new ByteArrayContent(Array.Empty<byte>()))).EnsureSuccessStatusCode();
-                return (service, new MarshallingFactory().GetMarshaller(service));
-            }
-
-            public async Task<byte[]> CallAsync(ICallData data, bool allowUnauthorizedCalls, bool preferCompressed, bool continueOnCapturedContext)
-            {
-                using var response = await _client.PostAsync(_url + "/call", new ByteArrayContent(data.GetBytes())).ConfigureAwait(continueOnCapturedContext);
-                var body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(continueOnCapturedContext);
-                if (response.StatusCode == HttpStatusCode.OK)
-                    return body;
-                using var stream = new MemoryStream(body);
-                throw ProtoExceptionInfo.Deserialize(TransportSerializer.Deserialize<ProtoExceptionInfo>(stream));
-            }
-
-            public void Dispose() => _client.Dispose();
-        }
-
-        private async Task<IGetService> ConnectAsync()
-        {
-            var (service, marshaller) = await HttpCallService.ConnectAsync(_url);
-            _toDispose.Add(service);
-            return marshaller;
+            var client = new HttpPilotClient(_url);
+            _toDispose.Add(client);
+            await client.ConnectAsync();
+            return client;
         }
 
         private async Task<IServerAdminAsyncApi> LoginAdministratorAsync()
@@ -233,47 +205,129 @@ namespace Welletec.Pilot.Tests
             return result.CreatedId.Value;
         }
 
+        private const string Database = "jobs";
+        private const string PersonLogin = "ivanov";
+        private const string PersonPassword = "person-pass-1";
+
         /// <summary>
-        /// The administrator creates a database through the admin API and a person in it; that
-        /// person logs in, opens the database, creates an object by a changeset and loads it back.
+        /// The administrator creates a database through the admin API and a person in it, on a
+        /// position of a department.
+        /// </summary>
+        private async Task<DPerson> CreateDatabaseWithPersonAsync()
+        {
+            var admin = await LoginAdministratorAsync();
+            await admin.CreateDatabase2Async(Database, Path.Combine(_folder, "Databases"), new FileArchiveRecord(ArchiveFolder));
+            await WaitStartedAsync(admin, Database);
+            var started = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == Database);
+            Assert.True(started.State == DatabaseState.Launched, started.StateReason + " | " + started.InitializingError);
+            var person = await admin.CreatePersonAsync(Database, new DPerson { Login = PersonLogin, DisplayName = "Ivanov", IsAdmin = true }, PersonPassword.EncryptAes());
+            var department = await CreateOrgUnitAsync(admin, Database, DOrganisationUnit.ROOT_ID, "Design", OrgUnitKind.Department);
+            var position = await CreateOrgUnitAsync(admin, Database, department, "Engineer", OrgUnitKind.Position);
+            await admin.SetPeopleOnPositionAsync(Database, new DPersonOnPositionData { PositionId = position, Person = person.Id });
+            return person;
+        }
+
+        /// <summary>
+        /// A changeset creating a project folder under the root; the parent lists the new child in
+        /// the same changeset.
+        /// </summary>
+        private static (DObject, DChangesetData) NewProject(DMetadata metadata, DObject root, int personId, string title)
+        {
+            var folderType = metadata.Types.Single(t => t.Name == "Project_folder");
+            var created = new DObject { Id = Guid.NewGuid(), TypeId = folderType.Id, ParentId = DObject.RootId, CreatorId = personId, Created = DateTime.UtcNow };
+            created.Attributes["$Title"] = title;
+            created.Context.AddRange(root.Context.Append(root.Id));
+            var changeset = new DChangesetData { Identity = Guid.NewGuid(), CreatorId = personId };
+            changeset.Changes.Add(new DChange(null, created));
+            var newRoot = root.Clone();
+            newRoot.Children.Add(new DChild { ObjectId = created.Id, TypeId = created.TypeId });
+            changeset.Changes.Add(new DChange(root, newRoot));
+            return (created, changeset);
+        }
+
+        /// <summary>
+        /// The person logs in, opens the database, creates an object by a changeset and loads it back.
         /// </summary>
         [Fact]
         public async Task A_person_created_by_the_administrator_logs_in_creates_an_object_and_loads_it_back()
         {
-            var admin = await LoginAdministratorAsync();
-            const string database = "jobs";
-            await admin.CreateDatabase2Async(database, Path.Combine(_folder, "Databases"), new FileArchiveRecord(ArchiveFolder));
-            await WaitStartedAsync(admin, database);
-            var started = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == database);
-            Assert.True(started.State == DatabaseState.Launched, started.StateReason + " | " + started.InitializingError);
-            var person = await admin.CreatePersonAsync(database, new DPerson { Login = "ivanov", DisplayName = "Ivanov", IsAdmin = true }, "person-pass-1".EncryptAes());
-            var department = await CreateOrgUnitAsync(admin, database, DOrganisationUnit.ROOT_ID, "Design", OrgUnitKind.Department);
-            var position = await CreateOrgUnitAsync(admin, database, department, "Engineer", OrgUnitKind.Position);
-            await admin.SetPeopleOnPositionAsync(database, new DPersonOnPositionData { PositionId = position, Person = person.Id });
+            var person = await CreateDatabaseWithPersonAsync();
 
             var client = await ConnectAsync();
-            await client.Get<IAuthenticationAsyncApi>().LoginWithIdentityAsync(database, "ivanov", "person-pass-1".EncryptAes(), null);
-            var server = client.Get<IServerAsyncApi>();
+            await client.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
+            var server = client.GetServerAsyncApi();
             var info = await server.OpenDatabaseAsync();
             Assert.Equal(person.Id, info.Person.Id);
 
-            var metadata = await server.GetMetadataAsync(0);
             var root = (await server.GetObjectsAsync(new[] { DObject.RootId })).Single();
-            var folderType = metadata.Types.Single(t => t.Name == "Project_folder");
-            var created = new DObject { Id = Guid.NewGuid(), TypeId = folderType.Id, ParentId = DObject.RootId, CreatorId = person.Id, Created = DateTime.UtcNow };
-            created.Attributes["$Title"] = "Project A";
-            created.Context.AddRange(root.Context.Append(root.Id));
-            var changeset = new DChangesetData { Identity = Guid.NewGuid(), CreatorId = person.Id };
-            changeset.Changes.Add(new DChange(null, created));
-            // The parent lists the new child in the same changeset.
-            var newRoot = root.Clone();
-            newRoot.Children.Add(new DChild { ObjectId = created.Id, TypeId = created.TypeId });
-            changeset.Changes.Add(new DChange(root, newRoot));
+            var (created, changeset) = NewProject(await server.GetMetadataAsync(0), root, person.Id, "Project A");
             await server.ChangeAsync(changeset);
 
             var loaded = (await server.GetObjectsAsync(new[] { created.Id })).Single();
             Assert.Equal(ComparisonChanges.None, Welletec.Pilot.Core.Comparer.Compare(created, loaded, ignoreLastChange: true));
             Assert.Equal("Project A", loaded.Attributes["$Title"].StrValue);
+        }
+
+        /// <summary>
+        /// The client's api as the local storage (048 Context) builds it: HttpPilotClient from the
+        /// credentials of a database address, and ClientApi signing in on Connect.
+        /// </summary>
+        private ClientApi CreateClientApi(string password)
+        {
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, password.ConvertToSecureString());
+            var client = new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true);
+            var api = new ClientApi(client, credentials, null, 0, null);
+            _toDispose.Add(api);
+            return api;
+        }
+
+        private sealed class ChangesetListener : IServerCallback
+        {
+            public readonly TaskCompletionSource<DChangeset> Changeset = new TaskCompletionSource<DChangeset>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public void NotifyChangeset(DChangeset changeset) => Changeset.TrySetResult(changeset);
+            public void NotifyOrganisationUnitChangeset(OrganisationUnitChangeset changeset) { }
+            public void NotifyPersonChangeset(PersonChangeset changeset) { }
+            public void NotifyDMetadataChangeset(DMetadataChangeset changeset) { }
+            public void NotifySearchResult(DSearchResult searchResult) { }
+            public void NotifyGeometrySearchResult(DGeometrySearchResult searchResult) { }
+            public void NotifyDNotificationChangeset(DNotificationChangeset changeset) { }
+            public void NotifyCommandResult(Guid requestId, byte[] data, ServerCommandResult result) { }
+            public void NotifyChangeAsyncCompleted(DChangeset changeset) { }
+            public void NotifyChangeAsyncError(Guid identity, ProtoExceptionInfo exception) { }
+            public void NotifyCustomNotification(string name, byte[] data) { }
+            public void NotifyAccessChangeset(Guid objectId) { }
+            public void NotifySettingsChangeset(string settingKey) { }
+        }
+
+        /// <summary>
+        /// The person connects as the local storage does (credentials of a database address,
+        /// ClientApi signing in); the change the client makes comes back to it through the
+        /// server's callback channel.
+        /// </summary>
+        [Fact]
+        public async Task A_client_signed_in_by_its_credentials_gets_its_change_back_on_the_server_callback()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var listener = new ChangesetListener();
+            var client = CreateClientApi(PersonPassword);
+            client.RegisterServerCallback(listener);
+            client.Connect();
+            Assert.Equal(person.Id, client.OpenDatabase().Person.Id);
+
+            var (created, changeset) = NewProject(client.GetMetadata(0), client.GetObjects(new[] { DObject.RootId }).Single(), person.Id, "Project B");
+            client.Change(changeset);
+
+            var notified = await listener.Changeset.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, notified.Identity);
+            Assert.Contains(created.Id, notified.Changed);
+        }
+
+        [Fact]
+        public void A_client_connecting_with_a_wrong_password_is_refused()
+        {
+            CreateDatabaseWithPersonAsync().GetAwaiter().GetResult();
+
+            Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi("wrong-pass").Connect());
         }
 
         [Fact]
