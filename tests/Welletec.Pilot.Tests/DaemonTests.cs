@@ -5,6 +5,12 @@ using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.Daemon;
 using Welletec.Pilot.Daemon.CommandLine;
+using Welletec.Pilot.DataClasses;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Welletec.Pilot.Pipes;
 using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.RedisConnector;
@@ -50,8 +56,12 @@ namespace Welletec.Pilot.Tests
             return path;
         }
 
+        /// <summary>
+        /// A database made as README says (createdb, schema.sql, newDatabase.sql) starts with no
+        /// error logged, ServerAdmin's -l lists it, and its root object loads.
+        /// </summary>
         [Fact]
-        public async Task Daemon_StartedFromSettingsFile_ListsItsDatabaseToServerAdmin()
+        public async Task Daemon_StartedOnADatabaseMadeAsReadmeSays_StartsCleanListsItToServerAdminAndLoadsItsRoot()
         {
             var dbConnectionString = new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = _name }.ToString();
             var owner = new NpgsqlConnectionStringBuilder(ServerConnectionString).Username;
@@ -67,34 +77,52 @@ namespace Welletec.Pilot.Tests
                 await connection.OpenAsync();
                 using var schemaCreator = new DatabaseSchemaCreator(connection);
                 await schemaCreator.CreateSchemaAsync(owner, DatabaseSchemaCreator.SCHEMA_FULL_NAME);
+                await using var newDatabase = new NpgsqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "newDatabase.sql")), connection);
+                await newDatabase.ExecuteNonQueryAsync();
             }
             var settings = WriteSettings(dbConnectionString);
+            var errors = new MemoryAppender { Threshold = Level.Error };
+            var log = (Hierarchy)LogManager.GetRepository(typeof(PilotServiceFactory).Assembly);
+            BasicConfigurator.Configure(log, errors);
 
             var configuration = new ServerConfiguration(settings).DatabasesConfiguration;
-            using (var updater = new DaemonServerUpdater())
-            using (var pipeAdminServer = new ServicePipeServer())
-            using (var factory = await PilotServiceFactory.GetInstanceAsync(updater, pipeAdminServer, configuration, null,
-                       new ReservationSettingsDb(Path.Combine(_folder, "reservationSettings.xml")), new LinuxFileSystemProvider(), new RedisConnectionListenerWrapper()))
+            try
             {
-                factory.GetPipeServer().Start();
-
-                // The database is opened in the background; ServerAdmin's -l lists it as n/a until
-                // it is Launched, then with its Guid and its one file archive.
-                string answer = null;
-                for (var i = 0; i < 300; i++)
+                using (var updater = new DaemonServerUpdater())
+                using (var pipeAdminServer = new ServicePipeServer())
+                using (var factory = await PilotServiceFactory.GetInstanceAsync(updater, pipeAdminServer, configuration, null,
+                           new ReservationSettingsDb(Path.Combine(_folder, "reservationSettings.xml")), new LinuxFileSystemProvider(), new RedisConnectionListenerWrapper()))
                 {
-                    // One connection a command, as ServerAdmin makes it.
-                    var client = new PipeClient("pilot_server_admin");
-                    client.Start(5000);
-                    answer = client.SendMessage(new PipeCommand { CommandName = PipeCommandNames.LIST_DATABASES_COMMAND_SHORT });
-                    client.Stop();
-                    if (!answer.Contains("n/a"))
-                        break;
-                    await Task.Delay(100);
-                }
+                    factory.GetPipeServer().Start();
 
-                Assert.Matches(_name + @"\s+" + configuration.GetDatabaseId(_name) + @"\s+1\s", answer);
-                Assert.NotEqual(Guid.Empty, configuration.GetDatabaseId(_name));
+                    // The database is opened in the background; ServerAdmin's -l lists it as n/a until
+                    // it is Launched, then with its Guid and its one file archive.
+                    string answer = null;
+                    for (var i = 0; i < 300; i++)
+                    {
+                        // One connection a command, as ServerAdmin makes it.
+                        var client = new PipeClient("pilot_server_admin");
+                        client.Start(5000);
+                        answer = client.SendMessage(new PipeCommand { CommandName = PipeCommandNames.LIST_DATABASES_COMMAND_SHORT });
+                        client.Stop();
+                        if (!answer.Contains("n/a"))
+                            break;
+                        await Task.Delay(100);
+                    }
+
+                    Assert.Matches(_name + @"\s+" + configuration.GetDatabaseId(_name) + @"\s+1\s", answer);
+                    Assert.NotEqual(Guid.Empty, configuration.GetDatabaseId(_name));
+                    using (var storage = new ServerStorageFactory())
+                    {
+                        var root = await storage.GetStoragePool(configuration.GetDatabaseConnectionData(_name)).Reader.LoadObjectAsync(DObject.RootId);
+                        Assert.NotEmpty(root.Children);
+                    }
+                }
+                Assert.Empty(errors.GetEvents().Select(e => e.LoggerName + ": " + e.RenderedMessage + " " + e.GetExceptionString()));
+            }
+            finally
+            {
+                log.Root.RemoveAppender(errors);
             }
         }
 

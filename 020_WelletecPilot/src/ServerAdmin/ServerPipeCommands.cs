@@ -49,8 +49,8 @@ namespace Welletec.Pilot.ServerAdmin
                 },
                 Params =
                 {
-                    "{database name}", "{source file archive}", "{destination file archive}", "{document version}","[-from={from date}]", "[-to={to date}]", "[-mask={file mask}]",
-                    "[-parentId={parentId}]"
+                    "{database name}", "{source file archive}", "{destination file archive}", "{document version}","[--from={from date}]", "[--to={to date}]", "[--mask={file mask}]",
+                    "[--parentId={parentId}]"
                 }
             });
             commands.Add(new CommandParams
@@ -63,8 +63,8 @@ namespace Welletec.Pilot.ServerAdmin
                 },
                 Params =
                 {
-                    "{database name}", "{source file archive}",  "{document version}","[-from={from date}]", "[-to={to date}]", "[-mask={file mask}]",
-                    "[-parentId={parentId}]"
+                    "{database name}", "{source file archive}",  "{document version}","[--from={from date}]", "[--to={to date}]", "[--mask={file mask}]",
+                    "[--parentId={parentId}]"
                 }
             });
             commands.Add(new CommandParams()
