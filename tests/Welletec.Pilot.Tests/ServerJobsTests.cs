@@ -11,6 +11,7 @@ using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.Daemon;
 using Welletec.Pilot.Daemon.CommandLine;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Pipes;
 using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.LocalStorage;
@@ -20,6 +21,7 @@ using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Server.Config;
 using Welletec.Pilot.Server.FileProvider;
 using Welletec.Pilot.Server.Host;
+using Welletec.Pilot.Server.Pipes;
 using Welletec.Pilot.Server.Utils;
 using Welletec.Pilot.ServerAdmin;
 using Welletec.Pilot.Service.Pipes;
@@ -50,6 +52,7 @@ namespace Welletec.Pilot.Tests
 
         private readonly string _name = "pilot_test_" + Guid.NewGuid().ToString("N");
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "pilot_test_" + Guid.NewGuid().ToString("N"));
+        private readonly string _pipeName = "pilot_test_" + Guid.NewGuid().ToString("N");
         private readonly List<IDisposable> _toDispose = new List<IDisposable>();
         private bool _created;
         private PilotServiceFactory _factory;
@@ -101,7 +104,7 @@ namespace Welletec.Pilot.Tests
             var reservations = new ReservationSettingsDb(Path.Combine(_folder, "reservationSettings.xml"));
             var updater = new DaemonServerUpdater();
             _toDispose.Add(updater);
-            var pipeAdminServer = new ServicePipeServer("pilot_test_" + Guid.NewGuid().ToString("N"));
+            var pipeAdminServer = new ServicePipeServer(_pipeName);
             _toDispose.Add(pipeAdminServer);
             _factory = await PilotServiceFactory.GetInstanceAsync(updater, pipeAdminServer, configuration, null, reservations,
                 new LinuxFileSystemProvider(), new RedisConnectionListenerWrapper());
@@ -328,6 +331,37 @@ namespace Welletec.Pilot.Tests
             CreateDatabaseWithPersonAsync().GetAwaiter().GetResult();
 
             Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi("wrong-pass").Connect());
+        }
+
+        /// <summary>
+        /// ServerAdmin's "-b DATABASE FILE" over the admin pipe backs up a SQLite database (the kind
+        /// the admin API creates) to that file and its messages database beside it; the copy
+        /// opens through the server's storage with the root object in it.
+        /// </summary>
+        [Fact]
+        public async Task ServerAdmin_backup_copies_a_sqlite_database_made_by_the_admin_api()
+        {
+            var admin = await LoginAdministratorAsync();
+            const string database = "docs";
+            await admin.CreateDatabase2Async(database, Path.Combine(_folder, "Databases"), new FileArchiveRecord(ArchiveFolder));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, database));
+            _factory.GetPipeServer().Start();
+            var backup = Path.Combine(_folder, "backup", "docs.backup");
+
+            var client = new PipeClient(_pipeName);
+            client.Start(5000);
+            var answer = client.SendMessage(new PipeCommand
+            {
+                CommandName = PipeCommandNames.BACKUP_COMMAND_SHORT,
+                Args = { [PipeConstants.DB_NAME_PARAM] = database, [PipeConstants.DEST_FOLDER_PARAM] = backup }
+            });
+            client.Stop();
+
+            Assert.Equal("Backup completed", answer);
+            Assert.True(File.Exists(Path.Combine(_folder, "backup", "docs.messages.backup")));
+            using var storage = new ServerStorageFactory();
+            var root = await storage.GetStoragePool(new SqliteConnectionData(backup, "copy")).Reader.LoadObjectAsync(DObject.RootId);
+            Assert.NotEmpty(root.Children);
         }
 
         [Fact]
