@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 
-namespace Welletec.Pilot.Core
+namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
     /// Member numbers are the protobuf wire tags; renumbering or reusing one breaks data already

@@ -1,7 +1,7 @@
 using System;
 using ProtoBuf;
 
-namespace Welletec.Pilot.Core
+namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
     /// Tags 1 to 6 define the wire format; keep them when adding fields.
@@ -28,11 +28,31 @@ namespace Welletec.Pilot.Core
         public DateTime DateUpdatedUtc { get; set; }
 
         /// <summary>
+        /// A viewer may read the chat but not write to it.
+        /// </summary>
+        [ProtoMember(7)]
+        public bool IsViewerOnly { get; set; }
+
+        /// <summary>
         /// Hands out this instance itself, so edits through the DTO change it.
         /// </summary>
         DChatMember IProvideDto<DChatMember>.Dto
         {
             get { return this; }
+        }
+
+        public DChatMember Clone()
+        {
+            return new DChatMember
+            {
+                ChatId = ChatId,
+                PersonId = PersonId,
+                IsAdmin = IsAdmin,
+                IsDeleted = IsDeleted,
+                IsNotifiable = IsNotifiable,
+                DateUpdatedUtc = DateUpdatedUtc,
+                IsViewerOnly = IsViewerOnly
+            };
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ProtoBuf;
 using Welletec.Pilot.DataClasses;
 
-namespace Welletec.Pilot.Core
+namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
     /// protobuf member numbers form the wire contract and must not be renumbered.
@@ -31,6 +31,15 @@ namespace Welletec.Pilot.Core
 
         [ProtoMember(7)]
         public Dictionary<int, ushort> OrganisationUnits { get; private set; }
+
+        /// <summary>
+        /// The last people and org unit change numbers a client syncs from.
+        /// </summary>
+        [ProtoMember(8)]
+        public long LastPersonChange { get; set; }
+
+        [ProtoMember(9)]
+        public long LastOrgUnitChange { get; set; }
 
         /// <summary>
         /// Both dictionaries are created here, so they are never null even when a message carries
