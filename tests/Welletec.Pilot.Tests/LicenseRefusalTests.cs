@@ -73,6 +73,10 @@ namespace Welletec.Pilot.Tests
 
             await Assert.ThrowsAsync<LicenseException>(() => holder.ConsumeAsync(Session(103)));
             await Assert.ThrowsAsync<CheatedLicenseException>(() => holder.CheckClientUpdatePermissionAsync());
+            // It took the free licence's place (on Linux too) and is listed as corrupted.
+            var installed = Assert.Single(await holder.GetLicenseDataExAsync());
+            Assert.True(installed.IsCorrupted);
+            Assert.NotNull(installed.LicenseData.License);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Licensing
         private readonly string _store;
 
         private static readonly ILog _log = LogManager.GetLogger(typeof(LicenseHolder));
-        private readonly LicenseService _helper;
+        private readonly LicenseHolderLogic _helper;
 
         internal LicenseHolder(string store = "pilot-license", ILicenseStorage storage = null)
         {
@@ -26,7 +26,7 @@ namespace Licensing
             // Registers a placeholder license built from the store name, added as valid, without
             // reading any file.
             var default_license = new LicenseData(Guid.Empty, default(OrganizationInfo), null, false, store, null);
-            _helper = new LicenseService(new LicenseContext(DateTime.Now, null, storage));
+            _helper = new LicenseHolderLogic(new LicenseFactory(DateTime.Now, null, storage));
             ApplyLicense(default_license, false);
         }
         internal LicenseHolder(List<(Stream licenseStream, string fileName)> licenseStreams, IReservedProvider reservedProvider, ILicenseStorage storage = null, string store = "pilot-license")
@@ -35,25 +35,25 @@ namespace Licensing
             // The last write time of the executing assembly becomes the context's date value,
             // unlike DateTime.Now in the default constructor.
             var currentVersion = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
-            _helper = new LicenseService(new LicenseContext(currentVersion, reservedProvider, storage));
+            _helper = new LicenseHolderLogic(new LicenseFactory(currentVersion, reservedProvider, storage));
             // The free licence holds the place until the first licence that loads replaces it, so
             // streams that all fail leave the free licence, as no streams do.
             ApplyLicense(new LicenseData(Guid.Empty, default(OrganizationInfo), null, false, store, null), false);
             AddLicenseStreams(licenseStreams);
         }
 
-        internal LicenseHolder(List<Stream> licenseStreams, LicenseContext serviceProperties, string store = "pilot-license")
+        internal LicenseHolder(List<Stream> licenseStreams, LicenseFactory serviceProperties, string store = "pilot-license")
         {
             _store = store;
-            _helper = new LicenseService(serviceProperties);
+            _helper = new LicenseHolderLogic(serviceProperties);
             // Every unnamed stream gets the same resource string as its file name.
             AddLicenseStreams(licenseStreams.Select(x => (x, TextResources.GetString36())).ToList());
         }
       
-        internal LicenseHolder(List<(Stream licenseStream, string fileName)> licenseStreams, LicenseContext serviceProperties, string store = "pilot-license")
+        internal LicenseHolder(List<(Stream licenseStream, string fileName)> licenseStreams, LicenseFactory serviceProperties, string store = "pilot-license")
         {
             _store = store;
-            _helper = new LicenseService(serviceProperties);
+            _helper = new LicenseHolderLogic(serviceProperties);
             AddLicenseStreams(licenseStreams);
         }
 
@@ -64,12 +64,12 @@ namespace Licensing
 
         public Task<List<int>> GetLicenseCodesAsync()
         {
-            return Task.FromResult(_helper.GetLicenseCodesAsync());
+            return Task.FromResult(_helper.GetLicenseCodes());
         }
 
         public Task<List<int>> GetLicenseCodesAsync(Guid licenseDataId)
         {
-            return Task.FromResult(_helper.GetLicenseCodesAsync(licenseDataId));
+            return Task.FromResult(_helper.GetLicenseCodes(licenseDataId));
         }
 
         private void AddLicenseStreams(List<(Stream licenseStream, string fileName)> licenseStreams)
@@ -106,7 +106,7 @@ namespace Licensing
 
         public Task RemoveLicensesAsync()
         {
-            _helper.ClearLicenses();
+            _helper.RemoveLicenses();
             return Task.CompletedTask;
         }
 
@@ -116,9 +116,11 @@ namespace Licensing
             return Task.CompletedTask;
         }
 
-        public Task<(List<UserSession> consumedSessions, LicenseDataEx licenseData)> ConsumeAsync(UserSession session, List<ReservationRule> rules = null)
+        public async Task<(List<UserSession> consumedSessions, LicenseDataEx licenseData)> ConsumeAsync(UserSession session, List<ReservationRule> rules = null)
         {
-            return _helper.ConsumeAsync(session, rules);
+            var (sessions, isNew) = await _helper.ConsumeAsync(session, rules);
+            // A newly taken seat comes with the data of the licence that took it (the session names it).
+            return (sessions, isNew ? _helper.GetLicenseDataEx().FirstOrDefault(x => x.LicenseData?.Id == session.LicenseId) : null);
         }
 
         public Task CheckClientUpdatePermissionAsync()

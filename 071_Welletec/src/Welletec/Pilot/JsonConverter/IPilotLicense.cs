@@ -28,5 +28,23 @@ namespace Welletec.Pilot.JsonConverter
         List<int> GetProductCodes();
 
         LicenseDataEx CreateLicenseData();
+
+        // The names LicenseHolderLogic calls these members by.
+        Guid Id => Key;
+
+        bool IsCorrupted() => IsCheated();
+
+        LicenseDataEx GetLicenseData() => CreateLicenseData();
+
+        Task<(List<UserSession> sessions, bool status)> ConsumeAsync(UserSession userSession) => ConsumeLicenseAsync(userSession);
+
+        Task<(List<UserSession> sessions, bool status)> ConsumeReservedAsync(UserSession userSession, ReservationRule reservationRule)
+            => ConsumeReservedLicenseAsync(userSession, reservationRule);
+
+        Task<bool> ReleaseAsync(Guid sessionId, int licenseType) => ReleaseLicenseAsync(sessionId, licenseType);
+
+        Task<int> GetConsumedLicensesCountAsync(int licenseType) => GetConsumedCountAsync(licenseType);
+
+        List<int> GetLicenseCodes() => GetProductCodes();
     }
 }

@@ -1,6 +1,13 @@
 using System;
 using System.Runtime.InteropServices;
 using Welletec.Pilot.LicenseCoreShared;
+// The licence kinds stand in Licensing and Licensing2 under these names.
+using Null = Licensing.FallbackLicenseService;
+using LinuxFree = Licensing2.ReservationLicenseManager;
+using Free = Licensing2.SessionLicenseManager;
+using Trial = Licensing2.LicenseWithSessions;
+using FullTemporary = Licensing2.ExpiringLicense;
+using Full = Licensing2.ReservationLicense;
 
 namespace Welletec.Pilot.JsonConverter;
 

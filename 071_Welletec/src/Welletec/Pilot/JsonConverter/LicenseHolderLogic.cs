@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.LicenseCoreShared;
+using Free = Licensing2.SessionLicenseManager;
+using LinuxFree = Licensing2.ReservationLicenseManager;
 
 namespace Welletec.Pilot.JsonConverter;
 
@@ -189,7 +191,7 @@ internal class LicenseHolderLogic(LicenseFactory factory)
         
         // The free license is a placeholder: the first real license replaces it, while later
         // additions append.
-        if (_licenses.Count == 1 && _licenses.First() is Free)
+        if (_licenses.Count == 1 && _licenses.First() is Free or LinuxFree)
         {
             _licenses.Clear();
         }
