@@ -111,7 +111,7 @@ namespace Welletec.Pilot.Bim.DataProvider
             
             // Reads the node straight from the reader, so this works even if the element is absent
             // from the cache.
-            var element = _modelPartDatabaseReader.LoadNode(id).element;
+            var element = _modelPartDatabaseReader.LoadNode(id).node;
             var result = new List<IMeshInstance>();
 
             if (element?.MeshesProperties == null)

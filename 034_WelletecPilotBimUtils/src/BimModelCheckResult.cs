@@ -1,5 +1,4 @@
 using Welletec.Pilot.BimConverters.Core;
-using Welletec.Pilot.BimConverters.Core.Writer.Collision.GeomDataStructures;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;

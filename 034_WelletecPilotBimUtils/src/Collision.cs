@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Welletec.Pilot.DataClasses;
-using static Welletec.Pilot.BimUtils.CollisionDetector;
+using Welletec.Pilot.BimUtils.CollisionDetector;
 
 namespace Welletec.Pilot.BimUtils
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using static Welletec.Pilot.BimUtils.CollisionDetector;
+using Welletec.Pilot.BimUtils.CollisionDetector;
 
 namespace Welletec.Pilot.BimUtils
 {

@@ -4,6 +4,7 @@ namespace Welletec.Pilot.BimUtils
     public enum IfcNodeState
     {
         Undefined = 0,
+        Regular = Undefined,
         Added = 1,
         Removed = 2,
         /// <summary>

@@ -5,6 +5,7 @@ using Welletec.Pilot.Bim.Search.SDK.ModelProperties;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Tools;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Bim.Search.Indexer
 {

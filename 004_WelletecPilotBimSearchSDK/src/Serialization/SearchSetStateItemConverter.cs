@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Bim.Search.SDK.Serialization
     /// Picks the concrete item class from item_type and then coerces expression values; writing is
     /// left to the default serializer.
     /// </summary>
-    internal class SearchSetStateItemConverter : JsonConverter
+    internal class SearchSetStateItemConverter : Newtonsoft.Json.JsonConverter
     {
         public override bool CanWrite
         {

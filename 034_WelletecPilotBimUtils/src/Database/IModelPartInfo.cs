@@ -17,7 +17,7 @@ namespace Welletec.Pilot.BimUtils.Database
         string TypeTitle { get; }
         ModelPartPlacement Placement { get; }
 
-        (ModelPartLoadingState, string) ModelPartState { get; }
+        (ModelPartLoadingState state, string message) ModelPartState { get; }
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Globalization;
-using Welletec.Pilot.BimUtils.DataModifier;
+using System.Linq;
 using Welletec.Pilot.BimUtils.Serialization;
 using Welletec.Pilot.BimUtils.Tools;
 using Welletec.Pilot.Common;
@@ -183,6 +183,22 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
         public IEnumerable<NodeAttributes> GetAllAttributes()
         {
             return Array.Empty<NodeAttributes>();
+        }
+
+        /// <summary>
+        /// The newest revision of each object.
+        /// </summary>
+        public IEnumerable<IfcNode> GetAllUniqueNodes()
+        {
+            return GetAllNodes().GroupBy(n => n.Guid).Select(g => g.OrderByDescending(n => n.Revision).First());
+        }
+
+        /// <summary>
+        /// This storage format holds no separate attributes, so the map is always empty.
+        /// </summary>
+        public IReadOnlyDictionary<Guid, ElementPropertySet[]> GetAllUniqueAttributes()
+        {
+            return new Dictionary<Guid, ElementPropertySet[]>();
         }
 
         public IEnumerable<IfcNode> GetNodes(DateTime versionFrom, DateTime versionTo)

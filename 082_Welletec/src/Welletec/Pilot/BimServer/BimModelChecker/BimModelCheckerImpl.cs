@@ -2,6 +2,7 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.DataClasses;
+using System.Linq;
 
 namespace Welletec.Pilot.BimServer.BimModelChecker;
 
@@ -123,7 +124,8 @@ public class BimModelCheckerImpl : IBimModelCheckerImpl
                 totalCount,
                 checkedCount,
                 successCount,
-                failedCount);
+                failedCount,
+                -1);
 
             if (applicabilitySelectionCount > 0)
             {

@@ -2,6 +2,7 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.DataClasses;
+using System.Linq;
 
 namespace Welletec.Pilot.BimServer.BimModelChecker;
 

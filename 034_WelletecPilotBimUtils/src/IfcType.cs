@@ -1,0 +1,23 @@
+namespace Welletec.Pilot.BimUtils
+{
+    /// <summary>
+    /// IFC entity classes that the BIM code names (solid storage filters, settings, node
+    /// representation types, property set kinds).
+    /// </summary>
+    public enum IfcType
+    {
+        IfcBuildingElementProxy,
+        IfcReinforcingBar,
+        IfcTypeObject,
+        IfcLabel,
+        IfcText,
+        IfcReal,
+        IfcMaterial,
+        IfcMaterialLayer,
+        IfcMaterialProfile,
+        IfcMaterialConstituent,
+        IfcQuantityArea,
+        IfcWorkPlan,
+        IfcTask
+    }
+}
