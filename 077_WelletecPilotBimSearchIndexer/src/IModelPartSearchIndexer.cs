@@ -9,6 +9,6 @@ namespace Welletec.Pilot.Bim.Search.Indexer {
     /// </summary>
     public interface IModelPartSearchIndexer : IDisposable
     {
-        void IndexProperties(Guid elementId, IReadOnlyCollection<ElementPropertySet> properties, IIfcPropertiesTypesCache propertiesTypesCache);
+        void IndexProperties(Guid elementId, IReadOnlyCollection<ElementPropertySet> properties, IIfcPropertiesTypesCache propertiesTypesCache = null);
     }
 }

@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Bim.Search.Indexer
             _writer = new IndexWriter(connection);
         }
 
-        public void IndexProperties(Guid elementId, IReadOnlyCollection<ElementPropertySet> properties, IIfcPropertiesTypesCache propertiesTypesCache)
+        public void IndexProperties(Guid elementId, IReadOnlyCollection<ElementPropertySet> properties, IIfcPropertiesTypesCache propertiesTypesCache = null)
         {
             _writer.Fill(elementId, properties, propertiesTypesCache);
         }

@@ -73,6 +73,7 @@ namespace Welletec.Pilot.Bim.Search.SDK.Searchers
                 throw new IOException("Path " + assemblyLocation + " is incorrect");
             }
 
+            _connection.EnableExtensions(true);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 var regexFile = Path.Combine(currentDir, "SQLite.RegexExtension.dll");
