@@ -33,7 +33,6 @@ namespace Welletec.Pilot.Common
         private readonly SemaphoreSlim _sync;
         private readonly LinkedList<T> _items = new LinkedList<T>();
         private readonly object _locker = new object();
-        private int _created;
         private bool _isDisposed;
 
         public Pool(int size, Func<Pool<T>, T> factory, LoadingMode loadingMode, AccessMode accessMode)
@@ -49,10 +48,7 @@ namespace Welletec.Pilot.Common
             if (loadingMode == LoadingMode.Eager)
             {
                 for (var i = 0; i < size; i++)
-                {
                     _items.AddLast(_factory(this));
-                    _created++;
-                }
             }
         }
 
@@ -69,7 +65,6 @@ namespace Welletec.Pilot.Common
                     _items.Remove(node);
                     return node.Value;
                 }
-                _created++;
             }
 
             return _factory(this);

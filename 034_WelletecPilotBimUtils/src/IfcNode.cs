@@ -89,6 +89,14 @@ namespace Welletec.Pilot.BimUtils
         }
 
         /// <summary>
+        /// The node's id together with its model part.
+        /// </summary>
+        public IfcNodeId Id()
+        {
+            return new IfcNodeId(Guid, ModelPartInfo?.Id ?? Guid.Empty);
+        }
+
+        /// <summary>
         /// The model's top node: it has no parent and is the IFC project or the container node of
         /// another 3D format.
         /// </summary>

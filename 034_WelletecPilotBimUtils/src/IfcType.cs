@@ -8,9 +8,7 @@ namespace Welletec.Pilot.BimUtils
     {
         IfcBuildingElementProxy,
         IfcReinforcingBar,
-        IfcTypeObject,
         IfcLabel,
-        IfcText,
         IfcReal,
         IfcMaterial,
         IfcMaterialLayer,
@@ -18,6 +16,12 @@ namespace Welletec.Pilot.BimUtils
         IfcMaterialConstituent,
         IfcQuantityArea,
         IfcWorkPlan,
-        IfcTask
+        IfcTask,
+        IFCTYPEOBJECT,
+        IFCTEXT,
+        IFCMATERIAL,
+        IFCMATERIALLAYER,
+        IFCMATERIALPROFILE,
+        IFCMATERIALCONSTITUENT
     }
 }

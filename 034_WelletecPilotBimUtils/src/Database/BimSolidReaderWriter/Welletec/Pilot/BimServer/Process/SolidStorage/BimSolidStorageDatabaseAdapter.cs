@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Globalization;
 
-namespace Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter.Welletec.Pilot.BimServer.Process.SolidStorage
+namespace Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter
 {
     /// <summary>
     /// Stores solids (shape data keyed by representation id), the nodes that place them, and the
