@@ -7,6 +7,7 @@ using Welletec.Pilot.Bim.Search.SDK;
 using Welletec.Pilot.Bim.Search.SDK.Builders;
 using Welletec.Pilot.Bim.Search.SDK.ModelProperties;
 using Welletec.Pilot.Bim.Search.SDK.SearchExpressions;
+using Welletec.Pilot.Bim.Search.SDK.Searchers;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
 using Welletec.Pilot.Bim.Search.SDK.Services;
 using Welletec.Pilot.BimUtils;
@@ -53,7 +54,7 @@ namespace Welletec.Pilot.Tests
             return path;
         }
 
-        private static IModelSearchIndexReaderScope Index(string dir, string modelPath)
+        private static IndexSearch Index(string dir, string modelPath)
         {
             using (var reader = new ModelPartDatabaseReader(modelPath, new PartialModelPartInfo(ModelPartId)))
             using (var indexer = new ModelPartSearchIndexer(dir, ModelPartId))
@@ -65,14 +66,14 @@ namespace Welletec.Pilot.Tests
             }
 
             var indexFile = Path.Combine(dir, $"{ModelPartId}.indexbm2");
-            return new IModelSearchIndexReaderScope(SearchIndexReaderService.GetSearchIndexService(new Dictionary<Guid, string> { { ModelPartId, indexFile } }));
+            return new IndexSearch(SearchIndexReaderService.GetSearchIndexService(new Dictionary<Guid, string> { { ModelPartId, indexFile } }));
         }
 
-        private sealed class IModelSearchIndexReaderScope : IDisposable
+        private sealed class IndexSearch : IDisposable
         {
-            private readonly Bim.Search.SDK.Searchers.IModelSearchIndexReader _reader;
+            private readonly IModelSearchIndexReader _reader;
 
-            public IModelSearchIndexReaderScope(Bim.Search.SDK.Searchers.IModelSearchIndexReader reader) => _reader = reader;
+            public IndexSearch(IModelSearchIndexReader reader) => _reader = reader;
 
             /// <summary>
             /// The search set goes through its stored JSON form, as search sets are kept in Pilot.
