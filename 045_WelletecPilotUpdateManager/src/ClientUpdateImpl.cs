@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using System;

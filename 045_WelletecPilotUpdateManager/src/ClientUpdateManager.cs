@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.UpdateManager.Properties;
 using Welletec.Pilot.Updater.Interface;

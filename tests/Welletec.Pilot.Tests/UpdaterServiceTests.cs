@@ -10,14 +10,22 @@ using Xunit;
 
 namespace Welletec.Pilot.Tests
 {
+    [CollectionDefinition(Name)]
+    public class UpdaterPipe : ICollectionFixture<UpdaterServiceTests.StartedService>
+    {
+        public const string Name = "Updater pipe";
+    }
+
     /// <summary>
     /// The updater service's side of an update: the client's connection (045) sends its commands
     /// over the updater pipe to the service's handler (002 ServiceUpdater), started as the service
     /// (027 UpdateService.OnStart) and its console host start it.
     /// </summary>
-    public class UpdaterServiceTests : IClassFixture<UpdaterServiceTests.StartedService>, IDisposable
+    [Collection(UpdaterPipe.Name)]
+    public class UpdaterServiceTests : IDisposable
     {
-        // The handler serves the updater's fixed pipe for the rest of the test run.
+        // The handler serves the updater's fixed pipe for the rest of the test run, to every
+        // class of the UpdaterPipe collection.
         public class StartedService
         {
             public StartedService()
