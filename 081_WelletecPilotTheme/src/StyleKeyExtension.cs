@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Windows;
+using Welletec.Pilot.VisualElements.Themes;
 
 namespace Welletec.Pilot.Theme
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.VisualElements.Dialogs
 {

@@ -3,7 +3,7 @@ namespace Welletec.Pilot.VisualElements.Tools
     /// <summary>
     /// Представляет конвертер для преобразования значений bool к другим объектам.
     /// </summary>
-    public class BooleanToObjectConverter : Theme.Tools.BaseValueConverter
+    public class BooleanToObjectConverter : BaseValueConverter
     {
         public object TrueValue { get; set; }
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -5,10 +5,10 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using Welletec.Pilot.Theme.Controls.Windows.Tools;
 using Welletec.Pilot.Theme.Tools;
-using SystemCommands = Microsoft.Windows.Shell.SystemCommands;
+using SystemCommands = System.Windows.SystemCommands;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
+using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Controls
 {

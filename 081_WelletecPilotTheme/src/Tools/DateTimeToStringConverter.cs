@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Tools
 {

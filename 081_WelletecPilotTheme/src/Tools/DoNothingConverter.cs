@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Themes;
+using Welletec.Pilot.Controls;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Media;
+using Welletec.Pilot.Controls;
 
 namespace Welletec.Pilot.Theme.Tools
 {

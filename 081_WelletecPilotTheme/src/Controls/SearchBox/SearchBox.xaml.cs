@@ -10,6 +10,7 @@ using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.Theme.Controls.SearchBox.SearchEditStrategy;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Controls.SearchBox
 {

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
 {
     /// <summary>

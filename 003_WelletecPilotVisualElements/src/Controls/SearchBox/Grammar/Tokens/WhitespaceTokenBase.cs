@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
 {

@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

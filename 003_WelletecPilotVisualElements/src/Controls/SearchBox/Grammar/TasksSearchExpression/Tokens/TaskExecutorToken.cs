@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

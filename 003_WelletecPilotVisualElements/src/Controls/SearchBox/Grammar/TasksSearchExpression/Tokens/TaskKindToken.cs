@@ -2,6 +2,7 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

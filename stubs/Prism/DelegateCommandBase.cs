@@ -1,0 +1,73 @@
+// Stand-in for Prism 4's Microsoft.Practices.Prism.Commands.DelegateCommandBase: a command made of
+// an execute and a can-execute delegate, with RaiseCanExecuteChanged, IsActive and the hint and
+// input-gesture texts the program's tooltips read.
+using System;
+using System.Windows.Input;
+
+namespace Microsoft.Practices.Prism.Commands
+{
+    public abstract class DelegateCommandBase : ICommand
+    {
+        private readonly Action<object> _executeMethod;
+        private readonly Func<object, bool> _canExecuteMethod;
+        private bool _isActive;
+
+        protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
+        {
+            if (executeMethod == null || canExecuteMethod == null)
+                throw new ArgumentNullException(nameof(executeMethod));
+            _executeMethod = executeMethod;
+            _canExecuteMethod = canExecuteMethod;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public event EventHandler IsActiveChanged;
+
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set
+            {
+                if (_isActive == value)
+                    return;
+                _isActive = value;
+                IsActiveChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public string Hint { get; set; }
+
+        public string InputGestureText { get; set; }
+
+        public void RaiseCanExecuteChanged()
+        {
+            OnCanExecuteChanged();
+        }
+
+        protected virtual void OnCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void Execute(object parameter)
+        {
+            _executeMethod(parameter);
+        }
+
+        protected bool CanExecute(object parameter)
+        {
+            return _canExecuteMethod(parameter);
+        }
+
+        void ICommand.Execute(object parameter)
+        {
+            Execute(parameter);
+        }
+
+        bool ICommand.CanExecute(object parameter)
+        {
+            return CanExecute(parameter);
+        }
+    }
+}
