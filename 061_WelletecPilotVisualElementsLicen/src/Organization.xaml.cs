@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welletec.Pilot.Theme.Styles;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

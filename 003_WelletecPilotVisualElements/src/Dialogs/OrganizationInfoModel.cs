@@ -2,6 +2,7 @@ using Welletec.Pilot.LicenseCoreShared;
 using System.Linq.Expressions;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Dialogs
 {

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Windows.Controls;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Controls.SpinEdit
 {

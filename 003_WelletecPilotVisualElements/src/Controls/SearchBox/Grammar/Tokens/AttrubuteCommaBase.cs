@@ -1,3 +1,4 @@
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
 {
     using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
 {

@@ -1,6 +1,7 @@
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using System;
 using System.Collections.Generic;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

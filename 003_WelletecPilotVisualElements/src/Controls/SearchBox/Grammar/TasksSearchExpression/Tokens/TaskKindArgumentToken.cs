@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens
 {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Welletec.Pilot.VisualElements;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.Client.Dialogs.VersionSelector
 {
