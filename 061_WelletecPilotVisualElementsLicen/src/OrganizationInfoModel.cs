@@ -2,6 +2,7 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {
@@ -34,7 +35,7 @@ namespace Welletec.Pilot.VisualElementsLicense
         _orgInfo = value;
         // Replacing the wrapped object changes all four field values at once, so every binding
         // must refresh.
-        NotifyOfAllPropertiesChanged();
+        Refresh();
       }
     }
 

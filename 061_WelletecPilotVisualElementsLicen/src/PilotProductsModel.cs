@@ -9,6 +9,7 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements;
 using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {
@@ -145,7 +146,7 @@ namespace Welletec.Pilot.VisualElementsLicense
         {
             IsVisible = false;
             MakeDefaultProducts();
-            NotifyOfAllPropertiesChanged();
+            Refresh();
         }
 
         /// <summary>
@@ -160,7 +161,7 @@ namespace Welletec.Pilot.VisualElementsLicense
                 {
                     SetProduct(p.LicenseCode, p.Workplaces);
                 });
-            NotifyOfAllPropertiesChanged();
+            Refresh();
         }
 
         public override string ToString()

@@ -3,6 +3,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {
@@ -29,7 +30,7 @@ namespace Welletec.Pilot.VisualElementsLicense
         if (_selectedProduct != null)
           _selectedProduct.Selected = true;
 
-        NotifyOfAllPropertiesChanged();
+        Refresh();
       }
     }
 

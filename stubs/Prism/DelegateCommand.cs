@@ -17,12 +17,12 @@ namespace Microsoft.Practices.Prism.Commands
                 throw new ArgumentNullException(nameof(executeMethod));
         }
 
-        public void Execute()
+        public virtual void Execute()
         {
             Execute(null);
         }
 
-        public bool CanExecute()
+        public virtual bool CanExecute()
         {
             return CanExecute(null);
         }

@@ -1,12 +1,14 @@
 // Stand-in for Prism 4's Microsoft.Practices.Prism.Commands.DelegateCommandBase: a command made of
 // an execute and a can-execute delegate, with RaiseCanExecuteChanged, IsActive and the hint and
-// input-gesture texts the program's tooltips read.
+// input-gesture texts the program's tooltips read. The program's Prism build made its commands
+// property-changed sources (derived commands call NotifyOfPropertyChange), so this one derives from
+// Caliburn.Micro's PropertyChangedBase.
 using System;
 using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism.Commands
 {
-    public abstract class DelegateCommandBase : ICommand
+    public abstract class DelegateCommandBase : Caliburn.Micro.PropertyChangedBase, ICommand
     {
         private readonly Action<object> _executeMethod;
         private readonly Func<object, bool> _canExecuteMethod;
@@ -50,12 +52,12 @@ namespace Microsoft.Practices.Prism.Commands
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        protected void Execute(object parameter)
+        protected virtual void Execute(object parameter)
         {
             _executeMethod(parameter);
         }
 
-        protected bool CanExecute(object parameter)
+        protected virtual bool CanExecute(object parameter)
         {
             return _canExecuteMethod(parameter);
         }

@@ -4,6 +4,7 @@ using System.Windows.Data;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.Theme.Tools.Converters;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.VisualElements.Controls
 {

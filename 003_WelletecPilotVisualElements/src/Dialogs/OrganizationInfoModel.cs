@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Dialogs
 {
@@ -39,7 +40,7 @@ namespace Welletec.Pilot.VisualElements.Dialogs
 	            _orgInfo = value;
                 // The Organization* properties read through _orgInfo, so a new Info means every
                 // binding has to refresh.
-                NotifyOfAllPropertiesChanged();
+                Refresh();
 	        }
 	    }
 

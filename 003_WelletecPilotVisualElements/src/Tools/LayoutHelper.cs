@@ -6,7 +6,7 @@ namespace Welletec.Pilot.VisualElements.Tools
     using System.Windows.Interop;
     using System.Windows.Media;
 
-    public static class LayoutHelper
+    public static partial class LayoutHelper
     {
         /// <summary>
         /// Defaults to true, so every window may own dialogs unless it sets this to false.
@@ -33,7 +33,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             return (bool)element.GetValue(CanBeUsedAsParentWindowProperty);
         }
 
-        public static T FindParent<T>(FrameworkElement element)
+        public static T FindParent<T>(this DependencyObject element)
             where T : DependencyObject
         {
             DependencyObject current = element;
@@ -62,7 +62,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         }
 
 
-        public static T FindChildElement<T>(FrameworkElement element, Predicate<FrameworkElement> predicate)
+        public static T FindChildElement<T>(this FrameworkElement element, Predicate<FrameworkElement> predicate)
             where T : FrameworkElement
         {
             if (element == null)
@@ -98,7 +98,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             return null;
         }
 
-        public static T FindFirstEnabledElementByType<T>(FrameworkElement element)
+        public static T FindFirstEnabledElementByType<T>(this FrameworkElement element)
             where T : FrameworkElement
         {
             if (element == null)

@@ -27,27 +27,27 @@ namespace Welletec.Pilot.VisualElements.Tools
         protected override void OnAttached()
         {
             // Validation.ErrorEvent bubbles, so errors from child controls arrive here too.
-            AssociatedObject.AddHandler(Validation.ErrorEvent, new System.EventHandler<System.Windows.Controls.ValidationErrorEventArgs>(OnValidationError));
+            AssociatedObject.AddHandler(System.Windows.Controls.Validation.ErrorEvent, new System.EventHandler<System.Windows.Controls.ValidationErrorEventArgs>(OnValidationError));
         }
 
         protected override void OnDetaching()
         {
-            AssociatedObject.RemoveHandler(Validation.ErrorEvent, new System.EventHandler<System.Windows.Controls.ValidationErrorEventArgs>(OnValidationError));
+            AssociatedObject.RemoveHandler(System.Windows.Controls.Validation.ErrorEvent, new System.EventHandler<System.Windows.Controls.ValidationErrorEventArgs>(OnValidationError));
         }
 
         private void OnValidationError(object sender, System.Windows.Controls.ValidationErrorEventArgs e)
         {
             // The state read is that of AssociatedObject itself, not the child control that raised
             // the event.
-            bool hasValidationError = Validation.GetHasError(AssociatedObject);
+            bool hasValidationError = System.Windows.Controls.Validation.GetHasError(AssociatedObject);
             var viewModel = AssociatedObject.DataContext as ISingleValidationErrorHandler;
             if (viewModel != null)
             {
                 viewModel.HasValidationError = hasValidationError;
-                if (hasValidationError && Validation.GetErrors(AssociatedObject).Count > 0)
+                if (hasValidationError && System.Windows.Controls.Validation.GetErrors(AssociatedObject).Count > 0)
                 {
                     // Only the first error's text is passed on; ErrorContent must be non-null.
-                    viewModel.Error = Validation.GetErrors(AssociatedObject)[0].ErrorContent.ToString();
+                    viewModel.Error = System.Windows.Controls.Validation.GetErrors(AssociatedObject)[0].ErrorContent.ToString();
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace Welletec.Pilot.VisualElements.Tools
 
                 if (hasValidationError)
                 {
-                    var errors = Validation.GetErrors(AssociatedObject);
+                    var errors = System.Windows.Controls.Validation.GetErrors(AssociatedObject);
                     var errorsCollection = errors.Select(x => x.ErrorContent.ToString()).ToList();
                     // Keyed by the associated element, so each element keeps one entry that is
                     // overwritten on every error.

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 namespace Welletec.Pilot.Controls.Access
 {
     using Welletec.Pilot.VisualElements.Tools;

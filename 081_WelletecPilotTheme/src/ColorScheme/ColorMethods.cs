@@ -223,7 +223,7 @@ namespace Welletec.Pilot.Theme.ColorScheme
         /// <summary>
         /// percent is in points of lightness: 10 adds 0.1 to L, and the result is clamped to 0..1.
         /// </summary>
-        public static Color Lighten(Color c, float percent)
+        public static Color Lighten(this Color c, float percent)
         {
             Hsla hsla = Hsla.FromColor(c);
             hsla.L += (percent / 100);
@@ -244,7 +244,7 @@ namespace Welletec.Pilot.Theme.ColorScheme
             return hsla.ToColor();
         }
 
-        public static Color Desaturate(Color c, float percent)
+        public static Color Desaturate(this Color c, float percent)
         {
             return Saturate(c, -percent);
         }

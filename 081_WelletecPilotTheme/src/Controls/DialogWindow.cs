@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Welletec.Pilot.Theme.Controls.Windows.Tools;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Theme.Tools.Converters;
+using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Welletec.Pilot.Theme.Controls;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Themes;
-using Welletec.Pilot.Controls;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Media;
-using Welletec.Pilot.Controls;
 
 namespace Welletec.Pilot.Theme.Tools
 {

@@ -1,4 +1,5 @@
 using Welletec.Pilot.VisualElements.Tools;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox
 {

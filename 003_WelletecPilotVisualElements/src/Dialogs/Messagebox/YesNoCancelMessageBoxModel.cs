@@ -3,6 +3,7 @@ using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Dialogs.Messagebox
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Theme.Controls.Windows.Tools;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.VisualElements.Dialogs.Messagebox
 {

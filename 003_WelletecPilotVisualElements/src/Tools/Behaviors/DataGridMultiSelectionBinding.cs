@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
+using Welletec.Pilot.Theme.Tools;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors {
     /// <summary>

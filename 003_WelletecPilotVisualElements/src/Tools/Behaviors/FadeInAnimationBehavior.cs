@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Welletec.Pilot.Theme.Animations;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {

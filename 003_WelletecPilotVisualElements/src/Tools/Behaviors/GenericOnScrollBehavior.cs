@@ -2,7 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Welletec.Pilot.VisualElements.Controls.TreeView;
+using Welletec.Pilot.Theme.Controls;
+using Welletec.Pilot.Theme.Tools;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {

@@ -1,6 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using System;
 using System.Collections.Generic;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Tools.Commands
 {
