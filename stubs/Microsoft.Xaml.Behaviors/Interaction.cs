@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Interaction and BehaviorCollection: the attached
 // Behaviors list of an element; a behavior added to it is attached to the element.
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
