@@ -8,6 +8,8 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements;
+using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
+using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {
@@ -144,7 +146,7 @@ namespace Welletec.Pilot.VisualElementsLicense
         {
             IsVisible = false;
             MakeDefaultProducts();
-            NotifyOfAllPropertiesChanged();
+            Refresh();
         }
 
         /// <summary>
@@ -159,7 +161,7 @@ namespace Welletec.Pilot.VisualElementsLicense
                 {
                     SetProduct(p.LicenseCode, p.Workplaces);
                 });
-            NotifyOfAllPropertiesChanged();
+            Refresh();
         }
 
         public override string ToString()
