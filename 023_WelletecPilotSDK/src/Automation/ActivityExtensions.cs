@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK.Data;
 
 namespace Welletec.Pilot.SDK.Automation

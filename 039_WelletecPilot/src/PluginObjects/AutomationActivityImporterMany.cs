@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Welletec.Pilot.SDK.Automation;
+using IAutomationActivity = Welletec.Pilot.SDK.Automation.IAutomationActivity;
 
 
 namespace Welletec.Pilot.PluginObjects

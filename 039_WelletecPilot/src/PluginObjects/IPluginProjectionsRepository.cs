@@ -1,3 +1,5 @@
+using Welletec.Pilot.DataClasses;
+
 namespace Welletec.Pilot.PluginObjects
 {
     using System;

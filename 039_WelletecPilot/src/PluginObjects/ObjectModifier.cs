@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel.Composition;
 using System.Security.Permissions;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PluginObjects
 {

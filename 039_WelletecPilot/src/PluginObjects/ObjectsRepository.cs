@@ -5,6 +5,7 @@ using System.Security.Permissions;
 using System.Threading.Tasks;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginObjects
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Security.Permissions;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PluginObjects
 {

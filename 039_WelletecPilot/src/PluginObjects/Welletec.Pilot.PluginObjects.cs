@@ -1,6 +1,5 @@
 namespace Welletec.Pilot.PluginObjects
 {
-    using System.AddIn.Pipeline;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;

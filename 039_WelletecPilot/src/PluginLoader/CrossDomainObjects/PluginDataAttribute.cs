@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 {

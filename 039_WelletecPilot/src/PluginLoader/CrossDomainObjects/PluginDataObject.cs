@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 {

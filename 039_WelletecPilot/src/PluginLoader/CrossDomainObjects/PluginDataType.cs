@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 {

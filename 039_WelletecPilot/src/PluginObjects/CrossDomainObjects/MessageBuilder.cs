@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Automation;
+using IAutomationEventContext = Welletec.Pilot.SDK.Automation.IAutomationEventContext;
 using Welletec.Pilot.SDK.Data;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.SDK.Data;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.SDK.Data;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

@@ -1,5 +1,6 @@
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Signature;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

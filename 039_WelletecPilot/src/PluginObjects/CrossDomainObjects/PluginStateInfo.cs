@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

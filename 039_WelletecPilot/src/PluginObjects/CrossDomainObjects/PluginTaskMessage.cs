@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

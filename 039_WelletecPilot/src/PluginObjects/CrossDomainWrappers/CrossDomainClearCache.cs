@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting.Lifetime;
 using Welletec.Pilot.SDK.ClearCache;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainWrappers

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting.Lifetime;
 using System.Security.Permissions;
 using Welletec.Pilot.SDK.Commands;
 

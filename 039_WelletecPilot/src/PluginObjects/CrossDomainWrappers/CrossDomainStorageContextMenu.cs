@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Lifetime;
 using System.Security.Permissions;
 using Welletec.Pilot.SDK;
 

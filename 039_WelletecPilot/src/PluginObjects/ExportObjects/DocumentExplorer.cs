@@ -1,7 +1,6 @@
 namespace Welletec.Pilot.PluginObjects.ExportObjects
 {
     using System;
-    using System.AddIn.Pipeline;
     using System.ComponentModel.Composition;
     using SDK;
 

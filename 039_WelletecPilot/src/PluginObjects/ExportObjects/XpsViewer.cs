@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using System.Runtime.Remoting.Lifetime;
 using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.PluginObjects.ExportObjects

@@ -1,3 +1,6 @@
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Configuration.ElementBook;
+
 namespace Welletec.Pilot.PluginObjects.SingleDomainObjects
 {
     using System.Collections.Generic;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.SDK.DataObjectWrappers
 {

@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.SDK.Reports;
 
 namespace Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView
 {

@@ -1,0 +1,16 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum AttributeType
+    {
+        Integer,
+        Double,
+        DateTime,
+        String,
+        Decimal,
+        Numerator,
+        UserState,
+        OrgUnit,
+        ElementBook,
+        Card
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum AutoimportSource
+    {
+        Unknown,
+        Printer,
+        XpsPrinter,
+        Folder
+    }
+}

@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum ClientType
+    {
+        Desktop,
+        Tablet
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK.Data
+{
+    public interface IMessageSerializer
+    {
+        T Deserialize<T>(byte[] data);
+    }
+}

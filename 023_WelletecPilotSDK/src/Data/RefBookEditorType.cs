@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK.Data
+{
+    public enum RefBookEditorType
+    {
+        Dialog,
+        ComboBox
+    }
+}

@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.SDK.Data
+{
+    public enum RefBookKind
+    {
+        Enum,
+        Object,
+        OrgUnit,
+        Type
+    }
+}

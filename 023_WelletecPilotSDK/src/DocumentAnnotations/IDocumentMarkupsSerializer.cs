@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK.DocumentAnnotations
+{
+    public interface IDocumentMarkupsSerializer
+    {
+        DocumentMarkup[] DeserializeMarkups(byte[] markupsAttrValue);
+    }
+}

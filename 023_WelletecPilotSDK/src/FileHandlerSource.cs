@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum FileHandlerSource
+    {
+        ClientApi,
+        PilotStorage,
+        AutoImport
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IBaseContextMenu
+    {
+        void OnMenuItemClick(string itemName);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface ICertificateManager
+    {
+    }
+}

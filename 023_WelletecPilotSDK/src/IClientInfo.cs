@@ -1,0 +1,11 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IClientInfo
+    {
+        ClientType GetClientType();
+        string AutoimportDirectory { get; set; }
+        Uri ConnectionString { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IElementBookConfiguration
+    {
+        IElementBookDescription Description { get; }
+        IElementBookAutoFill AutoFill { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IFile
+    {
+        Guid Id { get; }
+        long Size { get; }
+        string Md5 { get; }
+        string Name { get; }
+        DateTime Modified { get; }
+        DateTime Created { get; }
+        DateTime Accessed { get; }
+        ReadOnlyCollection<ISignature> Signatures { get; }
+    }
+}

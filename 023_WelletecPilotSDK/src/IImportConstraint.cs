@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IImportConstraint<T>
+    {
+        T GetImport();
+        void OnImportsSatisfied();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface INotificationsHandler
+    {
+        bool Handle(INotification notification);
+    }
+}

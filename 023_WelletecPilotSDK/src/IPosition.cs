@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IPosition
+    {
+        int Order { get; }
+        int Position { get; }
+    }
+}

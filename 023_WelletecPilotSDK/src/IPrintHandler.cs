@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IPrintHandler
+    {
+        bool Handle(IPrintedDocumentInfo printTicket);
+    }
+}

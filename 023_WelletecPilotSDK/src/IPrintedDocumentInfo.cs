@@ -1,0 +1,12 @@
+using System;
+using System.IO;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IPrintedDocumentInfo
+    {
+        IPrinterUserSettings PrinterSettings { get; }
+        Stream DocumentStream { get; }
+        Guid DocumentId { get; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.ClientCore;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface ISearchResult
+    {
+        IEnumerable<Guid> Result { get; }
+        long Total { get; }
+        SearchResultKind Kind { get; }
+    }
+}

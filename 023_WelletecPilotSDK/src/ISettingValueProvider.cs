@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface ISettingValueProvider
+    {
+        string GetValue();
+        void SetValue(string value);
+    }
+}

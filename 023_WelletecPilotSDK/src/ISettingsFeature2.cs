@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface ISettingsFeature2
+    {
+        string Key { get; }
+        string Title { get; }
+        FrameworkElement Editor { get; }
+        void SetValueProvider(ISettingValueProvider settingValueProvider);
+        bool IsValid(string settingsItemValue);
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IStageObject
+    {
+        Guid Id { get; }
+        int Order { get; }
+    }
+}

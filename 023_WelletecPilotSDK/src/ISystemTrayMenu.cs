@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface ISystemTrayMenu
+    {
+        void BuildMenu(IMenuHost menuHost);
+        void OnMenuItemClick(string itemName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface ITaskTemplateParser
+    {
+        ITaskTemplateItem Parse(string stringTemplateValue);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface ITypeConfigurationParser
+    {
+        bool TryParseRemarksConfiguration(string configuration, out IRemarksConfiguration remarksConfiguration);
+    }
+}

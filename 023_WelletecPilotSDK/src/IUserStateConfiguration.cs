@@ -1,0 +1,9 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IUserStateConfiguration
+    {
+        Guid StateMachineId { get; }
+    }
+}

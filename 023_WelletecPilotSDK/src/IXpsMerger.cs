@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IXpsMerger
+    {
+        void SaveMergedXps(string filepath, IXpsMergerSaveListener saveListener);
+    }
+}

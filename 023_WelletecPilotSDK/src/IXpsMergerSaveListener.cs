@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IXpsMergerSaveListener
+    {
+        void OnSaveCompleted(string filePath);
+    }
+}

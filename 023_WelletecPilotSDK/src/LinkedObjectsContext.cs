@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Welletec.Pilot.SDK
+{
+    public class LinkedObjectsContext : MarshalByRefObject
+    {
+        public LinkedObjectsContext(IEnumerable<IDataObject> selectedObjects, bool isContext)
+        {
+            SelectedObjects = selectedObjects;
+            IsContext = isContext;
+        }
+
+        public IEnumerable<IDataObject> SelectedObjects { get; }
+        public bool IsContext { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK.Menu
+{
+    public interface IMenu<TMenuContext>
+    {
+        void Build(IMenuBuilder builder, TMenuContext context);
+        void OnMenuItemClick(string name, TMenuContext context);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum ObjectRelationType
+    {
+        SimpleLink,
+        RelationBasic,
+        References,
+        Assignment,
+        ModelPartParentModelPart,
+        BimCoordinationModelBaseModel
+    }
+}

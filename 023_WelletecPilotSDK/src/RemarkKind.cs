@@ -1,0 +1,20 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    /// <summary>
+    /// One kind of remark a type allows, with the colour it is drawn in.
+    /// </summary>
+    [Serializable]
+    public class RemarkKind
+    {
+        public RemarkKind(string color, string kind)
+        {
+            Color = color;
+            Kind = kind;
+        }
+
+        public string Color { get; }
+        public string Kind { get; }
+    }
+}

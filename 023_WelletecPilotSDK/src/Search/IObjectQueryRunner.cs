@@ -1,0 +1,9 @@
+using System;
+
+namespace Welletec.Pilot.SDK.Search
+{
+    public interface IObjectQueryRunner
+    {
+        bool Run(Guid id);
+    }
+}

@@ -1,0 +1,14 @@
+namespace Welletec.Pilot.Themes
+{
+    public enum ThemeNames
+    {
+        Standart,
+        Classic,
+        Light,
+        Dark,
+        Blue,
+        Black,
+        Jedi,
+        Sith
+    }
+}

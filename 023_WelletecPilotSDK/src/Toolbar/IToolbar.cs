@@ -1,0 +1,8 @@
+namespace Welletec.Pilot.SDK.Toolbar
+{
+    public interface IToolbar<TToolbarContext>
+    {
+        void Build(IToolbarBuilder builder, TToolbarContext context);
+        void OnToolbarItemClick(string itemName, TToolbarContext context);
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Media;
+
+namespace Welletec.Pilot.SDK.Toolbar
+{
+    public interface IToolbarButtonItemBuilder
+    {
+        IToolbarButtonItemBuilder WithHeader(string header);
+        IToolbarButtonItemBuilder WithIcon(byte[] svgIcon);
+        IToolbarButtonItemBuilder WithIcon(ImageSource icon);
+        IToolbarButtonItemBuilder WithIsEnabled(bool value);
+        IToolbarButtonItemBuilder WithShowHeader(bool value);
+        IToolbarButtonItemBuilder WithHint(string hint);
+    }
+}

@@ -1,0 +1,14 @@
+namespace Welletec.Pilot.SDK
+{
+    public enum UserStateColorNames
+    {
+        None,
+        Red,
+        Green,
+        Blue,
+        Yellow,
+        Orange,
+        Violet,
+        Gray
+    }
+}

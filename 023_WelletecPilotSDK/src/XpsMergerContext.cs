@@ -1,0 +1,8 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    public class XpsMergerContext : MarshalByRefObject
+    {
+    }
+}
