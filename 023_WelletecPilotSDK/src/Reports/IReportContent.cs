@@ -1,15 +1,10 @@
-using System;
-using Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView;
-
 namespace Welletec.Pilot.SDK.Reports
 {
     /// <summary>
-    /// Content a report extension shows for a report: a preview or a designer. It may ask the host to
-    /// show other content instead.
+    /// Report content of the first report contract; the client shows it where it shows an
+    /// IReportContent2.
     /// </summary>
-    public interface IReportContent
+    public interface IReportContent : IReportContent2
     {
-        event EventHandler<NewReportContentEventArgs> OnNewReportContent;
-        bool CanClose(Action bringIntoView, bool silently);
     }
 }

@@ -1,17 +1,10 @@
 using System;
-using System.Collections.Generic;
 
 namespace Welletec.Pilot.SDK.Reports
 {
-    public interface IReportExtension
+    public interface IReportExtension : IReportExtensionBase
     {
-        int Priority { get; }
-        bool CanOpenReportObject(IDataObject reportObject);
         IReportContent GetReportPreview(IDataObject reportNode, Guid? reportVersionFileId);
         string SuggestReportFileName();
-        string GetReportTemplateFilePath();
-        string RestoreReportSourceTypeNames(string filePath);
-        bool CanImportReportTemplateFromFile(string filePath);
-        IEnumerable<string> GetSupportedFileOpenDialogFilters();
     }
 }

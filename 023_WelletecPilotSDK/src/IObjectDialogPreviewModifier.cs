@@ -1,0 +1,7 @@
+namespace Welletec.Pilot.SDK
+{
+    public interface IObjectDialogPreviewModifier
+    {
+        IObjectDialogPreviewModifier SetFilePath(string path);
+    }
+}
