@@ -4,9 +4,9 @@ namespace Welletec.Pilot.SDK.Signature
 {
     public interface ISigningResult
     {
-        string SignatureBase64 { get; }
-        string PublicKeyOid { get; }
-        CadesType CadesType { get; }
-        bool IsAdvancementRequired { get; }
+        string SignatureBase64 { get; set; }
+        string PublicKeyOid { get; set; }
+        CadesType CadesType { get; set; }
+        bool IsAdvancementRequired { get; set; }
     }
 }
