@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.Windows.Media;
 using Welletec.Pilot.VisualElements.Tools;
 

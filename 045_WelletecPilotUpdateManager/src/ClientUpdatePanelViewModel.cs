@@ -4,10 +4,12 @@ using System.Threading;
 using System.Windows.Input;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.UpdateManager.Commands;
 using Welletec.Pilot.VisualElements.Tools;
+using Caliburn.Micro;
 using Welletec.Pilot.Updater.Interface;
 using Microsoft.Practices.Prism.Commands;
 

@@ -1,5 +1,5 @@
 using Welletec.Pilot.Theme.Controls;
-using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Linq;
 using System.Windows;
