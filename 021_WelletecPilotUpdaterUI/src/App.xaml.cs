@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Updater.UI
             }
             catch (IpcServerWithSameIdIsRunningException)
             {
-                if (MessageBox.Show(Resources.AnotherInstallation, "Pilot-UpdaterUI")==MessageBoxResult.OK)
+                if (MessageBox.Show(UI.Properties.Resources.AnotherInstallation, "Pilot-UpdaterUI")==MessageBoxResult.OK)
                 {
                     ShutdownProcess();
                 }
@@ -130,7 +130,7 @@ namespace Welletec.Pilot.Updater.UI
 
                 if (exitCode == "3010")
                 {
-                    if (MessageBox.Show(Resources.ErrorSuccessRebootRequired, "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                    if (MessageBox.Show(UI.Properties.Resources.ErrorSuccessRebootRequired, "Pilot-UpdaterUI") == MessageBoxResult.OK)
                     {
                         ShutdownProcess();
                         return;
@@ -139,7 +139,7 @@ namespace Welletec.Pilot.Updater.UI
 
                 if (exitCode == "1618") // already running
                 {
-                    if (MessageBox.Show(Resources.AnotherInstallation, "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                    if (MessageBox.Show(UI.Properties.Resources.AnotherInstallation, "Pilot-UpdaterUI") == MessageBoxResult.OK)
                     {
                         ShutdownProcess();
                         return;
@@ -158,13 +158,13 @@ namespace Welletec.Pilot.Updater.UI
 
                 // 1603 points the user to the log file. Every other code gets the generic text
                 // from GetLocalizedErrorMessage.
-                if (exitCode == "1603" && MessageBox.Show(string.Format(Resources.SystemHasNotBeenChangedFormatString, logFile), "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                if (exitCode == "1603" && MessageBox.Show(string.Format(UI.Properties.Resources.SystemHasNotBeenChangedFormatString, logFile), "Pilot-UpdaterUI") == MessageBoxResult.OK)
                 {
                     ShutdownProcess();
                     return;
                 }
 
-                if (MessageBox.Show(string.Format(Resources.ErrorDuringInstallationFormatString, GetLocalizedErrorMessage(exitCode)), "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                if (MessageBox.Show(string.Format(UI.Properties.Resources.ErrorDuringInstallationFormatString, GetLocalizedErrorMessage(exitCode)), "Pilot-UpdaterUI") == MessageBoxResult.OK)
                 {
                     ShutdownProcess();
                 }
@@ -174,7 +174,7 @@ namespace Welletec.Pilot.Updater.UI
             {
                 string mes = Encoding.UTF8.GetString(e.Command.Data);
 
-                if (MessageBox.Show(string.Format(Resources.SystemHasNotBeenChangedFormatString, mes), "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                if (MessageBox.Show(string.Format(UI.Properties.Resources.SystemHasNotBeenChangedFormatString, mes), "Pilot-UpdaterUI") == MessageBoxResult.OK)
                 {
                     ShutdownProcess();
                     return;
@@ -185,7 +185,7 @@ namespace Welletec.Pilot.Updater.UI
             {
                 string mes = Encoding.UTF8.GetString(e.Command.Data);
 
-                if (MessageBox.Show(string.Format(Resources.CriticalErrorDuringInstallationSeeLogFormatString, mes), "Pilot-UpdaterUI") == MessageBoxResult.OK)
+                if (MessageBox.Show(string.Format(UI.Properties.Resources.CriticalErrorDuringInstallationSeeLogFormatString, mes), "Pilot-UpdaterUI") == MessageBoxResult.OK)
                 {
                     ShutdownProcess();
                 }
@@ -246,11 +246,11 @@ namespace Welletec.Pilot.Updater.UI
             switch (errorCode)
             {
                 case "3010":
-                    return Resources.ErrorSuccessRebootRequired;
+                    return UI.Properties.Resources.ErrorSuccessRebootRequired;
                 case "1641":
-                    return Resources.ErrorSuccessRebootInitiated;
+                    return UI.Properties.Resources.ErrorSuccessRebootInitiated;
                 case "4000":
-                    return Resources.ErrorAppNotClosed;
+                    return UI.Properties.Resources.ErrorAppNotClosed;
                 default:
                     return MsiErrorCodes.GetErrorMessage(errorCode);
             }
