@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Updater.Service
     /// under LocalSystem.
     /// </summary>
     [RunInstaller(true)]
-    internal class UpdaterInstaller : Installer
+    internal class UpdaterInstaller : System.Configuration.Install.Installer
     {
         private ServiceProcessInstaller _processInstaller;
         private readonly ServiceInstaller _serviceInstaller;
