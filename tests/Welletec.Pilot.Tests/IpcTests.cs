@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Tests
                 server.CommandReceived += (s, e) => received = e.Command;
 
                 using (var client = new IpcClient(id, true))
-                    client.SendCommand(new InterprocessCommand(IpcCommands.Updated, Encoding.UTF8.GetBytes("1603;install.log")));
+                    client.SendCommand(new InterprocessCommand(IpcCommands.Updated) { Data = Encoding.UTF8.GetBytes("1603;install.log") });
 
                 Assert.Equal(IpcCommands.Updated, received.Id);
                 Assert.Equal("1603;install.log", Encoding.UTF8.GetString(received.Data));

@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Core.IPC
                 var answer = pipeClient.SendMessage(new PipeCommand
                 {
                     CommandName = command.Id.ToString(),
-                    Args = new Dictionary<string, string> { { IpcServer.DataArg, Convert.ToBase64String(command.Data) } }
+                    Args = new Dictionary<string, string> { { IpcServer.DataArg, Convert.ToBase64String(command.Data ?? new byte[0]) } }
                 });
                 if (answer != IpcServer.Answer)
                     throw new InvalidOperationException(answer);

@@ -1,14 +1,17 @@
 namespace Welletec.Pilot.Core.IPC
 {
     /// <summary>
-    /// The commands one process sends another over IPC: the client asks its running copy to show
-    /// itself; the updater tells its progress window how an installation ended.
+    /// Ids of the commands one program sends another over IPC: the client asks its running copy
+    /// to show itself; the updater tells its progress window how an installation ended.
     /// </summary>
-    public enum IpcCommands
+    public static class IpcCommands
     {
-        ActivateApplication,
-        Updated,
-        UpdateErrorSeeLog,
-        ApplicationDeletedAfterUpdate
+        public const int ActivateApplication = 1;
+
+        public const int Updated = 2;
+
+        public const int UpdateErrorSeeLog = 3;
+
+        public const int ApplicationDeletedAfterUpdate = 4;
     }
 }

@@ -54,8 +54,8 @@ namespace Welletec.Pilot.Core.IPC
             var answer = Answer;
             try
             {
-                IpcCommands id;
-                if (e.Message == null || !Enum.TryParse(e.Message.CommandName, out id))
+                int id;
+                if (e.Message == null || !int.TryParse(e.Message.CommandName, out id))
                 {
                     answer = "Unknown command: " + e.Message?.CommandName;
                     return;
@@ -63,7 +63,9 @@ namespace Welletec.Pilot.Core.IPC
 
                 string data;
                 e.Message.Args.TryGetValue(DataArg, out data);
-                var command = new InterprocessCommand(id, string.IsNullOrEmpty(data) ? null : Convert.FromBase64String(data));
+                var command = new InterprocessCommand(id);
+                if (!string.IsNullOrEmpty(data))
+                    command.Data = Convert.FromBase64String(data);
                 CommandReceived?.Invoke(this, new CommandReceivedEventArgs(command));
             }
             catch (Exception ex)
