@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Xml.Serialization;
+using Caliburn.Micro;
 using Welletec.Pilot.PDF2XPS.Commands;
 
 namespace Welletec.Pilot.PDF2XPS

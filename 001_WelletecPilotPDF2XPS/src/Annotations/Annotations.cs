@@ -3,6 +3,7 @@
 namespace Welletec.Pilot.PDF2XPS.Annotations
 {
   using System;
+  using JetBrains.Annotations;
 
   /// <summary>
   /// These attributes hold no logic. They only mark code for tools that read them.
