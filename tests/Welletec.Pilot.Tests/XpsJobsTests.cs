@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Welletec.Pilot.PDF2XPS;
+using Welletec.Pilot.XpsRender.Merger;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -77,6 +80,36 @@ namespace Welletec.Pilot.Tests
                 () => new PdfToXpsConverter(new LicenseHolder(LicenseState.Released)).ConvertToXps(pdf));
             Assert.Equal(LicenseState.Released, refused.LicenseState);
             Assert.False(File.Exists(Path.ChangeExtension(pdf, ".xps")));
+        }
+
+        [Fact]
+        public void XpsReader_copies_a_fixed_page_and_renames_its_resources()
+        {
+            var xps = new PdfToXpsConverter(new LicenseHolder(LicenseState.Captured)).ConvertToXps(MakePdf("page.pdf", 100));
+            using var package = Package.Open(xps, FileMode.Open, FileAccess.Read);
+            var page = package.GetPart(new Uri("/Documents/1/Pages/1.fpage", UriKind.Relative));
+
+            var output = new StringWriter();
+            using (var reader = XmlReader.Create(page.GetStream()))
+            using (var writer = XmlWriter.Create(output))
+                XpsReader.RenameResource(reader, writer,
+                    new Dictionary<string, string> { ["/Documents/1/Resources/Images/1.png"] = "/Resources/merged_1.png" });
+
+            var original = XDocument.Load(page.GetStream()).Root;
+            var copy = XDocument.Parse(output.ToString()).Root;
+            Assert.Equal(original.Attribute("Width").Value, copy.Attribute("Width").Value);
+            Assert.Equal(original.Element(Xps + "Path").Attribute("Data").Value, copy.Element(Xps + "Path").Attribute("Data").Value);
+            Assert.Equal("/Resources/merged_1.png", copy.Descendants(Xps + "ImageBrush").Single().Attribute("ImageSource").Value);
+        }
+
+        [Fact]
+        public void XpsReader_matches_resources_by_file_name_so_two_with_one_name_fail()
+        {
+            Assert.Equal("img1.png", XpsReader.GetFileName("/Resources/img1.png"));
+            var reader = XmlReader.Create(new StringReader("<FixedPage/>"));
+            var writer = XmlWriter.Create(new StringWriter());
+            Assert.Throws<ArgumentException>(() => XpsReader.RenameResource(reader, writer,
+                new Dictionary<string, string> { ["/A/img.png"] = "/x.png", ["/B/img.png"] = "/y.png" }));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.SDK;
 

@@ -1,5 +1,4 @@
 using System;
-using Welletec.Pilot.XpsRender.Native;
 
 namespace Welletec.Pilot.XpsRender.TileRender
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using Welletec.Pilot.XpsRender.Native;
 
 namespace Welletec.Pilot.XpsRender.TileRender
 {

@@ -1,4 +1,3 @@
-using Welletec.Pilot.XpsRender.Native;
 
 namespace Welletec.Pilot.XpsRender.TileRender
 {

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.TileRender

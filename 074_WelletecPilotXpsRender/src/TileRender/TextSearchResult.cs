@@ -1,4 +1,5 @@
 using Welletec.Pilot.DataClasses;
+using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.TileRender

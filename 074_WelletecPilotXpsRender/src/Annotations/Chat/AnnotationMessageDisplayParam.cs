@@ -1,5 +1,6 @@
 using System;
 
+using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Annotations.Chat

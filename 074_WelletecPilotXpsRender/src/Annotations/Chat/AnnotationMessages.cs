@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.XpsRender.Annotations.Chat
 {
