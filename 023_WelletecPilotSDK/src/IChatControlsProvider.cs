@@ -1,0 +1,10 @@
+using System;
+
+namespace Welletec.Pilot.SDK
+{
+    public interface IChatControlsProvider
+    {
+        ChatControl GetObjectChatsControl(Guid objectId, IChatControlsOptions options = null);
+        IChatControlsOptions NewChatControlOptions();
+    }
+}
