@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.PluginLoader.ClientHost;
 using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost.TabsExtension
