@@ -20,5 +20,7 @@ namespace Welletec.Pilot.BimUtils
         TESSELATING_ERROR = 1 << 4,
         C3D_EXEPTION = 1 << 5,
         UNCLOSED_SOLID = 1 << 6,
+
+        NoGeometry = NO_REPRESENTATION,
     }
 }

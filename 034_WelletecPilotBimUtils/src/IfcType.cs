@@ -22,6 +22,9 @@ namespace Welletec.Pilot.BimUtils
         IFCMATERIAL,
         IFCMATERIALLAYER,
         IFCMATERIALPROFILE,
-        IFCMATERIALCONSTITUENT
+        IFCMATERIALCONSTITUENT,
+        IfcSpace,
+        IfcOpeningElement,
+        IfcOpeningStandardCase
     }
 }

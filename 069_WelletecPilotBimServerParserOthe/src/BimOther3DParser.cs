@@ -1,3 +1,4 @@
+using Color = System.Drawing.Color;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -7,6 +7,7 @@ using Welletec.Pilot.BimServer.ParserCore.Data;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.CollisionDetector;
 using Net;
+using Math = System.Math;
 using Xbim.Common.Geometry;
 
 namespace Welletec.Pilot.BimServer.CollisionDetector

@@ -6,6 +6,7 @@ using Welletec.Pilot.BimServer.CollisionDetector;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.CollisionDetector;
 using Net;
+using Math = System.Math;
 using Xbim.Common.Geometry;
 using Guid = System.Guid;
 

@@ -1,3 +1,4 @@
+using System;
 using Welletec.Pilot.BimServer.ParserCore;
 using Welletec.Pilot.BimUtils;
 using log4net;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Welletec.Pilot.BimUtils;
 namespace Welletec.Pilot.Bim.ParserCore
 {

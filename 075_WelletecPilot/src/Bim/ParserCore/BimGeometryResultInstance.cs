@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using Xbim.Common.Geometry;
 namespace Welletec.Pilot.Bim.ParserCore

@@ -6,6 +6,7 @@ using Xbim.Tessellator;
 using Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter.Serialization;
 using Xbim.Ifc4.Interfaces;
 using Net;
+using Math = System.Math;
 using Xbim.Common.Geometry;
 
 namespace Welletec.Pilot.Bim.ParserCore

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Xbim.Common.Geometry;
 using Xbim.Tessellator;
 namespace Welletec.Pilot.Bim.ParserCore
@@ -155,7 +158,7 @@ namespace Welletec.Pilot.Bim.ParserCore
         /// <summary>Кэш точек.</summary>
         public Dictionary<Vec3, int> IndexedCache;
         /// <summary>Кэш рёбер.</summary>
-        public HashSet<(int, int)> EdgeCache = new HashSet<(int, int)>();
+        public HashSet<(int start, int end)> EdgeCache = new HashSet<(int start, int end)>();
         /// <summary>Линии.</summary>
         public List<IndexedLineSegment> _lineSegments = new List<IndexedLineSegment>();
         /// <summary>Точки.</summary>

@@ -1,6 +1,5 @@
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.RevitHelpers;
 using Welletec.Pilot.BimUtils;
 using log4net;
 using System;
