@@ -87,7 +87,7 @@ namespace Welletec.Pilot.BimServer.Process
         {
             // Connect is skipped when already connected, so new parameters are applied only after
             // a prior Stop.
-            if (_serverStorage.GetConnectionState() == Welletec.Pilot.Common.Connection.ConnectionState.Connected)
+            if (_serverStorage.GetConnectionState() == Welletec.Pilot.Core.ConnectionState.Online)
                 ConnectionStateMessage?.Invoke(this, "Pilot-BIM-Server is already connected to Pilot-Server");
             else
                 ConnectCore();
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.BimServer.Process
 
         public void Disconnect()
         {
-            if (_serverStorage.GetConnectionState() == Welletec.Pilot.Common.Connection.ConnectionState.Disconnected)
+            if (_serverStorage.GetConnectionState() == Welletec.Pilot.Core.ConnectionState.Offline)
                 ConnectionStateMessage?.Invoke(this, "Pilot-BIM-Server is already offline");
             else
             {

@@ -25,6 +25,7 @@ using log4net;
 using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Connection;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 using Welletec.Pilot.Server.Api.Contracts;
 namespace Welletec.Pilot.BimServer.Process;
 
@@ -77,7 +78,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
         return
             _remoteSource.IsConnected
-                ? ConnectionState.Connected
+                ? ConnectionState.Online
                 : ConnectionState.Error;
     }
 
@@ -87,7 +88,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
     /// </summary>
     public void Start(ConnectionCredentials credentials)
     {
-        if (GetConnectionState() == ConnectionState.Connected)
+        if (GetConnectionState() == ConnectionState.Online)
             return;
         _credentials = credentials;
 

@@ -1,8 +1,6 @@
 using Welletec.Pilot.BimServer.Process.BimServerManager;
-using Welletec.Pilot.BimServer.Process.BimServerQueueEngine;
 using Welletec.Pilot.BimServer.Process.CollisionDetector;
 using Welletec.Pilot.BimServer.Process.Data;
-using Welletec.Pilot.BimServer.Process.Host;
 using Welletec.Pilot.BimServer.Process.SolidStorage;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimUtils.CollisionDetector;

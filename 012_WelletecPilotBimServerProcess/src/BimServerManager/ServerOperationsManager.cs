@@ -1,7 +1,6 @@
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimServer.Process.ServerOperations;
 using Welletec.Pilot.BimUtils;
-using Welletec.Pilot.BimUtils.MeshProcessor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ namespace Welletec.Pilot.BimServer.Process.CollisionDetector
 {
     using System;
     using System.Collections.Generic;
-    using BimServer.Process.ProcessingQueue;
+    using Welletec.Pilot.BimServer.Process.ProcessingQueue;
 
     /// <summary>
     /// Thread count used when zero is requested; it is a mutable static, so changing it affects

@@ -90,7 +90,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
         /// <summary>        
         /// Применить набор изменений
         /// Параметры source, policy не используются</summary>
-        public Guid Apply(IEnumerable<INChange> changes, ChangesetDataSource source = default, MergeChangePolicy mergePolicy = MergeChangePolicy.None, Guid? extensionId = null)
+        public Guid Apply(IEnumerable<INChange> changes, ChangesetDataSource source = default, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, Guid? extensionId = null)
         {
             // A fresh identity per call is the key that later matches the server's completion or
             // error callback to this changeset.
@@ -162,7 +162,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
         /// </summary>
         public IBimObjectModifier GetBimModifier()
         {
-            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.None, true);
+            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.Deny, true);
             return new BimObjectModifier(modifier, this, _fileStorage);
         }
 
@@ -171,18 +171,18 @@ namespace Welletec.Pilot.BimServer.Process.Data
         /// </summary>
         public IModifier GetModifier()
         {
-            return new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.None, true);
+            return new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.Deny, true);
         }
 
         public ICollisionModifier GetCollisionResultsModifier()
         {
-            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.None, true);
+            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.Deny, true);
             return new CollisionModifier(modifier, this, _fileStorage);
         }
 
         public IBimModelCheckerModifier GetBimModelCheckModifier()
         {
-            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.None, true);
+            var modifier = new Modifier(this, default(ChangesetDataSource), MergeChangePolicy.Deny, true);
             return new BimModelCheckerModifier(modifier, this, _fileStorage);
         }
 

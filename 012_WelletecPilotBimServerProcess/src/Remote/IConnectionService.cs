@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.BimServer.Process.Remote

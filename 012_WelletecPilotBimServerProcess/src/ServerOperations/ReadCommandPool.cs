@@ -4,7 +4,7 @@ namespace Welletec.Pilot.BimServer.Process.ServerOperations
     /// Pool of reusable read commands, created lazily up to five; every read helper returns the
     /// command to the pool even when the reader throws.
     /// </summary>
-    public class ReadCommandPool<T> : Common.Pool<T> where T : IDisposable
+    public class ReadCommandPool<T> : Common.Pool<T> where T : class, IDisposable
     {
         private const int DEFAULT_POOL_SIZE = 5;
 
@@ -29,7 +29,7 @@ namespace Welletec.Pilot.BimServer.Process.ServerOperations
             }
         }
 
-        public TResult ReadDto<TResult>(Func<T, TResult> reader) where TResult : BimConverters.Core.ServerOperations.IProvideDto<TResult>
+        public TResult ReadDto<TResult>(Func<T, TResult> reader) where TResult : DataClasses.IProvideDto<TResult>
         {
             var readCommand = Acquire();
             try
