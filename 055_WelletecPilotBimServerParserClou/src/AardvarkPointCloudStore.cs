@@ -40,7 +40,7 @@ internal class AardvarkPointCloudStore<T> {
     _storage = storage;
   }
 
-  public void Remove(string key, bool callOnRemove) {
+  public void Remove(string key, bool callOnRemove = false) {
     lock (_sync) {
       _storage.Cache.Remove(key, callOnRemove);
     }

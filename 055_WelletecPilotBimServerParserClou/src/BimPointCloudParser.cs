@@ -13,10 +13,8 @@ using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using log4net;
 using Welletec.Pilot.BimServer.ParserCloudPoints.Parser;
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.ParserCloudPoints.E57.ASTM_E57;
 using Welletec.Pilot.BimServer.ParserCloudPoints.E57;
 using Welletec.Pilot.BimServer.ParserCloudPoints.PointDataAdapters;
-using Welletec.Pilot.BimServer.ParserCloudPoints.Resources;
 
 using Uncodium.SimpleStore;
 

@@ -19,7 +19,7 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints;
 /// </summary>
 /// <typeparam name="TData">Point data</typeparam>
 /// <typeparam name="TDataAdapter">Point data adapter</typeparam>
-internal sealed class BimPointCloudParserCore<TData, TDataAdapter> : IBimPointCloudParser
+internal sealed partial class BimPointCloudParserCore<TData, TDataAdapter> : IBimPointCloudParser
     where TDataAdapter : PointDataAdapterBase<TData>, new()
 {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Welletec.Pilot.Bim.ParserInterfaces;
 using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimServer.Process.ObjectCreate;
 namespace Welletec.Pilot.BimServer.ParserCloudPoints;
 
 public class BinaryPointCloudStorage : BimAttributesProvider, IPointCloudStorage

@@ -1,4 +1,6 @@
-using Welletec.Pilot.BimConverters.Serialization;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Immutable;
 namespace Welletec.Pilot.BimServer.ParserCloudPoints
 {
@@ -295,7 +297,7 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints
         /// follow the deepest level, e.g. maxLevel 9 gives near 8 and mid 6; both floor at 0 for
         /// shallow trees.
         /// </summary>
-        public (int nearMin, int midMin) GetEffectiveLevelThresholds(int maxLevel)
+        public (int nearLevelMin, int midLevelMin) GetEffectiveLevelThresholds(int maxLevel)
         {
             if (!AutoTuneLevels)
                 return (NearLevelMin, MidLevelMin);

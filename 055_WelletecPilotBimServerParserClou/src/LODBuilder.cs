@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Aardvark.Base;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;

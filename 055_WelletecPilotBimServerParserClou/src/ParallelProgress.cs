@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Runtime.ExceptionServices;
 using System.Collections.Concurrent;
 using Aardvark.Base;

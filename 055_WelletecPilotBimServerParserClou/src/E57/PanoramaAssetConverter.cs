@@ -115,7 +115,7 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints.E57
             {
                 var pinhole = source.PinholeRepresentation;
 
-                asset.Kind = PanoramaKind.Pinhole;
+                asset.Kind = PanoramaKind.Perspective;
                 asset.WidthPx = pinhole.ImageWidth;
                 asset.HeightPx = pinhole.ImageHeight;
                 asset.FocalLengthMeters = pinhole.FocalLength;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Aardvark.Base;
+using Welletec.Pilot.Bim.ParserCore;
 
 namespace Welletec.Pilot.BimServer.ParserCloudPoints.Sampler;
 
