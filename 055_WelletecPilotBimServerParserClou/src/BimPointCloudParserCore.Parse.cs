@@ -64,13 +64,12 @@ internal sealed partial class BimPointCloudParserCore<TData, TDataAdapter>
             offset += chunk.SizeBytes;
         }
 
+        // The node table is written in order first; point data is then placed at its offsets.
         for (var index = 0; index < nodes.Count; index++)
-        {
-            var node = nodes[index];
-            SaveNodeData(dataBase, node, index);
-            if (node.ChunkId >= 0 && node.EnumeratingPointsCount > 0)
-                dataBase.AddPointsDataForNode(chunkOffsets[node.ChunkId] + node.OffsetInChunk, QuantizeNodePointData(node));
-        }
+            SaveNodeData(dataBase, nodes[index], index);
+
+        foreach (var node in nodes.Where(x => x.ChunkId >= 0 && x.EnumeratingPointsCount > 0))
+            dataBase.AddPointsDataForNode(chunkOffsets[node.ChunkId] + node.OffsetInChunk, QuantizeNodePointData(node));
 
         dataBase.AddChunkEntries(chunkEntries);
 

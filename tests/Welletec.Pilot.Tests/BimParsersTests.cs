@@ -145,3 +145,96 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using System.IO;
+    using System.Text;
+    using log4net;
+    using Welletec.Pilot.Bim.ParserInterfaces;
+    using Welletec.Pilot.BimConverters.Core.ServerOperations;
+    using Welletec.Pilot.BimServer.ParserCloudPoints;
+    using Welletec.Pilot.BimServer.ParserCore;
+    using Welletec.Pilot.BimServer.Process;
+
+    /// <summary>
+    /// The worker's point cloud job: a LAS file parsed by 055's parser (as 012's point cloud file
+    /// processor creates it) into 055's binary point cloud storage, read back with its reader.
+    /// </summary>
+    public class BimPointCloudParserTests
+    {
+        // An uncompressed LAS 1.2 file, point format 2 (with colour): a grid of points 0.5 apart,
+        // coloured by row.
+        private static void WriteLas(string path, int nx, int ny, int nz)
+        {
+            var count = nx * ny * nz;
+            using var bw = new BinaryWriter(File.Create(path));
+            bw.Write(Encoding.ASCII.GetBytes("LASF"));
+            bw.Write(new byte[20]);                // source id, encoding, GUID
+            bw.Write((byte)1); bw.Write((byte)2);   // version 1.2
+            bw.Write(new byte[64]);                // system, software
+            bw.Write((ushort)1); bw.Write((ushort)2026);
+            bw.Write((ushort)227);                 // header size
+            bw.Write(227u);                        // offset to points
+            bw.Write(0u);                          // variable length records
+            bw.Write((byte)2);                     // point data format
+            bw.Write((ushort)26);                  // record length
+            bw.Write((uint)count);
+            bw.Write(new byte[20]);                // points by return
+            bw.Write(0.001); bw.Write(0.001); bw.Write(0.001);
+            bw.Write(100.0); bw.Write(200.0); bw.Write(10.0);
+            bw.Write(100 + (nx - 1) * 0.5); bw.Write(100.0);
+            bw.Write(200 + (ny - 1) * 0.5); bw.Write(200.0);
+            bw.Write(10 + (nz - 1) * 0.5); bw.Write(10.0);
+            for (var x = 0; x < nx; x++)
+                for (var y = 0; y < ny; y++)
+                    for (var z = 0; z < nz; z++)
+                    {
+                        bw.Write(x * 500); bw.Write(y * 500); bw.Write(z * 500);
+                        bw.Write((ushort)0);
+                        bw.Write(new byte[6]);
+                        bw.Write((ushort)(x * 3000)); bw.Write((ushort)(y * 6000)); bw.Write((ushort)0xFF00);
+                    }
+        }
+
+        [Fact]
+        public void LasFileBecomesAPointCloudOctree()
+        {
+            var dir = Directory.CreateTempSubdirectory("pilot-cloud-").FullName;
+            try
+            {
+                var las = Path.Combine(dir, "scan.las");
+                var output = Path.Combine(dir, "scan.pcl");
+                WriteLas(las, 40, 25, 20);
+
+                var steps = new List<IBimProgressStep>();
+                var progress = new BimProgress(x => { lock (steps) steps.Add(x.step); });
+                using (var storage = new BinaryPointCloudStorage(output, (_, _, _) => { }))
+                {
+                    var arguments = new BaseParsingArguments().WithFilePath(las);
+                    new BimPointCloudParser().Parse(arguments, new BimDataProvider().WithPointCloudStorage(storage), progress,
+                        ProcessUtils.Instance, LogManager.GetLogger(typeof(BimPointCloudParserTests)));
+                }
+
+                using var reader = BinaryPointCloudReader.Open(output);
+                Assert.Equal(20000UL, reader.FileHeader.NumPoints);
+                // More points than a chunk holds: the root keeps a sample, its children the rest.
+                Assert.True(reader.Nodes.Count > 1);
+                Assert.All(reader.Nodes, n => Assert.True(n.NumPoints > 0));
+                Assert.Equal(20000L, reader.Nodes.Sum(n => (long)n.NumPoints));
+                // Colour without intensity: three bytes a point after three uint16 coordinates.
+                Assert.Equal(9, reader.FileHeader.PointSize);
+                var root = reader.FindNodeByIndex(0).Value;
+                Assert.True(root.NumPoints > 0);
+                Assert.Equal((int)root.NumPoints * 9, reader.ReadNodePayload(root).Length);
+                // The box is kept relative to the cloud's centre (109.75, 206, 14.75).
+                Assert.Equal(-9.75f, reader.FileHeader.MinPoint[0], 3);
+                Assert.Equal(ServerOperationStatus.Completed, steps.Last().Stage);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}

@@ -8,10 +8,10 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints.Sampler;
 /// <summary>
 /// Fills the inner nodes of the level-of-detail tree from their children, bottom up: a child
 /// point moves up to the parent when no point already taken for the parent lies within the
-/// parent's spacing (a grid of spacing-sized cells, not a true Poisson disk, hence the name).
-/// The root's spacing is the cloud's base spacing and halves at each level. A parent takes at
-/// most maxPointsPerChunk points; a child left with fewer than minPointsPerChunk points gives all
-/// of them up.
+/// parent's spacing (a grid of spacing-sized cells, not a true Poisson disk, hence the name);
+/// beyond maxPointsPerChunk the parent takes an even spread of those points.
+/// The root's spacing is the cloud's base spacing and halves at each level. A child left with
+/// fewer than minPointsPerChunk points offers all of them.
 /// </summary>
 internal static class NotPoissonSampler
 {
@@ -49,36 +49,48 @@ internal static class NotPoissonSampler
             }
         }
 
+        var childPositions = new V3f[8][];
+        var childColors = new T[8][];
+        var candidates = new List<(int child, int point)>();
         for (var i = 0; i < 8; i++)
         {
             var child = node.Children[i];
             if (child == null || child.EnumeratingPointsCount == 0)
                 continue;
 
-            var childPositions = child.Positions.ToArray();
-            var childColors = child.Colors.ToArray();
-            var accepted = new bool[childPositions.Length];
-            var giveAll = childPositions.Length < minPointsPerChunk;
-            for (var k = 0; k < childPositions.Length; k++)
+            childPositions[i] = child.Positions.ToArray();
+            childColors[i] = child.Colors.ToArray();
+            var giveAll = childPositions[i].Length < minPointsPerChunk;
+            for (var k = 0; k < childPositions[i].Length; k++)
             {
-                if (positions.Count >= maxPointsPerChunk)
-                    break;
-                if (giveAll || taken.Add(Cell(childPositions[k], node.Min, spacing)))
-                {
-                    accepted[k] = true;
-                    positions.Add(childPositions[k]);
-                    colors.Add(childColors[k]);
-                }
+                if (giveAll || taken.Add(Cell(childPositions[i][k], node.Min, spacing)))
+                    candidates.Add((i, k));
                 else
-                {
                     data.numRejectedPerChild[i]++;
-                }
             }
+        }
 
-            data.acceptedChildPointFlags.Add(accepted);
-            data.childrensPositions[i] = childPositions.Where((_, k) => !accepted[k]).ToArray();
+        // Over the limit the parent takes evenly spread candidates, so every child keeps a share.
+        var room = Math.Max(0, maxPointsPerChunk - positions.Count);
+        var step = candidates.Count > room && room > 0 ? (double)candidates.Count / room : 1.0;
+        var accepted = Enumerable.Range(0, 8).Select(i => childPositions[i] == null ? null : new bool[childPositions[i].Length]).ToArray();
+        for (var n = 0; n < Math.Min(room, candidates.Count); n++)
+        {
+            var (i, k) = candidates[(int)(n * step)];
+            accepted[i][k] = true;
+            positions.Add(childPositions[i][k]);
+            colors.Add(childColors[i][k]);
+        }
+
+        for (var i = 0; i < 8; i++)
+        {
+            if (childPositions[i] == null)
+                continue;
+            var flags = accepted[i];
+            data.acceptedChildPointFlags.Add(flags);
+            data.childrensPositions[i] = childPositions[i].Where((_, k) => !flags[k]).ToArray();
             data.childrensColors[i] = null;
-            child.SetPoints(data.childrensPositions[i], childColors.Where((_, k) => !accepted[k]).ToArray());
+            node.Children[i].SetPoints(data.childrensPositions[i], childColors[i].Where((_, k) => !flags[k]).ToArray());
         }
 
         node.SetPoints(positions, colors);
