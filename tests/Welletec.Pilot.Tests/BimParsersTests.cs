@@ -238,3 +238,96 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using System.IO;
+    using Welletec.Pilot.Bim.ParserCore;
+    using Welletec.Pilot.BimServer.ParserIfc;
+    using Xbim.Ifc4.Interfaces;
+
+    /// <summary>
+    /// 037's IFC rules that need no model: which schemas the parser takes, and the cache that lets
+    /// face sets of the same geometry share one result.
+    /// </summary>
+    public class BimIfcRulesTests
+    {
+        private static string SchemaCheck(string schemas)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.ifc");
+            File.WriteAllText(path, $"ISO-10303-21;\nHEADER;\nFILE_DESCRIPTION((''),'2;1');\nFILE_SCHEMA(({schemas}));\nENDSEC;\nDATA;\nENDSEC;\nEND-ISO-10303-21;\n");
+            try
+            {
+                return IfcSchemaValidator.GetSchemaVersion(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OnlyKnownIfcSchemasAreParsed()
+        {
+            Assert.Equal(string.Empty, SchemaCheck("'IFC4'"));
+            Assert.Equal(string.Empty, SchemaCheck("'IFC2X3'"));
+            Assert.Equal(string.Empty, SchemaCheck("'IFC4X3_ADD2'"));
+            Assert.Equal("File cannot be parsed, unsupported IFC schema: IFC5", SchemaCheck("'IFC5'"));
+        }
+
+        private sealed class Point : IIfcCartesianPoint
+        {
+            public Point(double x, double y, double z) { X = x; Y = y; Z = z; }
+            public double X { get; }
+            public double Y { get; }
+            public double Z { get; }
+        }
+
+        private sealed class PolyLoop : IIfcPolyLoop
+        {
+            public IEnumerable<IIfcCartesianPoint> Polygon { get; init; }
+        }
+
+        private sealed class OtherLoop : IIfcLoop { }
+
+        private sealed class FaceBound : IIfcFaceBound
+        {
+            public IIfcLoop Bound { get; init; }
+        }
+
+        private sealed class Face : IIfcFace
+        {
+            public IEnumerable<IIfcFaceBound> Bounds { get; init; }
+        }
+
+        private sealed class FaceSet : IIfcConnectedFaceSet
+        {
+            public IEnumerable<IIfcFace> CfsFaces { get; init; }
+        }
+
+        private static FaceSet Triangle(double shift, IIfcLoop loop = null) => new FaceSet
+        {
+            CfsFaces = new[]
+            {
+                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) } } } } }
+            }
+        };
+
+        [Fact]
+        public void FaceSetsOfTheSameGeometryShareOneResult()
+        {
+            var cache = new GeometryResultCache();
+            var created = 0;
+            Func<BimGeometryResult> create = () => { created++; return new BimGeometryResult(); };
+
+            var first = cache.GetOrCreate(Triangle(0), create);
+            // Coordinates equal to six decimals are the same geometry.
+            Assert.Same(first, cache.GetOrCreate(Triangle(0.0000001), create));
+            Assert.NotSame(first, cache.GetOrCreate(Triangle(0.5), create));
+            // A bound that is not a poly loop is never cached.
+            cache.GetOrCreate(Triangle(0, new OtherLoop()), create);
+            cache.GetOrCreate(Triangle(0, new OtherLoop()), create);
+            Assert.Equal(4, created);
+        }
+    }
+}

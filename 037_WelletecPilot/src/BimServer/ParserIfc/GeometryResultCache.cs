@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using Welletec.Pilot.Bim.ParserCore;
 using Welletec.Pilot.DataClasses;
 using ProtoBuf;
+using Welletec.Pilot.Transport;
 using Xbim.Ifc4.Interfaces;
 
 namespace Welletec.Pilot.BimServer.ParserIfc

@@ -1,5 +1,4 @@
 using Welletec.Pilot.BimServer.ParserCore;
-using XbimPluginGrpcProto;
 using System;
 using System.Collections.Generic;
 
