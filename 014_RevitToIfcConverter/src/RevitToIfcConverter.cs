@@ -64,7 +64,7 @@ namespace RevitToIfcConverter
             new DRule
             {
                 Id = Guid.Parse("{FA03D8DD-C518-4083-800E-D8C20C9FB472}"),
-                ChangeType = ChangeType.Modify,
+                ChangeType = ChangeType.Update,
                 FileExtension = ".rvt"
             }
         };

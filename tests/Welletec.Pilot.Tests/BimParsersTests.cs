@@ -331,3 +331,26 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using System.ComponentModel.Composition.Hosting;
+    using Welletec.Pilot.BimConverters.Core;
+    using Welletec.Pilot.DataClasses;
+
+    /// <summary>014: the Revit-to-IFC converter plug-in as a MEF host finds it.</summary>
+    public class RevitToIfcConverterTests
+    {
+        [Fact]
+        public void ConverterIsExportedForRevitFilesAndReportsRevitMissing()
+        {
+            using var container = new CompositionContainer(new TypeCatalog(typeof(RevitToIfcConverter.RevitToIfcConverter)));
+            var converter = Assert.Single(container.GetExportedValues<IConverterToIfc>());
+
+            Assert.Equal(new[] { (ChangeType.Create, ".rvt"), (ChangeType.Update, ".rvt") },
+                converter.Rules.Select(r => (r.ChangeType, r.FileExtension)));
+            // Revit is not installed here, so a host does not initialise the converter.
+            Assert.False(converter.IsConverterInstalled());
+        }
+    }
+}
