@@ -198,6 +198,23 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void CountPyramidSplitsOnlyCellsOverTheChunkLimit()
+        {
+            // A 4 x 4 x 4 count grid (Morton order): 10 points in cell 0, 1 in cell 63.
+            var grid = new long[64];
+            grid[0] = 10;
+            grid[63] = 1;
+            var pyramid = LODBuilder.createSumPyramid(grid, 4);
+            Assert.Equal(11, pyramid[0][0]);
+            Assert.Equal(new long[] { 10, 0, 0, 0, 0, 0, 0, 1 }, pyramid[1]);
+
+            // Over 5 points the root splits; octant 0 (10 points) splits again down to its cell,
+            // octant 7 (1 point) stays whole.
+            var nodes = LODBuilder.createNodes(pyramid, 5).OrderBy(x => x.name).ToList();
+            Assert.Equal(new[] { ("00", 10L), ("7", 1L) }, nodes.Select(x => (x.name, x.numPoints)));
+        }
+
+        [Fact]
         public void LasFileBecomesAPointCloudOctree()
         {
             var dir = Directory.CreateTempSubdirectory("pilot-cloud-").FullName;

@@ -1,22 +1,14 @@
-using System;
-
 namespace Welletec.Pilot.Bim.ParserCore
 {
     /// <summary>
     /// Ключ и подпись лицензии геометрического ядра C3D, которые BimEngine передаёт ядру.
-    /// Выданные продукту ключ и подпись в исходниках не хранятся: берутся из переменных окружения
-    /// PILOT_C3D_LICENSE_KEY и PILOT_C3D_LICENSE_SIGNATURE; без них ядро не включается.
+    /// Выданные продукту ключ и подпись в исходниках отсутствуют, поэтому они пусты и ядро не
+    /// включается (проверка лицензии ядра остаётся в силе).
     /// </summary>
     public class BimLicenseKeyHolder
     {
-        public BimLicenseKeyHolder()
-        {
-            Key = Environment.GetEnvironmentVariable("PILOT_C3D_LICENSE_KEY") ?? string.Empty;
-            Signature = Environment.GetEnvironmentVariable("PILOT_C3D_LICENSE_SIGNATURE") ?? string.Empty;
-        }
+        public string Key { get; } = string.Empty;
 
-        public string Key { get; }
-
-        public string Signature { get; }
+        public string Signature { get; } = string.Empty;
     }
 }
