@@ -6,6 +6,8 @@ using System.Collections.Generic;
 namespace Xbim.Ifc4.Interfaces
 {
     public interface IIfcRepresentationItem { }
+
+    public interface IIfcRepresentationContext : Xbim.Common.IPersistEntity { }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
     public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
     public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet { }

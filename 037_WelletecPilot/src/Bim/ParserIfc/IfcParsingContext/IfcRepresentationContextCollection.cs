@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Xbim.Ifc4;
 using Xbim.Ifc4.Interfaces;
 
 namespace Welletec.Pilot.Bim.ParserIfc.IfcParsingContext

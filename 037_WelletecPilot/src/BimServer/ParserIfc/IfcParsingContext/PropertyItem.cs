@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 {
