@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.Theme.Controls.SearchBox.SearchEditStrategy;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Controls.SearchBox
 {

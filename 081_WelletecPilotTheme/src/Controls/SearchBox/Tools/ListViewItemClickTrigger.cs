@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Theme.Controls.SearchBox.Tools
 {
@@ -34,7 +35,7 @@ namespace Welletec.Pilot.Theme.Controls.SearchBox.Tools
                                                  // Only clicks inside a ListViewItem count, and the
                                                  // command always gets a null parameter.
                                                  var listViewItem =
-                                                     a.OriginalSource.FindParent<ListViewItem>();
+                                                     (a.OriginalSource as DependencyObject)?.FindParent<ListViewItem>();
 
                                                  if (listViewItem != null)
                                                      command.Execute(null);

@@ -4,7 +4,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
     /// <summary>
     /// Shared base so every attribute comma shows the same localized hint.
     /// </summary>
-    public abstract class AttrubuteCommaBase : CommaToken
+    public abstract class AttributeCommaBase : CommaToken
     {
         public override string Hint => LocalizationResources.AttributeCommaTokenHint;
     }

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using Welletec.Pilot.VisualElements.Properties;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// The search box's grammar: the document search factory splits a typed query into tokens.
+    /// </summary>
+    public class SearchGrammarTests
+    {
+        /// <summary>
+        /// What the client's search context gives the grammar: the types to pick from.
+        /// </summary>
+        private class TypesContext : ISearchExpressionContext
+        {
+            public bool IsInvariantCulture { get; set; }
+
+            public IEnumerable<IPresetItem> GetPresetItems(IToken target)
+            {
+                return target is TypeArgumentToken
+                    ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") }
+                    : new IPresetItem[0];
+            }
+
+            public IList<IToken> ValidateNextTokens(ISearchExpression expression, IToken token, IList<IToken> nextTokens)
+            {
+                return nextTokens;
+            }
+        }
+
+        private static ISearchExpression Parse(string text, bool invariant = false)
+        {
+            return new SearchExpressionFactory().Parse(text, new TypesContext { IsInvariantCulture = invariant });
+        }
+
+        [Fact]
+        public void TypedQuerySplitsIntoTokensAndGivesItsTextBack()
+        {
+            const string text = "→type Drawing, document; \"annual report\" -draft";
+            var expression = Parse(text);
+
+            Assert.True(expression.IsValid);
+            Assert.False(expression.IsIncomplete);
+            Assert.Equal(text, expression.ToString());
+            Assert.Equal(new[] { "8", "7" }, expression.Tokens.OfType<TypeArgumentToken>().Select(x => x.Id));
+            Assert.Equal("annual report", expression.Tokens.OfType<QuotedSearchPhraseToken>().Single().Value);
+
+            // "-" makes the next word a term that must not occur; the whitespace after it ends that.
+            var word = expression.Tokens.OfType<SearchPhraseToken>().Single();
+            Assert.Equal("draft", word.Value);
+            Assert.Equal(TermOccur.MustNot, word.Context["TermOccur"].Value);
+            Assert.Null(expression.Tokens.OfType<TypeArgumentToken>().First().Context["TermOccur"].Value);
+
+            // A word goes to the full-text query with the query syntax escaped, wildcards kept.
+            Assert.Equal(@"a\+b\:c*", SearchExpressionBase.EscapeKeyword("a+b:c*"));
+        }
+
+        [Fact]
+        public void SavedFormIsReadByAliasAndIdAndShownByName()
+        {
+            var expression = Parse("→type 7; x", invariant: true);
+
+            Assert.True(expression.IsValid);
+            Assert.Equal("Document", expression.Tokens.OfType<TypeArgumentToken>().Single().Value);
+            Assert.Equal("→type Document; x", expression.ToString());
+        }
+
+        [Fact]
+        public void ErrorsAreReported()
+        {
+            // An unknown keyword is not searched for as a word.
+            var unknownKeyword = Parse("→foo bar");
+            Assert.False(unknownKeyword.IsValid);
+            Assert.Equal(Resources.SearchPhraseCantStartWithSpecialSymbols, unknownKeyword.GetValidationErrorText());
+
+            // A quote left open leaves the expression incomplete.
+            var unclosed = Parse("\"annual report");
+            Assert.True(unclosed.IsValid);
+            Assert.True(unclosed.IsIncomplete);
+
+            // A type must be one the context offers.
+            var unknownType = Parse("→type Letter;");
+            Assert.False(unknownType.IsValid);
+            Assert.Equal(string.Format(Resources.TypeArgumentTokenError, "Letter"), unknownType.GetValidationErrorText());
+
+            // Text nothing may read there (after a closing quote only whitespace may follow).
+            var unexpected = Parse("\"a\"b");
+            Assert.False(unexpected.IsValid);
+            Assert.IsType<Theme.Controls.SearchBox.Grammar.UnexpectedToken>(unexpected.Tokens.Last());
+            Assert.Equal("b", ((IArgumentToken)unexpected.Tokens.Last()).Value);
+        }
+    }
+}
