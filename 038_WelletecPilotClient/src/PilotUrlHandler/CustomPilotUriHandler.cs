@@ -109,15 +109,15 @@ namespace Welletec.Pilot.Client.PilotUrlHandler
             if (Uri.TryCreate(url, UriKind.Absolute, out var parsedUrl))
             {
                 //args > { objectId, versionPosition, AnnotationGuid }
-                var objectId = SharpVectors.HttpUtility.ParseQueryString(parsedUrl.Query).Get("id");
+                var objectId = System.Web.HttpUtility.ParseQueryString(parsedUrl.Query).Get("id");
                 args.Add(objectId);
 
-                var objectVersion = SharpVectors.HttpUtility.ParseQueryString(parsedUrl.Query).Get("v");
+                var objectVersion = System.Web.HttpUtility.ParseQueryString(parsedUrl.Query).Get("v");
                 // Missing version or annotation use the same defaults as the custom scheme,
                 // keeping both paths consistent.
                 args.Add(objectVersion ?? "-1");
 
-                var annotationId = SharpVectors.HttpUtility.ParseQueryString(parsedUrl.Query).Get("a");
+                var annotationId = System.Web.HttpUtility.ParseQueryString(parsedUrl.Query).Get("a");
                 args.Add(annotationId ?? Guid.Empty.ToString());
             }
 

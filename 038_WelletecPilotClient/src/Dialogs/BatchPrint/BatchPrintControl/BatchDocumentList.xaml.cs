@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Welletec.Pilot.Client.DocumentPreview;
 using System.Windows.Controls;
 
