@@ -72,6 +72,20 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void DateRangeIsOneRangeAGroup()
+        {
+            var range = Parse("→created 2020-01..2021-12-31;");
+            Assert.True(range.IsValid);
+            Assert.Equal(new[] { "2020", "2021" }, range.Tokens.OfType<YearToken>().Select(x => x.Value));
+            Assert.Single(range.Tokens.OfType<DateRangeToken>());
+            Assert.IsType<CreatedKeywordToken>(range.Tokens.OfType<DayToken>().Single().Context[TokenBase.GroupParentKey].Value);
+
+            // A second ".." within the same range is not allowed; after a comma a new range is.
+            Assert.False(Parse("→created 2020..2021..2022;").IsValid);
+            Assert.True(Parse("→created 2020..2021, 2023..2024;").IsValid);
+        }
+
+        [Fact]
         public void ErrorsAreReported()
         {
             // An unknown keyword is not searched for as a word.

@@ -42,11 +42,16 @@ namespace Welletec.Pilot.Theme.Controls.SearchBox.Grammar
 
         public IList<IToken> GetNextTokens(IList<IToken> expressionTokens)
         {
-            return (ValidNextTypes ?? new List<Type>())
-                .Where(x => !x.IsAbstract)
-                .Select(x => (IToken)Activator.CreateInstance(x))
+            return CreateNextTokens()
                 .Where(x => x.IsValidAsNext(expressionTokens))
                 .ToList();
+        }
+
+        internal IEnumerable<IToken> CreateNextTokens()
+        {
+            return (ValidNextTypes ?? new List<Type>())
+                .Where(x => !x.IsAbstract)
+                .Select(x => (IToken)Activator.CreateInstance(x));
         }
 
         /// <summary>
@@ -127,7 +132,8 @@ namespace Welletec.Pilot.Theme.Controls.SearchBox.Grammar
 
             var isInvariant = items != null && items.IsInvariantCulture;
             var end = expressionString.Length;
-            foreach (var next in GetNextTokens(new List<IToken>()).OfType<IKeywordToken>())
+            // Every keyword that may follow ends the value, whether or not it would be valid there.
+            foreach (var next in CreateNextTokens().OfType<IKeywordToken>())
             {
                 var alias = isInvariant ? next.SerializationAlias : next.Alias;
                 if (string.IsNullOrEmpty(alias))
