@@ -2,13 +2,14 @@
 // an execute and a can-execute delegate, with RaiseCanExecuteChanged, IsActive and the hint and
 // input-gesture texts the program's tooltips read. The program's Prism build made its commands
 // property-changed sources (derived commands call NotifyOfPropertyChange), so this one derives from
-// Caliburn.Micro's PropertyChangedBase.
+// Caliburn.Micro's PropertyChangedBase, and implemented the Theme's IRaiseCanExecuteChangedCommand
+// (the client hands its commands out as such).
 using System;
 using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism.Commands
 {
-    public abstract class DelegateCommandBase : Caliburn.Micro.PropertyChangedBase, ICommand
+    public abstract class DelegateCommandBase : Caliburn.Micro.PropertyChangedBase, ICommand, Welletec.Pilot.Theme.Tools.IRaiseCanExecuteChangedCommand
     {
         private readonly Action<object> _executeMethod;
         private readonly Func<object, bool> _canExecuteMethod;
