@@ -54,11 +54,14 @@ namespace Welletec.Pilot.Tests
             // "-" makes the next word a term that must not occur; the whitespace after it ends that.
             var word = expression.Tokens.OfType<SearchPhraseToken>().Single();
             Assert.Equal("draft", word.Value);
-            Assert.Equal(TermOccur.MustNot, word.Context["TermOccur"].Value);
-            Assert.Null(expression.Tokens.OfType<TypeArgumentToken>().First().Context["TermOccur"].Value);
+            Assert.Equal(TermOccur.MustNot, word.Context.GetTermOccur());
+            Assert.Equal(TermOccur.Must, expression.Tokens.OfType<TypeArgumentToken>().First().Context.GetTermOccur());
 
-            // A word goes to the full-text query with the query syntax escaped, wildcards kept.
+            // What goes to the full-text query: a word with the query syntax escaped (wildcards
+            // kept), a quoted phrase as one phrase.
             Assert.Equal(@"a\+b\:c*", SearchExpressionBase.EscapeKeyword("a+b:c*"));
+            Assert.Equal("\"annual report\"", SearchExpressionBase.EscapeSearchPhrase("annual report"));
+            Assert.Equal(@"""say \""hi\"" \\""", SearchExpressionBase.EscapeSearchPhrase(@"say ""hi"" \"));
         }
 
         [Fact]

@@ -88,6 +88,14 @@ namespace Welletec.Pilot.Theme.Controls.SearchBox.Grammar
         }
 
         /// <summary>
+        /// A phrase searched for as a whole: in quotes, its backslashes and quotes escaped.
+        /// </summary>
+        public static string EscapeSearchPhrase(string phrase)
+        {
+            return "\"" + (phrase ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+
+        /// <summary>
         /// The text of the tokens after the start token.
         /// </summary>
         public override string ToString()
