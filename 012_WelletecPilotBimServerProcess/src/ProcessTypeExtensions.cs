@@ -10,9 +10,9 @@ namespace Welletec.Pilot.BimServer.Process
         {
             switch (changeType)
             {
-                case ChangeType.Added: return ProcessType.Create;
-                // Removed maps to Update; Modified and other change types throw.
-                case ChangeType.Removed: return ProcessType.Update;
+                case ChangeType.Create: return ProcessType.Create;
+                // Delete maps to Update; Update and other change types throw.
+                case ChangeType.Delete: return ProcessType.Update;
                     
                 default:
                     throw new ArgumentOutOfRangeException(nameof(changeType), changeType, null);
@@ -39,7 +39,7 @@ namespace Welletec.Pilot.BimServer.Process
         /// A change counts as an Update only when the new object has more previous snapshots than
         /// the old one; otherwise it is a Create.
         /// </summary>
-        public static ProcessType GetTypeOfChange(DChange change)
+        public static ProcessType GetTypeOfChange(this DChange change)
         {
             if (change.Old == null)
                 return ProcessType.Create;

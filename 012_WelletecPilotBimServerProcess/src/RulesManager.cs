@@ -67,37 +67,37 @@ namespace Welletec.Pilot.BimServer.Process
         public RulesManager()
         {
             CreateRule(CreateIFCFileRuleId, ChangeType.Create, ".ifc");
-            CreateRule(UpdateIFCFileRuleId, ChangeType.Edit, ".ifc");
+            CreateRule(UpdateIFCFileRuleId, ChangeType.Update, ".ifc");
 
             CreateRule(CreateSTPFileRuleId, ChangeType.Create, ".stp");
-            CreateRule(UpdateSTPFileRuleId, ChangeType.Edit, ".stp");
+            CreateRule(UpdateSTPFileRuleId, ChangeType.Update, ".stp");
 
             CreateRule(CreateSTEPFileRuleId, ChangeType.Create, ".step");
-            CreateRule(UpdateSTEPFileRuleId, ChangeType.Edit, ".step");
+            CreateRule(UpdateSTEPFileRuleId, ChangeType.Update, ".step");
 
             CreateRule(CreateSATFileRuleId, ChangeType.Create, ".sat");
-            CreateRule(UpdateSATFileRuleId, ChangeType.Edit, ".sat");
+            CreateRule(UpdateSATFileRuleId, ChangeType.Update, ".sat");
 
             CreateRule(CreateJTFileRuleId, ChangeType.Create, ".jt");
-            CreateRule(UpdateJTFileRuleId, ChangeType.Edit, ".jt");
+            CreateRule(UpdateJTFileRuleId, ChangeType.Update, ".jt");
 
             CreateRule(CreateSTLFileRuleId, ChangeType.Create, ".stl");
-            CreateRule(UpdateSTLFileRuleId, ChangeType.Edit, ".stl");
+            CreateRule(UpdateSTLFileRuleId, ChangeType.Update, ".stl");
 
             // Both the short and the long extension spelling get their own rules.
             CreateRule(CreateIGSFileRuleId, ChangeType.Create, ".igs");
-            CreateRule(UpdateIGSFileRuleId, ChangeType.Edit, ".igs");
+            CreateRule(UpdateIGSFileRuleId, ChangeType.Update, ".igs");
             CreateRule(CreateIGESFileRuleId, ChangeType.Create, ".iges");
-            CreateRule(UpdateIGESFileRuleId, ChangeType.Edit, ".iges");
+            CreateRule(UpdateIGESFileRuleId, ChangeType.Update, ".iges");
 
             CreateRule(CreateLAZFileRuleId, ChangeType.Create, ".laz");
-            CreateRule(UpdateLAZFileRuleId, ChangeType.Edit, ".laz");
+            CreateRule(UpdateLAZFileRuleId, ChangeType.Update, ".laz");
 
             CreateRule(CreateLASFileRuleId, ChangeType.Create, ".las");
-            CreateRule(UpdateLASFileRuleId, ChangeType.Edit, ".las");
+            CreateRule(UpdateLASFileRuleId, ChangeType.Update, ".las");
 
             CreateRule(CreateE57FileRuleId, ChangeType.Create, ".e57");
-            CreateRule(UpdateE57FileRuleId, ChangeType.Edit, ".e57");
+            CreateRule(UpdateE57FileRuleId, ChangeType.Update, ".e57");
         }
 
         public IEnumerable<DRule> GetRules()

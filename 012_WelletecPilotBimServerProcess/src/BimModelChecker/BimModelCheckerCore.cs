@@ -16,6 +16,7 @@ using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.BimUtils.CollisionDetector;
 using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
 using Welletec.Pilot.DataClasses;
+using SearchSetStateProvider = Welletec.Pilot.BimServer.Process.ModelSearchService.SearchSetStateProvider;
 using Welletec.Pilot.DataModifier;
 using log4net;
 
@@ -210,7 +211,7 @@ namespace Welletec.Pilot.BimServer.Process.BimModelChecker
         private BimModelCheckerSearchSetItemInstance ReadSearchInstance(DRelation relation)
         {
             string[] suffix = relation.Name.Split(":");
-            var cardinality = suffix.Count() == 2 ? Enum.Parse<BimCardinality>(suffix[1]) : BimCardinality.Max;
+            var cardinality = suffix.Count() == 2 ? Enum.Parse<BimCardinality>(suffix[1]) : BimCardinality.Expected;
             return new BimModelCheckerSearchSetItemInstance(_dataSource.GetObject(relation.TargetId), cardinality);
         }
 

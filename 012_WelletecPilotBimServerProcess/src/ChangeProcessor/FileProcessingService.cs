@@ -27,22 +27,22 @@ namespace Welletec.Pilot.BimServer.Process.ChangeProcessor
 
             _dataSource.Subscribe(new[] { BimGlobalSettings.SettingsObjectId }, this);
             var commonSettings = this.LoadCommonSettings(BimGlobalSettings.SettingsObjectId);
-            // Falls back to AfterRuleFileUpload when the settings object is absent.
-            _sourceFilesProcessingType = commonSettings?.SourceFilesProcessingType ?? SourceFilesProcessingType.AfterRuleFileUpload;
+            // Falls back to Manual when the settings object is absent.
+            _sourceFilesProcessingType = commonSettings?.SourceFilesProcessingType ?? SourceFilesProcessingType.Manual;
         }
 
         /// <summary>
-        /// In Always mode every change is processed; otherwise only objects whose
+        /// In Automatic mode every change is processed; otherwise only objects whose
         /// "pilot_bim_file_auto_processing" attribute equals 1, and a missing attribute means no
         /// processing.
         /// </summary>
         public bool CanProcessChange(INChange change)
         {
-            if (_sourceFilesProcessingType == SourceFilesProcessingType.Always)
+            if (_sourceFilesProcessingType == SourceFilesProcessingType.Automatic)
                 return true;
 
             const string pilotBimFileAutoProcess = "pilot_bim_file_auto_processing";
-            var value = change.New.Attributes.GetValueOrDefault(pilotBimFileAutoProcess);
+            var value = DictionaryExtensions.GetValueOrDefault(change.New.Attributes, pilotBimFileAutoProcess);
             if (value == null)
                 return false;
             return value.IntValue == 1;
@@ -88,7 +88,7 @@ namespace Welletec.Pilot.BimServer.Process.ChangeProcessor
                 if (id != BimGlobalSettings.SettingsObjectId) continue;
                 var commonSettings = this.LoadCommonSettings(id);
 
-                _sourceFilesProcessingType = commonSettings?.SourceFilesProcessingType ?? SourceFilesProcessingType.AfterRuleFileUpload;
+                _sourceFilesProcessingType = commonSettings?.SourceFilesProcessingType ?? SourceFilesProcessingType.Manual;
             }
         }
 

@@ -8,6 +8,7 @@ using Welletec.Pilot.BimUtils.CollisionDetector;
 using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
 using Welletec.Pilot.DataClasses;
 using log4net;
+using JournalRequest = Welletec.Pilot.BimUtils.CollisionDetector.JournalRequest;
 using Welletec.Pilot.BimServer.Process.Data;
 
 namespace Welletec.Pilot.BimServer.Process.CollisionDetector

@@ -48,7 +48,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
 
             // Null when the object does not exist, which leads to the null return below.
             Guid[] ids = ifcObject?.Relations
-                                         .Where(r => r.Type == RelationType.Source)
+                                         .Where(r => r.Type == RelationType.SourceFiles)
                                          .Select(x => x.TargetId)
                                          .Distinct()
                                          .ToArray();
@@ -368,7 +368,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
         /// </summary>
         private Guid FindParentProjectId(INObject ifcObject)
         {
-            if (ifcObject.StateInfo.State == ObjectState.Exists)
+            if (ifcObject.StateInfo.State == ObjectState.Alive)
             {
                 return ifcObject.ParentId;
             }

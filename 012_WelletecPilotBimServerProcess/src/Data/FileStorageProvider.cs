@@ -63,7 +63,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
         {
             // Only files this provider registered are deleted. Ids it does not know are no-ops.
             if (_files.TryRemove(fileId, out string physicalPath))
-                physicalPath.DeleteFile();
+                File.Delete(physicalPath);
         }
 
         public IFileInfo OpenFile(INFile file)

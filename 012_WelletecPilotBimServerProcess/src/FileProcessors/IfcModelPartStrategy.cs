@@ -23,7 +23,7 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
             // Stores the MD5 of the file just processed on the model part, so the part shows which
             // IFC content it reflects.
             modelPartBuilder
-                .SetAttribute("last_processed_ifc_md5", fileInfo.IfcFile.Md5.ConvertToString());
+                .SetAttribute("last_processed_ifc_md5", fileInfo.IfcFile.Md5.ToOldMd5String());
         }
     }
 }

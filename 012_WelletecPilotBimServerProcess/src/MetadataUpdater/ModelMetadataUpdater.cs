@@ -202,7 +202,7 @@ internal class ModelMetadataUpdater : IModelMetadataUpdaterProcessor
             // FirstOrDefault yields a default relation when none exists, so TargetId comes out
             // empty and is skipped below.
             var ibId = part.Relations
-            .FirstOrDefault(r => r.Type == RelationType.Info).TargetId;
+            .FirstOrDefault(r => r.Type == RelationType.SourceFiles).TargetId;
             if (ibId == Guid.Empty)
                 continue;
 

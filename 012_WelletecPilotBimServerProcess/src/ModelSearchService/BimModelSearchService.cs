@@ -49,11 +49,11 @@ internal class BimModelSearchService : IBimModelSearchService
     {
         switch (ex.Type)
         {
-            case ResolveReferencesErrorType.CyclicalReferenceDetected:
+            case ResolveReferencesErrorType.CyclicalReference:
                 return $"Has cyclical references. While traversing references the {ex.FaultyReference} reference was encountered more than 1 time.";
-            case ResolveReferencesErrorType.ReferenceNotFound:
+            case ResolveReferencesErrorType.SearchSetNotFound:
                 return $"The referenced search set {ex.FaultyReference} is not found";
-            case ResolveReferencesErrorType.InvalidReferenceData:
+            case ResolveReferencesErrorType.SearchSetInvalid:
                 // A null FaultyReference means the root search set itself failed validation rather
                 // than a referenced one.
                 if (ex.FaultyReference == null)

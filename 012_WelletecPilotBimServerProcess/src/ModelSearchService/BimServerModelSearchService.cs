@@ -1,5 +1,9 @@
 namespace Welletec.Pilot.BimServer.Process.ModelSearchService;
 
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using Welletec.Pilot.BimServer.Process.Data;
 using Welletec.Pilot.BimServer.ParserCore;

@@ -1,5 +1,9 @@
 namespace Welletec.Pilot.BimServer.Process.ModelSearchService;
 
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Collections.Concurrent;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 

@@ -1,5 +1,9 @@
 namespace Welletec.Pilot.BimServer.Process.ModelSearchService;
 
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;

@@ -22,7 +22,7 @@ namespace Welletec.Pilot.BimServer.Process.ModelSearchService
             result = null;
             var searchSetObject = _dataSource.GetObject(searchSetId);
             // Missing, deleted and unavailable objects all report false with a null result.
-            if (searchSetObject == null || searchSetObject.StateInfo.State == ObjectState.Deleted || searchSetObject.StateInfo.State == ObjectState.NotAvailable)
+            if (searchSetObject == null || searchSetObject.StateInfo.State == ObjectState.InRecycleBin || searchSetObject.StateInfo.State == ObjectState.DeletedPermanently)
                 return false;
             result = ReadSearchFromObject(searchSetObject);
 

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Welletec.Pilot.BimServer.Process.Data;
 using Welletec.Pilot.Bim.Search.SDK;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
@@ -61,9 +65,9 @@ internal static class BimDefaultObjectCreator
         var stemId = Guid.NewGuid();
         modifier.CreateObject(stemId, parentId, typeId)
             .SetAttribute("name", name)
-            .SetAttribute("defaultStyle", true.ToInt());
+            .SetAttribute("defaultStyle", Convert.ToInt32(true));
         //создание отношения
-        modifier.AddRelation(stemId, searchSetId, RelationType.CustomRelation, "bimStyleRelation:255,255,255,255:true");
+        modifier.AddRelation(stemId, searchSetId, RelationType.Custom, "bimStyleRelation:255,255,255,255:true");
 
         return stemId;
     }

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.BimServer.Process.ServerOperations
         private const int DEFAULT_POOL_SIZE = 5;
 
         public ReadCommandPool(Func<Common.Pool<T>, T> factory)
-            : base(DEFAULT_POOL_SIZE, factory, Common.LoadingMode.Lazy, Common.AccessMode.ModifyFree)
+            : base(DEFAULT_POOL_SIZE, factory, Common.LoadingMode.Lazy, Common.AccessMode.FIFO)
         {
         }
 

@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using System.Data.SQLite;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 

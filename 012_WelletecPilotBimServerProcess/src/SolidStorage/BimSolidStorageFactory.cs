@@ -10,6 +10,7 @@ using Welletec.Pilot.BimUtils.Exceptions;
 using Welletec.Pilot.DataClasses;
 using IDataSource = Welletec.Pilot.BimServer.Process.Data.IDataSource;
 using log4net;
+using SolidStorageNotFoundException = Welletec.Pilot.BimUtils.Exceptions.SolidStorageNotFoundException;
 
 namespace Welletec.Pilot.BimServer.Process.SolidStorage
 {

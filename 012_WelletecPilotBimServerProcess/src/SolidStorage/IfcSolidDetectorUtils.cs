@@ -16,7 +16,7 @@ namespace Welletec.Pilot.BimServer.Process.SolidStorage
 			INObject obj = dataSource.GetObject(modelPartId);
 			// Objects still in the Create or Destroy state count as absent here, the same as a
 			// missing object.
-			if (obj == null || obj.StateInfo.State == ObjectState.Create || obj.StateInfo.State == ObjectState.Destroy)
+			if (obj == null || obj.StateInfo.State == ObjectState.InRecycleBin || obj.StateInfo.State == ObjectState.DeletedPermanently)
 			{
 				throw new Exception($"Model part {modelPartId} not found.");
 			}

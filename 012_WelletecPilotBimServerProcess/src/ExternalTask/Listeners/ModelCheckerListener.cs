@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
 using Welletec.Pilot.BimServer.Process.BimModelChecker;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.RabbitMq.Interfaces;
 using log4net;

@@ -121,7 +121,7 @@ internal class ModelMetadataVersionUpdaterV10 : IModelMetadataVersionUpdater
     /// </summary>
     private SearchSetState BuildSearchSet(Guid modelPartId, List<string> classes)
     {
-        var searchSetBuilder = ModelSearchSetBuilder.CreateBuilder();
+        var searchSetBuilder = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.And);
         var modelPartExpression = ModelSearchExpressionsBuilder.CreateBuilder();
         modelPartExpression.AddExpression(ModelProperty.ModelPartId.EqualTo(modelPartId));
         searchSetBuilder.AddExpressions(modelPartExpression);
@@ -143,7 +143,7 @@ internal class ModelMetadataVersionUpdaterV10 : IModelMetadataVersionUpdater
     {
         if (obj.Attributes.TryGetValue(BimConstants.NameKey, out var name))
         {
-            return name;
+            return (string)name;
         }
 
         return string.Empty;
@@ -181,7 +181,7 @@ internal class ModelMetadataVersionUpdaterV10 : IModelMetadataVersionUpdater
     private List<string> GetIfcTypes(DValue ifcClasses)
     {
         var result = new List<string>();
-        if (string.IsNullOrEmpty(ifcClasses))
+        if (string.IsNullOrEmpty((string)ifcClasses))
         {
             return result;
         }

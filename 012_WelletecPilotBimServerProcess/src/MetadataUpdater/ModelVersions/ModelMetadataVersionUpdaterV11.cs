@@ -60,8 +60,8 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
 
                 // The left set is attached under "bimRelationA" and the right under
                 // "bimRelationB"; both target the journal.
-                modifier.AddRelation(leftSearchSetId, collisionJournal.Id, RelationType.Target, "bimRelationA");
-                modifier.AddRelation(rightSearchSetId, collisionJournal.Id, RelationType.Target, "bimRelationB");
+                modifier.AddRelation(leftSearchSetId, collisionJournal.Id, RelationType.Custom, "bimRelationA");
+                modifier.AddRelation(rightSearchSetId, collisionJournal.Id, RelationType.Custom, "bimRelationB");
 
             }
 

@@ -84,7 +84,7 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
                 return;
 
             var serializer = new SearchSetSerializer();  
-            if(!serializer.TryDeserializeFromJson(searchRequestString, out var searchSetState))
+            if(!serializer.TryDeserializeFromJson((string)searchRequestString, out var searchSetState))
                 return;
 
             if (searchSetState == null)

@@ -1,5 +1,6 @@
 using System;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.BimConverters.Core.ServerOperations
 {
@@ -8,7 +9,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
     /// a model check or a metadata update, with its state and progress.
     /// </summary>
     [ProtoContract]
-    public class ServerOperation
+    public class ServerOperation : IProvideDto<ServerOperation>
     {
         [ProtoMember(1)]
         public Guid Id { get; set; }
@@ -51,5 +52,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         /// </summary>
         [ProtoMember(12)]
         public string Handler { get; set; }
+
+        ServerOperation IProvideDto<ServerOperation>.Dto => this;
     }
 }
