@@ -7,5 +7,15 @@ namespace Welletec.Pilot.DataClasses
     {
         Deny = 0,
         Allow = 1,
+        /// <summary>
+        /// The client repository adds these changes to its open parallel transaction.
+        /// </summary>
+        MergeParallel = 2,
+        // Names the client core uses for the default policy.
+        Local = Deny,
+        Current = Deny,
+        None = Deny,
+        NotSpecified = Deny,
+        Fail = Deny,
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.SDK
 {

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.ClientCore

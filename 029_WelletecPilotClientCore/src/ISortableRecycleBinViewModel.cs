@@ -1,5 +1,6 @@
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
 
 namespace Welletec.Pilot.ClientCore
 {

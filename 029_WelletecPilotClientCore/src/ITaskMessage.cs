@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.ProjectionsRepository;
 
 
 namespace Welletec.Pilot.ClientCore

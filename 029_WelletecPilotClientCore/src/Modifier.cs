@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.ClientCore

@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.ClientCore
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.ClientCore
 {

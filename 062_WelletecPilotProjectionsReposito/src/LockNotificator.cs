@@ -5,6 +5,7 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using System;
 using System.Collections.Generic;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

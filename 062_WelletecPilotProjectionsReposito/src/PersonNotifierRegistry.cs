@@ -15,8 +15,8 @@ namespace Welletec.Pilot.ProjectionsRepository
     {
         private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
 
-        private readonly Dictionary<Guid, List<WeakReference<IObjectsListener>>> _listeners =
-            new Dictionary<Guid, List<WeakReference<IObjectsListener>>>();
+        private readonly Dictionary<Guid, List<System.WeakReference<IObjectsListener>>> _listeners =
+            new Dictionary<Guid, List<System.WeakReference<IObjectsListener>>>();
 
         private static readonly ReferenceEqualityComparer<IObjectsListener> Comparer =
             new ReferenceEqualityComparer<IObjectsListener>();
@@ -35,11 +35,11 @@ namespace Welletec.Pilot.ProjectionsRepository
                 {
                     if (!_listeners.TryGetValue(id, out var list))
                     {
-                        list = new List<WeakReference<IObjectsListener>>(1);
+                        list = new List<System.WeakReference<IObjectsListener>>(1);
                         _listeners[id] = list;
                     }
 
-                    list.Add(new WeakReference<IObjectsListener>(listener));
+                    list.Add(new System.WeakReference<IObjectsListener>(listener));
                 }
             }
             finally
@@ -86,11 +86,11 @@ namespace Welletec.Pilot.ProjectionsRepository
             ClearReferences(staleReference);
         }
 
-        private IList<(Guid, WeakReference<IObjectsListener>)> NotifyInternal(NotificationType notificationType, IReadOnlyList<Guid> idsCollection)
+        private IList<(Guid, System.WeakReference<IObjectsListener>)> NotifyInternal(NotificationType notificationType, IReadOnlyList<Guid> idsCollection)
         {
             // Avoid risks of deadlock as much as possible.
             // We return this collection and clean it up after releasing the lock
-            var staleReferences = new List<(Guid, WeakReference<IObjectsListener>)>();
+            var staleReferences = new List<(Guid, System.WeakReference<IObjectsListener>)>();
 
             // Reference comparison, so two listeners that are equal by Equals still each get their
             // own call, and one listener on several ids is called once.
@@ -140,7 +140,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// Takes the write lock only when there is something stale; removal is by reference, so an
         /// entry already removed by another thread is simply not found.
         /// </summary>
-        private void ClearReferences(IList<(Guid, WeakReference<IObjectsListener>)> staleReference)
+        private void ClearReferences(IList<(Guid, System.WeakReference<IObjectsListener>)> staleReference)
         {
             if (!staleReference.Any())
                 return;

@@ -20,6 +20,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using CachedMetadata = Welletec.Pilot.ProjectionsRepository.Data.CachedMetadata;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

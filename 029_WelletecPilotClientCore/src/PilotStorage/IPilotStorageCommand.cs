@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Contexts;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.ClientCore.PilotStorage
 {

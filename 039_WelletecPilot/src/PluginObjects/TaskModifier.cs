@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.Security.Permissions;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.PluginObjects
 {

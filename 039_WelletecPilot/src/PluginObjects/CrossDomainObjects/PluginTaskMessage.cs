@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
+using ITaskMessage = Welletec.Pilot.SDK.ITaskMessage;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.SDK.DataObjectWrappers
 {

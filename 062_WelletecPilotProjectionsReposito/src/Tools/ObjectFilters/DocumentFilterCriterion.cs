@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.ProjectionsRepository.Tools.ObjectFilters
 {

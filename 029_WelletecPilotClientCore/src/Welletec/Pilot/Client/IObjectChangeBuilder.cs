@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.Client

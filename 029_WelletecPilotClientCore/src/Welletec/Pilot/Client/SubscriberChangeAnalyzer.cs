@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client
 {
