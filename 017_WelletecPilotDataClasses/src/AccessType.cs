@@ -6,6 +6,9 @@ namespace Welletec.Pilot.DataClasses
     public enum AccessType : byte
     {
         Allow,
-        Deny
+        Deny,
+
+        // Older name of Allow, used by the client's database upgrade scripts.
+        Normal = Allow
     }
 }

@@ -53,7 +53,16 @@ namespace Welletec.Pilot.DataClasses
         SliceExecutors = 8,
         Layer = 9,
         LinkedTo = 10,
-        Section = 11
+        Section = 11,
+
+        // Older relation kinds read by the client's local storage (its database upgrade scripts and
+        // change parser); the server sends none of them.
+        Child = 12,
+        File = 13,
+        Source = 14,
+        AttachedFrom = 15,
+        TaskReportTo = 16,
+        Argument = 17
     }
 
     [ProtoContract]

@@ -26,6 +26,11 @@ namespace Welletec.Pilot.DataClasses
         Notification,
         ReceiveRequest,
         ReceiveProhibited,
-        StatusDelivered
+        StatusDelivered,
+
+        // Older names the client's local message storage uses for the same messages.
+        ReadMessage = MessageRead,
+        ReadMessageRange = MessageDropUnreadCounter,
+        EditMessage = EditTextMessage
     }
 }

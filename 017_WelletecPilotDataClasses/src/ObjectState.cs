@@ -13,6 +13,14 @@ namespace Welletec.Pilot.DataClasses
         DeletedPermanently = 2,
         Frozen = 3,
         LockRequested = 4,
-        LockAccepted = 5
+        LockAccepted = 5,
+
+        // Older names read by the client's local storage: the first three name the states above;
+        // the lock views are the client's own and never come from the server.
+        Freezed = Frozen,
+        Deleted = InRecycleBin,
+        PermanentlyDeleted = DeletedPermanently,
+        LockedToMe = 6,
+        LockedToOther = 7
     }
 }

@@ -11,6 +11,9 @@ namespace Welletec.Pilot.DataClasses
         System,
 
         [Obsolete("Use the MType.IsService property instead")]
-        Service
+        Service,
+
+        // Older kind set by the client's first database upgrade scripts; the server sends none.
+        UsePreviousIfExist = 3
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api.Contracts;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Transport;
+using Welletec.Pilot.Server.Api;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -122,7 +122,7 @@ namespace Welletec.Pilot.LocalStorage
         }
     }
 
-    public class DatabaseConnectionException : PilotException
+    public class DatabaseConnectionException : Common.PilotException
     {
         public DatabaseConnectionException(string message) : base(message)
         {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {

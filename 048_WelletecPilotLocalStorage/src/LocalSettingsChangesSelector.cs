@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -7,6 +7,7 @@ using SSQLite = System.Data.SQLite.SQLiteCommand;
 using SSQLiteConnection=System.Data.SQLite.SQLiteConnection;
 using SSQLiteDataReader = System.Data.SQLite.SQLiteDataReader;
 using SSQLiteParameter = System.Data.SQLite.SQLiteParameter;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {

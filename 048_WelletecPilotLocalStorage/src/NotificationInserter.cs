@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using Welletec.Pilot.DataClasses;
 using System.IO;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {

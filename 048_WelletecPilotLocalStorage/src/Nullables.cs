@@ -223,7 +223,7 @@ namespace Welletec.Pilot.LocalStorage
             _instance?.RemoveAwaitingForCommit(objId);
         }
 
-        public Common.IChunkSizeStrategy GetChunkSizeStrategy()
+        public IChunkSizeStrategy GetChunkSizeStrategy()
         {
             return _instance?.GetChunkSizeStrategy();
         }

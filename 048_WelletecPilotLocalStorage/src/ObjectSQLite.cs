@@ -13,6 +13,7 @@ using SSQLite = System.Data.SQLite.SQLiteCommand;
 using SSQLiteConnection=System.Data.SQLite.SQLiteConnection;
 using SSQLiteDataReader = System.Data.SQLite.SQLiteDataReader;
 using SSQLiteParameter = System.Data.SQLite.SQLiteParameter;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {
@@ -282,7 +283,7 @@ namespace Welletec.Pilot.LocalStorage
         }
     }
 
-    internal class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit
+    internal class ObjectsAllSelectorLimit : IObjectsAllSelectorLimit, System.IDisposable
     {
         private readonly SSQLite _command;
         private readonly SSQLiteParameter _paramLimit;

@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using System.IO;
 using Welletec.Pilot.Core;
 using ProtoBuf;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {

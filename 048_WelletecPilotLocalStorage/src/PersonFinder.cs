@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using System.Data.SqlTypes;
 using System.IO;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Transport;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -4,6 +4,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Transport;
 using log4net;
+using Welletec.Pilot.Server.Api;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -1,6 +1,7 @@
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
 using System;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Welletec.Pilot.Core.Subscriptions;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage

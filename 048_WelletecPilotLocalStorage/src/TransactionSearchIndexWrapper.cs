@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Search;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {

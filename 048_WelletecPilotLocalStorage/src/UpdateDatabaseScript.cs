@@ -39,7 +39,7 @@ namespace Welletec.Pilot.LocalStorage
         }
     }
 
-    public static class UpdateDatabaseScriptExtensions
+    public static partial class UpdateDatabaseScriptExtensions
     {
         /// <summary>
         /// Runs only PreUpdate on a new instance. UpdateScript and PostUpdate are not executed, and

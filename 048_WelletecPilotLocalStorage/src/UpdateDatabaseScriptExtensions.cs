@@ -7,7 +7,7 @@ namespace Welletec.Pilot.LocalStorage
     /// Helpers for turning an ordered script list into a lookup from a starting version to the next
     /// script.
     /// </summary>
-    internal static class UpdateDatabaseScriptExtensions
+    static partial class UpdateDatabaseScriptExtensions
     {
         /// <summary>
         /// Chains scripts by version: the first is keyed by 0, each later one by its predecessor's

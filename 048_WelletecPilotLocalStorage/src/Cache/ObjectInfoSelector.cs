@@ -3,6 +3,7 @@ using System.IO;
 using System;
 using Welletec.Pilot.DataClasses;
 using System.Data.SqlTypes;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.Cache
 {

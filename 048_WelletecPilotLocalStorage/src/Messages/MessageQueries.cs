@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.Messages
 {

@@ -3,7 +3,6 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Messages;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Common.Async;
 using Welletec.Pilot.Transport;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.DataModifier.Modifier;
+using static Welletec.Pilot.DataModifier.Modifier;
 using log4net;
 
 namespace Welletec.Pilot.LocalStorage.Messages

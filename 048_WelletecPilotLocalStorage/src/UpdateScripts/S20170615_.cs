@@ -1,6 +1,6 @@
 using System;
 using System.Data.SQLite;
-using Welletec.Pilot.Core.Extensions;
+using static Welletec.Pilot.Core.Extensions;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

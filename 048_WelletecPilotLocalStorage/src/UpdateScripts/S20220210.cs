@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System;
 using System.Data;
 using System.IO;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

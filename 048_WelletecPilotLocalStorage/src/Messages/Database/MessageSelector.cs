@@ -1,6 +1,7 @@
 using Welletec.Pilot.DataClasses;
 using System.Data.SQLite;
 using System.IO;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.Messages.Database
 {

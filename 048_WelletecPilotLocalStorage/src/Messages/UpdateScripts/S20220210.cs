@@ -12,6 +12,7 @@ using SQLiteCommand = System.Data.SQLite.SQLiteCommand;
 using SQLiteDataReader = System.Data.SQLite.SQLiteDataReader;
 using System.Data.SQLite;
 using Welletec.Pilot.LocalStorage.Messages.Database;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.Messages.UpdateScripts
 {
