@@ -46,7 +46,7 @@ namespace Welletec.Pilot.ClientCore
             // count, and a null sequence throws here.
             var attachments = actualAttachments.ToArray();
             var initialAttachments = source.Relations
-                .Where(x => x.Type == RelationType.Inititiator)
+                .Where(x => x.Type == RelationType.TaskInitiatorAttachments)
                 .Select(x => x.TargetId)
                 .Where(x => !attachments.Contains(x))
                 .ToArray();
@@ -54,7 +54,7 @@ namespace Welletec.Pilot.ClientCore
             // Collects new ids with no stored initiator relation. Together with the check above,
             // this catches additions and removals in both directions.
             var hasDeleted = attachments.Where(x => !source.Relations
-                .Where(a => a.Type == RelationType.Inititiator)
+                .Where(a => a.Type == RelationType.TaskInitiatorAttachments)
                 .Select(a => a.TargetId)
                 .Contains(x)).ToArray();
             return !hasDeleted.Any() && !initialAttachments.Any();

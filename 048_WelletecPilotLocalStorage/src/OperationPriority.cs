@@ -9,6 +9,9 @@ namespace Welletec.Pilot.LocalStorage
         Low,
         Normal,
         High,
-        Max
+        Max,
+        // Names the client core's loaders and repository wrappers use.
+        Medium = Normal,
+        Visible = High
     }
 }

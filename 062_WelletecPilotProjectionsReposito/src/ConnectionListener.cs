@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

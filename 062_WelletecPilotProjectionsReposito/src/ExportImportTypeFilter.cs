@@ -33,10 +33,10 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (type.Name == "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8")
                 return true;
 
-            if (type.Kind != TypeKind.Type)
+            if (type.Kind != TypeKind.User)
                 return false;
 
-            return type.Kind == TypeKind.Type;
+            return type.Kind == TypeKind.User;
         }
     }
 }

@@ -128,7 +128,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         public static IEnumerable<INOrganisationUnit> GetAllOrgUnits(this INObject source, IProjectionsRepository repository)
         {
             var userOrgUnitsAttributes = repository.GetType(source.TypeId).Attributes
-                .Where(x => x.Type == MAttrType.orgunit).Select(x => x.Name);
+                .Where(x => x.Type == MAttrType.OrgUnit).Select(x => x.Name);
 
             // The set merges a unit listed under more than one attribute, so each unit appears
             // once.
@@ -157,7 +157,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             // Copies the object's own attributes first, so any inherited value found below
             // overwrites a local one with the same name.
             var attributes = obj.Attributes.ToDictionary(x => x.Key, x => getValue(x.Value));
-            foreach (var inheritedAttribute in obj.Type.Attributes.Where(x => x.Type == MAttrType.inherited))
+            foreach (var inheritedAttribute in obj.Type.Attributes.Where(x => x.Type == MAttrType.Inherited))
             {
                 // An inherited value is looked up through the parent; when the lookup fails, the
                 // object's own value, if any, is kept.

@@ -32,7 +32,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (type.Name == "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8")
                 return true;
             // Service types are hidden even when their kind is an ordinary type.
-            return !type.IsService && type.Kind == TypeKind.Type;
+            return !type.IsService && type.Kind == TypeKind.User;
         }
     }
 }

@@ -6,6 +6,7 @@ using Welletec.Pilot.Server.Api.Contracts;
 using System;
 using System.Collections.Generic;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

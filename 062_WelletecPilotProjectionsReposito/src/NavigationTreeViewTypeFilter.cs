@@ -38,7 +38,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (type.HasFiles)
                 return false;
             
-            return !type.IsService && type.Kind == TypeKind.Type && type.Children.Any();
+            return !type.IsService && type.Kind == TypeKind.User && type.Children.Any();
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (type.HasFiles)
                 return false;
 
-            return !type.IsService && type.Kind == TypeKind.Type && type.Children.Any();
+            return !type.IsService && type.Kind == TypeKind.User && type.Children.Any();
         }
     }
 }

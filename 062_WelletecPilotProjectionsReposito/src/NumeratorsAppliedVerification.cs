@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -95,7 +96,7 @@ namespace Welletec.Pilot.ProjectionsRepository
 
             foreach (var attribute in newItem.Type.Attributes)
             {
-                if (attribute.Type != MAttrType.attrNumerator)
+                if (attribute.Type != MAttrType.Numerator)
                     continue;
 
                 DValue val;

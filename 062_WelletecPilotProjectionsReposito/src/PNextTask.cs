@@ -6,6 +6,7 @@ using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.ClientCore.Extensions;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -256,7 +257,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         {
             // Only an attribute that is declared orgunit-typed on the task type is read; an
             // undeclared name yields an empty set.
-            var orgUnitsAttr = Type.Attributes.FirstOrDefault(x => x.Type == MAttrType.orgunit && x.Name == name);
+            var orgUnitsAttr = Type.Attributes.FirstOrDefault(x => x.Type == MAttrType.OrgUnit && x.Name == name);
             HashSet<INOrganisationUnit> orgUnitsValue = new HashSet<INOrganisationUnit>();
 
             if (orgUnitsAttr == null)

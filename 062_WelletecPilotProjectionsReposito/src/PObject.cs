@@ -7,6 +7,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository.Properties;
+using Welletec.Pilot.ClientCore.Extensions;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -205,7 +206,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (Type == null)
                 return result;
 
-            var values = Type.Attributes.Where(a => a.Type == MAttrType.attrObjectStates);
+            var values = Type.Attributes.Where(a => a.Type == MAttrType.UserState);
             foreach (var attribute in values)
             {
                 if(Attributes.TryGetValue(attribute.Name, out var value))

@@ -917,14 +917,14 @@ namespace Welletec.Pilot.ProjectionsRepository
             }
             else
             {
-                // The primary holder is listed first, so WithPriority prefers them. Union removes
+                // The primary holder is listed first, so Main prefers them. Union removes
                 // the holder from the list if they also appear as a vice person.
                 enumerable = new[] {unit.Person}.Union(unit.VicePersons);
             }
 
             switch (kind)
             {
-                case PersonOnPositionKind.WithPriority:
+                case PersonOnPositionKind.Main:
                     var personId = enumerable.FirstOrDefault();
                     // An id of 0 here means the sequence was empty, so the result is null.
                     return personId == 0 ? null : GetPerson(personId);
@@ -1041,7 +1041,7 @@ namespace Welletec.Pilot.ProjectionsRepository
                 {
                     listener.UpdateSearchResult(searchDefinition.Id, new[] {new DGeometrySearchResultInfo
                     {
-                        Total = (long)ExternalSearcherErrorCode.NotResponding
+                        Total = (int)ExternalSearcherErrorCode.NotResponding
                     }});
                     return;
                 }
@@ -1052,7 +1052,7 @@ namespace Welletec.Pilot.ProjectionsRepository
                 {
                     listener.UpdateSearchResult(searchDefinition.Id, new[] {new DGeometrySearchResultInfo
                     {
-                        Total = (long)ExternalSearcherErrorCode.InternalError,
+                        Total = (int)ExternalSearcherErrorCode.InternalError,
                     }});
                     return;
                 }
@@ -1601,9 +1601,9 @@ namespace Welletec.Pilot.ProjectionsRepository
             var relations = new List<DChatRelation>();
             foreach (var message in messages)
             {
-                foreach (var attachment in message.GetMessageData<DTextMessageData>().Attachments)
+                foreach (var attachment in Core.DMessageExtensions.GetMessageData<DTextMessageData>(message).Attachments)
                 {
-                    attachment.AttachedTime = message.GetActualDateTime().ToLocalTime();
+                    attachment.AttachedTime = Core.DMessageExtensions.GetActualDateTime(message).ToLocalTime();
                     relations.Add(attachment);
                 }
             }

@@ -122,25 +122,25 @@ namespace Welletec.Pilot.ProjectionsRepository
         }
 
         /// <summary>
-        /// Ok when nothing is pending, Error if any pending changeset has failed, otherwise
-        /// Pending; an error outranks other pending changesets on the same object.
+        /// Synchronized when nothing is pending, SynchronizationAborted if any pending changeset has failed, otherwise
+        /// AwaitingForSynchronization; an error outranks other pending changesets on the same object.
         /// </summary>
         public SynchronizationState GetSyncState(Guid id)
         {
             if (!_objectChangesets.TryGetValue(id, out var csets))
             {
-                return SynchronizationState.Ok;
+                return SynchronizationState.Synchronized;
             }
 
             foreach (var cid in csets)
             {
                 if (_identitiesWithErrors.Contains(cid))
                 {
-                    return SynchronizationState.Error;
+                    return SynchronizationState.SynchronizationAborted;
                 }
             }
 
-            return SynchronizationState.Pending;
+            return SynchronizationState.AwaitingForSynchronization;
         }
     }
 }

@@ -1,4 +1,5 @@
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

@@ -6,8 +6,8 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.ProjectionsRepository
 {
     /// <summary>
-    /// Task types read once from one metadata snapshot; deleted types are left out. Without a task
-    /// root type every list is empty.
+    /// Task types read once from the metadata's types (by id); deleted types are left out. Without
+    /// a task root type every list is empty.
     /// </summary>
     public class TaskTypesService : ITaskTypesService
     {
@@ -15,9 +15,9 @@ namespace Welletec.Pilot.ProjectionsRepository
 
         private readonly Dictionary<int, INType> _types;
 
-        public TaskTypesService(INMetadata metadata)
+        public TaskTypesService(IReadOnlyDictionary<int, INType> types)
         {
-            _types = metadata.Types.Where(x => !x.IsDeleted).ToDictionary(x => x.Id, x => x);
+            _types = types.Values.Where(x => !x.IsDeleted).ToDictionary(x => x.Id, x => x);
             RootType = _types.Values.FirstOrDefault(x => string.Equals(x.Name, TASK_ROOT_TYPE_NAME, StringComparison.OrdinalIgnoreCase));
             TaskRootChildTypes = GetChildren(RootType).ToList();
             RootTaskTypes = TaskRootChildTypes.Where(x => x.IsTaskType()).ToList();

@@ -43,9 +43,9 @@ namespace Welletec.Pilot.ClientCore.Signature
             {
                 // Null or empty gives an empty string, so the postfix never appears on its own.
                 if (string.IsNullOrEmpty(_signDate)) return string.Empty;
-                // Relies on the enum's numeric order: CadesXLongType1 and every later value get
+                // Relies on the enum's numeric order: CadesXLT1 and every later value get
                 // the postfix, e.g. "12:00" is shown as "12:00 TS".
-                if (CadesType >= CadesType.CadesXLongType1) return _signDate + " " + TS_POSTFIX;
+                if (CadesType >= CadesType.CadesXLT1) return _signDate + " " + TS_POSTFIX;
 
                 return _signDate;
             }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Core;
+using MetadataStateDataLoader = Welletec.Pilot.Core.MetadataStateDataLoader;
 
 namespace Welletec.Pilot.ProjectionsRepository.Tools.ObjectFilters
 {

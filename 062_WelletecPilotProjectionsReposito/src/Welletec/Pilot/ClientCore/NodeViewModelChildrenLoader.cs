@@ -7,6 +7,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.ClientCore
 {
