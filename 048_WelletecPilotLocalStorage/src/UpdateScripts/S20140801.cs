@@ -50,14 +50,14 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                         // но этот объект является секретным
                         // то удаляем правила наследования, тк - в этом случае они не будут работать
                         if (parent.Access.Any(x => x.OrgUnitId == record.OrgUnitId)
-                            && obj.IsSecret == parent.IsSecret
+                            && obj.SecretInfo.IsSecret == parent.SecretInfo.IsSecret
                             )
                         {
                             // Every record for that org unit is removed, not just the inheritable
                             // one, before the replacement is added.
                             obj.Access.RemoveAll(x => x.OrgUnitId == record.OrgUnitId);
                             // добавляем запись для переопределения наследуемых прав
-                            obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty,  new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.No, AccessType.Normal)));
+                            obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty,  new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.None, AccessType.Normal)));
 
                             // The object may be written once per matching record; each write
                             // stores the current state.

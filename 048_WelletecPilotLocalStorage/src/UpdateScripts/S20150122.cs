@@ -18,7 +18,7 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
             List<Guid> allObjects;
 
             using (var allObjectsSelector = new ObjectsAllGuidsSelector(connection))
-                allObjects = allObjectsSelector.Select().ToList();
+                allObjects = allObjectsSelector.SelectAsync().GetAwaiter().GetResult().ToList();
 
             using (var selector = new ObjectSelector(connection))
             using (var updater = new ObjectUpdater(connection))

@@ -52,7 +52,7 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                     }
                     changesetUpdater.Update(cs);
                 }
-                var ids = allObjectsSelector.Select().ToList();
+                var ids = allObjectsSelector.SelectAsync().GetAwaiter().GetResult().ToList();
                 foreach (var id in ids)
                 {
                     var obj = objectSelector.Select(id);

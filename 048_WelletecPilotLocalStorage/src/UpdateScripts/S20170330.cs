@@ -76,7 +76,7 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
         public static string GetFilePath(Guid fileId, string rootFolder)
         {
             string baseFolder = Path.Combine(rootFolder, "Files");
-            return DirectoryHelper.GetFilePath(fileId, baseFolder);
+            return DirectoryHelper.GetFileArchivePath(fileId, baseFolder);
         }
 
         /// <summary>

@@ -81,10 +81,10 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
         {
             // A deleted object is marked as permanently deleted; the recycle bin check below can
             // still overwrite that state.
-            if (selectedObject.IsDeleted)
+            if (selectedObject.IsDeleted())
                 selectedObject.StateInfo.State = ObjectState.DeletedPermanently;
 
-            if (selectedObject.IsInRecycleBin)
+            if (selectedObject.IsInRecycleBin())
             {
                 // State, person, position and date all come from the same computed state so the
                 // four fields stay consistent.

@@ -1,4 +1,5 @@
 using System.Data.SQLite;
+using System.Linq;
 using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using Welletec.Pilot.Server.UpdateScripts;
 using static Welletec.Pilot.Core.Extensions;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts

@@ -1,5 +1,6 @@
 using System.Linq;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
 using log4net;
 using System.Data.SQLite;

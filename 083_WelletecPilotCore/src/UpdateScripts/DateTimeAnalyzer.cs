@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
         /// The object's creation, modification and state dates, the dates of its file snapshots and
         /// files, and its date attributes.
         /// </summary>
-        public static void SpecifyDateTimeKind(DObject obj)
+        public static void SpecifyDateTimeKind(this DObject obj)
         {
             if (obj == null)
                 return;
@@ -80,7 +80,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
         /// <summary>
         /// The changeset's creation date and the dates of the old and new objects of its changes.
         /// </summary>
-        public static void SpecifyDateTimeKind(DChangesetData changesetData)
+        public static void SpecifyDateTimeKind(this DChangesetData changesetData)
         {
             if (changesetData == null)
                 return;
@@ -106,6 +106,18 @@ namespace Welletec.Pilot.Core.UpdateScripts
                 notification.DateTime = ToUtc(notification.DateTime);
                 notification.VersionTime = ToUtc(notification.VersionTime);
             }
+        }
+
+        /// <summary>
+        /// The notification's date and version time.
+        /// </summary>
+        public static void SpecifyDateTimeKind(this DNotification notification)
+        {
+            if (notification == null)
+                return;
+
+            notification.DateTime = ToUtc(notification.DateTime);
+            notification.VersionTime = ToUtc(notification.VersionTime);
         }
 
         private static void SpecifyDateTimeKind(DFilesSnapshot snapshot)
