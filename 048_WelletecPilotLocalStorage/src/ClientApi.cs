@@ -183,6 +183,9 @@ namespace Welletec.Pilot.LocalStorage
         public void PutFileChunk(Guid id, byte[] buffer, long pos, bool isLast) => _fileArchiveApi.PutFileChunk(id, buffer, pos, isLast);
         public long GetFilePosition(Guid id) => _fileArchiveApi.GetFilePosition(id);
         public void PutFileInArchive(DFileBody fileBody) => _fileArchiveApi.PutFileInArchive(fileBody);
+        public (Guid, int) PrepareFileList() => _fileArchiveApi.PrepareFileList();
+        public IEnumerable<(Guid Id, Guid FileId)> EnumerateFileList(Guid listId, int offset, int count) => _fileArchiveApi.EnumerateFileList(listId, offset, count);
+        public void CloseFileList(Guid listId) => _fileArchiveApi.CloseFileList(listId);
 
         #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Server.Api.Contracts
@@ -14,5 +15,8 @@ namespace Welletec.Pilot.Server.Api.Contracts
         void PutFileChunk(Guid id, byte[] buffer, long pos, bool isLast);
         long GetFilePosition(Guid id);
         void PutFileInArchive(DFileBody fileBody);
+        (Guid, int) PrepareFileList();
+        IEnumerable<(Guid Id, Guid FileId)> EnumerateFileList(Guid listId, int offset, int count);
+        void CloseFileList(Guid listId);
     }
 }

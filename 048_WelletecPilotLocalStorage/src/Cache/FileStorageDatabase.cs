@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Server;
 
 namespace Welletec.Pilot.LocalStorage.Cache
 {
