@@ -79,3 +79,115 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+    using Welletec.Pilot.Common;
+    using Welletec.Pilot.LocalStorage;
+    using Welletec.Pilot.Server.Api.Contracts;
+
+    // The local storage's remote side against the server as the daemon builds it (ServerJobsTests'
+    // server): RemoteStorageWrapper over ClientApi as Context joins them, and the changeset upload
+    // queue. A change queued while offline is kept and saved once the client connects.
+    public sealed partial class ServerJobsTests
+    {
+        [Fact]
+        public async Task LocalStorage_change_queued_offline_is_saved_on_connect_and_read_back()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var api = CreateClientApi(PersonPassword);
+            var listener = new RemoteListener();
+            var wrapper = new RemoteStorageWrapper(api, api, api, api, api, null, 1000) { RemoteStorageListener = listener, ExceptionListener = listener };
+            var queue = new ChangesetUploadQueue(new NullableFileStorage(), api, wrapper.RemoteStorage, listener, new DefaultChunkSizeStrategy(), new UploadProgressListener());
+            _toDispose.Add(new Disposer(() => { queue.Stop(); wrapper.Stop(); }));
+
+            // Built from what the server holds, then queued while offline.
+            api.Connect();
+            var metadata = api.GetMetadata(0);
+            var root = api.GetObjects(new[] { DObject.RootId }).Single();
+            api.Disconnect();
+            var (created, changeset) = NewProject(metadata, root, person.Id, "Project L");
+            queue.Enqueue(new NChangesetData(changeset));
+
+            wrapper.Start();
+            Assert.Equal(person.Id, (await listener.Connected.Task.WaitAsync(TimeSpan.FromSeconds(30))).Person.Id);
+            var saved = await listener.Saved.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, saved.Identity);
+
+            wrapper.RemoteStorage.LoadObjects(new[] { created.Id, Guid.NewGuid() });
+            var loaded = await listener.Objects.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal("Project L", loaded.Single().Attributes["$Title"].StrValue);
+            Assert.Single(await listener.Missing.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+        }
+
+        /// <summary>
+        /// A changeset the server refuses is reported for its identity, not kept for a retry.
+        /// </summary>
+        [Fact]
+        public async Task LocalStorage_change_refused_by_the_server_is_reported_for_its_identity()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var api = CreateClientApi(PersonPassword);
+            var listener = new RemoteListener();
+            var wrapper = new RemoteStorageWrapper(api, api, api, api, api, null, 1000) { RemoteStorageListener = listener, ExceptionListener = listener };
+            _toDispose.Add(new Disposer(wrapper.Stop));
+            wrapper.Start();
+            await listener.Connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+            // An object of a type the metadata does not hold: the server refuses.
+            var (_, changeset) = NewProject(api.GetMetadata(0), api.GetObjects(new[] { DObject.RootId }).Single(), person.Id, "Project R");
+            changeset.Changes[0].New.TypeId = 987654;
+            wrapper.RemoteStorage.SaveChanges(new NChangesetData(changeset));
+
+            var (identity, error) = await listener.Refused.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, identity);
+            Assert.NotNull(error);
+            Assert.False(listener.Saved.Task.IsCompleted);
+        }
+
+        private sealed class Disposer : IDisposable
+        {
+            private readonly Action _dispose;
+            public Disposer(Action dispose) => _dispose = dispose;
+            public void Dispose() => _dispose();
+        }
+
+        private sealed class RemoteListener : IRemoteStorageListener, IExceptionListener
+        {
+            public readonly TaskCompletionSource<DDatabaseInfo> Connected = New<DDatabaseInfo>();
+            public readonly TaskCompletionSource<INChangeset> Saved = New<INChangeset>();
+            public readonly TaskCompletionSource<(Guid, Exception)> Refused = New<(Guid, Exception)>();
+            public readonly TaskCompletionSource<List<INObject>> Objects = New<List<INObject>>();
+            public readonly TaskCompletionSource<List<Guid>> Missing = New<List<Guid>>();
+
+            private static TaskCompletionSource<T> New<T>() => new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            void IRemoteConnectionListener.Connected(DDatabaseInfo info, bool isOnline) => Connected.TrySetResult(info);
+            public void SaveCompleted(INChangeset changeset) => Saved.TrySetResult(changeset);
+            public void ErrorOccurred(Guid data, Exception fault) => Refused.TrySetResult((data, fault));
+            public void UpdateObjects(IEnumerable<INObject> objects) => Objects.TrySetResult(objects.ToList());
+            public void UpdateNonExistentObjects(IReadOnlyCollection<Guid> ids) => Missing.TrySetResult(ids.ToList());
+            public bool HandleError(Exception ex) => Refused.TrySetResult((Guid.Empty, ex));
+            public void UpdateMetadata(INMetadata metadata) { }
+            public void UpdateHistoryItems(IEnumerable<INHistoryItem> historyItems) { }
+            public void AddChangesets(IReadOnlyList<INChangeset> newChangesets) { }
+            public void UpdatePeople(IReadOnlyList<INPerson> people) { }
+            public void UpdateOrganisationUnits(IReadOnlyList<INOrganisationUnit> organisationUnits) { }
+            public void NotifyOrganisationUnitChanged(long lastOrgUnitChangeId) { }
+            public void NotifyPersonChanged(long lastPersonChangeId) { }
+            public void ErrorOccurred(Exception exception) { }
+            public void UpdateSearchResult(INSearchResult searchResult) { }
+            public void UpdateGeometrySearchResult(INGeometrySearchResult searchResult) { }
+            public void UpdateSettings(Guid requestId, INSettings settings) { }
+            public void UpdateLocalSettings(INSettings settings) { }
+            public void SettingsSaveCompleted(Guid identity) { }
+            public void UpdateCommandResult(Guid requestId, byte[] data, ServerCommandResult result) { }
+            public void UpdateCommandError(Guid requestId, Exception exception) { }
+            public void NotifyCustomNotification(string name, byte[] data) { }
+            public void UpdateAccessChange(Guid objectId) { }
+            public void UpdateNotifications(IEnumerable<INNotification> notifications) { }
+        }
+    }
+}

@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Tests
     /// The settings list no database: one listed there is not opened yet (its connection data is
     /// never built from the settings, issue 5), so the test attaches it through the admin API.
     /// </summary>
-    public sealed class ServerJobsTests : IAsyncLifetime
+    public sealed partial class ServerJobsTests : IAsyncLifetime
     {
         private static readonly string ServerConnectionString =
             Environment.GetEnvironmentVariable("PILOT_TEST_PG") is { Length: > 0 } fromEnv
