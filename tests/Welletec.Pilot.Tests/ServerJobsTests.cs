@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Tests
     /// The settings list no database: one listed there is not opened yet (its connection data is
     /// never built from the settings, issue 5), so the test attaches it through the admin API.
     /// </summary>
-    public sealed class ServerJobsTests : ServerTestBase
+    public sealed partial class ServerJobsTests : ServerTestBase
     {
         /// <summary>
         /// The administrator attaches a PostgreSQL database as PostgresMigration (063) leaves a new
