@@ -83,6 +83,7 @@ namespace Welletec.Pilot.Tests
 namespace Welletec.Pilot.Tests
 {
     using System.Collections.Generic;
+    using System.IO;
     using System.Threading.Tasks;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.LocalStorage;
@@ -145,6 +146,50 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(changeset.Identity, identity);
             Assert.NotNull(error);
             Assert.False(listener.Saved.Task.IsCompleted);
+        }
+
+        /// <summary>
+        /// A file written into one client's local file storage is uploaded with the changeset that
+        /// adds it, and another client's file storage loads it from the server.
+        /// </summary>
+        [Fact]
+        public async Task LocalStorage_file_written_locally_is_uploaded_and_loaded_by_another_client()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var api = CreateClientApi(PersonPassword);
+            var listener = new RemoteListener();
+            var wrapper = new RemoteStorageWrapper(api, api, api, api, api, null, 1000) { RemoteStorageListener = listener, ExceptionListener = listener };
+            var content = Enumerable.Range(0, 70000).Select(i => (byte)(i % 251)).ToArray();
+            var fileId = Guid.NewGuid();
+            // Each client's object storage is opened first, as Context does; the file storage's
+            // upgrade reads it.
+            var storages = new[] { "client1", "client2" }.Select(c => new Welletec.Pilot.LocalStorage.LocalStorage(Path.Combine(_folder, c + ".dbp"))).ToList();
+            var writer = new FileStorage(Path.Combine(_folder, "client1"), api, null, Path.Combine(_folder, "client1.files.dbp"), new DefaultChunkSizeStrategy());
+            var reader = new FileStorage(Path.Combine(_folder, "client2"), api, null, Path.Combine(_folder, "client2.files.dbp"), new DefaultChunkSizeStrategy());
+            var queue = new ChangesetUploadQueue(writer, api, wrapper.RemoteStorage, listener, new DefaultChunkSizeStrategy(), new UploadProgressListener());
+            _toDispose.Add(new Disposer(() => { queue.Stop(); wrapper.Stop(); writer.Dispose(); reader.Dispose(); storages.ForEach(x => x.Dispose()); }));
+
+            wrapper.Start();
+            await listener.Connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            using (var stream = writer.Create(fileId, FileStorageStream.Empty))
+                stream.Write(content, 0, content.Length);
+            var (created, changeset) = NewProject(api.GetMetadata(0), api.GetObjects(new[] { DObject.RootId }).Single(), person.Id, "Project F");
+            var file = new DFile { Name = "a.bin", Body = new DFileBody { Id = fileId, Size = content.Length, Created = DateTime.UtcNow, Modified = DateTime.UtcNow, Accessed = DateTime.UtcNow } };
+            created.ActualFileSnapshot.Files.Add(file);
+            queue.Enqueue(new NChangesetData(changeset));
+            await Task.WhenAny(listener.Saved.Task, listener.Refused.Task).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.False(listener.Refused.Task.IsCompleted, listener.Refused.Task.IsCompleted ? listener.Refused.Task.Result.Item2.ToString() : null);
+
+            var load = new FileLoadOperation(file, reader, null, new DefaultChunkSizeStrategy(), 5);
+            load.Processing();
+            Assert.True(load.IsCompletedSuccessfully());
+            Assert.True(reader.IsFull(fileId));
+            using (var stream = reader.Open(fileId))
+            {
+                var loaded = new byte[content.Length];
+                stream.ReadExactly(loaded);
+                Assert.Equal(content, loaded);
+            }
         }
 
         private sealed class Disposer : IDisposable
