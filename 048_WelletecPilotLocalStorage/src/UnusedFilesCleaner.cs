@@ -34,7 +34,7 @@ namespace Welletec.Pilot.LocalStorage
 
         public void StartFilesDeletion()
         {
-            _deletionTaskQueue.Enqueue(() =>
+            _deletionTaskQueue.EnqueueAsync(() =>
             {
                 // The first failure ends the whole run. The failing id has already been taken, so
                 // it is not retried. Ids still queued wait for a later run.
