@@ -65,6 +65,38 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        /// <summary>
+        /// With the server out of reach, the client starts offline on the database and person its
+        /// local cache remembers.
+        /// </summary>
+        [Fact]
+        public void UnreachableServerResolvesToTheRememberedDatabaseOffline()
+        {
+            var databaseId = Guid.NewGuid();
+            var fileName = Path.Combine(_folder, databaseId + ".dbp");
+            using (var storage = new Welletec.Pilot.LocalStorage.LocalStorage(fileName))
+                storage.SetCurrentPerson(new NPerson(new DPerson { Id = 7, Login = "ivanov" }));
+
+            var connected = new System.Threading.Tasks.TaskCompletionSource<(DDatabaseInfo, bool)>();
+            var credentials = Welletec.Pilot.Server.Api.ConnectionCredentials.GetConnectionCredentials("http://127.0.0.1:1/db", "ivanov", Welletec.Pilot.Common.DataProtection.SecureStringEx.ConvertToSecureString("pass"));
+            var resolver = new Welletec.Pilot.LocalStorage.RemoteDatabaseIdResolver(credentials, new ConnectedListener(connected), null, null,
+                new Welletec.Pilot.LocalStorage.LocalCacheDatabaseResolver(fileName), null, 100);
+            resolver.Start();
+
+            var (info, isOnline) = connected.Task.WaitAsync(TimeSpan.FromSeconds(30)).GetAwaiter().GetResult();
+            resolver.Stop();
+            Assert.False(isOnline);
+            Assert.Equal(databaseId, info.DatabaseId);
+            Assert.Equal(7, info.Person.Id);
+        }
+
+        private sealed class ConnectedListener : Welletec.Pilot.LocalStorage.IRemoteConnectionListener
+        {
+            private readonly System.Threading.Tasks.TaskCompletionSource<(DDatabaseInfo, bool)> _connected;
+            public ConnectedListener(System.Threading.Tasks.TaskCompletionSource<(DDatabaseInfo, bool)> connected) => _connected = connected;
+            public void Connected(DDatabaseInfo info, bool isOnline) => _connected.TrySetResult((info, isOnline));
+        }
+
         [Fact]
         public void UncommittedTransactionLeavesNothingBehind()
         {
