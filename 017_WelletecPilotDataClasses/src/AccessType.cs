@@ -6,9 +6,6 @@ namespace Welletec.Pilot.DataClasses
     public enum AccessType : byte
     {
         Allow,
-        Deny,
-
-        // Older name of Allow, used by the client's database upgrade scripts.
-        Normal = Allow
+        Deny
     }
 }

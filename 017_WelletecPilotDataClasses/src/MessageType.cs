@@ -26,11 +26,6 @@ namespace Welletec.Pilot.DataClasses
         Notification,
         ReceiveRequest,
         ReceiveProhibited,
-        StatusDelivered,
-
-        // Older names the client's local message storage uses for the same messages.
-        ReadMessage = MessageRead,
-        ReadMessageRange = MessageDropUnreadCounter,
-        EditMessage = EditTextMessage
+        StatusDelivered
     }
 }

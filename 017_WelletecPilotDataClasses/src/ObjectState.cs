@@ -15,11 +15,8 @@ namespace Welletec.Pilot.DataClasses
         LockRequested = 4,
         LockAccepted = 5,
 
-        // Older names read by the client's local storage: the first three name the states above;
-        // the lock views are the client's own and never come from the server.
-        Freezed = Frozen,
-        Deleted = InRecycleBin,
-        PermanentlyDeleted = DeletedPermanently,
+        // The client's own lock views (locked by this person or by another), read by its change
+        // parser; they never come from the server.
         LockedToMe = 6,
         LockedToOther = 7
     }

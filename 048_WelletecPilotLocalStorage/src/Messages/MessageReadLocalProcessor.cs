@@ -23,7 +23,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
         public override IEnumerable<MessageType> ProcessingMessageTypes
         {
-            get { return new[] { MessageType.ReadMessage, MessageType.ReadMessageRange }; }
+            get { return new[] { MessageType.MessageRead, MessageType.MessageDropUnreadCounter }; }
         }
 
         protected override Task<List<DMessage>> ProcessInternalAsync(NotifiableDMessage message)
@@ -37,13 +37,13 @@ namespace Welletec.Pilot.LocalStorage.Messages
                 if (message.Message.ServerDate == null)
                 {
                     MakeNotification(message, NotificationChangeKind.MarkedAsRead);
-                    if (message.Message.Type == MessageType.ReadMessage)
+                    if (message.Message.Type == MessageType.MessageRead)
                     {
                         // A single read lowers the unread count by one and also clears a mention
                         // when the read text message mentioned this login.
                         _storage.DecrementUnreadCountAndUpdate(message.Message, IsMentionRead(message.Message));
                     }
-                    else if (message.Message.Type == MessageType.ReadMessageRange)
+                    else if (message.Message.Type == MessageType.MessageDropUnreadCounter)
                     {
                         // A range read drops the unread count instead of decrementing it.
                         _storage.DropUnreadCountAndUpdate(message.Message);
@@ -68,7 +68,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
             // Edits are passed in so that a mention added or removed by an edit is taken into
             // account.
-            return MessageMentions.IsPersonMentioned(textMessage, _storage.LoadRelatedMessages(textMessage.Id, MessageType.EditMessage), _login);
+            return MessageMentions.IsPersonMentioned(textMessage, _storage.LoadRelatedMessages(textMessage.Id, MessageType.EditTextMessage), _login);
         }
     }
 }

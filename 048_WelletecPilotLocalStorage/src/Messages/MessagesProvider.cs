@@ -121,10 +121,10 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
             // A repeated read receipt from the same creator for the same message is dropped, so
             // unread counters are not lowered twice and no duplicate is sent.
-            if (message.Type == MessageType.ReadMessage && message.RelatedMessageId != null)
+            if (message.Type == MessageType.MessageRead && message.RelatedMessageId != null)
             {
                 var relatedMessages = _storage.LoadRelatedMessages(message.RelatedMessageId.Value, null);
-                var readMessages = relatedMessages.Where(m => m.Type == MessageType.ReadMessage).ToList();
+                var readMessages = relatedMessages.Where(m => m.Type == MessageType.MessageRead).ToList();
                 if (readMessages.Exists(x => x.CreatorId == message.CreatorId))
                     return;
             }
@@ -143,7 +143,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
             // These kinds change the chat's last message or its unread count, so the chat row is
             // reloaded and sent to the listener.
-            if (message.ShouldGoToChatLastMessage() || message.Type == MessageType.ReadMessage || message.Type == MessageType.EditMessage)
+            if (message.ShouldGoToChatLastMessage() || message.Type == MessageType.MessageRead || message.Type == MessageType.EditTextMessage)
             {
                 var chatInfo = _storage.LoadChat(message.ChatId);
                 _listener.UpdateChats(new[] { chatInfo }, LoadResultKind.Loaded, null);

@@ -151,17 +151,17 @@ namespace Welletec.Pilot.LocalStorage.UnacceptedChanges
 
         private void HandleFreezing(DChange change)
         {
-            HandleState(change, ObjectState.Freezed, ChangeType.ChangeFreezingState);
+            HandleState(change, ObjectState.Frozen, ChangeType.ChangeFreezingState);
         }
 
         private void HandleDeletion(DChange change)
         {
-            HandleState(change, ObjectState.Deleted, ChangeType.Deletion);
+            HandleState(change, ObjectState.InRecycleBin, ChangeType.Deletion);
         }
 
         private void HandlePermanentDeletion(DChange change)
         {
-            HandleState(change, ObjectState.PermanentlyDeleted, ChangeType.PermanentDeletion);
+            HandleState(change, ObjectState.DeletedPermanently, ChangeType.PermanentDeletion);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                             // one, before the replacement is added.
                             obj.Access.RemoveAll(x => x.OrgUnitId == record.OrgUnitId);
                             // добавляем запись для переопределения наследуемых прав
-                            obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty,  new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.None, AccessType.Normal)));
+                            obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty,  new Access(record.Access.AccessLevel, record.Access.ValidThrough, AccessInheritance.None, AccessType.Allow)));
 
                             // The object may be written once per matching record; each write
                             // stores the current state.

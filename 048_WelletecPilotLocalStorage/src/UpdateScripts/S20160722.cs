@@ -47,7 +47,7 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                         obj.Access.Remove(record);
                         // The replacement keeps the level and inheritance, sets ValidThrough to
                         // DateTime.MaxValue, and resets the type to Normal.
-                        obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty, new Access(record.Access.AccessLevel, DateTime.MaxValue, record.Access.Inheritance, AccessType.Normal)));
+                        obj.Access.AddDistinct(new AccessRecord(record.OrgUnitId, 0, Guid.Empty, new Access(record.Access.AccessLevel, DateTime.MaxValue, record.Access.Inheritance, AccessType.Allow)));
                     }
                     objectUpdater.Update(obj);
                 }
