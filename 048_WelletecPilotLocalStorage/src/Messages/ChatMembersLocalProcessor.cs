@@ -118,7 +118,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
             // InvalidCastException for any loaded item that does not implement IProvideDto.
             foreach (var message in _storage.LoadMessages(duplicatedChat.Chat.Id, DateTime.MinValue, DateTime.MaxValue, Int32.MaxValue, true))
             {
-                if (message.Type == MessageType.None)
+                if (message.Type == MessageType.TextMessage)
                 {
                     var dto = ((IProvideDto<DMessage>)message).Dto;
                     dto.ChatId = chatId;

@@ -311,7 +311,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
         public void LoadChatMembers(Guid chatId, IResultListener<INChatMember> requestingListener)
         {
-            var members = _storage.GetChatMembers(chatId);
+            var members = _storage.GetChatMembers(chatId, DateTime.MinValue);
             _listener.UpdateChatMembers(members, LoadResultKind.Loaded, requestingListener);
             _remote.LoadChatMembers(chatId, DateTime.MinValue, requestingListener);
         }
@@ -390,7 +390,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
                 {
                     _remote.LoadChat(chatInfo.Chat.Id);
                 }
-                else if (m.Message.Type != MessageType.ChatMembers || !m.Message.GetChatMemberData().Changes.Any(x => x.IsDeleted == true && x.PersonId == _currentPerson.Id))
+                else if (m.Message.Type != MessageType.ChatMembers || !Common.DMessageExtensions.GetChatMemberData(m.Message).Changes.Any(x => x.IsDeleted == true && x.PersonId == _currentPerson.Id))
                 {
                     _listener.UpdateChats(new[] { chatInfo }, LoadResultKind.Updated, null);
                 }
@@ -487,7 +487,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
 
             // The chat info is written after its last message has been processed, so the stored
             // row ends with the server's values.
-            _storage.UpdateChatInfo(chatInfo.DChatInfo, resetReadDate: true);
+            _storage.UpdateChatInfo(chatInfo.DChatInfo, withUnreadCount: true);
 
             foreach (var relation in chatInfo.DChatInfo.Relations)
             {

@@ -15,7 +15,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
             _command = new SQLiteCommand(connection)
             {
                 CommandText = $"select messages.id as message_id, messages.data as message_data, messages.creator_id as message_creator_id, messages.date_time_server_utc as message_server_time, messages.date_time_local_utc as message_local_time, messages.chat_id as message_chat_id, messages.related_message_id as message_related_id, messages.type as message_type from messages where "+
-                $"type = {(int)MessageType.Read} "+
+                $"type = {(int)MessageType.MessageRead} "+
                 $"and message_related_id = @messageId"
             };
 
