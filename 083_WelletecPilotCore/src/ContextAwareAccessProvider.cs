@@ -60,5 +60,32 @@ namespace Welletec.Pilot.Core
             result.AddRange(obj.Access);
             return result;
         }
+
+        /// <summary>
+        /// Stores the object's inheritable records in place of the old ones and returns whether
+        /// they changed. An empty set is never stored, so clearing it counts as a change.
+        /// </summary>
+        protected bool CalcInheritableAccessUpdated(Guid objectId, IReadOnlyList<AccessRecord> oldInheritableRecords,
+            IEnumerable<AccessRecord> access, out List<AccessRecord> newInheritableRecords)
+        {
+            newInheritableRecords = access.Where(x => x.Access.IsInheritable).ToList();
+            if (oldInheritableRecords == null)
+            {
+                if (!newInheritableRecords.Any())
+                    return false;
+
+                _storage.SetValue(objectId, newInheritableRecords);
+                return true;
+            }
+
+            if (!newInheritableRecords.Any())
+            {
+                _storage.Remove(objectId);
+                return true;
+            }
+
+            _storage.SetValue(objectId, newInheritableRecords);
+            return !newInheritableRecords.SequenceEqual(oldInheritableRecords);
+        }
     }
 }
