@@ -5,7 +5,7 @@ namespace Welletec.Pilot.XpsMerger
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Welletec.Pilot.Client.XpsMerger;
+    using Welletec.Pilot.XpsRender.Merger;
     using Welletec.Pilot.Core;
     using log4net;
 

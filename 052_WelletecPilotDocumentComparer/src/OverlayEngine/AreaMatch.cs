@@ -5,6 +5,19 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
     /// </summary>
     public struct AreaMatch
     {
+        /// <summary>
+        /// Without a sub-pixel position (null) the precise position is the whole-pixel one.
+        /// </summary>
+        public AreaMatch(int x, int y, double score, double runnerUpScore, double? preciseX, double? preciseY)
+        {
+            X = x;
+            Y = y;
+            Score = score;
+            RunnerUpScore = runnerUpScore;
+            PreciseX = preciseX ?? x;
+            PreciseY = preciseY ?? y;
+        }
+
         public double PreciseX { get; }
 
         public double PreciseY { get; }

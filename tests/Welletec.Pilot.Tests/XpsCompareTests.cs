@@ -1,0 +1,48 @@
+using System;
+using Welletec.Pilot.DocumentComparer.OverlayEngine;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    public class XpsCompareTests
+    {
+        // A page of ink: scattered marks from a fixed seed, so every spot looks different.
+        private static InkImage Page(int width, int height)
+        {
+            var random = new Random(7);
+            var ink = new byte[width * height];
+            for (var i = 0; i < 400; i++)
+            {
+                int x = random.Next(width - 3), y = random.Next(height - 3);
+                for (var dy = 0; dy < 3; dy++)
+                    for (var dx = 0; dx < 3; dx++)
+                        ink[(y + dy) * width + x + dx] = 255;
+            }
+            return new InkImage(width, height, ink);
+        }
+
+        [Fact]
+        public void Overlay_finds_an_area_of_one_page_in_the_other_and_snaps_to_it_only_near()
+        {
+            var page = Page(120, 100);
+            var area = page.Crop(40, 30, 24, 20);
+
+            var match = AreaMatcher.Find(area, page);
+            Assert.NotNull(match);
+            Assert.Equal((40, 30), (match.Value.X, match.Value.Y));
+            Assert.True(match.Value.IsReliable);
+
+            var near = AreaMatcher.FindNear(area, page, 42, 31, 4);
+            Assert.Equal((40, 30), (near.Value.X, near.Value.Y));
+            Assert.Null(AreaMatcher.FindNear(area, page, 60, 60, 4));
+        }
+
+        [Fact]
+        public void Overlay_refuses_a_blank_area_and_one_larger_than_the_page()
+        {
+            var page = Page(60, 50);
+            Assert.Null(AreaMatcher.Find(new InkImage(10, 10, new byte[100]), page));
+            Assert.Null(AreaMatcher.Find(Page(70, 20), page));
+        }
+    }
+}
