@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,6 @@
 namespace Welletec.Pilot.XpsViewer.AboutDialog
 {
+using Caliburn.Micro;
     using System;
     using System.Diagnostics;
     using System.IO;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.Collections.Generic;
 using System.Windows;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;

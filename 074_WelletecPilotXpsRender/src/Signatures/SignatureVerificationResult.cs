@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using Welletec.Pilot.ClientCore.Signature;
 using Welletec.Pilot.SDK.Signature;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System;
 using Welletec.Pilot.VisualElements.Properties;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
