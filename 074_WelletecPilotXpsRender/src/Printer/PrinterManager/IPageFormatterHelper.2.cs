@@ -7,7 +7,7 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterManager
     /// Gives the paper dimensions for a page under a ticket, and says whether the paper size should
     /// be chosen automatically.
     /// </summary>
-    public interface IPageFormatterHelper 
+    public partial interface IPageFormatterHelper 
     {
         PrintCapabilities GetPrintCapabilities(PrintQueue printQueue);
         Size GetDimensions(Size fixedPageSize, PrintTicket printTicket);

@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Welletec.Pilot.XpsRender.Printer.PrinterManager
 {
-    public interface IPageFormatterHelper
+    public partial interface IPageFormatterHelper
     {
         /// <summary>
         /// Picks the printer media size that best suits the given page size.
