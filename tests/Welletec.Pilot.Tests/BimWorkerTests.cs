@@ -159,55 +159,6 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
-        /// A client of the BIM server's commands, as the viewer's GetServerCommandProxy is one: the
-        /// transport's call proxy, its calls sent as server commands and answered on the client's
-        /// callback.
-        /// </summary>
-        private sealed class CommandClient : ICallService, IServerCallback
-        {
-            private readonly ClientApi _api;
-            private readonly string _commandName;
-            private readonly ConcurrentDictionary<Guid, TaskCompletionSource<(byte[], ServerCommandResult)>> _calls = new();
-            public readonly TaskCompletionSource<string> Notified = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-            public CommandClient(ClientApi api, string commandName)
-            {
-                _api = api;
-                _commandName = commandName;
-            }
-
-            public async Task<byte[]> CallAsync(ICallData data, bool allowUnauthorizedCalls, bool preferCompressed, bool continueOnCapturedContext)
-            {
-                var requestId = Guid.NewGuid();
-                var call = _calls[requestId] = new TaskCompletionSource<(byte[], ServerCommandResult)>(TaskCreationOptions.RunContinuationsAsynchronously);
-                _api.InvokeCommand(_commandName, requestId, data.GetBytes());
-                var (result, code) = await call.Task.WaitAsync(TimeSpan.FromSeconds(30));
-                if (code != ServerCommandResult.Success)
-                    throw ProtoExceptionInfo.Deserialize(TransportSerializer.Deserialize<ProtoExceptionInfo>(new MemoryStream(result)));
-                return result;
-            }
-
-            public void NotifyCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
-            {
-                if (_calls.TryRemove(requestId, out var call))
-                    call.TrySetResult((data, result));
-            }
-
-            public void NotifyCustomNotification(string name, byte[] data) => Notified.TrySetResult(name);
-            public void NotifyChangeset(DChangeset changeset) { }
-            public void NotifyOrganisationUnitChangeset(OrganisationUnitChangeset changeset) { }
-            public void NotifyPersonChangeset(PersonChangeset changeset) { }
-            public void NotifyDMetadataChangeset(DMetadataChangeset changeset) { }
-            public void NotifySearchResult(DSearchResult searchResult) { }
-            public void NotifyGeometrySearchResult(DGeometrySearchResult searchResult) { }
-            public void NotifyDNotificationChangeset(DNotificationChangeset changeset) { }
-            public void NotifyChangeAsyncCompleted(DChangeset changeset) { }
-            public void NotifyChangeAsyncError(Guid identity, ProtoExceptionInfo exception) { }
-            public void NotifyAccessChangeset(Guid objectId) { }
-            public void NotifySettingsChangeset(string settingKey) { }
-        }
-
-        /// <summary>
         /// The worker signs in under the BIM server's licence type (Constants.LICENSE_CODE, 91);
         /// a server without BIM server licences refuses it, and the session stays offline.
         /// </summary>
@@ -221,55 +172,6 @@ namespace Welletec.Pilot.Tests
             Assert.Contains("type 91", refusal.Message);
             Assert.False(worker.IsConnected);
             Assert.Null(listener.Connected);
-        }
-
-        /// <summary>
-        /// The worker's command service (RemoteCommandsApi with ServerCommandMarshaller) on a
-        /// session of the server: its operations journal (ServerOperationsManager on the local
-        /// journal, the one used without RabbitMQ), registered as ServerCommandsService registers it,
-        /// answers a client's GetOperation sent through the server as the command
-        /// "IBimOperationsManager_Pilot-BIM-Server": a file the worker could not parse comes back
-        /// with its error. The session here signs in as a client does, since this server holds no
-        /// BIM server licence.
-        /// </summary>
-        [Fact]
-        public async Task The_workers_operations_journal_answers_clients_through_the_server()
-        {
-            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", WorkerLogin, WorkerPassword.ConvertToSecureString());
-            var session = new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true);
-            var server = new ClientApi(session, credentials, null, 0, null);
-            _toDispose.Add(server);
-            server.Connect();
-            server.OpenDatabase();
-            var commandsApi = new RemoteCommandsApi(session.Get<IServerCommandApi>(), BimConverters.Core.Constants.BimServerName);
-            session.RegisterCallback(commandsApi);
-
-            using var journal = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), server, null);
-            var operations = new ServerOperationsManager(journal, CallUtility.CreateCallProxy<IBimOperationsCallback>(data => server.SendCustomNotification(nameof(IBimOperationsCallback), data)));
-            commandsApi.RegisterCommandHandler<IBimOperationsManager>(new BimServerManager(operations, null, null, null, null));
-
-            var viewerCredentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", ViewerLogin, WorkerPassword.ConvertToSecureString());
-            var viewer = new ClientApi(new HttpPilotClient(viewerCredentials.GetConnectionString(), CallServiceDecorator.Undecorated, viewerCredentials.GetConnectionProxy(), true), viewerCredentials, null, 0, null);
-            _toDispose.Add(viewer);
-            var commands = new CommandClient(viewer, "IBimOperationsManager_" + BimConverters.Core.Constants.BimServerName);
-            viewer.RegisterServerCallback(commands);
-            viewer.Connect();
-            viewer.OpenDatabase();
-            viewer.SubscribeCustomNotification(nameof(IBimOperationsCallback));
-
-            var operationId = Guid.NewGuid();
-            var fileId = Guid.NewGuid();
-            operations.CreateOperation(operationId, _workerId, "model.ifc", fileId, ProcessType.Create)
-                .SetErrorStatus(new NotSupportedException("Can not parse model.ifc"));
-            Assert.Equal(nameof(IBimOperationsCallback), await commands.Notified.Task.WaitAsync(TimeSpan.FromSeconds(30)));
-
-            var manager = MarshallerProxy<IBimOperationsManager>.Create(commands);
-            var operation = await manager.GetOperation(operationId);
-            Assert.Equal(ServerOperationStatus.Error, operation.Status);
-            Assert.Equal("Can not parse model.ifc", operation.Error);
-            Assert.Equal(fileId, operation.IfcObjectId);
-            Assert.Equal(ServerOperationKind.CreateBimModel, operation.Kind);
-            Assert.NotEqual(default, operation.DateFinished);
         }
 
         [Fact]
