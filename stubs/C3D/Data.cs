@@ -6,9 +6,9 @@ using System;
 namespace Net
 {
     /// <summary>Stand-in for MbCartPoint3D, a point in space.</summary>
-    public class MbCartPoint3D : MbNativeObject
+    public partial class MbCartPoint3D : MbNativeObject
     {
-        private readonly double _x, _y, _z;
+        private double _x, _y, _z;
 
         public MbCartPoint3D() { }
 
@@ -20,12 +20,15 @@ namespace Net
         public double GetX() => _x;
         public double GetY() => _y;
         public double GetZ() => _z;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+        public void SetZ(double value) { _z = value; }
     }
 
     /// <summary>Stand-in for MbVector3D.</summary>
-    public class MbVector3D : MbNativeObject
+    public partial class MbVector3D : MbNativeObject
     {
-        private readonly double _x, _y, _z;
+        private double _x, _y, _z;
 
         public MbVector3D() { }
 
@@ -37,10 +40,13 @@ namespace Net
         public double GetX() => _x;
         public double GetY() => _y;
         public double GetZ() => _z;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+        public void SetZ(double value) { _z = value; }
     }
 
     /// <summary>Stand-in for MbFloatPoint3D (float coordinates).</summary>
-    public class MbFloatPoint3D : MbNativeObject
+    public partial class MbFloatPoint3D : MbNativeObject
     {
         private readonly float _x, _y, _z;
 
@@ -57,7 +63,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbFloatVector3D (float coordinates).</summary>
-    public class MbFloatVector3D : MbNativeObject
+    public partial class MbFloatVector3D : MbNativeObject
     {
         private readonly float _x, _y, _z;
 
@@ -72,7 +78,7 @@ namespace Net
     /// Stand-in for MbMatrix3D, a 4x4 transformation matrix with the translation in row 3
     /// (points are row vectors: p' = p * M). New matrices are the identity.
     /// </summary>
-    public class MbMatrix3D : MbNativeObject
+    public partial class MbMatrix3D : MbNativeObject
     {
         private readonly double[,] _el = new double[4, 4];
 
@@ -110,7 +116,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbPlacement3D, a local coordinate system (new ones are the global one).</summary>
-    public class MbPlacement3D : MbNativeObject
+    public partial class MbPlacement3D : MbNativeObject
     {
         private readonly MbMatrix3D _matrix = new MbMatrix3D();
 
@@ -127,7 +133,7 @@ namespace Net
     /// Stand-in for MbCube, an axis-aligned box. A new box is empty, as the kernel makes it: its
     /// minimum is +MaxValue and its maximum -MaxValue, so merging a box into it gives that box.
     /// </summary>
-    public class MbCube : MbNativeObject
+    public partial class MbCube : MbNativeObject
     {
         private double _xMin, _yMin, _zMin, _xMax, _yMax, _zMax;
 
@@ -203,7 +209,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbStepData, the tessellation step parameters (held, not used here).</summary>
-    public class MbStepData : MbNativeObject
+    public partial class MbStepData : MbNativeObject
     {
         public double Sag { get; private set; }
         public double Angle { get; private set; }
@@ -219,12 +225,55 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbFormNote (what a mesh calculation keeps).</summary>
-    public class MbFormNote : MbNativeObject
+    public partial class MbFormNote : MbNativeObject
     {
     }
 
     /// <summary>Stand-in for MbCreator (a construction history step).</summary>
-    public class MbCreator : MbNativeObject
+    public partial class MbCreator : MbNativeObject
     {
+    }
+}
+
+namespace Net
+{
+    public partial class MbVector3D
+    {
+        public double Length() => System.Math.Sqrt(_x * _x + _y * _y + _z * _z);
+
+        /// <summary>Scales the vector to unit length; false (and unchanged) for a zero vector.</summary>
+        public bool Normalize()
+        {
+            var length = Length();
+            if (length < 1e-16)
+                return false;
+            _x /= length; _y /= length; _z /= length;
+            return true;
+        }
+
+        public MbVector3D GetNormalized()
+        {
+            var copy = new MbVector3D(_x, _y, _z);
+            copy.Normalize();
+            return copy;
+        }
+
+        public void Add(MbVector3D other)
+        {
+            _x += other._x; _y += other._y; _z += other._z;
+        }
+    }
+
+    public partial class MbPlacement3D
+    {
+        /// <summary>A placement from its origin and Z axis: the kernel picks the X axis, so this needs the kernel.</summary>
+        public MbPlacement3D() { }
+
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ, bool left) => throw KernelNotAvailable.Exception();
+
+        public MbCartPoint3D GetOrigin() => new MbCartPoint3D(_matrix.El(3, 0), _matrix.El(3, 1), _matrix.El(3, 2));
+        public MbVector3D GetAxisX() => new MbVector3D(_matrix.El(0, 0), _matrix.El(0, 1), _matrix.El(0, 2));
+        public MbVector3D GetAxisY() => new MbVector3D(_matrix.El(1, 0), _matrix.El(1, 1), _matrix.El(1, 2));
+        public MbVector3D GetAxisZ() => new MbVector3D(_matrix.El(2, 0), _matrix.El(2, 1), _matrix.El(2, 2));
     }
 }

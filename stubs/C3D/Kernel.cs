@@ -7,17 +7,17 @@ using System;
 
 namespace Net
 {
-    public class MbSpaceItem : MbNativeObject
+    public partial class MbSpaceItem : MbNativeObject
     {
         public void AddYourGabaritTo(MbCube cube) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbAttributeContainer : MbNativeObject
+    public partial class MbAttributeContainer : MbNativeObject
     {
         public uint GetColor() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbItem : MbNativeObject
+    public partial class MbItem : MbNativeObject
     {
         public MbeSpaceType Type() => throw KernelNotAvailable.Exception();
         public MbSolid AsMbSolid() => throw KernelNotAvailable.Exception();
@@ -26,7 +26,7 @@ namespace Net
         public MbAttributeContainer GetMbAttributeContainer() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbSolid : MbItem
+    public partial class MbSolid : MbItem
     {
         public ulong GetFacesCount() => throw KernelNotAvailable.Exception();
         public MbFace GetFace(ulong index) => throw KernelNotAvailable.Exception();
@@ -37,7 +37,7 @@ namespace Net
         public void Transform(MbMatrix3D matrix) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbMesh : MbItem
+    public partial class MbMesh : MbItem
     {
         public MbMesh(bool exact, MbCreator creator) { }
         public bool IsExact() => throw KernelNotAvailable.Exception();
@@ -52,47 +52,47 @@ namespace Net
         public void Transform(MbMatrix3D matrix) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbFace : MbNativeObject
+    public partial class MbFace : MbNativeObject
     {
         public ulong GetLoopsCount() => throw KernelNotAvailable.Exception();
         public MbLoop GetLoop(ulong index) => throw KernelNotAvailable.Exception();
         public MbAttributeContainer GetMbAttributeContainer() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbLoop : MbNativeObject
+    public partial class MbLoop : MbNativeObject
     {
         public ulong GetEdgesCount() => throw KernelNotAvailable.Exception();
         public MbOrientedEdge GetOrientedEdge(ulong index) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbOrientedEdge : MbNativeObject
+    public partial class MbOrientedEdge : MbNativeObject
     {
         public MbCurveEdge GetCurveEdge() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbCurveEdge : MbNativeObject
+    public partial class MbCurveEdge : MbNativeObject
     {
         public MbEdge GetMbEdge() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbEdge : MbNativeObject
+    public partial class MbEdge : MbNativeObject
     {
         public MbCurve3D GetCurve() => throw KernelNotAvailable.Exception();
     }
 
-    public class MbCurve3D : MbNativeObject
+    public partial class MbCurve3D : MbNativeObject
     {
         public void CalculatePolygon(MbStepData stepData, MbPolygon3D polygon) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbGrid : MbNativeObject
+    public partial class MbGrid : MbNativeObject
     {
         public ulong TrianglesCount() => throw KernelNotAvailable.Exception();
         public bool GetTriangleIndex(ulong index, ref uint i0, ref uint i1, ref uint i2) => throw KernelNotAvailable.Exception();
         public void AddTriangle(uint i0, uint i1, uint i2, bool orientation) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbExactGrid : MbNativeObject
+    public partial class MbExactGrid : MbNativeObject
     {
         public static MbExactGrid CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public MbGrid GetMbGrid() => throw KernelNotAvailable.Exception();
@@ -101,7 +101,7 @@ namespace Net
         public void GetNormal(ulong index, MbVector3D normal) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbFloatGrid : MbNativeObject
+    public partial class MbFloatGrid : MbNativeObject
     {
         public static MbFloatGrid CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public MbGrid GetMbGrid() => throw KernelNotAvailable.Exception();
@@ -111,11 +111,11 @@ namespace Net
         public void AddPoint(MbFloatPoint3D point) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbPolygon3D : MbNativeObject
+    public partial class MbPolygon3D : MbNativeObject
     {
     }
 
-    public class MbExactPolygon3D : MbNativeObject
+    public partial class MbExactPolygon3D : MbNativeObject
     {
         public static MbExactPolygon3D CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public MbPolygon3D GetMbPolygon3D() => throw KernelNotAvailable.Exception();
@@ -123,35 +123,35 @@ namespace Net
         public void GetPoint(ulong index, MbCartPoint3D point) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbFloatPolygon3D : MbNativeObject
+    public partial class MbFloatPolygon3D : MbNativeObject
     {
         public static MbFloatPolygon3D CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public ulong Count() => throw KernelNotAvailable.Exception();
         public void GetPoint(ulong index, MbFloatPoint3D point) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbApex3D : MbNativeObject
+    public partial class MbApex3D : MbNativeObject
     {
     }
 
-    public class MbExactApex3D : MbNativeObject
+    public partial class MbExactApex3D : MbNativeObject
     {
         public static MbExactApex3D CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbFloatApex3D : MbNativeObject
+    public partial class MbFloatApex3D : MbNativeObject
     {
         public static MbFloatApex3D CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbAssembly : MbNativeObject
+    public partial class MbAssembly : MbNativeObject
     {
         public static MbAssembly CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public ulong ItemsCount() => throw KernelNotAvailable.Exception();
         public MbItem GetItem(ulong index) => throw KernelNotAvailable.Exception();
     }
 
-    public class MbInstance : MbNativeObject
+    public partial class MbInstance : MbNativeObject
     {
         public static MbInstance CreateByNative(IntPtr native, MbNativeObject owner, bool own) => throw KernelNotAvailable.Exception();
         public MbItem SetItem() => throw KernelNotAvailable.Exception();
@@ -159,24 +159,24 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbModel: a model holding no items (nothing can be imported here).</summary>
-    public class MbModel : MbNativeObject
+    public partial class MbModel : MbNativeObject
     {
         public MbModel(MbModelIdentifierMode mode) { }
         public ulong ItemsCount() => 0;
         public MbItem GetItem(ulong index) => throw new ArgumentOutOfRangeException(nameof(index));
     }
 
-    public class MbShellsIntersectionData : MbNativeObject
+    public partial class MbShellsIntersectionData : MbNativeObject
     {
         public bool IsSolid() => throw KernelNotAvailable.Exception();
         public MbSolid SetSolid() => throw KernelNotAvailable.Exception();
     }
 
-    /// <summary>Stand-in for the wrapper's RPArray of solids (holds no kernel objects here).</summary>
-    public class RparrayMbSolid : MbNativeObject
+    /// <summary>Stand-in for the wrapper's RPArray of solids (a plain list, see Containers.cs).</summary>
+    public class RparrayMbSolid : NativeArray<MbSolid>
     {
-        public RparrayMbSolid(ulong count, ushort delta) { }
-        public void Add(MbSolid solid) => throw KernelNotAvailable.Exception();
+        public RparrayMbSolid(ulong count) : base(count) { }
+        public RparrayMbSolid(ulong count, ushort delta) : base(count, delta) { }
     }
 
     /// <summary>Stand-in for the wrapper's RPArray of shell intersections (always empty here).</summary>
@@ -202,7 +202,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for the kernel's licence switch: with no kernel here nothing is enabled.</summary>
-    public static class tool_enabler_c
+    public static partial class tool_enabler_c
     {
         public static void EnableMathModules(string key, int keyLength, string signature, int signatureLength)
         {
@@ -212,7 +212,7 @@ namespace Net
         public static bool IsMathSolverEnable() => false;
     }
 
-    public static class tool_mutex_c
+    public static partial class tool_mutex_c
     {
         public static void EnterParallelRegion()
         {
@@ -226,40 +226,40 @@ namespace Net
         }
     }
 
-    public static class tri_face_c
+    public static partial class tri_face_c
     {
         public static void CalculateGrid(MbFace face, MbStepData stepData, MbGrid grid, bool dualSeams, bool quad, bool fair, bool mesh) => throw KernelNotAvailable.Exception();
     }
 
-    public static class capi_converter_c
+    public static partial class capi_converter_c
     {
         /// <summary>Model import: no converter is available here, so it answers st_Error.</summary>
         public static Cst_SpaceTransaction ImportFromFile(MbModel model, string path, object progress, object settings) => Cst_SpaceTransaction.st_Error;
     }
 
-    public static class capi_serialize_c
+    public static partial class capi_serialize_c
     {
         public static byte[] Serialize(MbItem item, out int length, out ulong size) => throw KernelNotAvailable.Exception();
         public static MbItem Deserialize(byte[] data) => throw KernelNotAvailable.Exception();
     }
 
-    public static class action_general_c
+    public static partial class action_general_c
     {
         public static bool IsSolidsIntersection(MbSolid first, MbMatrix3D firstMatrix, MbSolid second, MbMatrix3D secondMatrix,
             bool checkTangent, bool getIntersectionSolids, bool checkTouchPoints, RparrayMbShellsIntersectionData result) => throw KernelNotAvailable.Exception();
     }
 
-    public static class action_solid_c
+    public static partial class action_solid_c
     {
         public static MbResultType UnionSolid(RparrayMbSolid solids, MbeCopyMode copyMode, ref MbSolid result) => throw KernelNotAvailable.Exception();
     }
 
-    public static class action_mesh_c
+    public static partial class action_mesh_c
     {
         public static MbCube CalculateBoundingBox(MbMesh mesh) => throw KernelNotAvailable.Exception();
     }
 
-    public static class mip_solid_area_volume_c
+    public static partial class mip_solid_area_volume_c
     {
         public static double CalculateVolume(MbSolid solid, double relativeAccuracy) => throw KernelNotAvailable.Exception();
     }

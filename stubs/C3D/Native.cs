@@ -33,7 +33,20 @@ namespace Net
         MB_EXACT_APEX3D,
         MB_FLOAT_APEX3D,
         assembly_type,
-        instance_type
+        instance_type,
+        MbSurface,
+        MbRevolutionSurface,
+        MbCylinderSurface,
+        MbSplineSurface,
+        MbExtrusionSurface,
+        MbPolyline3D,
+        MbArc3D,
+        MbNurbs3D,
+        MbContourOnPlane,
+        MbLineSegment,
+        MbPolyline,
+        MbArc,
+        MbNurbs
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>
@@ -44,13 +57,26 @@ namespace Net
         rt_Error,
         rt_NonIntersected,
         rt_InternalWarning,
-        rt_InconsistentInput
+        rt_InconsistentInput,
+        rt_NoIntersect,
+        rt_CantCreateAxis,
+        rt_SolidCuttingLastTess
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>
     public enum MbeSpaceType
     {
         st_Undefined = 0,
+        space_line_segment,
+        space_polyline,
+        space_arc3d,
+        space_nurbs3d,
+        space_contour_on_plane,
+        space_plane,
+        space_revolution,
+        space_cylinder,
+        space_spline,
+        space_extrusion,
         c3d_instance = 506,
         c3d_assembly = 507
     }

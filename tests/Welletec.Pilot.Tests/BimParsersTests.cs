@@ -292,7 +292,13 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("File cannot be parsed, unsupported IFC schema: IFC5", SchemaCheck("'IFC5'"));
         }
 
-        private sealed class Point : IIfcCartesianPoint
+        private abstract class Entity : Xbim.Common.IPersistEntity
+        {
+            public int EntityLabel => 0;
+            public Xbim.Common.IModel Model => null;
+        }
+
+        private sealed class Point : Entity, IIfcCartesianPoint
         {
             public Point(double x, double y, double z) { X = x; Y = y; Z = z; }
             public double X { get; }
@@ -300,24 +306,24 @@ namespace Welletec.Pilot.Tests
             public double Z { get; }
         }
 
-        private sealed class PolyLoop : IIfcPolyLoop
+        private sealed class PolyLoop : Entity, IIfcPolyLoop
         {
             public IEnumerable<IIfcCartesianPoint> Polygon { get; init; }
         }
 
-        private sealed class OtherLoop : IIfcLoop { }
+        private sealed class OtherLoop : Entity, IIfcLoop { }
 
-        private sealed class FaceBound : IIfcFaceBound
+        private sealed class FaceBound : Entity, IIfcFaceBound
         {
             public IIfcLoop Bound { get; init; }
         }
 
-        private sealed class Face : IIfcFace
+        private sealed class Face : Entity, IIfcFace
         {
             public IEnumerable<IIfcFaceBound> Bounds { get; init; }
         }
 
-        private sealed class FaceSet : IIfcConnectedFaceSet
+        private sealed class FaceSet : Entity, IIfcConnectedFaceSet
         {
             public IEnumerable<IIfcFace> CfsFaces { get; init; }
         }

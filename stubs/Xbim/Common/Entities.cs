@@ -5,5 +5,18 @@ namespace Xbim.Common
     public interface IPersistEntity
     {
         int EntityLabel { get; }
+        IModel Model { get; }
+    }
+
+    /// <summary>Stand-in for Xbim's IModel: a model's entities and factors.</summary>
+    public interface IModel
+    {
+        IModelFactors ModelFactors { get; }
+    }
+
+    /// <summary>Stand-in for Xbim's IModelFactors: the model's precision and unit factors.</summary>
+    public interface IModelFactors
+    {
+        double Precision { get; }
     }
 }

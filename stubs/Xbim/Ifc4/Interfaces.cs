@@ -5,9 +5,14 @@ using System.Collections.Generic;
 
 namespace Xbim.Ifc4.Interfaces
 {
-    public interface IIfcRepresentationItem { }
+    public interface IIfcRepresentationItem : Xbim.Common.IPersistEntity { }
 
     public interface IIfcRepresentationContext : Xbim.Common.IPersistEntity { }
+
+    public interface IIfcGeometricRepresentationContext : IIfcRepresentationContext
+    {
+        Xbim.Ifc4.MeasureResource.IfcReal? Precision { get; }
+    }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
     public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
     public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet { }

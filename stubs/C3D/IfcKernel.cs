@@ -1,0 +1,201 @@
+// Stand-in for the C3D geometry kernel's .NET wrapper (namespace Net): the 2D points and vectors,
+// curves, surfaces, contours, sweep parameters, name makers and the neutral object container that
+// the IFC parser (037) uses. Points and vectors hold values and do their arithmetic; parameter
+// objects hold the values set on them; every operation that needs kernel geometry throws
+// NotSupportedException (the native kernel is not available here).
+using System;
+
+namespace Net
+{
+    /// <summary>Stand-in for MbCartPoint, a point in the plane.</summary>
+    public partial class MbCartPoint : MbNativeObject
+    {
+        private double _x, _y;
+        public MbCartPoint() { }
+        public MbCartPoint(double x, double y) { _x = x; _y = y; }
+        public double GetX() => _x;
+        public double GetY() => _y;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+    }
+
+    /// <summary>Stand-in for MbVector, a vector in the plane.</summary>
+    public partial class MbVector : MbNativeObject
+    {
+        private double _x, _y;
+        public MbVector() { }
+        public MbVector(double x, double y) { _x = x; _y = y; }
+        public double GetX() => _x;
+        public double GetY() => _y;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+    }
+
+    /// <summary>Stand-in for the kernel's name maker (names the faces and edges an operation makes).</summary>
+    public partial class MbSNameMaker : MbNativeObject
+    {
+    }
+
+    /// <summary>Stand-in for NameMakerFactory: a fresh name maker.</summary>
+    public static class NameMakerFactory
+    {
+        public static MbSNameMaker Create() => new MbSNameMaker();
+    }
+
+    public enum MbeItemLocation
+    {
+        iloc_Undefined = -2,
+        iloc_OutOfItem = -1,
+        iloc_OnItem = 0,
+        iloc_InItem = 1
+    }
+
+    public partial class MbPlaneItem : MbNativeObject
+    {
+    }
+
+    public partial class MbCurve : MbNativeObject
+    {
+        public MbPlaneItem GetMbPlaneItem() => throw KernelNotAvailable.Exception();
+    }
+
+    public partial class MbContour : MbCurve
+    {
+    }
+
+    public partial class MbRegion : MbNativeObject
+    {
+        public ulong GetContoursCount() => throw KernelNotAvailable.Exception();
+        public MbContour GetContour(ulong index) => throw KernelNotAvailable.Exception();
+    }
+
+    public partial class MbSurface : MbNativeObject
+    {
+        public MbSpaceItem GetMbSpaceItem() => throw KernelNotAvailable.Exception();
+        public bool GetPoleUMax() => throw KernelNotAvailable.Exception();
+        public bool GetPoleUMin() => throw KernelNotAvailable.Exception();
+        public bool GetPoleVMax() => throw KernelNotAvailable.Exception();
+        public bool GetPoleVMin() => throw KernelNotAvailable.Exception();
+        public MbeItemLocation PointRelative(MbCartPoint3D point, double eps) => throw KernelNotAvailable.Exception();
+        public static MbSurface CreateByNative(IntPtr native, MbNativeObject owner, bool addRef) => throw KernelNotAvailable.Exception();
+    }
+
+    public partial class MbPlane : MbSurface
+    {
+        public MbPlane(MbPlacement3D placement) => throw KernelNotAvailable.Exception();
+    }
+
+    public partial class MbCrossPoint : MbNativeObject
+    {
+    }
+
+    /// <summary>Stand-in for MbSweptSide: the rake and distance of one side of a sweep.</summary>
+    public partial class MbSweptSide : MbNativeObject
+    {
+        private double _rake, _scalarValue;
+        public MbSweptSide() { }
+        public MbSweptSide(double scalarValue) { _scalarValue = scalarValue; }
+        public void SetRake(double value) { _rake = value; }
+        public void SetScalarvalue(double value) { _scalarValue = value; }
+        public double GetRake() => _rake;
+        public double GetScalarvalue() => _scalarValue;
+    }
+
+    /// <summary>Stand-in for MbSweptData's values: thicknesses and flags of a swept shell.</summary>
+    public class SweptValues : MbNativeObject
+    {
+        private bool _shellClosed = true, _checkSelfInt;
+        private double _thickness1, _thickness2;
+        public void SetShellClosed(bool value) { _shellClosed = value; }
+        public void SetShellclosed(bool value) { _shellClosed = value; }
+        public void SetThickness1(double value) { _thickness1 = value; }
+        public void SetThickness2(double value) { _thickness2 = value; }
+        public void SetCheckSelfInt(bool value) { _checkSelfInt = value; }
+        public bool GetShellClosed() => _shellClosed;
+        public double GetThickness1() => _thickness1;
+        public double GetThickness2() => _thickness2;
+    }
+
+    /// <summary>The two sides of a sweep.</summary>
+    public class SweptValuesAndSides : MbNativeObject
+    {
+        private MbSweptSide _side1 = new MbSweptSide(), _side2 = new MbSweptSide();
+        public void SetSide1(MbSweptSide side) { _side1 = side; }
+        public void SetSide2(MbSweptSide side) { _side2 = side; }
+        public MbSweptSide GetSide1() => _side1;
+        public MbSweptSide GetSide2() => _side2;
+    }
+
+    /// <summary>Stand-in for the kernel's sweep parameter sets (ExtrusionValues and its kin).</summary>
+    public class SweptParameters : MbNativeObject
+    {
+        private readonly SweptValues _values = new SweptValues();
+        private readonly SweptValuesAndSides _sides = new SweptValuesAndSides();
+        public SweptValues GetSweptValues() => _values;
+        public SweptValuesAndSides GetSweptValuesAndSides() => _sides;
+    }
+
+    public class ExtrusionValues : SweptParameters
+    {
+        public ExtrusionValues() { }
+        public ExtrusionValues(double scalarValue1, double scalarValue2)
+        {
+            GetSweptValuesAndSides().SetSide1(new MbSweptSide(scalarValue1));
+            GetSweptValuesAndSides().SetSide2(new MbSweptSide(scalarValue2));
+        }
+    }
+
+    public class RevolutionValues : SweptParameters
+    {
+    }
+
+    public class EvolutionValues : SweptParameters
+    {
+        private bool _keepingAngle, _orthogonal;
+        public void SetKeepingAngle() { _keepingAngle = true; }
+        public void SetOrthogonal() { _orthogonal = true; }
+    }
+
+    public class LoftedValues : SweptParameters
+    {
+        private bool _closed;
+        public void SetClosed(bool value) { _closed = value; }
+    }
+
+    public partial class MbLoftedSolidParams : MbNativeObject
+    {
+        public MbLoftedSolidParams(StdVectorMbPlacement3D placements, StdVectorSptrMbContour contours, SptrConstMbCurve3D spine, LoftedValues values,
+            StdVectorSptrMbCurve3D thicknessCurves, StdVectorMbCartPoint3D guidePoints, MbSNameMaker nameMaker, StdVectorSptrMbSnameMaker contourNames) { }
+    }
+
+    public partial class MbMergingFlags : MbNativeObject
+    {
+        public MbMergingFlags() { }
+        public MbMergingFlags(bool mergeFaces, bool mergeEdges) { }
+    }
+
+    public partial class MbShellCuttingParams : MbNativeObject
+    {
+        public MbShellCuttingParams(MbSurface surface, bool swap, int part, MbMergingFlags flags, bool cutAsClosed, MbSNameMaker nameMaker, object retainedPart) { }
+    }
+
+    public partial class MbVertex : MbNativeObject
+    {
+        public MbCartPoint3D GetCartPoint() => throw KernelNotAvailable.Exception();
+    }
+
+    public partial class MbFaceShell : MbNativeObject
+    {
+        public MbFaceShell() { }
+    }
+
+    public static partial class action_curve3d_c
+    {
+        public static MbResultType NurbsCopy(MbCurve3D curve, ref MbCurve3D result) => throw KernelNotAvailable.Exception();
+    }
+
+    public static partial class action_surface_c
+    {
+        public static MbResultType OffsetSurface(MbSurface surface, double distance, ref MbSurface result) => throw KernelNotAvailable.Exception();
+    }
+}

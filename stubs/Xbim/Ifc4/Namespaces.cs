@@ -1,0 +1,6 @@
+// Stand-in for Xbim.Essentials' namespaces that the project imports but whose types it does not
+// use (Xbim.Ifc4's entity classes live in them; the project works through the interfaces).
+namespace Xbim.Ifc4.GeometricModelResource { internal static class GeometricModelResourceNamespace { } }
+namespace Xbim.Ifc4.RepresentationResource { internal static class RepresentationResourceNamespace { } }
+namespace Xbim.IO.MemoryModel { internal static class MemoryModelNamespace { } }
+namespace Xbim.Ifc { internal static class IfcNamespace { } }
