@@ -377,3 +377,91 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using Welletec.Pilot.Bim.ParserIfc.IfcParsingContext;
+    using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
+    using Xbim.Common;
+    using Xbim.Ifc4.Interfaces;
+    using Xbim.Ifc4.MeasureResource;
+
+    /// <summary>037's property unit codes: the unit kind in the high byte, the SI prefix's power of ten in the low byte.</summary>
+    public class BimIfcUnitsTests
+    {
+        [Fact]
+        public void PropertyUnitCodesFollowTheProjectsUnits()
+        {
+            var model = new Model();
+            var units = model.Add(
+                new SiUnit { UnitType = IfcUnitEnum.LENGTHUNIT, Name = IfcSIUnitName.METRE, Prefix = IfcSIPrefix.MILLI },
+                new SiUnit { UnitType = IfcUnitEnum.FREQUENCYUNIT, Name = IfcSIUnitName.HERTZ },
+                new ConversionUnit { UnitType = IfcUnitEnum.AREAUNIT, Name = "square foot" },
+                new DerivedUnit { UnitType = IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT });
+            var context = new BimPropertyUnitsContext(new Project { Model = model, UnitsInContext = new Assignment { Units = units } });
+
+            // millimetre: metre with -3 in the low byte (0xFD)
+            Assert.Equal((short)(((short)BimUnit.Metre << 8) | 0xFD), context.GetUnitByTypeName("IfcPositiveLengthMeasure"));
+            Assert.Equal((short)((short)BimUnit.SquareFoot << 8), context.GetUnitByTypeName("IfcAreaMeasure"));
+            // the named frequency unit is found before the derived one of the same measure
+            Assert.Equal((short)((short)BimUnit.Hertz << 8), context.GetUnitByTypeName("IfcFrequencyMeasure"));
+            Assert.Equal((short)((short)BimUnit.RotationalFrequency << 8), context.GetDerivedUnitByType(IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT));
+            Assert.Equal(0, context.GetUnitByTypeName("IfcVolumeMeasure"));
+            Assert.Equal(BimUnit.None, BimUnitHelper.getUnit("furlong"));
+        }
+
+        private abstract class Entity : IPersistEntity
+        {
+            public int EntityLabel { get; set; }
+            public IModel Model { get; set; }
+        }
+
+        private sealed class Model : IModel, IReadEntityCollection
+        {
+            private readonly Dictionary<int, IPersistEntity> _entities = new Dictionary<int, IPersistEntity>();
+            public IModelFactors ModelFactors => null;
+            public IReadEntityCollection Instances => this;
+            public IPersistEntity this[int label] => _entities[label];
+
+            public List<IIfcUnit> Add(params Entity[] entities)
+            {
+                foreach (var entity in entities)
+                {
+                    entity.EntityLabel = _entities.Count + 1;
+                    entity.Model = this;
+                    _entities[entity.EntityLabel] = entity;
+                }
+                return entities.Cast<IIfcUnit>().ToList();
+            }
+        }
+
+        private sealed class SiUnit : Entity, IIfcSIUnit
+        {
+            public IfcUnitEnum UnitType { get; init; }
+            public IfcSIPrefix? Prefix { get; init; }
+            public IfcSIUnitName Name { get; init; }
+        }
+
+        private sealed class ConversionUnit : Entity, IIfcConversionBasedUnit
+        {
+            public IfcUnitEnum UnitType { get; init; }
+            public IfcLabel Name { get; init; }
+        }
+
+        private sealed class DerivedUnit : Entity, IIfcDerivedUnit
+        {
+            public IfcDerivedUnitEnum UnitType { get; init; }
+            public IfcLabel? UserDefinedType { get; init; }
+        }
+
+        private sealed class Assignment : Entity, IIfcUnitAssignment
+        {
+            public IEnumerable<IIfcUnit> Units { get; init; }
+        }
+
+        private sealed class Project : Entity, IIfcProject
+        {
+            public IIfcUnitAssignment UnitsInContext { get; init; }
+        }
+    }
+}

@@ -12,6 +12,13 @@ namespace Xbim.Common
     public interface IModel
     {
         IModelFactors ModelFactors { get; }
+        IReadEntityCollection Instances { get; }
+    }
+
+    /// <summary>Stand-in for Xbim's entity collection of a model: entities by their label.</summary>
+    public interface IReadEntityCollection
+    {
+        IPersistEntity this[int label] { get; }
     }
 
     /// <summary>Stand-in for Xbim's IModelFactors: the model's precision and unit factors.</summary>

@@ -12,3 +12,16 @@ namespace Xbim.Ifc4.MeasureResource
         public override string ToString() => _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }
+
+namespace Xbim.Ifc4.MeasureResource
+{
+    public readonly struct IfcLabel
+    {
+        private readonly string _value;
+        public IfcLabel(string value) { _value = value; }
+        public object Value => _value;
+        public static implicit operator IfcLabel(string value) => new IfcLabel(value);
+        public static implicit operator string(IfcLabel value) => value._value;
+        public override string ToString() => _value ?? string.Empty;
+    }
+}
