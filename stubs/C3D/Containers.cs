@@ -47,14 +47,14 @@ namespace Net
     }
     public class StdVectorSptrMbContour : NativeArray<MbContour> { public StdVectorSptrMbContour() { } public StdVectorSptrMbContour(ulong n) : base(n) { } }
     public class StdVectorSptrMbCurve3D : NativeArray<MbCurve3D> { public StdVectorSptrMbCurve3D() { } public StdVectorSptrMbCurve3D(ulong n) : base(n) { } }
-    public class StdVectorSptrMbSnameMaker : NativeArray<MbSNameMaker> { public StdVectorSptrMbSnameMaker() { } public StdVectorSptrMbSnameMaker(ulong n) : base(n) { } }
+    public class StdVectorSptrMbSnameMaker : NativeArray<MbSnameMaker> { public StdVectorSptrMbSnameMaker() { } public StdVectorSptrMbSnameMaker(ulong n) : base(n) { } }
     public class StdVectorC3DConvUserObPrimitive3D : NativeArray<C3DConvUserObPrimitive3D> { public StdVectorC3DConvUserObPrimitive3D() { } public StdVectorC3DConvUserObPrimitive3D(ulong n) : base(n) { } }
     public class RparrayMbContour : NativeArray<MbContour> { public RparrayMbContour() { } public RparrayMbContour(ulong n) : base(n) { } public RparrayMbContour(ulong n, ushort d) : base(n, d) { } }
     public class RparrayMbCurve : NativeArray<MbCurve> { public RparrayMbCurve() { } public RparrayMbCurve(ulong n) : base(n) { } public RparrayMbCurve(ulong n, ushort d) : base(n, d) { } }
     public class RparrayMbCurve3D : NativeArray<MbCurve3D> { public RparrayMbCurve3D() { } public RparrayMbCurve3D(ulong n) : base(n) { } public RparrayMbCurve3D(ulong n, ushort d) : base(n, d) { } }
     public class RparrayMbFace : NativeArray<MbFace> { public RparrayMbFace() { } public RparrayMbFace(ulong n) : base(n) { } public RparrayMbFace(ulong n, ushort d) : base(n, d) { } }
     public class RparrayMbRegion : NativeArray<MbRegion> { public RparrayMbRegion() { } public RparrayMbRegion(ulong n) : base(n) { } public RparrayMbRegion(ulong n, ushort d) : base(n, d) { } }
-    public class RparrayMbSnameMaker : NativeArray<MbSNameMaker> { public RparrayMbSnameMaker() { } public RparrayMbSnameMaker(ulong n) : base(n) { } public RparrayMbSnameMaker(ulong n, ushort d) : base(n, d) { } }
+    public class RparrayMbSnameMaker : NativeArray<MbSnameMaker> { public RparrayMbSnameMaker() { } public RparrayMbSnameMaker(ulong n) : base(n) { } public RparrayMbSnameMaker(ulong n, ushort d) : base(n, d) { } }
 
     /// <summary>Stand-in for the wrapper's shared pointers: they hold the object they were given.</summary>
     public class Sptr<T> : MbNativeObject where T : class

@@ -271,9 +271,48 @@ namespace Net
 
         public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ, bool left) => throw KernelNotAvailable.Exception();
 
+        /// <summary>A placement at the origin with the global axes.</summary>
+        public MbPlacement3D(MbCartPoint3D origin)
+        {
+            SetRow(3, origin.GetX(), origin.GetY(), origin.GetZ());
+        }
+
+        /// <summary>A placement from its origin and Z axis: the kernel picks the X axis, so this needs the kernel.</summary>
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ) => throw KernelNotAvailable.Exception();
+
+        /// <summary>A right-handed placement: Z as given, X the given X made normal to Z, Y = Z x X.</summary>
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ, MbVector3D axisX)
+        {
+            var z = axisZ.GetNormalized();
+            var dot = axisX.GetX() * z.GetX() + axisX.GetY() * z.GetY() + axisX.GetZ() * z.GetZ();
+            var x = new MbVector3D(axisX.GetX() - dot * z.GetX(), axisX.GetY() - dot * z.GetY(), axisX.GetZ() - dot * z.GetZ());
+            if (!x.Normalize())
+                throw new ArgumentException("The X axis is parallel to the Z axis.");
+            var y = new MbVector3D(z.GetY() * x.GetZ() - z.GetZ() * x.GetY(), z.GetZ() * x.GetX() - z.GetX() * x.GetZ(), z.GetX() * x.GetY() - z.GetY() * x.GetX());
+            SetRow(0, x.GetX(), x.GetY(), x.GetZ());
+            SetRow(1, y.GetX(), y.GetY(), y.GetZ());
+            SetRow(2, z.GetX(), z.GetY(), z.GetZ());
+            SetRow(3, origin.GetX(), origin.GetY(), origin.GetZ());
+        }
+
+        private void SetRow(uint row, double a, double b, double c)
+        {
+            _matrix.El(row, 0, a); _matrix.El(row, 1, b); _matrix.El(row, 2, c);
+        }
+
         public MbCartPoint3D GetOrigin() => new MbCartPoint3D(_matrix.El(3, 0), _matrix.El(3, 1), _matrix.El(3, 2));
         public MbVector3D GetAxisX() => new MbVector3D(_matrix.El(0, 0), _matrix.El(0, 1), _matrix.El(0, 2));
         public MbVector3D GetAxisY() => new MbVector3D(_matrix.El(1, 0), _matrix.El(1, 1), _matrix.El(1, 2));
         public MbVector3D GetAxisZ() => new MbVector3D(_matrix.El(2, 0), _matrix.El(2, 1), _matrix.El(2, 2));
+    }
+}
+
+namespace Net
+{
+    public partial class MbCartPoint3D
+    {
+        /// <summary>Do the points coincide within eps along each axis.</summary>
+        public bool IsSame(MbCartPoint3D other, double eps) =>
+            System.Math.Abs(_x - other._x) < eps && System.Math.Abs(_y - other._y) < eps && System.Math.Abs(_z - other._z) < eps;
     }
 }

@@ -43,7 +43,6 @@ namespace Net
 
     public partial class MbArc3D : MbCurve3D
     {
-        public MbArc3D(MbArc arc, MbPlacement3D placement) { }
         public static MbArc3D CreateByNative(IntPtr native, MbNativeObject owner) => throw KernelNotAvailable.Exception();
         public MbPlacement3D GetPlacement() => throw KernelNotAvailable.Exception();
         public double GetRadiusA() => throw KernelNotAvailable.Exception();
@@ -162,6 +161,7 @@ namespace Net
     public enum MbePlaneType
     {
         pt_Undefined,
+        pt_Plane,
         vt_segment,
         vt_polyline,
         vt_arc3,

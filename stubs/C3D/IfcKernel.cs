@@ -32,14 +32,14 @@ namespace Net
     }
 
     /// <summary>Stand-in for the kernel's name maker (names the faces and edges an operation makes).</summary>
-    public partial class MbSNameMaker : MbNativeObject
+    public partial class MbSnameMaker : MbNativeObject
     {
     }
 
     /// <summary>Stand-in for NameMakerFactory: a fresh name maker.</summary>
     public static class NameMakerFactory
     {
-        public static MbSNameMaker Create() => new MbSNameMaker();
+        public static MbSnameMaker Create() => new MbSnameMaker();
     }
 
     public enum MbeItemLocation
@@ -165,7 +165,7 @@ namespace Net
     public partial class MbLoftedSolidParams : MbNativeObject
     {
         public MbLoftedSolidParams(StdVectorMbPlacement3D placements, StdVectorSptrMbContour contours, SptrConstMbCurve3D spine, LoftedValues values,
-            StdVectorSptrMbCurve3D thicknessCurves, StdVectorMbCartPoint3D guidePoints, MbSNameMaker nameMaker, StdVectorSptrMbSnameMaker contourNames) { }
+            StdVectorSptrMbCurve3D thicknessCurves, StdVectorMbCartPoint3D guidePoints, MbSnameMaker nameMaker, StdVectorSptrMbSnameMaker contourNames) { }
     }
 
     public partial class MbMergingFlags : MbNativeObject
@@ -176,7 +176,7 @@ namespace Net
 
     public partial class MbShellCuttingParams : MbNativeObject
     {
-        public MbShellCuttingParams(MbSurface surface, bool swap, int part, MbMergingFlags flags, bool cutAsClosed, MbSNameMaker nameMaker, object retainedPart) { }
+        public MbShellCuttingParams(MbSurface surface, bool swap, int part, MbMergingFlags flags, bool cutAsClosed, MbSnameMaker nameMaker, object retainedPart) { }
     }
 
     public partial class MbVertex : MbNativeObject
@@ -197,5 +197,102 @@ namespace Net
     public static partial class action_surface_c
     {
         public static MbResultType OffsetSurface(MbSurface surface, double distance, ref MbSurface result) => throw KernelNotAvailable.Exception();
+    }
+}
+
+namespace Net
+{
+    /// <summary>Stand-in for MbDirection, a unit direction in the plane.</summary>
+    public class MbDirection : MbNativeObject
+    {
+        private readonly double _ax, _ay;
+
+        public MbDirection(double x, double y)
+        {
+            var length = System.Math.Sqrt(x * x + y * y);
+            if (length > 0) { x /= length; y /= length; }
+            _ax = x; _ay = y;
+        }
+
+        public double GetAx() => _ax;
+        public double GetAy() => _ay;
+    }
+
+    /// <summary>Stand-in for MbPlacement, a local system in the plane (origin and X axis; Y is X turned by 90°).</summary>
+    public class MbPlacement : MbNativeObject
+    {
+        private readonly MbCartPoint _origin;
+        private readonly MbDirection _axisX;
+
+        public MbPlacement() : this(new MbCartPoint(0, 0), new MbDirection(1, 0)) { }
+
+        public MbPlacement(MbCartPoint origin, MbDirection axisX)
+        {
+            _origin = new MbCartPoint(origin.GetX(), origin.GetY());
+            _axisX = axisX;
+        }
+
+        public MbCartPoint GetOrigin() => _origin;
+        public MbDirection GetAxisX() => _axisX;
+        public MbDirection GetAxisY() => new MbDirection(-_axisX.GetAy(), _axisX.GetAx());
+    }
+
+    /// <summary>
+    /// Stand-in for MbMatrix, a 3x3 transformation of the plane with the translation in row 2 (points
+    /// are row vectors, as in MbMatrix3D). New matrices are the identity.
+    /// </summary>
+    public class MbMatrix : MbNativeObject
+    {
+        private readonly double[,] _el = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+
+        public double El(uint row, uint column) => _el[row, column];
+
+        public void SetRow(uint row, MbVector vector)
+        {
+            _el[row, 0] = vector.GetX();
+            _el[row, 1] = vector.GetY();
+        }
+
+        public void SetOrigin(MbCartPoint origin)
+        {
+            _el[2, 0] = origin.GetX();
+            _el[2, 1] = origin.GetY();
+        }
+
+        public void ScaleX(double scale) { _el[0, 0] *= scale; _el[0, 1] *= scale; }
+        public void ScaleY(double scale) { _el[1, 0] *= scale; _el[1, 1] *= scale; }
+        public void Scale(double scale) { ScaleX(scale); ScaleY(scale); }
+    }
+
+    public partial class MbVector
+    {
+        /// <summary>Scales the vector to unit length; false (and unchanged) for a zero vector.</summary>
+        public bool Normalize()
+        {
+            var length = System.Math.Sqrt(_x * _x + _y * _y);
+            if (length < 1e-16)
+                return false;
+            _x /= length; _y /= length;
+            return true;
+        }
+    }
+}
+
+namespace Net
+{
+    public partial class MbCartPoint
+    {
+        public double DistanceToPoint(MbCartPoint other)
+        {
+            var dx = _x - other._x;
+            var dy = _y - other._y;
+            return System.Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        /// <summary>Do the points coincide within eps along each axis.</summary>
+        public bool IsSame(MbCartPoint other, double eps) => System.Math.Abs(_x - other._x) < eps && System.Math.Abs(_y - other._y) < eps;
+
+        /// <summary>Do the points coincide within the kernel's length accuracy (1e-6).</summary>
+        public bool Equal(MbCartPoint other) => IsSame(other, 1e-6);
     }
 }

@@ -25,7 +25,7 @@ namespace Net
 
     public static partial class action_solid_c
     {
-        public static MbResultType UnionSolid(RparrayMbSolid solids, MbSNameMaker names, ref MbSolid result) => throw KernelNotAvailable.Exception();
+        public static MbResultType UnionSolid(RparrayMbSolid solids, MbSnameMaker names, ref MbSolid result) => throw KernelNotAvailable.Exception();
         public static MbResultType SolidCutting(SptrMbSolid solid, MbeCopyMode copyMode, MbShellCuttingParams parameters, StdVectorSptrMbSolid result) => throw KernelNotAvailable.Exception();
     }
 

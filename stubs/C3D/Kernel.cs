@@ -219,7 +219,7 @@ namespace Net
         }
     }
 
-    public static class Math
+    public static partial class Math
     {
         public static void SetMultithreadedMode(MbeMultithreadedMode mode)
         {

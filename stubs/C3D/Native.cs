@@ -46,7 +46,14 @@ namespace Net
         MbLineSegment,
         MbPolyline,
         MbArc,
-        MbNurbs
+        MbNurbs,
+        MB_RT_MBLINE3D,
+        MB_RT_MBSURFACECURVE,
+        MB_RT_MBPOLYLINE3D,
+        MB_RT_MBARC3D,
+        MB_RT_MBCONTOUR3D,
+        MB_RT_MBLINESEGMENT3D,
+        MB_RT_MBTRIMMEDCURVE3D
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>
@@ -60,7 +67,9 @@ namespace Net
         rt_InconsistentInput,
         rt_NoIntersect,
         rt_CantCreateAxis,
-        rt_SolidCuttingLastTess
+        rt_SolidCuttingLastTess,
+        rtNone = rt_Ok,
+        mrOK = rt_Ok
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>
@@ -77,6 +86,14 @@ namespace Net
         space_cylinder,
         space_spline,
         space_extrusion,
+        c3d_line,
+        c3d_surfaceCurve,
+        c3d_polyline,
+        c3d_arc,
+        c3d_contour,
+        c3d_line_segment,
+        c3d_trimmedCurve,
+        st_Nurbs3D,
         c3d_instance = 506,
         c3d_assembly = 507
     }
@@ -97,7 +114,8 @@ namespace Net
         cm_Same = 0,
         cm_KeepHistory = 1,
         cm_KeepSurface = 2,
-        cm_Copy = 3
+        cm_Copy = 3,
+        adopt = cm_Same
     }
 
     public enum MbModelIdentifierMode

@@ -304,6 +304,7 @@ namespace Welletec.Pilot.Tests
             public double X { get; }
             public double Y { get; }
             public double Z { get; }
+            public Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates => null;
         }
 
         private sealed class PolyLoop : Entity, IIfcPolyLoop

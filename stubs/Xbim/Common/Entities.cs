@@ -25,5 +25,6 @@ namespace Xbim.Common
     public interface IModelFactors
     {
         double Precision { get; }
+        double AngleToRadiansConversionFactor { get; }
     }
 }

@@ -46,8 +46,9 @@ namespace Xbim.Ifc4.Interfaces
         IEnumerable<IIfcCartesianPoint> Polygon { get; }
     }
 
-    public interface IIfcCartesianPoint : IIfcRepresentationItem
+    public interface IIfcCartesianPoint : IIfcRepresentationItem, IIfcTrimmingSelect
     {
+        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates { get; }
         double X { get; }
         double Y { get; }
         double Z { get; }

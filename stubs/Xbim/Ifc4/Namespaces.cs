@@ -4,3 +4,4 @@ namespace Xbim.Ifc4.GeometricModelResource { internal static class GeometricMode
 namespace Xbim.Ifc4.RepresentationResource { internal static class RepresentationResourceNamespace { } }
 namespace Xbim.IO.MemoryModel { internal static class MemoryModelNamespace { } }
 namespace Xbim.Ifc { internal static class IfcNamespace { } }
+namespace Xbim.Ifc4.ProfileResource { internal static class ProfileResourceNamespace { } }

@@ -1,0 +1,218 @@
+// Stand-in for Xbim.Ifc4.Interfaces (Xbim.Essentials): the IFC geometry resource interfaces
+// (placements, directions, curves and their segments) with the members the project reads. No IFC
+// model can be opened here, so no object implements them.
+using System.Collections.Generic;
+using Xbim.Common;
+using Xbim.Ifc4.MeasureResource;
+
+namespace Xbim.Ifc4.Interfaces
+{
+    public enum IfcTransitionCode { DISCONTINUOUS, CONTINUOUS, CONTSAMEGRADIENT, CONTSAMEGRADIENTSAMECURVATURE }
+    public enum IfcTrimmingPreference { CARTESIAN, PARAMETER, UNSPECIFIED }
+    public enum IfcBSplineCurveForm { POLYLINE_FORM, CIRCULAR_ARC, ELLIPTIC_ARC, PARABOLIC_ARC, HYPERBOLIC_ARC, UNSPECIFIED }
+    public enum IfcKnotType { UNIFORM_KNOTS, QUASI_UNIFORM_KNOTS, PIECEWISE_BEZIER_KNOTS, UNSPECIFIED }
+
+    public interface IIfcGeometricRepresentationItem : IIfcRepresentationItem { }
+    public interface IIfcTrimmingSelect { }
+    public interface IIfcAxis2Placement { }
+    public interface IIfcSegmentIndexSelect { object Value { get; } }
+    public interface IIfcLineIndex : IIfcSegmentIndexSelect { }
+    public interface IIfcArcIndex : IIfcSegmentIndexSelect { }
+
+    public interface IIfcDirection : IIfcGeometricRepresentationItem
+    {
+        IItemSet<IfcReal> DirectionRatios { get; }
+        int Dim { get; }
+        double X { get; }
+        double Y { get; }
+        double Z { get; }
+    }
+
+    public interface IIfcVector : IIfcGeometricRepresentationItem
+    {
+        IIfcDirection Orientation { get; }
+        IfcLengthMeasure Magnitude { get; }
+    }
+
+    public interface IIfcPlacement : IIfcGeometricRepresentationItem
+    {
+        IIfcCartesianPoint Location { get; }
+    }
+
+    public interface IIfcAxis1Placement : IIfcPlacement
+    {
+        IIfcDirection Axis { get; }
+    }
+
+    public interface IIfcAxis2Placement2D : IIfcPlacement, IIfcAxis2Placement
+    {
+        IIfcDirection RefDirection { get; }
+    }
+
+    public interface IIfcAxis2Placement3D : IIfcPlacement, IIfcAxis2Placement
+    {
+        IIfcDirection Axis { get; }
+        IIfcDirection RefDirection { get; }
+    }
+
+    public interface IIfcCartesianTransformationOperator : IIfcGeometricRepresentationItem
+    {
+        IIfcDirection Axis1 { get; }
+        IIfcDirection Axis2 { get; }
+        IIfcCartesianPoint LocalOrigin { get; }
+        IfcReal? Scale { get; }
+    }
+
+    public interface IIfcCartesianTransformationOperator2D : IIfcCartesianTransformationOperator { }
+
+    public interface IIfcCurve : IIfcGeometricRepresentationItem { }
+    public interface IIfcBoundedCurve : IIfcCurve { }
+
+    public interface IIfcLine : IIfcCurve
+    {
+        IIfcCartesianPoint Pnt { get; }
+        IIfcVector Dir { get; }
+    }
+
+    public interface IIfcConic : IIfcCurve
+    {
+        IIfcAxis2Placement Position { get; }
+    }
+
+    public interface IIfcCircle : IIfcConic
+    {
+        IfcPositiveLengthMeasure Radius { get; }
+    }
+
+    public interface IIfcEllipse : IIfcConic
+    {
+        IfcPositiveLengthMeasure SemiAxis1 { get; }
+        IfcPositiveLengthMeasure SemiAxis2 { get; }
+    }
+
+    public interface IIfcPolyline : IIfcBoundedCurve
+    {
+        IItemSet<IIfcCartesianPoint> Points { get; }
+    }
+
+    public interface IIfcCartesianPointList : IIfcGeometricRepresentationItem { }
+
+    public interface IIfcCartesianPointList2D : IIfcCartesianPointList
+    {
+        IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
+    }
+
+    public interface IIfcCartesianPointList3D : IIfcCartesianPointList
+    {
+        IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
+    }
+
+    public interface IIfcIndexedPolyCurve : IIfcBoundedCurve
+    {
+        IIfcCartesianPointList Points { get; }
+        IItemSet<IIfcSegmentIndexSelect> Segments { get; }
+    }
+
+    public interface IIfcTrimmedCurve : IIfcBoundedCurve
+    {
+        IIfcCurve BasisCurve { get; }
+        IItemSet<IIfcTrimmingSelect> Trim1 { get; }
+        IItemSet<IIfcTrimmingSelect> Trim2 { get; }
+        IfcBoolean SenseAgreement { get; }
+        IfcTrimmingPreference MasterRepresentation { get; }
+    }
+
+    public interface IIfcCompositeCurveSegment : IIfcGeometricRepresentationItem
+    {
+        IfcTransitionCode Transition { get; }
+        IfcBoolean SameSense { get; }
+        IIfcCurve ParentCurve { get; }
+    }
+
+    public interface IIfcReparametrisedCompositeCurveSegment : IIfcCompositeCurveSegment
+    {
+        IfcParameterValue ParamLength { get; }
+    }
+
+    public interface IIfcCompositeCurve : IIfcBoundedCurve
+    {
+        IItemSet<IIfcCompositeCurveSegment> Segments { get; }
+    }
+
+    public interface IIfcBSplineCurve : IIfcBoundedCurve
+    {
+        IfcInteger Degree { get; }
+        IItemSet<IIfcCartesianPoint> ControlPointsList { get; }
+        IfcBSplineCurveForm CurveForm { get; }
+        IfcLogical? ClosedCurve { get; }
+    }
+
+    public interface IIfcBSplineCurveWithKnots : IIfcBSplineCurve
+    {
+        IItemSet<IfcInteger> KnotMultiplicities { get; }
+        IItemSet<IfcParameterValue> Knots { get; }
+        IfcKnotType KnotSpec { get; }
+    }
+
+    public interface IIfcRationalBSplineCurveWithKnots : IIfcBSplineCurveWithKnots
+    {
+        IItemSet<IfcReal> WeightsData { get; }
+    }
+
+    public interface IIfcOffsetCurve2D : IIfcCurve
+    {
+        IIfcCurve BasisCurve { get; }
+        IfcLengthMeasure Distance { get; }
+    }
+
+    public interface IIfcOffsetCurve3D : IIfcCurve
+    {
+        IIfcCurve BasisCurve { get; }
+        IfcLengthMeasure Distance { get; }
+        IIfcDirection RefDirection { get; }
+    }
+}
+
+namespace Xbim.Ifc4.Interfaces
+{
+    public interface IIfcCartesianTransformationOperator2DnonUniform : IIfcCartesianTransformationOperator2D
+    {
+        IfcReal? Scale2 { get; }
+    }
+}
+
+namespace Xbim.Ifc4.GeometricModelResource
+{
+    /// <summary>Stand-in for the IFC select of geometric set members: their dimension.</summary>
+    public interface IfcGeometricSetSelect
+    {
+        int Dim { get; }
+    }
+}
+
+namespace Xbim.Ifc4x3.GeometryResource
+{
+    /// <summary>Stand-in for Xbim.Ifc4x3's curve segment entity (IFC4.3 alignments).</summary>
+    public abstract class IfcCurveSegment
+    {
+        public abstract Xbim.Ifc4.Interfaces.IIfcCurve ParentCurve { get; }
+    }
+
+    public abstract class IfcClothoid { }
+
+    public abstract class IfcGradientCurve { }
+}
+
+namespace Xbim.Ifc4.Interfaces
+{
+    public interface IIfcSolidModel : IIfcGeometricRepresentationItem { }
+
+    public interface IIfcSweptDiskSolid : IIfcSolidModel
+    {
+        IIfcCurve Directrix { get; }
+        IfcPositiveLengthMeasure Radius { get; }
+        IfcPositiveLengthMeasure? InnerRadius { get; }
+        IfcParameterValue? StartParam { get; }
+        IfcParameterValue? EndParam { get; }
+    }
+}
