@@ -239,6 +239,8 @@ namespace Net
 {
     public partial class MbVector3D
     {
+        public MbVector3D(MbVector3D other) { _x = other._x; _y = other._y; _z = other._z; }
+
         public double Length() => System.Math.Sqrt(_x * _x + _y * _y + _z * _z);
 
         /// <summary>Scales the vector to unit length; false (and unchanged) for a zero vector.</summary>

@@ -26,7 +26,7 @@ namespace Net
     {
         public MbContour() { }
         public void InitClosed(bool closed) => throw KernelNotAvailable.Exception();
-        public void AddSegment(MbCurve segment) => throw KernelNotAvailable.Exception();
+        public bool AddSegment(MbCurve segment) => throw KernelNotAvailable.Exception();
         public bool CheckClosed(double eps) => throw KernelNotAvailable.Exception();
         public bool IsSelfIntersect(double eps, bool checkTouches = false) => throw KernelNotAvailable.Exception();
     }

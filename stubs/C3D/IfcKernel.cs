@@ -119,6 +119,9 @@ namespace Net
     /// <summary>The two sides of a sweep.</summary>
     public class SweptValuesAndSides : MbNativeObject
     {
+        private readonly SweptValues _values;
+        public SweptValuesAndSides(SweptValues values) { _values = values; }
+        public SweptValues GetSweptValues() => _values;
         private MbSweptSide _side1 = new MbSweptSide(), _side2 = new MbSweptSide();
         public void SetSide1(MbSweptSide side) { _side1 = side; }
         public void SetSide2(MbSweptSide side) { _side2 = side; }
@@ -130,7 +133,8 @@ namespace Net
     public class SweptParameters : MbNativeObject
     {
         private readonly SweptValues _values = new SweptValues();
-        private readonly SweptValuesAndSides _sides = new SweptValuesAndSides();
+        private readonly SweptValuesAndSides _sides;
+        public SweptParameters() { _sides = new SweptValuesAndSides(_values); }
         public SweptValues GetSweptValues() => _values;
         public SweptValuesAndSides GetSweptValuesAndSides() => _sides;
     }
@@ -235,6 +239,25 @@ namespace Net
         public MbCartPoint GetOrigin() => _origin;
         public MbDirection GetAxisX() => _axisX;
         public MbDirection GetAxisY() => new MbDirection(-_axisX.GetAy(), _axisX.GetAx());
+
+        /// <summary>Writes the matrix from this system to the global one: rows X axis, Y axis, origin.</summary>
+        public void GetMatrixFrom(MbMatrix matrix)
+        {
+            var axisY = GetAxisY();
+            matrix.SetRow(0, new MbVector(_axisX.GetAx(), _axisX.GetAy()));
+            matrix.SetRow(1, new MbVector(axisY.GetAx(), axisY.GetAy()));
+            matrix.SetOrigin(_origin);
+        }
+
+        /// <summary>Moves a point given in this system to the global one (in place).</summary>
+        public void TransformFrom(MbCartPoint point)
+        {
+            var axisY = GetAxisY();
+            var x = point.GetX();
+            var y = point.GetY();
+            point.SetX(_origin.GetX() + x * _axisX.GetAx() + y * axisY.GetAx());
+            point.SetY(_origin.GetY() + x * _axisX.GetAy() + y * axisY.GetAy());
+        }
     }
 
     /// <summary>
@@ -282,6 +305,10 @@ namespace Net
 {
     public partial class MbCartPoint
     {
+        public MbCartPoint(MbCartPoint other) { _x = other._x; _y = other._y; }
+
+        public void Move(double dx, double dy) { _x += dx; _y += dy; }
+
         public double DistanceToPoint(MbCartPoint other)
         {
             var dx = _x - other._x;

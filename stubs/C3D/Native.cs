@@ -69,7 +69,8 @@ namespace Net
         rt_CantCreateAxis,
         rt_SolidCuttingLastTess,
         rtNone = rt_Ok,
-        mrOK = rt_Ok
+        mrOK = rt_Ok,
+        Ok = rt_Ok
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>

@@ -20,6 +20,18 @@ namespace Xbim.Common.Geometry
         public static XbimVector3D Zero => new XbimVector3D(0, 0, 0);
     }
 
+    public struct XbimPoint3D
+    {
+        public double X;
+        public double Y;
+        public double Z;
+
+        public XbimPoint3D(double x, double y, double z)
+        {
+            X = x; Y = y; Z = z;
+        }
+    }
+
     /// <summary>Axis-aligned box: the minimum corner (X, Y, Z) and the sizes.</summary>
     public struct XbimRect3D
     {

@@ -46,7 +46,7 @@ namespace Xbim.Ifc4.Interfaces
         IEnumerable<IIfcCartesianPoint> Polygon { get; }
     }
 
-    public interface IIfcCartesianPoint : IIfcRepresentationItem, IIfcTrimmingSelect
+    public interface IIfcCartesianPoint : IIfcPoint, IIfcTrimmingSelect
     {
         Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates { get; }
         double X { get; }

@@ -104,3 +104,16 @@ namespace Xbim.Ifc4.GeometryResource
         public object Value => _value;
     }
 }
+
+namespace Xbim.Ifc4.MeasureResource
+{
+    public readonly struct IfcNonNegativeLengthMeasure
+    {
+        private readonly double _value;
+        public IfcNonNegativeLengthMeasure(double value) { _value = value; }
+        public double Value => _value;
+        public static implicit operator IfcNonNegativeLengthMeasure(double value) => new IfcNonNegativeLengthMeasure(value);
+        public static implicit operator double(IfcNonNegativeLengthMeasure value) => value._value;
+        public override string ToString() => _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+}

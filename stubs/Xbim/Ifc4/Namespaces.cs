@@ -5,3 +5,4 @@ namespace Xbim.Ifc4.RepresentationResource { internal static class Representatio
 namespace Xbim.IO.MemoryModel { internal static class MemoryModelNamespace { } }
 namespace Xbim.Ifc { internal static class IfcNamespace { } }
 namespace Xbim.Ifc4.ProfileResource { internal static class ProfileResourceNamespace { } }
+namespace Xbim.Ifc4.GeometricConstraintResource { internal static class GeometricConstraintResourceNamespace { } }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Math = System.Math;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
 using Net;
 using Xbim.Common.Geometry;
