@@ -318,3 +318,109 @@ namespace Net
             System.Math.Abs(_x - other._x) < eps && System.Math.Abs(_y - other._y) < eps && System.Math.Abs(_z - other._z) < eps;
     }
 }
+
+namespace Net
+{
+    public partial class MbCartPoint3D
+    {
+        public MbCartPoint3D(MbCartPoint3D other) { _x = other._x; _y = other._y; _z = other._z; }
+
+        public MbCartPoint3D(MbVector3D vector) { _x = vector.GetX(); _y = vector.GetY(); _z = vector.GetZ(); }
+
+        /// <summary>The squared distance.</summary>
+        public double DistanceToPoint2(MbCartPoint3D other)
+        {
+            var dx = _x - other._x; var dy = _y - other._y; var dz = _z - other._z;
+            return dx * dx + dy * dy + dz * dz;
+        }
+
+        /// <summary>Moves the point by the matrix (p' = p * M).</summary>
+        public void Transform(MbMatrix3D matrix)
+        {
+            matrix.Apply(_x, _y, _z, out var x, out var y, out var z);
+            _x = x; _y = y; _z = z;
+        }
+    }
+
+    public partial class MbVector3D
+    {
+        /// <summary>Adds the vector product a x b to this vector.</summary>
+        public void AddVecM(MbVector3D a, MbVector3D b)
+        {
+            _x += a._y * b._z - a._z * b._y;
+            _y += a._z * b._x - a._x * b._z;
+            _z += a._x * b._y - a._y * b._x;
+        }
+    }
+
+    public partial class MbMatrix3D
+    {
+        /// <summary>Sets the translation (row 3).</summary>
+        public void SetOffset(MbCartPoint3D offset)
+        {
+            _el[3, 0] = offset.GetX(); _el[3, 1] = offset.GetY(); _el[3, 2] = offset.GetZ();
+        }
+
+        /// <summary>Scales the three axis rows.</summary>
+        public void ScaleAxes(double scale)
+        {
+            for (var i = 0; i < 3; i++)
+                for (var j = 0; j < 3; j++)
+                    _el[i, j] *= scale;
+        }
+
+        /// <summary>This = first * second.</summary>
+        public MbMatrix3D Multiply(MbMatrix3D first, MbMatrix3D second)
+        {
+            var result = new double[4, 4];
+            for (var i = 0; i < 4; i++)
+                for (var j = 0; j < 4; j++)
+                    for (var k = 0; k < 4; k++)
+                        result[i, j] += first._el[i, k] * second._el[k, j];
+            Array.Copy(result, _el, 16);
+            return this;
+        }
+
+        /// <summary>Writes the inverse of this matrix into inverse; false (inverse untouched) for a singular matrix.</summary>
+        public bool Div(MbMatrix3D inverse)
+        {
+            var a = (double[,])_el.Clone();
+            var b = new double[4, 4];
+            for (var i = 0; i < 4; i++)
+                b[i, i] = 1;
+            for (var col = 0; col < 4; col++)
+            {
+                var pivot = col;
+                for (var row = col + 1; row < 4; row++)
+                    if (System.Math.Abs(a[row, col]) > System.Math.Abs(a[pivot, col]))
+                        pivot = row;
+                if (System.Math.Abs(a[pivot, col]) < 1e-300)
+                    return false;
+                for (var k = 0; k < 4; k++)
+                {
+                    (a[col, k], a[pivot, k]) = (a[pivot, k], a[col, k]);
+                    (b[col, k], b[pivot, k]) = (b[pivot, k], b[col, k]);
+                }
+                var d = a[col, col];
+                for (var k = 0; k < 4; k++)
+                {
+                    a[col, k] /= d;
+                    b[col, k] /= d;
+                }
+                for (var row = 0; row < 4; row++)
+                {
+                    if (row == col)
+                        continue;
+                    var f = a[row, col];
+                    for (var k = 0; k < 4; k++)
+                    {
+                        a[row, k] -= f * a[col, k];
+                        b[row, k] -= f * b[col, k];
+                    }
+                }
+            }
+            Array.Copy(b, inverse._el, 16);
+            return true;
+        }
+    }
+}

@@ -155,7 +155,7 @@ namespace Net
 
     public partial class MbSurface
     {
-        public void GetPlanePlacement(MbPlacement3D placement) => throw KernelNotAvailable.Exception();
+        public bool GetPlanePlacement(MbPlacement3D placement) => throw KernelNotAvailable.Exception();
     }
 
     public enum MbePlaneType

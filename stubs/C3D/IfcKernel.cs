@@ -47,7 +47,8 @@ namespace Net
         iloc_Undefined = -2,
         iloc_OutOfItem = -1,
         iloc_OnItem = 0,
-        iloc_InItem = 1
+        iloc_InItem = 1,
+        MbcNotFound = iloc_Undefined
     }
 
     public partial class MbPlaneItem : MbNativeObject
@@ -321,5 +322,46 @@ namespace Net
 
         /// <summary>Do the points coincide within the kernel's length accuracy (1e-6).</summary>
         public bool Equal(MbCartPoint other) => IsSame(other, 1e-6);
+    }
+}
+
+namespace Net
+{
+    /// <summary>Stand-in for MbRect, an axis-aligned box in the plane (its size and moves are plain arithmetic).</summary>
+    public class MbRect : MbNativeObject
+    {
+        private double _xMin = double.MaxValue, _yMin = double.MaxValue, _xMax = -double.MaxValue, _yMax = -double.MaxValue;
+
+        public MbRect() { }
+
+        public MbRect(MbRect other)
+        {
+            _xMin = other._xMin; _yMin = other._yMin; _xMax = other._xMax; _yMax = other._yMax;
+        }
+
+        public double GetXMin() => _xMin;
+        public double GetYMin() => _yMin;
+        public double GetXMax() => _xMax;
+        public double GetYMax() => _yMax;
+        public double GetLengthX() => _xMax - _xMin;
+        public double GetLengthY() => _yMax - _yMin;
+
+        public void GetCenter(MbCartPoint center)
+        {
+            center.SetX((_xMin + _xMax) / 2);
+            center.SetY((_yMin + _yMax) / 2);
+        }
+
+        public void Move(MbVector to)
+        {
+            _xMin += to.GetX(); _xMax += to.GetX();
+            _yMin += to.GetY(); _yMax += to.GetY();
+        }
+
+        /// <summary>The kernel's test with its relative tolerance: needs the kernel.</summary>
+        public bool ContainsX(double x, double relativeEps) => throw KernelNotAvailable.Exception();
+
+        /// <summary>The kernel's test with its relative tolerance: needs the kernel.</summary>
+        public bool ContainsY(double y, double relativeEps) => throw KernelNotAvailable.Exception();
     }
 }

@@ -89,7 +89,7 @@ namespace Net
     {
         public ulong TrianglesCount() => throw KernelNotAvailable.Exception();
         public bool GetTriangleIndex(ulong index, ref uint i0, ref uint i1, ref uint i2) => throw KernelNotAvailable.Exception();
-        public void AddTriangle(uint i0, uint i1, uint i2, bool orientation) => throw KernelNotAvailable.Exception();
+        public void AddTriangle(uint i0, uint i1, uint i2, bool orientation = true) => throw KernelNotAvailable.Exception();
     }
 
     public partial class MbExactGrid : MbNativeObject

@@ -5,6 +5,18 @@ using System;
 
 namespace Net
 {
+    /// <summary>
+    /// Stand-in for the wrapper's base of native objects: each object converts to its native handle,
+    /// which here is a number unique to the object (the callers key dictionaries by it).
+    /// </summary>
+    public class NetBase
+    {
+        private static long _lastHandle;
+        private readonly nint _handle = (nint)System.Threading.Interlocked.Increment(ref _lastHandle);
+
+        public static implicit operator nint(NetBase item) => item?._handle ?? 0;
+    }
+
     internal static class KernelNotAvailable
     {
         public static NotSupportedException Exception() =>
@@ -12,7 +24,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for the wrapper's base of native kernel objects.</summary>
-    public class MbNativeObject : IDisposable
+    public class MbNativeObject : NetBase, IDisposable
     {
         public bool IsNullNative => true;
 
@@ -53,7 +65,8 @@ namespace Net
         MB_RT_MBARC3D,
         MB_RT_MBCONTOUR3D,
         MB_RT_MBLINESEGMENT3D,
-        MB_RT_MBTRIMMEDCURVE3D
+        MB_RT_MBTRIMMEDCURVE3D,
+        MbCurve3D
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>
@@ -70,7 +83,8 @@ namespace Net
         rt_SolidCuttingLastTess,
         rtNone = rt_Ok,
         mrOK = rt_Ok,
-        Ok = rt_Ok
+        Ok = rt_Ok,
+        mrOk = rt_Ok
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>

@@ -309,7 +309,12 @@ namespace Welletec.Pilot.Tests
 
         private sealed class PolyLoop : Entity, IIfcPolyLoop
         {
-            public IEnumerable<IIfcCartesianPoint> Polygon { get; init; }
+            public Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; init; }
+        }
+
+        private sealed class ItemSet<T> : List<T>, Xbim.Common.IItemSet<T>
+        {
+            public ItemSet(IEnumerable<T> items) : base(items) { }
         }
 
         private sealed class OtherLoop : Entity, IIfcLoop { }
@@ -317,6 +322,7 @@ namespace Welletec.Pilot.Tests
         private sealed class FaceBound : Entity, IIfcFaceBound
         {
             public IIfcLoop Bound { get; init; }
+            public Xbim.Ifc4.MeasureResource.IfcBoolean Orientation => true;
         }
 
         private sealed class Face : Entity, IIfcFace
@@ -333,7 +339,7 @@ namespace Welletec.Pilot.Tests
         {
             CfsFaces = new[]
             {
-                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) } } } } }
+                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new ItemSet<IIfcCartesianPoint>(new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) }) } } } }
             }
         };
 

@@ -15,7 +15,12 @@ namespace Xbim.Ifc4.Interfaces
     }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
     public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
-    public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet { }
+    public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet
+    {
+        IIfcCartesianPointList3D Coordinates { get; }
+        Xbim.Common.IItemSet<IIfcIndexedPolygonalFace> Faces { get; }
+        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
+    }
     public interface IIfcShellBasedSurfaceModel : IIfcRepresentationItem { }
     public interface IIfcFacetedBrep : IIfcRepresentationItem { }
 
@@ -37,13 +42,14 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcFaceBound : IIfcRepresentationItem
     {
         IIfcLoop Bound { get; }
+        Xbim.Ifc4.MeasureResource.IfcBoolean Orientation { get; }
     }
 
     public interface IIfcLoop : IIfcRepresentationItem { }
 
     public interface IIfcPolyLoop : IIfcLoop
     {
-        IEnumerable<IIfcCartesianPoint> Polygon { get; }
+        Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; }
     }
 
     public interface IIfcCartesianPoint : IIfcPoint, IIfcTrimmingSelect

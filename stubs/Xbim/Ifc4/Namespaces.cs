@@ -6,3 +6,7 @@ namespace Xbim.IO.MemoryModel { internal static class MemoryModelNamespace { } }
 namespace Xbim.Ifc { internal static class IfcNamespace { } }
 namespace Xbim.Ifc4.ProfileResource { internal static class ProfileResourceNamespace { } }
 namespace Xbim.Ifc4.GeometricConstraintResource { internal static class GeometricConstraintResourceNamespace { } }
+namespace Xbim.Ifc4.TopologyResource { internal static class TopologyResourceNamespace { } }
+namespace Xbim.Ifc4.ProductExtension { internal static class ProductExtensionNamespace { } }
+namespace Xbim.Common.Step21 { internal static class Step21Namespace { } }
+namespace Xbim.Ifc2x3.GeometricConstraintResource { internal static class GeometricConstraintResourceNamespace { } }

@@ -211,3 +211,20 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcSubedge : IIfcEdge { IIfcEdge ParentEdge { get; } }
 }
+
+namespace Xbim.Ifc4.Interfaces
+{
+    public interface IIfcSurface : IIfcGeometricRepresentationItem { }
+    public interface IIfcFaceOuterBound : IIfcFaceBound { }
+    public interface IIfcEdgeLoop : IIfcLoop { IItemSet<IIfcOrientedEdge> EdgeList { get; } }
+    public interface IIfcVertexLoop : IIfcLoop { IIfcVertex LoopVertex { get; } }
+    public interface IIfcFaceSurface : IIfcFace { IIfcSurface FaceSurface { get; } IfcBoolean SameSense { get; } }
+    public interface IIfcAdvancedFace : IIfcFaceSurface { }
+    public interface IIfcClosedShell : IIfcConnectedFaceSet { }
+    public interface IIfcManifoldSolidBrep : IIfcSolidModel { IIfcClosedShell Outer { get; } }
+    public interface IIfcAdvancedBrep : IIfcManifoldSolidBrep { }
+    public interface IIfcAdvancedBrepWithVoids : IIfcAdvancedBrep { IItemSet<IIfcClosedShell> Voids { get; } }
+    public interface IIfcIndexedPolygonalFace : IIfcTessellatedItem { IItemSet<IfcPositiveInteger> CoordIndex { get; } }
+    public interface IIfcIndexedPolygonalFaceWithVoids : IIfcIndexedPolygonalFace { IItemSet<IItemSet<IfcPositiveInteger>> InnerCoordIndices { get; } }
+    public interface IIfcTessellatedItem : IIfcGeometricRepresentationItem { }
+}

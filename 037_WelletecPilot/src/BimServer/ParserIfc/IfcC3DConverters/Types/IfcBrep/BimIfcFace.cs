@@ -1,3 +1,4 @@
+using Math = System.Math;
 using Welletec.Pilot.BimServer.ParserCore;
 using log4net;
 using Net;

@@ -1,6 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.BimConverters.Core;
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcShellBasedSurfaceModel.FaceTriangulation;
 using log4net;
 using Net;
 using Xbim.Common.Geometry;

@@ -1,3 +1,4 @@
+using Math = System.Math;
 using Net;
 using System;
 using System.Linq;
