@@ -174,4 +174,9 @@ namespace Net
         public void GetTriangle(ulong index, ref ulong p0, ref ulong p1, ref ulong p2) => throw KernelNotAvailable.Exception();
     }
 
+    public partial class MbPlane
+    {
+        public static MbPlane CreateByNative(IntPtr native, MbNativeObject owner) => throw KernelNotAvailable.Exception();
+    }
+
 }

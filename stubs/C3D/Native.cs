@@ -66,7 +66,8 @@ namespace Net
         MB_RT_MBCONTOUR3D,
         MB_RT_MBLINESEGMENT3D,
         MB_RT_MBTRIMMEDCURVE3D,
-        MbCurve3D
+        MbCurve3D,
+        NewSurfacePlane
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>

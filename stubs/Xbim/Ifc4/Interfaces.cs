@@ -20,6 +20,7 @@ namespace Xbim.Ifc4.Interfaces
         IIfcCartesianPointList3D Coordinates { get; }
         Xbim.Common.IItemSet<IIfcIndexedPolygonalFace> Faces { get; }
         Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
+        Xbim.Ifc4.MeasureResource.IfcBoolean? Closed { get; }
     }
     public interface IIfcShellBasedSurfaceModel : IIfcRepresentationItem { }
     public interface IIfcFacetedBrep : IIfcRepresentationItem { }

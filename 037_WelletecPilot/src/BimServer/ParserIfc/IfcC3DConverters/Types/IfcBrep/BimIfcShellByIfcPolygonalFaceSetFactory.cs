@@ -1,6 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Errors;
 using log4net;
 using Net;
 using Xbim.Common;
