@@ -472,3 +472,66 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using Welletec.Pilot.BimServer.ParserIfc;
+    using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep;
+    using Xbim.Common;
+    using Xbim.Ifc4.Interfaces;
+    using Xbim.Ifc4.MeasureResource;
+
+    /// <summary>037's polygonal face sets: face indices go through PnIndex; a face of fewer than three points fails the shell.</summary>
+    public class BimIfcPolygonalFaceSetTests
+    {
+        [Fact]
+        public void DegenerateFaceFailsTheShellAfterIndexingThroughPnIndex()
+        {
+            var faceSet = new FaceSet
+            {
+                Coordinates = new PointList { CoordList = Set<IItemSet<IfcLengthMeasure>>(Set<IfcLengthMeasure>(0, 0, 0), Set<IfcLengthMeasure>(1, 0, 0)) },
+                // face index 3 reads PnIndex[2] = 2, the second point; read directly it would be past the two points
+                PnIndex = Set<IfcPositiveInteger>(2, 1, 2),
+                Faces = Set<IIfcIndexedPolygonalFace>(new Face { CoordIndex = Set<IfcPositiveInteger>(3, 1) })
+            };
+            var errors = new List<Enum>();
+
+            var shell = new BimIfcShellByIfcPolygonalFaceSetFactory(log4net.LogManager.GetLogger(typeof(BimIfcPolygonalFaceSetTests)), errors, 1e-5)
+                .CreateBimShellData(faceSet);
+
+            Assert.Null(shell);
+            Assert.Equal(new Enum[] { PilotSpecialErrorCodes.FailedToCreateEdgeOfBrepFaceError }, errors);
+        }
+
+        private static ItemSet<T> Set<T>(params T[] items) => new ItemSet<T>(items);
+
+        private sealed class ItemSet<T> : List<T>, IItemSet<T>
+        {
+            public ItemSet(IEnumerable<T> items) : base(items) { }
+        }
+
+        private abstract class Entity : IPersistEntity
+        {
+            public int EntityLabel => 1;
+            public IModel Model => null;
+        }
+
+        private sealed class PointList : Entity, IIfcCartesianPointList3D
+        {
+            public IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; init; }
+        }
+
+        private sealed class Face : Entity, IIfcIndexedPolygonalFace
+        {
+            public IItemSet<IfcPositiveInteger> CoordIndex { get; init; }
+        }
+
+        private sealed class FaceSet : Entity, IIfcPolygonalFaceSet
+        {
+            public IIfcCartesianPointList3D Coordinates { get; init; }
+            public IItemSet<IIfcIndexedPolygonalFace> Faces { get; init; }
+            public IItemSet<IfcPositiveInteger> PnIndex { get; init; }
+            public IfcBoolean? Closed => null;
+        }
+    }
+}
