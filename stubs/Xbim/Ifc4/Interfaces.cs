@@ -5,12 +5,23 @@ using System.Collections.Generic;
 
 namespace Xbim.Ifc4.Interfaces
 {
-    public interface IIfcRepresentationItem { }
+    public interface IIfcRepresentationItem : Xbim.Common.IPersistEntity { }
 
     public interface IIfcRepresentationContext : Xbim.Common.IPersistEntity { }
+
+    public interface IIfcGeometricRepresentationContext : IIfcRepresentationContext
+    {
+        Xbim.Ifc4.MeasureResource.IfcReal? Precision { get; }
+    }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
     public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
-    public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet { }
+    public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet
+    {
+        IIfcCartesianPointList3D Coordinates { get; }
+        Xbim.Common.IItemSet<IIfcIndexedPolygonalFace> Faces { get; }
+        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
+        Xbim.Ifc4.MeasureResource.IfcBoolean? Closed { get; }
+    }
     public interface IIfcShellBasedSurfaceModel : IIfcRepresentationItem { }
     public interface IIfcFacetedBrep : IIfcRepresentationItem { }
 
@@ -32,17 +43,19 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcFaceBound : IIfcRepresentationItem
     {
         IIfcLoop Bound { get; }
+        Xbim.Ifc4.MeasureResource.IfcBoolean Orientation { get; }
     }
 
     public interface IIfcLoop : IIfcRepresentationItem { }
 
     public interface IIfcPolyLoop : IIfcLoop
     {
-        IEnumerable<IIfcCartesianPoint> Polygon { get; }
+        Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; }
     }
 
-    public interface IIfcCartesianPoint : IIfcRepresentationItem
+    public interface IIfcCartesianPoint : IIfcPoint, IIfcTrimmingSelect
     {
+        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates { get; }
         double X { get; }
         double Y { get; }
         double Z { get; }
