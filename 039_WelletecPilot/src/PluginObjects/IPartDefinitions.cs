@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 
 namespace Welletec.Pilot.PluginObjects
 {
     /// <summary>
     /// Gives back every matching import.
     /// </summary>
-    interface IPartDefinitionImporterMany<T>
+    interface IPartDefinitionImporterMany<T> : IPartImportsSatisfiedNotification
     {
         IEnumerable<T> GetImport();
     }
@@ -13,7 +14,7 @@ namespace Welletec.Pilot.PluginObjects
     /// <summary>
     /// Gives back a single import.
     /// </summary>
-    interface IPartDefinitionImporter<T>
+    interface IPartDefinitionImporter<T> : IPartImportsSatisfiedNotification
     {
         T GetImport();
     }

@@ -14,7 +14,11 @@ namespace Welletec.Pilot.PluginObjects
         public static IEnumerable<Type> GetTypesWithAttribute(
             Assembly assembly, Type attributeType)
         {
-            return GetTypesSafely(assembly)
+            // 039 was an assembly of its own. Here its types share Welletec.Pilot.dll with the
+            // server's MEF exports (051), and its WPF importers and exports stand in
+            // Welletec.Pilot.Desktop: both assemblies are scanned, for 039's namespace only.
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => a == assembly || a.GetName().Name == "Welletec.Pilot.Desktop").SelectMany(GetTypesSafely)
+                .Where(type => type.Namespace != null && type.Namespace.StartsWith("Welletec.Pilot.PluginObjects"))
                 .Where(type => type.GetCustomAttributes(attributeType, true).Length > 0);
         }
 
