@@ -8,8 +8,7 @@ namespace Welletec.Pilot.SDK
     {
         IList<string> SaveFile(IDataObject dataObject, string outputFilePath);
         IList<string> SaveFile(IDataObject dataObject, string outputFilePath, FileSaverOptions options);
-        Task<IList<string>> SaveFileAsync(IDataObject dataObject, string outputFilePath);
-        Task<IList<string>> SaveFileAsync(IDataObject dataObject, string outputFilePath, FileSaverOptions options);
+        Task<IList<string>> SaveFileAsync(IDataObject dataObject, string outputFilePath, FileSaverOptions options = null);
         Task<IList<string>> SaveFileVersionAsync(IDataObject dataObject, DateTime snapshot, string outputFilePath, FileSaverOptions options = null);
     }
 }
