@@ -1,0 +1,9 @@
+namespace Welletec.Pilot.SDK.XpsViewer
+{
+    /// <summary>
+    /// Marks the adorners the XPS viewer draws over annotated pages.
+    /// </summary>
+    public interface IXpsAnnotationAdorner
+    {
+    }
+}
