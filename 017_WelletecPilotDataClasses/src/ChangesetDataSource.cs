@@ -15,13 +15,6 @@ namespace Welletec.Pilot.DataClasses
         /// <summary>
         /// Imported data
         /// </summary>
-        Imported = 1,
-        /// <summary>
-        /// Names the client core uses for native data (made in this client) and imported data
-        /// </summary>
-        Local = Native,
-        User = Native,
-        LocalStorage = Native,
-        Import = Imported
+        Imported = 1
     }
 }

@@ -11,11 +11,5 @@ namespace Welletec.Pilot.DataClasses
         /// The client repository adds these changes to its open parallel transaction.
         /// </summary>
         MergeParallel = 2,
-        // Names the client core uses for the default policy.
-        Local = Deny,
-        Current = Deny,
-        None = Deny,
-        NotSpecified = Deny,
-        Fail = Deny,
     }
 }

@@ -9,9 +9,6 @@ namespace Welletec.Pilot.LocalStorage
         Low,
         Normal,
         High,
-        Max,
-        // Names the client core's loaders and repository wrappers use.
-        Medium = Normal,
-        Visible = High
+        Max
     }
 }

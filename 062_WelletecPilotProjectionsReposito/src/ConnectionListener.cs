@@ -41,21 +41,21 @@ namespace Welletec.Pilot.ProjectionsRepository
         {
             IsOnline = true;
             // ReSharper disable once ExplicitCallerInfoArgument
-            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.Connected, null));
+            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.Online, null));
         }
 
         public void Disconnected(Exception e)
         {
             IsOnline = false;
             // ReSharper disable once ExplicitCallerInfoArgument
-            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.Disconnected, e));
+            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.Offline, e));
         }
 
         public void ConnectionError(Exception e)
         {
             IsOnline = false;
             // ReSharper disable once ExplicitCallerInfoArgument
-            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.ConnectionError, e));
+            _connectionStateChangedEvent.Raise(this, new ConnectionStateEventArgs(ConnectionState.Error, e));
         }
 
         public void RaiseConnectionSessionChanged()

@@ -120,7 +120,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// Returns a Guid for the applied changeset. Defaults: user source, no merge policy, no
         /// extension.
         /// </summary>
-        Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.User, MergeChangePolicy mergePolicy = MergeChangePolicy.None, Guid? extensionId = null);
+        Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.Native, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, Guid? extensionId = null);
         void Apply(DPersonUpdateInfo updateInfo);
         void Apply(DOrganisationUnitUpdateInfo updateInfo);
 

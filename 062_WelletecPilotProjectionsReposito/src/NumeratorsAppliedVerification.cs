@@ -34,9 +34,9 @@ namespace Welletec.Pilot.ProjectionsRepository
 
         private void OnConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            // Both Offline and ErrorWaiting end the wait with false and detach from further state
+            // Both Offline and Error end the wait with false and detach from further state
             // events.
-            if (e.State == ConnectionState.Offline || e.State == ConnectionState.ErrorWaiting)
+            if (e.State == ConnectionState.Offline || e.State == ConnectionState.Error)
             {
                 _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
                 _verificationCompleted.Completed(this);

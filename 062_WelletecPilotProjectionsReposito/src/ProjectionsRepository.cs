@@ -259,7 +259,7 @@ namespace Welletec.Pilot.ProjectionsRepository
                 pluginId => _projections[pluginId].Source);
         }
 
-        public Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.Local, MergeChangePolicy mergePolicy = MergeChangePolicy.Current, Guid? extensionId = null)
+        public Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.Native, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, Guid? extensionId = null)
         {
             lock (_transactionChangesetLock)
             {

@@ -90,7 +90,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             /// <summary>
             /// Signature matches the backend interface; forwards with a null second argument.
             /// </summary>
-            public Guid Apply(IEnumerable<INChange> changes, ChangesetDataSource source = ChangesetDataSource.Local, MergeChangePolicy mergePolicy = MergeChangePolicy.Local, Guid? extensionId = null)
+            public Guid Apply(IEnumerable<INChange> changes, ChangesetDataSource source = ChangesetDataSource.Native, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, Guid? extensionId = null)
             {
                 return _repository.Apply(changes, null, source, mergePolicy, extensionId);
             }

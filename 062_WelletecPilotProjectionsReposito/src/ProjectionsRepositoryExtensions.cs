@@ -23,18 +23,18 @@ namespace Welletec.Pilot.ProjectionsRepository
             (repo) => new MessageModifier((IMessagesBackend)repo.AsBackend(), repo.CurrentPerson().Id);
 
 
-        public static IModifier NewModifier(this IProjectionsRepository repository, MergeChangePolicy mergePolicy = MergeChangePolicy.Local)
+        public static IModifier NewModifier(this IProjectionsRepository repository, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny)
         {
-            return ModifierFactory(repository, ChangesetDataSource.Local, mergePolicy);
+            return ModifierFactory(repository, ChangesetDataSource.Native, mergePolicy);
         }
 
         /// <summary>
         /// Same modifier as NewModifier, but changes are tagged as coming from import and the merge
-        /// policy is fixed to Local.
+        /// policy is fixed to Deny.
         /// </summary>
         public static IModifier NewImportModifier(this IProjectionsRepository repository)
         {
-            return ModifierFactory(repository, ChangesetDataSource.Import, MergeChangePolicy.Local);
+            return ModifierFactory(repository, ChangesetDataSource.Imported, MergeChangePolicy.Deny);
         }
 
         public static IPersonModifier NewPersonModifier(this IProjectionsRepository repository)
@@ -57,15 +57,15 @@ namespace Welletec.Pilot.ProjectionsRepository
 
         public static IAnnotationModifier NewAnnotationModifier(this IProjectionsRepository repository)
         {
-            return new AnnotationModifier(repository.AsBackend(), ChangesetDataSource.Local, MergeChangePolicy.Local);
+            return new AnnotationModifier(repository.AsBackend(), ChangesetDataSource.Native, MergeChangePolicy.Deny);
         }
 
         /// <summary>
-        /// Forwards with a null second argument and the Local merge policy.
+        /// Forwards with a null second argument and the Deny merge policy.
         /// </summary>
-        public static Guid Apply(this IProjectionsRepository repository, IEnumerable<INChange> changes, ChangesetDataSource source = ChangesetDataSource.Local, Guid? extensionId = null)
+        public static Guid Apply(this IProjectionsRepository repository, IEnumerable<INChange> changes, ChangesetDataSource source = ChangesetDataSource.Native, Guid? extensionId = null)
         {
-            return repository.Apply(changes, null, source, MergeChangePolicy.Local, extensionId);
+            return repository.Apply(changes, null, source, MergeChangePolicy.Deny, extensionId);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         public DChangesetData GetChangesetData()
         {
             // Snapshot of every merged change, one per object, marked as a local changeset.
-            return new DChangesetData(_identity, _created, _creatorId, null, _changesByObjectId.Values.ToList(), ChangesetDataSource.Local, null);
+            return new DChangesetData(_identity, _created, _creatorId, null, _changesByObjectId.Values.ToList(), ChangesetDataSource.Native, null);
         }
 
     }

@@ -8,11 +8,6 @@ namespace Welletec.Pilot.Core
         Offline,
         Connecting,
         Error,
-        // Names the client core's connection listeners use.
-        Connected = Online,
-        Disconnected = Offline,
-        ConnectionError = Error,
-        ErrorWaiting = Error,
     }
 
     public class ConnectionStateEventArgs : EventArgs

@@ -18,7 +18,7 @@ namespace Welletec.Pilot.ClientCore
             _loader = loader;
         }
 
-        public AsyncObjectLoader(IProjectionsRepository repository, IConnectionListener connectionListener, IContextThreadDispatcher dispatcher = null, OperationPriority priority = OperationPriority.Medium)
+        public AsyncObjectLoader(IProjectionsRepository repository, IConnectionListener connectionListener, IContextThreadDispatcher dispatcher = null, OperationPriority priority = OperationPriority.Normal)
         {
             _loader = new SimultaneousLoader(new ObjectsLoader(repository, connectionListener, dispatcher, priority));
         }

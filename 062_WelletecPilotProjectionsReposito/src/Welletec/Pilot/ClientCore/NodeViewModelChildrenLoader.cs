@@ -140,7 +140,7 @@ namespace Welletec.Pilot.ClientCore
 
         private void connectionListener_ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            if (e.State == ConnectionState.Disconnected)
+            if (e.State == ConnectionState.Offline)
             {
                 CheckCancelLoadChildren();
             }

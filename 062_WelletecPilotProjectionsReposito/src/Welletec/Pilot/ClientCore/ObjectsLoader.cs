@@ -17,7 +17,7 @@ namespace Welletec.Pilot.ClientCore
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly OperationPriority _priority;
 
-        public ObjectsLoader(IProjectionsRepository repository, IConnectionListener connectionListener, IContextThreadDispatcher dispatcher, OperationPriority priority = OperationPriority.Medium)
+        public ObjectsLoader(IProjectionsRepository repository, IConnectionListener connectionListener, IContextThreadDispatcher dispatcher, OperationPriority priority = OperationPriority.Normal)
         {
             _repository = repository;
             _connectionListener = connectionListener;
