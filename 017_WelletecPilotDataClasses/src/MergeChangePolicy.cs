@@ -7,5 +7,9 @@ namespace Welletec.Pilot.DataClasses
     {
         Deny = 0,
         Allow = 1,
+        /// <summary>
+        /// The client repository adds these changes to its open parallel transaction.
+        /// </summary>
+        MergeParallel = 2,
     }
 }

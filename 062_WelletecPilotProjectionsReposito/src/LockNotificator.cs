@@ -5,6 +5,8 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using System;
 using System.Collections.Generic;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {

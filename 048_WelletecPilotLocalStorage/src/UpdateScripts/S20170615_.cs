@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
-using Welletec.Pilot.Core.Extensions;
+using Welletec.Pilot.Server.UpdateScripts;
+using static Welletec.Pilot.Core.Extensions;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

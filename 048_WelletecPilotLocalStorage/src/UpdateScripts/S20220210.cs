@@ -1,5 +1,6 @@
 using System.Linq;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Core.UpdateScripts;
 using Welletec.Pilot.DataClasses;
 using log4net;
 using System.Data.SQLite;
@@ -7,6 +8,7 @@ using System.Threading.Tasks;
 using System;
 using System.Data;
 using System.IO;
+using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Transport;
 using System.Collections.Generic;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost
