@@ -1,0 +1,373 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Bim.ParserCore;
+using Welletec.Pilot.BimServer.CollisionDetector;
+using Welletec.Pilot.BimUtils;
+using Xbim.Common.Geometry;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// The BIM parsers' rules that need no geometry kernel: how 075's tessellation creator turns
+    /// triangles into a model mesh and which edges it draws, how the collision detector (080)
+    /// reads placements and picks candidate pairs by their boxes.
+    /// </summary>
+    public class BimParsersTests
+    {
+        // Two triangles sharing the edge 0-2 of the square (0,0,0)-(1,1,0); the second corner of
+        // the second triangle is lifted to z = lift, so the shared edge is a crease.
+        private static TessellationP Square(double lift, TessellationP tess = null)
+        {
+            tess ??= new TessellationP(0.0001);
+            var points = new[] { new Vec3(0, 0, 0), new Vec3(1, 0, 0), new Vec3(1, 1, 0), new Vec3(0, 1, lift) };
+            foreach (var p in points)
+            {
+                tess.IndexedCache[p] = tess._faceVertices2.Count;
+                tess._faceVertices2.Add(p);
+                tess._normals2.Add(new Vec3(0, 0, 1));
+            }
+            tess._triangles.Add(new IndexedTriangle { _indices = new[] { 0, 1, 2 } });
+            tess._triangles.Add(new IndexedTriangle { _indices = new[] { 0, 2, 3 } });
+            return tess;
+        }
+
+        private static HashSet<(int, int)> Edges(ModelMesh mesh) =>
+            Enumerable.Range(0, mesh.EdgeIndices.Length / 2)
+                .Select(i => ((int)Math.Max(mesh.EdgeIndices[i * 2], mesh.EdgeIndices[i * 2 + 1]), (int)Math.Min(mesh.EdgeIndices[i * 2], mesh.EdgeIndices[i * 2 + 1])))
+                .ToHashSet();
+
+        [Fact]
+        public void MeshTessellationBecomesModelMeshWithBorderAndCreaseEdges()
+        {
+            var creator = new BimTessellationCreator();
+            var flat = Square(0);
+            BimTessellationCreator.RestoreEdgesCreatedFromMesh(flat, new TessellationOptimizationParams());
+            var mesh = creator.CreateModelMesh2(flat);
+
+            Assert.Equal(12, mesh.Vertices.Length);
+            Assert.Equal(new uint[] { 0, 1, 2, 0, 2, 3 }, mesh.Indices);
+            // The diagonal of a flat square is not drawn, its four borders are.
+            Assert.Equal(new HashSet<(int, int)> { (1, 0), (2, 1), (3, 2), (3, 0) }, Edges(mesh));
+
+            // Folded (about 55 degrees) the diagonal is drawn, unless the simplifier's acute angle is above that.
+            var folded = Square(1);
+            BimTessellationCreator.RestoreEdgesCreatedFromMesh(folded, new TessellationOptimizationParams());
+            Assert.Contains((2, 0), Edges(creator.CreateModelMesh2(folded)));
+
+            var simplified = Square(1);
+            BimTessellationCreator.RestoreEdgesCreatedFromMesh(simplified, new TessellationOptimizationParams { EdgesSimplifierEnabled = true, AcuteAngle = 60 });
+            Assert.DoesNotContain((2, 0), Edges(creator.CreateModelMesh2(simplified)));
+        }
+
+        [Fact]
+        public void SolidEdgesKeepOnlyCreasesAboveTheAcuteAngle()
+        {
+            var tess = Square(1);
+            foreach (var edge in new[] { (1, 0), (2, 1), (2, 0), (3, 2), (3, 0) })
+                tess.EdgeCache.Add(edge);
+
+            BimTessellationCreator.ReduceAndFillEdgesCreatedFromSolid(tess, new TessellationOptimizationParams { EdgesSimplifierEnabled = true, AcuteAngle = 60 }, true);
+
+            // The crease (about 55 degrees) is under 60 degrees and dropped; border edges stay.
+            Assert.Equal(4, tess._lineSegments.Count);
+            Assert.DoesNotContain(tess._lineSegments, s => s.Key == (2, 0));
+        }
+
+        [Fact]
+        public void PointsCloserThanThePrecisionShareOneVertex()
+        {
+            var tess = new TessellationP(0.001);
+            tess.IndexedCache[new Vec3(1, 2, 3)] = 0;
+
+            Assert.True(tess.IndexedCache.ContainsKey(new Vec3(1.0002, 2, 3)));
+            Assert.False(tess.IndexedCache.ContainsKey(new Vec3(1.003, 2, 3)));
+        }
+
+        [Fact]
+        public void TriangulatedMeshEdgesAreDrawnAtBordersAndCreases()
+        {
+            var mesh = new BimTriangulatedMesh();
+            foreach (var p in new[] { new Vec3(0, 0, 0), new Vec3(1, 0, 0), new Vec3(1, 1, 0), new Vec3(0, 1, 0) })
+                mesh._vertices.Add(new ContourVertex(p));
+            BimTriangleEdge[] Triangle(int a, int b, int c) =>
+                new[] { new BimTriangleEdge(c, a) { Normal = new Vec3(0, 0, 1) }, new BimTriangleEdge(a, b) { Normal = new Vec3(0, 0, 1) }, new BimTriangleEdge(b, c) { Normal = new Vec3(0, 0, 1) } };
+            var first = Triangle(0, 1, 2);
+            var second = Triangle(0, 2, 3);
+            // The diagonal 2-0 of the first triangle and 0-2 of the second are the same edge, flat.
+            first[0].AdjacentEdge = second[1];
+            second[1].AdjacentEdge = first[0];
+            mesh.Faces[0] = new List<BimTriangleEdge[]> { first, second };
+
+            var tess = new BimTessellationCreator().ConvertBimMeshToTessellationP(mesh, new TessellationOptimizationParams());
+
+            Assert.Equal(6, tess._indicies.Count);
+            Assert.Equal(4, tess._lineSegments.Count);
+            Assert.DoesNotContain(tess._lineSegments, s => s.Key == (2, 0));
+        }
+
+        [Fact]
+        public void PlacementArraysReadBackAsTheSameMatrix()
+        {
+            // The form BimTessellationCreator.MatrixToArray writes: element (row j, column i) at
+            // j + 4i, the translation (10, 20, 30) in row 3.
+            var placement = new double[] { 1, 0, 0, 10, 0, 1, 0, 20, 0, 0, 1, 30, 0, 0, 0, 1 };
+
+            var kernelMatrix = BimCollissionDetectorUtils.ArrayTransformMatrix(placement);
+            Assert.Equal(placement, BimTessellationCreator.MatrixToArray(kernelMatrix));
+
+            var xbimMatrix = BimCollissionDetectorUtils.TArrayTransformMatrix(placement);
+            var moved = XbimRect3D.TransformBy(new XbimRect3D(0, 0, 0, 1, 1, 1), xbimMatrix);
+            Assert.Equal((10d, 20d, 30d), (moved.X, moved.Y, moved.Z));
+
+            Assert.Equal(XbimMatrix3D.Identity, BimCollissionDetectorUtils.TArrayTransformMatrix(null));
+        }
+
+        [Fact]
+        public void CandidatesAreTheElementsWhoseBoxesMeet()
+        {
+            IfcDimensionsSolidStorageItem Item(double x) => new IfcDimensionsSolidStorageItem
+            {
+                NodeId = new IfcNodeId(Guid.NewGuid(), Guid.Empty),
+                Dimensions = new XbimRect3D(x, 0, 0, 1, 1, 1)
+            };
+            var items = new[] { Item(0), Item(5), Item(10), Item(20) };
+            var tree = new BimBVHTree();
+            tree.BuildTree(items, null);
+
+            var found = tree.BoxIntersect(BimBVHTree.GetBbox(new XbimRect3D(4.5, 0.5, 0.5, 1, 1, 1))).Select(x => x.Item1).ToList();
+            Assert.Equal(new[] { items[1].NodeId }, found);
+
+            // Boxes 0.05 apart meet within the detector's 0.1 margin; 0.3 apart they do not.
+            Assert.True(BimCollissionDetectorUtils.IsBBoxInsersects(new XbimRect3D(0, 0, 0, 1, 1, 1), new XbimRect3D(1.05, 0, 0, 1, 1, 1), 0.1));
+            Assert.False(BimCollissionDetectorUtils.IsBBoxInsersects(new XbimRect3D(0, 0, 0, 1, 1, 1), new XbimRect3D(1.3, 0, 0, 1, 1, 1), 0.1));
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using System.IO;
+    using System.Text;
+    using log4net;
+    using Welletec.Pilot.Bim.ParserInterfaces;
+    using Welletec.Pilot.BimConverters.Core.ServerOperations;
+    using Welletec.Pilot.BimServer.ParserCloudPoints;
+    using Welletec.Pilot.BimServer.ParserCore;
+    using Welletec.Pilot.BimServer.Process;
+
+    /// <summary>
+    /// The worker's point cloud job: a LAS file parsed by 055's parser (as 012's point cloud file
+    /// processor creates it) into 055's binary point cloud storage, read back with its reader.
+    /// </summary>
+    public class BimPointCloudParserTests
+    {
+        // An uncompressed LAS 1.2 file, point format 2 (with colour): a grid of points 0.5 apart,
+        // coloured by row.
+        private static void WriteLas(string path, int nx, int ny, int nz)
+        {
+            var count = nx * ny * nz;
+            using var bw = new BinaryWriter(File.Create(path));
+            bw.Write(Encoding.ASCII.GetBytes("LASF"));
+            bw.Write(new byte[20]);                // source id, encoding, GUID
+            bw.Write((byte)1); bw.Write((byte)2);   // version 1.2
+            bw.Write(new byte[64]);                // system, software
+            bw.Write((ushort)1); bw.Write((ushort)2026);
+            bw.Write((ushort)227);                 // header size
+            bw.Write(227u);                        // offset to points
+            bw.Write(0u);                          // variable length records
+            bw.Write((byte)2);                     // point data format
+            bw.Write((ushort)26);                  // record length
+            bw.Write((uint)count);
+            bw.Write(new byte[20]);                // points by return
+            bw.Write(0.001); bw.Write(0.001); bw.Write(0.001);
+            bw.Write(100.0); bw.Write(200.0); bw.Write(10.0);
+            bw.Write(100 + (nx - 1) * 0.5); bw.Write(100.0);
+            bw.Write(200 + (ny - 1) * 0.5); bw.Write(200.0);
+            bw.Write(10 + (nz - 1) * 0.5); bw.Write(10.0);
+            for (var x = 0; x < nx; x++)
+                for (var y = 0; y < ny; y++)
+                    for (var z = 0; z < nz; z++)
+                    {
+                        bw.Write(x * 500); bw.Write(y * 500); bw.Write(z * 500);
+                        bw.Write((ushort)0);
+                        bw.Write(new byte[6]);
+                        bw.Write((ushort)(x * 3000)); bw.Write((ushort)(y * 6000)); bw.Write((ushort)0xFF00);
+                    }
+        }
+
+        [Fact]
+        public void CountPyramidSplitsOnlyCellsOverTheChunkLimit()
+        {
+            // A 4 x 4 x 4 count grid (Morton order): 10 points in cell 0, 1 in cell 63.
+            var grid = new long[64];
+            grid[0] = 10;
+            grid[63] = 1;
+            var pyramid = LODBuilder.createSumPyramid(grid, 4);
+            Assert.Equal(11, pyramid[0][0]);
+            Assert.Equal(new long[] { 10, 0, 0, 0, 0, 0, 0, 1 }, pyramid[1]);
+
+            // Over 5 points the root splits; octant 0 (10 points) splits again down to its cell,
+            // octant 7 (1 point) stays whole.
+            var nodes = LODBuilder.createNodes(pyramid, 5).OrderBy(x => x.name).ToList();
+            Assert.Equal(new[] { ("00", 10L), ("7", 1L) }, nodes.Select(x => (x.name, x.numPoints)));
+        }
+
+        [Fact]
+        public void LasFileBecomesAPointCloudOctree()
+        {
+            var dir = Directory.CreateTempSubdirectory("pilot-cloud-").FullName;
+            try
+            {
+                var las = Path.Combine(dir, "scan.las");
+                var output = Path.Combine(dir, "scan.pcl");
+                WriteLas(las, 40, 25, 20);
+
+                var steps = new List<IBimProgressStep>();
+                var progress = new BimProgress(x => { lock (steps) steps.Add(x.step); });
+                using (var storage = new BinaryPointCloudStorage(output, (_, _, _) => { }))
+                {
+                    var arguments = new BaseParsingArguments().WithFilePath(las);
+                    new BimPointCloudParser().Parse(arguments, new BimDataProvider().WithPointCloudStorage(storage), progress,
+                        ProcessUtils.Instance, LogManager.GetLogger(typeof(BimPointCloudParserTests)));
+                }
+
+                using var reader = BinaryPointCloudReader.Open(output);
+                Assert.Equal(20000UL, reader.FileHeader.NumPoints);
+                // More points than a chunk holds: the root keeps a sample, its children the rest.
+                Assert.True(reader.Nodes.Count > 1);
+                Assert.All(reader.Nodes, n => Assert.True(n.NumPoints > 0));
+                Assert.Equal(20000L, reader.Nodes.Sum(n => (long)n.NumPoints));
+                // Colour without intensity: three bytes a point after three uint16 coordinates.
+                Assert.Equal(9, reader.FileHeader.PointSize);
+                var root = reader.FindNodeByIndex(0).Value;
+                Assert.True(root.NumPoints > 0);
+                Assert.Equal((int)root.NumPoints * 9, reader.ReadNodePayload(root).Length);
+                // The box is kept relative to the cloud's centre (109.75, 206, 14.75).
+                Assert.Equal(-9.75f, reader.FileHeader.MinPoint[0], 3);
+                Assert.Equal(ServerOperationStatus.Completed, steps.Last().Stage);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using System.IO;
+    using Welletec.Pilot.Bim.ParserCore;
+    using Welletec.Pilot.BimServer.ParserIfc;
+    using Xbim.Ifc4.Interfaces;
+
+    /// <summary>
+    /// 037's IFC rules that need no model: which schemas the parser takes, and the cache that lets
+    /// face sets of the same geometry share one result.
+    /// </summary>
+    public class BimIfcRulesTests
+    {
+        private static string SchemaCheck(string schemas)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.ifc");
+            File.WriteAllText(path, $"ISO-10303-21;\nHEADER;\nFILE_DESCRIPTION((''),'2;1');\nFILE_SCHEMA(({schemas}));\nENDSEC;\nDATA;\nENDSEC;\nEND-ISO-10303-21;\n");
+            try
+            {
+                return IfcSchemaValidator.GetSchemaVersion(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OnlyKnownIfcSchemasAreParsed()
+        {
+            Assert.Equal(string.Empty, SchemaCheck("'IFC4'"));
+            Assert.Equal(string.Empty, SchemaCheck("'IFC2X3'"));
+            Assert.Equal(string.Empty, SchemaCheck("'IFC4X3_ADD2'"));
+            Assert.Equal("File cannot be parsed, unsupported IFC schema: IFC5", SchemaCheck("'IFC5'"));
+        }
+
+        private sealed class Point : IIfcCartesianPoint
+        {
+            public Point(double x, double y, double z) { X = x; Y = y; Z = z; }
+            public double X { get; }
+            public double Y { get; }
+            public double Z { get; }
+        }
+
+        private sealed class PolyLoop : IIfcPolyLoop
+        {
+            public IEnumerable<IIfcCartesianPoint> Polygon { get; init; }
+        }
+
+        private sealed class OtherLoop : IIfcLoop { }
+
+        private sealed class FaceBound : IIfcFaceBound
+        {
+            public IIfcLoop Bound { get; init; }
+        }
+
+        private sealed class Face : IIfcFace
+        {
+            public IEnumerable<IIfcFaceBound> Bounds { get; init; }
+        }
+
+        private sealed class FaceSet : IIfcConnectedFaceSet
+        {
+            public IEnumerable<IIfcFace> CfsFaces { get; init; }
+        }
+
+        private static FaceSet Triangle(double shift, IIfcLoop loop = null) => new FaceSet
+        {
+            CfsFaces = new[]
+            {
+                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) } } } } }
+            }
+        };
+
+        [Fact]
+        public void FaceSetsOfTheSameGeometryShareOneResult()
+        {
+            var cache = new GeometryResultCache();
+            var created = 0;
+            Func<BimGeometryResult> create = () => { created++; return new BimGeometryResult(); };
+
+            var first = cache.GetOrCreate(Triangle(0), create);
+            // Coordinates equal to six decimals are the same geometry.
+            Assert.Same(first, cache.GetOrCreate(Triangle(0.0000001), create));
+            Assert.NotSame(first, cache.GetOrCreate(Triangle(0.5), create));
+            // A bound that is not a poly loop is never cached.
+            cache.GetOrCreate(Triangle(0, new OtherLoop()), create);
+            cache.GetOrCreate(Triangle(0, new OtherLoop()), create);
+            Assert.Equal(4, created);
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using System.ComponentModel.Composition.Hosting;
+    using Welletec.Pilot.BimConverters.Core;
+    using Welletec.Pilot.DataClasses;
+
+    /// <summary>014: the Revit-to-IFC converter plug-in as a MEF host finds it.</summary>
+    public class RevitToIfcConverterTests
+    {
+        [Fact]
+        public void ConverterIsExportedForRevitFilesAndReportsRevitMissing()
+        {
+            using var container = new CompositionContainer(new TypeCatalog(typeof(RevitToIfcConverter.RevitToIfcConverter)));
+            var converter = Assert.Single(container.GetExportedValues<IConverterToIfc>());
+
+            Assert.Equal(new[] { (ChangeType.Create, ".rvt"), (ChangeType.Update, ".rvt") },
+                converter.Rules.Select(r => (r.ChangeType, r.FileExtension)));
+            // Revit is not installed here, so a host does not initialise the converter.
+            Assert.False(converter.IsConverterInstalled());
+        }
+    }
+}
