@@ -97,6 +97,49 @@ namespace Welletec.Pilot.Tests
             public void Connected(DDatabaseInfo info, bool isOnline) => _connected.TrySetResult((info, isOnline));
         }
 
+        /// <summary>
+        /// What the file storage records goes through its database thread's grouped transaction;
+        /// closing the storage commits it, and a writable revision reads as its base until written.
+        /// </summary>
+        [Fact]
+        public void FileStorageFactsOutliveReopeningAndARevisionReadsItsBase()
+        {
+            // The file storage's upgrade reads the object storage beside it (".dbp" for ".files.dbp").
+            using (new Welletec.Pilot.LocalStorage.LocalStorage(Path.Combine(_folder, "storage.dbp"))) { }
+            var objectId = Guid.NewGuid();
+            var baseId = Guid.NewGuid();
+            var revisionId = Guid.NewGuid();
+            var filesDatabase = Path.Combine(_folder, "storage.files.dbp");
+
+            using (var files = new Welletec.Pilot.LocalStorage.FileStorage(_folder, null, null, filesDatabase, new Welletec.Pilot.Common.DefaultChunkSizeStrategy()))
+            {
+                using (var stream = files.Create(baseId, Welletec.Pilot.LocalStorage.FileStorageStream.Empty))
+                    stream.Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
+                using (var stream = files.Create(revisionId, files.Open(baseId)))
+                {
+                    stream.Position = 2;
+                    stream.Write(new byte[] { 9 }, 0, 1);
+                }
+                files.SetActualFileId(objectId, revisionId);
+                files.Freeze(baseId);
+            }
+
+            using (var files = new Welletec.Pilot.LocalStorage.FileStorage(_folder, null, null, filesDatabase, new Welletec.Pilot.Common.DefaultChunkSizeStrategy()))
+            {
+                Assert.Equal(revisionId, files.GetActualFileId(objectId));
+                Assert.Equal(baseId, files.GetBaseFileId(revisionId));
+                Assert.True(files.IsFrozen(baseId));
+                Assert.False(files.IsFrozen(revisionId));
+                using (var stream = files.Open(revisionId))
+                {
+                    Assert.False(stream.IsReadOnly);
+                    var content = new byte[4];
+                    stream.ReadExactly(content);
+                    Assert.Equal(new byte[] { 1, 2, 9, 4 }, content);
+                }
+            }
+        }
+
         [Fact]
         public void UncommittedTransactionLeavesNothingBehind()
         {
