@@ -1,5 +1,5 @@
 using log4net;
-using Pfm;
+using static Pfm;
 
 namespace Welletec.Pilot.VirtualFileSystem.Pfm
 {

@@ -1,6 +1,6 @@
 using System;
 using Welletec.Pilot.ProjectionsRepository;
-using Pfm;
+using static Pfm;
 
 namespace Welletec.Pilot.VirtualFileSystem.Pfm
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Welletec.Pilot.VirtualFileSystem.Fuse.impl;
 using Tmds.Fuse;
 using Directory = System.IO.Directory;
 using Path = System.IO.Path;
