@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Common.Connection
         /// True for a login written as "DOMAIN\user" or "user@domain", with text on both sides of
         /// the separator.
         /// </summary>
-        public static bool IsDomainUser(string userName)
+        public static bool IsDomainUser(this string userName)
         {
             if (string.IsNullOrWhiteSpace(userName))
                 return false;

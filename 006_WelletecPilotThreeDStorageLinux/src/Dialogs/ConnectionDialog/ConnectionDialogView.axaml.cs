@@ -1,3 +1,4 @@
+using Welletec.Pilot.Installer.Dialogs.Views;
 using System.Reactive.Linq;
 using System.Security;
 using Welletec.Pilot.Common;
@@ -31,6 +32,9 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
             get => this.FindControl<TextBox>("password").Text.ConvertToSecureString();
             set => this.FindControl<TextBox>("password").Text = value.ConvertToUnsecureString();
         }
+
+        // 049's holder also carries a repeated password; these dialogs ask for none.
+        SecureString IPasswordHolder.RepeatPassword { get => null; set { } }
 
         /// <summary>
         /// Under any other DataContext the cast yields null, so edits made before the view model is

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Installer.Dialogs.Views;
 using System;
 using System.Reactive;
 using System.Threading.Tasks;

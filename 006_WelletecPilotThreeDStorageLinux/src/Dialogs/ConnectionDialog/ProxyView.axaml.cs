@@ -1,3 +1,4 @@
+using Welletec.Pilot.Installer.Dialogs.Views;
 using System.Security;
 using Avalonia.Controls;
 using Welletec.Pilot.Common.Connection;
@@ -28,5 +29,8 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
             get { return this.FindControl<TextBox>("tbxPassword").Text.ConvertToSecureString(); }
             set { this.FindControl<TextBox>("tbxPassword").Text = value.ConvertToUnsecureString(); }
         }
+
+        // 049's holder also carries a repeated password; these dialogs ask for none.
+        SecureString IPasswordHolder.RepeatPassword { get => null; set { } }
     }
 }

@@ -1,10 +1,10 @@
+using Welletec.Pilot.Installer.Dialogs.Views;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.Security;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
-using Welletec.Pilot.Common.Exceptions;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.Tools;
 using Welletec.Pilot.ThreeDStorageLinux.ViewModels;
