@@ -41,14 +41,20 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             _settings = LinuxApplicationSettings.Load(SettingsFile);
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                var view = new ConnectionDialogView();
-                view.DataContext = new ConnectionDialogViewModel(new ConnectionSettingsStore(this), view,
-                    view.FindControl<ProxyView>("proxy"), new ServerUriValidationStrategy(), new NoOidcAuthHandler(),
-                    validated => validated());
-                desktop.MainWindow = view;
+                desktop.MainWindow = CreateConnectionDialog();
                 // APP-START
             }
             base.OnFrameworkInitializationCompleted();
+        }
+
+        // The connection dialog on the stored connection settings; OK stores what it holds.
+        public ConnectionDialogView CreateConnectionDialog()
+        {
+            var view = new ConnectionDialogView();
+            view.DataContext = new ConnectionDialogViewModel(new ConnectionSettingsStore(this), view,
+                view.FindControl<ProxyView>("proxy"), new ServerUriValidationStrategy(), new NoOidcAuthHandler(),
+                validated => validated());
+            return view;
         }
 
         // Sign-in through an OpenID provider is not available here: no provider is configured.

@@ -146,15 +146,14 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
         }
 
         /// <summary>
-        /// Proxy settings are copied only when there are saved settings and a proxy password
-        /// holder. Otherwise no ProxyViewModel is created here.
+        /// Proxy settings are copied from the saved settings (empty ones when nothing is saved yet)
+        /// when there is a proxy password holder. Otherwise no ProxyViewModel is created here.
         /// </summary>
         private void InitProxy(ConnectionParams connectionParams)
         {
             if (_proxyPasswordHolder == null) return;
 
-            if (connectionParams == null)
-                return;
+            connectionParams ??= new ConnectionParams();
 
             _proxy.IsAuthRequired = connectionParams.Proxy.IsAuthRequired;
             _proxy.Port = connectionParams.Proxy.Port;
@@ -401,7 +400,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
         private ConnectionParams SpecifySettings()
         {
             var connection = new ConnectionParams { Server = ServerAdjusted };
-            if (!SecureStringEx.ConvertToUnsecureString(_userPasswordHolder.Password).Equals(DUMMY_PASSWORD))
+            if (!string.Equals(SecureStringEx.ConvertToUnsecureString(_userPasswordHolder.Password), DUMMY_PASSWORD))
             {
                 _pswd = _userPasswordHolder.Password;
             }
@@ -418,7 +417,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
 
             connection.NeedSavePassword = _needSavePassword;
             if (
-                !SecureStringEx.ConvertToUnsecureString(_proxyPasswordHolder.Password).Equals(DUMMY_PASSWORD))
+                !string.Equals(SecureStringEx.ConvertToUnsecureString(_proxyPasswordHolder.Password), DUMMY_PASSWORD))
             {
                 _proxy.Password = _proxyPasswordHolder.Password;
             }
