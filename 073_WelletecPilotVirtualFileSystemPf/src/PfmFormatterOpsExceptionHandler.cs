@@ -3,7 +3,7 @@
 namespace Welletec.Pilot.VirtualFileSystem.Pfm
 {
     using System;
-    using global::Pfm;
+    using static global::Pfm;
 
     /// <summary>
     /// Декоратор для перехвата ошибок Pfm.
