@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails.IssuesSearch;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 
 namespace Welletec.Pilot.BimViewer.Tools.Search

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.Common;
 

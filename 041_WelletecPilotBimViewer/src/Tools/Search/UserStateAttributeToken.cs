@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.BimViewer.Properties;
 
 namespace Welletec.Pilot.BimViewer.Tools.Search
