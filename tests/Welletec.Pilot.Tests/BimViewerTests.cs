@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Welletec.Pilot.Bim.Search.Indexer;
+using Welletec.Pilot.Bim.Search.SDK;
+using Welletec.Pilot.Bim.Search.SDK.Builders;
+using Welletec.Pilot.Bim.Search.SDK.Searchers;
+using Welletec.Pilot.Bim.Search.SDK.Serialization;
+using Welletec.Pilot.Bim.Search.SDK.Services;
+using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimUtils.Database;
+using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
+using Xbim.InformationSpecifications;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// The viewer's model checker (041): an IDS file's applicability facets turned by BimIdsParser into
+    /// a search set, run against a model part's search index made by 077's indexer.
+    /// </summary>
+    public class BimViewerTests : IDisposable
+    {
+        private static readonly Guid ModelPartId = Guid.NewGuid();
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wp-bimv-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly Guid _project = Guid.NewGuid(), _fireWall = Guid.NewGuid(), _thinWall = Guid.NewGuid(), _door = Guid.NewGuid();
+        private IModelSearchIndexReader _index;
+
+        private const string Head = "<ids:ids xmlns:ids=\"http://standards.buildingsmart.org/IDS\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" " +
+                                    "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://standards.buildingsmart.org/IDS http://standards.buildingsmart.org/IDS/{0}/ids.xsd\">";
+
+        private string Ids(string applicability, string version = "1.0")
+        {
+            var path = Path.Combine(_dir, Guid.NewGuid().ToString("N") + ".ids");
+            File.WriteAllText(path, string.Format(Head, version) + "<ids:info><ids:title>Walls</ids:title></ids:info><ids:specifications>" +
+                                    "<ids:specification name=\"S\" ifcVersion=\"IFC4\"><ids:applicability minOccurs=\"0\" maxOccurs=\"unbounded\">" + applicability +
+                                    "</ids:applicability><ids:requirements/></ids:specification></ids:specifications></ids:ids>");
+            return path;
+        }
+
+        private static IfcNode Node(Guid id, Guid parent, string type, string name, params ElementProperty[] wallCommon) =>
+            new IfcNode { Guid = id, ParentGuid = parent, Type = type, Name = name, Attributes = wallCommon.Length == 0 ? null : new[] { new ElementPropertySet { Name = "Pset_WallCommon", Properties = wallCommon } } };
+
+        public BimViewerTests()
+        {
+            var model = Path.Combine(_dir, "model.bm");
+            using (var writer = new ModelPartDatabaseWriter(model))
+            {
+                using (var transaction = writer.BeginTransaction())
+                {
+                    foreach (var node in new[]
+                             {
+                                 Node(_project, Guid.Empty, "IfcProject", "Project"),
+                                 Node(_fireWall, _project, "IfcWall", "Fire wall", new ElementProperty { Name = "FireRating", Value = "REI60" }, new ElementProperty { Name = "Width", Value = 0.3 }),
+                                 Node(_thinWall, _project, "IfcWall", "Thin wall", new ElementProperty { Name = "FireRating", Value = "REI30" }, new ElementProperty { Name = "Width", Value = 0.12 }),
+                                 Node(_door, _project, "IfcDoor", "Door")
+                             })
+                        writer.AddNode(node, new DateTime(2026, 3, 1));
+                    transaction.Commit();
+                }
+                writer.CreateIndexes();
+            }
+            using (var reader = new ModelPartDatabaseReader(model, new PartialModelPartInfo(ModelPartId)))
+            using (var indexer = new ModelPartSearchIndexer(_dir, ModelPartId))
+            {
+                foreach (var node in reader.GetAllUniqueNodes())
+                    indexer.IndexProperties(node.Guid, new[] { IndexUtils.GetCommonProperties(node, ModelPartId, "Part A") });
+                foreach (var item in reader.GetAllUniqueAttributes())
+                    indexer.IndexProperties(item.Key, item.Value);
+            }
+            _index = SearchIndexReaderService.GetSearchIndexService(new Dictionary<Guid, string> { { ModelPartId, Path.Combine(_dir, $"{ModelPartId}.indexbm2") } });
+        }
+
+        public void Dispose() => _index.Dispose();
+
+        /// <summary>Every applicability facet of the file's specification goes into one AND search set, as the checker's import does.</summary>
+        private Guid[] Find(string idsFile)
+        {
+            var specification = Xids.Load(new FileInfo(idsFile), null).AllSpecifications().Single();
+            var builder = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.And);
+            foreach (var facet in specification.Applicability.Facets)
+                BimIdsParser.ParseFacet(facet, null, builder);
+            var serializer = new SearchSetSerializer();
+            var stored = serializer.DeserializeFromJson(serializer.SerializeToJson(builder.Build()));
+            return _index.Search(stored, 100).Select(r => r.GlobalIdReadable).OrderBy(g => g).ToArray();
+        }
+
+        [Fact]
+        public void An_IDS_files_applicability_finds_the_model_elements_it_names()
+        {
+            var ids = Ids("<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>" +
+                          "<ids:property dataType=\"IFCLABEL\"><ids:propertySet><ids:simpleValue>Pset_WallCommon</ids:simpleValue></ids:propertySet>" +
+                          "<ids:baseName><ids:simpleValue>FireRating</ids:simpleValue></ids:baseName><ids:value><ids:simpleValue>REI60</ids:simpleValue></ids:value></ids:property>");
+
+            Assert.True(BimIdsParser.IsValidIDSFile(ids, out _));
+            Assert.Equal(new[] { _fireWall }, Find(ids));
+        }
+
+        [Fact]
+        public void Only_IDS_version_1_0_is_accepted_and_the_version_found_is_told()
+        {
+            Assert.False(BimIdsParser.IsValidIDSFile(Ids("", "0.9.7"), out var version));
+            Assert.Equal("0.9.7", version);
+        }
+
+        [Fact]
+        public void Values_of_a_facet_become_alternatives_ranges_bounds_and_patterns()
+        {
+            var wall = "<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>";
+            string Property(string dataType, string name, string value) =>
+                $"<ids:property dataType=\"{dataType}\"><ids:propertySet><ids:simpleValue>Pset_WallCommon</ids:simpleValue></ids:propertySet>" +
+                $"<ids:baseName><ids:simpleValue>{name}</ids:simpleValue></ids:baseName><ids:value>{value}</ids:value></ids:property>";
+
+            // Width in (0.12, 0.3]: the lower bound is exclusive, so only the fire wall.
+            Assert.Equal(new[] { _fireWall }, Find(Ids(wall + Property("IFCLENGTHMEASURE", "Width",
+                "<xs:restriction base=\"xs:double\"><xs:minExclusive value=\"0.12\"/><xs:maxInclusive value=\"0.3\"/></xs:restriction>"))));
+
+            // Two enumerated values: either one matches.
+            Assert.Equal(new[] { _fireWall, _thinWall }.OrderBy(g => g), Find(Ids(wall + Property("IFCLABEL", "FireRating",
+                "<xs:restriction base=\"xs:string\"><xs:enumeration value=\"REI30\"/><xs:enumeration value=\"REI60\"/></xs:restriction>"))));
+
+            // A pattern is a regular expression over the value.
+            Assert.Equal(new[] { _thinWall }, Find(Ids(wall + Property("IFCLABEL", "FireRating",
+                "<xs:restriction base=\"xs:string\"><xs:pattern value=\"REI[0-3]0\"/></xs:restriction>"))));
+        }
+    }
+}
