@@ -1,4 +1,5 @@
 using Welletec.Pilot.Bim.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;

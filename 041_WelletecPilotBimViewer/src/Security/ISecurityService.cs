@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.BimViewer.Security

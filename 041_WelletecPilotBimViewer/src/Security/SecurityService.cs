@@ -1,4 +1,5 @@
 using System;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;

@@ -1,4 +1,5 @@
 using System;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

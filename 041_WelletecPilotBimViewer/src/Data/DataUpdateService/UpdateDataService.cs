@@ -1,4 +1,5 @@
 using System;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using System.Collections.Generic;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
