@@ -17,7 +17,7 @@ namespace Welletec.Pilot.BimServer.Process.BimSettings
                 MeshProcessorEnabled = settings.UseMeshProcessor,
                 Mode = ToMode(settings.SurfaceType),
                 Tolerance = settings.Tolerance,
-                UseRelativeTolerance = settings.ToleranceType == ToleranceType.Percent,
+                UseRelativeTolerance = settings.ToleranceType == ToleranceType.Relative,
                 IfcClasses = settings.IfcClasses,
                 SaveMeshes = settings.SaveMeshes
             };
@@ -57,16 +57,16 @@ namespace Welletec.Pilot.BimServer.Process.BimSettings
         }
 
         /// <summary>
-        /// Full maps to "all" and Brep to "canonic"; any other SurfaceType throws, so a new enum
+        /// All maps to "all" and Analytical to "canonic"; any other SurfaceType throws, so a new enum
         /// value needs a case here.
         /// </summary>
         private static string ToMode(this SurfaceType surfaceType)
         {
             switch (surfaceType)
             {
-                case SurfaceType.Full:
+                case SurfaceType.All:
                     return "all";
-                case SurfaceType.Brep:
+                case SurfaceType.Analytical:
                     return "canonic";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(surfaceType), surfaceType, null);
@@ -74,15 +74,15 @@ namespace Welletec.Pilot.BimServer.Process.BimSettings
         }
 
         /// <summary>
-        /// Inverse of ToMode, case-insensitive, so "ALL" gives Full; unknown text throws
+        /// Inverse of ToMode, case-insensitive, so "ALL" gives All; unknown text throws
         /// NotSupportedException, and a null mode throws on the Equals call.
         /// </summary>
         public static SurfaceType ToSurfaceType(this string mode)
         {
             if (mode.Equals("all", StringComparison.InvariantCultureIgnoreCase))
-                return SurfaceType.Full;
+                return SurfaceType.All;
             if (mode.Equals("canonic", StringComparison.InvariantCultureIgnoreCase))
-                return SurfaceType.Brep;
+                return SurfaceType.Analytical;
             throw new NotSupportedException();
         }
     }

@@ -27,7 +27,7 @@ namespace Welletec.Pilot.BimServer.Process.CollisionDetector
         private readonly ICollisionDetectionStateUpdate _detectionStateUpdate;
         private readonly IServerOperationsManager _operationsManager;
         private readonly IOperationBuilder _operationBuilder;
-        private readonly ILog _logger = LogManager.GetLogger(typeof(CollisionDetector.CollisionDetector));
+        private readonly ILog _logger = LogManager.GetLogger(typeof(CollisionDetector));
         private readonly CollisionResults _collisions = new CollisionResults();
 
         private DateTime _previousCollisionDateTime = DateTime.MinValue;

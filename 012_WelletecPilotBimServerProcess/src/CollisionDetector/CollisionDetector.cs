@@ -14,6 +14,8 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using log4net;
 using BimServerModelSearchService = Welletec.Pilot.BimServer.Process.ModelSearchService.BimServerModelSearchService;
+using SearchSetStateProvider = Welletec.Pilot.BimServer.Process.ModelSearchService.SearchSetStateProvider;
+using MetadataStateDataLoader = Welletec.Pilot.Core.MetadataStateDataLoader;
 
 namespace Welletec.Pilot.BimServer.Process.CollisionDetector
 {
@@ -25,7 +27,7 @@ namespace Welletec.Pilot.BimServer.Process.CollisionDetector
 
     using BimConverters.Core.ServerOperations;
 
-    using BimServer.CollisionDetector;
+    using Welletec.Pilot.BimServer.CollisionDetector;
 
     using ParserCore.Data;
 

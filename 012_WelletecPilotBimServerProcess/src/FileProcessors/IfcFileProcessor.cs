@@ -10,6 +10,7 @@ using Welletec.Pilot.BimServer.Process.ObjectCreate;
 using Welletec.Pilot.BimServer.ParserCore;
 using Welletec.Pilot.BimServer.ParserCore.Data;
 using log4net;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.SettingsData;
 
@@ -229,7 +230,7 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
         }
 
         /// <summary>
-        /// Settings are read from the coordination model, or from the first DirectLinkTo target of
+        /// Settings are read from the coordination model, or from the first LinkedTo target of
         /// the IFC object when it has one.
         /// </summary>
         private void FillParserSettings(IBimParser parser, IFileChangeInfo fileChangeInfo)
@@ -238,9 +239,9 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
 
             var coordinationModelObject = fileChangeInfo.IfcObject;
 
-            if (coordinationModelObject.Relations.Any(r => r.Type == RelationType.DirectLinkTo))
+            if (coordinationModelObject.Relations.Any(r => r.Type == RelationType.LinkedTo))
             {
-                coordinationModelId = coordinationModelObject.Relations.FirstOrDefault(r => r.Type == RelationType.DirectLinkTo).TargetId;
+                coordinationModelId = coordinationModelObject.Relations.FirstOrDefault(r => r.Type == RelationType.LinkedTo).TargetId;
             }
 
             ParserSettings parserSettings = _settingsReader.ReadParserSettings(coordinationModelId);

@@ -44,6 +44,15 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
         }
 
         /// <summary>
+        /// Processing from explicit paths is only implemented for IFC files (as for point clouds).
+        /// </summary>
+        public void ProcessFile(ProcessType processType, IFileChangeInfo fileChangeInfo, CancellationToken cancellationToken, IFileProcessorListener listener, IBimPathManager pathManager, string newIfcPath,
+            string oldIfcPath, ILog logger)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Запускает процессинг файла general-3d модели
         /// </summary>
         /// <param name="processType"></param>
@@ -174,10 +183,10 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
         {
             var projectId = fileChangeInfo.CoordinationModel.Id;
             var changeFileObject = fileChangeInfo.IfcObject;
-            // A file modified from another file reads its settings from the first ModifiedFromFile
+            // A file modified from another file reads its settings from the first LinkedTo
             // relation target instead of the coordination model.
-            if (changeFileObject.Relations.Any(r => r.Type == RelationType.ModifiedFromFile))
-                projectId = changeFileObject.Relations.FirstOrDefault(r => r.Type == RelationType.ModifiedFromFile)?.TargetId ?? projectId;
+            if (changeFileObject.Relations.Any(r => r.Type == RelationType.LinkedTo))
+                projectId = changeFileObject.Relations.First(r => r.Type == RelationType.LinkedTo).TargetId;
             var settings = _settingsReader.ReadParserSettings(projectId);
             var optimizationSettings = settings.OptimizationSettings;
             _settingsReader.ReadServiceSettings();

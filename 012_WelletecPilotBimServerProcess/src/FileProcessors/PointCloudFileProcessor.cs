@@ -8,6 +8,7 @@ using Welletec.Pilot.BimServer.Process.ObjectCreate;
 using Welletec.Pilot.BimServer.ParserCore;
 using Welletec.Pilot.BimServer.ParserCore.Data;
 using log4net;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.BimServer.Process.FileProcessors
 {

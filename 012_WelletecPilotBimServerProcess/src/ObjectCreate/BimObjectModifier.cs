@@ -89,17 +89,17 @@ namespace Welletec.Pilot.BimServer.Process.ObjectCreate
         }
 
         /// <summary>
-        /// Fills every model part's change and sends them in one changeset; with withCreateSnapshot
+        /// Fills every model part's change and sends them in one changeset; when final
         /// (a rebuild) an edited part starts a new version and its old files are dropped. The local
         /// copies are deleted once the server has taken the change.
         /// </summary>
-        public void Apply(bool withCreateSnapshot = false)
+        public void Apply(bool isFinal = false)
         {
             var filesToDelete = new List<Guid>(_localFiles);
             foreach (var modelPart in _modelParts)
             {
                 var builder = _modifier.EditObject(modelPart.ModelPart.Id);
-                if (withCreateSnapshot && !modelPart.IsNew)
+                if (isFinal && !modelPart.IsNew)
                 {
                     builder.CreateSnapshot(ReprocessingReason);
                     foreach (var file in modelPart.ModelPart.ActualFileSnapshot.Files)

@@ -11,7 +11,7 @@ namespace Welletec.Pilot.BimServer.Process.ObjectCreate
         IModelPartBuilder CreateModelPart(IFileChangeInfo changeInfo, IModelPartStrategy modelPartStrategy);
         IModelPartBuilder EditModelPart(IFileChangeInfo changeInfo, IModelPartStrategy modelPartStrategy);
         Task RecreateModelPartAsync(INObject source);
-        void Apply(bool withCreateSnapshot = false);
+        void Apply(bool isFinal = false);
 
         void AddSolidsToModelPart(INObject modelPart, string solidsFilename);
         void AddPlacement(INObject modelPart, ModelPartPlacement placement);
