@@ -148,7 +148,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
             // When an update is needed or impossible, the method returns after the message and no
             // processing context is built for this connection.
             var updateState = _updateControllerFactory.CreateUpdateController(_credentials).Update();
-            if (updateState == ClientUpdateState.CannotUpdate)
+            if (updateState == ClientUpdateState.ServerUpdateRequired)
             {
                 ConnectionStateMessage?.Invoke(this, "Info: Pilot-Server update required.");
                 return;
@@ -219,9 +219,9 @@ internal class ServerStorage : IConnectionListener, IDisposable
         if(_settingsReader == null) return;
         var serviceSettings = _settingsReader.ReadServiceSettings();
         serviceSettings.ThreadsCount = count;
-        // A count of 0 stores UseAllThreadsCount, for example 0 gives UseAllThreadsCount and 4
+        // A count of 0 stores Auto, for example 0 gives Auto and 4
         // gives Custom with 4 threads.
-        serviceSettings.ThreadCountType = count == 0 ? ThreadCountType.UseAllThreadsCount : ThreadCountType.Custom;
+        serviceSettings.ThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
         _settingsReader.SaveServiceSettings(serviceSettings);
     }
 
@@ -243,7 +243,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
         if (_settingsReader == null) return;
         var serviceSettings = _settingsReader.ReadServiceSettings();
         serviceSettings.CollisionDetectorThreadsCount = count;
-        serviceSettings.CollisionDetectorThreadCountType = count == 0 ? ThreadCountType.UseAllThreadsCount : ThreadCountType.Custom;
+        serviceSettings.CollisionDetectorThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
         _settingsReader.SaveServiceSettings(serviceSettings);
     }
 

@@ -9,7 +9,11 @@ using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimServer.Process;
+using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
 using Welletec.Pilot.BimServer.Process.BimServerManager;
+using Welletec.Pilot.BimServer.Process.Data;
+using Welletec.Pilot.BimServer.Process.ExternalTask;
+using Welletec.Pilot.BimUtils.SettingsData;
 using Welletec.Pilot.BimServer.Process.Remote;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.DataProtection;
@@ -270,6 +274,56 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(fileId, operation.IfcObjectId);
             Assert.Equal(ServerOperationKind.CreateBimModel, operation.Kind);
             Assert.NotEqual(default, operation.DateFinished);
+        }
+
+        /// <summary>
+        /// A task the server hands over (through RabbitMQ or the pretender) reaches the worker's
+        /// ExternalTasksListenersContainer, built on its processing context (journal, queues) as
+        /// ServerStorage builds it on a session of the server: a file task of a kind the worker does
+        /// not know ends its operation with the error, a task of a queue it does not serve is
+        /// dropped and its operation stays queued. The session signs in as a client does, since this
+        /// server holds no BIM server licence.
+        /// </summary>
+        [Fact]
+        public async Task A_task_of_an_unknown_kind_ends_its_operation_with_the_error_and_one_of_an_unknown_queue_is_dropped()
+        {
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", WorkerLogin, WorkerPassword.ConvertToSecureString());
+            var server = new ClientApi(new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true), credentials, null, 0, null);
+            _toDispose.Add(server);
+            server.Connect();
+            var dbInfo = server.OpenDatabase();
+            var logger = log4net.LogManager.GetLogger(typeof(BimWorkerTests));
+            var fileStorage = new FileStorageProvider(Path.Combine(_folder, "worker"), new FileLoader(server));
+            var dataSource = new DataSource(server, dbInfo, new ChangesetUploader(server, fileStorage, logger), fileStorage);
+            var coordinationModels = new CoordinationModelService(dataSource, logger);
+            var context = new ServerStorageProcessingContext(logger);
+            _toDispose.Add(context);
+            context.Initialize(dbInfo, new ServiceSettings(), dataSource, fileStorage, coordinationModels,
+                CallUtility.CreateCallProxy<IBimOperationsCallback>(data => server.SendCustomNotification(nameof(IBimOperationsCallback), data)), server);
+            var manager = new BimServerManager(context.OperationsManager, null, context.ProcessingQueue, context.CollisionDetectorQueue, context.BimModelCheckerQueue);
+            var tasks = new ExternalTasksListenersContainer(null, null, context, manager, null, coordinationModels, manager);
+
+            var unknownKind = Guid.NewGuid();
+            context.OperationsManager.CreateOperation(unknownKind, _workerId, "model.ifc", Guid.NewGuid(), ProcessType.Create).ChangeStatus(ServerOperationStatus.Queued);
+            await tasks.ProcessExternalTaskAsync(new DExternalTask
+            {
+                Id = unknownKind, Type = "pilot.bim.file.process", ObjectId = Guid.NewGuid(),
+                TaskData = Common.ProtoSerializer.Serialize(new FileProcessInitTaskData((BimExternalTaskType)7))
+            });
+            var failed = await manager.GetOperation(unknownKind);
+            Assert.Equal(ServerOperationStatus.Error, failed.Status);
+            Assert.Equal(new ArgumentOutOfRangeException().Message, failed.Error);
+
+            var unknownQueue = Guid.NewGuid();
+            context.OperationsManager.CreateOperation(unknownQueue, _workerId, "model.ifc", Guid.NewGuid(), ProcessType.Create).ChangeStatus(ServerOperationStatus.Queued);
+            await tasks.ProcessExternalTaskAsync(new DExternalTask
+            {
+                Id = unknownQueue, Type = "pilot.bim.unknown",
+                TaskData = Common.ProtoSerializer.Serialize(new FileProcessInitTaskData((BimExternalTaskType)7))
+            });
+            var dropped = await manager.GetOperation(unknownQueue);
+            Assert.Equal(ServerOperationStatus.Queued, dropped.Status);
+            Assert.True(string.IsNullOrEmpty(dropped.Error));
         }
 
         [Fact]
