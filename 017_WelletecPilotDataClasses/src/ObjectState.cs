@@ -13,6 +13,11 @@ namespace Welletec.Pilot.DataClasses
         DeletedPermanently = 2,
         Frozen = 3,
         LockRequested = 4,
-        LockAccepted = 5
+        LockAccepted = 5,
+
+        // The client's own lock views (locked by this person or by another), read by its change
+        // parser; they never come from the server.
+        LockedToMe = 6,
+        LockedToOther = 7
     }
 }

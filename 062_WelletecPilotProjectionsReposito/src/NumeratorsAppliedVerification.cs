@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -33,9 +34,9 @@ namespace Welletec.Pilot.ProjectionsRepository
 
         private void OnConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            // Both Offline and ErrorWaiting end the wait with false and detach from further state
+            // Both Offline and Error end the wait with false and detach from further state
             // events.
-            if (e.State == ConnectionState.Offline || e.State == ConnectionState.ErrorWaiting)
+            if (e.State == ConnectionState.Offline || e.State == ConnectionState.Error)
             {
                 _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
                 _verificationCompleted.Completed(this);
@@ -95,7 +96,7 @@ namespace Welletec.Pilot.ProjectionsRepository
 
             foreach (var attribute in newItem.Type.Attributes)
             {
-                if (attribute.Type != MAttrType.attrNumerator)
+                if (attribute.Type != MAttrType.Numerator)
                     continue;
 
                 DValue val;

@@ -6,9 +6,9 @@ using System;
 namespace Net
 {
     /// <summary>Stand-in for MbCartPoint3D, a point in space.</summary>
-    public class MbCartPoint3D : MbNativeObject
+    public partial class MbCartPoint3D : MbNativeObject
     {
-        private readonly double _x, _y, _z;
+        private double _x, _y, _z;
 
         public MbCartPoint3D() { }
 
@@ -20,12 +20,15 @@ namespace Net
         public double GetX() => _x;
         public double GetY() => _y;
         public double GetZ() => _z;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+        public void SetZ(double value) { _z = value; }
     }
 
     /// <summary>Stand-in for MbVector3D.</summary>
-    public class MbVector3D : MbNativeObject
+    public partial class MbVector3D : MbNativeObject
     {
-        private readonly double _x, _y, _z;
+        private double _x, _y, _z;
 
         public MbVector3D() { }
 
@@ -37,10 +40,13 @@ namespace Net
         public double GetX() => _x;
         public double GetY() => _y;
         public double GetZ() => _z;
+        public void SetX(double value) { _x = value; }
+        public void SetY(double value) { _y = value; }
+        public void SetZ(double value) { _z = value; }
     }
 
     /// <summary>Stand-in for MbFloatPoint3D (float coordinates).</summary>
-    public class MbFloatPoint3D : MbNativeObject
+    public partial class MbFloatPoint3D : MbNativeObject
     {
         private readonly float _x, _y, _z;
 
@@ -57,7 +63,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbFloatVector3D (float coordinates).</summary>
-    public class MbFloatVector3D : MbNativeObject
+    public partial class MbFloatVector3D : MbNativeObject
     {
         private readonly float _x, _y, _z;
 
@@ -72,7 +78,7 @@ namespace Net
     /// Stand-in for MbMatrix3D, a 4x4 transformation matrix with the translation in row 3
     /// (points are row vectors: p' = p * M). New matrices are the identity.
     /// </summary>
-    public class MbMatrix3D : MbNativeObject
+    public partial class MbMatrix3D : MbNativeObject
     {
         private readonly double[,] _el = new double[4, 4];
 
@@ -110,7 +116,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbPlacement3D, a local coordinate system (new ones are the global one).</summary>
-    public class MbPlacement3D : MbNativeObject
+    public partial class MbPlacement3D : MbNativeObject
     {
         private readonly MbMatrix3D _matrix = new MbMatrix3D();
 
@@ -127,7 +133,7 @@ namespace Net
     /// Stand-in for MbCube, an axis-aligned box. A new box is empty, as the kernel makes it: its
     /// minimum is +MaxValue and its maximum -MaxValue, so merging a box into it gives that box.
     /// </summary>
-    public class MbCube : MbNativeObject
+    public partial class MbCube : MbNativeObject
     {
         private double _xMin, _yMin, _zMin, _xMax, _yMax, _zMax;
 
@@ -203,7 +209,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbStepData, the tessellation step parameters (held, not used here).</summary>
-    public class MbStepData : MbNativeObject
+    public partial class MbStepData : MbNativeObject
     {
         public double Sag { get; private set; }
         public double Angle { get; private set; }
@@ -219,12 +225,202 @@ namespace Net
     }
 
     /// <summary>Stand-in for MbFormNote (what a mesh calculation keeps).</summary>
-    public class MbFormNote : MbNativeObject
+    public partial class MbFormNote : MbNativeObject
     {
     }
 
     /// <summary>Stand-in for MbCreator (a construction history step).</summary>
-    public class MbCreator : MbNativeObject
+    public partial class MbCreator : MbNativeObject
     {
+    }
+}
+
+namespace Net
+{
+    public partial class MbVector3D
+    {
+        public MbVector3D(MbVector3D other) { _x = other._x; _y = other._y; _z = other._z; }
+
+        public double Length() => System.Math.Sqrt(_x * _x + _y * _y + _z * _z);
+
+        /// <summary>Scales the vector to unit length; false (and unchanged) for a zero vector.</summary>
+        public bool Normalize()
+        {
+            var length = Length();
+            if (length < 1e-16)
+                return false;
+            _x /= length; _y /= length; _z /= length;
+            return true;
+        }
+
+        public MbVector3D GetNormalized()
+        {
+            var copy = new MbVector3D(_x, _y, _z);
+            copy.Normalize();
+            return copy;
+        }
+
+        public void Add(MbVector3D other)
+        {
+            _x += other._x; _y += other._y; _z += other._z;
+        }
+    }
+
+    public partial class MbPlacement3D
+    {
+        /// <summary>A placement from its origin and Z axis: the kernel picks the X axis, so this needs the kernel.</summary>
+        public MbPlacement3D() { }
+
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ, bool left) => throw KernelNotAvailable.Exception();
+
+        /// <summary>A placement at the origin with the global axes.</summary>
+        public MbPlacement3D(MbCartPoint3D origin)
+        {
+            SetRow(3, origin.GetX(), origin.GetY(), origin.GetZ());
+        }
+
+        /// <summary>A placement from its origin and Z axis: the kernel picks the X axis, so this needs the kernel.</summary>
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ) => throw KernelNotAvailable.Exception();
+
+        /// <summary>A right-handed placement: Z as given, X the given X made normal to Z, Y = Z x X.</summary>
+        public MbPlacement3D(MbCartPoint3D origin, MbVector3D axisZ, MbVector3D axisX)
+        {
+            var z = axisZ.GetNormalized();
+            var dot = axisX.GetX() * z.GetX() + axisX.GetY() * z.GetY() + axisX.GetZ() * z.GetZ();
+            var x = new MbVector3D(axisX.GetX() - dot * z.GetX(), axisX.GetY() - dot * z.GetY(), axisX.GetZ() - dot * z.GetZ());
+            if (!x.Normalize())
+                throw new ArgumentException("The X axis is parallel to the Z axis.");
+            var y = new MbVector3D(z.GetY() * x.GetZ() - z.GetZ() * x.GetY(), z.GetZ() * x.GetX() - z.GetX() * x.GetZ(), z.GetX() * x.GetY() - z.GetY() * x.GetX());
+            SetRow(0, x.GetX(), x.GetY(), x.GetZ());
+            SetRow(1, y.GetX(), y.GetY(), y.GetZ());
+            SetRow(2, z.GetX(), z.GetY(), z.GetZ());
+            SetRow(3, origin.GetX(), origin.GetY(), origin.GetZ());
+        }
+
+        private void SetRow(uint row, double a, double b, double c)
+        {
+            _matrix.El(row, 0, a); _matrix.El(row, 1, b); _matrix.El(row, 2, c);
+        }
+
+        public MbCartPoint3D GetOrigin() => new MbCartPoint3D(_matrix.El(3, 0), _matrix.El(3, 1), _matrix.El(3, 2));
+        public MbVector3D GetAxisX() => new MbVector3D(_matrix.El(0, 0), _matrix.El(0, 1), _matrix.El(0, 2));
+        public MbVector3D GetAxisY() => new MbVector3D(_matrix.El(1, 0), _matrix.El(1, 1), _matrix.El(1, 2));
+        public MbVector3D GetAxisZ() => new MbVector3D(_matrix.El(2, 0), _matrix.El(2, 1), _matrix.El(2, 2));
+    }
+}
+
+namespace Net
+{
+    public partial class MbCartPoint3D
+    {
+        /// <summary>Do the points coincide within eps along each axis.</summary>
+        public bool IsSame(MbCartPoint3D other, double eps) =>
+            System.Math.Abs(_x - other._x) < eps && System.Math.Abs(_y - other._y) < eps && System.Math.Abs(_z - other._z) < eps;
+    }
+}
+
+namespace Net
+{
+    public partial class MbCartPoint3D
+    {
+        public MbCartPoint3D(MbCartPoint3D other) { _x = other._x; _y = other._y; _z = other._z; }
+
+        public MbCartPoint3D(MbVector3D vector) { _x = vector.GetX(); _y = vector.GetY(); _z = vector.GetZ(); }
+
+        /// <summary>The squared distance.</summary>
+        public double DistanceToPoint2(MbCartPoint3D other)
+        {
+            var dx = _x - other._x; var dy = _y - other._y; var dz = _z - other._z;
+            return dx * dx + dy * dy + dz * dz;
+        }
+
+        /// <summary>Moves the point by the matrix (p' = p * M).</summary>
+        public void Transform(MbMatrix3D matrix)
+        {
+            matrix.Apply(_x, _y, _z, out var x, out var y, out var z);
+            _x = x; _y = y; _z = z;
+        }
+    }
+
+    public partial class MbVector3D
+    {
+        /// <summary>Adds the vector product a x b to this vector.</summary>
+        public void AddVecM(MbVector3D a, MbVector3D b)
+        {
+            _x += a._y * b._z - a._z * b._y;
+            _y += a._z * b._x - a._x * b._z;
+            _z += a._x * b._y - a._y * b._x;
+        }
+    }
+
+    public partial class MbMatrix3D
+    {
+        /// <summary>Sets the translation (row 3).</summary>
+        public void SetOffset(MbCartPoint3D offset)
+        {
+            _el[3, 0] = offset.GetX(); _el[3, 1] = offset.GetY(); _el[3, 2] = offset.GetZ();
+        }
+
+        /// <summary>Scales the three axis rows.</summary>
+        public void ScaleAxes(double scale)
+        {
+            for (var i = 0; i < 3; i++)
+                for (var j = 0; j < 3; j++)
+                    _el[i, j] *= scale;
+        }
+
+        /// <summary>This = first * second.</summary>
+        public MbMatrix3D Multiply(MbMatrix3D first, MbMatrix3D second)
+        {
+            var result = new double[4, 4];
+            for (var i = 0; i < 4; i++)
+                for (var j = 0; j < 4; j++)
+                    for (var k = 0; k < 4; k++)
+                        result[i, j] += first._el[i, k] * second._el[k, j];
+            Array.Copy(result, _el, 16);
+            return this;
+        }
+
+        /// <summary>Writes the inverse of this matrix into inverse; false (inverse untouched) for a singular matrix.</summary>
+        public bool Div(MbMatrix3D inverse)
+        {
+            var a = (double[,])_el.Clone();
+            var b = new double[4, 4];
+            for (var i = 0; i < 4; i++)
+                b[i, i] = 1;
+            for (var col = 0; col < 4; col++)
+            {
+                var pivot = col;
+                for (var row = col + 1; row < 4; row++)
+                    if (System.Math.Abs(a[row, col]) > System.Math.Abs(a[pivot, col]))
+                        pivot = row;
+                if (System.Math.Abs(a[pivot, col]) < 1e-300)
+                    return false;
+                for (var k = 0; k < 4; k++)
+                {
+                    (a[col, k], a[pivot, k]) = (a[pivot, k], a[col, k]);
+                    (b[col, k], b[pivot, k]) = (b[pivot, k], b[col, k]);
+                }
+                var d = a[col, col];
+                for (var k = 0; k < 4; k++)
+                {
+                    a[col, k] /= d;
+                    b[col, k] /= d;
+                }
+                for (var row = 0; row < 4; row++)
+                {
+                    if (row == col)
+                        continue;
+                    var f = a[row, col];
+                    for (var k = 0; k < 4; k++)
+                    {
+                        a[row, k] -= f * a[col, k];
+                        b[row, k] -= f * b[col, k];
+                    }
+                }
+            }
+            Array.Copy(b, inverse._el, 16);
+            return true;
+        }
     }
 }

@@ -5,6 +5,18 @@ using System;
 
 namespace Net
 {
+    /// <summary>
+    /// Stand-in for the wrapper's base of native objects: each object converts to its native handle,
+    /// which here is a number unique to the object (the callers key dictionaries by it).
+    /// </summary>
+    public class NetBase
+    {
+        private static long _lastHandle;
+        private readonly nint _handle = (nint)System.Threading.Interlocked.Increment(ref _lastHandle);
+
+        public static implicit operator nint(NetBase item) => item?._handle ?? 0;
+    }
+
     internal static class KernelNotAvailable
     {
         public static NotSupportedException Exception() =>
@@ -12,7 +24,7 @@ namespace Net
     }
 
     /// <summary>Stand-in for the wrapper's base of native kernel objects.</summary>
-    public class MbNativeObject : IDisposable
+    public class MbNativeObject : NetBase, IDisposable
     {
         public bool IsNullNative => true;
 
@@ -33,7 +45,29 @@ namespace Net
         MB_EXACT_APEX3D,
         MB_FLOAT_APEX3D,
         assembly_type,
-        instance_type
+        instance_type,
+        MbSurface,
+        MbRevolutionSurface,
+        MbCylinderSurface,
+        MbSplineSurface,
+        MbExtrusionSurface,
+        MbPolyline3D,
+        MbArc3D,
+        MbNurbs3D,
+        MbContourOnPlane,
+        MbLineSegment,
+        MbPolyline,
+        MbArc,
+        MbNurbs,
+        MB_RT_MBLINE3D,
+        MB_RT_MBSURFACECURVE,
+        MB_RT_MBPOLYLINE3D,
+        MB_RT_MBARC3D,
+        MB_RT_MBCONTOUR3D,
+        MB_RT_MBLINESEGMENT3D,
+        MB_RT_MBTRIMMEDCURVE3D,
+        MbCurve3D,
+        NewSurfacePlane
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>
@@ -44,13 +78,38 @@ namespace Net
         rt_Error,
         rt_NonIntersected,
         rt_InternalWarning,
-        rt_InconsistentInput
+        rt_InconsistentInput,
+        rt_NoIntersect,
+        rt_CantCreateAxis,
+        rt_SolidCuttingLastTess,
+        rtNone = rt_Ok,
+        mrOK = rt_Ok,
+        Ok = rt_Ok,
+        mrOk = rt_Ok
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>
     public enum MbeSpaceType
     {
         st_Undefined = 0,
+        space_line_segment,
+        space_polyline,
+        space_arc3d,
+        space_nurbs3d,
+        space_contour_on_plane,
+        space_plane,
+        space_revolution,
+        space_cylinder,
+        space_spline,
+        space_extrusion,
+        c3d_line,
+        c3d_surfaceCurve,
+        c3d_polyline,
+        c3d_arc,
+        c3d_contour,
+        c3d_line_segment,
+        c3d_trimmedCurve,
+        st_Nurbs3D,
         c3d_instance = 506,
         c3d_assembly = 507
     }
@@ -71,7 +130,8 @@ namespace Net
         cm_Same = 0,
         cm_KeepHistory = 1,
         cm_KeepSurface = 2,
-        cm_Copy = 3
+        cm_Copy = 3,
+        adopt = cm_Same
     }
 
     public enum MbModelIdentifierMode

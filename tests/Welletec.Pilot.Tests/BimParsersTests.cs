@@ -292,32 +292,45 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("File cannot be parsed, unsupported IFC schema: IFC5", SchemaCheck("'IFC5'"));
         }
 
-        private sealed class Point : IIfcCartesianPoint
+        private abstract class Entity : Xbim.Common.IPersistEntity
+        {
+            public int EntityLabel => 0;
+            public Xbim.Common.IModel Model => null;
+        }
+
+        private sealed class Point : Entity, IIfcCartesianPoint
         {
             public Point(double x, double y, double z) { X = x; Y = y; Z = z; }
             public double X { get; }
             public double Y { get; }
             public double Z { get; }
+            public Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates => null;
         }
 
-        private sealed class PolyLoop : IIfcPolyLoop
+        private sealed class PolyLoop : Entity, IIfcPolyLoop
         {
-            public IEnumerable<IIfcCartesianPoint> Polygon { get; init; }
+            public Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; init; }
         }
 
-        private sealed class OtherLoop : IIfcLoop { }
+        private sealed class ItemSet<T> : List<T>, Xbim.Common.IItemSet<T>
+        {
+            public ItemSet(IEnumerable<T> items) : base(items) { }
+        }
 
-        private sealed class FaceBound : IIfcFaceBound
+        private sealed class OtherLoop : Entity, IIfcLoop { }
+
+        private sealed class FaceBound : Entity, IIfcFaceBound
         {
             public IIfcLoop Bound { get; init; }
+            public Xbim.Ifc4.MeasureResource.IfcBoolean Orientation => true;
         }
 
-        private sealed class Face : IIfcFace
+        private sealed class Face : Entity, IIfcFace
         {
             public IEnumerable<IIfcFaceBound> Bounds { get; init; }
         }
 
-        private sealed class FaceSet : IIfcConnectedFaceSet
+        private sealed class FaceSet : Entity, IIfcConnectedFaceSet
         {
             public IEnumerable<IIfcFace> CfsFaces { get; init; }
         }
@@ -326,7 +339,7 @@ namespace Welletec.Pilot.Tests
         {
             CfsFaces = new[]
             {
-                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) } } } } }
+                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new ItemSet<IIfcCartesianPoint>(new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) }) } } } }
             }
         };
 
@@ -368,6 +381,157 @@ namespace Welletec.Pilot.Tests
                 converter.Rules.Select(r => (r.ChangeType, r.FileExtension)));
             // Revit is not installed here, so a host does not initialise the converter.
             Assert.False(converter.IsConverterInstalled());
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using Welletec.Pilot.Bim.ParserIfc.IfcParsingContext;
+    using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
+    using Xbim.Common;
+    using Xbim.Ifc4.Interfaces;
+    using Xbim.Ifc4.MeasureResource;
+
+    /// <summary>037's property unit codes: the unit kind in the high byte, the SI prefix's power of ten in the low byte.</summary>
+    public class BimIfcUnitsTests
+    {
+        [Fact]
+        public void PropertyUnitCodesFollowTheProjectsUnits()
+        {
+            var model = new Model();
+            var units = model.Add(
+                new SiUnit { UnitType = IfcUnitEnum.LENGTHUNIT, Name = IfcSIUnitName.METRE, Prefix = IfcSIPrefix.MILLI },
+                new SiUnit { UnitType = IfcUnitEnum.FREQUENCYUNIT, Name = IfcSIUnitName.HERTZ },
+                new ConversionUnit { UnitType = IfcUnitEnum.AREAUNIT, Name = "square foot" },
+                new DerivedUnit { UnitType = IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT });
+            var context = new BimPropertyUnitsContext(new Project { Model = model, UnitsInContext = new Assignment { Units = units } });
+
+            // millimetre: metre with -3 in the low byte (0xFD)
+            Assert.Equal((short)(((short)BimUnit.Metre << 8) | 0xFD), context.GetUnitByTypeName("IfcPositiveLengthMeasure"));
+            Assert.Equal((short)((short)BimUnit.SquareFoot << 8), context.GetUnitByTypeName("IfcAreaMeasure"));
+            // the named frequency unit is found before the derived one of the same measure
+            Assert.Equal((short)((short)BimUnit.Hertz << 8), context.GetUnitByTypeName("IfcFrequencyMeasure"));
+            Assert.Equal((short)((short)BimUnit.RotationalFrequency << 8), context.GetDerivedUnitByType(IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT));
+            Assert.Equal(0, context.GetUnitByTypeName("IfcVolumeMeasure"));
+            Assert.Equal(BimUnit.None, BimUnitHelper.getUnit("furlong"));
+        }
+
+        private abstract class Entity : IPersistEntity
+        {
+            public int EntityLabel { get; set; }
+            public IModel Model { get; set; }
+        }
+
+        private sealed class Model : IModel, IReadEntityCollection
+        {
+            private readonly Dictionary<int, IPersistEntity> _entities = new Dictionary<int, IPersistEntity>();
+            public IModelFactors ModelFactors => null;
+            public IReadEntityCollection Instances => this;
+            public IPersistEntity this[int label] => _entities[label];
+
+            public List<IIfcUnit> Add(params Entity[] entities)
+            {
+                foreach (var entity in entities)
+                {
+                    entity.EntityLabel = _entities.Count + 1;
+                    entity.Model = this;
+                    _entities[entity.EntityLabel] = entity;
+                }
+                return entities.Cast<IIfcUnit>().ToList();
+            }
+        }
+
+        private sealed class SiUnit : Entity, IIfcSIUnit
+        {
+            public IfcUnitEnum UnitType { get; init; }
+            public IfcSIPrefix? Prefix { get; init; }
+            public IfcSIUnitName Name { get; init; }
+        }
+
+        private sealed class ConversionUnit : Entity, IIfcConversionBasedUnit
+        {
+            public IfcUnitEnum UnitType { get; init; }
+            public IfcLabel Name { get; init; }
+        }
+
+        private sealed class DerivedUnit : Entity, IIfcDerivedUnit
+        {
+            public IfcDerivedUnitEnum UnitType { get; init; }
+            public IfcLabel? UserDefinedType { get; init; }
+        }
+
+        private sealed class Assignment : Entity, IIfcUnitAssignment
+        {
+            public IEnumerable<IIfcUnit> Units { get; init; }
+        }
+
+        private sealed class Project : Entity, IIfcProject
+        {
+            public IIfcUnitAssignment UnitsInContext { get; init; }
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using Welletec.Pilot.BimServer.ParserIfc;
+    using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep;
+    using Xbim.Common;
+    using Xbim.Ifc4.Interfaces;
+    using Xbim.Ifc4.MeasureResource;
+
+    /// <summary>037's polygonal face sets: face indices go through PnIndex; a face of fewer than three points fails the shell.</summary>
+    public class BimIfcPolygonalFaceSetTests
+    {
+        [Fact]
+        public void DegenerateFaceFailsTheShellAfterIndexingThroughPnIndex()
+        {
+            var faceSet = new FaceSet
+            {
+                Coordinates = new PointList { CoordList = Set<IItemSet<IfcLengthMeasure>>(Set<IfcLengthMeasure>(0, 0, 0), Set<IfcLengthMeasure>(1, 0, 0)) },
+                // face index 3 reads PnIndex[2] = 2, the second point; read directly it would be past the two points
+                PnIndex = Set<IfcPositiveInteger>(2, 1, 2),
+                Faces = Set<IIfcIndexedPolygonalFace>(new Face { CoordIndex = Set<IfcPositiveInteger>(3, 1) })
+            };
+            var errors = new List<Enum>();
+
+            var shell = new BimIfcShellByIfcPolygonalFaceSetFactory(log4net.LogManager.GetLogger(typeof(BimIfcPolygonalFaceSetTests)), errors, 1e-5)
+                .CreateBimShellData(faceSet);
+
+            Assert.Null(shell);
+            Assert.Equal(new Enum[] { PilotSpecialErrorCodes.FailedToCreateEdgeOfBrepFaceError }, errors);
+        }
+
+        private static ItemSet<T> Set<T>(params T[] items) => new ItemSet<T>(items);
+
+        private sealed class ItemSet<T> : List<T>, IItemSet<T>
+        {
+            public ItemSet(IEnumerable<T> items) : base(items) { }
+        }
+
+        private abstract class Entity : IPersistEntity
+        {
+            public int EntityLabel => 1;
+            public IModel Model => null;
+        }
+
+        private sealed class PointList : Entity, IIfcCartesianPointList3D
+        {
+            public IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; init; }
+        }
+
+        private sealed class Face : Entity, IIfcIndexedPolygonalFace
+        {
+            public IItemSet<IfcPositiveInteger> CoordIndex { get; init; }
+        }
+
+        private sealed class FaceSet : Entity, IIfcPolygonalFaceSet
+        {
+            public IIfcCartesianPointList3D Coordinates { get; init; }
+            public IItemSet<IIfcIndexedPolygonalFace> Faces { get; init; }
+            public IItemSet<IfcPositiveInteger> PnIndex { get; init; }
+            public IfcBoolean? Closed => null;
         }
     }
 }

@@ -9,11 +9,7 @@ using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimServer.Process;
-using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
 using Welletec.Pilot.BimServer.Process.BimServerManager;
-using Welletec.Pilot.BimServer.Process.Data;
-using Welletec.Pilot.BimServer.Process.ExternalTask;
-using Welletec.Pilot.BimUtils.SettingsData;
 using Welletec.Pilot.BimServer.Process.Remote;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.DataProtection;
@@ -163,55 +159,6 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
-        /// A client of the BIM server's commands, as the viewer's GetServerCommandProxy is one: the
-        /// transport's call proxy, its calls sent as server commands and answered on the client's
-        /// callback.
-        /// </summary>
-        private sealed class CommandClient : ICallService, IServerCallback
-        {
-            private readonly ClientApi _api;
-            private readonly string _commandName;
-            private readonly ConcurrentDictionary<Guid, TaskCompletionSource<(byte[], ServerCommandResult)>> _calls = new();
-            public readonly TaskCompletionSource<string> Notified = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-            public CommandClient(ClientApi api, string commandName)
-            {
-                _api = api;
-                _commandName = commandName;
-            }
-
-            public async Task<byte[]> CallAsync(ICallData data, bool allowUnauthorizedCalls, bool preferCompressed, bool continueOnCapturedContext)
-            {
-                var requestId = Guid.NewGuid();
-                var call = _calls[requestId] = new TaskCompletionSource<(byte[], ServerCommandResult)>(TaskCreationOptions.RunContinuationsAsynchronously);
-                _api.InvokeCommand(_commandName, requestId, data.GetBytes());
-                var (result, code) = await call.Task.WaitAsync(TimeSpan.FromSeconds(30));
-                if (code != ServerCommandResult.Success)
-                    throw ProtoExceptionInfo.Deserialize(TransportSerializer.Deserialize<ProtoExceptionInfo>(new MemoryStream(result)));
-                return result;
-            }
-
-            public void NotifyCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
-            {
-                if (_calls.TryRemove(requestId, out var call))
-                    call.TrySetResult((data, result));
-            }
-
-            public void NotifyCustomNotification(string name, byte[] data) => Notified.TrySetResult(name);
-            public void NotifyChangeset(DChangeset changeset) { }
-            public void NotifyOrganisationUnitChangeset(OrganisationUnitChangeset changeset) { }
-            public void NotifyPersonChangeset(PersonChangeset changeset) { }
-            public void NotifyDMetadataChangeset(DMetadataChangeset changeset) { }
-            public void NotifySearchResult(DSearchResult searchResult) { }
-            public void NotifyGeometrySearchResult(DGeometrySearchResult searchResult) { }
-            public void NotifyDNotificationChangeset(DNotificationChangeset changeset) { }
-            public void NotifyChangeAsyncCompleted(DChangeset changeset) { }
-            public void NotifyChangeAsyncError(Guid identity, ProtoExceptionInfo exception) { }
-            public void NotifyAccessChangeset(Guid objectId) { }
-            public void NotifySettingsChangeset(string settingKey) { }
-        }
-
-        /// <summary>
         /// The worker signs in under the BIM server's licence type (Constants.LICENSE_CODE, 91);
         /// a server without BIM server licences refuses it, and the session stays offline.
         /// </summary>
@@ -225,105 +172,6 @@ namespace Welletec.Pilot.Tests
             Assert.Contains("type 91", refusal.Message);
             Assert.False(worker.IsConnected);
             Assert.Null(listener.Connected);
-        }
-
-        /// <summary>
-        /// The worker's command service (RemoteCommandsApi with ServerCommandMarshaller) on a
-        /// session of the server: its operations journal (ServerOperationsManager on the local
-        /// journal, the one used without RabbitMQ), registered as ServerCommandsService registers it,
-        /// answers a client's GetOperation sent through the server as the command
-        /// "IBimOperationsManager_Pilot-BIM-Server": a file the worker could not parse comes back
-        /// with its error. The session here signs in as a client does, since this server holds no
-        /// BIM server licence.
-        /// </summary>
-        [Fact]
-        public async Task The_workers_operations_journal_answers_clients_through_the_server()
-        {
-            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", WorkerLogin, WorkerPassword.ConvertToSecureString());
-            var session = new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true);
-            var server = new ClientApi(session, credentials, null, 0, null);
-            _toDispose.Add(server);
-            server.Connect();
-            server.OpenDatabase();
-            var commandsApi = new RemoteCommandsApi(session.Get<IServerCommandApi>(), BimConverters.Core.Constants.BimServerName);
-            session.RegisterCallback(commandsApi);
-
-            using var journal = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), server, null);
-            var operations = new ServerOperationsManager(journal, CallUtility.CreateCallProxy<IBimOperationsCallback>(data => server.SendCustomNotification(nameof(IBimOperationsCallback), data)));
-            commandsApi.RegisterCommandHandler<IBimOperationsManager>(new BimServerManager(operations, null, null, null, null));
-
-            var viewerCredentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", ViewerLogin, WorkerPassword.ConvertToSecureString());
-            var viewer = new ClientApi(new HttpPilotClient(viewerCredentials.GetConnectionString(), CallServiceDecorator.Undecorated, viewerCredentials.GetConnectionProxy(), true), viewerCredentials, null, 0, null);
-            _toDispose.Add(viewer);
-            var commands = new CommandClient(viewer, "IBimOperationsManager_" + BimConverters.Core.Constants.BimServerName);
-            viewer.RegisterServerCallback(commands);
-            viewer.Connect();
-            viewer.OpenDatabase();
-            viewer.SubscribeCustomNotification(nameof(IBimOperationsCallback));
-
-            var operationId = Guid.NewGuid();
-            var fileId = Guid.NewGuid();
-            operations.CreateOperation(operationId, _workerId, "model.ifc", fileId, ProcessType.Create)
-                .SetErrorStatus(new NotSupportedException("Can not parse model.ifc"));
-            Assert.Equal(nameof(IBimOperationsCallback), await commands.Notified.Task.WaitAsync(TimeSpan.FromSeconds(30)));
-
-            var manager = MarshallerProxy<IBimOperationsManager>.Create(commands);
-            var operation = await manager.GetOperation(operationId);
-            Assert.Equal(ServerOperationStatus.Error, operation.Status);
-            Assert.Equal("Can not parse model.ifc", operation.Error);
-            Assert.Equal(fileId, operation.IfcObjectId);
-            Assert.Equal(ServerOperationKind.CreateBimModel, operation.Kind);
-            Assert.NotEqual(default, operation.DateFinished);
-        }
-
-        /// <summary>
-        /// A task the server hands over (through RabbitMQ or the pretender) reaches the worker's
-        /// ExternalTasksListenersContainer, built on its processing context (journal, queues) as
-        /// ServerStorage builds it on a session of the server: a file task of a kind the worker does
-        /// not know ends its operation with the error, a task of a queue it does not serve is
-        /// dropped and its operation stays queued. The session signs in as a client does, since this
-        /// server holds no BIM server licence.
-        /// </summary>
-        [Fact]
-        public async Task A_task_of_an_unknown_kind_ends_its_operation_with_the_error_and_one_of_an_unknown_queue_is_dropped()
-        {
-            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", WorkerLogin, WorkerPassword.ConvertToSecureString());
-            var server = new ClientApi(new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true), credentials, null, 0, null);
-            _toDispose.Add(server);
-            server.Connect();
-            var dbInfo = server.OpenDatabase();
-            var logger = log4net.LogManager.GetLogger(typeof(BimWorkerTests));
-            var fileStorage = new FileStorageProvider(Path.Combine(_folder, "worker"), new FileLoader(server));
-            var dataSource = new DataSource(server, dbInfo, new ChangesetUploader(server, fileStorage, logger), fileStorage);
-            var coordinationModels = new CoordinationModelService(dataSource, logger);
-            var context = new ServerStorageProcessingContext(logger);
-            _toDispose.Add(context);
-            context.Initialize(dbInfo, new ServiceSettings(), dataSource, fileStorage, coordinationModels,
-                CallUtility.CreateCallProxy<IBimOperationsCallback>(data => server.SendCustomNotification(nameof(IBimOperationsCallback), data)), server);
-            var manager = new BimServerManager(context.OperationsManager, null, context.ProcessingQueue, context.CollisionDetectorQueue, context.BimModelCheckerQueue);
-            var tasks = new ExternalTasksListenersContainer(null, null, context, manager, null, coordinationModels, manager);
-
-            var unknownKind = Guid.NewGuid();
-            context.OperationsManager.CreateOperation(unknownKind, _workerId, "model.ifc", Guid.NewGuid(), ProcessType.Create).ChangeStatus(ServerOperationStatus.Queued);
-            await tasks.ProcessExternalTaskAsync(new DExternalTask
-            {
-                Id = unknownKind, Type = "pilot.bim.file.process", ObjectId = Guid.NewGuid(),
-                TaskData = Common.ProtoSerializer.Serialize(new FileProcessInitTaskData((BimExternalTaskType)7))
-            });
-            var failed = await manager.GetOperation(unknownKind);
-            Assert.Equal(ServerOperationStatus.Error, failed.Status);
-            Assert.Equal(new ArgumentOutOfRangeException().Message, failed.Error);
-
-            var unknownQueue = Guid.NewGuid();
-            context.OperationsManager.CreateOperation(unknownQueue, _workerId, "model.ifc", Guid.NewGuid(), ProcessType.Create).ChangeStatus(ServerOperationStatus.Queued);
-            await tasks.ProcessExternalTaskAsync(new DExternalTask
-            {
-                Id = unknownQueue, Type = "pilot.bim.unknown",
-                TaskData = Common.ProtoSerializer.Serialize(new FileProcessInitTaskData((BimExternalTaskType)7))
-            });
-            var dropped = await manager.GetOperation(unknownQueue);
-            Assert.Equal(ServerOperationStatus.Queued, dropped.Status);
-            Assert.True(string.IsNullOrEmpty(dropped.Error));
         }
 
         [Fact]

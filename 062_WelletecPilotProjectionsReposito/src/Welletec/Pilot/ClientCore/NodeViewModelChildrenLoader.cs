@@ -7,6 +7,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.ClientCore
 {
@@ -139,7 +140,7 @@ namespace Welletec.Pilot.ClientCore
 
         private void connectionListener_ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            if (e.State == ConnectionState.Disconnected)
+            if (e.State == ConnectionState.Offline)
             {
                 CheckCancelLoadChildren();
             }
