@@ -10,6 +10,10 @@ using Npgsql;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimServer.Process;
 using Welletec.Pilot.BimServer.Process.BimServerManager;
+using Welletec.Pilot.BimServer.Process.Data;
+using Welletec.Pilot.BimServer.Process.ObjectCreate;
+using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimServer.Process.Remote;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.DataProtection;
@@ -172,6 +176,39 @@ namespace Welletec.Pilot.Tests
             Assert.Contains("type 91", refusal.Message);
             Assert.False(worker.IsConnected);
             Assert.Null(listener.Connected);
+        }
+
+        /// <summary>
+        /// The model part database a parser fills through the worker's model part builder (its
+        /// BimObjectStorage over 034's ModelPartDatabaseWriter, in the worker's local file storage):
+        /// 034's reader finds the node at the builder's revision; the storage of a parse that failed
+        /// (Canceled, as the file processors set it) keeps none.
+        /// </summary>
+        [Theory]
+        [InlineData(false, 1)]
+        [InlineData(true, 0)]
+        public void A_model_part_database_the_worker_writes_is_read_back_and_a_failed_parse_keeps_nothing(bool failed, int nodes)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "worker")).FullName;
+            var builder = new ModelPartBuilder(null, new FileChangeInfo { FileName = "house.ifc" }, null, new BimServer.Process.Data.FileStorageProvider(folder, new FileLoader(null)), true);
+            var revision = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc);
+            var node = new IfcNode { Guid = Guid.NewGuid(), Name = "Wall", Type = "IfcWall" };
+            using (var storage = builder.CreateBimDatabaseFile(revision))
+            {
+                storage.InitTransaction();
+                storage.AddObject(node);
+                storage.Canceled = failed;
+            }
+
+            using var reader = new ModelPartDatabaseReader(Directory.GetFiles(folder, "*.bm").Single(), null);
+            var read = reader.GetAllNodes().ToList();
+            Assert.Equal(nodes, read.Count);
+            if (nodes == 1)
+            {
+                Assert.Equal(node.Guid, read[0].Guid);
+                Assert.Equal("Wall", read[0].Name);
+                Assert.Equal(revision, read[0].Revision.ToUniversalTime());
+            }
         }
 
         [Fact]
