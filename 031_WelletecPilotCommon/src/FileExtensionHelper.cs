@@ -60,6 +60,8 @@ namespace Welletec.Pilot.Common
 
         public static bool IsEmailFile(this string fileName) => HasAnyExtension(fileName, EmailExtensions);
 
+        public static bool IsMsgEmailFile(this string fileName) => HasExtension(fileName, ".msg");
+
         /// <summary>
         /// A CMS container that may hold the signed document itself.
         /// </summary>

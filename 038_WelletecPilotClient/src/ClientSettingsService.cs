@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Fsp;
 

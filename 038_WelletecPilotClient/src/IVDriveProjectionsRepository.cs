@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Theme.Controls;
 

@@ -2,6 +2,7 @@ namespace Welletec.Pilot.Client
 {
     using System.Linq;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Core;
 
     /// <summary>

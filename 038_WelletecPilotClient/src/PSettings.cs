@@ -1,5 +1,6 @@
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
 

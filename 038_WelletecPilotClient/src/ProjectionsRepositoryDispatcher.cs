@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Annotations;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;

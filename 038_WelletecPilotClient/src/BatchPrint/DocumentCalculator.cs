@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Dialogs;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 

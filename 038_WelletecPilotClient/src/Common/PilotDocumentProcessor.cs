@@ -9,6 +9,7 @@ using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 

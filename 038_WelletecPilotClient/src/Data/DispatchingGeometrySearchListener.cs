@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.Data

@@ -1,4 +1,5 @@
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.PluginLoader.ClientHost;
 using Welletec.Pilot.PluginLoader.Loader;

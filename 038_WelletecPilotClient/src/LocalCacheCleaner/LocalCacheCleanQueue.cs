@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.Client.LocalCacheCleaner

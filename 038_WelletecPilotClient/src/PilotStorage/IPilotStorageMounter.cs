@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.ECM;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.PilotStorage

@@ -11,6 +11,7 @@ using Welletec.Pilot.Client.PilotStorage.Tools;
 using Welletec.Pilot.Client.Services.ChangeProcessorService;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;

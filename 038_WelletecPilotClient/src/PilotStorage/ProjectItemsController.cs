@@ -33,6 +33,7 @@ using Welletec.Pilot.Client.Xps.Labels;
 using Welletec.Pilot.Client.Xps.MultiSelect;
 using Welletec.Pilot.Client.XpsMerger;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;

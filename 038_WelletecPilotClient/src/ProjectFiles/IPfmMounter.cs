@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.ProjectFiles
 {

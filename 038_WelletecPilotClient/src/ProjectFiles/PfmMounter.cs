@@ -7,6 +7,7 @@ using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeature
 using Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem;
 using Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem.Pismo;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Microsoft.Win32.SafeHandles;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.ProjectFiles

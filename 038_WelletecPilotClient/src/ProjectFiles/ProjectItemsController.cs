@@ -19,6 +19,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.ProjectFiles
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Welletec.Pilot.Client.Dialogs;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem;
 using Welletec.Pilot.Core;
 using Pri.LongPath;

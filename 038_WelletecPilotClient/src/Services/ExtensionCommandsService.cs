@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK.Commands;

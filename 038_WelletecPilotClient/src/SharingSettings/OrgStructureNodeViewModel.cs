@@ -9,6 +9,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.Client.Dialogs.SharingSettings.OrgStructure;
 using Welletec.Pilot.Theme;

@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using Welletec.Pilot.Client.Controls.Tools;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.SignatureRequests;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.VisualElements.Tools;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Tools;

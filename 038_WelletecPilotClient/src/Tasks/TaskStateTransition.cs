@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.Core.WorkFlow.Converters;
 using Welletec.Pilot.Core.WorkFlow.StateMachine;

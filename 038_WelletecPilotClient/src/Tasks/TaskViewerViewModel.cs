@@ -15,6 +15,7 @@ using Welletec.Pilot.Client.Tasks.TaskTemplates;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.Windows;

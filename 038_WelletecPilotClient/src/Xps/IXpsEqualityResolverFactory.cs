@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Annotations;
 using System.Windows.Xps.Packaging;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.Signatures;
 

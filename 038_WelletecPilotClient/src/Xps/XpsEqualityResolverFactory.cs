@@ -1,5 +1,6 @@
 using System.IO;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps;
 
 namespace Welletec.Pilot.Client.Xps {

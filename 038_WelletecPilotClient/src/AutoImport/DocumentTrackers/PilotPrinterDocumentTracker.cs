@@ -9,6 +9,7 @@ using Welletec.Pilot.Client.Dialogs;
 using Welletec.Pilot.Client.ECM;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.XpsRender.Tools;
 using log4net;

@@ -15,6 +15,7 @@ using Welletec.Pilot.Client.Images;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;

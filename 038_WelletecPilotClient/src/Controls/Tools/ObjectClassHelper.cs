@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Controls.Tools
 {

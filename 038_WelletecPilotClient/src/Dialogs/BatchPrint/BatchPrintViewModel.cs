@@ -20,6 +20,7 @@ using Welletec.Pilot.Client.ObjectCard;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls.Dialogs;
 using Welletec.Pilot.Core;

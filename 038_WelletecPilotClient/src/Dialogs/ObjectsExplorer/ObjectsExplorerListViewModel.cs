@@ -1,6 +1,7 @@
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Client.Controls.ListView;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;

@@ -8,6 +8,7 @@ using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Welletec.Pilot.Client.AutoImport;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.Client.Tools;

@@ -8,6 +8,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.Client.Dialogs.SharingSettings.OrgStructure;
 using Microsoft.Practices.Prism.Commands;

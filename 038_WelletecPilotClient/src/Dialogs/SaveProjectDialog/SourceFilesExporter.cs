@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.BatchPrint;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities;
 using Welletec.Pilot.Client.Dialogs.TaskDialog;
 using Welletec.Pilot.Controls;

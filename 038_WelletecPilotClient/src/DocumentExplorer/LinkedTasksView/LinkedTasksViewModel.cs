@@ -19,6 +19,7 @@ using Welletec.Pilot.Client.Tasks.TasksListBase;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.SDK.TaskTemplates;

@@ -8,6 +8,7 @@ using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Client.PilotStorage.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using ProtoBuf;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands

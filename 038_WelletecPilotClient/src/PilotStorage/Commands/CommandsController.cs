@@ -6,6 +6,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;

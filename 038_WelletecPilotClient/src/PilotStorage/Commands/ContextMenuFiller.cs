@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Client.PilotStorage.Commands.Commands;
 using Welletec.Pilot.Client.PilotStorage.Tools;

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.PilotStorage.Tools;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements;

@@ -7,6 +7,7 @@ using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeature
 using Welletec.Pilot.Client.PilotStorage.Commands.Commands;
 using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;

@@ -8,6 +8,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
     using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
     using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.Core;
 

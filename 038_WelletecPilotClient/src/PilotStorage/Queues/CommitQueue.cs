@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;

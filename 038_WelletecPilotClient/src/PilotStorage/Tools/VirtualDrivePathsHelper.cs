@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 
 namespace Welletec.Pilot.Client.PilotStorage.Tools

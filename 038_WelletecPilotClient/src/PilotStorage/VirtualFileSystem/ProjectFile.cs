@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.PilotStorage.Queues;
 using Welletec.Pilot.Client.PilotStorage.Tools.GroupOperationResult;
 using Welletec.Pilot.Core;

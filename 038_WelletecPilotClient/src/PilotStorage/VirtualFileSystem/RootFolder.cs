@@ -8,6 +8,7 @@ using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeature
 using Welletec.Pilot.Client.PilotStorage.Queues;
 using Welletec.Pilot.Client.PilotStorage.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.SDK;

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client.PilotStorage.Tools.GroupOperationResult;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.SDK;

@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.Client.PilotStorage.Queues;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.SDK;

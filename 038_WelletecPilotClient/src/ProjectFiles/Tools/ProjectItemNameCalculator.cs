@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Controls.Tools;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.ProjectFiles.Tools
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Client.ProjectFiles.Queues;
 using Welletec.Pilot.Client.ProjectFiles.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using FileOperationResult = Welletec.Pilot.Client.ProjectFiles.Tools.GroupOperationResult.FileOperationResult;

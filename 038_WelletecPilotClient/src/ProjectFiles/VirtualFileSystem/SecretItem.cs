@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client.ProjectFiles.Tools.GroupOperationResult;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 
 namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;

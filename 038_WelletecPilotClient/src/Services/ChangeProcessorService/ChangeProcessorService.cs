@@ -1,4 +1,5 @@
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.Client.Services.ChangeProcessorService

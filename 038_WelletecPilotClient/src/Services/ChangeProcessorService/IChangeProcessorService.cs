@@ -1,4 +1,5 @@
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Services.ChangeProcessorService
 {

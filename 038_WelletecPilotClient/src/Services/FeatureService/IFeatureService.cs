@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.DocumentImport;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 // ReSharper disable once CheckNamespace
 

@@ -24,6 +24,7 @@ using Welletec.Pilot.VisualElements.Dialogs.ActionDialogs;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps.Signature;
 
 namespace Welletec.Pilot.Client.Tasks.Commands

@@ -24,6 +24,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOperatio
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;

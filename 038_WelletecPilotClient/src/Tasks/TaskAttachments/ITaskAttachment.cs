@@ -2,6 +2,7 @@ using System.Windows.Media;
 using Welletec.Pilot.Client.Signature;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Microsoft.Practices.ObjectBuilder2;
 
 namespace Welletec.Pilot.Client.Tasks.TaskAttachments

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask;
 using Welletec.Pilot.Client.Tools;

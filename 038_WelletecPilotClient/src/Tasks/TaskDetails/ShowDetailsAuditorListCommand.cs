@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;

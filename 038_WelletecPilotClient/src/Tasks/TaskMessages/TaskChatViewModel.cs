@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Chats.Chat;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.MessageToView;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common;

@@ -1,6 +1,7 @@
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Client.Tasks.TaskTemplates

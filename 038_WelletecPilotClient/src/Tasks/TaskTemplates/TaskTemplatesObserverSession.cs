@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Common.ObjectsWatcher;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;

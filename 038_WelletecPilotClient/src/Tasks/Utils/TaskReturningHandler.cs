@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Tasks.Dialogs.BackToRevision;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls;
 
 namespace Welletec.Pilot.Client.TasksNext.TaskNode {

@@ -1,4 +1,5 @@
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ namespace Welletec.Pilot.Client.Xps.Facsimile
 {
     using Welletec.Pilot.Client.Xps.MultiSelect;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Core;
     using Welletec.Pilot.LocalStorage;
     using Welletec.Pilot.XpsRender.Facsimile;

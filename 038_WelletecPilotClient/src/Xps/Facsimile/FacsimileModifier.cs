@@ -3,6 +3,7 @@ namespace Welletec.Pilot.Client.Xps.Facsimile
     using System;
     using System.Linq;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Core;
     using Welletec.Pilot.LocalStorage;
     using Welletec.Pilot.XpsRender.Facsimile;

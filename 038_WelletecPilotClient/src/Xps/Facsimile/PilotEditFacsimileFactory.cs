@@ -1,6 +1,7 @@
 namespace Welletec.Pilot.Client.Xps.Facsimile
 {
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.LocalStorage;
     using Welletec.Pilot.XpsRender.Facsimile;
 

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.OrgUnitItem;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.DataClasses;

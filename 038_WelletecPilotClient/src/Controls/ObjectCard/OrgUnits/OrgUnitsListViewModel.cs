@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Controls.ObjectCard.OrgUnits;
 using Welletec.Pilot.Client.Controls.ObjectCard.OrgUnits.NewOrgUnit;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.OrgUnitItem;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses.Configuration;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements;
 

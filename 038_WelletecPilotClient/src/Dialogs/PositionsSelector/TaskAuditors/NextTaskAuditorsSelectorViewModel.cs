@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.AuditorItems;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgUnitsSelector;
 using Welletec.Pilot.Common;

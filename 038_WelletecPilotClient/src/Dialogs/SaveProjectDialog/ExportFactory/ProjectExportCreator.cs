@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Interfaces;
 
 #region Pilot usings
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Common;
 #endregion

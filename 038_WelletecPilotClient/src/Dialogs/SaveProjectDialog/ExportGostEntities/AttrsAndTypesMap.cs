@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 #region Pilot usings
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog;
 using Welletec.Pilot.Client.XmlParsingTools;
 using System.Xml;

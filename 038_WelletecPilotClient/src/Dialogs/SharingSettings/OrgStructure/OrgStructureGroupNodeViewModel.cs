@@ -5,6 +5,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector;
 using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;

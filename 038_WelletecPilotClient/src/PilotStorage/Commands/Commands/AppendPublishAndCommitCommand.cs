@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Core;
 using System;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands

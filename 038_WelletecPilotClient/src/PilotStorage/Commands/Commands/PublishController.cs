@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
 using Welletec.Pilot.Client.PilotStorage.Queues;

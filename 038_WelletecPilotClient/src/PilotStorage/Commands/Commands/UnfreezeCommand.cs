@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Client.PilotStorage.Tools;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.DataClasses;
 

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;

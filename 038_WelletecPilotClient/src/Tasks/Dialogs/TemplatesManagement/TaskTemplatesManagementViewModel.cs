@@ -3,6 +3,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.TypeFilters;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;

@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Tasks.Commands;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView

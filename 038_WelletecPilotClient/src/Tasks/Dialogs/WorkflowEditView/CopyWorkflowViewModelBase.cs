@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.DateTimeView;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 {

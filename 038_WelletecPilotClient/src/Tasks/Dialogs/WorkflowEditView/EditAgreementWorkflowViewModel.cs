@@ -13,6 +13,7 @@ using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Transport;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView

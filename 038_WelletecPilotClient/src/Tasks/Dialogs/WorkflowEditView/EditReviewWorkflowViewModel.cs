@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 using VisualElements = Welletec.Pilot.VisualElements;
 

@@ -14,6 +14,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Tools.Commands;

@@ -14,6 +14,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.TaskTemplates;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Dto;

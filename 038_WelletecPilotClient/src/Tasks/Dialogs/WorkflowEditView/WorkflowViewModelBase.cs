@@ -12,6 +12,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
 using Welletec.Pilot.Client.Tasks.TaskTemplates;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Controls.TabControl;
 using Welletec.Pilot.DataClasses;

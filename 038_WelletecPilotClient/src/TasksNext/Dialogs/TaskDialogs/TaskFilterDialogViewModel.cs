@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client.TasksNext.Search;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,4 +1,5 @@
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using System;
 using System.Collections.Generic;
 using System.Linq;

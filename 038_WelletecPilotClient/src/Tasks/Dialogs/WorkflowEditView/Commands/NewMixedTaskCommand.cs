@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using System;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands

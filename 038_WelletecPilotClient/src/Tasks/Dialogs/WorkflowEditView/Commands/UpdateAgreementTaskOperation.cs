@@ -16,6 +16,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Core;

@@ -7,6 +7,7 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 {

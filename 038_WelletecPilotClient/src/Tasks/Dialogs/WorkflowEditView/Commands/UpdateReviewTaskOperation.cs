@@ -9,6 +9,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Supervisions;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 {

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.CopyTo

@@ -7,6 +7,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskTemplates;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 

@@ -11,6 +11,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
     using Welletec.Pilot.Client.Tasks.TaskAttachments;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.SDK.TaskTemplates;
 

@@ -13,6 +13,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
     using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.LocalStorage;
     using Welletec.Pilot.SDK.TaskTemplates;

@@ -4,6 +4,7 @@ using System.Windows;
 
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems
 {

@@ -4,6 +4,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
     using System.Linq;
 
     using Welletec.Pilot.ClientCore;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
     using Welletec.Pilot.Theme.Controls.SearchBox.SearchEditStrategy;
     using Welletec.Pilot.Client.Tasks.Utils;
