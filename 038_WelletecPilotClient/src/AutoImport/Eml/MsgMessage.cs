@@ -85,7 +85,7 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
         protected bool ReplaceInlineImg(string contentId, string imgType, byte[] imgData)
         {
             var inlineRef = "cid:" + contentId;
-            var b64String = "data:image/" + imgType + ";base64," + Convert.ToBase64String(imgData);
+            var b64String = "data:image/" + imgType?.TrimStart('.') + ";base64," + Convert.ToBase64String(imgData);
             if (!HtmlBody.Contains(inlineRef)) return false;
             HtmlBody = HtmlBody.Replace(inlineRef, b64String);
             return true;
