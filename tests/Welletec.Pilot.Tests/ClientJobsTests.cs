@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
 using Welletec.Pilot.Client.AutoImport;
+using Welletec.Pilot.Client.Common.DocumentFormatProcessors;
 using Welletec.Pilot.SDK;
 using Xunit;
 
@@ -81,6 +85,35 @@ namespace Welletec.Pilot.Tests
             Assert.False(converter.IsHtmlBodyRenderNeeded("<settings"));
             Assert.False(converter.IsHtmlBodyRenderNeeded(null));
             Assert.True(converter.IsHtmlBodyRenderNeeded("<settings renderHtmlBody=\"True\" />"));
+        }
+
+        // 038's document format processors: the object's attributes written into a .docx as custom
+        // properties, and the DOCPROPERTY fields that show them refreshed.
+        [Fact]
+        public void Docx_gets_attributes_as_custom_properties_and_its_fields_show_them()
+        {
+            XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                void Put(string name, string xml) { using (var s = new StreamWriter(zip.CreateEntry(name).Open())) s.Write(xml); }
+                Put("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/></Types>");
+                Put("_rels/.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"word/document.xml\"/></Relationships>");
+                Put("word/document.xml", $"<w:document xmlns:w=\"{w}\"><w:body><w:p><w:fldSimple w:instr=\" DOCPROPERTY Number \\* MERGEFORMAT \"><w:r><w:t>old</w:t></w:r></w:fldSimple></w:p></w:body></w:document>");
+            }
+
+            new DocxFormatProcessor().UpdateDocumentProperties(stream, new Dictionary<string, string> { ["Number"] = "A-12", ["Stage"] = "P" });
+
+            using (var zip = new ZipArchive(new MemoryStream(stream.ToArray()), ZipArchiveMode.Read))
+            {
+                XDocument Read(string name) { using (var s = zip.GetEntry(name).Open()) return XDocument.Load(s); }
+                var body = Read("word/document.xml");
+                Assert.Equal("A-12", string.Concat(body.Descendants(w + "fldSimple").Descendants(w + "t").Select(x => x.Value)));
+                var props = Read(zip.Entries.Single(e => e.FullName.EndsWith("custom.xml")).FullName).Root.Elements().ToList();
+                Assert.Equal(new[] { "Number", "Stage" }, props.Select(p => (string)p.Attribute("name")));
+                Assert.Equal(new[] { "2", "3" }, props.Select(p => (string)p.Attribute("pid")));
+                Assert.Equal("A-12", props[0].Value);
+            }
         }
     }
 }

@@ -12,6 +12,8 @@ using DocumentFormat.OpenXml.CustomProperties;
 
 namespace Welletec.Pilot.Client.Common.DocumentFormatProcessors
 {
+    using Properties = DocumentFormat.OpenXml.CustomProperties.Properties;
+
     /// <summary>
     /// Writes property values into a .docx stream as custom properties and rewrites the cached
     /// results of DOCPROPERTY fields and {name} or ${name} text-box tokens that refer to them.
