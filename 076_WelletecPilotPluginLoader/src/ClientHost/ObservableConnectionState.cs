@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost
 {
@@ -46,7 +47,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             private void OnConnectionStateChanged(object sender, ConnectionStateEventArgs e)
             {
                 // Every state other than Connected maps to false.
-                _observer.OnNext(e.State == ConnectionState.Connected);
+                _observer.OnNext(e.State == ConnectionState.Online);
             }
 
             public override void Dispose()
