@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using Welletec.Pilot.Client.AutoImport;
+using Welletec.Pilot.Client.Common.DocumentFormatProcessors;
+using Welletec.Pilot.SDK;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // 038's e-mail import: an .eml file dropped into an auto-import folder becomes a document:
+    // its HTML body is rendered, its attachments become source files and the header values named
+    // by the folder's setting become the document's attributes.
+    public class ClientJobsTests
+    {
+        private const string Eml =
+            "From: \"Ann Lee\" <ann@example.org>\r\n" +
+            "To: bob@example.org\r\n" +
+            "Subject: Contract 12\r\n" +
+            "Date: Mon, 7 Dec 2026 10:00:00 +0000\r\n" +
+            "MIME-Version: 1.0\r\n" +
+            "Content-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
+            "--b1\r\n" +
+            "Content-Type: multipart/related; boundary=\"b2\"\r\n\r\n" +
+            "--b2\r\n" +
+            "Content-Type: text/html; charset=utf-8\r\n\r\n" +
+            "<p>See <img src=\"cid:logo1\"></p>\r\n" +
+            "--b2\r\n" +
+            "Content-Type: image/png; name=\"logo.png\"\r\n" +
+            "Content-Disposition: inline; filename=\"logo.png\"\r\n" +
+            "Content-ID: <logo1>\r\n" +
+            "Content-Transfer-Encoding: base64\r\n\r\n" +
+            "AQID\r\n" +
+            "--b2--\r\n" +
+            "--b1\r\n" +
+            "Content-Type: text/plain; name=\"terms.txt\"\r\n" +
+            "Content-Disposition: attachment; filename=\"terms.txt\"\r\n\r\n" +
+            "pay in 30 days\r\n" +
+            "--b1--\r\n";
+
+        private class BodyRenderer : IHtmlRenderer
+        {
+            public string Body;
+            public void RenderBody(string html, string output) => Body = html;
+        }
+
+        [Fact]
+        public void Eml_file_gives_rendered_body_attachments_and_mapped_attributes()
+        {
+            var input = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".eml");
+            File.WriteAllText(input, Eml);
+            try
+            {
+                var converter = new EmailConverter(null);
+                var setting = "<settings renderHtmlBody=\"true\"><setting EmailAttr=\"Subject\" PilotAttr=\"title\" /><setting EmailAttr=\"NoSuchHeader\" PilotAttr=\"other\" /></settings>";
+                var renderer = new BodyRenderer();
+
+                converter.ConvertEmaillToXps(setting, input, "out.xps", new List<IHtmlRenderer> { renderer }, out var sourceFiles, out var attributes);
+
+                Assert.Equal("Contract 12", attributes["title"]);
+                Assert.Equal(string.Empty, attributes["other"]);
+                Assert.Contains("<b>Contract 12</b>", renderer.Body);
+                Assert.Contains("ann@example.org", renderer.Body);
+                // the inline image is embedded in the body and is not an attachment
+                Assert.Contains("src=\"data:image/png;base64,AQID\"", renderer.Body);
+                var file = Assert.Single(sourceFiles);
+                Assert.Equal("terms.txt", Path.GetFileName(file));
+                Assert.Contains("pay in 30 days", File.ReadAllText(file));
+                File.Delete(file);
+            }
+            finally
+            {
+                File.Delete(input);
+            }
+        }
+
+        [Fact]
+        public void Render_flag_is_off_unless_the_setting_says_true()
+        {
+            var converter = new EmailConverter(null);
+            Assert.False(converter.IsHtmlBodyRenderNeeded("<settings renderHtmlBody=\"yes\" />"));
+            Assert.False(converter.IsHtmlBodyRenderNeeded("<settings"));
+            Assert.False(converter.IsHtmlBodyRenderNeeded(null));
+            Assert.True(converter.IsHtmlBodyRenderNeeded("<settings renderHtmlBody=\"True\" />"));
+        }
+
+        // 038's document format processors: the object's attributes written into a .docx as custom
+        // properties, and the DOCPROPERTY fields that show them refreshed.
+        [Fact]
+        public void Docx_gets_attributes_as_custom_properties_and_its_fields_show_them()
+        {
+            XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                void Put(string name, string xml) { using (var s = new StreamWriter(zip.CreateEntry(name).Open())) s.Write(xml); }
+                Put("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/></Types>");
+                Put("_rels/.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"word/document.xml\"/></Relationships>");
+                Put("word/document.xml", $"<w:document xmlns:w=\"{w}\"><w:body><w:p><w:fldSimple w:instr=\" DOCPROPERTY Number \\* MERGEFORMAT \"><w:r><w:t>old</w:t></w:r></w:fldSimple></w:p></w:body></w:document>");
+            }
+
+            new DocxFormatProcessor().UpdateDocumentProperties(stream, new Dictionary<string, string> { ["Number"] = "A-12", ["Stage"] = "P" });
+
+            using (var zip = new ZipArchive(new MemoryStream(stream.ToArray()), ZipArchiveMode.Read))
+            {
+                XDocument Read(string name) { using (var s = zip.GetEntry(name).Open()) return XDocument.Load(s); }
+                var body = Read("word/document.xml");
+                Assert.Equal("A-12", string.Concat(body.Descendants(w + "fldSimple").Descendants(w + "t").Select(x => x.Value)));
+                var props = Read(zip.Entries.Single(e => e.FullName.EndsWith("custom.xml")).FullName).Root.Elements().ToList();
+                Assert.Equal(new[] { "Number", "Stage" }, props.Select(p => (string)p.Attribute("name")));
+                Assert.Equal(new[] { "2", "3" }, props.Select(p => (string)p.Attribute("pid")));
+                Assert.Equal("A-12", props[0].Value);
+            }
+        }
+    }
+}
