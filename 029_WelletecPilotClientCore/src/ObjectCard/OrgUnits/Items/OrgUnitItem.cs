@@ -2,7 +2,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.VisualElements.Resources;
 using Welletec.Pilot.VisualElements.Tools.DragAndDrop;
 
 namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items

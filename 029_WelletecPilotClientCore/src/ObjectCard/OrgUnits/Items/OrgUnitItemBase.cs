@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.Common;

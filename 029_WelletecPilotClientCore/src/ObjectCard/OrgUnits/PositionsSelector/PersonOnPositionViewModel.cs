@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;
 

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Properties;

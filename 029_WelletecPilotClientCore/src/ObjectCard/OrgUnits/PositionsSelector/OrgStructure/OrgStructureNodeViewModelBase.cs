@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System;
 using System.Collections;
 using System.Collections.Generic;
