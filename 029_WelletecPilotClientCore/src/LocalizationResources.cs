@@ -101,7 +101,7 @@ namespace Welletec.Pilot.ClientCore
 				return;
 			}
 			_contentLoaded = true;
-            Uri value = new Uri("/Welletec.Pilot.ClientCore;component/translation/localizationresources.xaml", UriKind.Relative);
+            Uri value = new Uri("/Welletec.Pilot.Desktop;component/translation/localizationresources.xaml", UriKind.Relative);
 			Application.LoadComponent(this, value);
 		}
 
