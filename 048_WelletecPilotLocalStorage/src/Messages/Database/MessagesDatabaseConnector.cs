@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using Welletec.Pilot.LocalStorage.Messages.UpdateScripts;
 using Welletec.Pilot.LocalStorage.UpdateScripts;
+using S20220210 = Welletec.Pilot.LocalStorage.Messages.UpdateScripts.S20220210;
 
 namespace Welletec.Pilot.LocalStorage.Messages.Database
 {
