@@ -1,4 +1,4 @@
-using Welletec.Pilot.DocumentComparer.DiffEngine;
+using DiffMatchPatch;
 using Welletec.Pilot.XpsRender.DiffHighlightTool;
 using System;
 using System.Collections.Generic;

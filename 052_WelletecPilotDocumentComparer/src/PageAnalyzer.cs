@@ -1,5 +1,5 @@
 using Welletec.Pilot.DocumentComparer.DataStructures;
-using Welletec.Pilot.DocumentComparer.DiffEngine;
+using DiffMatchPatch;
 using Welletec.Pilot.DocumentComparer.OverlayEngine;
 using Welletec.Pilot.XpsRender.TileRender;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Welletec.Pilot.DocumentComparer.DataStructures;
-using Welletec.Pilot.DocumentComparer.DiffEngine;
+using DiffMatchPatch;
 
 namespace Welletec.Pilot.DocumentComparer
 {

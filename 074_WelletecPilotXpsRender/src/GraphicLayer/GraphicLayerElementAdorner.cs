@@ -15,7 +15,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
     /// Adorner that lays one graphic layer element's control over a document page view and forwards
     /// that control's change notifications.
     /// </summary>
-    public class GraphiсLayerElementAdorner : Adorner
+    public class GraphicLayerElementAdorner : Adorner
     {
         #region Events
 
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
 
         #region Constructors
 
-        public GraphiсLayerElementAdorner(DocumentPageView adornedElement, GraphicLayerElement graphicLayerElement, ISdkRenderCommandsExtender sdkRenderCommandsExtender, bool canUserEdit)
+        public GraphicLayerElementAdorner(DocumentPageView adornedElement, GraphicLayerElement graphicLayerElement, ISdkRenderCommandsExtender sdkRenderCommandsExtender, bool canUserEdit)
             : base(adornedElement)
         {
             // Without a paginator the page size is unknown, so the adorner gets no child control
