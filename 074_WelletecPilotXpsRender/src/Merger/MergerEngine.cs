@@ -23,7 +23,6 @@ using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.XpsRender.Properties;
-using Welletec.Pilot.XpsRender.TextLabel;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Welletec.Pilot.XpsRender.Tools;
