@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Welletec.Pilot.Theme.Controls;
 
 namespace Welletec.Pilot.VisualElements.Controls
 {
@@ -66,7 +67,7 @@ namespace Welletec.Pilot.VisualElements.Controls
 
         private static int GetLevel(INodeViewModel item)
         {
-            var current = item;
+            ITreeNode current = item;
             var level = 0;
 
             // Counts the node itself, so a node without a parent is level 1 and its child is level
@@ -82,7 +83,7 @@ namespace Welletec.Pilot.VisualElements.Controls
         
         public static void ForeachChild(this INodeViewModel parent, Action<INodeViewModel> action)
         {
-            foreach (var child in parent.Children)
+            foreach (var child in parent.Children.OfType<INodeViewModel>())
             {
                 // Descendants are handled before their parent, so the action is applied bottom-up.
                 child.ForeachChild(action);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
+using WindowStyle = Welletec.Pilot.Controls.Dialogs.DialogService.WindowStyle;
 
 namespace Welletec.Pilot.VisualElements.Dialogs
 {

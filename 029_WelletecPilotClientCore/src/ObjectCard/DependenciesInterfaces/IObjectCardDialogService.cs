@@ -3,6 +3,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Microsoft.Practices.Prism.Commands;
 

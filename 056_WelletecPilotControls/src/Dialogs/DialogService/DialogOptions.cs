@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Welletec.Pilot.Controls.Dialogs.DialogService
 {
@@ -40,15 +41,24 @@ namespace Welletec.Pilot.Controls.Dialogs.DialogService
             AllowMultiselect = allowMultiselect;
         }
 
+        public DialogOptions(string title, bool isResizable, WindowStyle windowStyle, IntPtr parentWindow, string okButtonCaption, bool allowMultiselect, bool allowChecking)
+            : this(title, isResizable, windowStyle, parentWindow, okButtonCaption, allowMultiselect)
+        {
+            AllowChecking = allowChecking;
+        }
+
         public string Title { get; private set; }
         public string OkButtonCaption { get; private set; }
         public bool AllowMultiselect { get; private set; }
         public bool IsResizable { get; private set; }
         public WindowStyle WindowStyle { get; private set; }
         public IntPtr ParentWindow { get; private set; }
+        public bool AllowChecking { get; set; }
+        public IEnumerable<object> CheckedNodes { get; set; }
+        public string InfoMessage { get; set; }
 
         /// <summary>
-        /// Shared instances; this is only safe because the properties have private setters.
+        /// Shared instances; this is only safe because the properties the constructors set have private setters.
         /// </summary>
         private static readonly DialogOptions defaultDialogOptions = new DialogOptions(true);
         private static readonly DialogOptions fixedSizeDialogOptions = new DialogOptions(false);
@@ -68,6 +78,8 @@ namespace Welletec.Pilot.Controls.Dialogs.DialogService
         /// 0 is the default value of an unset WindowStyle.
         /// </summary>
         DialogWindow = 0,
-        PureWindow
+        PureWindow,
+        Pilot,
+        ThemeWindow
     }
 }
