@@ -6,7 +6,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using Welletec.Pilot.Bim.SDK.Parsers;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
@@ -141,7 +140,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
         /// <summary>
         /// Collection of models where bool value identifies IsExtended flag
         /// </summary>
-        public List<(Guid Id, bool IsExtended)> ModelPartsStates
+        public List<(Guid, bool)> ModelPartsStates
         {
             get => _modelPartsStates ??= _viewpointsService.GetModelPartsStates(Source);
             private set
