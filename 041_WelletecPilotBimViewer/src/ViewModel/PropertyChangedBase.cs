@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Welletec.Pilot.BimViewer.ViewModel
 {
@@ -9,9 +10,20 @@ namespace Welletec.Pilot.BimViewer.ViewModel
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void NotifyOfPropertyChange(string propertyName)
+        /// <summary>
+        /// Called without a name, it names the calling property.
+        /// </summary>
+        public virtual void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Tells the listeners that every property may have changed (an empty name).
+        /// </summary>
+        public void NotifyOfAllPropertiesChanged()
+        {
+            NotifyOfPropertyChange(string.Empty);
         }
     }
 }
