@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Configuration.ElementBook;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.VisualElements.Controls;
+using Hardcodet.Wpf.TaskbarNotification;
+
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// The client's dialogs, message boxes and UI-thread calls, as the client's view models and
+    /// services call them. DialogService implements it.
+    /// </summary>
+    public interface IDialogService
+    {
+        IContextThreadDispatcher UiThreadDispatcher { get; }
+
+        void OnUiThread(Action action);
+        void OnUiThreadAsync(Action action);
+        void OnUiThreadAsync(Action action, DispatcherPriority priority);
+
+        bool? ShowDialog(object content, DialogOptions options = null);
+        bool? ShowDialogOnUiThread(object content, DialogOptions options = null);
+        bool? ShowStandaloneDialog(object content, DialogOptions options = null, Action onCloseAction = null);
+        bool ActivateIfExists(Func<Window, bool> condition);
+        Window GetStandaloneWindow(Func<Window, bool> condition);
+        void CloseAllStandaloneWindows();
+
+        void ShowInfo(string title, string message);
+        void ShowError(string message, string processName = null, object additionalContent = null);
+        void ShowStandaloneWarning(string message, string contextName, object additionalContent, Action onClose);
+        void ShowServerError(string message);
+        void ShowException(string processName, Exception exception);
+        void ShowException(Exception exception);
+        void ShowBaloon(string title, string message, BalloonIcon icon);
+        bool? AskDeleteConfirmation(string message);
+        bool? ShowActionConfirmationDialog(string title, string message);
+        bool? ShowActionConfirmationDialogWithCancel(string title, string message, string yesButtonCaption, string noButtonCaption, string cancelButtonCaption);
+        void ShowLongProcessDialog(string processInfo, string processName, string solution, Action<CancellationToken> action, Action continueWithAction = null, bool cancelationEnabled = true);
+        void ShowLongProcessDialog(string processInfo, string processName, string solution, Func<CancellationToken, Task> action, Action continueWithAction = null, bool cancelationEnabled = true);
+
+        bool? ShowOpenDirectoryDialog(string description, string currentDir, out string directory);
+        bool? ShowOpenFileDialog(string title, string filter, bool mutiselect, string initialDirectory, out List<string> filePaths);
+        bool? ShowSaveFileDialog(string fileName, string directory, out string filePath, string filter, string title);
+        void ShowAndSelectProjectFile(string pathToOpen);
+        void OpenFolderInExplorer(string pathToOpen);
+        void ShowProjectsExplorer(IEnumerable<string> fileNames);
+        void SetLastPipeCommand(string lastPipeCommand);
+
+        void ShowObjectPropertiesDialog(IObject obj, bool showDocumentPreview);
+        void ShowObjectPropertiesDialog(IObject obj, ISelectNode nodeSelector, bool showDocumentPreview);
+        IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(string caption, string okButtonText, Guid? parentId = null);
+        IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, Guid? parentId = null);
+        IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, bool returnSourceObjectsForShortcuts, Guid? parentId = null);
+        IEnumerable<INextTaskTreeNode> ShowTasksExplorerDialog(Func<IEnumerable<IObject>, bool> canOkFunc, DialogOptions options);
+        void ShowRecycleBinDialog();
+        void ShowUserDetailsDialog(int personId);
+        void ShowAutoimportView(DocumentInfo document, Action<bool> completedCallback);
+        void ShowWorkflowDialog(int workflowTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
+        void ShowTaskDialog(int taskTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
+        void ShowEditTaskDialog(Guid taskId, bool isReadonly, DialogOptions options = null);
+        bool? ShowReferenceBookView(IProjectionsRepository repository, ReferenceBookConfiguration config, string serializationId, DialogOptions options, out IList<IObject> checkedNodes);
+        IList<IObject> ShowElementBookView(IProjectionsRepository repository, ElementBookDescription config, string serializationId, DialogOptions options);
+    }
+}
