@@ -43,8 +43,15 @@ namespace Welletec.Pilot.PluginLoader.Loader
             // notification is sent.
             if (_extensionHosts.ContainsKey(id))
                 return;
-            _extensionHosts[id] = new ExtensionHost(directory, searchPattern, _repository, _modifier, _taskModifier, _tabServiceProvider,
-                                                    _pluginLicenseManager, _fileProvider, _pilotDialogService);
+            var exportsContainer = new ClientHost.ExportsContainer();
+            exportsContainer.Register(_repository);
+            exportsContainer.Register(_modifier);
+            exportsContainer.Register(_taskModifier);
+            exportsContainer.Register(_tabServiceProvider);
+            exportsContainer.Register(_pluginLicenseManager);
+            exportsContainer.Register(_fileProvider);
+            exportsContainer.Register(_pilotDialogService);
+            _extensionHosts[id] = new ExtensionHost(directory, searchPattern, exportsContainer, id);
             NotifyOfServices(_extensionHosts[id].GetServices());
         }
 
