@@ -1,6 +1,7 @@
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.SDK;
+using IElementBookAutoFillWorker = Welletec.Pilot.SDK.IElementBookAutoFillWorker;
 using System;
 using System.Threading.Tasks;
 
