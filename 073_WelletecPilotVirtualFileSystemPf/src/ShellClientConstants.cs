@@ -1,0 +1,17 @@
+namespace Welletec.Pilot.VirtualFileSystem.ShellServer
+{
+    /// <summary>
+    /// Names the shell side and the drive share with the client.
+    /// </summary>
+    public static class ShellClientConstants
+    {
+        /// <summary>
+        /// The mount library's formatter name of a client's drive: the client's name, as the
+        /// client's own mounter gives it.
+        /// </summary>
+        public static string GetDriveId(string clientName)
+        {
+            return clientName;
+        }
+    }
+}
