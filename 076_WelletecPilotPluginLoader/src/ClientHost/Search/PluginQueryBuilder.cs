@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
+using Welletec.Pilot.ClientCore.Search;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Search.Tools;
