@@ -4,6 +4,7 @@ namespace Welletec.Pilot.Controls.Access
     using Welletec.Pilot.DataClasses;
     using Welletec.Pilot.Controls.Properties;
     using Theme;
+    using Welletec.Pilot.Client.SharingSettings;
 
     internal static class DisplayAccessLevels
     {
