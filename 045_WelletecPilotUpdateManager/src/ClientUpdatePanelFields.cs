@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System.Windows.Media;
 using Welletec.Pilot.VisualElements.Tools;
 

@@ -9,7 +9,6 @@ using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.UpdateManager.Commands;
 using Welletec.Pilot.VisualElements.Tools;
-using Caliburn.Micro;
 using Welletec.Pilot.Updater.Interface;
 using Microsoft.Practices.Prism.Commands;
 

@@ -2,7 +2,6 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

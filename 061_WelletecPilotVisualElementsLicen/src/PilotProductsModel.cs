@@ -9,7 +9,6 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements;
 using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

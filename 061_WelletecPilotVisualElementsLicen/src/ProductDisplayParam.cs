@@ -3,7 +3,6 @@ using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

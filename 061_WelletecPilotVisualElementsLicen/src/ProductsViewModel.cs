@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElementsLicense
 {

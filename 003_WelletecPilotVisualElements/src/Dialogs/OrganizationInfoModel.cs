@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Dialogs
 {

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.IO;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.ClientCore.Signature
 {

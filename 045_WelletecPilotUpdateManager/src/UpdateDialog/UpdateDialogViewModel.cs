@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Input;
 

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System.Collections.Generic;
 using System.Windows;
 using Welletec.Pilot.VisualElements.Tools;

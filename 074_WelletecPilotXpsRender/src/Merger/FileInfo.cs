@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Merger

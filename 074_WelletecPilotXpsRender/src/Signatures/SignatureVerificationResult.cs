@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using Welletec.Pilot.ClientCore.Signature;
 using Welletec.Pilot.SDK.Signature;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,5 +1,4 @@
 using Welletec.Pilot.DataClasses;
-using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.TileRender

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System;
 using Welletec.Pilot.VisualElements.Properties;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;

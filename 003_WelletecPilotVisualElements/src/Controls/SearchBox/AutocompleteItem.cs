@@ -1,5 +1,4 @@
 using Welletec.Pilot.VisualElements.Tools;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox
 {

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Dialogs.Messagebox
 {

@@ -1,7 +1,6 @@
 using Microsoft.Practices.Prism.Commands;
 using System;
 using System.Collections.Generic;
-using Caliburn.Micro;
 
 namespace Welletec.Pilot.VisualElements.Tools.Commands
 {

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;

@@ -1,6 +1,5 @@
 using System;
 
-using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Annotations.Chat

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Caliburn.Micro;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost.TabsExtension

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using System;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.Common;

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;
 

@@ -1,4 +1,3 @@
-using Caliburn.Micro;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;
