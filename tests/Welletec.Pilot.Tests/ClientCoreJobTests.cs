@@ -179,34 +179,79 @@ namespace Welletec.Pilot.Tests
 
         private string CacheFile => Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp");
 
-        [Fact]
-        public async Task The_client_core_connects_loads_the_tree_and_uploads_a_new_project_the_server_keeps()
+        private async Task<(DPerson, Client, ProjectionsRepository.ProjectionsRepository, IObject)> StartAsync()
         {
             var person = await CreateDatabaseWithPersonAsync();
             Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
-            using var client = new Client();
+            var client = new Client();
             client.Build($"{_url}/{Database}", PersonPassword, CacheFile);
             var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
             await Until(() => repository.IsInitialized, "the repository is initialized");
-            Assert.True(client.Connection.IsOnline);
-
             var root = repository.GetObjects(new[] { DObject.RootId }).Single();
             await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+            return (person, client, repository, root);
+        }
+
+        private async Task<DObject> LoadFromServerAsync(Guid id)
+        {
+            var other = await ConnectAsync();
+            await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
+            return (await other.GetServerAsyncApi().GetObjectsAsync(new[] { id })).SingleOrDefault();
+        }
+
+        private static bool Saved(ProjectionsRepository.ProjectionsRepository repository, Guid id) =>
+            repository.GetCachedObject(id).LastChange > 0 && repository.GetSynchronizationState(id) == SynchronizationState.Synchronized;
+
+        [Fact]
+        public async Task The_client_core_connects_loads_the_tree_and_uploads_a_new_project_the_server_keeps()
+        {
+            var (person, client, repository, root) = await StartAsync();
+            using var disposeClient = client;
+            Assert.True(client.Connection.IsOnline);
+
             var (created, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
             var identity = repository.Apply(changeset.Changes, "new project");
             Assert.NotEqual(Guid.Empty, identity);
             Assert.Equal("Project A", repository.GetCachedObject(created.Id).Attributes["$Title"].StrValue);
 
             // Uploaded: the server's version (with its changeset number) replaces the local one.
-            await Until(() => repository.GetCachedObject(created.Id).LastChange > 0
-                && repository.GetSynchronizationState(created.Id) == SynchronizationState.Synchronized, "the server saved the project");
+            await Until(() => Saved(repository, created.Id), "the server saved the project");
             Assert.Contains(repository.GetCachedObject(DObject.RootId).Children, c => c.ObjectId == created.Id);
             Assert.Empty(client.Errors);
+            Assert.Equal("Project A", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
+        }
 
-            var other = await ConnectAsync();
-            await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
-            var loaded = (await other.GetServerAsyncApi().GetObjectsAsync(new[] { created.Id })).Single();
-            Assert.Equal("Project A", loaded.Attributes["$Title"].StrValue);
+        [Fact]
+        public async Task A_change_made_while_the_connection_is_broken_is_kept_and_uploaded_after_it_is_restored()
+        {
+            var (person, client, repository, root) = await StartAsync();
+            using var disposeClient = client;
+            client.Context.BreakConnection();
+            await Until(() => !client.Connection.IsOnline, "the client is offline");
+
+            var (created, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Offline project");
+            repository.Apply(changeset.Changes, "offline");
+            await Task.Delay(1500);
+            Assert.Equal(SynchronizationState.AwaitingForSynchronization, repository.GetSynchronizationState(created.Id));
+            Assert.Equal("Offline project", repository.GetCachedObject(created.Id).Attributes["$Title"].StrValue);
+            Assert.Null(await LoadFromServerAsync(created.Id));
+
+            client.Context.RestoreConnection();
+            await Until(() => Saved(repository, created.Id), "the change is uploaded after reconnecting");
+            Assert.Equal("Offline project", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
+        }
+
+        [Fact]
+        public async Task A_wrong_password_is_refused_and_the_context_never_opens_a_cache()
+        {
+            await CreateDatabaseWithPersonAsync();
+            using var client = new Client();
+            client.Build($"{_url}/{Database}", "wrong-pass", CacheFile);
+            await Until(() => !client.Errors.IsEmpty, "the refusal is reported");
+            Assert.IsType<PilotSecurityAccessDeniedException>(Assert.Single(client.Errors));
+            await Task.Delay(1000);
+            Assert.False(client.Repository.Task.IsCompleted);
+            Assert.False(client.Context.IsInitialized);
         }
     }
 }
