@@ -179,12 +179,12 @@ namespace Welletec.Pilot.Tests
 
         private string CacheFile => Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp");
 
-        private async Task<(DPerson, Client, ProjectionsRepository.ProjectionsRepository, IObject)> StartAsync()
+        private async Task<(DPerson, Client, ProjectionsRepository.ProjectionsRepository, IObject)> StartAsync(string cacheFile = null, DPerson person = null)
         {
-            var person = await CreateDatabaseWithPersonAsync();
+            person ??= await CreateDatabaseWithPersonAsync();
             Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
             var client = new Client();
-            client.Build($"{_url}/{Database}", PersonPassword, CacheFile);
+            client.Build($"{_url}/{Database}", PersonPassword, cacheFile ?? CacheFile);
             var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
             await Until(() => repository.IsInitialized, "the repository is initialized");
             var root = repository.GetObjects(new[] { DObject.RootId }).Single();
@@ -222,22 +222,24 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
-        public async Task A_change_made_while_the_connection_is_broken_is_kept_and_uploaded_after_it_is_restored()
+        public async Task A_change_made_offline_is_kept_in_the_cache_and_uploaded_when_the_client_is_back_online()
         {
-            var (person, client, repository, root) = await StartAsync();
-            using var disposeClient = client;
+            var cacheFile = CacheFile;
+            var (person, client, repository, root) = await StartAsync(cacheFile);
             client.Context.BreakConnection();
             await Until(() => !client.Connection.IsOnline, "the client is offline");
-
             var (created, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Offline project");
             repository.Apply(changeset.Changes, "offline");
             await Task.Delay(1500);
             Assert.Equal(SynchronizationState.AwaitingForSynchronization, repository.GetSynchronizationState(created.Id));
-            Assert.Equal("Offline project", repository.GetCachedObject(created.Id).Attributes["$Title"].StrValue);
             Assert.Null(await LoadFromServerAsync(created.Id));
+            client.Dispose();
 
-            client.Context.RestoreConnection();
-            await Until(() => Saved(repository, created.Id), "the change is uploaded after reconnecting");
+            // The client starts again on the same cache, online this time.
+            var (_, again, repositoryAgain, _) = await StartAsync(cacheFile, person);
+            using var disposeAgain = again;
+            Assert.Equal("Offline project", repositoryAgain.GetObjects(new[] { created.Id }).Single().Attributes["$Title"].StrValue);
+            await Until(() => Saved(repositoryAgain, created.Id), "the kept change is uploaded");
             Assert.Equal("Offline project", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
         }
 
