@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Welletec.Pilot.Automation;
 using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
@@ -36,6 +38,7 @@ namespace Welletec.Pilot.LocalStorage
         private readonly IRemoteObjectLoader _remoteObjectLoader;
         private readonly IUploadProgressListener _uploadProgressListener;
         private readonly IFileStorage _fileStorage;
+        private readonly ISubscriptionManager _subscriptionManager;
         private readonly ILocalSearchIndexUpdater _searchIndexUpdater;
         private readonly IDataProviderListener _listener;
         private readonly IExceptionListener _exceptionListener;
@@ -47,11 +50,13 @@ namespace Welletec.Pilot.LocalStorage
         private readonly LocalTypesCache _typesCache = new LocalTypesCache();
         private Guid _databaseId;
         private bool _isOnline;
+        private AutomationEventHandler _automationEventHandler;
 
         public DataProvider(ILocalStorage localStorage, IRemoteStorage remoteStorage, IChangesetUploadQueue changesetUploadQueue,
             ISettingsUploadQueue settingsUploadQueue, IInvalidVersionRestorer invalidVersionRestorer, ISyncStateProvider syncStateProvider,
             IAutomationServiceProvider automationServiceProvider, IRemoteObjectLoader remoteObjectLoader, IUploadProgressListener uploadProgressListener,
-            IFileStorage fileStorage, ILocalSearchIndexUpdater searchIndexUpdater, IDataProviderListener listener, IExceptionListener exceptionListener)
+            IFileStorage fileStorage, ISubscriptionManager subscriptionManager, ILocalSearchIndexUpdater searchIndexUpdater, IDataProviderListener listener,
+            IExceptionListener exceptionListener)
         {
             _localStorage = localStorage ?? throw new ArgumentNullException(nameof(localStorage));
             _remoteStorage = remoteStorage ?? throw new ArgumentNullException(nameof(remoteStorage));
@@ -62,6 +67,7 @@ namespace Welletec.Pilot.LocalStorage
             _remoteObjectLoader = remoteObjectLoader ?? throw new ArgumentNullException(nameof(remoteObjectLoader));
             _uploadProgressListener = uploadProgressListener ?? throw new ArgumentNullException(nameof(uploadProgressListener));
             _fileStorage = fileStorage;
+            _subscriptionManager = subscriptionManager;
             _searchIndexUpdater = searchIndexUpdater;
             _listener = listener ?? throw new ArgumentNullException(nameof(listener));
             _exceptionListener = exceptionListener ?? throw new ArgumentNullException(nameof(exceptionListener));
@@ -420,9 +426,53 @@ namespace Welletec.Pilot.LocalStorage
             _listener.UpdateCleanableFileIds(requestId, ids);
         }
 
+        /// <summary>
+        /// Runs the client-triggered automation of the metadata for the event (on a worker) over
+        /// the cached objects; the changes it makes are applied as a local changeset and uploaded
+        /// like any other. Without an automation service provider nothing runs on the client.
+        /// </summary>
         public void PublishAutomationEvent(AutomationEventArgs automationEventArgs)
         {
-            Logger.Info($"Automation event {automationEventArgs.GetType().Name} is handled by the server's triggers");
+            if (_automationServiceProvider == null)
+                return;
+            Task.Run(async () =>
+            {
+                try
+                {
+                    var handler = GetAutomationEventHandler();
+                    if (handler == null)
+                        return;
+                    var backend = new AutomationModifierBackend(new ModifierBackend(new CachedModifierBackend(this)));
+                    var result = await handler.HandleAsync(Guid.NewGuid(), automationEventArgs, backend, null);
+                    var person = _localStorage.CurrentPerson();
+                    if (result.Changes.Count == 0 || person == null)
+                        return;
+                    var changeset = new NChangesetData(new DChangesetData(Guid.NewGuid(), DateTime.UtcNow, person.Id, "automation", result.Changes));
+                    _syncStateProvider?.RegisterChangeset(changeset);
+                    Apply(changeset);
+                }
+                catch (Exception e)
+                {
+                    Logger.Error("Client automation failed", e);
+                    _exceptionListener.HandleError(e);
+                }
+            });
+        }
+
+        private AutomationEventHandler GetAutomationEventHandler()
+        {
+            lock (_lock)
+            {
+                if (_automationEventHandler == null)
+                {
+                    var metadata = _localStorage.LoadMetadata();
+                    if (metadata == null)
+                        return null;
+                    _automationEventHandler = new AutomationEventHandler(_automationServiceProvider, new AutomationEventAnalyzer(), metadata,
+                        TriggerType.Client, backend => new ModifierBase(backend, false));
+                }
+                return _automationEventHandler;
+            }
         }
 
         public void InvokeServerCommand(string commandName, Guid requestId, byte[] data)
@@ -497,6 +547,7 @@ namespace Welletec.Pilot.LocalStorage
                 _localStorage.UpdateMetadata(metadata);
                 _typesCache.Update(metadata);
             }
+            _automationEventHandler?.OnMetadataChanged(metadata);
             _listener.UpdateMetadata(metadata);
         }
 
@@ -765,6 +816,62 @@ namespace Welletec.Pilot.LocalStorage
                 _localStorage.UpdateSettings(PERSONAL_SETTINGS_KEY + pair.Key, pair.Value);
             foreach (var pair in settings.CommonSettings)
                 _localStorage.UpdateSettings(COMMON_SETTINGS_KEY + pair.Key, pair.Value);
+        }
+
+        /// <summary>
+        /// What client automation reads: the cached objects with their local changes (an object
+        /// not in the cache is read from the server and kept), the cached metadata, people and
+        /// units; new file bodies go to the local file storage, to be uploaded with the changeset.
+        /// </summary>
+        private sealed class CachedModifierBackend : IModifierBackend, IFileStorageHandler
+        {
+            private readonly DataProvider _provider;
+
+            public CachedModifierBackend(DataProvider provider)
+            {
+                _provider = provider;
+            }
+
+            public Guid GetDatabaseId() => _provider._databaseId;
+            public IReadOnlyDictionary<int, INType> GetTypes() => _provider._typesCache.Types;
+            public IReadOnlyDictionary<Guid, INUserState> GetUserStates() => _provider._typesCache.UserStates;
+            public IReadOnlyDictionary<int, INPerson> GetPeople() => _provider._localStorage.LoadPeople().ToDictionary(p => p.Id);
+            public IReadOnlyDictionary<int, INOrganisationUnit> GetOrganisationUnits() => _provider._localStorage.LoadOrganisationUnits().ToDictionary(u => u.Id);
+            public INMetadata GetMetadata() => _provider._localStorage.LoadMetadata();
+            public INPerson CurrentPerson() => _provider._localStorage.CurrentPerson();
+            public IObjectSecurity GetObjectSecurity() => _provider.GetObjectSecurity();
+            public IFileStorageHandler GetFileStorageHandler() => this;
+            public IReadOnlyCollection<int> GetSubscribers(INObject obj) => _provider._subscriptionManager?.GetSubscribers(obj) ?? obj.Subscribers;
+            public Task<IReadOnlyCollection<int>> GetSubscribersAsync(INObject obj) => Task.FromResult(GetSubscribers(obj));
+            public Task<INObject> GetObjectAsync(Guid id) => Task.FromResult(GetObject(id));
+            public IEnumerable<INObject> GetObjects(Guid[] ids) => ids.Select(GetObject).ToList();
+
+            public INObject GetObject(Guid id)
+            {
+                lock (_provider._lock)
+                {
+                    var obj = _provider.ApplyLocalChanges(id, _provider._localStorage.LoadObject(id));
+                    if (obj != null)
+                        return obj;
+                }
+                var loaded = _provider._remoteObjectLoader.GetObjects(new[] { id })?.FirstOrDefault();
+                if (loaded == null)
+                    throw new InvalidOperationException("Object not found - " + id);
+                lock (_provider._lock)
+                    _provider._localStorage.UpdateObject(loaded);
+                return loaded;
+            }
+
+            public Task PutFile(INFile file, IFileStorageProvider fileStorageProvider)
+            {
+                var storage = _provider._fileStorage;
+                if (storage == null || storage.Exists(file.Id))
+                    return Task.CompletedTask;
+                using (var source = fileStorageProvider.Open(file.Id))
+                using (var target = storage.Create(file))
+                    source.CopyTo(target);
+                return Task.CompletedTask;
+            }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.LocalStorage
             var name = Path.GetFileNameWithoutExtension(storageFileName);
             _searchIndexUpdater = new LocalSearchIndexUpdater(localStorage, messageStorageReader, _exceptionListener);
             _dataProvider = new DataProvider(localStorage, remoteStorage, changesetUploadQueue, settingsUploadQueue, invalidVersionRestorer,
-                syncStateProvider, automationServiceProvider, remoteObjectLoader, uploadProgressListener, fileStorage, _searchIndexUpdater,
+                syncStateProvider, automationServiceProvider, remoteObjectLoader, uploadProgressListener, fileStorage, subscriptionManager, _searchIndexUpdater,
                 listeners, _exceptionListener);
             _searchIndexUpdater.Open(Path.Combine(folder, name + ".index"), Path.Combine(folder, name + ".messages.index"), _dataProvider.TypesCache);
         }
