@@ -194,8 +194,10 @@ namespace Welletec.Pilot.Tests
 
         private async Task<DObject> LoadFromServerAsync(Guid id)
         {
+            // A client identity of its own: the server releases an older session of the same
+            // identity and licence type, which would be the client core's.
             var other = await ConnectAsync();
-            await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
+            await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), new SelfIdentity { Id = "reader" });
             return (await other.GetServerAsyncApi().GetObjectsAsync(new[] { id })).SingleOrDefault();
         }
 
@@ -241,6 +243,24 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Offline project", repositoryAgain.GetObjects(new[] { created.Id }).Single().Attributes["$Title"].StrValue);
             await Until(() => Saved(repositoryAgain, created.Id), "the kept change is uploaded");
             Assert.Equal("Offline project", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
+        }
+
+        [Fact]
+        public async Task A_change_the_server_refuses_shows_aborted_and_discarding_it_drops_the_object()
+        {
+            var (person, client, repository, root) = await StartAsync();
+            using var disposeClient = client;
+            var (created, _) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Orphan");
+            created.ParentId = Guid.NewGuid();
+            var identity = repository.Apply(new[] { new DChange(null, created) }, "orphan");
+
+            await Until(() => repository.GetSynchronizationState(created.Id) == SynchronizationState.SynchronizationAborted, "the server refuses the change");
+            Assert.Equal("Orphan", repository.GetCachedObject(created.Id).Attributes["$Title"].StrValue);
+
+            repository.DiscardChanges(identity);
+            await Until(() => repository.GetCachedObject(created.Id).DataState == DataState.NonExistent, "the discarded object is gone");
+            Assert.Equal(SynchronizationState.Synchronized, repository.GetSynchronizationState(created.Id));
+            Assert.Null(await LoadFromServerAsync(created.Id));
         }
 
         [Fact]
