@@ -1,6 +1,6 @@
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
-using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.ClientCore
 {

@@ -1,6 +1,5 @@
 using Welletec.Pilot.Common;
 using Microsoft.Practices.Prism.Commands;
-using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
 
 namespace Welletec.Pilot.ClientCore
 {

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
 
 namespace Welletec.Pilot.Common
 {
