@@ -91,6 +91,26 @@ namespace Welletec.Pilot.BimUtils
             return true;
         }
 
+        /// <summary>
+        /// True when the two revisions' property sets differ; output holds the sets of the new
+        /// revision that the old one does not hold unchanged (empty when they are equal).
+        /// </summary>
+        public static bool Compare(ElementPropertySet[] newSets, ElementPropertySet[] oldSets, out List<ElementPropertySet> output)
+        {
+            output = new List<ElementPropertySet>();
+            var oldList = (oldSets ?? Array.Empty<ElementPropertySet>()).ToList();
+            foreach (var set in newSets ?? Array.Empty<ElementPropertySet>())
+            {
+                var same = oldList.FirstOrDefault(o => AreAttributesEqual(new[] { set }, new[] { o }));
+                if (same == null)
+                    output.Add(set);
+                else
+                    oldList.Remove(same);
+            }
+
+            return output.Count > 0 || oldList.Count > 0;
+        }
+
         private static bool AreAttributesEqual(ElementPropertySet[] a, ElementPropertySet[] b)
         {
             var first = a ?? Array.Empty<ElementPropertySet>();

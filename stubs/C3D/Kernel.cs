@@ -24,6 +24,7 @@ namespace Net
         public MbMesh AsMbMesh() => throw KernelNotAvailable.Exception();
         public MbSpaceItem GetMbSpaceItem() => throw KernelNotAvailable.Exception();
         public MbAttributeContainer GetMbAttributeContainer() => throw KernelNotAvailable.Exception();
+        public MbItem Duplicate() => throw KernelNotAvailable.Exception();
     }
 
     public partial class MbSolid : MbItem
@@ -57,6 +58,7 @@ namespace Net
         public ulong GetLoopsCount() => throw KernelNotAvailable.Exception();
         public MbLoop GetLoop(ulong index) => throw KernelNotAvailable.Exception();
         public MbAttributeContainer GetMbAttributeContainer() => throw KernelNotAvailable.Exception();
+        public MbItem Duplicate() => throw KernelNotAvailable.Exception();
     }
 
     public partial class MbLoop : MbNativeObject

@@ -296,6 +296,7 @@ namespace Welletec.Pilot.Tests
         {
             public int EntityLabel => 0;
             public Xbim.Common.IModel Model => null;
+            public Xbim.Common.Metadata.ExpressType ExpressType => null;
         }
 
         private sealed class Point : Entity, IIfcCartesianPoint
@@ -399,13 +400,15 @@ namespace Welletec.Pilot.Tests
         [Fact]
         public void PropertyUnitCodesFollowTheProjectsUnits()
         {
-            var model = new Model();
-            var units = model.Add(
-                new SiUnit { UnitType = IfcUnitEnum.LENGTHUNIT, Name = IfcSIUnitName.METRE, Prefix = IfcSIPrefix.MILLI },
-                new SiUnit { UnitType = IfcUnitEnum.FREQUENCYUNIT, Name = IfcSIUnitName.HERTZ },
-                new ConversionUnit { UnitType = IfcUnitEnum.AREAUNIT, Name = "square foot" },
-                new DerivedUnit { UnitType = IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT });
-            var context = new BimPropertyUnitsContext(new Project { Model = model, UnitsInContext = new Assignment { Units = units } });
+            // the project's units as an IFC file states them, read through the Xbim stand-in's STEP reader
+            using var model = Xbim.Ifc.IfcStore.Open(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "ISO-10303-21;HEADER;FILE_SCHEMA(('IFC4'));ENDSEC;DATA;\n" +
+                "#1=IFCPROJECT('0YvctVUKr0kugbFTf53O9L',$,'P',$,$,$,$,$,#2);\n" +
+                "#2=IFCUNITASSIGNMENT((#3,#4,#5,#6));\n" +
+                "#3=IFCSIUNIT(*,.LENGTHUNIT.,.MILLI.,.METRE.);\n#4=IFCSIUNIT(*,.FREQUENCYUNIT.,$,.HERTZ.);\n" +
+                "#5=IFCCONVERSIONBASEDUNIT(#7,.AREAUNIT.,'square foot',#8);\n#6=IFCDERIVEDUNIT((),.ROTATIONALFREQUENCYUNIT.,$);\n" +
+                "ENDSEC;END-ISO-10303-21;")));
+            var context = new BimPropertyUnitsContext(model.Instances.FirstOrDefault<IIfcProject>());
 
             // millimetre: metre with -3 in the low byte (0xFD)
             Assert.Equal((short)(((short)BimUnit.Metre << 8) | 0xFD), context.GetUnitByTypeName("IfcPositiveLengthMeasure"));
@@ -415,60 +418,6 @@ namespace Welletec.Pilot.Tests
             Assert.Equal((short)((short)BimUnit.RotationalFrequency << 8), context.GetDerivedUnitByType(IfcDerivedUnitEnum.ROTATIONALFREQUENCYUNIT));
             Assert.Equal(0, context.GetUnitByTypeName("IfcVolumeMeasure"));
             Assert.Equal(BimUnit.None, BimUnitHelper.getUnit("furlong"));
-        }
-
-        private abstract class Entity : IPersistEntity
-        {
-            public int EntityLabel { get; set; }
-            public IModel Model { get; set; }
-        }
-
-        private sealed class Model : IModel, IReadEntityCollection
-        {
-            private readonly Dictionary<int, IPersistEntity> _entities = new Dictionary<int, IPersistEntity>();
-            public IModelFactors ModelFactors => null;
-            public IReadEntityCollection Instances => this;
-            public IPersistEntity this[int label] => _entities[label];
-
-            public List<IIfcUnit> Add(params Entity[] entities)
-            {
-                foreach (var entity in entities)
-                {
-                    entity.EntityLabel = _entities.Count + 1;
-                    entity.Model = this;
-                    _entities[entity.EntityLabel] = entity;
-                }
-                return entities.Cast<IIfcUnit>().ToList();
-            }
-        }
-
-        private sealed class SiUnit : Entity, IIfcSIUnit
-        {
-            public IfcUnitEnum UnitType { get; init; }
-            public IfcSIPrefix? Prefix { get; init; }
-            public IfcSIUnitName Name { get; init; }
-        }
-
-        private sealed class ConversionUnit : Entity, IIfcConversionBasedUnit
-        {
-            public IfcUnitEnum UnitType { get; init; }
-            public IfcLabel Name { get; init; }
-        }
-
-        private sealed class DerivedUnit : Entity, IIfcDerivedUnit
-        {
-            public IfcDerivedUnitEnum UnitType { get; init; }
-            public IfcLabel? UserDefinedType { get; init; }
-        }
-
-        private sealed class Assignment : Entity, IIfcUnitAssignment
-        {
-            public IEnumerable<IIfcUnit> Units { get; init; }
-        }
-
-        private sealed class Project : Entity, IIfcProject
-        {
-            public IIfcUnitAssignment UnitsInContext { get; init; }
         }
     }
 }
@@ -514,6 +463,7 @@ namespace Welletec.Pilot.Tests
         {
             public int EntityLabel => 1;
             public IModel Model => null;
+            public Xbim.Common.Metadata.ExpressType ExpressType => null;
         }
 
         private sealed class PointList : Entity, IIfcCartesianPointList3D

@@ -148,6 +148,9 @@ namespace Xbim.Common.Geometry
             M31 *= scale; M32 *= scale; M33 *= scale;
         }
 
+        /// <summary>a then b, for row vectors (p * a * b).</summary>
+        public static XbimMatrix3D Multiply(XbimMatrix3D a, XbimMatrix3D b) => a * b;
+
         public static XbimMatrix3D operator *(XbimMatrix3D a, XbimMatrix3D b)
         {
             var x = a.ToRows();

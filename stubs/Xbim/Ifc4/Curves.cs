@@ -4,6 +4,8 @@
 using System.Collections.Generic;
 using Xbim.Common;
 using Xbim.Ifc4.MeasureResource;
+using Xbim.Common.Metadata;
+using Xbim.Common.Step21;
 
 namespace Xbim.Ifc4.Interfaces
 {
@@ -21,11 +23,11 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcDirection : IIfcGeometricRepresentationItem
     {
-        IItemSet<IfcReal> DirectionRatios { get; }
-        int Dim { get; }
-        double X { get; }
-        double Y { get; }
-        double Z { get; }
+        [EntityAttribute(1, EntityAttributeType.List)] IItemSet<IfcReal> DirectionRatios { get; }
+        [Derived("DirectionRatios")] int Dim { get; }
+        [Derived("DirectionRatios", 0)] double X { get; }
+        [Derived("DirectionRatios", 1)] double Y { get; }
+        [Derived("DirectionRatios", 2)] double Z { get; }
     }
 
     public interface IIfcVector : IIfcGeometricRepresentationItem
@@ -36,7 +38,7 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcPlacement : IIfcGeometricRepresentationItem
     {
-        IIfcCartesianPoint Location { get; }
+        [EntityAttribute(1, EntityAttributeType.Class)] IIfcCartesianPoint Location { get; }
     }
 
     public interface IIfcAxis1Placement : IIfcPlacement
@@ -46,26 +48,30 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcAxis2Placement2D : IIfcPlacement, IIfcAxis2Placement
     {
-        IIfcDirection RefDirection { get; }
+        [EntityAttribute(2, EntityAttributeType.Class)] IIfcDirection RefDirection { get; }
     }
 
     public interface IIfcAxis2Placement3D : IIfcPlacement, IIfcAxis2Placement
     {
-        IIfcDirection Axis { get; }
-        IIfcDirection RefDirection { get; }
+        [EntityAttribute(2, EntityAttributeType.Class)] IIfcDirection Axis { get; }
+        [EntityAttribute(3, EntityAttributeType.Class)] IIfcDirection RefDirection { get; }
     }
 
     public interface IIfcCartesianTransformationOperator : IIfcGeometricRepresentationItem
     {
-        IIfcDirection Axis1 { get; }
-        IIfcDirection Axis2 { get; }
-        IIfcCartesianPoint LocalOrigin { get; }
-        IfcReal? Scale { get; }
+        [EntityAttribute(1, EntityAttributeType.Class)] IIfcDirection Axis1 { get; }
+        [EntityAttribute(2, EntityAttributeType.Class)] IIfcDirection Axis2 { get; }
+        [EntityAttribute(3, EntityAttributeType.Class)] IIfcCartesianPoint LocalOrigin { get; }
+        [EntityAttribute(4)] IfcReal? Scale { get; }
     }
 
     public interface IIfcCartesianTransformationOperator2D : IIfcCartesianTransformationOperator { }
 
-    public interface IIfcCurve : IIfcGeometricRepresentationItem { }
+    public interface IIfcCurve : IIfcGeometricRepresentationItem
+    {
+        /// <summary>The curve's dimension: that of its points (2 or 3).</summary>
+        [Computed] int Dim { get; }
+    }
     public interface IIfcBoundedCurve : IIfcCurve { }
 
     public interface IIfcLine : IIfcCurve

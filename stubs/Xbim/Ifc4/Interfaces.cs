@@ -2,16 +2,24 @@
 // names, with the members it reads. No IFC model can be opened here, so no object implements
 // them.
 using System.Collections.Generic;
+using Xbim.Common.Metadata;
 
 namespace Xbim.Ifc4.Interfaces
 {
     public interface IIfcRepresentationItem : Xbim.Common.IPersistEntity { }
 
-    public interface IIfcRepresentationContext : Xbim.Common.IPersistEntity { }
+    public interface IIfcRepresentationContext : Xbim.Common.IPersistEntity
+    {
+        [EntityAttribute(1)] Xbim.Ifc4.MeasureResource.IfcLabel? ContextIdentifier { get; }
+        [EntityAttribute(2)] Xbim.Ifc4.MeasureResource.IfcLabel? ContextType { get; }
+    }
 
     public interface IIfcGeometricRepresentationContext : IIfcRepresentationContext
     {
-        Xbim.Ifc4.MeasureResource.IfcReal? Precision { get; }
+        [EntityAttribute(3)] Xbim.Ifc4.MeasureResource.IfcDimensionCount CoordinateSpaceDimension { get; }
+        [EntityAttribute(4)] Xbim.Ifc4.MeasureResource.IfcReal? Precision { get; }
+        [EntityAttribute(5, EntityAttributeType.Class)] IIfcAxis2Placement WorldCoordinateSystem { get; }
+        [EntityAttribute(6, EntityAttributeType.Class)] IIfcDirection TrueNorth { get; }
     }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
     public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
@@ -55,9 +63,9 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcCartesianPoint : IIfcPoint, IIfcTrimmingSelect
     {
-        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates { get; }
-        double X { get; }
-        double Y { get; }
-        double Z { get; }
+        [EntityAttribute(1, EntityAttributeType.List)] Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcLengthMeasure> Coordinates { get; }
+        [Xbim.Common.Step21.Derived("Coordinates", 0)] double X { get; }
+        [Xbim.Common.Step21.Derived("Coordinates", 1)] double Y { get; }
+        [Xbim.Common.Step21.Derived("Coordinates", 2)] double Z { get; }
     }
 }

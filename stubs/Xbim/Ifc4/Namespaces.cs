@@ -10,3 +10,13 @@ namespace Xbim.Ifc4.TopologyResource { internal static class TopologyResourceNam
 namespace Xbim.Ifc4.ProductExtension { internal static class ProductExtensionNamespace { } }
 namespace Xbim.Common.Step21 { internal static class Step21Namespace { } }
 namespace Xbim.Ifc2x3.GeometricConstraintResource { internal static class GeometricConstraintResourceNamespace { } }
+namespace Xbim.Ifc2x3.PropertyResource { internal static class PropertyResourceNamespace { } }
+namespace Xbim.Ifc2x3.DateTimeResource { internal static class DateTimeResourceNamespace { } }
+namespace Xbim.Ifc4.MaterialResource { internal static class MaterialResourceNamespace { } }
+namespace Xbim.Ifc4.PresentationAppearanceResource { internal static class PresentationAppearanceResourceNamespace { } }
+namespace Xbim.Ifc4.PresentationOrganizationResource { internal static class PresentationOrganizationResourceNamespace { } }
+namespace Xbim.Ifc4.PropertyResource { internal static class PropertyResourceNamespace { } }
+namespace Xbim.Ifc4.SharedBldgElements { internal static class SharedBldgElementsNamespace { } }
+namespace Xbim.Ifc4.UtilityResource { internal static class UtilityResourceNamespace { } }
+namespace Xbim.Ifc4.DateTimeResource { internal static class DateTimeResourceNamespace { } }
+namespace Xbim.Common.Exceptions { internal static class ExceptionsNamespace { } }

@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using Xbim.Common;
 using Xbim.Ifc4.MeasureResource;
+using Xbim.Common.Metadata;
 
 namespace Xbim.Ifc4.Interfaces
 {
@@ -47,33 +48,28 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcUnitAssignment : IPersistEntity
     {
-        IEnumerable<IIfcUnit> Units { get; }
+        [EntityAttribute(1, EntityAttributeType.Set)] IEnumerable<IIfcUnit> Units { get; }
     }
 
     public interface IIfcNamedUnit : IPersistEntity, IIfcUnit
     {
-        IfcUnitEnum UnitType { get; }
+        [EntityAttribute(2, EntityAttributeType.Enum)] IfcUnitEnum UnitType { get; }
     }
 
     public interface IIfcSIUnit : IIfcNamedUnit
     {
-        IfcSIPrefix? Prefix { get; }
-        IfcSIUnitName Name { get; }
+        [EntityAttribute(3, EntityAttributeType.Enum)] IfcSIPrefix? Prefix { get; }
+        [EntityAttribute(4, EntityAttributeType.Enum)] IfcSIUnitName Name { get; }
     }
 
     public interface IIfcConversionBasedUnit : IIfcNamedUnit
     {
-        IfcLabel Name { get; }
+        [EntityAttribute(3)] IfcLabel Name { get; }
     }
 
     public interface IIfcDerivedUnit : IPersistEntity, IIfcUnit
     {
-        IfcDerivedUnitEnum UnitType { get; }
-        IfcLabel? UserDefinedType { get; }
-    }
-
-    public interface IIfcProject : IPersistEntity
-    {
-        IIfcUnitAssignment UnitsInContext { get; }
+        [EntityAttribute(2, EntityAttributeType.Enum)] IfcDerivedUnitEnum UnitType { get; }
+        [EntityAttribute(3)] IfcLabel? UserDefinedType { get; }
     }
 }

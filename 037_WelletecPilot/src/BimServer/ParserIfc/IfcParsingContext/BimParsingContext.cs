@@ -1,4 +1,5 @@
 using System;
+using Math = System.Math;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,7 @@ using Xbim.Common.Exceptions;
 using Xbim.Common.Metadata;
 using Xbim.Ifc4.GeometryResource;
 using Welletec.Pilot.Bim.Search.SDK;
-using DValue = Welletec.Pilot.BimUtils.DValue;
+using DValue = Welletec.Pilot.DataClasses.DValue;
 using ElementProperty = Welletec.Pilot.BimUtils.ElementProperty;
 using ElementPropertySet = Welletec.Pilot.BimUtils.ElementPropertySet;
 using GridAxis = Welletec.Pilot.BimUtils.GridAxis;
@@ -1351,7 +1352,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                         continue;
                     }
 
-                    var pValue = PropertiesContext.GetIfcValueWithTypeName(prop.NominalValue).value;
+                    var pValue = PropertiesContext.GetIfcValueWithTypeName(prop.NominalValue).Result;
 
                     if (pValue == null)
                     {
@@ -1995,7 +1996,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             }
 
             // Product attributes
-            if (!objectDiffer.AreAttributesEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDeepObjectDiffer.DiffResult.Equal))
+            if (!objectDiffer.AreAttributesEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDifferenceType.None))
             {
                 return false;
             }
@@ -2010,13 +2011,13 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             }
 
             // Material/color
-            if (!objectDiffer.AreStylesEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDeepObjectDiffer.DiffResult.Equal))
+            if (!objectDiffer.AreStylesEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDifferenceType.None))
             {
                 return false;
             }
 
             // Geometry
-            if (!objectDiffer.AreGeometryEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDeepObjectDiffer.DiffResult.Equal))
+            if (!objectDiffer.AreGeometryEqual(newProduct, oldProduct, this, oldContext).Equals(IfcDifferenceType.None))
             {
                 return false;
             }

@@ -5,6 +5,7 @@ using Welletec.Pilot.Bim.ParserIfc.IfcAttributes;
 using Welletec.Pilot.Bim.ParserIfc.IfcParsingContext;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Tools;
+using Welletec.Pilot.DataClasses;
 using Xbim.Common;
 using Xbim.Common.Geometry;
 using Xbim.Common.Metadata;
@@ -81,7 +82,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
         // заполнение информации о кол-вах (элемент IFCElementQuantity)
         private void FillQuantityData(IIfcObjectDefinition objectDefinition, IIfcElementQuantity pQSet)
         {
-            var setName = string.IsNullOrEmpty(pQSet.Name) ? NO_CATEGORY : pQSet.Name;
+            var setName = string.IsNullOrEmpty(pQSet.Name) ? NO_CATEGORY : pQSet.Name.ToString();
             // A queue rather than recursion flattens nested complex quantities: their children are
             // appended and processed with the same set name, to any depth.
             var quantitiesQueue = new Queue<IIfcPhysicalQuantity>(pQSet.Quantities);
@@ -135,7 +136,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
         // заполнение информации о свойствах (элемент IFCPropertySet)
         private void FillPropertyData(IIfcObjectDefinition objectDefinition, IIfcPropertySet pSet)
         {
-            var setName = string.IsNullOrEmpty(pSet.Name) ? NO_CATEGORY : pSet.Name;
+            var setName = string.IsNullOrEmpty(pSet.Name) ? NO_CATEGORY : pSet.Name.ToString();
             // Complex properties are flattened the same way; their children go into the parent set
             // name, so same-named children from different complex properties collide in one set.
             var propertiesQueue = new Queue<IIfcProperty>(pSet.HasProperties);
@@ -208,11 +209,11 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                     break;
 
                 case IExpressBooleanType boolType:
-                    propertyValue.BoolValue = boolType.Value;
+                    propertyValue.Value = boolType.Value;
                     break;
 
                 case IExpressLogicalType logType:
-                    propertyValue.BoolValue = logType.Value;
+                    propertyValue.Value = logType.Value;
                     break;
 
                 case IExpressIntegerType intType:
