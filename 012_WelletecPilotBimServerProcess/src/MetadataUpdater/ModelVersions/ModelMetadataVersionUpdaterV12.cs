@@ -5,8 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Welletec.Pilot.Bim.Search.Indexer;
-using Welletec.Pilot.BimServer.Bootstrapper;
-using Welletec.Pilot.BimServer.ObjectsProcessor;
 using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
 using Welletec.Pilot.BimServer.Process.Data;
 using Welletec.Pilot.BimServer.Process.ObjectCreate;
