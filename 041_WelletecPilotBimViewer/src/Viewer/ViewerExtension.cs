@@ -25,6 +25,7 @@ using Welletec.Pilot.Bim.SDK.ModelStorage;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters.FilterSettings;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.SDK.HotKey;
 using Welletec.Pilot.BimViewer.SDK.Storage;
 using Welletec.Pilot.BimViewer.SDK.Collisions;

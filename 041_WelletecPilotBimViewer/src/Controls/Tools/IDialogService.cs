@@ -17,6 +17,7 @@ using Welletec.Pilot.BimViewer.Viewer.Versions.CompareDialog;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Microsoft.Win32;

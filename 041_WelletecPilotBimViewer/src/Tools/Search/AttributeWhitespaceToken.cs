@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 
 namespace Welletec.Pilot.BimViewer.Tools.Search
 {

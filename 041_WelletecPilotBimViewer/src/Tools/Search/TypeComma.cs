@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 
 namespace Welletec.Pilot.BimViewer.Tools.Search
 {

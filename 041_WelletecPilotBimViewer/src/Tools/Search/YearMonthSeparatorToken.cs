@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 
 namespace Welletec.Pilot.BimViewer.Tools.Search
 {

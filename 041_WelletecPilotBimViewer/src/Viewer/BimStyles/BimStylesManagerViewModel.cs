@@ -20,6 +20,7 @@ using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.Common;
+using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContextThreadDispatcher;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.BimViewer.ViewModel;

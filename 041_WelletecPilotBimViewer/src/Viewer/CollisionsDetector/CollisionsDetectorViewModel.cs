@@ -21,6 +21,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.CollisionsDetector.Interactive3D;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.SDK.Data;
 using Welletec.Pilot.SDK.Menu;
 using Welletec.Prism.Commands;

@@ -9,6 +9,7 @@ using Welletec.Pilot.BimViewer.Tools.FileAssociation;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Prism.Commands;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Newtonsoft.Json;

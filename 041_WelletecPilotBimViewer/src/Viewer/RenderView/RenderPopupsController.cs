@@ -12,6 +12,7 @@ using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Popup;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Theme;
 using System.Windows.Media;
 using res = Welletec.Pilot.BimViewer.Properties.Resources;
 using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Application = System.Windows.Application;
 using Welletec.Pilot.BimIds;
 using System.Windows.Controls;

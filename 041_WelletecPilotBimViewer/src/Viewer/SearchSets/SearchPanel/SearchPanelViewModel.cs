@@ -22,6 +22,7 @@ using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel.ViewModels;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.Common;
+using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContextThreadDispatcher;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
 using log4net;
