@@ -27,6 +27,9 @@ namespace Welletec.Pilot.LocalStorage
 
         private const string PERSONAL_SETTINGS_KEY = "personal:";
         private const string COMMON_SETTINGS_KEY = "common:";
+        // Written with every settings answer, so settings the server gave empty are known as
+        // loaded when the client starts offline.
+        private const string SETTINGS_LOADED_KEY = "loaded";
 
         private readonly object _lock = new object();
         private readonly ILocalStorage _localStorage;
@@ -334,12 +337,18 @@ namespace Welletec.Pilot.LocalStorage
                 _localStorage.DeleteAllNotifications();
         }
 
+        /// <summary>
+        /// Offline the database resolver remembers only the person's id; the cached person of
+        /// that id is kept then.
+        /// </summary>
         public void UpdateDatabaseInfo(DDatabaseInfo info)
         {
             INPerson person = info.Person == null ? null : new NPerson(info.Person);
             lock (_lock)
             {
                 _databaseId = info.DatabaseId;
+                if (person != null && string.IsNullOrEmpty(info.Person.Login))
+                    person = _localStorage.LoadPeople().FirstOrDefault(p => p.Id == person.Id) ?? person;
                 if (person != null)
                     _localStorage.SetCurrentPerson(person);
             }
@@ -812,6 +821,7 @@ namespace Welletec.Pilot.LocalStorage
 
         private void StoreSettings(INSettings settings)
         {
+            _localStorage.UpdateSettings(SETTINGS_LOADED_KEY, DSettingsCollection.Empty);
             foreach (var pair in settings.PersonalSettings)
                 _localStorage.UpdateSettings(PERSONAL_SETTINGS_KEY + pair.Key, pair.Value);
             foreach (var pair in settings.CommonSettings)

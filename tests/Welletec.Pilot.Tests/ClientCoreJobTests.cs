@@ -264,6 +264,31 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public async Task Without_the_server_the_client_core_starts_from_the_cache_of_an_earlier_session()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            var databaseId = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == Database).Id;
+            var cacheFile = Path.Combine(_folder, "Cache", databaseId + ".dbp");
+            var (_, client, repository, root) = await StartAsync(cacheFile, person);
+            var (created, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Cached project");
+            repository.Apply(changeset.Changes, "cached");
+            await Until(() => Saved(repository, created.Id), "the project is saved");
+            client.Dispose();
+
+            // Nothing listens at this address: the context opens the cache the resolver remembers.
+            using var offline = new Client();
+            offline.Build($"http://127.0.0.1:{FreePort()}/{Database}", PersonPassword, cacheFile);
+            var cached = await offline.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Until(() => cached.IsInitialized, "the repository is initialized from the cache");
+            Assert.False(offline.Connection.IsOnline);
+            Assert.Equal("Ivanov", cached.CurrentPerson().DisplayName);
+            var project = cached.GetObjects(new[] { created.Id }).Single();
+            await Until(() => project.DataState == DataState.Loaded, "the project is read from the cache");
+            Assert.Equal("Cached project", project.Attributes["$Title"].StrValue);
+        }
+
+        [Fact]
         public async Task A_wrong_password_is_refused_and_the_context_never_opens_a_cache()
         {
             await CreateDatabaseWithPersonAsync();
