@@ -44,7 +44,10 @@ namespace Welletec.Pilot.BimUtils
 
         public static Guid FromIfcGuid(string ifcGuid)
         {
-            if (ifcGuid == null || ifcGuid.Length != 22)
+            // No GlobalId (the project's parent in the parsing context's hierarchy) is the empty Guid.
+            if (ifcGuid == null)
+                return Guid.Empty;
+            if (ifcGuid.Length != 22)
                 throw new ArgumentException($"'{ifcGuid}' is not an IFC GlobalId", nameof(ifcGuid));
 
             var num = new uint[6];

@@ -485,3 +485,71 @@ namespace Welletec.Pilot.Tests
         }
     }
 }
+
+namespace Welletec.Pilot.Tests
+{
+    using Welletec.Pilot.Bim.ParserInterfaces;
+    using Welletec.Pilot.BimServer.ParserCore;
+    using Welletec.Pilot.BimServer.Process.Data;
+    using Welletec.Pilot.BimServer.Process.FileProcessors;
+    using Welletec.Pilot.BimServer.Process.ObjectCreate;
+    using Welletec.Pilot.BimUtils.Database;
+    using Welletec.Pilot.BimServer.Process;
+    using Welletec.Pilot.BimConverters.Core.ServerOperations;
+    using System.IO;
+
+    /// <summary>
+    /// 037's IFC parser as the worker creates it (012's parser factory) on a small IFC file
+    /// (Data/house.ifc), writing into the worker's model part database (its model part builder).
+    /// </summary>
+    public class BimIfcParserTests
+    {
+        private static (List<IfcNode> nodes, ModelPartDatabaseReader reader, List<IBimProgressStep> steps, string folder) Parse(string ifc)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"ifc-{Guid.NewGuid()}")).FullName;
+            var path = Path.Combine(folder, "house.ifc");
+            File.WriteAllText(path, ifc);
+            var builder = new ModelPartBuilder(null, new FileChangeInfo { FileName = "house.ifc" }, null, new FileStorageProvider(folder, new FileLoader(null)), true);
+            var steps = new List<IBimProgressStep>();
+            using (var storage = builder.CreateBimDatabaseFile(new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc)))
+            using (var parser = new BimParserFactory().GetIfcParser())
+            {
+                storage.InitTransaction();
+                var arguments = new IfcParsingArguments().WithFilePath(path).WithRevision(storage.BmTimestamp).WithModelPartId(Guid.NewGuid())
+                    .WithModelPartName("House").WithIndexDirectory(Path.Combine(folder, "index"));
+                parser.Parse(arguments, new BimDataProvider().WithBMStorage(storage), new BimProgress(x => steps.Add(x.step)), null,
+                    log4net.LogManager.GetLogger(typeof(BimIfcParserTests)));
+            }
+
+            var reader = new ModelPartDatabaseReader(Directory.GetFiles(folder, "*.bm").Single(), null);
+            return (reader.GetAllNodes().ToList(), reader, steps, folder);
+        }
+
+        [Fact]
+        public void IfcFileBecomesTheModelPartsNodesWithTheirHierarchyAndProperties()
+        {
+            var (nodes, reader, steps, folder) = Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "house.ifc")));
+            using (reader)
+            {
+                Guid Id(string ifcGuid) => IfcGuid.FromIfcGuid(ifcGuid);
+                var byId = nodes.ToDictionary(n => n.Guid);
+                Assert.Equal(Guid.Empty, byId[Id("2O2Fr$t4X7Zf8NOew3FLOH")].ParentGuid);
+                // project > site > building > storey > wall
+                Assert.Equal(Id("2O2Fr$t4X7Zf8NOew3FLOH"), byId[Id("1kTvXnbbzCWw8lcMd1dR4o")].ParentGuid);
+                Assert.Equal(Id("1kTvXnbbzCWw8lcMd1dR4o"), byId[Id("0yf_M5JZv9QQXly4dq_zvI")].ParentGuid);
+                Assert.Equal(Id("0yf_M5JZv9QQXly4dq_zvI"), byId[Id("3Hr4SxsFP3xheTD5Tt0Xy8")].ParentGuid);
+                var wall = byId[Id("2XQ$n5SLP5MBLyL442paFx")];
+                Assert.Equal(Id("3Hr4SxsFP3xheTD5Tt0Xy8"), wall.ParentGuid);
+                Assert.Equal(("Wall 1", "IFCWALL"), (wall.Name, wall.Type));
+
+                var attributes = reader.GetIfcNodeAttributes(wall.Guid, wall.Revision);
+                var pset = attributes.Single(s => s.Name == "Pset_WallCommon");
+                Assert.Equal("F90", pset.Properties.Single(p => p.Name == "FireRating").Value.Value);
+                Assert.Equal(1L, pset.Properties.Single(p => p.Name == "IsExternal").Value.Value);
+                // the context indexed the elements for search in the folder the file processor names
+                Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "index"), "*.indexbm2"));
+                Assert.Contains(steps, s => s.Stage == ServerOperationStatus.MeshCreate && s.Progress == 100);
+            }
+        }
+    }
+}

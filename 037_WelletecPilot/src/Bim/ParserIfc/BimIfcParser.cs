@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using log4net;
 using Welletec.Pilot.Bim.ParserCore;
@@ -102,7 +103,14 @@ namespace Welletec.Pilot.Bim.ParserIfc
 
         private BimParsingContext CreateContext(IfcStore model, IfcParsingArguments args, ILog logger, bool needToIndex)
         {
-            var context = new BimParsingContext(model, args, logger, needToIndex && !string.IsNullOrEmpty(args.IndexDirectory));
+            // The file processor names a new folder for the search index and removes it afterwards.
+            needToIndex = needToIndex && !string.IsNullOrEmpty(args.IndexDirectory);
+            if (needToIndex)
+            {
+                Directory.CreateDirectory(args.IndexDirectory);
+            }
+
+            var context = new BimParsingContext(model, args, logger, needToIndex);
             if (!context.Initialize(true, OptimizationParams, out var exception))
             {
                 context.Dispose();
