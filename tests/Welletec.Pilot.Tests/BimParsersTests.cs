@@ -495,6 +495,8 @@ namespace Welletec.Pilot.Tests
     using Welletec.Pilot.BimServer.Process.ObjectCreate;
     using Welletec.Pilot.BimUtils.Database;
     using Welletec.Pilot.BimServer.Process;
+    using Welletec.Pilot.Bim.ParserIfc.IfcStyling;
+    using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
     using Welletec.Pilot.BimConverters.Core.ServerOperations;
     using System.IO;
 
@@ -504,21 +506,30 @@ namespace Welletec.Pilot.Tests
     /// </summary>
     public class BimIfcParserTests
     {
-        private static (List<IfcNode> nodes, ModelPartDatabaseReader reader, List<IBimProgressStep> steps, string folder) Parse(string ifc)
+        private static readonly string House = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "house.ifc"));
+
+        private static (List<IfcNode> nodes, ModelPartDatabaseReader reader, List<IBimProgressStep> steps, string folder) Parse(string ifc, string previous = null)
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"ifc-{Guid.NewGuid()}")).FullName;
             var path = Path.Combine(folder, "house.ifc");
             File.WriteAllText(path, ifc);
+            var previousPath = Path.Combine(folder, "previous.ifc");
+            if (previous != null)
+                File.WriteAllText(previousPath, previous);
             var builder = new ModelPartBuilder(null, new FileChangeInfo { FileName = "house.ifc" }, null, new FileStorageProvider(folder, new FileLoader(null)), true);
             var steps = new List<IBimProgressStep>();
             using (var storage = builder.CreateBimDatabaseFile(new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc)))
             using (var parser = new BimParserFactory().GetIfcParser())
             {
                 storage.InitTransaction();
-                var arguments = new IfcParsingArguments().WithFilePath(path).WithRevision(storage.BmTimestamp).WithModelPartId(Guid.NewGuid())
+                var arguments = new IfcParsingArguments().WithFilePath(path).WithPreviousFilePath(previousPath).WithRevision(storage.BmTimestamp).WithModelPartId(Guid.NewGuid())
                     .WithModelPartName("House").WithIndexDirectory(Path.Combine(folder, "index"));
-                parser.Parse(arguments, new BimDataProvider().WithBMStorage(storage), new BimProgress(x => steps.Add(x.step)), null,
-                    log4net.LogManager.GetLogger(typeof(BimIfcParserTests)));
+                var progress = new BimProgress(x => steps.Add(x.step));
+                var logger = log4net.LogManager.GetLogger(typeof(BimIfcParserTests));
+                if (previous == null)
+                    parser.Parse(arguments, new BimDataProvider().WithBMStorage(storage), progress, null, logger);
+                else
+                    parser.ParseDelta(arguments, new BimDataProvider().WithBMStorage(storage), progress, null, logger);
             }
 
             var reader = new ModelPartDatabaseReader(Directory.GetFiles(folder, "*.bm").Single(), null);
@@ -528,7 +539,7 @@ namespace Welletec.Pilot.Tests
         [Fact]
         public void IfcFileBecomesTheModelPartsNodesWithTheirHierarchyAndProperties()
         {
-            var (nodes, reader, steps, folder) = Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "house.ifc")));
+            var (nodes, reader, steps, folder) = Parse(House);
             using (reader)
             {
                 Guid Id(string ifcGuid) => IfcGuid.FromIfcGuid(ifcGuid);
@@ -550,6 +561,55 @@ namespace Welletec.Pilot.Tests
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "index"), "*.indexbm2"));
                 Assert.Contains(steps, s => s.Stage == ServerOperationStatus.MeshCreate && s.Progress == 100);
             }
+        }
+
+        [Fact]
+        public void ADeltaParseWritesOnlyTheChangedProducts()
+        {
+            var changed = House.Replace("IFCLABEL('F90')", "IFCLABEL('F120')");
+            var (nodes, reader, _, _) = Parse(changed, House);
+            using (reader)
+            {
+                // the project (its units compare by value) and the spatial structure are unchanged; the wall's property changed
+                var node = Assert.Single(nodes);
+                Assert.Equal("Wall 1", node.Name);
+                Assert.Equal("F120", reader.GetIfcNodeAttributes(node.Guid, node.Revision)
+                    .Single(s => s.Name == "Pset_WallCommon").Properties.Single(p => p.Name == "FireRating").Value.Value);
+            }
+        }
+
+        /// <summary>The errors the file processor reports for a file the parser cannot take.</summary>
+        [Theory]
+        [InlineData("'IFC5'", "#1=IFCWALL('2XQ$n5SLP5MBLyL442paFx',$,'W',$,$,$,$,$,$);", "File cannot be parsed, unsupported IFC schema: IFC5")]
+        [InlineData("'IFC4'", "#1=IFCWALL('2XQ$n5SLP5MBLyL442paFx',$,'W',$,$,$,$,$,$);", "IfcProject is missing")]
+        public void AFileThatCannotBeParsedFailsWithTheReason(string schema, string data, string reason)
+        {
+            var ifc = $"ISO-10303-21;HEADER;FILE_SCHEMA(({schema}));ENDSEC;DATA;{data}ENDSEC;END-ISO-10303-21;";
+            Assert.Equal(reason, Assert.ThrowsAny<Exception>(() => Parse(ifc)).Message);
+        }
+
+        /// <summary>
+        /// The parsing context's placement tree (the single root placement is the world system,
+        /// children compose with their parents) and style resolution (a styled item's surface
+        /// colour, else the type's standard colour).
+        /// </summary>
+        [Fact]
+        public void PlacementsComposeAndStylesColourTheProducts()
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.ifc");
+            File.WriteAllText(path, House.Replace("#21=IFCLOCALPLACEMENT($,#6);", "#21=IFCLOCALPLACEMENT($,#23);"));
+            using var model = Xbim.Ifc.IfcStore.Open(path);
+            using var context = new BimParsingContext(model, new IfcParsingArguments(), log4net.LogManager.GetLogger(typeof(BimIfcParserTests)));
+            Assert.True(context.Initialize(true, new OptimizationParams(), out _));
+            var wall = context.GetProductById(50);
+
+            // the site's own placement (1000, 2000) is the world system; building +1000/+2000, storey +3000
+            var transform = context.GetRepresentationTransform((54, -1), wall);
+            Assert.Equal((1000d, 2000d, 3000d), (transform.OffsetX, transform.OffsetY, transform.OffsetZ));
+            // a millimetre model: one millimetre a model unit
+            Assert.Equal(1, context.GetScaleFactor(), 6);
+            Assert.Equal(0xCC3333FFu, context.GetIfcColor(54, wall));
+            Assert.Equal(BimIfcColors.GetStandardColor("IFCSITE").ToUint(), context.GetIfcColor(0, context.GetProductById(20)));
         }
     }
 }

@@ -353,7 +353,7 @@ public class IfcDeepObjectDiffer : IfcDiffer
         if (type == EntityAttributeType.None)
             return string.Intern(first.ToString()!) == string.Intern(second.ToString()!);
 
-        return first == second;
+        return Equals(first, second);
     }
 
     /// <summary>
