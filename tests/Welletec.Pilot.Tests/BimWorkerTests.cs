@@ -41,8 +41,8 @@ namespace Welletec.Pilot.Tests
     /// The BIM server worker's connection to the server as the daemon builds it (set up as
     /// ServerJobsTests does): its session (012 RemoteSource, as ServerStorage.Start opens it) signs
     /// in under the BIM server's licence type, and its command service serves the operations journal
-    /// to clients through the server. The file processing itself (ServerStorage, BimProcess) waits
-    /// for the parsers (see README).
+    /// to clients through the server. Its IFC parser is tested in BimIfcParserTests; a task reaches
+    /// the file processing only on a server with BIM server licences.
     /// </summary>
     public sealed class BimWorkerTests : IAsyncLifetime
     {
