@@ -56,7 +56,7 @@ namespace Xbim.IO.Memory
 {
     using Xbim.Common.Configuration;
 
-    /// <summary>Stand-in for the in-memory model provider registration (no model opens here).</summary>
+    /// <summary>Stand-in for the in-memory model provider registration (the stand-in's IfcStore keeps every model in memory).</summary>
     public static class MemoryModelServiceExtensions
     {
         public static XbimServiceBuilder AddMemoryModel(this XbimServiceBuilder builder) => builder;

@@ -105,6 +105,16 @@ namespace Xbim.Common.Step21
                 Expect('=');
             }
             SkipSpace();
+            if (Peek() == '(')
+            {
+                // A complex instance, (NAME1(...) NAME2(...)): kept as an entity of no declared type.
+                SkipBalanced();
+                record.Name = string.Empty;
+                record.Attributes = new List<object>();
+                Expect(';');
+                return record;
+            }
+
             record.Name = ReadName();
             var value = ReadValue();
             record.Attributes = value as List<object> ?? new List<object>();
@@ -210,6 +220,22 @@ namespace Xbim.Common.Step21
                     sb.Append(s[i]);
             }
             return sb.ToString();
+        }
+
+        private void SkipBalanced()
+        {
+            var depth = 0;
+            do
+            {
+                var ch = _text[_pos++];
+                if (ch == '\'')
+                {
+                    _pos--;
+                    ReadString();
+                }
+                else if (ch == '(') depth++;
+                else if (ch == ')') depth--;
+            } while (depth > 0);
         }
 
         private string ReadName() => ReadWhile(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-').ToUpperInvariant();

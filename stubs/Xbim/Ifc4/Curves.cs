@@ -1,6 +1,7 @@
 // Stand-in for Xbim.Ifc4.Interfaces (Xbim.Essentials): the IFC geometry resource interfaces
-// (placements, directions, curves and their segments) with the members the project reads. No IFC
-// model can be opened here, so no object implements them.
+// (placements, directions, curves and their segments) with the members the project reads. The stand-in's
+// model (IfcStore) implements them for an IFC file's entities; a member without a schema position
+// ([EntityAttribute]) reads empty.
 using System.Collections.Generic;
 using Xbim.Common;
 using Xbim.Ifc4.MeasureResource;

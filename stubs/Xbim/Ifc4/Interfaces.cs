@@ -1,6 +1,6 @@
 // Stand-in for Xbim.Ifc4.Interfaces (Xbim.Essentials): the IFC entity interfaces the project
-// names, with the members it reads. No IFC model can be opened here, so no object implements
-// them.
+// names, with the members it reads. The stand-in's model (IfcStore) implements them for an IFC
+// file's entities; a member without a schema position ([EntityAttribute]) reads empty.
 using System.Collections.Generic;
 using Xbim.Common.Metadata;
 

@@ -1,6 +1,7 @@
 // Stand-in for Xbim.Ifc4.Interfaces (Xbim.Essentials): the IFC profile definitions, CSG primitives
-// and topology entities (vertices, edges) with the members the project reads. No IFC model can be
-// opened here, so no object implements them.
+// and topology entities (vertices, edges) with the members the project reads. The stand-in's model
+// (IfcStore) implements them for an IFC file's entities; their members carry no schema position
+// ([EntityAttribute]) yet and read empty (they only feed the kernel, which is not here).
 using Xbim.Common;
 using Xbim.Ifc4.MeasureResource;
 
