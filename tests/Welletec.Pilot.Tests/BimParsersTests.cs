@@ -504,13 +504,23 @@ namespace Welletec.Pilot.Tests
     /// 037's IFC parser as the worker creates it (012's parser factory) on a small IFC file
     /// (Data/house.ifc), writing into the worker's model part database (its model part builder).
     /// </summary>
-    public class BimIfcParserTests
+    public class BimIfcParserTests : IDisposable
     {
+        private readonly List<string> _folders = new List<string>();
+
+        public void Dispose() => _folders.ForEach(f => Directory.Delete(f, true));
+
+        private string NewFolder()
+        {
+            _folders.Add(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"ifc-{Guid.NewGuid()}")).FullName);
+            return _folders.Last();
+        }
+
         private static readonly string House = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "house.ifc"));
 
-        private static (List<IfcNode> nodes, ModelPartDatabaseReader reader, List<IBimProgressStep> steps, string folder) Parse(string ifc, string previous = null)
+        private (List<IfcNode> nodes, ModelPartDatabaseReader reader, List<IBimProgressStep> steps, string folder) Parse(string ifc, string previous = null)
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"ifc-{Guid.NewGuid()}")).FullName;
+            var folder = NewFolder();
             var path = Path.Combine(folder, "house.ifc");
             File.WriteAllText(path, ifc);
             var previousPath = Path.Combine(folder, "previous.ifc");
@@ -596,7 +606,7 @@ namespace Welletec.Pilot.Tests
         [Fact]
         public void PlacementsComposeAndStylesColourTheProducts()
         {
-            var path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.ifc");
+            var path = Path.Combine(NewFolder(), "house.ifc");
             File.WriteAllText(path, House.Replace("#21=IFCLOCALPLACEMENT($,#6);", "#21=IFCLOCALPLACEMENT($,#23);"));
             using var model = Xbim.Ifc.IfcStore.Open(path);
             using var context = new BimParsingContext(model, new IfcParsingArguments(), log4net.LogManager.GetLogger(typeof(BimIfcParserTests)));
