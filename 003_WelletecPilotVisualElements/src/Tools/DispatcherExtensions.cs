@@ -12,5 +12,17 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             return dispatcher.BeginInvoke(action, priority);
         }
+
+        /// <summary>
+        /// Runs the action on the dispatcher's thread and returns when it has run: at once when
+        /// called on that thread, else through Invoke at the given priority.
+        /// </summary>
+        public static void RunSync(this Dispatcher dispatcher, Action action, DispatcherPriority priority = DispatcherPriority.Normal)
+        {
+            if (dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.Invoke(action, priority);
+        }
     }
 }

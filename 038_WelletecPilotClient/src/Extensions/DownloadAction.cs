@@ -56,7 +56,7 @@ namespace Welletec.Pilot.Client.Extensions
                 _operation = loadFactory.Create(_spec.File);
                 EventHandler<FileLoadOperationCompletedEventArgs> completedEventHandler = (o, e) =>
                 {
-                    succeed = _operation.State == FileLoadOperationState.Success;
+                    succeed = _operation.State == FileLoadOperationState.Completed;
                     ev.Set();
                 };
                 _operation.Completed += completedEventHandler;

@@ -15,6 +15,7 @@ namespace Welletec.Pilot.Client.Extensions
         public INFile File { get; set; }
         public string Title { get; set; }
         public string InstalledFolder { get; set; }
+        public string TempFolder { get; set; }
         public bool ShowBalloonNotification { get; set; }
 
         public ExtensionSpecification(Guid objectId, Guid fileId)

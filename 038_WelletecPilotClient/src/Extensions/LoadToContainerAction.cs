@@ -1,7 +1,6 @@
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.PluginLoader.ClientHost;
-using Welletec.Pilot.SDK.Services;
 using Welletec.Pilot.VisualElements;
 using System;
 using System.Collections.Generic;

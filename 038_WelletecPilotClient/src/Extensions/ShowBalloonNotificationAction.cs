@@ -1,7 +1,6 @@
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
-using Welletec.Pilot.SDK.Services;
 using Hardcodet.Wpf.TaskbarNotification;
 using System.Threading;
 using sRes = Welletec.Pilot.Client.Properties.Resources;

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Reports;
+using Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView;
 
 namespace Welletec.Pilot.Client.Reports
 {

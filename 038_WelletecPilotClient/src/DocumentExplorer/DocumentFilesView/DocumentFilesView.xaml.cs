@@ -46,9 +46,9 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
         }
 
         /// <summary>
-        /// Stored per session. A version mismatch goes to Convert, which returns false.
+        /// Kept on this computer. A version mismatch goes to Convert, which returns false.
         /// </summary>
-        [SerializableSetting( StoreKind.Session, Version = 1 )]
+        [SerializableSetting( StoreKind.Local, Version = 1 )]
         public GridLayoutInfoS GridLayout
         {
             get { return GridLayoutInfoS.FromDataGrid( documentFilesDataGrid ); }

@@ -13,6 +13,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 {

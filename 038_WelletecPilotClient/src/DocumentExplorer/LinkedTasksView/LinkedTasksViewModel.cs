@@ -29,6 +29,7 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 {
