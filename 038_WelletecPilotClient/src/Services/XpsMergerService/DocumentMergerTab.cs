@@ -1,4 +1,3 @@
-using Welletec.Pilot.Client.Plugin.Xps.XpsMerger.ViewModel;
 using Welletec.Pilot.ClientCore;
 using System.Threading.Tasks;
 using System.Windows;
