@@ -5,6 +5,7 @@ using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client
 {

@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client
 {

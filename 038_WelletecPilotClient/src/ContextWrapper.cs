@@ -15,6 +15,7 @@ using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common.Connection;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client
 {

@@ -61,6 +61,7 @@ using Microsoft.Win32;
 using System.Threading;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Unity.Resolution;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client
 {

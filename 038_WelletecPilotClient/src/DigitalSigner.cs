@@ -10,6 +10,7 @@ using Welletec.Pilot.PluginObjects.CrossDomainObjects;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client
 {

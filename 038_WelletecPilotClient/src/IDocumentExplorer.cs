@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.XpsRender.RenderToImage;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.XpsRender.RenderToImage;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client
 {

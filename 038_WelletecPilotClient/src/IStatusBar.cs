@@ -1,6 +1,7 @@
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Themes;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client
 {

@@ -4,6 +4,7 @@ using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client
 {

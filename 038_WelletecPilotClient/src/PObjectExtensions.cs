@@ -1,3 +1,5 @@
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 namespace Welletec.Pilot.Client
 {
     using System.Linq;

@@ -6,6 +6,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client
 {

@@ -7,6 +7,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client
 {

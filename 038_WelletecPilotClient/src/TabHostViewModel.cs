@@ -21,6 +21,7 @@ using Xceed.Wpf.AvalonDock.Layout;
 using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Client.Services.UnsavedChangesService;
 using StandardTabType = Welletec.Pilot.SDK.StandardTabType;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client
 {

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Data;
 using System.Windows.Markup;
 using Welletec.Pilot.Theme.Controls;
+using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -1,6 +1,7 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Extensions;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 namespace Welletec.Pilot.Client.Controls
 {
     using System;

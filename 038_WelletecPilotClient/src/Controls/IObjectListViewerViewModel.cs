@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Controls.Navigation;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client.Controls
 {

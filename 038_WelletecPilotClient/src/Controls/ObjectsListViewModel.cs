@@ -37,6 +37,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
+using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

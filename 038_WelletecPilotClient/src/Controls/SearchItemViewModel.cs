@@ -23,6 +23,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
+using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

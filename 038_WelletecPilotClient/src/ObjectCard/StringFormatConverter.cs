@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.ObjectCard
 {

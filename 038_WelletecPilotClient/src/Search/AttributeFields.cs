@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Core.Search;
+using Welletec.Pilot.Common.Search;
 using Welletec.Pilot.SDK.Search.Fields;
 
 namespace Welletec.Pilot.Client.Search

@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {

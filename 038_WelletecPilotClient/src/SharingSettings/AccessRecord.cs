@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {

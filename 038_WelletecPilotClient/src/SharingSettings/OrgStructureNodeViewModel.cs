@@ -14,6 +14,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.Client.Dialogs.SharingSettings.OrgStructure;
 using Welletec.Pilot.Theme;
 using System.Windows;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {

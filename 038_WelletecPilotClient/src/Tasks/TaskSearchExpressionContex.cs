@@ -13,6 +13,9 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.PresetItems;
 using System.Linq;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Controls.Search.Tools;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 
 namespace Welletec.Pilot.Client.Tasks
 {

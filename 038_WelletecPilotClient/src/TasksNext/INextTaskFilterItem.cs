@@ -1,5 +1,6 @@
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Server.Api.Contracts;
+using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

@@ -1,3 +1,4 @@
+using Welletec.Pilot.ProjectionsRepository;
 namespace Welletec.Pilot.Client.Chats.ChatEdit
 {
     using ClientCore;

@@ -2,6 +2,7 @@ using System.Windows;
 using Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Client.ObjectCard;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard
 {

@@ -13,6 +13,9 @@ using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 
 namespace Welletec.Pilot.Client.Controls.Search
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.ObjectsExplorer
 {

@@ -3,6 +3,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 
 namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
 {

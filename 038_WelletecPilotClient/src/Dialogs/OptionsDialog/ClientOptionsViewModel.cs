@@ -28,6 +28,7 @@ using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Themes;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VirtualFileSystem;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 {

@@ -20,6 +20,7 @@ using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 {

@@ -4,6 +4,7 @@ using System.IO;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 {

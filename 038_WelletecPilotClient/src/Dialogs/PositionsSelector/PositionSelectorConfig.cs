@@ -1,5 +1,6 @@
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses.Configuration;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
 {

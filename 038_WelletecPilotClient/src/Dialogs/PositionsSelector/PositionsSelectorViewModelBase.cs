@@ -13,6 +13,7 @@ using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.Client.Dialogs.SharingSettings.OrgStructure;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
 {

@@ -6,6 +6,8 @@ using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.RecycleBin
 {

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 {

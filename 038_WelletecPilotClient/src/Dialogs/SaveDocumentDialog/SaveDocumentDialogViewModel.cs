@@ -14,6 +14,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 {

@@ -3,6 +3,7 @@ using System.Globalization;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 {

@@ -17,6 +17,7 @@ using CommonServiceLocator;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 {

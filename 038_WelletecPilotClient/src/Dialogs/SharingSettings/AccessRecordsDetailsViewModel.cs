@@ -14,6 +14,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.Controls.Access;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.DateRuleControl;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Dialogs.SharingSettings
 {

@@ -3,6 +3,7 @@ using Welletec.Pilot.Client.Dialogs.TaskDialog.ViewModels;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 
 namespace Welletec.Pilot.Client.Dialogs.TaskDialog
 {

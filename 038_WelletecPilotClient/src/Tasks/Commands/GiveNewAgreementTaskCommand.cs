@@ -26,6 +26,7 @@ using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps.Signature;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {

@@ -7,6 +7,8 @@ using Welletec.Pilot.Core;
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Controls.TagsManager;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {

@@ -14,6 +14,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools.Commands;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {

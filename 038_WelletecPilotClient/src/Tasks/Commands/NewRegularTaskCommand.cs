@@ -3,6 +3,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOperations;
 using Welletec.Pilot.DataClasses;
 using System;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {

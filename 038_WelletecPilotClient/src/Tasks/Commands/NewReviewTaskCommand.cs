@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOperations;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {

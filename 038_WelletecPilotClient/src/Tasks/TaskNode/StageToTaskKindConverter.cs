@@ -1,6 +1,7 @@
 using Welletec.Pilot.Theme.Tools;
 using System;
 using System.Globalization;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Tasks.TaskNode
 {

@@ -3,6 +3,7 @@ using System.Globalization;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 
 namespace Welletec.Pilot.Client.Tasks.TaskNode

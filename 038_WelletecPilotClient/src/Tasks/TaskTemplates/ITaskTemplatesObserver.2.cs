@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.TaskTemplates
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.TaskTemplates
 {

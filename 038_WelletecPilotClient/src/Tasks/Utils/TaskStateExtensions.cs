@@ -2,6 +2,7 @@ using System;
 using System.Windows.Media;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.Theme;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.Utils
 {

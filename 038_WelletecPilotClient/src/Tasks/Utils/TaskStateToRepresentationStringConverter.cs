@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Core.WorkFlow;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.Utils
 {

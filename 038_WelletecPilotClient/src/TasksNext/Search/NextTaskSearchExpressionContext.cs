@@ -16,6 +16,7 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSearchEx
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
+using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext.Search
 {

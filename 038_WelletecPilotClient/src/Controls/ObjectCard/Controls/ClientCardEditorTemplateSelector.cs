@@ -1,6 +1,7 @@
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.DataClasses;
 using System.Windows;
+using Welletec.Pilot.Client.ObjectCard;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Controls
 {

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 namespace Welletec.Pilot.Client.Controls.ObjectCard.ExtendedDateTime
 {
     using System;

@@ -4,6 +4,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
 {

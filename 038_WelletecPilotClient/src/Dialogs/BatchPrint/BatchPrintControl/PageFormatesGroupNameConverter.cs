@@ -6,6 +6,7 @@ using System.Windows;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
 {

@@ -25,6 +25,7 @@ using log4net;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Media;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.VirtualFileSystem;
 using System.Windows.Media;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {

@@ -19,6 +19,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
 using Welletec.Pilot.Client.Properties;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.Client.Tools;
 using System;
 using System.Windows.Media;
 using Welletec.Pilot.Client.Common;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {

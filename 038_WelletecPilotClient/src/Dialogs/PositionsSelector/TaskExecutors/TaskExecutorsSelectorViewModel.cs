@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 {

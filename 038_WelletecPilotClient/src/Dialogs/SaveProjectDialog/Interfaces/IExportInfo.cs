@@ -1,4 +1,5 @@
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Interfaces
 {

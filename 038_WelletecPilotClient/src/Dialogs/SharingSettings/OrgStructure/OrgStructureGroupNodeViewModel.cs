@@ -12,6 +12,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Properties;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
 
 #endregion
 

@@ -8,6 +8,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Welletec.Pilot.Client.SharingSettings;
 using System.Collections;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.SharingSettings.Tools
 {

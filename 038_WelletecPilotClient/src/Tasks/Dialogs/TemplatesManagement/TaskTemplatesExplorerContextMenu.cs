@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Extensions;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
 {

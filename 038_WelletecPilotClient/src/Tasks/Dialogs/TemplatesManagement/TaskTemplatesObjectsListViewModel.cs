@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Controls.ListView;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
 {

@@ -1,6 +1,7 @@
 using System.Linq;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.TaskDetails.ViewModels
 {

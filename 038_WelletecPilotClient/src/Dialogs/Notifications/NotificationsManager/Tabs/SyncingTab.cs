@@ -8,6 +8,7 @@ using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.Client.Tools;
 using System;
 using System.Windows.Media;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager.Tabs
 {

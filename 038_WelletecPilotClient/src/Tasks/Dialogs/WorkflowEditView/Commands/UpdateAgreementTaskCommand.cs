@@ -21,6 +21,7 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 using IContext = Welletec.Pilot.ClientCore.IContext;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 {

@@ -1,6 +1,7 @@
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages;
 using System;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
 {

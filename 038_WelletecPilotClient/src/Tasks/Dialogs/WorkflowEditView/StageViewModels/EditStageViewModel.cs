@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages;
 using System;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
 {

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 #pragma warning disable 612, 618
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
 {

@@ -3,6 +3,7 @@ using System.Globalization;
 using Welletec.Pilot.Client.Controls.DateTimeView;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.Translations;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages
 {

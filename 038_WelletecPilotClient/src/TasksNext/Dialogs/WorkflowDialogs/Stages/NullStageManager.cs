@@ -1,5 +1,6 @@
 using Welletec.Pilot.Theme.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages
 {

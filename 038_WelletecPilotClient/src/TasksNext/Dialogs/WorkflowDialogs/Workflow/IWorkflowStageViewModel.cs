@@ -3,6 +3,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {

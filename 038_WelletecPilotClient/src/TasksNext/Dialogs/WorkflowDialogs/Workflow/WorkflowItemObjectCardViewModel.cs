@@ -19,6 +19,8 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.Client.ObjectCard;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {

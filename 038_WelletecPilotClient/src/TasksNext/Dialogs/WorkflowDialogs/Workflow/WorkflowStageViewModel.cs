@@ -22,6 +22,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {

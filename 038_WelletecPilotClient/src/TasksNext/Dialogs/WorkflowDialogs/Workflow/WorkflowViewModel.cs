@@ -24,6 +24,7 @@ using Welletec.Pilot.Theme.Common;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.DragAndDrop;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {

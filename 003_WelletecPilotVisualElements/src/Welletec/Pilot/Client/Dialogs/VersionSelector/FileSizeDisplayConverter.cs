@@ -2,10 +2,11 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Welletec.Pilot.VisualElements;
-using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
 
 namespace Welletec.Pilot.Client.Dialogs.VersionSelector
 {
+    // inside the namespace, so that 038's Welletec.Pilot.Client.LocalizationResources does not hide it
+    using LocalizationResources = Welletec.Pilot.VisualElements.Properties.Resources;
     public class FileSizeDisplayConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

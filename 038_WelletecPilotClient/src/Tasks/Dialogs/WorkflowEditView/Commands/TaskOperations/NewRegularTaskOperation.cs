@@ -10,6 +10,7 @@ using Welletec.Pilot.Client.Tasks.TaskAttachments;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOperations
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Client.Controls.DateTimeView;
 using Welletec.Pilot.Translations;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems
 {

@@ -10,6 +10,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.ExecutorItems
 {
