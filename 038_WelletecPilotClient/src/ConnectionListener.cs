@@ -3,6 +3,7 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client
 {

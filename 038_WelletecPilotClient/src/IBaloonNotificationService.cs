@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Client
     /// <summary>
     /// Shows a tray balloon with a title, message and icon.
     /// </summary>
-    public interface IBaloonNotificationService
+    public interface IBalloonNotificationService
     {
         void ShowBaloon(string title, string message, BalloonIcon icon);
     }

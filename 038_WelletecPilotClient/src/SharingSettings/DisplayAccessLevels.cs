@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Theme;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {

@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {

@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.Controls.DateTimeView;
 using Microsoft.Practices.Prism.Commands;
 using System;
 using System.Windows.Input;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 {

@@ -9,6 +9,7 @@ using System.Xml;
 using System;
 using Welletec.Pilot.SDK;
 using System.Linq;
+using Welletec.Pilot.Client.ProjectImport;
 #endregion
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities

@@ -13,6 +13,7 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Properties;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
+using Welletec.Pilot.Core;
 
 #endregion
 

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Markup;
 using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Dialogs.SharingSettings.Tools
 {
