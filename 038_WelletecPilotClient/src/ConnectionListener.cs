@@ -2,6 +2,8 @@ using System;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client
 {

@@ -5,6 +5,8 @@ using System.Linq;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {

@@ -12,6 +12,8 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Properties;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
+using Welletec.Pilot.Core;
 
 #endregion
 
