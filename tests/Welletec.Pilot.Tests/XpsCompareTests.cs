@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.DocumentComparer.DataStructures;
 using Welletec.Pilot.DocumentComparer.OverlayEngine;
 using Xunit;
 
@@ -43,6 +44,39 @@ namespace Welletec.Pilot.Tests
             var page = Page(60, 50);
             Assert.Null(AreaMatcher.Find(new InkImage(10, 10, new byte[100]), page));
             Assert.Null(AreaMatcher.Find(Page(70, 20), page));
+        }
+        // Scroll alignment of two compared documents: anchors on pages, placed by the page tops.
+        [Fact]
+        public void Alignment_maps_offsets_between_documents_through_anchors_placed_on_their_pages()
+        {
+            var map = new AlignmentMap(new[]
+            {
+                new AlignmentAnchor(0, 100, 0, 130, 1),
+                new AlignmentAnchor(1, 40, 1, 40, 1),
+                new AlignmentAnchor(5, 0, 0, 0, 2), // no page 5 in the first document: dropped
+            });
+
+            var projection = map.Project(new double[] { 0, 1000 }, new double[] { 0, 1100 });
+
+            Assert.Equal(80, projection.Forward(50));
+            Assert.Equal(635, projection.Forward(570));
+            Assert.Equal(1140, projection.Forward(1040));
+            Assert.Equal(2100, projection.Forward(2000));
+            Assert.Equal(1040, projection.Backward(1140));
+            Assert.True(projection.IsWithinMatch(500, true));
+            Assert.False(projection.IsWithinMatch(50, true));
+        }
+
+        [Fact]
+        public void Alignment_is_the_identity_without_page_tops_and_no_match_across_runs()
+        {
+            var map = new AlignmentMap(new[] { new AlignmentAnchor(0, 10, 0, 20, 1), new AlignmentAnchor(0, 90, 0, 70, 2) });
+
+            Assert.Equal(55, map.Project(null, new double[] { 0 }).Forward(55));
+            var projection = map.Project(new double[] { 0 }, new double[] { 0 });
+            Assert.False(projection.IsWithinMatch(50, true));
+            Assert.Equal(45, projection.Forward(50));
+            Assert.True(new AlignmentMap(null).IsEmpty);
         }
     }
 }
