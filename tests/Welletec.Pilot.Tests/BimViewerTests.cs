@@ -8,6 +8,7 @@ using Welletec.Pilot.Bim.Search.SDK.Builders;
 using Welletec.Pilot.Bim.Search.SDK.Searchers;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
 using Welletec.Pilot.Bim.Search.SDK.Services;
+using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
@@ -102,6 +103,22 @@ namespace Welletec.Pilot.Tests
         {
             Assert.False(BimIdsParser.IsValidIDSFile(Ids("", "0.9.7"), out var version));
             Assert.Equal("0.9.7", version);
+        }
+
+        [Fact]
+        public void The_import_refuses_a_file_that_is_not_IDS_1_0_or_has_a_specification_without_applicability_and_says_why()
+        {
+            Assert.True(IdsSchemaValidator.IsValidIDSFile(Ids("<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>"), out var none));
+            Assert.Equal("", none);
+
+            Assert.False(IdsSchemaValidator.IsValidIDSFile(Ids("", "0.9.7"), out var errors));
+            Assert.Equal(new[] { "IDS version 0.9.7 is not supported, only 1.0.", "Specification 'S' has no applicability facet." },
+                errors.Split(Environment.NewLine));
+
+            var notIds = Path.Combine(_dir, "walls.xml");
+            File.WriteAllText(notIds, "<walls/>");
+            Assert.False(IdsSchemaValidator.IsValidIDSFile(notIds, out errors));
+            Assert.Contains("not <ids>", errors);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Welletec.Pilot.BimViewer.Controls.Tools;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.BimViewer.Data
 {
@@ -58,7 +59,7 @@ namespace Welletec.Pilot.BimViewer.Data
             return repository.SubscribeObjects(new[] { id })
                 .TakeUntil(cancelled)
                 .ObserveOn(scheduler)
-                .Where(o => o.State == DataState.Loaded || o.State == DataState.NotExist)
+                .Where(o => o.State == DataState.Loaded || o.State == DataState.NonExistent)
                 .FirstOrDefaultAsync().ToTask(ct);
         }
     }

@@ -93,6 +93,8 @@ namespace Welletec.Pilot.BimViewer.Controls.ToolbarItems
             }
         }
 
+        bool IToolbarItem.IsEnabled => IsEnabled ?? true;
+
         public bool ShowCaption
         {
             get => _showCaption;

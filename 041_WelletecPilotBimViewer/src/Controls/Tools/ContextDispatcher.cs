@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Threading;
-using Welletec.Pilot.BimViewer.Model;
 
 namespace Welletec.Pilot.BimViewer.Controls.Tools
 {

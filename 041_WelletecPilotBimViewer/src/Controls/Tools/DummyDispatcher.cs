@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Welletec.Pilot.BimViewer.Model;
 
 namespace Welletec.Pilot.BimViewer.Controls.Tools
 {

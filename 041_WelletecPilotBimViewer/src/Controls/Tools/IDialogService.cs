@@ -10,7 +10,6 @@ using Welletec.Pilot.BimViewer.Controls.Dialogs;
 using Welletec.Pilot.BimViewer.Dialogs;
 using Welletec.Pilot.BimViewer.ViewModel.BimObjectVersions;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
-using Welletec.Pilot.BimViewer.Viewer.RenderView.ScreenShots;
 using Welletec.Pilot.BimViewer.Viewer.SearchSets.Dialogs;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.BimViewer.Viewer.Versions.CompareDialog;

@@ -15,7 +15,6 @@ using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimViewer.Controls.Themes;
 using Welletec.Pilot.BimViewer.Controls.ToolbarItems;
 using Welletec.Pilot.BimViewer.Controls.Tools;
-using Welletec.Pilot.BimViewer.Controls.TreeItems;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Data.AsyncServices;
 using Welletec.Pilot.BimViewer.Properties;
@@ -415,7 +414,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                     maxOccures != null ? (long)maxOccures : -1,
                     false);
                 // Relation names start with a role prefix and may end with ":" and a cardinality;
-                // with no suffix or an unparsable one the cardinality stays Required.
+                // with no suffix or an unparsable one the cardinality stays Expected.
                 var applicabilityRelations = dataObject.Relations.Where(x => x.Name.StartsWith("bimMCApplicability"));
                 var requirementRelations = dataObject.Relations.Where(x => x.Name.StartsWith("bimMCRequirement"));
                 var applicabilitiesRes = new List<BimModelCheckerSearchItem>();
@@ -424,7 +423,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                 {
                     var applicability = await _repository.GetObjectAsync(applicabilityRel.TargetId, _dispatcher);
                     var split = applicabilityRel.Name.Split(':');
-                    var cardinality = BimCardinality.Required;
+                    var cardinality = BimCardinality.Expected;
                     if (split.Count() == 2)
                     {
                         Enum.TryParse(split[1], out cardinality);
@@ -451,7 +450,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                 {
                     var applicability = await _repository.GetObjectAsync(applicabilityRel.TargetId, _dispatcher);
                     var split = applicabilityRel.Name.Split(':');
-                    var cardinality = BimCardinality.Required;
+                    var cardinality = BimCardinality.Expected;
                     if (split.Count() == 2)
                     {
                         Enum.TryParse(split[1], out cardinality);

@@ -31,5 +31,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         public string SearchSetReferences { get; }
         public BimCardinality BimCardinality { get; }
         public bool IsImported { get; set; }
+
+        /// <summary>
+        /// Selected in the schema's list of checks (the delete and preview commands act on it).
+        /// </summary>
+        public bool IsSelectedVM { get; set; }
     }
 }

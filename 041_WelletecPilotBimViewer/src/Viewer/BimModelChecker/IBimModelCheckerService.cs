@@ -38,6 +38,6 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         /// set.
         /// </summary>
         BimModelCheckerSearchItem CreateModelCheckSearchSet(Guid id, Guid parentSearchId, string name, string searchSetState, string selectionSetState,
-            string searchSetReferencesState, IBimModelCheckerCommandSource parent, BimCardinality cardinality, bool isImported);  
+            string searchSetReferencesState, IBimModelCheckerCommandSource parent, BimCardinality cardinality = BimCardinality.Expected, bool isImported = false);  
     }
 }

@@ -6,8 +6,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
     public class IdsImportState
     {
         /// <summary>
-        /// Tuple items are unnamed: Item1 is the string, Item2 the Guid.
+        /// The search set folders an import creates, by id: their name and parent folder.
         /// </summary>
-        public Dictionary<Guid, (string, Guid)> Folders { get; set; } = new Dictionary<Guid, (string, Guid)>();
+        public Dictionary<Guid, (string name, Guid parentId)> Folders { get; set; } = new Dictionary<Guid, (string name, Guid parentId)>();
     }
 }

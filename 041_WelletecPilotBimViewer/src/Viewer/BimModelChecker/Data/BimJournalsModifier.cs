@@ -4,7 +4,6 @@ using System.Linq;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Data;
-using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Search;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK;
@@ -159,14 +158,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data
 
             foreach (var applicability in applicabilities)
             {
-                _modifier.AddTwoWayRelation(id, applicability, ObjectRelationType.Assignment, BimCardinalityToRelationConverter.GetRelation("bimMCApplicability", BimCardinality.AlwaysRequired));
+                _modifier.AddTwoWayRelation(id, applicability, ObjectRelationType.Assignment, BimCardinalityToRelationConverter.GetRelation("bimMCApplicability", BimCardinality.Expected));
             }
 
             if (requirements != null)
             {
                 foreach (var requirement in requirements)
                 {
-                    _modifier.AddTwoWayRelation(id, requirement, ObjectRelationType.Assignment, BimCardinalityToRelationConverter.GetRelation("bimMCRequirement", BimCardinality.AlwaysRequired));
+                    _modifier.AddTwoWayRelation(id, requirement, ObjectRelationType.Assignment, BimCardinalityToRelationConverter.GetRelation("bimMCRequirement", BimCardinality.Expected));
                 }
             }
         }

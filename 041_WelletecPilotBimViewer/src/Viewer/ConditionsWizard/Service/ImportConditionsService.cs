@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Welletec.Pilot.BimUtils.BimModelChecker.Interfaces;
 using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
 using Welletec.Pilot.BimViewer.Controls.Tools;
