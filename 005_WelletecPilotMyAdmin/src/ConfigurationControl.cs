@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.MyAdmin
 {
@@ -100,7 +102,7 @@ namespace Welletec.Pilot.MyAdmin
             // Types of any other kind are ignored.
             switch (type.Kind)
             {
-                case TypeKind.Structural:
+                case TypeKind.User:
                     MergeUserType(metadata, type);
                     break;
                 case TypeKind.System:

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.MyAdmin
 {

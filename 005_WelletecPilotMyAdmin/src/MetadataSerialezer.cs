@@ -1,5 +1,6 @@
 using System.IO;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using ProtoBuf;
 
 namespace Welletec.Pilot.MyAdmin
