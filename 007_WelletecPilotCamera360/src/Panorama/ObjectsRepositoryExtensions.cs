@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.SDK;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
 
 namespace Welletec.Pilot.Camera360.Panorama
 {
