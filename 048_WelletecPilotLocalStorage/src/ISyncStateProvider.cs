@@ -23,6 +23,7 @@ namespace Welletec.Pilot.LocalStorage
     {
         Synchronized,
         AwaitingForSynchronization,
-        SynchronizationAborted
+        SynchronizationAborted,
+        MustCheckout
     }
 }

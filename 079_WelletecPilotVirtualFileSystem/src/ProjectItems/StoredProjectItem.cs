@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Common;
+using static Welletec.Pilot.Core.ImmutableExtensions;
+using AccessCalculator = Welletec.Pilot.Core.AccessCalculator;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
@@ -55,7 +57,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             // partial data.
             if (StorageItem.DataState != DataState.Loaded)
                 return;
-            if (notificationType == NotificationType.Loaded)
+            if (notificationType == NotificationType.Object)
             {
                 // A reload can change rights, so the cached access level is dropped before the
                 // refresh.
@@ -74,7 +76,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         private void InvalidateVisibility()
         {
             SetHideFlag(HideFlags.ForbiddenObject, AccessCalculator.IsForbidden(_storageItem.Source), NotificationMode.Notify);
-            SetHideFlag(HideFlags.NonExistent, _storageItem.DataState == DataState.NotFound, NotificationMode.Notify);
+            SetHideFlag(HideFlags.NonExistent, _storageItem.DataState == DataState.NonExistent, NotificationMode.Notify);
         }
 
         private void InvalidateName()

@@ -126,7 +126,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
 
         // Write access is checked before any handle is allocated, so a refused open leaves nothing
         // registered.
-        if ((fi.flags & (LibC.O_WRONLY | LibC.O_RDWR | LibC.O_TRUNC)) != 0 && !_controller.ValidateAccess(item, DataClasses.AccessLevel.EDIT))
+        if ((fi.flags & (LibC.O_WRONLY | LibC.O_RDWR | LibC.O_TRUNC)) != 0 && !_controller.ValidateAccess(item, DataClasses.AccessLevel.Edit))
         {
             return -LibC.EACCES;
         }
@@ -247,7 +247,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
             return -LibC.EISDIR;
         }
 
-        if (!_controller.ValidateAccess(item, DataClasses.AccessLevel.EDIT))
+        if (!_controller.ValidateAccess(item, DataClasses.AccessLevel.Edit))
         {
             return -LibC.EACCES;
         }
@@ -337,7 +337,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
         // Temporary files, such as editor scratch files, skip the CREATE rights check. They are
         // still subject to the prohibited-type check below.
         if (!_tempFileDetector.IsTempFile(name) &&
-            !_controller.ValidateAccess(folder, DataClasses.AccessLevel.CREATE))
+            !_controller.ValidateAccess(folder, DataClasses.AccessLevel.Create))
         {
             return -LibC.EACCES;
         }
@@ -390,7 +390,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
             return -LibC.EACCES;
         }
 
-        if (!_controller.ValidateAccess(folder, DataClasses.AccessLevel.CREATE))
+        if (!_controller.ValidateAccess(folder, DataClasses.AccessLevel.Create))
         {
             return -LibC.EACCES;
         }
@@ -423,14 +423,14 @@ internal class FuseVirtualDrive : FuseFileSystemBase
         }
 
         // Temporary files may be deleted without DELETE rights.
-        if (item is not TempFile && !_controller.ValidateAccess(item, DataClasses.AccessLevel.DELETE))
+        if (item is not TempFile && !_controller.ValidateAccess(item, DataClasses.AccessLevel.Delete))
         {
             return -LibC.EACCES;
         }
 
         // Deletion is queued, not immediate, which allows Create to restore the file at the same
         // path.
-        _deleteQueue.Delete(item);
+        _deleteQueue.Delete(item, DeleteMode.DeleteContent);
 
         return 0;
     }
@@ -459,7 +459,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
 
         // Rights are checked before the type, so a non-folder without DELETE rights gets EACCES,
         // not ENOTDIR.
-        if (!_controller.ValidateAccess(dir, DataClasses.AccessLevel.DELETE))
+        if (!_controller.ValidateAccess(dir, DataClasses.AccessLevel.Delete))
         {
             return -LibC.EACCES;
         }
@@ -474,7 +474,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
             return -LibC.ENOTEMPTY;
         }
 
-        _deleteQueue.Delete(dir);
+        _deleteQueue.Delete(dir, DeleteMode.DeleteContent);
         return 0;
     }
 
@@ -520,7 +520,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
                 targetItem.ReplaceWith(oldItem);
 
                 if ((flags & LibC.RENAME_EXCHANGE) == 0)
-                    _deleteQueue.Delete(oldItem);
+                    _deleteQueue.Delete(oldItem, DeleteMode.MarkAsDeleted);
                 
                 return 0;
             }
@@ -550,7 +550,7 @@ internal class FuseVirtualDrive : FuseFileSystemBase
         // CREATE on the target, DELETE on the source and move approval.
         if (oldParentFolder == newParentFolder)
         {
-            if (!_controller.ValidateAccess(oldItem, DataClasses.AccessLevel.RENAME))
+            if (!_controller.ValidateAccess(oldItem, DataClasses.AccessLevel.EditAttributes))
             {
                 return -LibC.EACCES;
             }
@@ -561,8 +561,8 @@ internal class FuseVirtualDrive : FuseFileSystemBase
             // Moving into a temporary-file name skips all rights checks.
             if (!_tempFileDetector.IsTempFile(newName))
             {
-                if (!_controller.ValidateAccess(newParentFolder, DataClasses.AccessLevel.CREATE) ||
-                    !_controller.ValidateAccess(oldItem, DataClasses.AccessLevel.DELETE) ||
+                if (!_controller.ValidateAccess(newParentFolder, DataClasses.AccessLevel.Create) ||
+                    !_controller.ValidateAccess(oldItem, DataClasses.AccessLevel.Delete) ||
                     !_controller.ValidateMoveAccess(oldItem, oldParentFolder, newParentFolder))
                 {
                     return -LibC.EACCES;
@@ -677,9 +677,9 @@ internal class FuseVirtualDrive : FuseFileSystemBase
         {
             // Folders appear writable only with CREATE rights. Files appear writable only with
             // EDIT rights.
-            return _controller.ValidateAccess(item, DataClasses.AccessLevel.CREATE) ? FuseConst.ST_MODE_DIRECTORY_WRITABLE : FuseConst.ST_MODE_DIRECTORY_READONLY;
+            return _controller.ValidateAccess(item, DataClasses.AccessLevel.Create) ? FuseConst.ST_MODE_DIRECTORY_WRITABLE : FuseConst.ST_MODE_DIRECTORY_READONLY;
         }
 
-        return _controller.ValidateAccess(item, DataClasses.AccessLevel.EDIT) ? FuseConst.ST_MODE_FILE_WRITABLE : FuseConst.ST_MODE_FILE_READONLY;
+        return _controller.ValidateAccess(item, DataClasses.AccessLevel.Edit) ? FuseConst.ST_MODE_FILE_WRITABLE : FuseConst.ST_MODE_FILE_READONLY;
     }
 }
