@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using Welletec.Pilot.Client.ProjectFiles;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;

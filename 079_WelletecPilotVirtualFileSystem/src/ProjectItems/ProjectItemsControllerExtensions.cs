@@ -1,6 +1,5 @@
 using System;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.StandardAttributes;
 
 namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using log4net;
+using Tmds.Fuse;
+using Tmds.Linux;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Common.DataProtection;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.LicenseCoreShared;
+using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.LocalStorage.Messages;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Fuse;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
+using Welletec.Pilot.VirtualFileSystem.Queues;
+using Welletec.Pilot.VirtualFileSystem.Settings;
+using Welletec.Pilot.VirtualFileSystem.Utils;
+using Xunit;
+using SettingsProvider = Welletec.Pilot.ProjectionsRepository.SettingsProvider;
+using ObjectsLoader = Welletec.Pilot.ClientCore.ObjectsLoader;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// The Linux drive's job: 057's file-system operations (FuseVirtualDrive) over 079's items and
+    /// queues, joined as 079's storage session joins them, on the client core as 006 builds it,
+    /// against the daemon-built server. /dev/fuse is root's only here, so the operations are called
+    /// directly, on the storage queue as the FUSE thread calls them.
+    /// </summary>
+    public sealed class VirtualDriveJobTests : ServerTestBase
+    {
+        private sealed class Client : IExceptionListener, IDatabaseListener, ISyncListener, IConnectionSettingsStore,
+            IProjectItemStateChangedNotifier, IDisposable
+        {
+            public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
+            public readonly ConnectionListener Connection = new ConnectionListener();
+            public readonly TaskCompletionSource<ProjectionsRepository.ProjectionsRepository> Repository =
+                new TaskCompletionSource<ProjectionsRepository.ProjectionsRepository>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public readonly List<IDisposable> Parts = new List<IDisposable>();
+            public Context Context;
+
+            public bool HandleError(Exception ex) { Errors.Enqueue(ex); return true; }
+            public void Updating() { }
+            public void Ready() { }
+            public void Error(Exception exception) => Errors.Enqueue(exception);
+            public void AddSyncObject(Guid id, string title) { }
+            public void RemoveSyncObject(Guid id) { }
+            public ConnectionParams ConnectionSettings { get; set; }
+            public Tokens Tokens { get; set; }
+            public string GetConnectionString() => null;
+
+            // The drive's item events (the session hands them to the shell listeners).
+            public void AddItemStateListener(IProjectItemStateListener listener) { }
+            public void FileAdded(Guid id, string path, ProjectFileState state, NotificationTrigger trigger, bool shown) { }
+            public void FileRemoved(Guid id, string path, NotificationTrigger trigger, bool shown) { }
+            public void FileEdited(Guid id, string path, ProjectFileState state, NotificationTrigger trigger, bool shown) { }
+            public void DirectoryAdded(Guid id, string path, ProjectFileState state, NotificationTrigger trigger, bool shown) { }
+            public void DirectoryRemoved(Guid id, string path, NotificationTrigger trigger, bool shown) { }
+            public void FileStateChanged(Guid id, string path, ProjectFileState newState, NotificationTrigger trigger, bool shown) { }
+            public void DirectoryStateChanged(Guid id, string path, ProjectFileState newState, NotificationTrigger trigger, bool shown) { }
+
+            // As LinuxContextWrapper.BuildContext (006): the context, then the repository on 079's
+            // prioritized queue.
+            public void Build(string url, string password, string cacheFile)
+            {
+                var listeners = new DataProviderListenerAggregator();
+                var syncState = new SyncStateProviderThreadSafe(new SyncStateProvider(listeners));
+                var messagesListeners = new MessagesProviderListenerAggregator();
+                var dispatcher = new DummyDispatcher();
+                Context = new Context(LicenseCodes.PILOT_ENTERPRISE);
+                Context.Build(Connection, ConnectionCredentials.GetConnectionCredentials(url, PersonLogin, password.ConvertToSecureString()),
+                    RemoteDatabaseIdResolverFactory.Instance, new LocalCacheDatabaseResolver(cacheFile), null, this, this, listeners,
+                    messagesListeners, this, syncState, isOnline =>
+                    {
+                        var queue = new PrioritizedQueue(this, new DummyPrioritizedQueueProfiler());
+                        var repository = new ProjectionsRepository.ProjectionsRepository(Context.DataProvider, dispatcher, syncState,
+                            Context.MessagesProvider, new DummyChangeProcessor(), Context.SubscriptionManager, queue, new ContextThreadDispatcherAdapter(queue));
+                        listeners.AddListener(repository);
+                        messagesListeners.AddListener(repository);
+                        repository.Initialize();
+                        Repository.SetResult(repository);
+                    }, new DefaultChunkSizeStrategy(), null, this, null, CallServiceDecorator.Undecorated, new ExtensionsReloader(), false, 500);
+            }
+
+            // As PilotStorageSession.Initialize (079) makes the drive's parts and FuseVirtualFileSystem
+            // (057) the drive.
+            public (FuseVirtualDrive Drive, ProjectItemsController Controller) Mount(ProjectionsRepository.ProjectionsRepository repository, string archiveFolder)
+            {
+                var queue = repository.Queue;
+                var storageDispatcher = repository.StorageDispatcher;
+                var fileStorage = Context.FileStorage;
+                var objectsLoader = new ObjectsLoader(repository, new DispatchingConnectionListener(storageDispatcher, Connection),
+                    new ContextThreadDispatcherAdapter(queue), OperationPriority.Normal);
+                var commitQueue = new CommitQueue(repository, fileStorage, queue, this, null);
+                var deleteQueue = new DeleteQueue(queue);
+                var downloadQueue = new DownloadQueue(fileStorage, queue, this, new DefaultChunkSizeStrategy());
+                var settingsProvider = new SettingsProvider(repository, storageDispatcher);
+                var logger = LogManager.GetLogger(typeof(VirtualDriveJobTests));
+                var fileTypes = new FileTypesStorage(repository, logger, storageDispatcher);
+                var storageSettings = new StorageSettings(settingsProvider, fileTypes);
+                var tempFileDetector = new TempFileDetector(settingsProvider);
+                var tempFileStorage = new TempFileStorage(archiveFolder, this, storageSettings, storageDispatcher);
+                ProjectItemsController controller = null;
+                queue.Invoke(() => controller = new ProjectItemsController(repository, fileStorage, objectsLoader, new NullablePilotStorageDialogService(), this,
+                    commitQueue, deleteQueue, downloadQueue, tempFileStorage, tempFileDetector, storageSettings, new LinuxPlatformSpecifics()), 0);
+                Parts.Add(controller);
+                Parts.Add(deleteQueue);
+                Parts.Add(commitQueue);
+                var drive = new FuseVirtualDrive(controller, new OpenedFilesMonitor(null), deleteQueue, tempFileDetector,
+                    new List<IOpenCloseController>(), fileTypes);
+                return (drive, controller);
+            }
+
+            public void Dispose()
+            {
+                foreach (var part in Parts)
+                    part.Dispose();
+                Parts.Clear();
+                Context?.Dispose();
+                Context = null;
+            }
+        }
+
+        private static async Task Until(Func<bool> condition, string what)
+        {
+            for (var i = 0; i < 300 && !condition(); i++)
+                await Task.Delay(100);
+            Assert.True(condition(), what);
+        }
+
+        private static byte[] P(string path) => Encoding.UTF8.GetBytes(path);
+
+        // The FUSE thread (FuseVirtualDriveThread) runs each operation on the storage queue.
+        private static T OnQueue<T>(IPrioritizedQueue queue, Func<T> operation)
+        {
+            var result = default(T);
+            queue.Invoke(() => result = operation(), 0);
+            return result;
+        }
+
+        // What ReadDir lists (DirectoryContent hands entries to libfuse's filler, so the folder's
+        // children are read as ReadDir reads them), each found by GetAttr.
+        private static List<string> List(IPrioritizedQueue queue, FuseVirtualDrive drive, ProjectItemsController controller, string path)
+        {
+            return OnQueue(queue, () =>
+            {
+                var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                if (!(controller.GetProjectItemByPath(parts) is IFolderItem folder))
+                    return null;
+                var stat = new stat();
+                return folder.Children.Select(x => x.Name)
+                    .Where(x => drive.GetAttr(P(path.TrimEnd('/') + "/" + x), ref stat, null) == 0).ToList();
+            });
+        }
+
+        [Fact]
+        public async Task The_drive_lists_and_reads_what_Pilot_holds_and_sends_a_file_written_to_it_and_refuses_writes_where_it_must()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
+            using var client = new Client();
+            client.Build($"{_url}/{Database}", PersonPassword, Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp"));
+            var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Until(() => repository.IsInitialized, "the repository is initialized");
+            var root = repository.GetObjects(new[] { DObject.RootId }).Single();
+            await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+
+            // In Pilot: a project with a folder holding a file.
+            var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
+            repository.Apply(changeset.Changes, "new project");
+            var docsId = Guid.NewGuid();
+            var planId = Guid.NewGuid();
+            var modifier = repository.NewModifier();
+            modifier.CreateProjectFolder(docsId, project.Id, "Docs");
+            modifier.CreateProjectFile(planId, docsId, "plan.txt").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("hello")),
+                DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow), new FileStorageProvider(client.Context.FileStorage));
+            modifier.Apply();
+            await Until(() => repository.GetCachedObject(planId)?.LastChange > 0 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized,
+                "the server saved the file");
+
+            var (drive, controller) = client.Mount(repository, Path.Combine(_folder, "Drive"));
+            var queue = repository.Queue;
+            await controller.MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
+
+            // Listed and read through the drive.
+            await Until(() => List(queue, drive, controller, "/")?.Contains("Project A") == true, "the project is on the drive");
+            await Until(() => List(queue, drive, controller, "/Project A")?.Contains("Docs") == true, "the folder is listed");
+            await Until(() => List(queue, drive, controller, "/Project A/Docs")?.Contains("plan.txt") == true, "the file is listed");
+            var info = new FuseFileInfo();
+            Assert.Equal(0, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref info)));
+            var buffer = new byte[64];
+            var read = OnQueue(queue, () => drive.Read(P("/Project A/Docs/plan.txt"), 0, buffer, ref info));
+            Assert.Equal("hello", Encoding.UTF8.GetString(buffer, 0, read));
+            OnQueue(queue, () => { drive.Release(P("/Project A/Docs/plan.txt"), ref info); return 0; });
+
+            // Written through the drive: a new file reaches Pilot, new content of a file is sent.
+            var created = new FuseFileInfo();
+            Assert.Equal(0, OnQueue(queue, () => drive.Create(P("/Project A/Docs/new.txt"), 0, ref created)));
+            OnQueue(queue, () => { drive.Release(P("/Project A/Docs/new.txt"), ref created); return 0; });
+            var newId = OnQueue(queue, () => ((ProjectFile)controller.GetProjectItemByPath(new[] { "Project A", "Docs", "new.txt" })).StorageItem.Id);
+            var opened = new FuseFileInfo { flags = LibC.O_WRONLY | LibC.O_TRUNC };
+            Assert.Equal(0, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref opened)));
+            var written = Encoding.UTF8.GetBytes("written");
+            Assert.Equal(written.Length, OnQueue(queue, () => drive.Write(P("/Project A/Docs/plan.txt"), 0, written, ref opened)));
+            OnQueue(queue, () => { drive.Release(P("/Project A/Docs/plan.txt"), ref opened); return 0; });
+            await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
+                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the new content is sent");
+
+            // The drive's rules: nothing is made at the top, a project is not renamed, a frozen
+            // file refuses writing.
+            var atTop = new FuseFileInfo();
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Create(P("/loose.txt"), 0, ref atTop)));
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Rename(P("/Project A"), P("/Project B"), 0)));
+            var freeze = repository.NewModifier();
+            freeze.EditObject(planId).SetState(ObjectState.Frozen);
+            freeze.Apply();
+            await Until(() => OnQueue(queue, () => repository.GetObject(planId).StateInfo.State) == ObjectState.Frozen, "the file is frozen");
+            var refused = new FuseFileInfo { flags = LibC.O_WRONLY };
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref refused)));
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Truncate(P("/Project A/Docs/plan.txt"), 0, null)));
+            Assert.Empty(client.Errors);
+
+            // The server holds them (one session a person: the client leaves first).
+            client.Dispose();
+            var other = await ConnectAsync();
+            await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
+            var onServer = await other.GetServerAsyncApi().GetObjectsAsync(new[] { planId, newId });
+            Assert.Equal(written.Length, onServer.Single(x => x.Id == planId).ActualFileSnapshot.Files.Single().Body.Size);
+            Assert.Equal("new.txt", onServer.Single(x => x.Id == newId).Attributes["$Title"].StrValue);
+        }
+    }
+}
