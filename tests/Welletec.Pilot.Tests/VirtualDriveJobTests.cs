@@ -204,40 +204,48 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("hello", Encoding.UTF8.GetString(buffer, 0, read));
             OnQueue(queue, () => { drive.Release(P("/Project A/Docs/plan.txt"), ref info); return 0; });
 
-            // Written through the drive: a new file reaches Pilot, new content of a file is sent.
+            // Written through the drive: a new file with its content reaches the server.
             var created = new FuseFileInfo();
             Assert.Equal(0, OnQueue(queue, () => drive.Create(P("/Project A/Docs/new.txt"), 0, ref created)));
+            var written = Encoding.UTF8.GetBytes("written");
+            Assert.Equal(written.Length, OnQueue(queue, () => drive.Write(P("/Project A/Docs/new.txt"), 0, written, ref created)));
             OnQueue(queue, () => { drive.Release(P("/Project A/Docs/new.txt"), ref created); return 0; });
             var newId = OnQueue(queue, () => ((ProjectFile)controller.GetProjectItemByPath(new[] { "Project A", "Docs", "new.txt" })).StorageItem.Id);
-            var opened = new FuseFileInfo { flags = LibC.O_WRONLY | LibC.O_TRUNC };
-            Assert.Equal(0, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref opened)));
-            var written = Encoding.UTF8.GetBytes("written");
-            Assert.Equal(written.Length, OnQueue(queue, () => drive.Write(P("/Project A/Docs/plan.txt"), 0, written, ref opened)));
-            OnQueue(queue, () => { drive.Release(P("/Project A/Docs/plan.txt"), ref opened); return 0; });
-            await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
-                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the new content is sent");
+            await Until(() => repository.GetCachedObject(newId)?.ActualFileSnapshot.Files.Count == 1
+                && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the written file is sent");
 
-            // The drive's rules: nothing is made at the top, a project is not renamed, a frozen
-            // file refuses writing.
+            // The drive's rules: a file edited here while Pilot got another version is in
+            // conflict; nothing is made at the top, a project is not renamed, a frozen file refuses
+            // writing.
+            var editing = new FuseFileInfo { flags = LibC.O_WRONLY };
+            Assert.Equal(0, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref editing)));
+            OnQueue(queue, () => drive.Write(P("/Project A/Docs/plan.txt"), 0, Encoding.UTF8.GetBytes("mine"), ref editing));
+            var theirs = repository.NewModifier();
+            theirs.EditObject(planId).CreateSnapshot("theirs").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("theirs")),
+                DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow), new FileStorageProvider(client.Context.FileStorage));
+            theirs.Apply();
+            await Until(() => OnQueue(queue, () => controller.GetProjectItemByPath(new[] { "Project A", "Docs", "plan.txt" }).State
+                .HasFlag(ProjectFileState.Conflicted)), "the edited file is in conflict");
+
             var atTop = new FuseFileInfo();
             Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Create(P("/loose.txt"), 0, ref atTop)));
             Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Rename(P("/Project A"), P("/Project B"), 0)));
             var freeze = repository.NewModifier();
-            freeze.EditObject(planId).SetState(ObjectState.Frozen);
+            freeze.EditObject(newId).SetState(ObjectState.Frozen);
             freeze.Apply();
-            await Until(() => OnQueue(queue, () => repository.GetObject(planId).StateInfo.State) == ObjectState.Frozen, "the file is frozen");
+            await Until(() => OnQueue(queue, () => repository.GetObject(newId).StateInfo.State) == ObjectState.Frozen, "the file is frozen");
             var refused = new FuseFileInfo { flags = LibC.O_WRONLY };
-            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Open(P("/Project A/Docs/plan.txt"), ref refused)));
-            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Truncate(P("/Project A/Docs/plan.txt"), 0, null)));
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Open(P("/Project A/Docs/new.txt"), ref refused)));
+            Assert.Equal(-LibC.EACCES, OnQueue(queue, () => drive.Truncate(P("/Project A/Docs/new.txt"), 0, null)));
             Assert.Empty(client.Errors);
 
             // The server holds them (one session a person: the client leaves first).
             client.Dispose();
             var other = await ConnectAsync();
             await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
-            var onServer = await other.GetServerAsyncApi().GetObjectsAsync(new[] { planId, newId });
-            Assert.Equal(written.Length, onServer.Single(x => x.Id == planId).ActualFileSnapshot.Files.Single().Body.Size);
-            Assert.Equal("new.txt", onServer.Single(x => x.Id == newId).Attributes["$Title"].StrValue);
+            var sent = (await other.GetServerAsyncApi().GetObjectsAsync(new[] { newId })).Single();
+            Assert.Equal("new.txt", sent.Attributes["$Title"].StrValue);
+            Assert.Equal(written.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Sends edited project files to Pilot on a worker of its own: once nothing was written to a
-    /// file for a second, its revision is frozen and added to its object (a new snapshot when it
-    /// had a body already) through the repository, whose upload sends the content.
+    /// file for a second, its revision is frozen and added to its object in a new snapshot
+    /// through the repository, whose upload sends the content.
     /// </summary>
     public class CommitQueue : ICommitQueue
     {
@@ -101,9 +101,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             var fileId = file.PrepareForCommit();
             var modifier = _repository.NewModifier();
             var change = modifier.EditObject(file.StorageItem.Id);
-            var hadBody = file.StorageItem.ActualFileSnapshot?.Files.Any() == true;
-            if (hadBody)
-                change.CreateSnapshot(string.Empty);
+            // The revision goes into a new, time-stamped actual snapshot; a file without a body yet
+            // has an undated empty one, which the server takes for no snapshot at all.
+            change.CreateSnapshot(string.Empty);
             change.AddLocalFile(fileId, file.Name, file.CreationTime, file.LastAccessTime, file.LastWriteTime, new FileStorageProvider(_fileStorage));
             if (unlock)
                 change.Unlock();
