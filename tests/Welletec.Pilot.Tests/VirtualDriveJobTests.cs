@@ -214,6 +214,19 @@ namespace Welletec.Pilot.Tests
             await Until(() => repository.GetCachedObject(newId)?.ActualFileSnapshot.Files.Count == 1
                 && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the written file is sent");
 
+            // An editor's save: a temporary file (kept on the local disk, not in Pilot) written and
+            // renamed over the file gives the file its content, which is sent.
+            var temp = new FuseFileInfo();
+            Assert.Equal(0, OnQueue(queue, () => drive.Create(P("/Project A/Docs/~new.tmp"), 0, ref temp)));
+            Assert.IsType<TempFile>(OnQueue(queue, () => controller.GetProjectItemByPath(new[] { "Project A", "Docs", "~new.tmp" })));
+            var saved = Encoding.UTF8.GetBytes("saved");
+            OnQueue(queue, () => drive.Write(P("/Project A/Docs/~new.tmp"), 0, saved, ref temp));
+            OnQueue(queue, () => { drive.Release(P("/Project A/Docs/~new.tmp"), ref temp); return 0; });
+            Assert.Equal(0, OnQueue(queue, () => drive.Rename(P("/Project A/Docs/~new.tmp"), P("/Project A/Docs/new.txt"), 0)));
+            await Until(() => repository.GetCachedObject(newId).PreviousFileSnapshots.Count == 2
+                && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the saved content is sent");
+            Assert.Equal(2, repository.GetCachedObject(docsId).Children.Count);
+
             // The drive's rules: a file edited here while Pilot got another version is in
             // conflict; nothing is made at the top, a project is not renamed, a frozen file refuses
             // writing.
@@ -245,7 +258,7 @@ namespace Welletec.Pilot.Tests
             await other.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), null);
             var sent = (await other.GetServerAsyncApi().GetObjectsAsync(new[] { newId })).Single();
             Assert.Equal("new.txt", sent.Attributes["$Title"].StrValue);
-            Assert.Equal(written.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
+            Assert.Equal(saved.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
         }
     }
 }

@@ -128,6 +128,9 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
                 from.CopyTo(to);
             }
             SetLastWriteTime(DateTime.UtcNow);
+            // Nobody holds it open, so no close will send it.
+            if (!IsOpened && _stream.IsEdited && !_isInCommitQueue)
+                _commitQueue.Enqueue(this);
         }
 
         /// <summary>
