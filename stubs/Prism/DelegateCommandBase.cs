@@ -3,7 +3,9 @@
 // input-gesture texts the program's tooltips read. The program's Prism build made its commands
 // property-changed sources (derived commands call NotifyOfPropertyChange), so this one derives from
 // Caliburn.Micro's PropertyChangedBase, and implemented the Theme's IRaiseCanExecuteChangedCommand
-// (the client hands its commands out as such).
+// (the client hands its commands out as such). Caption and Icon are the new-tab page's button texts
+// and image (the client and the plug-in host set them); the stand-in builds for net10.0, where WPF's
+// ImageSource is not at hand, so Icon holds the ImageSource as an object.
 using System;
 using System.Windows.Input;
 
@@ -14,6 +16,8 @@ namespace Microsoft.Practices.Prism.Commands
         private readonly Action<object> _executeMethod;
         private readonly Func<object, bool> _canExecuteMethod;
         private bool _isActive;
+        private string _caption;
+        private object _icon;
 
         protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
         {
@@ -36,6 +40,26 @@ namespace Microsoft.Practices.Prism.Commands
                     return;
                 _isActive = value;
                 IsActiveChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public string Caption
+        {
+            get { return _caption; }
+            set
+            {
+                _caption = value;
+                NotifyOfPropertyChange(nameof(Caption));
+            }
+        }
+
+        public object Icon
+        {
+            get { return _icon; }
+            set
+            {
+                _icon = value;
+                NotifyOfPropertyChange(nameof(Icon));
             }
         }
 

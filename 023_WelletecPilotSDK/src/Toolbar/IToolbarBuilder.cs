@@ -1,8 +1,9 @@
+using System;
 using System.Collections.Generic;
 
 namespace Welletec.Pilot.SDK.Toolbar
 {
-    public interface IToolbarBuilder
+    public interface IToolbarBuilder : IDisposable
     {
         void AddSeparator(int index);
         IToolbarButtonItemBuilder AddButtonItem(string name, int index);

@@ -1,8 +1,9 @@
+using System;
 using System.Windows.Media;
 
 namespace Welletec.Pilot.SDK.Toolbar
 {
-    public interface IToolbarButtonItemBuilder
+    public interface IToolbarButtonItemBuilder : IDisposable
     {
         IToolbarButtonItemBuilder WithHeader(string header);
         IToolbarButtonItemBuilder WithIcon(byte[] svgIcon);
