@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.ClientCore;
-using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.SDK.Data
 {

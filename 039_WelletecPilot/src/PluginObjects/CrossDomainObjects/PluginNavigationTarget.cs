@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.SDK.Data;
-using Welletec.Pilot.ClientCore;
-using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
 {
