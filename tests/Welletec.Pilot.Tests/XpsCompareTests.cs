@@ -45,6 +45,7 @@ namespace Welletec.Pilot.Tests
             Assert.Null(AreaMatcher.Find(new InkImage(10, 10, new byte[100]), page));
             Assert.Null(AreaMatcher.Find(Page(70, 20), page));
         }
+
         // Scroll alignment of two compared documents: anchors on pages, placed by the page tops.
         [Fact]
         public void Alignment_maps_offsets_between_documents_through_anchors_placed_on_their_pages()

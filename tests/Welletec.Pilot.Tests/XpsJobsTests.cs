@@ -8,6 +8,7 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Welletec.Pilot.PDF2XPS;
 using Welletec.Pilot.XpsRender.Merger;
+using Welletec.Pilot.XpsRender.Tools;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -83,6 +84,18 @@ namespace Welletec.Pilot.Tests
             var writer = XmlWriter.Create(new StringWriter());
             Assert.Throws<ArgumentException>(() => XpsReader.RenameResource(reader, writer,
                 new Dictionary<string, string> { ["/A/img.png"] = "/x.png", ["/B/img.png"] = "/y.png" }));
+        }
+
+        // Where the client and the merger save a file: a free numbered name, unless overwriting.
+        [Fact]
+        public void Save_path_takes_a_free_numbered_name_unless_told_to_overwrite()
+        {
+            File.WriteAllText(Path.Combine(_dir, "plan_print.pdf"), "");
+            File.WriteAllText(Path.Combine(_dir, "plan_print (1).pdf"), "");
+
+            Assert.Equal(Path.Combine(_dir, "plan_print (2).pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", false, postfix: "_print"));
+            Assert.Equal(Path.Combine(_dir, "plan_print.pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", true, postfix: "_print"));
+            Assert.Equal(Path.Combine(_dir, "a_b.xps"), IoUtils.GetSafeFileName("a/b", _dir, ".xps"));
         }
     }
 }

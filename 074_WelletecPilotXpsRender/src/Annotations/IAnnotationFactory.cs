@@ -1,6 +1,5 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations.Filters;
-using Welletec.Pilot.Common.AppUpdates;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
