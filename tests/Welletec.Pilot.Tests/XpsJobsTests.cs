@@ -8,6 +8,7 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Welletec.Pilot.PDF2XPS;
 using Welletec.Pilot.XpsRender.Merger;
+using Welletec.Pilot.XpsRender.Printer.Common;
 using Welletec.Pilot.XpsRender.Tools;
 using Xunit;
 
@@ -96,6 +97,25 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(Path.Combine(_dir, "plan_print (2).pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", false, postfix: "_print"));
             Assert.Equal(Path.Combine(_dir, "plan_print.pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", true, postfix: "_print"));
             Assert.Equal(Path.Combine(_dir, "a_b.xps"), IoUtils.GetSafeFileName("a/b", _dir, ".xps"));
+        }
+
+        // The page ranges the merger's numbering skips and the printer prints: "1-3, 7, 10-8".
+        [Fact]
+        public void Page_ranges_give_their_pages_in_the_order_written()
+        {
+            Assert.Equal(new[] { 1, 2, 3, 7, 10, 9, 8 }, PagesPrintOrder.Parse("1-3, 7, 10-8", 10));
+            Assert.Equal(new[] { 1, 2, 3 }, PagesPrintOrder.IntArray(1, 3));
+            Assert.True(PagesPrintOrder.Validate("2 - 4", 4));
+        }
+
+        [Fact]
+        public void Page_ranges_out_of_the_document_or_malformed_give_no_pages()
+        {
+            foreach (var ranges in new[] { "0", "11", "1-11", "1--3", "a", "1,,2", "", null })
+            {
+                Assert.False(PagesPrintOrder.Validate(ranges, 10));
+                Assert.Empty(PagesPrintOrder.Parse(ranges, 10));
+            }
         }
     }
 }
