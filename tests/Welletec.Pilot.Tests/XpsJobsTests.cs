@@ -8,6 +8,8 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Welletec.Pilot.PDF2XPS;
 using Welletec.Pilot.XpsRender.Merger;
+using Welletec.Pilot.XpsRender.Printer.Common;
+using Welletec.Pilot.XpsRender.Tools;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -83,6 +85,37 @@ namespace Welletec.Pilot.Tests
             var writer = XmlWriter.Create(new StringWriter());
             Assert.Throws<ArgumentException>(() => XpsReader.RenameResource(reader, writer,
                 new Dictionary<string, string> { ["/A/img.png"] = "/x.png", ["/B/img.png"] = "/y.png" }));
+        }
+
+        // Where the client and the merger save a file: a free numbered name, unless overwriting.
+        [Fact]
+        public void Save_path_takes_a_free_numbered_name_unless_told_to_overwrite()
+        {
+            File.WriteAllText(Path.Combine(_dir, "plan_print.pdf"), "");
+            File.WriteAllText(Path.Combine(_dir, "plan_print (1).pdf"), "");
+
+            Assert.Equal(Path.Combine(_dir, "plan_print (2).pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", false, postfix: "_print"));
+            Assert.Equal(Path.Combine(_dir, "plan_print.pdf"), IoUtils.PrepareFilePathToSave(".pdf", _dir, "plan", true, postfix: "_print"));
+            Assert.Equal(Path.Combine(_dir, "a_b.xps"), IoUtils.GetSafeFileName("a/b", _dir, ".xps"));
+        }
+
+        // The page ranges the merger's numbering skips and the printer prints: "1-3, 7, 10-8".
+        [Fact]
+        public void Page_ranges_give_their_pages_in_the_order_written()
+        {
+            Assert.Equal(new[] { 1, 2, 3, 7, 10, 9, 8 }, PagesPrintOrder.Parse("1-3, 7, 10-8", 10));
+            Assert.Equal(new[] { 1, 2, 3 }, PagesPrintOrder.IntArray(1, 3));
+            Assert.True(PagesPrintOrder.Validate("2 - 4", 4));
+        }
+
+        [Fact]
+        public void Page_ranges_out_of_the_document_or_malformed_give_no_pages()
+        {
+            foreach (var ranges in new[] { "0", "11", "1-11", "1--3", "a", "1,,2", "", null })
+            {
+                Assert.False(PagesPrintOrder.Validate(ranges, 10));
+                Assert.Empty(PagesPrintOrder.Parse(ranges, 10));
+            }
         }
     }
 }
