@@ -1,0 +1,13 @@
+using System;
+
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// Asked before its tab closes: false keeps the tab open (for example while unsaved changes
+    /// wait for an answer); bringIntoView shows the tab before the user is asked.
+    /// </summary>
+    public interface ICanClose
+    {
+        bool CanClose(Action bringIntoView);
+    }
+}
