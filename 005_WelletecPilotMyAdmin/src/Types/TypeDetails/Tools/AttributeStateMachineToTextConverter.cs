@@ -28,7 +28,7 @@ namespace Welletec.Pilot.MyAdmin.Types.TypeDetails.Tools
             var context = values[0] as IDatabaseContext;
             var attribute = values[1] as MAttribute;
             // Only user-state attributes refer to a state machine.
-            if (attribute == null || attribute.Type != MAttrType.attrUserState)
+            if (attribute == null || attribute.Type != MAttrType.UserState)
                 return null;
 
             var configuration = attribute.Configuration;
