@@ -19,16 +19,6 @@ namespace DevExpress.Utils
         public FormatType FormatType { get; set; }
 
         public IFormatProvider Format { get; set; }
-
-        public string FormatString { get; set; } = string.Empty;
-
-        /// <summary>The value as the format shows it: a custom formatter's text, else the value's own.</summary>
-        public string GetDisplayText(object value)
-        {
-            if (FormatType == FormatType.Custom && Format?.GetFormat(typeof(ICustomFormatter)) is ICustomFormatter formatter)
-                return formatter.Format(FormatString, value, Format);
-            return value?.ToString() ?? string.Empty;
-        }
     }
 }
 
@@ -60,9 +50,6 @@ namespace DevExpress.XtraEditors.Repository
         public TextEditStyles TextEditStyle { get; set; }
 
         public event ButtonPressedEventHandler ButtonClick;
-
-        /// <summary>Raised by the editor that uses this item when its button is pressed.</summary>
-        public void RaiseButtonClick(XtraEditors.ButtonEdit editor) => ButtonClick?.Invoke(editor, new ButtonPressedEventArgs());
     }
 }
 
@@ -70,15 +57,6 @@ namespace DevExpress.XtraEditors
 {
     public class ButtonEdit : System.Windows.Forms.Control
     {
-        public ButtonEdit(Repository.RepositoryItemButtonEdit properties = null)
-        {
-            Properties = properties ?? new Repository.RepositoryItemButtonEdit();
-        }
-
-        public Repository.RepositoryItemButtonEdit Properties { get; }
-
         public object EditValue { get; set; }
-
-        public void PerformClick() => Properties.RaiseButtonClick(this);
     }
 }

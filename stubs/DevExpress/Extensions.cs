@@ -14,11 +14,12 @@ namespace DevExpress.XtraReports.Extensions
 {
     public abstract class ReportStorageExtension
     {
-        public static ReportStorageExtension Global { get; private set; }
+        private static ReportStorageExtension _global;
 
+        /// <summary>The storage the designer opens and saves report layouts in.</summary>
         public static void RegisterExtensionGlobal(ReportStorageExtension extension)
         {
-            Global = extension;
+            _global = extension;
         }
 
         public virtual bool IsValidUrl(string url) => false;

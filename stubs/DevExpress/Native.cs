@@ -50,12 +50,6 @@ namespace DevExpress.XtraReports.Native
             lock (Creators)
                 Creators[(name, dataType)] = creator;
         }
-
-        public static IRepositoryItemCreator GetRepositoryItemCreator(string name, Type dataType)
-        {
-            lock (Creators)
-                return Creators.TryGetValue((name, dataType), out var creator) ? creator : null;
-        }
     }
 }
 

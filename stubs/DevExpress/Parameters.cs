@@ -11,8 +11,6 @@ namespace DevExpress.XtraReports.Parameters
 
         public string Name { get; set; }
 
-        public string Description { get; set; }
-
         public bool MultiValue { get; set; }
 
         public object Value { get; set; }

@@ -46,16 +46,6 @@ namespace DevExpress.XtraPrinting
         {
             Document = new Document();
         }
-
-        /// <summary>Passes a document creation error to the handlers; false when none handled it.</summary>
-        internal bool RaiseCreateDocumentException(Exception exception)
-        {
-            var args = new ExceptionEventArgs(exception);
-            CreateDocumentException?.Invoke(this, args);
-            return args.Handled;
-        }
-
-        internal void RaiseEndPrint() => EndPrint?.Invoke(this, EventArgs.Empty);
     }
 }
 
@@ -68,8 +58,6 @@ namespace DevExpress.XtraPrinting.Localization
 
     public class PreviewLocalizer
     {
-        public static PreviewLocalizer Active { get; set; } = new PreviewLocalizer();
-
         /// <summary>The id's name: the texts of the library are not here.</summary>
         public virtual string GetLocalizedString(PreviewStringId id) => id.ToString();
     }

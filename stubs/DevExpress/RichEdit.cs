@@ -11,15 +11,10 @@ namespace DevExpress.XtraRichEdit
 {
     public enum DocumentFormat
     {
-        Undefined,
         PlainText,
         Rtf,
-        Html,
         OpenXml,
-        Mht,
-        WordML,
         OpenDocument,
-        ePub,
         Doc
     }
 

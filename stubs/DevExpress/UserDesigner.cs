@@ -5,10 +5,7 @@ namespace DevExpress.XtraReports.UserDesigner
     public enum ReportState
     {
         None,
-        Opening,
-        Opened,
         Changed,
-        Saved,
-        Closing
+        Saved
     }
 }

@@ -39,8 +39,6 @@ namespace DevExpress.XtraReports.UI
 
         public string Name { get; set; }
 
-        public string DisplayName { get; set; }
-
         public string ScriptsSource { get; set; } = string.Empty;
 
         public ParameterCollection Parameters { get; } = new ParameterCollection();

@@ -1,6 +1,6 @@
 // Stand-in for FastReport.Report and FastReport.Utils.FRWriter (FastReport.dll): a report, its
 // prepared pages and the links to the preview and designer showing it. The report engine is not here:
-// nothing is prepared, so FinishReport is raised only by Clear's callers' own flow, never by a run.
+// nothing is prepared, so FinishReport is never raised here.
 using System;
 using System.Collections.Generic;
 using FastReport.Design;
@@ -20,8 +20,6 @@ namespace FastReport
 
         public PreparedPages PreparedPages { get; private set; } = new PreparedPages();
 
-        public bool IsDisposed { get; private set; }
-
         /// <summary>Drops the report's contents and prepared pages.</summary>
         public virtual void Clear()
         {
@@ -33,8 +31,6 @@ namespace FastReport
             writer.ItemName = GetType().Name;
         }
 
-        protected void OnFinishReport(EventArgs e) => FinishReport?.Invoke(this, e);
-
         public void Dispose()
         {
             Dispose(true);
@@ -43,7 +39,6 @@ namespace FastReport
 
         protected virtual void Dispose(bool disposing)
         {
-            IsDisposed = true;
         }
     }
 }

@@ -22,11 +22,9 @@ namespace FastReport.Design
     {
         public bool AskSave { get; set; } = true;
 
-        public bool IsLocalized { get; private set; }
-
+        /// <summary>Applies the designer's texts; the library's texts are not here.</summary>
         public void Localize()
         {
-            IsLocalized = true;
         }
     }
 
