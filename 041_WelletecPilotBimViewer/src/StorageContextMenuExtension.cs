@@ -6,6 +6,7 @@ using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Security;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.SDK.Menu;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,8 @@ using System.Linq;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
 using Welletec.Pilot.SDK;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.BimViewer.Data
 {

@@ -25,5 +25,17 @@ namespace Welletec.Pilot.BimViewer.ViewModel
         {
             NotifyOfPropertyChange(string.Empty);
         }
+
+        /// <summary>
+        /// The result a dialog's view model closes its window with (BimDialogWindow binds its
+        /// DialogResult to it); null while the dialog is open.
+        /// </summary>
+        public bool? CloseResult { get; private set; }
+
+        protected void CloseView(bool? result)
+        {
+            CloseResult = result;
+            NotifyOfPropertyChange(nameof(CloseResult));
+        }
     }
 }

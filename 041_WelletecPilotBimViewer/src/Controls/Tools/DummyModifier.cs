@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.SDK;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.BimViewer.Controls.Tools
 {

@@ -1,4 +1,5 @@
 using Welletec.Pilot.SDK;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
 using System;
 using System.Linq;
 using System.Reactive.Linq;

@@ -1,6 +1,7 @@
 using Welletec.Pilot.BimUtils.Tools;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.SDK;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

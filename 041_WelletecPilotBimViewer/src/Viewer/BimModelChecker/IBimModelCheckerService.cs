@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.BimModelChecker;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
-using Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.View;
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.SDK;

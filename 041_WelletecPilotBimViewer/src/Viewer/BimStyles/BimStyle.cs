@@ -3,6 +3,7 @@ using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 using System;
 using System.Collections.Generic;
 using System.Linq;

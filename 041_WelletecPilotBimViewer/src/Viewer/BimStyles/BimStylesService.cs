@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.DataClasses.Extensions;
 using Welletec.Pilot.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 
 namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
 {
