@@ -6,7 +6,6 @@ using Welletec.Pilot.Bim.Search.SDK;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses.Extensions;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.Extensions;
 
 namespace Welletec.Pilot.BimViewer.Viewer
 {
