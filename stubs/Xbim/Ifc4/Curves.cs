@@ -106,12 +106,12 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcCartesianPointList2D : IIfcCartesianPointList
     {
-        IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
+        [EntityAttribute(1, EntityAttributeType.List)] IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
     }
 
     public interface IIfcCartesianPointList3D : IIfcCartesianPointList
     {
-        IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
+        [EntityAttribute(1, EntityAttributeType.List)] IItemSet<IItemSet<IfcLengthMeasure>> CoordList { get; }
     }
 
     public interface IIfcIndexedPolyCurve : IIfcBoundedCurve

@@ -22,16 +22,24 @@ namespace Xbim.Ifc4.Interfaces
         [EntityAttribute(6, EntityAttributeType.Class)] IIfcDirection TrueNorth { get; }
     }
     public interface IIfcTessellatedFaceSet : IIfcRepresentationItem { }
-    public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet { }
+    public interface IIfcTriangulatedFaceSet : IIfcTessellatedFaceSet
+    {
+        [EntityAttribute(1, EntityAttributeType.Class)] IIfcCartesianPointList3D Coordinates { get; }
+        [EntityAttribute(4, EntityAttributeType.List)] Xbim.Common.IItemSet<Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger>> CoordIndex { get; }
+        [EntityAttribute(5, EntityAttributeType.List)] Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
+    }
     public interface IIfcPolygonalFaceSet : IIfcTessellatedFaceSet
     {
-        IIfcCartesianPointList3D Coordinates { get; }
-        Xbim.Common.IItemSet<IIfcIndexedPolygonalFace> Faces { get; }
-        Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
-        Xbim.Ifc4.MeasureResource.IfcBoolean? Closed { get; }
+        [EntityAttribute(1, EntityAttributeType.Class)] IIfcCartesianPointList3D Coordinates { get; }
+        [EntityAttribute(3, EntityAttributeType.List)] Xbim.Common.IItemSet<IIfcIndexedPolygonalFace> Faces { get; }
+        [EntityAttribute(4, EntityAttributeType.List)] Xbim.Common.IItemSet<Xbim.Ifc4.MeasureResource.IfcPositiveInteger> PnIndex { get; }
+        [EntityAttribute(2)] Xbim.Ifc4.MeasureResource.IfcBoolean? Closed { get; }
     }
-    public interface IIfcShellBasedSurfaceModel : IIfcRepresentationItem { }
-    public interface IIfcFacetedBrep : IIfcRepresentationItem { }
+    public interface IIfcShellBasedSurfaceModel : IIfcGeometricRepresentationItem
+    {
+        [EntityAttribute(1, EntityAttributeType.Set)] Xbim.Common.IItemSet<IIfcShell> SbsmBoundary { get; }
+    }
+    public interface IIfcFacetedBrep : IIfcManifoldSolidBrep { }
 
     public interface IIfcFaceBasedSurfaceModel : IIfcRepresentationItem
     {
@@ -40,25 +48,25 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcConnectedFaceSet : IIfcRepresentationItem
     {
-        IEnumerable<IIfcFace> CfsFaces { get; }
+        [EntityAttribute(1, EntityAttributeType.Set)] IEnumerable<IIfcFace> CfsFaces { get; }
     }
 
     public interface IIfcFace : IIfcRepresentationItem
     {
-        IEnumerable<IIfcFaceBound> Bounds { get; }
+        [EntityAttribute(1, EntityAttributeType.Set)] IEnumerable<IIfcFaceBound> Bounds { get; }
     }
 
     public interface IIfcFaceBound : IIfcRepresentationItem
     {
-        IIfcLoop Bound { get; }
-        Xbim.Ifc4.MeasureResource.IfcBoolean Orientation { get; }
+        [EntityAttribute(1, EntityAttributeType.Class)] IIfcLoop Bound { get; }
+        [EntityAttribute(2)] Xbim.Ifc4.MeasureResource.IfcBoolean Orientation { get; }
     }
 
     public interface IIfcLoop : IIfcRepresentationItem { }
 
     public interface IIfcPolyLoop : IIfcLoop
     {
-        Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; }
+        [EntityAttribute(1, EntityAttributeType.List)] Xbim.Common.IItemSet<IIfcCartesianPoint> Polygon { get; }
     }
 
     public interface IIfcCartesianPoint : IIfcPoint, IIfcTrimmingSelect

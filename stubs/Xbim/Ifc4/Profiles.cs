@@ -4,6 +4,7 @@
 // ([EntityAttribute]) yet and read empty (they only feed the kernel, which is not here).
 using Xbim.Common;
 using Xbim.Ifc4.MeasureResource;
+using Xbim.Common.Metadata;
 
 namespace Xbim.Ifc4.Interfaces
 {
@@ -221,11 +222,11 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcVertexLoop : IIfcLoop { IIfcVertex LoopVertex { get; } }
     public interface IIfcFaceSurface : IIfcFace { IIfcSurface FaceSurface { get; } IfcBoolean SameSense { get; } }
     public interface IIfcAdvancedFace : IIfcFaceSurface { }
-    public interface IIfcClosedShell : IIfcConnectedFaceSet { }
-    public interface IIfcManifoldSolidBrep : IIfcSolidModel { IIfcClosedShell Outer { get; } }
+    public interface IIfcClosedShell : IIfcConnectedFaceSet, IIfcShell { }
+    public interface IIfcManifoldSolidBrep : IIfcSolidModel { [Xbim.Common.Metadata.EntityAttribute(1, Xbim.Common.Metadata.EntityAttributeType.Class)] IIfcClosedShell Outer { get; } }
     public interface IIfcAdvancedBrep : IIfcManifoldSolidBrep { }
     public interface IIfcAdvancedBrepWithVoids : IIfcAdvancedBrep { IItemSet<IIfcClosedShell> Voids { get; } }
-    public interface IIfcIndexedPolygonalFace : IIfcTessellatedItem { IItemSet<IfcPositiveInteger> CoordIndex { get; } }
+    public interface IIfcIndexedPolygonalFace : IIfcTessellatedItem { [EntityAttribute(1, EntityAttributeType.List)] IItemSet<IfcPositiveInteger> CoordIndex { get; } }
     public interface IIfcIndexedPolygonalFaceWithVoids : IIfcIndexedPolygonalFace { IItemSet<IItemSet<IfcPositiveInteger>> InnerCoordIndices { get; } }
     public interface IIfcTessellatedItem : IIfcGeometricRepresentationItem { }
 }

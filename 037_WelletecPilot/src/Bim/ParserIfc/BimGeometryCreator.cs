@@ -13,7 +13,7 @@ using Welletec.Pilot.BimServer.ParserIfc;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter.Serialization;
-using Welletec.Pilot.ParserCore;
+using BimContext = Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext.BimParsingContext;
 using Net;
 using K4os.Compression.LZ4;
 using Xbim.Common.Geometry;
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
 {
     public static class BimGeometryCreator
     {
-        private static Tuple<TessellationP, BimGeometryResultInstance> GetCurveTessellations(IIfcRepresentationItem item, IfcParsingContext.BimParsingContext context, BimTessellationCreator tessellationCreator, TessellationOptimizationParams tessellationOptimizationParams, IMeshGuidGenerator meshGuidGenerator)
+        private static Tuple<TessellationP, BimGeometryResultInstance> GetCurveTessellations(IIfcRepresentationItem item, BimContext context, BimTessellationCreator tessellationCreator, TessellationOptimizationParams tessellationOptimizationParams, IMeshGuidGenerator meshGuidGenerator)
         {
             var tessellation = new TessellationP(context.GetPrecision());
             var curve = IfcCurve3DConverter.ConvertSweptCurve(item);
@@ -49,7 +49,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
             MeshCompensationData meshCompensation,
             Guid nodeId,
             IfcType productType,
-            IfcParsingContext.BimParsingContext context,
+            BimContext context,
             ILog logger,
             BimTessellationCreator tessellationCreator,
             TessellationOptimizationParams tessellationOptimizationParams,
@@ -171,7 +171,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
         }
 
         private static IIfcGeometricRepresentationContext GetGeometricRepresentationContext(
-            IIfcRepresentationItem representationItem, IfcParsingContext.BimParsingContext context)
+            IIfcRepresentationItem representationItem, BimContext context)
         {
             int contextLabel;
             if (!context.GeometricItemToGeometricContextMap.TryGetValue(representationItem.EntityLabel, out contextLabel))
@@ -221,7 +221,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
             return mbmesh;
         }
 
-        private static SimpleBimMesh GetSimpleMeshFromTriangulation(BimTriangulatedMesh mesh, IfcParsingContext.BimParsingContext context)
+        private static SimpleBimMesh GetSimpleMeshFromTriangulation(BimTriangulatedMesh mesh, BimContext context)
         {
             // Vertices are merged through a comparer built from the context precision, so points
             // closer than that precision share one index; e.g. two triangles sharing an edge give
@@ -269,7 +269,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
 
         private static IfcRepresentationStatus ProcessMeshes(List<Tuple<BimTriangulatedMesh, BimGeometryResultInstance>> meshes,
             Guid resNodeId, DateTime revision, IfcType productType,
-            IfcParsingContext.BimParsingContext context, XbimMatrix3D represTransform,
+            BimContext context, XbimMatrix3D represTransform,
             MeshCompensationData meshCompensation, IBimObjectStorage storage, IBimSolidStorage solidStorage,
             BimTessellationCreator tessellationCreator, TessellationOptimizationParams tessellationOptimizationParams)
         {
@@ -329,7 +329,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
         }
 
 
-        public static BimSolidInfo CreateSolidInfo(int featureId, IIfcRepresentationItem geom, XbimMatrix3D transform, IfcParsingContext.BimParsingContext context, ILog logger)
+        public static BimSolidInfo CreateSolidInfo(int featureId, IIfcRepresentationItem geom, XbimMatrix3D transform, BimContext context, ILog logger)
         {
             // Solids are cached per feature id, so the same opening used by several items is
             // converted only once; a failed conversion is not cached and is retried next time.
@@ -356,7 +356,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
         public static BimGeometryResult CreateRepresentationGeomertry(IIfcRepresentationItem geom,
             XbimMatrix3D repTransform, MeshCompensationData meshCompensation, Guid resNodeId,
             IfcType productType, DateTime revision, IBimObjectStorage storage, IBimSolidStorage solidStorage,
-            IfcParsingContext.BimParsingContext context, BimProgress progress, BarSimplificationParams barSimplificationParams,
+            BimContext context, BimProgress progress, BarSimplificationParams barSimplificationParams,
             BimTessellationCreator tessellationCreator, TessellationOptimizationParams tessellationOptimizationParams,
             IGeometryResultCache geometryResultCache, ILog logger, IMeshGuidGenerator meshGuidGenerator, List<BimSolidInfo> features = null)
         {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters;
-using Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Profiles;
 using Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types;
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.ParserCore.IfcParsingSettings;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types;
 using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
@@ -16,6 +14,7 @@ using Xbim.Ifc4.GeometricModelResource;
 using Xbim.Ifc4.GeometryResource;
 using Xbim.Ifc4.Interfaces;
 using BimContext = Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext.BimParsingContext;
+using Math = System.Math;
 
 namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters
 {

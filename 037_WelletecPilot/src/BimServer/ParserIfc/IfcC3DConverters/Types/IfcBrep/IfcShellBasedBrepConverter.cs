@@ -1,5 +1,4 @@
 using Welletec.Pilot.BimServer.ParserCore;
-using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcSolidModel;
 using Microsoft.Extensions.Logging;
 using Net;
 using System;
