@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration.ElementBook;

@@ -58,6 +58,21 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        private sealed class NodeSettings : ISupportSettingsSerialization
+        {
+            [SerializableSetting(StoreKind.Server)]
+            public string Nodes { get; set; }
+
+            [SerializableSetting(StoreKind.Session)]
+            public string Grid { get; set; }
+
+            public string UniqueName => "Nodes";
+
+            public void FillDefaultValues(Dictionary<string, object> defaultValuesByName)
+            {
+            }
+        }
+
         private readonly string _product = "Pilot-Tests-" + Guid.NewGuid().ToString("N");
         private readonly string _localCache = Path.Combine(Path.GetTempPath(), "pilot-settings-" + Guid.NewGuid().ToString("N"));
         private readonly PilotUser _user = new PilotUser { UserName = "http://server:5545-alice" };
@@ -122,6 +137,17 @@ namespace Welletec.Pilot.Tests
             var converted = new ViewSettings();
             SettingsSerializer.Current.Restore(converted);
             Assert.Equal(120, converted.Zoom);
+        }
+
+        [Fact]
+        public void A_server_setting_is_kept_in_the_local_cache_and_a_session_one_in_no_store()
+        {
+            SettingsSerializer.Current.Save(new NodeSettings { Nodes = "a;b", Grid = "wide" });
+            Assert.True(File.Exists(Path.Combine(_localCache, "Settings", "Nodes.xml")));
+
+            var restored = new NodeSettings();
+            SettingsSerializer.Current.Restore(restored);
+            Assert.Equal(("a;b", null), (restored.Nodes, restored.Grid));
         }
     }
 }

@@ -133,14 +133,14 @@ namespace Welletec.Pilot.Common
 
         /// <summary>
         /// Public instance properties, inherited ones too, with the first SerializableSetting
-        /// attribute each.
+        /// attribute each; those of kind None or Session are kept in no store.
         /// </summary>
         private static IEnumerable<(PropertyInfo Property, SerializableSettingAttribute Attribute)> GetSettings(object obj)
         {
             foreach (var property in obj.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
                 var attribute = (SerializableSettingAttribute)property.GetCustomAttributes(typeof(SerializableSettingAttribute), true).FirstOrDefault();
-                if (attribute != null)
+                if (attribute != null && attribute.Kind != StoreKind.None && attribute.Kind != StoreKind.Session)
                     yield return (property, attribute);
             }
         }

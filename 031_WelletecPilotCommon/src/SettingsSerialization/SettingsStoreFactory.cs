@@ -9,8 +9,8 @@ namespace Welletec.Pilot.Common
     /// <summary>
     /// The folder a setting's store kind and user scope keep it in, under the program's name:
     /// the user's roaming application data (Roaming, User, UserSettings, UserData and the default
-    /// kind), the local cache folder given, else the user's local application data (Local,
-    /// LocalOnly), the computer's common application data (Global, Machine, System, All); each in
+    /// kind, Application, Settings), the local cache folder given, else the user's local application
+    /// data (Local, LocalOnly, Server, Database), the computer's common application data (Global, Machine, System, All); each in
     /// its "Settings" folder. A user-specific setting goes in a subfolder named after the current
     /// Pilot user. Each value is a name.xml file of its store (BimViewer's SettingsStore).
     /// </summary>
@@ -48,6 +48,8 @@ namespace Welletec.Pilot.Common
             {
                 case StoreKind.Local:
                 case StoreKind.LocalOnly:
+                case StoreKind.Server:
+                case StoreKind.Database:
                     return string.IsNullOrEmpty(_localCachePath)
                         ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), VENDOR_FOLDER, productName)
                         : _localCachePath;

@@ -14,6 +14,7 @@ namespace Welletec.Pilot.Common
         NextTask,
         Extension,
         DraftSearch,
-        ReportExplorer
+        ReportExplorer,
+        FeatureSpace
     }
 }

@@ -48,7 +48,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
         /// <summary>
         /// Kept on this computer. A version mismatch goes to Convert, which returns false.
         /// </summary>
-        [SerializableSetting( StoreKind.Local, Version = 1 )]
+        [SerializableSetting( StoreKind.Session, Version = 1 )]
         public GridLayoutInfoS GridLayout
         {
             get { return GridLayoutInfoS.FromDataGrid( documentFilesDataGrid ); }
