@@ -5,7 +5,11 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.ThreeDStorageLinux.Data;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
 
@@ -41,8 +45,18 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             _settings = LinuxApplicationSettings.Load(SettingsFile);
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
-                desktop.MainWindow = CreateConnectionDialog();
+                var dialog = CreateConnectionDialog();
+                desktop.MainWindow = dialog;
                 // APP-START
+                // OK of the connection dialog connects on the settings it stored; Cancel ends the client.
+                desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                dialog.ShowDialog<bool>().ContinueWith(ok =>
+                {
+                    if (ok.Result)
+                        Connect();
+                    else
+                        desktop.Shutdown();
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
             base.OnFrameworkInitializationCompleted();
         }
@@ -55,6 +69,34 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 view.FindControl<ProxyView>("proxy"), new ServerUriValidationStrategy(), new NoOidcAuthHandler(),
                 validated => validated());
             return view;
+        }
+
+        private readonly ConnectionListener _connectionListener = new ConnectionListener();
+        private LinuxContextWrapper _contextWrapper;
+
+        // Builds the client core (048's Context and 062's repository) on the stored connection
+        // settings, as 006's LinuxContextWrapper does; the connection's states are printed.
+        public void Connect()
+        {
+            var exceptionListener = new PrintingExceptionListener();
+            var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
+            _connectionListener.ConnectionStateChanged += (s, e) =>
+                Console.WriteLine($"Connection: {e.State}{(e.Error != null ? " " + e.Error.Message : string.Empty)}");
+            Directory.CreateDirectory(LocalCachePath);
+            _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
+            _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
+                new Client.EventAggregator(), LocalCachePath,
+                () => Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}"));
+        }
+
+        // The client's errors go to its output.
+        private class PrintingExceptionListener : IExceptionListener
+        {
+            public bool HandleError(Exception ex)
+            {
+                Console.Error.WriteLine($"Error: {ex.Message}");
+                return true;
+            }
         }
 
         // Sign-in through an OpenID provider is not available here: no provider is configured.

@@ -13,7 +13,9 @@ using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.LocalStorage.Messages;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Utils;
+using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -132,7 +134,7 @@ namespace Welletec.Pilot.Tests
                     RemoteDatabaseIdResolverFactory.Instance, new LocalCacheDatabaseResolver(cacheFile), null, this, this, Listeners,
                     messagesListeners, this, syncState, isOnline =>
                     {
-                        var queue = new StorageQueue();
+                        var queue = new PrioritizedQueue(this, new VirtualDriveThreadProfiler());
                         var repository = new ProjectionsRepository.ProjectionsRepository(Context.DataProvider, dispatcher, syncState,
                             Context.MessagesProvider, new DummyChangeProcessor(), Context.SubscriptionManager, queue, new ContextThreadDispatcherAdapter(queue));
                         Listeners.AddListener(repository);
@@ -143,31 +145,6 @@ namespace Welletec.Pilot.Tests
             }
 
             public void Dispose() => Context?.Dispose();
-        }
-
-        // Stands for 079's PrioritizedQueue, which LinuxContextWrapper uses and which is not in the
-        // build yet: the repository's storage actions on one thread, in arrival order.
-        private sealed class StorageQueue : IPrioritizedQueue
-        {
-            private readonly BlockingCollection<Action> _actions = new BlockingCollection<Action>();
-            private readonly Thread _thread;
-
-            public StorageQueue()
-            {
-                _thread = new Thread(() => { foreach (var action in _actions.GetConsumingEnumerable()) action(); }) { IsBackground = true };
-                _thread.Start();
-            }
-
-            public int ThreadId => _thread.ManagedThreadId;
-            public void BeginInvoke(Action action, int priority) => _actions.Add(action);
-            public void Invoke(Action action, int priority)
-            {
-                if (Environment.CurrentManagedThreadId == ThreadId) { action(); return; }
-                using var done = new ManualResetEventSlim();
-                _actions.Add(() => { try { action(); } finally { done.Set(); } });
-                done.Wait();
-            }
-            public void Dispose() => _actions.CompleteAdding();
         }
 
         private static async Task Until(Func<bool> condition, string what)

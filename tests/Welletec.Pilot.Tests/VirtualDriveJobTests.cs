@@ -29,6 +29,7 @@ using Xunit;
 using SettingsProvider = Welletec.Pilot.ProjectionsRepository.SettingsProvider;
 using ObjectsLoader = Welletec.Pilot.ClientCore.ObjectsLoader;
 using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
 
 namespace Welletec.Pilot.Tests
 {
@@ -83,7 +84,7 @@ namespace Welletec.Pilot.Tests
                     RemoteDatabaseIdResolverFactory.Instance, new LocalCacheDatabaseResolver(cacheFile), null, this, this, listeners,
                     messagesListeners, this, syncState, isOnline =>
                     {
-                        var queue = new PrioritizedQueue(this, new DummyPrioritizedQueueProfiler());
+                        var queue = new PrioritizedQueue(this, new VirtualDriveThreadProfiler());
                         var repository = new ProjectionsRepository.ProjectionsRepository(Context.DataProvider, dispatcher, syncState,
                             Context.MessagesProvider, new DummyChangeProcessor(), Context.SubscriptionManager, queue, new ContextThreadDispatcherAdapter(queue));
                         listeners.AddListener(repository);

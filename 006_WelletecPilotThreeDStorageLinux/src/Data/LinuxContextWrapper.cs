@@ -23,6 +23,11 @@ using IDocumentSignerFactory = Welletec.Pilot.AutomationScripts.IDocumentSignerF
 using AutomationTypesResolver = Welletec.Pilot.AutomationScripts.AutomationTypesResolver;
 using ExternalActivityTypeService = Welletec.Pilot.AutomationScripts.ExternalActivityTypeService;
 using ActivityRegistryService = Welletec.Pilot.AutomationScripts.ActivityRegistryService;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using IExtensionsService = Welletec.Pilot.ProjectionsRepository.IExtensionsService;
+using DummyExtensionService = Welletec.Pilot.ProjectionsRepository.DummyExtensionService;
+using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
+using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
 
 namespace Welletec.Pilot.ThreeDStorageLinux.Data
 {
@@ -86,7 +91,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Data
             _dataProviderListenerAggregator = new DataProviderListenerAggregator();
             _messagesProviderListenerAggregator = new MessagesProviderListenerAggregator();
             _changeProcessor = new DummyChangeProcessor();
-            _extensionService = new DummyExtensionService(apply3dTraningPositions: false);
+            _extensionService = new DummyExtensionService(false);
         }
 
         /// <summary>
@@ -134,7 +139,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Data
                         var dispatcherAdapter = new ContextThreadDispatcherAdapter(queue);
                         // The repository shares the dispatcher and the sync state provider with
                         // the wrapper, and gets its own prioritized queue.
-                        var repository = new ProjectionsRepository(_context.DataProvider, _dispatcher, _syncStateProvider,
+                        var repository = new ProjectionsRepository.ProjectionsRepository(_context.DataProvider, _dispatcher, _syncStateProvider,
                             _context.MessagesProvider, _changeProcessor, _context.SubscriptionManager, queue,
                             dispatcherAdapter);
                         _repository = repository;
@@ -378,7 +383,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Data
         /// </summary>
         private void ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            if (e.State == ConnectionState.Connected)
+            if (e.State == ConnectionState.Online)
                 _context.MessagesProvider.Open();
         }
 

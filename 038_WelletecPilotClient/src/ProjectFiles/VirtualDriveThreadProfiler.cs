@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Client.ProjectFiles
     /// Static hooks are shared by every instance; any hook left null turns the matching call into a
     /// no-op.
     /// </summary>
-    public class VirtualDriveThreadProfiler : IVirtualDriveThreadProfiler
+    public class VirtualDriveThreadProfiler : IVirtualDriveThreadProfiler, Welletec.Pilot.VirtualFileSystem.IPrioritizedQueueProfiler
     {
         static public Func<int, object> PrepareHook { get; set; }
 
