@@ -7,6 +7,9 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Common.SettingsSerialization;
+using Welletec.Pilot.Core;
+using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.ThreeDStorageLinux.Data;
@@ -17,7 +20,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 {
     // The client's application: it keeps the settings (as 038's ClientApp does) and opens the
     // connection dialog on the stored connection settings.
-    public class App : Application, IApplicationSettingsProvider
+    public class App : Application, IApplicationSettingsProvider, IUserNameProvider
     {
         private static readonly string SettingsFolder = Environment.GetEnvironmentVariable("PILOT_LINUX_SETTINGS")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Welletec", "ThreeDStorageLinux");
@@ -76,17 +79,29 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         // Builds the client core (048's Context and 062's repository) on the stored connection
         // settings, as 006's LinuxContextWrapper does; the connection's states are printed.
+        // The settings folder of the person on the server: server and login, as 038's ClientApp names it.
+        public string UserName =>
+            $"{Settings.ConnectionSettings.Server}-{Settings.ConnectionSettings.UserName.TrimQuotes()}".RemoveInvalidFileNameCharacters();
+
         public void Connect()
         {
+            // The client's settings (the database keeper's among them), as 038's ClientApp sets them.
+            LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(this, LocalCachePath),
+                new CommonKnownTypeProvider(), ProductName));
             var exceptionListener = new PrintingExceptionListener();
             var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
-            _connectionListener.ConnectionStateChanged += (s, e) =>
-                Console.WriteLine($"Connection: {e.State}{(e.Error != null ? " " + e.Error.Message : string.Empty)}");
+            // The listener holds its handlers weakly: a method of the App, not a lambda.
+            _connectionListener.ConnectionStateChanged += PrintConnectionState;
             Directory.CreateDirectory(LocalCachePath);
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
                 () => Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}"));
+        }
+
+        private void PrintConnectionState(object sender, ConnectionStateEventArgs e)
+        {
+            Console.WriteLine($"Connection: {e.State}{(e.Error != null ? " " + e.Error.Message : string.Empty)}");
         }
 
         // The client's errors go to its output.
