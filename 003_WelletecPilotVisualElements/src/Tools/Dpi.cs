@@ -35,5 +35,11 @@ namespace Welletec.Pilot.VisualElements.Tools
             else
                 throw new InvalidOperationException("Невозможно получить HDC");
         }
+
+        /// <summary>Device pixels per device-independent unit (1/96 inch) for the screen's horizontal DPI.</summary>
+        public static double GetScale()
+        {
+            return X / 96.0;
+        }
     }
 }

@@ -13,6 +13,7 @@ using System.Windows.Xps.Packaging;
 using System.Xml;
 using System.Xml.Linq;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using XpsDocument = System.Windows.Xps.Packaging.XpsDocument;
 
 namespace Welletec.Pilot.XpsRender.Tools
