@@ -20,6 +20,9 @@ namespace Welletec.Pilot.BimServer.CollisionDetector
                    first.Z - delta <= second.Z + second.SizeZ + delta && second.Z - delta <= first.Z + first.SizeZ + delta;
         }
 
+        /// <summary>Пересекаются ли габариты (касание считается пересечением); так их сравнивает BimGeometryCreator.</summary>
+        public static bool IsBBoxInsersects(this XbimRect3D first, XbimRect3D second) => IsBBoxInsersects(first, second, 0);
+
         /// <summary>Матрица размещения ядра C3D из массива размещения (null - единичная).</summary>
         public static MbMatrix3D ArrayTransformMatrix(double[] placement)
         {

@@ -328,9 +328,9 @@ namespace Net
         public MbCartPoint3D(MbVector3D vector) { _x = vector.GetX(); _y = vector.GetY(); _z = vector.GetZ(); }
 
         /// <summary>The squared distance.</summary>
-        public double DistanceToPoint2(MbCartPoint3D other)
+        public double DistanceToPoint2(MbCartPoint3D ver)
         {
-            var dx = _x - other._x; var dy = _y - other._y; var dz = _z - other._z;
+            var dx = _x - ver._x; var dy = _y - ver._y; var dz = _z - ver._z;
             return dx * dx + dy * dy + dz * dz;
         }
 

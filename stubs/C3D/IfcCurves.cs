@@ -9,7 +9,7 @@ namespace Net
     public partial class MbCurve3D : MbNativeObject
     {
         public MbSpaceItem GetMbSpaceItem() => throw KernelNotAvailable.Exception();
-        public MbCartPoint3D GetLimitPoint(int number) => throw KernelNotAvailable.Exception();
+        public MbCartPoint3D GetLimitPoint(int linktype) => throw KernelNotAvailable.Exception();
         public MbCurve3D GetMbCurve3D() => this;
     }
 

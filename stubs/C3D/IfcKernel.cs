@@ -48,7 +48,8 @@ namespace Net
         iloc_OutOfItem = -1,
         iloc_OnItem = 0,
         iloc_InItem = 1,
-        MbcNotFound = iloc_Undefined
+        MbcNotFound = iloc_Undefined,
+        iLocOnObject = iloc_OnItem
     }
 
     public partial class MbPlaneItem : MbNativeObject
@@ -152,6 +153,11 @@ namespace Net
 
     public class RevolutionValues : SweptParameters
     {
+        public RevolutionValues() { }
+        public RevolutionValues(double angle)
+        {
+            GetSweptValuesAndSides().SetSide1(new MbSweptSide(angle));
+        }
     }
 
     public class EvolutionValues : SweptParameters

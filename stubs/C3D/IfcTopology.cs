@@ -110,11 +110,14 @@ namespace Net
         ts_negative = -1,
         ts_neutral = 0,
         ts_positive = 1,
+        True = ts_positive,
+        False = ts_negative,
     }
 
     public enum MbeCurveBuildType
     {
         Auto = 0,
+        smooth,
     }
 
     public partial class MbVertex
@@ -134,7 +137,7 @@ namespace Net
 
     public partial class MbSurfaceIntersectionCurve : MbCurve3D
     {
-        public MbSurfaceIntersectionCurve(MbSurface surface1, MbCurve curve1, MbSurface surface2, MbCurve curve2, MbeCurveBuildType buildType, bool same, bool proceed, object version) { }
+        public MbSurfaceIntersectionCurve(MbSurface surface1, MbCurve curve1, MbSurface surface2, MbCurve curve2, MbeCurveBuildType buildType, bool same, bool proceed, object version = null) { }
     }
 
     public partial class MbPlanarGrid : MbNativeObject

@@ -200,6 +200,7 @@ namespace Net
         public CdSceneItem AddInstance(MbCreator creator, MbItem item, MbPlacement3D placement, IntPtr setId) => throw KernelNotAvailable.Exception();
         public void SetToleranceDelta(CdSceneItem item, double delta) => throw KernelNotAvailable.Exception();
         public CdmResult CheckCollisions() => throw KernelNotAvailable.Exception();
+        public CdmResult CheckCollisions(CdetFirstCollided query) => throw KernelNotAvailable.Exception();
         public void RemoveItem(CdSceneItem item) => throw KernelNotAvailable.Exception();
     }
 

@@ -11,6 +11,8 @@ namespace Net
     /// </summary>
     public class NetBase
     {
+        public bool IsNullNative => true;
+
         private static long _lastHandle;
         private readonly nint _handle = (nint)System.Threading.Interlocked.Increment(ref _lastHandle);
 
@@ -26,9 +28,8 @@ namespace Net
     /// <summary>Stand-in for the wrapper's base of native kernel objects.</summary>
     public class MbNativeObject : NetBase, IDisposable
     {
-        public bool IsNullNative => true;
-
         public IntPtr Downcast(CstTypes type) => throw KernelNotAvailable.Exception();
+        public IntPtr Downcast() => throw KernelNotAvailable.Exception();
 
         public void Dispose()
         {
@@ -67,7 +68,8 @@ namespace Net
         MB_RT_MBLINESEGMENT3D,
         MB_RT_MBTRIMMEDCURVE3D,
         MbCurve3D,
-        NewSurfacePlane
+        NewSurfacePlane,
+        c3_plane
     }
 
     /// <summary>Stand-in for the kernel's operation result codes.</summary>
@@ -85,7 +87,14 @@ namespace Net
         rtNone = rt_Ok,
         mrOK = rt_Ok,
         Ok = rt_Ok,
-        mrOk = rt_Ok
+        mrOk = rt_Ok,
+        result_ok = rt_Ok,
+        MB_OK = rt_Ok,
+        mrNoIntersect = rt_NoIntersect,
+        mrSolidIsEmpty = 100,
+        mrOperationProduceNonClosedResult,
+        MB_MathBasedTermination,
+        MB_TOO_SMALL_DATA
     }
 
     /// <summary>Stand-in for the kernel's geometric object types (the values the callers name).</summary>
@@ -110,6 +119,8 @@ namespace Net
         c3d_line_segment,
         c3d_trimmedCurve,
         st_Nurbs3D,
+        surface_curve = c3d_surfaceCurve,
+        st_SurfaceCurve = c3d_surfaceCurve,
         c3d_instance = 506,
         c3d_assembly = 507
     }
@@ -131,7 +142,10 @@ namespace Net
         cm_KeepHistory = 1,
         cm_KeepSurface = 2,
         cm_Copy = 3,
-        adopt = cm_Same
+        adopt = cm_Same,
+        mcSame = cm_Same,
+        st_Duplicate = cm_Copy,
+        Duplicate = cm_Copy
     }
 
     public enum MbModelIdentifierMode
@@ -151,6 +165,7 @@ namespace Net
     {
         CDM_NOT_FOUND = 0,
         CDM_FOUND = 1,
-        tct_Intersects = CDM_FOUND
+        tct_Intersects = CDM_FOUND,
+        Penetration = 2
     }
 }

@@ -328,20 +328,20 @@ namespace Welletec.Pilot.Tests
 
         private sealed class Face : Entity, IIfcFace
         {
-            public IEnumerable<IIfcFaceBound> Bounds { get; init; }
+            public Xbim.Common.IItemSet<IIfcFaceBound> Bounds { get; init; }
         }
 
         private sealed class FaceSet : Entity, IIfcConnectedFaceSet
         {
-            public IEnumerable<IIfcFace> CfsFaces { get; init; }
+            public Xbim.Common.IItemSet<IIfcFace> CfsFaces { get; init; }
         }
 
         private static FaceSet Triangle(double shift, IIfcLoop loop = null) => new FaceSet
         {
-            CfsFaces = new[]
+            CfsFaces = new ItemSet<IIfcFace>(new[]
             {
-                new Face { Bounds = new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new ItemSet<IIfcCartesianPoint>(new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) }) } } } }
-            }
+                new Face { Bounds = new ItemSet<IIfcFaceBound>(new[] { new FaceBound { Bound = loop ?? new PolyLoop { Polygon = new ItemSet<IIfcCartesianPoint>(new[] { new Point(shift, 0, 0), new Point(1, 0, 0), new Point(0, 1, 0) }) } } }) }
+            })
         };
 
         [Fact]

@@ -18,6 +18,9 @@ namespace Xbim.Common.Geometry
         }
 
         public static XbimVector3D Zero => new XbimVector3D(0, 0, 0);
+
+        public static XbimVector3D operator *(XbimVector3D v, double factor) => new XbimVector3D(v.X * factor, v.Y * factor, v.Z * factor);
+        public static XbimVector3D operator *(double factor, XbimVector3D v) => v * factor;
     }
 
     public struct XbimPoint3D
@@ -46,6 +49,9 @@ namespace Xbim.Common.Geometry
         {
             X = x; Y = y; Z = z; SizeX = sizeX; SizeY = sizeY; SizeZ = sizeZ;
         }
+
+        /// <summary>The minimum corner.</summary>
+        public XbimPoint3D Location => new XbimPoint3D(X, Y, Z);
 
         public bool IsEmpty => SizeX < 0 || SizeY < 0 || SizeZ < 0;
 

@@ -222,4 +222,9 @@ namespace Xbim.Ifc4.Interfaces
         IfcParameterValue? StartParam { get; }
         IfcParameterValue? EndParam { get; }
     }
+
+    public interface IIfcSweptDiskSolidPolygonal : IIfcSweptDiskSolid
+    {
+        IfcPositiveLengthMeasure? FilletRadius { get; }
+    }
 }

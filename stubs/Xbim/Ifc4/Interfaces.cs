@@ -48,12 +48,12 @@ namespace Xbim.Ifc4.Interfaces
 
     public interface IIfcConnectedFaceSet : IIfcRepresentationItem
     {
-        [EntityAttribute(1, EntityAttributeType.Set)] IEnumerable<IIfcFace> CfsFaces { get; }
+        [EntityAttribute(1, EntityAttributeType.Set)] Xbim.Common.IItemSet<IIfcFace> CfsFaces { get; }
     }
 
     public interface IIfcFace : IIfcRepresentationItem
     {
-        [EntityAttribute(1, EntityAttributeType.Set)] IEnumerable<IIfcFaceBound> Bounds { get; }
+        [EntityAttribute(1, EntityAttributeType.Set)] Xbim.Common.IItemSet<IIfcFaceBound> Bounds { get; }
     }
 
     public interface IIfcFaceBound : IIfcRepresentationItem

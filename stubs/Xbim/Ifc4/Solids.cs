@@ -70,8 +70,17 @@ namespace Xbim.Ifc4.Interfaces
     {
         [EntityAttribute(1, EntityAttributeType.Class)] IIfcCurve Directrix { get; }
         [EntityAttribute(2, EntityAttributeType.List)] IItemSet<IIfcProfileDef> CrossSections { get; }
-        [EntityAttribute(3, EntityAttributeType.List)] IItemSet<IIfcAxis2Placement3D> CrossSectionPositions { get; }
+        [EntityAttribute(3, EntityAttributeType.List)] IItemSet<IIfcDistanceExpression> CrossSectionPositions { get; }
         [EntityAttribute(4)] IfcBoolean FixedAxisVertical { get; }
+    }
+
+    public interface IIfcDistanceExpression : IIfcGeometricRepresentationItem
+    {
+        [EntityAttribute(1)] IfcLengthMeasure DistanceAlong { get; }
+        [EntityAttribute(2)] IfcLengthMeasure? OffsetLateral { get; }
+        [EntityAttribute(3)] IfcLengthMeasure? OffsetVertical { get; }
+        [EntityAttribute(4)] IfcLengthMeasure? OffsetLongitudinal { get; }
+        [EntityAttribute(5)] IfcBoolean? AlongHorizontal { get; }
     }
 
     public interface IIfcCsgSolid : IIfcSolidModel

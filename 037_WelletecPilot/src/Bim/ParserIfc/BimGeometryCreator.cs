@@ -11,6 +11,7 @@ using Welletec.Pilot.BimConverters.Core;
 using Welletec.Pilot.BimServer.ParserCore;
 using Welletec.Pilot.BimServer.ParserIfc;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
+using Welletec.Pilot.BimServer.CollisionDetector;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter.Serialization;
 using BimContext = Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext.BimParsingContext;
@@ -62,7 +63,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
             // The box starts as an empty rectangle so bBox always has a value before the solid
             // converter runs.
             XbimRect3D? bBox = new XbimRect3D();
-            solidStatus = IfcRepresentationStatus.Ok;
+            solidStatus = IfcRepresentationStatus.SUCCESS;
             try
             {
                 var geomRepContext = GetGeometricRepresentationContext(representation, context);
@@ -164,7 +165,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
             }
             catch (Exception ex)
             {
-                solidStatus = IfcRepresentationStatus.ErrorWhileSolidCreation;
+                solidStatus = IfcRepresentationStatus.SOLID_CREATION_ERROR;
                 logger.Error(ex.Message);
                 return null;
             }
@@ -187,7 +188,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
         {
             int buff_len = 0;
             ulong result = 0;
-            var res = capi_serialize_c.Serialize(solid.GetMbItem(), ref buff_len, ref result);
+            var res = capi_serialize_c.Serialize(solid.GetMbItem(), out buff_len, out result);
             // When the serializer reports a zero result, an empty array is stored instead of
             // compressed data. The buffer is compressed with LZ4 high-compression level 3.
             return result > 0 ? LZ4Pickler.Pickle(res, LZ4Level.L03_HC) : Array.Empty<byte>();
@@ -276,7 +277,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
             // An empty mesh list is reported as a tessellation error; the callers shown ignore
             // this return value and report Ok.
             if (!meshes.Any())
-                return IfcRepresentationStatus.ErrorWhileTesselation;
+                return IfcRepresentationStatus.TESSELATING_ERROR;
 
             double scale = context.GetScaleFactor();
             foreach (var mb in meshes)
@@ -306,7 +307,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                 }
                 context.MeshCache.Add(mb.Item2.TessellationId);
             }
-            return IfcRepresentationStatus.Ok;
+            return IfcRepresentationStatus.SUCCESS;
         }
 
         private static void ProcessSolids(Tuple<TessellationP, BimGeometryResultInstance> res, Guid resNodeId, DateTime revision,
@@ -321,11 +322,11 @@ namespace Welletec.Pilot.Bim.ParserIfc
             }
             else
             {
-                result.Status = IfcRepresentationStatus.ErrorNoFacesCreated;
+                result.Status = IfcRepresentationStatus.SOLID_CREATION_ERROR;
             }
             // The status is set to Ok unconditionally here, so ErrorNoFacesCreated assigned just
             // above never survives; callers also overwrite the status with WithStatus afterwards.
-            result.Status = IfcRepresentationStatus.Ok;
+            result.Status = IfcRepresentationStatus.SUCCESS;
         }
 
 
@@ -372,7 +373,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                 {
                     var tessellationResult = GetCurveTessellations(geom, context, tessellationCreator, tessellationOptimizationParams, meshGuidGenerator);
                     ProcessSolids(tessellationResult, resNodeId, revision, storage, tessellationCreator, result);
-                    return result.WithStatus(IfcRepresentationStatus.Ok)
+                    return result.WithStatus(IfcRepresentationStatus.SUCCESS)
                         .WithTessellations(new List<BimGeometryResultInstance> { tessellationResult.Item2 });
                 }
             }
@@ -396,13 +397,13 @@ namespace Welletec.Pilot.Bim.ParserIfc
                                 var mesh = BimTessellator.Mesh(tr, colorMap, meshCompensation, context.GetScaleFactor(), repTransform, meshGuidGenerator);
 
                                 ProcessMeshes(mesh, resNodeId, revision, productType, context, repTransform, meshCompensation, storage, solidStorage, tessellationCreator, tessellationOptimizationParams);
-                                return result.WithStatus(IfcRepresentationStatus.Ok)
+                                return result.WithStatus(IfcRepresentationStatus.SUCCESS)
                                     .WithTessellations(mesh.Select(x => x.Item2).ToList());
                             }
                             catch (Exception ex)
                             {
                                 logger.Error(ex.Message);
-                                return result.WithStatus(IfcRepresentationStatus.ErrorWhileTesselation);
+                                return result.WithStatus(IfcRepresentationStatus.TESSELATING_ERROR);
                             }
                         }
                     }
@@ -421,13 +422,13 @@ namespace Welletec.Pilot.Bim.ParserIfc
                                 var mesh = BimTessellator.Mesh(fb, meshCompensation, context.GetScaleFactor(), repTransform, meshGuidGenerator);
 
                                 ProcessMeshes(mesh, resNodeId, revision, productType, context, repTransform, meshCompensation, storage, solidStorage, tessellationCreator, tessellationOptimizationParams);
-                                return result.WithStatus(IfcRepresentationStatus.Ok).WithTessellations(
+                                return result.WithStatus(IfcRepresentationStatus.SUCCESS).WithTessellations(
                                     mesh.Select(x => x.Item2).ToList());
                             }
                             catch (Exception ex)
                             {
                                 logger.Error(ex.Message);
-                                return result.WithStatus(IfcRepresentationStatus.ErrorWhileTesselation);
+                                return result.WithStatus(IfcRepresentationStatus.TESSELATING_ERROR);
                             }
                         }
 
@@ -439,7 +440,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                             var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, creationErrorDetails, out var preStatus, meshGuidGenerator, features);
                             if (r == null)
                             {
-                                return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                                return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                     .WithStatusDetails(creationErrorDetails);
                             }
 
@@ -458,7 +459,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                         var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, errorDetails, out var preStatus, meshGuidGenerator, features);
                         if (r == null)
                         {
-                            return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                            return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                 .WithStatusDetails(errorDetails);
                         }
 
@@ -486,21 +487,21 @@ namespace Welletec.Pilot.Bim.ParserIfc
 
                                 ProcessMeshes(mesh, resNodeId, revision, productType, context, repTransform, meshCompensation, storage, solidStorage, tessellationCreator, tessellationOptimizationParams);
 
-                                return result.WithStatus(IfcRepresentationStatus.Ok)
+                                return result.WithStatus(IfcRepresentationStatus.SUCCESS)
                                     .WithTessellations(mesh.Select(x => x.Item2).ToList());
 
                             }
                             catch (Exception ex)
                             {
                                 logger.Error(ex.Message);
-                                return result.WithStatus(IfcRepresentationStatus.ErrorWhileTesselation);
+                                return result.WithStatus(IfcRepresentationStatus.TESSELATING_ERROR);
                             }
                         }
 
                         var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, creationErrorDetails, out var preStatus, meshGuidGenerator, features);
                         if (r == null)
                         {
-                            return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                            return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                 .WithStatusDetails(creationErrorDetails);
                         }
 
@@ -534,7 +535,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                         var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, creationErrorDetails, out var preStatus, meshGuidGenerator, features);
                         if (r == null)
                         {
-                            return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                            return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                 .WithStatusDetails(creationErrorDetails);
                         }
 
@@ -553,7 +554,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                         {
                             // A shell that is neither closed nor open gives null here, and reading
                             // its faces would throw.
-                            IIfcConnectedFaceSet connectedFaceSet = ifcShell as IIfcClosedShell ?? ifcShell as IIfcOpenShell;
+                            IIfcConnectedFaceSet connectedFaceSet = (IIfcConnectedFaceSet)(ifcShell as IIfcClosedShell) ?? ifcShell as IIfcOpenShell;
                             connectedFaceSets.Add(connectedFaceSet);
                             bool result = IfcSolidConverter.IsFacetedShell(connectedFaceSet);
                             faceCount += connectedFaceSet.CfsFaces.Count;
@@ -566,7 +567,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                         var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, creationErrorDetails, out var preStatus, meshGuidGenerator, features);
                         if (r == null)
                         {
-                            return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                            return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                 .WithStatusDetails(creationErrorDetails);
                         }
 
@@ -581,7 +582,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
                         var r = ConvIfcGeometryRepresentation(geom, repTransform, meshCompensation, resNodeId, productType, context, logger, tessellationCreator, tessellationOptimizationParams, solidStorage, creationErrorDetails, out var preStatus, meshGuidGenerator, features);
                         if (r == null)
                         {
-                            return result.WithStatus(IfcRepresentationStatus.ErrorNoFacesCreated)
+                            return result.WithStatus(IfcRepresentationStatus.SOLID_CREATION_ERROR)
                                 .WithStatusDetails(creationErrorDetails);
                         }
 
@@ -602,13 +603,13 @@ namespace Welletec.Pilot.Bim.ParserIfc
                     var mesh = BimTessellator.Mesh(ifcConnectedFaceSets, meshCompensation, context.GetScaleFactor(), repTransform, meshGuidGenerator);
 
                     ProcessMeshes(mesh, resNodeId, revision, productType, context, repTransform, meshCompensation, storage, solidStorage, tessellationCreator, tessellationOptimizationParams);
-                    return result.WithStatus(IfcRepresentationStatus.Ok)
+                    return result.WithStatus(IfcRepresentationStatus.SUCCESS)
                         .WithTessellations(mesh.Select(x => x.Item2).ToList());
                 }
                 catch (Exception ex)
                 {
                     logger.Error(ex.Message);
-                    return result.WithStatus(IfcRepresentationStatus.ErrorWhileTesselation);
+                    return result.WithStatus(IfcRepresentationStatus.TESSELATING_ERROR);
                 }
             }
         }

@@ -37,6 +37,12 @@ namespace Welletec.Pilot.Bim.ParserIfc
 
         public string SaveMeshesDirectory { get; set; } = string.Empty;
 
+        private readonly BimTessellationCreator _tessellationCreator = new BimTessellationCreator();
+
+        private readonly IGeometryResultCache _geometryResultCache = new GeometryResultNoCaching();
+
+        private readonly IMeshGuidGenerator _meshGuidGenerator = new MeshGuidGenerator();
+
         public BimIfcParser()
         {
             BimEngine.Start();
@@ -164,7 +170,7 @@ namespace Welletec.Pilot.Bim.ParserIfc
 
                 var node = CreateNode(context, product, context.GetParentGuid(product.GlobalId, product));
                 node.Attributes = node.Attributes.Concat(context.BuildMaterials(product.EntityLabel)).ToArray();
-                node.RepresentationStatusFlag = GetRepresentationStatus(context, product, logger);
+                node.RepresentationStatusFlag = CreateGeometry(context, product, node, dataProvider, logger);
                 node.RepresentationStatus = node.RepresentationStatusFlag.ToString();
                 context.IndexRepresentationStatus(node.Guid, node.RepresentationStatus);
                 storage.AddObject(node);
@@ -174,11 +180,15 @@ namespace Welletec.Pilot.Bim.ParserIfc
         }
 
         /// <summary>
-        /// A product's geometry is made by the geometry kernel from its representation items; a
-        /// product without items has no geometry. The kernel is not enabled without its licence
-        /// (BimEngine), and then every product with items is marked as failed.
+        /// A product's geometry is made from its representation items by BimGeometryCreator, each
+        /// item in its representation transform (the mapped item's, then the product's placement),
+        /// with the solids of the openings and projections that cut the product; its tessellations go
+        /// to the model database, its solids and meshes to the solid database. A product without
+        /// items has no geometry. The statuses of the items are combined; a failure of the geometry
+        /// kernel (not enabled without its licence, see BimEngine) is reported as the creator
+        /// reports it.
         /// </summary>
-        private static IfcRepresentationStatus GetRepresentationStatus(BimParsingContext context, IIfcProduct product, ILog logger)
+        private IfcRepresentationStatus CreateGeometry(BimParsingContext context, IIfcProduct product, IfcNode node, BimDataProvider dataProvider, ILog logger)
         {
             if (!context.ProductShapeIdsToRepresentationsMap.TryGetValue(product.EntityLabel, out var items) || !items.Any())
             {
@@ -191,8 +201,84 @@ namespace Welletec.Pilot.Bim.ParserIfc
                 return IfcRepresentationStatus.IFC_PARSING_ERROR;
             }
 
-            logger?.Warn($"#{product.EntityLabel} {product.GlobalId}: the geometry kernel is not enabled, {items.Count} representation items are not converted");
-            return IfcRepresentationStatus.SOLID_CREATION_ERROR;
+            var productType = Enum.TryParse<IfcType>(product.ExpressType.Name, true, out var type) ? type : IfcType.IFCTYPEOBJECT;
+            var features = CreateFeatures(context, product, logger);
+            var meshCompensation = new MeshCompensationData();
+            var status = IfcRepresentationStatus.SUCCESS;
+            foreach (var entityId in items)
+            {
+                if (!(context.Model.Instances[entityId.itemId] is IIfcRepresentationItem item))
+                {
+                    continue;
+                }
+
+                try
+                {
+                    var transform = context.GetRepresentationTransform(entityId, product);
+                    var result = BimGeometryCreator.CreateRepresentationGeomertry(item, transform, meshCompensation, node.Guid, productType, node.Revision,
+                        dataProvider.BimObjectStorage, dataProvider.BimSolidStorage, context, null, BarSimplificationParams, _tessellationCreator,
+                        TessellationOptimizationParams, _geometryResultCache, logger, _meshGuidGenerator, features);
+                    if (result.Status != IfcRepresentationStatus.SUCCESS)
+                    {
+                        logger?.Warn($"#{product.EntityLabel} {product.GlobalId}: item #{item.EntityLabel} {result.Status} {string.Join(", ", result.StatusDetails)}");
+                    }
+
+                    status |= result.Status;
+                }
+                catch (Exception e)
+                {
+                    logger?.Error($"#{product.EntityLabel} {product.GlobalId}: item #{item.EntityLabel}: {e.Message}");
+                    status |= IfcRepresentationStatus.C3D_EXEPTION;
+                }
+            }
+
+            return status;
+        }
+
+        /// <summary>
+        /// The solids of the openings and projections of a product, each in its own representation
+        /// transform; a feature whose solid cannot be made is left out (the product is then not cut
+        /// by it).
+        /// </summary>
+        private static List<BimSolidInfo> CreateFeatures(BimParsingContext context, IIfcProduct product, ILog logger)
+        {
+            var features = new List<BimSolidInfo>();
+            if (!context.OpeningsAndProjections.TryGetValue(product.EntityLabel, out var featureIds))
+            {
+                return features;
+            }
+
+            foreach (var featureId in featureIds)
+            {
+                if (!(context.Model.Instances[featureId] is IIfcProduct feature) ||
+                    !context.ProductShapeIdsToRepresentationsMap.TryGetValue(featureId, out var featureItems))
+                {
+                    continue;
+                }
+
+                foreach (var entityId in featureItems)
+                {
+                    if (!(context.Model.Instances[entityId.itemId] is IIfcRepresentationItem item))
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        var solidInfo = BimGeometryCreator.CreateSolidInfo(featureId, item, context.GetRepresentationTransform(entityId, feature), context, logger);
+                        if (solidInfo != null)
+                        {
+                            features.Add(solidInfo);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        logger?.Warn($"#{product.EntityLabel} {product.GlobalId}: feature #{featureId} is not subtracted: {e.Message}");
+                    }
+                }
+            }
+
+            return features;
         }
 
         private static IfcNode CreateNode(BimParsingContext context, IIfcProduct product, Guid parentGuid)

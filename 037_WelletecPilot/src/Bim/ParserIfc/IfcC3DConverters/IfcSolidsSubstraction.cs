@@ -7,6 +7,7 @@ using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
 using log4net;
 using Net;
 using Xbim.Common.Geometry;
+using Math = System.Math;
 
 namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters
 {

@@ -219,7 +219,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters
         /// Replaces both sides with sides built only from a scalar value, so any rake set on the
         /// previous sides is dropped.
         /// </summary>
-        public static ExtrusionValues FillExtrusionValues(ExtrusionValues extParams, double scalarValue1, double scalarValue2)
+        public static ExtrusionValues FillExtrusionValues(ExtrusionValues extParams, double scalarValue1, double scalarValue2 = 0)
         {
             var swepSides = extParams.GetSweptValuesAndSides();
             var side1 = new MbSweptSide(scalarValue1);
@@ -229,7 +229,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters
             return extParams;
         }
 
-        public static EvolutionValues ConstructEvalutionShellParams(double thinkness1, double thinkness2, bool shellClosed, bool checkSelfInt, bool setKeepAngle, bool setOrtogonal)
+        public static EvolutionValues ConstructEvalutionShellParams(double thinkness1, double thinkness2, bool shellClosed, bool checkSelfInt, bool setKeepAngle, bool setOrtogonal = false)
         {
             var extParams = new EvolutionValues();
             if(setKeepAngle)
@@ -249,7 +249,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters
         /// A single name maker is both passed on its own and placed in the vector; thickness curves
         /// and guide points are always empty.
         /// </summary>
-        public static MbLoftedSolidParams ConstructLoftedParams(StdVectorMbPlacement3D placements, StdVectorSptrMbContour contours, MbCurve3D arc, double thikness1, double thikness2, bool closed, bool shellClosed, bool checkSelfInt)
+        public static MbLoftedSolidParams ConstructLoftedParams(StdVectorMbPlacement3D placements, StdVectorSptrMbContour contours, MbCurve3D arc, double thikness1 = 0, double thikness2 = 0, bool closed = false, bool shellClosed = true, bool checkSelfInt = false)
         {
             var nameMaker = NameMakerFactory.Create();
             var arrNameMakers = GetNameMakerVector();

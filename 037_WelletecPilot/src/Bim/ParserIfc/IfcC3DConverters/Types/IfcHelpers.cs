@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
             return solid;
         }
 
-        public static double GetSweptSolidDiameter(IIfcRepresentationItem pItem)
+        public static double GetSweptSolidDiameter(this IIfcRepresentationItem pItem)
         {
             if (pItem == null)
                 return 0;

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.BimServer.ParserCore;
 using Welletec.Pilot.BimServer.ParserIfc;
 using Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters;
@@ -8,6 +11,8 @@ using Net;
 using Xbim.Common;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.MeasureResource;
+using Math = System.Math;
+using C3D = Net;
 
 namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
 {
@@ -113,7 +118,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
 
             MbSolid? resultSolid = null;
             using var solidsParr = solids.FromVector();
-            var operStatus = C3D.action_solid_c.UnionSolid(solidsParr, NameMakerFactory.Create(), out resultSolid);
+            var operStatus = C3D.action_solid_c.UnionSolid(solidsParr, NameMakerFactory.Create(), ref resultSolid);
 
             if (operStatus != MbResultType.mrOK)
             {
@@ -552,7 +557,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
             var nm = NameMakerFactory.Create();
             var nmNames = C3DHelpers.GetNameMakerArrayUnsafe(0);
             nmNames.Add(nm);
-            var status = C3D.action_solid_c.ExtrusionSolid(profile, extrusionDir, null, null, false, extrude, nm, nmNames, out resSolid);
+            var status = C3D.action_solid_c.ExtrusionSolid(profile, extrusionDir, null, null, false, extrude, nm, nmNames, ref resSolid);
 
             if (status != MbResultType.mrOK)
             {
@@ -1502,7 +1507,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
             var solidsParr = solids.FromList();
             try
             {
-                var operStatus = C3D.action_solid_c.UnionSolid(solidsParr, nameMaker, out resultSolid);
+                var operStatus = C3D.action_solid_c.UnionSolid(solidsParr, nameMaker, ref resultSolid);
                 if (operStatus != MbResultType.mrOK)
                 {
                     creationErrorDetails.Add(operStatus);

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.BimServer.ParserCore;
 using Net;
 using Xbim.Ifc4.Interfaces;

@@ -43,7 +43,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
             var topologyIssues = shellData.CheckTopology();
 
             if (topologyIssues.HasFlag(ShellTopologyIssues.HasInconsistentEdgeOrientation))
-                _creationErrorDetails.Add(shellData.IsClosed ? PilotSpecialErrorCodes.ShellTopologyInconsistentPathOrientationClosedError : PilotSpecialErrorCodes.ShellTopologyInconsistentPathOrientationNotClosedError);
+                _creationErrorDetails.Add(shellData.IsClosed ? PilotSpecialErrorCodes.InconsistentEdgeOrientationClosedShellTopologySourceError : PilotSpecialErrorCodes.InconsistentEdgeOrientationOpenShellTopologySourceError);
 
             if (topologyIssues.HasFlag(ShellTopologyIssues.HasBoundaryEdges))
             {
@@ -657,7 +657,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                         {
                             // The search walks through faces that failed to build as well, so that
                             // faces beyond them can still be reached.
-                            var nextFace = orientedEdge.edge.IncidentFaces.FirstOrDefault(f => f != currFace);
+                            var nextFace = orientedEdge.Edge.IncidentFaces.FirstOrDefault(f => f != currFace);
                             if (nextFace != null)
                             {
                                 if (!processedItems.Contains(nextFace))
@@ -1004,7 +1004,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
             {
                 foreach (var edge in bound.OrientedEdges)
                 {
-                    edge.edge.Curve.AddYourGabaritTo(summaryGabarit);
+                    edge.Edge.Curve.AddYourGabaritTo(summaryGabarit);
                 }
             }
 
