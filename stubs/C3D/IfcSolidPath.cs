@@ -119,9 +119,23 @@ namespace Net
 
     public partial class MbCube
     {
-        public void GetCenter(MbCartPoint3D center) => throw KernelNotAvailable.Exception();
-        public bool IsEmpty() => throw KernelNotAvailable.Exception();
-        public double DistanceToPoint(MbCartPoint3D point) => throw KernelNotAvailable.Exception();
+        public void GetCenter(MbCartPoint3D center)
+        {
+            var c = Centre();
+            center.Init(c.GetX(), c.GetY(), c.GetZ());
+        }
+
+        /// <summary>A box is empty while its minimum lies beyond its maximum on some axis (a new box).</summary>
+        public bool IsEmpty() => GetXMin() > GetXMax() || GetYMin() > GetYMax() || GetZMin() > GetZMax();
+
+        /// <summary>The distance from the point to the box, 0 inside it.</summary>
+        public double DistanceToPoint(MbCartPoint3D point)
+        {
+            var dx = System.Math.Max(0, System.Math.Max(GetXMin() - point.GetX(), point.GetX() - GetXMax()));
+            var dy = System.Math.Max(0, System.Math.Max(GetYMin() - point.GetY(), point.GetY() - GetYMax()));
+            var dz = System.Math.Max(0, System.Math.Max(GetZMin() - point.GetZ(), point.GetZ() - GetZMax()));
+            return System.Math.Sqrt(dx * dx + dy * dy + dz * dz);
+        }
     }
 
     public partial class MbSolid
