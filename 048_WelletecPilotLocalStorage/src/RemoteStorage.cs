@@ -231,7 +231,9 @@ namespace Welletec.Pilot.LocalStorage
 
         public void NotifyChangeset(DChangeset changeset)
         {
-            _listener.AddChangesets(new INChangeset[] { new NChangeset(changeset) });
+            // Waits for a connect in progress (RemoteStorageConnector holds the listener).
+            lock (_listener)
+                _listener.AddChangesets(new INChangeset[] { new NChangeset(changeset) });
         }
 
         public void NotifyOrganisationUnitChangeset(OrganisationUnitChangeset changeset)

@@ -27,9 +27,15 @@ namespace Welletec.Pilot.LocalStorage
         public void Connect()
         {
             _connector.Connect();
-            var info = _serverApi.OpenDatabase();
-            Logger.InfoFormat("Database {0} opened", info.DatabaseId);
-            _listener.Connected(info, true);
+            // The server's changeset callbacks (RemoteStorage, on the transport's thread) take the
+            // same lock, so a changeset made after the server read its last one reaches the
+            // listener after the database info, not before it (which would revert it as unknown).
+            lock (_listener)
+            {
+                var info = _serverApi.OpenDatabase();
+                Logger.InfoFormat("Database {0} opened", info.DatabaseId);
+                _listener.Connected(info, true);
+            }
         }
 
         public void Disconnect()

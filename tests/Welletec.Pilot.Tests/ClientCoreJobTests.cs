@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
@@ -13,6 +14,7 @@ using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.LocalStorage.Messages;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
@@ -181,7 +183,7 @@ namespace Welletec.Pilot.Tests
         private static bool Saved(ProjectionsRepository.ProjectionsRepository repository, Guid id) =>
             repository.GetCachedObject(id).LastChange > 0 && repository.GetSynchronizationState(id) == SynchronizationState.Synchronized;
 
-        [Fact(Skip = "Flaky: a session start sometimes fails with a NullReferenceException in 048 ChangeDetector.RevertInvalidChangeset (the cache holds no metadata), which forces the connection offline for good; open in issue 9")]
+        [Fact]
         public async Task The_client_core_connects_loads_the_tree_and_uploads_a_new_project_the_server_keeps()
         {
             var (person, client, repository, root) = await StartAsync();
@@ -200,7 +202,7 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Project A", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
         }
 
-        [Fact(Skip = "Flaky: a session start sometimes fails with a NullReferenceException in 048 ChangeDetector.RevertInvalidChangeset (the cache holds no metadata), which forces the connection offline for good; open in issue 9")]
+        [Fact]
         public async Task A_change_made_offline_is_kept_in_the_cache_and_uploaded_when_the_client_is_back_online()
         {
             var cacheFile = CacheFile;
@@ -222,7 +224,7 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Offline project", (await LoadFromServerAsync(created.Id)).Attributes["$Title"].StrValue);
         }
 
-        [Fact(Skip = "Flaky: a session start sometimes fails with a NullReferenceException in 048 ChangeDetector.RevertInvalidChangeset (the cache holds no metadata), which forces the connection offline for good; open in issue 9")]
+        [Fact]
         public async Task A_change_the_server_refuses_shows_aborted_and_discarding_it_drops_the_object()
         {
             var (person, client, repository, root) = await StartAsync();
@@ -240,7 +242,7 @@ namespace Welletec.Pilot.Tests
             Assert.Null(await LoadFromServerAsync(created.Id));
         }
 
-        [Fact(Skip = "Flaky: a session start sometimes fails with a NullReferenceException in 048 ChangeDetector.RevertInvalidChangeset (the cache holds no metadata), which forces the connection offline for good; open in issue 9")]
+        [Fact]
         public async Task Without_the_server_the_client_core_starts_from_the_cache_of_an_earlier_session()
         {
             var person = await CreateDatabaseWithPersonAsync();
@@ -276,6 +278,51 @@ namespace Welletec.Pilot.Tests
             await Task.Delay(1000);
             Assert.False(client.Repository.Task.IsCompleted);
             Assert.False(client.Context.IsInitialized);
+        }
+    }
+
+    /// <summary>
+    /// A new connection (048 RemoteStorageConnector) and the server's changeset callbacks
+    /// (RemoteStorage) reach the client core in order: a changeset the server announces while the
+    /// database opens comes after the database info, else ChangeDetector reverts it as unknown.
+    /// </summary>
+    public sealed class ClientCoreConnectOrderTests
+    {
+        public class Fake : DispatchProxy
+        {
+            public Action OpeningDatabase = () => { };
+            public readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                Calls.Enqueue(method.Name);
+                if (method.Name == nameof(IServerApi.OpenDatabase))
+                {
+                    OpeningDatabase();
+                    return new DDatabaseInfo();
+                }
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+
+            public static T Create<T>() => DispatchProxy.Create<T, Fake>();
+        }
+
+        [Fact]
+        public void A_changeset_announced_while_the_database_opens_reaches_the_listener_after_the_database_info()
+        {
+            var server = Fake.Create<IServerApi>();
+            var listener = Fake.Create<IRemoteStorageListener>();
+            var holder = new NullableRemoteStorageListener { Listener = listener };
+            var storage = new RemoteStorage(server, Fake.Create<IAuthenticationAsyncApi>(), null, holder, null);
+            Task announced = null;
+            ((Fake)(object)server).OpeningDatabase = () =>
+            {
+                announced = Task.Run(() => storage.NotifyChangeset(new DChangeset { Id = 1 }));
+                Thread.Sleep(300);
+            };
+            new RemoteStorageConnector(server, Fake.Create<IConnector>(), holder).Connect();
+            announced.Wait();
+            Assert.Equal(new[] { "Connected", "AddChangesets" }, ((Fake)(object)listener).Calls);
         }
     }
 }

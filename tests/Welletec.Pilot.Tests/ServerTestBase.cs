@@ -178,7 +178,9 @@ namespace Welletec.Pilot.Tests
             return result.CreatedId.Value;
         }
 
-        protected const string Database = "jobs";
+        // A name of its own: the test servers of one run share Redis, over which a server tells
+        // the others of a database's changesets by its name.
+        protected readonly string Database = "jobs_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         protected const string PersonLogin = "ivanov";
         protected const string PersonPassword = "person-pass-1";
 

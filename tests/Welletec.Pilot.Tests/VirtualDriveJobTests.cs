@@ -165,7 +165,7 @@ namespace Welletec.Pilot.Tests
             });
         }
 
-        [Fact(Skip = "Flaky: a session start sometimes fails with a NullReferenceException in 048 ChangeDetector.RevertInvalidChangeset (the cache holds no metadata), which forces the connection offline for good; open in issues 9 and 18")]
+        [Fact]
         public async Task The_drive_lists_and_reads_what_Pilot_holds_and_sends_a_file_written_to_it_and_refuses_writes_where_it_must()
         {
             var person = await CreateDatabaseWithPersonAsync();
