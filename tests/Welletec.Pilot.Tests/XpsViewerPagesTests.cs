@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.IO.Packaging;
+using Welletec.Pilot.XpsRender.Tools;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // The viewer's scanned-page rule (XpsImageUtils): an image-only page is extracted instead of
+    // rendered, an all-image document is probed for Group 4 TIFF.
+    public class XpsViewerPagesTests
+    {
+        private const string Ns = "http://schemas.microsoft.com/xps/2005/06";
+
+        private static MemoryStream MakeXps(params string[] pageBodies)
+        {
+            var stream = new MemoryStream();
+            using (var package = Package.Open(stream, FileMode.Create))
+            {
+                void Part(string uri, string type, string xml)
+                {
+                    using (var writer = new StreamWriter(package.CreatePart(new Uri(uri, UriKind.Relative), type).GetStream()))
+                        writer.Write(xml);
+                }
+
+                Part("/seq.fdseq", "application/vnd.ms-package.xps-fixeddocumentsequence+xml",
+                    $"<FixedDocumentSequence xmlns='{Ns}'><DocumentReference Source='/Doc/doc.fdoc'/></FixedDocumentSequence>");
+                var contents = "";
+                for (var i = 0; i < pageBodies.Length; i++)
+                {
+                    contents += $"<PageContent Source='Pages/{i}.fpage'/>";
+                    Part($"/Doc/Pages/{i}.fpage", "application/vnd.ms-package.xps-fixedpage+xml",
+                        $"<FixedPage xmlns='{Ns}' Width='100' Height='100'>{pageBodies[i]}</FixedPage>");
+                }
+                Part("/Doc/doc.fdoc", "application/vnd.ms-package.xps-fixeddocument+xml", $"<FixedDocument xmlns='{Ns}'>{contents}</FixedDocument>");
+                package.CreateRelationship(new Uri("/seq.fdseq", UriKind.Relative), TargetMode.Internal,
+                    "http://schemas.microsoft.com/xps/2005/06/fixedrepresentation");
+            }
+            return stream;
+        }
+
+        private const string Image = "<Path Data='M0,0 L100,0 100,100z'><Path.Fill><ImageBrush ImageSource='/r/1.png' Viewbox='0,0,1,1' Viewport='0,0,1,1'/></Path.Fill></Path>";
+        private const string Text = "<Glyphs UnicodeString='a' FontUri='/r/f.ttf' OriginX='0' OriginY='10' FontRenderingEmSize='10'/>";
+
+        [Fact]
+        public void Image_pages_are_told_apart_from_pages_with_text_in_document_order()
+        {
+            using var xps = MakeXps(Image, Image + Text, "");
+            Assert.True(XpsImageUtils.IsPageImageXps(xps, 0));
+            Assert.False(XpsImageUtils.IsPageImageXps(xps, 1));
+            Assert.False(XpsImageUtils.IsPageImageXps(xps, 2));
+            Assert.False(XpsImageUtils.IsPageImageXps(xps, 3));
+            Assert.False(XpsImageUtils.IsImageXps(xps));
+            Assert.Equal(0, xps.Position);
+
+            using var scanned = MakeXps(Image, Image);
+            Assert.True(XpsImageUtils.IsImageXps(scanned));
+            using var empty = MakeXps();
+            Assert.False(XpsImageUtils.IsImageXps(empty));
+        }
+    }
+}
