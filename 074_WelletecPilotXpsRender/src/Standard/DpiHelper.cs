@@ -9,12 +9,12 @@ namespace Standard
         private const float STextDpi = 72f;
         private const float WpfDpi = 96f;
 
-        public static float STextToDpi(float value)
+        public static float STextToDpi(this float value)
         {
             return value * WpfDpi / STextDpi;
         }
 
-        public static float DpiToSText(float value)
+        public static float DpiToSText(this float value)
         {
             return value * STextDpi / WpfDpi;
         }
