@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Welletec.Pilot.ClientCore;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.SDK

@@ -24,8 +24,8 @@ using AutomationTypesResolver = Welletec.Pilot.AutomationScripts.AutomationTypes
 using ExternalActivityTypeService = Welletec.Pilot.AutomationScripts.ExternalActivityTypeService;
 using ActivityRegistryService = Welletec.Pilot.AutomationScripts.ActivityRegistryService;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
-using IExtensionsService = Welletec.Pilot.ProjectionsRepository.IExtensionsService;
-using DummyExtensionService = Welletec.Pilot.ProjectionsRepository.DummyExtensionService;
+using IExtensionsService = Welletec.Pilot.Common.IExtensionsService;
+using DummyExtensionService = Welletec.Pilot.Common.DummyExtensionService;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.SDK;
 

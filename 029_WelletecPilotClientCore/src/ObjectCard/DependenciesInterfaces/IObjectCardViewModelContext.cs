@@ -1,7 +1,7 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
-using IExtensionsService = Welletec.Pilot.ProjectionsRepository.IExtensionsService;
+using IExtensionsService = Welletec.Pilot.Common.IExtensionsService;
 using Welletec.Pilot.VisualElements.Dialogs;
 
 namespace Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces

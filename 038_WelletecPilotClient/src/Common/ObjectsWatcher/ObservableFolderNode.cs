@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
@@ -88,7 +89,7 @@ namespace Welletec.Pilot.Client.Common.ObjectsWatcher
         {
             // The root waits until its object has loaded all data, so a partly loaded child list
             // is never taken as the full set. Other nodes reconcile at once.
-            if (_obj.DataState != DataState.LoadedAll && _isRoot)
+            if (_obj.DataState != DataState.Loaded && _isRoot)
             {
                 return;
             }

@@ -1,5 +1,6 @@
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.Services.ChangeProcessorService
 {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
 using Welletec.Pilot.ClientCore;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.ClientCore;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 using Welletec.Pilot.ProjectionsRepository;
 using ITaskMessage = Welletec.Pilot.SDK.ITaskMessage;
 

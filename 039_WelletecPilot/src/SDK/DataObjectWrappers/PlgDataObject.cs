@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.SDK.DataObjectWrappers
