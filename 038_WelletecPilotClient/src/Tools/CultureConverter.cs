@@ -1,3 +1,4 @@
+using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Globalization;
 using Welletec.Pilot.Theme.Tools;

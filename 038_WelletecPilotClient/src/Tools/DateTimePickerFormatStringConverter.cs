@@ -1,3 +1,4 @@
+using Welletec.Pilot.VisualElements.Tools;
 namespace Welletec.Pilot.Client.Tools
 {
     using System;

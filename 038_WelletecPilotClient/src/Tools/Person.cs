@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tools
 {
