@@ -1,3 +1,4 @@
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Theme.Tools;
 using System.Globalization;
 using System.Windows.Media.Imaging;
