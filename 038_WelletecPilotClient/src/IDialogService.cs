@@ -63,7 +63,7 @@ namespace Welletec.Pilot.Client
         IEnumerable<INextTaskTreeNode> ShowTasksExplorerDialog(Func<IEnumerable<IObject>, bool> canOkFunc, DialogOptions options);
         void ShowRecycleBinDialog();
         void ShowUserDetailsDialog(int personId);
-        void ShowAutoimportView(DocumentInfo document, Action<bool> completedCallback);
+        void ShowAutoimportView(Welletec.Pilot.DataModifier.DocumentInfo document, Action<bool> completedCallback);
         void ShowWorkflowDialog(int workflowTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
         void ShowTaskDialog(int taskTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
         void ShowEditTaskDialog(Guid taskId, bool isReadonly, DialogOptions options = null);

@@ -8,6 +8,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements.Tools;
+using IExtensionsService = Welletec.Pilot.Client.Extensions.IExtensionsService;
 
 namespace Welletec.Pilot.Client.AutoImport
 {

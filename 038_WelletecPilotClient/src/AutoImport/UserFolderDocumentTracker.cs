@@ -20,6 +20,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Tools;
 using log4net;
 using log4net.Util;
+using IExtensionsService = Welletec.Pilot.Client.Extensions.IExtensionsService;
 
 namespace Welletec.Pilot.Client.AutoImport
 {

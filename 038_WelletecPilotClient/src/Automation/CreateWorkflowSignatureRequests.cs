@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.Client.Automation.Activities;
 using Welletec.Pilot.DataModifier;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Client.Automation
 {

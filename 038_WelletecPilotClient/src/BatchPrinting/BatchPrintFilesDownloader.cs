@@ -11,6 +11,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.XpsRender.Tools;
+using IProgressListener = Welletec.Pilot.Client.Dialogs.IProgressListener;
 // ReSharper disable AccessToModifiedClosure
 
 namespace Welletec.Pilot.Client.BatchPrinting

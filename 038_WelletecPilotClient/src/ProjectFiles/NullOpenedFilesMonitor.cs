@@ -1,4 +1,5 @@
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.ProjectFiles
 {

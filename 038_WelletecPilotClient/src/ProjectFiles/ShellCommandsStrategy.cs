@@ -6,6 +6,7 @@ using System.Linq;
 using Welletec.Pilot.Client.PilotUrlHandler;
 using Welletec.Pilot.ShellExtensions;
 using log4net;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.ProjectFiles
 {

@@ -6,7 +6,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
-using Welletec.Pilot.Common.Annotations.AnnotationSerializers;
+using static Welletec.Pilot.Common.Annotations.AnnotationSerializers;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 

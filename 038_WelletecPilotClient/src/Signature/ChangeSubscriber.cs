@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client.Controls.Commands;
 using Welletec.Pilot.XpsRender.Tools;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Signature
 {

@@ -6,6 +6,8 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.Signatures;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Xps
 {

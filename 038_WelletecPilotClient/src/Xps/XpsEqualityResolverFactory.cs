@@ -2,6 +2,7 @@ using System.IO;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Xps {
 

@@ -17,6 +17,7 @@ using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.SDK;
+using IExtensionsService = Welletec.Pilot.Client.Extensions.IExtensionsService;
 
 namespace Welletec.Pilot.Client.AutoImport.DocumentTrackers
 {

@@ -13,6 +13,7 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows;
 using System.Windows.Threading;
+using IExtensionsService = Welletec.Pilot.Client.Extensions.IExtensionsService;
 
 namespace Welletec.Pilot.Client.AutoImport.DocumentTrackers
 {

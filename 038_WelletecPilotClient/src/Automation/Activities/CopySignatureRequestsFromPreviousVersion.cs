@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Client.Automation.Activities
 {

@@ -3,6 +3,7 @@ using Welletec.Pilot.AutomationScripts.Activities;
 using Welletec.Pilot.DataModifier;
 using System.Linq;
 using System.Threading.Tasks;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Client.Automation.Activities
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.AutomationScripts.Activities;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Client.Automation.Activities
 {

@@ -108,7 +108,7 @@ namespace Welletec.Pilot.Client.Automation.Activities
                     var positions = attr.ArrayIntValue;
                     foreach (var position in positions)
                     {
-                        var role = (string)task.Attributes.GetValueOrDefault(signingRoleAttributeName, string.Empty);
+                        var role = (string)DictionaryExtensions.GetValueOrDefault(task.Attributes, signingRoleAttributeName, string.Empty);
                         result.Add(new PositionSigner(position, role, task.Id));
                     }
                 }

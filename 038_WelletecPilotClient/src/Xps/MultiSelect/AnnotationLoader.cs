@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Annotations.AnnotationSerializers;
+using static Welletec.Pilot.Common.Annotations.AnnotationSerializers;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
