@@ -1,6 +1,7 @@
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using System.Windows.Annotations;
 using System.Xml.Serialization;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Annotations
 {

@@ -5,6 +5,7 @@ using System.Security;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
 {

@@ -7,6 +7,7 @@ using MarkupSubtype = Welletec.Pilot.SDK.DocumentAnnotations.MarkupSubtype;
 using GeometryKind = Welletec.Pilot.SDK.DocumentAnnotations.GeometryKind;
 using MarkupTextDecorationKind = Welletec.Pilot.SDK.DocumentAnnotations.MarkupTextDecorationKind;
 using MarkupLineStyle = Welletec.Pilot.SDK.DocumentAnnotations.MarkupLineStyle;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.Xps.SdkObjects
 {
