@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
+using SystemSettingsKeys = Welletec.Pilot.Common.SystemSettingsKeys;
 
 namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {
