@@ -1,3 +1,4 @@
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;

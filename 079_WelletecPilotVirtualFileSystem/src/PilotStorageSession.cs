@@ -146,7 +146,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         }
 
         /// <summary>
-        /// Any path outside this drive, and any path that is not a stored item, yields Invalid
+        /// Any path outside this drive, and any path that is not a stored item, yields None
         /// rather than an exception.
         /// </summary>
         public AccessLevel GetObjectAccess(string absolutePath)
@@ -155,14 +155,14 @@ namespace Welletec.Pilot.VirtualFileSystem
             var relativePath = absolutePath.GetRelativePath(this);
             _logger.Info(">>>relative path - " + relativePath);
             if (relativePath == null)
-                return AccessLevel.Invalid;
+                return AccessLevel.None;
 
             var projectItem = _controller.GetProjectItemByPath(relativePath) as StoredProjectItem;
             if (projectItem != null)
             {
                 return projectItem.AccessLevel;
             }
-            return AccessLevel.Invalid;
+            return AccessLevel.None;
         }
 
         public AccessLevel GetObjectAccess(IObject objectForCalc)
@@ -451,7 +451,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         public string GetStoragePath(Guid objId)
         {
             var obj = _repository.GetObject(objId);
-            if (obj.DataState == DataState.Deleted)
+            if (obj.DataState == DataState.NonExistent)
                 return null;
 
             var pathToBeUnmounted = obj.GetPathToMountedParent(_context.GetSettingsProvider());
@@ -485,7 +485,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         /// </summary>
         public T GetStorageItem<T>(string absolutePath, Func<IObject, ProjectFileState, string, T> factory)
         {
-            var result = factory(null, ProjectFileState.Normal, absolutePath);
+            var result = factory(null, ProjectFileState.None, absolutePath);
             try
             {
                 if (!IsMounted)

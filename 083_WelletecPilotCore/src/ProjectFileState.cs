@@ -18,6 +18,7 @@ namespace Welletec.Pilot.Core
         Temp =          0x0040,
         Locked =        0x0080,
         Downloading =   0x0100,
-        Conflicted =    0x0200
+        Conflicted =    0x0200,
+        Ignored =       0x0400
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Avalonia;
@@ -15,6 +16,10 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.ThreeDStorageLinux.Data;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
+using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Fuse;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
@@ -53,6 +58,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 // APP-START
                 // OK of the connection dialog connects on the settings it stored; Cancel ends the client.
                 desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                desktop.Exit += (sender, e) => _storage?.Dispose();
                 dialog.ShowDialog<bool>().ContinueWith(ok =>
                 {
                     if (ok.Result)
@@ -96,7 +102,36 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
-                () => Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}"));
+                () =>
+                {
+                    Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}");
+                    MountDrive(exceptionListener);
+                });
+        }
+
+        private PilotStorage _storage;
+
+        // The drive: 057's FUSE file system on 079's PilotStorage, mounted on the client core
+        // (the folder ~/Pilot-Storage); it is unmounted when the client ends.
+        private void MountDrive(IExceptionListener exceptionListener)
+        {
+            _storage = new PilotStorage(new FuseVirtualFileSystemFactory(), new LinuxPlatformSpecifics(), exceptionListener,
+                new NoItemStateListeners(), DriveLabel);
+            try
+            {
+                _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, new LinuxPilotStorageDialogService());
+                Console.WriteLine($"Drive mounted at {_storage.MountPoint}");
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine($"Error: the drive is not mounted: {ex.Message}");
+            }
+        }
+
+        // The Linux client has no shell to tell of the drive's item changes.
+        private class NoItemStateListeners : IProjectItemStateListenerFactory
+        {
+            public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo pilotStorageInfo) => new IProjectItemStateListener[0];
         }
 
         private void PrintConnectionState(object sender, ConnectionStateEventArgs e)

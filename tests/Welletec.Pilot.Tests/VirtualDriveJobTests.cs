@@ -11,6 +11,8 @@ using Tmds.Linux;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
+using Welletec.Pilot.Common.SettingsSerialization;
+using Welletec.Pilot.ThreeDStorageLinux.Data;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
@@ -260,6 +262,76 @@ namespace Welletec.Pilot.Tests
             var sent = (await other.GetServerAsyncApi().GetObjectsAsync(new[] { newId })).Single();
             Assert.Equal("new.txt", sent.Attributes["$Title"].StrValue);
             Assert.Equal(saved.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
+        }
+
+        // The drive as 057's FuseVirtualFileSystem makes it from the session's context, without the
+        // FUSE mount (no libfuse3 here): the operations are called as its FUSE thread calls them.
+        private sealed class UnmountedFuse : IVirtualFileSystemFactory, IVirtualFileSystem, IProjectItemStateListenerFactory
+        {
+            public FuseVirtualDrive Drive;
+            public string MountPoint { get; private set; }
+            public bool IsMounted => MountPoint != null;
+            public IVirtualFileSystem CreateVirtualFileSystem() => this;
+            public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo storage) => new IProjectItemStateListener[0];
+            public void Mount(IVirtualFileSystemContext c)
+            {
+                Drive = new FuseVirtualDrive(c.Controller, c.OpenedFilesMonitor, c.DeleteQueue, c.TempFileDetector, c.OpenCloseControllers, c.FileTypesStorage);
+                MountPoint = Path.Combine(Path.GetTempPath(), c.ClientName);
+            }
+            public void Unmount() => MountPoint = null;
+            public void Dispose() => Unmount();
+        }
+
+        [Fact]
+        public async Task The_storage_session_mounted_on_the_Linux_client_core_sends_a_file_written_on_the_drive()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var cache = Path.Combine(_folder, "LinuxCache");
+            Directory.CreateDirectory(cache);
+            using var client = new Client();
+            // As 006's App.Connect: the settings serializer, then LinuxContextWrapper's client core.
+            LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(new DriveUser(), cache),
+                new CommonKnownTypeProvider(), "Pilot-Storage-Tests"));
+            var wrapper = new LinuxContextWrapper(client.Connection, client, new DummyDispatcher());
+            var built = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            wrapper.BuildContext(ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, PersonPassword.ConvertToSecureString()),
+                client, null, client, new Welletec.Pilot.Client.EventAggregator(), cache, () => built.SetResult(true));
+            await built.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            var repository = (ProjectionsRepository.ProjectionsRepository)wrapper.GetRepository();
+            var root = repository.GetObjects(new[] { DObject.RootId }).Single();
+            await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+            var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
+            repository.Apply(changeset.Changes, "new project");
+            var planId = Guid.NewGuid();
+            var modifier = repository.NewModifier();
+            modifier.CreateProjectFile(planId, project.Id, "plan.txt").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("hello")),
+                DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow), new FileStorageProvider(wrapper.GetFileStorage()));
+            modifier.Apply();
+            await Until(() => repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is saved");
+
+            // 079's PilotStorage mounted on the wrapper, the project on the drive.
+            var fuse = new UnmountedFuse();
+            using var storage = new PilotStorage(fuse, new LinuxPlatformSpecifics(), client, fuse, "Pilot-Storage-" + Guid.NewGuid().ToString("N"));
+            storage.Mount(wrapper, new DefaultChunkSizeStrategy(), null, new ThreeDStorageLinux.LinuxPilotStorageDialogService());
+            await ((IMounter)storage).MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
+            var queue = repository.Queue;
+            await Until(() => storage.GetPathInfo("Project A/plan.txt") != null, "the file is on the drive");
+
+            // Opened for writing and written on the drive (the session's open/close controllers
+            // hear of it); once closed, its content is sent.
+            var info = new FuseFileInfo { flags = LibC.O_WRONLY };
+            Assert.Equal(0, OnQueue(queue, () => fuse.Drive.Open(P("/Project A/plan.txt"), ref info)));
+            OnQueue(queue, () => fuse.Drive.Write(P("/Project A/plan.txt"), 0, Encoding.UTF8.GetBytes("mine!"), ref info));
+            OnQueue(queue, () => { fuse.Drive.Release(P("/Project A/plan.txt"), ref info); return 0; });
+            await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
+                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
+            Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
+            Assert.Empty(client.Errors);
+        }
+
+        private sealed class DriveUser : IUserNameProvider
+        {
+            public string UserName => "ivanov";
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
         /// Conflicted files are shown but never enabled, so the user sees the item greyed out
         /// rather than missing.
         /// </summary>
-        private static readonly ProjectFileState[] VisibleStates = EnabledStates.Concat(new[] { ProjectFileState.Conflict }).ToArray();
+        private static readonly ProjectFileState[] VisibleStates = EnabledStates.Concat(new[] { ProjectFileState.Conflicted }).ToArray();
 
         /// <summary>
         /// Folders also stay visible while downloading, since a folder's state can reflect activity
@@ -36,7 +36,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             ProjectFileState.Loaded,
             ProjectFileState.None,
             ProjectFileState.Outdated,
-            ProjectFileState.Conflict,
+            ProjectFileState.Conflicted,
             ProjectFileState.Downloading
         };
 

@@ -43,7 +43,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             var pathsArray = paths as PathInfo[] ?? paths.ToArray();
             // A conflict icon on any path disables the command before the publish command's own
             // checks run.
-            if (pathsArray.Any(x => x.Icon == PilotStorageIcon.Conflict))
+            if (pathsArray.Any(x => x.Icon == PilotStorageIcon.Conflicted))
                 return false;
             return _publishCommand.IsEnabled(pathsArray);
         }
@@ -70,7 +70,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             // Path infos are re-read from storage because the state may have changed since the
             // menu was built. Any conflict aborts without committing or publishing.
             var pathInfos = arrayPaths.Select(path => _storage.GetPathInfo(path)).ToList();
-            if (pathInfos.Any(x => x.Icon == PilotStorageIcon.Conflict))
+            if (pathInfos.Any(x => x.Icon == PilotStorageIcon.Conflicted))
                 return null;
 
             // The commit runs only when that command is both enabled and visible for these paths.

@@ -146,7 +146,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
         {
             var arrayPaths = paths as string[] ?? paths.ToArray();
             var pathInfos = arrayPaths.Select(path => _storage.GetPathInfo(path)).ToList();
-            if (pathInfos.Any(x => x.Icon == PilotStorageIcon.Conflict))
+            if (pathInfos.Any(x => x.Icon == PilotStorageIcon.Conflicted))
                 return null;
 
             if (_commitCommand.IsEnabled(pathInfos) && _commitCommand.IsVisible(pathInfos))

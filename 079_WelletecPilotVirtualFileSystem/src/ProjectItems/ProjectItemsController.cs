@@ -4,11 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VirtualFileSystem.Queues;
 using Welletec.Pilot.VirtualFileSystem.Settings;
 using log4net;
@@ -75,6 +77,26 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
                 recycleBin.Parent = _diskRoot;
                 _diskRoot.AddChild(recycleBin, NotificationMode.Notify);
             }
+        }
+
+        private readonly IPilotStorageInfo _storageInfo;
+
+        private readonly ILocalCacheCleaner _localCacheCleaner;
+
+        /// <summary>
+        /// As the storage session makes it: the session is the state notifier and the storage the
+        /// paths are under; the file storage is the context's.
+        /// </summary>
+        public ProjectItemsController(IProjectItemStateChangedNotifier itemStateChangedNotifier, IVDriveProjectionsRepository repository,
+            IContextWrapper context, IObjectsLoader objectsLoader, IPilotStorageDialogService dialogService, IOpenedFilesMonitor openedFilesMonitor,
+            IAvailableForMeProvider availableForMeProvider, IPilotStorageInfo storageInfo, ICommitQueue commitQueue, IDeleteQueue deleteQueue,
+            IDownloadQueue downloadQueue, ITempFileStorage tempFileStorage, ITempFileDetector tempFileDetector, IStorageSettings settings,
+            ILocalCacheCleaner localCacheCleaner, IPlatformSpecifics platformSpecifics, ClientFeatures clientFeatures, ISettingsProvider settingsProvider)
+            : this(repository, ((IFileContext)context).GetFileStorage(), objectsLoader, dialogService, itemStateChangedNotifier, commitQueue,
+                deleteQueue, downloadQueue, tempFileStorage, tempFileDetector, settings, platformSpecifics)
+        {
+            _storageInfo = storageInfo;
+            _localCacheCleaner = localCacheCleaner;
         }
 
         public IFolderItem Root => _diskRoot;
@@ -292,6 +314,137 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             tempFile.Delete();
             tempFile.SetParent(null);
             return true;
+        }
+
+        /// <summary>
+        /// The Pilot objects of the stored items at these paths; other paths are skipped.
+        /// </summary>
+        public IEnumerable<IObject> GetObjectByPath(IEnumerable<string> fileNames)
+        {
+            return fileNames.Select(FindByPath).OfType<StoredProjectItem>().Select(x => x.StorageItem).ToList();
+        }
+
+        public bool GetIsLockedMyself(IObject storageItem)
+        {
+            return storageItem.StateInfo.GetLockState() != DataClasses.LockState.None
+                   && storageItem.StateInfo.PersonId == _repository.CurrentPerson().Id;
+        }
+
+        public void UnlockFiles(IEnumerable<IObject> objects, UnlockPermition unlockPermition)
+        {
+            var personId = _repository.CurrentPerson().Id;
+            var modifier = _repository.NewModifier();
+            foreach (var obj in objects)
+            {
+                if (unlockPermition == UnlockPermition.SelfOnly && obj.StateInfo.PersonId != personId)
+                    continue;
+                modifier.EditObject(obj.Id).Unlock();
+            }
+            modifier.Apply();
+        }
+
+        public void Subscribe(IEnumerable<IObject> objects)
+        {
+            EditEach(objects, (change, personId) => change.AddSubscriber(personId));
+        }
+
+        public void Unsubscribe(IEnumerable<IObject> objects)
+        {
+            EditEach(objects, (change, personId) => change.RemoveSubscriber(personId));
+        }
+
+        public void Freeze(IEnumerable<IObject> objects)
+        {
+            EditEach(objects, (change, personId) => change.SetState(DataClasses.ObjectState.Frozen));
+        }
+
+        public void Unfreeze(IEnumerable<IObject> objects)
+        {
+            EditEach(objects, (change, personId) => change.SetState(DataClasses.ObjectState.Alive));
+        }
+
+        private void EditEach(IEnumerable<IObject> objects, Action<IObjectChangeBuilder, int> edit)
+        {
+            var personId = _repository.CurrentPerson().Id;
+            var modifier = _repository.NewModifier();
+            foreach (var obj in objects)
+                edit(modifier.EditObject(obj.Id), personId);
+            modifier.Apply();
+        }
+
+        /// <summary>
+        /// The mounted projects under the object (it is about to be deleted) leave the drive.
+        /// </summary>
+        public void UnmountChildren(Guid parentId, IValidationCompleteToken deleteObjectValidationToken)
+        {
+            var ids = _diskRoot.Children.OfType<StoredProjectItem>().Select(x => x.StorageItem)
+                .Where(x => x.Id == parentId || HasAncestor(x, parentId)).Select(x => x.Id).ToList();
+            if (ids.Any() && _diskRoot.CanUnmount(ids))
+                _diskRoot.Unmount(ids);
+        }
+
+        private static bool HasAncestor(IObject obj, Guid ancestorId)
+        {
+            for (var parent = obj.Parent; parent != null; parent = parent.Parent)
+                if (parent.Id == ancestorId)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
+        /// The local cache dropped the bodies of these files: their items show it.
+        /// </summary>
+        public void NotifyFilesCleared(IEnumerable<Guid> fileIds)
+        {
+            var ids = new HashSet<Guid>(fileIds);
+            foreach (var file in GetFiles(_diskRoot).Where(x => ids.Contains(x.StorageItem.Id)))
+                file.InvalidateState(NotificationTrigger.Update);
+        }
+
+        public void ShowSharingSettingsDialog(IEnumerable<IObject> objects)
+        {
+            _dialogService.ShowSharingSettingsDialog(objects.Select(x => x.Id).ToList());
+        }
+
+        public void ShowPropertiesDialog(IEnumerable<IObject> objects)
+        {
+            _dialogService.ShowPropertiesDialog(objects.Select(x => x.Id).ToList());
+        }
+
+        public void ShowChatDialog(IEnumerable<IObject> objects)
+        {
+            _dialogService.ShowChatDialog(objects.Select(x => x.Id).ToList());
+        }
+
+        public void ShowHistoryDialog(IEnumerable<string> fileNames)
+        {
+            foreach (var file in fileNames.Select(FindByPath).OfType<ProjectFile>())
+                _dialogService.ShowHistoryDialog(file, null, null);
+        }
+
+        public void CopyLinkToClipboard(IEnumerable<IObject> objects)
+        {
+            _dialogService.CopyLinkToClipboard(objects);
+        }
+
+        public void AttachToSimpleTask(INType type, IEnumerable<string> paths)
+        {
+            _dialogService.AttachToSimpleTask(type, paths);
+        }
+
+        public void AttachToWorkflow(INType type, IEnumerable<string> paths)
+        {
+            _dialogService.AttachToWorkflow(type, paths);
+        }
+
+        public void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> fileNames)
+        {
+            _dialogService.SelectTemplateAndAttach(folder, fileNames);
+        }
+
+        public void AttachToTaskFromTemplate(Template template, IEnumerable<string> paths)
+        {
+            _dialogService.AttachToTaskFromTemplate(template, paths);
         }
 
         public void OnItemLoaded(Guid id)

@@ -16,7 +16,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
     /// file for a second, its revision is frozen and added to its object in a new snapshot
     /// through the repository, whose upload sends the content.
     /// </summary>
-    public class CommitQueue : ICommitQueue
+    public class CommitQueue : ICommitQueue, IVirtualDriveListener
     {
         public static readonly TimeSpan CommitTimeout = TimeSpan.FromSeconds(1);
 
@@ -35,6 +35,8 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
         private readonly ConcurrentDictionary<Guid, bool> _committing = new ConcurrentDictionary<Guid, bool>();
 
         private readonly Thread _worker;
+
+        private DateTime _lastDriveWrite = DateTime.MinValue;
 
         public CommitQueue(IVDriveProjectionsRepository repository, IFileStorage fileStorage, IPrioritizedQueue prioritizedQueue,
             IExceptionListener exceptionListener, IThumbnailProvider thumbnailProvider)
@@ -78,7 +80,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             foreach (var (file, unlock) in _queue.GetConsumingEnumerable())
             {
                 // Waits while the file is being written.
-                while (!_queue.IsAddingCompleted && DateTime.UtcNow - file.LastWriteActivity < CommitTimeout)
+                while (!_queue.IsAddingCompleted && (DateTime.UtcNow - file.LastWriteActivity < CommitTimeout || DateTime.UtcNow - _lastDriveWrite < CommitTimeout))
                     Thread.Sleep(CommitTimeout);
                 try
                 {
@@ -109,6 +111,14 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
                 change.Unlock();
             modifier.Apply();
             _fileStorage.RemoveAwaitingForCommit(file.StorageItem.Id);
+        }
+
+        /// <summary>
+        /// The drive reports a write: commits wait until it has been quiet for CommitTimeout.
+        /// </summary>
+        public void OnWrite()
+        {
+            _lastDriveWrite = DateTime.UtcNow;
         }
 
         public void Dispose()

@@ -50,7 +50,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Utils
             return storage.MountPoint + DEVICE_LETTER_POSTFIX;
         }
 
-        public static string GetRelativePath(string absolutePath, IPilotStorageInfo storage)
+        public static string GetRelativePath(this string absolutePath, IPilotStorageInfo storage)
         {
             if (storage.IsMounted == false)
                 return null;
