@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
@@ -163,13 +164,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
                 action();
                 return;
             }
-            var timer = new System.Timers.Timer { Interval = delay.TotalMilliseconds, AutoReset = false };
-            timer.Elapsed += (sender, e) =>
-            {
-                timer.Dispose();
-                action();
-            };
-            timer.Start();
+            // Task.Delay's timer stays referenced until it fires (an unreferenced timer object may
+            // be collected before it does).
+            Task.Delay(delay).ContinueWith(_ => action());
         }
     }
 }
