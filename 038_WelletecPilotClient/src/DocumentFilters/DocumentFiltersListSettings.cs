@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Linq;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.DocumentFilters

@@ -4,7 +4,7 @@ using Welletec.Pilot.Client.Controls.Search.ExpressionIntervals;
 using Welletec.Pilot.Client.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls.PersonControl.PersonQuery;
-using Welletec.Pilot.Controls.Tasks;
+using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens;

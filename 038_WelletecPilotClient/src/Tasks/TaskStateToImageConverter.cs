@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
-using Welletec.Pilot.Controls.Tasks;
+using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks

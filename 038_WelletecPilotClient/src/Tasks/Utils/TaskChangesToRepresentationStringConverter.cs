@@ -6,7 +6,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Controls.Tasks;
+using Welletec.Pilot.Client.Tasks.Utils;
 
 namespace Welletec.Pilot.Client.Tasks.Utils
 {

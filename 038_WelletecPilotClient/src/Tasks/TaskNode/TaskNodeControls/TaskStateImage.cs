@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welletec.Pilot.Controls.Tasks;
+using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls;
 using System.Windows.Automation;
