@@ -12,6 +12,7 @@ using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 using Hardcodet.Wpf.TaskbarNotification;
+using Welletec.Pilot.UpdateManager.UpdateDialog;
 
 namespace Welletec.Pilot.Client
 {
@@ -41,6 +42,7 @@ namespace Welletec.Pilot.Client
         void ShowException(string processName, Exception exception);
         void ShowException(Exception exception);
         void ShowBaloon(string title, string message, BalloonIcon icon);
+        void ShowUpdateDialog(UpdateDialogViewModel viewModel);
         bool? AskDeleteConfirmation(string message);
         bool? ShowActionConfirmationDialog(string title, string message);
         bool? ShowActionConfirmationDialogWithCancel(string title, string message, string yesButtonCaption, string noButtonCaption, string cancelButtonCaption);

@@ -8,6 +8,7 @@ using Welletec.Pilot.SDK.ClearCache;
 
 namespace Welletec.Pilot.Client.Dialogs.CacheManagement
 {
+    using IProgressListener = Welletec.Pilot.LocalStorage.IProgressListener;
     /// <summary>
     /// Runs cleaning in two phases, local file cache first and then extension caches, and relays
     /// progress from whichever phase is active to its own weakly held subscribers.

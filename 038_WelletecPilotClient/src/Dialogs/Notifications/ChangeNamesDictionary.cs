@@ -1,4 +1,5 @@
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using System.Collections.Generic;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications

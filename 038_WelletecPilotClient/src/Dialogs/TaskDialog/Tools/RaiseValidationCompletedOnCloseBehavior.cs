@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Client.Dialogs.TaskDialog.ViewModels;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Xaml.Behaviors;
 
 namespace Welletec.Pilot.Client.Dialogs.TaskDialog.Tools
