@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using Welletec.Pilot.Client.Controls;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
