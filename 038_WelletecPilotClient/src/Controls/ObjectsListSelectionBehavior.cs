@@ -12,7 +12,7 @@ using Welletec.Pilot.VisualElements.Tools.Behaviors;
 
 namespace Welletec.Pilot.Client.Controls
 {
-    public static class ObjectsListSelectionBehavior
+    public static partial class ObjectsListSelectionBehavior
     {
         /// <summary>
         /// Each request carries its own id, so setting an equal object id again still counts as a
@@ -99,7 +99,7 @@ namespace Welletec.Pilot.Client.Controls
 
         private static void SelectItem(ListBox listView,Guid selectedObjectId, bool awaitNewItemsIfFailed)
         {
-            var itemToSelect = listView.ItemsSource.OfType<INavigationAwareNode>()
+            var itemToSelect = listView.ItemsSource.OfType<INavigationAwareNode<Guid>>()
                                       .FirstOrDefault(x => x.NavigationId == selectedObjectId);
             if (itemToSelect != null)
             {
@@ -111,7 +111,7 @@ namespace Welletec.Pilot.Client.Controls
                     listView.SetValue(AwaitingForSelectionProperty, false);
 
                     itemToSelect =
-                        listView.ItemsSource.OfType<INavigationAwareNode>()
+                        listView.ItemsSource.OfType<INavigationAwareNode<Guid>>()
                                 .FirstOrDefault(x => x.NavigationId == selectedObjectId);
 
 

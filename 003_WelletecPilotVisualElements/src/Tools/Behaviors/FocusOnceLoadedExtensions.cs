@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Welletec.Pilot.Client.Controls;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using Welletec.Pilot.Client.Controls;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {
