@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.Controls
 {

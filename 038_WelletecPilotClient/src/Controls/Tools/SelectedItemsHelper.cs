@@ -8,7 +8,6 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Interfaces;
 
 namespace Welletec.Pilot.Client.Controls.Tools
 {
