@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading;
 using System.Windows.Controls;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Numerator
 {
