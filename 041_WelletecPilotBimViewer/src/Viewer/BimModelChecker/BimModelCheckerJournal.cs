@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Welletec.Pilot.BimConverters.Core;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
@@ -904,7 +905,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                     
                     // Cancels the stored server operation id; if no run id was read this is still
                     // Guid.Empty.
-                    await _repository.CancelTask(_operationId, _cancellationTokenSource.Token);
+                    await _repository.CancelTaskAsync(_operationId);
                 }
             }
             catch (Exception exception)
@@ -1172,28 +1173,28 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             ToolbarItems.Clear();
             var builder = new ToolbarBuilder(ToolbarItems);
-            _createAnalyticSchemaFolderButton = builder.AddButtonItem("tbiCreateSearchFolder");
+            _createAnalyticSchemaFolderButton = (ToolbarButtonItem)builder.AddButtonItem("tbiCreateSearchFolder");
             _createAnalyticSchemaFolderButton
                 .WithIcon(Welletec.Pilot.BimViewer.Controls.Themes.Icons.Instance.FolderIcon)
                 .WithHeader(Resources.NewAnalyticSchemaFolderTitle)
                 .WithCommand(_createAnalyticSchemaFolderCommand)
                 .WithShowCaption(false);
 
-            _createAnalyticSchemaButton = builder.AddButtonItem("tbiCreateSearchSet");
+            _createAnalyticSchemaButton = (ToolbarButtonItem)builder.AddButtonItem("tbiCreateSearchSet");
             _createAnalyticSchemaButton
                 .WithIcon(Welletec.Pilot.BimViewer.Controls.Themes.Icons.Instance.AnalyticScheme)
                 .WithHeader(Resources.NewAnalyticSchemaTitle)
                 .WithCommand(_createAnalyticSchemaCommand)
                 .WithShowCaption(false);
 
-            _deleteToolbarButtonItem = builder.AddButtonItem("tbiDeleteSearch");
+            _deleteToolbarButtonItem = (ToolbarButtonItem)builder.AddButtonItem("tbiDeleteSearch");
             _deleteToolbarButtonItem.WithHeader(Resources.DeleteString)
                 .WithIcon(Welletec.Pilot.Theme.Icons.Instance.RecycleBinIcon)
                 .WithCommand(_deleteAnalyticSchemaItemCommand)
                 .WithShowCaption(false);
 
             builder.AddSeparator();
-            _importIdsButton = builder.AddButtonItem("tbiIdsButton");
+            _importIdsButton = (ToolbarButtonItem)builder.AddButtonItem("tbiIdsButton");
             _importIdsButton.WithHeader(Resources.ImportIdsTitle)
                 .WithIcon(Welletec.Pilot.BimViewer.Controls.Themes.Icons.Instance.AnalyticScheme_Import)
                 .WithCommand(_openIdsCommand)
@@ -1204,13 +1205,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             CheckRulesToolbarItems.Clear();
             var builder = new ToolbarBuilder(CheckRulesToolbarItems);
-            _openCheckRule = builder.AddButtonItem("tbiCreateSearchFolder");
+            _openCheckRule = (ToolbarButtonItem)builder.AddButtonItem("tbiCreateSearchFolder");
             _openCheckRule.WithHeader(Resources.AddSearchSetTitle)
                 .WithIcon(Welletec.Pilot.Theme.Icons.Instance.PlusIcon)
                 .WithShowCaption(false)
                 .WithCommand(_openCheckRuleCommand);
 
-            _deleteCheckRule = builder.AddButtonItem("tbiDeleteSearchSetLinkR");
+            _deleteCheckRule = (ToolbarButtonItem)builder.AddButtonItem("tbiDeleteSearchSetLinkR");
             _deleteCheckRule.WithHeader(Resources.RemoveSearchSetsTitle)
                 .WithIcon(Welletec.Pilot.Theme.Icons.Instance.MinusIcon)
                 .WithShowCaption(false)
@@ -1218,7 +1219,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
 
             builder.AddSeparator();
 
-            _navigateToCheckRule = builder.AddButtonItem("tbiPreview");
+            _navigateToCheckRule = (ToolbarButtonItem)builder.AddButtonItem("tbiPreview");
             _navigateToCheckRule.WithHeader(Resources.PreviewSearchSetTitle)
                 .WithIcon(Welletec.Pilot.BimViewer.Controls.Themes.Icons.Instance.RunSearchSetIcon)
                 .WithShowCaption(false)
@@ -1229,13 +1230,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             ApplicabilityToolbarItems.Clear();
             var builder = new ToolbarBuilder(ApplicabilityToolbarItems);
-            _openApplicabilitySearchSet = builder.AddButtonItem("tbiCreateSearchFolder");
+            _openApplicabilitySearchSet = (ToolbarButtonItem)builder.AddButtonItem("tbiCreateSearchFolder");
             _openApplicabilitySearchSet.WithHeader(Resources.AddSearchSetTitle)
                 .WithIcon(Welletec.Pilot.Theme.Icons.Instance.PlusIcon)
                 .WithShowCaption(false)
                 .WithCommand(_openApplicabilityCommand);
 
-            _deleteApplicability = builder.AddButtonItem("tbiDeleteSearchSetLinkA");
+            _deleteApplicability = (ToolbarButtonItem)builder.AddButtonItem("tbiDeleteSearchSetLinkA");
             _deleteApplicability.WithHeader(Resources.RemoveSearchSetsTitle)
                 .WithIcon(Welletec.Pilot.Theme.Icons.Instance.MinusIcon)
                 .WithShowCaption(false)
@@ -1243,7 +1244,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
 
             builder.AddSeparator();
 
-            _navigateToApplicability = builder.AddButtonItem("tbiPreview");
+            _navigateToApplicability = (ToolbarButtonItem)builder.AddButtonItem("tbiPreview");
             _navigateToApplicability.WithHeader(Resources.PreviewSearchSetTitle)
                 .WithIcon(Welletec.Pilot.BimViewer.Controls.Themes.Icons.Instance.RunSearchSetIcon)
                 .WithCommand(_navigateToApplicabilityCommand)

@@ -17,6 +17,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
 
         Processing = 1,
         InProgress = Processing,
+        Running = Processing,
 
         Complete = 2,
         Completed = Complete,
@@ -37,6 +38,16 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         /// Stopped while running, or left unfinished by a previous run of the server.
         /// </summary>
         Aborted = 5,
+        Stopped = Aborted,
+
+        /// <summary>
+        /// States the viewer's model checker journal reads: held, finishing, being cancelled,
+        /// and put back into the queue to be run again.
+        /// </summary>
+        Paused = 6,
+        Completing = 7,
+        Canceling = 8,
+        QueuedForRestart = 9,
 
         FileLoading = 10,
         ModelCreate = 11,
