@@ -47,6 +47,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         Paused = 6,
         Completing = 7,
         Canceling = 8,
+        CancellationRequested = Canceling,
         QueuedForRestart = 9,
 
         FileLoading = 10,
@@ -63,6 +64,15 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         UpdatingModelMetadata = 21,
         Composing = 22,
         BuildingPointCloudHierarchy = 23,
-        IndexingPointCloud = 24
+        IndexingPointCloud = 24,
+
+        /// <summary>
+        /// Stages of the collision detection and the model checker, as the viewer shows them.
+        /// </summary>
+        ReadingData = 25,
+        BuildingSolids = 26,
+        SavingGeometry = 27,
+        Detection = 28,
+        DetectionWithFilter = 29
     }
 }
