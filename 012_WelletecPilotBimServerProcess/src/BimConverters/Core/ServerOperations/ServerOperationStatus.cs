@@ -17,6 +17,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
 
         Processing = 1,
         InProgress = Processing,
+        Running = Processing,
 
         Complete = 2,
         Completed = Complete,
@@ -37,6 +38,17 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         /// Stopped while running, or left unfinished by a previous run of the server.
         /// </summary>
         Aborted = 5,
+        Stopped = Aborted,
+
+        /// <summary>
+        /// States the viewer's model checker journal reads: held, finishing, being cancelled,
+        /// and put back into the queue to be run again.
+        /// </summary>
+        Paused = 6,
+        Completing = 7,
+        Canceling = 8,
+        CancellationRequested = Canceling,
+        QueuedForRestart = 9,
 
         FileLoading = 10,
         ModelCreate = 11,
@@ -52,6 +64,15 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
         UpdatingModelMetadata = 21,
         Composing = 22,
         BuildingPointCloudHierarchy = 23,
-        IndexingPointCloud = 24
+        IndexingPointCloud = 24,
+
+        /// <summary>
+        /// Stages of the collision detection and the model checker, as the viewer shows them.
+        /// </summary>
+        ReadingData = 25,
+        BuildingSolids = 26,
+        SavingGeometry = 27,
+        Detection = 28,
+        DetectionWithFilter = 29
     }
 }
