@@ -33,6 +33,7 @@ namespace Welletec.Pilot.LocalStorage
         private readonly IFileArchiveApi _fileArchiveApi;
         private readonly IAuthenticationAsyncApi _authenticationApi;
         private readonly IExternalTasksAsyncApi _externalTasksApi;
+        private volatile bool _signedIn;
 
         public ClientApi(HttpPilotClient client, ConnectionCredentials credentials, IConnectionListenerInvoker connectionListener, int licenseType, string identity)
         {
@@ -57,16 +58,19 @@ namespace Welletec.Pilot.LocalStorage
             var protectedPassword = _credentials.Password.ConvertToUnsecureString().EncryptAes();
             _authenticationApi.LoginWithIdentityAsync(_credentials.DatabaseName, _credentials.Username, protectedPassword, _licenseType,
                 _identity == null ? null : new SelfIdentity { Id = _identity }).GetAwaiter().GetResult();
+            _signedIn = true;
             _connectionListener?.RaiseConnectionSessionChanged();
         }
 
         public void Disconnect()
         {
+            _signedIn = false;
             _client.Disconnect();
         }
 
         public void BreakConnection()
         {
+            _signedIn = false;
             _client.BreakConnection();
         }
 
@@ -148,7 +152,15 @@ namespace Welletec.Pilot.LocalStorage
 
         #region IMessagesApi
 
-        public void Open(int maxNotificationCount, DateTime selectFromDate) => _messagesApi.Open(maxNotificationCount, selectFromDate);
+        /// <summary>
+        /// The clients open messages on their initialized callback and again each time the
+        /// connection is online; before the session has signed in there is nothing to open yet.
+        /// </summary>
+        public void Open(int maxNotificationCount, DateTime selectFromDate)
+        {
+            if (_signedIn)
+                _messagesApi.Open(maxNotificationCount, selectFromDate);
+        }
         public DateTime SendMessage(DMessage message) => _messagesApi.SendMessage(message);
         public DMessageSearchResult SearchMessages(DMessageSearchDefinition searchDefinition) => _messagesApi.SearchMessages(searchDefinition);
         public List<NotifiableDChatInfo> GetNotifiableChats(int personId, DateTime fromDateTimeServer, DateTime toDateTimeServer, int topN, bool skipObjectRelated = true)
