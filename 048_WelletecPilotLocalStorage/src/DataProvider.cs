@@ -724,8 +724,29 @@ namespace Welletec.Pilot.LocalStorage
         public void UpdateSettings(Guid requestId, INSettings settings)
         {
             lock (_lock)
+            {
+                // A changed key's callback (empty request id) carries only that key: it is merged
+                // into the stored settings, and the listener gets them whole, as from a load.
+                if (requestId == Guid.Empty && LoadStoredSettings() is DSettings stored)
+                {
+                    Merge(stored.PersonalSettings, settings.PersonalSettings);
+                    Merge(stored.CommonSettings, settings.CommonSettings);
+                    settings = stored;
+                }
                 StoreSettings(settings);
+            }
             _listener.UpdateRemoteSettings(requestId, settings);
+        }
+
+        private static void Merge(Dictionary<int, DSettingsCollection> stored, IReadOnlyDictionary<int, INSettingsCollection> changed)
+        {
+            foreach (var pair in changed)
+            {
+                if (!stored.TryGetValue(pair.Key, out var collection))
+                    stored[pair.Key] = collection = new DSettingsCollection();
+                foreach (var value in pair.Value.Values)
+                    collection.Values[value.Key] = value.Value;
+            }
         }
 
         public void SettingsSaveCompleted(Guid identity)

@@ -309,6 +309,11 @@ namespace Welletec.Pilot.Tests
             modifier.Apply();
             await Until(() => repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is saved");
 
+            // The person's auto-lock setting: their .txt files are locked while open for writing.
+            var settings = wrapper.GetSettingsProvider();
+            settings.ChangePersonalSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, "TXT");
+            await Until(() => settings.GetSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey).Personal == "TXT", "the setting is stored");
+
             // 079's PilotStorage mounted on the wrapper, the project on the drive.
             var fuse = new UnmountedFuse();
             using var storage = new PilotStorage(fuse, new LinuxPlatformSpecifics(), client, fuse, "Pilot-Storage-" + Guid.NewGuid().ToString("N"));
@@ -318,13 +323,17 @@ namespace Welletec.Pilot.Tests
             await Until(() => storage.GetPathInfo("Project A/plan.txt") != null, "the file is on the drive");
 
             // Opened for writing and written on the drive (the session's open/close controllers
-            // hear of it); once closed, its content is sent.
+            // hear of it): locked by the person while open; once closed, its content is sent and
+            // the lock is lifted.
             var info = new FuseFileInfo { flags = LibC.O_WRONLY };
             Assert.Equal(0, OnQueue(queue, () => fuse.Drive.Open(P("/Project A/plan.txt"), ref info)));
             OnQueue(queue, () => fuse.Drive.Write(P("/Project A/plan.txt"), 0, Encoding.UTF8.GetBytes("mine!"), ref info));
+            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
+                && repository.GetCachedObject(planId).StateInfo.PersonId == person.Id, "the open file is locked by the person");
             OnQueue(queue, () => { fuse.Drive.Release(P("/Project A/plan.txt"), ref info); return 0; });
             await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
                 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
+            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
             Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
             Assert.Empty(client.Errors);
         }
