@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Api.Contracts;
 
 namespace Welletec.Pilot.MyAdmin
 {
