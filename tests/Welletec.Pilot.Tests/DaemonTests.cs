@@ -29,6 +29,11 @@ namespace Welletec.Pilot.Tests
     /// The daemon (059) as Program joins it: a settings file read by ServerConfiguration, the server
     /// built by PilotServiceFactory, and the admin pipe answering ServerAdmin's commands.
     /// </summary>
+    // Alone: the start asserts that the server's log holds no error, and the other server tests
+    // of the run log theirs (refused changes) into the same log.
+    [CollectionDefinition("admin pipe", DisableParallelization = true)]
+    public sealed class AdminPipeCollection { }
+
     [Collection("admin pipe")]
     public sealed class DaemonTests : IDisposable
     {
