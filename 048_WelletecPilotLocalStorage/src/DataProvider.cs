@@ -25,8 +25,6 @@ namespace Welletec.Pilot.LocalStorage
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(DataProvider));
 
-        private const string PERSONAL_SETTINGS_KEY = "personal:";
-        private const string COMMON_SETTINGS_KEY = "common:";
         // Written with every settings answer, so settings the server gave empty are known as
         // loaded when the client starts offline.
         private const string SETTINGS_LOADED_KEY = "loaded";
@@ -44,6 +42,7 @@ namespace Welletec.Pilot.LocalStorage
         private readonly ISubscriptionManager _subscriptionManager;
         private readonly ILocalSearchIndexUpdater _searchIndexUpdater;
         private readonly IDataProviderListener _listener;
+        private LocalSettingsChanges _settingsChanges;
         private readonly IExceptionListener _exceptionListener;
         private readonly ChangeDetector _changeDetector;
         private readonly ChangeApplyCache _changeApplyCache = new ChangeApplyCache();
@@ -96,8 +95,7 @@ namespace Welletec.Pilot.LocalStorage
                     _syncStateProvider?.RegisterChangeset(changeset);
                     _changesetUploadQueue.Enqueue(changeset);
                 }
-                foreach (var change in _localStorage.LoadLocalSettingsChanges())
-                    _settingsUploadQueue.Enqueue(change);
+                _settingsChanges = new LocalSettingsChanges(_localStorage, _listener, _settingsUploadQueue);
             }
         }
 
@@ -378,8 +376,7 @@ namespace Welletec.Pilot.LocalStorage
         public void ChangeSettings(INSettingsChange change)
         {
             lock (_lock)
-                _localStorage.AddLocalSettingsChange(change);
-            _settingsUploadQueue.Enqueue(change);
+                _settingsChanges.AddChange(change);
         }
 
         public void UpdateLocalSettings(INSettings settings)
@@ -727,36 +724,17 @@ namespace Welletec.Pilot.LocalStorage
             {
                 // A changed key's callback (empty request id) carries only that key: it is merged
                 // into the stored settings, and the listener gets them whole, as from a load.
-                if (requestId == Guid.Empty && LoadStoredSettings() is DSettings stored)
-                {
-                    Merge(stored.PersonalSettings, settings.PersonalSettings);
-                    Merge(stored.CommonSettings, settings.CommonSettings);
-                    settings = stored;
-                }
+                if (requestId == Guid.Empty && LoadStoredSettings() is INSettings stored)
+                    settings = _settingsChanges.MergeSettings(stored, settings);
                 StoreSettings(settings);
             }
             _listener.UpdateRemoteSettings(requestId, settings);
         }
 
-        private static void Merge(Dictionary<int, DSettingsCollection> stored, IReadOnlyDictionary<int, INSettingsCollection> changed)
-        {
-            foreach (var pair in changed)
-            {
-                if (!stored.TryGetValue(pair.Key, out var collection))
-                    stored[pair.Key] = collection = new DSettingsCollection();
-                foreach (var value in pair.Value.Values)
-                    collection.Values[value.Key] = value.Value;
-            }
-        }
-
         public void SettingsSaveCompleted(Guid identity)
         {
             lock (_lock)
-            {
-                foreach (var change in _localStorage.LoadLocalSettingsChanges().Where(c => c.Identity == identity).ToList())
-                    _localStorage.RemoveLocalSettingsChange(change);
-            }
-            _listener.SettingsChangeCompleted(identity);
+                _settingsChanges.SaveCompleted(identity);
         }
 
         public void UpdateCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
@@ -828,25 +806,16 @@ namespace Welletec.Pilot.LocalStorage
             var keys = _localStorage.GetSettingsUserKeys().ToList();
             if (keys.Count == 0)
                 return null;
-            var settings = new DSettings();
-            foreach (var key in keys)
-            {
-                var target = key.StartsWith(PERSONAL_SETTINGS_KEY) ? settings.PersonalSettings
-                    : key.StartsWith(COMMON_SETTINGS_KEY) ? settings.CommonSettings : null;
-                if (target == null || !int.TryParse(key.Substring(key.IndexOf(':') + 1), out var id))
-                    continue;
-                target[id] = _localStorage.GetSettings(key);
-            }
-            return settings;
+            return SettingsHelper.GetSettingsAsync(keys, key => Task.FromResult(_localStorage.GetSettings(key))).GetAwaiter().GetResult();
         }
 
         private void StoreSettings(INSettings settings)
         {
             _localStorage.UpdateSettings(SETTINGS_LOADED_KEY, DSettingsCollection.Empty);
             foreach (var pair in settings.PersonalSettings)
-                _localStorage.UpdateSettings(PERSONAL_SETTINGS_KEY + pair.Key, pair.Value);
+                _localStorage.UpdateSettings(SettingsHelper.GetUserKeyByPersonId(pair.Key), pair.Value);
             foreach (var pair in settings.CommonSettings)
-                _localStorage.UpdateSettings(COMMON_SETTINGS_KEY + pair.Key, pair.Value);
+                _localStorage.UpdateSettings(SettingsHelper.GetUserKeyByOrganisationUnitId(pair.Key), pair.Value);
         }
 
         /// <summary>
