@@ -4,6 +4,7 @@ namespace Welletec.Pilot.BimViewer.Manager
     using System.Globalization;
     using System.Linq;
     using Welletec.Pilot.Theme.Tools;
+    using Welletec.Pilot.VisualElements.Tools;
 
     public class MultiBooleanConverter : BaseValueConverter
     {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Globalization;
 using System.Windows;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.BimViewer.Controls.BimTreeView
 {

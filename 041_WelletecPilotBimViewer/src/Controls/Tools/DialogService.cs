@@ -21,6 +21,7 @@ using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Microsoft.Win32;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.BimViewer.Controls.Tools
 {

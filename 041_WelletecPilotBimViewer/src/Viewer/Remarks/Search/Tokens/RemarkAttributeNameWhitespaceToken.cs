@@ -4,6 +4,7 @@ using Welletec.Pilot.BimViewer.Tools.Search;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using FloatNumberAttributeNameToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.FloatNumberAttributeNameToken;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search.Tokens
 {

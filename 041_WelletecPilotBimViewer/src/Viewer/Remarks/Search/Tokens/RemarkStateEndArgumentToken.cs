@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails.IssuesSearch;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search.Tokens
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.BimViewer.Tools.Search;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search.Tokens
 {
