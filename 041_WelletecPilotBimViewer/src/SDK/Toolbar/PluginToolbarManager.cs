@@ -5,6 +5,7 @@ using Welletec.Pilot.Theme.Controls;
 using System;
 using System.Collections.Generic;
 using IToolbarItem = Welletec.Pilot.Bim.SDK.ModelTab.Toolbar.IToolbarItem;
+using IToolbarButtonItem = Welletec.Pilot.Bim.SDK.ModelTab.Toolbar.IToolbarButtonItem;
 
 namespace Welletec.Pilot.BimViewer.SDK.Toolbar
 {

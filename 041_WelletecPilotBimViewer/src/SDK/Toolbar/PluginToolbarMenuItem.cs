@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IToolbarItem = Welletec.Pilot.Bim.SDK.ModelTab.Toolbar.IToolbarItem;
+using IToolbarButtonItem = Welletec.Pilot.Bim.SDK.ModelTab.Toolbar.IToolbarButtonItem;
 using ThemeToolbarItem = Welletec.Pilot.Theme.Controls.IToolbarItem;
 
 namespace Welletec.Pilot.BimViewer.SDK.Toolbar

@@ -12,8 +12,6 @@ using Welletec.Pilot.SDK.Search;
 using Welletec.Pilot.SDK.Search.Fields;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
-using TypeArgumentToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.TypeArgumentToken;
-using AttributeNameTokenBase = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.AttributeNameTokenBase;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
 {
