@@ -12,6 +12,7 @@ using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
+using Welletec.Pilot.BimViewer.Viewer.Remarks.Search;
 using Xbim.InformationSpecifications;
 using Xunit;
 
@@ -140,6 +141,19 @@ namespace Welletec.Pilot.Tests
             // A pattern is a regular expression over the value.
             Assert.Equal(new[] { _thinWall }, Find(Ids(wall + Property("IFCLABEL", "FireRating",
                 "<xs:restriction base=\"xs:string\"><xs:pattern value=\"REI[0-3]0\"/></xs:restriction>"))));
+        }
+
+        [Fact]
+        public void A_remarks_filter_is_the_same_whatever_the_order_of_its_types_and_states()
+        {
+            // The remarks list is filtered again only when the filter changed: types and states
+            // are sets, and no phrase text is the same as an empty one.
+            var open = Guid.NewGuid();
+            var filter = new RemarksFilterString("wall", null, new[] { 1, 2 }, new[] { open, Guid.Empty });
+
+            Assert.Equal(filter, new RemarksFilterString("wall", "", new[] { 2, 1 }, new[] { Guid.Empty, open }));
+            Assert.NotEqual(filter, new RemarksFilterString("wall", "", new[] { 2 }, new[] { Guid.Empty, open }));
+            Assert.NotEqual(filter, new RemarksFilterString("door", null, new[] { 1, 2 }, new[] { open, Guid.Empty }));
         }
     }
 }
