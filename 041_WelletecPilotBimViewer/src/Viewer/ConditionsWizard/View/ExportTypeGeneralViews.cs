@@ -13,12 +13,10 @@ using System.Windows.Controls;
 using System.Windows;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
-using Dialog = Welletec.Pilot.Theme.Controls.Dialog;
 using ICommand = System.Windows.Input.ICommand;
 using BimModelCheckerAnalyticSchemaFolder = Welletec.Pilot.BimViewer.Viewer.BimModelChecker.BimModelCheckerAnalyticSchemaFolder;
 using System.Windows.Input;
 using Welletec.Pilot.BimUtils.BimModelChecker;
-using BimModelCheckerJournalFolder = Welletec.Pilot.BimViewer.Viewer.BimModelChecker.BimModelCheckerJournalFolder;
 
 namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.View
 {
