@@ -27,12 +27,12 @@ namespace Welletec.Pilot.BimViewer.Reports
 			return Task.CompletedTask;
 		}
 
-		public Task ApplyStyleSettingAsync(KeyValuePair<Guid, (ColorS color, bool white)> search, bool apply)
+		public Task ApplyStyleSettingAsync(KeyValuePair<Guid, (ColorS, bool)> search, bool apply)
 		{
 			return Task.CompletedTask;
 		}
 
-		public Task<Dictionary<IfcNodeId, (ColorS color, bool white)>> StyleStateAsync()
+		public Task<Dictionary<IfcNodeId, (ColorS color, bool apply)>> StyleStateAsync()
 		{
 			return null;
 		}

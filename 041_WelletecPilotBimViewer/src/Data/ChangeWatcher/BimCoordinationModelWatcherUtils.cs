@@ -76,7 +76,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
         /// shortcut itself, updating that external model first if outdated. Without an updater, or
         /// when the target id is empty, the target is null and the result stays successful.
         /// </summary>
-        public async Task<(IDataObject shortcutTarget, UpdateCoordinationModelResult result)> GetShortcutTarget(IDataObject shortcutObject, IBimCoordinationModelTypeProvider typeProvider, ICoordinationModelUpdater coordinationModelUpdater)
+        public async Task<(IDataObject target, UpdateCoordinationModelResult res)> GetShortcutTarget(IDataObject shortcutObject, IBimCoordinationModelTypeProvider typeProvider, ICoordinationModelUpdater coordinationModelUpdater)
         {
             var resultStatus = new UpdateCoordinationModelResult(true);
             var shortcutTargetId = GetShortcutTargetId(shortcutObject);

@@ -18,8 +18,8 @@ namespace Welletec.Pilot.BimViewer.Data.Services
             _isolatedNodes = new Subject<IList<(IfcNodeId id, bool isVisible)>>();
         }
 
-        public IObservable<IList<(IfcNodeId id, bool isVisible)>> IsolatedNodes => _isolatedNodes;
-        public void ChangeIsolatedNodes(IList<(IfcNodeId id, bool isVisible)> nodes)
+        public IObservable<IList<(IfcNodeId node, bool isVisible)>> IsolatedNodes => _isolatedNodes;
+        public void ChangeIsolatedNodes(IList<(IfcNodeId Node, bool IsVisible)> nodes)
         {
             // The list is passed on as given, so subscribers share the caller's instance.
             _isolatedNodes.OnNext(nodes);

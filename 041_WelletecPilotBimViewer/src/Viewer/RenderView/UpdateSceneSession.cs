@@ -320,7 +320,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
             _impl.SetCheckDepth(id, isCheckDepth);
         }
 
-        public void AddCollisionMeshes(IReadOnlyList<(Guid id, MeshProperties props, Tessellation tessellation)> meshes)
+        public void AddCollisionMeshes(IReadOnlyList<(Guid, MeshProperties, Tessellation)> meshes)
         {
             _impl.AddCollisionMeshes(meshes);
         }

@@ -379,7 +379,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
             return viewpoint.GetNodesVisibilityStates(_fileProvider);
         }
 
-        public List<(Guid modelPartId, bool loaded)> GetModelPartsStates(IDataObject viewpoint)
+        public List<(Guid, bool)> GetModelPartsStates(IDataObject viewpoint)
         {
             return viewpoint.GetModelPartsStates(_fileProvider);
         }
