@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.BimViewer.Data.BimModelSource;
 
 namespace Welletec.Pilot.BimViewer.Data.DataUpdateService
 {

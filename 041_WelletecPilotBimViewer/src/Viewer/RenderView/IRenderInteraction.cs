@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Welletec.Pilot.Bim.SDK;
-using Welletec.Pilot.BimDataProvider;
 using Welletec.Pilot.BimUtils;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView

@@ -45,7 +45,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
         /// </summary>
         /// <param name="viewpoint">Source pilot viewpoint object.</param>
         /// <param name="viewpointsService"></param>
-        public ViewpointItem(IDataObject viewpoint, IViewpointsService viewpointsService, IBrowserCommandSource browserCommandSource)
+        public ViewpointItem(IDataObject viewpoint, IViewpointsService viewpointsService, IBrowserCommandSource browserCommandSource = null)
             : base(viewpoint, browserCommandSource)
         {
             _viewpointsService = viewpointsService;

@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
 {
