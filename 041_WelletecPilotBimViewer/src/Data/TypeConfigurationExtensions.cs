@@ -25,7 +25,7 @@ namespace Welletec.Pilot.BimViewer.Data
                 if (ParsedConfigurations.TryGetValue(type.Id, out var typeConfiguration))
                     return typeConfiguration;
 
-                typeConfiguration = new TypeConfiguration(type.Configuration());
+                typeConfiguration = new TypeConfiguration(type.Configuration);
                 ParsedConfigurations[type.Id] = typeConfiguration;
                 return typeConfiguration;
             }
@@ -42,7 +42,7 @@ namespace Welletec.Pilot.BimViewer.Data
                 }
                 else
                 {
-                    typeConfiguration = new TypeConfiguration(type.Configuration());
+                    typeConfiguration = new TypeConfiguration(type.Configuration);
                     ParsedConfigurations[type.Id] = typeConfiguration;
                     value = typeConfiguration.VersionsLimitTypeConfigurations;
                 }

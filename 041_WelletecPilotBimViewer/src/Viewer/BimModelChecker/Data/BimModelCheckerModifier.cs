@@ -67,7 +67,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data
 
             foreach (var folder in importState.Folders)
             {
-                CreateSearchSetFolder(folder.Key, folder.Value.parentGuid, folder.Value.name);
+                CreateSearchSetFolder(folder.Key, folder.Value.parentId, folder.Value.name);
             }
         }
 
