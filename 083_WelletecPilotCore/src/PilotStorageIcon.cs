@@ -13,6 +13,7 @@ namespace Welletec.Pilot.Core
         Aborted = 5,
         Temp = 6,
         Locked = 7,
-        Conflicted = 8
+        Conflicted = 8,
+        PublishedLock = 9
     };
 }

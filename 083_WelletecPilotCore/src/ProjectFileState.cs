@@ -3,10 +3,10 @@ using System;
 namespace Welletec.Pilot.Core
 {
     /// <summary>
-    /// Bit flags in 16 bits, so several can be set at once: for example, Loaded | Locked = 0x0082.
+    /// Bit flags, so several can be set at once: for example, Loaded | Locked = 0x0082.
     /// </summary>
     [Flags]
-    public enum ProjectFileState: Int16
+    public enum ProjectFileState: Int32
     {
         None =          0x0000,
         NotLoaded =     0x0001,
@@ -19,6 +19,19 @@ namespace Welletec.Pilot.Core
         Locked =        0x0080,
         Downloading =   0x0100,
         Conflicted =    0x0200,
-        Ignored =       0x0400
+        Ignored =       0x0400,
+        Editing =       0x0800,
+        Mounted =       0x1000,
+        Modified =      0x2000,
+        Unloaded =      0x4000,
+        Uploading =     0x8000,
+        New =           0x10000,
+        Signed =        0x20000,
+        Ecm =           0x40000,
+        Errored =       0x80000,
+        FreezedByOther = 0x100000,
+        Publishing =    0x200000,
+        ParentDiskFromOldVersion = 0x400000,
+        ParentNotAccessibleByMe = 0x800000
     }
 }

@@ -18,14 +18,17 @@ using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Commands;
 using Welletec.Pilot.VirtualFileSystem.Fuse;
+using Welletec.Pilot.Client.Tools;
+using Avalonia.Threading;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
     // The client's application: it keeps the settings (as 038's ClientApp does) and opens the
     // connection dialog on the stored connection settings.
-    public class App : Application, IApplicationSettingsProvider, IUserNameProvider
+    public class App : Application, IApplicationSettingsProvider, IUserNameProvider, ISupportExit, IAuthorisationRequest
     {
         private static readonly string SettingsFolder = Environment.GetEnvironmentVariable("PILOT_LINUX_SETTINGS")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Welletec", "ThreeDStorageLinux");
@@ -119,13 +122,39 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 new NoItemStateListeners(), DriveLabel);
             try
             {
-                _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, new LinuxPilotStorageDialogService());
+                var dialogService = new LinuxPilotStorageDialogService();
+                _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, dialogService);
                 Console.WriteLine($"Drive mounted at {_storage.MountPoint}");
+                Commands = CreateDriveCommands(_storage, _contextWrapper, dialogService, this, this);
             }
             catch (Exception ex)
             {
                 Console.Error.WriteLine($"Error: the drive is not mounted: {ex.Message}");
             }
+        }
+
+        // The drive's commands (its context menu and what the menu items run), as 038's client makes
+        // them for its shell. The Linux menu offers no extension or task items, so neither an
+        // extension filler nor task templates are given.
+        public CommandsController Commands { get; private set; }
+
+        public static CommandsController CreateDriveCommands(IPilotStorage storage, IContextWrapper context,
+            IPilotStorageDialogService dialogService, ISupportExit supportExit, IAuthorisationRequest authorisationRequest)
+        {
+            return new CommandsController(storage, dialogService, context, null, supportExit, new DummyDispatcher(), null, authorisationRequest);
+        }
+
+        // The menu's quit item ends the client (the drive is unmounted on exit).
+        public void RequestExit()
+        {
+            Dispatcher.UIThread.Post(() => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown());
+        }
+
+        // The menu's connection settings item opens the connection dialog; OK stores the settings,
+        // which the next connection uses.
+        public void RequestAuth()
+        {
+            Dispatcher.UIThread.Post(() => CreateConnectionDialog().Show());
         }
 
         // The Linux client has no shell to tell of the drive's item changes.

@@ -22,6 +22,8 @@ using Welletec.Pilot.LocalStorage.Messages;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Commands;
+using Welletec.Pilot.VirtualFileSystem.ContextMenu;
 using Welletec.Pilot.VirtualFileSystem.Fuse;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VirtualFileSystem.Queues;
@@ -44,8 +46,10 @@ namespace Welletec.Pilot.Tests
     public sealed class VirtualDriveJobTests : ServerTestBase
     {
         private sealed class Client : IExceptionListener, IDatabaseListener, ISyncListener, IConnectionSettingsStore,
-            IProjectItemStateChangedNotifier, IDisposable
+            IProjectItemStateChangedNotifier, Welletec.Pilot.Client.Tools.ISupportExit, IAuthorisationRequest, IDisposable
         {
+            public void RequestExit() { }
+            public void RequestAuth() { }
             public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
             public readonly ConnectionListener Connection = new ConnectionListener();
             public readonly TaskCompletionSource<ProjectionsRepository.ProjectionsRepository> Repository =
@@ -335,6 +339,22 @@ namespace Welletec.Pilot.Tests
                 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
             await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
             Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
+
+            // The drive's context menu through its commands, as the client makes them: the drive's
+            // root offers the connection settings and quit only; a file's Lock item locks it for
+            // the person, whose menu then offers Unlock.
+            var commands = ThreeDStorageLinux.App.CreateDriveCommands(storage, wrapper, new ThreeDStorageLinux.LinuxPilotStorageDialogService(), client, client);
+            List<MenuItemData> Menu(string path) =>
+                ProtoBuf.Serializer.Deserialize<MenuData>(new MemoryStream(commands.Invoke(CommandIds.BuildContextMenu, new[] { path }, ""))).Items;
+            Assert.Equal(new[] { CommandIds.ShowConnectionSettings, CommandIds.QuitClient }, Menu("").Select(x => x.CommandId));
+            Assert.DoesNotContain(Menu("Project A/plan.txt"), x => x.CommandId == CommandIds.Unlock);
+            var lockItem = Menu("Project A/plan.txt").Single(x => x.CommandId == CommandIds.Lock);
+            Assert.True(lockItem.IsEnabled);
+            commands.Invoke(lockItem.CommandId, new[] { "Project A/plan.txt" }, "");
+            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
+                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is locked through its menu");
+            await Until(() => Menu("Project A/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
+            Assert.DoesNotContain(Menu("Project A/plan.txt"), x => x.CommandId == CommandIds.Lock);
             Assert.Empty(client.Errors);
         }
 

@@ -55,7 +55,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                 return false;
             var path = pathsArray[0];
             var folderPath = PathConverter.GetAbsolutePath(_storage.GetProjectItem(path.Path).Parent.FullPath, _storage);
-            return _storage.GetObjectAccess(folderPath).HasFlag(AccessLevel.AddFile);
+            return _storage.GetObjectAccess(folderPath).HasFlag(AccessLevel.Create);
         }
 
         public bool IsEnabled(IEnumerable<IObject> objects)

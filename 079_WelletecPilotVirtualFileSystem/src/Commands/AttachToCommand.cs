@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.Utils;

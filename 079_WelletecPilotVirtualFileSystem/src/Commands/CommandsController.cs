@@ -8,7 +8,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.Commands.Commands;
 using Welletec.Pilot.VirtualFileSystem.ContextMenu;
 using Welletec.Pilot.VirtualFileSystem.Utils;
-using Welletec.Pilot.VirtualFileSystem.VirtualClient;
+using Welletec.Pilot.Client.Tools;
 
 namespace Welletec.Pilot.VirtualFileSystem.Commands
 {

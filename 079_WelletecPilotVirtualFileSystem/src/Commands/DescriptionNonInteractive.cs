@@ -30,7 +30,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             var state = pathInfos.Select(x => x.State).First();
             // For folders a conflict wins over every other flag and shows a resolve-conflict label
             // instead of the state name.
-            if (pathInfos.All(p => p.IsDirectory) && state.HasFlag(ProjectFileState.Conflict))
+            if (pathInfos.All(p => p.IsDirectory) && state.HasFlag(ProjectFileState.Conflicted))
             {
                 return $"[{Resources.ResolveConflict}]";
             }
@@ -85,7 +85,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                 return Resources.StateDownloading;
             }
 
-            if (state.HasFlag(ProjectFileState.Conflict))
+            if (state.HasFlag(ProjectFileState.Conflicted))
             {
                 return Resources.StateConflicted;
             }
@@ -111,7 +111,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             if (pathInfo != null)
             {
                 // Conflicted folders show the label even in multi-selection.
-                if (pathInfos.All(p => p.IsDirectory) && pathInfo.State.HasFlag(ProjectFileState.Conflict))
+                if (pathInfos.All(p => p.IsDirectory) && pathInfo.State.HasFlag(ProjectFileState.Conflicted))
                 {
                     return true;
                 }

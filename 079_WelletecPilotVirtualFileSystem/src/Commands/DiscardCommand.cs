@@ -13,7 +13,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
     /// </summary>
     internal class DiscardCommand : IPilotStorageCommand
     {
-        private static readonly ProjectFileState[] VisibleStates = { ProjectFileState.Edited, ProjectFileState.Outdated, ProjectFileState.Conflict };
+        private static readonly ProjectFileState[] VisibleStates = { ProjectFileState.Edited, ProjectFileState.Outdated, ProjectFileState.Conflicted };
 
         private readonly IPilotStorage _storage;
 

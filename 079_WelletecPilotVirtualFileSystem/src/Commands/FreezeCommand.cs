@@ -63,7 +63,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public bool IsEnabled(IEnumerable<IObject> objects)
         {
-            return objects.All(x => x.StateInfo.State != ObjectState.Freezed);
+            return objects.All(x => x.StateInfo.State != ObjectState.Frozen);
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
@@ -81,7 +81,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             }
             var root = PathConverter.GetVirtualDriveRootPath(_storage);
             var isVisibleForRootPath = pathInfos.All(x => PathConverter.GetAbsolutePath(x.Path, _storage) != root);
-            return pathInfos.All(x => x.ObjectState != ObjectState.Freezed) && isVisibleForRootPath;
+            return pathInfos.All(x => x.ObjectState != ObjectState.Frozen) && isVisibleForRootPath;
         }
 
         public bool IsVisible(IEnumerable<IObject> objects)

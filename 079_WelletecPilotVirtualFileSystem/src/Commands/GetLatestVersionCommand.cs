@@ -63,7 +63,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             // being edited. Mixed file and folder selections skip these checks.
             if (list.All(p => p.IsDirectory))
             {
-                if (list.Any(p => p.State.HasFlag(ProjectFileState.Conflict)))
+                if (list.Any(p => p.State.HasFlag(ProjectFileState.Conflicted)))
                     return false;
 
                 if (list.Any(p => p.ChildrenState.HasFlag(ProjectFileState.Editing)))

@@ -102,7 +102,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             // folder in the selection hides it.
             return paths.All(
                 x => x.LockInfo.State == LockState.None && !x.IsDirectory
-                     && !x.State.HasFlag(ProjectFileState.Conflict)
+                     && !x.State.HasFlag(ProjectFileState.Conflicted)
                      && !x.State.HasFlag(ProjectFileState.Errored));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Properties;

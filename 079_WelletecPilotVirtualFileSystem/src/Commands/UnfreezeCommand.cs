@@ -36,7 +36,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             {
                 var objectFullPath = PathConverter.GetAbsolutePath(path.Path, _storage);
                 var objectAccess = _storage.GetObjectAccess(objectFullPath);
-                if (!objectAccess.HasFlag(AccessLevel.FREEZE))
+                if (!objectAccess.HasFlag(AccessLevel.Freeze))
                     return false;
             }
             return true;

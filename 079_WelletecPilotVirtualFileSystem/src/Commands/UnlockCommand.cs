@@ -92,9 +92,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                 return false;
 
             var iobjects = objects.ToList();
-            // Objects need UNLOCK_OTHER and must have no local storage path; an object present on
+            // Objects need Edit and must have no local storage path; an object present on
             // the drive disables the command.
-            if (iobjects.Select(info => _pilotStorage.GetObjectAccess(info)).Any(access => !access.HasFlag(AccessLevel.UNLOCK_OTHER)))
+            if (iobjects.Select(info => _pilotStorage.GetObjectAccess(info)).Any(access => !access.HasFlag(AccessLevel.Edit)))
                 return false;
             return iobjects.All(x => ((IStorageObjectProvider) _pilotStorage).GetStoragePath(x.Id) == null);
         }

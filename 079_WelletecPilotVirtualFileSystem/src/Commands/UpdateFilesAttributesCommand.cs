@@ -10,6 +10,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Properties;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VirtualFileSystem.Utils;
+using SystemSettingsKeys = Welletec.Pilot.Common.SystemSettingsKeys;
 
 namespace Welletec.Pilot.VirtualFileSystem.Commands
 {
@@ -79,7 +80,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                 var parentAbsolutePath = PathConverter.GetAbsolutePath(parentFolder.FullPath, _storage);
                 // Write access to the parent is required, since the command changes the parent's
                 // attributes.
-                if (!_storage.GetObjectAccess(parentAbsolutePath).HasFlag(AccessLevel.Write))
+                if (!_storage.GetObjectAccess(parentAbsolutePath).HasFlag(AccessLevel.Edit))
                 {
                     return false;
                 }
