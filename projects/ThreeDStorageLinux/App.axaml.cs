@@ -13,6 +13,8 @@ using Welletec.Pilot.Core;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using Welletec.Pilot.ThreeDStorageLinux.Data;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
@@ -85,6 +87,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         private readonly ConnectionListener _connectionListener = new ConnectionListener();
         private LinuxContextWrapper _contextWrapper;
+        private ConnectionViewController _connectionViewController;
 
         // Builds the client core (048's Context and 062's repository) on the stored connection
         // settings, as 006's LinuxContextWrapper does; the connection's states are printed.
@@ -99,14 +102,18 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 new CommonKnownTypeProvider(), ProductName));
             var exceptionListener = new PrintingExceptionListener();
             var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
-            // The listener holds its handlers weakly: a method of the App, not a lambda.
-            _connectionListener.ConnectionStateChanged += PrintConnectionState;
             Directory.CreateDirectory(LocalCachePath);
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
+            // 006's connection controller shows the connection's states (the listener holds its
+            // handler weakly, so the App keeps the controller); there is no tray yet.
+            _connectionViewController = new ConnectionViewController(new ConsoleConnectionView(_contextWrapper, this),
+                _connectionListener, this, _contextWrapper, new NullTrayController());
+            _connectionViewController.CreateContext();
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
                 () =>
                 {
+                    _connectionViewController.OnRepositoryInitialized();
                     Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}");
                     MountDrive(exceptionListener);
                 });
@@ -161,11 +168,6 @@ namespace Welletec.Pilot.ThreeDStorageLinux
         private class NoItemStateListeners : IProjectItemStateListenerFactory
         {
             public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo pilotStorageInfo) => new IProjectItemStateListener[0];
-        }
-
-        private void PrintConnectionState(object sender, ConnectionStateEventArgs e)
-        {
-            Console.WriteLine($"Connection: {e.State}{(e.Error != null ? " " + e.Error.Message : string.Empty)}");
         }
 
         // The client's errors go to its output.

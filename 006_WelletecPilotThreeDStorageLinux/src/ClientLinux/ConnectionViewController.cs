@@ -7,6 +7,8 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using log4net;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
+using ForceOfflineException = Welletec.Pilot.LocalStorage.ForceOfflineException;
 
 namespace Welletec.Pilot.ThreeDStorageLinux.ClientLinux
 {
@@ -188,7 +190,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.ClientLinux
                     }
                 }
             }
-            else if (e.State == ConnectionState.Connected)
+            else if (e.State == ConnectionState.Online)
             {
                 _view.LicenseErrorText = string.Empty;
                 _view.ServerUrlText = _settingsProvider.Settings.ConnectionSettings.Server;

@@ -3,7 +3,6 @@ using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.Tools;
-using Welletec.Pilot.ThreeDStorageLinux.Services.DialogService;
 using Welletec.Pilot.ThreeDStorageLinux.Stubs;
 using Newtonsoft.Json;
 using ReactiveUI;
