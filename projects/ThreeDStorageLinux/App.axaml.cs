@@ -104,10 +104,11 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
             Directory.CreateDirectory(LocalCachePath);
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
-            // 006's connection controller shows the connection's states (the listener holds its
-            // handler weakly, so the App keeps the controller); there is no tray yet.
-            _connectionViewController = new ConnectionViewController(new ConsoleConnectionView(_contextWrapper, this),
-                _connectionListener, this, _contextWrapper, new NullTrayController());
+            // 006's connection controller shows the connection's states on the application view
+            // model and the tray (the listener holds its handler weakly, so the App keeps the controller).
+            var view = new ConsoleConnectionView(_contextWrapper, this, this) { Login = _settings.ConnectionSettings.UserName };
+            CreateTray(view);
+            _connectionViewController = new ConnectionViewController(view, _connectionListener, this, _contextWrapper, Tray);
             _connectionViewController.CreateContext();
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
@@ -133,11 +134,24 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, dialogService);
                 Console.WriteLine($"Drive mounted at {_storage.MountPoint}");
                 Commands = CreateDriveCommands(_storage, _contextWrapper, dialogService, this, this);
+                Dispatcher.UIThread.Post(() => Tray.Commands = Commands);
             }
             catch (Exception ex)
             {
                 Console.Error.WriteLine($"Error: the drive is not mounted: {ex.Message}");
             }
+        }
+
+        // The client's tray (006's TrayController on an Avalonia tray icon), its changes on the UI thread;
+        // made once, on the first connection.
+        internal LinuxTrayController Tray { get; private set; }
+
+        private void CreateTray(ApplicationViewModel viewModel)
+        {
+            if (Tray != null)
+                return;
+            Tray = new LinuxTrayController(viewModel, new UiThreadDispatcher());
+            TrayIcon.SetIcons(this, new TrayIcons { Tray.TrayIcon });
         }
 
         // The drive's commands (its context menu and what the menu items run), as 038's client makes

@@ -1,56 +1,48 @@
 using System;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common.Connection;
-using Welletec.Pilot.ThreeDStorageLinux.ClientLinux;
 using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using Welletec.Pilot.ThreeDStorageLinux.Data;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
-    // The connection view of 006's ConnectionViewController while the client has no main window:
-    // the connection's state and errors are written to the output. The Linux client has no updater,
-    // so an update check or panel is only reported.
-    internal class ConsoleConnectionView : IConnectionView
+    // 006's ApplicationViewModel as the connection view of ConnectionViewController, the client having
+    // no main window: the connection's state and errors are also written to the output. The Linux client
+    // has no updater, so an update check is only reported.
+    internal class ConsoleConnectionView : ApplicationViewModel
     {
         private readonly LinuxContextWrapper _context;
-        private readonly IAuthorisationRequest _authorisationRequest;
-        private ClientConnectionState _state;
 
-        public ConsoleConnectionView(LinuxContextWrapper context, IAuthorisationRequest authorisationRequest)
+        public ConsoleConnectionView(LinuxContextWrapper context, ISupportExit supportExit, IAuthorisationRequest authorisationRequest)
+            : base(supportExit, authorisationRequest)
         {
             _context = context;
-            _authorisationRequest = authorisationRequest;
         }
 
-        public ClientConnectionState ClientConnectionState
+        public override ClientConnectionState ClientConnectionState
         {
-            get => _state;
+            get => base.ClientConnectionState;
             set
             {
-                if (_state != value)
+                if (base.ClientConnectionState != value)
                     Console.WriteLine($"Connection: {value}");
-                _state = value;
+                base.ClientConnectionState = value;
             }
         }
 
-        public string ConnectionStateText { set { } }
-        public string ServerUrlText { set { } }
-
-        public string ConnectionErrorText
+        public override string ConnectionErrorText
         {
+            get => base.ConnectionErrorText;
             set
             {
                 if (!string.IsNullOrEmpty(value))
                     Console.Error.WriteLine($"Error: {value}");
+                base.ConnectionErrorText = value;
             }
         }
 
-        public string LicenseErrorText { set { } }
-        public Exception Error { set { } }
-
-        public void CheatedLicense() => Console.Error.WriteLine("Error: the server's licence is not valid");
-        public void CheckClientIsUpToDate() => Console.Error.WriteLine("Error: the client's version does not match the server's");
-        public void ForceOfflineMode() => _context.ForceOffline();
-        public void HideUpdatePanel() { }
-        public void RequestAuth() => _authorisationRequest.RequestAuth();
+        public override void CheatedLicense() => Console.Error.WriteLine("Error: the server's licence is not valid");
+        public override void CheckClientIsUpToDate() => Console.Error.WriteLine("Error: the client's version does not match the server's");
+        public override void ForceOfflineMode() => _context.ForceOffline();
     }
 }

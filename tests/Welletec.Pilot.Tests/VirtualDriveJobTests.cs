@@ -30,6 +30,9 @@ using Welletec.Pilot.VirtualFileSystem.Queues;
 using Welletec.Pilot.VirtualFileSystem.Settings;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using Xunit;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using SettingsProvider = Welletec.Pilot.ProjectionsRepository.SettingsProvider;
 using ObjectsLoader = Welletec.Pilot.ClientCore.ObjectsLoader;
 using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
@@ -48,7 +51,8 @@ namespace Welletec.Pilot.Tests
         private sealed class Client : IExceptionListener, IDatabaseListener, ISyncListener, IConnectionSettingsStore,
             IProjectItemStateChangedNotifier, Welletec.Pilot.Client.Tools.ISupportExit, IAuthorisationRequest, IDisposable
         {
-            public void RequestExit() { }
+            public int Exits;
+            public void RequestExit() => Exits++;
             public void RequestAuth() { }
             public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
             public readonly ConnectionListener Connection = new ConnectionListener();
@@ -355,6 +359,19 @@ namespace Welletec.Pilot.Tests
                 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is locked through its menu");
             await Until(() => Menu("Project A/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
             Assert.DoesNotContain(Menu("Project A/plan.txt"), x => x.CommandId == CommandIds.Lock);
+
+            // 006's tray, as the App gives it the drive's commands: its menu is the drive root's
+            // (connection settings, quit), each item running its command; quit asks the client to exit.
+            var trayMenu = await HeadlessUnitTestSession.GetOrStartForAssembly(GetType().Assembly).Dispatch(() =>
+            {
+                var tray = new LinuxTrayController(new ThreeDStorageLinux.ApplicationViewModel(client, client), new ThreeDStorageLinux.UiThreadDispatcher());
+                tray.Commands = commands;
+                var items = tray.TrayIcon.Menu.Items.OfType<NativeMenuItem>().ToList();
+                items.Last().Command.Execute(null);
+                return items.Select(x => x.Header).ToList();
+            }, System.Threading.CancellationToken.None);
+            Assert.Equal(new[] { ProjectionsRepository.Properties.Resources.lbAccount, ProjectionsRepository.Properties.Resources.ExitCommandCaption }, trayMenu);
+            Assert.Equal(1, client.Exits);
             Assert.Empty(client.Errors);
         }
 

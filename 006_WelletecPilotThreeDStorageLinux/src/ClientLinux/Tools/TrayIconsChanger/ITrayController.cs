@@ -24,7 +24,8 @@ namespace Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger
         Connecting,
         NoSettings,
         Error,
-        Offline
+        Offline,
+        LoggedOff
     }
     
     /// <summary>

@@ -14,7 +14,6 @@ using System.Windows.Input;
 using log4net;
 using Welletec.Pilot.ThreeDStorageLinux.Stubs.Dummy;
 using Avalonia.Markup.Xaml.Styling;
-using Welletec.Pilot.ThreeDStorageLinux.Services;
 using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools;
 using Welletec.Pilot.ThreeDStorageLinux.Tools;
 using Welletec.Pilot.ThreeDStorageLinux.Themes.Tools;
