@@ -1,4 +1,4 @@
-using Welletec.Pilot.ThreeDStorageLinux.Themes.Controls.Widgets;
+using Welletec.Pilot.Controls.Notifications;
 using Avalonia.Threading;
 using ReactiveUI;
 using System;
