@@ -4,7 +4,6 @@ using System.Globalization;
 using Avalonia.Data.Converters;
 using Avalonia.Markup.Xaml;
 using Welletec.Pilot.ThemeLinux.Themes.SharedResources;
-using Welletec.Pilot.SharedClasses;
 
 namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ExceptionDialog
 {
