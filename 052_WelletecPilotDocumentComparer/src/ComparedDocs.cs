@@ -42,7 +42,7 @@ namespace Welletec.Pilot.DocumentComparer
         public AlignmentMap Alignment { get; set; } = AlignmentMap.Empty;
 
         /// <summary>
-        /// A page's differences are its text rectangles and the bounds of its drawing differences,
+        /// A page's differences are its text differences, its overlay regions and the bounds of its drawing differences,
         /// top to bottom, then left to right.
         /// </summary>
         private static List<DiffCooridnate> GetPoints(List<DiffResult> pages)
@@ -52,7 +52,9 @@ namespace Welletec.Pilot.DocumentComparer
             {
                 var rects = new List<Rect>();
                 if (pages[page].TextDiff != null)
-                    rects.AddRange(pages[page].TextDiff);
+                    rects.AddRange(pages[page].TextDiff.Select(d => d.UnionRect));
+                if (pages[page].OverlayDiffs != null)
+                    rects.AddRange(pages[page].OverlayDiffs.Select(d => d.Rect));
                 if (pages[page].GeometryDiff != null)
                     rects.AddRange(pages[page].GeometryDiff.Children.Select(g => g.Bounds));
                 points.AddRange(rects.Where(r => !r.IsEmpty).OrderBy(r => r.Y).ThenBy(r => r.X)

@@ -219,14 +219,14 @@ namespace Welletec.Pilot.DocumentComparer
         private DiffResult OverlaysAsDiffResult(IReadOnlyList<OverlayPlacement> overlays)
         {
             var diffResult = new DiffResult();
-            // An empty DiffResult is returned with TextDiff and OverlayDiffs left unset, not as
-            // empty lists.
+            // An empty DiffResult holds empty lists, as the scroll marks and adorners read both.
+            diffResult.TextDiff = new List<DiffRects>();
             if (!overlays.Any())
             {
+                diffResult.OverlayDiffs = new List<OverlayDiff>();
                 return diffResult;
             }
 
-            diffResult.TextDiff = new List<DiffRects>();
             var segments = new List<OverlayDiff>();
             foreach (var placement in overlays)
             {
@@ -352,7 +352,7 @@ namespace Welletec.Pilot.DocumentComparer
         {
             const int concurrency = 4;
             using (var tileManager = new TilesManager(
-                             context.GetStream(),
+                             context.GetStream(DocumentUsageArea.Original),
                              context.Strategy.DocumentKind))
             {
                 var pageCount = tileManager.PageCount;

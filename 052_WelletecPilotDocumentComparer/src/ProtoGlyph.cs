@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 namespace Welletec.Pilot.DocumentComparer
 {
-    public class ProtoGlyph
+    public abstract partial class ProtoGlyph
     {
         public ProtoGlyph(double x, double y, string str, GlyphRun run, Transform transform, int pageNumber)
         {

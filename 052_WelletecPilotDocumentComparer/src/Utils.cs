@@ -83,7 +83,7 @@ namespace Welletec.Pilot.DocumentComparer
                     geometry.Bounds.BottomRight.X + 8,
                     geometry.Bounds.BottomRight.Y + 8);
 
-                var sameGeometry = tree.RangeSearch(new Rectangle(topLeft, bottomRight))
+                var sameGeometry = tree.RangeSearch(new DataStructures.Rectangle(topLeft, bottomRight))
                     .ToArray();
 
                 var equalGeometry = sameGeometry.FirstOrDefault(
