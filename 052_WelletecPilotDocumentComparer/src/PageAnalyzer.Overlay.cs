@@ -19,18 +19,6 @@ namespace Welletec.Pilot.DocumentComparer
     /// </summary>
     public partial class PageAnalyzer
     {
-        /// <summary>
-        /// Ink strengths (0 paper, 255 full ink) that differ by no more than this are the same
-        /// ink; smaller changes are anti-aliasing.
-        /// </summary>
-        private const int OVERLAY_INK_THRESHOLD = 64;
-
-        /// <summary>
-        /// Differing pixels are gathered in square cells of this side (render pixels); touching
-        /// cells form one region.
-        /// </summary>
-        private const int OVERLAY_REGION_CELL = 16;
-
         private async Task<ComparedDocs> CompareViaOverlayEngineAsync(CompareArea area, DocumentContext doc1,
             DocumentContext doc2, int[] leftPages, int[] rightPages, CompareProgressCounter counter,
             CancellationToken cancellationToken)
@@ -216,95 +204,24 @@ namespace Welletec.Pilot.DocumentComparer
 
         /// <summary>
         /// The regions of ink that the page has and the other page (laid on it from the same top
-        /// left corner; null for none) lacks, each with the PNG mask of those pixels. The origin is
-        /// where the page's image starts, in render pixels.
+        /// left corner; null for none) lacks, each with the PNG of its mask. The origin is where
+        /// the page's image starts, in render pixels.
         /// </summary>
         private static List<OverlayPlacement> Placements(InkImage ink, InkImage other, Point origin)
         {
-            var width = ink.Width;
-            var height = ink.Height;
-            var differs = new bool[width * height];
-            var columns = (width + OVERLAY_REGION_CELL - 1) / OVERLAY_REGION_CELL;
-            var rows = (height + OVERLAY_REGION_CELL - 1) / OVERLAY_REGION_CELL;
-            var cells = new bool[columns * rows];
-            for (var y = 0; y < height; y++)
-            {
-                for (var x = 0; x < width; x++)
-                {
-                    var otherInk = other != null && x < other.Width && y < other.Height ? other[x, y] : 0;
-                    if (ink[x, y] - otherInk > OVERLAY_INK_THRESHOLD)
-                    {
-                        differs[y * width + x] = true;
-                        cells[y / OVERLAY_REGION_CELL * columns + x / OVERLAY_REGION_CELL] = true;
-                    }
-                }
-            }
-
-            var placements = new List<OverlayPlacement>();
-            var seen = new bool[cells.Length];
-            for (var start = 0; start < cells.Length; start++)
-            {
-                if (!cells[start] || seen[start])
-                    continue;
-
-                // The cells that touch (sides or corners) make one region; its bounds in cells.
-                int minColumn = int.MaxValue, minRow = int.MaxValue, maxColumn = -1, maxRow = -1;
-                var stack = new Stack<int>();
-                stack.Push(start);
-                seen[start] = true;
-                while (stack.Count > 0)
-                {
-                    var cell = stack.Pop();
-                    int column = cell % columns, row = cell / columns;
-                    minColumn = Math.Min(minColumn, column);
-                    maxColumn = Math.Max(maxColumn, column);
-                    minRow = Math.Min(minRow, row);
-                    maxRow = Math.Max(maxRow, row);
-                    for (var dy = -1; dy <= 1; dy++)
-                    {
-                        for (var dx = -1; dx <= 1; dx++)
-                        {
-                            int c = column + dx, r = row + dy;
-                            if (c < 0 || r < 0 || c >= columns || r >= rows)
-                                continue;
-                            var next = r * columns + c;
-                            if (cells[next] && !seen[next])
-                            {
-                                seen[next] = true;
-                                stack.Push(next);
-                            }
-                        }
-                    }
-                }
-
-                var left = minColumn * OVERLAY_REGION_CELL;
-                var top = minRow * OVERLAY_REGION_CELL;
-                var regionWidth = Math.Min(width, (maxColumn + 1) * OVERLAY_REGION_CELL) - left;
-                var regionHeight = Math.Min(height, (maxRow + 1) * OVERLAY_REGION_CELL) - top;
-                placements.Add(new OverlayPlacement(
-                    (int)origin.X + left, (int)origin.Y + top, regionWidth, regionHeight,
-                    MaskPng(differs, width, left, top, regionWidth, regionHeight)));
-            }
-
-            return placements;
+            return InkDifference.Find(ink, other)
+                .Select(r => new OverlayPlacement((int)origin.X + r.X, (int)origin.Y + r.Y, r.Width, r.Height,
+                    MaskPng(r)))
+                .ToList();
         }
 
         /// <summary>
-        /// A Gray8 PNG of the region: 255 where the page's ink differs, 0 elsewhere.
+        /// A Gray8 PNG of the region's mask: white where the page's ink differs, black elsewhere.
         /// </summary>
-        private static byte[] MaskPng(bool[] differs, int stride, int left, int top, int width, int height)
+        private static byte[] MaskPng(InkRegion region)
         {
-            var pixels = new byte[width * height];
-            for (var y = 0; y < height; y++)
-            {
-                for (var x = 0; x < width; x++)
-                {
-                    if (differs[(top + y) * stride + left + x])
-                        pixels[y * width + x] = 255;
-                }
-            }
-
-            var mask = BitmapSource.Create(width, height, 96, 96, PixelFormats.Gray8, null, pixels, width);
+            var mask = BitmapSource.Create(region.Width, region.Height, 96, 96, PixelFormats.Gray8, null,
+                region.Mask, region.Width);
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(mask));
             using (var stream = new MemoryStream())

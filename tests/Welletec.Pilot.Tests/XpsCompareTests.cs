@@ -79,5 +79,43 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(45, projection.Forward(50));
             Assert.True(new AlignmentMap(null).IsEmpty);
         }
+
+        // Overlay compare of two renders of a page: the ink one has and the other lacks.
+        private static InkImage Marked(int width, int height, params (int x, int y, int w, int h, byte ink)[] marks)
+        {
+            var ink = new byte[width * height];
+            foreach (var m in marks)
+                for (var y = m.y; y < m.y + m.h; y++)
+                    for (var x = m.x; x < m.x + m.w; x++)
+                        ink[y * width + x] = m.ink;
+            return new InkImage(width, height, ink);
+        }
+
+        [Fact]
+        public void Overlay_difference_is_the_ink_a_render_adds_in_cell_aligned_regions()
+        {
+            var before = Marked(64, 48, (2, 2, 10, 4, 255));
+            var after = Marked(64, 48, (2, 2, 10, 4, 255), (40, 20, 6, 3, 255));
+
+            var added = Assert.Single(InkDifference.Find(after, before));
+            Assert.Equal((32, 16, 16, 16), (added.X, added.Y, added.Width, added.Height));
+            Assert.Equal(255, added.Mask[(20 - 16) * 16 + 40 - 32]);
+            Assert.Equal(0, added.Mask[0]);
+            Assert.Empty(InkDifference.Find(before, after));
+        }
+
+        [Fact]
+        public void Overlay_ignores_faint_changes_joins_touching_cells_and_takes_missing_pixels_as_paper()
+        {
+            // An anti-aliasing change (up to the threshold) is the same ink.
+            Assert.Empty(InkDifference.Find(Marked(32, 32, (0, 0, 8, 8, 200)), Marked(32, 32, (0, 0, 8, 8, 140))));
+
+            // Marks in corner-touching cells are one region; the other render is smaller.
+            var page = Marked(64, 48, (14, 14, 2, 2, 255), (16, 16, 2, 2, 255), (56, 4, 4, 4, 255));
+            var regions = InkDifference.Find(page, Marked(32, 32));
+            Assert.Equal(2, regions.Count);
+            Assert.Equal((0, 0, 32, 32), (regions[0].X, regions[0].Y, regions[0].Width, regions[0].Height));
+            Assert.Equal((48, 0, 16, 16), (regions[1].X, regions[1].Y, regions[1].Width, regions[1].Height));
+        }
     }
 }
