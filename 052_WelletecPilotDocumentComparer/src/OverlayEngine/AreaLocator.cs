@@ -64,8 +64,8 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
 
             // Each call opens its own streams and tile managers and disposes them before
             // returning, so no rendering state is shared between calls.
-            using (Stream sourceStream = source.GetStream(DocumentUsageArea.Mobile))
-            using (Stream targetStream = target.GetStream(DocumentUsageArea.Mobile))
+            using (Stream sourceStream = source.GetStream(DocumentUsageArea.Original))
+            using (Stream targetStream = target.GetStream(DocumentUsageArea.Original))
             using (TilesManager sourceTiles = new TilesManager(sourceStream, source.Strategy.DocumentKind, null, true, false, null))
             using (TilesManager targetTiles = new TilesManager(targetStream, target.Strategy.DocumentKind, null, true, false, null))
             {
@@ -129,8 +129,8 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
                 return null;
             }
 
-            using (Stream sourceStream = source.GetStream(DocumentUsageArea.Mobile))
-            using (Stream targetStream = target.GetStream(DocumentUsageArea.Mobile))
+            using (Stream sourceStream = source.GetStream(DocumentUsageArea.Original))
+            using (Stream targetStream = target.GetStream(DocumentUsageArea.Original))
             using (TilesManager sourceTiles = new TilesManager(sourceStream, source.Strategy.DocumentKind, null, true, false, null))
             using (TilesManager targetTiles = new TilesManager(targetStream, target.Strategy.DocumentKind, null, true, false, null))
             {
@@ -171,7 +171,7 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
 
             // Example: a 4096 by 1024 area is drawn at 2048 / 4096 = 0.5.
             double scale = System.Math.Min(MAX_SCALE, GHOST_SIDE / System.Math.Max(rect.Width, rect.Height));
-            using (Stream stream = document.GetStream(DocumentUsageArea.Mobile))
+            using (Stream stream = document.GetStream(DocumentUsageArea.Original))
             using (TilesManager tiles = new TilesManager(stream, document.Strategy.DocumentKind, null, true, false, null))
             {
                 // One output pixel is added to each side so that rounding the tile size down does
@@ -234,7 +234,7 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
             double scale,
             CancellationToken cancellationToken)
         {
-            using (Stream stream = document.GetStream(DocumentUsageArea.Mobile))
+            using (Stream stream = document.GetStream(DocumentUsageArea.Original))
             using (TilesManager tiles = new TilesManager(stream, document.Strategy.DocumentKind, null, true, false, null))
             {
                 (int, int) size = await tiles.LoadPage(page, cancellationToken);

@@ -73,7 +73,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
         /// <summary>
         /// zOrder is currently ignored; adorners go on the layer in the order they are added.
         /// </summary>
-        public static void AddAdornerToLayer(AdornerLayer adornerLayer, Adorner adorner, int zOrder)
+        public static void AddAdornerToLayer(this AdornerLayer adornerLayer, Adorner adorner, int zOrder)
         {
             adornerLayer.Add(adorner);
         }
