@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Common.DataProtection;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.MyAdmin;
+using Welletec.Pilot.Transport;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // MyAdmin's start: the admin context owner connects to the server as a server administrator
+    // and its server administration lists and changes the server's databases.
+    public class MyAdminJobTests : ServerTestBase
+    {
+        private AdminContextOwner Owner(string password)
+        {
+            var settings = new ConnectionParams { Server = _url, UserName = AdminLogin, Password = password.ConvertToSecureString() };
+            var owner = new AdminContextOwner(new ConnectionSettingsStore(settings));
+            _toDispose.Add(owner);
+            return owner;
+        }
+
+        [Fact]
+        public async Task Admin_context_connects_and_lists_the_created_database()
+        {
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var updated = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            administrator.UpdatedDatabases += (s, e) => updated.TrySetResult(true);
+
+            await Task.Run(() => administrator.CreateDatabase(Database, Path.Combine(_folder, "Databases"), new[] { ArchiveFolder }));
+
+            Assert.Contains(await Task.Run(() => administrator.GetDatabaseList()), d => d.Name == Database);
+            // The server's notice of the new database comes back over the admin callback.
+            Assert.Same(updated.Task, await Task.WhenAny(updated.Task, Task.Delay(10000)));
+        }
+
+        [Fact]
+        public async Task Wrong_password_fails_the_first_connection()
+        {
+            var owner = Owner("wrong-password");
+
+            await Assert.ThrowsAnyAsync<Exception>(() => owner.ConnectAsync());
+            Assert.Null(owner.Context.ServerAdministrator);
+        }
+    }
+}
