@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.VisualElements.Controls.Windows;
+
+namespace Welletec.Pilot.MyAdmin
+{
+    /// <summary>
+    /// Switches the main window between the database list, the server settings and an opened
+    /// database.
+    /// </summary>
+    class NavigationService : INavigationService
+    {
+        private readonly MainWindow _window;
+        private readonly IDialogService _dialogService;
+        private readonly IConnectionSettingsStore _connectionSettingsStore;
+        private readonly IAdminContextOwner _contextOwner;
+
+        public NavigationService(MainWindow window, IDialogService dialogService, IConnectionSettingsStore connectionSettingsStore,
+            IAdminContextOwner contextOwner)
+        {
+            _window = window;
+            _dialogService = dialogService;
+            _connectionSettingsStore = connectionSettingsStore;
+            _contextOwner = contextOwner;
+        }
+
+        public DatabaseListControlViewModel DatabaseList { get; set; }
+
+        public void NavigateToDatabase(DatabaseInfo database)
+        {
+            try
+            {
+                var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
+                _window.ShowPage(databaseContext, null);
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
+        }
+
+        public void BackToDatabaseList()
+        {
+            _window.ShowPage(DatabaseList, "DatabaseList");
+        }
+
+        public void NavigateToServerSettings()
+        {
+            var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner,
+                Enumerable.Empty<ITitleProvider>());
+            _window.ShowPage(serverSettings, "ServerSettings");
+        }
+
+        public void NavigateToReservedConnections(AbstractWorkplace workplace)
+        {
+            NavigateToServerSettings();
+        }
+    }
+}
