@@ -1,11 +1,8 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
-using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
 using Welletec.Pilot.Transport;
 using Xunit;
@@ -38,6 +35,39 @@ namespace Welletec.Pilot.Tests
             Assert.Contains(await Task.Run(() => administrator.GetDatabaseList()), d => d.Name == Database);
             // The server's notice of the new database comes back over the admin callback.
             Assert.Same(updated.Task, await Task.WhenAny(updated.Task, Task.Delay(10000)));
+        }
+
+        [Fact]
+        public async Task Lost_connection_is_restored_with_a_new_server_administration()
+        {
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var first = owner.Context.ServerAdministrator;
+            var restored = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            owner.ConnectionRestored += (s, e) => restored.TrySetResult(true);
+
+            // The server's HTTP host goes down and a new one comes up on the same address.
+            _server.Dispose();
+            await Task.Delay(1000);
+            _server = _factory.CreateHttpServer();
+            _server.Start(new[] { _url });
+
+            Assert.Same(restored.Task, await Task.WhenAny(restored.Task, Task.Delay(30000)));
+            // A connection made while the old host was still closing is lost again and followed
+            // by another; the administration of the connection that holds answers.
+            for (var i = 0; ; i++)
+            {
+                try
+                {
+                    Assert.NotSame(first, owner.Context.ServerAdministrator);
+                    Assert.NotNull(await Task.Run(() => owner.Context.ServerAdministrator.GetDatabaseList()));
+                    return;
+                }
+                catch (Exception e) when ((e is ObjectDisposedException || e is TransportException) && i < 100)
+                {
+                    await Task.Delay(300);
+                }
+            }
         }
 
         [Fact]
