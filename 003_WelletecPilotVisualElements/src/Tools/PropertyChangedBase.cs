@@ -4,5 +4,13 @@ namespace Welletec.Pilot.VisualElements.Tools
 {
     public class PropertyChangedBase : Caliburn.Micro.PropertyChangedBase
     {
+        /// <summary>
+        /// Tells the bindings that every property may have changed (Caliburn's Refresh: a change
+        /// notice with an empty property name).
+        /// </summary>
+        protected void NotifyOfAllPropertiesChanged()
+        {
+            Refresh();
+        }
     }
 }

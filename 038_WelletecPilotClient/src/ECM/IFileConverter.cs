@@ -2,9 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Logging;
 using Welletec.Pilot.Transport;
-using Welletec.Pilot.Transport.Extensions;
 
 namespace Welletec.Pilot.Client.ECM
 {

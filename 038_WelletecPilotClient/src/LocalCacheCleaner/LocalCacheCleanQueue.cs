@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Welletec.Pilot.Client.PilotStorage;
+using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;

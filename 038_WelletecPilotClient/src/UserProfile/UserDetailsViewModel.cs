@@ -69,7 +69,7 @@ namespace Welletec.Pilot.Client.UserProfile {
             // Замещение
             if (!IsActive && mainPositionId != -1)
             {
-                var cp = repo.GetPersonOnOrganisationUnit(mainPositionId, PersonOnPositionKind.Vice);
+                var cp = repo.GetPersonOnOrganisationUnit(mainPositionId, PersonOnPositionKind.Active);
                 if (cp != null)
                 {
                     ActiveVicePersonId = cp.Id;

@@ -27,6 +27,13 @@ namespace Welletec.Pilot.LocalStorage.PlatformSpecific
             private readonly long _unused11;
             private readonly long _unused12;
             private readonly long _unused13;
+            // The struct is as long as the kernel's (144 bytes on x86-64, 128 on arm64), so the
+            // native call writes inside it.
+            private readonly long _unused14;
+            private readonly long _unused15;
+            private readonly long _unused16;
+            private readonly long _unused17;
+            private readonly long _unused18;
         }
 
         #region Windows file size determination 

@@ -70,7 +70,7 @@ namespace Welletec.Pilot.Client.Reports.ReportsObserver
         /// Keyed by id and concurrent because watcher callbacks can update the list while it is
         /// being read.
         /// </summary>
-        private static readonly ILog Logger = LogManager.GetLogger(typeof(TaskTemplatesObserverSession));
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(ReportsObserverSession));
         private readonly ConcurrentDictionary<Guid, ReportObservingItem> _reports;
         private readonly int _currentUserId;
 

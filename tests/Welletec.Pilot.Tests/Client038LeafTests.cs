@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Welletec.Pilot.Client.LocalCacheCleaner;
+using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.VirtualFileSystem;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // 038's folders outside the central view-model cycle: the client's local cache clean queue.
+    public class Client038LeafTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "leaf038-" + Guid.NewGuid());
+        private readonly Welletec.Pilot.LocalStorage.LocalStorage _storage;
+        private readonly FileStorage _files;
+
+        public Client038LeafTests()
+        {
+            Directory.CreateDirectory(_folder);
+            // The object storage is opened first, as Context does; the file storage's upgrade reads it.
+            _storage = new Welletec.Pilot.LocalStorage.LocalStorage(Path.Combine(_folder, "c.dbp"));
+            _files = new FileStorage(Path.Combine(_folder, "c"), null, null, Path.Combine(_folder, "c.files.dbp"), new DefaultChunkSizeStrategy());
+        }
+
+        public void Dispose()
+        {
+            _files.Dispose();
+            _storage.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        private Guid Write(int length)
+        {
+            var id = Guid.NewGuid();
+            using (var stream = _files.Create(id, FileStorageStream.Empty))
+                stream.Write(Enumerable.Range(0, length).Select(i => (byte)(i % 251)).ToArray(), 0, length);
+            return id;
+        }
+
+        private async Task<List<Guid>> CleanAsync(List<Guid> files, FileSizeCondition condition, bool deleteFile)
+        {
+            var drive = DispatchProxy.Create<IPilotStorage, DriveProbe>();
+            using (var queue = new LocalCacheCleanQueue(() => _files, drive))
+            {
+                queue.Enqueue(new CleanOperationItem(files, condition, deleteFile));
+                return await ((DriveProbe)(object)drive).Cleared.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            }
+        }
+
+        /// <summary>
+        /// The cache dialog's "more than ..." choice: of the queued files only those whose size on
+        /// disk meets the condition are deleted, and the drive is told exactly those.
+        /// </summary>
+        [Fact]
+        public async Task CleanQueue_deletes_only_the_files_the_size_condition_picks_and_tells_the_drive()
+        {
+            var big = Write(200_000);
+            var small = Write(100);
+            var missing = Guid.NewGuid();
+
+            var cleared = await CleanAsync(new List<Guid> { big, small, missing }, size => size >= 100_000, true);
+
+            Assert.Equal(new[] { big }, cleared);
+            Assert.False(_files.Exists(big));
+            Assert.True(_files.Exists(small));
+        }
+
+        /// <summary>
+        /// Without deleting, a picked file keeps its entry in the storage and loses only its data.
+        /// </summary>
+        [Fact]
+        public async Task CleanQueue_without_delete_keeps_the_file_and_clears_its_data()
+        {
+            var file = Write(200_000);
+
+            var cleared = await CleanAsync(new List<Guid> { file }, size => true, false);
+
+            Assert.Equal(new[] { file }, cleared);
+            Assert.True(_files.Exists(file));
+            Assert.True(_files.GetFileSizeOnDisk(file) < 100_000);
+        }
+
+        public class DriveProbe : DispatchProxy
+        {
+            public readonly TaskCompletionSource<List<Guid>> Cleared = new TaskCompletionSource<List<Guid>>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == nameof(IPilotStorage.NotifyFilesCleared))
+                    Cleared.TrySetResult(((IEnumerable<Guid>)args[0]).ToList());
+                return null;
+            }
+        }
+    }
+}
