@@ -13,6 +13,15 @@ namespace Welletec.Pilot.VisualElements.Tools
         }
 
         /// <summary>
+        /// The working area (without the taskbar), in device pixels, of the monitor that holds the
+        /// point, or of the one nearest to it.
+        /// </summary>
+        public static Rectangle GetWorkingAreaForPoint(System.Windows.Point point)
+        {
+            return System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)point.X, (int)point.Y)).WorkingArea;
+        }
+
+        /// <summary>
         /// True when the taskbar of the primary monitor stands at its left edge.
         /// </summary>
         public static bool IsLeftTaskbar()

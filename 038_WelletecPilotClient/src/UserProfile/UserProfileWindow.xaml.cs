@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
-using LayoutHelper = Welletec.Pilot.Theme.Tools.LayoutHelper;
+using LayoutHelper = Welletec.Pilot.VisualElements.Tools.LayoutHelper;
 
 namespace Welletec.Pilot.Client.UserProfile
 {

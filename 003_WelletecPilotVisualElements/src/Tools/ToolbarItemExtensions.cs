@@ -1,0 +1,29 @@
+using System.Windows.Input;
+using System.Windows.Media;
+using Microsoft.Practices.Prism.Commands;
+
+namespace Welletec.Pilot.VisualElements.Tools
+{
+    /// <summary>
+    /// Fills a toolbar button from the command it runs, as the toolbars are written:
+    /// <c>new ToolbarButtonItem("name").WithCommand(command)</c>.
+    /// </summary>
+    public static class ToolbarItemExtensions
+    {
+        /// <summary>
+        /// The button runs the command; a Prism command also gives the button its caption, icon and
+        /// hint. Returns the button itself.
+        /// </summary>
+        public static T WithCommand<T>(this T item, ICommand command) where T : ToolbarButtonItem
+        {
+            item.Command = command;
+            if (command is DelegateCommandBase delegateCommand)
+            {
+                item.Header = delegateCommand.Caption;
+                item.Icon = delegateCommand.Icon as ImageSource;
+                item.Hint = delegateCommand.Hint;
+            }
+            return item;
+        }
+    }
+}
