@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Client.Extensions
     /// Keeps a map from each tracked object id to the id of the file it last reported, so the
     /// listener hears only about real changes.
     /// </summary>
-    internal class ExtensionsWatcher : ObjectsWatcher
+    internal partial class ExtensionsWatcher : ObjectsWatcher
     {
         private readonly IExtensionWatcherListener _listener;
         private readonly Dictionary<Guid, Guid> _extensions = new Dictionary<Guid, Guid>();
