@@ -4,9 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Welletec.Pilot.AutomationScripts;
+using Welletec.Pilot.Client.Automation;
 using Welletec.Pilot.Client.LocalCacheCleaner;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VirtualFileSystem;
 using Xunit;
@@ -86,12 +90,35 @@ namespace Welletec.Pilot.Tests
             Assert.True(_files.GetFileSizeOnDisk(file) < 100_000);
         }
 
+        /// <summary>
+        /// The client's activity that adds a workflow's signature requests: a workflow whose tasks
+        /// name no document to sign cancels the run instead of asking the signer for nothing.
+        /// </summary>
+        [Fact]
+        public async Task CreateWorkflowSignatureRequests_cancels_when_the_workflow_names_no_document()
+        {
+            var services = new AutomationServiceProvider();
+            var signers = DispatchProxy.Create<IDocumentSignerFactory, DriveProbe>();
+            services.RegisterService(signers);
+            var backend = DispatchProxy.Create<IModifierBackend, DriveProbe>();
+            var context = new AutomationEventContext(new DObject { Id = Guid.NewGuid() }, new List<INChange>(), null, DateTime.UtcNow, Guid.NewGuid());
+
+            await Assert.ThrowsAsync<AutomationCanceledException>(() =>
+                new CreateWorkflowSignatureRequests().RunAsync(null, backend, context, services, TriggerType.Client));
+            Assert.Empty(((DriveProbe)(object)signers).Calls);
+        }
+
         public class DriveProbe : DispatchProxy
         {
             public readonly TaskCompletionSource<List<Guid>> Cleared = new TaskCompletionSource<List<Guid>>(TaskCreationOptions.RunContinuationsAsynchronously);
 
+            public readonly List<string> Calls = new List<string>();
+
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
+                Calls.Add(targetMethod.Name);
+                if (targetMethod.Name == nameof(IModifierBackend.GetTypes))
+                    return new Dictionary<int, INType>();
                 if (targetMethod.Name == nameof(IPilotStorage.NotifyFilesCleared))
                     Cleared.TrySetResult(((IEnumerable<Guid>)args[0]).ToList());
                 return null;

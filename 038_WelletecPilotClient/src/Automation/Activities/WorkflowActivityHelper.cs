@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Client.Automation.Activities
         /// TypesForSignatureRequestData, and maps each target-typed attachment to the signers of
         /// every such task that links it. A null workflow gives empty results.
         /// </summary>
-        public static WorkflowData GetWorkflowData(INObject workflow, IModifierBackend backend, AutomationActivity sourceActivity,
+        public static WorkflowData GetWorkflowData(this INObject workflow, IModifierBackend backend, AutomationActivity sourceActivity,
             Dictionary<Guid, INChange> changes, IReadOnlyDictionary<int, INType> types)
         {
             var result = new WorkflowData();
