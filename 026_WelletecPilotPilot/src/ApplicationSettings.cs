@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Pilot
     /// the name "Application Settings"; each property marked SerializableSetting is stored in the
     /// user or roaming store named by its attribute.
     /// </summary>
-    public class ApplicationSettings : Welletec.Pilot.ClientCore.IApplicationSettings, ISupportSettingsSerialization
+    public class ApplicationSettings : Welletec.Pilot.Client.IApplicationSettings, ISupportSettingsSerialization
     {
         /// <summary>
         /// The Version on the attribute is passed to Convert with a stored value, so raising it is

@@ -154,7 +154,7 @@ namespace Welletec.Pilot.Pilot
             _commandsContainer = commandsContainer;
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var menuService = contextMenu.AddItem("mniService")
                 .WithHeader(Resources.MenuServiceHeader)

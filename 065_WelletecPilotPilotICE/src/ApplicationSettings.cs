@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Client;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.VisualElements.Tools;
 

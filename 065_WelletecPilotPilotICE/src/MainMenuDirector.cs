@@ -30,7 +30,7 @@ namespace Welletec.Pilot.PilotICE
         /// <param name="contextMenu">
         /// Строитель объекта.
         /// </param>
-        protected override void Construct(ContextMenuBuilder contextMenu)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, System.Windows.FrameworkElement target)
         {
             // All items below go into the "Service" submenu rather than the top-level menu bar.
             IContextMenuBuilder lastBlock = contextMenu
@@ -43,7 +43,7 @@ namespace Welletec.Pilot.PilotICE
                 .WithCommand(_commandsContainer.ShowConnectionSettingsCommand)
                 .WithCommandParameter(DialogShowMode.AttachedToMainWindow);
 
-            lastBlock.AddItem("mniOptions").WithCommand(_commandsContainer.ShowOptionsDialogCommand);
+            lastBlock.AddItem("mniOptions").WithCommand(_commandsContainer.ShowClientOptionsDialogCommand);
 
             lastBlock.AddSeparator();
 
