@@ -13,5 +13,14 @@ namespace Welletec.Pilot.VirtualFileSystem.ShellServer
         {
             return clientName;
         }
+
+        /// <summary>
+        /// The name of a client's shell pipe: the pipe's own name ("PilotInfoPipe",
+        /// "PilotCommandPipe") and the client's name, so each client and each pipe has its own.
+        /// </summary>
+        public static string BuildServerAddress(string serverName, string clientName)
+        {
+            return $"{serverName}.{clientName}";
+        }
     }
 }
