@@ -6,6 +6,7 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 
 namespace Welletec.Pilot.Client
