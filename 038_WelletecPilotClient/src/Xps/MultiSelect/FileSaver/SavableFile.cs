@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 
             // The name is sanitized before it is split, so FullName never holds characters that
             // were rejected as invalid.
-            string validFileName = fullName.GetValidFileName();
+            string validFileName = IoUtils.GetValidFileName(fullName);
             NameWithoutExtension = Path.GetFileNameWithoutExtension(validFileName);
             Extension = Path.GetExtension(validFileName);
         }
