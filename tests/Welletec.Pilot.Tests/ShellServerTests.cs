@@ -13,7 +13,9 @@ namespace Welletec.Pilot.Tests
 {
     // ClientApp starts the command pipe as ShellServer(ShellCommandsStrategy(controller, dispatcher,
     // storage), BuildServerAddress("PilotCommandPipe", client)); a second instance sends its
-    // CommandInvokeData there. The commands controller is the only part given here: it answers Invoke.
+    // CommandInvokeData there as ShellClient.Request writes it (ShellClient itself waits for the
+    // pipe to drain, which only Windows' pipes do). The commands controller is the only part given
+    // here: it answers Invoke.
     public class ShellServerTests
     {
         public class Controller : DispatchProxy

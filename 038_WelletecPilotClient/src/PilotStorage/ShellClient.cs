@@ -4,6 +4,7 @@ using System.IO.Pipes;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
+using Welletec.Pilot.VirtualFileSystem.ShellServer;
 
 namespace Welletec.Pilot.Client.PilotStorage
 {
