@@ -9,6 +9,8 @@ using System;
 using Welletec.Pilot.DataClasses;
 using log4net;
 using Welletec.Pilot.Server.Api;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
+using ForceOfflineException = Welletec.Pilot.LocalStorage.ForceOfflineException;
 
 namespace Welletec.Pilot.Client
 {
@@ -58,22 +60,22 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
-        /// Resets the tray, then shows SettingsNotSet when the settings are invalid, or
-        /// NoConnection until the first listener event.
+        /// Resets the tray, then shows NoSettings when the settings are invalid, or
+        /// Connecting until the first listener event.
         /// </summary>
         public void CreateContext()
         {
             _trayController.Clear();
             if (!_settingsProvider.Settings.ConnectionSettings.IsValid())
             {
-                _view.ClientConnectionState = ClientConnectionState.SettingsNotSet;
+                _view.ClientConnectionState = ClientConnectionState.NoSettings;
                 _view.ConnectionStateText = Properties.Resources.NoConnection;
                 return;
             }
 
             _view.ServerUrlText = _settingsProvider.Settings.ConnectionSettings.Server;
-            _view.ClientConnectionState = ClientConnectionState.NoConnection;
-            _trayController.SetConnectionState(ClientConnectionState.NoConnection);
+            _view.ClientConnectionState = ClientConnectionState.Connecting;
+            _trayController.SetConnectionState(ClientConnectionState.Connecting);
         }
 
         public void UserIsDeleted()
@@ -126,23 +128,23 @@ namespace Welletec.Pilot.Client
         private void listener_ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
             // Settings are checked again on each event, because they may change after
-            // CreateContext; while they are invalid every event shows SettingsNotSet, whatever
+            // CreateContext; while they are invalid every event shows NoSettings, whatever
             // state it reports.
             if (!_settingsProvider.Settings.ConnectionSettings.IsValid())
             {
                 _view.ConnectionStateText = Properties.Resources.NoConnection;
                 // The tray is cleared before it is set, so an earlier error shown there does not
-                // stay beside the SettingsNotSet state.
+                // stay beside the NoSettings state.
                 _trayController.Clear();
-                _trayController.SetConnectionState(ClientConnectionState.SettingsNotSet);
-                _view.ClientConnectionState = ClientConnectionState.SettingsNotSet;
+                _trayController.SetConnectionState(ClientConnectionState.NoSettings);
+                _view.ClientConnectionState = ClientConnectionState.NoSettings;
                 return;
             }
 
-            // All error handling sits under the Authentication state; the test order matters,
+            // All error handling sits under the Error state; the test order matters,
             // because a licence error ends the branch before the version and initialization checks
             // run.
-            if (e.State == ConnectionState.Authentication)
+            if (e.State == ConnectionState.Error)
             {
                 _view.Error = e.Error;
                 if (e.Error is ServerLicenseException)
@@ -248,7 +250,7 @@ namespace Welletec.Pilot.Client
             }
             else if (e.State == ConnectionState.Online)
             {
-                // Going online clears any licence error that an earlier Authentication event left.
+                // Going online clears any licence error that an earlier Error event left.
                 _view.LicenseErrorText = string.Empty;
                 _view.ServerUrlText = _settingsProvider.Settings.ConnectionSettings.Server;
                 _view.ConnectionStateText = Properties.Resources.Online;
