@@ -125,4 +125,19 @@ namespace Welletec.Pilot.Tests
             }
         }
     }
+
+    // 038 SharingSettings: the access levels the sharing form offers, named by the built enum's members.
+    public class Client038SharingLevelsTests
+    {
+        [Fact]
+        public void OfferedLevelsAreDistinctRightsWithinFullAccessEndingWithIt()
+        {
+            var levels = Welletec.Pilot.Client.SharingSettings.UiAccessEnumAdapter.GetAccessLevelValues();
+
+            Assert.Equal(levels.Count, levels.Distinct().Count());
+            Assert.All(levels, level => Assert.Equal(level, level & AccessLevel.Full));
+            Assert.Equal(AccessLevel.View, levels[1]);
+            Assert.Equal(AccessLevel.Full, levels.Last());
+        }
+    }
 }

@@ -7,6 +7,8 @@ using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {
+    using LocalizationResources = Welletec.Pilot.Controls.Properties.Resources;
+
     internal class AccessLevelToDisplayAccessLevelConverter : BaseValueConverter
     {
         protected override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -35,19 +37,19 @@ namespace Welletec.Pilot.Client.SharingSettings
             if (level == AccessLevel.None)
                 return DisplayAccessLevels.None;
 
-            if (level == AccessLevel.FullAccess)
+            if (level == AccessLevel.Full)
                 return DisplayAccessLevels.FullAccess;
 
-            if (level == AccessLevel.Read)
+            if (level == AccessLevel.View)
                 return DisplayAccessLevels.View;
 
             if (level == AccessLevel.Freeze)
                 return DisplayAccessLevels.Freeze;
 
-            if (level == (AccessLevel.Read | AccessLevel.Create))
+            if (level == (AccessLevel.View | AccessLevel.Create))
                 return DisplayAccessLevels.ViewCreate;
 
-            if (level == (AccessLevel.Read | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement))
+            if (level == (AccessLevel.View | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement))
                 return DisplayAccessLevels.ViewEdit;
 
             return new DisplayAccessLevel(level, GetAccessLevelDisplay(level), string.Empty, null);
@@ -88,7 +90,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                     return LocalizationResources.AccessLevelCreate;
                 case AccessLevel.Edit:
                     return LocalizationResources.AccessLevelEdit;
-                case AccessLevel.Read:
+                case AccessLevel.View:
                     return LocalizationResources.AccessLevelRead;
                 case AccessLevel.Agreement:
                     return LocalizationResources.AccessLevelAgreement;

@@ -1,6 +1,5 @@
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.SDK.NameFormatter;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.SharingSettings

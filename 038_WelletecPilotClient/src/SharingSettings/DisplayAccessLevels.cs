@@ -5,6 +5,8 @@ using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {
+    using LocalizationResources = Welletec.Pilot.Controls.Properties.Resources;
+
     internal static class DisplayAccessLevels
     {
         /// <summary>
@@ -12,22 +14,22 @@ namespace Welletec.Pilot.Client.SharingSettings
         /// </summary>
         private static readonly DisplayAccessLevel _none = new DisplayAccessLevel(AccessLevel.None, LocalizationResources.NoneTitle, string.Empty, null);
 
-        private static readonly DisplayAccessLevel _view = new DisplayAccessLevel(AccessLevel.Read,
+        private static readonly DisplayAccessLevel _view = new DisplayAccessLevel(AccessLevel.View,
             LocalizationResources.ViewTitle, LocalizationResources.ViewDescription,
             Icons.Instance.AccessLevelViewIcon);
 
-        private static readonly DisplayAccessLevel _viewCreate = new DisplayAccessLevel(AccessLevel.Read | AccessLevel.Create,
+        private static readonly DisplayAccessLevel _viewCreate = new DisplayAccessLevel(AccessLevel.View | AccessLevel.Create,
             LocalizationResources.ViewCreateTitle, LocalizationResources.ViewCreateDescription,
             Icons.Instance.AccessLevelViewCreateIcon);
 
-        private static readonly DisplayAccessLevel _fullAccess = new DisplayAccessLevel(AccessLevel.FullAccess,
+        private static readonly DisplayAccessLevel _fullAccess = new DisplayAccessLevel(AccessLevel.Full,
             LocalizationResources.FullAccessTitle, LocalizationResources.FullAccessDescription,
             Icons.Instance.AccessLevelFullIcon);
 
         /// <summary>
         /// The description reuses the title resource.
         /// </summary>
-        private static readonly DisplayAccessLevel _viewEdit = new DisplayAccessLevel(AccessLevel.Read | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement,
+        private static readonly DisplayAccessLevel _viewEdit = new DisplayAccessLevel(AccessLevel.View | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement,
             LocalizationResources.ViewEditAgreementTitle, LocalizationResources.ViewEditAgreementTitle,
             Icons.Instance.AccessLevelViewEditIcon);
 

@@ -17,15 +17,15 @@ namespace Welletec.Pilot.Client.SharingSettings
             return new List<AccessLevel>
             {
                 AccessLevel.None,
-                AccessLevel.Read,
+                AccessLevel.View,
                 AccessLevel.Create,                
                 AccessLevel.Agreement,
                 AccessLevel.Edit,
                 AccessLevel.Freeze,
-                AccessLevel.Read | AccessLevel.Create,
-                AccessLevel.Read | AccessLevel.Create | AccessLevel.Edit,
-                AccessLevel.Read | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement,                
-                AccessLevel.FullAccess,
+                AccessLevel.View | AccessLevel.Create,
+                AccessLevel.View | AccessLevel.Create | AccessLevel.Edit,
+                AccessLevel.View | AccessLevel.Create | AccessLevel.Edit | AccessLevel.Agreement,                
+                AccessLevel.Full,
             };
         }
     }
