@@ -94,7 +94,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                 // Access is read, changed and written back as a whole rather than edited in place,
                 // so the assignment below must stay even if Access is a value type.
                 var newAccess = _accessRecord.Access;
-                newAccess.Inheritance = value ? AccessInheritance.InheritUntilSecret : AccessInheritance.None;
+                newAccess.IsInheritable = value;
                 _accessRecord.Access = newAccess;
                 // A record already marked New keeps that kind, so a later edit does not turn an
                 // added entry into a modified one.
@@ -173,7 +173,7 @@ namespace Welletec.Pilot.Client.SharingSettings
         }
     }
 
-    public class AccessRecordToDisplayFilterRule : System.Windows.Markup.MarkupExtension, Welletec.Pilot.Theme.Controls.IFilterRule
+    public class AccessRecordToDisplayFilterRule : System.Windows.Markup.MarkupExtension, IFilterRule
     {
         public override object ProvideValue(System.IServiceProvider serviceProvider)
         {
