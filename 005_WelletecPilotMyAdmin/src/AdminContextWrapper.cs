@@ -36,7 +36,7 @@ namespace Welletec.Pilot.MyAdmin
             var client = new HttpPilotClient(credentials.GetConnectionString(), credentials.GetConnectionProxy());
             try
             {
-                var administrator = new ServerAdministrator(client.Get<IServerAdminAsyncApi>(), client.Get<IServerAdminApi>());
+                var administrator = new ServerAdministrator(client.Get<IServerAdminAsyncApi>(), client.Get<IServerAdminApi>(), client.Get<IAuthenticationAsyncApi>());
                 client.RegisterCallback(administrator);
                 client.RegisterConnectionLostListener(this);
                 client.Connect(true);

@@ -16,14 +16,16 @@ namespace Welletec.Pilot.MyAdmin
     public class ServerAdministrator : IServerAdministrator, IServerAdminCallback
     {
         private readonly IServerAdminAsyncApi _serverAdminApi;
+        private readonly IAuthenticationAsyncApi _authApi;
         private readonly RemoteFileSystem _remoteFileSystem;
 
-        public ServerAdministrator(IServerAdminAsyncApi serverAdminApi, IServerAdminApi serverAdminSyncApi)
+        public ServerAdministrator(IServerAdminAsyncApi serverAdminApi, IServerAdminApi serverAdminSyncApi, IAuthenticationAsyncApi authApi)
         {
             if (serverAdminApi == null)
                 throw new ArgumentNullException(nameof(serverAdminApi));
 
             _serverAdminApi = serverAdminApi;
+            _authApi = authApi;
             _remoteFileSystem = new RemoteFileSystem(serverAdminSyncApi);
         }
 
@@ -78,7 +80,7 @@ namespace Welletec.Pilot.MyAdmin
 
         public IDatabaseContext OpenDatabase(string name, Guid databaseId)
         {
-            throw new NotSupportedException("No database context is built yet");
+            return new DatabaseContext(name, _serverAdminApi, _authApi);
         }
 
         public void RenameDatabase(string oldName, string newName)

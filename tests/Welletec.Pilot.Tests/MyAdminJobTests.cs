@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
 using Welletec.Pilot.Transport;
 using Xunit;
@@ -35,6 +37,29 @@ namespace Welletec.Pilot.Tests
             Assert.Contains(await Task.Run(() => administrator.GetDatabaseList()), d => d.Name == Database);
             // The server's notice of the new database comes back over the admin callback.
             Assert.Same(updated.Task, await Task.WhenAny(updated.Task, Task.Delay(10000)));
+        }
+
+        [Fact]
+        public async Task Opened_database_lists_its_org_structure_and_keeps_a_changed_type()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var info = (await Task.Run(() => administrator.GetDatabaseList())).Single(d => d.Name == Database);
+
+            var database = await Task.Run(() => administrator.OpenDatabase(info.Name, info.Id));
+
+            var root = await Task.Run(() => database.GetOrganisationUnit(DOrganisationUnit.ROOT_ID));
+            Assert.Contains("Design", root.Children.Select(id => database.GetOrganisationUnit(id).Title));
+            Assert.Equal(PersonLogin, database.LoadPeople()[person.Id].Login);
+            // A type changed in the opened database is written back with the database's metadata.
+            var type = database.GetMetadata().Types.First(t => t.Id > 0);
+            type.Title = "Renamed by admin";
+            database.UpdateType(type);
+            Assert.Equal("Renamed by admin", database.GetMetadata().Types.Single(t => t.Id == type.Id).Title);
+            database.UpdateCounter(new DCounter("admin-counter") { Value = 7 });
+            Assert.Equal(7, database.GetCounters().Single(c => c.Name == "admin-counter").Value);
         }
 
         [Fact]

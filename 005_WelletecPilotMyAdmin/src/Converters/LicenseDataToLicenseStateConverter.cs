@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using Welletec.Pilot.MyAdmin.Properties;
-using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.LicenseCoreShared;
 
 namespace Welletec.Pilot.MyAdmin.Converters

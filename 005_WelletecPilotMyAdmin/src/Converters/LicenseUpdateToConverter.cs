@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.MyAdmin.Properties;
-using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin.Converters
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows;
-using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin.Tools
 {
