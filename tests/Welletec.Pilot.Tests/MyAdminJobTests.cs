@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,6 +8,7 @@ using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
 using Welletec.Pilot.Transport;
+using Welletec.Pilot.VisualElements.Tools;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -60,6 +62,15 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Renamed by admin", database.GetMetadata().Types.Single(t => t.Id == type.Id).Title);
             database.UpdateCounter(new DCounter("admin-counter") { Value = 7 });
             Assert.Equal(7, database.GetCounters().Single(c => c.Name == "admin-counter").Value);
+        }
+
+        [Fact]
+        public void Org_structure_titles_sort_in_natural_order()
+        {
+            // The tree's siblings of one kind sort by title as people read numbers in them.
+            var titles = new List<string> { "Unit 10", "unit 2", null, "Unit 02b", "Unit 1" };
+            titles.Sort(NaturalComparer.Compare);
+            Assert.Equal(new[] { null, "Unit 1", "unit 2", "Unit 02b", "Unit 10" }, titles);
         }
 
         [Fact]
