@@ -3,7 +3,7 @@ namespace Welletec.Pilot.XpsRender.Bookmarks
     /// <summary>
     /// Pairs a page in the source document with the page it maps to in the destination.
     /// </summary>
-    public class PageInfo : IBookmarkPageInfo
+    public partial class PageInfo : IBookmarkPageInfo
     {
         public PageInfo(int sourcePageNumber, int destinationPageNumber)
         {
