@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Print;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.XpsRender.Bookmarks;
 using Welletec.Pilot.XpsRender.BarcodeLabels;

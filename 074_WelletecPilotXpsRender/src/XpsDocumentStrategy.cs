@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Print;
 using Welletec.Pilot.Render;
 using Welletec.Pilot.XpsRender.Bookmarks;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
