@@ -2,6 +2,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Annotations;
+using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using System;

@@ -28,6 +28,16 @@ namespace Welletec.Pilot.XpsRender.Printer.Common
         }
 
         /// <summary>
+        /// As Parse, for pages numbered from firstPage on (the barcode writer counts them from 1):
+        /// the ranges name pages firstPage..firstPage + pageCount - 1, none when one lies outside.
+        /// </summary>
+        public static int[] Parse(string ranges, int pageCount, int firstPage)
+        {
+            var pages = Parse(ranges, pageCount + firstPage - 1);
+            return pages.All(page => page >= firstPage) ? pages : new int[0];
+        }
+
+        /// <summary>
         /// The pages from..to, both included.
         /// </summary>
         public static int[] IntArray(int from, int to)
