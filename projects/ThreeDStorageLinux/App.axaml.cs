@@ -13,19 +13,24 @@ using Welletec.Pilot.Core;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
 using Welletec.Pilot.ThreeDStorageLinux.Data;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Commands;
 using Welletec.Pilot.VirtualFileSystem.Fuse;
+using Welletec.Pilot.Client.Tools;
+using Avalonia.Threading;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
     // The client's application: it keeps the settings (as 038's ClientApp does) and opens the
     // connection dialog on the stored connection settings.
-    public class App : Application, IApplicationSettingsProvider, IUserNameProvider
+    public class App : Application, IApplicationSettingsProvider, IUserNameProvider, ISupportExit, IAuthorisationRequest
     {
         private static readonly string SettingsFolder = Environment.GetEnvironmentVariable("PILOT_LINUX_SETTINGS")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Welletec", "ThreeDStorageLinux");
@@ -82,6 +87,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         private readonly ConnectionListener _connectionListener = new ConnectionListener();
         private LinuxContextWrapper _contextWrapper;
+        private ConnectionViewController _connectionViewController;
 
         // Builds the client core (048's Context and 062's repository) on the stored connection
         // settings, as 006's LinuxContextWrapper does; the connection's states are printed.
@@ -96,14 +102,18 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 new CommonKnownTypeProvider(), ProductName));
             var exceptionListener = new PrintingExceptionListener();
             var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
-            // The listener holds its handlers weakly: a method of the App, not a lambda.
-            _connectionListener.ConnectionStateChanged += PrintConnectionState;
             Directory.CreateDirectory(LocalCachePath);
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
+            // 006's connection controller shows the connection's states (the listener holds its
+            // handler weakly, so the App keeps the controller); there is no tray yet.
+            _connectionViewController = new ConnectionViewController(new ConsoleConnectionView(_contextWrapper, this),
+                _connectionListener, this, _contextWrapper, new NullTrayController());
+            _connectionViewController.CreateContext();
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
                 () =>
                 {
+                    _connectionViewController.OnRepositoryInitialized();
                     Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}");
                     MountDrive(exceptionListener);
                 });
@@ -119,8 +129,10 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 new NoItemStateListeners(), DriveLabel);
             try
             {
-                _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, new LinuxPilotStorageDialogService());
+                var dialogService = new LinuxPilotStorageDialogService();
+                _storage.Mount(_contextWrapper, new DefaultChunkSizeStrategy(), null, dialogService);
                 Console.WriteLine($"Drive mounted at {_storage.MountPoint}");
+                Commands = CreateDriveCommands(_storage, _contextWrapper, dialogService, this, this);
             }
             catch (Exception ex)
             {
@@ -128,15 +140,34 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             }
         }
 
+        // The drive's commands (its context menu and what the menu items run), as 038's client makes
+        // them for its shell. The Linux menu offers no extension or task items, so neither an
+        // extension filler nor task templates are given.
+        public CommandsController Commands { get; private set; }
+
+        public static CommandsController CreateDriveCommands(IPilotStorage storage, IContextWrapper context,
+            IPilotStorageDialogService dialogService, ISupportExit supportExit, IAuthorisationRequest authorisationRequest)
+        {
+            return new CommandsController(storage, dialogService, context, null, supportExit, new DummyDispatcher(), null, authorisationRequest);
+        }
+
+        // The menu's quit item ends the client (the drive is unmounted on exit).
+        public void RequestExit()
+        {
+            Dispatcher.UIThread.Post(() => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown());
+        }
+
+        // The menu's connection settings item opens the connection dialog; OK stores the settings,
+        // which the next connection uses.
+        public void RequestAuth()
+        {
+            Dispatcher.UIThread.Post(() => CreateConnectionDialog().Show());
+        }
+
         // The Linux client has no shell to tell of the drive's item changes.
         private class NoItemStateListeners : IProjectItemStateListenerFactory
         {
             public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo pilotStorageInfo) => new IProjectItemStateListener[0];
-        }
-
-        private void PrintConnectionState(object sender, ConnectionStateEventArgs e)
-        {
-            Console.WriteLine($"Connection: {e.State}{(e.Error != null ? " " + e.Error.Message : string.Empty)}");
         }
 
         // The client's errors go to its output.
