@@ -31,7 +31,7 @@ namespace Welletec.Pilot.ClientCore
             IObjectCardControlProvider cardProvider,
             IPilotDialogService dialogService,
             ITypeConfigurationParser typeConfigurationParser,
-            ITransitionManager transitionManager,
+            SDK.ITransitionManager transitionManager,
             ISearchService searchService,
             IContextThreadDispatcher dispatcher);
 
