@@ -33,7 +33,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
             {
                 case IfcNodeState.Added:
                     return Resources.BImObjectAddedHeader;
-                case IfcNodeState.Deleted:
+                case IfcNodeState.Removed:
                     return Resources.BImObjectDeletedHeader;
                 // Every state other than Added or Deleted is shown as modified.
                 default:
