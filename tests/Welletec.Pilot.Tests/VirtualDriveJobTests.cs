@@ -272,24 +272,6 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(saved.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
         }
 
-        // The drive as 057's FuseVirtualFileSystem makes it from the session's context, without the
-        // FUSE mount (no libfuse3 here): the operations are called as its FUSE thread calls them.
-        private sealed class UnmountedFuse : IVirtualFileSystemFactory, IVirtualFileSystem, IProjectItemStateListenerFactory
-        {
-            public FuseVirtualDrive Drive;
-            public string MountPoint { get; private set; }
-            public bool IsMounted => MountPoint != null;
-            public IVirtualFileSystem CreateVirtualFileSystem() => this;
-            public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo storage) => new IProjectItemStateListener[0];
-            public void Mount(IVirtualFileSystemContext c)
-            {
-                Drive = new FuseVirtualDrive(c.Controller, c.OpenedFilesMonitor, c.DeleteQueue, c.TempFileDetector, c.OpenCloseControllers, c.FileTypesStorage);
-                MountPoint = Path.Combine(Path.GetTempPath(), c.ClientName);
-            }
-            public void Unmount() => MountPoint = null;
-            public void Dispose() => Unmount();
-        }
-
         [Fact]
         public async Task The_storage_session_mounted_on_the_Linux_client_core_sends_a_file_written_on_the_drive()
         {
@@ -310,9 +292,11 @@ namespace Welletec.Pilot.Tests
             await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
             var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
             repository.Apply(changeset.Changes, "new project");
+            var docsId = Guid.NewGuid();
             var planId = Guid.NewGuid();
             var modifier = repository.NewModifier();
-            modifier.CreateProjectFile(planId, project.Id, "plan.txt").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("hello")),
+            modifier.CreateProjectFolder(docsId, project.Id, "Docs");
+            modifier.CreateProjectFile(planId, docsId, "plan.txt").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("hello")),
                 DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow), new FileStorageProvider(wrapper.GetFileStorage()));
             modifier.Apply();
             await Until(() => repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is saved");
@@ -322,23 +306,27 @@ namespace Welletec.Pilot.Tests
             settings.ChangePersonalSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, "TXT");
             await Until(() => settings.GetSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey).Personal == "TXT", "the setting is stored");
 
-            // 079's PilotStorage mounted on the wrapper, the project on the drive.
-            var fuse = new UnmountedFuse();
-            using var storage = new PilotStorage(fuse, new LinuxPlatformSpecifics(), client, fuse, "Pilot-Storage-" + Guid.NewGuid().ToString("N"));
+            // 079's PilotStorage on 057's FUSE drive (as App.MountDrive), mounted on the wrapper,
+            // the project on the drive; the folder and file made in Pilot are listed and read there.
+            using var storage = new PilotStorage(new FuseVirtualFileSystemFactory(), new LinuxPlatformSpecifics(), client, new NoListeners(),
+                "Pilot-Storage-" + Guid.NewGuid().ToString("N"));
             storage.Mount(wrapper, new DefaultChunkSizeStrategy(), null, new ThreeDStorageLinux.LinuxPilotStorageDialogService());
             await ((IMounter)storage).MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
-            var queue = repository.Queue;
-            await Until(() => storage.GetPathInfo("Project A/plan.txt") != null, "the file is on the drive");
+            var plan = Path.Combine(storage.MountPoint, "Project A", "Docs", "plan.txt");
+            await Until(() => File.Exists(plan), "the file is on the drive");
+            Assert.Equal(new[] { "Docs" }, Directory.GetDirectories(Path.Combine(storage.MountPoint, "Project A")).Select(Path.GetFileName));
+            Assert.Equal("hello", File.ReadAllText(plan));
 
-            // Opened for writing and written on the drive (the session's open/close controllers
-            // hear of it): locked by the person while open; once closed, its content is sent and
-            // the lock is lifted.
-            var info = new FuseFileInfo { flags = LibC.O_WRONLY };
-            Assert.Equal(0, OnQueue(queue, () => fuse.Drive.Open(P("/Project A/plan.txt"), ref info)));
-            OnQueue(queue, () => fuse.Drive.Write(P("/Project A/plan.txt"), 0, Encoding.UTF8.GetBytes("mine!"), ref info));
-            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
-                && repository.GetCachedObject(planId).StateInfo.PersonId == person.Id, "the open file is locked by the person");
-            OnQueue(queue, () => { fuse.Drive.Release(P("/Project A/plan.txt"), ref info); return 0; });
+            // Written with plain file IO on the drive (the session's open/close controllers hear of
+            // it): locked by the person while open; once closed, its content is sent and the lock
+            // is lifted.
+            using (var stream = new FileStream(plan, FileMode.Open, FileAccess.Write))
+            {
+                stream.Write(Encoding.UTF8.GetBytes("mine!"));
+                stream.Flush();
+                await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
+                    && repository.GetCachedObject(planId).StateInfo.PersonId == person.Id, "the open file is locked by the person");
+            }
             await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
                 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
             await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
@@ -351,14 +339,14 @@ namespace Welletec.Pilot.Tests
             List<MenuItemData> Menu(string path) =>
                 ProtoBuf.Serializer.Deserialize<MenuData>(new MemoryStream(commands.Invoke(CommandIds.BuildContextMenu, new[] { path }, ""))).Items;
             Assert.Equal(new[] { CommandIds.ShowConnectionSettings, CommandIds.QuitClient }, Menu("").Select(x => x.CommandId));
-            Assert.DoesNotContain(Menu("Project A/plan.txt"), x => x.CommandId == CommandIds.Unlock);
-            var lockItem = Menu("Project A/plan.txt").Single(x => x.CommandId == CommandIds.Lock);
+            Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Unlock);
+            var lockItem = Menu("Project A/Docs/plan.txt").Single(x => x.CommandId == CommandIds.Lock);
             Assert.True(lockItem.IsEnabled);
-            commands.Invoke(lockItem.CommandId, new[] { "Project A/plan.txt" }, "");
+            commands.Invoke(lockItem.CommandId, new[] { "Project A/Docs/plan.txt" }, "");
             await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
                 && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is locked through its menu");
-            await Until(() => Menu("Project A/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
-            Assert.DoesNotContain(Menu("Project A/plan.txt"), x => x.CommandId == CommandIds.Lock);
+            await Until(() => Menu("Project A/Docs/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
+            Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Lock);
 
             // 006's tray, as the App gives it the drive's commands: its menu is the drive root's
             // (connection settings, quit), each item running its command; quit asks the client to exit.
@@ -373,6 +361,11 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { ProjectionsRepository.Properties.Resources.lbAccount, ProjectionsRepository.Properties.Resources.ExitCommandCaption }, trayMenu);
             Assert.Equal(1, client.Exits);
             Assert.Empty(client.Errors);
+        }
+
+        private sealed class NoListeners : IProjectItemStateListenerFactory
+        {
+            public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo storage) => new IProjectItemStateListener[0];
         }
 
         private sealed class DriveUser : IUserNameProvider
