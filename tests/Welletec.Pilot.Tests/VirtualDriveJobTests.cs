@@ -43,8 +43,8 @@ namespace Welletec.Pilot.Tests
     /// <summary>
     /// The Linux drive's job: 057's file-system operations (FuseVirtualDrive) over 079's items and
     /// queues, joined as 079's storage session joins them, on the client core as 006 builds it,
-    /// against the daemon-built server. /dev/fuse is root's only here, so the operations are called
-    /// directly, on the storage queue as the FUSE thread calls them.
+    /// against the daemon-built server. The first test calls the operations directly, on the storage
+    /// queue as the FUSE thread calls them; the second mounts the drive through libfuse3.
     /// </summary>
     public sealed class VirtualDriveJobTests : ServerTestBase
     {
