@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using Welletec.Pilot.XpsRender.Tools;
 using ZXing;
 using ZXing.Common;
+using BarcodeWriter = ZXing.BarcodeWriterGeneric;
 
 namespace Welletec.Pilot.XpsRender.BarcodeLabels
 {
