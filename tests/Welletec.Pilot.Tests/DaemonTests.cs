@@ -86,6 +86,10 @@ namespace Welletec.Pilot.Tests
                 await newDatabase.ExecuteNonQueryAsync();
             }
             var settings = WriteSettings(dbConnectionString);
+            // Tasks the run's earlier tests left faulted and unobserved are reported when collected
+            // (the daemon's Program logs them as errors): collect them before the daemon's log is read.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             var errors = new MemoryAppender { Threshold = Level.Error };
             var log = (Hierarchy)LogManager.GetRepository(typeof(PilotServiceFactory).Assembly);
             BasicConfigurator.Configure(log, errors);
