@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 
@@ -32,7 +33,8 @@ namespace Welletec.Pilot.MyAdmin
             try
             {
                 var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
-                _window.ShowPage(databaseContext, null);
+                var orgStructure = new OrgStructureViewModel(databaseContext, new ContextDispatcher(_window.Dispatcher), false);
+                _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this), "Database");
             }
             catch (Exception e)
             {
