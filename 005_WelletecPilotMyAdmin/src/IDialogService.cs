@@ -6,5 +6,9 @@ namespace Welletec.Pilot.MyAdmin
     public interface IDialogService
     {
         void ShowError(string message);
+        /// <summary>
+        /// Asks whether to delete what the message names: true for yes, false for no.
+        /// </summary>
+        bool? AskDeleteConfirmation(string message);
     }
 }
