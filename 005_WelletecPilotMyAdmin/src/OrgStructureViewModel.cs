@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin.OrgStructureTab.OrgStructure.NodeViewModel;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -10,13 +11,11 @@ namespace Welletec.Pilot.MyAdmin
 {
     /// <summary>
     /// The organisation structure of an opened database, as OrgStructureView shows it: the tree
-    /// from the root unit (0), positions titled with the person on them, the groups in a branch of
+    /// from the root unit, positions titled with the person on them, the groups in a branch of
     /// their own; the units the administrator selected or checked.
     /// </summary>
     public class OrgStructureViewModel : PropertyChangedBase, IAdminOrgStructureNodesManager
     {
-        private const int RootOrgUnitId = 0;
-
         private readonly IDatabaseContext _databaseContext;
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly INodeSelectionConfig _config;
@@ -51,7 +50,7 @@ namespace Welletec.Pilot.MyAdmin
 
         public void BuildOrgStructure()
         {
-            var rootUnit = _databaseContext.GetOrganisationUnit(RootOrgUnitId);
+            var rootUnit = _databaseContext.GetOrganisationUnit(DOrganisationUnit.ROOT_ID);
             RootNode = new AdminOrgStructureRootNodeViewModel(rootUnit, null, _databaseContext, this, true, _dispatcher);
         }
 
