@@ -4,7 +4,6 @@ using Welletec.Pilot.DataClasses;
 using System.Globalization;
 using Avalonia.Controls;
 using Avalonia.Media.Imaging;
-using Welletec.Pilot.ThreeDStorageLinux.Common;
 
 namespace Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools;
 

@@ -17,6 +17,12 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel
             InitializeComponent();
         }
 
+        // The name generator is off for the project: the view loads its XAML itself.
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
         public string MessageText { get; set; }
     }
 }

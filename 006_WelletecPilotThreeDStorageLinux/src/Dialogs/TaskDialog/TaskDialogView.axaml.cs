@@ -19,5 +19,11 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.TaskDialog
         {
             InitializeComponent();
         }
+
+        // The name generator is off for the project: the view loads its XAML itself.
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
     }
 }

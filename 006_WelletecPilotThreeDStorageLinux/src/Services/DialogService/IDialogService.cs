@@ -4,7 +4,6 @@ using Welletec.Pilot.ThreeDStorageLinux.Dialogs.ExceptionDialog;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel;
 using Welletec.Pilot.ThreeDStorageLinux.Dialogs.TaskDialog;
 using Welletec.Pilot.ThreeDStorageLinux.Themes.Controls.Notifications;
-using Welletec.Pilot.ThreeDStorageLinux.Themes.Controls.Widgets;
 using System;
 using System.Threading.Tasks;
 
