@@ -25,6 +25,8 @@ using Welletec.Pilot.VirtualFileSystem.Fuse;
 using Welletec.Pilot.Client.Tools;
 using Avalonia.Threading;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
+using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.ClientExceptionHandler;
+using Welletec.Pilot.ThreeDStorageLinux.Services.DialogService;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
@@ -104,6 +106,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             var credentials = ConnectionCredentials.GetConnectionCredentials(_settings.ConnectionSettings);
             Directory.CreateDirectory(LocalCachePath);
             _contextWrapper = new LinuxContextWrapper(_connectionListener, exceptionListener, new DummyDispatcher());
+            HandleUnhandledExceptions();
             // 006's connection controller shows the connection's states on the application view
             // model and the tray (the listener holds its handler weakly, so the App keeps the controller).
             var view = new ConsoleConnectionView(_contextWrapper, this, this) { Login = _settings.ConnectionSettings.UserName };
@@ -118,6 +121,24 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                     Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}");
                     MountDrive(exceptionListener);
                 });
+        }
+
+        // An exception the UI thread leaves unhandled goes to 006's exception handler, which shows it
+        // in the exception dialog (as 038's ClientApp does); the client goes on.
+        internal IDialogService DialogService { get; private set; }
+        private ClientExceptionHandler _clientExceptionHandler;
+
+        private void HandleUnhandledExceptions()
+        {
+            if (_clientExceptionHandler != null)
+                return;
+            DialogService = new LinuxDialogService(ProductName, CreateConnectionDialog);
+            _clientExceptionHandler = new ClientExceptionHandler(DialogService, _contextWrapper);
+            Dispatcher.UIThread.UnhandledException += (sender, e) =>
+            {
+                _clientExceptionHandler.Process(e.Exception);
+                e.Handled = true;
+            };
         }
 
         private PilotStorage _storage;
