@@ -12,6 +12,7 @@ using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
+using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Search;
 using Xbim.InformationSpecifications;
 using Xunit;
@@ -154,6 +155,25 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(filter, new RemarksFilterString("wall", "", new[] { 2, 1 }, new[] { Guid.Empty, open }));
             Assert.NotEqual(filter, new RemarksFilterString("wall", "", new[] { 2 }, new[] { Guid.Empty, open }));
             Assert.NotEqual(filter, new RemarksFilterString("door", null, new[] { 1, 2 }, new[] { open, Guid.Empty }));
+        }
+
+        [Fact]
+        public void The_conditions_wizards_checked_items_tell_each_entry_added_or_removed_once()
+        {
+            // The export wizard's Move is enabled again on each change of its checked items.
+            var items = new ObservableDictionary<Guid, string>();
+            var told = new List<string>();
+            items.CollectionChanged += (s, e) => told.Add($"{e.Action} {e.Value}");
+            var id = Guid.NewGuid();
+
+            items.Add(id, "wall");
+            items[id] = "wall";
+            items[id] = "door";
+            Assert.False(items.Remove(Guid.NewGuid()));
+            Assert.True(items.Remove(id));
+
+            Assert.Equal(new[] { "Add wall", "Remove wall", "Add door", "Remove door" }, told);
+            Assert.Empty(items);
         }
     }
 }
