@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Welletec.Pilot.Bim.Search.Indexer;
 using Welletec.Pilot.Bim.Search.SDK;
 using Welletec.Pilot.Bim.Search.SDK.Builders;
@@ -13,6 +15,10 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
 using Welletec.Pilot.BimViewer.Tools;
+using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data;
+using Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Data;
+using Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service;
+using Welletec.Pilot.SDK;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Search;
 using Xbim.InformationSpecifications;
 using Xunit;
@@ -174,6 +180,62 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal(new[] { "Add wall", "Remove wall", "Add door", "Remove door" }, told);
             Assert.Empty(items);
+        }
+
+        /// <summary>An SDK object of the repository made of the property values given (test data).</summary>
+        public class Fake : DispatchProxy
+        {
+            private Dictionary<string, object> _values;
+
+            public static T Of<T>(params (string Name, object Value)[] values)
+            {
+                var proxy = Create<T, Fake>();
+                ((Fake)(object)proxy)._values = values.ToDictionary(v => v.Name, v => v.Value);
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == "GetType")
+                    return ((Func<string, IType>)_values["GetType"])((string)args[0]);
+                return _values.TryGetValue(method.Name.Replace("get_", ""), out var value) ? value
+                    : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+        }
+
+        [Fact]
+        public void The_conditions_export_sorts_checked_objects_by_type_and_keeps_what_they_refer_to()
+        {
+            var typeNames = new List<string>();
+            var repository = Fake.Of<IObjectsRepository>(("GetType", (Func<string, IType>)(name =>
+            {
+                typeNames.Add(name);
+                return Fake.Of<IType>(("Id", typeNames.Count), ("Name", name));
+            })));
+            var types = new JournalsTypeProvider(repository);
+            IDataObject Object(IType type, string name, Guid parent, Dictionary<string, object> attributes = null, params (string, Guid)[] relations) =>
+                Fake.Of<IDataObject>(("Id", Guid.NewGuid()), ("ParentId", parent), ("Type", type), ("DisplayName", name),
+                    ("Attributes", attributes ?? new Dictionary<string, object>()),
+                    ("Relations", new ReadOnlyCollection<IRelation>(relations.Select(r => Fake.Of<IRelation>(("Name", r.Item1), ("TargetId", r.Item2))).ToList())));
+            Guid schemasRoot = Guid.NewGuid(), setsRoot = Guid.NewGuid(), journalsRoot = Guid.NewGuid();
+
+            var walls = Object(types.GetSearchSetType(), "Walls", setsRoot, new Dictionary<string, object> { { "searchRequest", "{walls}" } });
+            var unfinished = Object(types.GetSearchSetType(), "Unfinished", setsRoot);
+            var schema = Object(types.GetAnalyticSchemaType(), "Fire rating", schemasRoot, new Dictionary<string, object> { { "minOccures", 1L } },
+                ("bimMCApplicability_1", walls.Id), ("bimMCRequirement_1", walls.Id));
+            var clashes = Object(types.GetCollisionJournalType(), "Walls x walls", journalsRoot, null, ("bimRelationA", walls.Id), ("bimRelationB", walls.Id));
+            var other = Object(Fake.Of<IType>(("Id", 99), ("Name", "File")), "model.ifc", setsRoot);
+
+            var model = new ExportConditionsService(types).ExportModel(new List<IDataObject> { walls, unfinished, schema, clashes, other }, schemasRoot, setsRoot, journalsRoot);
+
+            // A search set with no request is not moved; the schema keeps its search sets and
+            // bounds, a missing bound being -1; an object of no conditions type is left out.
+            Assert.Equal(new[] { walls.Id }, model.SearchSetExportModels.Select(m => m.Id));
+            var exported = model.SchemaExportModels.Single();
+            Assert.Equal((AnalyticSchemaType.Schema, 1L, -1L), (exported.ModelType, exported.MinOccurs, exported.MaxOccurs));
+            Assert.Equal(new[] { walls.Id }, exported.ApplicabilitySearchSets);
+            Assert.Equal(new[] { walls.Id }, model.CollisionJournalModels.Single().Left);
+            Assert.Equal((schemasRoot, setsRoot, journalsRoot), (model.SchemaMainParent, model.SearchSetMainParent, model.JournalMainParent));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
             {
                 Id = dataObject.Id,
                 ParentId = dataObject.ParentId,
-                Cardinality = BimCardinality.min,
+                Cardinality = BimCardinality.Expected,
                 DisplayName = dataObject.DisplayName,
                 SearchRequest = searchRequest.ToString(),
                 SelectionRequest = selectionRequest?.ToString(),
