@@ -181,8 +181,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                     {
                         _bimModifier.EditSearchSet(
                             id: creationData.NewId,
-                            displayName: model.DisplayName,
-                            searchRequest: model.SearchRequest,
+                            name: model.DisplayName,
+                            request: model.SearchRequest,
                             selectionRequest: serializeRequests,
                             searchSetReferences: serializeResults);
                     }
@@ -191,8 +191,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                         _bimModifier.CreateSearchSet(
                             id: creationData.NewId,
                             parentId: creationData.NewParentId,
-                            displayName: model.DisplayName,
-                            searchRequest: model.SearchRequest,
+                            name: model.DisplayName,
+                            request: model.SearchRequest,
                             selectionRequest: serializeRequests,
                             searchSetReferences: serializeResults);
                     }
@@ -224,13 +224,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                     if (creationData.IsNewExisting)
                     {
                         _bimModifier.EditCollisionJournal(
-                            journal: creationData.ExistingObject,
-                            displayName: model.DisplayName,
-                            weakDistance: model.WeakDistance,
-                            isStartAutomatically: model.IsStartAutomatically,
-                            isCheckSpaces: model.IsCheckSpaces,
-                            isCheckingVoids: model.IsCheckingVoids,
-                            isIncludeDescendants: model.IsIncludeDescendants,
+                            existingDataObj: creationData.ExistingObject,
+                            name: model.DisplayName,
+                            weekDistance: model.WeakDistance,
+                            startDetectionAuto: model.IsStartAutomatically,
+                            checkSpaces: model.IsCheckSpaces,
+                            checkVoids: model.IsCheckingVoids,
+                            includeDescendants: model.IsIncludeDescendants,
                             left: filterLeft,
                             right: filterRight);
                     }
@@ -238,13 +238,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                     {
                         _bimModifier.CreateCollisionJournal(
                             id: creationData.NewId,
-                            parent: creationData.NewParentId,
-                            displayName: model.DisplayName,
-                            weakDistance: model.WeakDistance,
-                            isStartAutomatically: model.IsStartAutomatically,
-                            isCheckSpaces: model.IsCheckSpaces,
-                            isCheckingVoids: model.IsCheckingVoids,
-                            isIncludeDescendants: model.IsIncludeDescendants,
+                            parentId: creationData.NewParentId,
+                            name: model.DisplayName,
+                            weekDistance: model.WeakDistance,
+                            startDetectionAuto: model.IsStartAutomatically,
+                            checkSpaces: model.IsCheckSpaces,
+                            checkVoids: model.IsCheckingVoids,
+                            includeDescendants: model.IsIncludeDescendants,
                             left: filterLeft,
                             right: filterRight);
                     }
@@ -284,15 +284,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                         _bimModifier.CreateAnalyticSchema(
                             id: newId,
                             parentId: newParentId,
-                            displayName: model.DisplayName,
+                            name: model.DisplayName,
                             description: model.Description,
-                            minOccurs: model.MinOccurs,
-                            maxOccurs: model.MaxOccurs,
-                            applicability: model.ApplicabilitySearchSets
+                            minOccures: model.MinOccurs,
+                            maxOccures: model.MaxOccurs,
+                            applicabilities: model.ApplicabilitySearchSets
                                 .Where(searchSetOldIdToNewId.ContainsKey)
                                 .Select(x => searchSetOldIdToNewId[x])
                                 .ToList(),
-                            requirement: model.RequirementSearchSets
+                            requirements: model.RequirementSearchSets
                                 .Where(searchSetOldIdToNewId.ContainsKey)
                                 .Select(x => searchSetOldIdToNewId[x])
                                 .ToList());
@@ -301,19 +301,19 @@ namespace Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service
                     {
                         _bimModifier.EditAnalyticSchema(
                             id: newId,
-                            displayName: model.DisplayName,
-                            description: model.Description,
-                            minOccurs: model.MinOccurs,
-                            maxOccurs: model.MaxOccurs,
-                            applicability: model.ApplicabilitySearchSets
+                            modelDisplayName: model.DisplayName,
+                            modelDescription: model.Description,
+                            modelMinOccurs: model.MinOccurs,
+                            modelMaxOccurs: model.MaxOccurs,
+                            newApplicabilities: model.ApplicabilitySearchSets
                                 .Where(searchSetOldIdToNewId.ContainsKey)
                                 .Select(x => searchSetOldIdToNewId[x])
                                 .ToList(),
-                            requirement: model.RequirementSearchSets
+                            newRequirements: model.RequirementSearchSets
                                 .Where(searchSetOldIdToNewId.ContainsKey)
                                 .Select(x => searchSetOldIdToNewId[x])
                                 .ToList(),
-                            obj: existingModel);
+                            existingData: existingModel);
                     }
                 }
                 else
