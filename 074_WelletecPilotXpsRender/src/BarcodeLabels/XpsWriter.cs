@@ -14,7 +14,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
     /// Reads page sizes and named canvases of XPS packages and writes empty XPS documents of given
     /// page sizes (the layer the render draws a PDF's pages over). Sizes are in XPS units (1/96 inch).
     /// </summary>
-    public class XpsWriter
+    public partial class XpsWriter
     {
         private const string XPS_NAMESPACE = "http://schemas.microsoft.com/xps/2005/06";
         private const string FIXED_REPRESENTATION = "http://schemas.microsoft.com/xps/2005/06/fixedrepresentation";

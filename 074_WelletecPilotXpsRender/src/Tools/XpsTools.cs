@@ -223,7 +223,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// Only the relationship type is checked on the fixed-document-sequence part; dataFile and
         /// contentType are not used.
         /// </summary>
-        public static bool IsDataFileExist(Package package, string relsType, string dataFile, string contentType)
+        public static bool IsDataFileExist(this Package package, string relsType, string dataFile, string contentType)
         {
             var documentPart = GetDocumentPart(package);
             PackageRelationship packageRelationship = null;
@@ -241,7 +241,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// In create mode, a missing part is created and linked; an existing part opened with
         /// FileMode.Create is truncated. Without create mode, a missing relationship gives null.
         /// </summary>
-        public static Stream GetStreamInPackage(Package package, string relsType, string dataFile, string contentType, bool isCreateMode)
+        public static Stream GetStreamInPackage(this Package package, string relsType, string dataFile, string contentType, bool isCreateMode)
         {
             var documentPart = GetDocumentPart(package);
             PackageRelationship packageRelationship = null;
