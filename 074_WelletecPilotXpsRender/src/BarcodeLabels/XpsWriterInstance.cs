@@ -381,7 +381,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
 
                     // Markup added without a namespace takes the page's.
                     var pageNamespace = page.GetDefaultNamespace();
-                    foreach (var element in page.DescendantsAndSelf())
+                    foreach (var element in page.DescendantsAndSelf().Where(e => e.Name.Namespace == XNamespace.None))
                         element.Name = pageNamespace + element.Name.LocalName;
                     using (var stream = pagePart.GetStream(FileMode.Create, FileAccess.Write))
                         page.Save(stream);
