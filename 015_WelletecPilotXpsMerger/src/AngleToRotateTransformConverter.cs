@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Media;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Tools;
 
 namespace Welletec.Pilot.XpsMerger
