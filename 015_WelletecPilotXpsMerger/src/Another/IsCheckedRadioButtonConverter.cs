@@ -5,6 +5,7 @@ namespace Welletec.Pilot.XpsMerger.Another
     using System.Windows;
     using System.Windows.Controls;
     using Welletec.Pilot.Theme.Tools;
+    using Welletec.Pilot.VisualElements.Tools;
     using Welletec.Pilot.XpsMerger.ViewModels;
 
     /// <summary>

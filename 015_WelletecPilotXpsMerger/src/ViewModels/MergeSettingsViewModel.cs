@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.XpsMerger.Settings;
+
+namespace Welletec.Pilot.XpsMerger.ViewModels
+{
+    /// <summary>
+    /// The merge settings dialog's model: the numeration position chosen with the radio buttons goes
+    /// straight to the merge settings' numeration settings.
+    /// </summary>
+    public class MergeSettingsViewModel : PropertyChangedBase
+    {
+        private readonly MergeSettings _mergeSettings;
+        private readonly int _pagesCount;
+        private List<FontFamily> _systemFonts;
+
+        public MergeSettingsViewModel(MergeSettings mergeSettings, int pagesCount)
+        {
+            _mergeSettings = mergeSettings;
+            _pagesCount = pagesCount;
+        }
+
+        public HorizontalAlignment HorizontalAlignment
+        {
+            get { return _mergeSettings.NumerationSettings.HorizontalAlignment; }
+            set
+            {
+                _mergeSettings.NumerationSettings.HorizontalAlignment = value;
+                NotifyOfPropertyChange(() => HorizontalAlignment);
+            }
+        }
+
+        public VerticalAlignment VerticalAlignment
+        {
+            get { return _mergeSettings.NumerationSettings.VerticalAlignment; }
+            set
+            {
+                _mergeSettings.NumerationSettings.VerticalAlignment = value;
+                NotifyOfPropertyChange(() => VerticalAlignment);
+            }
+        }
+
+        public void InitSystemFonts(List<FontFamily> systemFonts)
+        {
+            _systemFonts = systemFonts;
+        }
+    }
+}
