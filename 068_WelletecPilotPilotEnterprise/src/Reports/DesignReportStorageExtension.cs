@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using Welletec.Pilot.Client.Reports;
+using IReportStorage = Welletec.Pilot.SDK.Reports.IReportStorage;
 using DevExpress.XtraReports.Extensions;
 using DevExpress.XtraReports.UI;
 
@@ -47,7 +48,7 @@ namespace Welletec.Pilot.PilotEnterprise.Reports
                 // The layout is serialized as XML in memory and then stored as one byte array
                 // under the id.
                 report.SaveLayoutToXml(reportStream);
-                _reportStorage.SetData(id, reportStream.ToArray());
+                _reportStorage.SetData(id, _ => reportStream.ToArray());
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Reports;
+using IReportStorage = Welletec.Pilot.SDK.Reports.IReportStorage;
 using Welletec.Pilot.Client.Reports.ReportPreview;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Pilot.Reports;

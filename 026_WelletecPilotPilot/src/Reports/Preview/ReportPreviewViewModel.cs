@@ -5,6 +5,7 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
     using System.Linq;
     using System.Windows;
     using Welletec.Pilot.Client.Reports;
+    using IReportStorage = Welletec.Pilot.SDK.Reports.IReportStorage;
     using Welletec.Pilot.Client.Reports.ReportPreview;
     using Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView;
     using Welletec.Pilot.ClientCore;

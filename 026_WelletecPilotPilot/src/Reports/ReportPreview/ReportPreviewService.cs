@@ -3,6 +3,7 @@ namespace Welletec.Pilot.Pilot.Reports.ReportPreview
     using System;
     using Client;
     using Client.Reports;
+    using IReportStorage = Welletec.Pilot.SDK.Reports.IReportStorage;
     using Client.Reports.ReportPreview;
     using ClientCore;
     using Reports.Preview;

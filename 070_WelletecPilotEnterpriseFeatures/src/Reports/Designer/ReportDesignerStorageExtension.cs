@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using Welletec.Pilot.Client.Reports;
+using IReportStorage = Welletec.Pilot.SDK.Reports.IReportStorage;
 using DevExpress.XtraReports;
 using DevExpress.XtraReports.Extensions;
 using DevExpress.XtraReports.UI;
@@ -49,7 +50,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
                 // not part of the saved bytes.
                 report.SaveLayoutToXml(stream);
                 ReportDesignExtension.AssociateReportWithExtension(report, "PilotReportContext");
-                _reportStorage.SetData(guid, stream.ToArray());
+                _reportStorage.SetData(guid, _ => stream.ToArray());
             }
         }
 
