@@ -7,6 +7,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 
 namespace Welletec.Pilot.Camera360
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Welletec.AppPlugin;
 using Welletec.Pilot.Converter;
+using Welletec.Pilot.Converter.Cache;
 using Welletec.Pilot.DataClasses;
 using Xunit;
 
@@ -118,6 +119,17 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { "Сталь", "Чугун" }, list.Values);
             Assert.Equal(string.Empty, list.ObjectTypeName);
             Assert.True(list.IsEditable);
+        }
+
+        [Fact]
+        public void A_pdm_name_gets_its_fixed_english_name_or_else_is_written_in_latin_letters()
+        {
+            var types = new TypesDictionary();
+            var attributes = new AttrsDictionary();
+
+            Assert.Equal("#File_history", types.GetValue("#История файла"));
+            Assert.Equal("Document_code", attributes.GetValue("Обозначение документа"));
+            Assert.Equal("Chertezh Shchita-2", types.GetValue("Чертёж Щита-2"));
         }
     }
 }

@@ -5,6 +5,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading.Tasks;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.Camera360.Panorama
 {
