@@ -100,17 +100,17 @@ namespace Welletec.Pilot.Pilot.Reports
         {
             get
             {
-                // Source files are the targets of Related relations; task initiator attachments
-                // below use Task relations.
+                // Source files are the targets of SourceFiles relations; task initiator attachments
+                // below use TaskInitiatorAttachments relations.
                 return _sourceFiles ?? (_sourceFiles = _context.GetObjects(_obj.Relations
-                    .Where(x => x.Type == RelationType.Related).Select(x => x.TargetId)).ToList());
+                    .Where(x => x.Type == RelationType.SourceFiles).Select(x => x.TargetId)).ToList());
             }
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public IList<RObject> TaskInitiatorAttachments
         {
-            get { return _taskInitiatorAttachments ?? (_taskInitiatorAttachments = _context.GetObjects(_obj.Relations.Where(x => x.Type == RelationType.Task).Select(x => x.TargetId)).ToList()); }
+            get { return _taskInitiatorAttachments ?? (_taskInitiatorAttachments = _context.GetObjects(_obj.Relations.Where(x => x.Type == RelationType.TaskInitiatorAttachments).Select(x => x.TargetId)).ToList()); }
         }
 
         public IList<RPerson> Subscribers => _subscribers ?? (_subscribers = _obj.Subscribers.Select(x => _context.GetPerson(x)).ToList());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Pilot.Reports
 {
