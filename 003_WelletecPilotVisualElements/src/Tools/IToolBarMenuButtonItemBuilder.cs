@@ -9,5 +9,12 @@ namespace Welletec.Pilot.VisualElements.Tools
     public interface IToolbarMenuButtonItemBuilder : IToolbarButtonItemBuilder
     {
         event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested;
+
+        /// <summary>
+        /// Header and icon keep the menu builder, so the submenu can be asked for after them.
+        /// </summary>
+        new IToolbarMenuButtonItemBuilder WithHeader(object header);
+
+        new IToolbarMenuButtonItemBuilder WithIcon(System.Windows.Media.ImageSource icon);
     }
 }

@@ -184,6 +184,18 @@ namespace Welletec.Pilot.VisualElements.Tools
             add { _item.SubmenuRequested += value; }
             remove { _item.SubmenuRequested -= value; }
         }
+
+        public new IToolbarMenuButtonItemBuilder WithHeader(object header)
+        {
+            base.WithHeader(header);
+            return this;
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithIcon(ImageSource icon)
+        {
+            base.WithIcon(icon);
+            return this;
+        }
     }
 
     public class ToolbarToggleButtonItemBuilder : ToolbarButtonItemBuilder, IToolbarToggleButtonItemBuilder

@@ -173,7 +173,7 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
         /// if no group matches. It then queues the file for preview loading and selects the new
         /// node.
         /// </summary>
-        public DocumentNode AddFile(Pilot.XpsRender.Merger.FileInfo fileInfo, Guid objectId, Guid parentId)
+        public DocumentNode AddFile(XpsRender.Merger.FileInfo fileInfo, Guid objectId, Guid parentId)
         {
             var bookmarks = MergerEngine.LoadBookmarks(fileInfo.FilePath);
             var documentNode = new DocumentNode(fileInfo, objectId, bookmarks);
@@ -205,7 +205,7 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
         /// Called by the renderer, possibly off the UI thread, once a file's page sizes are known.
         /// Pages are numbered from 1. For example, three sizes give pages 1, 2 and 3.
         /// </summary>
-        public void Create(Pilot.XpsRender.Merger.FileInfo fileInfo, List<Size> pageSizes)
+        public void Create(XpsRender.Merger.FileInfo fileInfo, List<Size> pageSizes)
         {
             // Pages are added on the UI thread because they may be bound to the view.
             _dialogService.UiThreadDispatcher.Invoke(() =>
@@ -312,7 +312,7 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
                         return;
                     }
                 }
-                var documentNode = AddFile(new Pilot.XpsRender.Merger.FileInfo(path, Path.GetFileName(filepath)), Guid.NewGuid(), RootNode.ObjectId);
+                var documentNode = AddFile(new XpsRender.Merger.FileInfo(path, Path.GetFileName(filepath)), Guid.NewGuid(), RootNode.ObjectId);
 				documentNode.Icon = FileTypeDescription.GetFileTypeDescription(filepath).Icon;
                 // The next open dialog starts in the folder of the last file added.
                 EditViewModel.InitialDirectoryPath = Path.GetDirectoryName(filepath);

@@ -13,6 +13,19 @@ namespace Welletec.Pilot.Theme.Controls
         /// The node whose children these are.
         /// </summary>
         T Parent { get; }
+
+        /// <summary>
+        /// Reordering by the tree's owners (074's TreeViewModelBase moves, sorts and groups nodes
+        /// through the children it holds as ITreeNodesCollection): a node of another type is not found
+        /// (-1) and cannot be added or inserted (InvalidCastException).
+        /// </summary>
+        int IndexOf(object item);
+
+        void RemoveAt(int index);
+
+        void Insert(int index, object item);
+
+        int Add(object item);
     }
 
     /// <summary>

@@ -132,6 +132,12 @@ namespace Welletec.Pilot.Theme.Controls
 
         bool IList.IsFixedSize => false;
 
+        int ITreeNodesCollection<T>.IndexOf(object item) => ((IList)this).IndexOf(item);
+
+        void ITreeNodesCollection<T>.Insert(int index, object item) => ((IList)this).Insert(index, item);
+
+        int ITreeNodesCollection<T>.Add(object item) => ((IList)this).Add(item);
+
         void ICollection.CopyTo(Array array, int index)
         {
             ((ICollection)_innerList).CopyTo(array, index);
