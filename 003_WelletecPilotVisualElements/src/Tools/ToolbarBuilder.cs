@@ -96,6 +96,12 @@ namespace Welletec.Pilot.VisualElements.Tools
             return item == null ? null : new ToolbarToggleButtonItemBuilder(item);
         }
 
+        public IToolbarInputItemBuilder GetInputItem(string name)
+        {
+            var item = Find<ToolbarInputItem>(name);
+            return item == null ? null : new ToolbarInputItemBuilder(item);
+        }
+
         public void Clear()
         {
             _items.Clear();

@@ -153,6 +153,7 @@ namespace Welletec.Pilot.VisualElements.Tools
     {
         private int? _totalCount;
         private Brush _foreground;
+        private int? _currentPosition;
 
         public ToolbarInputItem(string name) : base(name)
         {
@@ -168,6 +169,22 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             get { return _foreground; }
             set { Set(ref _foreground, value); }
+        }
+
+        public int? CurrentPosition
+        {
+            get { return _currentPosition; }
+            set { Set(ref _currentPosition, value); }
+        }
+
+        public void SetCurrentPosition(int position)
+        {
+            CurrentPosition = position;
+        }
+
+        public void SetTotalCount(int totalCount)
+        {
+            TotalCount = totalCount;
         }
     }
 }

@@ -406,7 +406,7 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
             _progressHandler.ShowProgress(Resources.Preparation + "...",
                 Resources.DocumentComposition,
                 Resources.PagesProcessed,
-                isCancelable: true);
+                true);
             // Settings are reapplied on every compose, so changes made in the settings dialog take
             // effect in the next save or print.
             _mergerEngine.ApplyMergeSettings(_mergeSettings);

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.XpsMerger.Settings;
+using Welletec.Pilot.XpsRender.Merger;
 
 namespace Welletec.Pilot.XpsMerger.ViewModels
 {
@@ -12,11 +12,11 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
     /// </summary>
     public class MergeSettingsViewModel : PropertyChangedBase
     {
-        private readonly MergeSettings _mergeSettings;
+        private readonly IMergeSettings _mergeSettings;
         private readonly int _pagesCount;
         private List<FontFamily> _systemFonts;
 
-        public MergeSettingsViewModel(MergeSettings mergeSettings, int pagesCount)
+        public MergeSettingsViewModel(IMergeSettings mergeSettings, int pagesCount)
         {
             _mergeSettings = mergeSettings;
             _pagesCount = pagesCount;

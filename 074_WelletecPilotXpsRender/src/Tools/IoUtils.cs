@@ -14,7 +14,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// Copies the stream from its start into a new memory stream, positioned at 0; the source
         /// stays open and its position is put back.
         /// </summary>
-        public static MemoryStream CreateMemoryStream(Stream stream)
+        public static MemoryStream CreateMemoryStream(this Stream stream)
         {
             var memoryStream = new MemoryStream();
             CopyStream(stream, memoryStream);

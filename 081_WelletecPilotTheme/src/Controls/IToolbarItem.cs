@@ -41,6 +41,15 @@ namespace Welletec.Pilot.Theme.Controls
 
     public interface IToolbarInputItem : IToolbarItem
     {
+        /// <summary>
+        /// The position the field shows (such as the page shown, counted from 1).
+        /// </summary>
+        void SetCurrentPosition(int position);
+
+        /// <summary>
+        /// The total the field counts up to (such as the page count).
+        /// </summary>
+        void SetTotalCount(int totalCount);
     }
 
     public interface IToolbarContentItem : IToolbarItem
