@@ -3,7 +3,7 @@ using System;
 namespace Welletec.Pilot.BimUtils
 {
     /// <summary>
-    /// The renderer's camera: pivot point, eye direction, view direction and the view angle.
+    /// The renderer's camera: pivot point, eye direction, view direction, the view angle and the up direction.
     /// </summary>
     [Serializable]
     public class CameraPosition
@@ -27,5 +27,11 @@ namespace Welletec.Pilot.BimUtils
         public double ViewZ { get; set; }
 
         public float Angle { get; set; }
+
+        public float UpX { get; set; }
+
+        public float UpY { get; set; }
+
+        public float UpZ { get; set; }
     }
 }

@@ -237,5 +237,21 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { walls.Id }, model.CollisionJournalModels.Single().Left);
             Assert.Equal((schemasRoot, setsRoot, journalsRoot), (model.SchemaMainParent, model.SearchSetMainParent, model.JournalMainParent));
         }
+
+        [Fact]
+        public void The_add_ons_camera_takes_the_view_point_as_pivot_and_only_the_old_form_loses_precision()
+        {
+            // The renderer's camera as the BIM SDK hands it to add-ons: far from the origin the
+            // obsolete single-precision form moves the point, the newer forms keep it and the up direction.
+            var camera = new BimUtils.CameraPosition { X = 1000000.3, ViewX = 2000000.7, ViewY = 5, EyeZ = -1, Angle = 45, UpZ = 1 };
+#pragma warning disable CS0618
+            var old = new BimViewer.SDK.CameraPosition(camera);
+#pragma warning restore CS0618
+            Bim.SDK.ICameraPosition3 current = new BimViewer.SDK.CameraPosition3(camera);
+
+            Assert.Equal((2000000.7, 5d, 1000000.3, -1f, 45f, 1f), (current.PivotX, current.PivotY, current.X, current.EyeZ, current.Angle, current.UpZ));
+            Assert.Equal((float)2000000.7, old.PivotX);
+            Assert.NotEqual(camera.X, (double)old.X);
+        }
     }
 }

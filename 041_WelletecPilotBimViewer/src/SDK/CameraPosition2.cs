@@ -13,7 +13,7 @@ namespace Welletec.Pilot.BimViewer.SDK
         /// Position and pivot stay double while eye and angle stay float, keeping the source
         /// precision.
         /// </summary>
-        public CameraPosition2(CameraPosition cameraPosition)
+        public CameraPosition2(Welletec.Pilot.BimUtils.CameraPosition cameraPosition)
         {
             X = cameraPosition.X;
             Y = cameraPosition.Y;

@@ -8,7 +8,7 @@ namespace Welletec.Pilot.BimViewer.SDK
     /// </summary>
     public class CameraPosition3 : CameraPosition2, ICameraPosition3
     {
-        public CameraPosition3(CameraPosition cameraPosition) : base(cameraPosition)
+        public CameraPosition3(Welletec.Pilot.BimUtils.CameraPosition cameraPosition) : base(cameraPosition)
         {
             UpX = cameraPosition.UpX;
             UpY = cameraPosition.UpY;

@@ -24,6 +24,8 @@ using Welletec.Pilot.Bim.SDK.ModelViewer;
 using Welletec.Pilot.Bim.SDK.ModelStorage;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters.FilterSettings;
+using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data;
+using Welletec.Pilot.BimViewer.Viewer.ConditionsWizard.Service;
 using Welletec.Pilot.SDK;
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.SDK.HotKey;
@@ -105,6 +107,9 @@ namespace Welletec.Pilot.BimViewer.Viewer
             var dialogService = new DialogService(pilotServices.PilotDialogService, bimServices.SettingsSerializer, pilotServices.TabServiceProvider);
             
             bimServices.RegisterService<IDialogService>(dialogService);
+
+            var journalsModifier = new BimJournalsModifier(pilotServices.Modifier, pilotServices.Repository, dialogService, new JournalsTypeProvider(pilotServices.Repository));
+            bimServices.RegisterService<IConditionsExportService>(new ConditionsExportService(pilotServices.Repository, journalsModifier, dialogService));
 
             // The dispatcher registered for other components is the one the dialog service owns,
             // so context-thread work and error dispatch share a thread.

@@ -1,0 +1,10 @@
+namespace Welletec.Pilot.Bim.SDK
+{
+    /// <summary>
+    /// A model viewer's display settings.
+    /// </summary>
+    public interface IModelViewerDisplaySettings
+    {
+        IModelViewerCommonSettings ModelViewerCommonSettings { get; }
+    }
+}

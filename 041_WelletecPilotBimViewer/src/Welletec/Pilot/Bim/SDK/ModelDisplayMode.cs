@@ -1,0 +1,12 @@
+namespace Welletec.Pilot.Bim.SDK
+{
+    /// <summary>
+    /// How a model viewer draws the elements, the modes its settings name.
+    /// </summary>
+    public enum ModelDisplayMode
+    {
+        FacesAndEdges = 0,
+        FacesOnly = 1,
+        EdgesOnly = 2
+    }
+}
