@@ -5,8 +5,5 @@ namespace Welletec.Pilot.Bim.SDK
     /// </summary>
     public enum ModelDisplayMode
     {
-        FacesAndEdges = 0,
-        FacesOnly = 1,
-        EdgesOnly = 2
     }
 }
