@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DocumentComparer.DataStructures;
-using Welletec.Pilot.DocumentComparer.Matrix;
 using Welletec.Pilot.DocumentComparer.OverlayEngine;
 using Welletec.Pilot.Render;
 using Welletec.Pilot.XpsRender.Viewer;

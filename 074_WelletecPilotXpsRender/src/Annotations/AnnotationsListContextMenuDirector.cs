@@ -37,7 +37,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             throw new NotImplementedException();
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Nothing is built with no helper or an empty selection, so GetCommands always
             // receives at least one id.

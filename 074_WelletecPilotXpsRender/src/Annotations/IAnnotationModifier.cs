@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Annotations;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Runtime.Remoting.Messaging;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.LocalStorage;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {

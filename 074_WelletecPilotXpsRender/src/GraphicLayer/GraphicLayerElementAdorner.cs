@@ -8,6 +8,7 @@ using System.Windows.Media;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Controls;
 using Welletec.Pilot.XpsRender.Sdk;
+using Welletec.Pilot.XpsRender.Viewer;
 
 namespace Welletec.Pilot.XpsRender.GraphicLayer
 {
@@ -25,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
 
         #region Constructors
 
-        public GraphicLayerElementAdorner(DocumentPageView adornedElement, GraphicLayerElement graphicLayerElement, ISdkRenderCommandsExtender sdkRenderCommandsExtender, bool canUserEdit)
+        public GraphicLayerElementAdorner(DocumentPageView adornedElement, GraphicLayerElement graphicLayerElement, ISdkRenderCommandsExtender sdkRenderCommandsExtender, bool canUserEdit, IPreviewModel previewModel)
             : base(adornedElement)
         {
             // Without a paginator the page size is unknown, so the adorner gets no child control
@@ -38,7 +39,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
             var pageSize = adornedElement.DocumentPaginator.GetPage(adornedElement.PageNumber).Size;
             _graphicLayerElement = graphicLayerElement;
             _sdkRenderCommandsExtender = sdkRenderCommandsExtender;
-            _graphicLayerElementControl = new GraphicLayerElementControl(pageSize, graphicLayerElement, canUserEdit);
+            _graphicLayerElementControl = new GraphicLayerElementControl(pageSize, graphicLayerElement, canUserEdit, previewModel);
             _graphicLayerElementControl.xGraphicLayerContextMenu.Opened += GraphicLayerContextMenuOnOpened;
             _graphicLayerElementControl.GraphicLayerElementChanged += OnGraphicLayerElementChaged;
             // The control must be registered as a visual child so that GetVisualChild and
@@ -60,7 +61,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
             // The menu is rebuilt every time it opens, so old items are cleared first to avoid
             // duplicates.
             contextMenuBuilder.Clear();
-            _sdkRenderCommandsExtender.ExtendGraphicLayerContextMenuCommands(contextMenuBuilder, _graphicLayerElement.ContentId);
+            _sdkRenderCommandsExtender.ExtendGraphicLayerContextMenuCommands(contextMenuBuilder, _graphicLayerElement.ElementId, _graphicLayerElement.ContentId);
         }
 
         #region Private methods

@@ -487,7 +487,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             return control.IsAnySelected;
         }
 
-        public (Point Begin, Point End) GetSelectionArea()
+        public (Point anchor, Point end) GetSelectionArea()
         {
             if (_selectionPage == null)
                 return default;

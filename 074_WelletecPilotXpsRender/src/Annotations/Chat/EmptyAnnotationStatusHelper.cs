@@ -8,7 +8,7 @@ namespace Welletec.Pilot.XpsRender.Annotations.Chat
     /// </summary>
     public class EmptyAnnotationStatusHelper : IAnnotationStatusHelper
     {
-        public IEnumerable<AnnotationStatus> GetAnnotationStatuses()
+        public IList<AnnotationStatus> GetAnnotationStatuses()
         {
             return new List<AnnotationStatus>();
         }
