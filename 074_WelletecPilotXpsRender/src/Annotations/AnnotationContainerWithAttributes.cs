@@ -63,5 +63,43 @@ namespace Welletec.Pilot.XpsRender.Annotations
             else
                 Markups.Add(markup);
         }
+
+        /// <summary>
+        /// The object attribute that stores the markups: "markups" when the object has it, else
+        /// the older "annotation" attribute. Placing the markups is editing that attribute.
+        /// </summary>
+        public string AnnotationAttrName =>
+            Attributes != null && Attributes.ContainsKey(MARKUPS_ATTRIBUTE) ? MARKUPS_ATTRIBUTE : ANNOTATION_ATTRIBUTE;
+
+        /// <summary>
+        /// A copy that can be edited apart from this one: its own list of copied markups (the
+        /// markups' stored data are shared, they are replaced rather than changed), the same
+        /// attributes, type, author, dates and sync state.
+        /// </summary>
+        public AnnotationContainerWithAttributes Clone()
+        {
+            var markups = Markups.Select(m => new AnnotationContainer
+            {
+                AnnotationId = m.AnnotationId,
+                Version = m.Version,
+                PositionX = m.PositionX,
+                PositionY = m.PositionY,
+                PageNumber = m.PageNumber,
+                Data = m.Data,
+                Kind = m.Kind,
+                Markup = m.Markup
+            });
+            return new AnnotationContainerWithAttributes(Id, TypeId, Page, Attributes, markups)
+            {
+                Title = Title,
+                Author = Author,
+                CreatedDate = CreatedDate,
+                ModifiedDate = ModifiedDate,
+                SynchronizationState = SynchronizationState
+            };
+        }
+
+        private const string MARKUPS_ATTRIBUTE = "markups";
+        private const string ANNOTATION_ATTRIBUTE = "annotation";
     }
 }

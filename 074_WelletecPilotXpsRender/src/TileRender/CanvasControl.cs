@@ -20,6 +20,11 @@ namespace Welletec.Pilot.XpsRender.TileRender
             _canvasMaker = canvasMakerFactory.CreateCanvasMaker(tilesManager, fixedPage, this);
         }
 
+        /// <summary>
+        /// True until the maker has put its first tile or image on the canvas.
+        /// </summary>
+        public bool IsBlank => Children.Count == 0;
+
         public Task ChangePageView(int pageNum, int topOffset, int leftOffset, Size fittableSize, double scale,
             int pageScaledWidth, int pageScaledHeight, bool needDelete)
         {

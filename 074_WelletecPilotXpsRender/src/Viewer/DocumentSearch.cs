@@ -29,7 +29,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             _pageSearches = pageSearches;
             _listener = listener;
             _listener.OnSearchStarted(request);
-            _listener.UpdateSearchState(SearchState.Searching, 0);
+            _listener.UpdateSearchState(SearchState.Searching, 0, null);
             // Totals are known only after every page finishes; until then the state has no count.
             Task.WhenAll(_pageSearches.Values).ContinueWith(t =>
             {

@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.ClientCore.ObjectCard;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.XpsRender.Annotations;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // The viewer's annotation objects (074 AnnotationContainerWithAttributes): which attribute
+    // holds the markups (placing them is editing it) and the copy a sticker edits.
+    public class XpsAnnotationContainerTests
+    {
+        private static AnnotationContainerWithAttributes Make(string attribute)
+        {
+            var attributes = new Dictionary<string, ObjectCardAttributeValue>
+            {
+                [attribute] = new ObjectCardAttributeValue(new DValue(), false, new List<Guid>())
+            };
+            var markup = new AnnotationContainer { Kind = "TextNote", PositionX = 10, PageNumber = 1 };
+            return new AnnotationContainerWithAttributes(Guid.NewGuid(), 3, "A", attributes, new[] { markup }) { Title = "t" };
+        }
+
+        [Fact]
+        public void Placement_attribute_is_markups_when_the_object_has_it_else_annotation()
+        {
+            Assert.Equal("markups", Make("markups").AnnotationAttrName);
+            Assert.Equal("annotation", Make("annotation").AnnotationAttrName);
+        }
+
+        [Fact]
+        public void Editing_the_clone_leaves_the_original_as_it_was()
+        {
+            var original = Make("markups");
+            var copy = original.Clone();
+
+            copy.Markups[0].PositionX = 50;
+            copy.UpdateMarkup(new AnnotationContainer { Kind = "RedPencil" });
+
+            Assert.Equal(10, original.Markups[0].PositionX);
+            Assert.Single(original.Markups);
+            Assert.Equal(original.Id, copy.Id);
+            Assert.Equal("t", copy.Title);
+        }
+    }
+}
