@@ -1,3 +1,5 @@
+using Welletec.Pilot.Common;
+
 namespace Welletec.Pilot.MyAdmin
 {
     /// <summary>
@@ -10,5 +12,10 @@ namespace Welletec.Pilot.MyAdmin
         /// Asks whether to delete what the message names: true for yes, false for no.
         /// </summary>
         bool? AskDeleteConfirmation(string message);
+
+        /// <summary>
+        /// The UI thread, for work the view models post to it.
+        /// </summary>
+        IContextThreadDispatcher UiThreadDispatcher { get; }
     }
 }

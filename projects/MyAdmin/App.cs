@@ -1,7 +1,10 @@
 using System;
 using System.Windows;
+using Welletec.Pilot.Client;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
+using Welletec.Pilot.MyAdmin.Tools;
 
 namespace Welletec.Pilot.MyAdmin
 {
@@ -9,7 +12,7 @@ namespace Welletec.Pilot.MyAdmin
     /// Connects the admin context to the server as the server administrator given at the start,
     /// then shows the main window with the server's database list.
     /// </summary>
-    public class App : Application
+    public class App : Application, IUserNameProvider
     {
         private readonly ConnectionParams _connectionSettings;
         private AdminContextOwner _contextOwner;
@@ -19,11 +22,18 @@ namespace Welletec.Pilot.MyAdmin
             _connectionSettings = new ConnectionParams { Server = server, UserName = login, Password = password.ConvertToSecureString() };
         }
 
+        /// <summary>
+        /// The administrator signed in: the views keep their user-specific settings under it.
+        /// </summary>
+        public string UserName => _connectionSettings.UserName;
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
 
-            var dialogService = new DialogService();
+            LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(this),
+                new MyAdminKnownTypeProvider(), "MyAdmin"));
+            var dialogService = new DialogService(new ContextDispatcher(Dispatcher));
             var connectionSettingsStore = new ConnectionSettingsStore(_connectionSettings);
             _contextOwner = new AdminContextOwner(connectionSettingsStore);
             try

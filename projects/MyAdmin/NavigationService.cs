@@ -34,7 +34,7 @@ namespace Welletec.Pilot.MyAdmin
             {
                 var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
                 var orgStructure = new OrgStructureViewModel(databaseContext, new ContextDispatcher(_window.Dispatcher), false);
-                _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this), "Database");
+                _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this, _dialogService), "Database");
             }
             catch (Exception e)
             {

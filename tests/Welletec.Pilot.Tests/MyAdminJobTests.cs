@@ -7,6 +7,7 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
+using Welletec.Pilot.MyAdmin.Automation;
 using Welletec.Pilot.Transport;
 using Welletec.Pilot.VisualElements.Tools;
 using Xunit;
@@ -62,6 +63,29 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Renamed by admin", database.GetMetadata().Types.Single(t => t.Id == type.Id).Title);
             database.UpdateCounter(new DCounter("admin-counter") { Value = 7 });
             Assert.Equal(7, database.GetCounters().Single(c => c.Name == "admin-counter").Value);
+        }
+
+        [Fact]
+        public async Task Automation_scripts_of_an_opened_database_are_created_renamed_paused_and_deleted()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var info = (await Task.Run(() => administrator.GetDatabaseList())).Single(d => d.Name == Database);
+            var modifier = new AutomationModifier(await Task.Run(() => administrator.OpenDatabase(info.Name, info.Id)));
+
+            await Task.Run(() => modifier.Create("On change", out _).Apply());
+            await Task.Run(() => modifier.Modify("On change").Rename("On create").SetPaused(true).Apply());
+            var script = Assert.Single(modifier.GetCurrentScripts(), x => x.Name.StartsWith("On "));
+            Assert.Equal("On create", script.Name);
+            Assert.True(script.IsPaused);
+            // A second script of a taken name is refused; an unknown script cannot be changed.
+            Assert.Throws<InvalidOperationException>(() => modifier.Create("On create", out _).Apply());
+            Assert.Throws<InvalidOperationException>(() => modifier.Modify("On change").SetPaused(false).Apply());
+
+            modifier.Delete("On create");
+            Assert.DoesNotContain(modifier.GetCurrentScripts(), x => x.Name == "On create");
         }
 
         [Fact]

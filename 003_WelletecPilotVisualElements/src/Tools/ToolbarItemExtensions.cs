@@ -25,5 +25,14 @@ namespace Welletec.Pilot.VisualElements.Tools
             }
             return item;
         }
+
+        /// <summary>
+        /// Whether the button shows its caption beside its icon. Returns the button itself.
+        /// </summary>
+        public static T WithShowCaption<T>(this T item, bool showCaption) where T : ToolbarButtonItem
+        {
+            item.ShowCaption = showCaption;
+            return item;
+        }
     }
 }
