@@ -1,4 +1,6 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Controls;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.MyAdmin
 {
@@ -17,5 +19,12 @@ namespace Welletec.Pilot.MyAdmin
         /// The UI thread, for work the view models post to it.
         /// </summary>
         IContextThreadDispatcher UiThreadDispatcher { get; }
+
+        /// <summary>
+        /// Lets the administrator pick a folder (or, with showFiles, a file) on the server, starting
+        /// at path: true and the path and node picked, else the pick is cancelled.
+        /// </summary>
+        bool? ShowServerFolderPickerDialog(IRemoteFileSystem remoteFileSystem, string title, string header, bool showFiles,
+            ref string path, out FileSystemNode node);
     }
 }

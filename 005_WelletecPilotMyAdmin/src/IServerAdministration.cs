@@ -13,6 +13,8 @@ namespace Welletec.Pilot.MyAdmin
 
         void CreateDatabase(string databaseName, string databaseDirectory, IEnumerable<string> fileArchiveFolders);
 
+        void CreateDatabase(string databaseName, string databaseDirectory, FileArchiveRecord fileArchive);
+
         void AddDatabase(string databaseName, string databaseFullPath, IEnumerable<string> fileArchiveFolders);
 
         void DeleteDatabase(string databaseName);

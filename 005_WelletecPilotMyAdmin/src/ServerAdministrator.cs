@@ -52,6 +52,11 @@ namespace Welletec.Pilot.MyAdmin
             Wait(() => _serverAdminApi.CreateDatabase2Async(databaseName, databaseDirectory, new FileArchiveRecord(fileArchiveFolder)));
         }
 
+        public void CreateDatabase(string databaseName, string databaseDirectory, FileArchiveRecord fileArchive)
+        {
+            Wait(() => _serverAdminApi.CreateDatabase2Async(databaseName, databaseDirectory, fileArchive));
+        }
+
         public void AddDatabase(string databaseName, string databaseFullPath, IEnumerable<string> fileArchiveFolders)
         {
             var records = fileArchiveFolders.Select(x => new FileArchiveRecord(x)).ToList();

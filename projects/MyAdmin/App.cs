@@ -49,6 +49,7 @@ namespace Welletec.Pilot.MyAdmin
 
             var mainWindow = new MainWindow();
             var navigationService = new NavigationService(mainWindow, dialogService, connectionSettingsStore, _contextOwner);
+            mainWindow.DataContext = navigationService;
             navigationService.DatabaseList = new DatabaseListControlViewModel(dialogService, connectionSettingsStore,
                 _contextOwner, navigationService, new ExportSettings());
             navigationService.BackToDatabaseList();

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Windows.Input;
+using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.VisualElements.Controls.Windows;
@@ -24,7 +26,13 @@ namespace Welletec.Pilot.MyAdmin
             _dialogService = dialogService;
             _connectionSettingsStore = connectionSettingsStore;
             _contextOwner = contextOwner;
+            CreateDatabaseCommand = new DelegateCommand(CreateDatabase);
         }
+
+        /// <summary>
+        /// Opens the new database dialog (005's DatabaseEditView over DatabaseCreateViewModel).
+        /// </summary>
+        public ICommand CreateDatabaseCommand { get; }
 
         public DatabaseListControlViewModel DatabaseList { get; set; }
 
@@ -40,6 +48,14 @@ namespace Welletec.Pilot.MyAdmin
             {
                 _dialogService.ShowError(e.Message);
             }
+        }
+
+        private void CreateDatabase()
+        {
+            var viewModel = new DatabaseCreateViewModel(_contextOwner.Context.ServerAdministrator, _connectionSettingsStore, _dialogService);
+            var view = new DatabaseEditView { ViewModel = viewModel, Owner = _window };
+            viewModel.CloseRequested += (s, result) => view.DialogResult = result;
+            view.ShowDialog();
         }
 
         public void BackToDatabaseList()
