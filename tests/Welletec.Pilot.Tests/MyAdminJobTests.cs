@@ -7,6 +7,7 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
+using Welletec.Pilot.MyAdmin.AttributeEditDialog;
 using Welletec.Pilot.MyAdmin.Automation;
 using Welletec.Pilot.Transport;
 using Welletec.Pilot.VisualElements.Tools;
@@ -86,6 +87,39 @@ namespace Welletec.Pilot.Tests
 
             modifier.Delete("On create");
             Assert.DoesNotContain(modifier.GetCurrentScripts(), x => x.Name == "On create");
+        }
+
+        [Fact]
+        public async Task New_attribute_is_added_to_a_type_at_its_place_and_a_taken_name_is_refused()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var info = (await Task.Run(() => administrator.GetDatabaseList())).Single(d => d.Name == Database);
+            var database = await Task.Run(() => administrator.OpenDatabase(info.Name, info.Id));
+            // System types keep their attributes' places; a user type's attributes move.
+            var type = database.GetMetadata().Types.First(t => t.Kind != TypeKind.System && t.Attributes.Count >= 1);
+            var first = type.Attributes.OrderBy(a => a.DisplaySortOrder).First();
+            var sort = first.DisplaySortOrder;
+
+            var create = new AttributeCreateViewModel(database, null, type, null, sort);
+            create.Attribute.Name = "admin_code";
+            create.Attribute.Title = "Code";
+            create.Configuration = "<Options />";
+            await Task.Run(() => create.Accept());
+
+            var stored = database.GetMetadata().Types.Single(t => t.Id == type.Id).Attributes;
+            var added = stored.Single(a => a.Name == "admin_code");
+            Assert.Equal(sort, added.DisplaySortOrder);
+            Assert.Equal("<Options />", added.Configuration);
+            // The attribute that stood at that place moves down one.
+            Assert.Equal(sort + 1, stored.Single(a => a.Name == first.Name).DisplaySortOrder);
+            // Names are compared ignoring case; the type is not written.
+            var again = new AttributeCreateViewModel(database, null, type, null);
+            again.Attribute.Name = "ADMIN_CODE";
+            Assert.ThrowsAny<Exception>(() => again.Accept());
+            Assert.Single(database.GetMetadata().Types.Single(t => t.Id == type.Id).Attributes, a => a.Name.Equals("admin_code", StringComparison.OrdinalIgnoreCase));
         }
 
         [Fact]
