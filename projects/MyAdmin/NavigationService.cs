@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Windows;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 
 namespace Welletec.Pilot.MyAdmin
@@ -27,6 +29,9 @@ namespace Welletec.Pilot.MyAdmin
             _connectionSettingsStore = connectionSettingsStore;
             _contextOwner = contextOwner;
             CreateDatabaseCommand = new DelegateCommand(CreateDatabase);
+            // The server settings' pages are shown by 005's views.
+            _window.Resources.Add(new DataTemplateKey(typeof(GeneralServerSettingsViewModel)),
+                new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(GeneralServerSettingsView)) });
         }
 
         /// <summary>
@@ -65,8 +70,11 @@ namespace Welletec.Pilot.MyAdmin
 
         public void NavigateToServerSettings()
         {
-            var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner,
-                Enumerable.Empty<ITitleProvider>());
+            var pages = new ITitleProvider[]
+            {
+                new GeneralServerSettingsViewModel("Administrators", _contextOwner.Context.ServerAdministrator, _dialogService)
+            };
+            var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner, pages);
             _window.ShowPage(serverSettings, "ServerSettings");
         }
 

@@ -1,0 +1,95 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Input;
+using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.VisualElements.Controls.Windows;
+using Welletec.Pilot.VisualElements.Tools;
+
+namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
+{
+    /// <summary>
+    /// The server settings' page of the server administrators (GeneralServerSettingsView): the
+    /// administrators the server has, the one selected deleted after the administrator agrees.
+    /// </summary>
+    internal class GeneralServerSettingsViewModel : PropertyChangedBase, ITitleProvider
+    {
+        private readonly IServerAdministrator _serverAdministrator;
+        private readonly IDialogService _dialogService;
+        private readonly DelegateCommand _deleteAdministratorCommand;
+        private Administrator _selectedAdministrator;
+        private bool _isSyncSuccessfullyCompleted;
+
+        public GeneralServerSettingsViewModel(string title, IServerAdministrator serverAdministrator, IDialogService dialogService)
+        {
+            Title = title;
+            _serverAdministrator = serverAdministrator;
+            _dialogService = dialogService;
+            _deleteAdministratorCommand = new DelegateCommand(DeleteAdministrator, () => SelectedAdministrator != null)
+            {
+                Caption = Welletec.Pilot.VisualElements.Properties.Resources.DeleteString,
+                Hint = Welletec.Pilot.VisualElements.Properties.Resources.DeleteString,
+                Icon = Theme.Icons.Instance.DeleteIcon
+            };
+            ToolbarItems = new ObservableCollection<object>
+            {
+                new ToolbarButtonItem("miDeleteAdministrator").WithCommand(_deleteAdministratorCommand)
+            };
+            LoadAdministrators();
+        }
+
+        public string Title { get; }
+
+        public ObservableCollection<Administrator> Administrators { get; } = new ObservableCollection<Administrator>();
+
+        public Administrator SelectedAdministrator
+        {
+            get { return _selectedAdministrator; }
+            set
+            {
+                _selectedAdministrator = value;
+                NotifyOfPropertyChange(nameof(SelectedAdministrator));
+                _deleteAdministratorCommand.RaiseCanExecuteChanged();
+            }
+        }
+
+        public ICommand DeleteAdministratorCommand => _deleteAdministratorCommand;
+
+        public ObservableCollection<object> ToolbarItems { get; }
+
+        /// <summary>
+        /// Whether the last sync of the administrators with the directory went through.
+        /// </summary>
+        public bool IsSyncSuccessfullyCompleted
+        {
+            get { return _isSyncSuccessfullyCompleted; }
+            set
+            {
+                _isSyncSuccessfullyCompleted = value;
+                NotifyOfPropertyChange(nameof(IsSyncSuccessfullyCompleted));
+            }
+        }
+
+        private void LoadAdministrators()
+        {
+            Administrators.Clear();
+            foreach (var administrator in _serverAdministrator.GetServerAdministrators().OrderBy(x => x.Login))
+                Administrators.Add(new Administrator(administrator));
+        }
+
+        private void DeleteAdministrator()
+        {
+            var administrator = SelectedAdministrator;
+            if (_dialogService.AskDeleteConfirmation(administrator.DisplayName ?? administrator.Name) != true)
+                return;
+            try
+            {
+                _serverAdministrator.DeleteServerAdministrator(administrator.Source);
+            }
+            catch (System.Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
+            LoadAdministrators();
+        }
+    }
+}
