@@ -1,3 +1,7 @@
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Controls;
+using Welletec.Pilot.DataClasses;
+
 namespace Welletec.Pilot.MyAdmin
 {
     /// <summary>
@@ -10,5 +14,17 @@ namespace Welletec.Pilot.MyAdmin
         /// Asks whether to delete what the message names: true for yes, false for no.
         /// </summary>
         bool? AskDeleteConfirmation(string message);
+
+        /// <summary>
+        /// The UI thread, for work the view models post to it.
+        /// </summary>
+        IContextThreadDispatcher UiThreadDispatcher { get; }
+
+        /// <summary>
+        /// Lets the administrator pick a folder (or, with showFiles, a file) on the server, starting
+        /// at path: true and the path and node picked, else the pick is cancelled.
+        /// </summary>
+        bool? ShowServerFolderPickerDialog(IRemoteFileSystem remoteFileSystem, string title, string header, bool showFiles,
+            ref string path, out FileSystemNode node);
     }
 }
