@@ -96,6 +96,12 @@ namespace Welletec.Pilot.VisualElements.Tools
             return item == null ? null : new ToolbarToggleButtonItemBuilder(item);
         }
 
+        public IToolbarInputItemBuilder GetInputItem(string name)
+        {
+            var item = Find<ToolbarInputItem>(name);
+            return item == null ? null : new ToolbarInputItemBuilder(item);
+        }
+
         public void Clear()
         {
             _items.Clear();
@@ -183,6 +189,18 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             add { _item.SubmenuRequested += value; }
             remove { _item.SubmenuRequested -= value; }
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithHeader(object header)
+        {
+            base.WithHeader(header);
+            return this;
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithIcon(ImageSource icon)
+        {
+            base.WithIcon(icon);
+            return this;
         }
     }
 
