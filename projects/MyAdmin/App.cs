@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using System.Windows;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common;
@@ -12,7 +14,7 @@ namespace Welletec.Pilot.MyAdmin
     /// Connects the admin context to the server as the server administrator given at the start,
     /// then shows the main window with the server's database list.
     /// </summary>
-    public class App : Application, IUserNameProvider
+    public class App : Application, IUserNameProvider, IApplicationSettingsProvider
     {
         private readonly ConnectionParams _connectionSettings;
         private AdminContextOwner _contextOwner;
@@ -27,12 +29,28 @@ namespace Welletec.Pilot.MyAdmin
         /// </summary>
         public string UserName => _connectionSettings.UserName;
 
+        /// <summary>
+        /// MyAdmin's own settings, restored at the start; language and theme take effect on the next
+        /// start.
+        /// </summary>
+        public ApplicationSettings Settings { get; private set; }
+
+        public void SaveSettings()
+        {
+            SettingsSerializer.Current.Save(Settings);
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
 
             LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(this),
                 new MyAdminKnownTypeProvider(), "MyAdmin"));
+            Settings = new ApplicationSettings();
+            SettingsSerializer.Current.Restore(Settings);
+            var culture = Settings.Language != null ? new CultureInfo(Settings.Language) : ApplicationCultureInfo.GetCurrentCultureFromSupported();
+            CultureInfo.DefaultThreadCurrentUICulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
             var dialogService = new DialogService(new ContextDispatcher(Dispatcher));
             var connectionSettingsStore = new ConnectionSettingsStore(_connectionSettings);
             _contextOwner = new AdminContextOwner(connectionSettingsStore);

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client;
@@ -29,6 +31,7 @@ namespace Welletec.Pilot.MyAdmin
             _connectionSettingsStore = connectionSettingsStore;
             _contextOwner = contextOwner;
             CreateDatabaseCommand = new DelegateCommand(CreateDatabase);
+            SettingsCommand = new DelegateCommand(ShowSettings);
             // The server settings' pages are shown by 005's views.
             _window.Resources.Add(new DataTemplateKey(typeof(GeneralServerSettingsViewModel)),
                 new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(GeneralServerSettingsView)) });
@@ -38,6 +41,12 @@ namespace Welletec.Pilot.MyAdmin
         /// Opens the new database dialog (005's DatabaseEditView over DatabaseCreateViewModel).
         /// </summary>
         public ICommand CreateDatabaseCommand { get; }
+
+        /// <summary>
+        /// Opens MyAdmin's settings (005's SettingsDialogView over SettingsDialogViewModel); OK
+        /// saves them and closes.
+        /// </summary>
+        public ICommand SettingsCommand { get; }
 
         public DatabaseListControlViewModel DatabaseList { get; set; }
 
@@ -60,6 +69,21 @@ namespace Welletec.Pilot.MyAdmin
             var viewModel = new DatabaseCreateViewModel(_contextOwner.Context.ServerAdministrator, _connectionSettingsStore, _dialogService);
             var view = new DatabaseEditView { ViewModel = viewModel, Owner = _window };
             viewModel.CloseRequested += (s, result) => view.DialogResult = result;
+            view.ShowDialog();
+        }
+
+        private void ShowSettings()
+        {
+            var view = new SettingsDialogView
+            {
+                DataContext = new SettingsDialogViewModel((IApplicationSettingsProvider)Application.Current),
+                Owner = _window
+            };
+            view.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+            {
+                if (e.OriginalSource is Button button && button.IsDefault)
+                    view.DialogResult = true;
+            }));
             view.ShowDialog();
         }
 
