@@ -105,6 +105,16 @@ namespace Welletec.Pilot.MyAdmin
             ConnectAsync();
         }
 
+        /// <summary>
+        /// Throws a TransportException while there is no connection (before the first one, or
+        /// after a fault until the next), so a request fails before it is sent.
+        /// </summary>
+        public void CheckConnected()
+        {
+            if (!_isConnected)
+                throw new Transport.TransportException("There is no connection to the server.");
+        }
+
         public void Disconnect()
         {
             try

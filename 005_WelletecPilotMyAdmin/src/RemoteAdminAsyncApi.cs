@@ -713,5 +713,17 @@ namespace Welletec.Pilot.MyAdmin
             _connectionManager.CheckConnected();
             return _serverAdminApi.GetIdpImportMappingsAsync();
         }
+
+        public Task<UrlHandlerConfiguration> GetUrlHandlerConfigurationAsync()
+        {
+            _connectionManager.CheckConnected();
+            return _serverAdminApi.GetUrlHandlerConfigurationAsync();
+        }
+
+        public Task SetUrlHandlerConfigurationAsync(UrlHandlerConfiguration config)
+        {
+            _connectionManager.CheckConnected();
+            return _serverAdminApi.SetUrlHandlerConfigurationAsync(config);
+        }
     }
 }
