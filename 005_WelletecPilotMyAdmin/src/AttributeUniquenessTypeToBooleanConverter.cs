@@ -14,8 +14,8 @@ namespace Welletec.Pilot.MyAdmin
             {
                 return false;
             }
-            // Any uniqueness type other than None gives true.
-            return (AttributeUniquenessType)value != AttributeUniquenessType.None;
+            // Any uniqueness type other than NotUnique gives true.
+            return (AttributeUniquenessType)value != AttributeUniquenessType.NotUnique;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
