@@ -14,7 +14,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
-using Welletec.Pilot.Common.Localization;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Client.AutoImport.DocumentTrackers;
@@ -37,15 +36,9 @@ using log4net;
 using Unity;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.IPC;
-using Welletec.Pilot.VisualElements.Tools.Extension;
-using Welletec.Pilot.Resources;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Globalization;
-using Welletec.Pilot.VirtualFileSystem.CustomTypes;
 using Welletec.Pilot.Transport;
-using Welletec.Pilot.Client.CompoundObjects;
-using Welletec.Pilot.CompoundObjects.Data.CustomTypes;
-using Welletec.Pilot.Controls.Errors;
 
 namespace Welletec.Pilot.Client
 {

@@ -4,7 +4,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem;
-using Welletec.Pilot.VirtualFileSystem.Fsp;
 
 namespace Welletec.Pilot.Client
 {

@@ -16,6 +16,8 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common.Connection;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
+using Connection = Welletec.Pilot.Common.Connection;
 
 namespace Welletec.Pilot.Client
 {

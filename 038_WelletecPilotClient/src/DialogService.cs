@@ -16,7 +16,6 @@ using Welletec.Pilot.Client.Dialogs.Messagebox;
 using Welletec.Pilot.Client.Dialogs.ObjectsExplorer;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
-using Welletec.Pilot.Client.Dialogs.OptionsDialog.Extensions;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector;
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.SignatureRequests;
 using Welletec.Pilot.Client.Dialogs.RecycleBin;
@@ -62,6 +61,7 @@ using System.Threading;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Unity.Resolution;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.Client
 {

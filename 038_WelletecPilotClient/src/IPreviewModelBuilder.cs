@@ -4,7 +4,6 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Menu;
 using Welletec.Pilot.XpsRender.Viewer;
-using Welletec.Pilot.Client.TextAnnotations;
 
 namespace Welletec.Pilot.Client
 {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Welletec.Pilot.Theme.Controls;
 using System.Windows.Media.Effects;
-using Welletec.Pilot.Theme.Tabs;
 
 namespace Welletec.Pilot.Client
 {

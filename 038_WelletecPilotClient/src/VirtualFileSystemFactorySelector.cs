@@ -1,5 +1,4 @@
 using Welletec.Pilot.VirtualFileSystem;
-using Welletec.Pilot.VirtualFileSystem.Fsp;
 using Welletec.Pilot.VirtualFileSystem.Pfm;
 using log4net;
 

@@ -4,7 +4,6 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Controls;
-using Welletec.Pilot.VisualElements.Extensions;
 using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Controls

@@ -7,14 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Welletec.Pilot.Client.Common;
-using Welletec.Pilot.Client.Controls.FilterPanel;
-using Welletec.Pilot.Client.Controls.Opened;
-using Welletec.Pilot.Client.Controls.Opened.ViewModel;
-using Welletec.Pilot.Client.GlobalMenu;
 using Welletec.Pilot.Client.Services;
-using Welletec.Pilot.Client.Services.Cache;
-using Welletec.Pilot.Client.Views;
-using Welletec.Pilot.Client.ViewServices;
 using Welletec.Pilot.Common;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Core;
@@ -27,7 +20,6 @@ using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.CommonModel;
 
 namespace Welletec.Pilot.Client.Controls
 {

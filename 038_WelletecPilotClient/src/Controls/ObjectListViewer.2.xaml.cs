@@ -8,7 +8,6 @@ using Welletec.Pilot.Theme.Controls.SearchBox;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Controls;
-using Welletec.Pilot.VisualElements.Controls.TreeView;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 

@@ -5,7 +5,6 @@ using Welletec.Pilot.Client.Controls.NavigationTreeView;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Controls.ListView;
 using Welletec.Pilot.Client.Controls.ListView.Filters;
-using Welletec.Pilot.Client.Controls.Nodes;
 using Welletec.Pilot.Client.Controls.Tools;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Services;
@@ -38,6 +37,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using Welletec.Pilot.Client.Search.Tools;
+using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
-using Welletec.Pilot.Client.Controls.ServerMessages;
-using Welletec.Pilot.Client.GlobalMenu;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.Theme.Controls.Panels;
 using Welletec.Pilot.Theme.Controls.SearchBox;
-using Welletec.Pilot.Theme.Navigation.Layout;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Controls;
 

@@ -1,5 +1,4 @@
 using Welletec.Pilot.Client.Common;
-using Welletec.Pilot.Client.DragDrop;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Controls

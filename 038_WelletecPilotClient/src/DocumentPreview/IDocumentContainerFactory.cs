@@ -1,7 +1,6 @@
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.FullscreenView;
-using Welletec.Pilot.Client.Tabs;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.ProjectionsRepository;

@@ -11,7 +11,6 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.SDK.Controls;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.SDK.TaskTemplates;
 using Welletec.Pilot.VisualElements.Controls;

@@ -8,15 +8,11 @@ using Welletec.Pilot;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Controls.Tools;
-using Welletec.Pilot.Client.Dialogs.Chat;
 using Welletec.Pilot.Client.Dialogs.ChatForObject;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Models;
-using Welletec.Pilot.Client.Overlays;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.TasksNext.Search;
-using Welletec.Pilot.Client.TasksNext.TaskFilters.CommonSettings;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
@@ -31,6 +27,7 @@ using PluginNavTargetType = Welletec.Pilot.SDK.Data.NavTargetType;
 using INavigationRequestHandler = Welletec.Pilot.SDK.INavigationRequestHandler;
 using Raw = Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Dialogs;
+using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 
 namespace Welletec.Pilot.Client.Services
 {

@@ -27,7 +27,6 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Annotations;
-using Welletec.Pilot.XpsRender.Barcode;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.External;
 using Welletec.Pilot.XpsRender.GraphicLayer;

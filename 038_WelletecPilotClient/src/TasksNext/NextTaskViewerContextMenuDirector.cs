@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Welletec.Pilot.ClientCore;
-using Welletec.Pilot.ClientCore.StateServices;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.States;
 using Welletec.Pilot.Core;

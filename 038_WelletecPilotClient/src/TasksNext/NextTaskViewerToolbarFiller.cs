@@ -18,18 +18,15 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.States;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Either;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.ClientCore;
 using Microsoft.Practices.Prism.Commands;
-using Welletec.Pilot.PluginLoader.ClientHost.Toolbar.Controls;
 using Welletec.Pilot.PluginLoader.ClientHost.Toolbar;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.Client.Panels;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

@@ -1,5 +1,4 @@
 using Welletec.Pilot.Client.Chats.Chat;
-using Welletec.Pilot.Client.Chats.Chat.Tools;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;

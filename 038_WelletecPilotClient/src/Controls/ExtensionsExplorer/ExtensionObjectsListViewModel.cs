@@ -4,7 +4,6 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.ListView;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.TasksNext.Templates;
-using Welletec.Pilot.Client.Utils;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
-using Welletec.Pilot.Client.DocumentFilesControl.BaseFileOperations;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;

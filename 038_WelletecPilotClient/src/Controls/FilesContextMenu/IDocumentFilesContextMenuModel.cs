@@ -1,5 +1,4 @@
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
-using Welletec.Pilot.ClientCore.StateMachines;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
@@ -7,7 +6,6 @@ using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.BatchPrinting;
 using Welletec.Pilot.Client.Signature;
-using Welletec.Pilot.Client.Tabs;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VirtualFileSystem;

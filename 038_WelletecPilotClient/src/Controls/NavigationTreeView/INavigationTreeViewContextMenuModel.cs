@@ -5,7 +5,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Objects;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements;

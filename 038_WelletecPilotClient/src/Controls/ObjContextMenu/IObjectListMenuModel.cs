@@ -1,10 +1,6 @@
 using Welletec.Pilot.Client.DocumentFilters;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Messenging.ViewModels;
-using Welletec.Pilot.Client.Plans;
 using Welletec.Pilot.Client.TasksNext.Templates;
-using Welletec.Pilot.Client.TasksNext.Viewer;
-using Welletec.Pilot.ClientCore.TransferStatistics;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Client.Controls.ListView.Filters;
 using Welletec.Pilot.VisualElements.Controls;

@@ -6,8 +6,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using Welletec.Pilot.Client.Common.Commands;
-using Welletec.Pilot.Client.Commands;
 using Welletec.Pilot.Client.Controls.Commands;
 using Welletec.Pilot.Client.Controls.NavigationTreeView;
 using Welletec.Pilot.Client.Controls.Tools;

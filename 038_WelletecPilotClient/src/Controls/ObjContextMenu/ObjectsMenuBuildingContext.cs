@@ -1,5 +1,3 @@
-using Welletec.Pilot.VisualElements.TemporaryWindows;
-using Welletec.Pilot.Client.Controls.LinkSettings;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 
 namespace Welletec.Pilot.Client.Controls.ObjContextMenu

@@ -2,19 +2,13 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Search;
-using Welletec.Pilot.Common.Utilities;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
-using Welletec.Pilot.DataModifier.Context;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.ReportCommon;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls.SearchBox;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Matchers;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Syntax;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.Matchers;
 using NodaTime;
 
 namespace Welletec.Pilot.Client.Controls.Search

@@ -1,9 +1,7 @@
-using Welletec.Pilot.Client.Dialogs.NewVersionReasonDialog;
 using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.PluginLoader.ClientHost.TabsExtension;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.ProjectionsRepository.Dto;
 using Welletec.Pilot.ProjectionsRepository.Properties;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme;

@@ -37,6 +37,7 @@ using Welletec.Pilot.VirtualFileSystem.Commands;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using Microsoft.Practices.Prism.Commands;
+using NotificationTrigger = Welletec.Pilot.VirtualFileSystem.ProjectItems.NotificationTrigger;
 
 
 namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView

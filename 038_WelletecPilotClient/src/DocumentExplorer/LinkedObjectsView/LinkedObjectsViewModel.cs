@@ -26,7 +26,6 @@ using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Client.Dialogs;
-using Welletec.Pilot.Client.FileShortcutNode;
 using Welletec.Pilot.Client.Reports;
 using Welletec.Pilot.Theme;
 

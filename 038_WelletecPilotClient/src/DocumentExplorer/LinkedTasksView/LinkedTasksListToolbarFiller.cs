@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
-using Welletec.Pilot.Client.DocumentExplorer.Views;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Tasks;
 using Welletec.Pilot.Client.Tasks.TasksListBase;

@@ -30,6 +30,8 @@ using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Common;
+using ITaskTemplatesProvider = Welletec.Pilot.ProjectionsRepository.ITaskTemplatesProvider;
+using TaskTemplate = Welletec.Pilot.Client.Tasks.TaskTemplates.TaskTemplate;
 
 namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 {

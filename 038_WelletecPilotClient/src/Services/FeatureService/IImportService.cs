@@ -1,10 +1,6 @@
 using System;
 using Welletec.Pilot.Client.DocumentImport;
 using Welletec.Pilot.Client.Tools;
-using Welletec.Pilot.Client.Tools.Bundle;
-using Welletec.Pilot.Client.Tools.Converter;
-using Welletec.Pilot.Client.XpsPrinter;
-using Welletec.Pilot.Client.Tools.Creators;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

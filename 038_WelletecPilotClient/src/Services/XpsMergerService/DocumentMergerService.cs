@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Welletec.Pilot.Client.Controls;
-using Welletec.Pilot.Client.Plugin.Xps.XpsMerger.View;
-using Welletec.Pilot.Client.Plugin.Xps.XpsMerger.ViewModel;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using ClientDocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
-using Welletec.Pilot.Client.Plugin.Xps.XpsMerger.Model;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.XpsMerger;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.Client.XpsMergerViewer;
 
 namespace Welletec.Pilot.Client.Services.XpsMergerService
 {

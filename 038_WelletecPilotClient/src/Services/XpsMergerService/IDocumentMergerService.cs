@@ -4,6 +4,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using System;
 using System.Collections.Generic;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.Client.Services.XpsMergerService
 {

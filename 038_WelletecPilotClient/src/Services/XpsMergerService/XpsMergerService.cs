@@ -3,6 +3,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using System;
 using System.Collections.Generic;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.Client.Services.XpsMergerService
 {

@@ -2,7 +2,6 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.XpsRender.Viewer;
-using Welletec.Pilot.XpsRender.Viewer.ViewModel;
 
 namespace Welletec.Pilot.Client.Services.XpsViewerService
 {

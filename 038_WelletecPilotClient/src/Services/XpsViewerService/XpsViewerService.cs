@@ -1,4 +1,3 @@
-using Welletec.Pilot.Client.Ext.XpsViewer.Avalon;
 using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.Client.Services.XpsViewerService

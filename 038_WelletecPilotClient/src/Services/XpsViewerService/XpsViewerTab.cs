@@ -4,7 +4,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK;
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.Client.Ext.XpsViewer.Avalon;
 using System.Windows;
 
 namespace Welletec.Pilot.Client.Services.XpsViewerService

@@ -5,7 +5,6 @@ using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.ClientCore.Search.Fields;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Search;
-using Welletec.Pilot.Common.Search.SearchTerms;
 using Welletec.Pilot.Core.Search.Sorting;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;

@@ -7,14 +7,12 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using global::Welletec.Pilot.ClientCore;
     using global::Welletec.Pilot.Client.Common;
     using global::Welletec.Pilot.Client.TasksNext.TasksListBase;
-    using global::Welletec.Pilot.Client.TasksNext.Search.FilterItems;
     using global::Welletec.Pilot.Core;
     using Microsoft.Practices.Prism.Commands;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows.Input;
-    using global::Welletec.Pilot.Client.Controls.MessageBoxes;
     using global::Welletec.Pilot.Client.TasksNext.Search;
     using global::Welletec.Pilot.ProjectionsRepository;
 

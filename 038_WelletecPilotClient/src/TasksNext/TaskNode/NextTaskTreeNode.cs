@@ -8,7 +8,6 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using global::Welletec.Pilot.Theme.Controls;
     using global::Welletec.Pilot.Client.TasksNext.TasksListBase;
     using global::Welletec.Pilot.ClientCore;
-    using global::Welletec.Pilot.ClientCore.ObjectCard.UserState;
     using global::Welletec.Pilot.Client.Tools;
     using global::Welletec.Pilot.DataClasses;
     using NetTools;
@@ -20,11 +19,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using System.Linq;
     using System.Windows.Media;
     using global::Welletec.Pilot.ProjectionsRepository;
-    using global::Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders;
-    using global::Welletec.Pilot.Client.TasksNext.Search.FilterItems;
     using global::Welletec.Pilot.Core;
-    using global::Welletec.Pilot.Client.Controls.MessageBoxes;
-    using global::Welletec.Pilot.VisualElements.Command;
     using global::Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
     using global::Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
 

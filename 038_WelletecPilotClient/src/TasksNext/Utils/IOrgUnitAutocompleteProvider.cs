@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Welletec.Pilot.Client.TasksNext.Main.ViewModel;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.Theme.Controls.AutoComplete;
 
 namespace Welletec.Pilot.Client.TasksNext.Utils
 {

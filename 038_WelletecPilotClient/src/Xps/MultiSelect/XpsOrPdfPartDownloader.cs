@@ -1,4 +1,3 @@
-using Welletec.Pilot.ClientCore.Logger;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

@@ -23,7 +23,6 @@ using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.Client.TasksNext.TaskObjectCard;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Utils.StreamExtensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;

@@ -12,6 +12,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.XpsRender.Tools;
+using IProgressListener = Welletec.Pilot.Client.Dialogs.IProgressListener;
 
 namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {

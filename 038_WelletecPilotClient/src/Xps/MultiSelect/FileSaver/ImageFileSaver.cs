@@ -1,6 +1,5 @@
 using Welletec.Pilot.Client.Xps.Barcode;
 using Welletec.Pilot.Client.Xps.GraphicLayer;
-using Welletec.Pilot.Client.Xps.Tools;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

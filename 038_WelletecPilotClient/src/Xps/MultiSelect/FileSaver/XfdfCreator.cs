@@ -1,4 +1,3 @@
-using Welletec.Pilot.Client.Xps.TextSelecting.Model;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,4 @@
 using Welletec.Pilot.Client.Common;
-using Welletec.Pilot.Data.Metadata;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls;
 using System;
