@@ -118,10 +118,10 @@ namespace Welletec.Pilot.Client.Controls
             _createNodeCommand = new DelegateCommand<CreateNodeCommandParameter>(CreateNode, p => p != null);
             _sortCommand = new DelegateCommand<SortStateS>(s => SetSortingToNode(SelectedNodes.FirstOrDefault(), s.SortDirection, s.PropertyName), s => s != null);
             _copyCommand = new DelegateCommand<object>(_ => Copy(), _ => CanCopy()) { Caption = VisualElements.Properties.Resources.CopyString, InputGestureText = "Ctrl+C" };
-            _cutCommand = new DelegateCommand<object>(_ => Cut(), _ => CanCut()) { Caption = Resources.CutCommandCaption, InputGestureText = "Ctrl+X" };
-            _pasteCommand = new DelegateCommand<object>(p => PasteCore(GetNodes(p)), p => CanPasteCore(GetNodes(p))) { Caption = VisualElements.Properties.Resources.PasteString, InputGestureText = "Ctrl+V" };
-            _pasteAsShortcutCommand = new DelegateCommand<object>(p => PasteAsShortcutCore(GetNodes(p)), p => CanPasteAsShortcutCore(GetNodes(p))) { Caption = Resources.PasteAsShortcutCommandCaption };
-            _deleteCommand = new DelegateCommand<object>(_ => Delete(), _ => CanDelete()) { Caption = VisualElements.Properties.Resources.DeleteString, InputGestureText = "Del" };
+            _cutCommand = new DelegateCommand<object>(_ => Cut(), _ => CanCut()) { Caption = Resources.CutCommadCaption, InputGestureText = "Ctrl+X" };
+            _pasteCommand = new DelegateCommand<object>(p => PasteCore(GetNodes(p)), p => CanPasteCore(GetNodes(p))) { Caption = Resources.PasteCommandCaption, InputGestureText = "Ctrl+V" };
+            _pasteAsShortcutCommand = new DelegateCommand<object>(p => PasteAsShortcutCore(GetNodes(p)), p => CanPasteAsShortcutCore(GetNodes(p)));
+            _deleteCommand = new DelegateCommand<object>(_ => Delete(), _ => CanDelete()) { Caption = Resources.CommandDelete, InputGestureText = "Del" };
             _copyIdCommand = new DelegateCommand<object>(p => CopyIds(GetNodes(p)));
             _copyFilePathCommand = new DelegateCommand<object>(_ => CopyFilePath(), _ => CanShowCopyFilePathMenu());
             _navigateCommand = new DelegateCommand<object>(p => Navigate(GetNodes(p)));
@@ -577,7 +577,7 @@ namespace Welletec.Pilot.Client.Controls
                 return;
             }
             var objects = GetStorageItems(SelectedNodes).ToList();
-            if (_dialogService.AskDeleteConfirmation(string.Join(", ", objects.Select(o => o.Title))) != true)
+            if (_dialogService.AskDeleteConfirmation(string.Format(Resources.DeleteItemsConfirmationFormat, objects.Count)) != true)
             {
                 return;
             }
@@ -757,7 +757,7 @@ namespace Welletec.Pilot.Client.Controls
             {
                 return true;
             }
-            viewModelContext.DialogService.ShowError(string.Join(", ", signing.Select(o => o.Title)), Resources.AttachToTaskCaption);
+            viewModelContext.DialogService.ShowError(string.Join(", ", signing.Select(o => o.Title)), Resources.AttachToTaskSubMenu);
             return false;
         }
 
@@ -825,7 +825,7 @@ namespace Welletec.Pilot.Client.Controls
         protected List<string> OpenFile()
         {
             List<string> files;
-            return _dialogService.ShowOpenFileDialog(Resources.OpenFileDialogTitle, string.Empty, true, null, out files) == true ? files : null;
+            return _dialogService.ShowOpenFileDialog(Resources.OpenExistingFileDialogCaption, string.Empty, true, null, out files) == true ? files : null;
         }
 
         #endregion

@@ -1,0 +1,362 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Client.Common;
+using Welletec.Pilot.Client.Compare;
+using Welletec.Pilot.Client.Controls;
+using Welletec.Pilot.Client.Controls.Navigation;
+using Welletec.Pilot.Client.DocumentPreview;
+using Welletec.Pilot.Client.Extensions;
+using Welletec.Pilot.Client.FullscreenView;
+using Welletec.Pilot.Client.Properties;
+using Welletec.Pilot.Client.TabDocumentPreview;
+using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Theme;
+using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.XpsRender.Sdk;
+using Welletec.Pilot.XpsRender.Signatures;
+using Welletec.Pilot.XpsRender.Viewer;
+using Welletec.Pilot.DocumentComparer.Compare;
+using Welletec.Pilot.SDK;
+
+namespace Welletec.Pilot.Client
+{
+    /// <summary>
+    /// The documents tab: the object list beside the preview of the selected document's chosen
+    /// version, with a tab title that follows the selection or the open folder. The viewer's
+    /// commands (zoom, graphic layer, annotations filter) go to the document shown.
+    /// </summary>
+    public class DocumentExplorerViewModel : PropertyChangedBase, ITabContentVewModel, IDocumentExplorerTab, IDocumentObservable
+    {
+        private readonly IContextWrapper _context;
+        private readonly ITabTitleChangeProvider _titleChangeProvider;
+        private readonly IObjectListViewerViewModel _objectListViewerViewModel;
+        private readonly TabDocumentPreviewModel _documentPreviewModel;
+        private IVersionableObjectNodeViewModel _selectedNode;
+        private PreviewModelObserver _previewObserver;
+
+        public DocumentExplorerViewModel(IContextWrapper context,
+            IViewModelContext viewModelContext,
+            IMultiSelectManager multiSelectManager,
+            ICompareManager compareManager,
+            IComparableTabProvider tabProvider,
+            IStatusBar statusBar,
+            ITabTitleChangeProvider titleChangeProvider,
+            IObjectListViewerViewModel objectListViewerViewModel,
+            ITabsService tabsService,
+            IExtensionsObserver extensionsObserver,
+            FullscreenListViewModel fullscreenListViewModel,
+            ILongProcessDialogManager longProcessDialogManager)
+        {
+            _context = context;
+            _titleChangeProvider = titleChangeProvider;
+            _objectListViewerViewModel = objectListViewerViewModel;
+            FullscreenListViewModel = fullscreenListViewModel;
+
+            _objectListViewerViewModel.SetMultiSelectManager(multiSelectManager);
+            _objectListViewerViewModel.SetTabsService(tabsService);
+
+            // The tab is the title provider (the tab layout document), as in the other tabs'
+            // previews.
+            _documentPreviewModel = new TabDocumentPreviewModel(context, multiSelectManager, viewModelContext.DialogService,
+                titleChangeProvider, statusBar, compareManager, tabProvider, titleChangeProvider as ITab, viewModelContext,
+                longProcessDialogManager, extensionsObserver);
+
+            _objectListViewerViewModel.SelectedNodesChanged += OnSelectedNodesChanged;
+            _objectListViewerViewModel.CurrentParentChanged += OnCurrentParentChanged;
+
+            titleChangeProvider.ChangeTitle(Icons.Instance.DocumentsIcon, Resources.Documents, string.Empty);
+        }
+
+        public IObjectListViewerViewModel ObjectListViewerViewModel => _objectListViewerViewModel;
+
+        public FullscreenListViewModel FullscreenListViewModel { get; }
+
+        /// <summary>
+        /// The preview control takes the preview through this model; the models it builds for each
+        /// document are kept, so the viewer's commands reach the one shown.
+        /// </summary>
+        public void SetDocumentObserver(IDocumentObserver documentObserver)
+        {
+            _previewObserver = new PreviewModelObserver(documentObserver);
+            _documentPreviewModel.SetDocumentObserver(_previewObserver);
+        }
+
+        /// <summary>
+        /// The file a document shows: the first one of a kind the viewer opens, null when there is
+        /// none.
+        /// </summary>
+        public static INFile GetDisplayedFile(IEnumerable<INFile> files)
+        {
+            return files.FirstOrDefault(f => f.Name.IsSupportedDocument());
+        }
+
+        public void ShowNode(NavigationTarget target, bool openIt)
+        {
+            _objectListViewerViewModel.ShowNode(target, openIt);
+        }
+
+        #region Viewer
+
+        private IXpsViewerSdk Viewer => _previewObserver?.PreviewModel?.XpsViewerSdk;
+
+        public int CurrentPageNumber => Viewer.CurrentPageNumber;
+
+        public void ZoomToElement(Guid id, double scale = 1)
+        {
+            Viewer?.ZoomToElement(id, scale);
+        }
+
+        public void SubscribeLeftMouseClick(IMouseLeftClickListener leftMouseClickListener)
+        {
+            Viewer?.SubscribeLeftMouseClick(leftMouseClickListener);
+        }
+
+        public void UnsubscribeLeftMouseClick(IMouseLeftClickListener leftMouseClickListener)
+        {
+            Viewer?.UnsubscribeLeftMouseClick(leftMouseClickListener);
+        }
+
+        public void SetGraphicLayerElementsVisibility(IList<Guid> elementIds, bool hidden)
+        {
+            Viewer?.SetGraphicLayerElementsVisibility(elementIds, hidden);
+        }
+
+        public void SetAnnotationsFilter(string caption, string searchString)
+        {
+            _previewObserver?.PreviewModel?.SetAnnotationsFilter(caption, searchString);
+        }
+
+        public void ZoomToFit(int pageNumber)
+        {
+            Viewer?.ZoomToFit(pageNumber);
+        }
+
+        public void ZoomIn()
+        {
+            Viewer?.ZoomIn();
+        }
+
+        public void ZoomOut()
+        {
+            Viewer?.ZoomOut();
+        }
+
+        /// <summary>
+        /// Selects the document in the list, which shows it in the preview.
+        /// </summary>
+        public void ShowDocument(Guid documentId)
+        {
+            ShowNode(new NavigationTarget(documentId), false);
+        }
+
+        /// <summary>
+        /// Shows the selected document again, e.g. after its files changed.
+        /// </summary>
+        public void UpdateDocumentPreview()
+        {
+            DisplaySelected();
+        }
+
+        #endregion
+
+        #region ITabContentVewModel
+
+        public void NotifyOrgUnitChanged()
+        {
+        }
+
+        public void OnLocationChanged()
+        {
+            _previewObserver?.PreviewModel?.OnWindowsLocationChanged();
+        }
+
+        public void Reconnect(IContextWrapper context, IMultiSelectManager multiSelectManager)
+        {
+            _objectListViewerViewModel.SetMultiSelectManager(multiSelectManager);
+            _documentPreviewModel.ClearDisplayedFile();
+        }
+
+        /// <summary>
+        /// The explorer stays open over a reconnection and shows the same folder.
+        /// </summary>
+        public bool CloseOnReconnect()
+        {
+            return false;
+        }
+
+        public TabS GetTabState()
+        {
+            return new TabS
+            {
+                Selection = GuidListS.FromList(_objectListViewerViewModel.GetListViewState()),
+                TabType = TabType.Document
+            };
+        }
+
+        public void ApplyTabState(TabS state)
+        {
+            _objectListViewerViewModel.ApplyListViewState(state.Selection.List);
+        }
+
+        /// <summary>
+        /// Takes object targets only; other kinds of target belong to other tabs.
+        /// </summary>
+        public bool NavigateTo(NavigationTarget navigationTarget)
+        {
+            if (navigationTarget == null || navigationTarget.Type != NavTargetType.Object)
+            {
+                return false;
+            }
+            ShowNode(navigationTarget, false);
+            return true;
+        }
+
+        public void SetIsActive(bool isActive)
+        {
+        }
+
+        /// <summary>
+        /// Unsaved changes of the shown document (annotations, signatures) are offered for saving
+        /// first.
+        /// </summary>
+        public bool CanClose(Action bringIntoView)
+        {
+            _previewObserver?.PreviewModel?.PreventChangesLost(bringIntoView);
+            return true;
+        }
+
+        public void Clear(bool isClose = false)
+        {
+            if (isClose)
+            {
+                _objectListViewerViewModel.SelectedNodesChanged -= OnSelectedNodesChanged;
+                _objectListViewerViewModel.CurrentParentChanged -= OnCurrentParentChanged;
+            }
+            _documentPreviewModel.Clear(isClose);
+        }
+
+        #endregion
+
+        public override string ToString()
+        {
+            return "AUIDDocumentExplorer";
+        }
+
+        private void OnSelectedNodesChanged(object sender, SelectedNodesChangedEventArgs e)
+        {
+            var nodes = e.SelectedNodes?.ToList() ?? new List<INodeViewModel>();
+            _selectedNode = nodes.Count == 1 ? nodes[0] as IVersionableObjectNodeViewModel : null;
+            DisplaySelected();
+            UpdateTitle();
+        }
+
+        private void OnCurrentParentChanged(object sender, CurrentParentChangedEventArgs e)
+        {
+            UpdateTitle();
+        }
+
+        /// <summary>
+        /// A selected document with a file the viewer opens is shown in its chosen version;
+        /// anything else clears the preview.
+        /// </summary>
+        private void DisplaySelected()
+        {
+            var node = _selectedNode;
+            if (_previewObserver == null || node == null || GetDisplayedFile(node.CurrentFiles) == null)
+            {
+                _documentPreviewModel.ClearDisplayedFile();
+                return;
+            }
+            _documentPreviewModel.DisplayFiles(node.CurrentFiles, node.CurrentVersionedObject, null, node.IsActualSelected, node.IsReadOnly);
+        }
+
+        /// <summary>
+        /// Title priority: the selected node, then a folder other than the root, else Documents.
+        /// </summary>
+        private void UpdateTitle()
+        {
+            var title = Resources.Documents;
+            var currentParent = _objectListViewerViewModel.CurrentParent;
+            if (currentParent != null && !currentParent.IsRoot)
+            {
+                title = currentParent.Title;
+            }
+            var selectedNode = _objectListViewerViewModel.SelectedNode;
+            if (selectedNode != null)
+            {
+                title = selectedNode.Title;
+            }
+            _titleChangeProvider.ChangeTitle(Icons.Instance.DocumentsIcon, title, string.Empty);
+        }
+
+        /// <summary>
+        /// Passes everything on to the preview control and keeps the preview model it built last.
+        /// </summary>
+        private class PreviewModelObserver : IDocumentObserver
+        {
+            private readonly IDocumentObserver _observer;
+
+            public PreviewModelObserver(IDocumentObserver observer)
+            {
+                _observer = observer;
+            }
+
+            public IPreviewModel PreviewModel { get; private set; }
+
+            public IExtensionsObserver ExtensionsObserver
+            {
+                get => _observer.ExtensionsObserver;
+                set => _observer.ExtensionsObserver = value;
+            }
+
+            public IPreviewModel DocumentChanged(string fileName, IAnnotationProxy annotationProxy, IRenderHostApp renderHostApp,
+                IAccessChecker accessChecker, IHandlerReciever handlerReciever, ILongProcessDialogManager longProcessDialogManager,
+                ISdkRenderCommandsExtender sdkRenderCommandsExtender, IProjectionsRepository repository, IExtensionsService extensionsService,
+                IDialogService dialogService)
+            {
+                return PreviewModel = _observer.DocumentChanged(fileName, annotationProxy, renderHostApp, accessChecker, handlerReciever,
+                    longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
+            }
+
+            public IPreviewModelEx DocumentChanged(INFile newDisplayFile, IReadOnlyCollection<INFile> files, IAnnotationProxy annotationProxy,
+                IRenderHostApp renderHostApp, IFullscreenContextStore fullscreenContextStore, IAccessChecker accessChecker,
+                IHandlerReciever handlerReciever, ILongProcessDialogManager longProcessDialogManager,
+                ISdkRenderCommandsExtender sdkRenderCommandsExtender, IProjectionsRepository repository, IExtensionsService extensionsService,
+                IDialogService dialogService)
+            {
+                var model = _observer.DocumentChanged(newDisplayFile, files, annotationProxy, renderHostApp, fullscreenContextStore, accessChecker,
+                    handlerReciever, longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
+                PreviewModel = model;
+                return model;
+            }
+
+            public IPreviewModelEx DocumentUpdated(IReadOnlyList<INFile> documentName, INFile newDisplayFile, IAnnotationProxy annotationProxy,
+                IRenderHostApp renderHostApp, IEnumerable<DValue> attributes, IFullscreenContextStore fullscreenStore, IAccessChecker accessChecker,
+                IHandlerReciever handlerReciever, ILongProcessDialogManager longProcessDialogManager,
+                ISdkRenderCommandsExtender sdkRenderCommandsExtender, IProjectionsRepository repository, IExtensionsService extensionsService,
+                IDialogService dialogService)
+            {
+                var model = _observer.DocumentUpdated(documentName, newDisplayFile, annotationProxy, renderHostApp, attributes, fullscreenStore,
+                    accessChecker, handlerReciever, longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
+                PreviewModel = model;
+                return model;
+            }
+
+            public void Clear(bool isClosed = false)
+            {
+                PreviewModel = null;
+                _observer.Clear(isClosed);
+            }
+
+            public void InitComparableVariables(ICompareManager compareManager, IComparableTabProvider provider, ITab tab)
+            {
+                _observer.InitComparableVariables(compareManager, provider, tab);
+            }
+        }
+    }
+}
