@@ -45,8 +45,6 @@ namespace Welletec.Pilot.Client.Controls
         /// Clipboard format of copied nodes: an ArrayList of their object ids.
         /// </summary>
         public const string CopiedNodesDataTypeName = "PilotCopiedNodes";
-        private const string ShortcutTypeName = "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8";
-        private const string ShortcutAttributeName = "Shortcut_object_id_CF11FD82-3D56-4DBC-B7F8-DF91CA1F9885";
 
         protected readonly IViewModelContext _viewModelContext;
         protected readonly IContextWrapper _context;
@@ -526,11 +524,11 @@ namespace Welletec.Pilot.Client.Controls
                 else
                 {
                     var builder = modifier.CreateObject(Guid.NewGuid(), target.Id, obj.Type.Id);
-                    foreach (var attribute in obj.Attributes)
+                    builder.SetAttributes(obj.Attributes);
+                    foreach (var file in obj.ActualFileSnapshot.Files)
                     {
-                        builder.SetAttribute(attribute.Key, attribute.Value);
+                        builder.AddExistingFile(file.Dto, _context.GetFileStorage());
                     }
-                    builder.AddFiles(obj.ActualFileSnapshot.Files.Select(f => f.Dto));
                 }
             }
             modifier.Apply();
@@ -557,12 +555,10 @@ namespace Welletec.Pilot.Client.Controls
             }
             var target = GetPasteTarget(nodes);
             var repository = _context.GetRepository();
-            var shortcutType = repository.GetType(ShortcutTypeName);
             var modifier = repository.NewModifier();
             foreach (var id in GetCopiedIds())
             {
-                modifier.CreateObject(Guid.NewGuid(), target.Id, shortcutType.Id)
-                    .SetAttribute(ShortcutAttributeName, id.ToString());
+                modifier.CreateShortcutObject(Guid.NewGuid(), id, target.Id);
             }
             modifier.Apply();
         }
@@ -584,7 +580,7 @@ namespace Welletec.Pilot.Client.Controls
             var modifier = _context.GetRepository().NewModifier();
             foreach (var obj in objects)
             {
-                modifier.DeleteObject(obj.Id);
+                modifier.MoveToRecycleBin(obj.Id);
             }
             modifier.Apply();
         }
@@ -607,12 +603,20 @@ namespace Welletec.Pilot.Client.Controls
         #region Other commands
 
         /// <summary>
-        /// Opens the new object's card for the chosen type under the node it was asked on.
+        /// Opens the new object's card for the chosen type under the node it was asked on (the
+        /// view's root without one).
         /// </summary>
         protected virtual void CreateNode(CreateNodeCommandParameter parameter)
         {
-            var parent = parameter.SelectedNode?.GetRealNode().StorageItem ?? _context.GetRepository().GetObject(_rootId);
-            _viewModelContext.ObjectCardContext.ShowObjectCreateDialog(parent, parameter.TypeId, parameter.Filename);
+            var parentId = parameter.SelectedNode?.GetRealNode().StorageItem.Id ?? _rootId;
+            // Type id 1 is the saved search (smart folder), which has a card of its own.
+            if (parameter.TypeId == 1)
+            {
+                _dialogService.ShowCreateSmartFolderDialog(parentId, _context, this);
+                return;
+            }
+            var type = _context.GetRepository().GetType(parameter.TypeId);
+            _dialogService.ShowCreateObjectDialog(type, parentId, null, null, _viewModelContext, this, CanShowDocumentPreview, null, parameter.Filename);
         }
 
         protected virtual void SetSortingToNode(INodeViewModel node, ListSortDirection direction, string propertyName)
@@ -680,34 +684,25 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
-        /// A shortcut to each object is created in the current person's favourites folder.
+        /// Favourites are kept as a list of object ids in the person's settings.
         /// </summary>
         private void AddToFavorites(INodeViewModel[] nodes)
         {
-            var repository = _context.GetRepository();
-            var favorites = repository.GetFavoritesFolder();
-            if (favorites == null)
+            var ids = GetStorageItems(nodes).Select(o => o.Id).Distinct().ToList();
+            if (ids.Any())
             {
-                return;
+                new NavigationTreeView.FavoritesSettingsProvider(_context.GetSettingsProvider()).AppendWith(ids);
             }
-            var shortcutType = repository.GetType(ShortcutTypeName);
-            var modifier = repository.NewModifier();
-            foreach (var obj in GetStorageItems(nodes).Select(o => o.Id).Distinct())
-            {
-                modifier.CreateObject(Guid.NewGuid(), favorites.Id, shortcutType.Id)
-                    .SetAttribute(ShortcutAttributeName, obj.ToString());
-            }
-            modifier.Apply();
         }
 
         private void DeleteFromFavorites(INodeViewModel[] nodes)
         {
-            var modifier = _context.GetRepository().NewModifier();
-            foreach (var obj in GetStorageItems(nodes))
+            var favorites = new NavigationTreeView.FavoritesSettingsProvider(_context.GetSettingsProvider());
+            var ids = GetStorageItems(nodes).Select(o => o.Id).Distinct().ToList();
+            if (favorites.CanRemove(ids))
             {
-                modifier.DeleteObject(obj.Id);
+                favorites.Remove(ids);
             }
-            modifier.Apply();
         }
 
         /// <summary>
@@ -747,18 +742,18 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
-        /// Documents may go to an agreement task only when none of them is being signed.
+        /// Documents go to an agreement task only when each shows a file and the person may edit
+        /// and agree it; otherwise the reason is shown and false returned.
         /// </summary>
-        public static async Task<bool> CanAttachToAgreementTask(IList<IObject> objects, IViewModelContext viewModelContext)
+        public static Task<bool> CanAttachToAgreementTask(IList<IObject> objects, IViewModelContext viewModelContext)
         {
-            var repository = viewModelContext.Context.GetRepository();
-            var signing = await Task.Run(() => objects.Where(o => o != null && o.ActualFileSnapshot.Files.Any(f => f.SignatureRequests.Any(r => !r.IsSigned))).ToList());
-            if (!signing.Any())
+            var (canAttach, message) = TasksNext.Agreement.AttachDocumentHelper.CanAttachDocuments(
+                objects.Where(o => o != null), viewModelContext.Context.GetRepository(), AccessLevel.Edit | AccessLevel.Agreement);
+            if (!canAttach)
             {
-                return true;
+                viewModelContext.DialogService.ShowError(message, Resources.AttachToTaskSubMenu);
             }
-            viewModelContext.DialogService.ShowError(string.Join(", ", signing.Select(o => o.Title)), Resources.AttachToTaskSubMenu);
-            return false;
+            return Task.FromResult(canAttach);
         }
 
         #endregion
@@ -808,15 +803,22 @@ namespace Welletec.Pilot.Client.Controls
             return file == null ? string.Empty : System.IO.Path.GetExtension(file.Name);
         }
 
-        public async Task<string> GetFilePathAsync()
+        /// <summary>
+        /// The selected object is put on the drive (as a document) and its path there is returned.
+        /// </summary>
+        public Task<string> GetFilePathAsync()
         {
             var node = SelectedNodes.OfType<IVersionableObjectNodeViewModel>().FirstOrDefault();
-            var file = node?.CurrentFiles.FirstOrDefault();
-            if (file == null)
+            if (node == null)
             {
-                return null;
+                return Task.FromResult((string)null);
             }
-            return await _viewModelContext.FileHandlerAggregator.GetFilePathAsync(node.StorageItem, file);
+            var storage = _viewModelContext.PilotStorage;
+            if (string.IsNullOrEmpty(storage.GetStoragePath(node.StorageItem.Id)))
+            {
+                storage.Mount(node.StorageItem.Id, MountTarget.Document, new List<Guid>(), DateTime.MinValue);
+            }
+            return storage.PathExists(node.StorageItem.Id);
         }
 
         /// <summary>
@@ -909,11 +911,11 @@ namespace Welletec.Pilot.Client.Controls
             {
                 return null;
             }
-            if (items[0].IsProjectFolder())
+            if (ProjectionsRepository.IObjectExtensions.IsProjectFolder(items[0]))
             {
                 return SourceItemKind.Directory;
             }
-            if (items[0].IsProjectFile())
+            if (ProjectionsRepository.IObjectExtensions.IsProjectFile(items[0]))
             {
                 return SourceItemKind.File;
             }
