@@ -74,9 +74,13 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateCommand<object> _addToFavoritesCommand;
         private readonly DelegateCommand<object> _deleteFromFavoritesCommand;
         private readonly DelegateCommand<object> _acceptCommand;
+        private readonly DelegateCommand<object> _restoreToOriginalLocationCommand;
+        private readonly DelegateCommand<object> _registerCommand;
+        private readonly DelegateCommand<object> _attachToTemplateCommand;
         /// <summary>
         /// The commands whose work this view does not hold yet (saving, e-mail, merger, printing,
-        /// reports, project import/export, registration, restore/discard): never enabled.
+        /// reports, project import/export, discarding sent changes, updating source files): never
+        /// enabled.
         /// </summary>
         private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
         private readonly ICommand _subscribeToChangesCommand;
@@ -128,6 +132,9 @@ namespace Welletec.Pilot.Client.Controls
             _addToFavoritesCommand = new DelegateCommand<object>(p => AddToFavorites(GetNodes(p)));
             _deleteFromFavoritesCommand = new DelegateCommand<object>(p => DeleteFromFavorites(GetNodes(p)));
             _acceptCommand = new DelegateCommand<object>(_ => { }, _ => false);
+            _restoreToOriginalLocationCommand = new DelegateCommand<object>(p => RestoreToOriginalLocation(GetNodes(p)), p => CanRestoreToOriginalLocation(GetNodes(p)));
+            _registerCommand = new DelegateCommand<object>(_ => Register(), _ => CanRegister());
+            _attachToTemplateCommand = new DelegateCommand<object>(AttachSelectionToTemplate, p => p is Template || p is TemplateValue);
             _subscribeToChangesCommand = new SubscribeToChangesCommand(() => GetStorageItems(SelectedNodes).Select(x => x.Id).ToArray(), _context);
             _unsubscribeToChangesCommand = new UnsubscribeToChangesCommand(() => SelectedNodes, _context);
             _updateBarcodeLabelsCommand = new UpdateBarcodeLabelsCommand(_context, () => SelectedNodes.OfType<IVersionableObjectNodeViewModel>(), _dialogService);
@@ -706,6 +713,68 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
+        /// Deleted objects go back from the recycle bin under the parent they were deleted from.
+        /// </summary>
+        public bool CanRestoreToOriginalLocation()
+        {
+            return CanRestoreToOriginalLocation(SelectedNodes);
+        }
+
+        private bool CanRestoreToOriginalLocation(INodeViewModel[] nodes)
+        {
+            var nodeList = (nodes ?? new INodeViewModel[0]).OfType<IObjectNodeViewModel>().ToList();
+            return nodeList.Any() && nodeList.All(n => n.IsDeleted && n.StorageItem.Source.ParentId != Guid.Empty);
+        }
+
+        private void RestoreToOriginalLocation(INodeViewModel[] nodes)
+        {
+            if (!CanRestoreToOriginalLocation(nodes))
+            {
+                return;
+            }
+            var modifier = _context.GetRepository().NewModifier();
+            foreach (var obj in GetStorageItems(nodes))
+            {
+                modifier.MoveFromRecycleBin(obj.Id, obj.Source.ParentId);
+            }
+            modifier.Apply();
+        }
+
+        /// <summary>
+        /// Registration gives the one selected object the numbers of its numerators.
+        /// </summary>
+        private bool CanRegister()
+        {
+            var items = GetStorageItems(SelectedNodes).ToList();
+            return items.Count == 1 && items[0].CalcAccess(_context.GetRepository()).HasFlag(AccessLevel.Edit);
+        }
+
+        private void Register()
+        {
+            if (!CanRegister())
+            {
+                return;
+            }
+            var modifier = _context.GetRepository().NewModifier();
+            modifier.EditObject(GetStorageItems(SelectedNodes).First().Id).RegisterNumerators();
+            modifier.Apply();
+        }
+
+        /// <summary>
+        /// The template menus hand the chosen template (or its value) as the parameter; the
+        /// selected objects become the new task's attachments.
+        /// </summary>
+        private void AttachSelectionToTemplate(object parameter)
+        {
+            var template = (parameter as Template)?.Value ?? parameter as TemplateValue;
+            if (template == null)
+            {
+                return;
+            }
+            AttachToTemplate(_viewModelContext, template, GetStorageItems(SelectedNodes), null);
+        }
+
+        /// <summary>
         /// Opens the new task or workflow of the template with the given objects and the objects of
         /// the given drive paths as its attachments.
         /// </summary>
@@ -876,10 +945,10 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand CreateObjectChatCommand => _createObjectChatCommand;
         public ICommand AttachToSimpleTaskCommand => _attachToSimpleTaskCommand;
         public ICommand AttachToWorkflowCommand => _attachToWorkflowCommand;
-        public ICommand AttachToTemplateCommand => _notWrittenCommand;
-        public ICommand RestoreToOriginalLocationCommand => _notWrittenCommand;
+        public ICommand AttachToTemplateCommand => _attachToTemplateCommand;
+        public ICommand RestoreToOriginalLocationCommand => _restoreToOriginalLocationCommand;
         public ICommand DiscardSentCommand => _notWrittenCommand;
-        public ICommand RegisterCommand => _notWrittenCommand;
+        public ICommand RegisterCommand => _registerCommand;
 
         public bool IsEnterprise() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsEnterprise;
         public bool IsBim() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsThreeDStorage;
