@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
             if (source.Type.IsWorkflowType())
                 return new NextTaskWorkflowNode(source, _viewModelContext, taskDetailsOwner, this, filterController, true, horizontalIndents);
 
-            return new NextTaskTreeNode(source, _viewModelContext, taskDetailsOwner, this, horizontalIndents, filterController, true);
+            return new NextTaskNode(source, _viewModelContext, taskDetailsOwner, this, horizontalIndents, filterController, true);
         }
     }
 }

@@ -11,7 +11,8 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders
     /// <summary>
     /// Shows the children of a task node's object as nodes below it: nodes whose object is no
     /// longer a child are disposed and dropped, and the new children are loaded and added through
-    /// the factory, in the order the object lists them, one indent step deeper than the owner.
+    /// the factory, in the order the object lists them, one indent step deeper than the owner; an
+    /// owner that watches its children is subscribed to their objects.
     /// The root node (no object) and nodes made without a factory have no children to load.
     /// </summary>
     internal class SubTasksLoader : ISubTasksLoader
@@ -22,6 +23,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders
         private readonly ITaskNodeFactory _taskNodeFactory;
         private readonly ITaskFilterController _filterController;
         private int _reloadVersion;
+        private List<Guid> _watchedIds = new List<Guid>();
 
         public SubTasksLoader(ISubTaskOwner owner, IViewModelContext viewModelContext, INextTaskDetailsOwner taskDetailsOwner,
             ITaskNodeFactory taskNodeFactory, ITaskFilterController filterController)
@@ -39,6 +41,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders
                 return;
 
             var childIds = _owner.StorageItem.Children.Select(x => x.ObjectId).ToList();
+            WatchChildren(childIds);
             var children = (IList)_owner.Children;
             foreach (var stale in _owner.Children.OfType<ClientCore.INextTaskTreeNode>().Where(x => !childIds.Contains(x.StorageItem.Id)).ToList())
             {
@@ -72,6 +75,21 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders
                     children.Add(_taskNodeFactory.CreateNode(child, _taskDetailsOwner, _filterController, indents));
                 }
             });
+        }
+
+        /// <summary>
+        /// A watching owner is subscribed to its current children's objects, and unsubscribed from
+        /// those that are no longer its children.
+        /// </summary>
+        private void WatchChildren(List<Guid> childIds)
+        {
+            if (!(_owner is IChildWatcher watcher))
+                return;
+
+            var repository = _viewModelContext.Context.GetRepository();
+            repository.Unsubscribe(_watchedIds.Except(childIds).ToList(), watcher);
+            repository.Subscribe(childIds.Except(_watchedIds).ToList(), watcher);
+            _watchedIds = childIds;
         }
     }
 }
