@@ -3,6 +3,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Tasks.TaskTemplates;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 

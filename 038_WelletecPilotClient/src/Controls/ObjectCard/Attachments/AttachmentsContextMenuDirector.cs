@@ -50,7 +50,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
         /// Builds the menu from the selection attached to the target. With nothing selected, only
         /// add commands are offered, and only when editable.
         /// </summary>
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var selectedAttachments = GetSelectedAttachments(target);
             var attachmentsManager = GetAttachmentsManager(target);
