@@ -56,6 +56,12 @@ namespace Welletec.Pilot.Client
         void OpenFolderInExplorer(string pathToOpen);
         void ShowProjectsExplorer(IEnumerable<string> fileNames);
         void SetLastPipeCommand(string lastPipeCommand);
+        void ShowAboutDialog(LicenseExternalData licenseDataEx, DialogShowMode mode);
+        void ShowHelp();
+        void ShowClientOptionsDialog(IClientSettingsService clientSettingsService, IClientConnectionInfoProvider clientConnectionInfo);
+        void ShowCommonSettingsDialog(IContextWrapper context, IExtensionsService extensionsService);
+        void ShowExtensionsExplorer();
+        void ShowUserProfileWindow(UserProfile.UserProfileViewModel viewModel);
 
         void ShowObjectPropertiesDialog(IObject obj, bool showDocumentPreview);
         void ShowObjectPropertiesDialog(IObject obj, ISelectNode nodeSelector, bool showDocumentPreview);

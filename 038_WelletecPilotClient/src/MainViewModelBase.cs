@@ -366,11 +366,12 @@ namespace Welletec.Pilot.Client
             _context.BreakConnection();
         }
 
+        /// <summary>
+        /// The connection broke: the window's connection panel shows the error.
+        /// </summary>
         public void NotifyOffline(Exception error)
         {
             Error = error;
-            if (error != null)
-                _dialogService.ShowConnectionErrorDialog(this);
         }
 
         public void OnAccessDeniedException(string message)

@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Services.BarcodeSearchService;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ClientCore.ObjectCard.UserState;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Search;

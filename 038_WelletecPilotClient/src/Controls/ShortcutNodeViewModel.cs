@@ -7,6 +7,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.TasksNext.Agreement;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
+using Welletec.Pilot.ClientCore.ObjectCard.UserState;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;

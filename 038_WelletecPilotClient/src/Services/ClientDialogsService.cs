@@ -17,6 +17,7 @@ using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Hardcodet.Wpf.TaskbarNotification;
 using J2N.Collections.ObjectModel;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Services
 {

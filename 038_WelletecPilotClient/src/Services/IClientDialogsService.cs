@@ -8,6 +8,7 @@ namespace Welletec.Pilot.Client.Services
     using Hardcodet.Wpf.TaskbarNotification;
     using VisualElements.Controls;
     using VisualElements.Dialogs;
+    using Welletec.Pilot.Controls.Dialogs.DialogService;
 
     /// <summary>
     /// Opens client dialogs; selectors return the chosen items, and options default to null.

@@ -13,6 +13,7 @@ using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.TasksNext.Search;
+using Welletec.Pilot.Client.TasksNext.TaskFilters.CommonSettings;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

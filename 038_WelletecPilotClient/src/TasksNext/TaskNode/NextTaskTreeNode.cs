@@ -8,6 +8,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using global::Welletec.Pilot.Theme.Controls;
     using global::Welletec.Pilot.Client.TasksNext.TasksListBase;
     using global::Welletec.Pilot.ClientCore;
+    using global::Welletec.Pilot.ClientCore.ObjectCard.UserState;
     using global::Welletec.Pilot.Client.Tools;
     using global::Welletec.Pilot.DataClasses;
     using NetTools;
@@ -19,6 +20,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using System.Linq;
     using System.Windows.Media;
     using global::Welletec.Pilot.ProjectionsRepository;
+    using global::Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders;
     using global::Welletec.Pilot.Core;
     using global::Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
     using global::Welletec.Pilot.ClientCore.ObjectCard.ElementBook;

@@ -20,7 +20,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Controls.ObjContextMenu.MenuItems;
-using DialogOptions = Welletec.Pilot.VisualElements.Dialogs.DialogOptions;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Welletec.Pilot.XpsRender.Compare;
 
 namespace Welletec.Pilot.Client.Xps.Compare

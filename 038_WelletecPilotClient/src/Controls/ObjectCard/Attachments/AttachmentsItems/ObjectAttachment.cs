@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
+using Welletec.Pilot.ClientCore.ObjectCard.UserState;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems
