@@ -19,6 +19,8 @@ using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;
+using Welletec.Pilot.XpsRender;
+using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.SDK;
@@ -30,7 +32,7 @@ namespace Welletec.Pilot.Client
     /// version, with a tab title that follows the selection or the open folder. The viewer's
     /// commands (zoom, graphic layer, annotations filter) go to the document shown.
     /// </summary>
-    public class DocumentExplorerViewModel : PropertyChangedBase, ITabContentVewModel, IDocumentExplorerTab, IDocumentObservable
+    public class DocumentExplorerViewModel : PropertyChangedBase, ITabContentVewModel, IDocumentExplorerTab, IDocumentObservable, IDocumentExplorer
     {
         private readonly IContextWrapper _context;
         private readonly ITabTitleChangeProvider _titleChangeProvider;
@@ -38,6 +40,7 @@ namespace Welletec.Pilot.Client
         private readonly TabDocumentPreviewModel _documentPreviewModel;
         private IVersionableObjectNodeViewModel _selectedNode;
         private PreviewModelObserver _previewObserver;
+        private ScrollPosition _pendingScrollPosition;
 
         public DocumentExplorerViewModel(IContextWrapper context,
             IViewModelContext viewModelContext,
@@ -95,9 +98,34 @@ namespace Welletec.Pilot.Client
             return files.FirstOrDefault(f => f.Name.IsSupportedDocument());
         }
 
-        public void ShowNode(NavigationTarget target, bool openIt)
+        /// <summary>
+        /// A scroll position given here is where the document opens once it is shown.
+        /// </summary>
+        public void ShowNode(NavigationTarget target, bool openIt, ScrollPosition scrollPosition = null)
         {
+            _pendingScrollPosition = scrollPosition;
             _objectListViewerViewModel.ShowNode(target, openIt);
+        }
+
+        public void NavigateTo(NavigationNodeItem item, ScrollPosition scrollPosition)
+        {
+            _pendingScrollPosition = scrollPosition;
+            _objectListViewerViewModel.NavigateTo(item);
+        }
+
+        public void ClearSelection()
+        {
+            _objectListViewerViewModel.ClearSelection();
+        }
+
+        /// <summary>
+        /// The window the explorer is shown in (the application's main window), for dialogs and the
+        /// fullscreen viewer it owns.
+        /// </summary>
+        public IntPtr GetWindowHandle()
+        {
+            var window = System.Windows.Application.Current?.MainWindow;
+            return window == null ? IntPtr.Zero : new System.Windows.Interop.WindowInteropHelper(window).Handle;
         }
 
         #region Viewer
@@ -273,6 +301,11 @@ namespace Welletec.Pilot.Client
                 return;
             }
             _documentPreviewModel.DisplayFiles(node.CurrentFiles, node.CurrentVersionedObject, null, node.IsActualSelected, node.IsReadOnly);
+            if (_pendingScrollPosition != null)
+            {
+                _previewObserver.PreviewModel?.PresetScrollPosition(_pendingScrollPosition);
+                _pendingScrollPosition = null;
+            }
         }
 
         /// <summary>
