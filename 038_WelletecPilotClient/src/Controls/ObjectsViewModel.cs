@@ -29,7 +29,7 @@ using Microsoft.Practices.Prism.Commands;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
-using IFeatureService = Welletec.Pilot.ClientCore.IFeatureService;
+using IFeatureService = Welletec.Pilot.Client.Services.FeatureService.IFeatureService;
 
 namespace Welletec.Pilot.Client.Controls
 {
@@ -950,6 +950,10 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand DiscardSentCommand => _notWrittenCommand;
         public ICommand RegisterCommand => _registerCommand;
 
+        /// <summary>
+        /// The product the client runs as: the program registers its feature service (Enterprise,
+        /// 3D-Storage, ...) in the container.
+        /// </summary>
         public bool IsEnterprise() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsEnterprise;
         public bool IsBim() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsThreeDStorage;
         public bool IsEcm() => ClientFeatures == ClientFeatures.ECM;
