@@ -235,7 +235,7 @@ namespace Welletec.Pilot.Client.Controls
             LoadObject(repository, _viewModelContext.ConnectionListener, _dialogService.UiThreadDispatcher, target.ObjectId, obj =>
             {
                 var result = NavigationProvider.CanShowObject(obj);
-                if (result != NodeNavigationValidationResult.Success)
+                if (result != NodeNavigationValidationResult.Ok)
                 {
                     if (!muteNavigationErros)
                     {
