@@ -27,7 +27,6 @@ namespace Welletec.Pilot.Client.Controls
         private IObject _storageItem;
         private List<FileSnapshotViewModel> _allSnapshots;
         private List<FileSnapshotViewModel> _fileSnapshots;
-        private FileSnapshotViewModel _selectedSnapshot;
         private bool _isVisible;
 
         public event EventHandler SelectedSnapshotChanged;
@@ -80,33 +79,32 @@ namespace Welletec.Pilot.Client.Controls
             }
         }
 
+        /// <summary>
+        /// The chosen version is the checked one (the versions list shows them as radio buttons of
+        /// one group); the actual one is checked at first.
+        /// </summary>
         public FileSnapshotViewModel SelectedSnapshot
         {
-            get { return _selectedSnapshot; }
+            get { return FileSnapshots.FirstOrDefault(s => s.IsChecked); }
             set
             {
-                if (_selectedSnapshot == value)
+                if (value == null || value.IsChecked)
                 {
                     return;
                 }
-                _selectedSnapshot = value;
-                NotifyOfPropertyChange(nameof(SelectedSnapshot));
-                NotifyOfPropertyChange(nameof(IsActualSelected));
-                NotifyOfPropertyChange(nameof(CurrentFiles));
-                _makeActualCommand.RaiseCanExecuteChanged();
-                SelectedSnapshotChanged?.Invoke(this, EventArgs.Empty);
+                value.IsChecked = true;
             }
         }
 
         /// <summary>
         /// Nothing chosen counts as the actual version.
         /// </summary>
-        public bool IsActualSelected => _selectedSnapshot == null || _selectedSnapshot.IsActual;
+        public bool IsActualSelected => SelectedSnapshot == null || SelectedSnapshot.IsActual;
 
         /// <summary>
         /// The files of the chosen version; of the actual snapshot while it is the one chosen.
         /// </summary>
-        public IEnumerable<INFile> CurrentFiles => IsActualSelected ? _storageItem.ActualFileSnapshot.Files : _selectedSnapshot.Files;
+        public IEnumerable<INFile> CurrentFiles => IsActualSelected ? _storageItem.ActualFileSnapshot.Files : SelectedSnapshot.Files;
 
         public IObject CurrentVersionedObject => _storageItem;
 
@@ -138,8 +136,9 @@ namespace Welletec.Pilot.Client.Controls
         /// </summary>
         public void FilterSnapshots()
         {
+            var selected = _allSnapshots?.FirstOrDefault(s => s.IsChecked);
             FilterSnapshotsCore();
-            if (_selectedSnapshot != null && !_fileSnapshots.Contains(_selectedSnapshot))
+            if (selected != null && !_fileSnapshots.Contains(selected))
             {
                 RestoreActualVersion();
             }
@@ -152,11 +151,15 @@ namespace Welletec.Pilot.Client.Controls
         /// </summary>
         public void Update(IObject storageItem)
         {
-            var selectedDate = _selectedSnapshot != null && !_selectedSnapshot.IsActual ? _selectedSnapshot.DateUtc : (DateTime?)null;
+            var selected = _allSnapshots?.FirstOrDefault(s => s.IsChecked && !s.IsActual);
             _storageItem = storageItem;
             _allSnapshots = null;
             FilterSnapshotsCore();
-            _selectedSnapshot = selectedDate.HasValue ? _fileSnapshots.FirstOrDefault(s => !s.IsActual && s.DateUtc == selectedDate.Value) : null;
+            var stillStanding = selected == null ? null : _fileSnapshots.FirstOrDefault(s => !s.IsActual && s.DateUtc == selected.DateUtc);
+            if (stillStanding != null)
+            {
+                stillStanding.IsChecked = true;
+            }
             NotifyOfAllPropertiesChanged();
         }
 
@@ -189,13 +192,20 @@ namespace Welletec.Pilot.Client.Controls
             var result = new List<FileSnapshotViewModel>();
             if (_storageItem.ActualFileSnapshot != null)
             {
-                result.Add(new FileSnapshotViewModel(this, _storageItem.ActualFileSnapshot, repository, context, dispatcher, _storageItem, groupId, connectionListener, true));
+                result.Add(new FileSnapshotViewModel(this, _storageItem.ActualFileSnapshot, repository, context, dispatcher, _storageItem, groupId, connectionListener, true)
+                {
+                    IsChecked = true
+                });
             }
             if (_storageItem.PreviousFileSnapshots != null)
             {
                 result.AddRange(_storageItem.PreviousFileSnapshots
                     .OrderByDescending(s => s.Created)
                     .Select(s => new FileSnapshotViewModel(this, s, repository, context, dispatcher, _storageItem, groupId, connectionListener)));
+            }
+            foreach (var snapshot in result)
+            {
+                snapshot.PropertyChanged += OnSnapshotPropertyChanged;
             }
 
             // Numbered from the oldest version, which is number 1.
@@ -209,7 +219,7 @@ namespace Welletec.Pilot.Client.Controls
 
         private bool CanMakeActual(FileSnapshotViewModel snapshot)
         {
-            var item = snapshot ?? _selectedSnapshot;
+            var item = snapshot ?? SelectedSnapshot;
             return item != null && !item.IsActual && !item.IsDeleted;
         }
 
@@ -219,7 +229,7 @@ namespace Welletec.Pilot.Client.Controls
         /// </summary>
         private void MakeActual(FileSnapshotViewModel snapshot)
         {
-            var item = snapshot ?? _selectedSnapshot;
+            var item = snapshot ?? SelectedSnapshot;
             if (!CanMakeActual(item))
             {
                 return;
@@ -228,7 +238,27 @@ namespace Welletec.Pilot.Client.Controls
             var modifier = _viewModelContext.Context.GetRepository().NewModifier();
             modifier.EditObject(_storageItem.Id).MakeSnapshotActual(item.Reason, item.Files.Select(f => f.Dto));
             modifier.Apply();
-            SelectedSnapshot = null;
+        }
+
+        /// <summary>
+        /// Checking a version unchecks the others and tells the node which files it shows now.
+        /// </summary>
+        private void OnSnapshotPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            var snapshot = (FileSnapshotViewModel)sender;
+            if (e.PropertyName != nameof(FileSnapshotViewModel.IsChecked) || !snapshot.IsChecked)
+            {
+                return;
+            }
+            foreach (var other in _allSnapshots.Where(s => !ReferenceEquals(s, snapshot) && s.IsChecked))
+            {
+                other.IsChecked = false;
+            }
+            NotifyOfPropertyChange(nameof(SelectedSnapshot));
+            NotifyOfPropertyChange(nameof(IsActualSelected));
+            NotifyOfPropertyChange(nameof(CurrentFiles));
+            _makeActualCommand.RaiseCanExecuteChanged();
+            SelectedSnapshotChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

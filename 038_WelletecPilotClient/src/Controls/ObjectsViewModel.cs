@@ -429,7 +429,7 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
-        /// The selected objects' ids go to the clipboard; a cut also marks the nodes until they are
+        /// The selected objects go to the clipboard; a cut also marks the nodes until they are
         /// pasted.
         /// </summary>
         protected virtual void Copy()
@@ -452,10 +452,10 @@ namespace Welletec.Pilot.Client.Controls
             }
             _cutNodes = new List<NodeViewModel>();
 
+            // The clipboard gets the objects' ids (a shortcut's target) under the copied nodes'
+            // format, and their Pilot links for other programs.
             var nodes = SelectedNodes.OfType<IObjectNodeViewModel>().ToList();
-            var ids = new ArrayList(nodes.Select(n => n.StorageItem.Id).ToList());
-            var data = ClipboardCopyObjectLink.CopyObjectToClipboard(nodes, _context);
-            data.SetData(CopiedNodesDataTypeName, ids);
+            var data = ClipboardCopyObjectLink.CopyObjectToClipboard(nodes, CopiedNodesDataTypeName, _context);
             ClipboardHandler.SetDataObject(data);
 
             if (cut)
@@ -885,7 +885,7 @@ namespace Welletec.Pilot.Client.Controls
             var storage = _viewModelContext.PilotStorage;
             if (string.IsNullOrEmpty(storage.GetStoragePath(node.StorageItem.Id)))
             {
-                storage.Mount(node.StorageItem.Id, MountTarget.Document, new List<Guid>(), DateTime.MinValue);
+                storage.Mount(node.StorageItem.Id, Welletec.Pilot.VirtualFileSystem.MountTarget.Document, new List<Guid>(), DateTime.MinValue);
             }
             return storage.PathExists(node.StorageItem.Id);
         }
