@@ -32,7 +32,7 @@ namespace Welletec.Pilot.Client.Controls
     /// the node's sort order), its versions, user states and element book links. It follows the
     /// object's changes and the sort chosen for it.
     /// </summary>
-    public class ObjectNodeViewModel : NodeViewModel, IVersionableObjectNodeViewModel, IChildrenLoaderListener, IObjectsListener, IDispatchingListener, INodeSortingListener
+    public class ObjectNodeViewModel : NodeViewModel, IVersionableObjectNodeViewModel, IChildrenLoaderListener, IObjectsListener, IDispatchingListener, ProjectionsRepository.INodeSortingListener
     {
         protected IObject _storageItem;
         protected readonly IProjectionsRepository _repository;
@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Client.Controls
         protected readonly IList<IObject> _filteredChildren = new List<IObject>();
 
         private readonly NodeViewModel _realNode;
-        private readonly INodeSortingService _sortingService;
+        private readonly ProjectionsRepository.INodeSortingService _sortingService;
         private ObjectVersionsViewModel _objectVersionsViewModel;
         private ObservableCollection<UserStateItem> _userStates;
         private ObservableCollection<ElementBookLinkItem> _elementBookLinks;
