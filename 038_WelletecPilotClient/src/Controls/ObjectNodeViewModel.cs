@@ -134,7 +134,7 @@ namespace Welletec.Pilot.Client.Controls
 
         public ObjectState State => _storageItem.StateInfo.State;
 
-        public bool CanCreate => AccessLevel.HasFlag(AccessLevel.CreateObjects);
+        public bool CanCreate => AccessLevel.HasFlag(AccessLevel.Create);
 
         public string CreatorDisplayName => ListViewVersionCreatedItemConverter.Convert(_storageItem, _repository);
 

@@ -236,7 +236,7 @@ namespace Welletec.Pilot.Client.Controls
             }
 
             var modifier = _viewModelContext.Context.GetRepository().NewModifier();
-            modifier.EditObject(_storageItem.Id).MakeSnapshotActual(item.Reason, item.Files.Select(f => f.Dto));
+            modifier.EditObject(_storageItem.Id).MakeSnapshotActual(item.Reason, item.Files.Select(f => f.Dto), item.DateUtc);
             modifier.Apply();
         }
 

@@ -534,7 +534,7 @@ namespace Welletec.Pilot.Client.Controls
                     builder.SetAttributes(obj.Attributes);
                     foreach (var file in obj.ActualFileSnapshot.Files)
                     {
-                        builder.AddExistingFile(file.Dto, _context.GetFileStorage());
+                        builder.AddExistingFile(file.Dto);
                     }
                 }
             }
