@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -94,7 +95,7 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateStorageCommand _attachToWorkflowCommand;
         private ObjectsContextMenuBase _contextMenu;
         private NodeViewModel _rootItem;
-        private List<ExtensionInputBinding> _extensionInputBindings;
+        private ObservableCollection<ExtensionInputBinding> _extensionInputBindings;
 
         public event EventHandler<SelectedNodesChangedEventArgs> SelectedNodesChanged;
         public event EventHandler<UiSearchStringChangedEventArgs> UiSearchStringChanged;
@@ -834,7 +835,12 @@ namespace Welletec.Pilot.Client.Controls
             return new List<ExtensionInputBinding>();
         }
 
-        public List<ExtensionInputBinding> ExtensionInputBindings => _extensionInputBindings ?? (_extensionInputBindings = GetExtensionInputBindings());
+        /// <summary>
+        /// The plug-ins' hot keys for the view's input bindings (the ExtensionInputBindings.Bindings
+        /// attached property takes this collection); each runs ExecuteExtensionCommand with its id.
+        /// </summary>
+        public ObservableCollection<ExtensionInputBinding> ExtensionInputBindings =>
+            _extensionInputBindings ?? (_extensionInputBindings = new ObservableCollection<ExtensionInputBinding>(GetExtensionInputBindings()));
 
         protected virtual void ExecuteExtensionCommand(string commandId)
         {
