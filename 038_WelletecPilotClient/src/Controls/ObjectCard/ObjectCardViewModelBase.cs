@@ -38,7 +38,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard
         private string _createdAuthor;
 
         public event EventHandler<ValueChangedEventArgs> AttributeValueChanged;
-        public event EventHandler ValuesChanged;
+        public event EventHandler<EventArgs> ValuesChanged;
         public event EventHandler IsValidInputChanged;
 
         protected ObjectCardViewModelBase(IObjectCardViewModelContext viewModelContext)
