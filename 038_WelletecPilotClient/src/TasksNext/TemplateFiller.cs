@@ -195,10 +195,9 @@ namespace Welletec.Pilot.Client.TasksNext
             foreach (var subfolder in folder.Subfolders.Values)
             {
                 var current = subfolder;
-                builder.AddMenuItem("tbiTemplateFolder" + count++)
-                    .WithHeader(current.Name)
-                    .WithIcon(Icons.Instance.FolderIcon)
-                    .SubmenuRequested += (s, e) => AddFolder(e.Builder, current, repository, command);
+                var item = builder.AddMenuItem("tbiTemplateFolder" + count++);
+                item.WithHeader(current.Name).WithIcon(Icons.Instance.FolderIcon);
+                item.SubmenuRequested += (s, e) => AddFolder(e.Builder, current, repository, command);
             }
 
             foreach (var template in folder.Templates)

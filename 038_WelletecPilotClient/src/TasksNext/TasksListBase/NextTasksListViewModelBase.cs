@@ -342,8 +342,7 @@ namespace Welletec.Pilot.Client.TasksNext.TasksListBase
             if (workflow == null || !workflow.Type.IsWorkflowType())
                 return;
 
-            var parent = workflow.ParentId == Guid.Empty ? null : Repository.GetObject(workflow.ParentId);
-            Show(new WorkflowDialogViewModel(workflow, parent, _viewModelContext, this));
+            Show(new WorkflowDialogViewModel(workflow, workflow.Parent, _viewModelContext, this));
         }
 
         private bool CanEditWorkflow()
