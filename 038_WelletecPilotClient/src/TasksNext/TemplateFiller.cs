@@ -8,8 +8,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.Client.TasksNext.Dialogs;
-using Welletec.Pilot.Client.TasksNext.TasksListBase;
 using ITaskTemplatesProvider = Welletec.Pilot.ProjectionsRepository.ITaskTemplatesProvider;
 
 namespace Welletec.Pilot.Client.TasksNext
@@ -18,16 +16,13 @@ namespace Welletec.Pilot.Client.TasksNext
     /// Task templates: their folder tree for menus, the objects a template holds (the task or
     /// workflow, its stages and their tasks, each a change of the template), and filling a new task
     /// or workflow dialog from a template. A template menu item runs the given command with the
-    /// template's value as its parameter.
+    /// template's value as its parameter; every template of a folder is listed (the drive's menu
+    /// ends a full level in the template picker, but the picker over a folder,
+    /// TaskTemplatesManagementViewModel(context, folder), stands in no part). Filling a dialog
+    /// from a template is in TemplateFiller.Fill.cs.
     /// </summary>
-    internal static class TemplateFiller
+    internal static partial class TemplateFiller
     {
-        /// <summary>
-        /// More entries than this on one menu level end in an item that opens the templates of
-        /// that folder in the template picker.
-        /// </summary>
-        private const int MAX_MENU_ITEMS_COUNT = 7;
-
         /// <summary>
         /// Sorts the templates into folders by their path; folders are sorted by name, templates
         /// keep their order.
@@ -56,7 +51,7 @@ namespace Welletec.Pilot.Client.TasksNext
 
         /// <summary>
         /// Adds the templates of the types the filter accepts to a context menu, one submenu a
-        /// folder.
+        /// folder. The context is taken in the form the callers pass it; listing needs none.
         /// </summary>
         public static void AddTaskTemplates(IContextMenuBuilder menu, ITaskTemplatesProvider templatesProvider, IProjectionsRepository repository,
             Predicate<INType> typeFilter, IViewModelContext viewModelContext, ICommand command)
@@ -66,12 +61,12 @@ namespace Welletec.Pilot.Client.TasksNext
                 return;
 
             menu.AddSeparator();
-            AddFolder(menu, tree, repository, viewModelContext, command);
+            AddFolder(menu, tree, repository, command);
         }
 
         /// <summary>
         /// Adds the templates of the types the filter accepts to a toolbar menu, one submenu a
-        /// folder.
+        /// folder. The context is taken in the form the callers pass it; listing needs none.
         /// </summary>
         public static void AddTaskTemplates(IToolbarBuilder builder, ITaskTemplatesProvider templatesProvider, IProjectionsRepository repository,
             Predicate<INType> typeFilter, IViewModelContext viewModelContext, ICommand command)
@@ -108,80 +103,21 @@ namespace Welletec.Pilot.Client.TasksNext
                 .ToList();
         }
 
-        /// <summary>
-        /// Fills a new task's card from the template's task (its attributes but the excluded ones)
-        /// and attaches the template's attachments.
-        /// </summary>
-        public static void Fill(TemplateValue template, CreateNextTaskDialogViewModel viewModel, HashSet<string> excludedAttributes)
-        {
-            var root = GetRoot(template);
-            if (root == null)
-                return;
-
-            FillCard(viewModel.ObjectCardViewModel, root, excludedAttributes);
-            var attachments = GetAttachments(root).ToList();
-            if (attachments.Any())
-                viewModel.AttachmentsManager.LoadAttachments(attachments);
-        }
-
-        /// <summary>
-        /// Fills a new workflow's card from the template's workflow (its attributes but the
-        /// excluded ones) and attaches the template's attachments.
-        /// </summary>
-        public static void Fill(TemplateValue template, WorkflowDialogViewModel viewModel, HashSet<string> excludedAttributes)
-        {
-            var root = GetRoot(template);
-            if (root == null)
-                return;
-
-            FillCard(viewModel.WorkflowCardViewModel, root, excludedAttributes);
-            var attachments = GetAttachments(root).ToList();
-            if (attachments.Any())
-                viewModel.SetAttachments(attachments);
-        }
-
-        /// <summary>
-        /// The template's own task or workflow: the new object of its type.
-        /// </summary>
-        private static DObject GetRoot(TemplateValue template)
-        {
-            return template.Changes.FirstOrDefault(x => x.New != null && x.New.TypeId == template.TypeId)?.New;
-        }
-
-        private static void FillCard(ObjectCardViewModel card, DObject item, HashSet<string> excludedAttributes)
-        {
-            foreach (var attribute in item.Attributes)
-            {
-                if (excludedAttributes.Contains(attribute.Key))
-                    continue;
-
-                card.SetAutoFillValue(attribute.Key, attribute.Value?.Value);
-            }
-            card.OnFinalizeFillingFromTemplate(item);
-        }
-
-        private static void AddFolder(IContextMenuBuilder menu, TemplateFolder folder, IProjectionsRepository repository,
-            IViewModelContext viewModelContext, ICommand command)
+        private static void AddFolder(IContextMenuBuilder menu, TemplateFolder folder, IProjectionsRepository repository, ICommand command)
         {
             var count = 0;
             foreach (var subfolder in folder.Subfolders.Values)
             {
-                if (AddMoreItem(menu, folder, viewModelContext, command, count++))
-                    return;
-
-                var submenu = menu.AddItem("miTemplateFolder" + count)
+                var submenu = menu.AddItem("miTemplateFolder" + count++)
                     .WithHeader(subfolder.Name)
                     .WithIcon(Icons.Instance.FolderIcon)
                     .CreateSubMenu();
-                AddFolder(submenu, subfolder, repository, viewModelContext, command);
+                AddFolder(submenu, subfolder, repository, command);
             }
 
             foreach (var template in folder.Templates)
             {
-                if (AddMoreItem(menu, folder, viewModelContext, command, count++))
-                    return;
-
-                menu.AddItem("miTemplate" + count)
+                menu.AddItem("miTemplate" + count++)
                     .WithHeader(template.Name)
                     .WithIcon(TypeIconConverter.Convert(repository.GetType(template.Value.TypeId), repository.GetMetadataVersion()))
                     .WithCommand(command)
@@ -208,23 +144,6 @@ namespace Welletec.Pilot.Client.TasksNext
                     .WithCommand(command)
                     .WithCommandParameter(template.Value);
             }
-        }
-
-        /// <summary>
-        /// Once a level is full, its last item opens the folder's templates in the template
-        /// picker, and the chosen template runs the command.
-        /// </summary>
-        private static bool AddMoreItem(IContextMenuBuilder menu, TemplateFolder folder, IViewModelContext viewModelContext, ICommand command, int count)
-        {
-            if (count < MAX_MENU_ITEMS_COUNT)
-                return false;
-
-            menu.AddSeparator();
-            menu.AddMoreItem("miMoreTemplates")
-                .WithHeader(Properties.Resources.MoreTemplatesToSelectCommand)
-                .WithCommand(new CommandWithTemplateSelection())
-                .WithCommandParameter(new CommandWithTemplateSelectionParam(folder, viewModelContext, command));
-            return true;
         }
     }
 }
