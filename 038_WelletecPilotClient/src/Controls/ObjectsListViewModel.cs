@@ -38,6 +38,7 @@ using System.Windows.Threading;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using Welletec.Pilot.Client.Search.Tools;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.TasksNext.Templates;
 using Welletec.Pilot.VisualElements.Controls;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.ReportExplorer
 {

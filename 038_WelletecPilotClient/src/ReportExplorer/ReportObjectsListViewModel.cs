@@ -14,6 +14,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.SDK.Reports;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.ReportExplorer
 {

@@ -13,6 +13,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Windows;
 using System.Windows.Input;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Controls.NavigationTreeView
 {

@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Client.Controls.ListView.Filters;
 using Welletec.Pilot.VisualElements.Controls;
 using System.Windows.Input;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Controls.ObjContextMenu
 {

@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
     /// </summary>
     public interface ITaskTemplateViewModel
     {
-        ITaskTemplatesProvider TaskTemplatesProvider { get; }
+        ProjectionsRepository.ITaskTemplatesProvider TaskTemplatesProvider { get; }
         IProjectionsRepository Repository { get; }
         IViewModelContext ViewModelContext { get; }
     }
