@@ -1,6 +1,4 @@
 using Welletec.Pilot.Client.Controls;
-using Welletec.Pilot.Client.ObjectNavigation;
-using Welletec.Pilot.Client.Searching;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView
 {
     class LinkedObjectsContextMenuDirector : AttachmentsContextMenuDirector
     {
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var attachments = GetSelectedAttachments(target);
             var attachmentsManager = GetAttachmentsManager(target);

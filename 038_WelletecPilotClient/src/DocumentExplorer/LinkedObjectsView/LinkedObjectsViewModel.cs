@@ -25,6 +25,7 @@ using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.Client.Dialogs;
 using Welletec.Pilot.Client.Reports;
 using Welletec.Pilot.Theme;

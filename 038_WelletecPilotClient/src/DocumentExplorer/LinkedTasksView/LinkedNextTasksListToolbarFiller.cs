@@ -6,6 +6,7 @@ using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.VisualElements.Tools;
+using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
 
 namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 {

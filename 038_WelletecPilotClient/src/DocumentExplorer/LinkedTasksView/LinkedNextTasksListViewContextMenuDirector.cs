@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             throw new NotImplementedException();
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Only the task viewer model offers the create, transition and link commands; for
             // other models the menu stays empty.

@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
         /// shown and the method returns early, so transitions and plug-in items never appear on an
         /// empty selection.
         /// </summary>
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             if (ViewModel.SelectedNodes.Count == 0 && ViewModel.CanCreateNewTask)
             {
