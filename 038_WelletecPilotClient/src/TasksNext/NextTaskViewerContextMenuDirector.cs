@@ -46,7 +46,7 @@ namespace Welletec.Pilot.Client.TasksNext
             throw new NotImplementedException();
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Only the task viewer's own view model gets a menu; other list view models give an
             // empty menu.

@@ -21,6 +21,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
+using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
 using Welletec.Pilot.ClientCore;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.PluginLoader.ClientHost.Toolbar;
