@@ -4,6 +4,7 @@ namespace Welletec.Pilot.Client.Services
     using System.Collections.Generic;
     using DataClasses;
     using Welletec.Pilot.Client.TasksNext.TaskNode;
+    using INextTaskTreeNode = global::Welletec.Pilot.ClientCore.INextTaskTreeNode;
     using global::Welletec.Pilot.SDK.TaskTemplates;
     using Hardcodet.Wpf.TaskbarNotification;
     using VisualElements.Controls;
