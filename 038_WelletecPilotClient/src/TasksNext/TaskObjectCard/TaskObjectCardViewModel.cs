@@ -12,7 +12,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.ClientCore.ObjectCard.Tools;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Dialogs;
 using Welletec.Pilot.Client.TasksNext.Dialogs;

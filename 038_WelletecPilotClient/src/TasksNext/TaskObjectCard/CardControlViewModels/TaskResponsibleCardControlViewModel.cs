@@ -12,7 +12,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.Tools;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard.CardControlViewModels
