@@ -11,13 +11,13 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.SDK.Controls;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.SDK.TaskTemplates;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Hardcodet.Wpf.TaskbarNotification;
 using J2N.Collections.ObjectModel;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Services
 {

@@ -21,10 +21,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using System.Windows.Media;
     using global::Welletec.Pilot.ProjectionsRepository;
     using global::Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders;
-    using global::Welletec.Pilot.Client.TasksNext.Search.FilterItems;
     using global::Welletec.Pilot.Core;
-    using global::Welletec.Pilot.Client.Controls.MessageBoxes;
-    using global::Welletec.Pilot.VisualElements.Command;
     using global::Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
     using global::Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
 
