@@ -28,5 +28,14 @@ namespace Welletec.Pilot.Client.TasksNext
         /// IsGroupingEnabled shows whether grouping is available.
         /// </summary>
         ICommand GroupCommand { get; }
+        bool ShowTaskGroupingsCollapsed { get; }
+        bool GroupByWorkflowsAndStages { get; }
+        bool ShowSubtasksCollapsed { get; }
+        ICommand ShowCompletedCommand { get; }
+        ICommand ShowRevokedCommand { get; }
+        ICommand ShowTaskGroupingsCollapsedCommand { get; }
+        ICommand ShowWorkflowsCollapsedCommand { get; }
+        ICommand ShowSubtasksCollapsedCommand { get; }
+        ICommand ToggleTasksGroupingByWorkflowsAndStagesCommand { get; }
     }
 }

@@ -12,9 +12,11 @@ using Welletec.Pilot.Client.TasksNext.TaskDetails;
 using Welletec.Pilot.Client.TasksNext.TaskGroupings;
 using Welletec.Pilot.Client.TasksNext.TaskNode;
 using Welletec.Pilot.Client.TasksNext.TasksListBase;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Controls.Windows;
@@ -51,7 +53,6 @@ namespace Welletec.Pilot.Client.TasksNext
 
         private Guid? _searchDefinitionId;
         private NextTaskDetailsViewModel _taskDetailsViewModel;
-        private SortStateS _filterSortOverride;
         private bool _showSubtasksCollapsed;
         private bool _isActive;
         private bool _disposed;
@@ -75,7 +76,7 @@ namespace Welletec.Pilot.Client.TasksNext
                 viewModelContext.Context,
                 viewModelContext.DialogService,
                 new TaskGroupingSettings(viewModelContext.DialogService, viewModelContext.Context),
-                settingsName: "NextTaskGroupingsViewModel" + SerializationId);
+                uniqueName: "NextTaskGroupingsViewModel" + SerializationId);
 
             SettingsSerializer.Current.Restore(this);
             SettingsSerializer.Current.Restore(_filtersViewModel);
@@ -148,21 +149,10 @@ namespace Welletec.Pilot.Client.TasksNext
         }
 
         /// <summary>
-        /// The sort the selected filter defines, or the column sort chosen over it in this session;
-        /// null when the filter defines none.
+        /// The sort a filter defines: none here, a filter's request (Search.Tools.SearchRequest)
+        /// carries only its search strings, so the list sorts by SortState.
         /// </summary>
-        public SortStateS FilterSortState
-        {
-            get
-            {
-                var filterSort = GetFilterSortDefinitions()?.FirstOrDefault();
-                if (filterSort == null)
-                    return null;
-
-                return _filterSortOverride ?? new SortStateS(filterSort.FieldName,
-                    filterSort.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending);
-            }
-        }
+        public SortStateS FilterSortState => null;
 
         public GroupStateS GroupState { get; set; }
 
@@ -315,15 +305,14 @@ namespace Welletec.Pilot.Client.TasksNext
                 GetPeopleByPositions,
                 GetUserStates,
                 definition.ComparerType,
-                isStable: index == sortDefinitions.Count - 1)));
+                enableComparisonBySecondField: index == sortDefinitions.Count - 1)));
             _tasks.SetSortComparers(comparers);
 
             IsLoading = true;
             var definitionId = Guid.NewGuid();
             _searchDefinitionId = definitionId;
             Repository.AddSearch(new DSearchDefinition(definitionId, new DSearchRequest(
-                    request.SearchString, SearchKind.Custom, _searchResultsToLoad, sortDefinitions.ToList(),
-                    request.ContextSearchStrings?.ToList(), null)),
+                    request.SearchString, SearchKind.Custom, _searchResultsToLoad, sortDefinitions.ToList(), null, null)),
                 this);
         }
 
@@ -385,23 +374,13 @@ namespace Welletec.Pilot.Client.TasksNext
             UpdateTaskToolbar();
         }
 
-        private IReadOnlyList<DSortDefinition> GetFilterSortDefinitions()
-        {
-            var filter = _filtersViewModel.SelectedFilter;
-            return filter?.SearchRequest?.SortCriteria?.Select(x => x.ToSortDefinition()).ToList();
-        }
-
         /// <summary>
-        /// The filter's own sort unless a column sort was chosen over it; else the saved sort or
-        /// the default, with the creation date as tie-breaker in the same direction.
+        /// The saved sort or the default, with the creation date as tie-breaker in the same
+        /// direction.
         /// </summary>
         private IReadOnlyList<DSortDefinition> GetSortDefinitions()
         {
-            var filterSort = GetFilterSortDefinitions();
-            if (filterSort != null && _filterSortOverride == null)
-                return filterSort;
-
-            var sortState = filterSort == null ? SortState ?? DefaultSortingState : _filterSortOverride;
+            var sortState = SortState ?? DefaultSortingState;
             var isAscending = sortState.SortDirection == ListSortDirection.Ascending;
             var result = new List<DSortDefinition> { new DSortDefinition { FieldName = sortState.PropertyName, Ascending = isAscending } };
             if (sortState.PropertyName != "DObject.Created")
@@ -414,21 +393,13 @@ namespace Welletec.Pilot.Client.TasksNext
             if (sortState == null)
                 return;
 
-            // A column sort over a filter's own sort lasts for the session; otherwise it is saved.
-            if (GetFilterSortDefinitions() != null)
-                _filterSortOverride = sortState;
-            else
-            {
-                SortState = sortState;
-                SettingsSerializer.Current.Save(this);
-            }
-
+            SortState = sortState;
+            SettingsSerializer.Current.Save(this);
             Reload();
         }
 
         private void OnSelectedFilterChanged(object sender, EventArgs e)
         {
-            _filterSortOverride = null;
             Reload();
         }
 

@@ -4,7 +4,6 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.TasksNext.TaskNode;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.SDK.Data;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -101,7 +100,7 @@ namespace Welletec.Pilot.Client.TasksNext
         public bool NavigateTo(NavigationTarget navigationTarget)
         {
             if (navigationTarget == null ||
-                navigationTarget.Type != NavTargetType.Task && navigationTarget.Type != NavTargetType.NextTask)
+                navigationTarget.Type != NavTargetType.Task)
                 return false;
 
             if (navigationTarget.ObjectId == Guid.Empty)

@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.TasksNext.TaskObjectCard;
 using Welletec.Pilot.Client.TasksNext.TasksListBase;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
