@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.TasksNext.TaskObjectCard;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
+using Welletec.Pilot.ClientCore.ObjectCard.ExtendedDateTime;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;

@@ -6,6 +6,7 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
+using Welletec.Pilot.ClientCore.ObjectCard.ExtendedDateTime;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
