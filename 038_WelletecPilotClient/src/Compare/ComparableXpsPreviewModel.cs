@@ -3,7 +3,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Annotations;
-using Welletec.Pilot.XpsRender.Controls.Compare;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;

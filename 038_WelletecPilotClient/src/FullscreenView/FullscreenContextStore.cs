@@ -17,7 +17,6 @@ using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;
-using Welletec.Pilot.XpsRender.SignViewer;
 using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
 using Microsoft.Practices.Prism.Commands;

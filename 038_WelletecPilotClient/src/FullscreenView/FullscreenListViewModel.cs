@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Common.Xps;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
@@ -16,7 +15,6 @@ using Welletec.Pilot.Client.Xps.MultiSelect;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.XpsRender.GraphicLayer;
-using Welletec.Pilot.XpsRender.XpsPackage;
 
 namespace Welletec.Pilot.Client.FullscreenView
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
+using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Tools;

@@ -5,7 +5,6 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.FullscreenView;
 using Welletec.Pilot.Client.Xps.MultiSelect;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.DataClasses.Xps;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Converters;
