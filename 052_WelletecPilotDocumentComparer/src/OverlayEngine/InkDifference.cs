@@ -36,7 +36,8 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
     {
         /// <summary>
         /// Ink strengths (0 paper, 255 full ink) that differ by no more than this are the same
-        /// ink; smaller changes are anti-aliasing.
+        /// ink at medium sensitivity; smaller changes are anti-aliasing (DiffOptionsProvider
+        /// gives the threshold of the sensitivity chosen).
         /// </summary>
         public const int INK_THRESHOLD = 64;
 
@@ -58,12 +59,13 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
             var columns = (width + REGION_CELL - 1) / REGION_CELL;
             var rows = (height + REGION_CELL - 1) / REGION_CELL;
             var cells = new bool[columns * rows];
+            var threshold = DiffOptionsProvider.GetInkThreshold();
             for (var y = 0; y < height; y++)
             {
                 for (var x = 0; x < width; x++)
                 {
                     var otherInk = other != null && x < other.Width && y < other.Height ? other[x, y] : 0;
-                    if (ink[x, y] - otherInk > INK_THRESHOLD)
+                    if (ink[x, y] - otherInk > threshold)
                     {
                         differs[y * width + x] = true;
                         cells[y / REGION_CELL * columns + x / REGION_CELL] = true;
