@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -29,7 +30,7 @@ using Microsoft.Practices.Prism.Commands;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
-using IFeatureService = Welletec.Pilot.ClientCore.IFeatureService;
+using IFeatureService = Welletec.Pilot.Client.Services.FeatureService.IFeatureService;
 
 namespace Welletec.Pilot.Client.Controls
 {
@@ -94,7 +95,7 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateStorageCommand _attachToWorkflowCommand;
         private ObjectsContextMenuBase _contextMenu;
         private NodeViewModel _rootItem;
-        private List<ExtensionInputBinding> _extensionInputBindings;
+        private ObservableCollection<ExtensionInputBinding> _extensionInputBindings;
 
         public event EventHandler<SelectedNodesChangedEventArgs> SelectedNodesChanged;
         public event EventHandler<UiSearchStringChangedEventArgs> UiSearchStringChanged;
@@ -235,7 +236,7 @@ namespace Welletec.Pilot.Client.Controls
             LoadObject(repository, _viewModelContext.ConnectionListener, _dialogService.UiThreadDispatcher, target.ObjectId, obj =>
             {
                 var result = NavigationProvider.CanShowObject(obj);
-                if (result != NodeNavigationValidationResult.Success)
+                if (result != NodeNavigationValidationResult.Ok)
                 {
                     if (!muteNavigationErros)
                     {
@@ -429,7 +430,7 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
-        /// The selected objects' ids go to the clipboard; a cut also marks the nodes until they are
+        /// The selected objects go to the clipboard; a cut also marks the nodes until they are
         /// pasted.
         /// </summary>
         protected virtual void Copy()
@@ -452,10 +453,10 @@ namespace Welletec.Pilot.Client.Controls
             }
             _cutNodes = new List<NodeViewModel>();
 
+            // The clipboard gets the objects' ids (a shortcut's target) under the copied nodes'
+            // format, and their Pilot links for other programs.
             var nodes = SelectedNodes.OfType<IObjectNodeViewModel>().ToList();
-            var ids = new ArrayList(nodes.Select(n => n.StorageItem.Id).ToList());
-            var data = ClipboardCopyObjectLink.CopyObjectToClipboard(nodes, _context);
-            data.SetData(CopiedNodesDataTypeName, ids);
+            var data = ClipboardCopyObjectLink.CopyObjectToClipboard(nodes, CopiedNodesDataTypeName, _context);
             ClipboardHandler.SetDataObject(data);
 
             if (cut)
@@ -534,7 +535,7 @@ namespace Welletec.Pilot.Client.Controls
                     builder.SetAttributes(obj.Attributes);
                     foreach (var file in obj.ActualFileSnapshot.Files)
                     {
-                        builder.AddExistingFile(file.Dto, _context.GetFileStorage());
+                        builder.AddExistingFile(file.Dto);
                     }
                 }
             }
@@ -834,7 +835,12 @@ namespace Welletec.Pilot.Client.Controls
             return new List<ExtensionInputBinding>();
         }
 
-        public List<ExtensionInputBinding> ExtensionInputBindings => _extensionInputBindings ?? (_extensionInputBindings = GetExtensionInputBindings());
+        /// <summary>
+        /// The plug-ins' hot keys for the view's input bindings (the ExtensionInputBindings.Bindings
+        /// attached property takes this collection); each runs ExecuteExtensionCommand with its id.
+        /// </summary>
+        public ObservableCollection<ExtensionInputBinding> ExtensionInputBindings =>
+            _extensionInputBindings ?? (_extensionInputBindings = new ObservableCollection<ExtensionInputBinding>(GetExtensionInputBindings()));
 
         protected virtual void ExecuteExtensionCommand(string commandId)
         {
@@ -885,7 +891,7 @@ namespace Welletec.Pilot.Client.Controls
             var storage = _viewModelContext.PilotStorage;
             if (string.IsNullOrEmpty(storage.GetStoragePath(node.StorageItem.Id)))
             {
-                storage.Mount(node.StorageItem.Id, MountTarget.Document, new List<Guid>(), DateTime.MinValue);
+                storage.Mount(node.StorageItem.Id, Welletec.Pilot.VirtualFileSystem.MountTarget.Document, new List<Guid>(), DateTime.MinValue);
             }
             return storage.PathExists(node.StorageItem.Id);
         }
@@ -950,6 +956,10 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand DiscardSentCommand => _notWrittenCommand;
         public ICommand RegisterCommand => _registerCommand;
 
+        /// <summary>
+        /// The product the client runs as: the program registers its feature service (Enterprise,
+        /// 3D-Storage, ...) in the container.
+        /// </summary>
         public bool IsEnterprise() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsEnterprise;
         public bool IsBim() => _viewModelContext.ViewModelFactory.Create<IFeatureService>().IsThreeDStorage;
         public bool IsEcm() => ClientFeatures == ClientFeatures.ECM;
