@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Client.FullscreenView
             _dispatcher = dispatcher;
         }
 
-        public XpsRender.XpsRenderType AppType => XpsRender.XpsRenderType.FullScreenMode;
+        public XpsRender.XpsRenderType AppType => XpsRender.XpsRenderType.FullscreenPilotView;
         public ICommand ToggleNavigationCommand { get; }
         public string ToggleHintText { get; }
         public IContextThreadDispatcher GetDispatcher()
