@@ -101,8 +101,8 @@ namespace Welletec.Pilot.Client.DocumentPreview
     {
       // Converts WPF device-independent units to pixels, e.g. 800 wide at 144 DPI gives 800*144/96
       // = 1200.
-      int a = (int) (width * (double) Welletec.Pilot.Theme.Tools.Dpi.X / 96.0);
-      int b = (int) (height * (double) Welletec.Pilot.Theme.Tools.Dpi.Y / 96.0);
+      int a = (int) (width * (double) Welletec.Pilot.VisualElements.Tools.Dpi.X / 96.0);
+      int b = (int) (height * (double) Welletec.Pilot.VisualElements.Tools.Dpi.Y / 96.0);
       User32.SetWindowPos(this._childHandle, IntPtr.Zero, 0, 0, a, b, User32.Swp.Nozorder | User32.Swp.Noactivate);
     }
 
