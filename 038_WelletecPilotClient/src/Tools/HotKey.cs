@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Windows;
 using System.Windows.Input;
+using Keys = System.Windows.Forms.Keys;
 using System.Windows.Interop;
 
 using Welletec.Pilot.Client.WinAPI;

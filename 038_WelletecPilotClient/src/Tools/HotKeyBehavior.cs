@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using Keys = System.Windows.Forms.Keys;
 
 using Welletec.Pilot.Client.Tools;
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Keys = System.Windows.Forms.Keys;
 using Microsoft.Xaml.Behaviors;
 
 namespace Welletec.Pilot.Client.Tools
