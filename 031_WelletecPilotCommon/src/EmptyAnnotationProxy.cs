@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Common
     /// Null-object implementation: every query returns an empty or negative value and every command
     /// does nothing, so callers need no null checks when annotation support is absent.
     /// </summary>
-    public class EmptyAnnotationProxy : IAnnotationProxy
+    public partial class EmptyAnnotationProxy : IAnnotationProxy
     {
         public string GetUserName() { return string.Empty; }
 

@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Common
     /// What annotation support needs from the host: the current user, edit rights, change
     /// subscriptions and the discussion history of each annotation.
     /// </summary>
-    public interface IAnnotationProxy
+    public partial interface IAnnotationProxy
     {
         string GetUserName();
         string GetUserMark();
