@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using PathFigure = System.Windows.Media.PathFigure;
 
 namespace Welletec.Pilot.XpsRender.TileRender

@@ -192,7 +192,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
 
         /// <summary>
         /// Returns the start tip first and the end tip second; a None ending yields an empty
-        /// geometry, and any type other than None or Open throws.
+        /// geometry, and any type other than None or OpenArrow throws.
         /// </summary>
         public static IEnumerable<Geometry> GetMarkupLineEndings(
             MarkupLineEndings startLineEndingType,
@@ -203,14 +203,14 @@ namespace Welletec.Pilot.XpsRender.Viewer
             var rightTip = endLineEndingType switch
             {
                 MarkupLineEndings.None => new PathGeometry(),
-                MarkupLineEndings.Open => GetOpenArrowGeometry(startPoint.X, startPoint.Y, endPoint.X, endPoint.Y,
+                MarkupLineEndings.OpenArrow => GetOpenArrowGeometry(startPoint.X, startPoint.Y, endPoint.X, endPoint.Y,
                     new ScaleTransform()),
                 _ => throw new NotSupportedException($"'{endLineEndingType}' markup line ending type is not supported")
             };
             var leftTip = startLineEndingType switch
             {
                 MarkupLineEndings.None => new PathGeometry(),
-                MarkupLineEndings.Open => GetOpenArrowGeometry(endPoint.X, endPoint.Y, startPoint.X, startPoint.Y,
+                MarkupLineEndings.OpenArrow => GetOpenArrowGeometry(endPoint.X, endPoint.Y, startPoint.X, startPoint.Y,
                     new ScaleTransform()),
                 _ => throw new NotSupportedException($"'{startLineEndingType}' markup line ending type is not supported")
             };

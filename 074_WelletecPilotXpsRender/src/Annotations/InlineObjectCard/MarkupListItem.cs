@@ -109,9 +109,9 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
                 case MarkupSubtype.Ellipse:
                     return MarkupCommandType.Ellipse;
                 case MarkupSubtype.Polyline:
-                    return borderEffect == BorderEffect.Cloudy ? MarkupCommandType.Cloud : MarkupCommandType.Polyline;
+                    return borderEffect == BorderEffect.Cloud ? MarkupCommandType.Cloud : MarkupCommandType.Polyline;
                 case MarkupSubtype.Polygon:
-                    return borderEffect == BorderEffect.Cloudy ? MarkupCommandType.Cloud : MarkupCommandType.Polygon;
+                    return borderEffect == BorderEffect.Cloud ? MarkupCommandType.Cloud : MarkupCommandType.Polygon;
                 // Any subtype not listed throws, so a new subtype needs a case here before it can
                 // be shown.
                 default:
