@@ -21,7 +21,7 @@ using Welletec.Pilot.XpsRender.Annotations.Interfaces;
 using log4net;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.XpsViewer;
-using Welletec.Pilot.XpsRender.Utils;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Adorners
 {

@@ -16,6 +16,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
     using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Shapes;
+    using Path = System.Windows.Shapes.Path;
     using XpsRender.Tools;
     using XpsRender.Viewer;
     using XpsRender.Annotations;
@@ -100,7 +101,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
         {
             // Freehand uses a fresh copy of the shared drawing attributes so the color and scaled
             // width set here don't change the shared defaults.
-            if (DrawingMode == GeometryKind.FreeHand)
+            if (DrawingMode == GeometryKind.Pencil)
             {
                 var drawingAttributes = AnnotationsHelper.DefaultDrawingAttributes.Clone();
                 drawingAttributes.Color = MarkupStrokeColor;
@@ -118,7 +119,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             // the markup is completed another way.
             if (_strokeStarted)
             {
-                if (DrawingMode == GeometryKind.PolyLine || DrawingMode == GeometryKind.Cloud)
+                if (DrawingMode == GeometryKind.Polyline || DrawingMode == GeometryKind.TagCloud)
                 {
                     _checkPoints.Add(e.GetPosition(_inkCanvas));
                 }
@@ -175,7 +176,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
                 case GeometryKind.Line:
                     pathGeometry = GetLineGeometryWithEndings(correctionTransform, endPoint);
                     break;
-                case GeometryKind.Cloud:
+                case GeometryKind.TagCloud:
                     pathGeometry = GetCloudGeometry(correctionTransform);
                     _checkPoints.Clear();
                     break;
@@ -188,7 +189,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
                 case GeometryKind.Triangle:
                     pathGeometry = GetTriangleGeometry(correctionTransform, endPoint);
                     break;
-                case GeometryKind.PolyLine:
+                case GeometryKind.Polyline:
                     pathGeometry = GetPolylineGeometry(correctionTransform);
                     _checkPoints.Clear();
                     break;
@@ -335,7 +336,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             if (e.RightButton == MouseButtonState.Pressed) return;
             _inkCanvas.Cursor = _redPencilCursor;
             _movementCheckPoint2 = e.GetPosition(_inkCanvas);
-            if (DrawingMode == GeometryKind.FreeHand)
+            if (DrawingMode == GeometryKind.Pencil)
             {
                 _inkCanvas.EditingMode = InkCanvasEditingMode.Ink;
                 return;
@@ -349,12 +350,12 @@ namespace Welletec.Pilot.XpsRender.Adorners
 
                 switch (DrawingMode)
                 {
-                    case GeometryKind.FreeHand:
+                    case GeometryKind.Pencil:
                         return;
                     case GeometryKind.Line:
                         DrawLine(currentPosition);
                         break;
-                    case GeometryKind.Cloud:
+                    case GeometryKind.TagCloud:
                         DrawCloud(currentPosition);
                         break;
                     case GeometryKind.Rectangle:
@@ -366,7 +367,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
                     case GeometryKind.Triangle:
                         DrawTriangle(currentPosition);
                         break;
-                    case GeometryKind.PolyLine:
+                    case GeometryKind.Polyline:
                         DrawPolyLine(currentPosition);
                         break;
                 }
@@ -628,17 +629,17 @@ namespace Welletec.Pilot.XpsRender.Adorners
                 PathGeometry geometry = null;
                 switch (pageAdorner.DrawingMode)
                 {
-                    case GeometryKind.FreeHand:
+                    case GeometryKind.Pencil:
                         if (pageAdorner._inkCanvas?.Strokes.Count > 0)
                             geometry = pageAdorner.GetInkGeometry(correctionTransform);
                         break;
-                    case GeometryKind.Cloud:
+                    case GeometryKind.TagCloud:
                         // Cloud and polyline are reported here only if a shape was started and has
                         // at least one vertex. Other modes are already reported by SaveStroke.
                         if (pageAdorner._checkPoints?.Count != 0 && pageAdorner._strokeStarted)
                             geometry = pageAdorner.GetCloudGeometry(correctionTransform);
                         break;
-                    case GeometryKind.PolyLine:
+                    case GeometryKind.Polyline:
                         if (pageAdorner._checkPoints?.Count != 0 && pageAdorner._strokeStarted)
                             geometry = pageAdorner.GetPolylineGeometry(correctionTransform);
                         break;

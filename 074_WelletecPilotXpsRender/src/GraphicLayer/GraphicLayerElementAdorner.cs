@@ -105,6 +105,9 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
 
         #endregion
 
+        public GraphicLayerElement GraphicLayerElement => _graphicLayerElement;
+        public GraphicLayerElementControl GraphicLayerElementControl => _graphicLayerElementControl;
+
         private readonly GraphicLayerElementControl _graphicLayerElementControl;
         private GraphicLayerElement _graphicLayerElement;
         private readonly ISdkRenderCommandsExtender _sdkRenderCommandsExtender;

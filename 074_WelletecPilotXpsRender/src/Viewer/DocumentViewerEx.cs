@@ -29,6 +29,7 @@ using Welletec.Pilot.XpsRender.PdfStamps;
 using Welletec.Pilot.XpsRender.TileRender;
 using Welletec.Pilot.XpsRender.Tools;
 using CanvasControl = Welletec.Pilot.XpsRender.TileRender.CanvasControl;
+using InlineObjectCard = Welletec.Pilot.XpsRender.Annotations.InlineObjectCard;
 
 namespace Welletec.Pilot.XpsRender.Viewer;
 
@@ -384,7 +385,7 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
                 case InlineObjectCard.MarkupCommandType.Cloud:
                 {
                     viewer.IsRedFigureModeEnabled = true;
-                    viewer.DrawingMode = GeometryKind.Cloud;
+                    viewer.DrawingMode = GeometryKind.TagCloud;
                     return;
                 }
             }
@@ -527,7 +528,7 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
             return 0;
         for (int i = 0; i < _tilesManager.PageCount; i++)
         {
-            pageMaxWidth = Math.Max(_tilesManager.GetPageSize(i).Width, pageMaxWidth);
+            pageMaxWidth = Math.Max(_tilesManager.GetPageSize(i).width, pageMaxWidth);
         }
         return pageMaxWidth;
     }
