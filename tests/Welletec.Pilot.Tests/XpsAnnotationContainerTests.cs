@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore.ObjectCard;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.XpsRender.Annotations;
 using Xunit;
@@ -41,6 +42,22 @@ namespace Welletec.Pilot.Tests
             Assert.Single(original.Markups);
             Assert.Equal(original.Id, copy.Id);
             Assert.Equal("t", copy.Title);
+        }
+
+        // A proxy that lets the user edit only the "markups" attribute of any object.
+        private class MarkupsOnlyProxy : EmptyAnnotationProxy, IAnnotationProxy
+        {
+            public new bool CanUserEdit(string attributeName, Guid annotationObjId) => attributeName == "markups";
+        }
+
+        [Fact]
+        public void Placement_follows_the_right_on_the_attribute_holding_the_markups()
+        {
+            var proxy = new MarkupsOnlyProxy();
+
+            Assert.True(new AnnotationAccess(Make("markups"), proxy).CanEditPlacement());
+            Assert.False(new AnnotationAccess(Make("annotation"), proxy).CanEditPlacement());
+            Assert.False(new AnnotationAccess(Make("markups"), proxy).CanEditObject());
         }
     }
 }
