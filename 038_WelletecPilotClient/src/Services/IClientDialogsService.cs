@@ -4,10 +4,12 @@ namespace Welletec.Pilot.Client.Services
     using System.Collections.Generic;
     using DataClasses;
     using Welletec.Pilot.Client.TasksNext.TaskNode;
+    using INextTaskTreeNode = global::Welletec.Pilot.ClientCore.INextTaskTreeNode;
     using global::Welletec.Pilot.SDK.TaskTemplates;
     using Hardcodet.Wpf.TaskbarNotification;
     using VisualElements.Controls;
     using VisualElements.Dialogs;
+    using Welletec.Pilot.Controls.Dialogs.DialogService;
 
     /// <summary>
     /// Opens client dialogs; selectors return the chosen items, and options default to null.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Welletec.Pilot.ClientCore;
-using Welletec.Pilot.ClientCore.StateServices;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.States;
 using Welletec.Pilot.Core;
@@ -47,7 +46,7 @@ namespace Welletec.Pilot.Client.TasksNext
             throw new NotImplementedException();
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Only the task viewer's own view model gets a menu; other list view models give an
             // empty menu.

@@ -5,7 +5,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Objects;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements;
@@ -14,6 +13,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Windows;
 using System.Windows.Input;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Controls.NavigationTreeView
 {

@@ -1,14 +1,11 @@
 using Welletec.Pilot.Client.DocumentFilters;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Messenging.ViewModels;
-using Welletec.Pilot.Client.Plans;
 using Welletec.Pilot.Client.TasksNext.Templates;
-using Welletec.Pilot.Client.TasksNext.Viewer;
-using Welletec.Pilot.ClientCore.TransferStatistics;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Client.Controls.ListView.Filters;
 using Welletec.Pilot.VisualElements.Controls;
 using System.Windows.Input;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Controls.ObjContextMenu
 {
