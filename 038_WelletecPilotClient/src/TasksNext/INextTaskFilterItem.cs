@@ -1,6 +1,5 @@
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext
 {
