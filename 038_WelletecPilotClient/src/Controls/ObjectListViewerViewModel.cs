@@ -16,7 +16,6 @@ using Microsoft.Practices.Prism.Commands;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.DocumentComparer.Compare;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

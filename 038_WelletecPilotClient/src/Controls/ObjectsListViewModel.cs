@@ -36,7 +36,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
-using Welletec.Pilot.Client.Search.Tools;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
 using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 

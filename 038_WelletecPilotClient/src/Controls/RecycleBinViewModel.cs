@@ -16,7 +16,6 @@ using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.Common.Search;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Client.Properties;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows.Media;
 using Welletec.Pilot.Client.Barcode;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -35,7 +35,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Search
 {

@@ -3,7 +3,6 @@ using Welletec.Pilot.Client.TasksNext.Search;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

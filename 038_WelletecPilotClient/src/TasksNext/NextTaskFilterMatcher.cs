@@ -8,7 +8,6 @@ using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.Core.Search.QueryRunner;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

@@ -7,7 +7,6 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
-using Welletec.Pilot.Client.Search.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.RecycleBin
 {

@@ -15,7 +15,7 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSearchEx
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
-using Welletec.Pilot.Client.Search.Tools;
+using ISearchTerm = Welletec.Pilot.SDK.ISearchTerm;
 
 namespace Welletec.Pilot.Client.TasksNext.Search
 {
@@ -86,7 +86,7 @@ namespace Welletec.Pilot.Client.TasksNext.Search
                 // shared by several types only once.
                 foreach (var type in searchTypes)
                 {
-                    executorAttributes.UnionWith(type.Attributes.Where(x => x.Type == MAttrType.matOrgUnit)
+                    executorAttributes.UnionWith(type.Attributes.Where(x => x.Type == MAttrType.OrgUnit)
                         .Select(x => x.Name));
                 }
 
@@ -172,7 +172,7 @@ namespace Welletec.Pilot.Client.TasksNext.Search
             }
 
             // Any direction other than ascending sorts descending.
-            direction = sortState.SortDirection == SortDirectionS.Asc
+            direction = sortState.SortDirection == System.ComponentModel.ListSortDirection.Ascending
                 ? new NextTaskSortAscendingToken().SerializationAlias
                 : new NextTaskSortDescendingToken().SerializationAlias;
 
