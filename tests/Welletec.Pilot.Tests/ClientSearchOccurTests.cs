@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using Welletec.Pilot.ClientCore.Search;
+using Welletec.Pilot.Common.Search;
+using Welletec.Pilot.Core.Search;
+using Welletec.Pilot.Core.Search.QueryRunner;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    // The client's search contexts put each search-box token's term into the query with the occur
+    // the token carries (QueryBuilderOccurExtensions): "-" before a term excludes what it names.
+    public class ClientSearchOccurTests
+    {
+        private class TypesContext : ISearchExpressionContext
+        {
+            public bool IsInvariantCulture => false;
+
+            public System.Collections.Generic.IEnumerable<IPresetItem> GetPresetItems(IToken target) =>
+                target is TypeArgumentToken ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") } : new IPresetItem[0];
+
+            public System.Collections.Generic.IList<IToken> ValidateNextTokens(ISearchExpression expression, IToken token, System.Collections.Generic.IList<IToken> nextTokens) => nextTokens;
+        }
+
+        private static Func<int, bool> Run(string text)
+        {
+            var expression = new SearchExpressionFactory().Parse(text, new TypesContext());
+            Assert.True(expression.IsValid);
+            var builder = QueryBuilderFactory.CreateEmptyQueryBuilder();
+            foreach (var group in expression.Tokens.OfType<TypeArgumentToken>().GroupBy(x => x.Context.GetTermOccur()))
+                builder.AddAnyOf(group.Select(x => ObjectFields.TypeId.Be(int.Parse(x.Id))).ToArray(), group.Key);
+            var query = builder.Build().query;
+            var analyzer = ObjectQueryRunner.CreateAnalyzer();
+            var runner = new ObjectQueryRunner(new QueryRunnerFactory().Create(query.ParseQuery(analyzer), analyzer));
+            return typeId =>
+            {
+                var obj = new DObject { Id = Guid.NewGuid(), TypeId = typeId, ParentId = DObject.RootId };
+                obj.StateInfo.SetState(ObjectState.Alive, 1, 1);
+                return runner.Run(obj);
+            };
+        }
+
+        [Fact]
+        public void Typed_types_restrict_the_search_to_any_of_them()
+        {
+            var matches = Run("→type Drawing, document;");
+            Assert.True(matches(7));
+            Assert.True(matches(8));
+            Assert.False(matches(6));
+        }
+
+        [Fact]
+        public void Types_after_minus_are_excluded()
+        {
+            var matches = Run("→type Drawing, document; -→type Drawing;");
+            Assert.False(matches(8));
+            Assert.True(matches(7));
+        }
+    }
+}
