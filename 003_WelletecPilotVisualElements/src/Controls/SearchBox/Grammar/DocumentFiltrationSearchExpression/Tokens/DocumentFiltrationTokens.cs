@@ -14,6 +14,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.DocumentFiltr
         {
             typeof(DocumentFiltrationWhitespaceToken),
             typeof(DocumentFiltrationMustNotToken),
+            typeof(DocumentNoFiltrationToken),
             typeof(DocumentFiltrationStateToken)
         };
     }

@@ -25,6 +25,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSear
             typeof(NextTaskTypeToken),
             typeof(NextTaskStateToken),
             typeof(NextTaskSortByToken),
+            typeof(NextTaskMySearchToken),
             typeof(NextTaskSearchPhraseToken)
         };
     }

@@ -8,14 +8,19 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.DocumentFiltrationSearchExpression;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.DocumentFiltrationSearchExpression.Tokens;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSearchExpression.Tokens;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
 {
-    // The client's search contexts put each search-box token's term into the query with the occur
-    // the token carries (QueryBuilderOccurExtensions): "-" before a term excludes what it names.
-    public class ClientSearchOccurTests
+    // The client's search layer: the search contexts put each search-box token's term into the
+    // query with the occur the token carries (QueryBuilderOccurExtensions): "-" before a term
+    // excludes what it names; the task search's "my;" and the document filter's "nofiltration;".
+    public class ClientSearchLayerTests
     {
         private class TypesContext : ISearchExpressionContext
         {
@@ -60,6 +65,18 @@ namespace Welletec.Pilot.Tests
             var matches = Run("→type Drawing, document; -→type Drawing;");
             Assert.False(matches(8));
             Assert.True(matches(7));
+        }
+
+        [Fact]
+        public void Task_search_takes_my_and_document_filter_takes_nofiltration()
+        {
+            var tasks = new NextTasksSearchExpressionFactory().Parse("my; report", new TypesContext());
+            Assert.True(tasks.IsValid);
+            Assert.Single(tasks.Tokens.OfType<NextTaskMySearchToken>());
+
+            var filter = new DocumentFiltrationSearchExpressionFactory().Parse("nofiltration;", new TypesContext());
+            Assert.True(filter.IsValid);
+            Assert.Single(filter.Tokens.OfType<DocumentNoFiltrationToken>());
         }
     }
 }
