@@ -70,13 +70,11 @@ namespace Welletec.Pilot.Client.Controls.Search
 
             if (target is AttributeNameTokenBase)
             {
-                // One item an attribute name; the first searchable type that has it gives its title.
-                var attributeType = GetAttributeType(target.GetType());
-                return GetSearchBrowsableTypes()
-                    .SelectMany(x => x.Attributes)
-                    .Where(x => attributeType == null || x.Type == attributeType)
-                    .GroupBy(x => x.Name)
-                    .Select(x => (IPresetItem)new PresetItem(x.Key, x.First().Title));
+                // Attributes go by their title, in the typed and the saved form alike (the task
+                // search writes its sort clause so); the name shows as the tooltip.
+                return GetBrowsableAttributes(target.GetType())
+                    .GroupBy(x => x.Title)
+                    .Select(x => (IPresetItem)new PresetItem(x.Key, x.Key, x.First().Name));
             }
 
             if (target is OrgUnitArgumentTokenBase orgUnitToken)
@@ -222,7 +220,7 @@ namespace Welletec.Pilot.Client.Controls.Search
                 }
                 else if (nameToken != null)
                 {
-                    var attributeName = nameToken.Id ?? nameToken.Value;
+                    var attributeName = GetAttributeName(nameToken.GetType(), nameToken.Value);
                     var occur = token.Context.GetTermOccur();
                     var term = GetAttributeTerm(nameToken, attributeName, token, previous);
                     if (term != null)
@@ -320,7 +318,9 @@ namespace Welletec.Pilot.Client.Controls.Search
                 .Select(x => x.Context?[SortByToken.SortCriteriasKey]?.Value as List<SortCriteria>)
                 .LastOrDefault(x => x != null && x.Any());
             return criteria?
-                .Select(x => new SortCriterion(x.SortFieldSource, x.SortFieldType, x.FieldName, x.Ascending))
+                .Select(x => new SortCriterion(x.SortFieldSource, x.SortFieldType,
+                    x.SortFieldSource == SortFieldSource.Attribute ? GetAttributeName(GetAttributeType(x.SortFieldType), x.FieldName) : x.FieldName,
+                    x.Ascending))
                 .ToList();
         }
 
@@ -479,8 +479,61 @@ namespace Welletec.Pilot.Client.Controls.Search
             }
         }
 
+        /// <summary>
+        /// The searchable types' attributes of the kind an attribute name token names.
+        /// </summary>
+        private IEnumerable<INAttribute> GetBrowsableAttributes(Type nameTokenType)
+        {
+            return GetBrowsableAttributes(GetAttributeType(nameTokenType));
+        }
+
+        private IEnumerable<INAttribute> GetBrowsableAttributes(MAttrType? attributeType)
+        {
+            return GetSearchBrowsableTypes()
+                .SelectMany(x => x.Attributes)
+                .Where(x => attributeType == null || x.Type == attributeType);
+        }
+
+        private string GetAttributeName(Type nameTokenType, string title)
+        {
+            return GetAttributeName(GetAttributeType(nameTokenType), title);
+        }
+
+        /// <summary>
+        /// The name of the searchable attribute with the given title; the title itself when none
+        /// has it.
+        /// </summary>
+        private string GetAttributeName(MAttrType? attributeType, string title)
+        {
+            return GetBrowsableAttributes(attributeType)
+                .FirstOrDefault(x => string.Equals(x.Title, title, StringComparison.CurrentCultureIgnoreCase))?.Name ?? title;
+        }
+
+        private static MAttrType? GetAttributeType(SortFieldType fieldType)
+        {
+            switch (fieldType)
+            {
+                case SortFieldType.String: return MAttrType.String;
+                case SortFieldType.DateTime: return MAttrType.DateTime;
+                case SortFieldType.Integer: return MAttrType.Integer;
+                case SortFieldType.Double: return MAttrType.Double;
+                case SortFieldType.Decimal: return MAttrType.Decimal;
+                case SortFieldType.OrgUnit: return MAttrType.OrgUnit;
+                case SortFieldType.UserState: return MAttrType.UserState;
+                case SortFieldType.Boolean: return MAttrType.Boolean;
+                default: return null;
+            }
+        }
+
         private static MAttrType? GetAttributeType(Type nameTokenType)
         {
+            if (typeof(SortStringAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.String;
+            if (typeof(SortDateAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.DateTime;
+            if (typeof(SortIntegerNumberAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.Integer;
+            if (typeof(SortFloatNumberAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.Double;
+            if (typeof(SortOrgUnitAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.OrgUnit;
+            if (typeof(SortUserStateAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.UserState;
+            if (typeof(SortBooleanAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.Boolean;
             if (typeof(StringAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.String;
             if (typeof(DateAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.DateTime;
             if (typeof(IntegerNumberAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.Integer;
