@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Client
     /// minimized. SetTabHostView must run before Init or any tab call, because almost every member
     /// reaches _tabHostView or _tabProvider.
     /// </summary>
-    public class TabHostViewModel : PropertyChangedBase, ITabNavigationProvider, ITabsService, IChangesProvider, IHandle<ReconnectBeginEventArgs>, IDisposable
+    public class TabHostViewModel : PropertyChangedBase, ITabNavigationProvider, ITabsService, IChangesProvider, Welletec.Pilot.SDK.IHandle<ReconnectBeginEventArgs>, IDisposable
     {
         private readonly IViewModelContext _viewModelContext;
         private readonly IStatusBar _statusBar;

@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Welletec.Pilot.Client.TasksNext.TaskGroupings;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.Core.Search.Sorting;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;

@@ -708,7 +708,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             foreach (var item in selectedTasks.Where(x => !CheckState(x.StorageItem)))
             {
                 item.Dispose();
-                Tasks.Remove(item);
+                Tasks.Remove((NextTaskTreeNode)item);
             }
         }
 

@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Client.Services.FeatureService
         /// One call carries every service the import needs, so implementations take no other
         /// dependencies.
         /// </summary>
-        void Import(global::IContext context, IClientFileSaver clientFileSaver, IMultiSelectManager multiSelectManager, IXpsImportManager importerManager, IConnectionListener connectionListener,
+        void Import(IContext context, IClientFileSaver clientFileSaver, IMultiSelectManager multiSelectManager, IXpsImportManager importerManager, IConnectionListener connectionListener,
             IDialogService dialogService, IObject storageItem, INavigationProvider navigationProvider);
     }
 }

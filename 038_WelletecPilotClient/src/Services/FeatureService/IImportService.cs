@@ -6,8 +6,6 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Transport;
 using Microsoft.Win32;
-using Attribute = Welletec.Pilot.DataClasses.Attribute;
-using Type = Welletec.Pilot.DataClasses.Type;
 
 namespace Welletec.Pilot.Client.Services.FeatureService
 {
@@ -18,16 +16,15 @@ namespace Welletec.Pilot.Client.Services.FeatureService
     public interface IImportService
     {
         /// <summary>
-        /// context uses the global-namespace IContext, not a type of the same name from the
-        /// imported namespaces.
+        /// context is the projections repository's IContext.
         /// </summary>
         void Import(
-            global::IContext context,
+            ProjectionsRepository.IContext context,
             IClientFileSaver clientFileSaver,
             IMultiSelectManager multiSelectManager,
             IXpsImportManager importerManager,
             IConnectionListener connectionListener,
             IDialogService dialogService,
-            INavigationProvider navigationProvider);
+            ProjectionsRepository.INavigationProvider navigationProvider);
     }
 }

@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Client.TasksNext.Agreement
         /// Returns (true, null) when every object has a displayed file and the needed access;
         /// otherwise returns false and a message. An empty sequence passes.
         /// </summary>
-        public static Tuple<bool, string> CanAttachDocuments(IEnumerable<IObject> objects, IProjectionsRepository repository, AccessLevel neededAccess = AccessLevel.Show)
+        public static Tuple<bool, string> CanAttachDocuments(IEnumerable<IObject> objects, IProjectionsRepository repository, AccessLevel neededAccess = AccessLevel.View)
         {
             var noFiles = false;
             var noAccess = false;

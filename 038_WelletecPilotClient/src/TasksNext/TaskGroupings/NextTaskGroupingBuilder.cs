@@ -24,9 +24,9 @@ namespace Welletec.Pilot.Client.TasksNext.TaskGroupings
             switch (groupingField.AttributeType)
             {
                 case MAttrType.attrUserState:
-                    return ComparerType.StateComparer;
+                    return ComparerType.UserStateTitle;
                 case MAttrType.attrOrgUnit:
-                    return ComparerType.OrgUnitComparer;
+                    return ComparerType.OrgUnitTitle;
                 default:
                     return ComparerType.Default;
             }

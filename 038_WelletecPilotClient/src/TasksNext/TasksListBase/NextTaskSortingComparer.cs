@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Client.TasksNext.TasksListBase
         public NextTaskSortingComparer(LucineFieldNameMapper fieldNameMapper, SortStateS initialSorting,
             Func<IReadOnlyDictionary<int, INPerson>> getPeopleByPositions,
             Func<IReadOnlyDictionary<Guid, INUserState>> getUserStates,
-            ComparerType comparerType = ComparerType.ByStringValue,
+            ComparerType comparerType = ComparerType.Default,
             bool enableComparisonBySecondField = true,
             DateResolution dateResolution = DateResolution.SECOND)
         {
@@ -80,7 +80,7 @@ namespace Welletec.Pilot.Client.TasksNext.TasksListBase
             {
                 // The attribute holds a position id; items are ordered by the name of the person
                 // at that position, not by the number.
-                case ComparerType.ByResponsiblePerson:
+                case ComparerType.OrgUnitTitle:
                     var xPosition = GetInt32Value(x);
                     var yPosition = GetInt32Value(y);
                     var xPersonName = GetPersonName(xPosition);
@@ -91,7 +91,7 @@ namespace Welletec.Pilot.Client.TasksNext.TasksListBase
 
                     return returnValue;
                 // Ordered by state title, not by Guid. A Guid with no known state goes to the end.
-                case ComparerType.ByNUserState:
+                case ComparerType.UserStateTitle:
                     var xUserStateGuid = GetGuidValue(x);
                     var yUserStateGuid = GetGuidValue(y);
                     var xUserState = GetUserState(xUserStateGuid);

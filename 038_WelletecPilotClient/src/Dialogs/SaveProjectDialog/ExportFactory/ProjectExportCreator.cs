@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportFactory
     /// </summary>
     internal class ProjectExportCreator : ExporterCreator
     {
-        public override IProjectExporter Create(IMultiSelectManager multiSelectManager, global::IContext context, IConnectionListener connectionListener, IHtmlCreator htmlCreator, IDialogService dialogService, IExceptionListener exceptionListener, INodeSortingService nodeSortingService)
+        public override IProjectExporter Create(IMultiSelectManager multiSelectManager, IContext context, IConnectionListener connectionListener, IHtmlCreator htmlCreator, IDialogService dialogService, IExceptionListener exceptionListener, INodeSortingService nodeSortingService)
         {
             return new ProjectExporter(multiSelectManager, context, connectionListener, htmlCreator, dialogService, exceptionListener, nodeSortingService);
         }
