@@ -7,6 +7,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Commands;
+using IClientDialogsService = Welletec.Pilot.Client.Services.IClientDialogsService;
 
 namespace Welletec.Pilot.Client.Extensions
 {

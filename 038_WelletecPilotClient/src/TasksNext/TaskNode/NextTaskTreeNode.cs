@@ -11,7 +11,6 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
     using global::Welletec.Pilot.ClientCore.ObjectCard.UserState;
     using global::Welletec.Pilot.Client.Tools;
     using global::Welletec.Pilot.DataClasses;
-    using NetTools;
     using global::Welletec.Pilot.VisualElements.Controls;
     using Microsoft.Practices.Prism.Commands;
     using System;
