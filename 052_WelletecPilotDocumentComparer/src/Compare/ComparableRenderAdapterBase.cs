@@ -196,13 +196,13 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             UIElement adornedElement = scrollViewer;
 
             // With no layer above the scroll viewer, the guide is adorned on its content and
-            // placed in the view model's foreground layer.
+            // placed in the view model's document layer.
             if (adornerLayer == null)
             {
                 adornedElement = scrollViewer.Content as UIElement;
                 adornerLayer = adornedElement == null
                     ? null
-                    : _renderViewModel.GetAdornerLayer(AdornerLayerType.Foreground);
+                    : _renderViewModel.GetAdornerLayer(AdornerLayerType.Document);
             }
 
             if (adornerLayer == null)
@@ -218,7 +218,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             if (_alignmentGuide == null)
                 return;
 
-            _renderViewModel.RemoveAdornerFromLayer(_alignmentGuide, AdornerLayerType.Foreground);
+            _renderViewModel.RemoveAdornerFromLayer(_alignmentGuide, AdornerLayerType.Document);
             _alignmentGuide.ClearAdorner();
             _alignmentGuide = null;
         }

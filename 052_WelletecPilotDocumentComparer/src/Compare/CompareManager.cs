@@ -181,7 +181,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             try
             {
                 result = await AreaLocator.LocateAsync(source.GetDocumentContext(), GetSourcePage(source), source.CompareRect,
-                    target.GetDocumentContext(), GetSourcePage(target), found, cts.Token, exact: false);
+                    target.GetDocumentContext(), GetSourcePage(target), found, cts.Token, requireReliable: false);
             }
             catch (OperationCanceledException)
             {
@@ -247,7 +247,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
                 // the other document is searched.
                 found = await AreaLocator.LocateAsync(drawn.GetDocumentContext(), GetSourcePage(drawn), rect,
                     other.GetDocumentContext(), GetSourcePage(other, page),
-                    new Rect(0, 0, double.MaxValue / 4, double.MaxValue / 4), cts.Token, exact: true);
+                    new Rect(0, 0, double.MaxValue / 4, double.MaxValue / 4), cts.Token, requireReliable: true);
             }
             catch (OperationCanceledException)
             {
@@ -368,7 +368,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
 
         public void StartAreaCreate()
         {
-            Settings.SetInfo(CompareResult.OnlyVisualComparison);
+            Settings.SetInfo(CompareResult.None);
             _areaSearch?.Cancel();
             StopMagnet();
             _compareWorker.ResetCompareAreaOffset();
@@ -725,7 +725,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
                 _documentsInComparing.Values.FirstOrDefault()?.ShowCompareSettingsPanel(Settings, _compareResult);
 
                 var resultInfo = GetResultInfo(_compareResult);
-                if (resultInfo == CompareResult.WithDifferences)
+                if (resultInfo == CompareResult.Different)
                 {
                     // The jump happens only on request and only when there is at least one
                     // difference.
@@ -736,7 +736,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
                     }
                 }
 
-                if (resultInfo == CompareResult.OnlyVisualComparison)
+                if (resultInfo == CompareResult.None)
                 {
                     foreach (var document in _documentsInComparing.Values)
                     {
@@ -845,7 +845,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             {
                 _compareResult = null;
                 ((ICompareCommands)this.Settings).CommandManualMode.Execute();
-                Settings.SetInfo(CompareResult.OnlyVisualComparison);
+                Settings.SetInfo(CompareResult.None);
                 foreach (var document in _documentsInComparing.Values.ToArray())
                 {
                     document.EndComparison();
@@ -891,22 +891,22 @@ namespace Welletec.Pilot.DocumentComparer.Compare
         {
             if (result == null)
             {
-                return CompareResult.NotComparable;
+                return CompareResult.Error;
             }
 
             if (result.IsIdentical)
             {
-                return CompareResult.Equal;
+                return CompareResult.Identical;
             }
             
             // A result that is not identical but has no points in either document counts as
             // visual-only.
             if (result.Doc1Points.Any() || result.Doc2Points.Any())
             {
-                return CompareResult.WithDifferences;
+                return CompareResult.Different;
             }
 
-            return CompareResult.OnlyVisualComparison;
+            return CompareResult.None;
         }
     }
 }

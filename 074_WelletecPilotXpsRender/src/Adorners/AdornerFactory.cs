@@ -49,8 +49,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
                         if (pencilData.IsTextNoteVisible)
                         {
                             textAdorner = new AnnotationAdorner(pageView, markupContainer, annotation, contextMenuDecorator,
-                            access, annotationProxy, isAttached: true, serviceHelper: serviceHelper,
-                            useOffset: true, turboMode: turboMode);
+                            access, annotationProxy, isGraphicNote: true, serviceHelper: serviceHelper,
+                            canMove: true, turboMode: turboMode);
                             adornerLayer.Add(textAdorner);
                             adorners.Add(textAdorner);
                         }
@@ -65,13 +65,13 @@ namespace Welletec.Pilot.XpsRender.Adorners
                         break;
                     }
 
-                // A plain text note applies the offset; a sticky note, below, does not. Neither is
+                // A plain text note may be moved; a sticky note, below, may not. Neither is
                 // attached to a drawing.
                 case "TextNote":
                     {
                         var textAdorner = new AnnotationAdorner(pageView, markupContainer, annotation, contextMenuDecorator,
-                            access, annotationProxy, isAttached: false, serviceHelper: serviceHelper,
-                            useOffset: true, turboMode: turboMode);
+                            access, annotationProxy, isGraphicNote: false, serviceHelper: serviceHelper,
+                            canMove: true, turboMode: turboMode);
                         adornerLayer.Add(textAdorner);
                         adorners.Add(textAdorner);
                         break;
@@ -80,8 +80,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
                 case "TextStickyNote":
                     {
                         var textAdorner = new AnnotationAdorner(pageView, markupContainer, annotation, contextMenuDecorator,
-                            access, annotationProxy, isAttached: false, serviceHelper: serviceHelper,
-                            useOffset: false, turboMode: turboMode);
+                            access, annotationProxy, isGraphicNote: false, serviceHelper: serviceHelper,
+                            canMove: false, turboMode: turboMode);
                         adornerLayer.Add(textAdorner);
                         adorners.Add(textAdorner);
                         break;
@@ -99,7 +99,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
                         foreach (var markup in markups)
                         {
                             AnnotationAdorner markupAdorner = new AnnotationAdorner(pageView, markup, annotation, contextMenuDecorator, access, annotationProxy,
-                                isAttached: false, serviceHelper: serviceHelper, useOffset: true, turboMode: turboMode);
+                                isGraphicNote: false, serviceHelper: serviceHelper, canMove: true, turboMode: turboMode);
                             adornerLayer.Add(markupAdorner);
                             adorners.Add(markupAdorner);
                         }

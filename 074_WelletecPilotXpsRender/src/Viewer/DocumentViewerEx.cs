@@ -897,7 +897,7 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
     {
         if (Document == null || view.ActualWidth < 1 || !view.IsVisible)
             return false;
-        if (_tilesManager == null || _tilesManager.RenderMode == RenderMode.None)
+        if (_tilesManager == null || _tilesManager.RenderMode == RenderMode.Regular)
             return false;
         if (IsPageMissing(view))
         {

@@ -92,7 +92,7 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
         {
             switch (type)
             {
-                case MarkupSubtype.Circle:
+                case MarkupSubtype.Text:
                     return MarkupCommandType.Point;
                 case MarkupSubtype.Ink:
                     return MarkupCommandType.Ink;
