@@ -13,10 +13,8 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Commands;
-using Welletec.Pilot.XpsRender.Annotations.CommandBindings;
 using Welletec.Pilot.XpsRender.Viewer;
 using Microsoft.Practices.Prism.Commands;
-using Point = Welletec.Pilot.XpsRender.Annotations.CommandBindings.Point;
 using Resources = Welletec.Pilot.XpsRender.Properties.Resources;
 
 namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Welletec.Pilot.DataClasses.Markups;
-using Welletec.Pilot.XpsRender.Annotations.CommandBindings;
 
 namespace Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters
 {
