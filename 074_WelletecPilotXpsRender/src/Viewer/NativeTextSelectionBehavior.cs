@@ -404,7 +404,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             {
                 FZRectangle rect = new FZRectangle(start.X, start.Y, end.X, end.Y);
                 // The selection centre picks the image, and rect is the part of it that is copied.
-                double[] imageBuffer = _tilesManager.GetImage(
+                var imageBuffer = _tilesManager.GetImage(
                     _selectionPageIndex, (start.X + end.X) / 2f, (start.Y + end.Y) / 2f, rect);
                 ClipboardImageClipboard.Copy(imageBuffer);
             }

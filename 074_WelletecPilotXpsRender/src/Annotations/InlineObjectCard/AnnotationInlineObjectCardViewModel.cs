@@ -287,9 +287,9 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
             _annotationToEdit.Attributes = ObjectCard.Values;
             foreach (var item in _annotationToEdit.Markups)
             {
-                // Each markup is stamped with the current builder version, or 0 if none is
+                // Each markup is stamped with the current builder version, or the zero date (0 ticks) if none is
                 // reported.
-                item.Version = _annotationProxy.CurrentBuilderVersion() ?? 0;
+                item.Version = _annotationProxy.CurrentBuilderVersion() ?? default(DateTime);
             }
             _commandsHelper.SaveAnnotation(_annotationToEdit);
             // Exit is raised only after the save call returns.
