@@ -15,6 +15,7 @@ using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.Annotations.Interfaces;
 using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
+using ContextDispatcher = Welletec.Pilot.Client.ContextDispatcher;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {
