@@ -17,6 +17,8 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml;
+using AnnotationStatus = Welletec.Pilot.XpsRender.Annotations.Chat.AnnotationStatus;
+using GeometryKind = Welletec.Pilot.DataClasses.GeometryKind;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {
@@ -130,12 +132,12 @@ namespace Welletec.Pilot.XpsRender.Annotations
             switch (container.Markup.Subtype)
             {
                 case MarkupSubtype.StrikeOut:
-                    container.Markup.TextDecorationKind = MarkupTextDecorationKind.StrikeThrough;
+                    container.Markup.TextDecorationKind = MarkupTextDecorationKind.StrikeOut;
                     break;
                 case MarkupSubtype.Underline:
                     container.Markup.TextDecorationKind = MarkupTextDecorationKind.Underline;
                     break;
-                case MarkupSubtype.TextHighlight:
+                case MarkupSubtype.Highlight:
                     container.Markup.TextDecorationKind = MarkupTextDecorationKind.Highlight;
                     break;
             }

@@ -1,8 +1,10 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Markups;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {
@@ -20,6 +22,41 @@ namespace Welletec.Pilot.XpsRender.Annotations
         public static Point GetPosition(this AnnotationContainer container)
         {
             return new Point(container.PositionX, container.PositionY);
+        }
+
+        /// <summary>
+        /// Sets the markup's place on its page, in page units, as GetPosition reads it.
+        /// </summary>
+        public static void SetPosition(this AnnotationContainer container, Point position)
+        {
+            container.PositionX = position.X;
+            container.PositionY = position.Y;
+        }
+
+        /// <summary>
+        /// Stores the path in the path markup GetGeometry parses; null clears it.
+        /// </summary>
+        public static void SetGeometry(this PencilData data, Geometry geometry)
+        {
+            data.Geometry = geometry == null
+                ? null
+                : PathGeometry.CreateFromGeometry(geometry).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Stores the colour as #AARRGGBB, as GetGeometry reads it.
+        /// </summary>
+        public static void SetColor(this PencilData data, Color color)
+        {
+            data.Color = color.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A point note (the Text subtype, an icon at one point) rather than a shape with bounds.
+        /// </summary>
+        public static bool IsMarkupForPoint(this MarkupSubtype subtype)
+        {
+            return subtype == MarkupSubtype.Text;
         }
 
         /// <summary>
