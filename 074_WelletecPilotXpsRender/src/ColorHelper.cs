@@ -58,7 +58,7 @@ namespace Welletec.Pilot.XpsRender
             }
         }
 
-        public static int ToIntRgb(Color color)
+        public static int ToIntRgb(this Color color)
         {
             int rgb = color.A << 24 | color.R << 16 | color.G << 8 | color.B;
             // Opaque colours drop the alpha byte so they round-trip through FromRgb as plain RGB
