@@ -26,6 +26,14 @@ namespace Welletec.Pilot.DataClasses.Markups
 
         public MarkupPoint Center => new MarkupPoint(X + Width / 2f, Y + Height / 2f);
 
+        public float Left => X;
+
+        public float Top => Y;
+
+        public float Right => X + Width;
+
+        public float Bottom => Y + Height;
+
         public bool Equals(MarkupRect other)
         {
             return X.Equals(other.X) && Y.Equals(other.Y) && Width.Equals(other.Width) && Height.Equals(other.Height);
