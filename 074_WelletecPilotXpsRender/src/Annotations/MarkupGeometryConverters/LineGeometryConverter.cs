@@ -62,12 +62,12 @@ namespace Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters
                     var markupStartPoint = new MarkupPoint(DpiHelper.DpiToSText((float) startPoint.X), DpiHelper.DpiToSText((float) startPoint.Y));
                     var markupEndPoint = new MarkupPoint(DpiHelper.DpiToSText((float) endPoint.X), DpiHelper.DpiToSText((float) endPoint.Y));
 
-                    // The start ending is always written as Opened, whatever the markup had
+                    // The start ending is always written as None, whatever the markup had
                     // before.
-                    var markupStartEnding = MarkupLineEndings.Opened;
-                    // Any right-hand ending found in the path is stored as Simple; with none found
-                    // it is stored as Opened.
-                    var markupEndEnding = lineDescription.RightLineEnding.Count > 0 ? MarkupLineEndings.Simple : MarkupLineEndings.Opened;
+                    var markupStartEnding = MarkupLineEndings.None;
+                    // Any right-hand ending found in the path is stored as OpenArrow; with none found
+                    // it is stored as None.
+                    var markupEndEnding = lineDescription.RightLineEnding.Count > 0 ? MarkupLineEndings.OpenArrow : MarkupLineEndings.None;
 
                     // A non-solid or missing stroke brush falls back to the default drawing
                     // colour, so the stored colour is never empty.
