@@ -94,7 +94,7 @@ namespace Welletec.Pilot.DataClasses.Markups
             Kind = kind;
         }
 
-        public TextDecorationMarkup WithQuadPoints(MarkupPoint[] points) =>
+        public TextDecorationMarkup WithQuadPoints(params MarkupPoint[] points) =>
             new TextDecorationMarkup(Id, Page, points, Kind, Style);
 
         public TextDecorationMarkup WithStyle(MarkupStyle style) =>
