@@ -13,6 +13,7 @@ using Welletec.Pilot.Client.TasksNext.TasksListBase;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;

@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.TasksNext.Dialogs.Commands;
 using Welletec.Pilot.Client.TasksNext.TasksListBase;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.ProjectionsRepository;
 

@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;
@@ -131,8 +132,8 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items
             OrganisationUnit = _repository.GetOrganisationUnit(_positionId);
             // This assumes the repository returns a unit for _positionId. A null unit would throw
             // on OrganisationUnit.Id.
-            var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Executor);
-            Title = OrganisationUtils.GetTitle(OrganisationUnit, person, orgUnits, false);
+            var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Active);
+            Title = OrganisationUtils.GetTitle(OrganisationUnit, person);
             // An empty position falls back to showing its title as the person's name.
             PersonName = person?.DisplayName ?? Title;
             PersonId = person?.Id ?? -1;

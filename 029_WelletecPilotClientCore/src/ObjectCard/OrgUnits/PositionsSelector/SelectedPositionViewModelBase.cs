@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;
 

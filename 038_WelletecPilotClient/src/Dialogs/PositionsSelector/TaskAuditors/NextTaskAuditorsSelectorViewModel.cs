@@ -10,7 +10,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgUnitsSe
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
-using OrganisationUtils = Welletec.Pilot.Common.OrganisationUtils;
+using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {
@@ -93,13 +93,15 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
                 : _isDataChanged;
         }
 
-        protected override void AddSelectedPosition(int positionId, string positionDisplayName, System.Nullable<System.DateTime> deadline = null)
+        protected override void AddSelectedPosition(int positionId, System.Nullable<System.DateTime> deadline = null)
         {
             // Duplicate positions are ignored and do not mark the data as changed.
             if (_executors.Any(x => x.PositionId == positionId))
                 return;
 
             NotifyOfCheckedListChanged();
+            var position = _repository.GetOrganisationUnit(positionId);
+            var positionDisplayName = OrganisationUtils.GetTitle(position, _repository.GetPersonOnOrganisationUnit(position.Id));
             var executor = new NextTaskAuditorViewModel(positionId, positionDisplayName, this);
             _executors.Add(executor);
             _isDataChanged = true;

@@ -37,10 +37,10 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.Commands
         /// Records the subtask changes on the given modifier without applying them, so a caller can
         /// batch them with other changes.
         /// </summary>
-        public override INObject Modify(INextTaskModifier modifier)
+        public override INObject Modify(INextTaskModifier modifier, bool isTemplate = false)
         {
             var person = _context.GetRepository().CurrentPerson();
-            var changeBuilder = CreateTask(_parent.Id, person, modifier);
+            var changeBuilder = CreateTask(_parent.Id, person, modifier, isTemplate);
             // The created task is linked to the parent chosen for autocomplete in the dialog
             // model.
             changeBuilder.SetAutocompleteParent(_model.AutoCompleteParentTask);

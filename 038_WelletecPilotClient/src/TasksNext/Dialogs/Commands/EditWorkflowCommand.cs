@@ -8,6 +8,7 @@ using Welletec.Pilot.Client.ObjectCard;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow;
 using Welletec.Pilot.Client.TasksNext.Messages;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders;
 using Welletec.Pilot.ProjectionsRepository;

@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.ObjectCard;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders;
 using Welletec.Pilot.ProjectionsRepository;

@@ -3,6 +3,7 @@ using Welletec.Pilot.Client.ObjectCard;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.ClientCore.Properties;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.ProjectionsRepository;
@@ -64,7 +65,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgUni
 	    {
 	        var orgUnits = _repository.GetOrganisationUnits();
 	        var orgUnit = _repository.GetOrganisationUnit(orgUnitItemInfo.PositionId);
-	        OrganisationUtils.GetTitle(orgUnit, _repository.GetPersonOnOrganisationUnit(orgUnit.Id), orgUnits);
+	        OrganisationUtils.GetTitle(orgUnit, _repository.GetPersonOnOrganisationUnit(orgUnit.Id));
 
 	        return new OrgUnitItemViewModel(orgUnitItemInfo.PositionId, _repository, this);
 	    }

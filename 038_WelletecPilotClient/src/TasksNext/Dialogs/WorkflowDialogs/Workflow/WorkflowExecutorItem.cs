@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Welletec.Pilot.Client.Controls.ListView.DragDrop;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Welletec.Pilot.Client.Controls.ObjectCard.ControlBase;
 using Welletec.Pilot.Client.Controls.ObjectCard.MultiObjectCard;
 using Welletec.Pilot.Client.TasksNext.TaskObjectCard.CardControlViewModels;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
-using Welletec.Pilot.Client.Controls.ObjectCard.ControlBase;
 using Welletec.Pilot.Client.Controls.ObjectCard.MultiObjectCard;
 using Welletec.Pilot.Client.TasksNext.TaskObjectCard.CardControlViewModels;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;

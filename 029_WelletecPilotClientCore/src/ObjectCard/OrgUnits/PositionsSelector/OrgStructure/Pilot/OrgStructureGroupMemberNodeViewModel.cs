@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Media;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;

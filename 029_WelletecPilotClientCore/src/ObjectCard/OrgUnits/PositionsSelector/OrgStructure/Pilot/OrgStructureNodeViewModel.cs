@@ -60,8 +60,8 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStr
                 {
                     return _title;
                 }
-                var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Executor);
-                _title = OrganisationUtils.GetTitle(OrganisationUnit, person, _repository.GetOrganisationUnits(), false);
+                var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Active);
+                _title = OrganisationUtils.GetTitle(OrganisationUnit, person);
                 return _title;
             }
         }
@@ -76,7 +76,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStr
             {
                 return true;
             }
-            var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Executor);
+            var person = _repository.GetPersonOnOrganisationUnit(OrganisationUnit.Id, PersonOnPositionKind.Active);
             return person != null && person.ContainsText(text);
         }
 

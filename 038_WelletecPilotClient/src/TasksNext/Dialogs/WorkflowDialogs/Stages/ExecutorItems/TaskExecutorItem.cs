@@ -11,6 +11,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
+using DateTimeViewModel = Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.DateTimeViewModel;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.ExecutorItems
 {
