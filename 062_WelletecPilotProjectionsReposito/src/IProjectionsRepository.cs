@@ -54,7 +54,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// <summary>
         /// The kind selects whether the main or the active holder of the position is returned.
         /// </summary>
-        INPerson GetPersonOnOrganisationUnit(int id, PersonOnPositionKind kind);
+        INPerson GetPersonOnOrganisationUnit(int id, PersonOnPositionKind kind = PersonOnPositionKind.Main);
 
         ISettings GetPersonalSettings();
         ISettings GetCommonSettings();

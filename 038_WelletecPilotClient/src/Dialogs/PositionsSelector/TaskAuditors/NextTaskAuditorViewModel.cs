@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {
@@ -12,8 +13,8 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
         /// <summary>
         /// Arguments pass unchanged to the base constructor.
         /// </summary>
-        public NextTaskAuditorViewModel(int positionId, string positionDisplayName, ISelectedPositionsManager selectedPositionManager)
-            : base(positionId, positionDisplayName, selectedPositionManager)
+        public NextTaskAuditorViewModel(int positionId, IProjectionsRepository repository, ISelectedPositionsManager selectedPositionManager)
+            : base(positionId, repository, selectedPositionManager)
         {
         }
     }

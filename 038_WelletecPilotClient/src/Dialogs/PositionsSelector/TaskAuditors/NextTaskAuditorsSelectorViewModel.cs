@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
                     var person = _repository.GetPersonOnOrganisationUnit(position.Id);
                     var displayName = OrganisationUtils.GetTitle(position, person);
 
-                    var executorViewModel = new NextTaskAuditorViewModel(executorItem.PositionId, displayName, this);
+                    var executorViewModel = new NextTaskAuditorViewModel(executorItem.PositionId, _repository, this);
                     _executors.Add(executorViewModel);
                 }
             }
@@ -100,9 +100,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
                 return;
 
             NotifyOfCheckedListChanged();
-            var position = _repository.GetOrganisationUnit(positionId);
-            var positionDisplayName = OrganisationUtils.GetTitle(position, _repository.GetPersonOnOrganisationUnit(position.Id));
-            var executor = new NextTaskAuditorViewModel(positionId, positionDisplayName, this);
+            var executor = new NextTaskAuditorViewModel(positionId, _repository, this);
             _executors.Add(executor);
             _isDataChanged = true;
         }

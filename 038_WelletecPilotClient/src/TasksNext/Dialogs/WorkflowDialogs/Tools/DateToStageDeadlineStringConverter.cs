@@ -4,6 +4,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Tools
 {

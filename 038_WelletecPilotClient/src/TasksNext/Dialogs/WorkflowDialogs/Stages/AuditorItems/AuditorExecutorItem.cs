@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.ExecutorItems;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
 
@@ -13,9 +14,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.Auditor
         /// <summary>
         /// auditorPositionId is passed to the base class as the position id.
         /// </summary>
-        public AuditorExecutorItem(IProjectionsRepository repository,
+        public AuditorExecutorItem(IObjectCardViewModelContext context,
             IExecutorsManager executorsManager, int auditorPositionId)
-            : base(repository, executorsManager, auditorPositionId)
+            : base(context, executorsManager, auditorPositionId)
         {
         }
     }

@@ -46,7 +46,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.Auditor
         /// </summary>
         protected override OrgUnitItem CreateOrgUnitItem(int orgUnitId, bool fillFromPreviousItem)
         {
-            return new AuditorExecutorItem(_repository, this, orgUnitId);
+            return new AuditorExecutorItem(_objectCardViewModelContext, this, orgUnitId);
         }
 
         protected override IOrgUnitSelectorViewModel CreateExecutorSelectorViewModel()
