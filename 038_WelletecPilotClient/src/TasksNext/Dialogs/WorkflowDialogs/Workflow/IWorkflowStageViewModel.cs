@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
@@ -14,6 +17,10 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
     {
         INType StageType { get; }
         IStageManager StageManager { get; }
+        bool IsNew { get; }
+        int ObjectIndex { get; }
+        Guid Id { get; }
+        IEnumerable<OrgUnitItem> OrgUnitItems { get; }
     }
 
     /// <summary>
