@@ -218,6 +218,15 @@ namespace Welletec.Pilot.Client
             else
                 window = new DialogWindow();
             window.Content = content;
+            // A view model closes its window through CloseView (with a result, or none).
+            if (content is PropertyChangedBase viewModel)
+                viewModel.CloseViewRequested += (s, result) =>
+                {
+                    if (result.HasValue)
+                        window.CloseWithResult(result.Value);
+                    else
+                        window.Close();
+                };
             window.Title = options.Title ?? (content as ITitleProvider)?.Title
                 ?? ((content as FrameworkElement)?.DataContext as ITitleProvider)?.Title ?? string.Empty;
             window.ResizeMode = options.IsResizable ? ResizeMode.CanResize : ResizeMode.NoResize;

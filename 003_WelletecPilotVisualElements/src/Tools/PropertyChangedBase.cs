@@ -12,5 +12,19 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             Refresh();
         }
+
+        /// <summary>
+        /// Raised when the view model asks the view that shows it to close; the argument is the
+        /// dialog result (null: none). The dialog service that opened the view closes it.
+        /// </summary>
+        public event System.EventHandler<bool?> CloseViewRequested;
+
+        /// <summary>
+        /// Asks the view that shows this view model to close with the given result.
+        /// </summary>
+        protected void CloseView(bool? result = null)
+        {
+            CloseViewRequested?.Invoke(this, result);
+        }
     }
 }

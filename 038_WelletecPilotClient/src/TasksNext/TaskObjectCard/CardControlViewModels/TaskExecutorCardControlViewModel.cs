@@ -9,7 +9,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.ClientCore.ObjectCard.Tools;
-using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 

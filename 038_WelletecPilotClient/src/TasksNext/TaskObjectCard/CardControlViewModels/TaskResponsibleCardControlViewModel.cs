@@ -10,7 +10,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.ClientCore.ObjectCard.Tools;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages;
-using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 
