@@ -1,5 +1,6 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls.Autocomplete;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
@@ -41,7 +42,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard.Actua
             // Unit items show the unit title, with a tooltip that includes the parent unit.
             var allOrgUnits = _repository.GetOrganisationUnits();
             var orgUnit = _repository.GetOrganisationUnit(_positionId);
-            PersonName = OrganisationUtils.GetTitle(orgUnit, null, allOrgUnits, false);
+            PersonName = OrganisationUtils.GetTitle(orgUnit, null);
             Tooltip = OrgUnitItemsAutocompleteProvider.GetOrgUnitTitleWithParent(_repository, orgUnit);
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls.Autocomplete;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;

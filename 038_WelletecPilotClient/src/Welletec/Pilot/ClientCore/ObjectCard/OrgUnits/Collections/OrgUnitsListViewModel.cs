@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
-using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls.Autocomplete;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgUnitsSelector;
@@ -16,7 +16,7 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 
-namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits
+namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections
 {
     /// <summary>
     /// The positions chosen in an org-unit field of a card, a task's participants, a stage's
