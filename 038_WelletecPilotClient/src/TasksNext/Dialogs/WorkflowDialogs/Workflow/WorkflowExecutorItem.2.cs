@@ -36,8 +36,8 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
                                     IWorkflowExecutorsManager executorsManager,
                                     int positionId,
                                     bool fillFromPreviousItem,
-                                    IReadOnlyDictionary<string, DValue> preloadAttrs,
-                                    IReadOnlyList<Guid> preloadAttachments,
+                                    IReadOnlyDictionary<string, DValue> preloadAttrs = null,
+                                    IReadOnlyList<Guid> preloadAttachments = null,
                                     IObject editedObject = null)
             : base(viewModelContext.ObjectCardContext, executorsManager, positionId)
         {
