@@ -23,7 +23,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard
     /// (every obligatory field filled, no field reporting a validation error). Values is what a
     /// dialog saves.
     /// </summary>
-    public abstract class ObjectCardViewModelBase : PropertyChangedBase, IObjectCardAutoFill, IAttributeValueChangedNotifier, IChildDialogOpenOwner
+    public abstract class ObjectCardViewModelBase : PropertyChangedBase, IObjectCardAutoFill, IAttributeValueChangedNotifier, IChildDialogOpenOwner, IObjectCard
     {
         protected readonly IObjectCardViewModelContext _viewModelContext;
         protected readonly List<IDisposable> _disposables = new List<IDisposable>();
@@ -49,6 +49,18 @@ namespace Welletec.Pilot.ClientCore.ObjectCard
         public INType Type { get; private set; }
 
         public bool IsReadOnly { get; private set; }
+
+        /// <summary>
+        /// Makes the card and its fields read-only, or editable again (a field whose attribute the
+        /// current person may not edit stays read-only).
+        /// </summary>
+        public void SetIsReadOnly(bool value)
+        {
+            IsReadOnly = value;
+            foreach (var viewModel in _viewModelCollection.OfType<CardControlViewModel>())
+                viewModel.IsReadOnly = value || !CanUserEditAttribute(viewModel.Attribute, _initAttrsValues);
+            NotifyOfPropertyChange(nameof(IsReadOnly));
+        }
 
         public ObservableCollection<ICardControlViewModel> ViewModelCollection => _viewModelCollection;
 

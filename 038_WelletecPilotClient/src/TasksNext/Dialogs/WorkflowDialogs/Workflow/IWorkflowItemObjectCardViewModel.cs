@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
     /// The card of one task of a workflow stage, as its executor item and the workflow commands
     /// use it.
     /// </summary>
-    public interface IWorkflowItemObjectCardViewModel
+    public interface IWorkflowItemObjectCardViewModel : IObjectCard
     {
         event EventHandler<EventArgs> ValuesChanged;
 
