@@ -21,7 +21,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
         private readonly IAttachmentToTaskAutoFillWorker _attachmentToTaskAutoFill;
         private readonly Guid[] _initialAttachments;
 
-        protected TaskBaseCardViewModel(IObjectCardViewModelContext viewModelContext, IAttachmentToTaskAutoFillWorker attachmentToTaskAutoFill, Guid[] initialAttachments)
+        protected TaskBaseCardViewModel(IObjectCardViewModelContext viewModelContext, IAttachmentToTaskAutoFillWorker attachmentToTaskAutoFill, Guid[] initialAttachments = null)
             : base(viewModelContext)
         {
             _attachmentToTaskAutoFill = attachmentToTaskAutoFill;

@@ -123,7 +123,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.TaskDialogs
             var filter = SearchExpressionContext.ToInvariantExpressionString(CurrentSearchExpression).TrimEnd();
             switch (DialogMode)
             {
-                case TaskFilterDialogMode.New:
+                case TaskFilterDialogMode.Create:
                     // The third argument is passed as true for new filters.
                     _taskFilterController.CreatePersonalFilter(Name, filter, true);
                     break;
