@@ -5,7 +5,6 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Input;
-using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 
 namespace Welletec.Pilot.Client.TasksNext.Agreement
 {
