@@ -3,7 +3,6 @@ using Welletec.Pilot.Client.Dialogs.TaskDialog.ViewModels;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
-using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 
 namespace Welletec.Pilot.Client.Dialogs.TaskDialog
 {
@@ -19,10 +18,10 @@ namespace Welletec.Pilot.Client.Dialogs.TaskDialog
 
         protected readonly IValidationCompleteToken _validationCompleteToken;
         /// <summary>
-        /// Stays Skip unless ContinueCommand gets a non-null action, so closing the window any
-        /// other way reports Skip.
+        /// Stays SkipItem unless ContinueCommand gets a non-null action, so closing the window any
+        /// other way reports SkipItem.
         /// </summary>
-        protected TaskValidationAction _resultAction = TaskValidationAction.Skip;
+        protected TaskValidationAction _resultAction = TaskValidationAction.SkipItem;
 
         private readonly DelegateCommand<TaskValidationAction?> _continueCommand;
 
