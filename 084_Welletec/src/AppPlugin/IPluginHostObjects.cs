@@ -60,4 +60,15 @@ namespace Welletec.AppPlugin
     public enum TMailFilterExp
     {
     }
+
+    /// <summary>
+    /// Kinds of configuration object the host's sort orders and card lookups take. The host's
+    /// numeric values are not in the source: the members stand in the order the plugin names them.
+    /// </summary>
+    public enum CommonObjectType
+    {
+        CT_OBJECT_TYPES,
+        CT_TYPES,
+        CT_CARDS
+    }
 }

@@ -76,7 +76,7 @@ namespace Welletec.Pilot.Converter
                     return null;
                 }
 
-                _errorLogger.Info($"File size (Mb) = {new FileInfo(tempFilename).Length / 1024 / 1024}");
+                _errorLogger.Info($"File size (Mb) = {new System.IO.FileInfo(tempFilename).Length / 1024 / 1024}");
                 md5 = FileHelper.ComputeMd5(tempFilename);
                 _errorLogger.Info("File exists, MD5 = " + md5.ToOldMd5String());
             }
@@ -101,7 +101,7 @@ namespace Welletec.Pilot.Converter
             result.Body.Md5 = FileHelper.ComputeMd5(filename);
             // Size is re-read from disk because the file may have changed since the DFile was
             // built, for example after annotations were stripped.
-            result.Body.Size = new FileInfo(filename).Length;
+            result.Body.Size = new System.IO.FileInfo(filename).Length;
 
             return result;
         }
@@ -123,15 +123,15 @@ namespace Welletec.Pilot.Converter
 
         public DFile GetAnnotationDFile(IDocumentInfo document)
         {
-            if (document.LastWriteTime == DateTime.MinValue)
+            if (document.LastWriteTimeUtc == DateTime.MinValue)
             {
                 throw new ArgumentOutOfRangeException();
             }
-            if (document.CreationTime == DateTime.MinValue)
+            if (document.CreationTimeUtc == DateTime.MinValue)
             {
                 throw new ArgumentOutOfRangeException();
             }
-            if (document.LastAccessTime == DateTime.MinValue)
+            if (document.LastAccessTimeUtc == DateTime.MinValue)
             {
                 throw new ArgumentOutOfRangeException();
             }
@@ -146,9 +146,9 @@ namespace Welletec.Pilot.Converter
                     Id = fileId,
                     Size = memoryStream.Length,
                     Md5 = md5,
-                    Modified = document.LastWriteTime.ToUniversalTime(),
-                    Created = document.CreationTime.ToUniversalTime(),
-                    Accessed = document.LastAccessTime.ToUniversalTime()
+                    Modified = document.LastWriteTimeUtc.ToUniversalTime(),
+                    Created = document.CreationTimeUtc.ToUniversalTime(),
+                    Accessed = document.LastAccessTimeUtc.ToUniversalTime()
                 };
                 var file = new DFile { Name = document.Name, Body = fileBody };
                 return file;

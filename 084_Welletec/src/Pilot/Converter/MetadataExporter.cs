@@ -5,6 +5,8 @@ using Welletec.Pilot.Converter.Tools;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses.Configuration.Obsolete;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -138,7 +140,7 @@ namespace Welletec.Pilot.Converter
                  Sort = _cache.GetTypeSortOrder(titleName) + _predefinedTypesMaxSort,
                  Id = _typesCount,
                  IsService = titleName.Contains("#"),
-                 Kind = TypeKind.Regular
+                 Kind = TypeKind.User
              };
 
             // A type with '#' in its title is cached as a sharp type only: it gets no attributes
@@ -207,7 +209,7 @@ namespace Welletec.Pilot.Converter
 
             var stateAttribute = new MAttribute()
             {
-                Type = MAttrType.userState,
+                Type = MAttrType.UserState,
                 Name = this.StateAttributeName,
                 Title = this.StateAttributeName,
                 Obligatory = false,
@@ -215,7 +217,7 @@ namespace Welletec.Pilot.Converter
                 ShowInTree = false,
                 DisplayHeight = 1,
                 IsService = false,
-                UniquenessType = AttributeUniquenessType.None,
+                UniquenessType = AttributeUniquenessType.NotUnique,
                 Configuration = json
             };
 

@@ -1,5 +1,6 @@
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

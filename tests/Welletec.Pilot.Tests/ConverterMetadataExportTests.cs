@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.AppPlugin;
+using Welletec.Pilot.Converter;
+using Welletec.Pilot.Converter.Cache;
+using Welletec.Pilot.Converter.Tools;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Api.Contracts;
+using Xunit;
+using Answers = System.Collections.Generic.Dictionary<string, System.Func<object[], object>>;
+using PdmHost = Welletec.Pilot.Tests.ConverterPluginTests.PdmHost;
+using TypeKind = Welletec.Pilot.DataClasses.TypeKind;
+
+namespace Welletec.Pilot.Tests
+{
+    /// <summary>
+    /// 084's MetadataExporter: the PDM's types, their attributes, states and links become Pilot
+    /// types written through the import API.
+    /// </summary>
+    public class ConverterMetadataExportTests
+    {
+        /// <summary>A PDM result table: rows of fields by name.</summary>
+        private class Table : IPluginDataSet
+        {
+            private readonly List<Dictionary<string, object>> _rows;
+            private int _index;
+
+            public Table(params Dictionary<string, object>[] rows) { _rows = rows.ToList(); }
+
+            public int RecordCount => _rows.Count;
+            public int FieldCount => _rows.FirstOrDefault()?.Count ?? 0;
+            public bool Eof => _index >= _rows.Count;
+            public void First() => _index = 0;
+            public void Next() => _index++;
+            public bool Locate(string fieldName, object value) => throw new NotSupportedException();
+            public string AsString(string fieldName) => Eof || !_rows[_index].TryGetValue(fieldName, out var v) ? null : v?.ToString();
+            public int AsInteger(string fieldName) => Eof || !_rows[_index].TryGetValue(fieldName, out var v) ? 0 : Convert.ToInt32(v);
+            public DateTime AsDateTime(string fieldName) => throw new NotSupportedException();
+        }
+
+        private static Dictionary<string, object> Row(params (string, object)[] fields) => fields.ToDictionary(f => f.Item1, f => f.Item2);
+
+        [Fact]
+        public void Pdm_types_become_pilot_types_with_icons_sort_orders_states_and_links()
+        {
+            var main = PdmHost.Create<IAppMain>(new Answers
+            {
+                ["GetStateList"] = _ => new Table(Row(("_ID", "1"), ("_NAME", "Существует")), Row(("_ID", "2"), ("_NAME", "Проектирование"))),
+                ["GetTypeList"] = _ => new Table(
+                    Row(("_ID", 10), ("_TYPENAME", "Проект"), ("_DOCUMENT", 0), ("_CANBEPROJECT", 1), ("_ATTRNAME", "#GUID")),
+                    Row(("_ID", 11), ("_TYPENAME", "Документ"), ("_DOCUMENT", 1), ("_CANBEPROJECT", 0), ("_ATTRNAME", "#GUID")),
+                    Row(("_ID", 12), ("_TYPENAME", "#Файл"), ("_DOCUMENT", 1), ("_CANBEPROJECT", 0), ("_ATTRNAME", "#GUID"))),
+                ["GetInfoAboutType"] = a => ((string)a[0], (int)a[1]) switch
+                {
+                    ("Документ", 1) => new Table(Row(("_NAME", "Обозначение документа"), ("_ATTRTYPE", 1), ("_OBLIGATORY", 1))),
+                    ("Документ", 2) => new Table(Row(("_NAME", "Существует")), Row(("_NAME", "Проектирование"))),
+                    ("Проект", 4) => new Table(Row(("_NAME", "Документ"), ("_LINKTYPE", "Состав"), ("_DIRECTION", 1))),
+                    _ => new Table(),
+                },
+                ["GetInfoAboutCard"] = _ => new Table(),
+            });
+            var configurator = PdmHost.Create<IAppConfigurator>(new Answers
+            {
+                // Both types stand first in the PDM's order: the second gets the next free one.
+                ["GetSortTypes"] = _ => new Table(Row(("_NAME", "Проект"), ("_ORDER", 0)), Row(("_NAME", "Документ"), ("_ORDER", 0))),
+                ["GetSortTree"] = _ => new Table(),
+                ["GetSortTable"] = _ => new Table(),
+            });
+            var app = PdmHost.Create<IAppProvider>(new Answers { ["get_AppMain"] = _ => main, ["get_AppConfigurator"] = _ => configurator });
+            var upserted = new List<MType>();
+            var states = new List<MUserState>();
+            var api = PdmHost.Create<IImportApi>(new Answers
+            {
+                ["UpsertType"] = a => { upserted.Add((MType)a[0]); return null; },
+                ["UpdateState"] = a => { states.AddRange((IEnumerable<MUserState>)a[0]); return null; },
+            });
+            var progress = PdmHost.Create<IProgressUpdateListener>(new Answers { ["ProgressUpdated"] = _ => null });
+            var info = new DDatabaseImportInfo { Metadata = new DMetadata() };
+            info.Metadata.Types.Add(new MType { Id = 0, Name = "Root", Title = "Root" });
+            info.Metadata.Types.Add(new MType { Id = 1, Name = "Project_folder", Title = "Project folder" });
+            info.Metadata.Types.Add(new MType { Id = 2, Name = "File", Title = "File" });
+            info.Metadata.Types.Add(new MType { Id = 3, Name = "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8", Title = "Shortcut", Sort = 5 });
+
+            var exporter = new MetadataExporter(info, app, new PluginDataSetExporter(progress), api, new ImportCache(app), progress, true, new ReferenceBook());
+            exporter.ExportObjectTypes();
+
+            // The PDM's file type is the predefined File type.
+            Assert.Equal(new[] { "Project", "Document", "File", "Root" }, upserted.Select(t => t.Name));
+            var project = upserted[0];
+            var document = upserted[1];
+            Assert.Equal((4, 6, TypeKind.User, true), (project.Id, project.Sort, project.Kind, project.IsMountable));
+            Assert.Equal((5, 7, true, false), (document.Id, document.Sort, document.HasFiles, document.IsMountable));
+            Assert.Equal(Converter.Properties.Resources.Project, project.Icon);
+            Assert.Equal(new[] { 5 }, project.Children);
+            Assert.Equal(new[] { 4 }, info.Metadata.Types[0].Children);
+
+            var code = document.Attributes.Single(a => a.Name == "Document_code");
+            Assert.Equal((MAttrType.Integer, true), (code.Type, code.Obligatory));
+            var stateAttribute = document.Attributes.Single(a => a.Name == "States");
+            Assert.Equal((MAttrType.UserState, AttributeUniquenessType.NotUnique), (stateAttribute.Type, stateAttribute.UniquenessType));
+            Assert.Contains("<string>Design</string>", stateAttribute.Configuration);
+            Assert.Equal(new[] { "Design" }, states.Select(s => s.Name));
+        }
+    }
+}
