@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Welletec.AppPlugin;
 using Welletec.Pilot.Converter;
 using Welletec.Pilot.Converter.Cache;
 using Welletec.Pilot.Converter.Tools;
 using Welletec.Pilot.Core;
+using FileHelper = Welletec.Pilot.Common.Utils.FileHelper;
+using Welletec.Pilot.Converter.Files;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Server.Api.Contracts;
 using Xunit;
 using Answers = System.Collections.Generic.Dictionary<string, System.Func<object[], object>>;
@@ -16,10 +20,10 @@ using TypeKind = Welletec.Pilot.DataClasses.TypeKind;
 namespace Welletec.Pilot.Tests
 {
     /// <summary>
-    /// 084's MetadataExporter: the PDM's types, their attributes, states and links become Pilot
-    /// types written through the import API.
+    /// 084's exporters: MetadataExporter makes Pilot types of the PDM's types, their attributes,
+    /// states and links; FilesExporter makes files of documents and uploads their content.
     /// </summary>
-    public class ConverterMetadataExportTests
+    public class ConverterExportTests
     {
         /// <summary>A PDM result table: rows of fields by name.</summary>
         private class Table : IPluginDataSet
@@ -102,6 +106,41 @@ namespace Welletec.Pilot.Tests
             Assert.Equal((MAttrType.UserState, AttributeUniquenessType.NotUnique), (stateAttribute.Type, stateAttribute.UniquenessType));
             Assert.Contains("<string>Design</string>", stateAttribute.Configuration);
             Assert.Equal(new[] { "Design" }, states.Select(s => s.Name));
+        }
+    
+
+        private class FileReport : IFileReportLogger
+        {
+            public int FilesCount => 1;
+            public bool IsReportExists() => true;
+            public Md5 GetMd5(int fileId) => throw new NotSupportedException();
+            public void WriteReportLog(int fileId, Guid pilotFileId) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void A_document_becomes_a_file_whose_content_goes_up_in_1_MiB_chunks_before_it_is_archived()
+        {
+            var chunks = new List<(Guid, int, long)>();
+            DFileBody archived = null;
+            var api = PdmHost.Create<IImportApi>(new Answers
+            {
+                ["UploadFileChunk"] = a => { chunks.Add(((Guid)a[0], ((byte[])a[1]).Length, (long)a[2])); return null; },
+                ["PutFileInArchive"] = a => { archived = (DFileBody)a[0]; return null; },
+            });
+            var exporter = new FilesExporter(PdmHost.Create<IAppProvider>(new Answers()), api, new FileReport());
+            var content = new byte[2 * 1024 * 1024 + 5];
+            new Random(1).NextBytes(content);
+            var written = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+
+            var file = exporter.GetAnnotationDFile(new DocumentInfo("Annotation_1", () => new MemoryStream(content), written.AddDays(-1), written, written));
+            exporter.UploadFileToServer(file.Body, new MemoryStream(content));
+
+            Assert.Equal(("Annotation_1", content.LongLength, FileHelper.ComputeMd5(content), written, written.AddDays(-1)),
+                (file.Name, file.Body.Size, file.Body.Md5, file.Body.Modified, file.Body.Created));
+            Assert.Equal(new[] { (file.Body.Id, 1048576, 0L), (file.Body.Id, 1048576, 1048576L), (file.Body.Id, 5, 2097152L) }, chunks);
+            Assert.Same(file.Body, archived);
+            // A document without its file times is refused.
+            Assert.Throws<ArgumentOutOfRangeException>(() => exporter.GetAnnotationDFile(new DocumentInfo("a", () => new MemoryStream(), DateTime.MinValue, written, written)));
         }
     }
 }
