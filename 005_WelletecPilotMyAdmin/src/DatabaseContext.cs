@@ -106,6 +106,26 @@ namespace Welletec.Pilot.MyAdmin
             Wait(() => _serverAdminApi.AttrSearchRebuildIndexAsync(_databaseName));
         }
 
+        public IEnumerable<DFileArchiveRecordData> GetFileArchivesInfo()
+        {
+            return Wait(() => _serverAdminApi.GetFileArchivesInfoAsync(_databaseName));
+        }
+
+        public Guid AddFileArchiveToDatabase(string faName, FileArchiveRecord faRecord)
+        {
+            return Wait(() => _serverAdminApi.AddFileArchiveToDatabase2Async(_databaseName, faName, faRecord));
+        }
+
+        public void SetFileArchiveAsWritable(Guid faId)
+        {
+            Wait(() => _serverAdminApi.SetFileArchiveAsWritableAsync(_databaseName, faId));
+        }
+
+        public void StartFileArchiveMigration(Guid faFrom, Guid faTo, DateTime from, DateTime to, bool all, bool actual, string extMask)
+        {
+            Wait(() => _serverAdminApi.StartFileArchiveMigrationAsync(_databaseName, faFrom, faTo, from, to, all, actual, extMask));
+        }
+
         // As ServerAdministrator: waited for off the caller's thread.
         private static T Wait<T>(Func<Task<T>> call)
         {

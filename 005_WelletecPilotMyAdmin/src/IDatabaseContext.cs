@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
@@ -40,5 +41,25 @@ namespace Welletec.Pilot.MyAdmin
         void DraftSearchUpdateResults();
 
         void AttrSearchRebuildIndex();
+
+        /// <summary>
+        /// The database's file archives.
+        /// </summary>
+        IEnumerable<DFileArchiveRecordData> GetFileArchivesInfo();
+
+        /// <summary>
+        /// Adds a file archive to the database: its id.
+        /// </summary>
+        Guid AddFileArchiveToDatabase(string faName, FileArchiveRecord faRecord);
+
+        /// <summary>
+        /// Makes the archive the one new files are written to.
+        /// </summary>
+        void SetFileArchiveAsWritable(Guid faId);
+
+        /// <summary>
+        /// Starts moving the files of one archive to another on the server.
+        /// </summary>
+        void StartFileArchiveMigration(Guid faFrom, Guid faTo, DateTime from, DateTime to, bool all, bool actual, string extMask);
     }
 }

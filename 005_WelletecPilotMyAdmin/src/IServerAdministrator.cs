@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.MyAdmin
 {
@@ -11,5 +13,10 @@ namespace Welletec.Pilot.MyAdmin
         event EventHandler<IndexingStateEventArgs> UpdatedIndexingState;
 
         void OnReservationsUpdated();
+
+        /// <summary>
+        /// The server's journal of administrator actions that match the request.
+        /// </summary>
+        List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request);
     }
 }

@@ -113,6 +113,11 @@ namespace Welletec.Pilot.MyAdmin
             Wait(() => _serverAdminApi.GetLicenseConnectionsAsync());
         }
 
+        public List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request)
+        {
+            return Wait(() => _serverAdminApi.GetAdminJournalItemsAsync(request));
+        }
+
         public IEnumerable<DServerAdministrator> GetServerAdministrators()
         {
             return Wait(() => _serverAdminApi.GetServerAdministratorsAsync());

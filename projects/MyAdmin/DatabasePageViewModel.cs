@@ -1,19 +1,24 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin.AttributeEditDialog;
 using Welletec.Pilot.MyAdmin.Automation;
+using Welletec.Pilot.MyAdmin.CommonInfo;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin
 {
     /// <summary>
-    /// The page of an opened database: its name, its organisation structure, its types (a new
-    /// attribute added to the selected one through 005's AttributeCreateViewModel) and its
-    /// automation scripts; Back returns to the database list.
+    /// The page of an opened database: its name, its organisation structure, its types (the
+    /// selected one's details in 005's TypeDetailsView, a new attribute added to it through 005's
+    /// AttributeCreateViewModel), its file archives (one added through 005's AddFileArchiveView,
+    /// one made writable, files moved through 005's MigrateFilesInArchiveView) and its automation
+    /// scripts; Back returns to the database list.
     /// </summary>
     class DatabasePageViewModel : PropertyChangedBase
     {
@@ -21,9 +26,15 @@ namespace Welletec.Pilot.MyAdmin
         private readonly DelegateCommand _addAttributeCommand;
         private List<MType> _types;
         private MType _selectedType;
+        private TypeDetailsViewModel _typeDetails;
+        private readonly IRemoteFileSystem _remoteFileSystem;
+        private readonly DelegateCommand _setWritableCommand;
+        private readonly DelegateCommand _migrateFilesCommand;
+        private List<DFileArchiveRecordData> _fileArchives;
+        private DFileArchiveRecordData _selectedFileArchive;
 
         public DatabasePageViewModel(IDatabaseContext databaseContext, OrgStructureViewModel orgStructure,
-            INavigationService navigationService, IDialogService dialogService)
+            INavigationService navigationService, IDialogService dialogService, IRemoteFileSystem remoteFileSystem)
         {
             DatabaseContext = databaseContext;
             OrgStructure = orgStructure;
@@ -32,6 +43,84 @@ namespace Welletec.Pilot.MyAdmin
             _dialogService = dialogService;
             _addAttributeCommand = new DelegateCommand(AddAttribute, () => SelectedType != null);
             LoadTypes();
+            _remoteFileSystem = remoteFileSystem;
+            AddFileArchiveCommand = new DelegateCommand(AddFileArchive);
+            _setWritableCommand = new DelegateCommand(SetWritable, () => SelectedFileArchive != null && !SelectedFileArchive.IsWritable);
+            _migrateFilesCommand = new DelegateCommand(MigrateFiles, () => SelectedFileArchive != null);
+            LoadFileArchives();
+        }
+
+        public List<DFileArchiveRecordData> FileArchives
+        {
+            get { return _fileArchives; }
+            private set
+            {
+                _fileArchives = value;
+                NotifyOfPropertyChange(nameof(FileArchives));
+            }
+        }
+
+        public DFileArchiveRecordData SelectedFileArchive
+        {
+            get { return _selectedFileArchive; }
+            set
+            {
+                _selectedFileArchive = value;
+                NotifyOfPropertyChange(nameof(SelectedFileArchive));
+                _setWritableCommand.RaiseCanExecuteChanged();
+                _migrateFilesCommand.RaiseCanExecuteChanged();
+            }
+        }
+
+        public ICommand AddFileArchiveCommand { get; }
+
+        public ICommand SetWritableCommand => _setWritableCommand;
+
+        public ICommand MigrateFilesCommand => _migrateFilesCommand;
+
+        private void LoadFileArchives()
+        {
+            FileArchives = DatabaseContext.GetFileArchivesInfo().OrderBy(x => x.CreationDate).ToList();
+        }
+
+        private void AddFileArchive()
+        {
+            var viewModel = new AddFileArchiveViewModel(DatabaseContext, _remoteFileSystem, _dialogService);
+            ShowDialog("New file archive", new AddFileArchiveView { ViewModel = viewModel }, h => viewModel.CloseRequested += h);
+            LoadFileArchives();
+        }
+
+        private void SetWritable()
+        {
+            try
+            {
+                DatabaseContext.SetFileArchiveAsWritable(SelectedFileArchive.Id);
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
+            LoadFileArchives();
+        }
+
+        private void MigrateFiles()
+        {
+            var viewModel = new MigrateFilesInArchiveViewModel(DatabaseContext, _dialogService, FileArchives, SelectedFileArchive);
+            ShowDialog("Move files", new MigrateFilesInArchiveView { ViewModel = viewModel }, h => viewModel.CloseRequested += h);
+        }
+
+        private static void ShowDialog(string title, FrameworkElement view, Action<EventHandler<bool>> onCloseRequested)
+        {
+            var window = new Window
+            {
+                Title = title,
+                Width = 450,
+                SizeToContent = SizeToContent.Height,
+                Content = view,
+                Owner = Application.Current.MainWindow
+            };
+            onCloseRequested((s, result) => window.DialogResult = result);
+            window.ShowDialog();
         }
 
         public List<MType> Types
@@ -51,7 +140,21 @@ namespace Welletec.Pilot.MyAdmin
             {
                 _selectedType = value;
                 NotifyOfPropertyChange(nameof(SelectedType));
+                TypeDetails = value == null ? null : new TypeDetailsViewModel(value, DatabaseContext);
                 _addAttributeCommand.RaiseCanExecuteChanged();
+            }
+        }
+
+        /// <summary>
+        /// The selected type's details, shown by 005's TypeDetailsView.
+        /// </summary>
+        public TypeDetailsViewModel TypeDetails
+        {
+            get { return _typeDetails; }
+            private set
+            {
+                _typeDetails = value;
+                NotifyOfPropertyChange(nameof(TypeDetails));
             }
         }
 

@@ -3,10 +3,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.MyAdmin.ServerSettings.AdminActionJournal;
 using Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 
@@ -32,9 +34,18 @@ namespace Welletec.Pilot.MyAdmin
             _contextOwner = contextOwner;
             CreateDatabaseCommand = new DelegateCommand(CreateDatabase);
             SettingsCommand = new DelegateCommand(ShowSettings);
-            // The server settings' pages are shown by 005's views.
+            // The server settings' pages are shown by 005's views; the journal is read again each
+            // time its page is shown.
             _window.Resources.Add(new DataTemplateKey(typeof(GeneralServerSettingsViewModel)),
                 new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(GeneralServerSettingsView)) });
+            var journalView = new FrameworkElementFactory(typeof(AdminJournalView));
+            journalView.SetBinding(AdminJournalView.ViewModelProperty, new Binding());
+            journalView.SetBinding(AdminJournalView.IsActiveProperty, new Binding(nameof(UIElement.IsVisible)) { RelativeSource = RelativeSource.Self });
+            _window.Resources.Add(new DataTemplateKey(typeof(AdminJournalViewModel)), new DataTemplate { VisualTree = journalView });
+            // The selected type of a database page is shown by 005's TypeDetailsView.
+            var typeDetailsView = new FrameworkElementFactory(typeof(TypeDetailsView));
+            typeDetailsView.SetBinding(TypeDetailsView.ViewModelProperty, new Binding());
+            _window.Resources.Add(new DataTemplateKey(typeof(TypeDetailsViewModel)), new DataTemplate { VisualTree = typeDetailsView });
         }
 
         /// <summary>
@@ -56,7 +67,8 @@ namespace Welletec.Pilot.MyAdmin
             {
                 var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
                 var orgStructure = new OrgStructureViewModel(databaseContext, new ContextDispatcher(_window.Dispatcher), false);
-                _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this, _dialogService), "Database");
+                _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this, _dialogService,
+                    _contextOwner.Context.ServerAdministrator.RemoteFileSystem), "Database");
             }
             catch (Exception e)
             {
@@ -96,7 +108,8 @@ namespace Welletec.Pilot.MyAdmin
         {
             var pages = new ITitleProvider[]
             {
-                new GeneralServerSettingsViewModel("Administrators", _contextOwner.Context.ServerAdministrator, _dialogService)
+                new GeneralServerSettingsViewModel("Administrators", _contextOwner.Context.ServerAdministrator, _dialogService),
+                new AdminJournalViewModel("Journal", _contextOwner.Context.ServerAdministrator, _dialogService)
             };
             var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner, pages);
             _window.ShowPage(serverSettings, "ServerSettings");

@@ -9,6 +9,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin;
 using Welletec.Pilot.MyAdmin.AttributeEditDialog;
 using Welletec.Pilot.MyAdmin.Automation;
+using Welletec.Pilot.MyAdmin.ServerSettings.AdminActionJournal;
 using Welletec.Pilot.Transport;
 using Welletec.Pilot.VisualElements.Tools;
 using Xunit;
@@ -171,6 +172,40 @@ namespace Welletec.Pilot.Tests
 
             await Assert.ThrowsAnyAsync<Exception>(() => owner.ConnectAsync());
             Assert.Null(owner.Context.ServerAdministrator);
+        }
+
+        [Fact]
+        public async Task File_archive_added_to_an_opened_database_is_listed_and_made_writable()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var info = (await Task.Run(() => administrator.GetDatabaseList())).Single(d => d.Name == Database);
+            var database = await Task.Run(() => administrator.OpenDatabase(info.Name, info.Id));
+            var first = database.GetFileArchivesInfo().Single();
+
+            var id = await Task.Run(() => database.AddFileArchiveToDatabase("Second", new FileArchiveRecord(Path.Combine(_folder, "FileArchive2"))));
+            await Task.Run(() => database.SetFileArchiveAsWritable(id));
+
+            var archives = database.GetFileArchivesInfo().ToList();
+            Assert.True(archives.Single(a => a.Id == id).IsWritable);
+            // One archive takes new files: the first one no longer does.
+            Assert.False(archives.Single(a => a.Id == first.Id).IsWritable);
+        }
+
+        [Fact]
+        public async Task Admin_journal_shows_the_sign_in_and_the_failed_one_with_its_error()
+        {
+            await Assert.ThrowsAnyAsync<Exception>(() => Owner("wrong-password").ConnectAsync());
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+
+            var actions = await Task.Run(() => owner.Context.ServerAdministrator.GetAdminJournalItems(new AdminJournalRequest { Count = 100 }));
+
+            var items = actions.Select(a => new AdminJournalItem(a)).ToList();
+            Assert.Contains(items, i => i.Login == AdminLogin && i.Action == nameof(AdminEventKind.Login));
+            Assert.Contains(items, i => i.Action == nameof(AdminEventKind.FailedLogin) && !string.IsNullOrEmpty(i.Note));
         }
     }
 }

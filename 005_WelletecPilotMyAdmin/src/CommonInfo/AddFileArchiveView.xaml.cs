@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin.CommonInfo
 {
