@@ -10,6 +10,18 @@ namespace Welletec.Pilot.MyAdmin
     public interface IDialogService
     {
         void ShowError(string message);
+
+        /// <summary>
+        /// Shows a view in a dialog of that title, resizable or not, with OK and Cancel when asked:
+        /// true when the dialog was accepted.
+        /// </summary>
+        bool? ShowDialog(string title, object view, bool isResizable, bool showOkCancel);
+
+        /// <summary>
+        /// Lets the administrator pick a local file of the filter's kinds: true and its path, else
+        /// the pick is cancelled.
+        /// </summary>
+        bool? ShowOpenFileDialog(string filter, out string fileName);
         /// <summary>
         /// Asks whether to delete what the message names: true for yes, false for no.
         /// </summary>

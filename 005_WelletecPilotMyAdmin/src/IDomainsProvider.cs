@@ -18,6 +18,11 @@ namespace Welletec.Pilot.MyAdmin
 
         Task<LdapUser> GetLdapUserAsync(string login);
 
+        /// <summary>
+        /// The LDAP users the search request finds.
+        /// </summary>
+        Task<IEnumerable<LdapUser>> FindLdapUsersAsync(string searchRequest);
+
         ActiveDirectoryAttributesMapping GetActiveDirectoryAttributesMapping();
 
         void SetActiveDirectoryAttributesMapping(ActiveDirectoryAttributesMapping mapping);

@@ -18,5 +18,19 @@ namespace Welletec.Pilot.MyAdmin
         /// The server's journal of administrator actions that match the request.
         /// </summary>
         List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request);
+
+        /// <summary>
+        /// The licences the server holds, each as its licence file (LicenseDataEx XML).
+        /// </summary>
+        List<byte[]> GetLicensesInformation();
+
+        /// <summary>
+        /// Gives the server a licence file; the server checks it.
+        /// </summary>
+        string UploadLicenseToServer(byte[] buffer, string fileName);
+
+        void DeleteLicenseFromServer(Guid licenseId);
+
+        void ReplaceLicense(byte[] buffer, string fileName, Guid licenseToReplace);
     }
 }

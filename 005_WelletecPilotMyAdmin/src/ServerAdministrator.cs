@@ -113,6 +113,26 @@ namespace Welletec.Pilot.MyAdmin
             Wait(() => _serverAdminApi.GetLicenseConnectionsAsync());
         }
 
+        public List<byte[]> GetLicensesInformation()
+        {
+            return Wait(() => _serverAdminApi.GetLicensesInformationAsync());
+        }
+
+        public string UploadLicenseToServer(byte[] buffer, string fileName)
+        {
+            return Wait(() => _serverAdminApi.UploadLicenseToServerAsync(buffer, fileName));
+        }
+
+        public void DeleteLicenseFromServer(Guid licenseId)
+        {
+            Wait(() => _serverAdminApi.DeleteLicenseFromServerAsync(licenseId));
+        }
+
+        public void ReplaceLicense(byte[] buffer, string fileName, Guid licenseToReplace)
+        {
+            Wait(() => _serverAdminApi.ReplaceLicenseAsync(buffer, fileName, licenseToReplace));
+        }
+
         public List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request)
         {
             return Wait(() => _serverAdminApi.GetAdminJournalItemsAsync(request));
@@ -193,6 +213,11 @@ namespace Welletec.Pilot.MyAdmin
         public Task<LdapUser> GetLdapUserAsync(string login)
         {
             return _serverAdminApi.FindLdapUserAsync(login);
+        }
+
+        public Task<IEnumerable<LdapUser>> FindLdapUsersAsync(string searchRequest)
+        {
+            return _serverAdminApi.FindLdapUsersAsync(searchRequest);
         }
 
         public ActiveDirectoryAttributesMapping GetActiveDirectoryAttributesMapping()

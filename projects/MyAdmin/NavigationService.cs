@@ -10,6 +10,7 @@ using Welletec.Pilot.Client;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.MyAdmin.ServerSettings.AdminActionJournal;
 using Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings;
+using Welletec.Pilot.MyAdmin.ServerSettings.License;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 
 namespace Welletec.Pilot.MyAdmin
@@ -42,6 +43,8 @@ namespace Welletec.Pilot.MyAdmin
             journalView.SetBinding(AdminJournalView.ViewModelProperty, new Binding());
             journalView.SetBinding(AdminJournalView.IsActiveProperty, new Binding(nameof(UIElement.IsVisible)) { RelativeSource = RelativeSource.Self });
             _window.Resources.Add(new DataTemplateKey(typeof(AdminJournalViewModel)), new DataTemplate { VisualTree = journalView });
+            _window.Resources.Add(new DataTemplateKey(typeof(LicenseListViewModel)),
+                new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(LicenseListView)) });
             // The selected type of a database page is shown by 005's TypeDetailsView.
             var typeDetailsView = new FrameworkElementFactory(typeof(TypeDetailsView));
             typeDetailsView.SetBinding(TypeDetailsView.ViewModelProperty, new Binding());
@@ -109,7 +112,8 @@ namespace Welletec.Pilot.MyAdmin
             var pages = new ITitleProvider[]
             {
                 new GeneralServerSettingsViewModel("Administrators", _contextOwner.Context.ServerAdministrator, _dialogService),
-                new AdminJournalViewModel("Journal", _contextOwner.Context.ServerAdministrator, _dialogService)
+                new AdminJournalViewModel("Journal", _contextOwner.Context.ServerAdministrator, _dialogService),
+                new LicenseListViewModel("Licences", _contextOwner.Context.ServerAdministrator, _dialogService)
             };
             var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner, pages);
             _window.ShowPage(serverSettings, "ServerSettings");

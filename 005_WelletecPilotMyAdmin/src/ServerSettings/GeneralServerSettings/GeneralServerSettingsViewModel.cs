@@ -30,9 +30,15 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 Hint = Welletec.Pilot.VisualElements.Properties.Resources.DeleteString,
                 Icon = Theme.Icons.Instance.DeleteIcon
             };
+            ImportFromLdapCommand = new DelegateCommand(ImportFromLdap)
+            {
+                Caption = Properties.Resources.ImportFromLdapTitle,
+                Hint = Properties.Resources.ImportFromLdapTitle
+            };
             ToolbarItems = new ObservableCollection<object>
             {
-                new ToolbarButtonItem("miDeleteAdministrator").WithCommand(_deleteAdministratorCommand)
+                new ToolbarButtonItem("miDeleteAdministrator").WithCommand(_deleteAdministratorCommand),
+                new ToolbarButtonItem("miImportFromLdap").WithCommand(ImportFromLdapCommand).WithShowCaption(true)
             };
             LoadAdministrators();
         }
@@ -54,6 +60,12 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
 
         public ICommand DeleteAdministratorCommand => _deleteAdministratorCommand;
 
+        /// <summary>
+        /// Makes server administrators of LDAP users (ImportLdapUserView over
+        /// ImportLdapUserAsAdministratorViewModel): those selected when the dialog is accepted.
+        /// </summary>
+        public DelegateCommand ImportFromLdapCommand { get; }
+
         public ObservableCollection<object> ToolbarItems { get; }
 
         /// <summary>
@@ -74,6 +86,22 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
             Administrators.Clear();
             foreach (var administrator in _serverAdministrator.GetServerAdministrators().OrderBy(x => x.Login))
                 Administrators.Add(new Administrator(administrator));
+        }
+
+        private async void ImportFromLdap()
+        {
+            var viewModel = new ImportLdapUserAsAdministratorViewModel(_serverAdministrator);
+            if (_dialogService.ShowDialog(Properties.Resources.ImportFromLdapTitle, new ImportLdapUserView { DataContext = viewModel }, true, true) != true)
+                return;
+            try
+            {
+                await viewModel.ImportSelectedAsync();
+            }
+            catch (System.Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
+            LoadAdministrators();
         }
 
         private void DeleteAdministrator()

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
             return (LicenseListViewModel)element.GetValue(ViewModelProperty);
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var viewModel = GetViewModel(target);
             // The "miCreate" item installs a license here rather than creating one, under the same
