@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin.AttributeEditDialog;
@@ -17,8 +18,8 @@ namespace Welletec.Pilot.MyAdmin
     /// The page of an opened database: its name, its organisation structure, its types (the
     /// selected one's details in 005's TypeDetailsView, a new attribute added to it through 005's
     /// AttributeCreateViewModel), its file archives (one added through 005's AddFileArchiveView,
-    /// one made writable, files moved through 005's MigrateFilesInArchiveView) and its automation
-    /// scripts; Back returns to the database list.
+    /// one made writable, files moved through 005's MigrateFilesInArchiveView), its people imported
+    /// from the identity provider and its automation scripts; Back returns to the database list.
     /// </summary>
     class DatabasePageViewModel : PropertyChangedBase
     {
@@ -28,13 +29,15 @@ namespace Welletec.Pilot.MyAdmin
         private MType _selectedType;
         private TypeDetailsViewModel _typeDetails;
         private readonly IRemoteFileSystem _remoteFileSystem;
+        private readonly IConnectionSettingsStore _connectionSettingsStore;
         private readonly DelegateCommand _setWritableCommand;
         private readonly DelegateCommand _migrateFilesCommand;
         private List<DFileArchiveRecordData> _fileArchives;
         private DFileArchiveRecordData _selectedFileArchive;
 
         public DatabasePageViewModel(IDatabaseContext databaseContext, OrgStructureViewModel orgStructure,
-            INavigationService navigationService, IDialogService dialogService, IRemoteFileSystem remoteFileSystem)
+            INavigationService navigationService, IDialogService dialogService, IRemoteFileSystem remoteFileSystem,
+            IConnectionSettingsStore connectionSettingsStore)
         {
             DatabaseContext = databaseContext;
             OrgStructure = orgStructure;
@@ -48,6 +51,32 @@ namespace Welletec.Pilot.MyAdmin
             _setWritableCommand = new DelegateCommand(SetWritable, () => SelectedFileArchive != null && !SelectedFileArchive.IsWritable);
             _migrateFilesCommand = new DelegateCommand(MigrateFiles, () => SelectedFileArchive != null);
             LoadFileArchives();
+            _connectionSettingsStore = connectionSettingsStore;
+            ImportIdpUsersCommand = new DelegateCommand(ImportIdpUsers);
+        }
+
+        /// <summary>
+        /// Imports users of the identity provider as people of the database (005's
+        /// ImportIdpUserView over ImportIdpUserViewModel): those selected when the dialog is
+        /// accepted.
+        /// </summary>
+        public ICommand ImportIdpUsersCommand { get; }
+
+        private async void ImportIdpUsers()
+        {
+            var viewModel = new ImportIdpUserViewModel(DatabaseContext, _connectionSettingsStore);
+            if (_dialogService.ShowDialog(viewModel.Title, new ImportIdpUserView { DataContext = viewModel }, true, true) != true
+                || !viewModel.SubmitCommand.CanExecute(null))
+                return;
+            try
+            {
+                viewModel.SubmitCommand.Execute(null);
+                await viewModel.Complete();
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
         }
 
         public List<DFileArchiveRecordData> FileArchives

@@ -71,7 +71,7 @@ namespace Welletec.Pilot.MyAdmin
                 var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
                 var orgStructure = new OrgStructureViewModel(databaseContext, new ContextDispatcher(_window.Dispatcher), false);
                 _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this, _dialogService,
-                    _contextOwner.Context.ServerAdministrator.RemoteFileSystem), "Database");
+                    _contextOwner.Context.ServerAdministrator.RemoteFileSystem, _connectionSettingsStore), "Database");
             }
             catch (Exception e)
             {
