@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.MyAdmin
 {
@@ -11,5 +13,24 @@ namespace Welletec.Pilot.MyAdmin
         event EventHandler<IndexingStateEventArgs> UpdatedIndexingState;
 
         void OnReservationsUpdated();
+
+        /// <summary>
+        /// The server's journal of administrator actions that match the request.
+        /// </summary>
+        List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request);
+
+        /// <summary>
+        /// The licences the server holds, each as its licence file (LicenseDataEx XML).
+        /// </summary>
+        List<byte[]> GetLicensesInformation();
+
+        /// <summary>
+        /// Gives the server a licence file; the server checks it.
+        /// </summary>
+        string UploadLicenseToServer(byte[] buffer, string fileName);
+
+        void DeleteLicenseFromServer(Guid licenseId);
+
+        void ReplaceLicense(byte[] buffer, string fileName, Guid licenseToReplace);
     }
 }
