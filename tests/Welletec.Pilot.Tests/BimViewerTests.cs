@@ -253,5 +253,18 @@ namespace Welletec.Pilot.Tests
             Assert.Equal((float)2000000.7, old.PivotX);
             Assert.NotEqual(camera.X, (double)old.X);
         }
+
+        [Fact]
+        public void A_report_waits_for_the_models_storage_until_the_repository_reports_the_model()
+        {
+            var model = new System.Reactive.Subjects.Subject<IDataObject>();
+            var repository = Fake.Of<IObjectsRepository>(("SubscribeObjects", (IObservable<IDataObject>)model));
+            var opening = System.Threading.Tasks.Task.Run(() => new BimViewer.Reports.ReportModelStorage(repository, null, Guid.NewGuid()).InitStorage());
+
+            Assert.False(opening.Wait(300));
+            model.OnNext(Fake.Of<IDataObject>());
+            Assert.True(opening.Wait(5000));
+            Assert.True(opening.Result.IsLoaded);
+        }
     }
 }
