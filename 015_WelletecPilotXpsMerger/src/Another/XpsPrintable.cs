@@ -10,6 +10,7 @@ namespace Welletec.Pilot.XpsMerger.Another
     using Welletec.Pilot.XpsRender.Printer;
     using Welletec.Pilot.XpsRender.TileRender;
     using Welletec.Pilot.XpsRender.Tools;
+    using PrinterSettings = Welletec.Pilot.XpsRender.Printer.PrinterSettings;
 
     /// <summary>
     /// Wraps an already merged XPS stream for printing; it has no annotations, graphic layers or
@@ -40,9 +41,9 @@ namespace Welletec.Pilot.XpsMerger.Another
 
         public Task<Stream> GetInjectedStreamAsync(PrinterSettings.IPrintable printable)
         {
-            // The printable argument is ignored; the stream always comes from the document context
-            // for inverted-Y display.
-            return Task.FromResult(_documentContext.GetStream(DocumentUsageArea.InvertedYAxisDisplay));
+            // The printable argument is ignored; the stream is the composed document the context
+            // was made with.
+            return Task.FromResult(_documentContext.GetStream(DocumentUsageArea.Original));
         }
 
         public DocumentContext GetDocumentContext()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.XpsRender.Printer
 {
