@@ -1,4 +1,5 @@
 using Welletec.Pilot.Common;
+using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.XpsRender.Printer
 {

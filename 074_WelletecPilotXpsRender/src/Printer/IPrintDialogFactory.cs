@@ -1,6 +1,7 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using System;
+using Welletec.Pilot.SDK;
 using System.Linq.Expressions;
 using System.Windows;
 
