@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
+using System.Linq;
+using System.Xml.Linq;
 using Welletec.Pilot.XpsRender.Tools;
 using Xunit;
 
@@ -57,6 +59,30 @@ namespace Welletec.Pilot.Tests
             Assert.True(XpsImageUtils.IsImageXps(scanned));
             using var empty = MakeXps();
             Assert.False(XpsImageUtils.IsImageXps(empty));
+        }
+
+        // The viewer's and printer's layers (XpsGraphicsRemover): text, all but the images, images.
+        [Fact]
+        public void Layers_keep_the_text_all_but_the_images_or_the_images()
+        {
+            using var xps = MakeXps(Image + Text + "<Path Data='M0,0 L10,10' Stroke='#FF000000'/>");
+            var hasImages = false;
+            using var text = XpsGraphicsRemover.GetText(xps, ref hasImages);
+            Assert.True(hasImages);
+            Assert.Equal("Glyphs", PageElements(text));
+            Assert.Equal("Glyphs Path", PageElements(XpsGraphicsRemover.GetGeometry(xps)));
+            Assert.Equal("Path Path.Fill ImageBrush", PageElements(XpsGraphicsRemover.GetImage(xps)));
+
+            using var plain = MakeXps(Text);
+            XpsGraphicsRemover.GetText(plain, ref hasImages);
+            Assert.False(hasImages);
+        }
+
+        private static string PageElements(Stream xps)
+        {
+            using var package = Package.Open(xps, FileMode.Open, FileAccess.Read);
+            using var page = package.GetPart(new Uri("/Doc/Pages/0.fpage", UriKind.Relative)).GetStream();
+            return string.Join(" ", XDocument.Load(page).Root.Descendants().Select(e => e.Name.LocalName));
         }
     }
 }
