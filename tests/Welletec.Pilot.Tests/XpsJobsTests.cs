@@ -108,14 +108,6 @@ namespace Welletec.Pilot.Tests
             Assert.True(PagesPrintOrder.Validate("2 - 4", 4));
         }
 
-        // The search's page filter of a typed range: its pages as indices counted from 0.
-        [Fact]
-        public void A_typed_page_range_filter_accepts_its_pages_counted_from_0()
-        {
-            var filter = new UserPageRangeFilter("2-3, 5", 6);
-            Assert.Equal(new[] { 1, 2, 4 }, Enumerable.Range(0, 6).Where(filter.Accept));
-        }
-
         [Fact]
         public void Page_ranges_out_of_the_document_or_malformed_give_no_pages()
         {

@@ -1,5 +1,4 @@
 using Welletec.Pilot.XpsRender.Properties;
-using Welletec.Pilot.XpsRender.TileRender;
 
 namespace Welletec.Pilot.XpsRender.Printer.Common
 {

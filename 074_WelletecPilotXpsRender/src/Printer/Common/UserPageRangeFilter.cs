@@ -1,5 +1,4 @@
 using System.Linq;
-using Welletec.Pilot.XpsRender.TileRender;
 
 namespace Welletec.Pilot.XpsRender.Printer.Common
 {
