@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Controls;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.XpsRender.Annotation;
-using Welletec.Pilot.XpsRender.Controllers;
 
 namespace Welletec.Pilot.XpsRender.Viewer
 {
