@@ -255,7 +255,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
 
         public Task<Stream> GetInjectedStreamAsync(IPrintable printable)
         {
-            return Task.FromResult(XpsRenderViewModel.Context.GetStream(DocumentUsageArea.InvertedYAxisDisplay));
+            return Task.FromResult(XpsRenderViewModel.Context.GetStream(DocumentUsageArea.Original));
         }
 
         public DocumentContext GetDocumentContext()
