@@ -39,7 +39,7 @@ namespace Welletec.Pilot.XpsRender.Bookmarks
                 .WithHeader(title);
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var viewModel = GetViewModel(target);
             // Read-only trees get no menu items at all.

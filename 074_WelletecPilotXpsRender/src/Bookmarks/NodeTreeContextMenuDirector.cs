@@ -26,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.Bookmarks
             obj.SetValue(ViewModelProperty, value);
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             var viewModel = GetViewModel(target);
             contextMenu.AddItem("miRemoveCommand").WithCommand(viewModel.RemoveCommand);

@@ -27,7 +27,7 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker
 
         public override string MenuName => "annotationStickerContextMenu";
 
-        protected override void Construct(IContextMenuBuilder contextMenuBuilder, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenuBuilder, FrameworkElement target)
         {
             // The target must carry a CommandsProvider; Construct has no null check, so a target
             // without one throws here.
