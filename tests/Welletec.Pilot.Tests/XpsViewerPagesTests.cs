@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
+using System.Threading;
+using Welletec.Pilot.XpsRender.Printer.Common;
 using Welletec.Pilot.XpsRender.Tools;
 using Xunit;
 
@@ -57,6 +59,34 @@ namespace Welletec.Pilot.Tests
             Assert.True(XpsImageUtils.IsImageXps(scanned));
             using var empty = MakeXps();
             Assert.False(XpsImageUtils.IsImageXps(empty));
+        }
+
+        [Fact]
+        public void The_search_page_filters_take_page_numbers_as_typed_and_answer_page_indices()
+        {
+            var range = new UserPageRangeFilter("1-3, 7", 10);
+            Assert.True(range.Accept(0));
+            Assert.True(range.Accept(2));
+            Assert.False(range.Accept(3));
+            Assert.True(range.Accept(6));
+            Assert.Equal("1-3, 7", range.Title);
+            Assert.True(new CurrentPageFilter(4).Accept(4));
+            Assert.False(new CurrentPageFilter(4).Accept(5));
+            Assert.Equal(new CurrentPageFilter(4), new CurrentPageFilter(4));
+        }
+
+        [Fact]
+        public void The_full_document_mode_scales_text_too_small_to_read_up_to_one_unit_and_leaves_other_text()
+        {
+            const string tiny = "<Canvas RenderTransform='0.1,0,0,0.1,0,0'><Glyphs UnicodeString='a' FontUri='/r/f.ttf' OriginX='0' OriginY='10' FontRenderingEmSize='2' RenderTransform='2,0,0,2,5,6'/></Canvas>";
+            const string plain = "<Glyphs UnicodeString='b' FontUri='/r/f.ttf' OriginX='0' OriginY='10' FontRenderingEmSize='10' RenderTransform='0.5,0,0,0.5,1,1'/>";
+            using var xps = MakeXps(tiny + plain);
+            using var patched = XpsPatcher.PatchXpsFonts(xps, CancellationToken.None);
+            using var package = Package.Open(patched, FileMode.Open, FileAccess.Read);
+            using var reader = new StreamReader(package.GetPart(new Uri("/Doc/Pages/0.fpage", UriKind.Relative)).GetStream());
+            var page = reader.ReadToEnd();
+            Assert.Contains("RenderTransform=\"5,0,0,5,5,6\"", page);
+            Assert.Contains("RenderTransform=\"0.5,0,0,0.5,1,1\"", page);
         }
     }
 }

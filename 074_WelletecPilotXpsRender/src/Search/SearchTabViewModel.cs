@@ -198,7 +198,7 @@ namespace Welletec.Pilot.XpsRender.Search
             // IsSearching is set before HandleSearch, since the listener may report completion and
             // reset it before the call returns.
             IsSearching = true;
-            textSelectionBehavior.HandleSearch(request, restoreViewport: true, highlightResults: true, searchListener: _textSearchListener);
+            textSelectionBehavior.HandleSearch(request, false, true, _textSearchListener);
 
             
             // A repeat of the latest query is not added again; an older duplicate further down the

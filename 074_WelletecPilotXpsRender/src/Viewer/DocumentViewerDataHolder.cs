@@ -60,7 +60,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             {
                 return;
             }
-            _renderMode = TilesManager.RenderMode = RenderMode.Image;
+            _renderMode = TilesManager.RenderMode = RenderMode.Regular;
             PrepareDocumentSequence(_context, DocumentUsageArea.Original, cancellationTokenSource, scheduler);
         }
 
@@ -97,7 +97,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
 
             var stream = context.GetStream(usageArea);
 
-            if (_renderMode == RenderMode.Image)
+            if (_renderMode == RenderMode.Regular)
             {
                 stream = XpsPatcher.PatchXpsFonts(stream, cancellationTokenSource.Token);
             }

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

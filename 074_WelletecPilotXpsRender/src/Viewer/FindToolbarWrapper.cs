@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.XpsRender.Printer.Common;
 using Welletec.Pilot.XpsRender.TileRender;
 
 namespace Welletec.Pilot.XpsRender.Viewer
@@ -106,8 +107,8 @@ namespace Welletec.Pilot.XpsRender.Viewer
             if (await _viewer.TextSelectionBehavior.HandleSearch(
                 request,
                 SearchUp,
-                shouldBringToView: false,
-                owner: this))
+                false,
+                this))
             {
                 return;
             }

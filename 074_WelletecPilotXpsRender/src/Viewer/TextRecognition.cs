@@ -187,7 +187,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             {
                 done(
                     isFailed ? RecognitionResult.Failed :
-                    isAnyRecognized ? RecognitionResult.Recognized : RecognitionResult.NotRecognized);
+                    isAnyRecognized ? RecognitionResult.Recognized : RecognitionResult.NothingToRecognize);
             }
         }
 

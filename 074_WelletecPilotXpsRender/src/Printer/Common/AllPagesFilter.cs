@@ -1,4 +1,5 @@
 using Welletec.Pilot.XpsRender.Properties;
+using Welletec.Pilot.XpsRender.TileRender;
 
 namespace Welletec.Pilot.XpsRender.Printer.Common
 {

@@ -1,4 +1,5 @@
 using System.Linq;
+using Welletec.Pilot.XpsRender.TileRender;
 
 namespace Welletec.Pilot.XpsRender.Printer.Common
 {
