@@ -36,6 +36,15 @@ namespace Welletec.Pilot.VisualElements.Tools
         }
 
         /// <summary>
+        /// The first descendant of type T with the given name, depth first; null when none.
+        /// </summary>
+        public static T FindChildByName<T>(this FrameworkElement element, string name)
+            where T : FrameworkElement
+        {
+            return FindChildElement<T>(element, e => e is T && e.Name == name);
+        }
+
+        /// <summary>
         /// Every descendant of type T, depth first.
         /// </summary>
         public static IEnumerable<T> FindChildrenByType<T>(this DependencyObject element)
