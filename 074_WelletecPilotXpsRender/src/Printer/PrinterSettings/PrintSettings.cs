@@ -9,8 +9,10 @@ using Welletec.Pilot.XpsRender.Converters;
 namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
 {
     /// <summary>
-    /// The print settings of one document as the print dialog edits them. A change made through a
-    /// property counts as a manual change; ApplySettings takes another's settings without that.
+    /// The print settings of one document as the print dialog edits them. A change of a format
+    /// setting through its property counts as a manual change (the printer, the copies and the
+    /// page range are not format: a print rule's summary shows them beside its name);
+    /// ApplySettings takes another's settings without that.
     /// </summary>
     public class PrintSettings : PropertyChangedBase, IPrintable
     {
@@ -43,7 +45,18 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
         public PrintQueue CurrentPrintQueue
         {
             get { return _currentPrintQueue; }
-            set { SetValue(ref _currentPrintQueue, value, nameof(CurrentPrintQueue), true); }
+            set
+            {
+                // The printer is the owner's to count as a manual change or not (a print rule
+                // sets it too), so no SettingsChangedManuallyEvent here.
+                if (ReferenceEquals(_currentPrintQueue, value))
+                    return;
+                _currentPrintQueue = value;
+                NotifyOfPropertyChange(nameof(CurrentPrintQueue));
+                NotifyOfPropertyChange(nameof(PrinterFullName));
+                NotifyOfPropertyChange(nameof(CanChangeCopyCount));
+                OnSettingsChanged(true);
+            }
         }
 
         public string PrinterFullName
@@ -84,13 +97,13 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
         public int CopyCount
         {
             get { return _copyCount; }
-            set { SetValue(ref _copyCount, value, nameof(CopyCount), false); }
+            set { SetValue(ref _copyCount, value, nameof(CopyCount), false, false); }
         }
 
         public string UserPageRange
         {
             get { return _userPageRange; }
-            set { SetValue(ref _userPageRange, value, nameof(UserPageRange), true); }
+            set { SetValue(ref _userPageRange, value, nameof(UserPageRange), true, false); }
         }
 
         /// <summary>
@@ -253,19 +266,15 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
             OnSettingsChanged(true);
         }
 
-        private void SetValue<T>(ref T field, T value, string propertyName, bool changesPreview)
+        private void SetValue<T>(ref T field, T value, string propertyName, bool changesPreview, bool isManual = true)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return;
             field = value;
             NotifyOfPropertyChange(propertyName);
-            if (propertyName == nameof(CurrentPrintQueue))
-            {
-                NotifyOfPropertyChange(nameof(PrinterFullName));
-                NotifyOfPropertyChange(nameof(CanChangeCopyCount));
-            }
             OnSettingsChanged(changesPreview);
-            SettingsChangedManuallyEvent?.Invoke(this, EventArgs.Empty);
+            if (isManual)
+                SettingsChangedManuallyEvent?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnSettingsChanged(bool changesPreview)
