@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
@@ -22,6 +23,12 @@ namespace Welletec.Pilot.MyAdmin
         /// the pick is cancelled.
         /// </summary>
         bool? ShowOpenFileDialog(string filter, out string fileName);
+
+        /// <summary>
+        /// Lets the administrator check organisation units of the database (options: the picker's
+        /// PositionDialogOption): true and the nodes checked, else the pick is cancelled.
+        /// </summary>
+        bool? ShowOrganisationUnitsPickerDialog(IDatabaseContext databaseContext, out IEnumerable<object> orgStructureItems, object options);
         /// <summary>
         /// Asks whether to delete what the message names: true for yes, false for no.
         /// </summary>

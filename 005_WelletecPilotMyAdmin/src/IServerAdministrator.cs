@@ -32,5 +32,12 @@ namespace Welletec.Pilot.MyAdmin
         void DeleteLicenseFromServer(Guid licenseId);
 
         void ReplaceLicense(byte[] buffer, string fileName, Guid licenseToReplace);
+
+        /// <summary>
+        /// Every reservation of licence seats the server keeps.
+        /// </summary>
+        IEnumerable<DReservation> GetAllReservations();
+
+        void DeleteReservationById(Guid id);
     }
 }

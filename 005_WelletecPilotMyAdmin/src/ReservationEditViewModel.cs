@@ -8,6 +8,7 @@ using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.MyAdmin.Properties;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using VisualElementsResources = Welletec.Pilot.VisualElements.Properties.Resources;
@@ -60,7 +61,7 @@ namespace Welletec.Pilot.MyAdmin
             // and SelectedProduct, which in turn sets AvailableConnections.
             FillLicenses();
             // Only started databases or databases in maintenance mode can take a reservation.
-            Databases = databases.Where(x => x.State == DatabaseState.Started || x.State == DatabaseState.MaintenanceMode).ToList();
+            Databases = databases.Where(x => x.State == DatabaseState.Launched || x.State == DatabaseState.AdminLaunched).ToList();
             SelectedDatabase = Databases.FirstOrDefault();
             // The handler is never removed here, so the license source keeps this view model alive
             // as long as it lives.

@@ -133,6 +133,16 @@ namespace Welletec.Pilot.MyAdmin
             Wait(() => _serverAdminApi.ReplaceLicenseAsync(buffer, fileName, licenseToReplace));
         }
 
+        public IEnumerable<DReservation> GetAllReservations()
+        {
+            return Wait(() => _serverAdminApi.GetReservationsAsync());
+        }
+
+        public void DeleteReservationById(Guid id)
+        {
+            Wait(() => _serverAdminApi.DeleteReservationByIdAsync(id));
+        }
+
         public List<DAdminAction> GetAdminJournalItems(AdminJournalRequest request)
         {
             return Wait(() => _serverAdminApi.GetAdminJournalItemsAsync(request));

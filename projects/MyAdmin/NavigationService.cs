@@ -11,6 +11,8 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.MyAdmin.ServerSettings.AdminActionJournal;
 using Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings;
 using Welletec.Pilot.MyAdmin.ServerSettings.License;
+using Welletec.Pilot.MyAdmin.ServerSettings.Reservations;
+using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 
 namespace Welletec.Pilot.MyAdmin
@@ -45,6 +47,7 @@ namespace Welletec.Pilot.MyAdmin
             _window.Resources.Add(new DataTemplateKey(typeof(AdminJournalViewModel)), new DataTemplate { VisualTree = journalView });
             _window.Resources.Add(new DataTemplateKey(typeof(LicenseListViewModel)),
                 new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(LicenseListView)) });
+            _window.Resources.Add(new DataTemplateKey(typeof(ReservationListSettingsViewModel)), new DataTemplate { VisualTree = ReservationListView() });
             // The selected type of a database page is shown by 005's TypeDetailsView.
             var typeDetailsView = new FrameworkElementFactory(typeof(TypeDetailsView));
             typeDetailsView.SetBinding(TypeDetailsView.ViewModelProperty, new Binding());
@@ -102,6 +105,24 @@ namespace Welletec.Pilot.MyAdmin
             view.ShowDialog();
         }
 
+        /// <summary>
+        /// The reservations page (005 holds no view for it): its toolbar and the reservations.
+        /// </summary>
+        private static FrameworkElementFactory ReservationListView()
+        {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            var toolbar = new FrameworkElementFactory(typeof(ToolbarStripe));
+            toolbar.SetValue(DockPanel.DockProperty, Dock.Top);
+            toolbar.SetBinding(ToolbarStripe.ItemsSourceProperty, new Binding(nameof(ReservationListSettingsViewModel.ToolbarItems)));
+            panel.AppendChild(toolbar);
+            var grid = new FrameworkElementFactory(typeof(DataGrid));
+            grid.SetValue(DataGrid.IsReadOnlyProperty, true);
+            grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(ReservationListSettingsViewModel.Reservations)));
+            grid.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(ReservationListSettingsViewModel.SelectedReservation)) { Mode = BindingMode.TwoWay });
+            panel.AppendChild(grid);
+            return panel;
+        }
+
         public void BackToDatabaseList()
         {
             _window.ShowPage(DatabaseList, "DatabaseList");
@@ -109,11 +130,13 @@ namespace Welletec.Pilot.MyAdmin
 
         public void NavigateToServerSettings()
         {
+            var licenses = new LicenseListViewModel("Licences", _contextOwner.Context.ServerAdministrator, _dialogService);
             var pages = new ITitleProvider[]
             {
                 new GeneralServerSettingsViewModel("Administrators", _contextOwner.Context.ServerAdministrator, _dialogService),
                 new AdminJournalViewModel("Journal", _contextOwner.Context.ServerAdministrator, _dialogService),
-                new LicenseListViewModel("Licences", _contextOwner.Context.ServerAdministrator, _dialogService)
+                licenses,
+                new ReservationListSettingsViewModel("Reservations", _contextOwner.Context.ServerAdministrator, _dialogService, licenses)
             };
             var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner, pages);
             _window.ShowPage(serverSettings, "ServerSettings");

@@ -12,9 +12,10 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
     /// <summary>
     /// The server settings' page of the server's licences (LicenseListView): the licences the
     /// server holds; one installed from a file, the selected one deleted after the administrator
-    /// agrees or replaced by a file. The server checks each licence it is given.
+    /// agrees or replaced by a file. The server checks each licence it is given. The reservations
+    /// page reads the licences from it.
     /// </summary>
-    internal class LicenseListViewModel : PropertyChangedBase, ITitleProvider
+    internal class LicenseListViewModel : PropertyChangedBase, ITitleProvider, ILicenseInfo
     {
         private const string LicenseFileFilter = "Licence files (*.lic)|*.lic|All files (*.*)|*.*";
 
@@ -59,6 +60,10 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
 
         public ObservableCollection<object> ToolbarItems { get; }
 
+        ObservableCollection<LicenseDataEx> ILicenseInfo.LicenseList => Licenses;
+
+        public event EventHandler<LicenseEventArgs> LicenseInfoChanged;
+
         public ICommand InstallLicenseCommand { get; }
 
         public ICommand DeleteLicenseCommand => _deleteLicenseCommand;
@@ -80,6 +85,7 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
             {
                 _dialogService.ShowError(e.Message);
             }
+            LicenseInfoChanged?.Invoke(this, new LicenseEventArgs());
         }
 
         private void InstallLicense()

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.Reservations
             return (ReservationListSettingsViewModel)element.GetValue(ViewModelProperty);
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // The view model must be attached before the menu is built, or the command lookups
             // below fail on null.
