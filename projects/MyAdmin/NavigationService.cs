@@ -27,6 +27,7 @@ namespace Welletec.Pilot.MyAdmin
         private readonly IDialogService _dialogService;
         private readonly IConnectionSettingsStore _connectionSettingsStore;
         private readonly IAdminContextOwner _contextOwner;
+        private ITitleProvider[] _serverSettingsPages = new ITitleProvider[0];
 
         public NavigationService(MainWindow window, IDialogService dialogService, IConnectionSettingsStore connectionSettingsStore,
             IAdminContextOwner contextOwner)
@@ -125,11 +126,23 @@ namespace Welletec.Pilot.MyAdmin
 
         public void BackToDatabaseList()
         {
+            LeaveServerSettings();
             _window.ShowPage(DatabaseList, "DatabaseList");
+        }
+
+        /// <summary>
+        /// The server settings' pages that follow the server's notices stop following them.
+        /// </summary>
+        private void LeaveServerSettings()
+        {
+            foreach (var page in _serverSettingsPages.OfType<IDisposable>())
+                page.Dispose();
+            _serverSettingsPages = new ITitleProvider[0];
         }
 
         public void NavigateToServerSettings()
         {
+            LeaveServerSettings();
             var licenses = new LicenseListViewModel("Licences", _contextOwner.Context.ServerAdministrator, _dialogService);
             var pages = new ITitleProvider[]
             {
@@ -138,6 +151,7 @@ namespace Welletec.Pilot.MyAdmin
                 licenses,
                 new ReservationListSettingsViewModel("Reservations", _contextOwner.Context.ServerAdministrator, _dialogService, licenses)
             };
+            _serverSettingsPages = pages;
             var serverSettings = new ServerSettingsControlViewModel(_connectionSettingsStore, this, _contextOwner, pages);
             _window.ShowPage(serverSettings, "ServerSettings");
         }

@@ -13,13 +13,14 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.Reservations
     /// server's reservations, read again on the server's notice; one added or edited in
     /// ReservationEditView, the selected one deleted after the administrator agrees.
     /// </summary>
-    internal class ReservationListSettingsViewModel : PropertyChangedBase, ITitleProvider, IReservationListProvider
+    internal class ReservationListSettingsViewModel : PropertyChangedBase, ITitleProvider, IReservationListProvider, IDisposable
     {
         private readonly IServerAdministrator _serverAdministrator;
         private readonly IDialogService _dialogService;
         private readonly ILicenseInfo _licenseInfo;
         private readonly DelegateCommand _editReservationCommand;
         private readonly DelegateCommand _deleteReservationCommand;
+        private readonly EventHandler<EventArgs> _onReservationsUpdated;
         private ReservationSettingsItem _selectedReservation;
 
         public ReservationListSettingsViewModel(string title, IServerAdministrator serverAdministrator, IDialogService dialogService,
@@ -38,7 +39,8 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.Reservations
                 new ToolbarButtonItem("miReplace").WithCommand(_editReservationCommand).WithShowCaption(true),
                 new ToolbarButtonItem("miDelete").WithCommand(_deleteReservationCommand).WithShowCaption(true)
             };
-            _serverAdministrator.UpdatedReservations += (s, e) => _dialogService.UiThreadDispatcher.Invoke(LoadReservations);
+            _onReservationsUpdated = (s, e) => _dialogService.UiThreadDispatcher.Invoke(LoadReservations);
+            _serverAdministrator.UpdatedReservations += _onReservationsUpdated;
             LoadReservations();
         }
 
@@ -65,6 +67,14 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.Reservations
         public ICommand EditReservationCommand => _editReservationCommand;
 
         public ICommand DeleteReservationCommand => _deleteReservationCommand;
+
+        /// <summary>
+        /// The page is left: the server's notices are no longer followed.
+        /// </summary>
+        public void Dispose()
+        {
+            _serverAdministrator.UpdatedReservations -= _onReservationsUpdated;
+        }
 
         private void LoadReservations()
         {
