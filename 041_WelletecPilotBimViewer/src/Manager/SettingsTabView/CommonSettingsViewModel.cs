@@ -9,6 +9,7 @@ using Welletec.Pilot.BimViewer.Security;
 using Welletec.Pilot.SDK;
 using System;
 using System.Threading.Tasks;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 
 namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 {

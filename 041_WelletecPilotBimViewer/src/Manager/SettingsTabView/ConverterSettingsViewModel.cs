@@ -10,6 +10,7 @@ using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Security;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 
 namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 {

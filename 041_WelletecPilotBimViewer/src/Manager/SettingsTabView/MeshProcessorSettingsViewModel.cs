@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Welletec.Prism.Commands;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 
 namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 {

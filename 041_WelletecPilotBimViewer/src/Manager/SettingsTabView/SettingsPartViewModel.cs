@@ -10,6 +10,7 @@ using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Prism.Commands;
+using IValidationErrorsHandler = Welletec.Pilot.VisualElements.Tools.IValidationErrorsHandler;
 
 namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 {
