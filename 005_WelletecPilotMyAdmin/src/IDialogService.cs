@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
@@ -10,6 +11,24 @@ namespace Welletec.Pilot.MyAdmin
     public interface IDialogService
     {
         void ShowError(string message);
+
+        /// <summary>
+        /// Shows a view in a dialog of that title, resizable or not, with OK and Cancel when asked:
+        /// true when the dialog was accepted.
+        /// </summary>
+        bool? ShowDialog(string title, object view, bool isResizable, bool showOkCancel);
+
+        /// <summary>
+        /// Lets the administrator pick a local file of the filter's kinds: true and its path, else
+        /// the pick is cancelled.
+        /// </summary>
+        bool? ShowOpenFileDialog(string filter, out string fileName);
+
+        /// <summary>
+        /// Lets the administrator check organisation units of the database (options: the picker's
+        /// PositionDialogOption): true and the nodes checked, else the pick is cancelled.
+        /// </summary>
+        bool? ShowOrganisationUnitsPickerDialog(IDatabaseContext databaseContext, out IEnumerable<object> orgStructureItems, object options);
         /// <summary>
         /// Asks whether to delete what the message names: true for yes, false for no.
         /// </summary>
