@@ -58,7 +58,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                 // The loop works on a copy of the list.
                 foreach (var element in floatingGraphicElements.ToList())
                 {
-                    using (var stream = packagingStrategy.GetPackageStream(element.ContentType, element.ContentId, create: true))
+                    using (var stream = packagingStrategy.GetPackageStream(element.ContentType, element.ContentId, isCreateMode: true))
                     {
                         element.GraphicLayerElementContent.GetStream().CopyTo(stream);
                     }

@@ -357,7 +357,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// Like DeleteGraphicLayerElements, but read only: the content is materialized and the
         /// package is left unchanged.
         /// </summary>
-        public static IList<GraphicLayerElement> GetGraphicLayerElements(Package package,
+        public static IList<GraphicLayerElement> GetGraphicLayerElements(this Package package,
             IContextThreadDispatcher dispatcher)
         {
             var isDataFileExist = IsDataFileExist(package, "urn:uuid:A7CF14F5-317C-4AFF-888B-86B2EC3B1890",
@@ -519,7 +519,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// <summary>
         /// Null content returns the source stream itself, not a copy.
         /// </summary>
-        public static Stream InjectBarcodeLabels(Stream source, BarcodeLabelContent barcodelabelcontent, IContextThreadDispatcher dispatcher, IProjectionsRepository repository )
+        public static Stream InjectBarcodeLabels(this Stream source, BarcodeLabelContent barcodelabelcontent, IContextThreadDispatcher dispatcher, IProjectionsRepository repository )
         {
             if (barcodelabelcontent == null)
             {
@@ -538,7 +538,7 @@ namespace Welletec.Pilot.XpsRender.Tools
                 repository);
         }
 
-        public static Stream InjectGraphicLayerElements(Stream source, List<GraphicLayerElement> elements,
+        public static Stream InjectGraphicLayerElements(this Stream source, List<GraphicLayerElement> elements,
             IContextThreadDispatcher dispatcher)
         {
             var writer = new XpsWriter(dispatcher);
@@ -753,7 +753,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// <summary>
         /// Returns the stored text-labels XML as raw text, or an empty string when it is absent.
         /// </summary>
-        public static string GetFloatingTextLabels(Package package)
+        public static string GetFloatingTextLabels(this Package package)
         {
             var isDataFileExist = IsDataFileExist(package, "urn:uuid:C955F1AE-C128-444C-BC17-460757C302C9",
                 "/TextLabels.xml", "application/x-welletec.textlabels+xml");
@@ -781,7 +781,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// <summary>
         /// Returns the stored barcode XML as raw text, or an empty string when it is absent.
         /// </summary>
-        public static string GetNotInjectedBarcode(Package package)
+        public static string GetNotInjectedBarcode(this Package package)
         {
             var isDataFileExist = IsDataFileExist(package, "urn:uuid:710D8FDD-942A-422F-8C5F-BC5D614AE45B",
                 "/Barcode.xml", "application/x-welletec.barcode+xml");
