@@ -112,7 +112,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
                 yield return new AnnotationCommand
                 {
                     Name = "mi" + transition.AttrName + "_" + transition.StateTo.Name,
-                    Icon = Welletec.Pilot.Client.Tools.UserStateIconConverter.Convert(transition.StateTo, ViewModel.AnnotationProxy.GetMetadataVersion()),
+                    Icon = Welletec.Pilot.Client.Tools.UserStateIconConverter.Convert(transition.StateTo, ViewModel.AnnotationProxy.GetMetadataVersion()) as DrawingImage,
                     Header = transition.TransitionTitle,
                     Command = ViewModel.AnnotationCommands.SetNewStateCommand,
                     CommandParameter = Tuple.Create(annotationIds, transition)

@@ -78,7 +78,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _deleteAnnotationCommand = new DelegateCommand(DeleteSelectedAnnotations, CanDeleteSelectedAnnotations);
             _showInActualVersionCommand = new DelegateCommand(ShowInActualVersion, () => CanShowInActual);
             _selectCommand = new DelegateCommand<object>(o => { if (o is Guid id) SelectAnnotation(id); });
-            _setNewStateCommand = new DelegateCommand<object>(SetNewState, o => !IsAnnotationsLocked && SelectedAnnotations.Count > 0);
+            _setNewStateCommand = new DelegateCommand<object>(SetNewState, o => !IsAnnotationsLocked);
             _sortCommand = new DelegateCommand<object>(Sort);
             _editAnnotationCommand = new DelegateCommand(EditSelectedAnnotation, () => SelectedAnnotations.Count == 1 && HasMarkupEditAccess(SelectedAnnotations[0].Id));
             _deleteMarkupCommand = new DelegateCommand<object>(DeleteMarkup, o => o is AnnotationContainer && !IsAnnotationsLocked);
@@ -454,7 +454,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _annotationHandler?.ChangeLineEndings();
         }
 
-        public void SetDrawingMode(GeometryKind drawingMode)
+        public void SetDrawingMode(DataClasses.GeometryKind drawingMode)
         {
             if (DocumentViewer != null)
             {
@@ -703,14 +703,17 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _annotationHandler.ShowInActual(SelectedAnnotations[0].Id);
         }
 
+        /// <summary>
+        /// The transition's menu entries hand the annotations' ids with the transition.
+        /// </summary>
         private void SetNewState(object parameter)
         {
-            if (!(parameter is StateTransitionCommandArg transition) || transition.StateTo == null)
+            if (!(parameter is Tuple<Guid[], StateTransitionCommandArg> arg) || arg.Item2?.StateTo == null)
             {
                 return;
             }
 
-            _annotationHandler.SetState(SelectedAnnotations.Select(a => a.Id).ToArray(), transition.AttrName, transition.StateTo.Id);
+            _annotationHandler.SetState(arg.Item1, arg.Item2.AttrName, arg.Item2.StateTo.Id);
         }
 
         /// <summary>

@@ -10,10 +10,13 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
     /// </summary>
     internal class MarkupTypeToggleCommand : ToggleDelegateCommand, IMarkupTypeToggleCommand
     {
+        private readonly Func<bool> _canExecute;
+
         public MarkupTypeToggleCommand(MarkupCommandType markupType, Action<ToggleDelegateCommand> onStateChanged, Func<bool> canExecute = null)
-            : base(onStateChanged, canExecute)
+            : base(() => { }, onStateChanged)
         {
             MarkupType = markupType;
+            _canExecute = canExecute;
         }
 
         public MarkupCommandType MarkupType { get; }
@@ -34,7 +37,7 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
         /// </summary>
         protected override bool CanExecute(object parameter)
         {
-            var canExecute = base.CanExecute(parameter);
+            var canExecute = base.CanExecute(parameter) && (_canExecute?.Invoke() ?? true);
             if (canExecute == false && IsChecked)
             {
                 IsChecked = false;
