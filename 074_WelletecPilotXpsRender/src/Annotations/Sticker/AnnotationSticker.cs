@@ -19,8 +19,8 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker
     /// <summary>
     /// One markup of an annotation over a page view (AnnotationAdorner hosts it): it spans the page
     /// and draws in page units. A note for a point (a legacy text note, a text sticky note, a point
-    /// markup) is a thumb at (X, Y); a graphic markup is its figure, drawn by the markup's geometry
-    /// converter. Dragging moves the note (when it may move and is not read-only) and reports
+    /// markup) is a thumb at its position (X, Y); a graphic markup is its figure, drawn by the
+    /// markup's geometry converter. Dragging moves the note (when it may move and is not read-only) and reports
     /// DragDelta; the drag's end writes the new place into the markup and reports MarkupChanged.
     /// The thumb's popup shows the annotation's title and author; its context menu is the
     /// sticker's commands.
@@ -174,21 +174,10 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker
             AnnotationGeometryContainer.Path = path;
             MarkupThumb.Visibility = IsGraphicAnnotation ? Visibility.Collapsed : Visibility.Visible;
 
-            if (IsGraphicAnnotation)
-            {
-                X = path.Data.Bounds.Left;
-                Y = path.Data.Bounds.Top;
-            }
-            else if (Markup.Kind == AnnotationContainer.MARKUP_NAME && Markup.Markup != null)
-            {
-                X = Markup.Markup.X;
-                Y = Markup.Markup.Y;
-            }
-            else
-            {
-                X = Markup.PositionX;
-                Y = Markup.PositionY;
-            }
+            // A figure stands where its geometry is; a note at its position (page units).
+            var position = IsGraphicAnnotation ? path.Data.Bounds.TopLeft : Markup.GetPosition();
+            X = position.X;
+            Y = position.Y;
         }
 
         /// <summary>
@@ -228,16 +217,8 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker
                 Markup.Markup = MarkupGeometryConverterProvider.GetConverter(markup).ToCompactMarkup(path, _pageSize);
                 AnnotationGeometryContainer.Path = path;
             }
-            else if (Markup.Kind == AnnotationContainer.MARKUP_NAME && Markup.Markup != null)
-            {
-                Markup.Markup.X = (float)X;
-                Markup.Markup.Y = (float)Y;
-            }
-            else
-            {
-                Markup.PositionX = X;
-                Markup.PositionY = Y;
-            }
+
+            Markup.SetPosition(new Point(X, Y));
 
             _dragX = X;
             _dragY = Y;
@@ -268,8 +249,9 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker
                 return null;
             }
 
+            // A point note (and a free text, which has no figure converter) is drawn as a thumb.
             var markup = MarkupFactory.FromCompact(container.Markup);
-            if (markup == null || markup is TextMarkup || markup is FreeTextMarkup)
+            if (markup == null || container.Markup.Subtype.IsMarkupForPoint() || markup is FreeTextMarkup)
             {
                 return null;
             }
