@@ -32,7 +32,7 @@ namespace Welletec.Pilot.XpsRender.RenderToImage
             int width = 0;
             // LoadPage fills in the page height and width, which then size the tile at the chosen
             // scale.
-            _tileManager.LoadPage(pageIndex, ref height, ref width, CancellationToken.None);
+            (height, width) = _tileManager.LoadPage(pageIndex, CancellationToken.None).GetAwaiter().GetResult();
 
             var tile = new Tile()
             {
