@@ -252,6 +252,11 @@ namespace Welletec.Pilot.Client
             SettingsSerializer.Current.Save(tabState);
         }
 
+        public void ShowObject(Guid objectId)
+        {
+            ShowObjectOnTab(new NavigationTarget(objectId));
+        }
+
         public void ShowObjectOnTab(NavigationTarget target)
         {
             ShowObjectOnTab(target, false);

@@ -14,6 +14,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Theme;
+using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 
 namespace Welletec.Pilot.Client.Chats
 {

@@ -41,17 +41,18 @@ namespace Welletec.Pilot.Client.Services
         /// <summary>
         /// Document selector without a type filter.
         /// </summary>
-        IEnumerable<INodeViewModel> ShowDocumentsSelectorDialog(DialogOptions options = null);
+        IEnumerable<INodeViewModel> ShowDocumentsSelectorDialog(DialogOptions options = null, Guid? parentId = null);
 
         /// <summary>
         /// Document selector limited to the given object type ids.
         /// </summary>
-        IEnumerable<INodeViewModel> ShowDocumentsSelectorDialog(IEnumerable<int> objectTypeIds, DialogOptions options = null);
+        IEnumerable<INodeViewModel> ShowDocumentsSelectorDialog(IEnumerable<int> objectTypeIds, DialogOptions options = null, Guid? parentId = null);
 
         /// <summary>
         /// Reference book picker built from a configuration string; serializationId is optional.
         /// </summary>
-        IEnumerable<INodeViewModel> ShowReferenceBookDialog(string referenceBookConfiguration, string serializationId = null, DialogOptions options = null );
+        IEnumerable<global::Welletec.Pilot.ProjectionsRepository.IObject> ShowReferenceBookDialog(string referenceBookConfiguration, string serializationId = null, DialogOptions options = null );
+        IEnumerable<global::Welletec.Pilot.ProjectionsRepository.IObject> ShowElementBookDialog(string elementBookConfiguration, string serializationId = null, DialogOptions options = null);
 
         /// <summary>
         /// Picks tasks from the task tree.

@@ -11,6 +11,7 @@ using Welletec.Pilot.Client.DocumentImport;
 using Welletec.Pilot.Client.Xps;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;

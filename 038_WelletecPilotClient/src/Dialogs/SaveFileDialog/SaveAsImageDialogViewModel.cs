@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Printer;
 using Microsoft.Practices.Prism.Commands;
-using IDialogService = Welletec.Pilot.Client.Dialogs.DialogService.IDialogService;
+using IDialogService = Welletec.Pilot.Client.IDialogService;
 using Welletec.Pilot.Theme.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveFileDialog

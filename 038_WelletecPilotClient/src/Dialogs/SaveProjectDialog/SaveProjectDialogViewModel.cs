@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
+using INodeSortingService = Welletec.Pilot.ProjectionsRepository.INodeSortingService;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 {

@@ -21,6 +21,7 @@ using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Pri.LongPath;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
+using INodeSortingService = Welletec.Pilot.ProjectionsRepository.INodeSortingService;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 {
