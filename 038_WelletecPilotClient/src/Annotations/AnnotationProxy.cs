@@ -12,7 +12,6 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.Common.States;
 using Welletec.Pilot.Controls;
-using Welletec.Pilot.Core.Extensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
