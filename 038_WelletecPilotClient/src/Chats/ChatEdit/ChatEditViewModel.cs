@@ -6,6 +6,7 @@ using Welletec.Pilot.Client.Chats.ChatsList;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls.Windows;

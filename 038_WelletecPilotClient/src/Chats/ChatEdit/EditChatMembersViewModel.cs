@@ -5,6 +5,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Collections;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.ProjectionsRepository;
