@@ -23,9 +23,11 @@ using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.Client.TasksNext.TaskObjectCard;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.PluginLoader;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
@@ -703,12 +705,12 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
             var info = _externalFilesService.GetFileInfo(filePath);
             switch (ExternalFileType.ParsedConfiguration().FileSizeLimitConfiguration.CheckFileAllowance(info.Extension, info.Size))
             {
-                case FileAllowanceResult.ALLOWED:
+                case FileAllowanceResult.Allowed:
                     return true;
-                case FileAllowanceResult.SIZE_LIMIT_EXCEEDED:
+                case FileAllowanceResult.SizeLimitExceeded:
                     _dialogService.ShowInfo(Resources.ExternalFileNotAllowedTitle, Resources.ExternalFileSizeLimitExceededMessage);
                     break;
-                case FileAllowanceResult.EXTENSION_NOT_ALLOWED:
+                case FileAllowanceResult.FileExtensionNotAllowed:
                     _dialogService.ShowInfo(Resources.ExternalFileNotAllowedTitle, Resources.ExternalFileExtensionNotAllowedMessage);
                     break;
             }
