@@ -40,7 +40,7 @@ namespace Welletec.Pilot.XpsRender.Printer
         /// </summary>
         private IEnumerable<KeyValuePair<FixedPage, PrintTicket>> GetTicketListWithXpsModify(PrinterUserSettings printerUserSettings, IFixedPageList fixedPageList, PrintQueue printQueue, bool isPreview = false)
         {
-            var needAutoSelectPaperSource = printerUserSettings.NeedAutoSelectPaperSource;
+            bool? needAutoSelectPaperSource = printerUserSettings.NeedAutoSelectPaperSource;
             var pagesPrintOrder = printerUserSettings.PagesPrintOrder;
             var printTicketMain = ZeroPrintTicketFix.GetPrintTicket(printerUserSettings.XmlPrintTicket);
             // With no explicit order, pages print as 1..PageCount; order entries are 1-based page

@@ -41,7 +41,7 @@ namespace Welletec.Pilot.XpsRender.Printer
             Stream injectedStreamAsync = await _xpsPrintable.GetInjectedStreamAsync(printable);
             // The renderer is disposed as soon as the preview call returns, so the pages are built
             // eagerly with ToList rather than left lazy.
-            using (PerPageRenderer renderer = new PerPageRenderer(await _xpsPrintable.CreatePrintTilesManagerAsync(injectedStreamAsync)))
+            using (PerPageRenderer renderer = new PerPageRenderer(await _xpsPrintable.CreatePrintTilesManagerAsync(injectedStreamAsync), ImageQuality.GetScale(printable.SelectedQuality)))
             {
                 PrinterUserSettings printerSettings = new PrinterUserSettings(printable.CurrentPrintQueue, printable, pagesPrintOrder, ImageQuality.GetScale(printable.SelectedQuality), _xpsPrintable.PrintTitle);
                 documentPreviewModel?.ShowPrintPreview(GetPreviewPages(renderer, printerSettings), context);
