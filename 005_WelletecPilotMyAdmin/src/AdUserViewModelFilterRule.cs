@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Markup;
 using Welletec.Pilot.VisualElements.Controls;
+using IFilterRule = Welletec.Pilot.Theme.Controls.IFilterRule;
 
 namespace Welletec.Pilot.MyAdmin
 {

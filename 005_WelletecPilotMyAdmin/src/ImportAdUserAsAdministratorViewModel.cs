@@ -51,7 +51,7 @@ namespace Welletec.Pilot.MyAdmin
                         Email = domainUser.Email,
                         Phone = domainUser.Phone,
                         Id = Guid.NewGuid(),
-                        Access = AdminAccess.All
+                        Access = AdminAccess.Full
                     };
 
                     // The administrator is added to the list only after the server call succeeds,

@@ -10,6 +10,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.MyAdmin.AttributeEditDialog;
 using Welletec.Pilot.MyAdmin.Automation;
 using Welletec.Pilot.MyAdmin.CommonInfo;
+using Welletec.Pilot.MyAdmin.SearchServer;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin
@@ -19,7 +20,8 @@ namespace Welletec.Pilot.MyAdmin
     /// selected one's details in 005's TypeDetailsView, a new attribute added to it through 005's
     /// AttributeCreateViewModel), its file archives (one added through 005's AddFileArchiveView,
     /// one made writable, files moved through 005's MigrateFilesInArchiveView), its people imported
-    /// from the identity provider and its automation scripts; Back returns to the database list.
+    /// from the identity provider, its automation scripts and its search services (005's
+    /// attribute and draft search); Back returns to the database list.
     /// </summary>
     class DatabasePageViewModel : PropertyChangedBase
     {
@@ -37,7 +39,7 @@ namespace Welletec.Pilot.MyAdmin
 
         public DatabasePageViewModel(IDatabaseContext databaseContext, OrgStructureViewModel orgStructure,
             INavigationService navigationService, IDialogService dialogService, IRemoteFileSystem remoteFileSystem,
-            IConnectionSettingsStore connectionSettingsStore)
+            IConnectionSettingsStore connectionSettingsStore, IAdminContextOwner contextOwner)
         {
             DatabaseContext = databaseContext;
             OrgStructure = orgStructure;
@@ -53,7 +55,17 @@ namespace Welletec.Pilot.MyAdmin
             LoadFileArchives();
             _connectionSettingsStore = connectionSettingsStore;
             ImportIdpUsersCommand = new DelegateCommand(ImportIdpUsers);
+            SearchServers = new List<SearchServerViewModel>
+            {
+                new AttrSearchServerViewModel(databaseContext, contextOwner),
+                new DraftSearchServerViewModel(databaseContext, contextOwner)
+            };
         }
+
+        /// <summary>
+        /// The database's search services, shown on the page's Search tab.
+        /// </summary>
+        public List<SearchServerViewModel> SearchServers { get; }
 
         /// <summary>
         /// Imports users of the identity provider as people of the database (005's

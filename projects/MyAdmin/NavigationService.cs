@@ -75,7 +75,7 @@ namespace Welletec.Pilot.MyAdmin
                 var databaseContext = _contextOwner.Context.ServerAdministrator.OpenDatabase(database.Name, database.Id);
                 var orgStructure = new OrgStructureViewModel(databaseContext, new ContextDispatcher(_window.Dispatcher), false);
                 _window.ShowPage(new DatabasePageViewModel(databaseContext, orgStructure, this, _dialogService,
-                    _contextOwner.Context.ServerAdministrator.RemoteFileSystem, _connectionSettingsStore), "Database");
+                    _contextOwner.Context.ServerAdministrator.RemoteFileSystem, _connectionSettingsStore, _contextOwner), "Database");
             }
             catch (Exception e)
             {

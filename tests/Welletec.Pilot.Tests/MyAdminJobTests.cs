@@ -207,5 +207,23 @@ namespace Welletec.Pilot.Tests
             Assert.Contains(items, i => i.Login == AdminLogin && i.Action == nameof(AdminEventKind.Login));
             Assert.Contains(items, i => i.Action == nameof(AdminEventKind.FailedLogin) && !string.IsNullOrEmpty(i.Note));
         }
+
+        [Fact]
+        public async Task Ad_attribute_mapping_written_through_the_admin_api_is_read_back()
+        {
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            // The calls MyAdmin's AD attribute settings read and submit through.
+            var mapping = new ActiveDirectoryAttributesMapping
+            {
+                AccountName = "sAMAccountName", FullName = "cn", Mail = "userPrincipalName", AccountLock = "userAccountControl"
+            };
+
+            await Task.Run(() => administrator.SetActiveDirectoryAttributesMapping(mapping));
+
+            var read = await Task.Run(() => administrator.GetActiveDirectoryAttributesMapping());
+            Assert.Equal(("sAMAccountName", "cn", "userPrincipalName", "userAccountControl"), (read.AccountName, read.FullName, read.Mail, read.AccountLock));
+        }
     }
 }

@@ -35,10 +35,22 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 Caption = Properties.Resources.ImportFromLdapTitle,
                 Hint = Properties.Resources.ImportFromLdapTitle
             };
+            ImportFromAdCommand = new DelegateCommand(ImportFromAd)
+            {
+                Caption = Properties.Resources.ImportFromAdTitle,
+                Hint = Properties.Resources.ImportFromAdTitle
+            };
+            AdAttributesCommand = new DelegateCommand(EditAdAttributes)
+            {
+                Caption = "AD attributes",
+                Hint = "AD attributes"
+            };
             ToolbarItems = new ObservableCollection<object>
             {
                 new ToolbarButtonItem("miDeleteAdministrator").WithCommand(_deleteAdministratorCommand),
-                new ToolbarButtonItem("miImportFromLdap").WithCommand(ImportFromLdapCommand).WithShowCaption(true)
+                new ToolbarButtonItem("miImportFromLdap").WithCommand(ImportFromLdapCommand).WithShowCaption(true),
+                new ToolbarButtonItem("miImportFromAd").WithCommand(ImportFromAdCommand).WithShowCaption(true),
+                new ToolbarButtonItem("miAdAttributes").WithCommand(AdAttributesCommand).WithShowCaption(true)
             };
             LoadAdministrators();
         }
@@ -65,6 +77,18 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
         /// ImportLdapUserAsAdministratorViewModel): those selected when the dialog is accepted.
         /// </summary>
         public DelegateCommand ImportFromLdapCommand { get; }
+
+        /// <summary>
+        /// Makes server administrators of Active Directory users (ImportAdUserView over
+        /// ImportAdUserAsAdministratorViewModel): those selected when the dialog is accepted.
+        /// </summary>
+        public DelegateCommand ImportFromAdCommand { get; }
+
+        /// <summary>
+        /// Edits the directory attributes that feed each person field (AdAttributeSettingsView
+        /// over AdAttributeSettingsViewModel), written to the server when the dialog is accepted.
+        /// </summary>
+        public DelegateCommand AdAttributesCommand { get; }
 
         public ObservableCollection<object> ToolbarItems { get; }
 
@@ -102,6 +126,38 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 _dialogService.ShowError(e.Message);
             }
             LoadAdministrators();
+        }
+
+        private async void ImportFromAd()
+        {
+            var viewModel = new ImportAdUserAsAdministratorViewModel(_serverAdministrator);
+            if (_dialogService.ShowDialog(Properties.Resources.ImportFromAdTitle, new ImportAdUserView { DataContext = viewModel }, true, true) != true)
+                return;
+            try
+            {
+                await viewModel.ImportSelectedAsync();
+            }
+            catch (System.Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
+            LoadAdministrators();
+        }
+
+        private void EditAdAttributes()
+        {
+            try
+            {
+                var viewModel = new AdAttributeSettingsViewModel(_serverAdministrator);
+                if (_dialogService.ShowDialog(AdAttributesCommand.Caption, new AdAttributeSettingsView { DataContext = viewModel }, false, true) != true)
+                    return;
+                if (viewModel.SubmitCommand.CanExecute())
+                    viewModel.SubmitCommand.Execute();
+            }
+            catch (System.Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
         }
 
         private void DeleteAdministrator()
