@@ -112,14 +112,23 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 Administrators.Add(new Administrator(administrator));
         }
 
-        private async void ImportFromLdap()
+        private void ImportFromLdap()
         {
             var viewModel = new ImportLdapUserAsAdministratorViewModel(_serverAdministrator);
-            if (_dialogService.ShowDialog(Properties.Resources.ImportFromLdapTitle, new ImportLdapUserView { DataContext = viewModel }, true, true) != true)
+            ImportAdministrators(Properties.Resources.ImportFromLdapTitle, new ImportLdapUserView { DataContext = viewModel }, viewModel.ImportSelectedAsync);
+        }
+
+        /// <summary>
+        /// Shows the import dialog; when it is accepted, imports the users selected in it (an error
+        /// is shown) and reads the administrators again.
+        /// </summary>
+        private async void ImportAdministrators(string title, object view, System.Func<System.Threading.Tasks.Task> importSelected)
+        {
+            if (_dialogService.ShowDialog(title, view, true, true) != true)
                 return;
             try
             {
-                await viewModel.ImportSelectedAsync();
+                await importSelected();
             }
             catch (System.Exception e)
             {
@@ -128,20 +137,10 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
             LoadAdministrators();
         }
 
-        private async void ImportFromAd()
+        private void ImportFromAd()
         {
             var viewModel = new ImportAdUserAsAdministratorViewModel(_serverAdministrator);
-            if (_dialogService.ShowDialog(Properties.Resources.ImportFromAdTitle, new ImportAdUserView { DataContext = viewModel }, true, true) != true)
-                return;
-            try
-            {
-                await viewModel.ImportSelectedAsync();
-            }
-            catch (System.Exception e)
-            {
-                _dialogService.ShowError(e.Message);
-            }
-            LoadAdministrators();
+            ImportAdministrators(Properties.Resources.ImportFromAdTitle, new ImportAdUserView { DataContext = viewModel }, viewModel.ImportSelectedAsync);
         }
 
         private void EditAdAttributes()
