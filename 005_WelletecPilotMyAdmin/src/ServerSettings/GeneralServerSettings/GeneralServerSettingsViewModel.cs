@@ -35,10 +35,22 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 Caption = Properties.Resources.ImportFromLdapTitle,
                 Hint = Properties.Resources.ImportFromLdapTitle
             };
+            ImportFromAdCommand = new DelegateCommand(ImportFromAd)
+            {
+                Caption = Properties.Resources.ImportFromAdTitle,
+                Hint = Properties.Resources.ImportFromAdTitle
+            };
+            AdAttributesCommand = new DelegateCommand(EditAdAttributes)
+            {
+                Caption = "AD attributes",
+                Hint = "AD attributes"
+            };
             ToolbarItems = new ObservableCollection<object>
             {
                 new ToolbarButtonItem("miDeleteAdministrator").WithCommand(_deleteAdministratorCommand),
-                new ToolbarButtonItem("miImportFromLdap").WithCommand(ImportFromLdapCommand).WithShowCaption(true)
+                new ToolbarButtonItem("miImportFromLdap").WithCommand(ImportFromLdapCommand).WithShowCaption(true),
+                new ToolbarButtonItem("miImportFromAd").WithCommand(ImportFromAdCommand).WithShowCaption(true),
+                new ToolbarButtonItem("miAdAttributes").WithCommand(AdAttributesCommand).WithShowCaption(true)
             };
             LoadAdministrators();
         }
@@ -66,6 +78,18 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
         /// </summary>
         public DelegateCommand ImportFromLdapCommand { get; }
 
+        /// <summary>
+        /// Makes server administrators of Active Directory users (ImportAdUserView over
+        /// ImportAdUserAsAdministratorViewModel): those selected when the dialog is accepted.
+        /// </summary>
+        public DelegateCommand ImportFromAdCommand { get; }
+
+        /// <summary>
+        /// Edits the directory attributes that feed each person field (AdAttributeSettingsView
+        /// over AdAttributeSettingsViewModel), written to the server when the dialog is accepted.
+        /// </summary>
+        public DelegateCommand AdAttributesCommand { get; }
+
         public ObservableCollection<object> ToolbarItems { get; }
 
         /// <summary>
@@ -88,20 +112,51 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.GeneralServerSettings
                 Administrators.Add(new Administrator(administrator));
         }
 
-        private async void ImportFromLdap()
+        private void ImportFromLdap()
         {
             var viewModel = new ImportLdapUserAsAdministratorViewModel(_serverAdministrator);
-            if (_dialogService.ShowDialog(Properties.Resources.ImportFromLdapTitle, new ImportLdapUserView { DataContext = viewModel }, true, true) != true)
+            ImportAdministrators(Properties.Resources.ImportFromLdapTitle, new ImportLdapUserView { DataContext = viewModel }, viewModel.ImportSelectedAsync);
+        }
+
+        /// <summary>
+        /// Shows the import dialog; when it is accepted, imports the users selected in it (an error
+        /// is shown) and reads the administrators again.
+        /// </summary>
+        private async void ImportAdministrators(string title, object view, System.Func<System.Threading.Tasks.Task> importSelected)
+        {
+            if (_dialogService.ShowDialog(title, view, true, true) != true)
                 return;
             try
             {
-                await viewModel.ImportSelectedAsync();
+                await importSelected();
             }
             catch (System.Exception e)
             {
                 _dialogService.ShowError(e.Message);
             }
             LoadAdministrators();
+        }
+
+        private void ImportFromAd()
+        {
+            var viewModel = new ImportAdUserAsAdministratorViewModel(_serverAdministrator);
+            ImportAdministrators(Properties.Resources.ImportFromAdTitle, new ImportAdUserView { DataContext = viewModel }, viewModel.ImportSelectedAsync);
+        }
+
+        private void EditAdAttributes()
+        {
+            try
+            {
+                var viewModel = new AdAttributeSettingsViewModel(_serverAdministrator);
+                if (_dialogService.ShowDialog(AdAttributesCommand.Caption, new AdAttributeSettingsView { DataContext = viewModel }, false, true) != true)
+                    return;
+                if (viewModel.SubmitCommand.CanExecute())
+                    viewModel.SubmitCommand.Execute();
+            }
+            catch (System.Exception e)
+            {
+                _dialogService.ShowError(e.Message);
+            }
         }
 
         private void DeleteAdministrator()
