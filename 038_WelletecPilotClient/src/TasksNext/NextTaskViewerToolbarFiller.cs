@@ -672,12 +672,12 @@ namespace Welletec.Pilot.Client.TasksNext
         {
             switch (attribute.Type)
             {
-                case MAttrType.attrInteger:
-                case MAttrType.attrDouble:
-                case MAttrType.attrDateTime:
-                case MAttrType.attrString:
-                case MAttrType.attrDecimal:
-                case MAttrType.attrOrgUnit:
+                case MAttrType.Integer:
+                case MAttrType.Double:
+                case MAttrType.DateTime:
+                case MAttrType.String:
+                case MAttrType.Decimal:
+                case MAttrType.OrgUnit:
                 case MAttrType.attrPerson:
                     return true;
                 default:

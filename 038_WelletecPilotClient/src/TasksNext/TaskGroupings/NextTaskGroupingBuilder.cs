@@ -23,9 +23,9 @@ namespace Welletec.Pilot.Client.TasksNext.TaskGroupings
         {
             switch (groupingField.AttributeType)
             {
-                case MAttrType.attrUserState:
+                case MAttrType.UserState:
                     return ComparerType.UserStateTitle;
-                case MAttrType.attrOrgUnit:
+                case MAttrType.OrgUnit:
                     return ComparerType.OrgUnitTitle;
                 default:
                     return ComparerType.Default;
@@ -44,13 +44,13 @@ namespace Welletec.Pilot.Client.TasksNext.TaskGroupings
             // and states need lookups or relative bucketing.
             switch (field.AttributeType)
             {
-                case MAttrType.attrDate:
+                case MAttrType.DateTime:
                     return new PropertyGroupDescription(propertyName, new RelativeDateTaskValueConverter(level.Name, field.Title));
                     
-                case MAttrType.attrOrgUnit:
+                case MAttrType.OrgUnit:
                     return new PropertyGroupDescription(propertyName, new OrgUnitTaskValueConverter(repository, level.Name, field.Title));
                     
-                case MAttrType.attrUserState:
+                case MAttrType.UserState:
                     return new PropertyGroupDescription(propertyName, new UserStateTaskValueConverter(getUserStates, level.Name, field.Title));
                     
                 default:

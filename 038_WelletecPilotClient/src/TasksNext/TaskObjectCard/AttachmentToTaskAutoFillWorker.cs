@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
             var configuration = attrToFill.ParsedConfiguration();
             var triggerObject = await _loader.LoadAsync(triggerObjectId);
 
-            if (attrToFill.Type == MAttrType.AT_ELEMENT)
+            if (attrToFill.Type == MAttrType.ElementBook)
             {
                 return await ComputeElementBookValueAsync(configuration.ElementBookConfiguration, configuration.AttachmentToTaskAutoFill, triggerObject);
             }
@@ -41,10 +41,10 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
             IObject value;
             switch (configuration.AttachmentToTaskAutoFill.ValueSource)
             {
-                case AutoFillValueSource.CurrentObject:
+                case AutoFillValueSource.Self:
                     value = triggerObject;
                     break;
-                case AutoFillValueSource.ParentObject:
+                case AutoFillValueSource.Parent:
                     value = await FindParentAsync(triggerObject,
                         parent =>
                         {
@@ -109,7 +109,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
             IObject value;
             switch (autoFillConfiguration.ValueSource)
             {
-                case AutoFillValueSource.CurrentObject:
+                case AutoFillValueSource.Self:
                     if (!ElementBookUtils.CanCreateElementBookLinks(triggerObject, configuration.Description, _repository))
                     {
                         value = null;
@@ -120,7 +120,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
                     }
 
                     break;
-                case AutoFillValueSource.ParentObject:
+                case AutoFillValueSource.Parent:
                     // The walk stops at the book's source object so ids above it are never
                     // returned.
                     value = await FindParentAsync(triggerObject,

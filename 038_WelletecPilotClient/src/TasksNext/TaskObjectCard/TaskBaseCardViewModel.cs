@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
                 return;
             }
 
-            if (attrToFill.Type == MAttrType.AT_ELEMENT
+            if (attrToFill.Type == MAttrType.ElementBook
                 && attrToFill.ParsedConfiguration().ElementBookConfiguration.Description.AllowMultiSelect)
             {
                 var currentValue = vm?.Value as string[];

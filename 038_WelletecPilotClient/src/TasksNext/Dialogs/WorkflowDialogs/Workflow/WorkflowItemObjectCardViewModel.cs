@@ -422,7 +422,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 
             // Only the date-typed "deadlineDate" attribute gets the workflow deadline template;
             // everything else uses the base selector.
-            if (cardControlViewModel.Attribute.Type == MAttrType.attrDate &&
+            if (cardControlViewModel.Attribute.Type == MAttrType.DateTime &&
                 cardControlViewModel.Attribute.Name == "deadlineDate")
             {
                 return TaskCardEditorTemplates.Instance.WorkflowItemDeadlineDateEditTemplate;

@@ -23,6 +23,7 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.DragAndDrop;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
+using IDialogServiceBase = Welletec.Pilot.Client.IDialogService;
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {
