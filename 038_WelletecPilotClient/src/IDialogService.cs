@@ -48,6 +48,7 @@ namespace Welletec.Pilot.Client
         bool? ShowActionConfirmationDialogWithCancel(string title, string message, string yesButtonCaption, string noButtonCaption, string cancelButtonCaption);
         void ShowLongProcessDialog(string processInfo, string processName, string solution, Action<CancellationToken> action, Action continueWithAction = null, bool cancelationEnabled = true);
         void ShowLongProcessDialog(string processInfo, string processName, string solution, Func<CancellationToken, Task> action, Action continueWithAction = null, bool cancelationEnabled = true);
+        void ShowLongProcessDialogSync(string processInfo, string processName, string solution, Action<CancellationToken> action, Action continueWithAction = null, bool cancelationEnabled = true);
 
         bool? ShowOpenDirectoryDialog(string description, string currentDir, out string directory);
         bool? ShowOpenFileDialog(string title, string filter, bool mutiselect, string initialDirectory, out List<string> filePaths);

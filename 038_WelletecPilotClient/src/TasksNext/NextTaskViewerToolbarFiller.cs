@@ -21,6 +21,8 @@ using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
 using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
+using IToolbarButtonItemBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarButtonItemBuilder;
+using IToolbarMenuButtonItemBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarMenuButtonItemBuilder;
 using Welletec.Pilot.ClientCore;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.PluginLoader.ClientHost.Toolbar;

@@ -70,7 +70,7 @@ namespace Welletec.Pilot.Client.TasksNext.TasksListBase
             TaskTypesService = new RepositoryTaskTypesService(Repository, viewModelContext.DialogService.UiThreadDispatcher);
             TaskGroupingsExpandedStateManager = new TaskGroupingsExpandedStateManager();
             GroupDescriptions = new ObservableCollection<GroupDescription>();
-            _tasks = new SortedTreeNodesCollection<NextTaskTreeNode>(new RootNextTaskTreeNode(viewModelContext), new NextTaskTreeNodeCreatedComparer());
+            _tasks = new SortedTreeNodesCollection<NextTaskTreeNode>(new RootNextTaskTreeNode(viewModelContext), NextTaskTreeNodeCreatedComparer.Instance);
 
             _createNewTaskCommand = new DelegateCommand<INType>(type => Show(CreateNewTask(type)));
             _createNewWorkflowCommand = new DelegateCommand<INType>(type => Show(CreateNewWorkflow(type)));
