@@ -21,6 +21,8 @@ using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
 using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
+using IToolbarButtonItemBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarButtonItemBuilder;
+using IToolbarMenuButtonItemBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarMenuButtonItemBuilder;
 using Welletec.Pilot.ClientCore;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.PluginLoader.ClientHost.Toolbar;
@@ -672,12 +674,12 @@ namespace Welletec.Pilot.Client.TasksNext
         {
             switch (attribute.Type)
             {
-                case MAttrType.attrInteger:
-                case MAttrType.attrDouble:
-                case MAttrType.attrDateTime:
-                case MAttrType.attrString:
-                case MAttrType.attrDecimal:
-                case MAttrType.attrOrgUnit:
+                case MAttrType.Integer:
+                case MAttrType.Double:
+                case MAttrType.DateTime:
+                case MAttrType.String:
+                case MAttrType.Decimal:
+                case MAttrType.OrgUnit:
                 case MAttrType.attrPerson:
                     return true;
                 default:
