@@ -56,7 +56,7 @@ namespace Welletec.Pilot.XpsViewer
                 // A separate memory copy of the main XPS part is made so the new view model owns
                 // its stream independent of the old context.
                 var documentStream =
-                    IoUtils.CreateMemoryStream(_openedDocumentContext.GetStream(DocumentUsageArea.MainXpsPart));
+                    IoUtils.CreateMemoryStream(_openedDocumentContext.GetStream(DocumentUsageArea.Original));
 
                 // The second argument marks this model as the fullscreen instance; it shares the
                 // dialog service and settings with the main model.
@@ -84,7 +84,7 @@ namespace Welletec.Pilot.XpsViewer
                     _currentOpenedFilePath = _fullScreenViewModel.GetCurrentOpenedFile();
                 }
                 var documentStreamCompiled =
-                    IoUtils.CreateMemoryStream(_openedDocumentContext.GetStream(DocumentUsageArea.MainXpsPart));
+                    IoUtils.CreateMemoryStream(_openedDocumentContext.GetStream(DocumentUsageArea.Original));
 
                 // The main model is cleared before reloading so it does not keep the document it
                 // held before fullscreen.

@@ -80,7 +80,7 @@ namespace Welletec.Pilot.XpsViewer
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            this.BindEvent<Button>(this, "btnClose", c => c.Click += OnCloseButtonClick);
+            this.BindEvent<Button>("btnClose", c => c.Click += OnCloseButtonClick);
         }
 
         private void OnCloseButtonClick(object sender, RoutedEventArgs routedEventArgs)

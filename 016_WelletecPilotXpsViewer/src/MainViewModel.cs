@@ -108,7 +108,7 @@ namespace Welletec.Pilot.XpsViewer
 
         public ICommand ExitCommand => _exitCommand;
 
-        public XpsRenderType AppType => XpsRenderType.ViewerApp;
+        public XpsRenderType AppType => XpsRenderType.PilotPdf;
 
         public ICommand FullScreenCommand => _toggleFullscreenCommand;
         public event EventHandler OnToggleFullscreenMode;
@@ -244,7 +244,7 @@ namespace Welletec.Pilot.XpsViewer
                 new DefaultLongProcessDialogManager(), new EmptySdkRenderCommandsExtender(), null, dummyExtensionService,
                 new DummyClientCommandProvider());
             // Annotation changes are added to the update mask, so the preview reacts to them.
-            XpsPreviewModel.AddUpdateMask(EUpdateFlag.ByAnnotation);
+            XpsPreviewModel.AddUpdateMask(EUpdateFlag.UpdateAnnotations);
             XpsPreviewModel.XpsRenderViewModel.AnnotationViewModel = XpsPreviewModel.AnnotationViewModel;
             if (!isShowLoading)
             {
@@ -515,7 +515,7 @@ namespace Welletec.Pilot.XpsViewer
             public void SaveRotation(DocumentContext context)
             {
                 _fileSaver.HasRotation = true;
-                _renderViewModel.Show(context, RenderMode.NoLoadingDisplay);              
+                _renderViewModel.Show(context, RenderMode.Regular);              
             }
         }
 

@@ -1,6 +1,7 @@
 namespace Welletec.Pilot.XpsViewer.AboutDialog
 {
 using Caliburn.Micro;
+using PropertyChangedBase = Welletec.Pilot.VisualElements.Tools.PropertyChangedBase;
     using System;
     using System.Diagnostics;
     using System.IO;

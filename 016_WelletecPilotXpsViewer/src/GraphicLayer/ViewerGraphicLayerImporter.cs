@@ -27,6 +27,9 @@ namespace Welletec.Pilot.XpsViewer.GraphicLayer
             OnGraphicLayersLoaded?.Invoke(this, Load(context));
         }
 
+        // The render model's synchronous form: this importer is given no document there.
+        public GraphicLayerLoadedEventArgs Load() => new GraphicLayerLoadedEventArgs(new List<GraphicLayerElement>(0));
+
         public GraphicLayerLoadedEventArgs Load(Welletec.Pilot.XpsRender.Tools.DocumentContext context)
         {
             // Elements are always read from the original package, not from edits made since it was
