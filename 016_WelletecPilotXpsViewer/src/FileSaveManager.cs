@@ -7,11 +7,10 @@ namespace Welletec.Pilot.XpsViewer
     /// <summary>
     /// Writes the host's document, with the saver's changes applied, to the file it was opened from
     /// or, for a converted file (an image or OXPS turned into another format) or when asked, to a
-    /// file the user picks as XPS.
+    /// file the user picks, of the document's own type.
     /// </summary>
     public class FileSaveManager : IFileSaverManager
     {
-        private const string XpsFilter = "XPS (*.xps)|*.xps";
         private readonly IFileSaver _fileSaver;
         private readonly ISavableContentHost _host;
         private readonly IDialogService _dialogService;
@@ -25,25 +24,12 @@ namespace Welletec.Pilot.XpsViewer
 
         public void SaveFile()
         {
-            var filePath = _host.GetCurrentOpenedFile();
-            if (_host.IsConvertedFile || string.IsNullOrEmpty(filePath))
-            {
-                SaveFileAs();
-                return;
-            }
-            Save(filePath);
+            TrySaveFile();
         }
 
         public void SaveFileAs()
         {
-            var currentFile = _host.GetCurrentOpenedFile();
-            var fileName = string.IsNullOrEmpty(currentFile) ? "document.xps" : Path.ChangeExtension(currentFile, ".xps");
-            if (_dialogService.ShowSaveFileDialog(fileName, XpsFilter, out string filePath) != true)
-                return;
-            Save(filePath);
-            _host.IsConvertedFile = false;
-            _host.SetCurrentOpenedFile(filePath);
-            _host.SetCurrentDocumentTitle(filePath);
+            TrySaveFileAs();
         }
 
         public bool? CheckToSaveChanges()
@@ -51,9 +37,34 @@ namespace Welletec.Pilot.XpsViewer
             if (_fileSaver == null || !_fileSaver.HasChanges)
                 return true;
             var answer = _dialogService.AskToSaveChanges(Resources.ConfirmationToSaveChangesTitle, Resources.ConfirmationToSaveChangesMessage);
-            if (answer == true)
-                SaveFile();
+            // A save the user cancels in the file dialog cancels the whole step.
+            if (answer == true && !TrySaveFile())
+                return false;
             return answer;
+        }
+
+        private bool TrySaveFile()
+        {
+            var filePath = _host.GetCurrentOpenedFile();
+            if (_host.IsConvertedFile || string.IsNullOrEmpty(filePath))
+                return TrySaveFileAs();
+            Save(filePath);
+            return true;
+        }
+
+        private bool TrySaveFileAs()
+        {
+            var currentFile = _host.GetCurrentOpenedFile();
+            var fileName = string.IsNullOrEmpty(currentFile) ? "document.xps" : currentFile;
+            var extension = Path.GetExtension(fileName);
+            var filter = $"{extension.TrimStart('.').ToUpperInvariant()} (*{extension})|*{extension}";
+            if (_dialogService.ShowSaveFileDialog(fileName, filter, out string filePath) != true)
+                return false;
+            Save(filePath);
+            _host.IsConvertedFile = false;
+            _host.SetCurrentOpenedFile(filePath);
+            _host.SetCurrentDocumentTitle(filePath);
+            return true;
         }
 
         private void Save(string filePath)
