@@ -4,6 +4,9 @@ namespace Welletec.Pilot.BimUtils
     {
         FacesAndEdges = 0,
         FacesOnly = 1,
-        EdgesOnly = 2
+        EdgesOnly = 2,
+        Flat = 3,
+        Transparent = 4,
+        Edged = 5
     }
 }

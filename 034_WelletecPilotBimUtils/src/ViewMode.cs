@@ -6,6 +6,8 @@ namespace Welletec.Pilot.BimUtils
     public enum ViewMode
     {
         Perspective,
-        Orthogonal
+        Orthogonal,
+        LightWeight3D,
+        Pseudo3D
     }
 }

@@ -7,6 +7,7 @@ using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Tools.SettingsSerialization;
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.SDK;
+using TypeNames = Welletec.Pilot.BimUtils.BimSystemTypeNames;
 
 namespace Welletec.Pilot.BimViewer
 {
