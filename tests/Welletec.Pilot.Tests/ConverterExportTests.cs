@@ -33,14 +33,19 @@ namespace Welletec.Pilot.Tests
 
             public Table(params Dictionary<string, object>[] rows) { _rows = rows.ToList(); }
 
-            public int RecordCount => _rows.Count;
+            // The host keeps only the rows its "_FIELD=value" filter names while Filtered is set.
+            private List<Dictionary<string, object>> Rows => !Filtered ? _rows
+                : _rows.Where(r => r.TryGetValue(Filter.Split('=')[0], out var v) && v?.ToString() == Filter.Split('=')[1]).ToList();
+            public string Filter { get; set; }
+            public bool Filtered { get; set; }
+            public int RecordCount => Rows.Count;
             public int FieldCount => _rows.FirstOrDefault()?.Count ?? 0;
-            public bool Eof => _index >= _rows.Count;
+            public bool Eof => _index >= Rows.Count;
             public void First() => _index = 0;
             public void Next() => _index++;
             public bool Locate(string fieldName, object value) => throw new NotSupportedException();
-            public string AsString(string fieldName) => Eof || !_rows[_index].TryGetValue(fieldName, out var v) ? null : v?.ToString();
-            public int AsInteger(string fieldName) => Eof || !_rows[_index].TryGetValue(fieldName, out var v) ? 0 : Convert.ToInt32(v);
+            public string AsString(string fieldName) => Eof || !Rows[_index].TryGetValue(fieldName, out var v) ? null : v?.ToString();
+            public int AsInteger(string fieldName) => Eof || !Rows[_index].TryGetValue(fieldName, out var v) ? 0 : Convert.ToInt32(v);
             public DateTime AsDateTime(string fieldName) => throw new NotSupportedException();
         }
 
@@ -141,6 +146,51 @@ namespace Welletec.Pilot.Tests
             Assert.Same(file.Body, archived);
             // A document without its file times is refused.
             Assert.Throws<ArgumentOutOfRangeException>(() => exporter.GetAnnotationDFile(new DocumentInfo("a", () => new MemoryStream(), DateTime.MinValue, written, written)));
+        }
+
+        [Fact]
+        public void Pdm_role_tree_becomes_org_units_and_a_shared_position_is_split_per_person()
+        {
+            var main = PdmHost.Create<IAppMain>(new Answers
+            {
+                ["GetInfoAboutCurrentBase"] = _ => new Table(
+                    Row(("_ID_USER", 1), ("_USERNAME", "ivanov"), ("_FULLUSERNAME", "Ivanov"), ("_IS_ADMIN", 1)),
+                    Row(("_ID_USER", 2), ("_USERNAME", "petrov"), ("_FULLUSERNAME", "Petrov"), ("_IS_ADMIN", 0))),
+            });
+            var workFlow = PdmHost.Create<IAppWorkFlow>(new Answers
+            {
+                ["GetRoleTree"] = _ => new Table(
+                    Row(("_ID", 100), ("_NAME", "Org"), ("_TYPE", 3), ("_PARENT", 0)),
+                    Row(("_ID", 101), ("_NAME", "Dept"), ("_TYPE", 2), ("_PARENT", 100)),
+                    Row(("_ID", 102), ("_NAME", "Engineer"), ("_TYPE", 1), ("_PARENT", 101)),
+                    Row(("_ID", 103), ("_NAME", "ivanov"), ("_TYPE", 0), ("_PARENT", 102)),
+                    Row(("_ID", 104), ("_NAME", "petrov"), ("_TYPE", 0), ("_PARENT", 102))),
+            });
+            var app = PdmHost.Create<IAppProvider>(new Answers { ["get_AppMain"] = _ => main, ["get_AppWorkFlow"] = _ => workFlow });
+            var units = new List<DOrganisationUnit>();
+            var people = new List<DPerson>();
+            var api = PdmHost.Create<IImportApi>(new Answers
+            {
+                ["CreateOrganisationUnit"] = a => { units.Add((DOrganisationUnit)a[0]); return null; },
+                ["UpsertPerson"] = a => { people.Add((DPerson)a[0]); return null; },
+            });
+            var progress = PdmHost.Create<IProgressUpdateListener>(new Answers { ["ProgressUpdated"] = _ => null });
+            var cache = new OrganozationUnitsCache();
+            var exporter = new OrganizationUnitsExporter(app, api, new PluginDataSetExporter(progress), cache,
+                PdmHost.Create<Common.IExceptionListener>(new Answers()), log4net.LogManager.GetLogger(typeof(ConverterExportTests)), new AnonymousPersonService(cache));
+
+            exporter.CacheOrganizationUnits();
+            exporter.Export();
+
+            Assert.Equal(new[] { (0, "root"), (1, "Org"), (2, "Dept"), (3, "Engineer"), (4, "Engineer") }, units.Select(u => (u.Id, u.Title)));
+            Assert.Equal(new[] { new[] { 1 }, new[] { 2 }, new[] { 3, 4 } }, units.Take(3).Select(u => u.Children.ToArray()));
+            // The first holder keeps the position; the second gets a copy of it under the same department.
+            Assert.Equal((1, 2), (units[3].Person, units[4].Person));
+            var petrov = people.Single(p => p.Login == "petrov");
+            Assert.Equal(new[] { 4 }, petrov.Positions);
+            Assert.False(petrov.IsAdmin);
+            Assert.Equal(new[] { 0, 1, 2, 4 }, petrov.AllOrgUnits.OrderBy(x => x));
+            Assert.True(people.Single(p => p.Login == "ivanov").IsAdmin);
         }
     }
 }

@@ -22,5 +22,10 @@ namespace Welletec.AppPlugin
         String AsString(String fieldName);
         int AsInteger(String fieldName);
         DateTime AsDateTime(String fieldName);
+        /// <summary>
+        /// A row condition such as "_TYPE=3"; the rows read are those it keeps while Filtered is set.
+        /// </summary>
+        String Filter { get; set; }
+        Boolean Filtered { get; set; }
     }
 }

@@ -4,6 +4,7 @@ namespace Welletec.Pilot.Converter.Tools
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
+    using System.Threading.Tasks;
 
     using Welletec.AppPlugin;
     using Welletec.Pilot.Common;
@@ -138,7 +139,7 @@ namespace Welletec.Pilot.Converter.Tools
                 orgUnits[unit.Id] = (INOrganisationUnit)unit;
             }
 
-            var provider = new OrgUnitProvider(() => people, () => orgUnits);
+            var provider = new OrgUnitProvider(() => Task.FromResult<IReadOnlyDictionary<int, INPerson>>(people), () => Task.FromResult<IReadOnlyDictionary<int, INOrganisationUnit>>(orgUnits));
 
             _logger.AddHeader("People");
             foreach (var person in _cache.GetPeople())
@@ -147,7 +148,7 @@ namespace Welletec.Pilot.Converter.Tools
                 {
                     // Throws KeyNotFoundException if a person holds a position id not among the
                     // cached units.
-                    provider.OnPositionAdded(person, orgUnits[position]);
+                    OrgUnitProvider.OnPositionAdded(person, orgUnits[position], orgUnits);
                 }
                 _pilotApi.UpsertPerson(person);
                 _logger.InfoFormat($"[{_cache.GetPersonPgsId(person)}]-[{person.Id}]");
@@ -240,7 +241,7 @@ namespace Welletec.Pilot.Converter.Tools
         {
             try
             {
-                var user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain), username);
+                var user = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(new System.DirectoryServices.AccountManagement.PrincipalContext(System.DirectoryServices.AccountManagement.ContextType.Domain, null), username);
                 if (user != null)
                 {
                     return user.Sid.Value;
@@ -275,6 +276,7 @@ namespace Welletec.Pilot.Converter.Tools
                 Kind = OrgUnitKind.Department
             };
             _root.Children.Add(orgUnit.Id);
+            orgUnit.ParentId = _root.Id;
             _cache.AddOrganizationUnit(src.AsInteger("_ID"), orgUnit);
             _orgUnitsCount++;
         }
@@ -299,6 +301,7 @@ namespace Welletec.Pilot.Converter.Tools
                 if (parentOrg != null && currentOrg != null)
                 {
                     parentOrg.Children.Add(currentOrg.Id);
+                    currentOrg.ParentId = parentOrg.Id;
                 }
             }
 
@@ -309,6 +312,7 @@ namespace Welletec.Pilot.Converter.Tools
                 if (parentOrg != null && currentOrg != null)
                 {
                     parentOrg.Children.Add(currentOrg.Id);
+                    currentOrg.ParentId = parentOrg.Id;
                 }
             }
 
@@ -353,7 +357,7 @@ namespace Welletec.Pilot.Converter.Tools
                     for (int i = 1; i < peopleWithPosition.Count; i++)
                     {
                         var pers = peopleWithPosition[i];
-                        var tempPosition = new DOrganisationUnit { Id = _orgUnitsCount, Kind = OrgUnitKind.Position, Title = position.Title, Person = pers.Id };
+                        var tempPosition = new DOrganisationUnit { Id = _orgUnitsCount, Kind = OrgUnitKind.Position, Title = position.Title, Person = pers.Id, ParentId = position.ParentId };
                         pers.Positions.RemoveAll(m => m == position.Id);
                         pers.Positions.Add(tempPosition.Id);
                         // Assumes the position has a parent; FindParent returns null for an orphan
