@@ -22,7 +22,6 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Annotations;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
-using Welletec.Pilot.XpsRender.FormattedBarcodeLabels.Exceptions;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Signatures;
@@ -118,8 +117,8 @@ namespace Welletec.Pilot.Client.ObjectCard
                 // A newly loaded file is treated like document creation, with signatures created
                 // fresh; otherwise existing signatures are edited on the stored object.
                 var viewerType = _isNewDocumentLoaded
-                    ? XpsRenderType.CreateSignature
-                    : XpsRenderType.EditModeSignature;
+                    ? XpsRenderType.PilotIceCreateMode
+                    : XpsRenderType.PilotIceEditMode;
 
                 var annotationProxy = new AnnotationProxy(
                     _context.GetRepository(), _dialogService.UiThreadDispatcher, Obj.Id, _viewModelContext, _accessChecker);
@@ -213,7 +212,7 @@ namespace Welletec.Pilot.Client.ObjectCard
                 // The document is shown before the factories are attached, so labels and layers
                 // are placed on a displayed document.
                 _documentPreviewModel.Show(_documentContext);
-                _documentPreviewModel.SetFactories(barcodeLabelsFactory: _barcodeLabelsFactory, graphicLayerFactory: _graphicLayerFactory);
+                _documentPreviewModel.SetFactories(null, null, barcodeLabelsFactory: _barcodeLabelsFactory, graphicLayerFactory: _graphicLayerFactory, DisplayName);
 
                 NotifyOfPropertyChange(nameof(DocumentInfo));
                 _saveCommand.RaiseCanExecuteChanged();
