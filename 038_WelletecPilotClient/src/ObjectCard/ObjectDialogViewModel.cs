@@ -11,7 +11,6 @@ using Welletec.Pilot.Client.Controls.ObjectCard;
 using Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.DocumentPreview;
-using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Xps.Barcode;
 using Welletec.Pilot.Client.Xps.GraphicLayer;
 using Welletec.Pilot.Client.Xps.Signature;
@@ -218,7 +217,7 @@ namespace Welletec.Pilot.Client.ObjectCard
 
         protected virtual void OpenFile()
         {
-            if (_dialogService.ShowOpenFileDialog(Resources.ObjectDialogViewTitleCreate, null, false, null, out var filePaths) != true)
+            if (_dialogService.ShowOpenFileDialog(DisplayName, null, false, null, out var filePaths) != true)
                 return;
             SetFilePath(filePaths.First());
         }
