@@ -4,7 +4,6 @@ using Welletec.Pilot.LocalStorage.Messages;
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Welletec.Pilot.ClientCore.ObjectCard.UniquenessVerification;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
@@ -18,6 +17,7 @@ using Welletec.Pilot.Common.Connection;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using Connection = Welletec.Pilot.Common.Connection;
+using IChangeProcessor = Welletec.Pilot.ProjectionsRepository.IChangeProcessor;
 
 namespace Welletec.Pilot.Client
 {

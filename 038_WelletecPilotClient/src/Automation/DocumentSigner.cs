@@ -19,10 +19,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using IProgressListener = Welletec.Pilot.Client.Dialogs.IProgressListener;
 
 namespace Welletec.Pilot.Client.Automation
 {
-    internal class DocumentSigner : IDocumentSigner
+    internal class DocumentSigner : Welletec.Pilot.AutomationScripts.IDocumentSigner
     {
         private readonly IContextWrapper _context;
         private readonly IModifierBackend _backend;

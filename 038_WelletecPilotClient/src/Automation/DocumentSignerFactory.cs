@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Client.Automation
         /// asynchronously on the dispatcher. Otherwise progress calls are dropped and IsCanceled
         /// stays false.
         /// </summary>
-        public IDocumentSigner CreateDocumentSigner(IModifierBackend backend, bool withShowProgress, int documentsCount)
+        public Welletec.Pilot.AutomationScripts.IDocumentSigner CreateDocumentSigner(IModifierBackend backend, bool withShowProgress, int documentsCount)
         {
             ProgressViewModel progressViewModel;
             IProgressListener progressListener;

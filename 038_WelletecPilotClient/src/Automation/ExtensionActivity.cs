@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using HostClientLib = Welletec.Pilot.PluginLoader.ClientHost;
 using PilotSdk = Welletec.Pilot.SDK;
 using PilotAutomation = Welletec.Pilot.SDK.Automation;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
 
 namespace Welletec.Pilot.Client.Automation
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.Signatures;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Automation
 {

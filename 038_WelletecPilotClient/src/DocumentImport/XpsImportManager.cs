@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Welletec.Pilot.Client.Annotations;
-using Welletec.Pilot.Client.Services.ConnectionState;
 using Welletec.Pilot.Client.Xps.Labels;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;

@@ -6,7 +6,6 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.Client.Dialogs;
-using Welletec.Pilot.Client.Dialogs.ObjectCard;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;

@@ -18,6 +18,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
+using INumeratorsAppliedVerificationService = Welletec.Pilot.ProjectionsRepository.INumeratorsAppliedVerificationService;
 
 namespace Welletec.Pilot.Client.ObjectCard
 {

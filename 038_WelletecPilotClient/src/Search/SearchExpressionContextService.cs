@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.Search;
-using Welletec.Pilot.Client.Controls.SelectTask;
 using Welletec.Pilot.Client.Tasks;
 using Welletec.Pilot.Client.TasksNext.Search;
 using Welletec.Pilot.Client.UserProfile;
@@ -35,6 +34,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.Client.Search
 {
@@ -86,7 +86,7 @@ namespace Welletec.Pilot.Client.Search
         /// Only the query string from Build is used. The same analyzer instance parses the query
         /// and is given to the runner so that terms are tokenized alike.
         /// </summary>
-        public IObjectQueryRunner GetObjectQueryRunner(IQueryBuilder queryBuilder)
+        public IObjectQueryRunner GetObjectQueryRunner(Welletec.Pilot.SDK.IQueryBuilder queryBuilder)
         {
             var (queryString, _) = queryBuilder.Build();
             var analyzer = ObjectQueryRunner.CreateAnalyzer();

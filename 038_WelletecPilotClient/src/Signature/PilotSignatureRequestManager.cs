@@ -1,5 +1,4 @@
 using Welletec.Pilot.AutomationScripts;
-using Welletec.Pilot.Client.Resources;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.Signature;
 using Welletec.Pilot.Common;

@@ -7,7 +7,6 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
     using Welletec.Pilot.Common;
     using Welletec.Pilot.Core;
     using Welletec.Pilot.DataClasses;
-    using Welletec.Pilot.ProjectionsRepository.Common;
     using Welletec.Pilot.VisualElements.Tools;
     using AttachmentsViewModel = ChatAttachmentsViewModel;
     using NUrlsViewModel = ChatUrlsViewModel;

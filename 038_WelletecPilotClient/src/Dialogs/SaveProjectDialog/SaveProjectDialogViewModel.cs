@@ -1,4 +1,3 @@
-using Welletec.Pilot.Client.ContextMenu;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportFactory;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Interfaces;

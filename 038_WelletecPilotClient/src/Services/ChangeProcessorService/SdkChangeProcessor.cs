@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Client.Services.ChangeProcessorService
     /// Runs every extension change processor over a pending batch before it is saved, merges what
     /// they add, and after saving notifies every object change handler.
     /// </summary>
-    public class SdkChangeProcessor : IChangeProcessor
+    public class SdkChangeProcessor : Welletec.Pilot.ProjectionsRepository.IChangeProcessor
     {
         private readonly IExtensionsService _extensionsService;
         private readonly IFileStorage _fileStorage;

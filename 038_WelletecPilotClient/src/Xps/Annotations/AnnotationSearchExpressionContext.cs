@@ -13,7 +13,6 @@ using System.Linq;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ClientCore.Search;
-using Welletec.Pilot.ClientForms;
 using Welletec.Pilot.VisualElements.Properties;
 
 namespace Welletec.Pilot.Client.Xps.Annotations

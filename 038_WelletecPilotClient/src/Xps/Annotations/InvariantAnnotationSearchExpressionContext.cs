@@ -9,8 +9,6 @@ using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.AnnotationSearchE
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.AnnotationSearchExpression.Tokens;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.ClientCore.Search;
-using Welletec.Pilot.ClientForms;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.RevisionSearchExpression;
 
 namespace Welletec.Pilot.Client.Xps.Annotations
 {

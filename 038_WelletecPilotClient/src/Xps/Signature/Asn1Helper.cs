@@ -8,6 +8,28 @@ namespace Welletec.Pilot.Client.Xps.Signature
 {
     class Asn1Helper : IAsn1Helper
     {
+		/// <summary>
+		/// The certificate of the time-stamp authority: the time-stamp token of the Base64 CMS
+		/// signature's first signer that holds one, and in its unsigned attributes the first
+		/// certificate; null when there is none.
+		/// </summary>
+		public byte[] GetTimeStampCertificate(byte[] signatureData)
+		{
+			var signedData = new CmsSignedData(ConvertFromBase64(signatureData));
+			foreach (var signer in signedData.GetSignerInfos().GetSigners())
+			{
+				var token = signer.UnsignedAttributes?[Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.IdAASignatureTimeStampToken];
+				if (token == null || token.AttrValues.Count == 0)
+					continue;
+
+				var timeStamp = new CmsSignedData(token.AttrValues[0].GetEncoded());
+				var signerTs = timeStamp.GetSignerInfos().GetSigners().FirstOrDefault();
+				if (signerTs != null)
+					return GetCertificateFromUnsignedAttributes(signerTs);
+			}
+			return null;
+		}
+
 		private static byte[] GetCertificateFromUnsignedAttributes(SignerInformation signerTs)
 		{
 			//Gets certificate from token

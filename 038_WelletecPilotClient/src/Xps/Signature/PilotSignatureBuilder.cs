@@ -16,6 +16,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.External;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
+using ISignatureBuilder = Welletec.Pilot.XpsRender.Signatures.ISignatureBuilder;
 
 namespace Welletec.Pilot.Client.Xps.Signature
 {

@@ -1,16 +1,10 @@
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Interfaces;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Projects;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Projects.Exceptions;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ProjectTree;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ProjectTree.Helpers;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.CommonLibrary.Core;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
-using Welletec.Pilot.Server.Api.Modifier;
 using log4net;
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -19,19 +13,12 @@ using System.Windows;
 using System.Xml.Serialization;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities;
 using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportModes;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Projects.ExportGost;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ProjectTree.ExportGost;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.StatusWindow;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
-using Welletec.Pilot.ClientCore.EventParam;
-using Welletec.Pilot.ClientCore.LogManagment;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Development;
 using Welletec.Pilot.Transport;
 using Welletec.Pilot.UpdateManager;
 using Welletec.Pilot.VirtualFileSystem;
-using Welletec.Pilot.VirtualFileSystem.Exceptions;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportFactory
 {

@@ -1,4 +1,3 @@
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.Projects.Exceptions;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using log4net;

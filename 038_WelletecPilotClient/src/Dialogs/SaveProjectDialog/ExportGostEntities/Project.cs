@@ -1,6 +1,5 @@
 using System.Xml;
 using System.Xml.Serialization;
-using Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities.ExportXDocuments;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Welletec.Pilot.XpsRender;
 
 namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {

@@ -11,7 +11,6 @@ using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.SettingsFeatures;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures
 {
