@@ -2,6 +2,18 @@ using System;
 using System.IO;
 using System.IO.Packaging;
 using System.Text;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.XpsRender.Signatures;
 using Xunit;
 
@@ -33,6 +45,40 @@ namespace Welletec.Pilot.Tests
             var signature = new DigitalSignature(SignaturePackage("<Signature Id=\"" + spot + "\"/>"));
             Assert.Equal(spot, signature.SpotId);
             Assert.Equal(Guid.Empty, new DigitalSignature(SignaturePackage("<Signature/>")).SpotId);
+        }
+
+        // A CMS signature of "doc" by a fresh RSA key; unsigned attribute (if any) on its signer.
+        private static (CmsSignedData Data, X509Certificate Cert) Cms(Org.BouncyCastle.Asn1.Cms.Attribute unsigned)
+        {
+            var keys = new RsaKeyPairGenerator();
+            keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            var pair = keys.GenerateKeyPair();
+            var certGen = new X509V3CertificateGenerator();
+            certGen.SetSerialNumber(BigInteger.One);
+            certGen.SetIssuerDN(new X509Name("CN=tsa"));
+            certGen.SetSubjectDN(new X509Name("CN=tsa"));
+            certGen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            certGen.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            certGen.SetPublicKey(pair.Public);
+            var cert = certGen.Generate(new Asn1SignatureFactory("SHA256WithRSA", pair.Private));
+            var gen = new CmsSignedDataGenerator();
+            var table = unsigned == null ? null : new SimpleAttributeTableGenerator(new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(unsigned)));
+            gen.AddSigner(pair.Private, cert, CmsSignedGenerator.DigestSha256, new DefaultSignedAttributeTableGenerator(), table);
+            return (gen.Generate(new CmsProcessableByteArray(Encoding.ASCII.GetBytes("doc")), true), cert);
+        }
+
+        [Fact]
+        public void The_time_stamp_certificate_is_read_from_the_signatures_time_stamp_token()
+        {
+            // The token's signer carries the authority's certificate in its unsigned certificate values.
+            var tsaCert = Cms(null).Cert;
+            var token = Cms(new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAAEtsCertValues, new DerSet(new DerSequence(tsaCert.CertificateStructure)))).Data;
+            var signature = Cms(new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAASignatureTimeStampToken, new DerSet(token.ContentInfo))).Data;
+            Func<CmsSignedData, byte[]> base64 = x => Encoding.ASCII.GetBytes(Convert.ToBase64String(x.GetEncoded()));
+
+            var helper = new Asn1Helper();
+            Assert.Equal(tsaCert.GetEncoded(), helper.GetTimeStampCertificate(base64(signature)));
+            Assert.Null(helper.GetTimeStampCertificate(base64(token)));
         }
     }
 }
