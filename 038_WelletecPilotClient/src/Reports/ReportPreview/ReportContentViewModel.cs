@@ -9,6 +9,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.VisualElements.Controls;
 
 namespace Welletec.Pilot.Client.Reports.ReportPreview
 {
