@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Client.Chats
                 // Each selection gets a fresh loader for that chat, starting from
                 // DateTime.MinValue, with callbacks marshalled through the UI dispatcher.
                 var loader = new ThreadSafeBatchMessageLoader(_viewModelContext.Context.GetRepository(),
-                    _viewModelContext.DialogService.UiThreadDispatcher, selectedChat.ChatInfo.Chat.Id, DateTime.MinValue);
+                    _viewModelContext.DialogService.UiThreadDispatcher, selectedChat.ChatInfo.Chat.Id, DateTime.MinValue, 30);
                 SelectedChatViewModel = new ChatViewModel(_viewModelContext, loader, selectedChat.ChatInfo);
             }
             else

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.Client.UserState;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;

@@ -13,7 +13,6 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Controls;
 using System.Windows.Media;
-using Welletec.Pilot.Theme.Common;
 
 namespace Welletec.Pilot.Client.Chats.ChatInfo
 {

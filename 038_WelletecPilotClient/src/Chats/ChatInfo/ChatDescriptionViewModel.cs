@@ -9,8 +9,6 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Input;
-using Welletec.Pilot.Theme.Common;
-using Welletec.Pilot.Theme.MainToolbar;
 using Welletec.Pilot.ClientCore;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Controls;

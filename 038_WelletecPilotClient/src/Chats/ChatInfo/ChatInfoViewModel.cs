@@ -5,9 +5,9 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
     using System.Linq;
     using Welletec.Pilot.Client.Common;
     using Welletec.Pilot.Common;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Core;
     using Welletec.Pilot.DataClasses;
-    using Welletec.Pilot.ProjectionsRepository.Common;
     using Welletec.Pilot.VisualElements.Tools;
     using AttachmentsViewModel = ChatAttachmentsViewModel;
     using NUrlsViewModel = ChatUrlsViewModel;

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Chats.ChatInfo;
 using Welletec.Pilot.Client.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;

@@ -5,7 +5,6 @@ using Welletec.Pilot.Client.Chats.Chat;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.ClientCore.MessageToView;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -99,7 +98,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskMessages
 
             public void Start()
             {
-                _repository.Unsubscribe((IListener<INMessage>)this);
+                _repository.Subscribe((IListener<INMessage>)this);
             }
 
             public void Notify(IEnumerable<INMessage> messages)
