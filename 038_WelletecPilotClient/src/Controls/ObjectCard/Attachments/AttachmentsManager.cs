@@ -28,6 +28,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.DataModifier;
 using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.PluginLoader;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
@@ -125,7 +126,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
             _pilotStorage = viewModelContext.PilotStorage;
             _navigationProvider = viewModelContext.Context.GetNavigationProvider();
             _objectsLoader = new ObjectsLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher,
-                OperationPriority.Interactive);
+                OperationPriority.High);
             HasCompletedTasks = () => false;
             IsActualizeCommandEnabled = true;
             InitializeCommands();
@@ -429,7 +430,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
         {
             _loadingIds.UnionWith(attachmentIds);
             _attachmentLoadedAction = attachmentLoadedAction;
-            var loader = new ObjectsLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.Interactive);
+            var loader = new ObjectsLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.High);
             loader.Load(attachmentIds, AttachmentsLoaded, attachmentLoadedAction);
         }
 
@@ -445,7 +446,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
             if (!attachmentIds.Any())
                 return;
             _loadingIds.UnionWith(attachmentIds);
-            var loader = new AsyncObjectLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.Interactive);
+            var loader = new AsyncObjectLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.High);
             var objects = await loader.LoadAsync(attachmentIds);
             AttachmentsLoaded(objects);
         }
