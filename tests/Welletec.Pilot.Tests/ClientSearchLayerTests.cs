@@ -78,5 +78,15 @@ namespace Welletec.Pilot.Tests
             Assert.True(filter.IsValid);
             Assert.Single(filter.Tokens.OfType<DocumentNoFiltrationToken>());
         }
+
+        [Fact]
+        public void Message_search_requires_every_word_on_the_message_text()
+        {
+            // as the chat's message search builds it (MessageSearchViewModel.BuidSearchString)
+            var builder = QueryBuilderFactory.CreateEmptyQueryBuilder();
+            foreach (var word in new[] { "drawing", "sheet" })
+                builder.Must(MessageFiels.Text.Be(word));
+            Assert.Equal(" +DMessage.Text:drawing +DMessage.Text:sheet", builder.ToString());
+        }
     }
 }

@@ -8,6 +8,6 @@ namespace Welletec.Pilot.ClientCore.Search
     /// </summary>
     public class MessageFiels
     {
-        public static StringField Text => new StringField(new SDK.StringField("DMessage.Text"));
+        public static StringField Text => new StringField(new SDK.Search.Fields.StringField("DMessage.Text"));
     }
 }
