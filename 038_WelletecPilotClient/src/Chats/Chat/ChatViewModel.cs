@@ -69,7 +69,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
             _editMessageCommand = new DelegateCommand(() => EditMessage(SelectedMessage), () => SelectedMessage != null && SelectedMessage.IsYourMessage && !SelectedMessage.IsReadOnly);
             CancelReplyMessageCommand = new DelegateCommand(() => ReplyMessage(null));
             CancelActionCommand = new DelegateCommand(CancelAction);
-            CopyMessageCommand = new DelegateCommand(() => System.Windows.Clipboard.SetText(SelectedMessage?.Text ?? string.Empty), () => SelectedMessage != null);
+            CopyMessageCommand = new DelegateCommand(() => ClipboardHandler.SetText(SelectedMessage?.Text ?? string.Empty), () => SelectedMessage != null);
             TypingCommand = new DelegateCommand(() => { if (IsInitialized) _repository.TypingMessage(ChatId); });
 
             if (chatInfo != null)
@@ -278,6 +278,9 @@ namespace Welletec.Pilot.Client.Chats.Chat
         public void Notify(IEnumerable<INChatMember> members, LoadResultKind loadResultKind)
         {
             var list = members.Where(x => x.ChatId == ChatId).ToList();
+            if (!list.Any())
+                return;
+
             _members.RemoveAll(m => list.Any(x => x.PersonId == m.PersonId));
             _members.AddRange(list);
             ChatInfoViewModel?.LoadMembers(_members);
@@ -390,17 +393,24 @@ namespace Welletec.Pilot.Client.Chats.Chat
 
             if (message.RelatedMessageId.HasValue && message.Type != MessageType.MessageAnswer)
             {
-                Messages.FirstOrDefault(x => x.Id == message.RelatedMessageId.Value)?.AddRelatedMesage(message);
+                var related = Messages.FirstOrDefault(x => x.Id == message.RelatedMessageId.Value);
+                related?.AddRelatedMesage(message);
+                if (related != null && message.Type == MessageType.EditTextMessage)
+                    ShowText(related);
                 return;
             }
 
-            var chatMessage = new ChatMessage(this, message, _personId, () => _members, _viewModelContext, ScrollToMessage);
-            if (message.Type == MessageType.TextMessage || message.Type == MessageType.MessageAnswer)
+            var date = (message.ServerDate ?? message.LocalDate).ToLocalTime();
+            var chatMessage = new ChatMessage(this, message, _personId, () => _members, _viewModelContext, ScrollToMessage)
             {
-                var data = message.GetMessageData<DTextMessageData>();
-                chatMessage.IsReadOnly = data.IsReadOnly;
-                chatMessage.AddAttachments(data.Attachments.Where(x => !x.IsDeleted).Select(x => x.ObjectId).ToList());
-            }
+                Id = message.Id,
+                AuthorId = message.CreatorId,
+                Author = _repository.GetPerson(message.CreatorId).DisplayName,
+                IsYourMessage = message.CreatorId == _personId,
+                DateTime = date,
+                SortingDateTime = date
+            };
+            ShowText(chatMessage);
 
             if (message.RelatedMessageId.HasValue)
                 chatMessage.RepliedMessage = Messages.FirstOrDefault(x => x.Id == message.RelatedMessageId.Value);
@@ -409,6 +419,22 @@ namespace Welletec.Pilot.Client.Chats.Chat
             while (index < Messages.Count && Messages[index].SortingDateTime <= chatMessage.SortingDateTime)
                 index++;
             Messages.Insert(index, chatMessage);
+        }
+
+        /// <summary>
+        /// A text message shows the text, markdown flag and attachments of its latest edit, or its own.
+        /// </summary>
+        private static void ShowText(ChatMessage chatMessage)
+        {
+            if (chatMessage.Type != MessageType.TextMessage && chatMessage.Type != MessageType.MessageAnswer)
+                return;
+
+            var lastEdit = chatMessage.RelatedMessages.Where(x => x.Type == MessageType.EditTextMessage).OrderBy(x => x.ServerDate ?? x.LocalDate).LastOrDefault();
+            var data = (lastEdit ?? chatMessage.Message).GetMessageData<DTextMessageData>();
+            chatMessage.Text = data.Text;
+            chatMessage.IsMarkdown = data.IsMarkdown ?? true;
+            chatMessage.IsReadOnly = data.IsReadOnly;
+            chatMessage.AddAttachments(data.Attachments.Where(x => !x.IsDeleted).Select(x => x.ObjectId).ToList());
         }
 
         /// <summary>
