@@ -5,6 +5,7 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
     using System.Linq;
     using Welletec.Pilot.Client.Common;
     using Welletec.Pilot.Common;
+    using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Core;
     using Welletec.Pilot.DataClasses;
     using Welletec.Pilot.VisualElements.Tools;
