@@ -16,5 +16,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         new IToolbarMenuButtonItemBuilder WithHeader(object header);
 
         new IToolbarMenuButtonItemBuilder WithIcon(System.Windows.Media.ImageSource icon);
+
+        new IToolbarMenuButtonItemBuilder WithShowCaption(bool value);
     }
 }

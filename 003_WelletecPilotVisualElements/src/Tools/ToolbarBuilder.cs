@@ -202,6 +202,12 @@ namespace Welletec.Pilot.VisualElements.Tools
             base.WithIcon(icon);
             return this;
         }
+
+        public new IToolbarMenuButtonItemBuilder WithShowCaption(bool value)
+        {
+            base.WithShowCaption(value);
+            return this;
+        }
     }
 
     public class ToolbarToggleButtonItemBuilder : ToolbarButtonItemBuilder, IToolbarToggleButtonItemBuilder

@@ -18,6 +18,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Menu;
 using Welletec.Pilot.DataClasses;
 using CoreResources = Welletec.Pilot.ClientCore.Properties.Resources;
+using static Welletec.Pilot.BimViewer.Tools.StringExtensions;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

@@ -29,6 +29,7 @@ using Welletec.Pilot.PluginLoader.ClientHost.Toolbar;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.SDK;
+using static Welletec.Pilot.BimViewer.Tools.StringExtensions;
 
 namespace Welletec.Pilot.Client.TasksNext
 {
@@ -62,7 +63,7 @@ namespace Welletec.Pilot.Client.TasksNext
                 return;
             IObject task = vm.SelectedTasks.First().StorageItem;
 
-            IEnumerable<INAttribute> attrTransition = task.Type.Attributes.Where(x => x.Type == MAttrType.attrTransition);
+            IEnumerable<INAttribute> attrTransition = task.Type.Attributes.Where(x => x.Type == MAttrType.UserState);
             foreach (INAttribute attr in attrTransition)
             {
                 var transitionManager = new TransitionManager(vm.Repository);
@@ -74,7 +75,7 @@ namespace Welletec.Pilot.Client.TasksNext
                         builder
                             .AddButtonItem(attr.Name + "_" + state.Name)
                             .WithHeader("_" + t.DisplayName)
-                            .WithIcon(state.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(state.Icon))
                             .WithCommand(vm.SetStateCommand)
                             .WithCommandParameter(new StateTransitionCommandArg
                             {
@@ -382,7 +383,7 @@ namespace Welletec.Pilot.Client.TasksNext
                             .WithHeader("_" + type.Title)
                             .WithCommand(vm.CreateNewTaskCommand)
                             .WithCommandParameter(type)
-                            .WithIcon(type.Icon.Convert());
+                            .WithIcon(ByteImageConverter.Convert(type.Icon));
                     }
 
                     TemplateFiller.AddTaskTemplates(a.Builder, vm.TaskTemplatesProvider, vm.Repository, t => t.IsTaskType(), vm.ViewModelContext, vm.CreateTaskFromTemplateCommand);
@@ -404,7 +405,7 @@ namespace Welletec.Pilot.Client.TasksNext
                             .WithHeader("_" + type.Title)
                             .WithCommand(vm.CreateNewWorkflowCommand)
                             .WithCommandParameter(type)
-                            .WithIcon(type.Icon.Convert());
+                            .WithIcon(ByteImageConverter.Convert(type.Icon));
                     }
 
                     TemplateFiller.AddTaskTemplates(a.Builder, vm.TaskTemplatesProvider, vm.Repository, t => t.IsWorkflowType(), vm.ViewModelContext, vm.CreateWorkflowFromTemplateCommand);
@@ -433,7 +434,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     foreach (INType type in subTaskTypes)
                         ste.Builder.AddButtonItem("tbiCreateSubTask" + type.Name)
                             .WithHeader("_" + type.Title)
-                            .WithIcon(type.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(type.Icon))
                             .WithCommand(vm.CreateNewSubTaskCommand)
                             .WithCommandParameter(type);
                             
@@ -453,7 +454,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     foreach (INType type in subWorkflowTypes)
                         wfe.Builder.AddButtonItem("tbiCreateSubWorkflow" + type.Name.GetXamlName())
                             .WithHeader("_" + type.Title)
-                            .WithIcon(type.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(type.Icon))
                             .WithCommand(vm.CreateNewSubWorkflowCommand)
                             .WithCommandParameter(type);
 
@@ -680,7 +681,6 @@ namespace Welletec.Pilot.Client.TasksNext
                 case MAttrType.String:
                 case MAttrType.Decimal:
                 case MAttrType.OrgUnit:
-                case MAttrType.attrPerson:
                     return true;
                 default:
                     return false;

@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
 
         public override void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            if (notificationType != NotificationType.Edit)
+            if (notificationType != NotificationType.Object)
                 return;
 
             var ids2 = Children.OfType<ClientCore.INextTaskTreeNode>().Select(x => x.StorageItem.Id).ToList();
@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
                 // Rebuild only when every newly seen item is cached in extended state; otherwise
                 // skip and wait for a later edit notification, since building child nodes from
                 // partly loaded items would show incomplete tasks.
-                if (_repository.GetCachedObjects(ids3).All(x => x.DataState == DataState.Extended))
+                if (_repository.GetCachedObjects(ids3).All(x => x.DataState == DataState.Loaded))
                     Invalidate();
 
                 return;

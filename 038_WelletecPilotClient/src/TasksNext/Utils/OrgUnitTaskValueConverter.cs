@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Client.TasksNext.Utils
             }
 
             // Uses the highest position id. Max throws on an empty array.
-            var person = _repository.GetPersonOnOrganisationUnit(positions.Max(), PersonOnPositionKind.Organisational);
+            var person = _repository.GetPersonOnOrganisationUnit(positions.Max(), PersonOnPositionKind.Main);
 
             // When nobody occupies the position, the default text is shown.
             return _prefix + ": " + (person?.DisplayName ?? _defaultValue);
