@@ -1,7 +1,6 @@
 using System.Windows;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.SettingsFeatures;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures
 {
