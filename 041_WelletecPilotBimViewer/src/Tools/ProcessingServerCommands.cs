@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Constants = Welletec.Pilot.BimConverters.Core.Constants;
 using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Data.AsyncServices;
@@ -23,7 +24,7 @@ namespace Welletec.Pilot.BimViewer.Tools
         /// </summary>
         public static async Task RebuildAsync(IObjectsRepository repository, Guid sourceFileObjId, Guid operationId, IContextThreadDispatcher dialogServiceDispatcher)
         {
-            await repository.CreateExternalTaskAsync(operationId, "pilot.bim.file.process", null, sourceFileObjId, null, sourceFileObjId, repository.GetCurrentPerson().Id, DateTime.UtcNow, DataClasses.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.Process)));
+            await repository.CreateExternalTaskAsync(operationId, "pilot.bim.file.process", null, sourceFileObjId, null, sourceFileObjId, repository.GetCurrentPerson().Id, DateTime.UtcNow, Common.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.RebuildExternalTask)));
         }
 
         public static async Task RequestRepeatAsync(IObjectsRepository repository, string commandName, Guid operationId)
@@ -36,7 +37,7 @@ namespace Welletec.Pilot.BimViewer.Tools
 
             // The repeat task gets a fresh id and carries the earlier operation id in its payload
             // rather than as the task id.
-            await repository.CreateExternalTaskAsync(Guid.NewGuid(), command, null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, DataClasses.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.RepeatImport) { OperationId = operationId }));
+            await repository.CreateExternalTaskAsync(Guid.NewGuid(), command, null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, Common.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.RepeatExternalTask) { OperationId = operationId }));
         }
 
         public static async Task UpdateModelMetadataAsync(IObjectsRepository repository, Guid coordinationModelId, Guid operationId)
@@ -56,7 +57,7 @@ namespace Welletec.Pilot.BimViewer.Tools
         {
             var taskId = Guid.NewGuid();
             var taskData = new CollisionDetectorExternalTaskData(objectId, leftSearchSet, rightSearchSet);
-            await repository.CreateExternalTaskAsync(taskId, "pilot.bim.collisions.detect", null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, DataClasses.ProtoSerializer.Serialize(taskData));
+            await repository.CreateExternalTaskAsync(taskId, "pilot.bim.collisions.detect", null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, Common.ProtoSerializer.Serialize(taskData));
             return taskId;
         }
 
@@ -66,12 +67,12 @@ namespace Welletec.Pilot.BimViewer.Tools
             {
                 JournalId = journalId
             };
-            await repository.CreateExternalTaskAsync(Guid.NewGuid(), "pilot.bim.model.check", null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, DataClasses.ProtoSerializer.Serialize(taskData));
+            await repository.CreateExternalTaskAsync(Guid.NewGuid(), "pilot.bim.model.check", null, null, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, Common.ProtoSerializer.Serialize(taskData));
         }
 
         public static async Task ForceProcessFile(IObjectsRepository repository, Guid objectId, string commandName)
         {
-            var rawData = DataClasses.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.ForceNotIgnoreProcess));
+            var rawData = Common.ProtoSerializer.Serialize(new FileProcessInitTaskData(BimExternalTaskType.CreateExternalTask));
 
             // Same name-to-command mapping as in RequestRepeatAsync; keep the two in step.
             var command = commandName == Constants.BimServerName

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Welletec.Pilot.BimConverters.Core;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimUtils;

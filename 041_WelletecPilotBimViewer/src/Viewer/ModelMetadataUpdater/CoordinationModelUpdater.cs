@@ -10,17 +10,6 @@ using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContex
 namespace Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater
 {
     /// <summary>
-    /// Contract for checking whether a coordination model's metadata is stale and asking the server
-    /// to refresh it.
-    /// </summary>
-    interface ICoordinationModelUpdater
-    {
-        bool IsOutdated(IDataObject coordinationModel);
-        Task<UpdateCoordinationModelResult> TryUpdateCoordinationModelIfNeededAsync(IDataObject coordinationModel);
-        Task<UpdateCoordinationModelResult> UpdateModelMetadataAsync(Guid coordinationModelId);
-    }
-
-    /// <summary>
     /// Maps each server operation id to a pending task, completed when the watcher reports the
     /// operation complete or failed.
     /// </summary>
