@@ -312,7 +312,7 @@ namespace Welletec.Pilot.Client
             // Only text and question messages of this annotation's chat are merged, oldest first
             // by local date.
             var messages = loader.AnnotationMessages
-                .Where(x => x.ChatId == annotationId && (x.Type == MessageType.Text || x.Type == MessageType.Question))
+                .Where(x => x.ChatId == annotationId && (x.Type == MessageType.TextMessage || x.Type == MessageType.Question))
                 .OrderBy(x => x.LocalDate);
             var messageText = string.Empty;
 
@@ -360,7 +360,7 @@ namespace Welletec.Pilot.Client
             annotation.TypeName = obj.Type.Name;
             states = new List<INUserState>();
 
-            var stateAttrbutes = obj.Type.Attributes.Where(x => x.Type == MAttrType.State);
+            var stateAttrbutes = obj.Type.Attributes.Where(x => x.Type == MAttrType.UserState);
 
             foreach (var attribute in stateAttrbutes)
             {

@@ -440,7 +440,7 @@ namespace Welletec.Pilot.Client
         {
             // Ignored until the build callback completes; before that, the callback itself decides
             // whether to open the provider.
-            if (e.State == ConnectionState.Connected && IsInitialized)
+            if (e.State == ConnectionState.Online && IsInitialized)
             {
                 _context.MessagesProvider.Open();
             }

@@ -189,9 +189,9 @@ namespace Welletec.Pilot.Client
 
                 // Read is only granted to org units of kind Position. Units missing from the map
                 // get no Read grant.
-                if (organisationUnits.TryGetValue(signer.PositionId, out var unit) && !accessLevel.HasFlag(AccessLevel.Read) && unit.Kind == OrgUnitKind.Position)
+                if (organisationUnits.TryGetValue(signer.PositionId, out var unit) && !accessLevel.HasFlag(AccessLevel.View) && unit.Kind == OrgUnitKind.Position)
                 {
-                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.Read).GetAwaiter().GetResult();
+                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.View).GetAwaiter().GetResult();
                 }
             }
 

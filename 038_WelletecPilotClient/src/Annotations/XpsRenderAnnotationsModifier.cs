@@ -345,7 +345,7 @@ namespace Welletec.Pilot.Client.Annotations
 
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            if (notificationType == NotificationType.ObjectUpdated)
+            if (notificationType == NotificationType.Object)
             {
                 // Updates for other objects are ignored, and only ObjectUpdated refreshes the
                 // cached document.

@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client.Chats
             _tabTitleChangeProvider = tabTitleChangeProvider ?? new NullableTitleChangeProvider();
             SerializationId = serializationId;
             // Only group and private chats are listed in this tab.
-            ChatsListViewModel = new ChatsListViewModel(_viewModelContext, this, ChatKind.Group, ChatKind.Private);
+            ChatsListViewModel = new ChatsListViewModel(_viewModelContext, this, ChatKind.Group, ChatKind.Personal);
         }
 
         public string SerializationId { get; }

@@ -314,7 +314,7 @@ namespace Welletec.Pilot.Client.Common
                 // Person or org unit paths need exactly three parts, attribute.kind.field, for
                 // example "Signer.orgunit.title". A single part falls through to the display names
                 // of everyone on the positions.
-                if (attribute.Type == MAttrType.PersonOrOrgUnit && path.Length > 1)
+                if (attribute.Type == MAttrType.OrgUnit && path.Length > 1)
                 {
                     if (path.Length != 3)
                     {
@@ -525,7 +525,7 @@ namespace Welletec.Pilot.Client.Common
 
             switch (attribute.Type)
             {
-                case MAttrType.Date:
+                case MAttrType.DateTime:
                     var configuration = new AttributeConfiguration(attribute.Configuration);
                     string formatStr = configuration.Format;
                     if (attributeValue != null)
@@ -541,7 +541,7 @@ namespace Welletec.Pilot.Client.Common
 
                     break;
 
-                case MAttrType.PersonOrOrgUnit:
+                case MAttrType.OrgUnit:
                     if (attributeValue.ArrayIntValue != null)
                     {
                         value = GetUserDisplayName(attributeValue.ArrayIntValue);

@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Client.Controls
         public string DeleteUserName => null;
         public IObjectTitleProvider DeleteSource => null;
         public DateTime? DeleteDate => null;
-        public ObjectState State => ObjectState.Created;
+        public ObjectState State => ObjectState.Alive;
 
         public bool IsReadOnly => false;
 

@@ -402,7 +402,7 @@ namespace Welletec.Pilot.Client.Controls
             var children = _children.OfType<IObjectNodeViewModel>().ToList();
             // The empty hint is shown when the attribute search found nothing, or when every shown
             // node has no access; IsLoading is cleared here so the spinner stops.
-            if ((_attributesSearch != null && _searchResult != null && !_searchResult.Any()) || (children.Any() && children.All(m => m.AccessLevel == AccessLevel.Nothing)))
+            if ((_attributesSearch != null && _searchResult != null && !_searchResult.Any()) || (children.Any() && children.All(m => m.AccessLevel == AccessLevel.None)))
             {
                 IsLoading = false;
                 NotificationMessage = GetEmptySearchResultMessageText();

@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Client.Controls
 
         public override string Title => _title ?? Resources.SearchResultsNode;
 
-        public ObjectState State => ObjectState.None;
+        public ObjectState State => ObjectState.Alive;
 
         protected override DSearchDefinition GetSearchDefinition(
             string searchString,

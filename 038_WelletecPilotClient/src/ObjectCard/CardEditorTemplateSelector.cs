@@ -52,11 +52,11 @@ namespace Welletec.Pilot.Client.ObjectCard
                         throw new NotSupportedException($"{nameof(ReferenceBookAttributeEditorType)}.{referenceBookConfiguration.EditorType}");
                     }
                     return CardEditorTemplates.Instance.StringEditTemplate;
-                case MAttrType.Long:
+                case MAttrType.Int64:
                     return CardEditorTemplates.Instance.LongEditTemplate;
                 case MAttrType.Double:
                     return CardEditorTemplates.Instance.DoubleEditTemplate;
-                case MAttrType.Datetime:
+                case MAttrType.DateTime:
                     // The extended date editor is used only when editable and enabled in the
                     // configuration; read-only cards always get the plain date template.
                     if (!viewModel.IsReadOnly 
@@ -78,7 +78,7 @@ namespace Welletec.Pilot.Client.ObjectCard
                     }
                 case MAttrType.UserState:
                     return CardEditorTemplates.Instance.UserStateEditTemplate;
-                case MAttrType.Organisation:
+                case MAttrType.OrgUnit:
                     return CardEditorTemplates.Instance.OrgUnitEditTemplate;
             }
 

@@ -419,14 +419,14 @@ namespace Welletec.Pilot.Client.ObjectCard
                 // through the builder does not change the sequence being enumerated. Links named
                 // after the attribute are replaced as a whole: all old ones are removed, then
                 // every current target is added, which also handles an empty target list.
-                foreach (var relation in sourceObject.Relations.Where(r => r.Type == RelationType.Link).ToList().Where(r => r.Name == pair.Key))
+                foreach (var relation in sourceObject.Relations.Where(r => r.Type == RelationType.LinkedTo).ToList().Where(r => r.Name == pair.Key))
                 {
                     builder.RemoveRelationById(relation.Id);
                 }
 
                 foreach (var id in pair.Value.TargetIds)
                 {
-                    modifier.AddRelation(builder.Id, id, RelationType.Link, pair.Key);
+                    modifier.AddRelation(builder.Id, id, RelationType.LinkedTo, pair.Key);
                 }
             }
         }

@@ -258,7 +258,7 @@ namespace Welletec.Pilot.Client.Services
                         _tabNavigationProvider?.ShowObjectOnTab(target, openNewTab);
                     },
                 () => { _chatLoader = NavigationChatItemLoader.Load(this, false, target.ObjectId, _dialogService.UiThreadDispatcher); },
-                OperationPriority.Highest);
+                OperationPriority.Max);
         }
 
         private void NavigateNextTask(NavigationTarget target, IObject o)
@@ -546,7 +546,7 @@ namespace Welletec.Pilot.Client.Services
                     {
                         dialogService.ShowBaloon(Resources.NavigationToChildWithSecretParentBalloonCaption, Resources.NavigationToChildWithSecretParentBalloonText, BalloonIcon.Info);
                     }
-                    pilotStorage.Mount(AvailableForMeFolder.Id, MountTarget.ProjectsList, new List<Guid>{pathToShow.First()}, version);
+                    pilotStorage.Mount(AvailableForMeFolder.Id, MountTarget.AvailableForMeFolder, new List<Guid>{pathToShow.First()}, version);
                 }
                 else
                     ShowNavigationError(dialogService, navValidationResult, NavTargetType.PrjFile);

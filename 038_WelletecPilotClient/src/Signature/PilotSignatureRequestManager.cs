@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Client.Signature
             UpdateCacheObjects();
             foreach (var obj in _objs)
             {
-                var syncState = SynchronizationState.NotSynchronized;
+                var syncState = SynchronizationState.AwaitingForSynchronization;
                 var objCopy = obj;
                 // The synchronization state is read through the dispatcher, so the repository is
                 // only queried on the context thread.
@@ -54,7 +54,7 @@ namespace Welletec.Pilot.Client.Signature
 
                 // One deleted or unsynchronized object that has files aborts the whole operation
                 // before the picker opens, so no document in the set gets requests.
-                if ((obj.IsInRecycleBin || syncState == SynchronizationState.NotSynchronized) && obj.Files != null)
+                if ((obj.IsInRecycleBin || syncState == SynchronizationState.AwaitingForSynchronization) && obj.Files != null)
                     return;
             }
 

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Client.Tools
             // System chats are created without a relation to the object.
             if (chatKind != ChatKind.System)
             {
-                modifier.SendAddRelationMessages(createdChat.Chat.Id, new[] { objectId }, ChatRelationType.Object);
+                modifier.SendAddRelationMessages(createdChat.Chat.Id, new[] { objectId }, ChatRelationType.Relation);
             }
 
             return createdChat;

@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
             Type = message.Type;
             // Only text, file and task messages can be unread. Every other type is treated as read
             // by me from the start.
-            if (message.Type != MessageType.Text && message.Type != MessageType.File &&
+            if (message.Type != MessageType.TextMessage && message.Type != MessageType.File &&
                 message.Type != MessageType.Tasks)
                 IsReadByMe = true;
             if (message.CreatorId == personId) 
@@ -222,7 +222,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
         public bool HasReactions => _reactions.Count > 0;
 
         public bool CanReact => (Status != ChatMessageStatus.NotSent)
-            && (Type == MessageType.Text || Type == MessageType.File);
+            && (Type == MessageType.TextMessage || Type == MessageType.File);
 
         public INMessage Message { get; }
 
@@ -248,7 +248,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
         {
             // An edit does not move the date of a message that already has a server date. Without
             // this check, editing would re-sort the message to the edit time.
-            if ((message.Type != MessageType.Edit) || (_serverDateTime == null))
+            if ((message.Type != MessageType.EditTextMessage) || (_serverDateTime == null))
                 if (message.ServerDate != null)
                 {
                     _serverDateTime = message.ServerDate;
@@ -270,11 +270,11 @@ namespace Welletec.Pilot.Client.Chats.Chat
             IEnumerable<INChatMember> members)
         {
             var relatedArray = relatedMessages as INMessage[] ?? relatedMessages.ToArray();
-            WasEdited = relatedArray.Any(x => x.Type == MessageType.Edit);
+            WasEdited = relatedArray.Any(x => x.Type == MessageType.EditTextMessage);
             // Reaction changes count as reads, so reacting to a message marks it read by that
             // person as well.
-            var relatedReaded = relatedArray.Where(x => x.Type == MessageType.StateChanged 
-                                                       || x.Type == MessageType.ReactionChanged).ToList(); 
+            var relatedReaded = relatedArray.Where(x => x.Type == MessageType.MessageRead 
+                                                       || x.Type == MessageType.MessageReaction).ToList(); 
             // Deleted members are left out so they can never keep a message from reaching ReadAll.
             var membersSet = new HashSet<int>(members.Where(x => !x.IsDeleted).Select(x => x.PersonId));
 
@@ -348,7 +348,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
         {
             _readersList.Clear();
             _readers.Clear();
-            var readMessages = _relatedMessages.Where(x => x.Type == MessageType.StateChanged).ToList();
+            var readMessages = _relatedMessages.Where(x => x.Type == MessageType.MessageRead).ToList();
             
             var personMembers = _getMembersFunc();
             foreach (var member in personMembers)

@@ -116,7 +116,7 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
 
                 // Blocks on the async call, so this handler waits until rights are computed for
                 // each person in turn.
-                var changed = AccessRightsHelper.ImproveAccessRightsAsync(modifier, backend, chatObjectIds, mainPersonPosition, AccessLevel.Change).GetAwaiter().GetResult();
+                var changed = AccessRightsHelper.ImproveAccessRightsAsync(modifier, backend, chatObjectIds, mainPersonPosition, AccessLevel.Edit).GetAwaiter().GetResult();
                 // The set keeps an object listed once when several new members cause it to change.
                 changed.ForEach(x => changedObjects.Add(x));
             }

@@ -233,12 +233,12 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
         {
             foreach (var message in messages)
             {
-                if (message.Type == MessageType.Text)
+                if (message.Type == MessageType.TextMessage)
                 {
                     var vm = _messages.FirstOrDefault(x => message.RelatedMessageId != null && x.Id == message.RelatedMessageId.Value);
                     vm?.AddRelatedMesage(message);
                 }
-                else if (message.Type == MessageType.EditMessage)
+                else if (message.Type == MessageType.EditTextMessage)
                 {
                     var vm = _messages.FirstOrDefault(x => message.RelatedMessageId != null && x.Id == message.RelatedMessageId.Value);
                     if (vm != null)
@@ -292,7 +292,7 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
         {
             // The text shown is that of the latest edit, ordered by server date or local date when
             // unsent; with no edits the original text is used.
-            var lastEdit = message.RelatedMessages.Where(x => x.Type == MessageType.EditMessage).OrderBy(x => x.ServerDate ?? x.LocalDate).LastOrDefault();
+            var lastEdit = message.RelatedMessages.Where(x => x.Type == MessageType.EditTextMessage).OrderBy(x => x.ServerDate ?? x.LocalDate).LastOrDefault();
             DTextMessageData data = null;
             if (lastEdit != null)
             {

@@ -69,7 +69,7 @@ namespace Welletec.Pilot.Client.Controls.NavigationTreeView
         public string DeleteUserName => null;
         public IObjectTitleProvider DeleteSource => null;
         public DateTime? DeleteDate => null;
-        public DataClasses.ObjectState State => DataClasses.ObjectState.Init;
+        public DataClasses.ObjectState State => DataClasses.ObjectState.Alive;
         public bool IsReadOnly => false;
 
         #endregion

@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             if (_created) return;
             foreach (var message in messages)
             {
-                if (message.Type == MessageType.ChatMembersChanged)
+                if (message.Type == MessageType.ChatMembers)
                 {
                     // Being added to a chat is not proof it belongs to this object, so the chat is
                     // loaded and checked in the result callback.
@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
                     }
                 }
 
-                if (message.Type == MessageType.ChatAddRelation)
+                if (message.Type == MessageType.ChatRelation)
                 {
                     var data = message.GetMessageData<DChatRelation>();
                     // Relations to other objects are skipped so the search continues with the next

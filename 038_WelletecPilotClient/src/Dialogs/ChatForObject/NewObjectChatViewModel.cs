@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             _sendNewMessageCommand?.RaiseCanExecuteChanged();
             _typingMessageViewModel.AssignChatId(ChatId);
 
-            ChatKind = ChatKind.Storage;
+            ChatKind = ChatKind.ObjectRelated;
         }
 
         protected override void SendNewMessage()
@@ -81,7 +81,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             {
 
                 // The creator is an admin only in storage chats.
-                var memberCreator = new DChatMember() { PersonId = sourceObject.CreatorId, ChatId = info.Chat.Id, IsAdmin = _chatInfo.Chat.Type == ChatKind.Storage};
+                var memberCreator = new DChatMember() { PersonId = sourceObject.CreatorId, ChatId = info.Chat.Id, IsAdmin = _chatInfo.Chat.Type == ChatKind.ObjectRelated};
                 members.Add(memberCreator);
             }
             // The set holds DChatMember instances, so it removes duplicates only if that type
@@ -101,7 +101,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             var objType = repo.GetMetadata().Types.FirstOrDefault(x => x.Id == sourceObject.TypeId);
             if (objType == null) return list;
 
-            foreach (var attr in objType.Attributes.Where(x => x.Type == MAttrType.Persons))
+            foreach (var attr in objType.Attributes.Where(x => x.Type == MAttrType.OrgUnit))
             {
                 if (sourceObject.Attributes.TryGetValue(attr.Name, out var dVal) && dVal.ArrayIntValue != null)
                     foreach (var orgUnitId in dVal.ArrayIntValue)
@@ -109,12 +109,12 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
                         var unit = _repository.GetOrganisationUnit(orgUnitId);
                         // Units that are not persons are skipped, and so are persons with an id of
                         // zero or less.
-                        if (unit.Kind == OrgUnitKind.Person)
+                        if (unit.Kind == OrgUnitKind.Position)
                         {
                             if (unit.Person > 0)
                             {
                                 var newChatMember = new DChatMember()
-                                    { PersonId = unit.Person, ChatId = info.Chat.Id, IsAdmin = _chatInfo.Chat.Type == ChatKind.Storage };
+                                    { PersonId = unit.Person, ChatId = info.Chat.Id, IsAdmin = _chatInfo.Chat.Type == ChatKind.ObjectRelated };
                                 list.Add(newChatMember);
                             }
                         }
@@ -129,7 +129,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
         /// </summary>
         protected Guid GetNewChatId(ChatKind kind)
         {
-            if (kind == ChatKind.Storage)
+            if (kind == ChatKind.ObjectRelated)
                 return _source.Id;
 
             // иначе генерим рандомный
@@ -159,7 +159,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
                     new DChatRelation
                     {
                         ObjectId = source.Id,
-                        Type = ChatRelationType.Source
+                        Type = ChatRelationType.Relation
                     }
                 }
             };

@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
         public override bool FocusNewMessageInput => false;
 
         public NewStorageObjectChatViewModel(IViewModelContext viewModelContext, INObject source, IChatCreateInteraction chatCreateInteraction,
-            IBatchMessageLoader messageLoader) : base(viewModelContext, source, chatCreateInteraction, messageLoader, ChatKind.Storage)
+            IBatchMessageLoader messageLoader) : base(viewModelContext, source, chatCreateInteraction, messageLoader, ChatKind.ObjectRelated)
         {
             _source = source;
         }

@@ -46,7 +46,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
         /// LoadRelatedChats runs before the CollectionChanged handler is attached. So chats added
         /// synchronously by it do not update ShowChatTabHeaders until a later change.
         /// </summary>
-        public ObjectChatsViewModel(INObject source, IViewModelContext viewModelContext, ChatViewDisplayType displayType = ChatViewDisplayType.None, ChatKind chatKind = ChatKind.Process)
+        public ObjectChatsViewModel(INObject source, IViewModelContext viewModelContext, ChatViewDisplayType displayType = ChatViewDisplayType.None, ChatKind chatKind = ChatKind.ObjectRelated)
         {
             _chatKind = chatKind;
             _source = source;

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
     /// </summary>
     internal class StorageObjectChatsViewModel : ObjectChatsViewModel
     {
-        public StorageObjectChatsViewModel(INObject source, IViewModelContext viewModelContext) : base(source, viewModelContext, ChatViewDisplayType.ShowInfoPanel, ChatKind.Storage)
+        public StorageObjectChatsViewModel(INObject source, IViewModelContext viewModelContext) : base(source, viewModelContext, ChatViewDisplayType.ShowInfoPanel, ChatKind.ObjectRelated)
         {
         }
 

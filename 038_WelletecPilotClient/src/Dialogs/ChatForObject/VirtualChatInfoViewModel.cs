@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             IMessageModifier messageModifier = _repository.NewMessageModifier();
             foreach (int personId in newChatMembersIds)
             {
-                messageModifier.NewMember(_chat.Id, personId).SetIsAdmin(_chat.Type == ChatKind.Process);
+                messageModifier.NewMember(_chat.Id, personId).SetIsAdmin(_chat.Type == ChatKind.ObjectRelated);
             }
         }
 

@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskMessages
 
                 foreach (var message in messages)
                 {
-                    if (message.Type == MessageType.ChatMemberChanged) //when chat is created member is added
+                    if (message.Type == MessageType.ChatMembers) //when chat is created member is added
                     {
                         var isMember = (from change in message.GetMessageData<DChatMembersData>().Changes
                             where change.PersonId == _repository.CurrentPerson().Id
@@ -126,7 +126,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskMessages
                         }
                     }
 
-                    if (message.Type == MessageType.TaskRelationChanged) //when reply to thread is created chat with relation to task is created
+                    if (message.Type == MessageType.ChatRelation) //when reply to thread is created chat with relation to task is created
                     {
                         var data = message.GetMessageData<DChatRelation>();
 

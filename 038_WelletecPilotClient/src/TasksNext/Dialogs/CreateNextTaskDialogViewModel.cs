@@ -269,7 +269,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
 
             // Only relations of type Attachment count; the other relations of the parent are
             // ignored.
-            var attachmentsIds = parent.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId);
+            var attachmentsIds = parent.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(x => x.TargetId);
             _attachmentsManager.LoadAttachments(attachmentsIds);
         }
 

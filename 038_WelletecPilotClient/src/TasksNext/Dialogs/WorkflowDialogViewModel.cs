@@ -75,7 +75,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
                 : (NextTaskCommand)new CreateWorkflowCommand(type, viewModelContext.Context, this);
 
             var attachmentLoader = new AsyncObjectLoader(new ObjectsLoader(_repository, viewModelContext.ConnectionListener,
-                viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Background));
+                viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Min));
 
             _workflowCardViewModel = new WorkflowDialogs.WorkflowCardViewModel(viewModelContext.ObjectCardContext, new AttachmentToTaskAutoFillWorker(_repository, attachmentLoader));
             _workflowCardViewModel.IsValidInputChanged += OnIsValidInputChanged;
@@ -106,7 +106,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
             _submitCommandCore = new EditWorkflowCommand(editingObject.Id, viewModelContext.Context, this, viewModelContext.DialogService.UiThreadDispatcher);
 
             var attachmentLoader = new AsyncObjectLoader(new ObjectsLoader(_repository, viewModelContext.ConnectionListener,
-                viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Background));
+                viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Min));
 
             _workflowCardViewModel = new WorkflowDialogs.WorkflowCardViewModel(viewModelContext.ObjectCardContext, new AttachmentToTaskAutoFillWorker(_repository, attachmentLoader));
             _workflowCardViewModel.IsValidInputChanged += OnIsValidInputChanged;
@@ -255,7 +255,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
         public void SetAttachments(IEnumerable<Guid> ids)
         {
             var attachmentLoader = new ObjectsLoader(_viewModelContext.Context.GetRepository(), _viewModelContext.ConnectionListener,
-                _viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Background);
+                _viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Min);
             attachmentLoader.Load(ids, objects =>
             {
                 foreach (var obj in objects)

@@ -151,7 +151,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
 
         public override void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            if (notificationType != NotificationType.Changed)
+            if (notificationType != NotificationType.Object)
             {
                 return;
             }

@@ -322,7 +322,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
         {
             if (ids.Contains(StorageItem.Id) || ElementBookLinks.Any(l => ids.Contains(l.TargetId)))
             {
-                if (notificationType == NotificationType.Changed)
+                if (notificationType == NotificationType.Object)
                 {
                     Invalidate();
                 }

@@ -112,7 +112,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 var subscribe = true;
                 // Folders not yet in memory are only subscribed; their notification arrives later
                 // and is handled by ProcessFolder through Notify.
-                if (folderObj.DataState == DataState.LoadedToMemory)
+                if (folderObj.DataState == DataState.Loaded)
                 {
                     subscribe = ProcessFolder(folderObj);
                 }
@@ -205,7 +205,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
             {
                 var remarkObj = _repository.GetObject(id);
 
-                if (remarkObj.DataState == DataState.LoadedToMemory)
+                if (remarkObj.DataState == DataState.Loaded)
                 {
                     if (CheckVersion(remarkObj))
                     {
@@ -267,7 +267,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 {
                     var obj = _repository.GetObject(id);
 
-                    if (obj.DataState != DataState.LoadedToMemory) continue;
+                    if (obj.DataState != DataState.Loaded) continue;
 
                     // Builders that do not follow changes drop each subscription after its first
                     // in-memory notification.

@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Client.Xps.Labels
         public IModifier GetNewModifier(IProjectionsRepository repo)
         {
             // Conflicting concurrent changes abort the modifier rather than being merged.
-            return repo.NewModifier(MergeChangePolicy.Abort);
+            return repo.NewModifier(MergeChangePolicy.Deny);
         }
 
         public string GetDocumentLink(Guid id, long versionTime)

@@ -76,7 +76,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 
         private INMessage GetEditedMessage(INMessage message)
         {
-            return message.RelatedMessages.Where(x => x.Type == MessageType.Edit).OrderBy(x => x.LocalDate).LastOrDefault();
+            return message.RelatedMessages.Where(x => x.Type == MessageType.EditTextMessage).OrderBy(x => x.LocalDate).LastOrDefault();
         }
 
         public void Notify(IEnumerable<INChatInfo> chatInfos, LoadResultKind resultKind)

@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            if (notificationType == NotificationType.Updated)
+            if (notificationType == NotificationType.Object)
             {
                 // On an update the cached object is replaced with the repository's current source,
                 // so later part loads use the newer object; other notification types are ignored.

@@ -76,7 +76,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
         public bool IsSigningAvailable()
         {
             var access = _obj.CalcAccess(_repository);
-            return access.HasFlag(AccessLevel.Sign);
+            return access.HasFlag(AccessLevel.Agreement);
         }
 
         public bool IsSignRequestCreationAvailable()

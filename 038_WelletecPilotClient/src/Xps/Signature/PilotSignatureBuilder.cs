@@ -418,14 +418,14 @@ namespace Welletec.Pilot.Client.Xps.Signature
 
          // Starts as Error, so the object counts as incorrect unless the dispatcher call reads a
          // state.
-         var synchronizationState = SynchronizationState.Error;
+         var synchronizationState = SynchronizationState.SynchronizationAborted;
          var objCopy = _currentObject;
          _dispatcher.Invoke(() =>
          {
             synchronizationState = _context.GetRepository().GetSynchronizationState(objCopy.Id);
          });
 
-         return !_currentObject.IsInRecycleBin && synchronizationState != SynchronizationState.Error;
+         return !_currentObject.IsInRecycleBin && synchronizationState != SynchronizationState.SynchronizationAborted;
       }
    }
 }

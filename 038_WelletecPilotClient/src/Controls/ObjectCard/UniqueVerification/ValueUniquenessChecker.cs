@@ -68,7 +68,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
         {
             var ids = found.ToList();
             // Local hits are kept so they can serve as the fallback when offline.
-            if (searchResultsKind == SearchResultKind.LocalFound)
+            if (searchResultsKind == SearchResultKind.Local)
             {
                 _local.AddRange(ids);
             }
@@ -76,7 +76,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
             _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
             // Online, local results are interim; the method waits for the server answer instead of
             // finishing now.
-            if (_connectionListener.IsOnline && searchResultsKind == SearchResultKind.LocalFound)
+            if (_connectionListener.IsOnline && searchResultsKind == SearchResultKind.Local)
             {
                 return;
             }

@@ -138,7 +138,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportModes
         /// </summary>
         private async Task<IObject> LoadObject(Guid id)
         {
-            var objectsLoader = new ObjectsLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Background);
+            var objectsLoader = new ObjectsLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Min);
             var simultaneousObjectsLoader = new SimultaneousLoader(objectsLoader);
             var asyncLoader = new AsyncObjectLoader(simultaneousObjectsLoader);
             return await asyncLoader.LoadAsync(id);

@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                     if (file == null || file.Name == "PilotDigitalSignature")
                         continue;
 
-                    var person = _repository.GetPersonOnOrganisationUnit(signRequest.PositionId, PersonOnPositionKind.Default);
+                    var person = _repository.GetPersonOnOrganisationUnit(signRequest.PositionId, PersonOnPositionKind.Main);
                     var signaturePostfix = GetSignatureFilePostfix(person);
 
                     var signatureSavableFile =

@@ -58,7 +58,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 
             _transitionManager = new TransitionManager(_repository);
 
-            AvailableTaskTypes = WorkflowExecutorsManager.WorkflowTaskTypes.Where(t => OrganisationUnit.Kind == OrgUnitKind.Person || t.Type.IsDepartmentsAllowed());
+            AvailableTaskTypes = WorkflowExecutorsManager.WorkflowTaskTypes.Where(t => OrganisationUnit.Kind == OrgUnitKind.Position || t.Type.IsDepartmentsAllowed());
 
             var repository = viewModelContext.Context.GetRepository();
             AsyncObjectLoader objectLoader = new AsyncObjectLoader(new ObjectsLoader(repository, viewModelContext.ConnectionListener, viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Low));
