@@ -7,7 +7,7 @@ namespace Welletec.Pilot.SDK
     /// <summary>
     /// Signs document files with certificates of the public-key algorithm it serves.
     /// </summary>
-    public interface ICryptoProvider
+    public interface ICryptoProvider : ISignatureValidator
     {
         void Sign(Guid documentId, IFile file, Stream stream, ICertificate cert, IEnumerable<ISignatureRequest> signatureRequests);
     }

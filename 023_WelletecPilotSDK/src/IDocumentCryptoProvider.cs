@@ -1,6 +1,6 @@
 namespace Welletec.Pilot.SDK
 {
-    public interface IDocumentCryptoProvider
+    public interface IDocumentCryptoProvider : ISignatureValidator
     {
         bool IsKnownSignature(IDataObject document, IFilesSnapshot snapshot, ISignatureRequest request);
     }

@@ -27,7 +27,7 @@ namespace Welletec.Pilot.Client
         {
             var modifier = _ctx.GetRepository().NewModifier();
             var modifyBuilder = modifier.EditObject(_selectedObject.Id);
-            var stream = context.ModifyStream(DocumentUsageArea.Main);
+            var stream = context.ModifyStream(DocumentUsageArea.Original);
             // Signatures are stripped before saving, since content that has been rotated no longer
             // matches what was signed.
             XpsSignatureHelper.RemoveSignaturesAndDefinitions(stream);

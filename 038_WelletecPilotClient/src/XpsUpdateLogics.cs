@@ -46,33 +46,33 @@ namespace Welletec.Pilot.Client
             // Returns before any check runs, so no stored state is updated and the next non-null
             // call still compares against the old baseline.
             if (newDisplayedFile == null)
-                return EUpdateFlag.UpdateDisplayFile;
+                return EUpdateFlag.UpdateDisplay;
 
             // Every check stores the new state as a side effect, so each must run on every call;
             // calling twice with the same input yields Nothing the second time.
-            var mask = EUpdateFlag.Nothing;
+            var mask = EUpdateFlag.UpdateNone;
             if (WasDisplayFileUpdated(newDisplayedFile))
-                mask |= EUpdateFlag.UpdateDisplayFile;
+                mask |= EUpdateFlag.UpdateDisplay;
 
             if (WasSignaturesUpdated(newDisplayedFile, files))
                 mask |= EUpdateFlag.UpdateSignatures;
 
             if (WasChatUpdated(files))
-                mask |= EUpdateFlag.UpdateChat;
+                mask |= EUpdateFlag.UpdateAnnotaionChat;
 
             if (WasBarcodeUpdated(files))
                 mask |= EUpdateFlag.UpdateBarcode;
 
             if (WasTextLabelsUpdated(files))
-                mask |= EUpdateFlag.UpdateText;
+                mask |= EUpdateFlag.UpdateTextLabels;
 
             // Attribute changes share the text flag with text labels, because both affect the text
             // layer.
             if (AreAttributesUpdated(attributes))
-                mask |= EUpdateFlag.UpdateText;
+                mask |= EUpdateFlag.UpdateTextLabels;
 
             if (GraphicLayerElementsAdded(files))
-                mask |= EUpdateFlag.UpdateGraphicLayers;
+                mask |= EUpdateFlag.UpdateGraphicLayer;
 
             return mask;
         }

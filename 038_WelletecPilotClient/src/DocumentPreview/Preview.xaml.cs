@@ -154,14 +154,14 @@ namespace Welletec.Pilot.Client.DocumentPreview
 			// Only a Document flag forces a full rebuild; other flags are queued on the current
 			// view model so the viewer is refreshed in place.
 			var mask = _xpsUpdateLogics.GetUpdateMask(files, newDisplayFile, attributes);
-			if ((EUpdateFlag.Document & mask) == EUpdateFlag.Document)
+			if ((EUpdateFlag.UpdateDisplay & mask) == EUpdateFlag.UpdateDisplay)
 			{
 				Clear();
 				return GetNewComparableViewModel(newDisplayFile?.Name, annotationProxy, renderHostApp, fullscreenStore, accessChecker, handlerReciever, longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
 			}
 			
 			// With an empty mask nothing changed, and the same view model is returned untouched.
-			if (mask != EUpdateFlag.None)
+			if (mask != EUpdateFlag.UpdateNone)
 			{
 				_documentModel.AddUpdateMask(mask);
 			}

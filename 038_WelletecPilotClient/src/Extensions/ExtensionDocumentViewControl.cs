@@ -102,7 +102,7 @@ namespace Welletec.Pilot.Client.Extensions
                                                                 _file, projObject.Attributes.Values);
             // The mask is added only when something changed, so the existing mask is never touched
             // when nothing did.
-            if (flagsForUpdate != EUpdateFlag.None)
+            if (flagsForUpdate != EUpdateFlag.UpdateNone)
             {
                 _viewControl.ViewModel.AddUpdateMask(flagsForUpdate);
             }

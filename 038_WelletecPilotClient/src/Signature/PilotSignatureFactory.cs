@@ -17,6 +17,7 @@ using IOrganisationUnitDialogPicker = Welletec.Pilot.ClientCore.IOrganisationUni
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using FileExtensionHelper = Welletec.Pilot.Common.FileExtensionHelper;
 using DataObjects = Welletec.Pilot.PluginLoader.CrossDomainObjects.DataObjects;
+using ISignatureBuilder = Welletec.Pilot.XpsRender.Signatures.ISignatureBuilder;
 
 namespace Welletec.Pilot.Client.Signature
 {

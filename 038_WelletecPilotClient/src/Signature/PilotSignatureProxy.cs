@@ -204,7 +204,7 @@ namespace Welletec.Pilot.Client.Signature
                     var person = new DPerson { DisplayName = signerName };
                     // For a job, the title comes from the organisation structure, and the
                     // certificate position is ignored.
-                    if (orgUnit.Kind == OrgUnitKind.Job)
+                    if (orgUnit.Kind == OrgUnitKind.Position)
                     {
                         return OrganisationUtils.GetTitle(orgUnit, person, orgUnits)+ simpleName;
                     }
@@ -332,7 +332,7 @@ namespace Welletec.Pilot.Client.Signature
             {
                 if (_isSigned)
                 {
-                    if (position.Kind == OrgUnitKind.Job)
+                    if (position.Kind == OrgUnitKind.Position)
                         return position.Title;
 
                     if (!string.IsNullOrEmpty(certificatePosition))

@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Client.Signature
             foreach (INSignatureRequest request in displayedFile.SignatureRequests)
             {
                 if (ids.Contains(request.PositionId))
-                    return request.Signs.Any() ? SigningProgressKind.Signed : SigningProgressKind.WaitSign;
+                    return request.Signs.Any() ? SigningProgressKind.ContainsCurrenUserSign : SigningProgressKind.RequireCurrentUserSign;
             }
 
             return SigningProgressKind.None;

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.SDK;
 using Welletec.Pilot.XpsRender.Properties;
 
 namespace Welletec.Pilot.XpsRender.Signatures
@@ -53,6 +54,15 @@ namespace Welletec.Pilot.XpsRender.Signatures
 
         public int UserId { get; set; }
 
+        public Guid ObjectId { get; set; }
+
+        public Guid? SpotId { get; set; }
+
+        /// <summary>
+        /// The provider that checks an SDK signature of the row.
+        /// </summary>
+        public ISignatureValidator CryptoProvider { get; set; }
+
         /// <summary>
         /// The text the list shows for a request not signed yet; empty once signed.
         /// </summary>
@@ -86,6 +96,9 @@ namespace Welletec.Pilot.XpsRender.Signatures
             IsAdditional = other.IsAdditional;
             IsSdk = other.IsSdk;
             UserId = other.UserId;
+            ObjectId = other.ObjectId;
+            SpotId = other.SpotId;
+            CryptoProvider = other.CryptoProvider;
         }
 
         public override bool Equals(object obj)

@@ -16,6 +16,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.External;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
+using ISignatureBuilder = Welletec.Pilot.XpsRender.Signatures.ISignatureBuilder;
 
 namespace Welletec.Pilot.Client.Xps.Signature
 {
@@ -99,7 +100,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
 
             // If a signature stream already exists, this context was prepared before, so nothing
             // is returned and no listener is notified.
-            if (context.StreamExists(DocumentUsageArea.Signature)) return null;
+            if (context.StreamExists(DocumentUsageArea.Signatures)) return null;
 
             if (_createContextForSigningCanceltaionSource.IsCancellationRequested) return null;
 
@@ -184,7 +185,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
                var sdp = infos.FirstOrDefault(s => s.SignId == item.Id);
                if (sdp == null)
                {
-                  var def = Pilot.Client.Signature.NSignatureExtensions.ToXpsSignatureDefinition(item);
+                  var def = Client.Signature.NSignatureExtensions.ToXpsSignatureDefinition(item);
                   infos.Add(new SignatureDisplayParams(item.Id, CadesType.None, false)
                   {
                      ObsoleteCertificate = null,
@@ -328,7 +329,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
 
             // Works on an in-memory copy of the default stream, so merging does not change the
             // document's own stream.
-            using (var memoryStream = IoUtils.CreateMemoryStream(documentContext.GetStream(DocumentUsageArea.Default)))
+            using (var memoryStream = IoUtils.CreateMemoryStream(documentContext.GetStream(DocumentUsageArea.Original)))
             {
                // The object is refreshed before the counters are recalculated and the signature
                // files are listed, so both use the current files.
