@@ -140,4 +140,22 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(AccessLevel.Full, levels.Last());
         }
     }
+
+    // 038 preview: the update mask XpsUpdateLogics gives the document preview as a version's files change.
+    public class Client038XpsUpdateLogicsTests
+    {
+        private static DFile Xps(long md5) => new DFile { Name = "a.xps", Body = new DFileBody { Id = Guid.NewGuid(), Md5 = new Md5 { Part1 = md5 } } };
+
+        [Fact]
+        public void ChangedDisplayFileIsReportedOnceAndNoDisplayFileAsksForDisplay()
+        {
+            var shown = Xps(1);
+            var logics = new Welletec.Pilot.Client.XpsUpdateLogics(shown, new[] { shown });
+            var changed = Xps(2);
+
+            Assert.Equal(Welletec.Pilot.XpsRender.Tools.EUpdateFlag.UpdateDisplay, logics.GetUpdateMask(new[] { changed }, changed, new DValue[0]));
+            Assert.Equal(Welletec.Pilot.XpsRender.Tools.EUpdateFlag.UpdateNone, logics.GetUpdateMask(new[] { changed }, changed, new DValue[0]));
+            Assert.Equal(Welletec.Pilot.XpsRender.Tools.EUpdateFlag.UpdateDisplay, logics.GetUpdateMask(new[] { changed }, null, new DValue[0]));
+        }
+    }
 }

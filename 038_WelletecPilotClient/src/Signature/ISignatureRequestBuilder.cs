@@ -1,5 +1,4 @@
 using Welletec.Pilot.AutomationScripts;
-using Welletec.Pilot.Client.SignatureWpf.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.XpsRender.Tools;

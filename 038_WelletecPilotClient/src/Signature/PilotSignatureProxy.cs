@@ -13,6 +13,8 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
+using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
+using SystemSettingsKeys = Welletec.Pilot.Common.SystemSettingsKeys;
 
 namespace Welletec.Pilot.Client.Signature
 {

@@ -1,5 +1,4 @@
 using Welletec.Pilot.AutomationScripts;
-using Welletec.Pilot.Client.Resources;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.Signature;
 using Welletec.Pilot.Common;
@@ -14,6 +13,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Signature
 {

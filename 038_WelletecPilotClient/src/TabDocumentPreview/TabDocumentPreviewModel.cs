@@ -356,7 +356,7 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
             {
                 var modifier = _ctx.GetRepository().NewModifier();
                 var k = modifier.EditObject(_selectedObject.Id);
-                var xpsStream = docContext.ModifyStream();
+                var xpsStream = docContext.ModifyStream(DocumentUsageArea.Original);
                 // Signatures and their definitions are stripped from the modified stream before it
                 // is stored, so the stored file carries none.
                 XpsSignatureHelper.RemoveSignaturesAndDefinitions(xpsStream);

@@ -8,6 +8,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.XpsRender.Annotations;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 
 namespace Welletec.Pilot.Client.Xps.Annotations
 {

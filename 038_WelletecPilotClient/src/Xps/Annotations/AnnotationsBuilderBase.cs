@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
 
         protected abstract void LoadPilotStoredAnnotations();
         
-        public IReadOnlyList<(string userId, INUserState state)> GetStates(Guid annotationId)
+        public IReadOnlyList<(string, INUserState)> GetStates(Guid annotationId)
         {
             throw new NotSupportedException();
         }

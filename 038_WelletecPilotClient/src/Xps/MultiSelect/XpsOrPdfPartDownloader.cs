@@ -63,7 +63,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 
 		public void DownloadSignatures()
 		{
-			var signatureImporter = new Signature.PilotSignatureImporter();
+			var signatureImporter = new Client.Signature.PilotSignatureImporter();
 			signatureImporter.DownloadSignaturesAndDefinitions(_actualObject, _factory);
 			SignatureDefinitions = signatureImporter.GetDefinitions();
 			AdditionalSignatureRequests = signatureImporter.GetAdditionalRequests();

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Welletec.Pilot.LocalStorage;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Xps.Signature
 {

@@ -9,6 +9,7 @@ using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.RenderToImage;
 using Welletec.Pilot.XpsRender.TileRender;
 using Welletec.Pilot.XpsRender.Tools;
+using PercentagesChangedEventArgs = Welletec.Pilot.XpsRender.PercentagesChangedEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

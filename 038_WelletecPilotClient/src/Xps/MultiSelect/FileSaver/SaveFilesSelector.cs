@@ -8,6 +8,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.ProjectionsRepository;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {

@@ -35,6 +35,7 @@ using PolygonMarkup = Welletec.Pilot.DataClasses.Markups.PolygonMarkup;
 using Welletec.Pilot.XpsRender.Annotations;
 using Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters;
 using Standard;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {
