@@ -9,7 +9,6 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
-using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.AutomationScripts;

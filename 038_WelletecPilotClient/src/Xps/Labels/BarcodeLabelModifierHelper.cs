@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Welletec.Pilot.Client.Barcode;
-using Welletec.Pilot.Client.Barcodes;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
