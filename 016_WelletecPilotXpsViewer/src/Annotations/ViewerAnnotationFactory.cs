@@ -13,7 +13,7 @@ namespace Welletec.Pilot.XpsViewer.Annotations
     /// <summary>
     /// The viewer's annotations: changes go to the file saver, which draws them into the document
     /// when it is saved. A saved document holds them as page content, so there is nothing to read
-    /// back (no builder, no filters); no part holds an annotation manager to draw them meanwhile.
+    /// back (no builder, no filters); 074's AnnotationManager draws them meanwhile.
     /// </summary>
     internal class ViewerAnnotationFactory : IAnnotationFactory
     {
@@ -29,7 +29,7 @@ namespace Welletec.Pilot.XpsViewer.Annotations
         public IAnnotationManager GetManager(IDocumentViewer documentViewerEx, IAnnotationProxy annotationProxy, IAccessChecker accessChecker,
             DocumentContext context, IAnnotationBuilder builder, ISdkRenderHandler sdkRenderHandler, AnnotationsListContextMenuDirector contextMenuDecorator)
         {
-            return null;
+            return new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
         }
 
         public IXpsRenderAnnotationModifier GetModifier()
