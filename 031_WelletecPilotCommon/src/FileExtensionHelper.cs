@@ -79,6 +79,11 @@ namespace Welletec.Pilot.Common
 
         public static bool IsTextLabelsFile(this string fileName) => IsNamed(fileName, TextLabelsFileName);
 
+        /// <summary>
+        /// A file whose content is put into the document's pages: the barcode or the text labels.
+        /// </summary>
+        public static bool IsInjectingFile(this string fileName) => fileName.IsBarcodeFile() || fileName.IsTextLabelsFile();
+
         public static bool IsThumbnailAlike(this string fileName) => HasPrefix(fileName, ThumbnailFileName);
 
         /// <summary>

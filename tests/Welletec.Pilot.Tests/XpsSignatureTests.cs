@@ -47,6 +47,20 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(Guid.Empty, new DigitalSignature(SignaturePackage("<Signature/>")).SpotId);
         }
 
+        [Fact]
+        public void A_signature_file_reads_back_the_signature_it_was_written_from()
+        {
+            var spot = Guid.NewGuid();
+            var data = SignaturePackage("<Signature Id=\"" + spot + "\"/>");
+
+            using (var file = DigitalSignatureSerializer.Serialize(new DigitalSignature(data)))
+            {
+                var read = DigitalSignatureSerializer.Deserialize(file);
+                Assert.Equal(data, read.Data);
+                Assert.Equal(spot, read.SpotId);
+            }
+        }
+
         // A CMS signature of "doc" by a fresh RSA key; unsigned attribute (if any) on its signer.
         private static (CmsSignedData Data, X509Certificate Cert) Cms(Org.BouncyCastle.Asn1.Cms.Attribute unsigned)
         {

@@ -148,14 +148,14 @@ namespace Welletec.Pilot.Client.Automation
                         if (createVersionOnMerging)
                         {
                             var imageInjector =
-                                    new GraphicLayersInjector(document, _dispatcher, new BarcodeLabelsMerger(new XpsWriter(_dispatcher), new BarcodeCreator()), modifier, _context);
+                                    new Welletec.Pilot.XpsRender.Signatures.GraphicLayersInjector(document, _dispatcher, new BarcodeLabelsMerger(new XpsWriter(_dispatcher), new BarcodeCreator()), modifier, _context);
                             result = imageInjector.InjectToNewFile(_context, documentStream, layerElements, null, out files);
                         }
                         else
                         {
                             var barcodeLabelsFactory = new PilotBarcodeLabelsFactory(document, _context, _dispatcher, backend);
                             var imageInjector =
-                                    new GraphicLayersInjector(document, _dispatcher, new BarcodeLabelsMerger(new XpsWriter(_dispatcher), new BarcodeCreator()), modifier, _context);
+                                    new Welletec.Pilot.XpsRender.Signatures.GraphicLayersInjector(document, _dispatcher, new BarcodeLabelsMerger(new XpsWriter(_dispatcher), new BarcodeCreator()), modifier, _context);
                             result = imageInjector.InjectToCurrentFile(barcodeLabelsFactory, documentStream, layerElements, out files);
                         }
                     }

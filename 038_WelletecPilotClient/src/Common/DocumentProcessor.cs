@@ -10,6 +10,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Properties;
 using MsgReader;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Common
 {
@@ -271,8 +272,8 @@ namespace Welletec.Pilot.Client.Common
                             // An inherited attribute takes its value from an ancestor, starting at
                             // obj.Parent. obj and attribute are swapped to that ancestor's, so
                             // later lookups such as relations use the object that holds the value.
-                            if (!attribute.TryGetInheritedAttributeValue(obj.Parent, ref inheritedValue, ref fromObject,
-                                    ref inheritedType, ref inheritedAttr))
+                            if (!attribute.TryGetInheritedAttributeValue(obj.Parent, out inheritedValue, out fromObject,
+                                    out inheritedType, out inheritedAttr))
                             {
                                 continue;
                             }

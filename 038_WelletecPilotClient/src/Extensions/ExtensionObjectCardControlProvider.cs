@@ -11,6 +11,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.ObjectCard;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Extensions
 {

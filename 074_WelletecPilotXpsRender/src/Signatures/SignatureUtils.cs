@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Packaging;
+using System.Linq;
+using System.Windows.Xps.Packaging;
+using System.Xml.Linq;
+
+namespace Welletec.Pilot.XpsRender.Signatures
+{
+    /// <summary>
+    /// Signature requests (XPS signature definitions) and embedded signatures of an XPS package:
+    /// reading, adding and removing them, and merging stored signatures back into a package.
+    /// </summary>
+    public static class SignatureUtils
+    {
+        private const string OriginRelationshipType = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/origin";
+        private const string SignatureRelationshipType = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/signature";
+
+        public static Guid NewSpotId()
+        {
+            return global::Welletec.Pilot.Common.Utils.SignatureUtils.NewSpotId();
+        }
+
+        /// <summary>
+        /// The signer id of a position: the database id with its first eight hex digits set to
+        /// ffffffff, then bytes 4..7 overwritten by the position id in big-endian order.
+        /// </summary>
+        public static Guid Id2Guid(Guid databaseId, int id)
+        {
+            var idBytes = BitConverter.GetBytes(id);
+            var guidBytes = new Guid("ffffffff" + databaseId.ToString().Substring(8)).ToByteArray();
+
+            guidBytes[4] = idBytes[3];
+            guidBytes[5] = idBytes[2];
+            guidBytes[6] = idBytes[1];
+            guidBytes[7] = idBytes[0];
+
+            return new Guid(guidBytes);
+        }
+
+        /// <summary>
+        /// A merge is good when no part conflicted and something was merged or already there.
+        /// </summary>
+        public static bool IsResultOk(this SignResult result)
+        {
+            return (result & SignResult.PackageConflict) == 0
+                   && (result & (SignResult.SignedSuccessfully | SignResult.SignatureExists)) != 0;
+        }
+
+        /// <summary>
+        /// True when the package carries an embedded signature; a missing package has none.
+        /// </summary>
+        public static bool HasSignature(this Package package)
+        {
+            return package != null && new PackageDigitalSignatureManager(package).IsSigned;
+        }
+
+        public static bool HasSignatureRequests(Package package)
+        {
+            using (var xpsDoc = new XpsDocument(package))
+            {
+                return GetSignatureDefinitions(xpsDoc).Any();
+            }
+        }
+
+        /// <summary>
+        /// The SignatureDefinition elements of the package's signature definitions parts (found by
+        /// the constants' relationship type, so without opening the package as an XPS document).
+        /// </summary>
+        public static IEnumerable<XElement> GetSignatureRequests(this Package package, XpsConstants constants)
+        {
+            var result = new List<XElement>();
+            foreach (var part in package.GetParts().ToList())
+            {
+                foreach (var relationship in part.GetRelationshipsByType(constants.TypeSignatureDefinitions))
+                {
+                    var uri = PackUriHelper.ResolvePartUri(part.Uri, relationship.TargetUri);
+                    if (!package.PartExists(uri))
+                        continue;
+
+                    using (var stream = package.GetPart(uri).GetStream(FileMode.Open, FileAccess.Read))
+                    {
+                        result.AddRange(XElement.Load(stream).DescendantsAndSelf().Where(e => e.Name.LocalName == "SignatureDefinition"));
+                    }
+                }
+            }
+            return result;
+        }
+
+        public static IEnumerable<XpsSignatureDefinition> GetSignatureDefinitions(XpsDocument xpsDoc)
+        {
+            return GetFixedDocuments(xpsDoc)
+                .SelectMany(d => d.SignatureDefinitions ?? Enumerable.Empty<XpsSignatureDefinition>())
+                .ToList();
+        }
+
+        /// <summary>
+        /// Adds the definitions to the first fixed document of the package.
+        /// </summary>
+        public static void AddDefinitions(XpsDocument xpsDoc, XpsSignatureDefinition[] definitions)
+        {
+            var document = GetFixedDocuments(xpsDoc).First();
+            foreach (var definition in definitions)
+            {
+                document.AddSignatureDefinition(definition);
+            }
+            document.CommitSignatureDefinition();
+        }
+
+        public static void RemoveSignatureDefinitions(XpsDocument xpsDoc)
+        {
+            foreach (var document in GetFixedDocuments(xpsDoc))
+            {
+                if (document.SignatureDefinitions == null)
+                    continue;
+
+                foreach (var definition in document.SignatureDefinitions.ToList())
+                {
+                    document.RemoveSignatureDefinition(definition);
+                }
+                document.CommitSignatureDefinition();
+            }
+        }
+
+        /// <summary>
+        /// Puts each stored signature (a package holding a signature origin, the signature part
+        /// and its certificate) into the package. A signature part the package already holds is
+        /// left as it is (SignatureExists); a stored package without a signature origin is a
+        /// PackageConflict.
+        /// </summary>
+        public static SignResult SignPackage(Package package, IList<DigitalSignature> digitalSignatures)
+        {
+            SignResult result = 0;
+            foreach (var digitalSignature in digitalSignatures)
+            {
+                using (var stream = new MemoryStream(digitalSignature.Data, false))
+                using (var source = Package.Open(stream, FileMode.Open, FileAccess.Read))
+                {
+                    result |= MergeSignature(source, package);
+                }
+            }
+            return result;
+        }
+
+        private static SignResult MergeSignature(Package source, Package package)
+        {
+            var sourceOrigin = GetOriginPart(source);
+            if (sourceOrigin == null)
+                return SignResult.PackageConflict;
+
+            var origin = GetOriginPart(package);
+            if (origin == null)
+            {
+                origin = CopyPart(sourceOrigin, package, false);
+                package.CreateRelationship(origin.Uri, TargetMode.Internal, OriginRelationshipType);
+            }
+
+            SignResult result = 0;
+            foreach (var relationship in sourceOrigin.GetRelationshipsByType(SignatureRelationshipType))
+            {
+                var signatureUri = PackUriHelper.ResolvePartUri(sourceOrigin.Uri, relationship.TargetUri);
+                if (package.PartExists(signatureUri))
+                {
+                    result |= SignResult.SignatureExists;
+                    continue;
+                }
+
+                CopyPart(source.GetPart(signatureUri), package, true);
+                origin.CreateRelationship(signatureUri, TargetMode.Internal, SignatureRelationshipType);
+                result |= SignResult.SignedSuccessfully;
+            }
+            return result;
+        }
+
+        private static PackagePart GetOriginPart(Package package)
+        {
+            var relationship = package.GetRelationshipsByType(OriginRelationshipType).FirstOrDefault();
+            if (relationship == null)
+                return null;
+
+            var uri = PackUriHelper.ResolvePartUri(new Uri("/", UriKind.Relative), relationship.TargetUri);
+            return package.PartExists(uri) ? package.GetPart(uri) : null;
+        }
+
+        /// <summary>
+        /// Copies a part; with withRelated also its relationships and the parts they lead to (a
+        /// signature's certificate) that the target lacks.
+        /// </summary>
+        private static PackagePart CopyPart(PackagePart part, Package target, bool withRelated)
+        {
+            var copy = target.CreatePart(part.Uri, part.ContentType, part.CompressionOption);
+            using (var from = part.GetStream(FileMode.Open, FileAccess.Read))
+            using (var to = copy.GetStream(FileMode.Create, FileAccess.Write))
+            {
+                from.CopyTo(to);
+            }
+
+            if (!withRelated)
+                return copy;
+
+            foreach (var relationship in part.GetRelationships().Where(r => r.TargetMode == TargetMode.Internal).ToList())
+            {
+                copy.CreateRelationship(relationship.TargetUri, TargetMode.Internal, relationship.RelationshipType, relationship.Id);
+                var relatedUri = PackUriHelper.ResolvePartUri(part.Uri, relationship.TargetUri);
+                if (!target.PartExists(relatedUri) && part.Package.PartExists(relatedUri))
+                    CopyPart(part.Package.GetPart(relatedUri), target, true);
+            }
+            return copy;
+        }
+
+        private static IEnumerable<IXpsFixedDocumentReader> GetFixedDocuments(XpsDocument xpsDoc)
+        {
+            var sequence = xpsDoc.FixedDocumentSequenceReader;
+            return sequence != null ? sequence.FixedDocuments : Enumerable.Empty<IXpsFixedDocumentReader>();
+        }
+    }
+}
