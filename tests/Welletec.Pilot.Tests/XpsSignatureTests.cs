@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
+using System.Linq;
 using System.Text;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Pkcs;
@@ -59,6 +60,44 @@ namespace Welletec.Pilot.Tests
                 Assert.Equal(data, read.Data);
                 Assert.Equal(spot, read.SpotId);
             }
+        }
+
+        [Fact]
+        public void Each_signature_of_a_document_is_exported_with_its_origin_and_certificate()
+        {
+            const string rels = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/";
+            var spots = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            using (var document = new MemoryStream())
+            {
+                using (var package = Package.Open(document, FileMode.Create))
+                {
+                    package.CreatePart(new Uri("/doc.xml", UriKind.Relative), "application/xml");
+                    var origin = package.CreatePart(new Uri("/ds/origin.psdsor", UriKind.Relative), "application/vnd.openxmlformats-package.digital-signature-origin");
+                    package.CreateRelationship(origin.Uri, TargetMode.Internal, rels + "origin");
+                    var cert = package.CreatePart(new Uri("/ds/cert.cer", UriKind.Relative), "application/vnd.openxmlformats-package.digital-signature-certificate");
+                    cert.GetStream().Write(new byte[] { 1, 2, 3 });
+                    for (var i = 0; i < spots.Length; i++)
+                    {
+                        var signature = package.CreatePart(new Uri("/ds/" + i + ".psdsxs", UriKind.Relative), "application/vnd.openxmlformats-package.digital-signature-xmlsignature+xml");
+                        signature.GetStream().Write(Encoding.UTF8.GetBytes("<Signature Id=\"" + spots[i] + "\"/>"));
+                        signature.CreateRelationship(cert.Uri, TargetMode.Internal, rels + "certificate");
+                        origin.CreateRelationship(signature.Uri, TargetMode.Internal, rels + "signature");
+                    }
+                }
+
+                var exported = new DigitalSignatureExporter().ExportFromXps(document);
+
+                Assert.Equal(spots, exported.Select(s => s.SpotId));
+                using (var stored = Package.Open(new MemoryStream(exported[1].Data), FileMode.Open, FileAccess.Read))
+                {
+                    Assert.False(stored.PartExists(new Uri("/doc.xml", UriKind.Relative)));
+                    Assert.False(stored.PartExists(new Uri("/ds/0.psdsxs", UriKind.Relative)));
+                    Assert.True(stored.PartExists(new Uri("/ds/cert.cer", UriKind.Relative)));
+                    Assert.Single(stored.GetRelationshipsByType(rels + "origin"));
+                }
+            }
+            using (var unsigned = new MemoryStream(SignaturePackage("<Signature/>")))
+                Assert.Empty(new DigitalSignatureExporter().ExportFromXps(unsigned));
         }
 
         // A CMS signature of "doc" by a fresh RSA key; unsigned attribute (if any) on its signer.

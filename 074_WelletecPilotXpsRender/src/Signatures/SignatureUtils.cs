@@ -14,9 +14,6 @@ namespace Welletec.Pilot.XpsRender.Signatures
     /// </summary>
     public static class SignatureUtils
     {
-        private const string OriginRelationshipType = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/origin";
-        private const string SignatureRelationshipType = "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/signature";
-
         public static Guid NewSpotId()
         {
             return global::Welletec.Pilot.Common.Utils.SignatureUtils.NewSpotId();
@@ -145,19 +142,19 @@ namespace Welletec.Pilot.XpsRender.Signatures
 
         private static SignResult MergeSignature(Package source, Package package)
         {
-            var sourceOrigin = GetOriginPart(source);
+            var sourceOrigin = DigitalSignatureExporter.GetOriginPart(source);
             if (sourceOrigin == null)
                 return SignResult.PackageConflict;
 
-            var origin = GetOriginPart(package);
+            var origin = DigitalSignatureExporter.GetOriginPart(package);
             if (origin == null)
             {
-                origin = CopyPart(sourceOrigin, package, false);
-                package.CreateRelationship(origin.Uri, TargetMode.Internal, OriginRelationshipType);
+                origin = DigitalSignatureExporter.CopyPart(sourceOrigin, package, false);
+                package.CreateRelationship(origin.Uri, TargetMode.Internal, DigitalSignatureExporter.OriginRelationshipType);
             }
 
             SignResult result = 0;
-            foreach (var relationship in sourceOrigin.GetRelationshipsByType(SignatureRelationshipType))
+            foreach (var relationship in sourceOrigin.GetRelationshipsByType(DigitalSignatureExporter.SignatureRelationshipType))
             {
                 var signatureUri = PackUriHelper.ResolvePartUri(sourceOrigin.Uri, relationship.TargetUri);
                 if (package.PartExists(signatureUri))
@@ -166,47 +163,11 @@ namespace Welletec.Pilot.XpsRender.Signatures
                     continue;
                 }
 
-                CopyPart(source.GetPart(signatureUri), package, true);
-                origin.CreateRelationship(signatureUri, TargetMode.Internal, SignatureRelationshipType);
+                DigitalSignatureExporter.CopyPart(source.GetPart(signatureUri), package, true);
+                origin.CreateRelationship(signatureUri, TargetMode.Internal, DigitalSignatureExporter.SignatureRelationshipType);
                 result |= SignResult.SignedSuccessfully;
             }
             return result;
-        }
-
-        private static PackagePart GetOriginPart(Package package)
-        {
-            var relationship = package.GetRelationshipsByType(OriginRelationshipType).FirstOrDefault();
-            if (relationship == null)
-                return null;
-
-            var uri = PackUriHelper.ResolvePartUri(new Uri("/", UriKind.Relative), relationship.TargetUri);
-            return package.PartExists(uri) ? package.GetPart(uri) : null;
-        }
-
-        /// <summary>
-        /// Copies a part; with withRelated also its relationships and the parts they lead to (a
-        /// signature's certificate) that the target lacks.
-        /// </summary>
-        private static PackagePart CopyPart(PackagePart part, Package target, bool withRelated)
-        {
-            var copy = target.CreatePart(part.Uri, part.ContentType, part.CompressionOption);
-            using (var from = part.GetStream(FileMode.Open, FileAccess.Read))
-            using (var to = copy.GetStream(FileMode.Create, FileAccess.Write))
-            {
-                from.CopyTo(to);
-            }
-
-            if (!withRelated)
-                return copy;
-
-            foreach (var relationship in part.GetRelationships().Where(r => r.TargetMode == TargetMode.Internal).ToList())
-            {
-                copy.CreateRelationship(relationship.TargetUri, TargetMode.Internal, relationship.RelationshipType, relationship.Id);
-                var relatedUri = PackUriHelper.ResolvePartUri(part.Uri, relationship.TargetUri);
-                if (!target.PartExists(relatedUri) && part.Package.PartExists(relatedUri))
-                    CopyPart(part.Package.GetPart(relatedUri), target, true);
-            }
-            return copy;
         }
 
         private static IEnumerable<IXpsFixedDocumentReader> GetFixedDocuments(XpsDocument xpsDoc)
