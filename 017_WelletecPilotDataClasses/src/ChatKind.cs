@@ -11,6 +11,9 @@ namespace Welletec.Pilot.DataClasses
         Personal = 0,
         Group = 1,
         ObjectRelated = 2,
-        Temp = 3
+        Temp = 3,
+        // Named by the desktop client (038).
+        System = 4,
+        TextAndReports = 5
     }
 }

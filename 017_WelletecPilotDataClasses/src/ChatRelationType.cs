@@ -6,6 +6,9 @@ namespace Welletec.Pilot.DataClasses
     public enum ChatRelationType
     {
         Relation,
-        Attach
+        Attach,
+        // Named by the desktop client (038).
+        Any,
+        Forwarded
     }
 }

@@ -62,7 +62,14 @@ namespace Welletec.Pilot.DataClasses
         Source = 14,
         AttachedFrom = 15,
         TaskReportTo = 16,
-        Argument = 17
+        Argument = 17,
+        // Named by the desktop client (038).
+        Main = 18,
+        Complex = 19,
+        ProjectFileVersion = 20,
+        ReferenceFrom = 21,
+        AttributeValue = 22,
+        ToTypicalAttributedFile = 23
     }
 
     [ProtoContract]
@@ -73,6 +80,11 @@ namespace Welletec.Pilot.DataClasses
         PilotStorageRecycleBin = 2,
         FileContent = 3,
         CustomRefreshable = 4,
+        // Named by the desktop client (038).
+        Local = 5,
+        Global = 6,
+        Objects = 7,
+        SearchAnywhere = 8
     }
 
     /// <summary>

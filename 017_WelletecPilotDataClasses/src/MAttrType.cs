@@ -23,6 +23,14 @@ namespace Welletec.Pilot.DataClasses
         Boolean,
         ByteArray,
         Int64,
-        Json
+        Json,
+        // Named by the desktop client (038).
+        mat_file,
+        mat_time,
+        mat_userText,
+        attFile,
+        attachedFile,
+        ObjectsReferences,
+        StringReferenceValue
     }
 }

@@ -11,5 +11,7 @@ namespace Welletec.Pilot.DataClasses
         /// The client repository adds these changes to its open parallel transaction.
         /// </summary>
         MergeParallel = 2,
+        // Named by the desktop client (038).
+        LoadToQueue = 3
     }
 }

@@ -26,6 +26,9 @@ namespace Welletec.Pilot.DataClasses
         Notification,
         ReceiveRequest,
         ReceiveProhibited,
-        StatusDelivered
+        StatusDelivered,
+        // Named by the desktop client (038).
+        Question,
+        Tasks
     }
 }

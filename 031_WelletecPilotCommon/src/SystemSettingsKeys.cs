@@ -48,5 +48,11 @@ namespace Welletec.Pilot.Common
         /// Ключ настройки системы: шаблоны имён файлов по типам объектов.
         /// </summary>
         public static string FileNameTemplatesFeatureKey => "FileNameTemplatesFeatureKey-6B0E3F3A-2C7D-4F61-9B8E-5A4D1C2E7F90";
+
+        // Named by the desktop client (038); the annotation filter key is the one the server's S20220315 writes.
+        public static string AnnotationFilterFeatureKey => "AnnotationFilter-F151E782-6CEB-44AF-ADF1-AFB0A0FAB95E";
+        public static string PersonalAnnotationFilterFeatureKey => "PersonalAnnotationFilter-A76BA4B2-0126-4BE3-82F5-B35AADEC7C86";
+        public static string DocumentObserverFiltersFeatureKey => "DocumentObserverFilters-BC1B0919-F97F-4138-802F-B8770832C914";
+        public static string TasksGroupingsFeatureKey => "TasksGroupings-1662221C-6203-49F0-B91B-C925E2E16ABE";
     }
 }

@@ -161,7 +161,7 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
-        /// Grants each signer Memorize when they lack it, and Read as well when the unit is a
+        /// Grants each signer Agreement when they lack it, and Read as well when the unit is a
         /// position. All grants are saved together in one Apply, and only when something changed.
         /// </summary>
         private void ImproveAccessRights(IDocumentObject selectedObject, IBackend backend, IEnumerable<PositionSigner> orgUnitsToAdd)
@@ -180,11 +180,11 @@ namespace Welletec.Pilot.Client
                     ? AccessSubject.ByPerson(person)
                     : AccessSubject.ByPosition(signer.PositionId, organisationUnits)).GetAwaiter().GetResult();
 
-                if (!accessLevel.HasFlag(AccessLevel.Memorize))
+                if (!accessLevel.HasFlag(AccessLevel.Agreement))
                 {
                     // These calls block on async work. Callers on a thread with a synchronization
                     // context can deadlock here.
-                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.Memorize).GetAwaiter().GetResult();
+                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.Agreement).GetAwaiter().GetResult();
                 }
 
                 // Read is only granted to org units of kind Position. Units missing from the map

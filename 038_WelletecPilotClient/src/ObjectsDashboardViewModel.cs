@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client
 
             _children = new TreeNodesCollection<NodeViewModel>(this);
             var listener = _contextWrapper.GetConnectionListener(viewModelContext.DialogService.UiThreadDispatcher);
-            _childrenLoader = new NodeViewModelChildrenLoader(_contextWrapper.GetRepository(), viewModelContext.DialogService.UiThreadDispatcher, this, listener, OperationPriority.Info);
+            _childrenLoader = new NodeViewModelChildrenLoader(_contextWrapper.GetRepository(), viewModelContext.DialogService.UiThreadDispatcher, this, listener, OperationPriority.Min);
 
             // Every change in the history triggers a full reload: the list is cleared and all ids
             // are fetched again.

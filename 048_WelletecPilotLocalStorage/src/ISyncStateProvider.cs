@@ -24,6 +24,10 @@ namespace Welletec.Pilot.LocalStorage
         Synchronized,
         AwaitingForSynchronization,
         SynchronizationAborted,
-        MustCheckout
+        MustCheckout,
+        // Named by the desktop client (038).
+        Local,
+        Incoming,
+        OrphanedReference
     }
 }

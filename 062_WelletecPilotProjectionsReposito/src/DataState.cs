@@ -9,6 +9,9 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// <summary>
         /// NoData and NonExistent are distinct states, so do not merge them when adding checks.
         /// </summary>
-        Unknown, NoData, Loaded, NonExistent
+        Unknown, NoData, Loaded, NonExistent,
+        // Named by the desktop client (038).
+        Editing,
+        ParentIsOtherWorkspace
     }
 }

@@ -11,6 +11,8 @@ namespace Welletec.Pilot.ProjectionsRepository
     {
         None,
         Object,
-        SyncState
+        SyncState,
+        // Named by the desktop client (038).
+        Touched
     }
 }

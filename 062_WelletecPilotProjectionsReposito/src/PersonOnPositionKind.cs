@@ -6,6 +6,8 @@ namespace Welletec.Pilot.ProjectionsRepository
     public enum PersonOnPositionKind
     {
         Main,
-        Active
+        Active,
+        // Named by the desktop client (038).
+        AllType
     }
 }

@@ -19,5 +19,9 @@ namespace Welletec.Pilot.XpsRender
         SdkViewer,
         SdkPresentationMode,
         XpsViewerBuiltInViaSdk,
+        // Named by the desktop client (038).
+        Default,
+        History,
+        Preview
     }
 }

@@ -18,6 +18,12 @@ namespace Welletec.Pilot.VirtualFileSystem
         /// <summary>
         /// Смонтировать в корень "Избранное"
         /// </summary>
-        AvailableForMeFolder
+        AvailableForMeFolder,
+        // Named by the desktop client (038).
+        Document,
+        DCS,
+        View,
+        Storage,
+        EcmLibrary
     }
 }

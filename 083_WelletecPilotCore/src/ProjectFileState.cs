@@ -32,6 +32,11 @@ namespace Welletec.Pilot.Core
         FreezedByOther = 0x100000,
         Publishing =    0x200000,
         ParentDiskFromOldVersion = 0x400000,
-        ParentNotAccessibleByMe = 0x800000
+        ParentNotAccessibleByMe = 0x800000,
+        // Named by the desktop client (038).
+        Deleted = 0x1000000,
+        DeletedRemotely = 0x2000000,
+        Updating = 0x4000000,
+        Virtual = 0x8000000
     }
 }

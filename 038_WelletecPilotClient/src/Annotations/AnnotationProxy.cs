@@ -198,7 +198,7 @@ namespace Welletec.Pilot.Client.Annotations
             // obj while it is null.
             var stateAttributes = obj == null
                                       ? new List<INAttribute>()
-                                      : obj.Type.Attributes.Where(x => x.Type == MAttrType.mat_state).OrderBy(x => x.DisplaySortOrder).ToList();
+                                      : obj.Type.Attributes.Where(x => x.Type == MAttrType.UserState).OrderBy(x => x.DisplaySortOrder).ToList();
             var states = new Dictionary<string, INUserState>();
             var transitionCommands = new List<StateTransitionCommandArg>();
             foreach (var attr in stateAttributes)
@@ -270,7 +270,7 @@ namespace Welletec.Pilot.Client.Annotations
                 {
                     foreach (INAttribute attribute in childType.Attributes)
                     {
-                        if (attribute.Type == MAttrType.mat_state)
+                        if (attribute.Type == MAttrType.UserState)
                         {
                             // Each state attribute names a state machine; every user state that
                             // appears as a key in its transition table counts as searchable.
@@ -600,7 +600,7 @@ namespace Welletec.Pilot.Client.Annotations
         {
             // A remark type qualifies only if it has at least one string attribute that is not a
             // service attribute.
-            return type.Attributes.Any(x => x.Type == MAttrType.mat_string && !x.IsService);
+            return type.Attributes.Any(x => x.Type == MAttrType.String && !x.IsService);
         }
     }
 }

@@ -169,7 +169,7 @@ namespace Welletec.Pilot.Client.Automation
                     using (var documentContext = new DocumentContext(result, new XpsDocumentStrategy()))
                     {
                         _signatureRequest.BuildVirtualRequests(modifier, documentId, backend, signers.ToList(), documentContext, files,
-                            createVersionOnMerging ? CreateVersion.Yes : CreateVersion.No, e.FileName);
+                            createVersionOnMerging ? CreateVersion.Always : CreateVersion.Never, e.FileName);
                     }
                 }
             }

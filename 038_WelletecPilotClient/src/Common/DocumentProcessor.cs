@@ -339,7 +339,7 @@ namespace Welletec.Pilot.Client.Common
                     // part, or its named attribute for two.
                     return this.GetElementBookAttribute(attributeValue, path);
                 }
-                if (attribute.Type == MAttrType.User)
+                if (attribute.Type == MAttrType.OrgUnit)
                 {
                     if (!attributeValue.GuidValue.HasValue)
                     {

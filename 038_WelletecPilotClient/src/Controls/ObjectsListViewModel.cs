@@ -107,7 +107,7 @@ namespace Welletec.Pilot.Client.Controls
             get { return _toolbarItems; }
         }
 
-        public virtual ToolbarButtonMode ToolbarButtonsMode => ToolbarButtonMode.Caption | ToolbarButtonMode.Icon;
+        public virtual ToolbarButtonMode ToolbarButtonsMode => ToolbarButtonMode.ImageAndCaption;
 
         protected virtual IObjectListToolbarFiller ToolbarFiller => new ObjectListToolbarFiller();
 

@@ -28,23 +28,23 @@ namespace Welletec.Pilot.Client.ObjectCard
 
                         switch (referenceBookConfiguration.EditorType)
                         {
-                            case ReferenceBookAttributeEditorType.WithComboBox:
+                            case ReferenceBookAttributeEditorType.ComboBox:
                                 switch (referenceBookConfiguration.Kind)
                                 {
                                     case ReferenceBookConfigurationKind.Enum:
                                         return CardEditorTemplates.Instance.ReferenceBookComboBoxEnumEditTemplate;
-                                    case ReferenceBookConfigurationKind.OrdinaryItems:
+                                    case ReferenceBookConfigurationKind.Object:
                                         return CardEditorTemplates.Instance.ReferenceBookComboBoxEditTemplate;
-                                    case ReferenceBookConfigurationKind.OrganisationUnits:
+                                    case ReferenceBookConfigurationKind.OrgUnit:
                                         return CardEditorTemplates.Instance.ReferenceBookComboBoxOrgUnitEditTemplate;
-                                    case ReferenceBookConfigurationKind.Types:
+                                    case ReferenceBookConfigurationKind.Type:
                                         return CardEditorTemplates.Instance.ReferenceBookComboBoxTypeEditTemplate;
                                     default:
                                         // A combo-box editor needs a known reference-book kind; a
                                         // new kind throws here until it gets a template.
                                         throw new ArgumentOutOfRangeException();
                                 }
-                            case ReferenceBookAttributeEditorType.WithButtonAndDialog:
+                            case ReferenceBookAttributeEditorType.Dialog:
                                 return CardEditorTemplates.Instance.ReferenceBookDialogEditTemplate;
                         }
 

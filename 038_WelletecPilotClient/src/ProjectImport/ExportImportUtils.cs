@@ -163,16 +163,16 @@ namespace Welletec.Pilot.Client.ProjectImport
         {
             switch (attrType)
             {
-                case MAttrType.mat_number:
+                case MAttrType.Integer:
                     // Parse calls throw on malformed text; nothing here catches that.
                     return int.Parse(value);
-                case MAttrType.mat_double:
+                case MAttrType.Double:
                     return double.Parse(value);
-                case MAttrType.mat_decimal:
+                case MAttrType.Decimal:
                     return decimal.Parse(value);
                 case MAttrType.mat_file:
                     return int.Parse(value);
-                case MAttrType.mat_date:
+                case MAttrType.DateTime:
                     if (DateTime.TryParseExact(value, "o",
                         System.Globalization.CultureInfo.InvariantCulture,
                         System.Globalization.DateTimeStyles.RoundtripKind, out var time))
@@ -182,7 +182,7 @@ namespace Welletec.Pilot.Client.ProjectImport
                     // Falls back to the sortable "s" format for values written without an offset;
                     // it throws if that also fails.
                     return DateTime.ParseExact(value, "s", System.Globalization.CultureInfo.InvariantCulture);
-                case MAttrType.mat_multiple:
+                case MAttrType.Array:
                     return value.Split(';');
                 default:
                     return value;

@@ -4,6 +4,8 @@ namespace Welletec.Pilot.XpsRender.Signatures
     {
         Valid = 0,
         Invalid = 1,
-        NotSupported = 2
+        NotSupported = 2,
+        // Named by the desktop client (038).
+        UnknownSignatureStatus = 3
     }
 }

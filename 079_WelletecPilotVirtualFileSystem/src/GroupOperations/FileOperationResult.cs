@@ -52,6 +52,10 @@ namespace Welletec.Pilot.VirtualFileSystem.GroupOperations
         /// <summary>
         /// Retry validation
         /// </summary>
-        RetryValidation
+        RetryValidation,
+        // Named by the desktop client (038).
+        ContinueValidate,
+        FinishValidate,
+        Signed
     }
 }

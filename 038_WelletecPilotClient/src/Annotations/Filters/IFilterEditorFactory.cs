@@ -2,6 +2,7 @@ using Welletec.Pilot.Client.SettingsEditors;
 using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
+using SystemSettingsKeys = Welletec.Pilot.Common.SystemSettingsKeys;
 
 namespace Welletec.Pilot.Client.Annotations.Filters
 {

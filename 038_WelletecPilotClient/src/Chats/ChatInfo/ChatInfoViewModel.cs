@@ -101,7 +101,7 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
             var backend = repository.AsBackend();
 
             var chatObjectIds = _chatInfo.Relations
-                .Where(x => x.Type == ChatRelationType.AttachmentParent)
+                .Where(x => x.Type == ChatRelationType.Attach)
                 .Select(x => x.ObjectId)
                 .ToList();
 

@@ -285,7 +285,7 @@ namespace Welletec.Pilot.Client.Controls.Search
                 {
                     // The current-user token resolves to the signed-in person's id rather than a
                     // parsed id.
-                    if (x.Kind == OrgUnitArgumentTokenKind.CurrentUser) return _repository.CurrentPerson().Id;
+                    if (x.Kind == OrgUnitArgumentTokenKind.Me) return _repository.CurrentPerson().Id;
                     // Ids that do not parse as integers are skipped silently, so an all-invalid
                     // token list yields an empty array.
                     return int.TryParse(x.Id, out var val) ? (int?)val : null;

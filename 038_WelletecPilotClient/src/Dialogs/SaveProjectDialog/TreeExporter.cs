@@ -247,12 +247,12 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
             var token = new ValidationCompleteToken();
             token.ValidationCompleted += (sender, args) =>
             {
-                if (args.Result.Action == TaskValidationAction.Cancel)
+                if (args.Result.Action == TaskValidationAction.AbortTask)
                 {
                     _cancellationTokenSource?.Cancel();
                 }
 
-                if (args.Result.Action == TaskValidationAction.Skip && args.Result.DoItForAll)
+                if (args.Result.Action == TaskValidationAction.SkipItem && args.Result.DoItForAll)
                 {
                     _skipAll = true;
                 }

@@ -61,7 +61,7 @@ namespace Welletec.Pilot.Client.Xps.Barcode
                 // Attributes are matched by exact, case-sensitive name. Values whose key matches
                 // no attribute are left unchanged.
                 var attribute = _objectType.Attributes.FirstOrDefault(a => a.Name.Equals(value.Key));
-                if (attribute?.Type == MAttrType.attrNumerator)
+                if (attribute?.Type == MAttrType.Numerator)
                 {
                     // Other entries of the same _values dictionary are passed to the converter, so
                     // its result may depend on the other attribute values.

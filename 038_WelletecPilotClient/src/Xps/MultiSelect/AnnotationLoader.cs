@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
         {
             _context = context;
             _repository = _context.GetRepository();
-            _asyncObjectLoader = new AsyncObjectLoader(_repository, _context.GetConnectionListener(dispatcher), null, OperationPriority.FourthInForce);
+            _asyncObjectLoader = new AsyncObjectLoader(_repository, _context.GetConnectionListener(dispatcher), null, OperationPriority.Low);
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
             // Other notification kinds and changes to other objects are ignored.
-            if (notificationType != NotificationType.ProjectionChanged || !ids.Contains(_obj.Id))
+            if (notificationType != NotificationType.Object || !ids.Contains(_obj.Id))
                 return;
 
             var currentAccess = _obj.CalcAccess(_repository);

@@ -186,7 +186,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
                if (sdp == null)
                {
                   var def = Client.Signature.NSignatureExtensions.ToXpsSignatureDefinition(item);
-                  infos.Add(new SignatureDisplayParams(item.Id, CadesType.None, false)
+                  infos.Add(new SignatureDisplayParams(item.Id, CadesType.Unknown, false)
                   {
                      ObsoleteCertificate = null,
                      SignerName = _proxy.GetPersonTitleForDefinition(def),

@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportModes
             if (obj.IsDeleted || obj.IsInRecycleBin)
                 return false;
 
-            if (obj.DataState == DataState.Deleted)
+            if (obj.DataState == DataState.NonExistent)
                 return false;
 
             if (!_exportInfo.IncludeSecretFiles && obj.SecretInfo.IsSecret)

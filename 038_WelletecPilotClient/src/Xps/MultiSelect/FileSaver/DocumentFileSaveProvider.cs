@@ -123,16 +123,16 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
         {
             switch (signSaveMode)
             {
-                case SignSaveMode.WithoutSignatures:
+                case SignSaveMode.DoNotSave:
                     filesToSave.RemoveAll(x => x is SignatureSavableFile);
                     break;
-                case SignSaveMode.SaveAsIs:
+                case SignSaveMode.SaveAsSeparateFiles:
                     break;
-                case SignSaveMode.SaveMergedSignature:
+                case SignSaveMode.MergeIntoSingleFile:
                     // Only CAdES signatures can be merged; entries marked WithoutCadesData or
                     // NotCades stay in the list and are saved as ordinary files.
                     var signatures = filesToSave.OfType<SignatureSavableFile>()
-                        .Where(x => x.CadesType != CadesType.WithoutCadesData && x.CadesType != CadesType.NotCades)
+                        .Where(x => x.CadesType != CadesType.Unknown && x.CadesType != CadesType.NotCades)
                         .ToList();
                     if (!signatures.Any())
                         break;
@@ -145,7 +145,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                 case SignSaveMode.WithAttachedGostSign:
                     var first = filesToSave.OfType<DocumentSavableFile>().FirstOrDefault();
                     var attachedSignatures = filesToSave.OfType<SignatureSavableFile>()
-                        .Where(x => x.CadesType != CadesType.WithoutCadesData && x.CadesType != CadesType.NotCades)
+                        .Where(x => x.CadesType != CadesType.Unknown && x.CadesType != CadesType.NotCades)
                         .ToList();
                     // Attaching applies only to XPS or PDF-like documents. In every other case it
                     // falls back silently to saving the files as they are.

@@ -8,5 +8,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
         DoNotSave = 0,
         SaveAsSeparateFiles = 1,
         MergeIntoSingleFile = 2,
+        // Named by the desktop client (038).
+        WithAttachedGostSign = 3
     }
 }

@@ -390,7 +390,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             {
                 case MarkupTextDecorationKind.Underline:
                     return writer.AddUnderline();
-                case MarkupTextDecorationKind.Strikethrough:
+                case MarkupTextDecorationKind.StrikeOut:
                     return writer.AddStrikeOut();
                 case MarkupTextDecorationKind.Squiggly:
                     return writer.AddSquiggly();
@@ -714,7 +714,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             string[] userStateNames = {"Accepted", "Rejected", "Cancelled", "Completed"};
             // Throws KeyNotFoundException if the annotation's type is missing from the metadata.
             var userStateAttributes = types[annotation.Type.Id].Attributes
-                .Where(x => x.Type == DataClasses.MAttrType.userState);
+                .Where(x => x.Type == DataClasses.MAttrType.UserState);
 
             foreach (var attribute in userStateAttributes)
             {

@@ -11,6 +11,7 @@ using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
+using SystemSettingsKeys = Welletec.Pilot.Common.SystemSettingsKeys;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures
 {
