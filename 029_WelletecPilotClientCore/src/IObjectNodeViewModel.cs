@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 
@@ -26,5 +27,6 @@ namespace Welletec.Pilot.ClientCore
         DateTime? DeleteDate { get; }
         string DeleteUserName { get; }
         bool IsReadOnly { get; }
+        SynchronizationState SynchronizationState { get; }
     }
 }

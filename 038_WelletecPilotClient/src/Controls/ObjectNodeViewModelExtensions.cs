@@ -10,6 +10,8 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Tools.ObjectFilters;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls;
+using static Welletec.Pilot.Core.AccessCalculator;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Controls
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 
 namespace Welletec.Pilot.Client.ObjectCard
 {

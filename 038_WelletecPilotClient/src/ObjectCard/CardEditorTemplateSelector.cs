@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 
 namespace Welletec.Pilot.Client.ObjectCard
 {

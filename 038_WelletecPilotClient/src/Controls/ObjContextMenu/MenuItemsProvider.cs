@@ -23,6 +23,7 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
+using static Welletec.Pilot.BimViewer.Tools.StringExtensions;
 
 namespace Welletec.Pilot.Client.Controls.ObjContextMenu
 {

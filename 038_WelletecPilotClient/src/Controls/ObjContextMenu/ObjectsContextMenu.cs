@@ -11,6 +11,7 @@ using Welletec.Pilot.SDK.Menu;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.ProjectionsRepository;
+using MenuHostItem = Welletec.Pilot.PluginLoader.ClientHost.MenuHostItem;
 
 namespace Welletec.Pilot.Client.Controls.ObjContextMenu
 {

@@ -7,6 +7,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;
+using ArrayUtils = Welletec.Pilot.DataClasses.Markups.ArrayUtils;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.MultiObjectCard
 {

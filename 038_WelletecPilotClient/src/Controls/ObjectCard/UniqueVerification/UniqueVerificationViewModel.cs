@@ -5,6 +5,7 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.ProjectionsRepository;
+using LocalizationResources = Welletec.Pilot.ClientCore.LocalizationResources;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
 {

@@ -8,6 +8,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
 {

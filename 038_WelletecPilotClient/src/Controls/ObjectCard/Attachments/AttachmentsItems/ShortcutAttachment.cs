@@ -15,6 +15,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;
+using AccessCalculator = Welletec.Pilot.Core.AccessCalculator;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems
 {

@@ -10,6 +10,7 @@ using Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard.ActualFor
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK.Common.WorkingDaysCalendar;
 using Welletec.Pilot.SDK.Common.WorkingDaysCalendar.Serializer;
+using TimeOnly = Welletec.Pilot.SDK.Common.WorkingDaysCalendar.TimeOnly;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard.Schedule
 {
