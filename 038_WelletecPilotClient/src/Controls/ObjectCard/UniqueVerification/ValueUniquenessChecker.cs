@@ -57,7 +57,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
         {
             // Ids from this fallback are not filtered by exact attribute value, unlike loaded
             // search results.
-            if (e.State == ConnectionState.Lost || e.State == ConnectionState.Offline)
+            if (e.State == ConnectionState.Error || e.State == ConnectionState.Offline)
             {
                 _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
                 var checkResult = new ValueCheckingResult(_attribute, _value, _local);
