@@ -17,5 +17,6 @@ namespace Welletec.Pilot.SDK
         IQueryBuilder WithTypeFilter(string typeFilter);
         IQueryBuilder MustAnyOf(params ISearchTerm[] terms);
         IQueryBuilder MustNotAnyOf(params ISearchTerm[] terms);
+        (string, string) Build();
     }
 }

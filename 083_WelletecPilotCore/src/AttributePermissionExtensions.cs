@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.DataClasses;
 
@@ -12,6 +13,14 @@ namespace Welletec.Pilot.Core
         /// </summary>
         public static bool CanEdit(this INAttribute attribute, INPerson person, INObject obj)
         {
+            return attribute.CanEdit(person, obj?.Attributes);
+        }
+
+        /// <summary>
+        /// The same over attribute values not yet saved in an object (a card being filled).
+        /// </summary>
+        public static bool CanEdit(this INAttribute attribute, INPerson person, IReadOnlyDictionary<string, DValue> attributes)
+        {
             var source = attribute.EditableForPositionsSource;
             if (source == null || source.Length == 0)
                 return true;
@@ -19,7 +28,7 @@ namespace Welletec.Pilot.Core
                 return false;
 
             var permissionInfo = new AttributePermissionInfo(source);
-            var allowedOrgUnits = permissionInfo.ExtractAllOrgUnits(obj?.Attributes);
+            var allowedOrgUnits = permissionInfo.ExtractAllOrgUnits(attributes);
             return allowedOrgUnits.Intersect(person.AllOrgUnits).Any();
         }
     }

@@ -18,5 +18,11 @@ namespace Welletec.Pilot.VisualElements.Tools
         new IToolbarMenuButtonItemBuilder WithIcon(System.Windows.Media.ImageSource icon);
 
         new IToolbarMenuButtonItemBuilder WithShowCaption(bool value);
+
+        new IToolbarMenuButtonItemBuilder WithHint(object hint);
+
+        IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth);
+
+        IToolbarMenuButtonItemBuilder WithCaptionSuffix(string suffix);
     }
 }

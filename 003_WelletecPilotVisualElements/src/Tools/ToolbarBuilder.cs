@@ -208,6 +208,24 @@ namespace Welletec.Pilot.VisualElements.Tools
             base.WithShowCaption(value);
             return this;
         }
+
+        public new IToolbarMenuButtonItemBuilder WithHint(object hint)
+        {
+            base.WithHint(hint);
+            return this;
+        }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth)
+        {
+            _item.CaptionMaxWidth = maxWidth;
+            return this;
+        }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionSuffix(string suffix)
+        {
+            _item.CaptionSuffix = suffix;
+            return this;
+        }
     }
 
     public class ToolbarToggleButtonItemBuilder : ToolbarButtonItemBuilder, IToolbarToggleButtonItemBuilder

@@ -76,8 +76,29 @@ namespace Welletec.Pilot.VisualElements.Tools
     /// </summary>
     public class ToolbarMenuButtonItem : ToolbarButtonItem, IToolbarMenuButtonItem
     {
+        private double _captionMaxWidth = double.PositiveInfinity;
+        private string _captionSuffix;
+
         public ToolbarMenuButtonItem(string name) : base(name)
         {
+        }
+
+        /// <summary>
+        /// The widest the header may be shown (a longer one is cut); no limit unless set.
+        /// </summary>
+        public double CaptionMaxWidth
+        {
+            get { return _captionMaxWidth; }
+            set { Set(ref _captionMaxWidth, value); }
+        }
+
+        /// <summary>
+        /// Shown after the header, never cut (e.g. a count).
+        /// </summary>
+        public string CaptionSuffix
+        {
+            get { return _captionSuffix; }
+            set { Set(ref _captionSuffix, value); }
         }
 
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();

@@ -29,6 +29,8 @@ using INavigationRequestHandler = Welletec.Pilot.SDK.INavigationRequestHandler;
 using Raw = Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Dialogs;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
+using static Welletec.Pilot.Core.AccessCalculator;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Services
 {

@@ -1,3 +1,4 @@
+using System;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
@@ -13,6 +14,11 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
     /// </summary>
     public class AvailableForMeFolder : RootFolder
     {
+        /// <summary>
+        /// The fixed id the folder is mounted and named by.
+        /// </summary>
+        public static readonly Guid Id = new Guid("7939a9c6-3779-44b3-bbea-ce56910f946e");
+
         public AvailableForMeFolder(IVDriveProjectionsRepository repository, IGuidListSettings items, IFileStorage fileStorage,
             IObjectsLoader objectsLoader, ICommitQueue commitQueue, IProjectItemStateChangedNotifier itemStateChangedNotifier,
             ILoadedWatchdog loadedWatchdog, ITempFileStorage tempFileStorage, IDownloadQueue downloadQueue, IStorageSettings settings,

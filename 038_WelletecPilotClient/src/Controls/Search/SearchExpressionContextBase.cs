@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Welletec.Pilot.Client.Controls.Search.Tools;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.ClientCore.Search.Fields;
 using Welletec.Pilot.Common.Search;
@@ -268,6 +269,62 @@ namespace Welletec.Pilot.Client.Controls.Search
         }
 
         /// <summary>
+        /// The object states the expression's state tokens name (by the state's name); alive and
+        /// frozen objects when none is required. Never null: the required states.
+        /// </summary>
+        protected ObjectState[] AddObjectStatesQuery(ISearchExpression expression, IQueryBuilder queryBuilder)
+        {
+            var groups = expression.Tokens.OfType<StateArgumentToken>()
+                .GroupBy(x => x.Context.GetTermOccur())
+                .ToDictionary(x => x.Key, x => x
+                    .Select(token => Enum.TryParse<ObjectState>(token.Id, out var state) ? state : (ObjectState?)null)
+                    .Where(state => state.HasValue)
+                    .Select(state => state.Value)
+                    .Distinct()
+                    .ToArray());
+
+            var states = groups.TryGetValue(TermOccur.Must, out var required) && required.Any()
+                ? required
+                : new[] { ObjectState.Alive, ObjectState.Frozen };
+            queryBuilder?.Must(ObjectFields.ObjectState.BeAnyOf(states));
+            if (groups.TryGetValue(TermOccur.MustNot, out var excluded) && excluded.Any())
+                queryBuilder?.MustNot(ObjectFields.ObjectState.BeAnyOf(excluded));
+            return states;
+        }
+
+        /// <summary>
+        /// The dates of the tokens tokenFilter picks (those of one date keyword): each value after
+        /// the keyword (a named period, a year, month or day, a range "a..b", "&gt; a", "&lt; a")
+        /// is one range; the objects (and the files, where a files term is given) must fall in any
+        /// one of them.
+        /// </summary>
+        protected void AddDateSearch(
+            Func<IToken, bool> tokenFilter,
+            Func<DatesRangeLimits, ISearchTerm> toObjectSearchTerm,
+            Func<DatesRangeLimits, ISearchTerm> toFileSearchTerm,
+            ISearchExpression expression,
+            IQueryBuilder attributesQueryBuilder,
+            IQueryBuilder filesQueryBuilder = null)
+        {
+            var tokens = expression.Tokens.Where(tokenFilter).ToList();
+            var ranges = tokens
+                .GroupBy(x => x.Context[RangeToken.RangeGroupKey].Value)
+                .Where(x => x.Key != null)
+                .Select(x => GetDatesRange(x.ToList()))
+                .Where(x => x != null)
+                .ToList();
+            if (!ranges.Any())
+                return;
+
+            // The keyword's occur ("-" before it) holds for all its values.
+            var occur = tokens.First().Context.GetTermOccur();
+            attributesQueryBuilder?.AddAnyOf(ranges.Select(toObjectSearchTerm).ToArray(), occur);
+            var fileTerms = ranges.Select(toFileSearchTerm).Where(x => x != null).ToArray();
+            if (fileTerms.Any())
+                filesQueryBuilder?.AddAnyOf(fileTerms, occur);
+        }
+
+        /// <summary>
         /// People or positions of the expression's T tokens, as getIds gives them, added by add
         /// with the tokens' occur.
         /// </summary>
@@ -409,6 +466,63 @@ namespace Welletec.Pilot.Client.Controls.Search
                 .Where(x => x is SearchPhraseToken || x is QuotedSearchPhraseToken)
                 .Cast<IArgumentToken>()
                 .Where(x => !string.IsNullOrEmpty(x.Value));
+        }
+
+        /// <summary>
+        /// One value of a date keyword: a date or period, or a range from the first to the end of
+        /// the second; after "&gt;" or "&lt;" what lies after or before it.
+        /// </summary>
+        private static DatesRangeLimits GetDatesRange(IList<IToken> tokens)
+        {
+            var rangeIndex = tokens.ToList().FindIndex(x => x is DateRangeToken);
+            var from = GetDateLimits(rangeIndex < 0 ? tokens : tokens.Take(rangeIndex));
+            var to = rangeIndex < 0 ? from : GetDateLimits(tokens.Skip(rangeIndex + 1));
+            if (from == null || to == null)
+                return null;
+
+            var range = new DatesRangeLimits(from.From, to.To);
+            var kind = tokens.Last().Context[RangeToken.RangeKindKey].Value;
+            if (kind is DateAttributeGreaterToken)
+                return DatesRangeLimits.GreaterThanRange(range);
+            if (kind is DateAttributeLessToken)
+                return DatesRangeLimits.LessThanRange(range);
+            return range;
+        }
+
+        /// <summary>
+        /// A named period, or the year, month or day the date parts give; null when they give no
+        /// date.
+        /// </summary>
+        private static DatesRangeLimits GetDateLimits(IEnumerable<IToken> tokens)
+        {
+            var list = tokens.ToList();
+            var period = list.OfType<DateTextArgumentToken>().FirstOrDefault();
+            if (period != null)
+                return DatesRangeLimits.GetRangeLimits(period);
+
+            var year = GetDatePart<YearToken>(list);
+            var month = GetDatePart<MonthToken>(list);
+            var day = month == null ? null : GetDatePart<DayToken>(list);
+            if (year == null)
+                return null;
+
+            try
+            {
+                var start = new DateTime(year.Value, month ?? 1, day ?? 1);
+                var end = day != null ? start.AddDays(1) : month != null ? start.AddMonths(1) : start.AddYears(1);
+                return new DatesRangeLimits(start, end.AddTicks(-1));
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return null;
+            }
+        }
+
+        private static int? GetDatePart<T>(IEnumerable<IToken> tokens) where T : IArgumentToken
+        {
+            return tokens.OfType<T>()
+                .Select(x => int.TryParse(x.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : (int?)null)
+                .FirstOrDefault();
         }
 
         private ISearchTerm GetAttributeTerm(AttributeNameTokenBase nameToken, string attributeName, IToken token, IToken previous)

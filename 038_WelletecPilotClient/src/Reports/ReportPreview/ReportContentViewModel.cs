@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Client.Reports.ReportPreview
     /// Right pane of the reports tab: the content the report extensions give for the report selected
     /// in the list. A content may replace itself (OnNewReportContent); a replaced content is disposed.
     /// </summary>
-    internal class ReportContentViewModel : PropertyChangedBase, IDisposable, IListener<ReportStorageChangedEventArgs>
+    internal class ReportContentViewModel : PropertyChangedBase, IDisposable
     {
         private readonly IObjectListViewerViewModel _objectList;
         private readonly IReportExtension2 _reportExtension;
@@ -32,7 +32,8 @@ namespace Welletec.Pilot.Client.Reports.ReportPreview
             _reportExtension = reportExtension;
             _reportStorage = reportStorage;
             _objectList.SelectedNodesChanged += OnSelectedNodesChanged;
-            _reportStorage?.SubscribeChanges(this);
+            if (_reportStorage != null)
+                _reportStorage.Changed += OnReportStorageChanged;
         }
 
         public object Content
@@ -78,16 +79,18 @@ namespace Welletec.Pilot.Client.Reports.ReportPreview
             return true;
         }
 
-        public void Notify(IEnumerable<ReportStorageChangedEventArgs> e)
+        private void OnReportStorageChanged(object sender, ReportStorageChangedEventArgs e)
         {
             // The shown report is built again from its stored data.
-            if (_reportId != Guid.Empty && e.Any(x => x.Object != null && x.Object.Id == _reportId))
+            if (_reportId != Guid.Empty && e.DataObject != null && e.DataObject.Id == _reportId)
                 ShowSelected();
         }
 
         public void Dispose()
         {
             _objectList.SelectedNodesChanged -= OnSelectedNodesChanged;
+            if (_reportStorage != null)
+                _reportStorage.Changed -= OnReportStorageChanged;
             Content = null;
         }
 

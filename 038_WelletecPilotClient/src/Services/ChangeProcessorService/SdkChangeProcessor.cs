@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Client.Services.ChangeProcessorService
                 // the result is Guid.Empty.
                 var historyItemId = changeSet.Select(c => c.HistoryItemId).FirstOrDefault(id => id != Guid.Empty);
 
-                var change = oldObject.NChange(newObject, historyItemId);
+                var change = DChange.NChange(oldObject, newObject, historyItemId);
 
                 finalChanges.Add(change);
             }

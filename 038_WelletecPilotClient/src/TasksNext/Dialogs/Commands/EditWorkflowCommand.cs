@@ -61,6 +61,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.Commands
                 {
                     chat?.DeleteMember(removedMemberId);
                 }
+                chat?.Apply();
 
                 modifier.Apply();
             }

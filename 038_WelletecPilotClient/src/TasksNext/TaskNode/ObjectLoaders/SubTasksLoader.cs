@@ -58,7 +58,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode.ObjectLoaders
             // twice.
             var version = ++_reloadVersion;
             var dispatcher = _viewModelContext.DialogService.UiThreadDispatcher;
-            var loader = new ObjectsLoader(_viewModelContext.Context.GetRepository(), _viewModelContext.ConnectionListener, dispatcher);
+            var loader = new ClientCore.ObjectsLoader(_viewModelContext.Context.GetRepository(), _viewModelContext.ConnectionListener, dispatcher);
             loader.Load(newIds, objects =>
             {
                 if (version != _reloadVersion)

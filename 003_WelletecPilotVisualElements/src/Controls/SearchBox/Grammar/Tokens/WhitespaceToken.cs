@@ -27,6 +27,12 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
             typeof(DeletedKeywordToken),
             typeof(SnapshotCreatedKeywordToken),
             typeof(SortByToken),
+            typeof(StateToken),
+            typeof(LevelToken),
+            typeof(SnapshotReasonToken),
+            typeof(SearchContextToken),
+            typeof(SignatureAwaitingToken),
+            typeof(SignedToken),
             typeof(SearchPhraseToken)
         };
 

@@ -8,15 +8,15 @@ using Welletec.Pilot.VisualElements.Properties;
 namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens
 {
     /// <summary>
-    /// "→state: A, B;" - the object states to search among.
+    /// "→userstate: A, B;" - the user states to search among.
     /// </summary>
     public class DocumentStateToken : KeywordToken
     {
-        public override string Alias => Resources.StateTokenAlias;
+        public override string Alias => Resources.UserStateTokenAlias;
 
-        public override string Hint => Resources.StateTokenAliasHint;
+        public override string Hint => Resources.UserStateTokenAliasHint;
 
-        public override string SerializationAlias => SearchTokenAliases.StateTokenAlias;
+        public override string SerializationAlias => SearchTokenAliases.UserStateTokenAlias;
 
         protected override List<Type> ValidNextTypes => new List<Type> { typeof(DocumentStateWhitespaceToken) };
     }

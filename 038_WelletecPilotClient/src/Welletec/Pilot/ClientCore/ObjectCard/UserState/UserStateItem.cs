@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
+using Welletec.Pilot.Client.Controls.Search;
 using Welletec.Pilot.Client.Tools;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 
@@ -56,6 +59,19 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.UserState
                 _enablePopupCommands = value;
                 NotifyOfPropertyChange(nameof(EnablePopupCommands));
             }
+        }
+
+        /// <summary>
+        /// The filter with this state added as a user state term ("→userstate id;"), read back
+        /// through the invariant (saved) form of the search context the filter was written in.
+        /// </summary>
+        public ISearchExpression GetSearchExpression(ISearchExpressionContext invariantContext, ISearchExpression filter)
+        {
+            var context = (SearchExpressionContextBase)invariantContext;
+            var filterString = filter != null ? context.ToInvariantExpressionString(filter).TrimEnd() : string.Empty;
+            var term = SearchTokenAliases.UserStateTokenAlias + SearchTokenAliases.WhitespaceAlias + Id + SearchTokenAliases.EndAlias;
+            var expressionString = string.IsNullOrEmpty(filterString) ? term : filterString + SearchTokenAliases.WhitespaceAlias + term;
+            return context.ToLocalizedExpression(expressionString, context.SearchExpressionFactory);
         }
 
         public override bool Equals(object obj)
