@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
 using Welletec.Pilot.VisualElements.Properties;
 using Xunit;
@@ -23,6 +25,12 @@ namespace Welletec.Pilot.Tests
 
             public IEnumerable<IPresetItem> GetPresetItems(IToken target)
             {
+                if (target is StateArgumentToken)
+                    return new[] { new PresetItem("Frozen", "Frozen"), new PresetItem("Alive", "Alive") };
+                if (target is SearchContextArgumentToken)
+                    return new[] { new PresetItem(SearchContextItemAliases.EntireDatabase, "Database"), new PresetItem(SearchContextItemAliases.CurrentFolder, "Folder") };
+                if (target is DocumentStateArgumentToken)
+                    return new[] { new PresetItem(UserStateId, "Approved") };
                 return target is TypeArgumentToken
                     ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") }
                     : new IPresetItem[0];
@@ -33,6 +41,8 @@ namespace Welletec.Pilot.Tests
                 return nextTokens;
             }
         }
+
+        private const string UserStateId = "5b1c5d9e-8d0a-4c39-9d4e-3f2b7e6a1c10";
 
         private static ISearchExpression Parse(string text, bool invariant = false)
         {
@@ -86,6 +96,24 @@ namespace Welletec.Pilot.Tests
             // A second ".." within the same range is not allowed; after a comma a new range is.
             Assert.False(Parse("→created 2020..2021..2022;").IsValid);
             Assert.True(Parse("→created 2020..2021, 2023..2024;").IsValid);
+        }
+
+        [Fact]
+        public void SavedObjectStateUserStateLevelAndContextAreRead()
+        {
+            // The object state as the plug-ins' smart folder writes it (by the state's name), a
+            // user state by its id, the object's level and the place to search in.
+            var expression = Parse("→contextentireDatabase →state Frozen →userstate " + UserStateId + "; →level 2; x", invariant: true);
+
+            Assert.True(expression.IsValid);
+            Assert.Equal("Frozen", expression.Tokens.OfType<StateArgumentToken>().Single().Id);
+            Assert.Equal("Approved", expression.Tokens.OfType<DocumentStateArgumentToken>().Single().Value);
+            Assert.Equal(2, expression.Tokens.OfType<LevelArgumentToken>().Single().ParsedLevel);
+            Assert.False(expression.Tokens.OfType<SearchContextArgumentToken>().Single().IsContextSearch);
+            Assert.Equal("x", expression.Tokens.OfType<SearchPhraseToken>().Single().Value);
+
+            // A level must be a whole number.
+            Assert.False(Parse("→level two;").IsValid);
         }
 
         [Fact]
