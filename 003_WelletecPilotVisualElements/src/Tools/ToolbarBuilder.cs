@@ -29,9 +29,10 @@ namespace Welletec.Pilot.VisualElements.Tools
         /// <summary>
         /// A separator is not put first, where it would separate nothing.
         /// </summary>
-        public void AddSeparator()
+        public IToolbarBuilder AddSeparator()
         {
             AddSeparator(_items.Count);
+            return this;
         }
 
         public void AddSeparator(int index)
