@@ -29,9 +29,10 @@ namespace Welletec.Pilot.VisualElements.Tools
         /// <summary>
         /// A separator is not put first, where it would separate nothing.
         /// </summary>
-        public void AddSeparator()
+        public IToolbarBuilder AddSeparator()
         {
             AddSeparator(_items.Count);
+            return this;
         }
 
         public void AddSeparator(int index)
@@ -206,6 +207,24 @@ namespace Welletec.Pilot.VisualElements.Tools
         public new IToolbarMenuButtonItemBuilder WithShowCaption(bool value)
         {
             base.WithShowCaption(value);
+            return this;
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithHint(object hint)
+        {
+            base.WithHint(hint);
+            return this;
+        }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth)
+        {
+            _item.CaptionMaxWidth = maxWidth;
+            return this;
+        }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionSuffix(string suffix)
+        {
+            _item.CaptionSuffix = suffix;
             return this;
         }
     }
