@@ -39,6 +39,8 @@ using Welletec.Pilot.Core.IPC;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Globalization;
 using Welletec.Pilot.Transport;
+using ShellClient = Welletec.Pilot.Client.PilotStorage.ShellClient;
+using ApplicationCultureInfo = Welletec.Pilot.Common.ApplicationCultureInfo;
 
 namespace Welletec.Pilot.Client
 {
@@ -400,7 +402,7 @@ namespace Welletec.Pilot.Client
                     if (CustomPilotUriHandler.IsHttpUriCommand(args))
                     {
                         ShellClient.Request<CommandInvokeData, CommandInvokeResult>(
-                                new CommandInvokeData { CommandId = CommandIds.ShowDocument, ExtraArgs = args[1].GetParamFromHttpUri() },
+                                new CommandInvokeData { CommandId = CommandIds.ShowDocument, ExtraArgs = CustomPilotUriHandler.GetParamFromHttpUri(args[1]) },
                                 pipeName
                         );
 
@@ -638,7 +640,7 @@ namespace Welletec.Pilot.Client
         /// </summary>
         public static NavigationTarget PilotUriStringToNewNavigationTarget(string pilotUriString)
         {
-            var keyValue = pilotUriString.GetHttpUriKeyValue();
+            var keyValue = CustomPilotUriHandler.GetHttpUriKeyValue(pilotUriString);
 
             if (!keyValue.Any())
             {
@@ -652,7 +654,7 @@ namespace Welletec.Pilot.Client
 
         public static NavigationTarget HttpStringToNavigationTarget(string httpUriString)
         {
-            var keyValues = httpUriString.GetHttpUriKeyValue();
+            var keyValues = CustomPilotUriHandler.GetHttpUriKeyValue(httpUriString);
 
             // Same rule as the URL-like form: a link with no parameters opens the new-documents
             // explorer.
@@ -755,7 +757,7 @@ namespace Welletec.Pilot.Client
             var localCachePath = GetLocalCachePath();
             LayoutSerializer.
                 SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(this, localCachePath), new ClientKnownTypeProvider(),
-                    Common.SpecialDirectoryProvider.ProductName));
+                    SpecialDirectoryProvider.ProductName));
         }
 
         private void ClientExceptionHandlerOnRequestAuth(object sender, EventArgs e)

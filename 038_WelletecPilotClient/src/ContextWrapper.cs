@@ -109,7 +109,7 @@ namespace Welletec.Pilot.Client
             if (!Directory.Exists(_localCachePath))
             {
                 Logger.Info("direct is exist");
-                _localCachePath.CreateDirectory(true);
+                DirectoryHelper.CreateDirectory(_localCachePath, true);
                 Logger.Info("direct created");
                 
             }
@@ -171,7 +171,7 @@ namespace Welletec.Pilot.Client
                     RegisterDataProviderListener(lockNotificator);
 
                     _changeProcessor = new SdkChangeProcessor(extensionsService, _context.FileStorage, dispatcher);
-                    var priorityQueue = new VirtualFileSystem.PrioritizedQueue(exInvoker, new VirtualFileSystem.Utils.VirtualDriveThreadProfiler());
+                    var priorityQueue = new VirtualFileSystem.PrioritizedQueue(exInvoker, new ProjectFiles.VirtualDriveThreadProfiler());
                     var dispatcherAdapter = new VirtualFileSystem.Utils.ContextThreadDispatcherAdapter(priorityQueue);
 
                     var repository = new ProjectionsRepository.ProjectionsRepository(

@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Themes;
 
 namespace Welletec.Pilot.Client
 {
@@ -16,5 +17,19 @@ namespace Welletec.Pilot.Client
         bool ShowNotifications { get; set; }
 
         string AutoimportDirectory { get; set; }
+
+        ThemeNames Theme { get; set; }
+
+        KeyGestureSchemeNames KeySchemeForSendMessage { get; set; }
+
+        bool DisplayStampsByDefault { get; set; }
+
+        /// <summary>
+        /// The folder the client's XPS and PDF printers write to; empty means the common printer
+        /// folder.
+        /// </summary>
+        string PrinterOutputFolder { get; set; }
+
+        string PilotPdfPrinterName { get; set; }
     }
 }

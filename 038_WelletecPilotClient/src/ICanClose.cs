@@ -9,5 +9,10 @@ namespace Welletec.Pilot.Client
     public interface ICanClose
     {
         bool CanClose(Action bringIntoView);
+
+        /// <summary>
+        /// Drops what the content shows; isClose is set when its tab closes for good.
+        /// </summary>
+        void Clear(bool isClose = false);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using Welletec.Pilot.Client.Xps.MultiSelect;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK;
@@ -17,5 +18,10 @@ namespace Welletec.Pilot.Client
         Task<IReadOnlyList<string>> SaveFileAsync(IDocumentObject obj, SavableFile savableFile, Stream fileStream, string destinationFolder, FileSaverOptions options);
 
         Task<MemoryStream> SaveXpsFileAsync(IDocumentObject obj, INFile file, Stream inputStream, bool contentOnly, GraphicLayerOption layerOption = GraphicLayerOption.Mixed);
+
+        /// <summary>
+        /// As SaveXpsFileAsync, with the parts taken from the given loader.
+        /// </summary>
+        Task<MemoryStream> GetXpsFileAsync(IDocumentObject obj, INFile nFile, IXpsPartDownloader loader, Stream fileStream, bool contentOnly, GraphicLayerOption layerOption = GraphicLayerOption.Mixed);
     }
 }

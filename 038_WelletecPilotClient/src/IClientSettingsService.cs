@@ -27,5 +27,12 @@ namespace Welletec.Pilot.Client
         ///     Параметр отображения сообщений клиента
         /// </summary>
         bool ShowNotifications { get; set; }
+
+        bool CompressTraffic { get; set; }
+
+        /// <summary>
+        /// The folder of the local cache in use.
+        /// </summary>
+        string GetCurrentCachePath();
     }
 }

@@ -5,7 +5,7 @@ namespace Welletec.Pilot.Client
     /// <summary>
     /// The title of a tab of the tab host, which the view model shown in it changes.
     /// </summary>
-    public interface ITabTitleChangeProvider : ITitleChangeProvider
+    public interface ITabTitleChangeProvider : ITitleChangeProvider, ITab
     {
     }
 }

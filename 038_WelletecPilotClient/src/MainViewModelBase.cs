@@ -21,7 +21,6 @@ using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using log4net;
 using System.Threading;
-using IClientSettingsService = Welletec.Pilot.ClientCore.IClientSettingsService;
 using IConnectionListener = Welletec.Pilot.LocalStorage.IConnectionListener;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using LicenseExternalData = Welletec.Pilot.DataClasses.LicenseExternalData;

@@ -184,14 +184,14 @@ namespace Welletec.Pilot.Client
                 {
                     // These calls block on async work. Callers on a thread with a synchronization
                     // context can deadlock here.
-                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.Memorize).GetAwaiter().GetResult();
+                    AccessRightsHelper.ImproveAccessRightsAsync(modifier, backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.Memorize).GetAwaiter().GetResult();
                 }
 
                 // Read is only granted to org units of kind Position. Units missing from the map
                 // get no Read grant.
                 if (organisationUnits.TryGetValue(signer.PositionId, out var unit) && !accessLevel.HasFlag(AccessLevel.View) && unit.Kind == OrgUnitKind.Position)
                 {
-                    modifier.ImproveAccessRightsAsync(backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.View).GetAwaiter().GetResult();
+                    AccessRightsHelper.ImproveAccessRightsAsync(modifier, backend, new[] { systemObject.Id }, signer.PositionId, AccessLevel.View).GetAwaiter().GetResult();
                 }
             }
 

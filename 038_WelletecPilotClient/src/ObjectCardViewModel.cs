@@ -10,6 +10,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
 using Welletec.Pilot.ClientCore.ObjectCard.Tools;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PluginLoader;
 using Welletec.Pilot.PluginLoader.ClientHost.ObjectCard;

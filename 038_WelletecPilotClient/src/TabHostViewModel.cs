@@ -8,6 +8,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Tools;
+using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.ProjectionsRepository;

@@ -3,6 +3,7 @@ using System.Windows.Media;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.TasksNext;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ClientCore.ObjectCard.UserState;
 using Welletec.Pilot.ProjectionsRepository;
 

@@ -72,5 +72,16 @@ namespace Welletec.Pilot.Core
         {
             return text != null && text.Any(char.IsWhiteSpace);
         }
+
+        /// <summary>
+        /// The text cut to its first maxLength characters; shorter text and null are returned as
+        /// they are.
+        /// </summary>
+        public static string LimitCharacters(this string text, int maxLength)
+        {
+            if (text == null || text.Length <= maxLength)
+                return text;
+            return text.Substring(0, maxLength);
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// Copies the whole source (from its start when it can seek) to the target's current
         /// position.
         /// </summary>
-        public static void CopyStream(Stream source, Stream target)
+        public static void CopyStream(this Stream source, Stream target)
         {
             var position = source.CanSeek ? source.Position : 0;
             if (source.CanSeek)

@@ -7,7 +7,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost.ObjectCard
     /// Writes attribute values into the object card context and notifies listeners with each name
     /// and value.
     /// </summary>
-    public class PluginAttributeModifier : IAttributeModifier
+    public class PluginAttributeModifier : IAttributeModifier, IDisposable
     {
         private readonly ObjectCardContext _context;
 

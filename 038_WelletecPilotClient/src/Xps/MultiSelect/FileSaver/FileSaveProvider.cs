@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements.Controls;
@@ -13,9 +15,10 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 {
     /// <summary>
     /// Saves the selected documents to disk: as images, page by page, through the image saver, or
-    /// as their files through the client file saver.
+    /// as their files through the client file saver, which also gives a document's XPS with its
+    /// annotations, graphic layer and signatures merged in.
     /// </summary>
-    public class FileSaveProvider : IFileSaveProvider
+    public class FileSaveProvider : IFileSaveProvider, IXpsFileContentProvider
     {
         private readonly IContextWrapper _context;
         private readonly IExceptionListener _exceptionListener;
@@ -72,6 +75,11 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             }
 
             return result;
+        }
+
+        public async Task<Stream> GetXpsFileAsync(IDocumentObject obj, INFile file, IXpsPartDownloader loader, Stream fileStream)
+        {
+            return await _clientFileSaver.GetXpsFileAsync(obj, file, loader, fileStream, false);
         }
     }
 }
