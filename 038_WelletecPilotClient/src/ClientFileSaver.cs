@@ -29,6 +29,7 @@ using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
 using log4net;
+using SearchKind = Welletec.Pilot.DataClasses.SearchKind;
 
 namespace Welletec.Pilot.Client
 {

@@ -87,7 +87,7 @@ namespace Welletec.Pilot.Client
         }
 
         public void BuildContext(ConnectionCredentials credentials, IExceptionListener exInvoker, ConnectionListener connectionListener,
-            IContextThreadDispatcher dispatcher, IDatabaseListener databaseListener, ILicenseInfoListener licenseInfoListener, ITrayController trayController,
+            IContextThreadDispatcher dispatcher, IDatabaseListener databaseListener, LocalStorage.ILicenseInfoListener licenseInfoListener, ITrayController trayController,
             ClientFeatures clientFeatures, IEventAggregator eventAggregator, IExtensionsService extensionsService, IDialogService dialogService, string localCachePath,
             Action onBuildCompleted, IChunkSizeStrategy chunkSizeStrategy, Connection.IConnectionSettingsStore connectionSettingsStore, ILocalCacheCleaner localCacheCleaner,
             bool compressTraffic)

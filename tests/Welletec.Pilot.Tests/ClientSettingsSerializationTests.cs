@@ -149,5 +149,25 @@ namespace Welletec.Pilot.Tests
             SettingsSerializer.Current.Restore(restored);
             Assert.Equal(("a;b", null), (restored.Nodes, restored.Grid));
         }
+
+        [Fact]
+        public void The_tab_hosts_open_tabs_come_back_in_their_order_and_none_are_restored_where_none_were_saved()
+        {
+            var fresh = new Welletec.Pilot.Client.TabState();
+            SettingsSerializer.Current.Restore(fresh);
+            Assert.Empty(fresh.TabsList.Tabs);
+
+            var extensionId = Guid.NewGuid();
+            var saved = new Welletec.Pilot.Client.TabState();
+            saved.TabsList.Tabs.Add(new TabS { TabType = TabType.Document, Selection = GuidListS.FromList(new List<Guid> { Guid.NewGuid() }) });
+            saved.TabsList.Tabs.Add(new TabS { TabType = TabType.Extension, Selection = GuidListS.FromList(new List<Guid> { extensionId }), Tag = "model", Title = "BIM", IsActive = true });
+            SettingsSerializer.Current.Save(saved);
+
+            var restored = new Welletec.Pilot.Client.TabState();
+            SettingsSerializer.Current.Restore(restored);
+            Assert.Equal(new[] { TabType.Document, TabType.Extension }, restored.TabsList.Tabs.ConvertAll(t => t.TabType));
+            var extensionTab = restored.TabsList.Tabs[1];
+            Assert.Equal((extensionId, "model", "BIM", true), (extensionTab.Selection.List[0], extensionTab.Tag, extensionTab.Title, extensionTab.IsActive));
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements.Controls;
