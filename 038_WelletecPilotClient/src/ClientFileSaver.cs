@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.Controls.Dialogs;
-using Welletec.Pilot.Core;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
