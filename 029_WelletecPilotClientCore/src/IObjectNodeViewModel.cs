@@ -9,7 +9,7 @@ namespace Welletec.Pilot.ClientCore
     /// <summary>
     /// A tree or list node that shows one storage object: the object itself, its id (a shortcut's
     /// RealId is the id of the object it points at), its type, the current person's access to it
-    /// and the values the lists show in their columns.
+    /// (and whether it is secret) and the values the lists show in their columns.
     /// </summary>
     public interface IObjectNodeViewModel : INodeViewModel
     {
@@ -26,5 +26,6 @@ namespace Welletec.Pilot.ClientCore
         DateTime? DeleteDate { get; }
         string DeleteUserName { get; }
         bool IsReadOnly { get; }
+        bool IsSecret { get; }
     }
 }

@@ -700,7 +700,7 @@ namespace Welletec.Pilot.Client
                 string message = string.Format(Welletec.Pilot.Client.Properties.Resources.ShellExtensionsInvalidVersionMessageFormat, client, se);
                 string solution = string.Format(Welletec.Pilot.Client.Properties.Resources.ShellExtensionsInvalidVersionSolutionMessage, client);
 
-                Dispatcher.RunAsync(() => dialogService.ShowError(message: message, title: Welletec.Pilot.Client.Properties.Resources.ShellExtensionsInvalidVersionProcessName, additionalInfo: solution), DispatcherPriority.Normal);
+                Dispatcher.RunAsync(() => dialogService.ShowError(message: message, processName: Welletec.Pilot.Client.Properties.Resources.ShellExtensionsInvalidVersionProcessName, additionalContent: solution), DispatcherPriority.Normal);
                     
             }
             else

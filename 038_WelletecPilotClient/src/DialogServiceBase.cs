@@ -122,6 +122,21 @@ namespace Welletec.Pilot.Client
             });
         }
 
+        public void ShowWarning(string message, string processName = null, object additionalContent = null)
+        {
+            OnUiThread(() =>
+            {
+                var entry = GetApplicationAssembly();
+                var view = new ExceptionDialog
+                {
+                    DataContext = new ExceptionDialogViewModelBuilder(entry)
+                        .Error(message, processName, ExceptionLevel.Warning, LoadApplicationIcon(entry), additionalContent),
+                    Owner = LayoutHelper.GetOwnerWindow()
+                };
+                view.ShowDialog();
+            });
+        }
+
         /// <summary>
         /// A warning in a window of its own; onClose runs when it closes.
         /// </summary>

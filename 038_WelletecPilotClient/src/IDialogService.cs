@@ -18,9 +18,10 @@ namespace Welletec.Pilot.Client
 {
     /// <summary>
     /// The client's dialogs, message boxes and UI-thread calls, as the client's view models and
-    /// services call them. DialogService implements it.
+    /// services call them (the signature-request picker the signature factory asks for among them).
+    /// DialogService implements it.
     /// </summary>
-    public interface IDialogService
+    public interface IDialogService : IOrganisationUnitDialogPicker
     {
         IContextThreadDispatcher UiThreadDispatcher { get; }
 
@@ -37,6 +38,7 @@ namespace Welletec.Pilot.Client
 
         void ShowInfo(string title, string message);
         void ShowError(string message, string processName = null, object additionalContent = null);
+        void ShowWarning(string message, string processName = null, object additionalContent = null);
         void ShowStandaloneWarning(string message, string contextName, object additionalContent, Action onClose);
         void ShowServerError(string message);
         void ShowException(string processName, Exception exception);
@@ -66,6 +68,8 @@ namespace Welletec.Pilot.Client
 
         void ShowObjectPropertiesDialog(IObject obj, bool showDocumentPreview);
         void ShowObjectPropertiesDialog(IObject obj, ISelectNode nodeSelector, bool showDocumentPreview);
+        void ShowCreateSmartFolderDialog(Guid parentId, IContextWrapper context, ISelectNode nodeSelector);
+        IEnumerable<int> ShowOrganisationUnitsPickerDialog(IProjectionsRepository repository, Welletec.Pilot.VisualElements.Dialogs.PositionDialogOption positionOptions);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(string caption, string okButtonText, Guid? parentId = null);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, Guid? parentId = null);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, bool returnSourceObjectsForShortcuts, Guid? parentId = null);

@@ -37,6 +37,7 @@ using Welletec.Pilot.VisualElements.Tools.Commands;
 using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using Unity.Resolution;
+using PilotDialogService = Welletec.Pilot.Client.Extensions.PilotDialogService;
 
 namespace Welletec.Pilot.Client
 {

@@ -11,5 +11,9 @@ namespace Pri.LongPath
         public static string GetFileNameWithoutExtension(string path) => System.IO.Path.GetFileNameWithoutExtension(path);
 
         public static string ChangeExtension(string path, string extension) => System.IO.Path.ChangeExtension(path, extension);
+
+        public static string GetExtension(string path) => System.IO.Path.GetExtension(path);
+
+        public static string GetRandomFileName() => System.IO.Path.GetRandomFileName();
     }
 }

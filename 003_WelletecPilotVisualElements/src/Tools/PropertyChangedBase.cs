@@ -20,10 +20,16 @@ namespace Welletec.Pilot.VisualElements.Tools
         public event System.EventHandler<bool?> CloseViewRequested;
 
         /// <summary>
+        /// The result the view model last asked its view to close with (null: not asked, or none).
+        /// </summary>
+        public bool? CloseResult { get; private set; }
+
+        /// <summary>
         /// Asks the view that shows this view model to close with the given result.
         /// </summary>
         protected void CloseView(bool? result = null)
         {
+            CloseResult = result;
             CloseViewRequested?.Invoke(this, result);
         }
     }

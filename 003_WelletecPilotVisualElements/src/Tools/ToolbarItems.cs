@@ -85,6 +85,22 @@ namespace Welletec.Pilot.VisualElements.Tools
         public event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested;
 
         /// <summary>
+        /// The item builds itself too (as the chats toolbar sets it up): the header and icon set,
+        /// the item returned.
+        /// </summary>
+        public ToolbarMenuButtonItem WithHeader(object header)
+        {
+            Header = header;
+            return this;
+        }
+
+        public ToolbarMenuButtonItem WithIcon(ImageSource icon)
+        {
+            Icon = icon;
+            return this;
+        }
+
+        /// <summary>
         /// Called by the view as the submenu opens: empties it and lets the subscribers fill it.
         /// </summary>
         public void RequestSubmenu()
@@ -185,6 +201,36 @@ namespace Welletec.Pilot.VisualElements.Tools
         public void SetTotalCount(int totalCount)
         {
             TotalCount = totalCount;
+        }
+    }
+
+    /// <summary>
+    /// A toolbar item that shows content (its header, such as the selected chat's title) rather
+    /// than a command; it builds itself, as the menu button does.
+    /// </summary>
+    public class ToolbarContentItem : PropertyChangedBase, IToolbarContentItem
+    {
+        private object _header;
+
+        public ToolbarContentItem(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public bool IsEnabled => true;
+
+        public object Header
+        {
+            get { return _header; }
+            set { Set(ref _header, value); }
+        }
+
+        public ToolbarContentItem WithHeader(object header)
+        {
+            Header = header;
+            return this;
         }
     }
 }

@@ -23,6 +23,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Menu;
 using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.VisualElements.Dialogs;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Annotations;
 using Welletec.Pilot.XpsRender.Signatures;

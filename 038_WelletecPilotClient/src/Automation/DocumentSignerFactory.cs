@@ -46,7 +46,7 @@ namespace Welletec.Pilot.Client.Automation
             {
                 progressViewModel = new ProgressViewModel(documentsCount);
                 // BeginInvoke does not wait, so signing may begin before the dialog is visible.
-                _dispatcher.BeginInvoke(() => _dialogService.ShowStandaloneDialog(progressViewModel, Welletec.Pilot.VisualElements.Dialogs.DialogOptions.FixedSizeDialogOptions));
+                _dispatcher.BeginInvoke(() => _dialogService.ShowStandaloneDialog(progressViewModel, Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions.FixedSizeDialogOptions));
                 // Progress updates from the signing thread are queued onto the dispatcher through
                 // this listener.
                 progressListener = new DispatchingProgressListener(progressViewModel, _dispatcher);

@@ -58,7 +58,7 @@ namespace Welletec.Pilot.Client.Automation
 
                         // This returns without raising the token here; the token is passed to the
                         // dialog view model.
-                        _dialogService.ShowStandaloneDialog(viewModel, Welletec.Pilot.VisualElements.Dialogs.DialogOptions.FixedSizeDialogOptions);
+                        _dialogService.ShowStandaloneDialog(viewModel, Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions.FixedSizeDialogOptions);
                         return;
                     }
                 }

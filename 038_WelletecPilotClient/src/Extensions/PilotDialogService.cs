@@ -10,6 +10,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Themes;
 using Welletec.Pilot.VisualElements.Dialogs;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Hardcodet.Wpf.TaskbarNotification;
 
 namespace Welletec.Pilot.Client.Extensions

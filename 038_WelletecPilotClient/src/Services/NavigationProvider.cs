@@ -28,6 +28,7 @@ using PluginNavTargetType = Welletec.Pilot.SDK.Data.NavTargetType;
 using INavigationRequestHandler = Welletec.Pilot.SDK.INavigationRequestHandler;
 using Raw = Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Dialogs;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 
 namespace Welletec.Pilot.Client.Services

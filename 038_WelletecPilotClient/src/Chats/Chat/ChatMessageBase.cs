@@ -12,6 +12,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls.Markdown;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using static MoreLinq.Extensions.BatchExtension;
 
 namespace Welletec.Pilot.Client.Chats.Chat
 {

@@ -18,6 +18,7 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Toolbars;
 using Microsoft.Practices.Prism.Commands;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.Client.Dialogs.ChatForObject
 {

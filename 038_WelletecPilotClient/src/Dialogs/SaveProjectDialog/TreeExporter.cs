@@ -19,6 +19,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Dialogs;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Pri.LongPath;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 using INodeSortingService = Welletec.Pilot.ProjectionsRepository.INodeSortingService;
@@ -97,7 +98,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
             list.Sort(comparer);
             foreach (var childObject in list)
             {
-                var document = new DocumentObject(childObject, isAssociations: true);
+                var document = new DocumentObject(childObject, isActual: true);
 
                 // Checked once per child before any work on it, so cancelling from the error
                 // dialog stops the export at the next object rather than mid-save.
@@ -138,7 +139,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 
         private async Task<IEnumerable<IObject>> LoadObjectsAsync(IEnumerable<Guid> ids)
         {
-            IObjectsLoader loader = new AsyncObjectLoader(
+            IAsyncObjectLoader loader = new AsyncObjectLoader(
                                         new SimultaneousLoader(
                                                 new ObjectsLoader(_repository, _connectionListener,   _dialogService.UiThreadDispatcher,OperationPriority.Low)));
             var children = (await loader.LoadAsync(ids)).ToList();

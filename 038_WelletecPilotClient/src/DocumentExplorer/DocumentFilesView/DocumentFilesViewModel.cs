@@ -182,7 +182,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
                 return;
 
             var vmReasonDialog = new NewVersionReasonViewModel(_storageItem.Title, NewVersionReasonViewModel.TitleType.Publish);
-            var result = _dialogService.ShowDialog(vmReasonDialog, VisualElements.Dialogs.DialogOptions.FixedSizeDialogOptions);
+            var result = _dialogService.ShowDialog(vmReasonDialog, Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions.FixedSizeDialogOptions);
             // A declined dialog stops here, before anything is mounted.
             if (result == false)
                 return;

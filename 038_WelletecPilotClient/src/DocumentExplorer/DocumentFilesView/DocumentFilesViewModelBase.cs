@@ -698,7 +698,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
                 }
                 catch (FileNotFoundException exception)
                 {
-                    _viewModelContext.DialogService.ShowError(string.Format(Resources.FileNotFoundException, exception.FileName), additional: Resources.FileNotFoundExceptionAdditional);
+                    _viewModelContext.DialogService.ShowError(string.Format(Resources.FileNotFoundException, exception.FileName), additionalContent: Resources.FileNotFoundExceptionAdditional);
                 }
             }
             return result;

@@ -10,6 +10,7 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Dialogs;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 
 namespace Welletec.Pilot.Client.Xps.Labels

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities
     /// </summary>
     public class Project : ExportObjectGost
     {
-        public Project(IDocumentObject storageObject, ExportContext exportContext, string locationPath, string locationName) : base(storageObject, exportContext)
+        public Project(IDocumentObject storageObject, ExportContext exportContext, string locationPath, string locationName) : base(storageObject, exportContext, null)
         {
             _locationPath = locationPath;
             _locationName = locationName;
