@@ -8,6 +8,6 @@ namespace Pri.LongPath
     {
         public static bool Exists(string path) => System.IO.Directory.Exists(path);
 
-        public static DirectoryInfo CreateDirectory(string path) => System.IO.Directory.CreateDirectory(path);
+        public static System.IO.DirectoryInfo CreateDirectory(string path) => System.IO.Directory.CreateDirectory(path);
     }
 }

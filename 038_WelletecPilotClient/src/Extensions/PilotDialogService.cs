@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.PluginLoader.ClientHost;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.PluginObjects;
@@ -11,6 +12,7 @@ using Welletec.Pilot.Theme;
 using Welletec.Pilot.Themes;
 using Welletec.Pilot.VisualElements.Dialogs;
 using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
+using WindowStyle = Welletec.Pilot.Controls.Dialogs.DialogService.WindowStyle;
 using Hardcodet.Wpf.TaskbarNotification;
 
 namespace Welletec.Pilot.Client.Extensions
