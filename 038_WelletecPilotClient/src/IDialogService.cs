@@ -21,7 +21,7 @@ namespace Welletec.Pilot.Client
     /// services call them (the signature-request picker the signature factory asks for among them).
     /// DialogService implements it.
     /// </summary>
-    public interface IDialogService : IOrganisationUnitDialogPicker
+    public partial interface IDialogService : IOrganisationUnitDialogPicker
     {
         IContextThreadDispatcher UiThreadDispatcher { get; }
 
@@ -54,6 +54,8 @@ namespace Welletec.Pilot.Client
 
         bool? ShowOpenDirectoryDialog(string description, string currentDir, out string directory);
         bool? ShowOpenFileDialog(string title, string filter, bool mutiselect, string initialDirectory, out List<string> filePaths);
+        List<string> ShowSelectSourceFileDialog(Welletec.Pilot.VirtualFileSystem.IPilotStorage storage, string title, bool allowMultiselect, string settingsSerializationId, string initialDirectory, string filter = null, bool virtualDriveOnly = true);
+        string ShowSelectSourceFolderDialog(Welletec.Pilot.VirtualFileSystem.IPilotStorage storage, string title, string settingsSerializationId, string initialDirectory = null);
         bool? ShowSaveFileDialog(string fileName, string directory, out string filePath, string filter, string title);
         void ShowAndSelectProjectFile(string pathToOpen);
         void OpenFolderInExplorer(string pathToOpen);
