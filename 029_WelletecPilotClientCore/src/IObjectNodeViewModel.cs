@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls;
 
@@ -27,5 +28,6 @@ namespace Welletec.Pilot.ClientCore
         string DeleteUserName { get; }
         bool IsReadOnly { get; }
         bool IsSecret { get; }
+        SynchronizationState SynchronizationState { get; }
     }
 }

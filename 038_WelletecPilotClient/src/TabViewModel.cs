@@ -38,6 +38,7 @@ using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using Unity.Resolution;
 using PilotDialogService = Welletec.Pilot.Client.Extensions.PilotDialogService;
+using IClientDialogsService = Welletec.Pilot.Client.Services.IClientDialogsService;
 
 namespace Welletec.Pilot.Client
 {

@@ -30,6 +30,8 @@ using Raw = Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Dialogs;
 using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
+using static Welletec.Pilot.Core.AccessCalculator;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 
 namespace Welletec.Pilot.Client.Services
 {
