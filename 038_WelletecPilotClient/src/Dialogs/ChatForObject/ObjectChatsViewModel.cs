@@ -330,7 +330,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
         /// </summary>
         private void OnConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            if (e.State != ConnectionState.Connected)
+            if (e.State != ConnectionState.Online)
             {
                 return;
             }

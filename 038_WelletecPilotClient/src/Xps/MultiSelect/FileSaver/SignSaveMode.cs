@@ -9,6 +9,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
         SaveAsSeparateFiles = 1,
         MergeIntoSingleFile = 2,
         // Named by the desktop client (038).
-        WithAttachedGostSign = 3
+        WithAttachedGostSign = 3,
+        Update = 4
     }
 }
