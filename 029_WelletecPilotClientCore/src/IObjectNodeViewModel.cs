@@ -11,7 +11,7 @@ namespace Welletec.Pilot.ClientCore
     /// RealId is the id of the object it points at), its type, the current person's access to it
     /// and the values the lists show in their columns.
     /// </summary>
-    public interface IObjectNodeViewModel : INodeViewModel
+    public interface IObjectNodeViewModel : INodeViewModel, INavigationAwareNode<Guid>, Welletec.Pilot.Client.Common.ISynchronizationStateModel
     {
         IObject StorageItem { get; }
         Guid Id { get; }

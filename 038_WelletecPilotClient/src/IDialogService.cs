@@ -66,6 +66,7 @@ namespace Welletec.Pilot.Client
 
         void ShowObjectPropertiesDialog(IObject obj, bool showDocumentPreview);
         void ShowObjectPropertiesDialog(IObject obj, ISelectNode nodeSelector, bool showDocumentPreview);
+        void ShowCreateSmartFolderDialog(Guid parentId, IContextWrapper context, ISelectNode nodeSelector);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(string caption, string okButtonText, Guid? parentId = null);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, Guid? parentId = null);
         IEnumerable<INodeViewModel> ShowObjectsExplorerDialog(Func<IEnumerable<IObject>, Task<Tuple<bool, string>>> canOkFunc, string okButtonText, DialogOptions options, bool returnSourceObjectsForShortcuts, Guid? parentId = null);

@@ -11,12 +11,17 @@ namespace Welletec.Pilot.VisualElements.Tools
         event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested;
 
         /// <summary>
-        /// Header and icon keep the menu builder, so the submenu can be asked for after them.
+        /// Header, icon, enabled state and hint keep the menu builder, so the submenu can be asked
+        /// for after them.
         /// </summary>
         new IToolbarMenuButtonItemBuilder WithHeader(object header);
 
         new IToolbarMenuButtonItemBuilder WithIcon(System.Windows.Media.ImageSource icon);
 
         new IToolbarMenuButtonItemBuilder WithShowCaption(bool value);
+
+        new IToolbarMenuButtonItemBuilder WithIsEnabled(bool value);
+
+        new IToolbarMenuButtonItemBuilder WithHint(object hint);
     }
 }

@@ -13,7 +13,10 @@ namespace Welletec.Pilot.VisualElements.Tools
     /// </summary>
     public interface IToolbarBuilder
     {
-        void AddSeparator();
+        /// <summary>
+        /// Returns the builder, so the fillers chain their groups.
+        /// </summary>
+        IToolbarBuilder AddSeparator();
 
         void AddSeparator(int index);
 

@@ -29,9 +29,10 @@ namespace Welletec.Pilot.VisualElements.Tools
         /// <summary>
         /// A separator is not put first, where it would separate nothing.
         /// </summary>
-        public void AddSeparator()
+        public IToolbarBuilder AddSeparator()
         {
             AddSeparator(_items.Count);
+            return this;
         }
 
         public void AddSeparator(int index)
@@ -206,6 +207,18 @@ namespace Welletec.Pilot.VisualElements.Tools
         public new IToolbarMenuButtonItemBuilder WithShowCaption(bool value)
         {
             base.WithShowCaption(value);
+            return this;
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithIsEnabled(bool value)
+        {
+            base.WithIsEnabled(value);
+            return this;
+        }
+
+        public new IToolbarMenuButtonItemBuilder WithHint(object hint)
+        {
+            base.WithHint(hint);
             return this;
         }
     }

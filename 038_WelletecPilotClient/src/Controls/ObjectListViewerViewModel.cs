@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Welletec.Pilot.Client.Controls.Navigation;
+using Welletec.Pilot.Client.Controls.Search;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Common;

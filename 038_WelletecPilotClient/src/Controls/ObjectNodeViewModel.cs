@@ -13,6 +13,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
 using Welletec.Pilot.ClientCore.ObjectCard.UserState;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.Client.Controls.NavigationTreeView;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;

@@ -36,6 +36,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
+using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
 using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
@@ -497,7 +498,7 @@ namespace Welletec.Pilot.Client.Controls
             // A null or empty property name means all properties changed; with a sort change, the
             // rows may be reordered or recreated, so the selection is captured now and re-applied
             // after the view refreshes.
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(NodeViewModel.SortState))
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == nameof(ObjectNodeViewModel.SortState))
             {
                 var idToSelect = (SelectedItem as INavigationAwareNode<Guid>)?.NavigationId;
 

@@ -12,6 +12,7 @@ using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Controls.Tools;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.Extensions;
+using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Client.TasksNext.Templates;
@@ -966,7 +967,7 @@ namespace Welletec.Pilot.Client.Controls
 
         public bool IsTypeVisible(INType type)
         {
-            return type != null && _viewProperties.TypeFilter.IsVisible(type);
+            return type != null && _viewProperties.TypeFilter.Matches(type.Id);
         }
 
         public bool IsSmartFolder(INodeViewModel[] selectedNodes)

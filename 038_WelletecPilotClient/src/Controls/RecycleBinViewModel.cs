@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Client.Controls
         {
             if (ShowChildren)
             {
-                RestartSearch(searchRequest, restartSearchDefinitionRestart: false);
+                RestartSearch(searchRequest, startNewSearch: false);
                 return;
             }
 

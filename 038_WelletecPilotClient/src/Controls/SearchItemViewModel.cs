@@ -32,10 +32,10 @@ namespace Welletec.Pilot.Client.Controls
         protected readonly INodeSortingService _nodeSortingService;
         protected readonly Dictionary<string, string> _searchFieldSortNames = new Dictionary<string, string>
         {
-            {nameof(NodeViewModel.Created), "DObject.Created"},
-            {nameof(NodeViewModel.Author), "DObject.CreatorId"},
-            {nameof(NodeViewModel.DeleteDate), "DObject.Created"},
-            {nameof(NodeViewModel.DeleteUserName), "DObject.Created"}
+            {nameof(IObjectNodeViewModel.Created), "DObject.Created"},
+            {nameof(IObjectNodeViewModel.Author), "DObject.CreatorId"},
+            {nameof(IObjectNodeViewModel.DeleteDate), "DObject.Created"},
+            {nameof(IObjectNodeViewModel.DeleteUserName), "DObject.Created"}
         };
         protected Tuple<long?,short?> _searchVersionToShow;
         protected bool _isBarcodeSearch;
@@ -216,7 +216,7 @@ namespace Welletec.Pilot.Client.Controls
 
             if (IsSearchRefreshable)
                 foreach (var obj in children.Where(d => deleted.Contains(d.StorageItem.Id)).ToList())
-                    _children.Remove(obj);
+                    _children.Remove((NodeViewModel)obj);
 
             if (toLoad.Count > 0)
                 _childrenLoader.LoadChildren(toLoad);

@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Client.Controls
             Guid searchContextObjectId, 
             string title = null, 
             IObjectsViewNavigationProvider navigationProvider = null)
-            : base(viewModelContext, nodeFactory, behaviorFactory, new NodeViewModelComparer(new SortStateS(nameof(Created), ListSortDirection.Ascending), true), viewProperties, nodeSortingService)
+            : base(viewModelContext, nodeFactory, behaviorFactory, new NodeViewModelComparer(new SortStateS(nameof(IObjectNodeViewModel.Created), ListSortDirection.Ascending), true), viewProperties, nodeSortingService)
         {
             _searchContextObjectId = searchContextObjectId;
             _title = title;

@@ -9,6 +9,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Search;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme;
@@ -25,6 +26,7 @@ using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Signature;
+using SearchKind = Welletec.Pilot.DataClasses.SearchKind;
 
 namespace Welletec.Pilot.Client.Controls
 {
@@ -32,7 +34,7 @@ namespace Welletec.Pilot.Client.Controls
     /// Saved-search folder: its children are the results of the query stored on the backing object,
     /// re-run whenever the folder is expanded.
     /// </summary>
-    public class SmartFolderViewModel : SearchItemViewModel, IObjectNodeViewModel
+    public class SmartFolderViewModel : SearchItemViewModel, IObjectNodeViewModel, IObjectsListener
     {
         private readonly IObject _storageItem;
         private AccessLevel? _accessLevel;
@@ -175,11 +177,11 @@ namespace Welletec.Pilot.Client.Controls
                 isContextSearch: true,
                 sortCriteria: searchRequest.SortCriteria);
 
-            // The localized form is passed with restartSearch false, so the search box text
+            // The localized form is passed with executeSearch false, so the search box text
             // matches the running query without starting it again.
             var localizedExpression = context.ToLocalizedExpression(searchStr, factory);
 
-            this.Search(localizedExpression, restartSearch: false);
+            this.Search(localizedExpression, executeSearch: false);
         }
 
         protected override DSearchDefinition GetSearchDefinition(string searchString,
@@ -250,7 +252,7 @@ namespace Welletec.Pilot.Client.Controls
             InvalidateProperties();
             if (ShowChildren)
             {
-                RestartSearch(SearchRequest.Empty, restartSearchDefinitionRestart: false);
+                RestartSearch(SearchRequest.Empty, startNewSearch: false);
             }
         }
 

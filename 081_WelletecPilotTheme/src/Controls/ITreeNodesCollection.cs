@@ -26,6 +26,13 @@ namespace Welletec.Pilot.Theme.Controls
         void Insert(int index, object item);
 
         int Add(object item);
+
+        /// <summary>
+        /// Removal by the nodes' owners (a node of another type is not found and nothing changes).
+        /// </summary>
+        void Remove(object item);
+
+        void Clear();
     }
 
     /// <summary>

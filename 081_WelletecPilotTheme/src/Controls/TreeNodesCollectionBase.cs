@@ -138,6 +138,8 @@ namespace Welletec.Pilot.Theme.Controls
 
         int ITreeNodesCollection<T>.Add(object item) => ((IList)this).Add(item);
 
+        void ITreeNodesCollection<T>.Remove(object item) => ((IList)this).Remove(item);
+
         void ICollection.CopyTo(Array array, int index)
         {
             ((ICollection)_innerList).CopyTo(array, index);

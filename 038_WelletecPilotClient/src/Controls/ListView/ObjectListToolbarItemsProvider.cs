@@ -23,6 +23,7 @@ using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK.Toolbar;
 using Welletec.Pilot.Client.TasksNext;
 using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
+using static Welletec.Pilot.BimViewer.Tools.StringExtensions;
 
 namespace Welletec.Pilot.Client.Controls.ListView
 {

@@ -87,7 +87,7 @@ namespace Welletec.Pilot.Client.Controls.NavigationTreeView
 
         public override System.Windows.Media.ImageSource Icon
         {
-            get { return Tools.TypeIconConverter.SmartFolderIcon; }
+            get { return Client.Tools.TypeIconConverter.SmartFolderIcon; }
         }
 
         public override bool IsNavigationTarget

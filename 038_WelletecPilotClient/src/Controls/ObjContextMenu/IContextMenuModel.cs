@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Client.Controls.ObjContextMenu
     /// What the objects' context menu reads from the view model it is built for: the selection,
     /// the commands its items run and the checks that decide which items are shown.
     /// </summary>
-    public interface IContextMenuModel
+    public interface IContextMenuModel : Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel
     {
         INodeViewModel[] SelectedNodes { get; }
         /// <summary>
@@ -21,9 +21,6 @@ namespace Welletec.Pilot.Client.Controls.ObjContextMenu
         /// </summary>
         bool IsSubItemsVisible { get; }
         ClientFeatures ClientFeatures { get; }
-        IProjectionsRepository Repository { get; }
-        IViewModelContext ViewModelContext { get; }
-        ITaskTemplatesProvider TaskTemplatesProvider { get; }
         IReportsProvider ReportsProvider { get; }
         OpenFileCommandContainer OpenFileCommandContainer { get; }
         /// <summary>
@@ -70,6 +67,7 @@ namespace Welletec.Pilot.Client.Controls.ObjContextMenu
         ICommand AttachToWorkflowCommand { get; }
         ICommand AttachToTemplateCommand { get; }
         ICommand RestoreToOriginalLocationCommand { get; }
+        bool CanRestoreToOriginalLocation();
         ICommand DiscardSentCommand { get; }
         ICommand RegisterCommand { get; }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
