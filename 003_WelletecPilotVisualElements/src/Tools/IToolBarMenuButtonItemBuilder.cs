@@ -11,8 +11,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested;
 
         /// <summary>
-        /// Header, icon, enabled state and hint keep the menu builder, so the submenu can be asked
-        /// for after them.
+        /// Header and icon keep the menu builder, so the submenu can be asked for after them.
         /// </summary>
         new IToolbarMenuButtonItemBuilder WithHeader(object header);
 
@@ -23,5 +22,9 @@ namespace Welletec.Pilot.VisualElements.Tools
         new IToolbarMenuButtonItemBuilder WithIsEnabled(bool value);
 
         new IToolbarMenuButtonItemBuilder WithHint(object hint);
+
+        IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth);
+
+        IToolbarMenuButtonItemBuilder WithCaptionSuffix(string suffix);
     }
 }

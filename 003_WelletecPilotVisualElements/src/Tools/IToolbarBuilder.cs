@@ -14,7 +14,7 @@ namespace Welletec.Pilot.VisualElements.Tools
     public interface IToolbarBuilder
     {
         /// <summary>
-        /// Returns the builder, so the fillers chain their groups.
+        /// Returns the builder, so the fillers can go on adding after it.
         /// </summary>
         IToolbarBuilder AddSeparator();
 

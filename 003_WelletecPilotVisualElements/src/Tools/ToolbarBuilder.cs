@@ -221,6 +221,18 @@ namespace Welletec.Pilot.VisualElements.Tools
             base.WithHint(hint);
             return this;
         }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth)
+        {
+            _item.CaptionMaxWidth = maxWidth;
+            return this;
+        }
+
+        public IToolbarMenuButtonItemBuilder WithCaptionSuffix(string suffix)
+        {
+            _item.CaptionSuffix = suffix;
+            return this;
+        }
     }
 
     public class ToolbarToggleButtonItemBuilder : ToolbarButtonItemBuilder, IToolbarToggleButtonItemBuilder
