@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.Controls.Dialogs;
+using static Welletec.Pilot.Core.ImmutableExtensions;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
@@ -28,6 +29,7 @@ using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
 using log4net;
+using SearchKind = Welletec.Pilot.DataClasses.SearchKind;
 
 namespace Welletec.Pilot.Client
 {
