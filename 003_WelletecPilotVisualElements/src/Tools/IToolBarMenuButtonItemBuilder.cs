@@ -19,6 +19,8 @@ namespace Welletec.Pilot.VisualElements.Tools
 
         new IToolbarMenuButtonItemBuilder WithShowCaption(bool value);
 
+        new IToolbarMenuButtonItemBuilder WithIsEnabled(bool value);
+
         new IToolbarMenuButtonItemBuilder WithHint(object hint);
 
         IToolbarMenuButtonItemBuilder WithCaptionMaxWidth(double maxWidth);

@@ -210,6 +210,12 @@ namespace Welletec.Pilot.VisualElements.Tools
             return this;
         }
 
+        public new IToolbarMenuButtonItemBuilder WithIsEnabled(bool value)
+        {
+            base.WithIsEnabled(value);
+            return this;
+        }
+
         public new IToolbarMenuButtonItemBuilder WithHint(object hint)
         {
             base.WithHint(hint);
