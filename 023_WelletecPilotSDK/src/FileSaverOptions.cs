@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 
 namespace Welletec.Pilot.SDK
 {
@@ -18,6 +19,10 @@ namespace Welletec.Pilot.SDK
         /// </summary>
         public (string Caption, string SearchString) SaveAnnotationsFromFilter { get; private set; }
         public GraphicLayerOption GraphicLayerOption { get; private set; }
+        /// <summary>
+        /// Whether and how the document's signatures are written beside it.
+        /// </summary>
+        public SignSaveMode SignSaveMode { get; private set; }
 
         public FileSaverOptions WithOverwrite(bool overwrite)
         {
@@ -46,6 +51,12 @@ namespace Welletec.Pilot.SDK
         public FileSaverOptions WithGraphicLayerOption(GraphicLayerOption graphicLayerOption)
         {
             GraphicLayerOption = graphicLayerOption;
+            return this;
+        }
+
+        public FileSaverOptions WithSignSaveMode(SignSaveMode signSaveMode)
+        {
+            SignSaveMode = signSaveMode;
             return this;
         }
     }

@@ -79,6 +79,12 @@ namespace Welletec.Pilot.Common
 
         public static bool IsTextLabelsFile(this string fileName) => IsNamed(fileName, TextLabelsFileName);
 
+        /// <summary>
+        /// A file whose content the barcode and labels merger writes into the document itself: the
+        /// barcode or the text labels.
+        /// </summary>
+        public static bool IsInjectingFile(this string fileName) => fileName.IsBarcodeFile() || fileName.IsTextLabelsFile();
+
         public static bool IsThumbnailAlike(this string fileName) => HasPrefix(fileName, ThumbnailFileName);
 
         /// <summary>

@@ -59,5 +59,21 @@ namespace Welletec.Pilot.Tests
             Assert.False(new AnnotationAccess(Make("annotation"), proxy).CanEditPlacement());
             Assert.False(new AnnotationAccess(Make("markups"), proxy).CanEditObject());
         }
+
+        private class NamedProxy : BaseAnnotationProxy
+        {
+            public override string GetUserName() => "ivanov";
+        }
+
+        [Fact]
+        public void Client_proxy_marks_users_by_initials_and_lets_authors_edit_older_annotations()
+        {
+            Assert.Equal("IIP", BaseAnnotationProxy.CalcUserMark("Ivanov  Ivan P."));
+            Assert.Equal(string.Empty, BaseAnnotationProxy.CalcUserMark(" "));
+
+            var proxy = new NamedProxy();
+            Assert.True(proxy.CanUserEdit(new System.Collections.ObjectModel.Collection<string> { "other", "ivanov" }));
+            Assert.False(proxy.CanUserEdit(new System.Collections.ObjectModel.Collection<string> { "other" }));
+        }
     }
 }

@@ -28,6 +28,10 @@ using Welletec.Pilot.XpsRender.Annotations;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.Client.Annotations.Filters;
 using Welletec.Pilot.Client.Controls.Tools;
+using static Welletec.Pilot.Core.ImmutableExtensions;
+using static Welletec.Pilot.Core.AttributePermissionExtensions;
+using IToolbarBuilder = Welletec.Pilot.VisualElements.Tools.IToolbarBuilder;
+using RemarkKind = Welletec.Pilot.DataClasses.Configuration.RemarkKind;
 
 namespace Welletec.Pilot.Client.Annotations
 {

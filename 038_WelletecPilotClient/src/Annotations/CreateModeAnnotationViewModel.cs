@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Client.Annotations
                 return false;
             }
 
-            var stream = context.GetStream();
+            var stream = context.GetStream(DocumentUsageArea.Original);
             using (var package = Package.Open(stream, System.IO.FileMode.Open, System.IO.FileAccess.Read))
             {
                 var fDocUri = GetFixedDocumentSequenceUri(package);

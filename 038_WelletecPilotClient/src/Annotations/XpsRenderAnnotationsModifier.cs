@@ -6,6 +6,7 @@ using Welletec.Pilot.Client.ProjectImport;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.Common.States;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.DataModifier;
@@ -60,7 +61,7 @@ namespace Welletec.Pilot.Client.Annotations
             foreach (var annotated in annotations)
             {
                 var document = _repository.GetObject(annotated.Item1.Id).Source;
-                modifier.EditObject(document).SetRemarkAnnotationAttribute(versionUtc.Value, annotated.Item1.Annotation, document, isCopy: annotated.Item2);
+                modifier.EditObject(document).SetRemarkAnnotationAttribute(versionUtc.Value, annotated.Item1.Annotation, document, updatePosition: annotated.Item2);
             }
             modifier.Apply();
         }
@@ -105,7 +106,7 @@ namespace Welletec.Pilot.Client.Annotations
                 {
                     var messageModifier = repo.NewMessageModifier();
                     messageModifier.SendCreateChatMessage(id, annotation.AnnotationText);
-                    messageModifier.SendTextMessage(id, annotation.MessageText, annotationId: id);
+                    messageModifier.SendTextMessage(id, annotation.MessageText, null, id);
                 }
             }
         }
@@ -159,7 +160,7 @@ namespace Welletec.Pilot.Client.Annotations
 
             builder.SetRemarkAnnotationAttribute(version, container);
             builder.SetAttribute("text", GetAnnotationText(annotation));
-            type.SetAccessAttributes(builder, repository.CurrentPerson().MainPosition());
+            ExportImportUtils.SetAccessAttributes(type, builder, repository.CurrentPerson().MainPosition());
             SetAnnotationState(annotation, type, builder, repository);
 
             return builder;
@@ -184,7 +185,7 @@ namespace Welletec.Pilot.Client.Annotations
 
             builder.SetMarkupAttribute(version, markups);
             builder.SetAttribute("text", GetAnnotationText(annotation));
-            type.SetAccessAttributes(builder, repository.CurrentPerson().MainPosition());
+            ExportImportUtils.SetAccessAttributes(type, builder, repository.CurrentPerson().MainPosition());
             SetAnnotationState(annotation, type, builder, repository);
             return builder;
         }
@@ -368,7 +369,7 @@ namespace Welletec.Pilot.Client.Annotations
             container.AnnotationId = Guid.NewGuid();
             container.Version = newVersion;
 
-            annotation.Annotation = AnnotationSerializers.SerializeToString(new List<AnnotationContainer>() { container });
+            annotation.Annotation = Welletec.Pilot.Common.Annotations.AnnotationSerializers.SerializeToString(new List<AnnotationContainer>() { container });
 
             return container;
         }

@@ -61,6 +61,24 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
         [XmlIgnore]
         public IGraphicLayerElementContent GraphicLayerElementContent { get; set; }
 
+        /// <summary>
+        /// Takes the placement of a newer copy of the same element (offsets, corner, scale, angle,
+        /// alignment, page, floating, metadata); the content it shows and its loaded form stay.
+        /// </summary>
+        public void Actualize(GraphicLayerElement actual)
+        {
+            OffsetY = actual.OffsetY;
+            OffsetX = actual.OffsetX;
+            PositionId = actual.PositionId;
+            Scale = actual.Scale;
+            Angle = actual.Angle;
+            VerticalAlignment = actual.VerticalAlignment;
+            HorizontalAlignment = actual.HorizontalAlignment;
+            MetaData = actual.MetaData;
+            PageNumber = actual.PageNumber;
+            IsFloating = actual.IsFloating;
+        }
+
         public string GetFileName()
         {
             return GraphicLayerElementConstants.GRAPHIC_LAYER_ELEMENT + ElementId;

@@ -6,5 +6,10 @@ namespace Welletec.Pilot.Common.Annotations.Filters
     public interface IAnnotationFilterItem
     {
         string Caption { get; }
+
+        /// <summary>
+        /// The search expression the filter applies, as typed in the annotations' search box.
+        /// </summary>
+        string SearchString { get; }
     }
 }

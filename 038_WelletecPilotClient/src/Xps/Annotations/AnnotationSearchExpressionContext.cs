@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 {
                     new PresetItem(SearchContextItemAliases.AllVersions, Resources.AnnotationSearchContextAllVersions),
                     new PresetItem(SearchContextItemAliases.CurrentVersion,
-                        Resources.AnnotationSearchContextCurrentVersion, defaultHint: Resources.SearchContextDefaultHint)
+                        Resources.AnnotationSearchContextCurrentVersion, hint: Resources.SearchContextDefaultHint)
                 };
             }
 

@@ -250,7 +250,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
             source.Attributes.TryGetValue("markups", out var binaryValue);
             if (binaryValue != null)
             {
-                var binary = (byte[])binaryValue;
+                var binary = binaryValue.ArrayByteValue;
                 var markupCollection = MarkupSerializer.Deserialize(binary);
                 var markupVersion = markupCollection?.ToCompact().Versions.OrderByDescending(c => c.Version)
                     .FirstOrDefault(c => c.Version <= version.Ticks);
@@ -280,13 +280,13 @@ namespace Welletec.Pilot.Client.Xps.Annotations
 
         private AnnotationContainerWithAttributes ToContainerWithAttributes(IObject source, IEnumerable<AnnotationContainer> markups)
         {
-            return new AnnotationContainerWithAttributes(source.Id, source.Type.Id, BaseAnnotationProxy.CalcUserMark(source.Creator.DisplayName), source.Attributes.ToDictionary(x=>x.Key, x=> new ObjectCard.ObjectCardAttributeValue(x.Value, false, new List<Guid>())), markups)
+            return new AnnotationContainerWithAttributes(source.Id, source.Type.Id, BaseAnnotationProxy.CalcUserMark(source.Creator.DisplayName), source.Attributes.ToDictionary(x=>x.Key, x=> new ClientCore.ObjectCard.ObjectCardAttributeValue(x.Value, false, new List<Guid>())), markups)
                    {
                        Title = source.Title,
                        Author = source.Creator.DisplayName,
                        CreatedDate = source.Created,
                        ModifiedDate = source.ModifiedDate,
-                       SynchronizationState = SynchronizationStateConverter.GetSynchronizationState(source)
+                       SynchronizationState = source.SynchronizationState
                    };
         }
     }

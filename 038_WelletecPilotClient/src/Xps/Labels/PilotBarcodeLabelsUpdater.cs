@@ -123,7 +123,7 @@ namespace Welletec.Pilot.Client.Xps.Labels
             // twice.
             _progressViewModel.Canceled -= ProgressViewModelOnCanceled;
             _cancellationTokenSource.Cancel();
-            _progressViewModel.CloseView(false);
+            ((Dialogs.IProgressListener)_progressViewModel).CloseView(false);
         }
 
         private void IncrementProgress()

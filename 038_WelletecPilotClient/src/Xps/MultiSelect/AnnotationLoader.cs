@@ -115,7 +115,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
             if(loadedRemark.IsInRecycleBin || loadedRemark.IsDeleted)
                 return false;
 
-            using (var sr = new StringReader(annotation))
+            using (var sr = new StringReader((string)annotation))
             {
                 // Anything other than a non-empty list of annotation containers counts as
                 // unfilled.
