@@ -16,6 +16,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.AnnotationSea
             typeof(AnnotationStartQuotedSearchPhraseToken),
             typeof(AnnotationTypeToken),
             typeof(AnnotationAttributeToken),
+            typeof(AnnotationSearchContextToken),
             typeof(AnnotationSearchPhraseToken)
         };
     }
