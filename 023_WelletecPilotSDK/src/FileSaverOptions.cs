@@ -19,6 +19,9 @@ namespace Welletec.Pilot.SDK
         /// </summary>
         public (string Caption, string SearchString) SaveAnnotationsFromFilter { get; private set; }
         public GraphicLayerOption GraphicLayerOption { get; private set; }
+        /// <summary>
+        /// Whether and how the document's signatures are written beside it.
+        /// </summary>
         public SignSaveMode SignSaveMode { get; private set; }
 
         public FileSaverOptions WithOverwrite(bool overwrite)

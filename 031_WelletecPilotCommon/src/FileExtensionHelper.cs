@@ -80,7 +80,8 @@ namespace Welletec.Pilot.Common
         public static bool IsTextLabelsFile(this string fileName) => IsNamed(fileName, TextLabelsFileName);
 
         /// <summary>
-        /// A file whose content is put into the document's pages: the barcode or the text labels.
+        /// A file whose content the barcode and labels merger writes into the document itself: the
+        /// barcode or the text labels.
         /// </summary>
         public static bool IsInjectingFile(this string fileName) => fileName.IsBarcodeFile() || fileName.IsTextLabelsFile();
 
