@@ -26,5 +26,6 @@ namespace Welletec.Pilot.ClientCore
         DateTime? DeleteDate { get; }
         string DeleteUserName { get; }
         bool IsReadOnly { get; }
+        string Version { get; }
     }
 }

@@ -47,6 +47,19 @@ namespace Welletec.Pilot.Tests
             public void RenderBody(string html, string output) => Body = html;
         }
 
+        // A print job named without a path is matched to the open file whose base name overlaps it
+        // most; an editor's lock file ("~$...") is never taken, and two equal candidates give none.
+        [Fact]
+        public void Printed_file_is_guessed_from_the_job_name_without_temp_files()
+        {
+            var detect = new Welletec.Pilot.Client.AutoImport.DocumentTrackers.DetectSourceFile();
+            var report = Path.Combine("docs", "Report.docx");
+
+            Assert.True(detect.SearchPrintedFileName("Report", new[] { report, Path.Combine("docs", "~$Report.docx") }, out var match));
+            Assert.Equal(report, match);
+            Assert.False(detect.SearchPrintedFileName("Plan", new[] { Path.Combine("a", "Plan.dwg"), Path.Combine("b", "Plan.pdf") }, out match));
+        }
+
         [Fact]
         public void Eml_file_gives_rendered_body_attachments_and_mapped_attributes()
         {

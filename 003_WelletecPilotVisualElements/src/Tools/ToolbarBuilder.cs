@@ -63,6 +63,11 @@ namespace Welletec.Pilot.VisualElements.Tools
             return new ToolbarMenuButtonItemBuilder(Insert(new ToolbarMenuButtonItem(name), index));
         }
 
+        public ToolbarSplitButtonItemBuilder AddSplitButtonItem(string name, int index)
+        {
+            return new ToolbarSplitButtonItemBuilder(Insert(new ToolbarSplitButtonItem(name), index));
+        }
+
         public IToolbarToggleButtonItemBuilder AddToggleItem(string name)
         {
             return AddToggleItem(name, _items.Count);
@@ -206,6 +211,37 @@ namespace Welletec.Pilot.VisualElements.Tools
         public new IToolbarMenuButtonItemBuilder WithShowCaption(bool value)
         {
             base.WithShowCaption(value);
+            return this;
+        }
+    }
+
+    /// <summary>
+    /// Command and icon keep the split button builder, so the submenu can be asked for after them.
+    /// </summary>
+    public class ToolbarSplitButtonItemBuilder : ToolbarButtonItemBuilder, IToolBarSplitButtonItemBuilder
+    {
+        private readonly ToolbarSplitButtonItem _item;
+
+        public ToolbarSplitButtonItemBuilder(ToolbarSplitButtonItem item) : base(item)
+        {
+            _item = item;
+        }
+
+        public event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested
+        {
+            add { _item.SubmenuRequested += value; }
+            remove { _item.SubmenuRequested -= value; }
+        }
+
+        public new ToolbarSplitButtonItemBuilder WithCommand(ICommand command)
+        {
+            base.WithCommand(command);
+            return this;
+        }
+
+        public new ToolbarSplitButtonItemBuilder WithIcon(ImageSource icon)
+        {
+            base.WithIcon(icon);
             return this;
         }
     }

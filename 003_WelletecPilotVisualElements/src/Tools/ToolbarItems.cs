@@ -95,6 +95,30 @@ namespace Welletec.Pilot.VisualElements.Tools
     }
 
     /// <summary>
+    /// A button that runs its command on a click and opens a submenu from its arrow; the submenu
+    /// is asked for anew each time it opens.
+    /// </summary>
+    public class ToolbarSplitButtonItem : ToolbarButtonItem, IToolbarSplitButtonItem
+    {
+        public ToolbarSplitButtonItem(string name) : base(name)
+        {
+        }
+
+        public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+
+        public event EventHandler<SubmenuRequestedEventArgs> SubmenuRequested;
+
+        /// <summary>
+        /// Called by the view as the submenu opens: empties it and lets the subscribers fill it.
+        /// </summary>
+        public void RequestSubmenu()
+        {
+            Items.Clear();
+            SubmenuRequested?.Invoke(this, new SubmenuRequestedEventArgs(new ToolbarBuilder(Items)));
+        }
+    }
+
+    /// <summary>
     /// A button with a checked state, kept in step with its state command when it has one.
     /// </summary>
     public class ToolbarToggleButtonItem : ToolbarButtonItem, IToolbarToggleButtonItem

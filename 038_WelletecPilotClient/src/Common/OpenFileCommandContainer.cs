@@ -46,6 +46,13 @@ namespace Welletec.Pilot.Client.Common
 
         public DelegateCommand OpenFileWithOtherAppCommand { get; }
 
+        public void RaiseCanExecuteChanged()
+        {
+            OpenFileWithDefaultAppCommand.RaiseCanExecuteChanged();
+            OpenFileWithAppCommand.RaiseCanExecuteChanged();
+            OpenFileWithOtherAppCommand.RaiseCanExecuteChanged();
+        }
+
         public void BuildOpenWith(IContextMenuBuilder builder)
         {
             var subMenu = builder.AddItem("miOpenWith")

@@ -7,6 +7,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.Annotations;
+using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Signatures;
@@ -18,6 +19,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Annotations;
 using System.Xml.Linq;
+using AnnotationSerializers = Welletec.Pilot.Common.Annotations.AnnotationSerializers;
 
 namespace Welletec.Pilot.Client.DocumentImport
 {
@@ -153,7 +155,7 @@ namespace Welletec.Pilot.Client.DocumentImport
             // delegate and read after it completes.
             ThreadUtils.DoInSTAThread(() =>
             {
-                using (var store = package.GetStreamStoreAnnotations())
+                using (var store = AnnotationsStore.GetStreamStoreAnnotations(package))
                 {
                     var annotations = store.GetAnnotations();
                     deletedFromFileAnnotations = annotations.Select(x =>

@@ -180,7 +180,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             return CreateRedPencilAnnotation(page.PageNumber, addedPathEventArgs.Path, pathBoundsPosition, addedPathEventArgs.GeometryKind);
         }
 
-        public static AnnotationContainerWithAttributes ConvertToContainer(Annotation annotation, int typeId, string mark)
+        public static AnnotationContainerWithAttributes ConvertToContainer(this Annotation annotation, int typeId, string mark)
         {
             var annotationContainer = new AnnotationContainer();
             annotationContainer.AnnotationId = annotation.Id;

@@ -54,6 +54,11 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             }
         }
 
+        public static Size GetFirstPageSizeS(Stream xpsStream)
+        {
+            return GetPageSize(xpsStream, 0);
+        }
+
         /// <summary>
         /// True when a page of the document holds a Canvas with the given Name.
         /// </summary>

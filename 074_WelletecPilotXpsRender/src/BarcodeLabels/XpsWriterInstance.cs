@@ -468,6 +468,36 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
         }
 
         /// <summary>
+        /// The same barcode (angle, scale, alignment, floating, position, height, text block's
+        /// font and place) with the new document link as its content.
+        /// </summary>
+        public static string GetBarcodeWithChangedDocumentLink(string oldbarcode, string encodedDocumentLink)
+        {
+            var barcode = XpsTools.GetBarcode(oldbarcode);
+            var stringBuilder = new StringBuilder();
+            stringBuilder.AppendFormat(CultureInfo.InvariantCulture,
+                                       "<Barcode Angle = \"{0}\" Scale = \"{1}\" HorizontalAlignment = \"{2}\" VerticalAlignment = \"{3}\" Floating = \"{4}\">",
+                                       barcode.Angle, barcode.Scale, barcode.HorizontalAlignment, barcode.VerticalAlignment, barcode.IsFloating);
+
+            if (barcode.Barcode != null)
+            {
+                var outText = BarcodeCreator.GetBarcodeDescription(encodedDocumentLink, barcode.Barcode.Data.Bounds.Height.ToString(CultureInfo.InvariantCulture),
+                                                                   barcode.BarcodeOffsetX, barcode.BarcodeOffsetY);
+                stringBuilder.Append(outText);
+            }
+
+            if (barcode.TextBlock != null)
+            {
+                barcode.TextBlock.Text = encodedDocumentLink;
+                var xamlText = System.Windows.Markup.XamlWriter.Save(barcode.TextBlock).Replace("xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"", "").Trim();
+                stringBuilder.Append(xamlText);
+            }
+
+            stringBuilder.Append("</Barcode>");
+            return stringBuilder.ToString();
+        }
+
+        /// <summary>
         /// The labels kept are the fixed ones (removeFloating) or the floating ones; null when none is left.
         /// </summary>
         private static string GetFilteredTextLabel(string xmlString, bool removeFloating)

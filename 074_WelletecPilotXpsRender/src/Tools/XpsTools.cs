@@ -115,7 +115,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// <summary>
         /// Null, empty and malformed input all come back as null, so callers test for null only.
         /// </summary>
-        public static XElement TryParseXml(string xml)
+        public static XElement TryParseXml(this string xml)
         {
             try
             {
@@ -402,7 +402,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         /// DeletePart on a URI that does not exist is a no-op, and a missing relationship is
         /// skipped, so calling this twice is harmless.
         /// </summary>
-        public static void DeletePartAndRelationship(Package package, string dataFile, string relsType)
+        public static void DeletePartAndRelationship(this Package package, string dataFile, string relsType)
         {
             package.DeletePart(new Uri(dataFile, UriKind.Relative));
 

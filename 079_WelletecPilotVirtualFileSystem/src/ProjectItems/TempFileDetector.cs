@@ -22,6 +22,14 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
         public bool IsTempFile(string name)
         {
+            return IsHardcodedTempFileName(name) || !string.IsNullOrEmpty(name) && MatchesMasks(name.ToLowerInvariant());
+        }
+
+        /// <summary>
+        /// The known patterns only, without the masks of the setting.
+        /// </summary>
+        public static bool IsHardcodedTempFileName(string name)
+        {
             if (string.IsNullOrEmpty(name))
                 return false;
             name = name.ToLowerInvariant();
@@ -35,8 +43,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
                    || name.StartsWith("~$")
                    || name.StartsWith("atmp") && ext.Length == 0
                    || ext.Length == 0 && Regex.IsMatch(name, "^[0-9a-f]{8}$")
-                   || ext.Contains("rvt") && Regex.IsMatch(name, @"\.\d+\.rvt$")
-                   || MatchesMasks(name);
+                   || ext.Contains("rvt") && Regex.IsMatch(name, @"\.\d+\.rvt$");
         }
 
         private bool MatchesMasks(string name)

@@ -16,6 +16,7 @@ using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using Welletec.Pilot.VisualElements.Tools;
 using Resources = Welletec.Pilot.ProjectionsRepository.Properties.Resources;
+using Utils = Welletec.Pilot.VirtualFileSystem.Utils;
 
 namespace Welletec.Pilot.Client.Controls.FilesContextMenu
 {

@@ -12,6 +12,7 @@ using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.DataModifier;
 using System.Windows.Media;
+using ProjectFileSelector = Welletec.Pilot.Core.ProjectFileSelector;
 
 
 namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
