@@ -5,7 +5,7 @@ using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.FullscreenView.PreviewLoader;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.ProjectionsRepository;
-using INodeSortingService = Welletec.Pilot.Client.Controls.INodeSortingService;
+using INodeSortingService = Welletec.Pilot.ProjectionsRepository.INodeSortingService;
 
 namespace Welletec.Pilot.Client.FullscreenView
 {
