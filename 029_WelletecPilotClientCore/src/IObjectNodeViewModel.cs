@@ -29,5 +29,6 @@ namespace Welletec.Pilot.ClientCore
         bool IsReadOnly { get; }
         bool IsSecret { get; }
         SynchronizationState SynchronizationState { get; }
+        string Version { get; }
     }
 }
