@@ -28,6 +28,8 @@ namespace Welletec.Pilot.LocalStorage
         // Named by the desktop client (038).
         Local,
         Incoming,
-        OrphanedReference
+        OrphanedReference,
+        None,
+        Deleted
     }
 }

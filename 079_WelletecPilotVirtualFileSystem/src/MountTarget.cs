@@ -24,6 +24,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         DCS,
         View,
         Storage,
-        EcmLibrary
+        EcmLibrary,
+        Flatten
     }
 }

@@ -341,7 +341,7 @@ namespace Welletec.Pilot.Client.Controls
         {
             get
             {
-                return RealNodeViewModel.AccessLevel.HasFlag(AccessLevel.CreateObjects);
+                return RealNodeViewModel.AccessLevel.HasFlag(AccessLevel.Create);
             }
         }
 

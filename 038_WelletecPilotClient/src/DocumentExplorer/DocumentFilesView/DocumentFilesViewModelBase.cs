@@ -752,9 +752,9 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
 
         protected virtual bool CanAddSourceFile()
         {
-            // Adding needs Change access on this object, and the object must not be in the recycle
+            // Adding needs Edit access on this object, and the object must not be in the recycle
             // bin.
-            return AccessLevel.HasFlag(AccessLevel.Change) && !StorageItem.Source.IsInRecycleBin();
+            return AccessLevel.HasFlag(AccessLevel.Edit) && !StorageItem.Source.IsInRecycleBin();
         }
 
         /// <summary>
@@ -769,7 +769,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
             }
             DocumentFileNodeViewModel documentFileNodeViewModel = SelectedNodes.Single();
             return !(documentFileNodeViewModel == null || documentFileNodeViewModel.FileState == ProjectFileState.Virtual) && !documentFileNodeViewModel.IsRemoved &&
-                   documentFileNodeViewModel.AccessLevel.HasFlag(AccessLevel.Publish);
+                   documentFileNodeViewModel.AccessLevel.HasFlag(AccessLevel.Freeze);
         }
 
         bool IOpenFileCommandContainerHost.CanOpenFile()
@@ -850,7 +850,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
             return SelectedNodes.All(documentFileNodeViewModel => 
                 _viewModelContext.DocumentProcessor.CanProcess(documentFileNodeViewModel.Title, _storageItem.Type.Name) 
                 && documentFileNodeViewModel.StorageItem.CalcAccess(_context.GetRepository())
-                    .HasFlag(AccessLevel.Change | AccessLevel.Read | AccessLevel.Edit));
+                    .HasFlag(AccessLevel.Edit | AccessLevel.View | AccessLevel.Edit));
         }
 
         private void UpdateFilesAttributes()
