@@ -5,6 +5,7 @@ using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Security;
 using Welletec.Pilot.BimViewer.Tools;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK;
 using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.SDK.Menu;
@@ -81,12 +82,12 @@ namespace Welletec.Pilot.BimViewer
 			// The disabled item serves as a header. The items take positions 0 to 3 in order.
 			builder.AddItem("miBimCommandsNonInteractive", cnt)
 				.WithHeader(@"[BIM]").WithIsEnabled(false);
-			// Enabled only if the user has the combined Read, Edit and EditFiles access on every
+			// Enabled only if the user has the combined View, Edit and EditFiles access on every
 			// selected object.
 			var autoProcessingButton = builder.AddItem(PROCESS_AUTOMATICALLY_COMMAND_NAME, ++cnt)
-				.WithHeader(Resources.ProcessAutomatically).WithIsEnabled(context.SelectedObjects.All(selectedObject => _securityService.HasAccess(selectedObject.DataObject, AccessLevel.Read | AccessLevel.Edit | AccessLevel.EditFiles)));
+				.WithHeader(Resources.ProcessAutomatically).WithIsEnabled(context.SelectedObjects.All(selectedObject => _securityService.HasAccess(selectedObject.DataObject, AccessLevel.View | AccessLevel.Edit | AccessLevel.EditFiles)));
 			// The check mark shows only when every selected object has auto processing set to 1.
-			if (context.SelectedObjects.All(s=> s.DataObject.Attributes.GetValueOrDefault<long>("pilot_bim_file_auto_processing") == 1))
+			if (context.SelectedObjects.All(s=> s.DataObject.Attributes.GetValueOrDefault("pilot_bim_file_auto_processing") as long? == 1))
 			{
 				byte[] iconData = IconLoader.GetIcon("check.png");
 				autoProcessingButton.WithIcon(iconData);
@@ -112,7 +113,7 @@ namespace Welletec.Pilot.BimViewer
 				var modified = false;
 				// This works as a toggle. If all objects are on, all are turned off, otherwise all
 				// are turned on. Example: with 2 of 3 on, all 3 are set to 1.
-				var enable = context.SelectedObjects.All(s=> s.DataObject.Attributes.GetValueOrDefault<long>("pilot_bim_file_auto_processing") == 1) ? 0L : 1L;
+				var enable = context.SelectedObjects.All(s=> s.DataObject.Attributes.GetValueOrDefault("pilot_bim_file_auto_processing") as long? == 1) ? 0L : 1L;
 				foreach (var obj in context.SelectedObjects)
 				{
 					_modifier.Edit(obj.DataObject).SetAttribute("pilot_bim_file_auto_processing", enable);
