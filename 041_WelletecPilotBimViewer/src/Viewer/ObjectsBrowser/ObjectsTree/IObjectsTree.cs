@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Welletec.Pilot.Bim.SDK.Filters;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode;

@@ -2,9 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Welletec.Pilot.BimUtils;
-using Welletec.Pilot.BimViewer.Viewer.Remarks.Interaction.Transition;
-using Welletec.Pilot.BimViewer.Viewer.Remarks.Resolve;
-using Welletec.Pilot.BimViewer.Viewer.Remarks.Transition;
 using Welletec.Pilot.BimViewer.Viewer.Viewpoints;
 using Welletec.Pilot.SDK;
 

@@ -10,7 +10,7 @@ using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Events;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
-using Welletec.Pilot.RendererCLI;
+using RendererCLI;
 using Point = System.Windows.Point;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView.Adapters
