@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimUtils;
 using System.Collections.Concurrent;
+using SystemStates = Welletec.Pilot.DataClasses.SystemStates;
 
 namespace Welletec.Pilot.BimViewer.Tools
 {

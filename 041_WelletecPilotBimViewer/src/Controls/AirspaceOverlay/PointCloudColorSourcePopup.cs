@@ -39,8 +39,8 @@ namespace Welletec.Pilot.BimViewer.Controls.AirspaceOverlay
         private int _maxAltitude = 1000;
         private int _dataMinAltitude;
         private int _dataMaxAltitude = 1000;
-        private PointCloudColorSource _type = PointCloudColorSource.Rgb;
-        private LengthMeasurementUnit _altitudeUnit = LengthMeasurementUnit.Meters;
+        private PointCloudColorSource _type = PointCloudColorSource.PointColor;
+        private LengthMeasurementUnit _altitudeUnit = LengthMeasurementUnit.Meter;
         private readonly RenderViewerViewModel _renderViewerViewModel;
         private readonly ScalarColorSettings _intensitySettings = new ScalarColorSettings();
         private readonly ScalarColorSettings _altitudeSettings = new ScalarColorSettings();
@@ -247,7 +247,7 @@ namespace Welletec.Pilot.BimViewer.Controls.AirspaceOverlay
                 NotifyOfPropertyChange(nameof(SelectedPaletteKey));
                 if (ShowIntensityBar)
                     ApplyIntensityRange();
-                if (_type == PointCloudColorSource.Height)
+                if (_type == PointCloudColorSource.AltitudeGradient)
                     ApplyAltitudeRange();
                 NotifyOfPropertyChange(nameof(CloudColorSource));
                 NotifyOfPropertyChange(nameof(ShowIntensityBar));
@@ -256,9 +256,9 @@ namespace Welletec.Pilot.BimViewer.Controls.AirspaceOverlay
             }
         }
 
-        public bool ShowIntensityBar => CloudColorSource == PointCloudColorSource.Intensity;
+        public bool ShowIntensityBar => CloudColorSource == PointCloudColorSource.IntensityGradient;
 
-        public bool ShowAltitudeBar => CloudColorSource == PointCloudColorSource.Height;
+        public bool ShowAltitudeBar => CloudColorSource == PointCloudColorSource.AltitudeGradient;
 
         public bool ShouldShowPopup => ShowIntensityBar || ShowAltitudeBar;
 
@@ -425,15 +425,15 @@ namespace Welletec.Pilot.BimViewer.Controls.AirspaceOverlay
         {
             var settings = _renderViewerViewModel.GetSettings();
             // Falls back to metres when no settings are available.
-            return settings?.MeasurementToolsSettings.LengthUnit ?? LengthMeasurementUnit.Meters;
+            return settings?.MeasurementToolsSettings.LengthUnit ?? LengthMeasurementUnit.Meter;
         }
 
         private int ToDisplayValue(int value, LengthMeasurementUnit unit)
             => (int)BimUtils.Tools.MeasurementUnitsConverter.ConvertMeasurementUnitsWithPrecision(value,
-                LengthMeasurementUnit.Millimeters, unit, MeasurementToolsPrecision.None);
+                LengthMeasurementUnit.Millimeter, unit, MeasurementToolsPrecision.One);
 
         private int FromDisplayValue(int value, LengthMeasurementUnit unit)
             => (int)BimUtils.Tools.MeasurementUnitsConverter.ConvertMeasurementUnitsWithPrecision(value, unit,
-                LengthMeasurementUnit.Millimeters, MeasurementToolsPrecision.None);
+                LengthMeasurementUnit.Millimeter, MeasurementToolsPrecision.One);
     }
 }

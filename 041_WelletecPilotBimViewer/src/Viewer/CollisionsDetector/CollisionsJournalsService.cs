@@ -4,7 +4,6 @@ using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.CollisionDetector;
 using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
-using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService.Graph;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
 using Welletec.Pilot.BimViewer.Properties;
@@ -12,7 +11,6 @@ using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.V3;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -29,7 +27,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Drawing.Printing;
 using Welletec.Pilot.BimViewer.ViewModel;
-using StyleProperty = Welletec.Pilot.Bim.SDK.Search.StyleProperty;
+using JournalRequest = Welletec.Pilot.BimUtils.CollisionDetector.JournalRequest;
 
 namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
 {

@@ -294,11 +294,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
                 if (updateScene == null)
                     return;
                 foreach (var node in addedNodes)
-                    updateScene.ColorMesh(node.Id, 0, 176, 80, alpha);
+                    updateScene.ColorMesh(node.Id(), 0, 176, 80, alpha);
                 foreach (var node in deletedNodes)
-                    updateScene.ColorMesh(node.Id, 255, 0, 0, alpha);
+                    updateScene.ColorMesh(node.Id(), 255, 0, 0, alpha);
                 foreach (var node in modifiedNodes)
-                    updateScene.ColorMesh(node.Id, 0, 112, 192, alpha);
+                    updateScene.ColorMesh(node.Id(), 0, 112, 192, alpha);
             }
         }
 

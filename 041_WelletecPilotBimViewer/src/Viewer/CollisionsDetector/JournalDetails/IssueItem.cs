@@ -166,7 +166,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails
                     .WithCommand(HostViewModel.NavigateToIssueVersion)
                     .WithCommandParameter(new Tuple<IssueItem, DateTime>(this, objectVersion.Revision))
                     .WithHint(Resources.LoadBeforeChangesHeader);
-                if (historyItem.State == IfcNodeState.Delete)
+                if (historyItem.State == IfcNodeState.Removed)
                 {
                     toolbarButtonBuilder.WithIcon(Icons.Instance.DeleteIcon);
                 }

@@ -462,7 +462,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView.Adapters
             var point3dfm = mousePosHitTest.NodeRelativePos;
             var touchId = AddTouchPoint(point3dfm,
                 _renderViewerViewModel.GetTouchPointColorByType(newRemarkCommand.RemarkType),
-                TouchPointType.Base, objectId);
+                TouchPointType.Remark, objectId);
             // The new touch point is recorded as selected before the popup opens, so the popup
             // acts on this point.
             _selectedTouchPoint = new Tuple<uint, IfcNodeId>(touchId, objectId);

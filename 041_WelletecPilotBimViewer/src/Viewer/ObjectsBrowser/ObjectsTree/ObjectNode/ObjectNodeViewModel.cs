@@ -14,7 +14,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode
     /// </summary>
     public class ObjectNodeViewModel : PropertyChangedBase, IObjectNodeViewModel
     {
-        private readonly TreeNodesCollection<ITreeNode> _children;
+        private readonly TreeNodesCollection<ObjectNodeViewModel> _children;
         private IfcNode _source;
         private ITreeNode _parent;
         private bool _isVisible = true;
@@ -31,7 +31,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode
             ObjectNodesOwner = objectNodesOwner;
             IsFakeNode = isFakeNode;
             ParentId = source.ParentGuid;
-            _children = new TreeNodesCollection<ITreeNode>(this);
+            _children = new TreeNodesCollection<ObjectNodeViewModel>(this);
         }
 
         public IObjectNodesOwner ObjectNodesOwner { get; }
@@ -48,7 +48,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode
             }
         }
 
-        public ITreeNodesCollection<ITreeNode> Children => _children;
+        public ITreeNodesCollection<ObjectNodeViewModel> Children => _children;
+
+        ITreeNodesCollection<ITreeNode> ITreeNode.Children => _children;
 
         public bool HasChildren => _children.Count > 0;
 
@@ -160,7 +162,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode
         /// <summary>
         /// The fake child that carries this node's own geometry, when the node has children too.
         /// </summary>
-        public ObjectNodeViewModel FakeGeometryNode => _children.OfType<ObjectNodeViewModel>().FirstOrDefault(c => c.IsFakeNode && c.NodeId == NodeId);
+        public ObjectNodeViewModel FakeGeometryNode => _children.FirstOrDefault(c => c.IsFakeNode && c.NodeId == NodeId);
 
         /// <summary>
         /// A node without meshes of its own: it only groups its children.
