@@ -18,6 +18,8 @@ using ClipBoxData = Welletec.Pilot.BimUtils.ClipBoxData;
 using ClipPlane = Welletec.Pilot.BimUtils.ClipPlane;
 using RenderOptions = Welletec.Pilot.BimUtils.RenderOptions;
 using UserControl = System.Windows.Controls.UserControl;
+using LayoutHelper = Welletec.Pilot.VisualElements.Tools.LayoutHelper;
+using PilotTheme = Welletec.Pilot.Themes.ThemeNames;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 {
