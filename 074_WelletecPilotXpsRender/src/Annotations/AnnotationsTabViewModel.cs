@@ -32,7 +32,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
     /// actual version). The handler does the work on the annotations; this model keeps what the
     /// user chose and hands it on. 038's create and edit mode models derive from it.
     /// </summary>
-    public class AnnotationsTabViewModel : PropertyChangedBase, IAnnotationViewModel, IAnnotationCommands, IAnnotationFilters, IAnnotationsChangeListener
+    public class AnnotationsTabViewModel : PropertyChangedBase, IAnnotationViewModel, IAnnotationCommands, IAnnotationFilters, IAnnotationsChangeListener, IAnnotationsProvider
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(AnnotationsTabViewModel));
 
@@ -93,6 +93,11 @@ namespace Welletec.Pilot.XpsRender.Annotations
         public event EventHandler OnAnnotationsEnabledFromDataGrid;
         public event EventHandler OnSelectedAnnotationChanged;
 
+        /// <summary>
+        /// Raised when the handler's annotations are loaded, updated or cleared.
+        /// </summary>
+        public event EventHandler AnnotationCollectionChanged;
+
         public AnnotationCommandsHelper CommandsHelper { get; }
 
         public virtual bool AnnotationsVisible => _annotationsVisible;
@@ -116,6 +121,12 @@ namespace Welletec.Pilot.XpsRender.Annotations
             && _annotationHandler.CanCopy(SelectedAnnotations.Select(a => a.Id).ToList());
 
         public List<AnnotationDisplayParam> SelectedAnnotations { get; } = new List<AnnotationDisplayParam>();
+
+        /// <summary>
+        /// Every annotation the handler holds, unfiltered, one row each.
+        /// </summary>
+        public IReadOnlyList<AnnotationDisplayParam> AnnotationCollection =>
+            GetAnnotations().Select(a => new AnnotationDisplayParam(a.Id)).ToList();
 
         public IAnnotationProxy AnnotationProxy => _annotationProxy;
 
@@ -271,6 +282,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
                 NotifyOfPropertyChange(nameof(Annotations));
                 NotifyOfPropertyChange(nameof(HasAnnotations));
                 RaiseCommands();
+                AnnotationCollectionChanged?.Invoke(this, EventArgs.Empty);
             });
         }
 
@@ -310,6 +322,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _annotationHandler?.Clear();
             NotifyOfPropertyChange(nameof(Annotations));
             NotifyOfPropertyChange(nameof(HasAnnotations));
+            AnnotationCollectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public List<AnnotationContainerWithAttributes> GetAnnotations()
@@ -666,6 +679,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
                 NotifyOfPropertyChange(nameof(HasAnnotations));
                 NotifyOfPropertyChange(nameof(IsAnnotationServiceStarted));
                 RaiseCommands();
+                AnnotationCollectionChanged?.Invoke(this, EventArgs.Empty);
             });
         }
 
