@@ -19,7 +19,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
         private readonly IContextWrapper _context;
         private readonly ICsvToDictionaryConverter _fromCsvConverter;
         private readonly IDictionaryToCsvConverter _toCsvConverter;
-        private readonly string _settingsKey = SDK.SystemSettingsKeys.AnnotationFilterFeatureKey;
+        private readonly string _settingsKey = Welletec.Pilot.Common.SystemSettingsKeys.AnnotationFilterFeatureKey;
         private IAnnotationFilters _callback;
         private List<IAnnotationFilterItem> _commonFilterItems;
 
