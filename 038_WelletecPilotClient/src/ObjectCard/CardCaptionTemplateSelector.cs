@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Client.ObjectCard
 
             // Organisation attributes get their own caption template, and every other type shares
             // the default one.
-            if (viewModel.Attribute.Type == MAttrType.Organisation)
+            if (viewModel.Attribute.Type == MAttrType.OrgUnit)
                 return CardEditorTemplates.Instance.OrgUnitCaptionTemplate;
 
             return CardEditorTemplates.Instance.DefaultAttributeCaptionTemplate;
