@@ -50,6 +50,7 @@ namespace Welletec.Pilot.Client.TasksNext
         private readonly DelegateCommand _showWorkflowsCollapsedCommand;
         private readonly DelegateCommand _showSubtasksCollapsedCommand;
         private readonly DelegateCommand _toggleTasksGroupingByWorkflowsAndStagesCommand;
+        private readonly DelegateCommand _showTaskTemplatesManagementViewCommand;
 
         private Guid? _searchDefinitionId;
         private NextTaskDetailsViewModel _taskDetailsViewModel;
@@ -92,6 +93,12 @@ namespace Welletec.Pilot.Client.TasksNext
             _showWorkflowsCollapsedCommand = new DelegateCommand(() => ToggleAndReload(() => _showTaskGroupingsCollapsed = !_showTaskGroupingsCollapsed));
             _showSubtasksCollapsedCommand = new DelegateCommand(() => ToggleAndReload(() => ShowSubtasksCollapsed = !ShowSubtasksCollapsed));
             _toggleTasksGroupingByWorkflowsAndStagesCommand = new DelegateCommand(() => ToggleAndReload(() => GroupByWorkflowsAndStages = !GroupByWorkflowsAndStages));
+            _showTaskTemplatesManagementViewCommand = new DelegateCommand(
+                () => _viewModelContext.DialogService.ShowDialog(new TaskTemplatesManagementViewModel(_viewModelContext, (TemplateFolder)null)))
+            {
+                Caption = Resources.TaskTemplates,
+                Icon = Icons.Instance.TaskTemplatesManagementIcon
+            };
 
             _titleChangeProvider.ChangeTitle(Icons.Instance.TasksIcon, Resources.NextTasks, string.Empty);
 
@@ -203,9 +210,7 @@ namespace Welletec.Pilot.Client.TasksNext
         public ICommand SortCommand => _sortCommand;
         public ICommand GroupCommand => _groupCommand;
         public ICommand ShowTaskGroupingsEditorCommand => _groupingsViewModel.ShowEditGroupingsDialog;
-        // The templates management view (TaskTemplatesManagementViewModel) stands in no part: the
-        // toolbar's button has no command.
-        public ICommand ShowTaskTemplatesManagementViewCommand => null;
+        public ICommand ShowTaskTemplatesManagementViewCommand => _showTaskTemplatesManagementViewCommand;
         public ICommand ShowCompletedCommand => _showCompletedCommand;
         public ICommand ShowRevokedCommand => _showRevokedCommand;
         public ICommand ShowTaskGroupingsCollapsedCommand => _showTaskGroupingsCollapsedCommand;
