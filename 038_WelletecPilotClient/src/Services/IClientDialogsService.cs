@@ -78,6 +78,13 @@ namespace Welletec.Pilot.Client.Services
         /// </summary>
         void ShowObjectDialog(Guid parentId, int objectTypeId, IReadOnlyDictionary<Guid, INChange> changes, bool showDocumentPreview);
 
+        void ShowEditTaskDialog(Guid taskId, bool isReadonly, DialogOptions options = null);
+        void ShowEditWorkflowDialog(Guid workflowId, DialogOptions options = null);
+        void ShowEditObjectDialog(Guid id, bool showDocumentPreview);
+        void ShowException(Exception exception, string contextName);
+        void ShowError(string message, string contextName);
+        bool? ShowOpenDirectoryDialog(string description, string currentDir, out string directory);
+
         /// <summary>
         /// Shows a tray balloon notification.
         /// </summary>

@@ -208,7 +208,7 @@ namespace Welletec.Pilot.Client.Signature
                     // certificate position is ignored.
                     if (orgUnit.Kind == OrgUnitKind.Position)
                     {
-                        return OrganisationUtils.GetTitle(orgUnit, person, orgUnits)+ simpleName;
+                        return OrganisationUtils.GetTitle(orgUnit, person)+ simpleName;
                     }
 
                     // A non-empty certificate position takes precedence over the unit's own title.
@@ -223,7 +223,7 @@ namespace Welletec.Pilot.Client.Signature
                 // For an unsigned request, the requested signer name passed in is not used; the
                 // person shown is whoever currently holds the position.
                 var mainPerson = _backend.GetMainPersonOnPosition(orgUnit.Id);
-                return OrganisationUtils.GetTitle(orgUnit, mainPerson, orgUnits);
+                return OrganisationUtils.GetTitle(orgUnit, mainPerson);
             }
             else
             {

@@ -12,6 +12,7 @@ using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.Client.Xps.Annotations;
 using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.XpsRender.Properties;
+using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
 
 namespace Welletec.Pilot.Client.Signature
 {
@@ -48,7 +49,7 @@ namespace Welletec.Pilot.Client.Signature
                     DatabaseId = _backend.GetDatabaseId(),
                     PositionId = o.PositionId,
                     Role = o.Role,
-                    RequestedSigner = OrganisationUtils.GetTitle(_backend.GetOrganisationUnit(o.PositionId), _backend.GetPersonOnPosition(o.PositionId), organisationUnits, false),
+                    RequestedSigner = OrganisationUtils.GetTitle(_backend.GetOrganisationUnit(o.PositionId), _backend.GetPersonOnPosition(o.PositionId)),
                     ObjectId = o.RelatedTaskId
                 };
             }).ToList();
@@ -140,12 +141,11 @@ namespace Welletec.Pilot.Client.Signature
 
             foreach (var signer in signers)
             {
-                // Organisation units are reloaded for every signer; the title depends on the whole
-                // tree.
+                // Organisation units are reloaded for every signer.
                 var organisationUnits = _backend.GetOrganisationUnits();
                 var organisationUnit = _backend.GetOrganisationUnit(signer.PositionId);
                 var person = _backend.GetMainPersonOnPosition(signer.PositionId);
-                var title = OrganisationUtils.GetTitle(organisationUnit, person, organisationUnits, false);
+                var title = OrganisationUtils.GetTitle(organisationUnit, person);
 
                 var requestObj = new DSignatureRequest
                 {
