@@ -7,6 +7,8 @@ namespace Welletec.Pilot.DataClasses
     {
         None,
         InheritUntilSecret,
-        InheritWholeSubtree
+        InheritWholeSubtree,
+        // Named by the plug-in host (076).
+        Inheritable
     }
 }

@@ -69,7 +69,14 @@ namespace Welletec.Pilot.DataClasses
         ProjectFileVersion = 20,
         ReferenceFrom = 21,
         AttributeValue = 22,
-        ToTypicalAttributedFile = 23
+        ToTypicalAttributedFile = 23,
+        // Named by the plug-in host (076): the SDK members its by-name maps carry back.
+        SimpleLink = 24,
+        RelationBasic = 25,
+        References = 26,
+        Assignment = 27,
+        ModelPartParentModelPart = 28,
+        BimCoordinationModelBaseModel = 29
     }
 
     [ProtoContract]
@@ -99,6 +106,10 @@ namespace Welletec.Pilot.DataClasses
         Revoked = 3,
         OnValidation = 4,
         Completed = 5,
+        // Named by the plug-in host (076).
+        Draft = 6,
+        Approved = 7,
+        Discarded = 8,
     }
 
     public static class SystemRelationNames

@@ -31,6 +31,8 @@ namespace Welletec.Pilot.DataClasses
         attFile,
         attachedFile,
         ObjectsReferences,
-        StringReferenceValue
+        StringReferenceValue,
+        // Named by the plug-in host (076): the SDK member its by-name map carries back.
+        Card
     }
 }

@@ -29,6 +29,14 @@ namespace Welletec.Pilot.DataClasses
         StatusDelivered,
         // Named by the desktop client (038).
         Question,
-        Tasks
+        Tasks,
+        // Named by the plug-in host (076).
+        Mail,
+        MailFolder,
+        ChatFolder,
+        AccountCreate,
+        AccountUpdate,
+        FileLock,
+        AccessRecordsClear
     }
 }

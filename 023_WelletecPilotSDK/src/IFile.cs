@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace Welletec.Pilot.SDK
@@ -13,5 +14,7 @@ namespace Welletec.Pilot.SDK
         DateTime Created { get; }
         DateTime Accessed { get; }
         ReadOnlyCollection<ISignature> Signatures { get; }
+        IReadOnlyCollection<ISignatureRequest> SignatureRequests { get; }
+        int CreatorId { get; }
     }
 }

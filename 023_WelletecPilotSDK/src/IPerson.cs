@@ -14,5 +14,8 @@ namespace Welletec.Pilot.SDK
         bool IsDeleted { get; }
         bool IsAdmin { get; }
         string ActualName { get; }
+        string FullName { get; }
+        string ServiceInfo { get; }
+        ReadOnlyCollection<int> AllOrgUnits { get; }
     }
 }

@@ -9,5 +9,6 @@ namespace Welletec.Pilot.SDK
         ObjectRelationType Type { get; }
         string Name { get; }
         DateTime VersionId { get; }
+        Guid SourceRelationId { get; }
     }
 }

@@ -4,7 +4,7 @@ using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.SDK
 {
-    public interface ISignatureRequest
+    public interface ISignatureRequest : ISignature
     {
         Guid Id { get; }
         Guid DatabaseId { get; }

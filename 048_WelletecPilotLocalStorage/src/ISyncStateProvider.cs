@@ -30,6 +30,9 @@ namespace Welletec.Pilot.LocalStorage
         Incoming,
         OrphanedReference,
         None,
-        Deleted
+        Deleted,
+        // Named by the plug-in host (076).
+        MergedWithServer,
+        MergedWithOwnChanges
     }
 }

@@ -12,6 +12,10 @@ namespace Welletec.Pilot.ProjectionsRepository
         Unknown, NoData, Loaded, NonExistent,
         // Named by the desktop client (038).
         Editing,
-        ParentIsOtherWorkspace
+        ParentIsOtherWorkspace,
+        // Named by the plug-in host (076).
+        Draft,
+        JustDeleted,
+        JustCreated
     }
 }

@@ -7,6 +7,10 @@ namespace Welletec.Pilot.ProjectionsRepository
     {
         Local,
         Remote,
-        Files
+        Files,
+        // Named by the plug-in host (076).
+        AllResult,
+        IconsOnlyResult,
+        IdsOnly
     }
 }

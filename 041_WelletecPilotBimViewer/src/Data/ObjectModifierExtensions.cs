@@ -30,6 +30,7 @@ namespace Welletec.Pilot.BimViewer.Data
             public ObjectRelationType Type { get; }
             public string Name { get; }
             public DateTime VersionId => DateTime.MinValue;
+            public Guid SourceRelationId => Guid.Empty;
         }
     }
 }

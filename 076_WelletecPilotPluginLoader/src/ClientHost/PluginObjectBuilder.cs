@@ -7,9 +7,9 @@ using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using ObjectRelationType = Welletec.Pilot.SDK.ObjectRelationType;
-using AccessLevel = Welletec.Pilot.SDK.AccessLevel;
-using AccessInheritance = Welletec.Pilot.SDK.AccessInheritance;
-using AccessType = Welletec.Pilot.SDK.AccessType;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using AccessInheritance = Welletec.Pilot.DataClasses.AccessInheritance;
+using AccessType = Welletec.Pilot.DataClasses.AccessType;
 using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost
@@ -114,7 +114,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 Name = name,
                 Id = sourceId,
                 TargetId = targetId,
-                Type = type,
+                Type = (RelationType)Enum.Parse(typeof(RelationType), type.ToString()),
                 VersionId = versionId
             });
             return this;
@@ -215,21 +215,21 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         public IObjectBuilder SetAccessRights(int positionId, AccessLevel level, DateTime validThrough, bool isInheritable)
         {
             // The bool maps to the data-layer inheritance value: true to Inheritable, false to
-            // NonInheritable.
-            _changeBuilder.AddAccessRecord(positionId, level, validThrough, isInheritable ? DataClasses.AccessInheritance.Inheritable : DataClasses.AccessInheritance.NonInheritable);
+            // None.
+            _changeBuilder.AddAccessRecord(positionId, level, validThrough, isInheritable ? DataClasses.AccessInheritance.Inheritable : DataClasses.AccessInheritance.None);
             return this;
         }
 
         public IObjectBuilder AddAccessRecords(int orgUnitId, AccessLevel level, DateTime validThrough, AccessInheritance inheritance, AccessType type)
         {
             // The SDK level is cast straight to the data-layer enum, so both enums must keep the
-            // same numeric flag values. Edit always brings Create and Open with it, so Edit alone
-            // is stored as Edit | Create | Open.
+            // same numeric flag values. Edit always brings Create and View with it, so Edit alone
+            // is stored as Edit | Create | View.
             var accessLevel = (DataClasses.AccessLevel)level;
 
             if (accessLevel.HasFlag(DataClasses.AccessLevel.Edit))
             {
-                accessLevel = accessLevel | DataClasses.AccessLevel.Create | DataClasses.AccessLevel.Open;
+                accessLevel = accessLevel | DataClasses.AccessLevel.Create | DataClasses.AccessLevel.View;
             }
 
             _changeBuilder.AddAccessRecord(orgUnitId, accessLevel, validThrough, inheritance, type);
@@ -251,7 +251,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
 
             if (accessLevel.HasFlag(DataClasses.AccessLevel.Edit))
             {
-                accessLevel = accessLevel | DataClasses.AccessLevel.Create | DataClasses.AccessLevel.Open;
+                accessLevel = accessLevel | DataClasses.AccessLevel.Create | DataClasses.AccessLevel.View;
             }
 
             _changeBuilder.AddAccessRecord(orgUnitId, accessLevel, validThrough, inheritance, type, typeIds);
@@ -360,14 +360,14 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         {
             // False maps to Alive here and in SetIsInRecycleBin, so either call with false undoes
             // the other.
-            _changeBuilder.SetState(isDeleted ? ObjectState.Deleted : ObjectState.Alive);
+            _changeBuilder.SetState(isDeleted ? ObjectState.DeletedPermanently : ObjectState.Alive);
             return this;
         }
 
         public IObjectBuilder SetIsInRecycleBin(bool isInRecycleBin)
         {
-            // Recycle-bin placement is stored as the Erased state.
-            _changeBuilder.SetState(isInRecycleBin ? ObjectState.Erased : ObjectState.Alive);
+            // Recycle-bin placement is stored as the InRecycleBin state.
+            _changeBuilder.SetState(isInRecycleBin ? ObjectState.InRecycleBin : ObjectState.Alive);
             return this;
         }
 

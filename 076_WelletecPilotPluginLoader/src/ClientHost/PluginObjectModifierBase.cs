@@ -6,7 +6,7 @@ using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
-using ObjectState = Welletec.Pilot.SDK.ObjectState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost
 {
@@ -218,7 +218,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 Id = relation1.Id,
                 Name = relation1.Name,
                 TargetId = relation1.TargetId,
-                Type = relation1.Type,
+                Type = (RelationType)Enum.Parse(typeof(RelationType), relation1.Type.ToString()),
                 VersionId = relation1.VersionId,
                 SourceRelationId = relation1.SourceRelationId
             };
@@ -229,7 +229,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 Id = relation2.Id,
                 Name = relation2.Name,
                 TargetId = relation2.TargetId,
-                Type = relation2.Type,
+                Type = (RelationType)Enum.Parse(typeof(RelationType), relation2.Type.ToString()),
                 VersionId = relation2.VersionId,
                 SourceRelationId = relation2.SourceRelationId
             };

@@ -20,9 +20,8 @@ using IChatMessage = Welletec.Pilot.SDK.Data.IChatMessage;
 using INotification = Welletec.Pilot.SDK.INotification;
 using LicenseInfo = Welletec.Pilot.SDK.PluginLicenseInfo;
 using PluginRelation = Welletec.Pilot.PluginObjects.CrossDomainObjects.PluginRelation;
-using PluginType = Welletec.Pilot.SDK.PluginType;
-using State = Welletec.Pilot.SDK.State;
-using TypeKind = Welletec.Pilot.SDK.TypeKind;
+using State = Welletec.Pilot.DataClasses.State;
+using TypeKind = Welletec.Pilot.DataClasses.TypeKind;
 
 namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 {
@@ -43,7 +42,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         IsService = attribute.IsService,
         Configuration2 = attribute.Configuration,
         DisplayHeight = attribute.DisplayHeight,
-        Type = attribute.Type,
+        Type = (AttributeType)Enum.Parse(typeof(AttributeType), attribute.Type.ToString()),
         IsUnique = attribute.IsUnique(),
         UniquenessType = attribute.UniquenessType,
         EditableForPositionsSource = attribute.EditableForPositionsSource,
@@ -59,7 +58,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Id = relation.Id,
         TargetId = relation.TargetId,
         Name = relation.Name,
-        Type = relation.Type,
+        Type = (ObjectRelationType)Enum.Parse(typeof(ObjectRelationType), relation.Type.ToString()),
         VersionId = relation.VersionId,
         SourceRelationId = relation.SourceRelationId
       };
@@ -107,7 +106,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       return data;
     }
 
-    public static PluginDataOrganisationUnit Create(INOrganisationUnit organisationUnit)
+    public static PluginDataOrganisationUnit Create(this INOrganisationUnit organisationUnit)
     {
       return new PluginDataOrganisationUnit
       {
@@ -149,7 +148,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static PluginDataPerson Create(INPerson person)
+    public static PluginDataPerson Create(this INPerson person)
     {
       // A null person maps to null rather than throwing, because the object mappers pass backend
       // lookups straight through.
@@ -200,7 +199,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       return data;
     }
 
-    public static PluginDataType Create(INType type)
+    public static PluginDataType Create(this INType type)
     {
       if (type == null)
       {
@@ -254,17 +253,17 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
     {
       switch (coreKind)
       {
-        case Welletec.Pilot.DataClasses.TypeKind.Default:
-          return TypeKind.Default;
+        case Welletec.Pilot.DataClasses.TypeKind.System:
+          return TypeKind.System;
         case Welletec.Pilot.DataClasses.TypeKind.User:
           return TypeKind.User;
-        // Any kind other than Default or User is reported as Default.
+        // Any kind other than System or User is reported as System.
         default:
-          return TypeKind.Default;
+          return TypeKind.System;
       }
     }
 
-    public static IUserState Create(INUserState userState)
+    public static IUserState Create(this INUserState userState)
     {
       var data = new PluginUserState
       {
@@ -278,7 +277,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 
       return data;
     }
-    public static IUserStateMachine Create(INUserStateMachine userState)
+    public static IUserStateMachine Create(this INUserStateMachine userState)
     {
       return new PluginUserStateMachine()
       {
@@ -298,7 +297,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static DataClasses.INMessage Convert(IChatMessage message)
+    public static DataClasses.INMessage Convert(this IChatMessage message)
     {
       return new DataClasses.DMessage
       {
@@ -312,29 +311,29 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    private static DataClasses.MessageType Convert(SDK.Data.MessageType accessRecord)
+    private static DataClasses.MessageType Convert(DataClasses.MessageType accessRecord)
     {
       switch (accessRecord)
       {
-        case SDK.Data.MessageType.Mail:
+        case DataClasses.MessageType.Mail:
           return DataClasses.MessageType.Mail;
-        case SDK.Data.MessageType.MailFolder:
+        case DataClasses.MessageType.MailFolder:
           return DataClasses.MessageType.MailFolder;
-        case SDK.Data.MessageType.Task:
-          return DataClasses.MessageType.Task;
-        case SDK.Data.MessageType.Text:
-          return DataClasses.MessageType.Text;
-        case SDK.Data.MessageType.ChatFolder:
+        case DataClasses.MessageType.Tasks:
+          return DataClasses.MessageType.Tasks;
+        case DataClasses.MessageType.TextMessage:
+          return DataClasses.MessageType.TextMessage;
+        case DataClasses.MessageType.ChatFolder:
           return DataClasses.MessageType.ChatFolder;
-        case SDK.Data.MessageType.AccountCreate:
+        case DataClasses.MessageType.AccountCreate:
           return DataClasses.MessageType.AccountCreate;
-        case SDK.Data.MessageType.AccountUpdate:
+        case DataClasses.MessageType.AccountUpdate:
           return DataClasses.MessageType.AccountUpdate;
-        case SDK.Data.MessageType.FileLock:
+        case DataClasses.MessageType.FileLock:
           return DataClasses.MessageType.FileLock;
-        case SDK.Data.MessageType.File:
+        case DataClasses.MessageType.File:
           return DataClasses.MessageType.File;
-        case SDK.Data.MessageType.AccessRecordsClear:
+        case DataClasses.MessageType.AccessRecordsClear:
           return DataClasses.MessageType.AccessRecordsClear;
       }
       // Any message type without a case here, including ones added later, throws instead of being
@@ -396,7 +395,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
     /// </summary>
     private static ILockInfo Create(INStateInfo lockInfo)
     {
-      if (lockInfo.GetLockState() != DataClasses.LockState.Free)
+      if (lockInfo.GetLockState() != DataClasses.LockState.None)
       {
         var data = new PluginLockInfo
         {
@@ -410,7 +409,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 
       return new PluginLockInfo
       {
-        State = SDK.LockState.NoLock,
+        State = DataClasses.LockState.None,
       };
      }
 
@@ -449,7 +448,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       return data;
     }
 
-    public static PluginDataReportItem Create(Welletec.Pilot.DataClasses.ReportsObserving.ReportObservingItem report)
+    public static PluginDataReportItem Create(this Welletec.Pilot.DataClasses.ReportsObserving.ReportObservingItem report)
     {
       var data = new PluginDataReportItem
       {
@@ -518,7 +517,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Children = new ReadOnlyCollection<Guid>(@object.Children.Select(x => x.ObjectId).ToList()),
         Relations = new ReadOnlyCollection<IRelation>(new List<IRelation>(@object.Relations.Select(Create))),
         TypesByChildren = new Dictionary<Guid, int>(@object.Children.ToDictionary(x => x.ObjectId, x => x.TypeId)),
-        RelatedSourceFiles = new ReadOnlyCollection<Guid>(@object.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId).ToList()),
+        RelatedSourceFiles = new ReadOnlyCollection<Guid>(@object.Relations.Where(x => x.Type == RelationType.SourceFiles).Select(x => x.TargetId).ToList()),
         Files = new ReadOnlyCollection<IFile>(new List<IFile>(@object.ActualFileSnapshot.Files.Select(Create))),
         Access2 = new ReadOnlyCollection<IAccessRecord>(new List<IAccessRecord>(@object.Access.Select(r=>Create(r, @object.Id)))),
         Access = GetOldAccess(@object.Access, @object.Id),
@@ -534,7 +533,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Context = new ReadOnlyCollection<Guid>(@object.Context.ToList()),
         HistoryItems = new ReadOnlyCollection<Guid>(@object.HistoryItems.ToList()),
         DisplayName = @object.GetTitle(type),
-        State = SDK.DataState.Ready,
+        State = DataState.Loaded,
       };
 
       return data;
@@ -566,7 +565,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
     /// Maps an object from the client's repository. Returns null for a null object, unlike the
     /// backend overload, which throws.
     /// </summary>
-    public static PluginDataObject Create(IObject obj)
+    public static PluginDataObject Create(this IObject obj)
     {
       if (obj == null)
         return null;
@@ -585,10 +584,10 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Children = new ReadOnlyCollection<Guid>(obj.Children.Select(x => x.ObjectId).ToList()),
         Relations = new ReadOnlyCollection<IRelation>(new List<IRelation>(obj.Relations.Select(Create))),
         TypesByChildren = new Dictionary<Guid, int>(obj.Children.ToDictionary(x => x.ObjectId, x => x.TypeId)),
-        RelatedSourceFiles = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId).ToList()),
-        RelatedTaskInitiatorAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.TaskInitiatorAttachment).Select(x => x.TargetId).ToList()),
-        RelatedTaskExecutorAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.TaskExecutorAttachment).Select(x => x.TargetId).ToList()),
-        RelatedTaskMessageAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.TaskMessageAttachment).Select(x => x.TargetId).ToList()),
+        RelatedSourceFiles = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.SourceFiles).Select(x => x.TargetId).ToList()),
+        RelatedTaskInitiatorAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.TaskInitiatorAttachments).Select(x => x.TargetId).ToList()),
+        RelatedTaskExecutorAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.TaskExecutorAttachments).Select(x => x.TargetId).ToList()),
+        RelatedTaskMessageAttachments = new ReadOnlyCollection<Guid>(obj.Relations.Where(x => x.Type == RelationType.MessageAttachments).Select(x => x.TargetId).ToList()),
         ParentId = obj.Parent?.Id ?? Guid.Empty,
         State = GetDataState(obj.DataState),
         SynchronizationState = GetSynchronizationState(obj.SynchronizationState),
@@ -669,12 +668,12 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       {
         case DataClasses.State.Draft:
           return State.Draft;
-        case DataClasses.State.Executing:
-          return State.Executing;
-        case DataClasses.State.Finished:
-          return State.Finished;
-        case DataClasses.State.Default:
-          return State.Default;
+        case DataClasses.State.InProgress:
+          return State.InProgress;
+        case DataClasses.State.Completed:
+          return State.Completed;
+        case DataClasses.State.None:
+          return State.None;
         case DataClasses.State.Approved:
           return State.Approved;
         case DataClasses.State.Discarded:
@@ -684,18 +683,18 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       throw new ArgumentOutOfRangeException(typeof(Welletec.Pilot.DataClasses.State).FullName);
     }
 
-    private static SDK.DataState GetDataState(Welletec.Pilot.ProjectionsRepository.DataState coreState)
+    private static DataState GetDataState(Welletec.Pilot.ProjectionsRepository.DataState coreState)
     {
       switch (coreState)
       {
-        case Welletec.Pilot.ProjectionsRepository.DataState.Ready:
-          return SDK.DataState.Ready;
+        case Welletec.Pilot.ProjectionsRepository.DataState.Loaded:
+          return DataState.Loaded;
         case Welletec.Pilot.ProjectionsRepository.DataState.Draft:
-          return SDK.DataState.Draft;
+          return DataState.Draft;
         case Welletec.Pilot.ProjectionsRepository.DataState.JustDeleted:
-          return SDK.DataState.JustDeleted;
+          return DataState.JustDeleted;
         case Welletec.Pilot.ProjectionsRepository.DataState.JustCreated:
-          return SDK.DataState.JustCreated;
+          return DataState.JustCreated;
         default:
           // Data states with no SDK counterpart throw here, so adding one to the repository
           // requires a case here as well.
@@ -703,44 +702,44 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       }
     }
 
-    private static SDK.SynchronizationState GetSynchronizationState(Welletec.Pilot.LocalStorage.SynchronizationState coreState)
+    private static Welletec.Pilot.LocalStorage.SynchronizationState GetSynchronizationState(Welletec.Pilot.LocalStorage.SynchronizationState coreState)
     {
       switch (coreState)
       {
         case Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithServer:
-          return SDK.SynchronizationState.MergedWithServer;
+          return Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithServer;
         case Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithOwnChanges:
-          return SDK.SynchronizationState.MergedWithOwnChanges;
+          return Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithOwnChanges;
         case Welletec.Pilot.LocalStorage.SynchronizationState.Synchronized:
-          return SDK.SynchronizationState.Synchronized;
+          return Welletec.Pilot.LocalStorage.SynchronizationState.Synchronized;
       }
 
       // Synchronization states without a case throw here.
       throw new ArgumentOutOfRangeException(typeof(Welletec.Pilot.LocalStorage.SynchronizationState).FullName);
     }
 
-    private static SDK.AccessLevel GetAccessLevel(DataClasses.AccessLevel level)
+    private static DataClasses.AccessLevel GetAccessLevel(DataClasses.AccessLevel level)
     {
       // The level is passed through by its byte value, so the two AccessLevel enums must keep
       // identical numbering; a value with no SDK member still casts and shows up as an unnamed
       // number.
-      return (SDK.AccessLevel)(byte)level;
+      return (DataClasses.AccessLevel)(byte)level;
     }
 
-    private static SDK.AccessInheritance GetAccessInheritance(DataClasses.AccessInheritance inheritance)
+    private static DataClasses.AccessInheritance GetAccessInheritance(DataClasses.AccessInheritance inheritance)
     {
       // Same byte-for-byte mapping as the access level: both AccessInheritance enums must share
       // their numbering.
-      return (SDK.AccessInheritance)(byte)inheritance;
+      return (DataClasses.AccessInheritance)(byte)inheritance;
     }
 
-    private static SDK.AccessType GetAccessType(DataClasses.AccessType type)
+    private static DataClasses.AccessType GetAccessType(DataClasses.AccessType type)
     {
       // Same byte-for-byte mapping: both AccessType enums must share their numbering.
-      return (SDK.AccessType)(byte)type;
+      return (DataClasses.AccessType)(byte)type;
     }
 
-    public static SDK.IPrintedDocumentInfo GetPrintedDocumentInfo(Common.IPrintedDocumentInfo docInfo)
+    public static SDK.IPrintedDocumentInfo GetPrintedDocumentInfo(SDK.IPrintedDocumentInfo docInfo)
     {
       return new PluginPrintedDocumentInfo
       {
@@ -750,7 +749,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static SDK.IPrinterUserSettings GetPrinterUserSettings(Common.IPrinterUserSettings userSettings)
+    public static SDK.IPrinterUserSettings GetPrinterUserSettings(SDK.IPrinterUserSettings userSettings)
     {
       return new PluginPrinterUserSettings
       {
@@ -778,18 +777,18 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    private static SDK.SearchResultKind GetSearchResultKind(ProjectionsRepository.SearchResultKind kind)
+    private static ProjectionsRepository.SearchResultKind GetSearchResultKind(ProjectionsRepository.SearchResultKind kind)
     {
       switch (kind)
       {
         case ProjectionsRepository.SearchResultKind.AllResult:
-          return SDK.SearchResultKind.AllResult;
+          return ProjectionsRepository.SearchResultKind.AllResult;
         case ProjectionsRepository.SearchResultKind.IconsOnlyResult:
-          return SDK.SearchResultKind.IconsOnlyResult;
+          return ProjectionsRepository.SearchResultKind.IconsOnlyResult;
         case ProjectionsRepository.SearchResultKind.IdsOnly:
           // Both IdsOnly and IconsOnlyResult map to IconsOnlyResult, because the extension-side
           // enum has no ids-only member here; an extension can't tell the two apart from Kind.
-          return SDK.SearchResultKind.IconsOnlyResult;
+          return ProjectionsRepository.SearchResultKind.IconsOnlyResult;
         default:
           throw new ArgumentOutOfRangeException(nameof(kind));
       }
@@ -854,7 +853,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       {
         Body = body,
         Name = file.Name,
-        CreatorId = file.CreatorId()
+        CreatorId = file.CreatorId
       };
 
       result.SignatureRequests.AddRange(file.SignatureRequests.Select(s =>
@@ -863,7 +862,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         {
           Id = s.Id,
           DatabaseId = s.DatabaseId,
-          IsAdditional = s.IsAdditional(),
+          IsAdditional = s.IsAdditional,
           ObjectId = s.ObjectId,
           PositionId = s.PositionId,
           RequestedSigner = s.RequestedSigner,
@@ -907,18 +906,18 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
     {
       return new MAttribute
       {
-        Configuration = attribute.Configuration2(),
+        Configuration = attribute.Configuration2,
         DisplayHeight = attribute.DisplayHeight,
         DisplaySortOrder = attribute.DisplaySortOrder,
-        EditableForPositionsSource = attribute.EditableForPositionsSource(),
+        EditableForPositionsSource = attribute.EditableForPositionsSource,
         JoinWithPrevious = attribute.JoinWithPrevious,
         GroupTitle = attribute.GroupTitle,
         IsService = attribute.IsService,
         Name = attribute.Name,
-        Obligatory = attribute.Obligatory(),
+        Obligatory = attribute.Obligatory,
         ShowInTree = attribute.ShowInObjectsExplorer,
         Title = attribute.Title,
-        Type = attribute.Type,
+        Type = (DataClasses.MAttrType)Enum.Parse(typeof(DataClasses.MAttrType), attribute.Type.ToString()),
         UniquenessType = attribute.UniquenessType
       };
     }
@@ -944,11 +943,11 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       }
 
       // Adds to whatever org units the new record already holds rather than replacing them.
-      converted.AllOrgUnits.UnionWith(person.AllOrgUnits());
+      converted.AllOrgUnits.UnionWith(person.AllOrgUnits);
       return converted;
     }
 
-    public static SDK.Data.IChatMessage Create(INMessage message)
+    public static SDK.Data.IChatMessage Create(this INMessage message)
     {
       return new PluginChatMessage(new MessageSerializer())
       {
@@ -964,7 +963,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static SDK.Data.IChat Create(INChat chat)
+    public static SDK.Data.IChat Create(this INChat chat)
     {
       return new PluginChat
       {
@@ -978,65 +977,65 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static IChatInfo Create(INChatInfo chatInfo)
+    public static IChatInfo Create(this INChatInfo chatInfo)
     {
       return new PluginChatInfo
       {
         Chat = Create(chatInfo.Chat),
         IsViewerOnly = chatInfo.IsViewerOnly,
         LastMessage = Create(chatInfo.LastMessage),
-        Relations = chatInfo.Relations.Select(x => Convert(x)).ToList(),
+        Relations = chatInfo.Relations.Select(x => Convert(x)).ToList<IChatRelation>(),
         UnreadMessagesNumber = chatInfo.UnreadMessagesNumber
       };
     }
 
-    private static SDK.Data.ChatKind ToChatType(DataClasses.ChatKind chatType)
+    private static DataClasses.ChatKind ToChatType(DataClasses.ChatKind chatType)
     {
       switch (chatType)
       {
-        case DataClasses.ChatKind.OneToOne:
-          return SDK.Data.ChatKind.OneToOne;
+        case DataClasses.ChatKind.Personal:
+          return DataClasses.ChatKind.Personal;
         case DataClasses.ChatKind.Group:
-          return SDK.Data.ChatKind.Group;
+          return DataClasses.ChatKind.Group;
         case DataClasses.ChatKind.System:
-          return SDK.Data.ChatKind.System;
+          return DataClasses.ChatKind.System;
       }
 
       // Unknown chat kinds throw instead of falling back to a default.
       throw new NotSupportedException("Chat type is not supported");
     }
 
-    private static SDK.Data.MessageType ToMessageType(DataClasses.MessageType messageType)
+    private static DataClasses.MessageType ToMessageType(DataClasses.MessageType messageType)
     {
       switch (messageType)
       {
         case DataClasses.MessageType.Mail:
-          return SDK.Data.MessageType.Mail;
-        case DataClasses.MessageType.Task:
-          return SDK.Data.MessageType.Task;
-        case DataClasses.MessageType.Text:
-          return SDK.Data.MessageType.Text;
+          return DataClasses.MessageType.Mail;
+        case DataClasses.MessageType.Tasks:
+          return DataClasses.MessageType.Tasks;
+        case DataClasses.MessageType.TextMessage:
+          return DataClasses.MessageType.TextMessage;
         case DataClasses.MessageType.ChatFolder:
-          return SDK.Data.MessageType.ChatFolder;
+          return DataClasses.MessageType.ChatFolder;
         case DataClasses.MessageType.AccountCreate:
-          return SDK.Data.MessageType.AccountCreate;
+          return DataClasses.MessageType.AccountCreate;
         case DataClasses.MessageType.MailFolder:
-          return SDK.Data.MessageType.MailFolder;
+          return DataClasses.MessageType.MailFolder;
         case DataClasses.MessageType.AccountUpdate:
-          return SDK.Data.MessageType.AccountUpdate;
+          return DataClasses.MessageType.AccountUpdate;
         case DataClasses.MessageType.File:
-          return SDK.Data.MessageType.File;
+          return DataClasses.MessageType.File;
         case DataClasses.MessageType.FileLock:
-          return SDK.Data.MessageType.FileLock;
+          return DataClasses.MessageType.FileLock;
         case DataClasses.MessageType.AccessRecordsClear:
-          return SDK.Data.MessageType.AccessRecordsClear;
+          return DataClasses.MessageType.AccessRecordsClear;
       }
 
       // Unknown message types throw instead of being mapped to a default.
       throw new NotSupportedException("Message type is not supported");
     }
 
-    public static IChatMember Create(INChatMember chatMember)
+    public static IChatMember Create(this INChatMember chatMember)
     {
       return new PluginChatMember
       {
@@ -1081,29 +1080,16 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    private static DataClasses.ChatRelationType Convert(SDK.Data.ChatRelationType relationType)
+    private static DataClasses.ChatRelationType Convert(DataClasses.ChatRelationType relationType)
     {
       switch (relationType)
       {
-        case SDK.Data.ChatRelationType.Attachment:
-          return DataClasses.ChatRelationType.Attachment;
-        case SDK.Data.ChatRelationType.Forward:
-          return DataClasses.ChatRelationType.Forward;
+        case DataClasses.ChatRelationType.Attach:
+          return DataClasses.ChatRelationType.Attach;
+        case DataClasses.ChatRelationType.Forwarded:
+          return DataClasses.ChatRelationType.Forwarded;
       }
-      // Only Attachment and Forward are mapped; any other chat relation type throws.
-      throw new NotSupportedException();
-    }
-
-    private static SDK.Data.ChatRelationType Convert(DataClasses.ChatRelationType relationType)
-    {
-      switch (relationType)
-      {
-        case DataClasses.ChatRelationType.Attachment:
-          return SDK.Data.ChatRelationType.Attachment;
-        case DataClasses.ChatRelationType.Forward:
-          return SDK.Data.ChatRelationType.Forward;
-      }
-      // Only Attachment and Forward are mapped back; any other type throws.
+      // Only Attach and Forwarded are mapped; any other chat relation type throws.
       throw new NotSupportedException();
     }
   }

@@ -20,7 +20,7 @@ namespace Welletec.Pilot.Client.Xps.Print
         /// Offers the document to each plug-in print handler in turn; the first that handles it
         /// stops the search, and false means normal printing should proceed.
         /// </summary>
-        public bool Handled(Welletec.Pilot.Common.IPrintedDocumentInfo printedDocInfo)
+        public bool Handled(IPrintedDocumentInfo printedDocInfo)
         {
             foreach (var handler in _extensionService.GetService<IPrintHandler>())
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -25,6 +26,8 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             Accessed = file.Accessed;
             // Each signature is wrapped in a PlgSignature, and ToList makes the copy now.
             Signatures = new ReadOnlyCollection<ISignature>(file.Signatures.Select(s => new PlgSignature(s)).ToList<ISignature>());
+            SignatureRequests = file.SignatureRequests;
+            CreatorId = file.CreatorId;
         }
 
         public Guid Id { get; }
@@ -35,5 +38,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
         public DateTime Created { get; }
         public DateTime Accessed { get; }
         public ReadOnlyCollection<ISignature> Signatures { get; }
+        public IReadOnlyCollection<ISignatureRequest> SignatureRequests { get; }
+        public int CreatorId { get; }
     }
 }

@@ -28,6 +28,9 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             IsDeleted = person.IsDeleted;
             IsAdmin = person.IsAdmin;
             ActualName = person.ActualName;
+            FullName = person.FullName;
+            ServiceInfo = person.ServiceInfo;
+            AllOrgUnits = person.AllOrgUnits;
         }
 
         public int Id { get; }
@@ -40,5 +43,8 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
         public bool IsDeleted { get; }
         public bool IsAdmin { get; }
         public string ActualName { get; }
+        public string FullName { get; }
+        public string ServiceInfo { get; }
+        public ReadOnlyCollection<int> AllOrgUnits { get; }
     }
 }

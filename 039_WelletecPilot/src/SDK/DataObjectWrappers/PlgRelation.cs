@@ -19,6 +19,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             Type = relation.Type;
             Name = relation.Name;
             VersionId = relation.VersionId;
+            SourceRelationId = relation.SourceRelationId;
         }
 
         public Guid Id { get; }
@@ -26,5 +27,6 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
         public ObjectRelationType Type { get; }
         public string Name { get; }
         public DateTime VersionId { get; }
+        public Guid SourceRelationId { get; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Welletec.Pilot.SDK
@@ -16,5 +17,7 @@ namespace Welletec.Pilot.SDK
         /// Поток с xps - документом или png - изображением
         /// </summary>
         Stream DocumentStream { get; }
+
+        Guid DocumentId { get; }
     }
 }
