@@ -5,7 +5,7 @@ namespace Welletec.Pilot.SDK
 {
     public class DocumentFilesContext : MarshalByRefObject
     {
-        public DocumentFilesContext(IDataObject document, IEnumerable<IDataObject> selectedObjects, bool isContext, bool isMounted, DocumentFilesUsage documentFilesUsage)
+        public DocumentFilesContext(IDataObject document, IEnumerable<IStorageDataObject> selectedObjects, bool isContext, bool isMounted, DocumentFilesUsage documentFilesUsage)
         {
             Document = document;
             SelectedObjects = selectedObjects;
@@ -15,7 +15,7 @@ namespace Welletec.Pilot.SDK
         }
 
         public IDataObject Document { get; }
-        public IEnumerable<IDataObject> SelectedObjects { get; }
+        public IEnumerable<IStorageDataObject> SelectedObjects { get; }
         public bool IsContext { get; }
         public bool IsMounted { get; }
         public DocumentFilesUsage DocumentFilesUsage { get; }
