@@ -190,4 +190,29 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
             return Compile(name + ".ext2", PluginSource);
         }
     }
+
+    /// <summary>
+    /// 076's DataObjects, as the plug-in host hands the client's relations to plug-ins: the core's
+    /// relation kinds reach the SDK's enum by name, and chat relations outside Attach/Forwarded
+    /// are refused.
+    /// </summary>
+    public class DataObjectsMapTests
+    {
+        [Fact]
+        public void Relations_map_by_name_and_unknown_chat_relations_throw()
+        {
+            var relation = Welletec.Pilot.PluginLoader.CrossDomainObjects.DataObjects.Create(new Welletec.Pilot.DataClasses.DRelation
+            {
+                Id = Guid.NewGuid(), TargetId = Guid.NewGuid(), Name = "r",
+                Type = Welletec.Pilot.DataClasses.RelationType.TaskInitiatorAttachments
+            });
+            Assert.Equal(ObjectRelationType.TaskInitiatorAttachments, relation.Type);
+
+            var chatRelation = Welletec.Pilot.PluginLoader.CrossDomainObjects.DataObjects.Convert(
+                new Welletec.Pilot.DataClasses.DChatRelation { Type = Welletec.Pilot.DataClasses.ChatRelationType.Forwarded });
+            Assert.Equal(Welletec.Pilot.DataClasses.ChatRelationType.Forwarded, chatRelation.Type);
+            Assert.Throws<NotSupportedException>(() => Welletec.Pilot.PluginLoader.CrossDomainObjects.DataObjects.Convert(
+                new Welletec.Pilot.DataClasses.DChatRelation { Type = Welletec.Pilot.DataClasses.ChatRelationType.Relation }));
+        }
+    }
 }
