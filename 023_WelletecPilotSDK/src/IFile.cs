@@ -15,5 +15,6 @@ namespace Welletec.Pilot.SDK
         DateTime Accessed { get; }
         ReadOnlyCollection<ISignature> Signatures { get; }
         IReadOnlyCollection<ISignatureRequest> SignatureRequests { get; }
+        int CreatorId { get; }
     }
 }

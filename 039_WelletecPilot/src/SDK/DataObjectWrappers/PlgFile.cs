@@ -26,7 +26,8 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             Accessed = file.Accessed;
             // Each signature is wrapped in a PlgSignature, and ToList makes the copy now.
             Signatures = new ReadOnlyCollection<ISignature>(file.Signatures.Select(s => new PlgSignature(s)).ToList<ISignature>());
-            SignatureRequests = file.SignatureRequests.ToList();
+            SignatureRequests = file.SignatureRequests;
+            CreatorId = file.CreatorId;
         }
 
         public Guid Id { get; }
@@ -38,5 +39,6 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
         public DateTime Accessed { get; }
         public ReadOnlyCollection<ISignature> Signatures { get; }
         public IReadOnlyCollection<ISignatureRequest> SignatureRequests { get; }
+        public int CreatorId { get; }
     }
 }
