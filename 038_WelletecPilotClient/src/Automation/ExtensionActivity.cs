@@ -96,7 +96,7 @@ namespace Welletec.Pilot.Client.Automation
 
             try
             {
-                await _activity.RunAsync(pluginModifier, pluginBackend, eventCtx, triggerType);
+                await _activity.RunAsync(pluginModifier, pluginBackend, eventCtx, (PilotAutomation.TriggerType)triggerType);
             }
             catch (PilotAutomation.AutomationCanceledException)
             {

@@ -804,7 +804,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       };
     }
 
-    public static SDK.Automation.IAutomationEventContext Create(Welletec.Pilot.DataModifier.IAutomationEventContext context, IModifierBackend backend)
+    public static SDK.Automation.IAutomationEventContext Create(Welletec.Pilot.AutomationScripts.IAutomationEventContext context, IModifierBackend backend)
     {
       return new PluginAutomationEventContext
       {
