@@ -14,7 +14,10 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
 using Welletec.Pilot.VirtualFileSystem;
-using NType = Welletec.Pilot.DataClasses.NType;
+using NType = Welletec.Pilot.Core.NType;
+using IMounter = Welletec.Pilot.VirtualFileSystem.IMounter;
+using MountTarget = Welletec.Pilot.VirtualFileSystem.MountTarget;
+using ITaskMessage = Welletec.Pilot.SDK.ITaskMessage;
 using PluginDataReportItem = Welletec.Pilot.PluginObjects.CrossDomainObjects.PluginDataReportItem;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost
@@ -67,7 +70,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         {
             // ToList creates every SDK object now, so the returned sequence does not go back to
             // the repository each time it is enumerated.
-            return _repository.GetObjects(ids, null, OperationPriority.Background).Select(o => o.Create()).ToList();
+            return _repository.GetObjects(ids, null, OperationPriority.Min).Select(o => o.Create()).ToList();
         }
 
         public T GetServerCommandProxy<T>() where T : class
@@ -85,7 +88,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             var result = await _repository.InvokeServerCommandAsync(commandName, data);
             // The repository result is rewrapped in the SDK type, carrying only its data and
             // result code.
-            return new ServerCommandRequestResult(result.Data, result.Result);
+            return new ServerCommandRequestResult(result.Data, (ServerCommandResult)result.Result);
         }
 
 #pragma warning disable 0618
@@ -102,7 +105,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         [Obsolete]
         public IEnumerable<ITaskObject> GetTasks(IEnumerable<Guid> ids)
         {
-            return _repository.GetObjects(ids, null, OperationPriority.Background).Select(o => o.Create().ToTaskObject()).ToList();
+            return _repository.GetObjects(ids, null, OperationPriority.Min).Select(o => o.Create().ToTaskObject()).ToList();
         }
 #pragma warning restore 0618
 
@@ -434,7 +437,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         {
             // The object is loaded through a new loader with background priority rather than
             // through the injected _loader.
-            var loader = new AsyncObjectLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Background);
+            var loader = new AsyncObjectLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Min);
             var obj = await loader.LoadAsync(objId);
             // Non-mountable types are rejected before anything is passed to the mounter, so the
             // mounter only ever receives mountable objects.
@@ -446,7 +449,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
 
             // ECM documents are mounted as file content; every other mountable type is mounted as
             // a container.
-            MountTarget target = obj.Type.IsEcmDocument() ? MountTarget.FileContent : MountTarget.Container;
+            MountTarget target = obj.Type.IsEcmDocument() ? MountTarget.EcmLibrary : MountTarget.Storage;
             await _mounter.MountAsync(objId, target, new List<Guid>(), DateTime.MinValue);
         }
     }
