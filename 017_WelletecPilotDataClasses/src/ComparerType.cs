@@ -10,6 +10,8 @@ namespace Welletec.Pilot.DataClasses
     {
         Default = 0,
         OrgUnitTitle = 1,
-        UserStateTitle = 2
+        UserStateTitle = 2,
+        // Named by the desktop client (038).
+        NumericSorting = 3
     }
 }

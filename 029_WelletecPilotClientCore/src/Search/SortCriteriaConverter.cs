@@ -21,28 +21,28 @@ namespace Welletec.Pilot.ClientCore.Search
             {
                 // The fixed names below match ObjectFields.CreatedDate, ModifiedDate and
                 // StateDate.
-                case SortFieldSource.StandardField:
+                case SortFieldSource.DateCreated:
                     return new DSortDefinition
                     {
                         FieldName = "DObject.Created",
-                        ComparerType = ComparerType.StandardSorting,
+                        ComparerType = ComparerType.Default,
                         Ascending = criterion.Ascending
                     };
-                case SortFieldSource.ObjectModifiedDate:
+                case SortFieldSource.DateModified:
                     return new DSortDefinition
                     {
                         FieldName = "DObject.ModifiedDate",
-                        ComparerType = ComparerType.StandardSorting,
+                        ComparerType = ComparerType.Default,
                         Ascending = criterion.Ascending
                     };
                 case SortFieldSource.ObjectStateLifeTime:
                     return new DSortDefinition
                     {
                         FieldName = "DObject.State.Date",
-                        ComparerType = ComparerType.StandardSorting,
+                        ComparerType = ComparerType.Default,
                         Ascending = criterion.Ascending
                     };
-                case SortFieldSource.AttributeField:
+                case SortFieldSource.Attribute:
                     // ToAttrType runs before the definition is built, so an unsupported
                     // SortFieldType throws ArgumentOutOfRangeException and no definition is
                     // returned.
@@ -60,7 +60,7 @@ namespace Welletec.Pilot.ClientCore.Search
         }
 
         /// <summary>
-        /// Integer gets numeric comparison and user state gets manual comparison. All other types,
+        /// Integer gets numeric comparison and user state gets comparison by state title. All other types,
         /// including Double and DateTime, fall back to standard comparison.
         /// </summary>
         private static ComparerType GetComparerType(SortFieldType type)
@@ -69,37 +69,37 @@ namespace Welletec.Pilot.ClientCore.Search
             {
                 case SortFieldType.Integer:
                     return ComparerType.NumericSorting;
-                case SortFieldType.UserStateStateType:
-                    return ComparerType.ManualSorting;
+                case SortFieldType.UserState:
+                    return ComparerType.UserStateTitle;
                 default:
-                    return ComparerType.StandardSorting;
+                    return ComparerType.Default;
             }
         }
 
         /// <summary>
         /// Every SortFieldType that can reach an attribute sort needs a case here, or sorting on it
-        /// throws. OrgUnit maps to attrUser.
+        /// throws. OrgUnit maps to MAttrType.OrgUnit.
         /// </summary>
         private static MAttrType ToAttrType(SortFieldType type)
         {
             switch (type)
             {
                 case SortFieldType.Boolean:
-                    return MAttrType.attrBoolean;
+                    return MAttrType.Boolean;
                 case SortFieldType.DateTime:
-                    return MAttrType.attrDateTime;
+                    return MAttrType.DateTime;
                 case SortFieldType.Double:
-                    return MAttrType.attrDouble;
+                    return MAttrType.Double;
                 case SortFieldType.File:
-                    return MAttrType.attrFile;
+                    return MAttrType.attFile;
                 case SortFieldType.Integer:
-                    return MAttrType.attrInteger;
+                    return MAttrType.Integer;
                 case SortFieldType.OrgUnit:
-                    return MAttrType.attrUser;
+                    return MAttrType.OrgUnit;
                 case SortFieldType.String:
-                    return MAttrType.attrString;
-                case SortFieldType.UserStateStateType:
-                    return MAttrType.attrUserState;
+                    return MAttrType.String;
+                case SortFieldType.UserState:
+                    return MAttrType.UserState;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }

@@ -5,7 +5,9 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpress
     /// </summary>
     public enum SortFieldType
     {
-        Integer, Double, DateTime, String, Decimal, UserState, OrgUnit, Boolean
+        Integer, Double, DateTime, String, Decimal, UserState, OrgUnit, Boolean,
+        // Named by the desktop client (038).
+        File
     }
 
     /// <summary>
@@ -13,6 +15,8 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpress
     /// </summary>
     public enum SortFieldSource
     {
-        DateCreated, DateModified, DateDeleted, Attribute
+        DateCreated, DateModified, DateDeleted, Attribute,
+        // Named by the desktop client (038).
+        ObjectStateLifeTime
     }
 }
