@@ -4,6 +4,7 @@ using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PluginLoader.ClientHost.Search;
+using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Search;
@@ -83,7 +84,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         public IQueryBuilder GetQueryBuilderFromDocumentExplorerSearchExpression(string expression, bool invariantCulture)
         {
             var searchRequest = _searchExpressionContextService.FromDocumentExplorerSearchExpression(expression, invariantCulture);
-            var queryBuilder = GetEmptyQueryBuilder();
+            var queryBuilder = PluginQueryBuilder.CreateEmptyQueryBuilder();
             queryBuilder.AppendPlainQuery(searchRequest.SearchString);
 
             queryBuilder.WithTypeFilter(searchRequest.TypeFilter);
@@ -96,7 +97,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 foreach (SortCriterion sortCriterion in searchRequest.SortCriteria)
                 {
                     var serverSortCriterion = SortCriteriaConverter.ToSortDefinition(sortCriterion);
-                    queryBuilder.SortBy(new NamedField(serverSortCriterion.FieldName, serverSortCriterion.ComparerType),
+                    queryBuilder.SortBy(new NamedField(serverSortCriterion.FieldName, (FieldComparerType)serverSortCriterion.ComparerType),
                         serverSortCriterion.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending);
                 }
 

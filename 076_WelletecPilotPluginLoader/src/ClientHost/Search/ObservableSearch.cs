@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
@@ -75,7 +76,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost.Search
                     Id = _searchDefinitionId,
                     Request =
                     {
-                        SearchKind = isRefreshable ? SearchKind.Subscribed : SearchKind.FullText,
+                        SearchKind = isRefreshable ? SearchKind.CustomRefreshable : SearchKind.Custom,
                         SearchString = luceneQuery.Item1,
                         TypeFilter = luceneQuery.Item2,
                         MaxResults = queryBuilder.MaxPageResults == 0 ? 250 : queryBuilder.MaxPageResults
@@ -91,7 +92,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost.Search
                     {
                         FieldName = sortDefinition.SortField.FieldName,
                         Ascending = sortDefinition.SortDirection == System.ComponentModel.ListSortDirection.Ascending,
-                        ComparerType = sortDefinition.SortField.ComparerType
+                        ComparerType = (ComparerType)sortDefinition.SortField.ComparerType
                     });
                 }
                 // The search is added last so that its definition is complete before the
