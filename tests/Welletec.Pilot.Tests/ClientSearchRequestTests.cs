@@ -3,6 +3,8 @@ using Welletec.Pilot.Client.Search;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.Core.Search.QueryRunner;
 using Welletec.Pilot.DataClasses;
+using static Welletec.Pilot.ClientCore.Search.SortCriteriaConverter;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpression.Tokens;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -49,6 +51,21 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(2, query.Split(" -").Length);
             Assert.False(runner.Run(Obj(6, ObjectState.Alive)));
             Assert.True(runner.Run(Obj(8, ObjectState.Alive)));
+        }
+
+        // The search box's sort criteria become the server's sort definitions (SmartFolderViewModel,
+        // SearchResultsViewModel): object dates by their fixed names, attributes by their Lucene
+        // names with the comparer of their type; the deletion date has no server sort.
+        [Fact]
+        public void Sort_criteria_become_server_sort_definitions()
+        {
+            var created = new ClientCore.Search.SortCriterion(SortFieldSource.DateCreated, SortFieldType.DateTime, "", false).ToSortDefinition();
+            var stage = new ClientCore.Search.SortCriterion(SortFieldSource.Attribute, SortFieldType.UserState, "stage", true).ToSortDefinition();
+
+            Assert.Equal(("DObject.Created", false, ComparerType.Default), (created.FieldName, created.Ascending, created.ComparerType));
+            Assert.Equal(("s.stage", true, ComparerType.UserStateTitle), (stage.FieldName, stage.Ascending, stage.ComparerType));
+            Assert.Throws<NotSupportedException>(() =>
+                new ClientCore.Search.SortCriterion(SortFieldSource.DateDeleted, SortFieldType.DateTime, "", true).ToSortDefinition());
         }
     }
 }
