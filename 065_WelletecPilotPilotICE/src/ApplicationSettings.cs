@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Themes;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.PilotICE
@@ -23,6 +24,21 @@ namespace Welletec.Pilot.PilotICE
 
         [SerializableSetting(StoreKind.Machine, false, 0, Version = 2)]
         public bool ShowNotifications { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public ThemeNames Theme { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public KeyGestureSchemeNames KeySchemeForSendMessage { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public bool DisplayStampsByDefault { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public string PrinterOutputFolder { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public string PilotPdfPrinterName { get; set; }
 
         public ApplicationSettings()
         {
