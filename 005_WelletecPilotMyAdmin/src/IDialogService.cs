@@ -19,6 +19,11 @@ namespace Welletec.Pilot.MyAdmin
         bool? ShowDialog(string title, object view, bool isResizable, bool showOkCancel);
 
         /// <summary>
+        /// Shows the view of the view model (the user states list) in a dialog window.
+        /// </summary>
+        bool? ShowDialog(object viewModel);
+
+        /// <summary>
         /// Lets the administrator pick a local file of the filter's kinds: true and its path, else
         /// the pick is cancelled.
         /// </summary>

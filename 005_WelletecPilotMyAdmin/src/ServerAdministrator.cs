@@ -13,11 +13,12 @@ namespace Welletec.Pilot.MyAdmin
     /// the admin API's call of that name, waited for. Registered on the connection as the admin
     /// callback, it turns the server's notices into its events.
     /// </summary>
-    public class ServerAdministrator : IServerAdministrator, IServerAdminCallback
+    public class ServerAdministrator : IServerAdministrator, IServerAdminCallback, IAdministrationEvents
     {
         private readonly IServerAdminAsyncApi _serverAdminApi;
         private readonly IAuthenticationAsyncApi _authApi;
         private readonly RemoteFileSystem _remoteFileSystem;
+        private readonly Dictionary<(string, Type), List<object>> _listeners = new Dictionary<(string, Type), List<object>>();
 
         public ServerAdministrator(IServerAdminAsyncApi serverAdminApi, IServerAdminApi serverAdminSyncApi, IAuthenticationAsyncApi authApi)
         {
@@ -249,14 +250,17 @@ namespace Welletec.Pilot.MyAdmin
 
         public void NotifyPersonChanged(string databaseName, PersonChangeset changeset)
         {
+            Notify<INPerson>(databaseName, changeset.Changed);
         }
 
         public void NotifyOrganisationUnitChanged(string databaseName, OrganisationUnitChangeset changeset)
         {
+            Notify(databaseName, changeset.Changed);
         }
 
         public void NotifyDMetadataChanged(string databaseName, DMetadataChangeset changeset)
         {
+            Notify(databaseName, new[] { new DMetadataChanged(databaseName, changeset.Version) });
         }
 
         public void NotifyConnectionCountFromServer(int licenseType, int licenseCount)
@@ -279,6 +283,56 @@ namespace Welletec.Pilot.MyAdmin
 
         public void NotifyLicenseChanged()
         {
+        }
+
+        #endregion
+
+        #region IAdministrationEvents
+
+        void IAdministrationEvents.Subscribe(string databaseName, Common.IListener<INPerson> listener) => Subscribe(databaseName, listener);
+
+        void IAdministrationEvents.Unsubscribe(string databaseName, Common.IListener<INPerson> listener) => Unsubscribe(databaseName, listener);
+
+        void IAdministrationEvents.Subscribe(string databaseName, Common.IListener<DOrganisationUnit> listener) => Subscribe(databaseName, listener);
+
+        void IAdministrationEvents.Unsubscribe(string databaseName, Common.IListener<DOrganisationUnit> listener) => Unsubscribe(databaseName, listener);
+
+        void IAdministrationEvents.Subscribe(string databaseName, Common.IListener<DMetadataChanged> listener) => Subscribe(databaseName, listener);
+
+        void IAdministrationEvents.Unsubscribe(string databaseName, Common.IListener<DMetadataChanged> listener) => Unsubscribe(databaseName, listener);
+
+        private void Subscribe<T>(string databaseName, Common.IListener<T> listener)
+        {
+            lock (_listeners)
+            {
+                var key = (databaseName.ToLower(), typeof(T));
+                if (!_listeners.TryGetValue(key, out var listeners))
+                    _listeners[key] = listeners = new List<object>();
+                listeners.Add(listener);
+            }
+        }
+
+        private void Unsubscribe<T>(string databaseName, Common.IListener<T> listener)
+        {
+            lock (_listeners)
+            {
+                if (_listeners.TryGetValue((databaseName.ToLower(), typeof(T)), out var listeners))
+                    listeners.Remove(listener);
+            }
+        }
+
+        private void Notify<T>(string databaseName, IEnumerable<T> changed)
+        {
+            List<object> listeners;
+            lock (_listeners)
+            {
+                if (!_listeners.TryGetValue((databaseName.ToLower(), typeof(T)), out listeners))
+                    return;
+                listeners = listeners.ToList();
+            }
+            var items = changed.ToList();
+            foreach (Common.IListener<T> listener in listeners)
+                listener.Notify(items);
         }
 
         #endregion

@@ -10,6 +10,7 @@ using Welletec.Pilot.MyAdmin;
 using Welletec.Pilot.MyAdmin.AttributeEditDialog;
 using Welletec.Pilot.MyAdmin.Automation;
 using Welletec.Pilot.MyAdmin.ServerSettings.AdminActionJournal;
+using Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.UserStateMachines;
 using Welletec.Pilot.Transport;
 using Welletec.Pilot.VisualElements.Tools;
 using Xunit;
@@ -224,6 +225,53 @@ namespace Welletec.Pilot.Tests
 
             var read = await Task.Run(() => administrator.GetActiveDirectoryAttributesMapping());
             Assert.Equal(("sAMAccountName", "cn", "userPrincipalName", "userAccountControl"), (read.AccountName, read.FullName, read.Mail, read.AccountLock));
+        }
+
+        [Fact]
+        public async Task State_machine_is_created_with_its_states_and_transitions_and_a_taken_title_is_refused()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var owner = Owner(AdminPassword);
+            await owner.ConnectAsync();
+            var administrator = owner.Context.ServerAdministrator;
+            var info = (await Task.Run(() => administrator.GetDatabaseList())).Single(d => d.Name == Database);
+            var database = await Task.Run(() => administrator.OpenDatabase(info.Name, info.Id));
+            var metadata = database.GetMetadata();
+            var draft = new MUserState { Id = Guid.NewGuid(), Name = "admin_draft", Title = "Draft" };
+            var signed = new MUserState { Id = Guid.NewGuid(), Name = "admin_signed", Title = "Signed" };
+            metadata.UserStates.AddRange(new[] { draft, signed });
+            await database.ServerAdminAsyncApi.UpdateMetadataAsync(database.DatabaseName, metadata);
+            var modifier = new StateMachineModifier(database);
+            var changed = new MetadataListener();
+            new DatabaseAdministrationEventsAdapter(info.Name, (IAdministrationEvents)administrator).Subscribe(changed);
+
+            await Task.Run(() => modifier.Create(out var machine).Rename("Review").AddStates(new[] { draft, signed })
+                .SetTransitions(draft.Id, new[] { new MTransition { StateTo = signed.Id, DisplayName = "Sign" } }).Apply());
+            var stored = database.GetMetadata().StateMachines.Single(m => m.Title == "Review");
+            Assert.Equal(new[] { draft.Id, signed.Id }, stored.StateTransitions.Keys);
+            Assert.Equal(signed.Id, Assert.Single(stored.StateTransitions[draft.Id]).StateTo);
+            // The server's notice of the changed metadata reaches the database's listener.
+            Assert.Same(changed.Heard.Task, await Task.WhenAny(changed.Heard.Task, Task.Delay(10000)));
+
+            // Moved and removed: the transitions into a removed state go with it.
+            await Task.Run(() => modifier.Edit(stored).MoveState(0, 1).Apply());
+            Assert.Equal(new[] { signed.Id, draft.Id }, database.GetMetadata().StateMachines.Single(m => m.Id == stored.Id).StateTransitions.Keys);
+            await Task.Run(() => modifier.Edit(stored).RemoveStates(new[] { signed }).Apply());
+            var edited = database.GetMetadata().StateMachines.Single(m => m.Id == stored.Id);
+            Assert.Equal(new[] { draft.Id }, edited.StateTransitions.Keys);
+            Assert.Empty(edited.StateTransitions[draft.Id]);
+
+            // The server refuses a second machine of a taken title.
+            Assert.ThrowsAny<Exception>(() => modifier.Create(out _).Rename("Review").Apply());
+            modifier.Delete(stored);
+            Assert.DoesNotContain(database.GetMetadata().StateMachines, m => m.Id == stored.Id);
+        }
+
+        private class MetadataListener : Welletec.Pilot.Common.IListener<DMetadataChanged>
+        {
+            public TaskCompletionSource<bool> Heard { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public void Notify(IEnumerable<DMetadataChanged> e) => Heard.TrySetResult(true);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.UserStateMachines
         private DelegateCommand _removeStatesCommand;
         private DelegateCommand _changeSortUpCommand;
         private DelegateCommand _changeSortDownCommand;
-        private List<UserStateNodeViewModel> _selectedStates;
+        private List<UserStateNodeViewModel> _selectedStates = new List<UserStateNodeViewModel>();
         private StateTransitionsViewModel _stateTransitionsViewModel;
 
         public  ObservableCollection<UserStateNodeViewModel> UserStates { get; } = new ObservableCollection<UserStateNodeViewModel>();

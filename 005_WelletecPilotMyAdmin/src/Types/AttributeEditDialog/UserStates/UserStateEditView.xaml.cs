@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Welletec.Pilot.Core.Images;
 
 namespace Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.UserStates
 {

@@ -19,7 +19,7 @@ namespace Welletec.Pilot.MyAdmin.Types.AttributeEditDialog.UserStates
             element.SetValue(ViewModelProperty, value);
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Assumes the ViewModel property is set on the target; otherwise the next line throws.
             var viewModel = GetViewModel(target);
