@@ -24,6 +24,7 @@ namespace Welletec.Pilot.Common
         Complete = 1 << 13,
         NoDraftsAbility = 1 << 14,
         A = 1 << 15,
-        AB = 1 << 16
+        AB = 1 << 16,
+        Mobile = 1 << 17
     }
 }

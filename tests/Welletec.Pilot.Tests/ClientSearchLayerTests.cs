@@ -24,10 +24,11 @@ namespace Welletec.Pilot.Tests
     {
         private class TypesContext : ISearchExpressionContext
         {
-            public bool IsInvariantCulture => false;
+            public bool IsInvariantCulture { get; set; }
 
             public System.Collections.Generic.IEnumerable<IPresetItem> GetPresetItems(IToken target) =>
-                target is TypeArgumentToken ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") } : new IPresetItem[0];
+                target is TypeArgumentToken ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") }
+                : target is ElementBookAttributeNameToken ? new[] { new PresetItem("Project", "Project") } : new IPresetItem[0];
 
             public System.Collections.Generic.IList<IToken> ValidateNextTokens(ISearchExpression expression, IToken token, System.Collections.Generic.IList<IToken> nextTokens) => nextTokens;
         }
@@ -77,6 +78,18 @@ namespace Welletec.Pilot.Tests
             var filter = new DocumentFiltrationSearchExpressionFactory().Parse("nofiltration;", new TypesContext());
             Assert.True(filter.IsValid);
             Assert.Single(filter.Tokens.OfType<DocumentNoFiltrationToken>());
+        }
+
+        [Fact]
+        public void Task_search_reads_an_element_book_term_and_goes_on_after_it()
+        {
+            // the saved form ElementBookUtils.BuildElementBookExpression writes after the task filter
+            var id = Guid.NewGuid();
+            var tasks = new NextTasksSearchExpressionFactory().Parse("my; →attribute Project: " + id + "; report", new TypesContext { IsInvariantCulture = true });
+            Assert.True(tasks.IsValid);
+            Assert.Equal("Project", tasks.Tokens.OfType<ElementBookAttributeNameToken>().Single().Value);
+            Assert.Equal(id.ToString(), tasks.Tokens.OfType<ElementBookAttributeValueToken>().Single().Value);
+            Assert.Equal("report", tasks.Tokens.OfType<NextTaskSearchPhraseToken>().Single().Value);
         }
 
         [Fact]

@@ -21,6 +21,7 @@ using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 
 namespace Welletec.Pilot.Client.Compare
 {
@@ -129,9 +130,9 @@ namespace Welletec.Pilot.Client.Compare
         public IComparableRender CreateComparableRender()
         {
             ComparableRender?.Dispose();
-            var selectedAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.Selected);
-            var searchAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.Search);
-            var pagesAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.Pages);
+            var selectedAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.Document);
+            var searchAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.VerticalScrollbar);
+            var pagesAdorner = _renderViewModel.GetAdornerLayer(AdornerLayerType.HorizontalScrollbar);
 
             var differenceDrawer = new DifferenceDrawer(selectedAdorner, searchAdorner, pagesAdorner);
             return ComparableRender = new ComparableRenderAdapter(_renderViewModel, differenceDrawer, new CompareCrossDrawer(selectedAdorner), _dialogService.UiThreadDispatcher);

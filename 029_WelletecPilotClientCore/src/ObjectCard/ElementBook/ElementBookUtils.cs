@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.Client.Controls.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Microsoft.Practices.Prism.Commands;
 
@@ -69,7 +71,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ElementBook
 						continue;
 
 					var title = await GetEffectiveAttributeTitleAsync(_repository, _loader, element, description.StringFormat, 0, objectsListener);
-					var link = new ElementBookLinkItem(targetId, title, commands);
+					var link = new ElementBookLinkItem(targetId, title, commands, attribute);
 					// The list is shown, so it is filled on the thread that shows it.
 					if (_dispatcher != null)
 						_dispatcher.BeginInvoke(() => result.Add(link));
@@ -93,6 +95,21 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ElementBook
 			return description.ElementsTypes == null
 			       || description.ElementsTypes.Count == 0
 			       || description.ElementsTypes.Contains(obj.Type.Name);
+		}
+
+		/// <summary>
+		/// The filter with the link's element added as a term on its element book attribute
+		/// ("→attribute TITLE: id;": the objects whose attribute holds the element), read back
+		/// through the invariant (saved) form of the search context the filter was written in.
+		/// </summary>
+		public static ISearchExpression BuildElementBookExpression(ElementBookLinkItem linkItem, ISearchExpressionContext invariantContext, ISearchExpression filter)
+		{
+			var context = (SearchExpressionContextBase)invariantContext;
+			var filterString = filter != null ? context.ToInvariantExpressionString(filter).TrimEnd() : string.Empty;
+			var term = SearchTokenAliases.AttributeTokenAlias + SearchTokenAliases.WhitespaceAlias + linkItem.Attribute.Title
+			           + SearchTokenAliases.AttributeWhitespaceAlias + linkItem.TargetId + SearchTokenAliases.EndAlias;
+			var expressionString = string.IsNullOrEmpty(filterString) ? term : filterString + SearchTokenAliases.WhitespaceAlias + term;
+			return context.ToLocalizedExpression(expressionString, context.SearchExpressionFactory);
 		}
 
 		/// <summary>

@@ -531,6 +531,9 @@ namespace Welletec.Pilot.Client.Controls.Search
             {
                 case StringAttributeValueToken stringToken:
                     return AttributeFields.String(attributeName).Be(EscapeStringValue(stringToken.Value));
+                case ElementBookAttributeValueToken elementToken:
+                    // an element book attribute holds its elements' ids as strings
+                    return AttributeFields.String(attributeName).Be(EscapeStringValue(elementToken.Value));
                 case NumberAttributeValueToken numberToken:
                     return GetNumberTerm(nameToken is FloatNumberAttributeNameToken, attributeName, numberToken.Value, previous);
                 case OrgUnitArgumentTokenBase orgUnitToken:
@@ -655,6 +658,7 @@ namespace Welletec.Pilot.Client.Controls.Search
             if (typeof(OrgUnitAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.OrgUnit;
             if (typeof(UserStateAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.UserState;
             if (typeof(BooleanAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.Boolean;
+            if (typeof(ElementBookAttributeNameToken).IsAssignableFrom(nameTokenType)) return MAttrType.ElementBook;
             return null;
         }
 

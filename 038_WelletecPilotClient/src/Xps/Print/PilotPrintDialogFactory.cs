@@ -3,6 +3,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.XpsRender.Properties;

@@ -7,7 +7,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSear
 {
     /// <summary>
     /// The whitespace between the terms of the task search of the tasks view: the task filters,
-    /// type, state and sorting.
+    /// type, state, attributes and sorting.
     /// </summary>
     public class NextTaskWhitespaceToken : LocalizedWhitespaceTokenBase
     {
@@ -26,6 +26,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.NextTasksSear
             typeof(NextTaskStateToken),
             typeof(NextTaskSortByToken),
             typeof(NextTaskMySearchToken),
+            typeof(NextTaskAttributeToken),
             typeof(NextTaskSearchPhraseToken)
         };
     }
