@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Input;
 using log4net;
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.BimUtils;
@@ -16,6 +18,7 @@ using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Themes;
+using Welletec.Prism.Commands;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 {
@@ -49,6 +52,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
             ToggleTranslateModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Translate));
             ToggleRotateModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Rotate));
             ToggleAlignModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Align));
+            InvertSelectedClipPlaneCommand = new DelegateCommand(InvertSelectedClipPlane);
+            CopyMeasureCoordinatesCommand = new DelegateCommand(CopyMeasureCoordinates);
         }
 
         public event EventHandler DisplaySettingsChanged;
@@ -70,6 +75,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
         public RenderPopupsController PopupsController { get; }
 
         public IRealViewSceneObjectsListener RealViewSceneObjectsListener { get; set; }
+
+        /// <summary>
+        /// The main view's commands and selection, which the render view's context menu offers.
+        /// </summary>
+        public IMainCommandSource MainCommandSource { get; set; }
+
+        public ICommand InvertSelectedClipPlaneCommand { get; }
+
+        public ICommand CopyMeasureCoordinatesCommand { get; }
 
         /// <summary>
         /// Remark id to the touch point that shows it in the scene.
@@ -213,6 +227,29 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
         }
 
         public void ClearClipPlaneSelected() => _selectedClipPlanes.Clear();
+
+        public IReadOnlyCollection<uint> GetSelectedClipPlane() => _selectedClipPlanes;
+
+        private void InvertSelectedClipPlane()
+        {
+            using (var updateScene = UpdateScene(false))
+            {
+                foreach (var clipPlaneId in _selectedClipPlanes)
+                    updateScene?.InvertClipPlane(clipPlaneId);
+            }
+        }
+
+        public bool IsMeasureCoordinatesSelected() => _scene?.MeasurementsHasSelectedTools() ?? false;
+
+        /// <summary>
+        /// The selected measurements' text (their coordinates) goes to the clipboard.
+        /// </summary>
+        private void CopyMeasureCoordinates()
+        {
+            var text = _scene?.MeasurementsGetSelectedToolsText();
+            if (!string.IsNullOrEmpty(text))
+                Clipboard.SetText(text);
+        }
 
         public void ChangeClipBoxSelected(int numClipBoxesSelected) => NumClipBoxesSelected = numClipBoxesSelected;
 
