@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
+using LayoutHelper = Welletec.Pilot.VisualElements.Tools.LayoutHelper;
 
 namespace Welletec.Pilot.BimViewer.Controls.TreeListView
 {
@@ -24,7 +25,7 @@ namespace Welletec.Pilot.BimViewer.Controls.TreeListView
                 return;
             }
 
-            var lbItem = LayoutHelper.FindParent<ListBoxItem>(e.OriginalSource);
+            var lbItem = LayoutHelper.FindParent<ListBoxItem>((DependencyObject)e.OriginalSource);
             if (lbItem == null)
             {
                 UnselectAll();
