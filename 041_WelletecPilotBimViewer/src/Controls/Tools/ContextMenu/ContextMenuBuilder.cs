@@ -4,15 +4,17 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using ItemListBuilder = Welletec.Pilot.VisualElements.Tools.ContextMenuBuilder;
+using MenuItemBuilder = Welletec.Pilot.VisualElements.Tools.MenuItemBuilder;
 
 namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
 {
     /// <summary>
-    /// Builds menu items into an item list (a ContextMenu's or a MenuItem's Items). The attached
-    /// Director property makes an element's context menu anew from its director each time it opens.
+    /// Builds menu items into an item list (a ContextMenu's or a MenuItem's Items), the list itself
+    /// kept by 003's builder. The attached Director property makes an element's context menu anew
+    /// from its director each time it opens.
     /// </summary>
     public class ContextMenuBuilder : IContextMenuBuilder
     {
@@ -20,13 +22,15 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             DependencyProperty.RegisterAttached("Director", typeof(IContextMenuDirector), typeof(ContextMenuBuilder), new PropertyMetadata(null, OnDirectorChanged));
 
         private readonly IList _items;
+        private readonly ItemListBuilder _list;
 
         public ContextMenuBuilder(IList items)
         {
             _items = items;
+            _list = new ItemListBuilder(items);
         }
 
-        public int Count => _items.Count;
+        public int Count => _list.Count;
 
         private static void OnDirectorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -63,15 +67,9 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             owner.ContextMenu = menu;
         }
 
-        public void AddSeparator()
-        {
-            _items.Add(new Separator());
-        }
+        public void AddSeparator() => _list.AddSeparator();
 
-        public void AddSeparator(int index)
-        {
-            _items.Insert(index, new Separator());
-        }
+        public void AddSeparator(int index) => _list.AddSeparator(index);
 
         public IContextMenuItemBuilder AddItem(string name)
         {
@@ -93,15 +91,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             return new ContextMenuCheckableItemBuilder(Add(name, index));
         }
 
-        public IEnumerable<string> GetItemNames(string name = null)
-        {
-            var items = name == null ? _items : Find(name)?.Items;
-            if (items == null)
-            {
-                return Enumerable.Empty<string>();
-            }
-            return items.OfType<MenuItem>().Select(x => x.Name).ToList();
-        }
+        public IEnumerable<string> GetItemNames(string name = null) => _list.GetItemNames(name);
 
         public IContextMenuBuilder GetItem(string name)
         {
@@ -115,20 +105,11 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             return item == null ? null : new ContextMenuItemBuilder(item);
         }
 
-        public bool IsEmpty()
-        {
-            return !_items.OfType<MenuItem>().Any();
-        }
+        public bool IsEmpty() => _list.IsEmpty();
 
-        public void Clear()
-        {
-            _items.Clear();
-        }
+        public void Clear() => _list.Clear();
 
-        public void RemoveItemAt(int index)
-        {
-            _items.RemoveAt(index);
-        }
+        public void RemoveItemAt(int index) => _list.RemoveItemAt(index);
 
         private MenuItem Add(string name, int index)
         {
@@ -144,13 +125,14 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
     }
 
     /// <summary>
-    /// Sets up one WPF menu item.
+    /// Sets up one WPF menu item through 003's item builder, adding what the viewer's interface
+    /// has beyond it.
     /// </summary>
-    public class ContextMenuItemBuilder : IContextMenuItemBuilder
+    public class ContextMenuItemBuilder : MenuItemBuilder, IContextMenuItemBuilder
     {
         private readonly MenuItem _item;
 
-        public ContextMenuItemBuilder(MenuItem item)
+        public ContextMenuItemBuilder(MenuItem item) : base(item)
         {
             _item = item;
         }
@@ -163,13 +145,13 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
 
         public IContextMenuItemBuilder WithHeader(string header)
         {
-            _item.Header = header;
+            base.WithHeader(header);
             return this;
         }
 
-        public IContextMenuItemBuilder WithHeaderObject(object header)
+        public new IContextMenuItemBuilder WithHeaderObject(object header)
         {
-            _item.Header = header;
+            base.WithHeaderObject(header);
             return this;
         }
 
@@ -179,21 +161,21 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             return this;
         }
 
-        public IContextMenuItemBuilder WithCommand(ICommand command)
+        public new IContextMenuItemBuilder WithCommand(ICommand command)
         {
-            _item.Command = command;
+            base.WithCommand(command);
             return this;
         }
 
-        public IContextMenuItemBuilder WithCommandParameter(object commandParameter)
+        public new IContextMenuItemBuilder WithCommandParameter(object commandParameter)
         {
-            _item.CommandParameter = commandParameter;
+            base.WithCommandParameter(commandParameter);
             return this;
         }
 
-        public IContextMenuItemBuilder WithIcon(ImageSource icon)
+        public new IContextMenuItemBuilder WithIcon(ImageSource icon)
         {
-            _item.Icon = icon == null ? null : new Image { Source = icon, Width = 16, Height = 16 };
+            base.WithIcon(icon);
             return this;
         }
 
@@ -203,30 +185,16 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
             return this;
         }
 
-        public IContextMenuItemBuilder WithIsEnabled(bool value)
+        public new IContextMenuItemBuilder WithIsEnabled(bool value)
         {
-            _item.IsEnabled = value;
+            base.WithIsEnabled(value);
             return this;
         }
 
-        public IContextMenuItemBuilder WithIsVisible(bool value)
+        public new IContextMenuItemBuilder WithIsVisible(bool value)
         {
-            _item.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+            base.WithIsVisible(value);
             return this;
-        }
-
-        public void MakeDefault()
-        {
-            _item.FontWeight = FontWeights.Bold;
-        }
-
-        public void BindVisibleToEnabled()
-        {
-            _item.SetBinding(UIElement.VisibilityProperty, new Binding(nameof(UIElement.IsEnabled))
-            {
-                Source = _item,
-                Converter = new BooleanToVisibilityConverter()
-            });
         }
 
         public IContextMenuBuilder CreateSubMenu()
