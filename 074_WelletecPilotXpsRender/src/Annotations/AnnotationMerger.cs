@@ -35,7 +35,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             var pages = new HashSet<int>();
             foreach (var annotation in selectedAnnotations)
             {
-                pages.Add(AnnotationsHelper.GetAnnotationPageNumber(annotation));
+                pages.Add(AnnotationsHelper.GetObsoleteAnnotationPageNumber(annotation));
             }
 
             foreach (var pageNumber in pages)
@@ -43,7 +43,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
                 var pageAnnotations = new List<Annotation>();
                 foreach (var annotation in selectedAnnotations)
                 {
-                    if (pageNumber.Equals(AnnotationsHelper.GetAnnotationPageNumber(annotation))) 
+                    if (pageNumber.Equals(AnnotationsHelper.GetObsoleteAnnotationPageNumber(annotation))) 
                         pageAnnotations.Add(annotation);
                 }
                 var mergeAnnotations = _cacher.GetAnnotationInfos(pageAnnotations.ToList(), pageNumber).ToList();

@@ -22,7 +22,7 @@ using GeometryKind = Welletec.Pilot.DataClasses.GeometryKind;
 
 namespace Welletec.Pilot.XpsRender.Annotations
 {
-    public static class AnnotationsHelper
+    public static partial class AnnotationsHelper
     {
         public const string TEXT_NOTE_NAME = "TextNote";
         public const string TEXT_STICKY_NOTE_NAME = "TextStickyNote";

@@ -1,12 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welletec.Pilot.XpsRender.Decorator;
 using System.Windows.Controls.Primitives;
 using Welletec.Pilot.XpsRender.Controls;
-using Welletec.Pilot.Visuals.Info;
 using System.Windows.Threading;
 using log4net;
-using Welletec.Pilot.XpsRender.Threading;
 // ReSharper disable InconsistentNaming
 
 namespace Welletec.Pilot.XpsRender.Controls

@@ -1,16 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using Welletec.Pilot.XpsRender.Decorator;
 using System.Windows.Controls.Primitives;
 using Welletec.Pilot.XpsRender.Controls;
-using Welletec.Pilot.Visuals.Info;
 using Welletec.Pilot.XpsRender.TileRender;
 using System.Windows.Threading;
 using Welletec.Pilot.XpsRender.Printer;
 using System.Printing;
 
 using log4net;
-using Welletec.Pilot.XpsRender.Threading;
 
 using Rect = System.Windows.Rect;
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Converters
 {

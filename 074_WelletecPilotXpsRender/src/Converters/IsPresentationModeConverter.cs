@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace Welletec.Pilot.XpsRender.Converters
 {
-    internal class IsPresentationModeConverter : Theme.Tools.BaseValueConverter
+    internal class IsPresentationModeConverter : VisualElements.Tools.BaseValueConverter
     {
         protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

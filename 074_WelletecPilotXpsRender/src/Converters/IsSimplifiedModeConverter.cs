@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace Welletec.Pilot.XpsRender.Converters
 {
-    internal class IsSimplifiedModeConverter : Theme.Tools.BaseValueConverter
+    internal class IsSimplifiedModeConverter : VisualElements.Tools.BaseValueConverter
     {
         protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

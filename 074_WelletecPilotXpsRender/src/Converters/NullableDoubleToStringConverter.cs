@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Converters
 {

@@ -53,7 +53,7 @@ namespace Welletec.Pilot.XpsRender.Facsimile
 
         public void DrawFacsimiles(IList<Facsimile> facsimiles)
         {
-            var pageView = _documentLayer.GetPageView();
+            var pageView = _documentLayer.GetFirstPageView();
             // Facsimiles belong to the first page only, so nothing is drawn when no page is shown
             // or another page is shown.
             if (pageView == null || pageView.PageNumber != 0)

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
 using System;
 using System.Globalization;

@@ -21,7 +21,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
             var displayParams = (SignatureDisplayParams)value;
             if (!displayParams.IsSigned) return false;
 
-            if ((!displayParams.IsValid)) return null;
+            if (displayParams.IsValid != SignatureCheckResult.Valid) return null;
 
             return true;
         }

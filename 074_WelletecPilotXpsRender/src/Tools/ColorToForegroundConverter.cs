@@ -4,6 +4,7 @@ using System.Windows.Media;
 
 using Welletec.Pilot.Theme.ColorScheme;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.XpsRender.Tools
 {
