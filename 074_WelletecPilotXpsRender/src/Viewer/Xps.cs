@@ -3,8 +3,9 @@ using System.IO;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.XpsRender.Annotations;
-using Welletec.Pilot.XpsRender.Interfaces;
+using JetBrains.Annotations;
 using System.Windows.Threading;
+using DispatcherHolder = Welletec.Pilot.XpsRender.Tools.DispatcherHolder;
 
 namespace Welletec.Pilot.XpsRender.Viewer
 {
