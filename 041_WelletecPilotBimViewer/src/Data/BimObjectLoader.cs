@@ -59,7 +59,7 @@ namespace Welletec.Pilot.BimViewer.Data
             if (value.Type.Id != _bimObjectType.Id)
                 return;
 
-            if (value.ObjectStateInfo.State != ObjectState.None)
+            if (value.ObjectStateInfo.State != ObjectState.Alive)
                 return;
 
             _bimObjectSubscription?.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Welletec.Pilot.ClientCore.ObjectCard.ElementBook;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
 

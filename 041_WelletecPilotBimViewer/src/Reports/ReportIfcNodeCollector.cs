@@ -408,7 +408,7 @@ namespace Welletec.Pilot.BimViewer.Reports
         {
         }
 
-        public void AddCollisionMeshes(IReadOnlyList<(Guid Id, MeshProperties MeshProperties, Tessellation meshShape)> meshes)
+        public void AddCollisionMeshes(IReadOnlyList<(Guid guid, MeshProperties meshProperties, Tessellation tessellation)> meshes)
         {
         }
 

@@ -14,7 +14,7 @@ namespace Welletec.Pilot.BimViewer.Security
             OrgUnitAttributes = new List<string>();
         }
 
-        public AttributePermissionInfo(SDK.IAttribute attribute) : this(attribute.EditableForPositionsSource()) { }
+        public AttributePermissionInfo(IAttribute attribute) : this(attribute.EditableForPositionsSource) { }
 
         /// <summary>
         /// Entries starting with '&amp;' name attributes that hold org unit ids, and the others are

@@ -74,10 +74,10 @@ namespace Welletec.Pilot.BimViewer.Security
             if (attribute == null)
                 return true;
             
-            if (attribute.EditableForPositionsSource().NullOrEmpty())
+            if (attribute.EditableForPositionsSource.NullOrEmpty())
                 return true;
 
-            var attributePermissionInfo = new AttributePermissionInfo(attribute.EditableForPositionsSource());
+            var attributePermissionInfo = new AttributePermissionInfo(attribute.EditableForPositionsSource);
             var person = _repository.GetCurrentPerson();
             var objInfo = attributePermissionInfo.ExtractAllOrgUnits(dataObject.Attributes);
             var personUnits = person.AllOrgUnits();

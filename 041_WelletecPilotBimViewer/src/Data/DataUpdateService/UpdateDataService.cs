@@ -113,7 +113,7 @@ namespace Welletec.Pilot.BimViewer.Data.DataUpdateService
             _searchPanelListeners.UnsubscribeAll();
         }
 
-        public void AddCollisionMeshes(IReadOnlyList<(Guid id, MeshProperties meshProperties, Tessellation tessellation)> meshes)
+        public void AddCollisionMeshes(IReadOnlyList<(Guid guid, MeshProperties meshProperties, Tessellation tessellation)> meshes)
         {
             // GetListeners returns a snapshot, so a listener that subscribes or unsubscribes
             // during this call does not disturb the loop.
