@@ -11,8 +11,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Color = Welletec.Pilot.Bim.SDK.Color;
 using Newtonsoft.Json;
-using Welletec.Pilot.BimConverters.Converters;
-using Welletec.Pilot.RendererCLI;
+using RendererCLI;
 using System.Windows.Threading;
 
 namespace Welletec.Pilot.BimViewer.Data
