@@ -266,5 +266,16 @@ namespace Welletec.Pilot.Tests
             Assert.True(opening.Wait(5000));
             Assert.True(opening.Result.IsLoaded);
         }
+
+        [Fact]
+        public void An_attributes_edit_permission_names_positions_by_id_and_by_the_objects_org_unit_attributes()
+        {
+            // "&Owner" names an attribute holding positions, "12" a position; the rest is ignored.
+            var permission = new Welletec.Pilot.BimViewer.Security.AttributePermissionInfo(new[] { "&Owner", "12", "x", "" });
+            var attributes = new Dictionary<string, object> { ["Owner"] = new[] { 5, 7 }, ["Other"] = new[] { 9 } };
+
+            Assert.Equal(new[] { 12, 5, 7 }, permission.ExtractAllOrgUnits(attributes));
+            Assert.Equal(new[] { "&Owner", "12" }, permission.PackToStringArray());
+        }
     }
 }

@@ -113,9 +113,9 @@ namespace Welletec.Pilot.BimViewer.Reports
                 // отфильтровываем накопитель и заполняем результат по modelPart
                 foreach (var node in _loadingNodesCollection)
                 {
-                    // Nodes of parts that are not in the ObjectsLoaded state, or whose part info
+                    // Nodes of parts that are not in the Loaded state, or whose part info
                     // is not an IModelPart, are dropped from the result.
-                    if (node.Value.ModelPartInfo.ModelPartState.Item1 == ModelPartLoadingState.ObjectsLoaded &&
+                    if (node.Value.ModelPartInfo.ModelPartState.Item1 == ModelPartLoadingState.Loaded &&
                         node.Value.ModelPartInfo is IModelPart modelPart)
                     {
                         // The first node of a part creates its inner dictionary; later nodes of

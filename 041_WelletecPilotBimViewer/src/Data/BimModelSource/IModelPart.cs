@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.Bim.SDK;
-using Welletec.Pilot.Bim.SDK.BimProcessor.BimMergers;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimUtils.Database.BimMergers;
 using Welletec.Pilot.BimViewer.Controls.Tools;
+using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContextThreadDispatcher;
 using Welletec.Pilot.BimViewer.Viewer.BimStyles;
-using Welletec.Pilot.BimViewer.Viewer.ModelPartSnapshots;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK;
 
