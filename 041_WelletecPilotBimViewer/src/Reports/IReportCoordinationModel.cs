@@ -5,7 +5,6 @@ using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
 using Welletec.Pilot.BimViewer.Data.ChangeWatcher;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
-using Welletec.Pilot.BimViewer.Viewer.ModelPartSnapshots;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.SDK;
