@@ -3,8 +3,6 @@ using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
-using IValidationCompleteToken = Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask.IValidationCompleteToken;
 
 namespace Welletec.Pilot.Client.Automation
 {

@@ -5,6 +5,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.XpsRender.Signatures
 {
@@ -90,6 +91,22 @@ namespace Welletec.Pilot.XpsRender.Signatures
             return GetFixedDocuments(xpsDoc)
                 .SelectMany(d => d.SignatureDefinitions ?? Enumerable.Empty<XpsSignatureDefinition>())
                 .ToList();
+        }
+
+        /// <summary>
+        /// The request a definition of the document stands for: its spot id is the request id, its
+        /// intent the role (the reverse of the client's ToXpsSignatureDefinition); a definition
+        /// names no position (-1).
+        /// </summary>
+        public static DSignatureRequest ToDSignatureRequest(this XpsSignatureDefinition definition)
+        {
+            return new DSignatureRequest
+            {
+                Id = definition.SpotId ?? Guid.Empty,
+                RequestedSigner = definition.RequestedSigner,
+                Role = definition.Intent,
+                PositionId = -1
+            };
         }
 
         /// <summary>

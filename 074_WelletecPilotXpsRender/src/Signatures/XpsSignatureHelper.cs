@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Xps.Packaging;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.XpsRender.External;
 using Welletec.Pilot.XpsRender.Tools;
 
 namespace Welletec.Pilot.XpsRender.Signatures
@@ -113,6 +115,41 @@ namespace Welletec.Pilot.XpsRender.Signatures
             {
                 signed = xpsDoc.SignDigitally(certificate, true, XpsDigSigPartAlteringRestrictions.None, spotId) != null;
             }
+        }
+
+        /// <summary>
+        /// Signs each given request with the certificate, the request's id as the signature's spot
+        /// id (by which GetSignatureDisplayParams matches signatures to requests); the signatures
+        /// the stream already holds are kept. Returns the rows of the new signatures.
+        /// </summary>
+        public static Collection<SignatureDisplayParams> SignRequests(IReadOnlyList<SignatureDisplayParams> signatureDisplayParams, Stream xpsStream, X509Certificate2 certificate, ISignatureProxy proxy)
+        {
+            var result = new Collection<SignatureDisplayParams>();
+            using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.ReadWrite))
+            using (var xpsDoc = new XpsDocument(package))
+            {
+                foreach (var request in signatureDisplayParams)
+                {
+                    var signature = xpsDoc.SignDigitally(certificate, true, XpsDigSigPartAlteringRestrictions.None, request.SignId);
+                    var cert = new X509Certificate2(signature.SignerCertificate);
+                    result.Add(new SignatureDisplayParams(request.SignId, request.CadesType, false)
+                    {
+                        ObsoleteCertificate = cert,
+                        SignerName = proxy.GetPersonTitleForSignature(request.SignatureRequest, cert.Subject, cert.Issuer),
+                        RequestedSigner = request.RequestedSigner,
+                        SignerId = request.SignerId,
+                        CanUserSign = false,
+                        IsSigned = true,
+                        IsChecking = true,
+                        IsValid = SignatureCheckResult.Invalid,
+                        IsAdditional = request.IsAdditional,
+                        Role = request.Role,
+                        SignDate = signature.SigningTime.ToLocalTime().ToString("g"),
+                        UserId = request.UserId
+                    });
+                }
+            }
+            return result;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Xps.Packaging;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.XpsRender.External;
 using Welletec.Pilot.XpsRender.Tools;
@@ -60,7 +61,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
                         {
                             signatures.Remove(xpsDigitalSignature);
                             var obsoleteCertificate = new X509Certificate2(xpsDigitalSignature.SignerCertificate);
-                            signatureInfoList.Add(new SignatureDisplayParams(signatureRequest.Id, CadesType.None, false)
+                            signatureInfoList.Add(new SignatureDisplayParams(signatureRequest.Id, CadesType.Unknown, false)
                             {
                                 ObsoleteCertificate = obsoleteCertificate,
                                 SignerName = _proxy.GetPersonTitleForSignature(signatureRequest, obsoleteCertificate.Subject, obsoleteCertificate.Issuer),
@@ -80,7 +81,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
                         {
                             // An unsigned request is the only case where CanUserSign is asked of
                             // the proxy; signed entries always get false.
-                            signatureInfoList.Add(new SignatureDisplayParams(signatureRequest.Id, CadesType.None, false)
+                            signatureInfoList.Add(new SignatureDisplayParams(signatureRequest.Id, CadesType.Unknown, false)
                             {
                                 ObsoleteCertificate = null,
                                 SignerName = _proxy.GetPersonTitleForDefinition(signatureRequest),
@@ -104,7 +105,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
                     {
                         var cert = new X509Certificate2(s.SignerCertificate);
                         cert.GetNameInfo(X509NameType.DnsName, false);
-                        signatureInfoList.Add(new SignatureDisplayParams(s.Id ?? Guid.NewGuid(), CadesType.None, false)
+                        signatureInfoList.Add(new SignatureDisplayParams(s.Id ?? Guid.NewGuid(), CadesType.Unknown, false)
                         {
                             ObsoleteCertificate = cert,
                             SignerName = _proxy.GetPersonTitleForSignature((XpsSignatureDefinition)null, cert.Subject, cert.Issuer),
@@ -150,7 +151,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
         {
             var cert = new X509Certificate2(signature.SignerCertificate);
             if (request != null)
-                return new SignatureDisplayParams(request.Id, CadesType.None, false)
+                return new SignatureDisplayParams(request.Id, CadesType.Unknown, false)
                 {
                     ObsoleteCertificate = cert,
                     SignerName = _proxy.GetPersonTitleForSignature(request, cert.Subject, cert.Issuer),
@@ -164,7 +165,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
                     SignDate = signature.SigningTime.ToLocalTime().ToString("g")
                 };
 
-            return new SignatureDisplayParams(signature.Id ?? Guid.NewGuid(), CadesType.None, false)
+            return new SignatureDisplayParams(signature.Id ?? Guid.NewGuid(), CadesType.Unknown, false)
             {
                 ObsoleteCertificate = cert,
                 SignerName = _proxy.GetPersonTitleForSignature((XpsSignatureDefinition)null, cert.Subject, cert.Issuer),

@@ -564,6 +564,15 @@ namespace Welletec.Pilot.Client.Controls.ListView
             return builder;
         }
 
+        /// <summary>
+        /// Neither the list's model nor any command or dialog of the client assigns a state to a
+        /// document version, so there is no command for this item and none is added.
+        /// </summary>
+        public static IToolbarBuilder WithAssignStateToVersion(this IToolbarBuilder builder, IObjectListMenuModel vm, IProjectionsRepository repository)
+        {
+            return builder;
+        }
+
         public static IToolbarBuilder WithRegister(this IToolbarBuilder builder, IObjectListMenuModel vm)
         {
             // Visibility follows the command's own CanExecute with a null parameter.
