@@ -84,9 +84,12 @@ namespace Welletec.Pilot.VirtualFileSystem.GroupOperations
             switch (action)
             {
                 case TaskValidationAction.AbortTask:
+                case TaskValidationAction.FinishValidate:
                     TaskCanceled();
                     return;
                 case TaskValidationAction.Accept:
+                case TaskValidationAction.ContinueValidate:
+                case TaskValidationAction.Signed:
                     // The next item is taken up on the caller's synchronization context once the
                     // processing task ends, whether it succeeded or failed.
                     var task = _processingAction(CurrentItem, actionParameter);
