@@ -10,11 +10,11 @@ namespace Welletec.Pilot.SDK
     {
         public RemarkKind(string color, string kind)
         {
-            Color = color;
+            ColorHex = color;
             Kind = kind;
         }
 
-        public string Color { get; }
+        public string ColorHex { get; }
         public string Kind { get; }
     }
 }
