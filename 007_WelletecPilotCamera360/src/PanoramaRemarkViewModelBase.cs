@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Camera360.Panorama;
 using Welletec.Pilot.SDK;
+using SystemStates = Welletec.Pilot.DataClasses.SystemStates;
 using Welletec.Pilot.SDK.ObjectCard;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.ColorScheme;

@@ -5,6 +5,7 @@ using System.Windows;
 using Welletec.Pilot.Camera360.ObjectCardDialog;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.SDK.ObjectCard;
 using log4net;
 
@@ -135,9 +136,9 @@ namespace Welletec.Pilot.Camera360
         {
             var person = _repository.GetCurrentPerson();
             var access = _repository.GetCurrentAccess(id, person.Id);
-            // HasFlag with combined flags is true only when the access holds all three of
-            // Annotate, Edit and Modify.
-            return access.HasFlag(AccessLevel.Annotate | AccessLevel.Edit | AccessLevel.Modify);
+            // HasFlag with the combined Edit flag is true only when the access holds all three of
+            // EditAttributes, EditFiles and Delete.
+            return access.HasFlag(AccessLevel.Edit);
         }
     }
 }

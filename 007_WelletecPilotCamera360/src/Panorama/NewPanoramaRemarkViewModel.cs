@@ -74,7 +74,7 @@ namespace Welletec.Pilot.Camera360.Panorama
         {
             // When the configuration cannot be parsed or has no standard kind, the base class's
             // default colour map is kept.
-            if (!typeConfigurationParser.TryParseRemarksConfiguration(_type.Configuration(), out var remarksConfiguration))
+            if (!typeConfigurationParser.TryParseRemarksConfiguration(_type.Configuration, out var remarksConfiguration))
                 return;
 
             if (!remarksConfiguration.Kinds.ContainsStandardKind())

@@ -1,4 +1,5 @@
 using Welletec.Pilot.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.Camera360.Extensions;
 using Welletec.Pilot.SDK.ObjectCard;
 using System.Linq;
@@ -44,8 +45,8 @@ namespace Welletec.Pilot.Camera360.Panorama
         {
             var person = _repository.GetCurrentPerson();
             var permissions = _repository.GetCurrentAccess(_remarkObject.Id, person.Id);
-            // HasFlag with combined flags is true only when the user holds all three rights.
-            return permissions.HasFlag(AccessLevel.ForbidSeeAttachmentOrComputed | AccessLevel.DeleteChildren | AccessLevel.EditChildren);
+            // HasFlag with combined flags is true only when the user holds both rights.
+            return permissions.HasFlag(AccessLevel.Delete | AccessLevel.EditAttributes);
         }
 
         protected override void Cancel()
@@ -72,7 +73,7 @@ namespace Welletec.Pilot.Camera360.Panorama
 
         private void SetRemarkColorMap(ITypeConfigurationParser typeConfigurationParser)
         {
-            if (!typeConfigurationParser.TryParseRemarksConfiguration(_remarkObject.Type.Configuration(), out var remarkConfig)) 
+            if (!typeConfigurationParser.TryParseRemarksConfiguration(_remarkObject.Type.Configuration, out var remarkConfig)) 
                 return;
             if (!remarkConfig.Kinds.ContainsStandardKind()) 
                 return;

@@ -4,12 +4,14 @@ using System.Windows.Input;
 using Welletec.Pilot.Camera360.Panorama;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.SDK;
+using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
 using Welletec.Pilot.Camera360.Properties;
 using Welletec.Pilot.SDK.Menu;
 using Welletec.Pilot.SDK.ObjectCard;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Controls;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
 
 namespace Welletec.Pilot.Camera360.PlanRender
 {
