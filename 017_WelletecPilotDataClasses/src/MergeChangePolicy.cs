@@ -12,6 +12,7 @@ namespace Welletec.Pilot.DataClasses
         /// </summary>
         MergeParallel = 2,
         // Named by the desktop client (038).
-        LoadToQueue = 3
+        LoadToQueue = 3,
+        Intersect = 4
     }
 }

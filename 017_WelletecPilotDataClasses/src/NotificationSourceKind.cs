@@ -13,5 +13,7 @@ namespace Welletec.Pilot.DataClasses
         PilotStorage = 2,
         Task = 4,
         Message = 8,
+        // Named by the desktop client (038).
+        Favorite = 16,
     }
 }

@@ -9,6 +9,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
+using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Dialogs;
@@ -99,6 +100,25 @@ namespace Welletec.Pilot.Client
         public Window GetStandaloneWindow(Func<Window, bool> condition)
         {
             return _standaloneWindows.FirstOrDefault(condition);
+        }
+
+        /// <summary>
+        /// Opens the notification window on the manager's tabs unless notifications are turned off
+        /// (CanShowNotifications); while one is open it is kept as it is.
+        /// </summary>
+        public void ShowNotifications(INotificationsManager notificationsManager, bool staysOpen)
+        {
+            OnUiThread(() =>
+            {
+                if (!CanShowNotifications() || GetStandaloneWindow(x => x is NotificationWindow) != null)
+                    return;
+                ShowStandalone(new NotificationWindow(notificationsManager) { StaysOpen = staysOpen }, null);
+            });
+        }
+
+        public void CloseNotifications(INotificationsManager notificationsManager)
+        {
+            OnUiThread(() => GetStandaloneWindow(x => x is NotificationWindow)?.Close());
         }
 
         public void CloseAllStandaloneWindows()

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
+using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration.ElementBook;
 using Welletec.Pilot.ProjectionsRepository;
@@ -35,6 +36,8 @@ namespace Welletec.Pilot.Client
         bool ActivateIfExists(Func<Window, bool> condition);
         Window GetStandaloneWindow(Func<Window, bool> condition);
         void CloseAllStandaloneWindows();
+        void ShowNotifications(INotificationsManager notificationsManager, bool staysOpen);
+        void CloseNotifications(INotificationsManager notificationsManager);
 
         void ShowInfo(string title, string message);
         void ShowError(string message, string processName = null, object additionalContent = null);

@@ -22,5 +22,14 @@ namespace Welletec.Pilot.VirtualFileSystem.ShellServer
         {
             return $"{serverName}.{clientName}";
         }
+
+        /// <summary>
+        /// The path of an item inside the drive from its absolute path on the drive, the form the
+        /// storage looks items up by: the drive letter and its colon dropped ("P:\a\b" gives "\a\b").
+        /// </summary>
+        public static string GetVirtualPath(string absolutePath)
+        {
+            return absolutePath.Length > 1 && absolutePath[1] == ':' ? absolutePath.Substring(2) : absolutePath;
+        }
     }
 }

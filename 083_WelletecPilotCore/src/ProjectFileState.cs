@@ -37,6 +37,10 @@ namespace Welletec.Pilot.Core
         Deleted = 0x1000000,
         DeletedRemotely = 0x2000000,
         Updating = 0x4000000,
-        Virtual = 0x8000000
+        Virtual = 0x8000000,
+        Remote = 0x10000000,
+        Opened = 0x20000000,
+        ResyncCompleted = 0x40000000,
+        Unwatchable = unchecked((int)0x80000000)
     }
 }

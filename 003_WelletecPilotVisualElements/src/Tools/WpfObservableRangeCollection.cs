@@ -1,12 +1,26 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace Welletec.Pilot.VisualElements.Tools
 {
     /// <summary>
     /// The collection of list rows that 005's IdP import fills and hands to its view: an
-    /// ObservableCollection under the name it uses.
+    /// ObservableCollection under the name it uses. InsertRange (038's locked files tab) adds a
+    /// batch with one change notification.
     /// </summary>
     public class WpfObservableRangeCollection<T> : ObservableCollection<T>
     {
+        public void InsertRange(int index, IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            foreach (var item in items)
+                Items.Insert(index++, item);
+
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
     }
 }

@@ -16,6 +16,7 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
+using NavTargetType = Welletec.Pilot.ProjectionsRepository.NavTargetType;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications
 {
@@ -87,7 +88,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications
 
                 if (_notification.SourceKind == NotificationSourceKind.Favorite)
                 {
-                    _navigationProvider.ShowObject(SourceId, DateTime.MinValue, NavTargetType.Favorites);
+                    _navigationProvider.ShowObject(SourceId, DateTime.MinValue, new object[] { NavTargetType.Favorites });
                 }
                 else if (_notification.ChangeKind == NotificationChangeKind.PrivateMessage)
                 {

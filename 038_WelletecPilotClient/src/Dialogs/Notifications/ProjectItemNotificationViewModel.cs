@@ -1,6 +1,7 @@
 using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;

@@ -26,6 +26,9 @@ using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Media;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
+using VirtualDrivePathsHelper = Welletec.Pilot.VirtualFileSystem.ObjectPathExtensions;
+using Welletec.Pilot.Client.PilotStorage;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {
@@ -148,7 +151,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
                 return;
             }
             var loader = new ObjectsLoader(_context.GetRepository(), _connectionListener, _dialogService.UiThreadDispatcher,
-                OperationPriority.Background);
+                OperationPriority.Min);
 
             loader.Load(ids, lockedFileObjects =>
             {
@@ -251,7 +254,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 
         private void UpdateLocked(IReadOnlyList<Guid> objectIds)
         {
-            var loader = new ObjectsLoader(_context.GetRepository(), _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.Background);
+            var loader = new ObjectsLoader(_context.GetRepository(), _connectionListener, _dialogService.UiThreadDispatcher, OperationPriority.Min);
             loader.Load(objectIds, OnLoadingCompleted);
         }
 
@@ -266,7 +269,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
                 if (contained != null)
                 {
                     var us = _repository.CurrentPerson();
-                    if ((obj.StateInfo.State != ObjectState.CheckedOut && obj.StateInfo.State != ObjectState.Locked) ||
+                    if ((obj.StateInfo.State != ObjectState.LockRequested && obj.StateInfo.State != ObjectState.LockAccepted) ||
                         us.Id != obj.StateInfo.PersonId)
                     {
                         contained.Hide();
@@ -277,7 +280,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 
                 // New rows are added for any checked-out or locked object the search returned; the
                 // holder is not compared here as it is for listed rows.
-                if (obj.StateInfo.State == ObjectState.CheckedOut || obj.StateInfo.State == ObjectState.Locked)
+                if (obj.StateInfo.State == ObjectState.LockRequested || obj.StateInfo.State == ObjectState.LockAccepted)
                 {
                     include.Add(obj);
                 }

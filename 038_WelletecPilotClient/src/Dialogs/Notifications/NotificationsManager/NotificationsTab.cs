@@ -20,6 +20,7 @@ using System.Linq;
 using System.Windows.Media;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VisualElements.Tools;
+using INotification = Welletec.Pilot.Controls.Notifications.INotification;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {
@@ -221,8 +222,8 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
         }
 
         /// <summary>
-        /// With no client features only project files and discussions come through; otherwise
-        /// documents and tasks are added.
+        /// With no client features only project files and discussions (chat messages) come through;
+        /// otherwise documents (objects) and tasks are added.
         /// </summary>
         private NotificationSourceKind EnabledNotifications
         {
@@ -230,20 +231,20 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
             {
                 var features = _context.GetClientFeatures();
                 return features == ClientFeatures.None ?
-                    (NotificationSourceKind.ProjectFile | NotificationSourceKind.Discussion) :
-                    (NotificationSourceKind.Document | NotificationSourceKind.ProjectFile | NotificationSourceKind.Task | NotificationSourceKind.Discussion);
+                    (NotificationSourceKind.PilotStorage | NotificationSourceKind.Message) :
+                    (NotificationSourceKind.Object | NotificationSourceKind.PilotStorage | NotificationSourceKind.Task | NotificationSourceKind.Message);
             }
         }
 
         /// <summary>
-        /// Any kind other than ProjectFile and Task, Discussion and Document included, gets the
-        /// generic object view model.
+        /// Any kind other than PilotStorage (project files) and Task, Message and Object included,
+        /// gets the generic object view model.
         /// </summary>
         private NotificationViewModelBase GetViewModel(INNotification notification)
         {
             switch (notification.SourceKind)
             {
-                case NotificationSourceKind.ProjectFile:
+                case NotificationSourceKind.PilotStorage:
                     return new ProjectItemNotificationViewModel(this, _navigationProvider, _repository, _connectionListener, _dialogService.UiThreadDispatcher, _pilotStorage, notification);
                 case NotificationSourceKind.Task:
                     return new TaskNotificationViewModel(this, _navigationProvider, notification, _repository, Dispatcher);

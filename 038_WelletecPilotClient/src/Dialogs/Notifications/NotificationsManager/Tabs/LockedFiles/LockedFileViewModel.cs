@@ -2,13 +2,10 @@ using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme;
-using Welletec.Pilot.VirtualFileSystem.Notifications;
-using Welletec.Pilot.VirtualFileSystem.OperationsLog;
 using Welletec.Pilot.VisualElements.Tools;
 using System;
 using System.Windows;
 using System.Windows.Media;
-using Welletec.Pilot.Core.Diagnostics;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager.Tabs.LockedFiles
 {
@@ -52,9 +49,9 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager.Tabs.
                     return Icons.Instance.ProjectItemStateComplete;
                 case ProjectFileState.ResyncCompleted:
                     return Icons.Instance.ProjectItemStateEdited;                
-                case ProjectFileState.NotSynced:
+                case ProjectFileState.Outdated:
                     return Icons.Instance.ProjectItemStateOutdated;
-                case ProjectFileState.NotSentToServer:
+                case ProjectFileState.NotSent:
                     return Icons.Instance.ProjectItemStateNotSent;
                 case ProjectFileState.Aborted:
                     return Icons.Instance.ProjectItemStateAborted;
