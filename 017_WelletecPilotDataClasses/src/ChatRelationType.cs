@@ -9,6 +9,7 @@ namespace Welletec.Pilot.DataClasses
         Attach,
         // Named by the desktop client (038).
         Any,
-        Forwarded
+        Forwarded,
+        CHAT_MEMBER
     }
 }

@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.PluginObjects.CrossDomainObjects;
@@ -90,7 +91,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             // An attachment is merged into existing data. Data must already hold serialized text
             // message data, so AddText has to come before this call. If Data is null, the
             // MemoryStream constructor throws.
-            if (relationType == ChatRelationType.ATTACHMENT)
+            if (relationType == ChatRelationType.Attach)
             {
                 using (var stream = new MemoryStream(_message.Data))
                 {
