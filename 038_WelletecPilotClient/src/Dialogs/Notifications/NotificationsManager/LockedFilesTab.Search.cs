@@ -35,11 +35,9 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
                 .Must(ObjectFields.StateChangedPersonId.Be(repository.CurrentPerson().Id))
                 .Build();
             var searchDefinition = new DSearchDefinition(Guid.NewGuid(),
-                new DSearchRequest(query.query, SearchKind.CustomRefreshable, MAX_LOCKED_FILES_COUNT, null, null, query.typeFilter));
+                new DSearchRequest { SearchString = query.query, SearchKind = SearchKind.CustomRefreshable, TypeFilter = query.typeFilter });
             _searchDefinitionId = searchDefinition.Id;
             repository.AddSearch(searchDefinition, this);
         }
-
-        private const int MAX_LOCKED_FILES_COUNT = 1000;
     }
 }
