@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Packaging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -86,6 +87,40 @@ namespace Welletec.Pilot.Tests
             Assert.Throws<ArgumentException>(() => XpsReader.RenameResource(reader, writer,
                 new Dictionary<string, string> { ["/A/img.png"] = "/x.png", ["/B/img.png"] = "/y.png" }));
         }
+
+        // An XPS document's pages as the merger reads them: PaperSizeHelper counts its fixed pages (the
+        // composed document's record), each page copied through XpsReader (as ChangeConflictedResourceInPage
+        // does) keeps its text; a missing or unreadable file is no document.
+        [Fact]
+        public void Xps_pages_are_counted_and_copied_with_their_text_and_a_missing_or_broken_file_fails()
+        {
+            var path = Path.Combine(_dir, "two.xps");
+            using (var xps = XpsViewerPagesTests.MakeXps(Glyphs("first"), Glyphs("second")))
+                File.WriteAllBytes(path, xps.ToArray());
+
+            Assert.Equal(2, PaperSizeHelper.GetPageCount(path));
+            using (var package = Package.Open(path, FileMode.Open, FileAccess.Read))
+            {
+                var texts = new[] { 0, 1 }.Select(i =>
+                {
+                    var output = new StringWriter();
+                    using (var reader = XmlReader.Create(package.GetPart(new Uri($"/Doc/Pages/{i}.fpage", UriKind.Relative)).GetStream()))
+                    using (var writer = XmlWriter.Create(output))
+                        XpsReader.RenameResource(reader, writer, new Dictionary<string, string> { ["/r/f.ttf"] = "/Resources/merged_f.ttf" });
+                    var glyphs = XDocument.Parse(output.ToString()).Descendants(Xps + "Glyphs").Single();
+                    Assert.Equal("/Resources/merged_f.ttf", glyphs.Attribute("FontUri").Value);
+                    return glyphs.Attribute("UnicodeString").Value;
+                });
+                Assert.Equal(new[] { "first", "second" }, texts);
+            }
+
+            Assert.Throws<FileNotFoundException>(() => PaperSizeHelper.GetPageCount(Path.Combine(_dir, "missing.xps")));
+            File.WriteAllText(Path.Combine(_dir, "broken.xps"), "not a package");
+            Assert.Throws<InvalidDataException>(() => PaperSizeHelper.GetPageCount(Path.Combine(_dir, "broken.xps")));
+        }
+
+        private static string Glyphs(string text) =>
+            $"<Glyphs UnicodeString='{text}' FontUri='/r/f.ttf' OriginX='0' OriginY='10' FontRenderingEmSize='10'/>";
 
         // Where the client and the merger save a file: a free numbered name, unless overwriting.
         [Fact]

@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Tests
     {
         private const string Ns = "http://schemas.microsoft.com/xps/2005/06";
 
-        private static MemoryStream MakeXps(params string[] pageBodies)
+        internal static MemoryStream MakeXps(params string[] pageBodies)
         {
             var stream = new MemoryStream();
             using (var package = Package.Open(stream, FileMode.Create))
