@@ -14,5 +14,7 @@ namespace Welletec.Pilot.SDK
         void FileEdited(Guid id, string path, ProjectFileState state, NotificationTrigger trigger);
         void DirectoryAdded(Guid id, string path, ProjectFileState state, NotificationTrigger trigger);
         void DirectoryRemoved(Guid id, string path, NotificationTrigger trigger);
+        void FileStateChanged(Guid id, string path, ProjectFileState newState, NotificationTrigger trigger);
+        void DirectoryStateChanged(Guid id, string path, ProjectFileState newState, NotificationTrigger trigger);
     }
 }

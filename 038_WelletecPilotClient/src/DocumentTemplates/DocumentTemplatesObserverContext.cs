@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Common.ObjectsWatcher;
 using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
+using SettingsFeatures = Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
@@ -15,7 +16,7 @@ namespace Welletec.Pilot.Client.DocumentTemplates
     /// Keeps a template per object under the watched root, keyed by object id, and caches the
     /// personal "always show templates" setting as settings notifications arrive.
     /// </summary>
-    class DocumentTemplatesObserverContext : ObjectsWatcher, IDocumentTemplatesProvider, ISettingsListener
+    partial class DocumentTemplatesObserverContext : ObjectsWatcher, IDocumentTemplatesProvider, ISettingsListener
     {
         private readonly ConcurrentDictionary<Guid, DocumentTemplate> _templates;
         private readonly ISettingsProvider _settingsProvider;

@@ -131,31 +131,31 @@ namespace Welletec.Pilot.Client.PilotStorage
         {
             // Only user actions on shown items reach the shell, and add, remove and edit are
             // skipped when only state changes are wanted.
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown && !_stateChangesOnly)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown && !_stateChangesOnly)
                 Notify(path, NotificationType.FileAdded);
         }
 
         public void FileRemoved(Guid id, string path, VirtualFileSystem.ProjectItems.NotificationTrigger trigger, bool shown)
         {
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown && !_stateChangesOnly)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown && !_stateChangesOnly)
                 Notify(path, NotificationType.FileRemoved);
         }
 
         public void FileEdited(Guid id, string path, ProjectFileState state, VirtualFileSystem.ProjectItems.NotificationTrigger trigger, bool shown)
         {
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown && !_stateChangesOnly)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown && !_stateChangesOnly)
                 Notify(path, NotificationType.FileEdited);
         }
 
         public void DirectoryAdded(Guid id, string path, ProjectFileState state, VirtualFileSystem.ProjectItems.NotificationTrigger trigger, bool shown)
         {
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown && !_stateChangesOnly)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown && !_stateChangesOnly)
                 Notify(path, NotificationType.DirectoryAdded);
         }
 
         public void DirectoryRemoved(Guid id, string path, VirtualFileSystem.ProjectItems.NotificationTrigger trigger, bool shown)
         {
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown && !_stateChangesOnly)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown && !_stateChangesOnly)
                 Notify(path, NotificationType.DirectoryRemoved);
         }
 
@@ -163,13 +163,13 @@ namespace Welletec.Pilot.Client.PilotStorage
         {
             // State changes ignore the state-changes-only flag, and files and directories share
             // one notification type.
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown)
                 Notify(path, NotificationType.OnItemStateChanged);
         }
 
         public void DirectoryStateChanged(Guid id, string path, ProjectFileState newState, VirtualFileSystem.ProjectItems.NotificationTrigger trigger, bool shown)
         {
-            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.UserAction && shown)
+            if (trigger == VirtualFileSystem.ProjectItems.NotificationTrigger.Update && shown)
                 Notify(path, NotificationType.OnItemStateChanged);
         }
 
