@@ -28,6 +28,15 @@ namespace Welletec.Pilot.Common
         }
 
         /// <summary>
+        /// A sequence of the one item (AutoImport's UserFolderDocumentTracker hands a single file on
+        /// as a list of names).
+        /// </summary>
+        public static IEnumerable<T> ToEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
         /// The source itself when it is already a HashSet (its comparer kept), else a new set of its
         /// items.
         /// </summary>

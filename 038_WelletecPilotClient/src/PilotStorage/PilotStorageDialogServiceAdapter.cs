@@ -15,6 +15,8 @@ using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.TasksNext.Dialogs;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Properties;
@@ -25,6 +27,7 @@ using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
+using TemplateFolder = Welletec.Pilot.ProjectionsRepository.TemplateFolder;
 
 namespace Welletec.Pilot.Client.PilotStorage
 {
