@@ -26,6 +26,7 @@ using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Media;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using VirtualDrivePathsHelper = Welletec.Pilot.VirtualFileSystem.ObjectPathExtensions;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {
