@@ -363,6 +363,57 @@ namespace Welletec.Pilot.Tests
             Assert.Empty(client.Errors);
         }
 
+        /// <summary>
+        /// The task templates the programs register for the drive's "task from template" menu and the
+        /// task lists (038's TasksNext observer, loaded on 006's context wrapper): a template saved in a
+        /// folder under the templates root is listed with its saved task and the folder's name as path.
+        /// </summary>
+        [Fact]
+        public async Task The_task_templates_observer_lists_a_template_saved_in_a_folder()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var cache = Path.Combine(_folder, "TemplatesCache");
+            Directory.CreateDirectory(cache);
+            using var client = new Client();
+            LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(new DriveUser(), cache),
+                new CommonKnownTypeProvider(), "Pilot-Templates-Tests"));
+            var wrapper = new LinuxContextWrapper(client.Connection, client, new DummyDispatcher());
+            var built = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            wrapper.BuildContext(ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, PersonPassword.ConvertToSecureString()),
+                client, null, client, new Welletec.Pilot.Client.EventAggregator(), cache, () => built.SetResult(true));
+            await built.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            var repository = (ProjectionsRepository.ProjectionsRepository)wrapper.GetRepository();
+            var root = repository.GetObjects(new[] { DObject.TaskTemplateRootId }).Single();
+            await Until(() => root.DataState == DataState.Loaded, "the templates root is loaded");
+
+            var task = new DObject { Id = Guid.NewGuid(), TypeId = 12 };
+            var saved = TaskTemplateSerializer.Serialize(new INChange[] { new DChange(null, task) },
+                new Dictionary<int, INType> { [12] = new MType { Id = 12, Name = "task_simple" } });
+            var folderId = Guid.NewGuid();
+            var templateId = Guid.NewGuid();
+            var modifier = repository.NewModifier();
+            modifier.CreateObject(folderId, DObject.TaskTemplateRootId, repository.GetType("Task_template_folder_A0A09765-E6FB-4272-87EE-37793283DBC5").Id)
+                .SetAttribute("Task_template_folder_name_DC250687-50D3-40E9-8B9A-71ACD01D50F7", "Checks");
+            modifier.CreateObject(templateId, folderId, repository.GetType("Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5").Id)
+                .SetAttribute("Task_template_name_CE25F101-E758-4A68-9F16-E73B72F39FBC", "Drawing check")
+                .SetAttribute("Task_template_value_3C190DF3-3644-47F4-AF64-45C140207054", saved);
+            modifier.Apply();
+
+            var observer = new Welletec.Pilot.Client.TasksNext.TaskTemplatesObserver(new DummyDispatcher());
+            Assert.Empty(observer.GetTemplates());
+            observer.Load(wrapper);
+            await Until(() => observer.GetTemplates().Any(), "the template is listed");
+            var template = observer.GetTemplates().Single();
+            Assert.Equal(templateId, template.Id);
+            Assert.Equal("Drawing check", template.Name);
+            Assert.Equal(new[] { "Checks" }, template.Path);
+            Assert.Equal(folderId, template.FolderId);
+            Assert.Equal(12, template.Value.TypeId);
+            Assert.Equal(task.Id, template.Value.Changes.Single().New.Id);
+            observer.Unload();
+            Assert.Empty(observer.GetTemplates());
+        }
+
         private sealed class NoListeners : IProjectItemStateListenerFactory
         {
             public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo storage) => new IProjectItemStateListener[0];
