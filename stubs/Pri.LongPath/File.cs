@@ -8,6 +8,8 @@ namespace Pri.LongPath
     {
         public static bool Exists(string path) => System.IO.File.Exists(path);
 
+        public static FileStream Create(string path) => System.IO.File.Create(path);
+
         public static FileStream Open(string path, FileMode mode) => System.IO.File.Open(path, mode);
 
         public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);

@@ -8,6 +8,8 @@ namespace Pri.LongPath
 
         public static string GetDirectoryName(string path) => System.IO.Path.GetDirectoryName(path);
 
+        public static string GetFileName(string path) => System.IO.Path.GetFileName(path);
+
         public static string GetFileNameWithoutExtension(string path) => System.IO.Path.GetFileNameWithoutExtension(path);
 
         public static string ChangeExtension(string path, string extension) => System.IO.Path.ChangeExtension(path, extension);

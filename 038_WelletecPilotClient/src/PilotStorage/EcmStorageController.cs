@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.ECM;
 using Welletec.Pilot.Client.ObjectCard;
-using Welletec.Pilot.Client.Proxies;
+using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Client.Xps.Labels;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
