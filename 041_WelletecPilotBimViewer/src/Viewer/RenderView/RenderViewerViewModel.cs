@@ -134,6 +134,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 
         public IUpdateScene UpdateScene(bool forceUpdate) => _scene?.Update(forceUpdate);
 
+        public void SetTabId(Guid tabId, Guid activeTabId) => _scene?.SetTabId(tabId, activeTabId);
+
+        public void SetIsActive(bool isActive, Guid activeTabId) => _scene?.SetIsActive(isActive, activeTabId);
+
+        public void OnUndocked(IntPtr handle) => _scene?.OnUndocked(handle);
+
+        public void OnDocked() => _scene?.OnDocked();
+
         public SerializableRenderSettings GetSettings() => _settings;
 
         public void ApplySettings(SerializableRenderSettings settings)

@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Welletec.Pilot.Bim.SDK;
+using Welletec.Pilot.Bim.SDK.ModelViewer;
+using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimUtils.BimSearchService;
+using Welletec.Pilot.BimUtils.Database;
+using Welletec.Pilot.BimViewer.Controls.Tools;
+using Welletec.Pilot.BimViewer.Data;
+using Welletec.Pilot.BimViewer.Data.BimModelSource;
+using Welletec.Pilot.BimViewer.Data.DataUpdateService;
+using Welletec.Pilot.BimViewer.Data.Services;
+using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
+using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
+using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
+using Welletec.Pilot.BimViewer.Viewer.RenderView;
+using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
+using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab;
+using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
+using Welletec.Pilot.BimViewer.Viewer.Viewpoints;
+using Welletec.Pilot.BimViewer.ViewModel;
+using Welletec.Pilot.SDK;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
+
+namespace Welletec.Pilot.BimViewer.Viewer.MainView
+{
+    /// <summary>
+    /// One viewer tab, by the client's tab page id: the coordination model it shows and its render
+    /// view. It is the viewer's main view model (the render view and its popups report to it) and
+    /// the viewer the add-ons are handed for its model.
+    /// </summary>
+    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable
+    {
+        private readonly IPilotServices _pilotServices;
+        private readonly IModelListener _modelListener;
+        private readonly IUpdateDataService _updateDataService;
+        private readonly CoordinationModel _coordinationModel;
+        private readonly IContextThreadDispatcher _dispatcher;
+        private bool _isProjectLoadingInProgress;
+
+        public MainTabViewModel(Guid id, IBimServices bimServices, IPilotServices pilotServices, FilesInUseContainer filesInUseContainer,
+            ITypeImagesStorage imageStorage, ICoordinationModelUpdater coordinationModelUpdater, IModelListener modelListener)
+        {
+            Id = id;
+            _pilotServices = pilotServices;
+            _modelListener = modelListener;
+            _dispatcher = bimServices.GetService<IContextThreadDispatcher>();
+            DialogService = bimServices.GetService<IDialogService>();
+
+            _updateDataService = new UpdateDataService();
+            _coordinationModel = bimServices.GetService<IBimDataSourceFactory>().CreateCoordinationModel(_updateDataService, _dispatcher,
+                pilotServices.FileProvider, filesInUseContainer, bimServices.GetService<IBimCacheInitializationService>(), this);
+
+            var settings = new SerializableRenderSettings();
+            bimServices.SettingsSerializer.Restore(settings);
+            RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, null, _dispatcher,
+                bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
+        }
+
+        public Guid Id { get; }
+
+        public Guid? CoordinationModelId => _coordinationModel.CoordinationModelId;
+
+        public ICoordinationModel CoordinationModel => _coordinationModel;
+
+        public IDialogService DialogService { get; }
+
+        public RenderViewerViewModel RenderViewerViewModel { get; }
+
+        public ISearchItemsService SearchItemsService { get; }
+
+        public ISearchSetReferencesSolver SearchSetReferencesSolver { get; }
+
+        public IViewpointsService ViewpointsService { get; }
+
+        public ICollisionsJournalsService CollisionsJournalsService { get; }
+
+        public IObjectsTree ObjectsTree { get; }
+
+        public IVersionController VersionController { get; }
+
+        public bool IsProjectLoadingInProgress => _isProjectLoadingInProgress;
+
+        public bool IsInCompareMode => _coordinationModel.InCompareMode;
+
+        public IModelViewer GetViewer() => this;
+
+        #region Opening
+
+        /// <summary>
+        /// Opens the coordination model by its id, as a restored tab does.
+        /// </summary>
+        public async void OpenProject(Guid coordinationModelId)
+        {
+            var coordinationModel = await _pilotServices.Repository.GetObjectAsync(coordinationModelId, _dispatcher);
+            await OpenProjectAsync(coordinationModel, null);
+        }
+
+        /// <summary>
+        /// Opens the coordination model with the given parts and shortcuts, or with all its parts.
+        /// </summary>
+        public async Task OpenProjectAsync(IDataObject coordinationModel, IEnumerable<Guid> modelPartsAndShortcutsToLoadIds)
+        {
+            if (CoordinationModelId.HasValue)
+                OnProjectUnloaded();
+
+            OnProjectLoading();
+            try
+            {
+                await _coordinationModel.OpenAsync(coordinationModel, modelPartsAndShortcutsToLoadIds);
+            }
+            finally
+            {
+                OnProjectLoaded();
+            }
+        }
+
+        public Task OpenProjectAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)
+        {
+            return OpenProjectAsync(coordinationModel, new[] { modelPartIdToAdd });
+        }
+
+        public void OnProjectLoading()
+        {
+            _isProjectLoadingInProgress = true;
+            _modelListener.OnModelOpened(this);
+        }
+
+        public void OnProjectLoaded()
+        {
+            _isProjectLoadingInProgress = false;
+            _modelListener.OnModelLoaded(this);
+        }
+
+        public void OnProjectUnloaded()
+        {
+            UnloadAll();
+            _modelListener.OnModelClosed(this);
+        }
+
+        public void UnloadAll()
+        {
+            _coordinationModel.Close();
+        }
+
+        #endregion
+
+        #region Tab page
+
+        public void SetActiveRenderTabId(Guid tabId)
+        {
+            RenderViewerViewModel.SetTabId(Id, tabId);
+        }
+
+        public void SetIsTabActive(bool isActive, Guid activeTabId)
+        {
+            RenderViewerViewModel.SetIsActive(isActive, activeTabId);
+        }
+
+        public void OnUndocked(IntPtr handle)
+        {
+            RenderViewerViewModel.OnUndocked(handle);
+        }
+
+        public void OnDocked()
+        {
+            RenderViewerViewModel.OnDocked();
+        }
+
+        #endregion
+
+        #region Model parts
+
+        public async void OnModelPartLoadingRequested(Guid modelPartId)
+        {
+            await _coordinationModel.ReloadModelPartsAsync(new[] { modelPartId });
+        }
+
+        public void OnModelPartUnloadingRequested(Guid modelPartId)
+        {
+            _coordinationModel.UnloadModelPart(modelPartId);
+        }
+
+        public void OnModelPartPropertiesUpdated(Guid modelPartId)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.NotifyAttributesChanged();
+        }
+
+        public void UpdateModelPartPlacement(Guid modelPartId, ModelPartPlacement placement)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.EditPlacement(placement, _pilotServices.Modifier);
+        }
+
+        public void ToggleNodesHighlighting(bool highlighted, BimDiffKind color)
+        {
+            foreach (var modelPart in _coordinationModel.ModelParts)
+                modelPart.SetNodesHighlighting(highlighted, color);
+        }
+
+        public void ToggleNodesVisibility(bool isVisible, BimDiffKind color)
+        {
+            foreach (var modelPart in _coordinationModel.ModelParts)
+                modelPart.SetNodesVisibility(isVisible, color);
+        }
+
+        public IEnumerable<IfcNode> GetHistoryIfRemarkIsOutdated(IfcNodeId nodeId, DateTime revisionFrom)
+        {
+            return _coordinationModel.GetNodeHistory(nodeId, revisionFrom);
+        }
+
+        /// <summary>
+        /// Remarks are shown by the remarks controller, which no viewer tab holds yet.
+        /// </summary>
+        public void SetRemarksVisibility(IEnumerable<IfcNode> nodes, bool onUnloadModelPart)
+        {
+        }
+
+        #endregion
+
+        #region Compare
+
+        public async void CompareVersions(ObjectVersionModel actualVersion, ObjectVersionModel versionToCompare, IReadOnlyList<Guid> modelPartIds, bool dim)
+        {
+            await _coordinationModel.CompareVersionsAsync(actualVersion.DateUtc, versionToCompare.DateUtc, modelPartIds, dim);
+        }
+
+        public void ExitCompareMode()
+        {
+            _coordinationModel.ExitCompareMode();
+        }
+
+        public void OnCompareCancelled()
+        {
+            ExitCompareMode();
+        }
+
+        #endregion
+
+        #region IRebuildOperationsListener
+
+        public void OnRebuildOperationStarted(Guid modelPartId)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.SetState(ModelPartLoadingState.Loading, null);
+        }
+
+        public void OnRebuildOperationStatus(Guid modelPartId, string newStatus)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.SetState(ModelPartLoadingState.Loading, newStatus);
+        }
+
+        public void OnOperationComplete(Guid modelPartId)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.SetState(ModelPartLoadingState.Loaded, null);
+        }
+
+        public void OnRebuildOperationError(Guid modelPartId, string error)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.SetState(ModelPartLoadingState.Exception, error);
+        }
+
+        public void OnUpdateOperationError(Guid modelPartId, string error)
+        {
+            _coordinationModel.GetModelPart(modelPartId)?.SetState(ModelPartLoadingState.Exception, error);
+        }
+
+        #endregion
+
+        public void Dispose()
+        {
+            if (CoordinationModelId.HasValue)
+                _modelListener.OnModelClosed(this);
+            _coordinationModel.Dispose();
+            _updateDataService.Dispose();
+        }
+    }
+}
