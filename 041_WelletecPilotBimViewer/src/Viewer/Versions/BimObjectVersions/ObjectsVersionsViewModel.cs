@@ -258,11 +258,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions
       ObjectVersionsToolbarItems.Clear();
       var toolbarBuilder = new ToolbarBuilder(ObjectVersionsToolbarItems);
 
-      toolbarBuilder.AddMenuItem("miFastCompare")
+      ((IToolbarMenuButtonItemBuilder)toolbarBuilder.AddMenuItem("miFastCompare")
         .WithIcon(CompareObjectWithIcon)
         .WithHeader(Resources.CompareWithHeader)
         .WithHint(Resources.CompareWithHeader)
-        .WithIsEnabled(CanExecuteObjectsVersionsCommands() && HasNextVersionsList())
+        .WithIsEnabled(CanExecuteObjectsVersionsCommands() && HasNextVersionsList()))
         .SubmenuRequested += (o, e) =>
         {
           e.Builder.AddButtonItem("tbiGroupPersonalTemplatesProcesses")
