@@ -205,7 +205,8 @@ namespace Welletec.Pilot.Pilot
         public void ShowWindow()
         {
             // Nothing is shown while a full-screen view is open, so that view stays on top.
-            if(Application.Current.Windows.OfType<FullscreenView>().Any())
+            // (038's FullscreenView is not in the build yet: it is told by its type's name.)
+            if(Application.Current.Windows.OfType<Window>().Any(w => w.GetType().FullName == "Welletec.Pilot.Client.FullscreenView.FullscreenView"))
                 return;
             MainWindowHelper.ActivateMainWindow();
 
@@ -233,7 +234,7 @@ namespace Welletec.Pilot.Pilot
         public void WinEventProc(IntPtr hWinEventHook, uint eventType,
             IntPtr hwnd, int idObject, int idChild, uint dwEventThread, uint dwmsEventTime)
         {
-            var window = Welletec.Pilot.Theme.Tools.LayoutHelper.FindParent<Window>(this);
+            var window = Welletec.Pilot.VisualElements.Tools.LayoutHelper.FindParent<Window>(this);
             if (window == null) return;
             
             window.SetValue(Welletec.Pilot.Theme.Controls.PureWindow.IsPreviosActiveProperty, _prevActiveHandle == WindowExtensions.GetWindowHandle(window));

@@ -11,14 +11,11 @@ using Welletec.Pilot.Client.AutoImport.DocumentTrackers;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.DocumentTemplates;
 using Welletec.Pilot.Client.Extensions;
-using Welletec.Pilot.Client.Operations.TransferOperations;
 using Welletec.Pilot.Client.Reports.ReportsObserver;
 using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Client.Services.XpsMergerService;
-using Welletec.Pilot.Client.Settings;
 using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.Tools;
-using Welletec.Pilot.Client.Views;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.Common;
@@ -26,6 +23,7 @@ using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Core.WorkingDaysCalendar;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Commands;
@@ -34,6 +32,7 @@ using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using Unity;
+using IClientSettingsService = Welletec.Pilot.Client.IClientSettingsService;
 
 namespace Welletec.Pilot.Pilot
 {
@@ -219,8 +218,8 @@ namespace Welletec.Pilot.Pilot
         /// </summary>
         public void Handle(ReconnectEventArgs message)
         {
-            _userFolderDocumentTracker.Start(startIfNotConnected: true);
-            _pilotPrinterDocumentTracker.Start(startIfNotConnected: true);
+            _userFolderDocumentTracker.Start(processCurrent: true);
+            _pilotPrinterDocumentTracker.Start(processCurrent: true);
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using Welletec.Pilot.ClientCore;
+using IApplicationSettings = Welletec.Pilot.Client.IApplicationSettings;
+using IApplicationSettingsProvider = Welletec.Pilot.Client.IApplicationSettingsProvider;
 using Microsoft.Win32;
 using System;
 using System.IO;

@@ -1,7 +1,6 @@
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Tools;
-using Welletec.Pilot.Client.Views;
 using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VirtualFileSystem;
@@ -130,7 +129,7 @@ namespace Welletec.Pilot.Pilot
         /// </summary>
         private Command GetDefaultCommand()
         {
-            if (_connectionState == Welletec.Pilot.VisualElements.Controls.ClientConnectionState.Fail)
+            if (_connectionState == Welletec.Pilot.VisualElements.Controls.ClientConnectionState.Error)
                 return Command.ConnectionSettings;
 
             if (_notificationsCount > 0 && _dialogService.GetStandaloneWindow(x => x is NotificationWindow) == null)

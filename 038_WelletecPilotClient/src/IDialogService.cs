@@ -44,6 +44,7 @@ namespace Welletec.Pilot.Client
         void ShowWarning(string message, string processName = null, object additionalContent = null);
         void ShowStandaloneWarning(string message, string contextName, object additionalContent, Action onClose);
         void ShowServerError(string message);
+        void ShowUnacceptedError(IChangeObjectExceptionInfo exceptionInfo, IContextWrapper wrapper);
         void ShowException(string processName, Exception exception);
         void ShowException(Exception exception);
         void ShowBaloon(string title, string message, BalloonIcon icon);

@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client
     /// raised once the repository is ready.
     /// </summary>
     public abstract class MainViewModelBase : PropertyChangedBase, IConnectionView, IClientConnectionInfoProvider,
-        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener
+        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener, IStatusBar
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(MainViewModelBase));
 
@@ -74,7 +74,11 @@ namespace Welletec.Pilot.Client
         private string _licenseErrorText;
         private Exception _error;
         private string _lastPipeCommand;
-        private string _theme;
+        private Welletec.Pilot.Themes.ThemeNames _theme;
+        private string _initializingText;
+        private bool _isInitializing = true;
+        private double _progress;
+        private bool _isProgressVisible;
         private LicenseExternalData _licenseData;
         private bool _isUnloaded;
 
@@ -254,7 +258,7 @@ namespace Welletec.Pilot.Client
         /// <summary>
         /// The colour theme chosen in the settings.
         /// </summary>
-        public string Theme
+        public Welletec.Pilot.Themes.ThemeNames Theme
         {
             get => _theme;
             set
@@ -262,6 +266,78 @@ namespace Welletec.Pilot.Client
                 _theme = value;
                 NotifyOfPropertyChange(nameof(Theme));
             }
+        }
+
+        /// <summary>
+        /// What the start is doing (extensions, tabs) while IsInitializing; set by the subclass.
+        /// </summary>
+        public string InitializingText
+        {
+            get => _initializingText;
+            set
+            {
+                _initializingText = value;
+                NotifyOfPropertyChange(nameof(InitializingText));
+            }
+        }
+
+        /// <summary>
+        /// True until the subclass has restored the tabs.
+        /// </summary>
+        public bool IsInitializing
+        {
+            get => _isInitializing;
+            set
+            {
+                _isInitializing = value;
+                NotifyOfPropertyChange(nameof(IsInitializing));
+            }
+        }
+
+        /// <summary>
+        /// The status bar's progress (0 to 1) of a file download, a save or print as image, which
+        /// the tabs report through IStatusBar; shown while IsProgressVisible.
+        /// </summary>
+        public double Progress
+        {
+            get => _progress;
+            private set
+            {
+                _progress = value;
+                NotifyOfPropertyChange(nameof(Progress));
+            }
+        }
+
+        public bool IsProgressVisible
+        {
+            get => _isProgressVisible;
+            private set
+            {
+                _isProgressVisible = value;
+                NotifyOfPropertyChange(nameof(IsProgressVisible));
+            }
+        }
+
+        public void OnSaveAsImageProgressChanged(object sender, Welletec.Pilot.XpsRender.PercentagesChangedEventArgs e)
+        {
+            Progress = e.Percentages / 100.0;
+        }
+
+        public void OnPrintAsImagePrepareProcessChanged(object sender, Welletec.Pilot.XpsRender.PercentagesChangedEventArgs e)
+        {
+            Progress = e.Percentages / 100.0;
+        }
+
+        public void OnFileLoadOperationProgress(object sender, LocalStorage.FileOperationProgressEventArgs e)
+        {
+            Progress = e.Total == 0 ? 0 : (double)e.Completed / e.Total;
+        }
+
+        public void SetFileDownloadProgressVisible(bool isVisible)
+        {
+            IsProgressVisible = isVisible;
+            if (!isVisible)
+                Progress = 0;
         }
 
         /// <summary>

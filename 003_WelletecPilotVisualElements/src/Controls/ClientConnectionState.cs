@@ -24,6 +24,9 @@ namespace Welletec.Pilot.VisualElements.Controls
         /// <summary>
         /// Оффлайн
         /// </summary>
-        Offline
+        Offline,
+        // Named by the desktop client (038).
+        Unavailable,
+        ClientOnly
     }
 }

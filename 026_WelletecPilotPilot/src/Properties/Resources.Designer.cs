@@ -49,6 +49,24 @@ namespace Welletec.Pilot.Pilot.Properties {
             }
         }
         
+        public static string CloseHint {
+            get {
+                return ResourceManager.GetString("CloseHint", resourceCulture);
+            }
+        }
+        
+        public static string MoreHint {
+            get {
+                return ResourceManager.GetString("MoreHint", resourceCulture);
+            }
+        }
+        
+        public static string WillExpireHintFormat {
+            get {
+                return ResourceManager.GetString("WillExpireHintFormat", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Ищет локализованную строку, похожую на Оптимизация данных.
         /// </summary>

@@ -30,6 +30,7 @@ using Welletec.Pilot.XpsRender.TileRender;
 using Welletec.Pilot.XpsRender.Tools;
 using CanvasControl = Welletec.Pilot.XpsRender.TileRender.CanvasControl;
 using InlineObjectCard = Welletec.Pilot.XpsRender.Annotations.InlineObjectCard;
+using BooleanToVisibilityConverter = System.Windows.Controls.BooleanToVisibilityConverter;
 
 namespace Welletec.Pilot.XpsRender.Viewer;
 

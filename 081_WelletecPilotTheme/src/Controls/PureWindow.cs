@@ -66,6 +66,16 @@ namespace Welletec.Pilot.Theme.Controls
             set { SetValue(WindowStateTrackProperty, value); }
         }
 
+        // The title bar's content (026's MainView puts its main menu there).
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object),
+            typeof(PureWindow), new PropertyMetadata(null));
+
+        public object Caption
+        {
+            get { return GetValue(CaptionProperty); }
+            set { SetValue(CaptionProperty, value); }
+        }
+
         static PureWindow()
         {
             StatusHeaderProperty = DependencyProperty.Register("StatusHeader", typeof(object),
