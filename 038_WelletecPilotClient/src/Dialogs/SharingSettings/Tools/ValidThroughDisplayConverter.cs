@@ -4,6 +4,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
+using DateTimeViewModel = Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.DateTimeViewModel;
 
 namespace Welletec.Pilot.Client.Dialogs.SharingSettings.Tools
 {
