@@ -15,6 +15,7 @@ using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 using WindowStyle = Welletec.Pilot.Controls.Dialogs.DialogService.WindowStyle;
+using Welletec.Pilot.Theme.Controls.Windows.Tools;
 
 namespace Welletec.Pilot.Client
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Tools;
 using log4net;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.ObjectCard
 {
@@ -33,7 +34,7 @@ namespace Welletec.Pilot.Client.ObjectCard
             // the behavior attaches.
             AssociatedObject.Loaded += (o, e) =>
             {
-                var child = AssociatedObject.FindChildElementByType<Control>();
+                var child = LayoutHelper.FindChildElementByType<Control>(AssociatedObject);
                 if (child != null)
                 {
                     child.Focus();

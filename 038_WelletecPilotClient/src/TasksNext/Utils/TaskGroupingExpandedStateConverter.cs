@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.TasksNext.Utils
 {
