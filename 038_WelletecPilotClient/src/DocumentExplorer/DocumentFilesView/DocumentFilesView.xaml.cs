@@ -21,7 +21,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
             Unloaded += OnUnloaded;
 
             // Saves layout on application shutdown too, since Unloaded may not be raised then.
-            this.SubscribeShutdownStarted( o =>
+            Dispatcher.SubscribeShutdownStarted( this, o =>
             {
                 o.SaveState();
             } );
