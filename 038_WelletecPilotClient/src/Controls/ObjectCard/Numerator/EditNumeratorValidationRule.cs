@@ -5,6 +5,7 @@ using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Numerator
 {
+    using LocalizationResources = Welletec.Pilot.ClientCore.LocalizationResources;
     /// <summary>
     /// Rejects a manually edited sequence number that still contains a brace, so an unexpanded
     /// template cannot be saved as a value.

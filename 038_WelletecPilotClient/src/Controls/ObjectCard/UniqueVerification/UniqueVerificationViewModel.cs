@@ -5,10 +5,10 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.ProjectionsRepository;
-using LocalizationResources = Welletec.Pilot.ClientCore.LocalizationResources;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
 {
+    using LocalizationResources = Welletec.Pilot.ClientCore.LocalizationResources;
     /// <summary>
     /// Dialog shown when a value already exists; Skip closes with true, opening the existing record
     /// closes with false.
