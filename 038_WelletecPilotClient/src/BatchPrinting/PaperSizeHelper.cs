@@ -11,6 +11,7 @@ using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.XpsRender.Printer.PrinterManager;
+using LocalizationResources = Welletec.Pilot.XpsRender.LocalizationResources;
 
 namespace Welletec.Pilot.Client.BatchPrinting
 {
