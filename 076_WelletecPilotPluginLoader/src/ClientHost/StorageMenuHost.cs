@@ -12,7 +12,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
     /// Menu host for storage context menus; each inserted item is bound to an extension command
     /// looked up or created by name.
     /// </summary>
-    public class StorageMenuHost : IMenuHost
+    public class StorageMenuHost : IMenuHost, IDisposable
     {
         private readonly IPilotStorageMenuBuilder _builder;
         private readonly IExtensionCommandController _commandsController;
