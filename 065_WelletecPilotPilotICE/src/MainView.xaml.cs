@@ -5,11 +5,11 @@ using System.Windows;
 using System.Windows.Media;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Tools;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.VisualElements.Tools.Async;
 using Microsoft.Practices.ObjectBuilder2;
 
 namespace Welletec.Pilot.PilotICE

@@ -2,6 +2,7 @@ using System.Windows;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Tools;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 

@@ -24,6 +24,10 @@ namespace Welletec.Pilot.VisualElements.Controls
         /// <summary>
         /// Оффлайн
         /// </summary>
-        Offline
+        Offline,
+        /// <summary>
+        /// No state known yet (the tray controller after Clear)
+        /// </summary>
+        Unavailable
     }
 }

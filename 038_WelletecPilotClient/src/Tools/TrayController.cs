@@ -197,7 +197,7 @@ namespace Welletec.Pilot.Client.Tools
             _dispatcher.BeginInvoke(() =>
             {
                 _connectionState = value;
-                if (_connectionState == ClientConnectionState.Disconnected)
+                if (_connectionState == ClientConnectionState.Offline)
                 {
                     _connectionError = null;
                     // A disconnect also drops the last error and the pending-update flag.
@@ -386,12 +386,12 @@ namespace Welletec.Pilot.Client.Tools
             // notifications connected give 9, and 25 notifications disconnected give 25.
             var index = 2;
 
-            if (_connectionState == ClientConnectionState.Disconnected)
+            if (_connectionState == ClientConnectionState.Offline)
             {
                 index += 13;
             }
 
-            if (_sync.Any() && _connectionState == ClientConnectionState.Disconnected)
+            if (_sync.Any() && _connectionState == ClientConnectionState.Offline)
             {
                 // Sync while disconnected: 15 + 11 = 26.
                 SetIconIndex(index + 11);
