@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Pilot;
 using Unity;
 
 namespace Welletec.Pilot.ThreeDStorage

@@ -5,12 +5,15 @@ using System.Windows;
 using System.Windows.Media;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Tools;
-using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.ObjectBuilder2;
+using ISupportSettingsSerialization = Welletec.Pilot.Common.ISupportSettingsSerialization;
+using SerializableSettingAttribute = Welletec.Pilot.Common.SerializableSettingAttribute;
+using SettingsSerializer = Welletec.Pilot.Common.SettingsSerializer;
+using StoreKind = Welletec.Pilot.Common.StoreKind;
 
 namespace Welletec.Pilot.PilotICE
 {

@@ -63,8 +63,8 @@ namespace Welletec.Pilot.PilotICE
                 lastItem.MakeDefault();
 
             // Explorer and storage items appear only while connecting or connected.
-            if (_mainViewModel.ClientConnectionState == ClientConnectionState.ConnectSuccess ||
-                _mainViewModel.ClientConnectionState == ClientConnectionState.ConnectStarted)
+            if (_mainViewModel.ClientConnectionState == ClientConnectionState.Online ||
+                _mainViewModel.ClientConnectionState == ClientConnectionState.Connecting)
             {
                 contextMenu.AddItem("miShowProjectsExplorer").WithCommand(_mainViewModel.ShowProjectsExplorerCommand);
                 contextMenu.AddItem("miOpenStorage").WithCommand(_mainViewModel.OpenStorageCommand);
@@ -97,7 +97,7 @@ namespace Welletec.Pilot.PilotICE
         /// </summary>
         private Command GetDefaultCommand()
         {
-            if (_connectionState == ClientConnectionState.ConnectError)
+            if (_connectionState == ClientConnectionState.Error)
                 return Command.ConnectionSettings;
 
             if (_notificationsCount > 0)
