@@ -25,9 +25,8 @@ namespace Welletec.Pilot.VisualElements.Controls
         /// Оффлайн
         /// </summary>
         Offline,
-        /// <summary>
-        /// No state known yet (the tray controller after Clear)
-        /// </summary>
-        Unavailable
+        // Named by the desktop client (038).
+        Unavailable,
+        ClientOnly
     }
 }
