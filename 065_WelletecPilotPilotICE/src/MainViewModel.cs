@@ -55,11 +55,11 @@ namespace Welletec.Pilot.PilotICE
             _extensionsObserver = extensionsObserver;
             _hideMainViewCommand = new DelegateCommand<MainView>(v => v.HideWindow())
             {
-                Caption = Client.LocalizationResources.miCollapse
+                Caption = Client.Properties.Resources.miCollapse
             };
             _showMainViewCommand = new DelegateCommand<MainView>(v => v.ShowWindow())
             {
-                Caption = Client.LocalizationResources.miExpand
+                Caption = Client.Properties.Resources.miExpand
             };
 
             // Subscribing before the tab host exists means a reconnect event could reach Handle
@@ -70,7 +70,7 @@ namespace Welletec.Pilot.PilotICE
             TabHostModel = new TabHostViewModel(viewModelFactory, context, _multiSelectManager, _connectionListenerSingleton, this, dialogService, extensionsObserver);
             // _trayController is passed here, so the base class must have created it by this
             // point, presumably through CreateTrayController.
-            _notificationManager = new NotificationManager(events, context, dialogService, _tabHostViewModel, connectionListener, pilotStorage, _trayController);
+            _notificationManager = new NotificationManager(events, context, dialogService, context.GetNavigationProvider(), connectionListener, pilotStorage, _trayController);
             // Subscribing last means Notify, which raises ExtensionCommands, cannot run before
             // construction finishes.
             _extensionsObserver.Subscribe(this);
