@@ -19,5 +19,7 @@ namespace Pri.LongPath
         public static byte[] ReadAllBytes(string path) => System.IO.File.ReadAllBytes(path);
 
         public static void WriteAllBytes(string path, byte[] bytes) => System.IO.File.WriteAllBytes(path, bytes);
+
+        public static void Copy(string sourceFileName, string destFileName) => System.IO.File.Copy(sourceFileName, destFileName);
     }
 }

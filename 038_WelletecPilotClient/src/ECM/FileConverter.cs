@@ -4,6 +4,7 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Pdf;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Tools;
 using log4net;
 using Pri.LongPath;
