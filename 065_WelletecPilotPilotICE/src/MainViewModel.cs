@@ -55,11 +55,11 @@ namespace Welletec.Pilot.PilotICE
             _extensionsObserver = extensionsObserver;
             _hideMainViewCommand = new DelegateCommand<MainView>(v => v.HideWindow())
             {
-                Caption = Client.Properties.Resources.miCollapse
+                Caption = Client.LocalizationResources.miCollapse
             };
             _showMainViewCommand = new DelegateCommand<MainView>(v => v.ShowWindow())
             {
-                Caption = Client.Properties.Resources.miExpand
+                Caption = Client.LocalizationResources.miExpand
             };
 
             // Subscribing before the tab host exists means a reconnect event could reach Handle
