@@ -11,10 +11,11 @@ using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.XpsRender.Printer.PrinterManager;
-using LocalizationResources = Welletec.Pilot.XpsRender.LocalizationResources;
 
 namespace Welletec.Pilot.Client.BatchPrinting
 {
+    using LocalizationResources = Welletec.Pilot.XpsRender.LocalizationResources;
+
     /// <summary>
     /// Maps XPS page dimensions to standard sheet formats for batch printing.
     /// </summary>
