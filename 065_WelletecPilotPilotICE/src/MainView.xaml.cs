@@ -9,8 +9,11 @@ using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.VisualElements.Tools.Async;
 using Microsoft.Practices.ObjectBuilder2;
+using ISupportSettingsSerialization = Welletec.Pilot.Common.ISupportSettingsSerialization;
+using SerializableSettingAttribute = Welletec.Pilot.Common.SerializableSettingAttribute;
+using SettingsSerializer = Welletec.Pilot.Common.SettingsSerializer;
+using StoreKind = Welletec.Pilot.Common.StoreKind;
 
 namespace Welletec.Pilot.PilotICE
 {

@@ -9,9 +9,12 @@ using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.ProjectFiles;
 using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Client.ZipManager;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Updater.Interface;
+using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using IConnectionListener = Welletec.Pilot.LocalStorage.IConnectionListener;
@@ -67,7 +70,7 @@ namespace Welletec.Pilot.PilotICE
             TabHostModel = new TabHostViewModel(viewModelFactory, context, _multiSelectManager, _connectionListenerSingleton, this, dialogService, extensionsObserver);
             // _trayController is passed here, so the base class must have created it by this
             // point, presumably through CreateTrayController.
-            _notificationManager = new NotificationManager(events, context, dialogService, _tabHostViewModel, connectionListener, pilotStorage, _trayController);
+            _notificationManager = new NotificationManager(events, context, dialogService, context.GetNavigationProvider(), connectionListener, pilotStorage, _trayController);
             // Subscribing last means Notify, which raises ExtensionCommands, cannot run before
             // construction finishes.
             _extensionsObserver.Subscribe(this);

@@ -2,6 +2,7 @@ using System.Windows;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.Tools;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -62,8 +63,8 @@ namespace Welletec.Pilot.PilotICE
                 lastItem.MakeDefault();
 
             // Explorer and storage items appear only while connecting or connected.
-            if (_mainViewModel.ClientConnectionState == ClientConnectionState.ConnectSuccess ||
-                _mainViewModel.ClientConnectionState == ClientConnectionState.ConnectStarted)
+            if (_mainViewModel.ClientConnectionState == ClientConnectionState.Online ||
+                _mainViewModel.ClientConnectionState == ClientConnectionState.Connecting)
             {
                 contextMenu.AddItem("miShowProjectsExplorer").WithCommand(_mainViewModel.ShowProjectsExplorerCommand);
                 contextMenu.AddItem("miOpenStorage").WithCommand(_mainViewModel.OpenStorageCommand);
@@ -96,7 +97,7 @@ namespace Welletec.Pilot.PilotICE
         /// </summary>
         private Command GetDefaultCommand()
         {
-            if (_connectionState == ClientConnectionState.ConnectError)
+            if (_connectionState == ClientConnectionState.Error)
                 return Command.ConnectionSettings;
 
             if (_notificationsCount > 0)
