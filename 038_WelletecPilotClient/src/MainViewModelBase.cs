@@ -127,10 +127,12 @@ namespace Welletec.Pilot.Client
             IPilotStorageMounter pilotStorageMounter,
             IPilotStorage pilotStorage,
             IExtensionsObserver extensionsObserver,
-            IZipManager zipManager)
+            IZipManager zipManager,
+            IViewModelContext viewModelContext,
+            IClientDialogsService clientDialogsService)
             : this(events, context, exInvoker, connectionListenerSingleton, connectionListener, dialogService, connectionDialogService,
                   settingsProvider, updatableApp, clientSettingsService, pilotStorageMounter, pilotStorage, extensionsObserver, zipManager,
-                  null, null, null, ClientFeatures.Search | ClientFeatures.VFS, null, null)
+                  viewModelContext, clientDialogsService, null, ClientFeatures.Search | ClientFeatures.VFS, null, null)
         {
         }
 

@@ -16,6 +16,9 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VisualElements.Tools;
+using IExtensionCommandsService = Welletec.Pilot.ClientCore.IExtensionCommandsService;
+using Welletec.Pilot.Client.Services;
+using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using IConnectionListener = Welletec.Pilot.LocalStorage.IConnectionListener;
 
@@ -31,6 +34,8 @@ namespace Welletec.Pilot.PilotICE
         private readonly DelegateCommand<MainView> _showMainViewCommand;
         private readonly IUserFolderDocumentTracker _userFolderDocumentTracker;
         private readonly IExtensionsObserver _extensionsObserver;
+        private readonly IExtensionCommandsService _extensionCommandsService;
+        private readonly IPathInfoProvider _pathInfoProvider;
         private TabHostViewModel _tabHostViewModel;
 
         public MainViewModel(IViewModelFactory viewModelFactory,
@@ -48,11 +53,18 @@ namespace Welletec.Pilot.PilotICE
             IPilotStorageMounter pilotStorageMounter,
             IPilotStorage pilotStorage,
             IExtensionsObserver extensionsObserver,
-            IZipManager zipManager)
-            : base(events, context, exInvoker, connectionListenerSingleton, connectionListener, dialogService, connectionDialogService, settingsProvider, updatableApp, clientSettingsService, pilotStorageMounter, pilotStorage, extensionsObserver, zipManager)
+            IZipManager zipManager,
+            IViewModelContext viewModelContext,
+            ILongProcessDialogManager longProcessDialogManager,
+            IClientDialogsService clientDialogsService,
+            IExtensionCommandsService extensionCommandsService,
+            IPathInfoProvider pathInfoProvider)
+            : base(events, context, exInvoker, connectionListenerSingleton, connectionListener, dialogService, connectionDialogService, settingsProvider, updatableApp, clientSettingsService, pilotStorageMounter, pilotStorage, extensionsObserver, zipManager, viewModelContext, clientDialogsService)
         {
             _userFolderDocumentTracker = userFolderDocumentTracker;
             _extensionsObserver = extensionsObserver;
+            _extensionCommandsService = extensionCommandsService;
+            _pathInfoProvider = pathInfoProvider;
             _hideMainViewCommand = new DelegateCommand<MainView>(v => v.HideWindow())
             {
                 Caption = Client.LocalizationResources.miCollapse
@@ -67,7 +79,8 @@ namespace Welletec.Pilot.PilotICE
             events.Subscribe(this);
             // The tab host is created before the notification manager, which takes the already
             // assigned _tabHostViewModel.
-            TabHostModel = new TabHostViewModel(viewModelFactory, context, _multiSelectManager, _connectionListenerSingleton, this, dialogService, extensionsObserver);
+            TabHostModel = new TabHostViewModel(viewModelContext, _multiSelectManager, this, events, longProcessDialogManager);
+            ((INavigationProviderInitializer)context.GetNavigationProvider()).Initialize(dialogService, connectionListener, TabHostModel, pilotStorage, null, extensionsObserver, extensionsObserver, viewModelContext);
             // _trayController is passed here, so the base class must have created it by this
             // point, presumably through CreateTrayController.
             _notificationManager = new NotificationManager(events, context, dialogService, context.GetNavigationProvider(), connectionListener, pilotStorage, _trayController);
@@ -138,7 +151,7 @@ namespace Welletec.Pilot.PilotICE
             Application.Current.Dispatcher.RunAsync(() =>
             {
                 if (_tabHostViewModel != null)
-                    _tabHostViewModel.Clear();
+                    _tabHostViewModel.Dispose();
             });
         }
 
@@ -154,18 +167,21 @@ namespace Welletec.Pilot.PilotICE
             base.OnRepositoryInitialized();
             TabHostModel.Reconnect(_context, _multiSelectManager);
             TabHostModel.Init();
-            _extensionsObserver.Load(_context, TabHostModel, ClientUpdatePanelViewModel.RestartClientCommand);
+            _extensionsObserver.Load(_context, TabHostModel, ClientUpdatePanelViewModel.RestartClientCommand, _clientDialogsService, _pilotStorage, _settingsProvider,
+                _viewModelContext.DocumentMergerService.GetDocumentMergerTab(TabHostModel), _viewModelContext.XpsViewerService.GetXpsViewerTab(TabHostModel), _extensionCommandsService,
+                _viewModelContext.CommandsController, _pathInfoProvider, _viewModelContext, _viewModelContext.DocumentExplorerService.GetDocumentExplorerTab(TabHostModel),
+                _viewModelContext.CalendarObserver, _viewModelContext.ReportExtension);
         }
 
         protected override void OnClientUpdateStateChanged(object sender, UpdateManager.ClientUpdateStateEventArgs e)
         {
             base.OnClientUpdateStateChanged(sender, e);
 
-            // Only the start of an update opens the update dialog; other states are left to the
+            // Only a downloaded update, ready to install, opens the update dialog; other states are left to the
             // base class.
-            if (e.State == UpdateManager.ClientUpdateState.UpdateBeginning)
+            if (e.State == UpdateManager.ClientUpdateState.DownloadFinished)
             {
-                ShowUpdateDialog();
+                _dialogService.ShowUpdateDialog(new UpdateManager.UpdateDialog.UpdateDialogViewModel(UpdateManager.Properties.Resources.PilotClientUpdateRestartRequiered, _updatableApp.GetProductName(), ClientUpdatePanelViewModel.RestartAndUpdateClientCommand));
             }
         }
     }
