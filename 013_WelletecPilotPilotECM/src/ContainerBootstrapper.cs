@@ -19,6 +19,7 @@ using Welletec.Pilot.Client.Services.UnsavedChangesService;
 using Welletec.Pilot.Client.Services.XpsMergerService;
 using Welletec.Pilot.Client.Services.XpsViewerService;
 using Welletec.Pilot.Client.TasksNext;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Client.UnsavedChangesService;
 using Welletec.Pilot.Client.WorkingDaysCalendar;
 using Welletec.Pilot.Client.Xps.Signature;
@@ -42,6 +43,8 @@ using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.XpsRender.Signatures;
 using Unity;
 using Unity.Lifetime;
+using IClientSettingsService = Welletec.Pilot.Client.IClientSettingsService;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.PilotECM
 {

@@ -31,5 +31,17 @@ namespace Welletec.Pilot.Client
         string PrinterOutputFolder { get; set; }
 
         string PilotPdfPrinterName { get; set; }
+
+        bool NeedCheckCacheSize { get; set; }
+
+        int CacheMaxSize { get; set; }
+
+        int CheckInterval { get; set; }
+
+        DateTime LastDateCacheCheck { get; set; }
+
+        bool CompressTraffic { get; set; }
+
+        bool OpenDocumentInExternalSoftwareOnDblClick { get; set; }
     }
 }

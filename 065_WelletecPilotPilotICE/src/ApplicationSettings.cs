@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Common;
@@ -39,6 +40,24 @@ namespace Welletec.Pilot.PilotICE
 
         [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
         public string PilotPdfPrinterName { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public bool NeedCheckCacheSize { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public int CacheMaxSize { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public int CheckInterval { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public DateTime LastDateCacheCheck { get; set; }
+
+        [SerializableSetting(StoreKind.User, false, 0, Version = 1)]
+        public bool CompressTraffic { get; set; }
+
+        [SerializableSetting(StoreKind.Roaming, false, 0, Version = 1)]
+        public bool OpenDocumentInExternalSoftwareOnDblClick { get; set; }
 
         public ApplicationSettings()
         {

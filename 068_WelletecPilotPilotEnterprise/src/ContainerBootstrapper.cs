@@ -21,6 +21,7 @@ using Welletec.Pilot.Client.Services.UnsavedChangesService;
 using Welletec.Pilot.Client.Services.XpsMergerService;
 using Welletec.Pilot.Client.Services.XpsViewerService;
 using Welletec.Pilot.Client.TasksNext;
+using Welletec.Pilot.Client.Tools;
 using Welletec.Pilot.Client.UnsavedChangesService;
 using Welletec.Pilot.Client.WorkingDaysCalendar;
 using Welletec.Pilot.Client.Xps.Signature;
@@ -47,6 +48,8 @@ using Unity.Injection;
 using Unity.Lifetime;
 using Unity.Resolution;
 using DocumentProcessor = Welletec.Pilot.Client.Common.DocumentProcessor;
+using IClientSettingsService = Welletec.Pilot.Client.IClientSettingsService;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.PilotEnterprise
 {
