@@ -255,6 +255,27 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_model_parts_versions_are_its_bm_files_by_snapshot_and_a_later_snapshot_starts_with_a_rebuild()
+        {
+            IFile File(string name, int day) => Fake.Of<IFile>(("Id", Guid.NewGuid()), ("Name", name), ("Created", new DateTime(2026, 3, day)));
+            IFilesSnapshot Snapshot(int day, params IFile[] files) =>
+                Fake.Of<IFilesSnapshot>(("Created", new DateTime(2026, 3, day)), ("Files", new ReadOnlyCollection<IFile>(files)));
+            var sourceFile = Guid.NewGuid();
+            var author = Fake.Of<IPerson>();
+            var part = Fake.Of<IDataObject>(("Id", Guid.NewGuid()), ("RelatedSourceFiles", new ReadOnlyCollection<Guid>(new[] { sourceFile })),
+                ("ActualFileSnapshot", Snapshot(5, File("c.bm", 5))),
+                ("PreviousFileSnapshots", new ReadOnlyCollection<IFilesSnapshot>(new[] { Snapshot(1, File("b.bm", 2), File("a.bm", 1), File("a.indexbm2", 1)) })));
+
+            var snapshots = new BimViewer.Data.BimModelSource.ModelPartVersionBuilder(part, Fake.Of<IObjectsRepository>(("GetPerson", author)), ".bm").BuildVersions();
+
+            // Oldest snapshot first, its .bm files by creation; only the later snapshot's first file is a rebuild.
+            Assert.Equal(new[] { "a.bm", "b.bm", "c.bm" }, snapshots.SelectMany(x => x.Versions).Select(v => v.File.Name));
+            Assert.Equal(new[] { false, false, true }, snapshots.SelectMany(x => x.Versions).Select(v => v.IsRebuild));
+            Assert.Equal(new DateTime(2026, 3, 5), snapshots[1].SnapshotCreated);
+            Assert.All(snapshots.SelectMany(x => x.Versions), v => Assert.Equal((part.Id, sourceFile, author), (v.ModelPartId, v.SourceFileId, v.Creator)));
+        }
+
+        [Fact]
         public void A_report_waits_for_the_models_storage_until_the_repository_reports_the_model()
         {
             var model = new System.Reactive.Subjects.Subject<IDataObject>();

@@ -28,6 +28,9 @@ namespace Welletec.Pilot.BimUtils.Database
         Unloaded,
         Exception,
         Loading,
-        Loaded
+        Loaded,
+        NotInitialized,
+        Normal,
+        WholeProps
     }
 }

@@ -10,16 +10,14 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimUtils.Database.BimMergers;
 using Welletec.Pilot.BimUtils.Tools;
-using Welletec.Pilot.BimViewer.Controls.Dialogs.DownloadDialog;
 using Welletec.Pilot.BimViewer.Controls.Tools;
+using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContextThreadDispatcher;
+using ColorS = Welletec.Pilot.Common.ColorS;
 using Welletec.Pilot.BimViewer.Data.ChangeWatcher;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
-using Welletec.Pilot.BimViewer.Data.VersionsService;
 using Welletec.Pilot.BimViewer.Viewer;
 using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
-using Welletec.Pilot.BimViewer.Viewer.Nodes;
-using Welletec.Pilot.BimViewer.Viewer.PreSelector;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.SDK;
@@ -30,7 +28,7 @@ using Welletec.Pilot.BimViewer.Tools;
 
 namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 {
-    internal abstract class ModelPartBase : IModelPart
+    internal abstract class ModelPartBase : IModelPart, IModelPartChangeWatcherListener
     {
         protected readonly IObjectsRepository _repository;
         protected readonly IUpdateDataService _updateDataService;
@@ -67,7 +65,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 
         public Guid IfcProjectId { get; set; } = Guid.Empty;
 
-        public (ModelPartLoadingState State, string Comment) ModelPartState { get; private set; } = (ModelPartLoadingState.NotInitialized, string.Empty);
+        public (ModelPartLoadingState state, string message) ModelPartState { get; private set; } = (ModelPartLoadingState.NotInitialized, string.Empty);
         public virtual bool IsReady { get; protected set; } = true;
 
         #region PID
@@ -93,7 +91,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         #endregion
 
         public abstract Task LoadVersion(DateTime versionFrom, DateTime versionTo,
-            CancellationTokenTaskSource token, Dictionary<IfcNodeId, (ColorS color, bool isColorDefault)> styleState,
+            CancellationTokenTaskSource token, Dictionary<IfcNodeId, (ColorS, bool)> styleState,
             BimProgress progress = null);
 
         public abstract void BuildCache();
