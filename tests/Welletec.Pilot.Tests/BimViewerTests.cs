@@ -84,15 +84,38 @@ namespace Welletec.Pilot.Tests
         public void Dispose() => _index.Dispose();
 
         /// <summary>Every applicability facet of the file's specification goes into one AND search set, as the checker's import does.</summary>
-        private Guid[] Find(string idsFile)
+        private Guid[] Find(string idsFile) => _index.Search(SearchSet(idsFile), 100).Select(r => r.GlobalIdReadable).OrderBy(g => g).ToArray();
+
+        private static SearchSetState SearchSet(string idsFile)
         {
             var specification = Xids.Load(new FileInfo(idsFile), null).AllSpecifications().Single();
             var builder = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.And);
             foreach (var facet in specification.Applicability.Facets)
                 BimIdsParser.ParseFacet(facet, null, builder);
             var serializer = new SearchSetSerializer();
-            var stored = serializer.DeserializeFromJson(serializer.SerializeToJson(builder.Build()));
-            return _index.Search(stored, 100).Select(r => r.GlobalIdReadable).OrderBy(g => g).ToArray();
+            return serializer.DeserializeFromJson(serializer.SerializeToJson(builder.Build()));
+        }
+
+        [Fact]
+        public void The_add_ons_model_search_unpacks_the_index_each_model_part_carries_and_leaves_out_a_part_without_one()
+        {
+            var zip = Path.Combine(_dir, "part.indexzbm2");
+            using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+                System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(archive, Path.Combine(_dir, $"{ModelPartId}.indexbm2"), $"{ModelPartId}.indexbm2");
+            var indexFile = Fake.Of<IFile>(("Id", Guid.NewGuid()), ("Name", "model.indexzbm2"));
+            IFilesSnapshot Files(params IFile[] files) => Fake.Of<IFilesSnapshot>(("Files", new ReadOnlyCollection<IFile>(files)));
+            var part = Fake.Of<IDataObject>(("Id", ModelPartId), ("DisplayName", "Part A"), ("ActualFileSnapshot", Files(Fake.Of<IFile>(("Name", "model.bm")), indexFile)));
+            var unprocessed = Fake.Of<IDataObject>(("Id", Guid.NewGuid()), ("DisplayName", "Part B"), ("ActualFileSnapshot", Files()));
+            var model = Fake.Of<IDataObject>(("TypesByChildren", new Dictionary<Guid, int> { { part.Id, 1 }, { unprocessed.Id, 1 }, { Guid.NewGuid(), 2 } }));
+            var repository = Fake.Of<IObjectsRepository>(("GetType", (Func<string, IType>)(name => Fake.Of<IType>(("Id", name == BimSystemTypeNames.ModelPart ? 1 : 3)))),
+                ("LoadObjectAsync", System.Threading.Tasks.Task.FromResult(model)), ("LoadObjectsAsync", System.Threading.Tasks.Task.FromResult(new[] { part, unprocessed })));
+
+            var search = new BimViewer.SDK.Search.ModelSearchManager(repository, Fake.Of<IFileProvider>(("OpenRead", File.OpenRead(zip)))).GetModelSearchServiceAsync(Guid.NewGuid()).Result;
+            var ids = Ids("<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>");
+
+            Assert.Equal(new[] { (ModelPartId, _fireWall), (ModelPartId, _thinWall) }.OrderBy(x => x.Item2),
+                search.Search(SearchSet(ids), 100).Select(x => (x.ModelPartId, x.ElementId)).OrderBy(x => x.Item2));
+            ((IDisposable)search).Dispose();
         }
 
         [Fact]

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.Bim.DataProvider.Data;
+using Welletec.Pilot.Bim.DataProvider.Search;
+using Welletec.Pilot.Bim.SDK;
+using Welletec.Pilot.Bim.SDK.Search;
+using Welletec.Pilot.Bim.Search.SDK.ModelProperties;
+using Welletec.Pilot.Bim.Search.SDK.Searchers;
+using Welletec.Pilot.Bim.Search.SDK.Serialization;
+
+namespace Welletec.Pilot.BimViewer.SDK.Search
+{
+    /// <summary>
+    /// A search over the unpacked indexes of some model parts, as ModelSearchManager hands it to
+    /// add-ons; disposing it closes the indexes and deletes the unpacked files.
+    /// </summary>
+    internal class ModelSearchService : IModelSearchService, IDisposable
+    {
+        private readonly IModelSearchIndexReader _reader;
+        private readonly ISearchIndexStorage _indexStorage;
+
+        public ModelSearchService(IModelSearchIndexReader reader, ISearchIndexStorage indexStorage)
+        {
+            _reader = reader;
+            _indexStorage = indexStorage;
+        }
+
+        public IEnumerable<IModelElementId> Search(SearchSetState searchSetState, int n)
+        {
+            return _reader.Search(searchSetState, n).Select(x => new ModelElementId(x.ModelPartId, x.GlobalIdReadable)).ToList();
+        }
+
+        public IReadOnlyCollection<ModelSearchProperty> GetSearchProperties()
+        {
+            return ((IModelSearchPropertiesProvider)_reader).GetSearchProperties();
+        }
+
+        public IReadOnlyDictionary<Guid, IEnumerable<ModelSearchProperty>> GetSearchPropertiesByModelParts(IEnumerable<Guid> modelPartIds)
+        {
+            return ((IModelSearchPropertiesProvider)_reader).GetSearchPropertiesByModelParts(modelPartIds);
+        }
+
+        public void Dispose()
+        {
+            _reader.Dispose();
+            _indexStorage.Dispose();
+        }
+    }
+}
