@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client
     /// raised once the repository is ready.
     /// </summary>
     public abstract class MainViewModelBase : PropertyChangedBase, IConnectionView, IClientConnectionInfoProvider,
-        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener, IStatusBar
+        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener, IStatusBar, IUpdatableClient
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(MainViewModelBase));
 
@@ -184,6 +184,10 @@ namespace Welletec.Pilot.Client
             // subclasses' constructors use it.
             _trayController = CreateTrayController(extensionsObserver);
             _connectionViewController = new ConnectionViewController(this, connectionListener, settingsProvider, context, _trayController);
+            // The update panel reports the update's states to this view model and the tray.
+            var updateListener = new ClientUpdateListener();
+            ClientUpdatePanelViewModel = new ClientUpdatePanelViewModel(this, updatableApp, updateListener, new DefaultChunkSizeStrategy(), dialogService.UiThreadDispatcher);
+            updateListener.ClientUpdateStateChanged += OnClientUpdateStateChanged;
             UserProfileViewModel = new UserProfileViewModel();
 
             ExitCommand = new DelegateCommand(Exit);
@@ -233,7 +237,7 @@ namespace Welletec.Pilot.Client
         public UserProfileViewModel UserProfileViewModel { get; }
 
         /// <summary>
-        /// The update panel, once the program gives one (the update manager's client panel).
+        /// The update manager's client panel.
         /// </summary>
         public ClientUpdatePanelViewModel ClientUpdatePanelViewModel { get; protected set; }
 
@@ -441,6 +445,25 @@ namespace Welletec.Pilot.Client
         public void ForceOfflineMode()
         {
             _context.BreakConnection();
+        }
+
+        /// <summary>
+        /// The updater has taken the restart: the client exits as the exit command does.
+        /// </summary>
+        public void BeginShutdown()
+        {
+            _dialogService.OnUiThreadAsync(Exit);
+        }
+
+        /// <summary>
+        /// While the server is being updated the client stays offline; afterwards it connects again.
+        /// </summary>
+        public void WaitForServerToUpdate(bool isWaiting)
+        {
+            if (isWaiting)
+                ForceOfflineMode();
+            else
+                RequestRestoreConnection();
         }
 
         /// <summary>
