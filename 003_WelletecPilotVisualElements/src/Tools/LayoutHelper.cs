@@ -48,7 +48,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             return current as T;
         }
 
-        public static T FindChildElementByType<T>(FrameworkElement element)
+        public static T FindChildElementByType<T>(this FrameworkElement element)
             where T : FrameworkElement
         {
             if (element == null)

@@ -52,9 +52,10 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
         /// <summary>
         /// Tries up to maxTimes times, 100 ms apart, until the element is loaded and holds keyboard
         /// focus within; with the default of 5 that is about half a second at most. With moveNext,
-        /// focus moves on to the next element after each attempt.
+        /// focus moves on to the next element after each attempt. Without includeNested only focus on
+        /// the element itself counts.
         /// </summary>
-        public static void FocusOnceLoaded(this FrameworkElement me, int maxTimes = 5, bool moveNext = false)
+        public static void FocusOnceLoaded(this FrameworkElement me, int maxTimes = 5, bool moveNext = false, bool includeNested = true)
         {
             me.Dispatcher.RunAsync(() =>
             {
@@ -64,7 +65,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
                 {
                     // The check runs before the focus attempt, so a success is only seen on the
                     // next pass. At least one attempt is made whenever maxTimes is positive.
-                    me.Dispatcher.Invoke(() => isFocusedAndLoaded = me.IsKeyboardFocusWithin && me.IsLoaded);
+                    me.Dispatcher.Invoke(() => isFocusedAndLoaded = (includeNested ? me.IsKeyboardFocusWithin : me.IsKeyboardFocused) && me.IsLoaded);
                     me.Dispatcher.Invoke(() =>
                     {
                         // If TrySetFocus refuses, retrying stops at once.

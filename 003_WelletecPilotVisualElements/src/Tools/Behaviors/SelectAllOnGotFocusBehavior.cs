@@ -153,7 +153,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
         /// box, leaving the caret where the user clicked; double click passes ignoreMouse to select
         /// anyway.
         /// </summary>
-        private static void SelectAll(TextBox textBox, bool ignoreMouse)
+        public static void SelectAll(TextBox textBox, bool ignoreMouse)
         {
             textBox.Dispatcher.BeginInvoke(new Action(() =>
             {

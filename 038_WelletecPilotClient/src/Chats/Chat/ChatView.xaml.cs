@@ -13,6 +13,10 @@ using System.Runtime.InteropServices;
 using System;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
+using Welletec.Pilot.Client.Chats.ChatInfo;
+using static Welletec.Pilot.MyAdmin.PropertyExtensions;
+using ChatSearchViewModel = Welletec.Pilot.Client.Chats.ChatInfo.MessageSearchViewModel;
+using TabControlEx = Welletec.Pilot.Theme.Tools.TabControlEx;
 
 namespace Welletec.Pilot.Client.Chats.Chat
 {

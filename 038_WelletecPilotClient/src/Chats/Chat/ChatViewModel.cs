@@ -209,7 +209,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
             Header = CreateHeader(chatInfo);
 
             if (ChatInfoViewModel == null)
-                ChatInfoViewModel = new ChatInfoViewModel(_viewModelContext, chatInfo, ScrollToMessage);
+                ChatInfoViewModel = new ChatTabsViewModel(_viewModelContext, chatInfo, ScrollToMessage);
             else
                 ChatInfoViewModel.Notify(new[] { chatInfo });
 

@@ -10,6 +10,8 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Core;
+using ChatMembersDialogOptions = Welletec.Pilot.VisualElements.Dialogs.PositionDialogOption;
 
 namespace Welletec.Pilot.Client.Chats.ChatEdit
 {
@@ -79,7 +81,7 @@ namespace Welletec.Pilot.Client.Chats.ChatEdit
                 var orgUnit = repository.GetOrganisationUnit(orgUnitId);
                 switch (orgUnit.Kind)
                 {
-                    case OrgUnitKind.OrgPosition:
+                    case OrgUnitKind.Position:
                         result.Add(orgUnitId);
                         break;
                     case OrgUnitKind.Group:

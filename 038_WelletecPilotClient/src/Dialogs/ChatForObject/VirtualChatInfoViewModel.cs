@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
     /// Chat info for a chat not yet created: IsVirtual is true, and member and description edits
     /// are reported through the interaction instead of being saved.
     /// </summary>
-    class VirtualChatInfoViewModel : ChatInfoViewModel
+    class VirtualChatInfoViewModel : ChatTabsViewModel
     {
         private readonly IMessageGeneratedInteraction _messageGeneratedInteraction;
         private readonly INChatInfo _chatInfo;
