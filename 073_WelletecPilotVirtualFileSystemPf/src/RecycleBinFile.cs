@@ -50,12 +50,12 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
         public override DateTime CreationTime => File.GetCreationTimeUtc(_recycleBinFile);
         protected override ProjectFileState CalculateState()
         {
-            return ProjectFileState.LocalArchived;
+            return ProjectFileState.Loaded;
         }
 
         protected override ProjectFileState CalculateChildrenState()
         {
-            return ProjectFileState.LocalArchived;
+            return ProjectFileState.Loaded;
         }
 
         public override void NotifyChanged(NotificationTrigger trigger)

@@ -153,7 +153,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     ProjectItem parent = _controller.GetProjectItemByPath(nameParts.Take(nameParts.Length - 1).ToArray());
                     // This checks the item itself for ReadOnlySync. The result decides whether
                     // write access is granted (see the access level chosen below).
-                    var isParentHaveDeleteAccess = _controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync);
+                    var isParentHaveDeleteAccess = _controller.ValidateAccess(projectItem, AccessLevel.EditFiles);
 
                     if (existingOpenAccessLevel == AccessLevelDelete &&
                         !(projectItem is TempFile) && !_controller.ValidateAccess(projectItem, AccessLevel.Delete))
@@ -287,7 +287,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     // brought back and emptied instead of creating a new one. OnRestored also
                     // cancels any pending delete-on-close for it.
                     if (createFileType == CreateFileTypeFile &&
-                        _deleteQueue.TryRestoreFile(Path.Combine(parent.FullPath, nameParts.Last()), ref file))
+                        _deleteQueue.TryRestoreFile(Path.Combine(parent.FullPath, nameParts.Last()), out file))
                     {
                         OnRestored(file);
                         ClearFile(file);
@@ -389,7 +389,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                 // were not restored since.
                 if (_deleteOnClose.Remove(openId))
                 {
-                    _deleteQueue.Delete(projectItem, DeleteMode.DeleteFile);
+                    _deleteQueue.Delete(projectItem, DeleteMode.DeleteContent);
                 }
             }
             finally
@@ -417,7 +417,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
 
                 // Raising access to write needs ReadOnlySync rights. Lower levels are granted
                 // without a check.
-                if (newOpenAccessLevel >= AccessLevelWriteData && !_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (newOpenAccessLevel >= AccessLevelWriteData && !_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -497,7 +497,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     return;
                 }
 
-                if (!_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (!_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -689,7 +689,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     return;
                 }
 
-                if (!_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (!_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -735,7 +735,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     return;
                 }
 
-                if (!_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (!_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -834,7 +834,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                 {
                     if (fromParent == toParent)
                     {
-                        if (!_controller.ValidateAccess(existingProjectItem, AccessLevel.Rename))
+                        if (!_controller.ValidateAccess(existingProjectItem, AccessLevel.EditAttributes))
                         {
                             retCode = ErrorAccessDenied;
                             return;
@@ -925,7 +925,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     return;
                 }
 
-                if (!_controller.ValidateAccess(existingProjectItem, AccessLevel.Delete) || !_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (!_controller.ValidateAccess(existingProjectItem, AccessLevel.Delete) || !_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -945,7 +945,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                 projectItem.OpenSequence = existingProjectItem.OpenSequence;
 
                 // The source item is deleted together with its file right away, not on close.
-                _deleteQueue.Delete(existingProjectItem, DeleteMode.DeleteFile);
+                _deleteQueue.Delete(existingProjectItem, DeleteMode.DeleteContent);
             }
             finally
             {
@@ -955,7 +955,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
 
         private void MarkAsDeleted(long openId, ProjectItem projectItem)
         {
-            _deleteQueue.Delete(projectItem, DeleteMode.DeleteWithoutFile);
+            _deleteQueue.Delete(projectItem, DeleteMode.MarkAsDeleted);
             _deleteOnClose.Add(openId);
         }
 
@@ -976,7 +976,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     return;
                 }
 
-                if (!_controller.ValidateAccess(projectItem, AccessLevel.ReadOnlySync))
+                if (!_controller.ValidateAccess(projectItem, AccessLevel.EditFiles))
                 {
                     retCode = ErrorAccessDenied;
                     return;
@@ -1087,7 +1087,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
             var storageProjectItem = projectItem as StoredProjectItem;
             // Stored items whose storage state is Deleted are reported with the deleted extra
             // flag.
-            if (storageProjectItem != null && storageProjectItem.StorageItem.StateInfo.State == ObjectState.Deleted)
+            if (storageProjectItem != null && storageProjectItem.StorageItem.StateInfo.State == ObjectState.InRecycleBin)
             {
                 flags = ExtraFlagDeleted;
             }

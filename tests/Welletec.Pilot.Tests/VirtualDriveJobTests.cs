@@ -30,6 +30,7 @@ using Welletec.Pilot.VirtualFileSystem.Queues;
 using Welletec.Pilot.VirtualFileSystem.Settings;
 using Welletec.Pilot.VirtualFileSystem.Utils;
 using Xunit;
+using Fsp;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Tools.TrayIconsChanger;
@@ -60,6 +61,7 @@ namespace Welletec.Pilot.Tests
                 new TaskCompletionSource<ProjectionsRepository.ProjectionsRepository>(TaskCreationOptions.RunContinuationsAsynchronously);
             public readonly List<IDisposable> Parts = new List<IDisposable>();
             public Context Context;
+            public FspVirtualDrive FspDrive;
 
             public bool HandleError(Exception ex) { Errors.Enqueue(ex); return true; }
             public void Updating() { }
@@ -130,6 +132,9 @@ namespace Welletec.Pilot.Tests
                 Parts.Add(commitQueue);
                 var drive = new FuseVirtualDrive(controller, new OpenedFilesMonitor(null), deleteQueue, tempFileDetector,
                     new List<IOpenCloseController>(), fileTypes);
+                // As FspVirtualFileSystem (079) makes the WinFsp drive over the same parts.
+                FspDrive = new FspVirtualDrive(controller, new OpenedFilesMonitor(null), deleteQueue, tempFileDetector,
+                    new List<IOpenCloseController>(), fileTypes, queue, archiveFolder);
                 return (drive, controller);
             }
 
@@ -270,6 +275,75 @@ namespace Welletec.Pilot.Tests
             var sent = (await other.GetServerAsyncApi().GetObjectsAsync(new[] { newId })).Single();
             Assert.Equal("new.txt", sent.Attributes["$Title"].StrValue);
             Assert.Equal(saved.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
+        }
+
+        // What WinFsp lists of a folder: the folder opened, its entries read one by one.
+        private static List<string> FspList(FspVirtualDrive drive, string path)
+        {
+            if (drive.Open(path, 0, 0, out var node, out var desc, out _, out _) != FileSystemBase.STATUS_SUCCESS)
+                return null;
+            var names = new List<string>();
+            object context = null;
+            while (drive.ReadDirectoryEntry(node, desc, null, null, ref context, out var name, out _))
+                names.Add(name);
+            drive.Close(node, desc);
+            return names;
+        }
+
+        [Fact]
+        public async Task The_WinFsp_drive_lists_reads_and_sends_a_file_written_to_it_and_makes_nothing_at_the_top()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
+            using var client = new Client();
+            client.Build($"{_url}/{Database}", PersonPassword, Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp"));
+            var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Until(() => repository.IsInitialized, "the repository is initialized");
+            var root = repository.GetObjects(new[] { DObject.RootId }).Single();
+            await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+            var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
+            repository.Apply(changeset.Changes, "new project");
+            var docsId = Guid.NewGuid();
+            var modifier = repository.NewModifier();
+            modifier.CreateProjectFolder(docsId, project.Id, "Docs");
+            modifier.Apply();
+            var (_, controller) = client.Mount(repository, Path.Combine(_folder, "Drive"));
+            await controller.MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
+            var drive = client.FspDrive;
+            await Until(() => FspList(drive, "\\")?.Contains("Project A") == true, "the project is on the drive");
+            await Until(() => FspList(drive, "\\Project A")?.Contains("Docs") == true, "the folder is listed");
+
+            // Made and written through the drive (WinFsp's buffers are native memory), read back,
+            // and sent with its content.
+            var written = Encoding.UTF8.GetBytes("written");
+            var buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(64);
+            try
+            {
+                Assert.Equal(FileSystemBase.STATUS_SUCCESS, drive.Create("\\Project A\\Docs\\new.txt", 0, 2, 0, null, 0, out var node, out var desc, out _, out _));
+                System.Runtime.InteropServices.Marshal.Copy(written, 0, buffer, written.Length);
+                Assert.Equal(FileSystemBase.STATUS_SUCCESS, drive.Write(node, desc, buffer, 0, (uint)written.Length, false, false, out var count, out var info));
+                Assert.Equal((ulong)written.Length, info.FileSize);
+                drive.Close(node, desc);
+
+                Assert.Equal(FileSystemBase.STATUS_SUCCESS, drive.Open("\\Project A\\Docs\\new.txt", 0, 1, out node, out desc, out _, out _));
+                Assert.Equal(FileSystemBase.STATUS_SUCCESS, drive.Read(node, desc, buffer, 0, 64, out count));
+                var read = new byte[count];
+                System.Runtime.InteropServices.Marshal.Copy(buffer, read, 0, read.Length);
+                Assert.Equal("written", Encoding.UTF8.GetString(read));
+                drive.Close(node, desc);
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
+            }
+            var newId = OnQueue(repository.Queue,
+                () => ((ProjectFile)controller.GetProjectItemByPath(new[] { "Project A", "Docs", "new.txt" })).StorageItem.Id);
+            await Until(() => repository.GetCachedObject(newId)?.ActualFileSnapshot.Files.Count == 1
+                && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the written file is sent");
+
+            // Nothing is made at the top.
+            Assert.Equal(FileSystemBase.STATUS_ACCESS_DENIED, drive.Create("\\loose.txt", 0, 2, 0, null, 0, out _, out _, out _, out _));
+            Assert.Empty(client.Errors);
         }
 
         [Fact]

@@ -216,6 +216,27 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             _writeAccessDemanded = false;
         }
 
+        /// <summary>
+        /// The sequence the file system gave the latest open of this item (Pismo's open
+        /// sequence); a close with an older one is stale.
+        /// </summary>
+        public long OpenSequence { get; set; }
+
+        public void UpdateOpenSequence(long openId, long openSequence)
+        {
+            OpenSequence = openSequence;
+        }
+
+        public bool CheckCloseSequence(long openId, long openSequence)
+        {
+            return _openIds.ContainsKey(openId) && openSequence >= OpenSequence;
+        }
+
+        /// <summary>
+        /// Set once the person was told the opened item is outdated, so it is told once.
+        /// </summary>
+        public bool SuppressOutdatedNotification { get; set; }
+
         public bool WriteAccessDemanded => _writeAccessDemanded;
 
         public virtual void DemandWriteAccess()

@@ -1,0 +1,13 @@
+namespace Welletec.Pilot.VirtualFileSystem
+{
+    /// <summary>
+    /// The drive mounted through WinFsp (the kind the client's options call "WinFsp").
+    /// </summary>
+    public class FspVirtualFileSystemFactory : IVirtualFileSystemFactory
+    {
+        public IVirtualFileSystem CreateVirtualFileSystem()
+        {
+            return new FspVirtualFileSystem();
+        }
+    }
+}
