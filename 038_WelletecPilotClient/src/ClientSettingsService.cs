@@ -4,6 +4,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Fsp;
 
 namespace Welletec.Pilot.Client
 {

@@ -1,4 +1,5 @@
 using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Fsp;
 using Welletec.Pilot.VirtualFileSystem.Pfm;
 using log4net;
 

@@ -24,6 +24,7 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Commands;
 using Welletec.Pilot.VirtualFileSystem.ContextMenu;
+using Welletec.Pilot.VirtualFileSystem.Fsp;
 using Welletec.Pilot.VirtualFileSystem.Fuse;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.VirtualFileSystem.Queues;

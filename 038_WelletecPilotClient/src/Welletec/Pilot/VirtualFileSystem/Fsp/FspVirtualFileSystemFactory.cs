@@ -1,4 +1,4 @@
-namespace Welletec.Pilot.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.Fsp
 {
     /// <summary>
     /// The drive mounted through WinFsp (the kind the client's options call "WinFsp").

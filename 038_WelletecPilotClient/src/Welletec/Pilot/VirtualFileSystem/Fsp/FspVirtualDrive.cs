@@ -14,7 +14,7 @@ using Fsp;
 using FileInfo = Fsp.Interop.FileInfo;
 using VolumeInfo = Fsp.Interop.VolumeInfo;
 
-namespace Welletec.Pilot.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.Fsp
 {
     /// <summary>
     /// Answers WinFsp's requests for the project drive with the same rights and queues as the

@@ -3,7 +3,7 @@ using System.IO;
 using Welletec.Pilot.Core;
 using Fsp;
 
-namespace Welletec.Pilot.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.Fsp
 {
     /// <summary>
     /// The drive through WinFsp: mounted on the first free drive letter, the one preferred in the

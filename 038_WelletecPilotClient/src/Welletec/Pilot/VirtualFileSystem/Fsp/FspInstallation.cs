@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 
-namespace Welletec.Pilot.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.Fsp
 {
     /// <summary>
     /// Whether the WinFsp driver is installed: its setup writes its folder as InstallDir under
