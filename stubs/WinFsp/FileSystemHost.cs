@@ -33,11 +33,6 @@ namespace Fsp
         {
         }
 
-        public String MountPoint()
-        {
-            return null;
-        }
-
         public void Dispose()
         {
             Unmount();

@@ -7,16 +7,12 @@ namespace Fsp.Interop
     public struct FileInfo
     {
         public UInt32 FileAttributes;
-        public UInt32 ReparseTag;
         public UInt64 AllocationSize;
         public UInt64 FileSize;
         public UInt64 CreationTime;
         public UInt64 LastAccessTime;
         public UInt64 LastWriteTime;
         public UInt64 ChangeTime;
-        public UInt64 IndexNumber;
-        public UInt32 HardLinks;
-        public UInt32 EaSize;
     }
 
     public struct VolumeInfo
