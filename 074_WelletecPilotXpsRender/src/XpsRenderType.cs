@@ -22,6 +22,7 @@ namespace Welletec.Pilot.XpsRender
         // Named by the desktop client (038).
         Default,
         History,
-        Preview
+        Preview,
+        PrintDocument
     }
 }

@@ -8,5 +8,6 @@ namespace Welletec.Pilot.VisualElements.Tools
     public interface IDelayedExecutor
     {
         void Schedule(Action action);
+        void Stop();
     }
 }

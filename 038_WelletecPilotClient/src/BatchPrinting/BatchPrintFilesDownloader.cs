@@ -12,6 +12,7 @@ using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.XpsRender.Tools;
 using IProgressListener = Welletec.Pilot.Client.Dialogs.IProgressListener;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 // ReSharper disable AccessToModifiedClosure
 
 namespace Welletec.Pilot.Client.BatchPrinting
@@ -44,8 +45,8 @@ namespace Welletec.Pilot.Client.BatchPrinting
             _completeToken.ValidationCompleted += (s, a) =>
             {
                 // Each dialog result overwrites all three flags, so only the latest answer counts.
-                _needAbort = a.Result.Action == TaskValidationAction.Cancel;
-                _needSkip = a.Result.Action == TaskValidationAction.Skip;
+                _needAbort = a.Result.Action == TaskValidationAction.AbortTask;
+                _needSkip = a.Result.Action == TaskValidationAction.SkipItem;
                 _needSkipAll = a.Result.DoItForAll;
             };
 

@@ -21,7 +21,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
     /// </summary>
     class PaperSizeHelper
     {
-        private static readonly IList<PaperSize> StandartSizes;
+        internal static readonly IList<PaperSize> StandartSizes;
 
         /// <summary>
         /// The list has no ordering rule: GetClosestPaperSize compares every entry and picks the

@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
 
                 // Once the queue text reads "multiple values", the queue is not compared any
                 // further.
-                if (!intersectedPrintUserControlModel.NullCurrentPrintQueueText.Equals(Pilot.XpsRender.Properties.Resources.MultipleValues))
+                if (!intersectedPrintUserControlModel.NullCurrentPrintQueueText.Equals(XpsRender.Properties.Resources.MultipleValues))
                 {
                     var printQueueTitle = GetPrintQueueTitle(intersectedPrintUserControlModel.CurrentPrintQueue,
                         currentPrintControlModel.CurrentPrintQueue);
@@ -97,7 +97,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             if (merge != null && current != null)
             {
                 if (!merge.FullName.Equals(current.FullName))
-                    return Pilot.XpsRender.Properties.Resources.MultipleValues;
+                    return XpsRender.Properties.Resources.MultipleValues;
 
                 return string.Empty;
             }
@@ -105,7 +105,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             if (merge == null && current == null)
                 return VisualElements.Properties.Resources.SelectionNone;
 
-            return Pilot.XpsRender.Properties.Resources.MultipleValues;
+            return XpsRender.Properties.Resources.MultipleValues;
         }
 
         private string GetMergedPrintRuleTitle(FormatSettingsParams merge, FormatSettingsParams current)
@@ -113,7 +113,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             if (merge != null && current != null)
             {
                 if (!merge.SavablePrintSettings.Id.Equals(current.SavablePrintSettings.Id))
-                    return Pilot.XpsRender.Properties.Resources.SelectedMultipleFormats;
+                    return XpsRender.Properties.Resources.SelectedMultipleFormats;
 
                 return string.Empty;
             }
@@ -121,7 +121,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             if (merge == null && current == null)
                 return VisualElements.Properties.Resources.SelectionNone;
 
-            return Pilot.XpsRender.Properties.Resources.SelectedMultipleFormats;
+            return XpsRender.Properties.Resources.SelectedMultipleFormats;
         }
 
         internal void ApplyWithProperty<T>(IList selectedDocuments, Expression<System.Func<T>> propertyExpression,

@@ -169,9 +169,120 @@ namespace Welletec.Pilot.XpsRender.Printer
 
         public void Dispose()
         {
+            StopTimer();
             if (_printSettings != null)
                 _printSettings.PropertyChanged -= OnPrintSettingsChanged;
             _previewCreator?.Dispose();
+        }
+
+        // The batch print list's members: one model a document, its printer taken from a shared list.
+
+        private string _nullCurrentPrintQueueText = string.Empty;
+        private IPreviewModel _xpsPreviewModel;
+        private System.Threading.Timer _previewTimer;
+
+        public bool IsSingleDocPrinting { get; set; } = true;
+
+        public bool IsEnabledForCommonPrint { get; set; } = true;
+
+        /// <summary>
+        /// Shown in place of the printer when none is current (none, or several differing ones).
+        /// </summary>
+        public string NullCurrentPrintQueueText
+        {
+            get { return _nullCurrentPrintQueueText; }
+            set
+            {
+                _nullCurrentPrintQueueText = value;
+                NotifyOfPropertyChange(nameof(NullCurrentPrintQueueText));
+            }
+        }
+
+        public string NullActiveRuleText { get; set; }
+
+        /// <summary>
+        /// The preview the document is shown in; a settings change shows it again there after a short delay.
+        /// </summary>
+        public IPreviewModel XpsPreviewModel
+        {
+            get { return _xpsPreviewModel; }
+            set
+            {
+                StopTimer();
+                if (_printSettings != null)
+                    _printSettings.UpdatePreviewEvent -= OnUpdatePreview;
+                _xpsPreviewModel = value;
+                if (_xpsPreviewModel == null || _printSettings == null)
+                    return;
+                _printSettings.UpdatePreviewEvent += OnUpdatePreview;
+                ShowPrintingDocAsync(_xpsPreviewModel, false);
+            }
+        }
+
+        public void StopTimer()
+        {
+            _previewTimer?.Dispose();
+            _previewTimer = null;
+        }
+
+        private void OnUpdatePreview(object sender, EventArgs e)
+        {
+            StopTimer();
+            var previewModel = _xpsPreviewModel;
+            _previewTimer = new System.Threading.Timer(_ => _dispatcher.BeginInvoke(() =>
+            {
+                if (previewModel == _xpsPreviewModel)
+                    ShowPrintingDocAsync(previewModel, false);
+            }), null, 500, System.Threading.Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// The printers offered; with selectDefault the document's printer becomes the default one when it is not among them.
+        /// </summary>
+        public void SetPrinters(List<PrintQueue> printers, bool selectDefault)
+        {
+            PrintersList = printers ?? new List<PrintQueue>();
+            if (selectDefault)
+                PrintSettings.SetPrintList(PrintersList);
+            NotifyOfPropertyChange(nameof(PrintersList));
+        }
+
+        /// <summary>
+        /// Takes a stored printer (null when it is not installed) without counting it as a manual change.
+        /// </summary>
+        protected void SetSavedPrinter(PrintQueue printer)
+        {
+            PrintSettings.CurrentPrintQueue = printer;
+            NotifyOfPropertyChange(nameof(CurrentPrintQueue));
+            RaiseCanPrintChanged();
+        }
+
+        /// <summary>
+        /// Gives the current printer the ticket (its XML) and keeps it for the document.
+        /// </summary>
+        public void SetPrintTicket(System.IO.Stream ticketXml)
+        {
+            var printQueue = CurrentPrintQueue;
+            if (printQueue == null || ticketXml == null)
+                return;
+            printQueue.UserPrintTicket = ZeroPrintTicketFix.GetPrintTicket(ticketXml);
+            PrintSettings.PrintHelper.PrintPrepare(printQueue);
+        }
+
+        public void SetPrintTicket(string ticketXml)
+        {
+            if (string.IsNullOrEmpty(ticketXml))
+                return;
+            SetPrintTicket(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(ticketXml)));
+        }
+
+        /// <summary>
+        /// Tells the print state anew, e.g. after the settings were replaced by merged ones.
+        /// </summary>
+        public void OnErrorsChanged()
+        {
+            NotifyOfPropertyChange(nameof(PrintSettings));
+            RaiseCanPrintChanged();
         }
     }
 }

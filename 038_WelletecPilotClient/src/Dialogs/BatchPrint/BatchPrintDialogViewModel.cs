@@ -11,7 +11,6 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Common;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.Theme.ViewModels;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Printer;
 

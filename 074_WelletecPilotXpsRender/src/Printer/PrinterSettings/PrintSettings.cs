@@ -14,7 +14,7 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
     /// page range are not format: a print rule's summary shows them beside its name);
     /// ApplySettings takes another's settings without that.
     /// </summary>
-    public class PrintSettings : PropertyChangedBase, IPrintable
+    public class PrintSettings : PropertySetterBase, IPrintable
     {
         private PrintQueue _currentPrintQueue;
         private bool? _needFitToPaper;
@@ -42,6 +42,11 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
         public event EventHandler UpdateSettingsString;
         public event EventHandler SettingsChangedManuallyEvent;
 
+        /// <summary>
+        /// Raised when the printer or the ticket kept for it changed.
+        /// </summary>
+        public event EventHandler ChangeProperties;
+
         public PrintQueue CurrentPrintQueue
         {
             get { return _currentPrintQueue; }
@@ -56,6 +61,7 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
                 NotifyOfPropertyChange(nameof(PrinterFullName));
                 NotifyOfPropertyChange(nameof(CanChangeCopyCount));
                 OnSettingsChanged(true);
+                ChangeProperties?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -239,6 +245,32 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterSettings
                 return paperSize.PaperName;
             // Sizes are in hundredths of an inch.
             return string.Format(CultureInfo.CurrentCulture, "{0:0}x{1:0}", paperSize.Width * 0.254, paperSize.Height * 0.254);
+        }
+
+        /// <summary>
+        /// The XML of the ticket kept for the printer; null before a printer is prepared.
+        /// </summary>
+        public string GetUserPrintTicketStream()
+        {
+            var stream = PrintHelper?.UserPrintTicketStream;
+            if (stream == null)
+                return null;
+            using (var reader = new System.IO.StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// The installed printers (local and connected) but the XPS document writers.
+        /// </summary>
+        public static IEnumerable<PrintQueue> GetRealPrinterCollection()
+        {
+            using (var printServer = new LocalPrintServer())
+            {
+                return printServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections })
+                    .Where(q => !q.QueueDriver.Name.StartsWith("Microsoft XPS Document Writer", StringComparison.Ordinal)).ToList();
+            }
         }
 
         public PrintSettings GetSettingsCopy()

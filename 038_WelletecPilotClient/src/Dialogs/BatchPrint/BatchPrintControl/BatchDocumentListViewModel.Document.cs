@@ -29,7 +29,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Welletec.Pilot.XpsRender.Printer;
 using Welletec.Pilot.ProjectionsRepository;
-using FileInfo = Welletec.Pilot.ProjectionsRepository.FileInfo;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 
 namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
 {
@@ -77,7 +77,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
         private void CloseProgress(bool result)
         {
             _progressViewModel.Canceled -= ProgressViewModelOnCanceled;
-            _progressViewModel.CloseView(result);
+            ((Dialogs.IProgressListener)_progressViewModel).CloseView(result);
         }
 
         private void DocLoaderOnCalculationFinished(object sender, CalculationObjectsEventArgs calculationObjectsEventArgs)
@@ -158,7 +158,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
                 }
 
                 IPrintable settings = param.PrintUserControlModel.PrintSettings;
-                PrintPageRange rangeType = task.PrintAllPages ? PrintPageRange.AllPages : PrintPageRange.CustomPages;
+                PrintPageRange rangeType = task.PrintAllPages ? PrintPageRange.AllPages : PrintPageRange.UserPages;
                 param.PrintUserControlModel.PrintPageRangeSelection = rangeType;
                 settings.UserPageRange = task.Range;
                 settings.NeedFitToPaper = task.FitToPage;

@@ -43,6 +43,8 @@ using Welletec.Pilot.XpsRender.Sdk;
 using Welletec.Pilot.XpsRender.Tools;
 using Lucene.Net.Util;
 using Microsoft.Practices.Prism.Commands;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
 {
     public partial class BatchDocumentListViewModel : PropertyChangedBase, IDocumentObservable, IBatchPrintViewDocumentHolder, IThreeStateCheckBoxHandler, IBatchPrintHost, IDisposable
@@ -419,7 +421,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
                     if (i == intervals.Count - 1)
                     {
                         batch.PrintUserControlModel.PrintSettings.UserPageRange = pair.Item1;
-                        batch.PrintUserControlModel.PrintPageRangeSelection = PrintPageRange.CustomPages;
+                        batch.PrintUserControlModel.PrintPageRangeSelection = PrintPageRange.UserPages;
                     }
                     docs.Add(newBatch);
                 }
@@ -470,7 +472,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
             if (!string.IsNullOrEmpty(pageInterval))
             {
                 printUserControlModel.PrintSettings.UserPageRange = pageInterval;
-                printUserControlModel.PrintPageRangeSelection = PrintPageRange.CustomPages;
+                printUserControlModel.PrintPageRangeSelection = PrintPageRange.UserPages;
             }
 
             var batch = new BatchPrintDisplayParam(doc, printUserControlModel, priorityProvider, _context.GetRepository());

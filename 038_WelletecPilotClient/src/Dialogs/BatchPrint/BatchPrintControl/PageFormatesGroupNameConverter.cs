@@ -7,6 +7,7 @@ using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Client.BatchPrinting;
 
 namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
 {

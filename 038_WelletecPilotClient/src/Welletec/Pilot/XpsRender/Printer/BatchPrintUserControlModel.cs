@@ -11,8 +11,8 @@ using Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.XpsRender.Converters;
 using Welletec.Pilot.XpsRender.Printer.PrinterSettings;
-using Welletec.Pilot.XpsRender.Preview;
 using Welletec.Pilot.XpsRender.Properties;
+using PrintSettingsConverter = Welletec.Pilot.Client.BatchPrinting.PrintSettingsConverter;
 
 namespace Welletec.Pilot.XpsRender.Printer
 {
