@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
+using Welletec.Pilot.Common;
 
 
 // ReSharper disable once CheckNamespace
@@ -31,6 +32,11 @@ namespace Welletec.Pilot.VisualElements.Tools
         public ListSortDirection SortDirection { get; set; }
 
         /// <summary>
+        /// The further sorts, by property, after the sorted column's.
+        /// </summary>
+        public List<SortStateS> SortDescriptions { get; set; } = new List<SortStateS>();
+
+        /// <summary>
         /// No column layout, sorted by the grid's first column.
         /// </summary>
         public static GridLayoutInfoS GetSortByFirstColumnLayout(ListSortDirection direction)
@@ -57,6 +63,9 @@ namespace Welletec.Pilot.VisualElements.Tools
                     layout.SortDirection = column.SortDirection.Value;
                 }
             }
+            var sortPath = layout.SortColumnIndex < 0 ? null : dataGrid.Columns[layout.SortColumnIndex].SortMemberPath;
+            foreach (var sort in dataGrid.Items.SortDescriptions.Where(d => d.PropertyName != sortPath))
+                layout.SortDescriptions.Add(new SortStateS(sort.PropertyName, sort.Direction));
             return layout;
         }
 
@@ -91,6 +100,8 @@ namespace Welletec.Pilot.VisualElements.Tools
             foreach (var column in dataGrid.Columns)
                 column.SortDirection = null;
             sortColumn.SortDirection = layout.SortDirection;
+            foreach (var sort in layout.SortDescriptions ?? new List<SortStateS>())
+                dataGrid.Items.SortDescriptions.Add(new SortDescription(sort.PropertyName, sort.SortDirection));
         }
 
         private static string GetKey(DataGridColumn column, int index)

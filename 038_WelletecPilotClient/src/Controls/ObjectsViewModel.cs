@@ -80,11 +80,12 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateCommand<object> _registerCommand;
         private readonly DelegateCommand<object> _attachToTemplateCommand;
         /// <summary>
-        /// The commands whose work this view does not hold yet (saving, e-mail, merger, printing,
+        /// The commands whose work this view does not hold yet (saving, e-mail, merger,
         /// reports, project import/export, discarding sent changes, updating source files): never
         /// enabled.
         /// </summary>
         private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
+        private readonly DelegateCommand<object> _batchPrintingSelectedElementsCommand;
         private readonly ICommand _subscribeToChangesCommand;
         private readonly ICommand _unsubscribeToChangesCommand;
         private readonly ICommand _updateBarcodeLabelsCommand;
@@ -139,6 +140,10 @@ namespace Welletec.Pilot.Client.Controls
             _attachToTemplateCommand = new DelegateCommand<object>(AttachSelectionToTemplate, p => p is Template || p is TemplateValue);
             _subscribeToChangesCommand = new SubscribeToChangesCommand(() => GetStorageItems(SelectedNodes).Select(x => x.Id).ToArray(), _context);
             _unsubscribeToChangesCommand = new UnsubscribeToChangesCommand(() => SelectedNodes, _context);
+            // The selected documents (and the documents under the selected folders) go to the batch print dialog.
+            _batchPrintingSelectedElementsCommand = new DelegateCommand<object>(
+                _ => _dialogService.ShowBatchPrintDialog(GetStorageItems(SelectedNodes).Select(x => x.Id).ToList(), _viewModelContext),
+                _ => CanBatchPrinting());
             _updateBarcodeLabelsCommand = new UpdateBarcodeLabelsCommand(_context, () => SelectedNodes.OfType<IVersionableObjectNodeViewModel>(), _dialogService);
 
             var commandsController = viewModelContext.CommandsController;
@@ -940,7 +945,7 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand ImportProjectCommand => _notWrittenCommand;
         public ICommand SendByEmailCommand => _notWrittenCommand;
         public ICommand SendToDocumentMergerCommand => _notWrittenCommand;
-        public ICommand BatchPrintingSelectedElementsCommand => _notWrittenCommand;
+        public ICommand BatchPrintingSelectedElementsCommand => _batchPrintingSelectedElementsCommand;
         public ICommand UpdateBarcodeLabelsCommand => _updateBarcodeLabelsCommand;
         public ICommand BuildReportCommand => _notWrittenCommand;
         public ICommand FreezeCommand => _freezeCommand;
