@@ -72,6 +72,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             settings.CurrentPrintQueue = _printersList.FirstOrDefault(p => p.FullName.Equals(savable.PrinterFullName));
             if (!string.IsNullOrEmpty(savable.UserPrintTicketStream) && settings.CurrentPrintQueue != null)
                 settings.CurrentPrintQueue.UserPrintTicket = ZeroPrintTicketFix.GetPrintTicket(new MemoryStream(Encoding.UTF8.GetBytes(savable.UserPrintTicketStream)));
+            settings.PrintHelper.PrintPrepare(settings.CurrentPrintQueue);
             settings.NeedFitToPaper = savable.NeedFitToPaper;
             settings.NeedAutoRotateAndCenter = savable.NeedAutoRotateAndCenter;
             settings.NeedAutoSelectPaperSource = savable.NeedAutoSelectPaperSource;
@@ -95,6 +96,9 @@ namespace Welletec.Pilot.Client.BatchPrinting
 
             var settings = rule.PrintSettings;
             var savable = rule.SavablePrintSettings;
+            // Another printer chosen: its ticket is the one kept for the rule.
+            if (savable.PrinterFullName != settings.PrinterFullName)
+                settings.PrintHelper.PrintPrepare(settings.CurrentPrintQueue);
             savable.PrinterFullName = settings.PrinterFullName;
             savable.UserPrintTicketStream = settings.GetUserPrintTicketStream();
             savable.NeedFitToPaper = settings.NeedFitToPaper ?? false;
