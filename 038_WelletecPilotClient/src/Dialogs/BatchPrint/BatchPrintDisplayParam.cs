@@ -167,6 +167,8 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint
             Status = LocalizationResources.Printing;
             try
             {
+                // The printers are shared by the rows: the row's own ticket goes back to its printer first.
+                RestorePrintTicket();
                 var printing = PrintUserControlModel.PrintAsync(printQueue);
                 if (printing != null)
                     await printing;
