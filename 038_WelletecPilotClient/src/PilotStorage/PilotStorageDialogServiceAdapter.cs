@@ -156,7 +156,7 @@ namespace Welletec.Pilot.Client.PilotStorage
         {
             _dialogService.OnUiThreadAsync(() =>
             {
-                var vm = new CreateNextTaskDialogViewModel(type, null, _viewModelContext);
+                var vm = new CreateNextTaskDialogViewModel(type, null, _viewModelContext, null);
                 // Unlike the template variants, a null paths throws here when the dispatched
                 // action runs.
                 var storagePaths = paths.Select(f => PathConverter.GetAbsolutePath(f, _storage)).ToList();
@@ -180,7 +180,7 @@ namespace Welletec.Pilot.Client.PilotStorage
         {
             _dialogService.OnUiThreadAsync(() =>
             {
-                var viewModel = new TaskTemplatesManagementViewModel(_viewModelContext, folder);
+                var viewModel = new TaskTemplatesManagementViewModel(_viewModelContext, folder != null ? new TasksNext.TemplateFolder(folder.Name, folder.Id) : null);
                 // Attaching happens only after the template manager closes, and only if it closed
                 // with a true result and a template was selected.
                 _viewModelContext.DialogService.ShowStandaloneDialog(viewModel, DialogOptions.DefaultDialogOptions, () =>

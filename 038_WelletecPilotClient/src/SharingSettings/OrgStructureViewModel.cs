@@ -8,7 +8,6 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructu
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme.Controls;
-using Welletec.Pilot.VisualElements.Common.Messages;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 

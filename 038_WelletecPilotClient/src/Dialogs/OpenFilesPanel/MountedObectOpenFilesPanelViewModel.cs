@@ -3,7 +3,6 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Microsoft.Practices.Prism.Commands;
-using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
 
 namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
 {
@@ -36,8 +35,8 @@ namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
         public void RaiseValidationCompleted()
         {
             // Only a true CloseResult counts as Accept. False or null, meaning cancelled or
-            // closed, gives Refuse.
-            _validationCompleteToken.RaiseValidationCompleted(CloseResult != null && CloseResult.Value ? TaskValidationAction.Accept : TaskValidationAction.Refuse);
+            // closed, gives SkipItem.
+            _validationCompleteToken.RaiseValidationCompleted(CloseResult != null && CloseResult.Value ? TaskValidationAction.Accept : TaskValidationAction.SkipItem);
         }
     }
 }

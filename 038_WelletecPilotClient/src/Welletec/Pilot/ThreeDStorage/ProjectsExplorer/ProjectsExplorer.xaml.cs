@@ -49,7 +49,7 @@ namespace Welletec.Pilot.ThreeDStorage.ProjectsExplorer
                 return;
 
             SettingsSerializer.Current.Restore(this);
-            _ownerWindow.ApplyToWindow(SavedState);
+            WindowStateS.ApplyToWindow(_ownerWindow, SavedState);
             Focus();
         }
 
