@@ -30,6 +30,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         protected void CloseView(bool? result = null)
         {
             CloseResult = result;
+            NotifyOfPropertyChange(nameof(CloseResult));
             CloseViewRequested?.Invoke(this, result);
         }
     }
