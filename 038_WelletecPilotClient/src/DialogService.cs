@@ -62,6 +62,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Unity.Resolution;
 using Welletec.Pilot.Controls.Dialogs.DialogService;
 using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 
 namespace Welletec.Pilot.Client
 {
@@ -583,7 +584,7 @@ namespace Welletec.Pilot.Client
 
         public bool? ShowReferenceBookView(IProjectionsRepository repository, ReferenceBookConfiguration config, string serializationId, DialogOptions options, out IList<IObject> checkedNodes)
         {
-            var settings = NodeSupportSettings<Guid>.Restore(serializationId, Guid.Empty);
+            var settings = NodeSupportSettings.Restore(serializationId);
 
             var factorySetup = new NodeViewModelFactorySetup(settings.Nodes, config.ElementsTypes);
 
@@ -629,7 +630,7 @@ namespace Welletec.Pilot.Client
         {
 
             var factorySetup = new NodeViewModelFactorySetup(
-                                    NodeSupportSettings<Guid>.Restore(serializationId, Guid.Empty).Nodes,
+                                    NodeSupportSettings.Restore(serializationId).Nodes,
                                     config.ElementsTypes);
 
             var listViewTypeFilter = new ListViewTypeFilter(() => repository);

@@ -13,6 +13,7 @@ using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.VisualElements.Dialogs.Messagebox;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 using WindowStyle = Welletec.Pilot.Controls.Dialogs.DialogService.WindowStyle;
@@ -96,6 +97,15 @@ namespace Welletec.Pilot.Client
                 window.WindowState = WindowState.Normal;
             window.Activate();
             return true;
+        }
+
+        /// <summary>
+        /// Brings the first standalone window showing content (or a data context) of the type to
+        /// the front; false if none.
+        /// </summary>
+        public bool ActivateIfExists(Type contentType)
+        {
+            return ActivateIfExists(w => w.Content?.GetType() == contentType || w.DataContext?.GetType() == contentType);
         }
 
         public Window GetStandaloneWindow(Func<Window, bool> condition)
@@ -187,6 +197,17 @@ namespace Welletec.Pilot.Client
             view.ShowDialog();
         }
 
+        /// <summary>
+        /// Yes, No and Cancel: true for Yes, null for No, false for Cancel or a closed window (as
+        /// the two-button form tells No apart).
+        /// </summary>
+        public bool? ShowActionConfirmationDialogWithCancel(string title, string message, string yesButtonCaption, string noButtonCaption, string cancelButtonCaption)
+        {
+            var viewModel = new YesNoCancelMessageBoxModel(title, message, MessageBoxButton.YesNoCancel, yesButtonCaption, noButtonCaption, cancelButtonCaption);
+            var result = ShowDialog(new YesNoCancelMessageBoxView { DataContext = viewModel }, new DialogOptions(title));
+            return viewModel.IsNoPressed ? (bool?)null : result ?? false;
+        }
+
         public bool? AskDeleteConfirmation(string message)
         {
             bool? result = false;
@@ -244,6 +265,16 @@ namespace Welletec.Pilot.Client
                 onClose?.Invoke();
             };
             window.Show();
+        }
+
+        /// <summary>
+        /// The window ShowDialog would show the content in, not shown yet; showInTaskbar as given.
+        /// </summary>
+        protected Window GetWindowToShow(object content, DialogOptions options, bool showInTaskbar)
+        {
+            var window = CreateWindow(content, options ?? DialogOptions.DefaultDialogOptions);
+            window.ShowInTaskbar = showInTaskbar;
+            return window;
         }
 
         private static Window CreateWindow(object content, DialogOptions options)

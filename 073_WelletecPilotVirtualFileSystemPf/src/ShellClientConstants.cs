@@ -15,6 +15,26 @@ namespace Welletec.Pilot.VirtualFileSystem.ShellServer
         }
 
         /// <summary>
+        /// Whether the path lies on the client's drive: the drive it is on reports the client's
+        /// drive id (GetDriveId, the mount's formatter name) as its file system. A path on no
+        /// ready drive lies on none.
+        /// </summary>
+        public static bool IsVirtualDrivePathFor(string path, string clientName)
+        {
+            var root = System.IO.Path.GetPathRoot(path);
+            if (string.IsNullOrEmpty(root))
+                return false;
+            try
+            {
+                return string.Equals(new System.IO.DriveInfo(root).DriveFormat, GetDriveId(clientName), System.StringComparison.OrdinalIgnoreCase);
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.ArgumentException || e is System.UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The name of a client's shell pipe: the pipe's own name ("PilotInfoPipe",
         /// "PilotCommandPipe") and the client's name, so each client and each pipe has its own.
         /// </summary>

@@ -40,6 +40,7 @@ namespace Welletec.Pilot.VisualElements.Dialogs
         public IEnumerable<int> CheckedOrgUnits { get; set; }
         public IEnumerable<int> CheckedDisabledOrgUnits { get; set; }
         public bool ShowGroups { get; set; }
+        public bool ShowOnlyAssigned { get; set; }
         public int DepartmentRootOrgUnit { get; set; }
 
         private void SetDefaultProperties()

@@ -23,6 +23,10 @@ namespace Welletec.Pilot.Controls.Dialogs.DialogService
         /// <summary>
         /// No parent window and no OK caption; multiple selection defaults to allowed.
         /// </summary>
+        public DialogOptions(string title, bool isResizable) : this(title, isResizable, WindowStyle.DialogWindow)
+        {
+        }
+
         public DialogOptions(string title, bool isResizable, WindowStyle windowStyle) : this(title, isResizable, windowStyle, IntPtr.Zero, null, true)
         {
         }
