@@ -6,6 +6,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Properties;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 
 namespace Welletec.Pilot.Pilot.Reports
 {

@@ -7,6 +7,7 @@ using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Properties;
 using Welletec.Pilot.SDK.Reports;
 using System.Linq;
+using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
 
 namespace Welletec.Pilot.Pilot.Reports
 {
@@ -89,7 +90,7 @@ namespace Welletec.Pilot.Pilot.Reports
             {
                 var repository = ContextWrapper.Instance.GetRepository();
                 var units = repository.GetOrganisationUnits();
-                return OrganisationUtils.GetTitle(value.GetSource(), repository.GetPersonOnOrganisationUnit(value.Id), units, false);
+                return OrganisationUtils.GetTitle(value.GetSource(), repository.GetPersonOnOrganisationUnit(value.Id));
             }
         }
 
@@ -99,7 +100,7 @@ namespace Welletec.Pilot.Pilot.Reports
             {
                 var repository = ContextWrapper.Instance.GetRepository();
                 var orgUnits = repository.GetOrganisationUnits();
-                return string.Join(", ", value.Select(x => OrganisationUtils.GetTitle(x.GetSource(), repository.GetPersonOnOrganisationUnit(x.Id), orgUnits, false)));
+                return string.Join(", ", value.Select(x => OrganisationUtils.GetTitle(x.GetSource(), repository.GetPersonOnOrganisationUnit(x.Id))));
             }
         }
     }

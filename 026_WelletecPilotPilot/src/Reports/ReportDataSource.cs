@@ -12,6 +12,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.Pilot.Reports
 {
@@ -85,8 +86,8 @@ namespace Welletec.Pilot.Pilot.Reports
             var objectSecurity = provider.Repository.GetObjectSecurity();
             var person = provider.Repository.CurrentPerson();
             // Access is computed one object at a time and blocks on each async call; only objects
-            // whose level includes Browse are kept.
-            return result.Where(x => objectSecurity.CalcAccessAsync(x.Source, AccessSubject.ByPerson(person), AccessFlags.DeclareAccess).GetAwaiter().GetResult().HasFlag(AccessLevel.Browse)).ToList();
+            // whose level includes View are kept.
+            return result.Where(x => objectSecurity.CalcAccessAsync(x.Source, AccessSubject.ByPerson(person), AccessFlags.None).GetAwaiter().GetResult().HasFlag(AccessLevel.View)).ToList();
         }
 
         public static DSearchResult Search(string query, Guid? contextId, ReportDataProvider provider, IContextWrapper context)
@@ -102,7 +103,7 @@ namespace Welletec.Pilot.Pilot.Reports
             }
             // A fresh Id per call lets the listener ignore results belonging to other searches;
             // MaxResults is unbounded.
-            var search = new DSearchDefinition { Id = Guid.NewGuid(), Request = { SearchKind = SearchKind.FullSearch, SearchString = query, MaxResults = int.MaxValue } };
+            var search = new DSearchDefinition { Id = Guid.NewGuid(), Request = { SearchKind = SearchKind.Custom, SearchString = query, MaxResults = int.MaxValue } };
 
             using (var searchEvent = new AutoResetEvent(false))
             using (var exceptionListener = new ReportExceptionListener(context, searchEvent))
@@ -182,9 +183,9 @@ namespace Welletec.Pilot.Pilot.Reports
 
             public void UpdateSearchResult(Guid searchDefinitionId, IEnumerable<Guid> found, long totalResults, SearchResultKind searchResultsKind)
             {
-                // Updates for other search ids and any result kind other than NonPaged are
-                // ignored, so paged updates never complete the wait.
-                if (searchDefinitionId != _searchId || searchResultsKind != SearchResultKind.NonPaged)
+                // Updates for other search ids and any result kind other than Remote are
+                // ignored, so local and file updates never complete the wait.
+                if (searchDefinitionId != _searchId || searchResultsKind != SearchResultKind.Remote)
                     return;
                 _onFound(new DSearchResult { Found = found, SearchDefinitionId = searchDefinitionId, TotalResults = totalResults });
             }
@@ -230,9 +231,9 @@ namespace Welletec.Pilot.Pilot.Reports
 
             private void OnConnectionStateChanged(object sender, ConnectionStateEventArgs e)
             {
-                // Only None and Failed count as offline; other state changes leave the wait
+                // Only Offline and Error count as offline; other state changes leave the wait
                 // running.
-                if (e.State != ConnectionState.None && e.State != ConnectionState.Failed) return;
+                if (e.State != ConnectionState.Offline && e.State != ConnectionState.Error) return;
                 _isOffline = true;
                 _ev.Set();
             }
