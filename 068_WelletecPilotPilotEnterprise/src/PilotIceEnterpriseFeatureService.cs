@@ -1,4 +1,4 @@
-using Welletec.Pilot.Client.Services.FeatureService;
+using Welletec.Pilot.ClientCore;
 
 namespace Welletec.Pilot.PilotEnterprise
 {
@@ -10,6 +10,11 @@ namespace Welletec.Pilot.PilotEnterprise
         public bool IsEnterprise
         {
             get { return true; }
+        }
+
+        public bool IsThreeDStorage
+        {
+            get { return false; }
         }
     }
 }

@@ -22,6 +22,8 @@ namespace DevExpress.XtraReports.Extensions
             _global = extension;
         }
 
+        internal static ReportStorageExtension Global => _global;
+
         public virtual bool IsValidUrl(string url) => false;
 
         public virtual byte[] GetData(string url) => throw new NotSupportedException();

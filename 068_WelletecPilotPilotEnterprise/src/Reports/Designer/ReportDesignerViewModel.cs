@@ -2,12 +2,12 @@ using System;
 using System.Linq.Expressions;
 using System.Windows;
 using Welletec.Pilot.Client;
-using Welletec.Pilot.Client.ObjectsSearch;
 using Welletec.Pilot.Client.Reports.ReportPreview;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Tools;
 using DevExpress.XtraReports.UserDesigner;
+using ReportContentView = Welletec.Pilot.Client.Reports.ReportPreview.ReportContentView;
 
 namespace Welletec.Pilot.PilotEnterprise.Reports.Designer
 {
@@ -63,7 +63,7 @@ namespace Welletec.Pilot.PilotEnterprise.Reports.Designer
                 bringIntoView();
 
             // Yes saves and then closes, No closes without saving, Cancel keeps the designer open.
-            var result = MessageBox.Show(string.Format(Pilot.LocalizationResources.CloseReportDesignerConfirmation, _reportNode.Title), Pilot.LocalizationResources.CloseReportConfirmationCaption,
+            var result = MessageBox.Show(string.Format(Pilot.Properties.Resources.CloseReportDesignerConfirmation, _reportNode.Title), Pilot.Properties.Resources.CloseReportConfirmationCaption,
                                          MessageBoxButton.YesNoCancel);
 
             if (result == MessageBoxResult.Yes)
@@ -74,6 +74,36 @@ namespace Welletec.Pilot.PilotEnterprise.Reports.Designer
             // Only Cancel blocks closing, so after a failed or skipped save the designer still
             // closes.
             return result != MessageBoxResult.Cancel;
+        }
+
+        /// <summary>
+        /// Asked silently, unsaved changes keep the designer open instead of prompting.
+        /// </summary>
+        public bool CanClose(Action bringIntoView, bool silently)
+        {
+            if (silently)
+                return ReportDesigner == null || ReportDesigner.ReportState != ReportState.Changed;
+
+            return CanClose(bringIntoView);
+        }
+
+        /// <summary>
+        /// The designer builds no report, so the arguments are not used.
+        /// </summary>
+        public void BuildReportFor(object[] args)
+        {
+        }
+
+        public void Clear(bool isClose = false)
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// The view model holds nothing to release; the host owns the designer control.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>
