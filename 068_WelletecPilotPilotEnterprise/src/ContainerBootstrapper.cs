@@ -47,6 +47,7 @@ using Unity.Injection;
 using Unity.Lifetime;
 using Unity.Resolution;
 using DocumentProcessor = Welletec.Pilot.Client.Common.DocumentProcessor;
+using DocumentMergerService = Welletec.Pilot.EnterpriseFeatures.XpsMerger.DocumentMergerService;
 
 namespace Welletec.Pilot.PilotEnterprise
 {

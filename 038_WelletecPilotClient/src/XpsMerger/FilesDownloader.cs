@@ -23,6 +23,7 @@ using Welletec.Pilot.XpsMerger.ViewModels;
 using Welletec.Pilot.XpsRender.Merger;
 using FileInfo = Welletec.Pilot.XpsRender.Merger.FileInfo;
 using XpsMergeProgressHandler = Welletec.Pilot.XpsRender.Merger.IProgressHandler;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 
 namespace Welletec.Pilot.Client.XpsMerger
 {
@@ -60,7 +61,7 @@ namespace Welletec.Pilot.Client.XpsMerger
             // failure dialog completes.
             _completeToken.ValidationCompleted += (s, a) =>
             {
-                _needAbort = a.Result.Action == TaskValidationAction.Abort;
+                _needAbort = a.Result.Action == TaskValidationAction.AbortTask;
                 _needSkipAll = a.Result.DoItForAll;
             };    
         }
@@ -117,7 +118,7 @@ namespace Welletec.Pilot.Client.XpsMerger
                             // awaiting keeps entries in the same order as the documents.
                             await _dialogService.UiThreadDispatcher.InvokeAsync(() =>
                             {
-                                _filesListPreviewModel.AddFile(fileInfo, docCacheObj.Id, docCacheObj.ParentId).Icon = docCacheObj.Type.Icon.Convert();
+                                _filesListPreviewModel.AddFile(fileInfo, docCacheObj.Id, docCacheObj.ParentId).Icon = ByteImageConverter.Convert(docCacheObj.Type.Icon);
                                 _progressHandler.IncrementProgress(docTitle);
                             });
                         }
@@ -141,20 +142,20 @@ namespace Welletec.Pilot.Client.XpsMerger
             }
             catch (OperationCanceledException)
             {
-                _progressHandler.CloseProgress(isSuccessfull: false);
+                _progressHandler.CloseProgress(result: false);
                 return;
             }
             catch (Exception ex)
             {
                 _exceptionListener.HandleError(ex);
-                _progressHandler.CloseProgress(isSuccessfull: false);
+                _progressHandler.CloseProgress(result: false);
                 return;
             }
             finally
             {
                 // Runs after the catch blocks too, so on failure CloseProgress is called first
                 // with false and then with true.
-                _progressHandler.CloseProgress(isSuccessfull: true);
+                _progressHandler.CloseProgress(result: true);
                 closeAction();
             }
         }

@@ -20,6 +20,8 @@ using Microsoft.Practices.Prism.Commands;
 using System.IO;
 using log4net;
 using Welletec.Pilot.XpsRender.Tools;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.Client.XpsMerger
 {

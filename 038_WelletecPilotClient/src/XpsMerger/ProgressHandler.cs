@@ -3,6 +3,7 @@ using System.Threading;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.XpsRender.Merger;
+using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
 
 namespace Welletec.Pilot.Client.XpsMerger
 {
@@ -67,7 +68,7 @@ namespace Welletec.Pilot.Client.XpsMerger
             {
                 // Unsubscribed before closing so that closing does not raise Canceled again.
                 _progressViewModel.Canceled -= ProgressViewModelOnCanceled;
-                _progressViewModel.CloseView(result);
+                ((Dialogs.IProgressListener)_progressViewModel).CloseView(result);
             });
         }
 

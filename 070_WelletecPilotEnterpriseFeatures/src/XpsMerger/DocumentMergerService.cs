@@ -13,6 +13,7 @@ using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using System.Collections.Generic;
 using System;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.EnterpriseFeatures.XpsMerger
 {

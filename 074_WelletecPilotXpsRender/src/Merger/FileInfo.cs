@@ -65,6 +65,11 @@ namespace Welletec.Pilot.XpsRender.Merger
       }
     }
 
+    /// <summary>
+    /// The file's print version, when the document has one; otherwise null.
+    /// </summary>
+    public string PrintVersionFilePath { get; set; }
+
     public void AddPage(IPageInfo pageInfo)
     {
       PageInfos.Add(pageInfo);
