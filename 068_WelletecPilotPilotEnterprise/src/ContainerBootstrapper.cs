@@ -50,6 +50,7 @@ using Unity.Resolution;
 using DocumentProcessor = Welletec.Pilot.Client.Common.DocumentProcessor;
 using IClientSettingsService = Welletec.Pilot.Client.IClientSettingsService;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using DocumentMergerService = Welletec.Pilot.EnterpriseFeatures.XpsMerger.DocumentMergerService;
 
 namespace Welletec.Pilot.PilotEnterprise
 {
