@@ -166,7 +166,7 @@ namespace Welletec.Pilot.Client
             // window is then dropped from the standalone list.
             view.AfterClosed += (o, e) =>
             {
-                completedCallback(view.GetCloseNonModalWindowResult());
+                completedCallback(Welletec.Pilot.Theme.Controls.Windows.Tools.WindowExtensions.GetCloseNonModalWindowResult(view));
                 _standaloneWindows.Remove(view);
             };
             view.Show();

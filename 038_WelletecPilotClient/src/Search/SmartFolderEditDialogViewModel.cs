@@ -5,6 +5,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.Client.Properties;
 using Microsoft.Practices.Prism.Commands;
 
@@ -59,9 +60,9 @@ namespace Welletec.Pilot.Client.Search
             var person = _repository.CurrentPerson();
             var accessLevel = obj.CalcAccess(_repository);
             // Read-only when there is no current person, the user lacks Edit access, the object is
-            // still unsynchronized (New), or its source is in the recycle bin.
+            // still unsynchronized (Local), or its source is in the recycle bin.
             bool isReadOnly = person == null || !accessLevel.HasFlag(AccessLevel.Edit) ||
-                              obj.SynchronizationState == SynchronizationState.New || obj.Source.IsInRecycleBin();
+                              obj.SynchronizationState == SynchronizationState.Local || obj.Source.IsInRecycleBin();
 
             SmartFolderCardViewModel.IsReadOnly = isReadOnly;
             // The command is created before IsReadOnly is set, so it is requeried once IsReadOnly

@@ -15,13 +15,14 @@ using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 {
     /// <summary>
     /// Holds the save-to-disk options and remembers them between runs through SettingsSerializer.
     /// </summary>
-    public class SaveDocumentDialogViewModel: PropertyChangedBase, ISupportSettingsSerialization
+    public partial class SaveDocumentDialogViewModel: PropertyChangedBase, ISupportSettingsSerialization
     {
         private readonly IReadOnlyList<IDocumentObject> _documents;
 
@@ -100,9 +101,9 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 
         public IReadOnlyList<SignSaveMode> SignatureFormats { get; } = new[]
         {
-            SignSaveMode.OneFilePerSignature,
-            SignSaveMode.OneFilePerDocument,
-            SignSaveMode.Attached,
+            SignSaveMode.SaveAsSeparateFiles,
+            SignSaveMode.MergeIntoSingleFile,
+            SignSaveMode.WithAttachedGostSign,
         };
 
         [SerializableSetting]
@@ -135,7 +136,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
         /// Attached signatures rule out the print version and annotations, and they apply only when
         /// the document itself is saved.
         /// </summary>
-        public bool IsAttachedSignatureMode => SaveDocument && SaveSignatures && SignatureFormat == SignSaveMode.Attached;
+        public bool IsAttachedSignatureMode => SaveDocument && SaveSignatures && SignatureFormat == SignSaveMode.WithAttachedGostSign;
 
         public bool CanSavePrintVersionAndAnnotations => !IsAttachedSignatureMode;
 
@@ -294,7 +295,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
         {
             get => SelectedSaveIfExistingMode == SaveIfExistingMode.Overwrite;
             // Unchecking means Rename, never any other SaveIfExistingMode value.
-            set => SelectedSaveIfExistingMode = value ? SaveIfExistingMode.Overwrite : SaveIfExistingMode.Rename;
+            set => SelectedSaveIfExistingMode = value ? SaveIfExistingMode.Overwrite : SaveIfExistingMode.GenerateUniqueFileName;
         }
 
         [SerializableSetting]
@@ -366,9 +367,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
 
             if (IsAnnotationsSaved)
             {
-                // Assumes every filter item also implements IAnnotationFilter; otherwise the cast
-                // throws.
-                options.WithSaveAnnotationsFromFilter(SelectedFilter.Caption, ((IAnnotationFilter)SelectedFilter).SearchString);
+                options.WithSaveAnnotationsFromFilter(SelectedFilter.Caption, SelectedFilter.SearchString);
             }
 
             var progressViewModel = new ProgressViewModel(_documents.Count, Resources.SaveDocument);
@@ -385,8 +384,8 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
             finally
             {
                 // Runs on failure too, so neither window is left open.
-                progressViewModel.CloseView();
-                CloseView();
+                ((IProgressListener)progressViewModel).CloseView(true);
+                CloseView(true);
             }
         }
 

@@ -19,11 +19,11 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
             {
                 case SignSaveMode.DoNotSave:
                     return Resources.SaveModeDoNotSave;
-                case SignSaveMode.OneFilePerSignature:
+                case SignSaveMode.SaveAsSeparateFiles:
                     return Resources.SignSaveModeSeparateFiles;
-                case SignSaveMode.OneFilePerDocument:
+                case SignSaveMode.MergeIntoSingleFile:
                     return Resources.SignSaveModeMergeIntoOneFile;
-                case SignSaveMode.Attached:
+                case SignSaveMode.WithAttachedGostSign:
                     return Resources.SignSaveModeAttachToDocument;
                 default:
                     // Any enum value not listed above fails at binding time.
