@@ -18,6 +18,10 @@ namespace Welletec.Pilot.Client
         /// </summary>
         event EventHandler<EventArgs> ShowNotificationsChanged;
 
+        event EventHandler<EventArgs> CompressTrafficChanged;
+
+        event EventHandler<EventArgs> OpenDocumentInExternalSoftwareOnDblClickChanged;
+
         /// <summary>
         ///     Параметр автозапуска приложения
         /// </summary>
@@ -29,6 +33,12 @@ namespace Welletec.Pilot.Client
         bool ShowNotifications { get; set; }
 
         bool CompressTraffic { get; set; }
+
+        bool OpenDocumentInExternalSoftwareOnDblClick { get; set; }
+
+        VirtualFileSystemKind VirtualFileSystemKind { get; set; }
+
+        VirtualFileSystemKind ActiveVirtualFileSystemKind { get; }
 
         /// <summary>
         /// The folder of the local cache in use.
