@@ -180,8 +180,8 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
 
             btn.PreviewMouseLeftButtonDown += (s, a) =>
             {
-                var item = LayoutHelper.FindParent<ListBoxItem>(s);
-                var list = LayoutHelper.FindParent<ListBox>(s);
+                var item = LayoutHelper.FindParent<ListBoxItem>((DependencyObject)s);
+                var list = LayoutHelper.FindParent<ListBox>((DependencyObject)s);
                 if (item == null || list == null)
                 {
                     return;

@@ -20,20 +20,20 @@ namespace Welletec.Pilot.Client.Dialogs.ReferenceBook
         /// </summary>
         protected override void BuildAliveObjectsContextMenu(ObjectsMenuBuildingContext menu)
         {
-            WithCreateSubmenu(menu);
-            WithSortableObjectNodeSortSubmenu(menu);
-            WithDiscartSent(menu);
-            WithSharingSettings(menu);
-            Separator(menu);
-            WithCut(menu);
-            Separator(menu);
-            WithPaste(menu);
-            Separator(menu);
-            WithDelete(menu);
-            Separator(menu);
-            WithNavigate(menu);
-            Separator(menu);
-            WithProperties(menu);
+            menu.WithCreateSubmenu();
+            menu.WithSortableObjectNodeSortSubmenu();
+            menu.WithDiscartSent();
+            menu.WithSharingSettings();
+            menu.Separator();
+            menu.WithCut();
+            menu.Separator();
+            menu.WithPaste();
+            menu.Separator();
+            menu.WithDelete();
+            menu.Separator();
+            menu.WithNavigate();
+            menu.Separator();
+            menu.WithProperties();
         }
 
         /// <summary>
