@@ -32,6 +32,11 @@ namespace Welletec.Pilot.VisualElements.Tools
             _timer.Start();
         }
 
+        public void Stop()
+        {
+            _timer.Stop();
+        }
+
         private void OnTimerTick(object sender, EventArgs e)
         {
             _action();

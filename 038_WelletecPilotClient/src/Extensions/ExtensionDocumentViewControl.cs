@@ -16,6 +16,7 @@ using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.BarcodeLabels;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.AutomationScripts;
+using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Extensions
 {
@@ -249,7 +250,7 @@ namespace Welletec.Pilot.Client.Extensions
 
             // Only a load still in progress is cancelled and disposed. A finished operation is
             // left as it is.
-            if (_fileLoadOperation != null && _fileLoadOperation.State == FileLoadOperationState.Loading)
+            if (_fileLoadOperation != null && _fileLoadOperation.State == FileLoadOperationState.Running)
             {
                 _fileLoadOperation.Cancel();
                 _fileLoadOperation.Dispose();

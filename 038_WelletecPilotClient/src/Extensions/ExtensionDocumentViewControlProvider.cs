@@ -5,8 +5,6 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.Client.DocumentPreview;
 using Welletec.Pilot.Client.Xps.GraphicLayer;
-using Welletec.Pilot.Client.Xps.SpecialFile;
-using Welletec.Pilot.Client.Xps.WatermarkLabel;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
@@ -19,7 +17,6 @@ using Welletec.Pilot.XpsRender.Viewer;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.XpsRender;
 using Welletec.Pilot.XpsRender.Signatures;
-using Welletec.Pilot.Client.Xps.LegalHold;
 using Welletec.Pilot.Client.Xps;
 
 namespace Welletec.Pilot.Client.Extensions
@@ -105,7 +102,7 @@ namespace Welletec.Pilot.Client.Extensions
 
         public XpsRenderType AppType
         {
-            get { return XpsRenderType.Extension; }
+            get { return XpsRenderType.SdkViewer; }
         }
 
         public global::System.Windows.Input.ICommand ToggleNavigationCommand

@@ -1,14 +1,11 @@
 namespace Welletec.Pilot.Client.Extensions
 {
-    using Client.Theme;
     using ClientCore;
     using ClientCore.ObjectCard.DependenciesInterfaces;
-    using Commands;
     using Common;
     using DataClasses;
     using DataModifier;
     using DocumentPreview;
-    using ExportObjects;
     using LocalStorage;
     using Microsoft.Xaml.Behaviors.Core;
     using ProjectionsRepository;
@@ -31,6 +28,14 @@ namespace Welletec.Pilot.Client.Extensions
     using Xps;
     using Xps.SdkObjects;
     using XpsRender.Signatures;
+    using global::Welletec.Pilot.Common;
+    using IChatControlsProvider = Welletec.Pilot.SDK.IChatControlsProvider;
+    using IElementBookAutoFillWorker = Welletec.Pilot.SDK.IElementBookAutoFillWorker;
+    using AttributeFormatParser = Welletec.Pilot.Client.DataModifier.AttributeFormatParser;
+    using TransitionManager = Welletec.Pilot.Common.TransitionManager;
+    using XpsRenderer = Welletec.Pilot.Client.Xps.XpsRenderer;
+    using DigitalSigner = Welletec.Pilot.Client.DigitalSigner;
+    using DocumentMarkupsSerializer = Welletec.Pilot.Client.Xps.SdkObjects.DocumentMarkupsSerializer;
 
     /// <summary>
     /// Keeps one host per extension id and the services each extension registers, and raises
@@ -261,7 +266,7 @@ namespace Welletec.Pilot.Client.Extensions
 
             var exportsContainer = new ExportsContainer();
             // Created once per extension and handed to the projections repository.
-            var asyncObjectLoader = new AsyncObjectLoader(repository, connectionListener, null, OperationPriority.UserInitiated);
+            var asyncObjectLoader = new AsyncObjectLoader(repository, connectionListener, null, OperationPriority.High);
             
 
             exportsContainer.Register<ILicenseManager>(new PluginLicenseManager(remoteLicense));
