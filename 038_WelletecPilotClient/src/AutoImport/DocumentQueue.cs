@@ -5,6 +5,8 @@ using System.Threading;
 
 namespace Welletec.Pilot.Client.AutoImport
 {
+    using DataModifier = global::Welletec.Pilot.DataModifier;
+
     /// <summary>
     /// Runs queued tasks one at a time on a single background thread; a task must raise Completed
     /// before the next one starts.

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataClasses.Configuration;
-using Welletec.Pilot.DataModifier.GroupNumerator;
 
 namespace Welletec.Pilot.Client.DataModifier
 {
@@ -77,8 +76,8 @@ namespace Welletec.Pilot.Client.DataModifier
                     IsEditable = configurationObj.IsEditable,
                     CreateLink = configurationObj.CreateLink,
                     StringFormat = configurationObj.StringFormat,
-                    EditorType = configurationObj.EditorType,
-                    Kind = configurationObj.Kind,
+                    EditorType = (SDK.Data.RefBookEditorType)configurationObj.EditorType,
+                    Kind = (SDK.Data.RefBookKind)configurationObj.Kind,
                     Values = configurationObj.Values,
                     AllowMultiSelect = configurationObj.AllowMultiSelect
                 };
@@ -181,7 +180,7 @@ namespace Welletec.Pilot.Client.DataModifier
                 new NumeratorKeywordProviderAggregator<INObject>(new INumeratorKeywordProvider<INObject>[]
                 {
                     new CurrentDateProvider(false),
-                    new AsyncAttributeKeywordProvider(backend, objectLoader, ForbiddenObjectHandling.Ignore).AsSync(),
+                    new AsyncAttributeKeywordProvider(backend, objectLoader, NullObjectVisitor.Instance).AsSync(),
                     new UnknownProvider(null)
                 }), null, null);
             // Keywords with no value still get substituted, so the preview has no unresolved

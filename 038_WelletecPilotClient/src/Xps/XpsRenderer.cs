@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Xps.Packaging;
 using Welletec.Pilot.XpsRender.TileRender;
 using Welletec.Pilot.XpsRender.Tools;
+using Welletec.Pilot.XpsRender.RenderToImage;
 
 namespace Welletec.Pilot.Client.Xps
 {
@@ -14,7 +15,7 @@ namespace Welletec.Pilot.Client.Xps
     {
         public IEnumerable<Stream> RenderXpsToBitmap(Stream xpsStream, double scale)
         {
-            return XpsImageUtils.RenderToBitmapStream(xpsStream, DocumentKind.File, scale);
+            return new ImageRenderer(DocumentKind.Xps).SaveWithTileManagerSilent(xpsStream, scale);
         }
     }
 }

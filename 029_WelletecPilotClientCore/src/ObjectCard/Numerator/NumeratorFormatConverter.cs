@@ -31,5 +31,13 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.Numerator
             }));
             return formatter.Format(obj, value);
         }
+
+        /// <summary>
+        /// Convert for an object of the type with the given id.
+        /// </summary>
+        public static string FillAttributeKeywords(string value, IReadOnlyDictionary<string, DValue> values, int typeId, IProjectionsRepository repository)
+        {
+            return Convert(value, null, values, repository.GetType(typeId), repository);
+        }
     }
 }

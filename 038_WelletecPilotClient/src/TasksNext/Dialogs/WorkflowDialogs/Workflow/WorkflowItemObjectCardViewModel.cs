@@ -25,6 +25,8 @@ using DateTimeViewModel = Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.Date
 
 namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 {
+    using DataModifier = global::Welletec.Pilot.DataModifier;
+
     public class WorkflowItemObjectCardViewModel : TaskObjectCardViewModel, IWorkflowItemObjectCardViewModel
     {
         private byte[] _typeIcon;
