@@ -35,6 +35,7 @@ using Welletec.Pilot.EnterpriseFeatures.XpsMerger;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.Pilot.FastReports;
 using Welletec.Pilot.Pilot.Reports;
+using Welletec.Pilot.PilotEnterprise.Reports;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.SDK.Reports;
 using Welletec.Pilot.VirtualFileSystem;
@@ -43,6 +44,7 @@ using Welletec.Pilot.VirtualFileSystem.ContextMenu;
 using Welletec.Pilot.VirtualFileSystem.Pfm;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.XpsRender.Signatures;
+using DevExpress.XtraReports.Extensions;
 using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
@@ -131,6 +133,8 @@ namespace Welletec.Pilot.PilotEnterprise
 
             var reportStorage = new ReportStorage(contextWrapper);
             container.RegisterInstance<IReportStorage>(reportStorage);
+            container.RegisterInstance<IReportPreviewService>(new ReportPreviewServiceEnterprise(reportStorage));
+            ReportStorageExtension.RegisterExtensionGlobal(new DesignReportStorageExtension(reportStorage));
 
             var settingsService = new ClientSettingsService(app, new Registry());
             container.RegisterInstance<IClientSettingsService>(settingsService);
