@@ -284,9 +284,12 @@ namespace Welletec.Pilot.Client
                 window = new PureWindow();
             else
                 window = new DialogWindow();
+            // A view model content is shown by its data template (DialogViewTemplates.xaml).
+            window.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/Welletec.Pilot.Desktop;component/038/DialogViewTemplates.xaml", UriKind.Relative) });
             window.Content = content;
-            // A view model closes its window through CloseView (with a result, or none).
-            if (content is PropertyChangedBase viewModel)
+            // A view model (the content, or a view's data context) closes its window through
+            // CloseView (with a result, or none).
+            if ((content as PropertyChangedBase ?? (content as FrameworkElement)?.DataContext) is PropertyChangedBase viewModel)
                 viewModel.CloseViewRequested += (s, result) =>
                 {
                     if (result.HasValue)
