@@ -6,7 +6,7 @@ using Welletec.Pilot.Controls.Access;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.VisualElements.Common.Messages;
+using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Client.Properties;
 
 namespace Welletec.Pilot.Client.SharingSettings
@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                 ? GetInheritanceSourceTitle(accessRecord)
                 : string.Empty;
             EditLimitation = editLimitation;
-            DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(accessRecord.Access.AccessLevel, true);
+            DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(accessRecord.Access.AccessLevel);
             Twins = twins ?? new List<AccessRecord>();
         }
 
@@ -94,7 +94,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                 // SetPropertyValue raises AccessLevel before DisplayAccessLevel is recomputed, so
                 // handlers of that first event still see the old display level.
                 SetPropertyValue(() => SetAccessLevel(value), "AccessLevel");
-                DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(value, true);
+                DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(value);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Welletec.Pilot.Client.SharingSettings
             }
         }
 
-        public bool IsInheritable => Inheritance != AccessInheritance.NoInheritance;
+        public bool IsInheritable => Inheritance != AccessInheritance.None;
 
         public DateTime ValidThrough
         {
@@ -232,10 +232,10 @@ namespace Welletec.Pilot.Client.SharingSettings
         private void SetPropertyValue(Action setValue, string propName)
         {
             setValue();
-            if (State == AcessRecordToDisplayState.Original || State == AcessRecordToDisplayState.Modified)
+            if (State == AcessRecordToDisplayState.Unmodified || State == AcessRecordToDisplayState.Modified)
             {
                 State = OriginalAccessRecord == _accessRecord
-                    ? AcessRecordToDisplayState.Original
+                    ? AcessRecordToDisplayState.Unmodified
                     : AcessRecordToDisplayState.Modified;
 
                 NotifyOfPropertyChange("State");
@@ -261,7 +261,7 @@ namespace Welletec.Pilot.Client.SharingSettings
 
             var orgUnitNames = _repository.GetOrganisationUnits();
             var person = _repository.GetPersonOnOrganisationUnit(orgUnit.Id);
-            return orgUnit.GetTitle(person, orgUnitNames);
+            return OrganisationUtils.GetTitle(orgUnit, person);
         }
 
         /// <summary>
