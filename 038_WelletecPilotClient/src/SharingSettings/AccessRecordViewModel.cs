@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Client.SharingSettings
 {
     /// <summary>
     /// Wraps one AccessRecord for editing. A copy of its starting values decides whether State
-    /// reads as Original or Modified.
+    /// reads as Unmodified or Modified.
     /// </summary>
     public class AccessRecordViewModel : VisualElements.Tools.PropertyChangedBase
     {
@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Client.SharingSettings
             _repository = repository;
             _accessRecord = accessRecord;
             // A separate record built from the initial fields. SetPropertyValue compares the
-            // edited record with it, so undoing an edit can return State to Original.
+            // edited record with it, so undoing an edit can return State to Unmodified.
             OriginalAccessRecord = new AccessRecord(
                 _accessRecord.OrgUnitId, 
                 _accessRecord.RecordOwnerPosition, 
@@ -226,7 +226,7 @@ namespace Welletec.Pilot.Client.SharingSettings
         }
 
         /// <summary>
-        /// Only records in the Original or Modified state are re-evaluated. Any other state is left
+        /// Only records in the Unmodified or Modified state are re-evaluated. Any other state is left
         /// as the constructor set it. State is raised before the edited property.
         /// </summary>
         private void SetPropertyValue(Action setValue, string propName)
