@@ -6,14 +6,14 @@ using Welletec.Pilot.Controls.Access;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.VisualElements.Common.Messages;
+using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Client.Properties;
 
 namespace Welletec.Pilot.Client.SharingSettings
 {
     /// <summary>
     /// Wraps one AccessRecord for editing. A copy of its starting values decides whether State
-    /// reads as Original or Modified.
+    /// reads as Unmodified or Modified.
     /// </summary>
     public class AccessRecordViewModel : VisualElements.Tools.PropertyChangedBase
     {
@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Client.SharingSettings
             _repository = repository;
             _accessRecord = accessRecord;
             // A separate record built from the initial fields. SetPropertyValue compares the
-            // edited record with it, so undoing an edit can return State to Original.
+            // edited record with it, so undoing an edit can return State to Unmodified.
             OriginalAccessRecord = new AccessRecord(
                 _accessRecord.OrgUnitId, 
                 _accessRecord.RecordOwnerPosition, 
@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                 ? GetInheritanceSourceTitle(accessRecord)
                 : string.Empty;
             EditLimitation = editLimitation;
-            DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(accessRecord.Access.AccessLevel, true);
+            DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(accessRecord.Access.AccessLevel);
             Twins = twins ?? new List<AccessRecord>();
         }
 
@@ -94,7 +94,7 @@ namespace Welletec.Pilot.Client.SharingSettings
                 // SetPropertyValue raises AccessLevel before DisplayAccessLevel is recomputed, so
                 // handlers of that first event still see the old display level.
                 SetPropertyValue(() => SetAccessLevel(value), "AccessLevel");
-                DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(value, true);
+                DisplayAccessLevel = AccessLevelToDisplayAccessLevelConverter.Convert(value);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Welletec.Pilot.Client.SharingSettings
             }
         }
 
-        public bool IsInheritable => Inheritance != AccessInheritance.NoInheritance;
+        public bool IsInheritable => Inheritance != AccessInheritance.None;
 
         public DateTime ValidThrough
         {
@@ -226,16 +226,16 @@ namespace Welletec.Pilot.Client.SharingSettings
         }
 
         /// <summary>
-        /// Only records in the Original or Modified state are re-evaluated. Any other state is left
+        /// Only records in the Unmodified or Modified state are re-evaluated. Any other state is left
         /// as the constructor set it. State is raised before the edited property.
         /// </summary>
         private void SetPropertyValue(Action setValue, string propName)
         {
             setValue();
-            if (State == AcessRecordToDisplayState.Original || State == AcessRecordToDisplayState.Modified)
+            if (State == AcessRecordToDisplayState.Unmodified || State == AcessRecordToDisplayState.Modified)
             {
                 State = OriginalAccessRecord == _accessRecord
-                    ? AcessRecordToDisplayState.Original
+                    ? AcessRecordToDisplayState.Unmodified
                     : AcessRecordToDisplayState.Modified;
 
                 NotifyOfPropertyChange("State");
@@ -261,7 +261,7 @@ namespace Welletec.Pilot.Client.SharingSettings
 
             var orgUnitNames = _repository.GetOrganisationUnits();
             var person = _repository.GetPersonOnOrganisationUnit(orgUnit.Id);
-            return orgUnit.GetTitle(person, orgUnitNames);
+            return OrganisationUtils.GetTitle(orgUnit, person);
         }
 
         /// <summary>
