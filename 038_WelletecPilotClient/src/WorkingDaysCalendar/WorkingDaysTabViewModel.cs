@@ -19,10 +19,14 @@ namespace Welletec.Pilot.Client.WorkingDaysCalendar
         {
             ObjectListViewerViewModel = objectList;
             ObjectListViewerViewModel.SetMultiSelectManager(multiSelectManager);
+            CalendarViewModel = new CalendarViewModel(viewModelContext);
+            CalendarViewModel.Initialize();
             titleChangeProvider.ChangeTitle(Icons.Instance.WorkingDaysCalendarIcon, Resources.WorkingDaysCalendarCaption, string.Empty);
         }
 
         public IObjectListViewerViewModel ObjectListViewerViewModel { get; }
+
+        public CalendarViewModel CalendarViewModel { get; }
 
         public void Clear(bool isClose = false)
         {
