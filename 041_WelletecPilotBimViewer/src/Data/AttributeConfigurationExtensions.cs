@@ -15,5 +15,10 @@ namespace Welletec.Pilot.BimViewer.Data
 
             return new AttributeConfiguration(attribute.Configuration);
         }
+
+        public static bool GetExcludeFromSearch(this IAttribute attribute)
+        {
+            return attribute.ParsedConfiguration().ExcludeFromSearch;
+        }
     }
 }

@@ -12,6 +12,19 @@ using Welletec.Pilot.SDK.Search;
 using Welletec.Pilot.SDK.Search.Fields;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
+using Welletec.Pilot.ClientCore.Search;
+using DatesRangeLimits = Welletec.Pilot.Client.Controls.Search.Tools.DatesRangeLimits;
+using TypeKind = Welletec.Pilot.DataClasses.TypeKind;
+using AttributeNameTokenBase = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.AttributeNameTokenBase;
+using TypeArgumentToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.TypeArgumentToken;
+using DateTextArgumentToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.DateTextArgumentToken;
+using YearToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.YearToken;
+using MonthToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.MonthToken;
+using DayToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.DayToken;
+using StringAttributeValueToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.StringAttributeValueToken;
+using NumberAttributeValueToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.NumberAttributeValueToken;
+using RangeToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.RangeToken;
+using FloatNumberAttributeNameToken = Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens.FloatNumberAttributeNameToken;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
 {
@@ -602,7 +615,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
 
         protected bool IsUserType(IType type)
         {
-            return !type.IsService && type.Kind == TypeKind.Type;
+            return !type.IsService && type.Kind == TypeKind.User;
         }
 
         /// <summary>

@@ -36,11 +36,13 @@ namespace Welletec.Pilot.Theme.Controls.SearchBox.PresetItems
 
         public string Hint { get; }
 
-        public string Tooltip { get; }
+        public string Tooltip { get; set; }
 
         public bool IsDefault { get; }
 
         public bool IsDeleted { get; }
+
+        public int Sort { get; set; }
 
         public override string ToString()
         {

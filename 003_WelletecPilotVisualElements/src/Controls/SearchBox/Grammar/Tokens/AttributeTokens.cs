@@ -156,6 +156,8 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens
         public const string IsRangeTopKey = "IsRangeTop";
         public const string RangeGroupKey = "RangeGroup";
         public const string RangeKindKey = "RangeKind";
+        public const string FromValueKey = "FromValue";
+        public const string ToValueKey = "ToValue";
 
         public override bool IsTerminal => false;
 
