@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows.Automation;
 using Welletec.Pilot.Bim.SDK;
+using Welletec.Pilot.BimConverters.Core;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.SettingsData;
 using Welletec.Pilot.BimViewer.Controls.Tools;
