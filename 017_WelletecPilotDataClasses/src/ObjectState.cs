@@ -18,6 +18,11 @@ namespace Welletec.Pilot.DataClasses
         // The client's own lock views (locked by this person or by another), read by its change
         // parser; they never come from the server.
         LockedToMe = 6,
-        LockedToOther = 7
+        LockedToOther = 7,
+
+        // States the BIM viewer (041) reads; never sent by this server.
+        Excluded = 8,
+        Archived = 9,
+        Revised = 10
     }
 }

@@ -321,5 +321,23 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { 12, 5, 7 }, permission.ExtractAllOrgUnits(attributes));
             Assert.Equal(new[] { "&Owner", "12" }, permission.PackToStringArray());
         }
+
+        [Fact]
+        public void The_viewers_access_keeps_a_recycled_objects_rights_gives_an_excluded_one_none_and_lets_the_named_positions_edit()
+        {
+            var person = Fake.Of<IPerson>(("Id", 1), ("AllOrgUnits", new ReadOnlyCollection<int>(new[] { 7 })));
+            var security = new Welletec.Pilot.BimViewer.Security.SecurityService(Fake.Of<IObjectsRepository>(
+                ("GetCurrentPerson", person), ("GetCurrentAccess", DataClasses.AccessLevel.ViewEdit)));
+            var owner = Fake.Of<IAttribute>(("Name", "Owner"), ("EditableForPositionsSource", new[] { "&Manager" }));
+            IDataObject Obj(DataClasses.ObjectState state, int manager) => Fake.Of<IDataObject>(
+                ("ObjectStateInfo", Fake.Of<IStateInfo>(("State", state))),
+                ("Type", Fake.Of<IType>(("Attributes", new ReadOnlyCollection<IAttribute>(new[] { owner })))),
+                ("Attributes", new Dictionary<string, object> { ["Manager"] = new[] { manager } }));
+
+            Assert.Equal(DataClasses.AccessLevel.ViewEdit, security.CalcAccess(Obj(DataClasses.ObjectState.InRecycleBin, 7)));
+            Assert.Equal(DataClasses.AccessLevel.None, security.CalcAccess(Obj(DataClasses.ObjectState.Excluded, 7)));
+            Assert.True(security.CanChangeAttribute("Owner", Obj(DataClasses.ObjectState.Alive, 7)));
+            Assert.False(security.CanChangeAttribute("Owner", Obj(DataClasses.ObjectState.Alive, 8)));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -80,7 +81,7 @@ namespace Welletec.Pilot.BimViewer.Security
             var attributePermissionInfo = new AttributePermissionInfo(attribute.EditableForPositionsSource);
             var person = _repository.GetCurrentPerson();
             var objInfo = attributePermissionInfo.ExtractAllOrgUnits(dataObject.Attributes);
-            var personUnits = person.AllOrgUnits();
+            var personUnits = person.AllOrgUnits;
             // Editing is allowed when any org unit from the list or from the named attributes is
             // one of the person's.
             return objInfo.Intersect(personUnits).Any();
@@ -93,7 +94,7 @@ namespace Welletec.Pilot.BimViewer.Security
                 return true;
             var permissions = new AttributePermissionInfo(transition.AvailableForPositionsSource);
             var person = _repository.GetCurrentPerson();
-            return permissions.ExtractAllOrgUnits(attributes).Intersect(person.AllOrgUnits()).Any();
+            return permissions.ExtractAllOrgUnits(attributes).Intersect(person.AllOrgUnits).Any();
         }
     }
 }

@@ -4,18 +4,18 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
-using Welletec.Pilot.Bim.Utils;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Manager;
 using Welletec.Pilot.BimViewer.Viewer;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
-using Welletec.Pilot.BimViewer.Viewer.TreePanelViewer;
 using Welletec.Pilot.BimViewer.Viewer.Versions;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
 using log4net;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.BimViewer.Tools
 {
@@ -111,7 +111,7 @@ namespace Welletec.Pilot.BimViewer.Tools
             // GetObject blocks the calling thread until the repository answers.
             var obj = GetObject(navigationTarget.ObjectId, dispatcher);
 
-            if (obj.State == DataState.Deleted || obj.ObjectStateInfo.State == ObjectState.Archived ||
+            if (obj.State == DataState.NonExistent || obj.ObjectStateInfo.State == ObjectState.Archived ||
                 obj.ObjectStateInfo.State == ObjectState.Revised)
             {
                 return false; ;
@@ -366,7 +366,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                 return null;
 
             var parent = GetObject(obj.ParentId, dispatcher);
-            if (parent == null || parent.State == DataState.Deleted)
+            if (parent == null || parent.State == DataState.NonExistent)
                 return null;
 
             if (parent.Type.Name == "bim_coordinationModel")
