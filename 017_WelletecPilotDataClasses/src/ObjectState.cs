@@ -18,6 +18,11 @@ namespace Welletec.Pilot.DataClasses
         // The client's own lock views (locked by this person or by another), read by its change
         // parser; they never come from the server.
         LockedToMe = 6,
-        LockedToOther = 7
+        LockedToOther = 7,
+
+        // The BIM viewer's states of an object whose storage or file could not be read; they
+        // never come from the server.
+        StorageError = 8,
+        FileNotFound = 9
     }
 }

@@ -37,5 +37,6 @@ namespace Welletec.Pilot.SDK
         ReadOnlyCollection<IFilesSnapshot> PreviousFileSnapshots { get; }
         ReadOnlyCollection<int> Subscribers { get; }
         ILockInfo LockInfo { get; }
+        DateTime? ModifiedDate { get; }
     }
 }

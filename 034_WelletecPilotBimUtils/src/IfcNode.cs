@@ -58,6 +58,13 @@ namespace Welletec.Pilot.BimUtils
 
         public ElementPropertySet[] Attributes { get; set; }
 
+        /// <summary>
+        /// The colour a style gives the element (packed as SerializeColor packs it), unset when none.
+        /// </summary>
+        public uint? StyledColor { get; set; }
+
+        public bool VisibleOnScreen { get; set; }
+
         public IfcNode WithId(Guid id)
         {
             Guid = id;
@@ -85,6 +92,17 @@ namespace Welletec.Pilot.BimUtils
         public IfcNode WithRevision(DateTime revision)
         {
             Revision = revision;
+            return this;
+        }
+
+        public bool IsNodeRemoved()
+        {
+            return ObjectState == IfcNodeState.Removed;
+        }
+
+        public IfcNode WithMeshProperties(Dictionary<Guid, List<MeshProperties>> meshesProperties)
+        {
+            MeshesProperties = meshesProperties;
             return this;
         }
 

@@ -19,6 +19,12 @@ namespace Welletec.Pilot.BimUtils
         /// HasFlag.
         /// </summary>
         PlacementAndAttributesModified = Added + Removed + PlacementModified,
-        PlacementAndAttributesQuantitiesModified = PlacementModified + 4
+        PlacementAndAttributesQuantitiesModified = PlacementModified + 4,
+        /// <summary>
+        /// The element's remarks or relations changed (the viewer's version comparison counts them
+        /// as attribute changes only); IfcNodeChangeAnalyzer gives neither.
+        /// </summary>
+        RemarksChanged = 16,
+        RelationsChanged = 32
     }
 }

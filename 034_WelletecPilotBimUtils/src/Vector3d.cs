@@ -24,6 +24,14 @@ namespace Welletec.Pilot.BimUtils
 
         public static Vector3d operator *(Vector3d a, double scale) => new Vector3d(a.X * scale, a.Y * scale, a.Z * scale);
 
+        public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+
+        public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
+
+        public override bool Equals(object obj) => obj is Vector3d other && this == other;
+
+        public override int GetHashCode() => System.HashCode.Combine(X, Y, Z);
+
         public override string ToString() => $"({X}, {Y}, {Z})";
     }
 }

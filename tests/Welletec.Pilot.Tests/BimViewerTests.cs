@@ -13,6 +13,7 @@ using Welletec.Pilot.Bim.Search.SDK.Services;
 using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
+using Welletec.Pilot.BimUtils.Tools;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data;
@@ -320,6 +321,35 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal(new[] { 12, 5, 7 }, permission.ExtractAllOrgUnits(attributes));
             Assert.Equal(new[] { "&Owner", "12" }, permission.PackToStringArray());
+        }
+
+        [Fact]
+        public void A_model_parts_placement_keeps_its_translation_and_rotation_through_its_attribute_and_turns_points()
+        {
+            // Made as the coordination attributes' edit makes it, stored and read back as the model part does.
+            var placement = ((ModelPartPlacement)ModelPartPlacement.EmptyModelPartPlacement().Clone())
+                .SetTranslation(new Vector3d(10, 20, 30)).SetXYZRotation(new Vector3d(0.3, -0.5, 1.2));
+            var stored = ModelPartPlacement.Serializer.SerializeToString(placement);
+            var part = Fake.Of<IDataObject>(("Attributes", (IDictionary<string, object>)new Dictionary<string, object> { ["bim_transformation"] = stored }));
+
+            var read = BimViewer.Viewer.Remarks.RemarkObjectExtensions.GetTransformationFromAttributes(part);
+            var (t, r) = (read.GetTranslation(), read.GetXYZRotation());
+            var turned = ModelPartPlacement.EmptyModelPartPlacement().SetXYZRotation(new Vector3d(0, 0, Math.PI / 2)) * new Vector3d(1, 2, 3);
+
+            Assert.Equal(new Vector3d(10, 20, 30), t);
+            Assert.Equal(new[] { 0.3, -0.5, 1.2 }, new[] { r.X, r.Y, r.Z }.Select(x => Math.Round(x, 9)));
+            Assert.Equal(new[] { -2d, 1, 3 }, new[] { turned.X, turned.Y, turned.Z }.Select(x => Math.Round(x, 9)));
+            Assert.False(read.IsIdentity());
+        }
+
+        [Fact]
+        public void The_viewers_placement_units_are_coded_as_the_ifc_parser_codes_units()
+        {
+            // Kind in the high byte, the prefix's power of ten in the low one (milli = -3 = 0xFD).
+            Assert.Equal((short)((short)Bim.ParserIfc.IfcParsingContext.BimUnit.Metre << 8 | 0xFD),
+                BimViewer.Converters.IfcAttributeFormatter.GetUnitShort(UnitPrefix.ENUM_MILLI, BimViewer.Converters.Unit.Meter));
+            Assert.Equal((short)((short)Bim.ParserIfc.IfcParsingContext.BimUnit.Degree << 8),
+                BimViewer.Converters.IfcAttributeFormatter.GetUnitShort(BimViewer.Converters.Unit.Angle));
         }
     }
 }

@@ -126,7 +126,7 @@ namespace Welletec.Pilot.SDK.Automation
         /// attributes and not permanently deleted; such objects are skipped by
         /// RestoreObjectsFromRelations.
         /// </summary>
-        private static bool IsForbidden(this IDataObject obj)
+        public static bool IsForbidden(this IDataObject obj)
         {
             return obj.Type.Id == 0 && obj.Id != SystemObjectIds.RootObjectId
                 && !obj.Access2.Any() && !obj.Attributes.Any() && obj.ObjectStateInfo.State != ObjectState.DeletedPermanently;

@@ -55,6 +55,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             // with the full file history.
             PreviousFileSnapshots = new ReadOnlyCollection<IFilesSnapshot>(dataObject.PreviousFileSnapshots.Select(s => new PlgFilesSnapshot(s)).ToList<IFilesSnapshot>());
             Subscribers = new ReadOnlyCollection<int>(dataObject.Subscribers);
+            ModifiedDate = dataObject.ModifiedDate;
             // Kept as returned by the source, without a Plg wrapper.
             _task = dataObject.ToTaskObject();
         }
@@ -86,6 +87,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
         public ReadOnlyCollection<IFilesSnapshot> PreviousFileSnapshots { get; }
         public ReadOnlyCollection<int> Subscribers { get; }
         public ILockInfo LockInfo { get; }
+        public DateTime? ModifiedDate { get; }
         public ITaskObject ToTaskObject()
         {
             return _task;

@@ -10,17 +10,12 @@ using Welletec.Pilot.BimIds;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimUtils.Database.BimMergers;
-using Welletec.Pilot.BimUtils.Parser.Modifier;
 using Welletec.Pilot.BimUtils.Tools;
 using Welletec.Pilot.BimViewer.Data.ChangeWatcher;
-using Welletec.Pilot.BimViewer.Data.DataProvider;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Viewer;
 using Welletec.Pilot.BimViewer.Properties;
-using Welletec.Pilot.BimViewer.Viewer.CoordinationServices;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.BimServices;
-using BimObject = Welletec.Pilot.BimViewer.Data.DataProvider.BimObject;
 using BimProperties = Welletec.Pilot.BimUtils.Properties;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.Common;
@@ -70,7 +65,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             return that;
         }
 
-        public override async Task LoadVersion(DateTime versionFrom, DateTime versionTo, CancellationTokenTaskSource tokenCts, Dictionary<IfcNodeId, (ColorS color, bool isVisible)> styleState, BimProgress progressStep = null)
+        public override async Task LoadVersion(DateTime versionFrom, DateTime versionTo, CancellationTokenTaskSource tokenCts, Dictionary<IfcNodeId, (ColorS, bool)> styleState, BimProgress progressStep = null)
         {
             // A missing or already cancelled token ends the load silently, without touching the
             // scene.

@@ -1,5 +1,7 @@
 using System;
 using AccessLevel = Welletec.Pilot.DataClasses.AccessLevel;
+using DValue = Welletec.Pilot.DataClasses.DValue;
+using Unit = Welletec.Pilot.BimViewer.Converters.Unit;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -44,7 +46,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         private bool _areRemarksInitialized;
         private bool _areRelationsInitialized;
         private bool _sourceFileInitialized;
-        private AccessLevel _currentAccess = AccessLevel.Forbidden;
+        private AccessLevel _currentAccess = AccessLevel.None;
         private Guid _shortcutId = Guid.Empty;
         private volatile bool _isInitialized;
         protected readonly IObjectModifier _modifier;
@@ -268,15 +270,15 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         {
             switch (diffKind)
             {
-                case BimDiffKind.ObjectAdded:
+                case BimDiffKind.Added:
                     return _versionsDiffData.AddedNodes;
-                case BimDiffKind.ObjectModified:
+                case BimDiffKind.Modified:
                     return _versionsDiffData.ModifiedNodes;
-                case BimDiffKind.ObjectAttributesModified:
+                case BimDiffKind.AttributesModified:
                     return _versionsDiffData.AttributesModifiedNodes;
-                case BimDiffKind.ObjectRemoved:
+                case BimDiffKind.Removed:
                     return _versionsDiffData.DeletedNodes;
-                case BimDiffKind.ObjectUnchanged:
+                case BimDiffKind.Unchanged:
                     return _versionsDiffData.UnchangedNodes;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(diffKind), diffKind, null);
@@ -345,16 +347,16 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
                 beforeNode.ObjectState = IfcNodeChangeAnalyzer.Compare(beforeNode, afterNode, tessellationsCache);
                 switch (beforeNode.ObjectState)
                 {
-                    case IfcNodeState.Unchanged:
+                    case IfcNodeState.Regular:
                         unchanged.Add(beforeNode);
                         continue;
-                    case IfcNodeState.Updated:
-                    case IfcNodeState.Transformed:
+                    case IfcNodeState.PlacementModified:
                         updated.Add(beforeNode);
                         continue;
                     // Attribute changes count as both modified and attribute-modified, so such
                     // nodes show up under both highlights and counts.
-                    case IfcNodeState.AttributesChanged:
+                    case IfcNodeState.AttributesModified:
+                    case IfcNodeState.PlacementAndAttributesModified:
                         updated.Add(beforeNode);
                         attributesChangedNodes.Add(beforeNode);
                         continue;
@@ -375,11 +377,11 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 
         private VersionsComparisonInfo HighlightVersionsDiffResult(BimModelPartVersionsDiffResult versionsDiff)
         {
-            _updateDataService.SetNodesDiffHighlighting(versionsDiff.AddedNodes, BimDiffColors.Instance.HighlightAdded, BimDiffKind.ObjectAdded);
-            _updateDataService.SetNodesDiffHighlighting(versionsDiff.AttributesModifiedNodes, BimDiffColors.Instance.HighlightAttrsModified, BimDiffKind.ObjectAttributesModified);
-            _updateDataService.SetNodesDiffHighlighting(versionsDiff.ModifiedNodes, BimDiffColors.Instance.HighlightModified, BimDiffKind.ObjectModified);
-            _updateDataService.SetNodesDiffHighlighting(versionsDiff.DeletedNodes, BimDiffColors.Instance.HighlightRemoved, BimDiffKind.ObjectRemoved);
-            _updateDataService.SetNodesDiffHighlighting(versionsDiff.UnchangedNodes, BimDiffColors.Instance.HighlightUnchanged, BimDiffKind.ObjectUnchanged);
+            _updateDataService.SetNodesDiffHighlighting(versionsDiff.AddedNodes, BimDiffColors.Instance.HighlightAdded, BimDiffKind.Added);
+            _updateDataService.SetNodesDiffHighlighting(versionsDiff.AttributesModifiedNodes, BimDiffColors.Instance.HighlightAttrsModified, BimDiffKind.AttributesModified);
+            _updateDataService.SetNodesDiffHighlighting(versionsDiff.ModifiedNodes, BimDiffColors.Instance.HighlightModified, BimDiffKind.Modified);
+            _updateDataService.SetNodesDiffHighlighting(versionsDiff.DeletedNodes, BimDiffColors.Instance.HighlightRemoved, BimDiffKind.Removed);
+            _updateDataService.SetNodesDiffHighlighting(versionsDiff.UnchangedNodes, BimDiffColors.Instance.HighlightUnchanged, BimDiffKind.Unchanged);
 
             _updateDataService.CompareStarted(this);
 
@@ -522,19 +524,19 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
                         {
                             Name = Resources.XPropertyName,
                             Value = (DValue) translation.X,
-                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.None, Unit.Meter)
+                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.ENUM_NONE, Unit.Meter)
                         },
                         new EditableElementProperty(ATTRIBUTE_NAME_ORIGIN_Y, 0)
                         {
                             Name = Resources.YPropertyName,
                             Value = (DValue) translation.Y,
-                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.None, Unit.Meter)
+                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.ENUM_NONE, Unit.Meter)
                         },
                         new EditableElementProperty(ATTRIBUTE_NAME_ORIGIN_Z, 0)
                         {
                             Name = Resources.ZPropertyName,
                             Value = (DValue) translation.Z,
-                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.None, Unit.Meter)
+                            Unit = IfcAttributeFormatter.GetUnitShort(UnitPrefix.ENUM_NONE, Unit.Meter)
                         }
                     }
                 }
@@ -588,22 +590,22 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
                 switch (attr.UniquePropertyName)
                 {
                     case ATTRIBUTE_NAME_ORIGIN_X:
-                        translation.X = attr.Value;
+                        translation.X = (double)attr.Value;
                         continue;
                     case ATTRIBUTE_NAME_ORIGIN_Y:
-                        translation.Y = attr.Value;
+                        translation.Y = (double)attr.Value;
                         continue;
                     case ATTRIBUTE_NAME_ORIGIN_Z:
-                        translation.Z = attr.Value;
+                        translation.Z = (double)attr.Value;
                         continue;
                     case ATTRIBUTE_NAME_ROTATION_X:
-                        rotation.X = attr.Value;
+                        rotation.X = (double)attr.Value;
                         continue;
                     case ATTRIBUTE_NAME_ROTATION_Y:
-                        rotation.Y = attr.Value;
+                        rotation.Y = (double)attr.Value;
                         continue;
                     case ATTRIBUTE_NAME_ROTATION_Z:
-                        rotation.Z = attr.Value;
+                        rotation.Z = (double)attr.Value;
                         continue;
                     default:
                         continue;

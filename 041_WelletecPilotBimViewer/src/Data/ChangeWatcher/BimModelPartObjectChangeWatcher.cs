@@ -33,7 +33,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
                 if (!Subscriptions.ContainsKey(id))
                 {
                     var subscription = Repository.SubscribeObjects(new[] { id })
-                             .Where(x => x.State == DataState.Changed)
+                             .Where(x => x.State == DataState.Loaded)
                              .Subscribe(this);
 
                     Subscriptions.TryAdd(id, subscription);
@@ -48,7 +48,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
                 if (!Subscriptions.ContainsKey(id))
                 {
                     var subscription = Repository.SubscribeObjects(new[] { id })
-                            .Where(x => x.State == DataState.Changed)
+                            .Where(x => x.State == DataState.Loaded)
                             .Subscribe(this);
 
                     Subscriptions.TryAdd(id, subscription);
@@ -62,7 +62,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
         /// </summary>
         protected override void ProcessObject(IDataObject dataObject)
         {
-            if (dataObject.State != DataState.Changed)
+            if (dataObject.State != DataState.Loaded)
                 return;
 
             if (IsDeletedOrForbidden(dataObject) || !IsValidModelPartType(dataObject.Type))

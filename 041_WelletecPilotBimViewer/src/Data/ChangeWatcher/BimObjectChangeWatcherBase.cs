@@ -1,6 +1,7 @@
 using Welletec.Pilot.BimUtils.Tools;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Automation;
 using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 using System;
 using System.Collections.Concurrent;
@@ -145,7 +146,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
         /// </summary>
         public bool IsDeletedOrForbidden(IDataObject dataObject)
         {
-            return dataObject.ObjectStateInfo.State == ObjectState.Deleted
+            return dataObject.ObjectStateInfo.State == ObjectState.InRecycleBin
                 || (int)dataObject.ObjectStateInfo.State == (int)ObjectState.StorageError
                 || (int)dataObject.ObjectStateInfo.State == (int)ObjectState.FileNotFound
                 || dataObject.IsForbidden();

@@ -1,0 +1,58 @@
+using System;
+using Welletec.Pilot.Bim.ParserIfc.IfcParsingContext;
+using Welletec.Pilot.BimUtils;
+
+namespace Welletec.Pilot.BimViewer.Converters
+{
+    /// <summary>
+    /// The units the viewer gives its own properties (a model part's placement).
+    /// </summary>
+    public enum Unit : short
+    {
+        Meter = BimUnit.Metre,
+        Angle = BimUnit.Degree
+    }
+
+    /// <summary>
+    /// Property unit codes as the IFC parser writes them: the unit kind in the high byte, the SI
+    /// prefix as its power of ten in the low byte (BimPropertyUnitsContext.GetUnitByInstance).
+    /// </summary>
+    public static class IfcAttributeFormatter
+    {
+        public static short GetUnitShort(Unit unit)
+        {
+            return GetUnitShort(UnitPrefix.ENUM_NONE, unit);
+        }
+
+        public static short GetUnitShort(UnitPrefix prefix, Unit unit)
+        {
+            return (short)(((short)unit << 8) | (GetPowerOfTen(prefix) & 0xFF));
+        }
+
+        private static sbyte GetPowerOfTen(UnitPrefix prefix)
+        {
+            switch (prefix)
+            {
+                case UnitPrefix.ENUM_NONE: return 0;
+                case UnitPrefix.ENUM_EXA: return 18;
+                case UnitPrefix.ENUM_PETA: return 15;
+                case UnitPrefix.ENUM_TERA: return 12;
+                case UnitPrefix.ENUM_GIGA: return 9;
+                case UnitPrefix.ENUM_MEGA: return 6;
+                case UnitPrefix.ENUM_KILO: return 3;
+                case UnitPrefix.ENUM_HECTO: return 2;
+                case UnitPrefix.ENUM_DECA: return 1;
+                case UnitPrefix.ENUM_DECI: return -1;
+                case UnitPrefix.ENUM_CENTI: return -2;
+                case UnitPrefix.ENUM_MILLI: return -3;
+                case UnitPrefix.ENUM_MICRO: return -6;
+                case UnitPrefix.ENUM_NANO: return -9;
+                case UnitPrefix.ENUM_PICO: return -12;
+                case UnitPrefix.ENUM_FEMTO: return -15;
+                case UnitPrefix.ENUM_ATTO: return -18;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(prefix), prefix, null);
+            }
+        }
+    }
+}
