@@ -1,4 +1,5 @@
 using Welletec.Pilot.SDK;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,7 +68,7 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
         /// </summary>
         protected override void ProcessObject(IDataObject dataObject)
         {
-            if (dataObject.State != DataState.Changed)
+            if (dataObject.State != DataState.Loaded)
                 return;
 
             if (IsDeletedOrForbidden(dataObject) || !IsValidCoordinationModelType(dataObject.Type))
