@@ -22,12 +22,11 @@ namespace Welletec.Pilot.DataClasses
 
         // States the BIM viewer (041) reads; never sent by this server.
         Excluded = 8,
-        Archived = 9,
-        Revised = 10,
+        Revised = 9,
 
         // The BIM viewer's states of an object whose storage or file could not be read; they
         // never come from the server.
-        StorageError = 11,
-        FileNotFound = 12
+        StorageError = 10,
+        FileNotFound = 11
     }
 }

@@ -111,7 +111,7 @@ namespace Welletec.Pilot.BimViewer.Tools
             // GetObject blocks the calling thread until the repository answers.
             var obj = GetObject(navigationTarget.ObjectId, dispatcher);
 
-            if (obj.State == DataState.NonExistent || obj.ObjectStateInfo.State == ObjectState.Archived ||
+            if (obj.State == DataState.NonExistent || obj.ObjectStateInfo.State == ObjectState.Frozen ||
                 obj.ObjectStateInfo.State == ObjectState.Revised)
             {
                 return false; ;
