@@ -155,7 +155,7 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
             Offer<SDK.Common.WorkingDaysCalendar.IWorkingCalendarManager>(exports); Offer<ITypeConfigurationParser>(exports);
             Offer<ITaskTemplateParser>(exports); Offer<ICommandInvoker>(exports); Offer<IPluginExtensionsServiceProvider>(exports);
             Offer<IMessageBuilder>(exports); Offer<SDK.DocumentAnnotations.IDocumentMarkupsSerializer>(exports);
-            // The client's container registers no IXpsDigitalSigner, which 039's XpsDigitalSigner export needs.
+            // The client registers its own IXpsDigitalSigner (038 XpsDigitalSigner, desktop library), which 039's XpsDigitalSigner export needs.
             Offer<IXpsDigitalSigner>(exports);
             return exports;
         }

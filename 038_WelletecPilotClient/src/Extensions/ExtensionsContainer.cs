@@ -35,6 +35,7 @@ namespace Welletec.Pilot.Client.Extensions
     using TransitionManager = Welletec.Pilot.Common.TransitionManager;
     using XpsRenderer = Welletec.Pilot.Client.Xps.XpsRenderer;
     using DigitalSigner = Welletec.Pilot.Client.DigitalSigner;
+    using XpsDigitalSigner = Welletec.Pilot.Client.XpsDigitalSigner;
     using DocumentMarkupsSerializer = Welletec.Pilot.Client.Xps.SdkObjects.DocumentMarkupsSerializer;
 
     /// <summary>
@@ -302,6 +303,7 @@ namespace Welletec.Pilot.Client.Extensions
             // Each signer gets its own crypto provider manager, which watches the extensions
             // observer.
             exportsContainer.RegisterAsNew<IDigitalSigner>(() => new DigitalSigner(new CryptoProviderManager(_extensionsObserver, _uiThreadDispatcher)));
+            exportsContainer.RegisterAsNew<IXpsDigitalSigner>(() => new XpsDigitalSigner(_context, _uiThreadDispatcher));
 
             exportsContainer.Register<IAttributeFormatParser>(new AttributeFormatParserHost(_attributeFormatParser));
             // This repeats the registration on the line above for the same interface. Which
