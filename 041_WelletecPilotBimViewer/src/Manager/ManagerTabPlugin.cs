@@ -99,6 +99,7 @@ namespace Welletec.Pilot.BimViewer.Manager
         private ManagerViewModel NewManagerTab(bool showInNewTab, Guid? tabIdToReplace = null)
         {
             var view = new ManagerView();
+            view.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary { Source = new Uri("/Welletec.Pilot.Desktop;component/041/Manager/ManagerTemplates.xaml", UriKind.Relative) });
             Guid tabId;
             if (showInNewTab)
             {

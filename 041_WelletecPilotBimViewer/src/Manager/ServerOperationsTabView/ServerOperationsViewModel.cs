@@ -135,11 +135,13 @@ namespace Welletec.Pilot.BimViewer.Manager.ServerOperationsTabView
         }
 
         /// <summary>
-        /// The selection is kept on the operation with the same id in the new list.
+        /// The selection is kept on the operation with the same id in the new list, with its edit
+        /// rights: a list bound to SelectedOperation sets it to null when Operations is cleared.
         /// </summary>
         private void SetOperations(IReadOnlyList<ServerOperationItem> items)
         {
             var selectedId = _selectedOperation?.Operation.Id;
+            var canEditSelected = _canEditSelected;
             Operations.Clear();
             foreach (var item in items)
             {
@@ -148,6 +150,7 @@ namespace Welletec.Pilot.BimViewer.Manager.ServerOperationsTabView
             }
 
             _selectedOperation = Operations.FirstOrDefault(i => i.Operation.Id == selectedId);
+            _canEditSelected = canEditSelected && _selectedOperation != null;
             NotifyOfPropertyChange(nameof(SelectedOperation));
             RaiseCommandsChanged();
         }
