@@ -21,6 +21,13 @@ using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.Common;
 using IContextThreadDispatcher = Welletec.Pilot.BimViewer.Controls.Tools.IContextThreadDispatcher;
+using ISupportSettingsSerialization = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.ISupportSettingsSerialization;
+using SerializableSettingAttribute = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.SerializableSettingAttribute;
+using SettingsSerializer = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.SettingsSerializer;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
+using Welletec.Pilot.SDK.Automation;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.BimViewer.ViewModel;
@@ -280,7 +287,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
         {
             // Only updates that are loaded and pushed to the server get through, so local unsaved
             // edits do not restyle the model.
-            return _repository.SubscribeObjects(new[] { id }).Where(x => x.State == DataState.Loaded && x.SynchronizationState == SynchronizationState.Pushed).Subscribe(action);
+            return _repository.SubscribeObjects(new[] { id }).Where(x => x.State == DataState.Loaded && x.SynchronizationState == SynchronizationState.Synchronized).Subscribe(action);
         }
 
         /// <summary>

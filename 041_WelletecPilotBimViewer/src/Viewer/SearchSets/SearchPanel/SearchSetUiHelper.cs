@@ -15,11 +15,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel
         {
             switch (error)
             {
-                case ResolveReferencesErrorType.CyclicalReferences:
+                case ResolveReferencesErrorType.CyclicalReference:
                     return string.Format(Resources.HasCyclicalReferencesErrorMessage, faultyReference);
                 case ResolveReferencesErrorType.SearchSetNotFound:
                     return string.Format(Resources.SearchSetNotFoundErrorMessage, faultyReference);
-                case ResolveReferencesErrorType.SearchSetValidation:
+                case ResolveReferencesErrorType.SearchSetInvalid:
                     return faultyReference == null
                         ? Resources.RootSearchSetIsInvalid
                         : string.Format(Resources.ReferencedSearchSetIsInvalidErrorMessage, faultyReference);
