@@ -369,5 +369,21 @@ namespace Welletec.Pilot.Tests
             Assert.Equal((short)((short)Bim.ParserIfc.IfcParsingContext.BimUnit.Degree << 8),
                 BimViewer.Converters.IfcAttributeFormatter.GetUnitShort(BimViewer.Converters.Unit.Angle));
         }
+
+        [Fact]
+        public void The_clash_journals_ifc_type_trie_gives_every_name_under_the_typed_prefix()
+        {
+            // Filled as the journal's IFC type box fills it: each name as written and lower-cased.
+            var trie = new BimViewer.Data.Trie.Trie<string>();
+            foreach (var name in new[] { "IfcWall", "IfcWallStandardCase", "IfcWindow" })
+            {
+                trie.Add(name, name);
+                trie.Add(name.ToLower(), name);
+            }
+
+            Assert.Equal(new[] { "IfcWall", "IfcWallStandardCase" }, trie.Retrieve("ifcwa"));
+            Assert.Equal(3, trie.Retrieve("Ifc").Count());
+            Assert.Empty(trie.Retrieve("IfcDoor"));
+        }
     }
 }

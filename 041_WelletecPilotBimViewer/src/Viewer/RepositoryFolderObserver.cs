@@ -6,6 +6,7 @@ using System.Threading;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Automation;
 using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.BimViewer.Viewer

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Welletec.Pilot.BimViewer.Data.Trie;
 using Welletec.Pilot.Theme.Controls.SearchBox;
-using Welletec.Pilot.Theme.Converters;
 using Welletec.Pilot.Theme.Controls.SearchBox.PresetItems;
 using Welletec.Pilot.Theme.Controls.SearchBox.SearchEditStrategy;
 
