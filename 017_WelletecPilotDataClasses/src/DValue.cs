@@ -43,6 +43,13 @@ namespace Welletec.Pilot.DataClasses
         public byte[] ArrayByteValue { get; set; }
 
         /// <summary>
+        /// A yes/no value (an IFC boolean or logical property, read by the BIM viewer's property
+        /// list); Value's setter keeps a bool in IntValue, as before.
+        /// </summary>
+        [ProtoMember(10)]
+        public bool? BoolValue { get; set; }
+
+        /// <summary>
         /// The member that is set, or null when none is. Setting clears all members first, so
         /// only the new one stays; an unsupported type throws ArgumentException.
         /// </summary>
@@ -56,6 +63,7 @@ namespace Welletec.Pilot.DataClasses
                 if (DateValue.HasValue) return DateValue.Value;
                 if (DecimalValue.HasValue) return DecimalValue.Value;
                 if (GuidValue.HasValue) return GuidValue.Value;
+                if (BoolValue.HasValue) return BoolValue.Value;
                 if (ArrayValue != null) return ArrayValue;
                 if (ArrayIntValue != null) return ArrayIntValue;
                 return ArrayByteValue;
@@ -157,6 +165,7 @@ namespace Welletec.Pilot.DataClasses
             ArrayValue = null;
             ArrayIntValue = null;
             ArrayByteValue = null;
+            BoolValue = null;
         }
 
         /// <summary>
@@ -173,6 +182,7 @@ namespace Welletec.Pilot.DataClasses
             other.ArrayValue = (string[])ArrayValue?.Clone();
             other.ArrayIntValue = (int[])ArrayIntValue?.Clone();
             other.ArrayByteValue = (byte[])ArrayByteValue?.Clone();
+            other.BoolValue = BoolValue;
         }
 
         public DValue Clone()
@@ -194,7 +204,8 @@ namespace Welletec.Pilot.DataClasses
                    GuidValue == other.GuidValue &&
                    ArrayEquals(ArrayValue, other.ArrayValue) &&
                    ArrayEquals(ArrayIntValue, other.ArrayIntValue) &&
-                   ArrayEquals(ArrayByteValue, other.ArrayByteValue);
+                   ArrayEquals(ArrayByteValue, other.ArrayByteValue) &&
+                   BoolValue == other.BoolValue;
         }
 
         private static bool ArrayEquals<T>(T[] a, T[] b)
@@ -222,6 +233,7 @@ namespace Welletec.Pilot.DataClasses
                 hash = (hash * 397) ^ ArrayHash(ArrayValue);
                 hash = (hash * 397) ^ ArrayHash(ArrayIntValue);
                 hash = (hash * 397) ^ ArrayHash(ArrayByteValue);
+                hash = (hash * 397) ^ BoolValue.GetHashCode();
                 return hash;
             }
         }
@@ -289,5 +301,7 @@ namespace Welletec.Pilot.DataClasses
         public static explicit operator DateTime(DValue value) => value.DateValue.Value;
 
         public static explicit operator Guid(DValue value) => value.GuidValue.Value;
+
+        public static explicit operator bool(DValue value) => value.BoolValue.Value;
     }
 }

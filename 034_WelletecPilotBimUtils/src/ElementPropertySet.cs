@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ProtoBuf;
 using Welletec.Pilot.DataClasses;
 
@@ -17,6 +18,16 @@ namespace Welletec.Pilot.BimUtils
 
         [ProtoMember(3)]
         public IfcType? Type { get; set; }
+
+        /// <summary>
+        /// True for the sets made of an element's materials (material, layer, profile,
+        /// constituent), in either spelling the parsers write.
+        /// </summary>
+        public bool IsMaterial()
+        {
+            return Type is IfcType.IFCMATERIAL or IfcType.IFCMATERIALLAYER or IfcType.IFCMATERIALPROFILE or IfcType.IFCMATERIALCONSTITUENT
+                or IfcType.IfcMaterial or IfcType.IfcMaterialLayer or IfcType.IfcMaterialProfile or IfcType.IfcMaterialConstituent;
+        }
     }
 
     [ProtoContract]
@@ -33,5 +44,23 @@ namespace Welletec.Pilot.BimUtils
         /// </summary>
         [ProtoMember(3)]
         public short Unit { get; set; }
+
+        /// <summary>
+        /// Compares properties by name (ordinal).
+        /// </summary>
+        public static IEqualityComparer<ElementProperty> NameComparer { get; } = new NameEqualityComparer();
+
+        private sealed class NameEqualityComparer : IEqualityComparer<ElementProperty>
+        {
+            public bool Equals(ElementProperty x, ElementProperty y)
+            {
+                return string.Equals(x?.Name, y?.Name);
+            }
+
+            public int GetHashCode(ElementProperty obj)
+            {
+                return obj.Name?.GetHashCode() ?? 0;
+            }
+        }
     }
 }

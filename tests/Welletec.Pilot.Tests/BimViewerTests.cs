@@ -369,5 +369,19 @@ namespace Welletec.Pilot.Tests
             Assert.Equal((short)((short)Bim.ParserIfc.IfcParsingContext.BimUnit.Degree << 8),
                 BimViewer.Converters.IfcAttributeFormatter.GetUnitShort(BimViewer.Converters.Unit.Angle));
         }
+
+        [Fact]
+        public void A_property_row_shows_its_value_with_its_units_prefix_and_name_and_a_yes_no_value_as_text()
+        {
+            // A length in millimetres coded as the IFC parser codes it, a yes/no value, a value without unit.
+            var length = new ElementProperty { Name = "Width", Value = 12.5, Unit = BimViewer.Converters.IfcAttributeFormatter.GetUnitShort(UnitPrefix.ENUM_MILLI, BimViewer.Converters.Unit.Meter) };
+            var flag = new ElementProperty { Name = "IsExternal", Value = new DataClasses.DValue { BoolValue = true } };
+            var plain = new ElementProperty { Name = "Mark", Value = "A1" };
+
+            Assert.Equal($"{12.5} {BimViewer.Properties.Resources.SiUnitPrefixMilli}{BimViewer.Properties.Resources.SiUnitMetre}",
+                new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(length, "Pset").PropertyValue);
+            Assert.Equal(BimViewer.Properties.Resources.YesString, new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(flag, "Pset").PropertyValue);
+            Assert.Equal("A1", new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(plain, "Pset").PropertyValue);
+        }
     }
 }

@@ -8,8 +8,8 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using Welletec.Pilot.BimViewer.Tools;
-using Welletec.Pilot.BimViewer.Controls.Markdown;
-using Welletec.Pilot.BimViewer.Controls.Markdown.Welletec.Pilot.VisualElements.Controls.Markdown;
+using Markdown = Welletec.Pilot.VisualElements.Controls.Markdown;
+using Welletec.Pilot.VisualElements.Controls.Markdown;
 using Welletec.Prism.Commands;
 
 namespace Welletec.Pilot.BimViewer.Controls

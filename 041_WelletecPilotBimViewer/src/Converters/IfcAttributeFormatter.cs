@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Bim.ParserIfc.IfcParsingContext;
 using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimViewer.Properties;
 
 namespace Welletec.Pilot.BimViewer.Converters
 {
@@ -27,6 +28,47 @@ namespace Welletec.Pilot.BimViewer.Converters
         public static short GetUnitShort(UnitPrefix prefix, Unit unit)
         {
             return (short)(((short)unit << 8) | (GetPowerOfTen(prefix) & 0xFF));
+        }
+
+        /// <summary>
+        /// A unit code as text: the prefix's SiUnitPrefix resource and the kind's SiUnit resource
+        /// (kilo + metre); no unit (0) gives an empty string.
+        /// </summary>
+        public static string GetUnitString(short value)
+        {
+            var unit = (BimUnit)(value >> 8);
+            if (unit == BimUnit.None)
+                return string.Empty;
+            var powerOfTen = (sbyte)(value & 0xFF);
+            var prefixString = string.Empty;
+            foreach (UnitPrefix prefix in Enum.GetValues(typeof(UnitPrefix)))
+            {
+                if (prefix == UnitPrefix.ENUM_NONE || GetPowerOfTen(prefix) != powerOfTen)
+                    continue;
+                var name = prefix.ToString().Substring("ENUM_".Length);
+                prefixString = Resources.ResourceManager.GetString("SiUnitPrefix" + name[0] + name.Substring(1).ToLowerInvariant());
+            }
+
+            return prefixString + Resources.ResourceManager.GetString("SiUnit" + unit);
+        }
+
+        /// <summary>
+        /// A property's value followed by its unit, if it has one.
+        /// </summary>
+        public static string GetFormattedText(ElementProperty property)
+        {
+            var unit = GetUnitString(property.Unit);
+            var text = property.Value?.ToString();
+            return string.IsNullOrEmpty(unit) ? text : text + " " + unit;
+        }
+
+        /// <summary>
+        /// The format string an editor shows a property's value with: the value and its unit.
+        /// </summary>
+        public static string GetUnitFormatString(ElementProperty property)
+        {
+            var unit = GetUnitString(property.Unit);
+            return string.IsNullOrEmpty(unit) ? "{0}" : "{0} " + unit;
         }
 
         private static sbyte GetPowerOfTen(UnitPrefix prefix)

@@ -32,6 +32,21 @@ namespace Welletec.Pilot.VisualElements.Controls.Markdown
 
         public bool NeedToWrapHyperLinks { get; set; }
 
+        /// <summary>
+        /// Set by the BIM viewer's box (false); nothing here reads it.
+        /// </summary>
+        public bool NeedToWrapMarkDown { get; set; }
+
+        /// <summary>
+        /// The style given to each link made; null leaves the default.
+        /// </summary>
+        public Style LinkStyle { get; set; }
+
+        /// <summary>
+        /// A style the hosting box gives its document, if set.
+        /// </summary>
+        public Style DocumentStyle { get; set; }
+
         public static bool HasMarkdown(string text)
         {
             return !string.IsNullOrEmpty(text) && MarkdownRegex.IsMatch(text);
@@ -180,7 +195,10 @@ namespace Welletec.Pilot.VisualElements.Controls.Markdown
 
                 var url = isNamedLink ? match.Groups["url"].Value : match.Groups["bare"].Value;
                 var caption = isNamedLink ? match.Groups["text"].Value : url;
-                inlines.Add(new Hyperlink(new Run(caption)) { Command = HyperlinkCommand, CommandParameter = url, ToolTip = url });
+                var hyperlink = new Hyperlink(new Run(caption)) { Command = HyperlinkCommand, CommandParameter = url, ToolTip = url };
+                if (LinkStyle != null)
+                    hyperlink.Style = LinkStyle;
+                inlines.Add(hyperlink);
             }
 
             if (position < text.Length)

@@ -2,6 +2,7 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Converters;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.Theme.Tools;
+using ISingleValidationErrorHandler = Welletec.Pilot.VisualElements.Tools.ISingleValidationErrorHandler;
 
 namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 {
