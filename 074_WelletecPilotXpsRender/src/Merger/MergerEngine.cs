@@ -739,7 +739,7 @@ namespace Welletec.Pilot.XpsRender.Merger
         private void ModifyFdocForBookmarks(Uri fdocUri, Package destPackage, List<Bookmark> bookmarks)
         {
             var fdocPart = destPackage.GetPart(fdocUri);
-            using (var stream = IoUtils.CreateMemoryStream(fdocPart.GetStream()))
+            using (var stream = new MemoryStream(ToByteArray(fdocPart.GetStream())))
             using (var reader = XmlReader.Create(stream))
 
             using (var modifiedFdocStream = fdocPart.GetStream(FileMode.Create, FileAccess.Write))
@@ -856,9 +856,9 @@ namespace Welletec.Pilot.XpsRender.Merger
         private string CreateNumerationAndBookmark(PackagePart sourcePart, int composedPageNumber, bool hasNumeration, int destinationPageNumber, bool hasBookmark)
         {
             var tagName = "";
-            using (var stream = IoUtils.CreateMemoryStream(sourcePart.GetStream()))
+            using (var stream = new MemoryStream(ToByteArray(sourcePart.GetStream())))
             using (var reader = XmlReader.Create(stream))
-            using (XmlWriter writer = XmlWriter.Create(sourcePart.GetStream(FileMode.Create, FileAccess.Write)))
+            using (XmlWriter writer = XmlWriter.Create(sourcePart.GetStream(FileMode.Create, FileAccess.Write), new XmlWriterSettings { CloseOutput = true }))
             {
                 var width = 0d;
                 var height = 0d;
@@ -1187,10 +1187,10 @@ namespace Welletec.Pilot.XpsRender.Merger
             }
 
             int writenNumber = 0;
-            using (var stream = IoUtils.CreateMemoryStream(destFdocPart.GetStream()))
+            using (var stream = new MemoryStream(ToByteArray(destFdocPart.GetStream())))
             using (var reader = XmlReader.Create(stream))
             using (XmlWriter writer = XmlWriter.Create(destFdocPart.GetStream(FileMode.Create),
-                       new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true }))
+                       new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true, CloseOutput = true }))
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("FixedDocument", "http://schemas.microsoft.com/xps/2005/06");
@@ -1247,7 +1247,7 @@ namespace Welletec.Pilot.XpsRender.Merger
         {
             using (XmlReader reader = XmlReader.Create(sourceRelationStream))
             using (XmlWriter writer = XmlWriter.Create(destinationRelationStream,
-                new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true }))
+                new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true, CloseOutput = true }))
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Relationships", "http://schemas.openxmlformats.org/package/2006/relationships");
@@ -1275,7 +1275,7 @@ namespace Welletec.Pilot.XpsRender.Merger
             bool flag = false;
             using (XmlReader reader = XmlReader.Create(sourceRelationStream))
             using (XmlWriter writer = XmlWriter.Create(destinationRelationStream,
-                new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true }))
+                new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true, CloseOutput = true }))
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Relationships", "http://schemas.openxmlformats.org/package/2006/relationships");

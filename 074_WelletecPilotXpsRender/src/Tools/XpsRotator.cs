@@ -116,7 +116,10 @@ namespace Welletec.Pilot.XpsRender.Tools
         public static void RotateFixedPage(PackagePart sourcePagePart, Package resultPackage, int angle, Uri newUri)
         {
             // читаем FixedPage часть документа
-            using (var stream = IoUtils.CreateMemoryStream(sourcePagePart.GetStream()))
+            MemoryStream stream;
+            using (var pageStream = sourcePagePart.GetStream())
+                stream = IoUtils.CreateMemoryStream(pageStream);
+            using (stream)
             {
                 var fixedPageXml = XElement.Load(stream);
                 var ns = fixedPageXml.GetDefaultNamespace();
