@@ -169,9 +169,17 @@ namespace Welletec.Pilot.XpsRender.Viewer
 
         public void AddUpdateMask(EUpdateFlag mask) => XpsRenderViewModel.AddUpdateMask(mask);
 
-        public void Show(DocumentContext context, Action<Task> loadingCallback = null) => XpsRenderViewModel.Show(context, loadingCallback);
+        public void Show(DocumentContext context, Action<Task> loadingCallback = null)
+        {
+            _signatureHandler?.SetDocument(context);
+            XpsRenderViewModel.Show(context, loadingCallback);
+        }
 
-        public void Show(DocumentContext context, RenderMode renderMode, Action<Task> loadingCallback = null) => XpsRenderViewModel.Show(context, renderMode, loadingCallback);
+        public void Show(DocumentContext context, RenderMode renderMode, Action<Task> loadingCallback = null)
+        {
+            _signatureHandler?.SetDocument(context);
+            XpsRenderViewModel.Show(context, renderMode, loadingCallback);
+        }
 
         public void ShowPrintPreview(List<FixedPage> visuals, DocumentContext context) => XpsRenderViewModel.ShowPrintPreview(visuals, context);
 
@@ -207,6 +215,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
         public void SetFactories(ISignatureFactory signatureFactory, IAnnotationFactory annotationFactory, IBarcodeLabelsFactory barcodeLabelsFactory, IGraphicLayerFactory graphicLayerFactory, string printTitle)
         {
             AnnotationHandler?.SetFactory(annotationFactory);
+            _signatureHandler?.SetFactory(signatureFactory, SignatureViewModel as ISignaturesLoadedListener);
             XpsRenderViewModel.SetFactories(signatureFactory, annotationFactory, barcodeLabelsFactory, graphicLayerFactory, printTitle);
         }
 
