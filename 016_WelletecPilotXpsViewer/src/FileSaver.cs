@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Annotations;
+using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.XpsRender.Annotations;
+using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.GraphicLayer;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.XpsRender.Tools;
@@ -12,10 +15,12 @@ using Welletec.Pilot.XpsRender.Tools;
 namespace Welletec.Pilot.XpsViewer
 {
     /// <summary>
-    /// Keeps the changes of the open document. Process draws the annotation handler's markups and
-    /// the graphic layer elements changed since into the document's pages (a new original stream
-    /// of the context); rotation is already in the context, and messages and signatures are kept
-    /// for their readers. The changes count as pending until committed or reset.
+    /// Keeps the changes of the open document. Process writes what changed since into the document
+    /// (a new original stream of the context) with 074's writers: the annotations (the annotation
+    /// handler's and the render's, with their markups) and their messages into the document's
+    /// annotation and message parts, from which deleted ones are removed, the graphic layer
+    /// elements into the pages, the signatures into the package; rotation is already in the
+    /// context. The changes count as pending until committed or reset.
     /// </summary>
     public class FileSaver : IFileSaver
     {
@@ -26,6 +31,13 @@ namespace Welletec.Pilot.XpsViewer
         private readonly Dictionary<Guid, DAnnotationMessage> _messages = new Dictionary<Guid, DAnnotationMessage>();
         private readonly HashSet<Guid> _deletedMessages = new HashSet<Guid>();
         private readonly Dictionary<Guid, GraphicLayerElement> _graphicLayerElements = new Dictionary<Guid, GraphicLayerElement>();
+
+        private const string AnnotationsRelationship = "urn:uuid:DBE44560-FCCE-4CD9-B5E7-3253FED110B5";
+        private const string AnnotationsPart = "/DAnnotations.xml";
+        private const string AnnotationsContentType = "application/x-welletec.dannotations+xml";
+        private const string MessagesRelationship = "urn:uuid:46AD7525-2E6C-4172-99CA-D2CC7F387BCD";
+        private const string MessagesPart = "/AnnotationMessages.xml";
+        private const string MessagesContentType = "application/x-welletec.annotationmessages+xml";
 
         // Changes already written into the context by Process but not yet saved to a file.
         private bool _hasProcessedChanges;
@@ -108,18 +120,24 @@ namespace Welletec.Pilot.XpsViewer
             if (context == null)
                 return;
 
-            var markups = _annotationHandler != null && _annotations.Count > 0
-                ? _annotationHandler.GetAnnotations().Where(a => _annotations.ContainsKey(a.Id)).SelectMany(a => a.Markups).ToList()
-                : new List<AnnotationContainer>();
-            markups.AddRange(_containers.Values.SelectMany(a => a.Markups));
-            if (markups.Count > 0 || _graphicLayerElements.Count > 0)
+            var annotations = _annotationHandler != null && _annotations.Count > 0
+                ? _annotationHandler.GetAnnotations().Where(a => _annotations.ContainsKey(a.Id)).ToList()
+                : new List<AnnotationContainerWithAttributes>();
+            annotations.AddRange(_containers.Values);
+            if (annotations.Count > 0 || _deletedAnnotations.Count > 0 || _messages.Count > 0 || _deletedMessages.Count > 0 ||
+                _graphicLayerElements.Count > 0 || DigitalSignatures.Count > 0)
             {
-                var source = context.GetStream(DocumentUsageArea.Original);
-                var result = XpsTools.InjectAnnotations(source, markups);
+                Stream result = IoUtils.CreateMemoryStream(context.GetStream(DocumentUsageArea.Original));
+                using (var package = Package.Open(result, FileMode.Open, FileAccess.ReadWrite))
+                {
+                    WriteAnnotations(package, annotations);
+                    WriteMessages(package);
+                }
                 if (_graphicLayerElements.Count > 0)
                 {
                     result = result.InjectGraphicLayerElements(_graphicLayerElements.Values.ToList(), null);
                 }
+                XpsSignatureHelper.MergeDigitalSignatures(DigitalSignatures, result);
 
                 var target = context.ModifyStream(DocumentUsageArea.Original);
                 target.SetLength(0);
@@ -128,14 +146,63 @@ namespace Welletec.Pilot.XpsViewer
                 target.Register();
                 _hasProcessedChanges = true;
             }
-            // Written once: a later Process draws only what changed since.
+            // Written once: a later Process writes only what changed since.
             _annotations.Clear();
             _containers.Clear();
             _deletedAnnotations.Clear();
+            _messages.Clear();
+            _deletedMessages.Clear();
             _graphicLayerElements.Clear();
+            DigitalSignatures.Clear();
 
             if (commit)
                 Reset();
+        }
+
+        /// <summary>
+        /// The document's annotation part (the one the client's export writes and its import
+        /// reads): the annotations deleted or saved anew leave it, the saved ones are written with
+        /// their markups; a part left empty is removed.
+        /// </summary>
+        private void WriteAnnotations(Package package, List<AnnotationContainerWithAttributes> annotations)
+        {
+            if (annotations.Count == 0 && _deletedAnnotations.Count == 0)
+                return;
+            DAnnotations stored;
+            using (var stream = package.GetStreamInPackage(AnnotationsRelationship, AnnotationsPart, AnnotationsContentType, false))
+                stored = stream == null ? new DAnnotations() : DAnnotations.Deserialize(stream);
+            stored.Annotations.RemoveAll(a => _deletedAnnotations.Contains(a.AnnotationId) || annotations.Any(x => x.Id == a.AnnotationId));
+            stored.Annotations.AddRange(annotations.Select(a => new DAnnotation
+            {
+                AnnotationId = a.Id,
+                Annotation = AnnotationSerializers.SerializeToString(a.Markups),
+                Author = a.Author,
+                CreationDate = a.CreatedDate.ToString("o")
+            }));
+            if (stored.Annotations.Count > 0)
+                stored.Serialize(package.GetStreamInPackage(AnnotationsRelationship, AnnotationsPart, AnnotationsContentType, true));
+            else
+                package.DeletePartAndRelationship(AnnotationsPart, AnnotationsRelationship);
+        }
+
+        /// <summary>
+        /// The document's messages part (the one XpsTools.ReadAnnotationMessages reads): the
+        /// messages deleted or saved anew and those of deleted annotations leave it, the saved ones
+        /// are written; a part left empty is removed.
+        /// </summary>
+        private void WriteMessages(Package package)
+        {
+            if (_messages.Count == 0 && _deletedMessages.Count == 0 && _deletedAnnotations.Count == 0)
+                return;
+            AnnotationMessages stored;
+            using (var stream = package.GetStreamInPackage(MessagesRelationship, MessagesPart, MessagesContentType, false))
+                stored = stream == null ? new AnnotationMessages() : AnnotationMessages.Deserialize(stream);
+            stored.Messages.RemoveAll(m => _deletedMessages.Contains(m.Id) || _messages.ContainsKey(m.Id) || _deletedAnnotations.Contains(m.AnnotationId));
+            stored.Messages.AddRange(_messages.Values);
+            if (stored.Messages.Count > 0)
+                stored.Serialize(package.GetStreamInPackage(MessagesRelationship, MessagesPart, MessagesContentType, true));
+            else
+                package.DeletePartAndRelationship(MessagesPart, MessagesRelationship);
         }
 
         public void Reset()
