@@ -11,9 +11,9 @@ using Welletec.Pilot.XpsRender.Viewer;
 namespace Welletec.Pilot.XpsViewer.Annotations
 {
     /// <summary>
-    /// The viewer's annotations: changes go to the file saver, which draws them into the document
-    /// when it is saved. A saved document holds them as page content, so there is nothing to read
-    /// back (no builder, no filters). The manager is 074's AnnotationManager; AnnotationHandler asks
+    /// The viewer's annotations: changes go to the file saver, which writes them into the
+    /// document's annotation part when it is saved. The viewer reads none back (no builder, no
+    /// filters). The manager is 074's AnnotationManager; AnnotationHandler asks
     /// for it only once a builder is given.
     /// </summary>
     internal class ViewerAnnotationFactory : IAnnotationFactory
