@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.Server.Api.Contracts;
 
 namespace Welletec.Pilot.MyAdmin

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.MyAdmin.Connection;
 
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 using Welletec.Pilot.Server.Api.Contracts;
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.MyAdmin.Properties;
 using Welletec.Pilot.VisualElements.Controls.Windows;

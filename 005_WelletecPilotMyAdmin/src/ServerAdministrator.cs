@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.Server.Api.Contracts;
 
 namespace Welletec.Pilot.MyAdmin

@@ -8,6 +8,5 @@ namespace Welletec.Pilot.SDK
         string Title { get; }
         FrameworkElement Editor { get; }
         void SetValueProvider(ISettingValueProvider settingValueProvider);
-        void Validate(string settingsItemValue);
     }
 }

@@ -21,6 +21,7 @@ using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Practices.Prism.Commands;
 using Xceed.Wpf.AvalonDock.Controls;
 using Application = System.Windows.Application;
+using RectS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.RectS;
 
 namespace Welletec.Pilot.Pilot
 {

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.ClientCore
 {
@@ -8,12 +10,12 @@ namespace Welletec.Pilot.ClientCore
     /// </summary>
     public class TaskMessagesTypeFilter : TypeFilterBase
     {
-        protected override IEnumerable<string> TypeNames { get; } = new HashSet<string>
+        public override IEnumerable<string> TypeNames { get; } = new HashSet<string>
         {
             "Chat_message_type",
         };
 
-        public TaskMessagesTypeFilter(IContext context) : base(context)
+        public TaskMessagesTypeFilter(IContext context, IContextThreadDispatcher dispatcher) : base(context, dispatcher)
         {
         }
     }

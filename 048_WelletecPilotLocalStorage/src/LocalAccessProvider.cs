@@ -7,7 +7,7 @@ using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage
 {
-    class LocalAccessProvider : ContextAwareAccessProvider
+    class LocalAccessProvider : ContextAwareInheritableAccessStorage
     {
         private readonly IDataProvider _provider;
         private readonly IDataProviderListener _listener;

@@ -10,6 +10,7 @@ using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.ConfigurationController;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.ActionsLogger;
 using Welletec.Pilot.Server.Api.Contracts;

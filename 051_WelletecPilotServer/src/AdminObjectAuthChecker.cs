@@ -1,5 +1,6 @@
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.Server.Api.Contracts;
 
 namespace Welletec.Pilot.Server;

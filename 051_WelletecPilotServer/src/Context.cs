@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Server
     /// <summary>
     /// Subscribes to object updates for its whole lifetime; nothing here unsubscribes.
     /// </summary>
-    class ServerAccessProviderWithNotifier : ContextAwareAccessProvider
+    class ServerAccessProviderWithNotifier : ContextAwareInheritableAccessStorage
     {
         public ServerAccessProviderWithNotifier(IServerStoragePool serverStoragePool, IInheritableAccessDataStorage dataStorage)
             : base(dataStorage)

@@ -74,7 +74,7 @@ namespace Welletec.Pilot.Server
                 var inheritableAccessDataStorage = new ServerInheritableAccessDataStorage(cachingLayer);
                 var fileArchive = faConfig.GetFileArchive(databaseName, serverStoragePool, redis);
                 disposeList.Add(fileArchive);
-                var accessProvider = new Welletec.Pilot.Core.ContextAwareAccessProvider(inheritableAccessDataStorage);
+                var accessProvider = new Welletec.Pilot.Core.ContextAwareInheritableAccessStorage(inheritableAccessDataStorage);
                 var objModifier = new ObjectSecurity(accessProvider);
 
                 var db = new Database(serverStoragePool, fileArchive, objModifier, domainInfoProvider, extendedLoggerFactory, indexUpdater, cachingLayer, notificationClasses,

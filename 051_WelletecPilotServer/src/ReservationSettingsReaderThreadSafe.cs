@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 namespace Welletec.Pilot.Server
 {

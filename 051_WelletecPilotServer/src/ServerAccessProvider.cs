@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Server
     /// Recomputes inherited access whenever the storage pool reports an object update, and writes
     /// the result through the same writer as the change.
     /// </summary>
-    internal class ServerAccessProvider : ContextAwareAccessProvider
+    internal class ServerAccessProvider : ContextAwareInheritableAccessStorage
     {
         public ServerAccessProvider(IServerStoragePool serverStoragePool, IInheritableAccessDataStorage dataStorage)
             : base(dataStorage)

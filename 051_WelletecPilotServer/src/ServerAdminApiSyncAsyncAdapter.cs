@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.LicenseCore;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Server.Api;

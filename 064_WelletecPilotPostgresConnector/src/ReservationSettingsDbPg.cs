@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 using log4net;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.Server.Core;
 
 namespace Welletec.Pilot.PostgresConnector

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Core
 {
-    public class ContextAwareInheritableAccessStorage : IInheritableAccessStorage
+    public class ContextAwareInheritableAccessStorage : IInheritableAccessStorage, Welletec.Pilot.DataModifier.IAccessProvider
     {
         private readonly IInheritableAccessDataStorage _storage;
         private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
@@ -59,6 +60,78 @@ namespace Welletec.Pilot.Core
             finally
             {
                 _lock.ExitReadLock();
+            }
+        }
+
+        /// <summary>
+        /// LoadAccess's rule, with an ancestor changed in the changeset being checked giving the
+        /// inheritable records of its new version.
+        /// </summary>
+        public async Task<IReadOnlyCollection<AccessRecord>> LoadAccessAsync(INObject obj,
+            IReadOnlyDictionary<Guid, INChange> changesById, bool ignoreSecretInfo = false)
+        {
+            List<AccessRecord> result = null;
+            var secretParentId = obj.SecretInfo.SecretParentId;
+            var checkSecretId = obj.Id == secretParentId;
+            for (var i = obj.Context.Count - 1; i >= 0; i--)
+            {
+                var key = obj.Context[i];
+                var access = changesById != null && changesById.TryGetValue(key, out var change) && change?.New != null
+                    ? change.New.Access.Where(x => x.Access.IsInheritable).ToList()
+                    : await _storage.LoadAsync(key);
+                if (access != null)
+                {
+                    if (result == null)
+                        result = new List<AccessRecord>();
+
+                    var subAccess =
+                        (checkSecretId && !ignoreSecretInfo ? access.Where(x => x.Access.Inheritance == AccessInheritance.InheritWholeSubtree) : access)
+                        .Where(x => x.Access.IsInheritable);
+                    result.AddRange(subAccess);
+                }
+
+                if (key == secretParentId)
+                    checkSecretId = true;
+            }
+
+            if (result == null)
+                return obj.Access;
+
+            result.AddRange(obj.Access);
+            return result;
+        }
+
+        /// <summary>
+        /// The same, for an object whose old records the caller holds.
+        /// </summary>
+        protected bool CalcInheritableAccessUpdated(Guid objectId, IReadOnlyList<AccessRecord> oldInheritableRecords,
+            IEnumerable<AccessRecord> access, out List<AccessRecord> newInheritableRecords)
+        {
+            try
+            {
+                _lock.EnterWriteLock();
+                newInheritableRecords = access.Where(x => x.Access.IsInheritable).ToList();
+                if (oldInheritableRecords == null)
+                {
+                    if (!newInheritableRecords.Any())
+                        return false;
+
+                    _storage.SetValue(objectId, newInheritableRecords);
+                    return true;
+                }
+
+                if (!newInheritableRecords.Any())
+                {
+                    _storage.Remove(objectId);
+                    return true;
+                }
+
+                _storage.SetValue(objectId, newInheritableRecords);
+                return !newInheritableRecords.SequenceEqual(oldInheritableRecords);
+            }
+            finally
+            {
+                _lock.ExitWriteLock();
             }
         }
 

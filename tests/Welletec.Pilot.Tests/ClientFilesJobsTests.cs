@@ -3,7 +3,6 @@ using Welletec.Pilot.Client.Xps.SdkObjects;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses.Markups;
 using Xunit;
-using SdkMarkupSubtype = Welletec.Pilot.SDK.DocumentAnnotations.MarkupSubtype;
 
 namespace Welletec.Pilot.Tests
 {
@@ -38,9 +37,9 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal(new[] { 1, 2, 3 }, new[] { markups[0].Id, markups[1].Id, markups[2].Id });
             Assert.Equal(new long[] { 3, 7, 7 }, new[] { markups[0].Version, markups[1].Version, markups[2].Version });
-            Assert.Equal(SdkMarkupSubtype.Ink, markups[0].Subtype);
+            Assert.Equal(MarkupSubtype.Ink, markups[0].Subtype);
             Assert.Equal(new[] { 1f, 2f, 3f, 4f }, markups[0].Points);
-            Assert.Equal(SdkMarkupSubtype.FreeText, markups[1].Subtype);
+            Assert.Equal(MarkupSubtype.FreeText, markups[1].Subtype);
             Assert.Equal("Check", markups[1].TextContent);
             Assert.Equal(-1, markups[1].ColorRgb);
             Assert.Null(markups[2].Points);

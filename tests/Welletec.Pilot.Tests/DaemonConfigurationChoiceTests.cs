@@ -9,6 +9,7 @@ using Npgsql;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Daemon;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.PostgresConnector;
 using Welletec.Pilot.Server;
 using Welletec.Pilot.Server.Config;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using StackExchange.Redis;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using Welletec.Pilot.RedisConnector;
 using Welletec.Pilot.Server.Config;
 using Welletec.Pilot.Server.Core;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.Common;
+using RectS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.RectS;
 
 
 // ReSharper disable once CheckNamespace

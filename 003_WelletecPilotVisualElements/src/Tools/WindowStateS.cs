@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using RectS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.RectS;
 
 
 // ReSharper disable once CheckNamespace

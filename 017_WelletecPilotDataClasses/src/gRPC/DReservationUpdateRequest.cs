@@ -1,4 +1,5 @@
 using ProtoBuf;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 namespace Welletec.Pilot.DataClasses.gRPC
 {

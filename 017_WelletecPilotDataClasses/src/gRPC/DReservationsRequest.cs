@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ProtoBuf;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 namespace Welletec.Pilot.DataClasses.gRPC
 {

@@ -1,4 +1,5 @@
 using System;
+using MarkupSubtype = Welletec.Pilot.DataClasses.Markups.MarkupSubtype;
 
 namespace Welletec.Pilot.SDK.DocumentAnnotations
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 namespace Welletec.Pilot.Server.Core
 {

@@ -1,5 +1,6 @@
 using System;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 using System.Collections.Generic;
 using Welletec.Pilot.Common.Extensions;
 using Welletec.Pilot.RedisConnector;

@@ -4,6 +4,7 @@ using System.Linq;
 using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.Server.Core.Config;
 using Welletec.Pilot.DataClasses;
+using DReservation = Welletec.Pilot.PostgresConnector.UpdateScripts.Config.DReservation;
 
 namespace Welletec.Pilot.Server.License
 {

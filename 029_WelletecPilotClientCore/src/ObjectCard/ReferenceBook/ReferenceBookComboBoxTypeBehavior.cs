@@ -60,10 +60,10 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook
                 .Where(t => !t.Value.IsService && !t.Value.IsDeleted);
 
             // The template-type attribute lists ECM document types; every other attribute lists
-            // only types whose kind is TypeKind.Null.
+            // only user types (the kind 0, named Null in the caller's data model).
             var types = viewModel.Attribute.Name == "Document_template_type_id_0D8595C0-45CF-4C98-8AB2-EE5C9276DE3E"
                 ? filteredTypes.Where(t => t.Value.IsEcmDocument())
-                : filteredTypes.Where(t => t.Value.Kind == TypeKind.Null);
+                : filteredTypes.Where(t => t.Value.Kind == TypeKind.User);
 
             items.AddRange(types.Select(t => new ReferenceBookTypeItem(t.Value)));
             return items;

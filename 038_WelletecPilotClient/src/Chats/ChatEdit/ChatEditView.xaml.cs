@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
+using RectS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.RectS;
 
 namespace Welletec.Pilot.Client.Chats.ChatEdit
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.SDK.DocumentAnnotations;
-using MarkupSubtype = Welletec.Pilot.SDK.DocumentAnnotations.MarkupSubtype;
 using GeometryKind = Welletec.Pilot.SDK.DocumentAnnotations.GeometryKind;
 using MarkupTextDecorationKind = Welletec.Pilot.SDK.DocumentAnnotations.MarkupTextDecorationKind;
 using MarkupLineStyle = Welletec.Pilot.SDK.DocumentAnnotations.MarkupLineStyle;
