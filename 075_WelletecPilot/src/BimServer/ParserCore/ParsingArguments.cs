@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Welletec.Pilot.BimServer.ParserCore
 {
@@ -60,9 +61,13 @@ namespace Welletec.Pilot.BimServer.ParserCore
             return this;
         }
 
+        /// <summary>
+        /// The folder is made here: the search indexer writes into it and needs it to exist.
+        /// </summary>
         public ParsingArguments WithIndexDirectory(string indexDirectory)
         {
             IndexDirectory = indexDirectory;
+            Directory.CreateDirectory(indexDirectory);
             return this;
         }
     }

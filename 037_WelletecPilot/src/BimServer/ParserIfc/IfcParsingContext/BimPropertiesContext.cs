@@ -209,11 +209,11 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                     break;
 
                 case IExpressBooleanType boolType:
-                    propertyValue.Value = boolType.Value;
+                    propertyValue.BoolValue = boolType.Value;
                     break;
 
                 case IExpressLogicalType logType:
-                    propertyValue.Value = logType.Value;
+                    propertyValue.BoolValue = logType.Value;
                     break;
 
                 case IExpressIntegerType intType:
