@@ -211,12 +211,12 @@ internal class ServerStorage : IConnectionListener, IDisposable
     }
 
     /// <summary>
-    /// Settings can only be changed after the first connect has created the reader; before that the
-    /// call does nothing.
+    /// The service settings are a local file: before the first connect the reader is made here, so
+    /// a count set while offline is kept and read by the next connect.
     /// </summary>
     public void SetThreadsCount(int count)
     {
-        if(_settingsReader == null) return;
+        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
         var serviceSettings = _settingsReader.ReadServiceSettings();
         serviceSettings.ThreadsCount = count;
         // A count of 0 stores Auto, for example 0 gives Auto and 4
@@ -227,7 +227,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
     public int GetThreadsCount()
     {
-        // -1 means the settings are not available yet because no connection has been made.
+        // -1 means the settings are not available yet: no connection has been made and no count set.
         if (_settingsReader == null) return -1;
         return _settingsReader.ReadServiceSettings().ThreadsCount;
     }
@@ -240,7 +240,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
     public void SetCollisionDetectorThreadsCount(int count)
     {
-        if (_settingsReader == null) return;
+        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
         var serviceSettings = _settingsReader.ReadServiceSettings();
         serviceSettings.CollisionDetectorThreadsCount = count;
         serviceSettings.CollisionDetectorThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
@@ -249,7 +249,7 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
     public void SetRabbitMqConnection(string hostname, int port, string username, string password)
     {
-        if(_settingsReader == null) return;
+        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
         var serviceSettings = _settingsReader.ReadServiceSettings();
         serviceSettings.RabbitMqConnectionParams = new BimRabbitMqConfig(hostname,port,username, password);
         _settingsReader.SaveServiceSettings(serviceSettings);

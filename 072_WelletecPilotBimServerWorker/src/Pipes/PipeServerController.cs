@@ -157,16 +157,19 @@ namespace Welletec.Pilot.BimServer.Worker.Pipes
             }
         }
 
+        private const string ThreadsCountUnknown = "Threads count is not set: Pilot-BIM-Server has not connected to Pilot-Server yet.";
+
         private void RunSetThreadCountCommand(PipeCommand command)
         {
-            // Without arguments this only reports the count. A reply of -1 sends nothing; 0 means
-            // automatic and is shown as the processor count, e.g. "Threads count = 8" on an 8-core
-            // machine.
+            // Without arguments this only reports the count. -1 (no settings yet) is answered as
+            // unknown; 0 means automatic and is shown as the processor count, e.g. "Threads count = 8"
+            // on an 8-core machine.
             if (command.Args.Count < 1)
             {
                 var count = _bimServer.GetThreadsCount();
                 if (count == -1)
                 {
+                    SendToAdminClient(ThreadsCountUnknown);
                     return;
                 }
 
@@ -209,6 +212,7 @@ namespace Welletec.Pilot.BimServer.Worker.Pipes
                 var count = _bimServer.GetCollisionDetectorThreadsCount();
                 if (count == -1)
                 {
+                    SendToAdminClient(ThreadsCountUnknown);
                     return;
                 }
 
