@@ -21,6 +21,9 @@ namespace Welletec.Pilot.BimServer.Worker.Pipe
         public const string COLLISION_DETECTOR_THREADS_COUNT_COMMAND = "--cthreads";
         public const string SHORT_COLLISION_DETECTOR_THREADS_COUNT_COMMAND = "-ct";
 
+        public const string CONNECT_RABBIT_MQ_COMMAND = "--rabbitmq";
+        public const string SHORT_CONNECT_RABBIT_MQ_COMMAND = "-rmq";
+
         public const string SOLID_CHECK_COMMAND = "--solidcheck";
         public const string SHORT_SOLID_CHECK_COMMAND = "-z";
 
