@@ -211,23 +211,23 @@ internal class ServerStorage : IConnectionListener, IDisposable
     }
 
     /// <summary>
-    /// The service settings are a local file: before the first connect the reader is made here, so
-    /// a count set while offline is kept and read by the next connect.
+    /// The service settings are a local file (the one the settings reader reads), so a count set
+    /// before the first connect is kept and read by the next connect.
     /// </summary>
     public void SetThreadsCount(int count)
     {
-        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.ThreadsCount = count;
         // A count of 0 stores Auto, for example 0 gives Auto and 4
         // gives Custom with 4 threads.
         serviceSettings.ThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     public int GetThreadsCount()
     {
-        // -1 means the settings are not available yet: no connection has been made and no count set.
+        // -1 means the settings are not available yet because no connection has been made.
         if (_settingsReader == null) return -1;
         return _settingsReader.ReadServiceSettings().ThreadsCount;
     }
@@ -240,19 +240,19 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
     public void SetCollisionDetectorThreadsCount(int count)
     {
-        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.CollisionDetectorThreadsCount = count;
         serviceSettings.CollisionDetectorThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     public void SetRabbitMqConnection(string hostname, int port, string username, string password)
     {
-        _settingsReader ??= new SettingsReader(_dataSource, new ServiceSettingsProvider(new SettingsFilenameProvider()));
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.RabbitMqConnectionParams = new BimRabbitMqConfig(hostname,port,username, password);
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     /// <summary>

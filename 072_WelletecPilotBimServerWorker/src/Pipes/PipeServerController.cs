@@ -157,12 +157,12 @@ namespace Welletec.Pilot.BimServer.Worker.Pipes
             }
         }
 
-        private const string ThreadsCountUnknown = "Threads count is not set: Pilot-BIM-Server has not connected to Pilot-Server yet.";
+        private const string ThreadsCountUnknown = "Threads count is read once Pilot-BIM-Server has connected to Pilot-Server.";
 
         private void RunSetThreadCountCommand(PipeCommand command)
         {
-            // Without arguments this only reports the count. -1 (no settings yet) is answered as
-            // unknown; 0 means automatic and is shown as the processor count, e.g. "Threads count = 8"
+            // Without arguments this only reports the count. -1 (no connection yet) is answered as
+            // such; 0 means automatic and is shown as the processor count, e.g. "Threads count = 8"
             // on an 8-core machine.
             if (command.Args.Count < 1)
             {
