@@ -498,6 +498,10 @@ namespace Welletec.Pilot.Tests
     using Welletec.Pilot.Bim.ParserIfc.IfcStyling;
     using Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext;
     using Welletec.Pilot.BimConverters.Core.ServerOperations;
+    using Welletec.Pilot.Bim.Search.SDK.Builders;
+    using Welletec.Pilot.Bim.Search.SDK.ModelProperties;
+    using Welletec.Pilot.Bim.Search.SDK.Serialization;
+    using Welletec.Pilot.Bim.Search.SDK.Services;
     using System.IO;
 
     /// <summary>
@@ -566,10 +570,55 @@ namespace Welletec.Pilot.Tests
                 var attributes = reader.GetIfcNodeAttributes(wall.Guid, wall.Revision);
                 var pset = attributes.Single(s => s.Name == "Pset_WallCommon");
                 Assert.Equal("F90", pset.Properties.Single(p => p.Name == "FireRating").Value.Value);
-                Assert.Equal(1L, pset.Properties.Single(p => p.Name == "IsExternal").Value.Value);
+                Assert.Equal(true, pset.Properties.Single(p => p.Name == "IsExternal").Value.Value);
                 // the context indexed the elements for search in the folder the file processor names
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "index"), "*.indexbm2"));
                 Assert.Contains(steps, s => s.Stage == ServerOperationStatus.MeshCreate && s.Progress == 100);
+            }
+        }
+
+        /// <summary>
+        /// The wall's IFC boolean IsExternal is indexed as a Boolean, so a Boolean condition of a
+        /// search set (as the viewer and the IDS checks build them) finds the wall.
+        /// </summary>
+        [Fact]
+        public void ABooleanPropertyOfTheIndexIsFoundByABooleanCondition()
+        {
+            var (nodes, reader, _, folder) = Parse(House);
+            reader.Dispose();
+            var index = Directory.GetFiles(Path.Combine(folder, "index"), "*.indexbm2").Single();
+            var modelPartId = Guid.Parse(Path.GetFileNameWithoutExtension(index));
+            var searchSet = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.And)
+                .AddExpressions(ModelSearchExpressionsBuilder.CreateBuilder().AddExpression(
+                    ModelProperty.WithName("IsExternal", "Pset_WallCommon", PropertyDataType.Boolean).EqualTo(true)))
+                .Build();
+
+            using var search = SearchIndexReaderService.GetSearchIndexService(new Dictionary<Guid, string> { { modelPartId, index } });
+            var found = search.Search(searchSet, 100).Select(r => r.GlobalIdReadable).ToList();
+
+            Assert.Equal(new[] { IfcGuid.FromIfcGuid("2XQ$n5SLP5MBLyL442paFx") }, found);
+        }
+
+        /// <summary>
+        /// The model checker and the collision detector read an element's type back from the index
+        /// by its entity name: the wall is an IfcWall, not the default proxy.
+        /// </summary>
+        [Fact]
+        public void AnElementsTypeIsReadBackFromTheIndex()
+        {
+            var (_, reader, _, folder) = Parse(House);
+            reader.Dispose();
+            var index = Directory.GetFiles(Path.Combine(folder, "index"), "*.indexbm2").Single();
+
+            var reader2 = new Welletec.Pilot.BimServer.Process.ModelSearchService.ModelPartNodeInfoReader(index);
+            try
+            {
+                var wall = reader2.GetNodeInfo()[IfcGuid.FromIfcGuid("2XQ$n5SLP5MBLyL442paFx")];
+                Assert.Equal((int)IfcType.IfcWall, wall.IfcType);
+            }
+            finally
+            {
+                reader2.Dispose();
             }
         }
 
@@ -620,6 +669,147 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(1, context.GetScaleFactor(), 6);
             Assert.Equal(0xCC3333FFu, context.GetIfcColor(54, wall));
             Assert.Equal(BimIfcColors.GetStandardColor("IFCSITE").ToUint(), context.GetIfcColor(0, context.GetProductById(20)));
+        }
+    }
+}
+
+namespace Welletec.Pilot.Tests
+{
+    using System.IO;
+    using System.Reflection;
+    using System.Threading.Tasks;
+    using Welletec.Pilot.BimConverters.Core.ServerOperations;
+    using Welletec.Pilot.BimServer.ParserCore.Data;
+    using Welletec.Pilot.BimServer.Process;
+    using Welletec.Pilot.BimServer.Process.BimServerManager;
+    using Welletec.Pilot.BimServer.Process.CollisionDetector;
+    using Welletec.Pilot.BimServer.Process.Data;
+    using Welletec.Pilot.BimUtils.SettingsData;
+    using Welletec.Pilot.DataClasses;
+
+    /// <summary>
+    /// The collision detector (080) as the worker runs it: its stages go through 012's detection
+    /// context to 012's CollisionDetector, which sets them on the operation (the worker's journal
+    /// file) and on the collision journal. The journal's object in Pilot and the model parts'
+    /// solid storages are the outside data here.
+    /// </summary>
+    public class BimCollisionDetectionTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cd-" + Guid.NewGuid().ToString("N"))).FullName;
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        private sealed class NoCallback : IBimOperationsCallback
+        {
+            public void OnServerOperationsChanged() { }
+        }
+
+        /// <summary>The collision journal in Pilot: records what the detector writes to it.</summary>
+        private sealed class Journal : ICollisionModifier
+        {
+            public readonly List<ServerOperationStatus> States = new List<ServerOperationStatus>();
+            public readonly List<(int total, int processed)> Progress = new List<(int, int)>();
+            public string Error;
+            public bool UpdateState(Guid journalId, ServerOperationStatus state) { States.Add(state); return true; }
+            public bool UpdateProgress(Guid journalId, int total, int processed, int issuesFound) { Progress.Add((total, processed)); return true; }
+            public void SetError(Guid journalId, string errorText) => Error = errorText;
+            public Task ApplyAsync() => Task.CompletedTask;
+            public void UpdateResults(Guid journalId, ICollisionResults result, bool createSnapshot) => throw new NotSupportedException();
+            public bool SetOperationId(Guid journalId, Guid operationId) => throw new NotSupportedException();
+            public bool SetTotalIssuesCount(Guid journalId, int issuesCount) => throw new NotSupportedException();
+            public bool SetUpdated(Guid journalId, DateTime updated) => throw new NotSupportedException();
+            public ICollisionResults GetResults(Guid journalId, out bool needToCreateSnapshot) => throw new NotSupportedException();
+        }
+
+        /// <summary>The worker's data source: only the collision journal's modifier is used.</summary>
+        public class DataSourceProxy : DispatchProxy
+        {
+            internal ICollisionModifier Journal;
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IDataSource.GetCollisionResultsModifier) ? Journal : throw new NotSupportedException(targetMethod.Name);
+        }
+
+        /// <summary>A model part's solid storage: the elements' boxes, no readable geometry.</summary>
+        public class SolidStorageProxy : DispatchProxy
+        {
+            internal List<SolidStorageItem> Nodes;
+            private Guid _modelPartId;
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+            {
+                nameof(IBimSolidStorage.GetModelPartId) => _modelPartId,
+                "get_IsBroken" => false,
+                "get_DatabaseFileName" => string.Empty,
+                nameof(IBimSolidStorage.GetSolidNodes) => Nodes,
+                nameof(IBimSolidStorage.GetPrecision) => 1E-6,
+                nameof(IBimSolidStorage.GetModelPartPlacement) => ModelPartPlacement.EmptyModelPartPlacement(),
+                nameof(IBimSolidStorage.SetModelPartId) => _modelPartId = (Guid)args[0],
+                _ => throw new NotSupportedException(targetMethod.Name)
+            };
+        }
+
+        private sealed class Storages : IBimSolidStorageFactory
+        {
+            public IBimSolidStorage Storage;
+            public IBimSolidStorage GetBimSolidStorage(Guid modelPartId) => Storage;
+            public IBimSolidStorage NewBimSolidStorage() => throw new NotSupportedException();
+            public IBimSolidStorage NewBimSolidStorage(Guid modelPartId) => throw new NotSupportedException();
+        }
+
+        private sealed class Sides : IBimCollisionDetectorSearchHelper
+        {
+            public HashSet<IfcNodeId> Left, Right;
+            private int _calls;
+            public HashSet<IfcNodeId> GetSearchResult(List<INObject> sources, bool includeDescendants) => _calls++ == 0 ? Left : Right;
+        }
+
+        private static byte[] Box(double x)
+        {
+            using var ms = new MemoryStream();
+            using var bw = new BinaryWriter(ms);
+            foreach (var v in new[] { x, 0, 0, 1, 1, 1 })
+                bw.Write(v);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void The_box_phase_finds_the_overlapping_pair_and_the_stages_do_not_cancel_the_run()
+        {
+            var modelPart = Guid.NewGuid();
+            var (wall, beam, far) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            SolidStorageItem Node(Guid id, double x) => new SolidStorageItem
+            {
+                NodeId = id, TessellationId = Guid.NewGuid(), NodeType = (int)IfcType.IfcWall, Bounds = Box(x),
+                Transformation = XbimMatrix3D.Identity.ToArray(true)
+            };
+            var storage = DispatchProxy.Create<IBimSolidStorage, SolidStorageProxy>();
+            ((SolidStorageProxy)(object)storage).Nodes = new List<SolidStorageItem> { Node(wall, 0), Node(beam, 0.5), Node(far, 10) };
+            var journal = new Journal();
+            var dataSource = DispatchProxy.Create<IDataSource, DataSourceProxy>();
+            ((DataSourceProxy)(object)dataSource).Journal = journal;
+
+            using var operations = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), null, null);
+            var manager = new ServerOperationsManager(operations, new NoCallback());
+            var operation = manager.CreateOperation(Guid.NewGuid(), 1, "journal", Guid.NewGuid(), ProcessType.CollisionsDetection);
+            var stateUpdate = new CollisionDetector(dataSource, manager, null, null, null, null);
+            var journalId = Guid.NewGuid();
+            var context = new CollisionDetectionContext(journalId, stateUpdate, manager, operation, new ServiceSettings().ToDefault());
+            var sides = new Sides
+            {
+                Left = new HashSet<IfcNodeId> { new IfcNodeId(wall, modelPart) },
+                Right = new HashSet<IfcNodeId> { new IfcNodeId(beam, modelPart), new IfcNodeId(far, modelPart) }
+            };
+
+            using var detector = new BimCollisionDetector(new CollisionDetectorParams(), new Storages { Storage = storage }, sides);
+            var parts = detector.DetectCollision(new BimCollissionDetectorArguments().WithContext(context).WithDispose(false));
+
+            Assert.Equal(new[] { modelPart }, parts);
+            Assert.Equal(new[] { ServerOperationStatus.BuildingSolids, ServerOperationStatus.BuildingTree, ServerOperationStatus.BuildingTree, ServerOperationStatus.Detection }, journal.States);
+            // one candidate pair (wall and beam; the far element's box meets neither), checked
+            Assert.Equal((1, 0), journal.Progress[^2]);
+            Assert.Equal((1, 1), journal.Progress[^1]);
+            Assert.Null(journal.Error);
+            Assert.Equal(ServerOperationStatus.Detection, manager.GetOperation(operation.GetOperationId()).Status);
+            Assert.False(manager.IsOperationCancellationRequested(operation.GetOperationId()));
         }
     }
 }
