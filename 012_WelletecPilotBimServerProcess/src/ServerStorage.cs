@@ -211,18 +211,18 @@ internal class ServerStorage : IConnectionListener, IDisposable
     }
 
     /// <summary>
-    /// Settings can only be changed after the first connect has created the reader; before that the
-    /// call does nothing.
+    /// The service settings are a local file (the one the settings reader reads), so a count set
+    /// before the first connect is kept and read by the next connect.
     /// </summary>
     public void SetThreadsCount(int count)
     {
-        if(_settingsReader == null) return;
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.ThreadsCount = count;
         // A count of 0 stores Auto, for example 0 gives Auto and 4
         // gives Custom with 4 threads.
         serviceSettings.ThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     public int GetThreadsCount()
@@ -240,19 +240,19 @@ internal class ServerStorage : IConnectionListener, IDisposable
 
     public void SetCollisionDetectorThreadsCount(int count)
     {
-        if (_settingsReader == null) return;
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.CollisionDetectorThreadsCount = count;
         serviceSettings.CollisionDetectorThreadCountType = count == 0 ? ThreadCountType.Auto : ThreadCountType.Custom;
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     public void SetRabbitMqConnection(string hostname, int port, string username, string password)
     {
-        if(_settingsReader == null) return;
-        var serviceSettings = _settingsReader.ReadServiceSettings();
+        var settingsProvider = new ServiceSettingsProvider(new SettingsFilenameProvider());
+        var serviceSettings = settingsProvider.GetSettings();
         serviceSettings.RabbitMqConnectionParams = new BimRabbitMqConfig(hostname,port,username, password);
-        _settingsReader.SaveServiceSettings(serviceSettings);
+        settingsProvider.SaveSettings(serviceSettings);
     }
 
     /// <summary>
