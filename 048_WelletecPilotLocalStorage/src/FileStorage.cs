@@ -51,6 +51,8 @@ namespace Welletec.Pilot.LocalStorage
         {
             var stream = RevisionStream.Create(file, GetFilePath(file.Id), _downloadConnection, _syncListener, this);
             stream.IsReadOnly = true;
+            // The copy's time is the file's on the server, not the time it was downloaded.
+            SetLastWriteTime(file.Id, file.Modified);
             return stream;
         }
 
@@ -110,7 +112,8 @@ namespace Welletec.Pilot.LocalStorage
         public long GetFileLength(Guid fileId) => new FileInfo(GetFilePath(fileId)).Length;
 
         /// <summary>
-        /// A time saved with SetLastWriteTime wins over the time of the local file.
+        /// A time saved with SetLastWriteTime wins over the time of the local file; without a
+        /// local file it is default.
         /// </summary>
         public DateTime GetLastWriteTime(Guid fileId)
         {
@@ -121,7 +124,7 @@ namespace Welletec.Pilot.LocalStorage
                 if (bytes.Length >= 8)
                     return DateTime.FromBinary(BitConverter.ToInt64(bytes, 0));
             }
-            return new FileInfo(GetFilePath(fileId)).LastWriteTimeUtc;
+            return File.Exists(GetFilePath(fileId)) ? new FileInfo(GetFilePath(fileId)).LastWriteTimeUtc : default;
         }
 
         public void SetLastWriteTime(Guid fileId, DateTime value)

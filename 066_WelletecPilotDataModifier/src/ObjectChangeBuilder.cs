@@ -619,6 +619,10 @@ namespace Welletec.Pilot.DataModifier
         public INFile AddFile(IDocumentInfo document, IFileStorageProvider fileStorageProvider)
         {
             var file = CreateFile(document, fileStorageProvider);
+            // An undated snapshot reads as empty (CreateSnapshot would drop its files): a new
+            // object's first version is dated when its first file comes in.
+            if (_change.New.ActualFileSnapshot.IsEmpty())
+                _change.New.ActualFileSnapshot.Created = GetEffectiveCreated();
             _change.New.ActualFileSnapshot.AddFile(file.Dto, file.CreatorId);
             return file;
         }
@@ -839,7 +843,7 @@ namespace Welletec.Pilot.DataModifier
         }
 
         /// <summary>
-        /// Used only after the actual snapshot has been pushed to the history.
+        /// Now, or later than every snapshot in the history.
         /// </summary>
         private DateTime GetEffectiveCreated()
         {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
@@ -27,6 +29,7 @@ using Avalonia.Threading;
 using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.ThreeDStorageLinux.ClientLinux.ClientExceptionHandler;
 using Welletec.Pilot.ThreeDStorageLinux.Services.DialogService;
+using Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel.ViewModels;
 
 namespace Welletec.Pilot.ThreeDStorageLinux
 {
@@ -35,7 +38,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
     public class App : Application, IApplicationSettingsProvider, IUserNameProvider, ISupportExit, IAuthorisationRequest
     {
         private static readonly string SettingsFolder = Environment.GetEnvironmentVariable("PILOT_LINUX_SETTINGS")
-            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Welletec", "ThreeDStorageLinux");
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Welletec", "ThreeDStorageLinux");
 
         private LinuxApplicationSettings _settings;
 
@@ -65,7 +68,13 @@ namespace Welletec.Pilot.ThreeDStorageLinux
                 // APP-START
                 // OK of the connection dialog connects on the settings it stored; Cancel ends the client.
                 desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-                desktop.Exit += (sender, e) => _storage?.Dispose();
+                // Quit and SIGTERM both end here: the drive is unmounted and the client core disposed.
+                desktop.Exit += (sender, e) => Disconnect();
+                _sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, signal =>
+                {
+                    signal.Cancel = true;
+                    Dispatcher.UIThread.Post(() => desktop.Shutdown());
+                });
                 dialog.ShowDialog<bool>().ContinueWith(ok =>
                 {
                     if (ok.Result)
@@ -77,13 +86,16 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             base.OnFrameworkInitializationCompleted();
         }
 
-        // The connection dialog on the stored connection settings; OK stores what it holds.
-        public ConnectionDialogView CreateConnectionDialog()
+        private PosixSignalRegistration _sigterm;
+
+        // The connection dialog on the stored connection settings; OK stores what it holds (through
+        // the open-files check given, if any).
+        public ConnectionDialogView CreateConnectionDialog(Action<Action> openFilesValidator = null)
         {
             var view = new ConnectionDialogView();
             view.DataContext = new ConnectionDialogViewModel(new ConnectionSettingsStore(this), view,
                 view.FindControl<ProxyView>("proxy"), new ServerUriValidationStrategy(), new NoOidcAuthHandler(),
-                validated => validated());
+                openFilesValidator ?? (validated => validated()));
             return view;
         }
 
@@ -115,12 +127,26 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             _connectionViewController.CreateContext();
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,
-                () =>
+                // The context calls this under its lock; the drive is mounted on the UI thread,
+                // which holds none (the drive waits for the connection events' lock).
+                () => Dispatcher.UIThread.Post(() =>
                 {
                     _connectionViewController.OnRepositoryInitialized();
                     Console.WriteLine($"Connected to {credentials.ServerUrl} as {_contextWrapper.GetRepository().CurrentPerson()?.DisplayName}");
                     MountDrive(exceptionListener);
-                });
+                }));
+        }
+
+        // The drive is unmounted and the client core disposed (on exit and before reconnecting).
+        internal void Disconnect()
+        {
+            _storage?.Dispose();
+            _storage = null;
+            _contextWrapper?.Dispose();
+            _contextWrapper = null;
+            Commands = null;
+            if (Tray != null)
+                Tray.Commands = null;
         }
 
         // An exception the UI thread leaves unhandled goes to 006's exception handler, which shows it
@@ -142,6 +168,9 @@ namespace Welletec.Pilot.ThreeDStorageLinux
         }
 
         private PilotStorage _storage;
+
+        internal PilotStorage Storage => _storage;
+        internal LinuxContextWrapper ContextWrapper => _contextWrapper;
 
         // The drive: 057's FUSE file system on 079's PilotStorage, mounted on the client core
         // (the folder ~/Pilot-Storage); it is unmounted when the client ends.
@@ -186,17 +215,40 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             return new CommandsController(storage, dialogService, context, null, supportExit, new DummyDispatcher(), null, authorisationRequest);
         }
 
-        // The menu's quit item ends the client (the drive is unmounted on exit).
+        // The menu's quit item ends the client (the drive is unmounted on exit); with files open on
+        // the drive, 006's open-files panel asks first.
         public void RequestExit()
         {
-            Dispatcher.UIThread.Post(() => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown());
+            Dispatcher.UIThread.Post(() =>
+            {
+                void Quit() => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Shutdown();
+                var openedFiles = _storage?.OpenedFilesMonitor;
+                if (openedFiles != null && openedFiles.GetOpenedFileNames().Any())
+                    DialogService.ShowOpenFilesDialog(new QuitingOpenFilesPanelViewModel(openedFiles, Quit), _storage.MountPoint);
+                else
+                    Quit();
+            });
         }
 
-        // The menu's connection settings item opens the connection dialog; OK stores the settings,
-        // which the next connection uses.
+        // The menu's connection settings item opens the connection dialog through the dialog
+        // service; OK stores the settings and reconnects on them, after 006's open-files panel
+        // when files are open on the drive.
         public void RequestAuth()
         {
-            Dispatcher.UIThread.Post(() => CreateConnectionDialog().Show());
+            Dispatcher.UIThread.Post(() => DialogService.ShowConnectionSettingsDialog(applySettings =>
+            {
+                void Reconnect()
+                {
+                    applySettings();
+                    Disconnect();
+                    Connect();
+                }
+                var openedFiles = _storage?.OpenedFilesMonitor;
+                if (openedFiles != null && openedFiles.GetOpenedFileNames().Any())
+                    DialogService.ShowOpenFilesDialog(new ReconnectingOpenFilesPanelViewModel(openedFiles, Reconnect), _storage.MountPoint);
+                else
+                    Reconnect();
+            }, new NoOidcAuthHandler()));
         }
 
         // The Linux client has no shell to tell of the drive's item changes.

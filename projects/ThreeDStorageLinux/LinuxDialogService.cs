@@ -18,9 +18,10 @@ namespace Welletec.Pilot.ThreeDStorageLinux
     public class LinuxDialogService : IDialogService
     {
         private readonly string _productName;
-        private readonly Func<PilotDialog> _connectionDialogFactory;
+        private readonly Func<Action<Action>, PilotDialog> _connectionDialogFactory;
 
-        public LinuxDialogService(string productName, Func<PilotDialog> connectionDialogFactory)
+        // The connection dialog is made with the open-files check its OK runs.
+        public LinuxDialogService(string productName, Func<Action<Action>, PilotDialog> connectionDialogFactory)
         {
             _productName = productName;
             _connectionDialogFactory = connectionDialogFactory;
@@ -33,7 +34,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
         public IContextThreadDispatcher UiThreadDispatcher { get; }
 
         public Task<bool> ShowConnectionSettingsDialog(Action<Action> openFilesValidator, IOidcAuthHandler oidcAuthHandler)
-            => Show(_connectionDialogFactory);
+            => Show(() => _connectionDialogFactory(openFilesValidator));
 
         public Task<bool> ShowOpenFilesDialog(OpenFilesPanelViewModel viewModelObject, string mountPoint)
             => Show(() => new OpenFilesPanelView { DataContext = viewModelObject, MessageText = mountPoint });

@@ -348,94 +348,120 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
-        public async Task The_storage_session_mounted_on_the_Linux_client_core_sends_a_file_written_on_the_drive()
+        public async Task The_Linux_client_mounts_the_persons_projects_on_each_start_and_sends_a_file_written_on_the_drive_keeping_its_first_version()
         {
             var person = await CreateDatabaseWithPersonAsync();
-            var cache = Path.Combine(_folder, "LinuxCache");
-            Directory.CreateDirectory(cache);
             using var client = new Client();
-            // As 006's App.Connect: the settings serializer, then LinuxContextWrapper's client core.
-            LayoutSerializer.SetApplicationSettingsSerializer(new SettingsSerializer(new SettingsStoreFactory(new DriveUser(), cache),
-                new CommonKnownTypeProvider(), "Pilot-Storage-Tests"));
-            var wrapper = new LinuxContextWrapper(client.Connection, client, new DummyDispatcher());
-            var built = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            wrapper.BuildContext(ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, PersonPassword.ConvertToSecureString()),
-                client, null, client, new Welletec.Pilot.Client.EventAggregator(), cache, () => built.SetResult(true));
-            await built.Task.WaitAsync(TimeSpan.FromSeconds(30));
-            var repository = (ProjectionsRepository.ProjectionsRepository)wrapper.GetRepository();
-            var root = repository.GetObjects(new[] { DObject.RootId }).Single();
-            await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
-            var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
-            repository.Apply(changeset.Changes, "new project");
+            // In Pilot, from the person's other client: a project with a folder holding a file, and
+            // the person's settings: the project in their mount list (the MountedItems setting the
+            // desktop client's projects explorer keeps), their .txt files locked while open for writing.
+            Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
+            client.Build($"{_url}/{Database}", PersonPassword, Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp"));
+            var other = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Until(() => other.IsInitialized, "the repository is initialized");
+            var otherRoot = other.GetObjects(new[] { DObject.RootId }).Single();
+            await Until(() => otherRoot.DataState == DataState.Loaded, "the root is loaded");
+            var (project, changeset) = NewProject(other.GetMetadata().Dto, otherRoot.Source.Clone(), person.Id, "Project A");
+            other.Apply(changeset.Changes, "new project");
             var docsId = Guid.NewGuid();
             var planId = Guid.NewGuid();
-            var modifier = repository.NewModifier();
+            var modified = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            var modifier = other.NewModifier();
             modifier.CreateProjectFolder(docsId, project.Id, "Docs");
             modifier.CreateProjectFile(planId, docsId, "plan.txt").AddFile(new DocumentInfo("plan.txt", () => new MemoryStream(Encoding.UTF8.GetBytes("hello")),
-                DateTime.UtcNow, DateTime.UtcNow, DateTime.UtcNow), new FileStorageProvider(wrapper.GetFileStorage()));
+                modified, modified, modified), new FileStorageProvider(client.Context.FileStorage));
             modifier.Apply();
-            await Until(() => repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is saved");
+            await Until(() => other.GetCachedObject(planId)?.LastChange > 0 && other.GetSynchronizationState(planId) == SynchronizationState.Synchronized,
+                "the server saved the file");
+            var firstFile = other.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Id;
+            var otherSettings = new SettingsProvider(other, other.StorageDispatcher);
+            other.MountedItems.AppendWith(new[] { project.Id });
+            otherSettings.ChangePersonalSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, "TXT");
+            await Until(() => otherSettings.GetSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey).Personal == "TXT"
+                && other.MountedItems.GetIds().Contains(project.Id), "the settings are stored");
+            client.Dispose();
 
-            // The person's auto-lock setting: their .txt files are locked while open for writing.
-            var settings = wrapper.GetSettingsProvider();
-            settings.ChangePersonalSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, "TXT");
-            await Until(() => settings.GetSettingValue(ProjectionsRepository.SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey).Personal == "TXT", "the setting is stored");
-
-            // 079's PilotStorage on 057's FUSE drive (as App.MountDrive), mounted on the wrapper,
-            // the project on the drive; the folder and file made in Pilot are listed and read there.
-            using var storage = new PilotStorage(new FuseVirtualFileSystemFactory(), new LinuxPlatformSpecifics(), client, new NoListeners(),
-                "Pilot-Storage-" + Guid.NewGuid().ToString("N"));
-            storage.Mount(wrapper, new DefaultChunkSizeStrategy(), null, new ThreeDStorageLinux.LinuxPilotStorageDialogService());
-            await ((IMounter)storage).MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
-            var plan = Path.Combine(storage.MountPoint, "Project A", "Docs", "plan.txt");
-            await Until(() => File.Exists(plan), "the file is on the drive");
-            Assert.Equal(new[] { "Docs" }, Directory.GetDirectories(Path.Combine(storage.MountPoint, "Project A")).Select(Path.GetFileName));
-            Assert.Equal("hello", File.ReadAllText(plan));
-
-            // Written with plain file IO on the drive (the session's open/close controllers hear of
-            // it): locked by the person while open; once closed, its content is sent and the lock
-            // is lifted.
-            using (var stream = new FileStream(plan, FileMode.Open, FileAccess.Write))
+            // 006's App on the headless platform (its UI thread runs the whole job), started as its
+            // connection dialog's OK starts it: App.Connect on the stored settings; the drive is
+            // mounted once the client core is ready.
+            await HeadlessUnitTestSession.GetOrStartForAssembly(GetType().Assembly).Dispatch(async () =>
             {
-                stream.Write(Encoding.UTF8.GetBytes("mine!"));
-                stream.Flush();
-                await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
-                    && repository.GetCachedObject(planId).StateInfo.PersonId == person.Id, "the open file is locked by the person");
-            }
-            await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
-                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
-            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
-            Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
+                var app = (ThreeDStorageLinux.App)Avalonia.Application.Current;
+                app.Settings.ConnectionSettings = new ConnectionParams { Server = $"{_url}/{Database}", UserName = PersonLogin, Password = PersonPassword.ConvertToSecureString() };
+                async Task<ProjectionsRepository.ProjectionsRepository> Start()
+                {
+                    app.Connect();
+                    await Until(() => app.Commands != null, "the drive is mounted");
+                    return (ProjectionsRepository.ProjectionsRepository)app.ContextWrapper.GetRepository();
+                }
+                try
+                {
+                    // The Linux client started, then started again on its cache (as reconnecting
+                    // does): the drive comes up with the project each time; the folder and file made in
+                    // Pilot are listed and read there, the file dated as in Pilot.
+                    await Start();
+                    await Until(() => File.Exists(Path.Combine(app.Storage.MountPoint, "Project A", "Docs", "plan.txt")), "the file is on the drive");
+                    app.Disconnect();
+                    var repository = await Start();
+                    var storage = app.Storage;
+                    var wrapper = app.ContextWrapper;
+                    var plan = Path.Combine(storage.MountPoint, "Project A", "Docs", "plan.txt");
+                    await Until(() => File.Exists(plan), "the file is on the drive again");
+                    Assert.Equal(new[] { "Docs" }, Directory.GetDirectories(Path.Combine(storage.MountPoint, "Project A")).Select(Path.GetFileName));
+                    Assert.Equal(modified, File.GetLastWriteTimeUtc(plan));
+                    Assert.Equal("hello", File.ReadAllText(plan));
+                    Assert.Equal(modified, File.GetLastWriteTimeUtc(plan));
 
-            // The drive's context menu through its commands, as the client makes them: the drive's
-            // root offers the connection settings and quit only; a file's Lock item locks it for
-            // the person, whose menu then offers Unlock.
-            var commands = ThreeDStorageLinux.App.CreateDriveCommands(storage, wrapper, new ThreeDStorageLinux.LinuxPilotStorageDialogService(), client, client);
-            List<MenuItemData> Menu(string path) =>
-                ProtoBuf.Serializer.Deserialize<MenuData>(new MemoryStream(commands.Invoke(CommandIds.BuildContextMenu, new[] { path }, ""))).Items;
-            Assert.Equal(new[] { CommandIds.ShowConnectionSettings, CommandIds.QuitClient }, Menu("").Select(x => x.CommandId));
-            Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Unlock);
-            var lockItem = Menu("Project A/Docs/plan.txt").Single(x => x.CommandId == CommandIds.Lock);
-            Assert.True(lockItem.IsEnabled);
-            commands.Invoke(lockItem.CommandId, new[] { "Project A/Docs/plan.txt" }, "");
-            await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
-                && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is locked through its menu");
-            await Until(() => Menu("Project A/Docs/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
-            Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Lock);
+                    // Written with plain file IO on the drive (the session's open/close controllers hear of
+                    // it): locked by the person while open; once closed, its content is sent, the lock is
+                    // lifted and the first version stays in the history with its file.
+                    using (var stream = new FileStream(plan, FileMode.Open, FileAccess.Write))
+                    {
+                        stream.Write(Encoding.UTF8.GetBytes("mine!"));
+                        stream.Flush();
+                        await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
+                            && repository.GetCachedObject(planId).StateInfo.PersonId == person.Id, "the open file is locked by the person");
+                    }
+                    await Until(() => repository.GetCachedObject(planId).PreviousFileSnapshots.Count == 1
+                        && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
+                    await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
+                    Assert.Equal(firstFile, repository.GetCachedObject(planId).PreviousFileSnapshots.Single().Files.Single().Id);
+                    Assert.NotEqual(firstFile, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Id);
+                    Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
 
-            // 006's tray, as the App gives it the drive's commands: its menu is the drive root's
-            // (connection settings, quit), each item running its command; quit asks the client to exit.
-            var trayMenu = await HeadlessUnitTestSession.GetOrStartForAssembly(GetType().Assembly).Dispatch(() =>
-            {
-                var tray = new LinuxTrayController(new ThreeDStorageLinux.ApplicationViewModel(client, client), new ThreeDStorageLinux.UiThreadDispatcher());
-                tray.Commands = commands;
-                var items = tray.TrayIcon.Menu.Items.OfType<NativeMenuItem>().ToList();
-                items.Last().Command.Execute(null);
-                return items.Select(x => x.Header).ToList();
+                    // The drive's context menu through its commands, as the client makes them: the drive's
+                    // root offers the connection settings and quit only; a file's Lock item locks it for
+                    // the person, whose menu then offers Unlock.
+                    var commands = ThreeDStorageLinux.App.CreateDriveCommands(storage, wrapper, new ThreeDStorageLinux.LinuxPilotStorageDialogService(), client, client);
+                    List<MenuItemData> Menu(string path) =>
+                        ProtoBuf.Serializer.Deserialize<MenuData>(new MemoryStream(commands.Invoke(CommandIds.BuildContextMenu, new[] { path }, ""))).Items;
+                    Assert.Equal(new[] { CommandIds.ShowConnectionSettings, CommandIds.QuitClient }, Menu("").Select(x => x.CommandId));
+                    Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Unlock);
+                    var lockItem = Menu("Project A/Docs/plan.txt").Single(x => x.CommandId == CommandIds.Lock);
+                    Assert.True(lockItem.IsEnabled);
+                    commands.Invoke(lockItem.CommandId, new[] { "Project A/Docs/plan.txt" }, "");
+                    await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() != DataClasses.LockState.None
+                        && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the file is locked through its menu");
+                    await Until(() => Menu("Project A/Docs/plan.txt").Any(x => x.CommandId == CommandIds.Unlock), "the menu offers Unlock");
+                    Assert.DoesNotContain(Menu("Project A/Docs/plan.txt"), x => x.CommandId == CommandIds.Lock);
+
+                    // 006's tray, as the App gives it the drive's commands: its menu is the drive root's
+                    // (connection settings, quit), each item running its command; quit asks the client to exit.
+                    var tray = new LinuxTrayController(new ThreeDStorageLinux.ApplicationViewModel(client, client), new ThreeDStorageLinux.UiThreadDispatcher());
+                    tray.Commands = commands;
+                    var items = tray.TrayIcon.Menu.Items.OfType<NativeMenuItem>().ToList();
+                    items.Last().Command.Execute(null);
+                    var trayMenu = items.Select(x => x.Header).ToList();
+                    Assert.Equal(new[] { ProjectionsRepository.Properties.Resources.lbAccount, ProjectionsRepository.Properties.Resources.ExitCommandCaption }, trayMenu);
+                    Assert.Equal(1, client.Exits);
+                    Assert.Empty(client.Errors);
+                }
+                finally
+                {
+                    app.Disconnect();
+                }
+                return true;
             }, System.Threading.CancellationToken.None);
-            Assert.Equal(new[] { ProjectionsRepository.Properties.Resources.lbAccount, ProjectionsRepository.Properties.Resources.ExitCommandCaption }, trayMenu);
-            Assert.Equal(1, client.Exits);
-            Assert.Empty(client.Errors);
         }
 
         /// <summary>
