@@ -105,7 +105,7 @@ namespace Welletec.Pilot.Tests
     /// </summary>
     public sealed class ClientCoreJobTests : ServerTestBase
     {
-        private sealed class Client : IExceptionListener, IDatabaseListener, ISyncListener, IConnectionSettingsStore, IDisposable
+        internal sealed class Client : IExceptionListener, IDatabaseListener, ISyncListener, IConnectionSettingsStore, IDisposable
         {
             public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
             public readonly ConnectionListener Connection = new ConnectionListener();

@@ -3,21 +3,30 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.PluginLoader.ClientHost;
+using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.PluginObjects;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Commands;
+using Welletec.Pilot.Server.Api;
+using Welletec.Pilot.Server.Api.Contracts;
 using Xunit;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using IDataObject = Welletec.Pilot.SDK.IDataObject;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 
 namespace Welletec.Pilot.Tests
 {
     /// <summary>
-    /// The client's plug-in job: an extension folder holding a *.ext2.dll is loaded through MEF by
+    /// The plug-in loader's rules: an extension folder holding a *.ext2.dll is loaded through MEF by
     /// 039's SingleDomainPluginLoader (what 076's ExtensionHost creates) with the services of a 076
-    /// ExportsContainer (what the client's ExtensionsContainer fills), and the plug-in's exports are
-    /// called with the client's own SDK objects.
+    /// ExportsContainer (what the client's ExtensionsContainer fills; the job is PluginJobTests).
     /// </summary>
     public class PluginLoaderTests : IDisposable
     {
@@ -62,23 +71,6 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
         public void Dispose()
         {
             try { Directory.Delete(_root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
-        }
-
-        [Fact]
-        public void PluginInExtensionFolderIsLoadedAndCalledWithTheClientsObjects()
-        {
-            var folder = ExtensionFolder("greeting");
-            File.WriteAllBytes(Path.Combine(folder, "Greeting.ext2.dll"), CompilePlugin("Greeting"));
-
-            using var loader = new SingleDomainPluginLoader();
-            loader.LoadPlugin(folder, "*.ext2.dll", ClientExports());
-
-            // What ExtensionHost does once every service is registered.
-            loader.Resolve<IEventAggregator>().Publish(new LoadedEventArgs());
-            var handler = loader.ResolveMany<ICommandHandler>().Single();
-
-            Assert.Equal(new Guid("5d1e8c8e-8f53-4c41-9b0e-6d1d3f2a4b11"), handler.CommandId);
-            Assert.Equal("hello pilot, loaded 1, read-only", Encoding.UTF8.GetString(handler.Handle(Encoding.UTF8.GetBytes("pilot"))));
         }
 
         // A folder whose extension misses a library it was built against: the loader throws the
@@ -138,16 +130,15 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
             return folder;
         }
 
-        // The client's exports container (038 ExtensionsContainer.CreateExportsContainer): the task
-        // modifier and the event aggregator's wrapper are the client's own; the services this test
-        // plug-in does not touch are registered as bare stand-ins, as the loader offers every one.
+        // The loader's rules need no client service: each service is offered as a bare stand-in
+        // (PluginJobTests loads a plug-in with the client's own).
         private static ExportsContainer ClientExports()
         {
             var exports = new ExportsContainer();
             exports.RegisterAsNew<ITaskModifier>(() => new PluginTaskModifier());
             Offer<ILicenseManager>(exports); Offer<IPluginProjectionsRepository>(exports); Offer<IPilotStorageCommandController>(exports);
             Offer<IObjectModifier>(exports); Offer<IConnectionStateProvider>(exports); Offer<IFileProvider>(exports);
-            Offer<IPilotDialogService>(exports); Offer<IElementBookAutoFillWorker>(exports); Offer<ITransitionManager>(exports);
+            Offer<IPilotDialogService>(exports); Offer<IElementBookAutoFillWorker>(exports); Offer<SDK.ITransitionManager>(exports);
             Offer<SDK.Reports.IReportParameterProvider>(exports); Offer<SDK.Reports.IReportStorage>(exports); Offer<IPersonalSettings>(exports);
             Offer<ISearchService>(exports); Offer<IClientInfo>(exports); Offer<IXpsRender>(exports); Offer<IFileSaver>(exports);
             Offer<IXpsMerger>(exports); Offer<IXpsViewer>(exports); Offer<IDocumentExplorer>(exports); Offer<IDigitalSigner>(exports);
@@ -160,7 +151,7 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
             return exports;
         }
 
-        private static void Offer<T>(ExportsContainer exports) where T : class
+        internal static void Offer<T>(ExportsContainer exports) where T : class
         {
             exports.Register(DispatchProxy.Create<T, NotUsed>());
         }
@@ -173,7 +164,7 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
             }
         }
 
-        private static byte[] Compile(string name, string source, params MetadataReference[] extra)
+        internal static byte[] Compile(string name, string source, params MetadataReference[] extra)
         {
             var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
                 .Select(path => (MetadataReference)MetadataReference.CreateFromFile(path)).Concat(extra);
@@ -188,6 +179,133 @@ public class GreetingCommand : ICommandHandler, IHandle<LoadedEventArgs>
         private static byte[] CompilePlugin(string name)
         {
             return Compile(name + ".ext2", PluginSource);
+        }
+    }
+
+    /// <summary>
+    /// The plug-in job against the server as the daemon builds it: the client core joined as the
+    /// client joins it (ClientCoreJobTests.Client), a plug-in loaded by 039's loader with the
+    /// exports 038's ExtensionsContainer.CreateExportsContainer registers, built from the same
+    /// classes over that client core. It reads a project through the client's object modifier and
+    /// saves a change to it while the object is observed as a plug-in's subscription observes it;
+    /// the change reaches the server.
+    /// </summary>
+    public sealed class PluginJobTests : ServerTestBase
+    {
+        private const string PluginSource = @"
+using System;
+using System.ComponentModel.Composition;
+using System.Text;
+using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Commands;
+
+[Export(typeof(ICommandHandler))]
+public class CheckTitleCommand : ICommandHandler
+{
+    private readonly IObjectModifier _modifier;
+
+    [ImportingConstructor]
+    public CheckTitleCommand(IObjectModifier modifier)
+    {
+        _modifier = modifier;
+    }
+
+    public Guid CommandId => new Guid(""0b0f3a54-7f0e-4e43-8a39-3c1b8e1f6a21"");
+    public string Description => ""check title"";
+
+    public byte[] Handle(byte[] args)
+    {
+        var builder = _modifier.EditById(new Guid(args));
+        var title = (string)builder.DataObject.Attributes[""$Title""];
+        builder.SetAttribute(""$Title"", title + "" (checked)"");
+        _modifier.Apply();
+        return Encoding.UTF8.GetBytes(title);
+    }
+}";
+
+        private static async Task Until(Func<bool> condition, string what)
+        {
+            for (var i = 0; i < 300 && !condition(); i++)
+                await Task.Delay(100);
+            Assert.True(condition(), what);
+        }
+
+        [Fact]
+        public async Task A_plugin_reads_an_object_and_its_change_reaches_the_server_while_the_object_is_observed()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
+            using var client = new ClientCoreJobTests.Client();
+            client.Build($"{_url}/{Database}", PersonPassword, Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp"));
+            var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Until(() => repository.IsInitialized, "the repository is initialized");
+            var root = repository.GetObjects(new[] { DObject.RootId }).Single();
+            await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+            var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
+            repository.Apply(changeset.Changes, "new project");
+            await Until(() => repository.GetCachedObject(project.Id).LastChange > 0 && repository.GetSynchronizationState(project.Id) == SynchronizationState.Synchronized, "the project is saved");
+
+            // A plug-in's subscription to the project: what 076's PluginObjectsRepository.SubscribeObjects
+            // hands it (PluginObjectsRepository itself is in the desktop library).
+            var observed = new System.Collections.Concurrent.ConcurrentQueue<IDataObject>();
+            using var subscription = new ObservableDataObject(repository, new[] { project.Id }, new Common.DummyDispatcher());
+            using var observer = subscription.Subscribe(new Observer(observed.Enqueue));
+
+            var folder = Path.Combine(_folder, "Extensions", "check-title");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, "CheckTitle.ext2.dll"), PluginLoaderTests.Compile("CheckTitle.ext2", PluginSource));
+            using var loader = new SingleDomainPluginLoader();
+            loader.LoadPlugin(folder, "*.ext2.dll", ClientExports(client, repository, Guid.NewGuid()));
+            var handler = loader.ResolveMany<ICommandHandler>().Single();
+
+            Assert.Equal("Project A", Encoding.UTF8.GetString(handler.Handle(project.Id.ToByteArray())));
+            Assert.Contains(observed, o => o.SynchronizationState == SynchronizationState.AwaitingForSynchronization);
+            var reader = await ConnectAsync();
+            await reader.GetAuthenticationAsyncApi().LoginWithIdentityAsync(Database, PersonLogin, PersonPassword.EncryptAes(), new SelfIdentity { Id = "reader" });
+            DObject onServer = null;
+            for (var i = 0; i < 300 && onServer?.Attributes["$Title"].StrValue != "Project A (checked)"; i++, await Task.Delay(100))
+                onServer = (await reader.GetServerAsyncApi().GetObjectsAsync(new[] { project.Id })).Single();
+            Assert.Equal("Project A (checked)", onServer.Attributes["$Title"].StrValue);
+        }
+
+        private sealed class Observer : IObserver<IDataObject>
+        {
+            private readonly Action<IDataObject> _next;
+            public Observer(Action<IDataObject> next) => _next = next;
+            public void OnNext(IDataObject value) => _next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
+        }
+
+        // 038 ExtensionsContainer.CreateExportsContainer over the client core: the services whose
+        // client classes build in the library are the client's own; those the client makes from its
+        // WPF parts (PluginObjectsRepository, the storage commands, dialogs, tabs, search context,
+        // settings, reports, XPS, signers, parsers, the extensions' service provider) are offered as
+        // bare stand-ins, as the loader offers every one and this plug-in uses none of them.
+        private static ExportsContainer ClientExports(ClientCoreJobTests.Client client, ProjectionsRepository.ProjectionsRepository repository, Guid extensionId)
+        {
+            var fileStorage = client.Context.FileStorage;
+            var exports = new ExportsContainer();
+            exports.Register<ILicenseManager>(new PluginLicenseManager(client.Context.RemoteLicense));
+            exports.RegisterAsNew<ITaskModifier>(() => new PluginTaskModifier());
+            exports.RegisterAsNew<IObjectModifier>(() => new PluginObjectModifier(repository.NewModifier(), fileStorage, repository.AsBackend(), extensionId));
+            exports.Register<IConnectionStateProvider>(new PluginConnectionStateProvider(client.Connection));
+            exports.Register<IFileProvider>(new PluginFileProvider(fileStorage));
+            exports.Register<SDK.ITransitionManager>(new PluginTransitionManager(new Common.TransitionManager(repository)));
+            exports.RegisterAsNew<IMessageBuilder>(() => new PluginMessageBuilder(repository.AsBackend()));
+            PluginLoaderTests.Offer<IPluginProjectionsRepository>(exports); PluginLoaderTests.Offer<IPilotStorageCommandController>(exports);
+            PluginLoaderTests.Offer<IPilotDialogService>(exports); PluginLoaderTests.Offer<IElementBookAutoFillWorker>(exports);
+            PluginLoaderTests.Offer<SDK.Reports.IReportParameterProvider>(exports); PluginLoaderTests.Offer<SDK.Reports.IReportStorage>(exports);
+            PluginLoaderTests.Offer<IPersonalSettings>(exports); PluginLoaderTests.Offer<ISearchService>(exports); PluginLoaderTests.Offer<IClientInfo>(exports);
+            PluginLoaderTests.Offer<IXpsRender>(exports); PluginLoaderTests.Offer<IFileSaver>(exports); PluginLoaderTests.Offer<IXpsMerger>(exports);
+            PluginLoaderTests.Offer<IXpsViewer>(exports); PluginLoaderTests.Offer<IDocumentExplorer>(exports); PluginLoaderTests.Offer<IDigitalSigner>(exports);
+            PluginLoaderTests.Offer<IXpsDigitalSigner>(exports); PluginLoaderTests.Offer<IAttributeFormatParser>(exports);
+            PluginLoaderTests.Offer<SDK.Common.WorkingDaysCalendar.IWorkingCalendarService>(exports);
+            PluginLoaderTests.Offer<SDK.Common.WorkingDaysCalendar.IWorkingCalendarManager>(exports);
+            PluginLoaderTests.Offer<ITypeConfigurationParser>(exports); PluginLoaderTests.Offer<ITaskTemplateParser>(exports);
+            PluginLoaderTests.Offer<ICommandInvoker>(exports); PluginLoaderTests.Offer<IPluginExtensionsServiceProvider>(exports);
+            PluginLoaderTests.Offer<SDK.DocumentAnnotations.IDocumentMarkupsSerializer>(exports);
+            return exports;
         }
     }
 

@@ -704,18 +704,8 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
 
     private static Welletec.Pilot.LocalStorage.SynchronizationState GetSynchronizationState(Welletec.Pilot.LocalStorage.SynchronizationState coreState)
     {
-      switch (coreState)
-      {
-        case Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithServer:
-          return Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithServer;
-        case Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithOwnChanges:
-          return Welletec.Pilot.LocalStorage.SynchronizationState.MergedWithOwnChanges;
-        case Welletec.Pilot.LocalStorage.SynchronizationState.Synchronized:
-          return Welletec.Pilot.LocalStorage.SynchronizationState.Synchronized;
-      }
-
-      // Synchronization states without a case throw here.
-      throw new ArgumentOutOfRangeException(typeof(Welletec.Pilot.LocalStorage.SynchronizationState).FullName);
+      // The SDK objects carry the client core's enum itself, so every state passes as it is.
+      return coreState;
     }
 
     private static DataClasses.AccessLevel GetAccessLevel(DataClasses.AccessLevel level)
