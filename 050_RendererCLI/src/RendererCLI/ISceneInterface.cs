@@ -1,5 +1,5 @@
-// Stand-in for RendererCLI (050, the managed face of the native renderer): the scene interface the
-// BIM viewer (041) draws through, with the members it calls.
+// Written from its callers (no file holds it): the scene interface of 050's Scene and its exception
+// wrappers, which the BIM viewer (041) draws through, with the members it calls.
 #nullable enable
 using System;
 using System.Collections.Generic;

@@ -1,33 +1,21 @@
-// Stand-in for RendererCLI (050): the wrapper that hands exceptions of the scene to an error
-// handler instead of letting them out; a call that failed answers its default.
+// Written from ISceneInterface's callers: the calls of 050's SceneExceptionWrapper (its source holds only
+// its construction, error report and release), each passed to the scene, a failure handed to the error handler.
 #nullable enable
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using Welletec.Pilot.BimUtils;
 
 namespace RendererCLI
 {
-    public class SceneExceptionWrapper : ISceneInterface
+    public partial class SceneExceptionWrapper
     {
-        private ISceneInterface? _scene;
-        private Action<Exception>? _errorHandler;
-
-        public SceneExceptionWrapper(ISceneInterface scene, Action<Exception> errorHandler)
-        {
-            _scene = scene;
-            _errorHandler = errorHandler;
-        }
-
+        // A failed call goes to the error handler through ReportError (050), with the failure's
+        // own stack trace, and answers its default.
         private void Report(Exception exception)
         {
-            _errorHandler?.Invoke(exception);
-        }
-
-        public void Dispose()
-        {
-            _errorHandler = null;
-            _scene?.Dispose();
+            ReportError(exception.Message, new StackTrace(exception, true));
         }
 
         public int Initialize(ISceneFeedback feedback, IntPtr handle, int colorScheme, int language, bool graphicalDebugMode, string fontName, double fontSize, float dpiX, float dpiY)

@@ -1,5 +1,5 @@
-// Stand-in for RendererCLI (050): the outer wrapper that catches what the scene raises on the native
-// (Windows) side and hands it to the error handler; here the managed wrapper's own behaviour, a failed call answers its default.
+// Written from its caller (041 SceneFactory; no file holds it): the outer wrapper around 050's
+// SceneExceptionWrapper for what the scene raises on the native (Windows) side; it adds nothing here.
 #nullable enable
 using System;
 
