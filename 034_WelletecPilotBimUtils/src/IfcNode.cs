@@ -125,6 +125,14 @@ namespace Welletec.Pilot.BimUtils
         }
 
         /// <summary>
+        /// A model part folder of the coordination model (041's BimCoordinationModelFolder names its node so).
+        /// </summary>
+        public bool IsFolderNode()
+        {
+            return Type == "ModelPartFolder";
+        }
+
+        /// <summary>
         /// The value searched and shown as the element's type.
         /// </summary>
         public string GetTypeValue()

@@ -55,6 +55,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
             var settings = new SerializableRenderSettings();
             bimServices.SettingsSerializer.Restore(settings);
+            ObjectsTree = new ObjectsTreeViewModel(this, _coordinationModel, imageStorage, pilotServices.Repository.GetType("bim_modelPartFolder"));
             RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, null, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
         }

@@ -29,6 +29,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode
 
         public override bool IsModelPart => true;
 
+        public IModelPartInfo ModelPartInfo => _modelPartInfo;
+
         /// <summary>
         /// Id of the part's IFC project node.
         /// </summary>

@@ -361,9 +361,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
 
         private void OnAdded(IfcNode node)
         {
-            // Any status at or above ParseError is treated as an error; this relies on the enum's
+            // Any status at or above IFC_PARSING_ERROR is treated as an error; this relies on the enum's
             // order.
-            var hasError = node.RepresentationStatusFlag >= IfcRepresentationStatus.ParseError;
+            var hasError = node.RepresentationStatusFlag >= IfcRepresentationStatus.IFC_PARSING_ERROR;
             var addedNode = GetViewModel(node.Id());
             if (addedNode != null)
                 addedNode.HasError = hasError;
@@ -454,7 +454,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
                         ParentGuid = modelPartNode.ElementId,
                         Name = Resources.OthersNodeName,
                         Type = "OthersNode",
-                        RepresentationStatusFlag = IfcRepresentationStatus.None
+                        RepresentationStatusFlag = IfcRepresentationStatus.SUCCESS
                     };
                     newParent = new ObjectNodeViewModel(node, _objectNodesOwner, true);
                     // The group is attached directly under the model part node, using the element
