@@ -248,7 +248,7 @@ namespace Welletec.Pilot.Server
             Enqueue("DoVerifyFileArchive", completeAction, failedAction, () =>
             {
                 var op = Do(databaseName, progressAction, 
-                    (f, file) => f.GetCheckOperation(databaseName, new SqliteConnectionData(file, databaseName), false, false));
+                    (f, file) => f.GetCheckOperation(databaseName, _dbConfig.GetDatabaseConnectionData(databaseName), false, false));
 
                 // The text returned here becomes the completeAction argument.
                 return op.HasErrors ? FA_CONSISTENCY_FAILED + op.ResultFilePath : FA_CONSISTENCY_SUCCESS;
@@ -280,7 +280,7 @@ namespace Welletec.Pilot.Server
                 // The cast relies on the factory returning a migration-type operation for cleanup;
                 // otherwise InvalidCastException goes to failedAction via Enqueue.
                 var op = (IFileArchiveMigrationOperation)Do(databaseName, progressAction, 
-                    (f, file) => f.GetCleaningOperation(databaseName, new SqliteConnectionData(file, databaseName), destinationFolder));
+                    (f, file) => f.GetCleaningOperation(databaseName, _dbConfig.GetDatabaseConnectionData(databaseName), destinationFolder));
 
                 return String.Format(CLEANUP_MESSAGE_SUFFIX, op.MatchedCount);
             });
@@ -359,7 +359,7 @@ namespace Welletec.Pilot.Server
                 // queued.
                 var serverPool = _databaseManager.GetDatabase(databaseName).ServerStoragePool;
                 var op = (IFileArchiveMigrationOperation)Do(databaseName, progressAction,
-                                                            (f, file) => f.GetMigrationOperation(databaseName, new SqliteConnectionData(file, databaseName), serverPool,
+                                                            (f, file) => f.GetMigrationOperation(databaseName, _dbConfig.GetDatabaseConnectionData(databaseName), serverPool,
                                                                                                  sourceFa.Id, destFa.Id, from, to, allVersions, onlyActual, fileMask, parentObjectId));
 
                 return string.Format(MIGRATION_MESSAGE_SUFFIX, op.MatchedCount, op.TotalSize);
@@ -417,7 +417,7 @@ namespace Welletec.Pilot.Server
             Enqueue("DoMigrationAnalysis", completeAction, failedAction, () =>
             {
                 var op = (IFileArchiveMigrationOperation)Do(databaseName, progressAction, 
-                    (f, file) => f.GetMigrationAnalysisOperation(databaseName, new SqliteConnectionData(file, databaseName), 
+                    (f, file) => f.GetMigrationAnalysisOperation(databaseName, _dbConfig.GetDatabaseConnectionData(databaseName), 
                     sourceFa.Id, from, to, allVersions, onlyActual, fileMask, parentObjectId));
 
                 return string.Format(MIGRATION_ANALYSIS_MESSAGE_SUFFIX, op.MatchedCount, op.TotalSize);

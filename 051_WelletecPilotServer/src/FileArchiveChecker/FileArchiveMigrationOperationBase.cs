@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker;
 /// Loads every entry of the source archive. Each entry goes to ProcessFARecordAsync with its object
 /// and with its file as found in the selected snapshots.
 /// </summary>
-public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBase
+public abstract class FileArchiveMigrationOperationBase : FileArchiveOperationBase, IFileArchiveMigrationOperation
 {
   protected List<string> _masks = [];
   protected const char cExtDelimiter = ';';

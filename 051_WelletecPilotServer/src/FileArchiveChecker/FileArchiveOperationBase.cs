@@ -61,6 +61,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             catch (Exception e)
             {
                 Error = e;
+                HasErrors = true;
                 State = FileArchiveCheckOperationState.CompletedWithError;
                 throw;
             }

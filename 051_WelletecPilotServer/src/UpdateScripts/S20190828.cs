@@ -98,10 +98,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
             var changes = new INChange[] { DChange.NChange(null, task) };
             // ToDictionary throws if two types share an id.
             var typesDict = metadata.Types.ToDictionary(x => x.Id, x => (INType)x);
-            // TaskTemplateSerializer (TemplateValue to the stored string) stands in no part of the
-            // sources and no reader shows the string format, so the upgrade stops here rather than
-            // store a template in a made-up format.
-            throw new NotSupportedException("Task template conversion needs TaskTemplateSerializer, which is missing.");
+            string val = TaskTemplateSerializer.Serialize(changes, typesDict);
+            return val;
         }
 
         private string ConvertToCommonWorkflow(Workflow workflow, DMetadata metadata)
@@ -154,10 +152,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
             // its children's.
             var changes = new[] { root }.Union(stages).Union(tasks).Select(x => DChange.NChange(null, x));
             var typesDict = metadata.Types.ToDictionary(x => x.Id, x => (INType)x);
-            // TaskTemplateSerializer (TemplateValue to the stored string) stands in no part of the
-            // sources and no reader shows the string format, so the upgrade stops here rather than
-            // store a template in a made-up format.
-            throw new NotSupportedException("Task template conversion needs TaskTemplateSerializer, which is missing.");
+            string val = TaskTemplateSerializer.Serialize(changes, typesDict);
+            return val;
         }
 
         private int GetTaskTypeId(TaskKind kind, DMetadata metadata)

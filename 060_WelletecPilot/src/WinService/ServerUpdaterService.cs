@@ -10,7 +10,6 @@ namespace Welletec.Pilot.WinService
     class ServerUpdaterService: IServerUpdater
     {
         private static IServerUpdater Instance = null;
-        private PipeClient _pipeClient;
 
         public static IServerUpdater GetInstance()
         {
@@ -24,13 +23,13 @@ namespace Welletec.Pilot.WinService
 
         private ServerUpdaterService()
         {
-            _pipeClient = new PipeClient("welletec_pilot_updater_pipe");
         }
 
         public void StartUpdateServer(string updatePath, string serverTag, string environment)
         {
-            // Start is called before every request, so each send begins by connecting the client.
-            _pipeClient.Start(5000);
+            // One client a call: the updater closes the pipe after each message.
+            var pipeClient = new PipeClient("welletec_pilot_updater_pipe");
+            pipeClient.Start(5000);
             var startUpdateCommand =
                 new PipeCommand
                 {
@@ -43,13 +42,12 @@ namespace Welletec.Pilot.WinService
                         ["environment"] = environment
                     }
                 };
-            _pipeClient.SendMessage(startUpdateCommand);
+            pipeClient.SendMessage(startUpdateCommand);
+            pipeClient.Stop();
         }
 
         public void Dispose()
         {
-            _pipeClient.Stop();
-            _pipeClient = null;
         }
     }
 }
