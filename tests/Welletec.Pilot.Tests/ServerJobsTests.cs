@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Npgsql;
 using Welletec.Pilot.Common;
@@ -183,6 +184,70 @@ namespace Welletec.Pilot.Tests
             using var storage = new ServerStorageFactory();
             var root = await storage.GetStoragePool(new SqliteConnectionData(backup, "copy")).Reader.LoadObjectAsync(DObject.RootId);
             Assert.NotEmpty(root.Children);
+        }
+
+        /// <summary>
+        /// ServerAdmin's file-archive commands over the admin pipe on a PostgreSQL database made as
+        /// README says (schema and newDatabase.sql) and attached: a person's project holds two
+        /// files; -fama counts them, -fav finds the archive whole, and once one file is deleted
+        /// from the archive's folder -fav reports errors and its report names that file.
+        /// </summary>
+        [Fact]
+        public async Task ServerAdmin_file_archive_commands_count_and_verify_the_files_of_a_postgresql_database()
+        {
+            await using (var connection = new NpgsqlConnection(ConnectionStringOf(_name)))
+            {
+                await connection.OpenAsync();
+                await using var newDatabase = new NpgsqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "newDatabase.sql")), connection);
+                await newDatabase.ExecuteNonQueryAsync();
+            }
+            var admin = await LoginAdministratorAsync();
+            Directory.CreateDirectory(ArchiveFolder);
+            await admin.AddDatabase3Async(new AddDatabaseRequest(_name,
+                new PostgresConnectionParam(ConnectionStringOf(_name), Path.Combine(_folder, "Index")),
+                new[] { new FileArchiveRecord(ArchiveFolder) }));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, _name));
+            var person = await AddPersonAsync(admin, _name);
+
+            var client = await ConnectAsync();
+            await client.GetAuthenticationAsyncApi().LoginWithIdentityAsync(_name, PersonLogin, PersonPassword.EncryptAes(), null);
+            var server = client.GetServerAsyncApi();
+            await server.OpenDatabaseAsync();
+            var root = (await server.GetObjectsAsync(new[] { DObject.RootId })).Single();
+            var (created, changeset) = NewProject(await server.GetMetadataAsync(0), root, person.Id, "Project A");
+            var files = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            foreach (var id in files)
+            {
+                await client.Get<IFileArchiveAsyncApi>().PutFileChunkAsync(id, new byte[] { 1, 2, 3 }, 0, true);
+                created.ActualFileSnapshot.Files.Add(new DFile { Name = id + ".bin", Body = new DFileBody { Id = id, Size = 3, Created = DateTime.UtcNow, Modified = DateTime.UtcNow, Accessed = DateTime.UtcNow } });
+            }
+            await server.ChangeAsync(changeset);
+            _factory.GetPipeServer().Start();
+
+            var archive = Regex.Match(SendAdminCommand(PipeCommandNames.GET_FARCHIVE_INFO_COMMAND_SHORT, ("databaseName", _name)), @"Name: \[(.*?)\]").Groups[1].Value;
+            Assert.Equal("2 files will be transferred between file archives with total size 6",
+                SendAdminCommand(PipeCommandNames.MIGRATE_ANALYSIS_COMMAND_SHORT, ("databaseName", _name), ("sourcefilearchive", archive), ("documentversion", "all")));
+            Assert.Equal("No errors found", SendAdminCommand(PipeCommandNames.VERIFY_ARCHIVE_COMMAND_SHORT, ("databaseName", _name)));
+
+            File.Delete(Directory.GetFiles(ArchiveFolder, files[1] + "*", SearchOption.AllDirectories).Single());
+            var answer = SendAdminCommand(PipeCommandNames.VERIFY_ARCHIVE_COMMAND_SHORT, ("databaseName", _name));
+            Assert.StartsWith("errors are found, report file is ", answer);
+            Assert.Contains(files[1].ToString(), File.ReadAllText(answer.Substring("errors are found, report file is ".Length)));
+        }
+
+        /// <summary>
+        /// One connection a command, as ServerAdmin makes it.
+        /// </summary>
+        private string SendAdminCommand(string name, params (string Key, string Value)[] args)
+        {
+            var command = new PipeCommand { CommandName = name };
+            foreach (var (key, value) in args)
+                command.Args[key] = value;
+            var client = new PipeClient(_pipeName);
+            client.Start(5000);
+            var answer = client.SendMessage(command);
+            client.Stop();
+            return answer;
         }
 
         [Fact]

@@ -195,10 +195,15 @@ namespace Welletec.Pilot.Tests
             await WaitStartedAsync(admin, Database);
             var started = (await admin.GetDatabaseInfoListAsync()).Single(d => d.Name == Database);
             Assert.True(started.State == DatabaseState.Launched, started.StateReason + " | " + started.InitializingError);
-            var person = await admin.CreatePersonAsync(Database, new DPerson { Login = PersonLogin, DisplayName = "Ivanov", IsAdmin = true }, PersonPassword.EncryptAes());
-            var department = await CreateOrgUnitAsync(admin, Database, DOrganisationUnit.ROOT_ID, "Design", OrgUnitKind.Department);
-            var position = await CreateOrgUnitAsync(admin, Database, department, "Engineer", OrgUnitKind.Position);
-            await admin.SetPeopleOnPositionAsync(Database, new DPersonOnPositionData { PositionId = position, Person = person.Id });
+            return await AddPersonAsync(admin, Database);
+        }
+
+        protected static async Task<DPerson> AddPersonAsync(IServerAdminAsyncApi admin, string database)
+        {
+            var person = await admin.CreatePersonAsync(database, new DPerson { Login = PersonLogin, DisplayName = "Ivanov", IsAdmin = true }, PersonPassword.EncryptAes());
+            var department = await CreateOrgUnitAsync(admin, database, DOrganisationUnit.ROOT_ID, "Design", OrgUnitKind.Department);
+            var position = await CreateOrgUnitAsync(admin, database, department, "Engineer", OrgUnitKind.Position);
+            await admin.SetPeopleOnPositionAsync(database, new DPersonOnPositionData { PositionId = position, Person = person.Id });
             return person;
         }
 
