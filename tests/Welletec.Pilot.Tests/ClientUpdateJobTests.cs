@@ -162,5 +162,51 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(Path.Combine(localUpdates, "Pilot-ICE_x64.msi"), downloaded);
             Assert.Equal(installer, File.ReadAllBytes(downloaded));
         }
+
+        private sealed class DownloadErrors : IServerUpdateCallback
+        {
+            public readonly List<string> Messages = new List<string>();
+            public void NotifyDownloadFromServerError(string messageError) => Messages.Add(messageError);
+        }
+
+        /// <summary>
+        /// The server's update on Linux: when the administrator starts the update of the uploaded
+        /// package, the daemon's updater (059 DaemonServerUpdater) runs the startUpdateProcess.sh
+        /// shipped with it, which unpacks the package beside it, where the server's update api
+        /// finds the installers for clients.
+        /// </summary>
+        [Fact]
+        public async Task The_daemon_unpacks_the_uploaded_package_when_the_administrator_starts_the_update()
+        {
+            var installer = new byte[] { 4, 5, 6 };
+            var package = new MemoryStream();
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("source/Pilot-ICE_x64.msi", installer);
+                zip.Save(package);
+            }
+            var admin = new HttpPilotClient(_url);
+            _toDispose.Add(admin);
+            await admin.ConnectAsync();
+            await admin.Get<IAuthenticationAsyncApi>().LoginServerAdministratorAsync(AdminLogin, AdminPassword.EncryptAes());
+            var adminUpdate = admin.Get<IAdminServerUpdateApi>();
+            adminUpdate.UploadUpdatePackageToServer("25.2.0.0", package.ToArray(), 0);
+            adminUpdate.StartUpdateServer();
+
+            var client = new HttpPilotUpdateClient(_url, null);
+            _toDispose.Add(client);
+            await client.ConnectAsync();
+            var errors = new DownloadErrors();
+            var updateApi = client.GetServerUpdateApi(errors);
+            // The daemon does not wait for its script.
+            string path = null;
+            for (var i = 0; i < 100 && path == null; i++)
+            {
+                await Task.Delay(100);
+                path = updateApi.GetPackagePathOnServer("Pilot-ICE_", "x64");
+            }
+            Assert.Equal(Path.Combine(UpdateUtils.GetUpdatePathForCurrentOs(), "Pilot-ICE_x64.msi"), path);
+            Assert.Equal(installer, updateApi.UploadUpdatePackageToClient(0, 100, path));
+        }
     }
 }
