@@ -236,10 +236,13 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
-        /// One connection a command, as ServerAdmin makes it.
+        /// One connection a command, as ServerAdmin makes it. ServerAdmin runs one command a
+        /// process; the pipe server opens its pipe anew after each answer (009 PipeServer), and a
+        /// client connecting before that is dropped, so the commands are spaced out.
         /// </summary>
         private string SendAdminCommand(string name, params (string Key, string Value)[] args)
         {
+            System.Threading.Thread.Sleep(500);
             var command = new PipeCommand { CommandName = name };
             foreach (var (key, value) in args)
                 command.Args[key] = value;
