@@ -6,7 +6,8 @@ namespace Welletec.Pilot.Core.Search
     /// </summary>
     public class NullSearchesHost : ISearchesHost
     {
-        public void AddSearch(DSearchDefinition searchDefinition, DPerson person, ISearchResponseChannel responseChannel)
+        public void AddSearch(DSearchDefinition searchDefinition, INPerson person, ISearchResponseChannel responseChannel,
+            System.Func<System.Collections.Generic.IReadOnlyDictionary<int, INPerson>> getPeopleByPositions, System.Func<System.Collections.Generic.IReadOnlyDictionary<string, INUserState>> getUserStates)
         {
         }
 
@@ -14,7 +15,11 @@ namespace Welletec.Pilot.Core.Search
         {
         }
 
-        public void OnChange(DChange change)
+        public void OnChange(System.Collections.Generic.IReadOnlyList<INChange> changes)
+        {
+        }
+
+        public void OnPeopleChanged(System.Collections.Generic.IReadOnlyList<INPerson> people)
         {
         }
 
