@@ -18,13 +18,13 @@ namespace Welletec.Pilot.LocalStorage
         /// </summary>
         public IRemoteObjectStorageListener Listener { get; set; }
 
-        public void Connected(DDatabaseInfo info)
+        public void Connected(DDatabaseInfo info, bool isOnline)
         {
             // Copying to a local before the null check keeps a concurrent reset to null from
             // causing a NullReferenceException between the check and the call.
             var listener = Listener;
             if (listener != null)
-                listener.Connected(info);
+                listener.Connected(info, isOnline);
         }
 
         public void UpdateMetadata(NMetadata metadata)

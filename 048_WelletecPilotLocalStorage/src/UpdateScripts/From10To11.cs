@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {
@@ -22,7 +23,7 @@ PRAGMA user_version = 20140630;
                 {
                     // Only deleted objects are removed from indx_objects_deleted_all; all others
                     // are left as they are.
-                    if (obj.IsDeleted)
+                    if (obj.IsDeleted())
                         updater.Remove("indx_objects_deleted_all", true, obj.Id);
                 }
             }

@@ -1,6 +1,7 @@
 using System.Data.SQLite;
 using System.Linq;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SQLite;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {

@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.LocalStorage.UpdateScripts
 {
