@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Server.Api;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.RabbitMqConnector.ConnectionProvider.ConnectionFolder
 {

@@ -3,6 +3,7 @@ using System.Security;
 using System.Threading.Tasks;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Server.Api;
+using ConnectionState = Welletec.Pilot.Core.ConnectionState;
 
 namespace Welletec.Pilot.RabbitMqConnector.ConnectionProvider.ConnectionFolder
 {
