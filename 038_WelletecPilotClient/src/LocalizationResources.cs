@@ -332,6 +332,12 @@ namespace Welletec.Pilot.Client
         public static string TaskSortStartCaption { get => GetLocalizedValue("TaskSortStartCaption"); }
         public static string TaskStartFormatString { get => GetLocalizedValue("TaskStartFormatString"); }
         public static string TaskStateEditorCaption { get => GetLocalizedValue("TaskStateEditorCaption"); }
+        public static string TaskStateAssigned { get => GetLocalizedValue("TaskStateAssigned"); }
+        public static string TaskStateInProgress { get => GetLocalizedValue("TaskStateInProgress"); }
+        public static string TaskStateRevoked { get => GetLocalizedValue("TaskStateRevoked"); }
+        public static string TaskStateOnValidation { get => GetLocalizedValue("TaskStateOnValidation"); }
+        public static string TaskStateCompleted { get => GetLocalizedValue("TaskStateCompleted"); }
+        public static string TaskStateToolTipDescriptionFormat { get => GetLocalizedValue("TaskStateToolTipDescriptionFormat"); }
         public static string NewTaskDialogCaption { get => GetLocalizedValue("NewTaskDialogCaption"); }
         public static string NewAgreementTaskDialogCaption { get => GetLocalizedValue("NewAgreementTaskDialogCaption"); }
         public static string NewReviewTaskDialogCaption { get => GetLocalizedValue("NewReviewTaskDialogCaption"); }
@@ -341,6 +347,7 @@ namespace Welletec.Pilot.Client
         public static string SaveTaskChangesDialogQuestion { get => GetLocalizedValue("SaveTaskChangesDialogQuestion"); }
         public static string TaskDetailsDataNotMatch { get => GetLocalizedValue("TaskDetailsDataNotMatch"); }
         public static string Today { get => GetLocalizedValue("Today"); }
+        public static string DeadlineDaysHint { get => GetLocalizedValue("DeadlineDaysHint"); }
         public static string Yesterday { get => GetLocalizedValue("Yesterday"); }
         public static string TaskRoleEditorCaption { get => GetLocalizedValue("TaskRoleEditorCaption"); }
         public static string TaskRelativeDeadline { get => GetLocalizedValue("TaskRelativeDeadline"); }

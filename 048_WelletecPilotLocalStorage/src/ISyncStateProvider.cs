@@ -33,6 +33,8 @@ namespace Welletec.Pilot.LocalStorage
         Deleted,
         // Named by the plug-in host (076).
         MergedWithServer,
-        MergedWithOwnChanges
+        MergedWithOwnChanges,
+        // Named by the desktop client's synchronization mark (038): no mark.
+        Unknown
     }
 }

@@ -25,6 +25,9 @@ namespace Welletec.Pilot.Common
         NoDraftsAbility = 1 << 14,
         A = 1 << 15,
         AB = 1 << 16,
-        Mobile = 1 << 17
+        Mobile = 1 << 17,
+        // Named by 038's attachments menu (batch printing).
+        SimpleMerge = 1 << 18,
+        AdvancedMerge = 1 << 19
     }
 }

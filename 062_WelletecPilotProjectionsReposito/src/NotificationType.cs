@@ -13,6 +13,8 @@ namespace Welletec.Pilot.ProjectionsRepository
         Object,
         SyncState,
         // Named by the desktop client (038).
-        Touched
+        Touched,
+        // Named by 038's filtered node: the snapshot a subscription starts with.
+        Initial
     }
 }

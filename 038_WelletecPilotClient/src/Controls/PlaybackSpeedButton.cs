@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Client.Controls
         {
             // Any context that is not a playable attachment counts as no speed, so the button is
             // not selected.
-            var playbackSpeed = (dataContext ?? DataContext) is ExternalFilePlayableAttachmentBase model ? model.PlaybackSpeed : null;
+            var playbackSpeed = (dataContext ?? DataContext) is ExternalFilePlayableAttachmentBase model ? (int?)model.PlaybackSpeed : null;
             var target = Speed;
 
             return playbackSpeed == target;

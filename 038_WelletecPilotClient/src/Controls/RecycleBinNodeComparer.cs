@@ -23,14 +23,14 @@ namespace Welletec.Pilot.Client.Controls
                 return DateTime.MinValue;
             }
             var item = (IObject)md.StorageItem;
-            object delDate;
+            Welletec.Pilot.DataClasses.DValue delDate;
             if (!item.Attributes.TryGetValue("DeleteDate 9349ED7C-C2D7-4B8B-852A-83140F158611", out delDate))
             {
                 return DateTime.MaxValue;
             }
             // The attribute is assumed to be stored as a DateTime; any other type throws
             // InvalidCastException.
-            return (DateTime)delDate;
+            return (DateTime)delDate.DateValue;
         }
     }
 }

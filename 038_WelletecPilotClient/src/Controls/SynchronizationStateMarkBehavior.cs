@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Client.Controls
             textBlock.Visibility = state == SynchronizationState.Unknown ? Visibility.Collapsed : Visibility.Visible;
             textBlock.Text = GetLocalizedText(state);
 
-            if (state == SynchronizationState.AwaitingSynchronization)
+            if (state == SynchronizationState.AwaitingForSynchronization)
             {
                 // Visibility is set again so these two states always show, whatever the first
                 // assignment chose.
@@ -58,7 +58,7 @@ namespace Welletec.Pilot.Client.Controls
 
         private static string GetLocalizedText(SynchronizationState? state)
         {
-            if (state == SynchronizationState.AwaitingSynchronization)
+            if (state == SynchronizationState.AwaitingForSynchronization)
                 return Resources.AwaitingForSynchronizationMark;
             if (state == SynchronizationState.SynchronizationAborted)
                 return Resources.SynchronizationAbortedMark;

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Client.Chats.Chat;
+using Welletec.Pilot.Client.Chats.Chat.Tools;
 using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -107,7 +108,7 @@ namespace Welletec.Pilot.Client.Controls.Chats
         {
             // The newest edit by server date wins, so the preview follows the message's current
             // attachments; with no edits the original message is used.
-            var msg = message.RelatedMessages.Where(x => x.Type == MessageType.EditMessage)
+            var msg = message.RelatedMessages.Where(x => x.Type == MessageType.EditTextMessage)
                           .OrderBy(x => x.ServerDate).LastOrDefault()
                       ?? message.Message;
 

@@ -16,7 +16,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedChatsView
         private Guid _tabId;
 
         public LinkedChatsViewModel(INObject source, IViewModelContext viewModelContext)
-            : base(source, viewModelContext, ChatViewDisplayType.ShowInfoPanel, ChatKind.Attached)
+            : base(source, viewModelContext, ChatViewDisplayType.ShowInfoPanel, ChatKind.ObjectRelated)
         {
             // Fixed tab identity that the host uses to recognise this tab.
             _tabId = Guid.Parse("a0817eb7-2d9f-4ea7-88db-4414ae301c51");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.Tasks.TaskTemplates
 {

@@ -23,9 +23,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.Commands
         public override bool CanExecute()
         {
             // HasFlag with combined flags requires all three rights at once, not any one of them.
-            return _templateItem.AccessLevel.HasFlag(AccessLevel.DISPLAY_IN_EXPLORER
-                                            | AccessLevel.EDIT_ATTRIBUTES
-                                            | AccessLevel.DELETE);
+            return _templateItem.AccessLevel.HasFlag(AccessLevel.View
+                                            | AccessLevel.EditAttributes
+                                            | AccessLevel.Delete);
         }
 
         public override void Execute()
@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.Commands
             modifier.EditObject(_templateItem.Id)
                         .SetAttribute("Task_template_value_3C190DF3-3644-47F4-AF64-45C140207054", serialized);
             modifier.Apply(); 
-            _model.OnFinish(true);
+            _model.OnFinish(true, null);
         }
 
         public override INObject Modify(INextTaskModifier modifier, bool isTemplate = false)

@@ -34,9 +34,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.Commands
 
         public override bool CanExecute()
         {
-            return _templateItem.AccessLevel.HasFlag(AccessLevel.DISPLAY_IN_EXPLORER
-                                        | AccessLevel.EDIT_ATTRIBUTES
-                                        | AccessLevel.DELETE);
+            return _templateItem.AccessLevel.HasFlag(AccessLevel.View
+                                        | AccessLevel.EditAttributes
+                                        | AccessLevel.Delete);
         }
 
         public override INObject Modify(INextTaskModifier modifier, bool isTemplate = false)

@@ -9,7 +9,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.CopyTo
         /// null.
         /// </summary>
         public CopyToExecutorItemInfo(int positionId)
-            : base(positionId, null)
+            : base(positionId, null, false)
         {
         }
     }

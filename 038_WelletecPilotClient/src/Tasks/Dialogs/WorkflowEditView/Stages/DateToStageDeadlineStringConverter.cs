@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Welletec.Pilot.Client.Controls.DateTimeView;
 using Welletec.Pilot.Theme.Tools;
-using Welletec.Pilot.Translations;
+using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages

@@ -82,7 +82,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools
         /// <summary>
         /// Доступен ли список объектов для прикрепления к задачам и есть ли у них файл, чей тип поддерживается к превью
         /// </summary>
-        public static Tuple<bool, string> CanAttachDocuments(IEnumerable<IObject> objects, IProjectionsRepository repository, AccessLevel neededAccess = AccessLevel.Read)
+        public static Tuple<bool, string> CanAttachDocuments(IEnumerable<IObject> objects, IProjectionsRepository repository, AccessLevel neededAccess = AccessLevel.View)
         {
             // When objects is empty, both flags stay false and the result is (true, null).
             var inaccessibleToAttach = false;
