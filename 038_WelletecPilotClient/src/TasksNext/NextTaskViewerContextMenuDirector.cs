@@ -82,7 +82,7 @@ namespace Welletec.Pilot.Client.TasksNext
                         // makes its first letter the access key.
                         menu.AddItem("miCreate" + taskType.Name.GetXamlName())
                             .WithHeader("_" + taskType.Title)
-                            .WithIcon(taskType.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(taskType.Icon))
                             .WithCommand(vm.CreateNewTaskCommand)
                             .WithCommandParameter(taskType);
                     }
@@ -104,7 +104,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     {
                         menu.AddItem("miCreate" + workflowType.Name.GetXamlName())
                             .WithHeader("_" + workflowType.Title)
-                            .WithIcon(workflowType.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(workflowType.Icon))
                             .WithCommand(vm.CreateNewWorkflowCommand)
                             .WithCommandParameter(workflowType);
                     }
@@ -135,7 +135,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     {
                         menu.AddItem("miCreateSubTask" + taskType.Name.GetXamlName())
                             .WithHeader("_" + taskType.Title)
-                            .WithIcon(taskType.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(taskType.Icon))
                             .WithCommand(vm.CreateNewSubTaskCommand)
                             .WithCommandParameter(taskType);
                     }
@@ -154,7 +154,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     {
                         menu.AddItem("miCreateSubWorkflow" + workflowType.Name.GetXamlName())
                             .WithHeader("_" + workflowType.Title)
-                            .WithIcon(workflowType.Icon.Convert())
+                            .WithIcon(ByteImageConverter.Convert(workflowType.Icon))
                             .WithCommand(vm.CreateNewSubWorkflowCommand)
                             .WithCommandParameter(workflowType);
                     }
@@ -175,7 +175,7 @@ namespace Welletec.Pilot.Client.TasksNext
             var task = tasks.First().StorageItem;
             foreach (
                 var stateAttr in
-                    task.Type.Attributes.Where(x => x.Type == MAttrType.attrState)
+                    task.Type.Attributes.Where(x => x.Type == MAttrType.UserState)
                     )
             {
                 contextMenu.AddSeparator();
@@ -199,7 +199,7 @@ namespace Welletec.Pilot.Client.TasksNext
                     // pair stays unique across several state attributes.
                     contextMenu.AddItem(stateAttr.Name + "_" + nextState.Name)
                         .WithHeader("_" + transition.DisplayName)
-                        .WithIcon(nextState.Icon.Convert())
+                        .WithIcon(ByteImageConverter.Convert(nextState.Icon))
                         .WithCommand(vm.SetStateCommand)
                         .WithCommandParameter(
                             new StateTransitionCommandArg

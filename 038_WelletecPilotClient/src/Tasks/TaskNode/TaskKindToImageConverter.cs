@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskNode
                     return Icons.Instance.TasksIcon;
                 case TaskKind.Agreement:
                     return Icons.Instance.AgreementTaskIcon;
-                case TaskKind.Review:
+                case TaskKind.Acquaintance:
                     return Icons.Instance.ReviewTaskIcon;
                 default:
                     throw new ArgumentOutOfRangeException();
