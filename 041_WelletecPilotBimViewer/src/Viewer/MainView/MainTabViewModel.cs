@@ -15,6 +15,7 @@ using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
+using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
 using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab;
@@ -56,8 +57,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             var settings = new SerializableRenderSettings();
             bimServices.SettingsSerializer.Restore(settings);
             ObjectsTree = new ObjectsTreeViewModel(this, _coordinationModel, imageStorage, pilotServices.Repository.GetType("bim_modelPartFolder"));
-            RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, null, _dispatcher,
+            var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
+            RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
+            // No class offers the scene interaction: the render view selects touch points itself.
+            remarksController.ApplyScene(null, RenderViewerViewModel.PopupsController);
         }
 
         public Guid Id { get; }
@@ -212,7 +216,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         }
 
         /// <summary>
-        /// Remarks are shown by the remarks controller, which no viewer tab holds yet.
+        /// Remarks are shown from the remarks list, which no viewer tab holds.
         /// </summary>
         public void SetRemarksVisibility(IEnumerable<IfcNode> nodes, bool onUnloadModelPart)
         {
