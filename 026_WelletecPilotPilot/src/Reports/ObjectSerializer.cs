@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Pilot.Reports
             if (robj == null)
                 return null;
 
-            if (robj.GetSource().DataState != ProjectionsRepository.DataState.Ready)
+            if (robj.GetSource().DataState != ProjectionsRepository.DataState.Loaded)
                 return null;
 
             return robj.IsDeleted ? null : robj;

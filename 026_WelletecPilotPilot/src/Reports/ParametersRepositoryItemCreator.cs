@@ -8,7 +8,6 @@ namespace Welletec.Pilot.Pilot.Reports
     using ClientCore;
     using Client.Services;
     using Common;
-    using Core.Views.Tree;
     using DevExpress.Utils;
     using DevExpress.Utils.Editors;
     using DevExpress.XtraEditors;
@@ -19,6 +18,8 @@ namespace Welletec.Pilot.Pilot.Reports
     using DevExpress.XtraReports.UI;
     using ProjectionsRepository;
     using VisualElements.Dialogs;
+    using DialogOptions = Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions;
+    using OrganisationUtils = Welletec.Pilot.Core.OrganisationUtils;
 
     /// <summary>
     /// Supplies button editors for position and document parameters; the text box is read-only,
@@ -133,9 +134,7 @@ namespace Welletec.Pilot.Pilot.Reports
                 var repo =  ContextWrapper.Instance.GetRepository();
                 var orgUnits = repo.GetOrganisationUnits();
                 return OrganisationUtils.GetTitle(value.GetSource(), 
-                    repo.GetPersonOnOrganisationUnit(value.Id, ProjectionsRepository.PersonOnPositionKind.OnlyRealPerson),
-                    orgUnits,
-                    false);
+                    repo.GetPersonOnOrganisationUnit(value.Id, PersonOnPositionKind.Main));
             }
         }
 
@@ -145,8 +144,7 @@ namespace Welletec.Pilot.Pilot.Reports
             {
                 var repository = ContextWrapper.Instance.GetRepository();
                 var orgUnits = repository.GetOrganisationUnits();
-                return string.Join(", ", value.Select(x => OrganisationUtils.GetTitle(x.GetSource(), repository.GetPersonOnOrganisationUnit(x.Id, ProjectionsRepository.PersonOnPositionKind.OnlyRealPerson),
-                    orgUnits, false)));
+                return string.Join(", ", value.Select(x => OrganisationUtils.GetTitle(x.GetSource(), repository.GetPersonOnOrganisationUnit(x.Id, PersonOnPositionKind.Main))));
             }
         }
 

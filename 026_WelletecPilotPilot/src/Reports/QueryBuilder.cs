@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Pilot.Reports
     {
         public static IQueryBuilder CreateObjectQueryBuilder()
         {
-            return QueryBuilderFactory.CreateObjectQueryBuilder();
+            return QueryBuilderFactory.CreateObjectQueryBuilder(new[] { ObjectState.Alive, ObjectState.Frozen });
         }
 
         public static IQueryBuilder CreateObjectQueryBuilder(ObjectState[] objectStates)

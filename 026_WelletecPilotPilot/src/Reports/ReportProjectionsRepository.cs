@@ -1,3 +1,4 @@
+using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.LocalStorage.Messages;
 using Welletec.Pilot.ProjectionsRepository;
@@ -16,11 +17,14 @@ namespace Welletec.Pilot.Pilot.Reports
         /// </summary>
         public ReportProjectionsRepository(
             IDataProvider dataProvider,
+            IContextThreadDispatcher uiDispatcher,
             ISyncStateProvider syncStateProvider,
             IMessagesProvider messagesProvider,
             IChangeProcessor changeProcessor,
-            ISubscriptionManager subscriptionManager)
-            : base(dataProvider, syncStateProvider, messagesProvider, changeProcessor, subscriptionManager)
+            ISubscriptionManager subscriptionManager,
+            IPrioritizedQueue queue,
+            IContextThreadDispatcher storageDispatcher)
+            : base(dataProvider, uiDispatcher, syncStateProvider, messagesProvider, changeProcessor, subscriptionManager, queue, storageDispatcher)
         {
         }
     }

@@ -36,7 +36,7 @@ namespace Welletec.Pilot.Pilot.FastReports.Container
 
         public void CloseView(bool result)
         {
-            _progress.CloseView(result);
+            ((Welletec.Pilot.Client.Dialogs.IProgressListener)_progress).CloseView(result);
         }
 
         public void AddProgress(int value)
@@ -49,7 +49,7 @@ namespace Welletec.Pilot.Pilot.FastReports.Container
         /// </summary>
         void OnProgressCanceled(object sender, EventArgs e)
         {
-            _progress.CloseView(false);
+            ((Welletec.Pilot.Client.Dialogs.IProgressListener)_progress).CloseView(false);
         }       
     }
 }

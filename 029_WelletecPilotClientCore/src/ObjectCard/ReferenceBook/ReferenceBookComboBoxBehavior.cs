@@ -68,7 +68,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook
                 return;
 
             var viewModel = (CardControlViewModel)e.NewValue;
-            var configuration = viewModel.Attribute.ParsedConfiguration().ReferenceBookConfiguration;
+            var configuration = AttributeConfigurationExtensions.ParsedConfiguration(viewModel.Attribute).ReferenceBookConfiguration;
             
             var filter = new ListViewTypeFilter(() => viewModel.Repository);
 
@@ -103,7 +103,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook
             if (selectedItem == null)
                 return;
 
-            var rb = cardControlViewModel.Attribute.ParsedConfiguration().ReferenceBookConfiguration;
+            var rb = AttributeConfigurationExtensions.ParsedConfiguration(cardControlViewModel.Attribute).ReferenceBookConfiguration;
 
             // Auto-fill runs when the configuration is missing or AutoFill is true; the link
             // settings below run only when a configuration exists.
@@ -175,7 +175,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook
                 {
                     var title = string.IsNullOrEmpty(stringFormat)
                         ? child.Title
-                        : DictionaryStringFormatterEx.Format(stringFormat, child.Object.Source.Attributes, CultureInfo.InvariantCulture, false);
+                        : DictionaryStringFormatterEx.Format(stringFormat, child.Object.Source.Attributes.ToDictionary(a => a.Key, a => a.Value), CultureInfo.InvariantCulture, false);
 
                     // Items with an empty title, whether the plain title or the formatted one, are
                     // dropped.
