@@ -106,7 +106,7 @@ namespace Welletec.Pilot.PilotECM
 			unityContainer.RegisterInstance<IPilotStorageDialogService>(documentDialogService);
 
 			// Registered by value type so that ClientFeatures itself can be resolved.
-			const ClientFeatures clientFeatures = ClientFeatures.All;
+			var clientFeatures = ClientFeaturesByLicense.Get(101);
 			unityContainer.RegisterInstance(clientFeatures);
 
 			var dialogService = unityContainer.Resolve<IDialogService>();
@@ -283,6 +283,9 @@ namespace Welletec.Pilot.PilotECM
 
 			var previewModelBuilder = new PreviewModelBuilder(viewModelContext, contextWrapper);
 			unityContainer.RegisterInstance<IPreviewModelBuilder>(previewModelBuilder);
+
+			// The edition the objects view asks for (ObjectsViewModel.IsEnterprise, IsBim).
+			unityContainer.RegisterType<Welletec.Pilot.ClientCore.IFeatureService, Welletec.Pilot.Pilot.PilotIceFeatureService>();
 
 			return unityContainer;
 		}

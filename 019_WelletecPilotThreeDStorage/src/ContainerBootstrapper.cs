@@ -107,7 +107,7 @@ namespace Welletec.Pilot.ThreeDStorage
 			unityContainer.RegisterInstance<IPilotStorageDialogService>(documentDialogService);
 
 			// Registered by value type so that ClientFeatures itself can be resolved.
-			const ClientFeatures clientFeatures = ClientFeatures.All;
+			var clientFeatures = ClientFeaturesByLicense.Get(LicenseCodes.PILOT_STORAGE);
 			unityContainer.RegisterInstance(clientFeatures);
 
 			var dialogService = unityContainer.Resolve<IDialogService>();
@@ -284,6 +284,9 @@ namespace Welletec.Pilot.ThreeDStorage
 
 			var previewModelBuilder = new PreviewModelBuilder(viewModelContext, contextWrapper);
 			unityContainer.RegisterInstance<IPreviewModelBuilder>(previewModelBuilder);
+
+			// The edition the objects view asks for (ObjectsViewModel.IsEnterprise, IsBim).
+			unityContainer.RegisterType<Welletec.Pilot.ClientCore.IFeatureService, ThreeDStorageFeatureService>();
 
 			return unityContainer;
 		}

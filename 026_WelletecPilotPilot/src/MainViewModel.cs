@@ -230,14 +230,21 @@ namespace Welletec.Pilot.Pilot
 
         public IEnumerable<Welletec.Pilot.SDK.Menu.IMenu<MainViewContext>> ExtensionCommands => _extensionsObserver.GetService<Welletec.Pilot.SDK.Menu.IMenu<MainViewContext>>().ToList();
 
+        /// <summary>
+        /// The extensions' menus of both kinds, which the main window's menu picks by type.
+        /// </summary>
+        public IEnumerable<object> PluginMenus => ExtensionCommandsOld.Cast<object>().Concat(ExtensionCommands).ToList();
+
         public void Notify(IEnumerable<IMainMenu> e)
         {
             NotifyOfPropertyChange("ExtensionCommandsOld");
+            NotifyOfPropertyChange("PluginMenus");
         }
 
         public void Notify(IEnumerable<Welletec.Pilot.SDK.Menu.IMenu<MainViewContext>> e)
         {
             NotifyOfPropertyChange("ExtensionCommands");
+            NotifyOfPropertyChange("PluginMenus");
         }
 
         protected override ITrayController CreateTrayController(IExtensionsObserver extensions)

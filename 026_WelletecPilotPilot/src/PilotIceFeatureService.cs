@@ -6,7 +6,7 @@ namespace Welletec.Pilot.Pilot
     /// Basic edition: both feature flags are constant false, so enterprise and 3D-storage paths
     /// stay off.
     /// </summary>
-    class PilotIceFeatureService : IFeatureService
+    public class PilotIceFeatureService : IFeatureService
     {
         public bool IsEnterprise
         {

@@ -160,9 +160,12 @@ namespace Welletec.Pilot.Client
             return localCacheRoot;
         }
 
+        /// <summary>
+        /// The program's own executable (the updater restarts it), not the entry assembly's .dll.
+        /// </summary>
         public string GetApplicationPath()
         {
-            return Assembly.GetEntryAssembly().Location;
+            return Environment.ProcessPath;
         }
 
         public string GetPlatform()

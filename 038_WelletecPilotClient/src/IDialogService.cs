@@ -82,6 +82,7 @@ namespace Welletec.Pilot.Client
         IEnumerable<INextTaskTreeNode> ShowTasksExplorerDialog(Func<IEnumerable<IObject>, bool> canOkFunc, DialogOptions options);
         void ShowRecycleBinDialog();
         void ShowUserDetailsDialog(int personId);
+        void ShowSaveDocumentDialog(IReadOnlyList<IDocumentObject> documents, Welletec.Pilot.Client.Common.IViewModelContext viewModelContext, IMultiSelectManager multiSelectManager);
         void ShowAutoimportView(Welletec.Pilot.DataModifier.DocumentInfo document, Action<bool> completedCallback);
         void ShowWorkflowDialog(int workflowTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
         void ShowTaskDialog(int taskTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);

@@ -111,7 +111,8 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
-        /// The form the smaller clients use, with the services given one by one.
+        /// The form the smaller clients use, with the services given one by one; the features are the
+        /// ones the program's container registers from its licence type.
         /// </summary>
         protected MainViewModelBase(
             IEventAggregator events,
@@ -132,7 +133,7 @@ namespace Welletec.Pilot.Client
             IClientDialogsService clientDialogsService)
             : this(events, context, exInvoker, connectionListenerSingleton, connectionListener, dialogService, connectionDialogService,
                   settingsProvider, updatableApp, clientSettingsService, pilotStorageMounter, pilotStorage, extensionsObserver, zipManager,
-                  viewModelContext, clientDialogsService, null, ClientFeatures.Search | ClientFeatures.VFS, null, null)
+                  viewModelContext, clientDialogsService, null, viewModelContext.ViewModelFactory.Create<ClientFeatures>(), null, null)
         {
         }
 
@@ -189,6 +190,8 @@ namespace Welletec.Pilot.Client
             ClientUpdatePanelViewModel = new ClientUpdatePanelViewModel(this, updatableApp, updateListener, new DefaultChunkSizeStrategy(), dialogService.UiThreadDispatcher);
             updateListener.ClientUpdateStateChanged += OnClientUpdateStateChanged;
             UserProfileViewModel = new UserProfileViewModel();
+            ErrorViewModel = new ErrorViewModel(dialogService);
+            AttentionViewModel = new AttentionViewModel();
 
             ExitCommand = new DelegateCommand(Exit);
             ShowConnectionSettingsCommand = new DelegateCommand(RequestAuth);
@@ -235,6 +238,13 @@ namespace Welletec.Pilot.Client
         public IClientSettingsService SettingsService => _clientSettingsService;
 
         public UserProfileViewModel UserProfileViewModel { get; }
+
+        /// <summary>
+        /// The main window's error strip: it shows the licence error the connection reports.
+        /// </summary>
+        public ErrorViewModel ErrorViewModel { get; }
+
+        public AttentionViewModel AttentionViewModel { get; }
 
         /// <summary>
         /// The update manager's client panel.
@@ -406,6 +416,10 @@ namespace Welletec.Pilot.Client
             {
                 _licenseErrorText = value;
                 NotifyOfPropertyChange(nameof(LicenseErrorText));
+                if (string.IsNullOrEmpty(value))
+                    ErrorViewModel.Hide();
+                else
+                    ErrorViewModel.Show(value, null, Error);
             }
         }
 
@@ -479,9 +493,14 @@ namespace Welletec.Pilot.Client
             _connectionViewController.SetUserAccessDenied(message);
         }
 
+        /// <summary>
+        /// The server's licence is damaged: logged and shown in the error strip (the controller sets
+        /// the licence error text right after).
+        /// </summary>
         public void CheatedLicense()
         {
             Logger.Error("The server's licence is not valid");
+            ErrorViewModel.Show(Properties.Resources.LicenseCheated, null, Error);
         }
 
         /// <summary>

@@ -18,6 +18,8 @@ namespace Welletec.Pilot.Client
         public TabHostView()
         {
             InitializeComponent();
+            // The main windows bind this view's DataContext to their TabHostModel.
+            DataContextChanged += (s, e) => { if (e.NewValue is TabHostViewModel viewModel) ViewModel = viewModel; };
         }
 
         internal TabHostViewModel ViewModel

@@ -1,3 +1,5 @@
+using Welletec.Pilot.LicenseCoreShared;
+
 namespace Welletec.Pilot.Common
 {
     /// <summary>
@@ -9,22 +11,47 @@ namespace Welletec.Pilot.Common
         TaskManager,
         FreezeAndPublish,
         WebDrive,
+        NoDraftsAbility,
         All,
-        // Named by the desktop client (038): single bits above All, so Search | VFS and Search | Persistent stay distinct.
+        // Other names the desktop client (038) compares by, each standing for the level of the same role.
+        PilotStorage = FreezeAndPublish,
+        Export = FreezeAndPublish,
+        DocumentMerger = FreezeAndPublish,
+        ECM = WebDrive,
+        Complete = All,
+        Advanced = All,
+        Paid = All,
+        Search = All,
+        VFS = All,
+        Persistent = All,
+        A = All,
+        AB = NoDraftsAbility,
+        // Single bits no licence gives.
         Default = 1 << 3,
-        Search = 1 << 4,
-        VFS = 1 << 5,
-        Persistent = 1 << 6,
-        ECM = 1 << 7,
         Overlay = 1 << 8,
-        Export = 1 << 9,
-        DocumentMerger = 1 << 10,
-        Advanced = 1 << 11,
-        Paid = 1 << 12,
-        Complete = 1 << 13,
-        NoDraftsAbility = 1 << 14,
-        A = 1 << 15,
-        AB = 1 << 16,
         Mobile = 1 << 17
+    }
+
+    /// <summary>
+    /// The features a client program gets from the licence type it connects with (LicenseCodes).
+    /// </summary>
+    public static class ClientFeaturesByLicense
+    {
+        public static ClientFeatures Get(int licenseType)
+        {
+            switch (licenseType)
+            {
+                case LicenseCodes.PILOT_ENTERPRISE:
+                    return ClientFeatures.All;
+                case LicenseCodes.PILOT_ICE:
+                    return ClientFeatures.NoDraftsAbility;
+                case LicenseCodes.PILOT_ECM:
+                    return ClientFeatures.ECM;
+                case LicenseCodes.PILOT_STORAGE:
+                    return ClientFeatures.PilotStorage;
+                default:
+                    return ClientFeatures.None;
+            }
+        }
     }
 }

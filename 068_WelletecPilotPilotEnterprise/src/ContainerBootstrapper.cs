@@ -115,9 +115,9 @@ namespace Welletec.Pilot.PilotEnterprise
             var nullDialogService = new NullablePilotStorageDialogService();
             container.RegisterInstance<IPilotStorageDialogService>(nullDialogService);
 
-            // All features are enabled here. The same value is also passed to the FastReport
+            // The features the licence type gives. The same value is also passed to the FastReport
             // extension factory.
-            const ClientFeatures clientFeatures = ClientFeatures.All;
+            var clientFeatures = ClientFeaturesByLicense.Get(ClientTypeCode.ProenterpriseMdiHost);
             container.RegisterInstance(clientFeatures);
 
             var dialogService = container.Resolve<IDialogService>();
@@ -260,6 +260,9 @@ namespace Welletec.Pilot.PilotEnterprise
 
             // Регистрация сервиса просмотра 3D-моделей и 360 изображений
             container.RegisterInstance<ICamera360TabFeature>(new Camera360Feature());
+
+            // The edition the objects view asks for (ObjectsViewModel.IsEnterprise).
+            container.RegisterType<Welletec.Pilot.ClientCore.IFeatureService, PilotIceEnterpriseFeatureService>();
 
             // PilotApp receives this container through the BuildContainer override in App.
             return container;

@@ -34,6 +34,18 @@ namespace Hardcodet.Wpf.TaskbarNotification
             remove { RemoveHandler(PreviewTrayContextMenuOpenEvent, value); }
         }
 
+        /// <summary>
+        /// The command a double click on the icon runs (the main windows bind their tray's default command).
+        /// </summary>
+        public static readonly DependencyProperty DoubleClickCommandProperty = DependencyProperty.Register(
+            "DoubleClickCommand", typeof(System.Windows.Input.ICommand), typeof(TaskbarIcon), new PropertyMetadata(null));
+
+        public System.Windows.Input.ICommand DoubleClickCommand
+        {
+            get { return (System.Windows.Input.ICommand)GetValue(DoubleClickCommandProperty); }
+            set { SetValue(DoubleClickCommandProperty, value); }
+        }
+
         public string ToolTipText { get; set; }
 
         public Icon Icon { get; set; }

@@ -31,7 +31,7 @@ using Microsoft.Practices.Prism.Commands;
 using ListSortDirection = System.ComponentModel.ListSortDirection;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
 using ExtensionInputBinding = Welletec.Pilot.Client.Controls.Tools.ExtensionInputBinding;
-using IFeatureService = Welletec.Pilot.Client.Services.FeatureService.IFeatureService;
+using IFeatureService = Welletec.Pilot.ClientCore.IFeatureService;
 
 namespace Welletec.Pilot.Client.Controls
 {
@@ -85,6 +85,7 @@ namespace Welletec.Pilot.Client.Controls
         /// enabled.
         /// </summary>
         private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
+        private readonly DelegateCommand<object> _saveDocumentCommand;
         private readonly DelegateCommand<object> _batchPrintingSelectedElementsCommand;
         private readonly ICommand _subscribeToChangesCommand;
         private readonly ICommand _unsubscribeToChangesCommand;
@@ -144,6 +145,11 @@ namespace Welletec.Pilot.Client.Controls
             _batchPrintingSelectedElementsCommand = new DelegateCommand<object>(
                 _ => _dialogService.ShowBatchPrintDialog(GetStorageItems(SelectedNodes).Select(x => x.Id).ToList(), _viewModelContext),
                 _ => CanBatchPrinting());
+            // The selected documents are saved to disk through the save document dialog.
+            _saveDocumentCommand = new DelegateCommand<object>(
+                _ => _dialogService.ShowSaveDocumentDialog(GetStorageItems(SelectedNodes).Select(x => (IDocumentObject)new DocumentObject(x, true)).ToList(),
+                    _viewModelContext, _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>()),
+                _ => CanSaveDocument());
             _updateBarcodeLabelsCommand = new UpdateBarcodeLabelsCommand(_context, () => SelectedNodes.OfType<IVersionableObjectNodeViewModel>(), _dialogService);
 
             var commandsController = viewModelContext.CommandsController;
@@ -939,7 +945,7 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand ShowSourceFileCommand => _showMountedFilesCommand;
         public ICommand UpdateSourceFileCommand => _notWrittenCommand;
         public ICommand SaveFileCommand => _notWrittenCommand;
-        public ICommand SaveDocumentCommand => _notWrittenCommand;
+        public ICommand SaveDocumentCommand => _saveDocumentCommand;
         public ICommand SaveAsImageCommand => _notWrittenCommand;
         public ICommand SaveProjectCommand => _notWrittenCommand;
         public ICommand ImportProjectCommand => _notWrittenCommand;

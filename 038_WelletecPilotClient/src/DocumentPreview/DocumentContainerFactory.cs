@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Client.DocumentPreview
                 new SignatureHandler(dialogService),
                 new PilotPrintDialogFactory(new SdkPrintHandler(ExtensionsObserver)),
                 annotationProxy, renderHostApp, compareManager, provider, tab, accessChecker, handlerReciever,
-                ClientFeatures.TaskManager, longProcessDialogManager, sdkRenderCommandsExtender,
+                ContextWrapper.Instance?.GetClientFeatures() ?? ClientFeatures.None, longProcessDialogManager, sdkRenderCommandsExtender,
                 dialogService, repository, extensionsService);
 
             // With a fullscreen context the toolbar gets its fullscreen button, as the viewer's has.
