@@ -13,6 +13,8 @@ namespace Welletec.Pilot.DataClasses
         MergeParallel = 2,
         // Named by the desktop client (038).
         LoadToQueue = 3,
-        Intersect = 4
+        Intersect = 4,
+        // Named by the desktop client's publish to the drive (038's EcmStorageController).
+        ServerPriority = 5
     }
 }

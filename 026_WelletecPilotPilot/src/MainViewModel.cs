@@ -127,8 +127,8 @@ namespace Welletec.Pilot.Pilot
             _commandsController = commandsController;
             _pathInfoProvider = pathInfoProvider;
 
-            HideMainViewCommand = new DelegateCommand<MainView>(v => v.HideWindow()) { Caption = Client.Properties.Resources.miCollapse };
-            ShowMainViewCommand = new DelegateCommand<MainView>(v => v.ShowWindow()) { Caption = Client.Properties.Resources.miExpand };		
+            HideMainViewCommand = new DelegateCommand<IClientMainView>(v => v.HideWindow()) { Caption = Client.Properties.Resources.miCollapse };
+            ShowMainViewCommand = new DelegateCommand<IClientMainView>(v => v.ShowWindow()) { Caption = Client.Properties.Resources.miExpand };		
 			// Subscribing before the tab host exists means a ReconnectEventArgs arriving early
 			// reaches Handle, which only touches the document trackers, not TabHostModel.
 			events.Subscribe(this);
@@ -154,8 +154,8 @@ namespace Welletec.Pilot.Pilot
             TempCleaner.CleanAsync();
         }
 
-        public DelegateCommand<MainView> HideMainViewCommand { get; }
-        public DelegateCommand<MainView> ShowMainViewCommand { get; }
+        public DelegateCommand<IClientMainView> HideMainViewCommand { get; }
+        public DelegateCommand<IClientMainView> ShowMainViewCommand { get; }
 
         public TabHostViewModel TabHostModel
         {

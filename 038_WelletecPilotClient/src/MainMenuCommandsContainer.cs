@@ -7,8 +7,7 @@ namespace Welletec.Pilot.Client
     /// <summary>
     /// The main menu's commands, made in the main window's XAML (026's MainView) before its view
     /// model stands: each command passes its calls on to the same command of the view model the
-    /// main window shows (MainViewModelBase) at the time of the call. The view model holds no cache
-    /// management command, so that item stays disabled.
+    /// main window shows (MainViewModelBase) at the time of the call.
     /// </summary>
     public class MainMenuCommandsContainer : IMainMenuCommandsContainer
     {
@@ -20,7 +19,7 @@ namespace Welletec.Pilot.Client
         public ICommand ShowAboutDialogCommand { get; } = new ForwardingCommand(vm => vm.ShowAboutDialogCommand);
         public ICommand ShowDocumentTemplatesManagerCommand { get; } = new ForwardingCommand(vm => vm.ShowDocumentTemplatesManagerCommand);
         public ICommand ExitCommand { get; } = new ForwardingCommand(vm => vm.ExitCommand);
-        public ICommand ShowCacheManagementCommand { get; } = new ForwardingCommand(vm => null);
+        public ICommand ShowCacheManagementCommand { get; } = new ForwardingCommand(vm => vm.ShowCacheManagementCommand);
 
         private class ForwardingCommand : ICommand
         {

@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client
     /// raised once the repository is ready.
     /// </summary>
     public abstract class MainViewModelBase : PropertyChangedBase, IConnectionView, IClientConnectionInfoProvider,
-        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener, IStatusBar, IUpdatableClient
+        LocalStorage.IDatabaseListener, LocalStorage.ILicenseInfoListener, IStatusBar, IUpdatableClient, IMainMenuCommandsContainer
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(MainViewModelBase));
 
@@ -232,6 +232,12 @@ namespace Welletec.Pilot.Client
         public ICommand ToggleStartAtBootCommand { get; }
         public ICommand ToggleShowNotificationsCommand { get; }
         public ICommand ShowUserProfileCommand { get; }
+
+        /// <summary>
+        /// The cache management dialog is out of the build (README): its cleaners stand in no part,
+        /// so the menu item stays disabled.
+        /// </summary>
+        public ICommand ShowCacheManagementCommand { get; } = new DelegateCommand(() => { }, () => false);
 
         public ITrayProvider TrayProvider => _trayController;
 
@@ -542,10 +548,15 @@ namespace Welletec.Pilot.Client
         protected abstract ITrayController CreateTrayController(IExtensionsObserver extensions);
 
         /// <summary>
-        /// The repository is ready: the connection state is shown, and ViewModelInitialized raised.
+        /// The repository is ready: the drive is mounted, the connection state is shown, and
+        /// ViewModelInitialized raised.
         /// </summary>
         protected virtual void OnRepositoryInitialized()
         {
+            // The drive shows the repository's files; its publish commands go through the ECM controller.
+            _pilotStorageMounter?.Mount(_context, new DefaultChunkSizeStrategy(),
+                new PilotStorage.EcmStorageController(_viewModelContext, _dialogService, _context, _pilotStorage, _fileConverter),
+                _viewModelContext.ViewModelFactory.Create<IPilotStorageDialogService>());
             _connectionViewController.OnRepositoryInitialized();
             NotifyOfPropertyChange(nameof(CurrentUserNameInfo));
             NotifyOfPropertyChange(nameof(StoragePath));

@@ -10,6 +10,8 @@ namespace Pri.LongPath
 
         public static FileStream Create(string path) => System.IO.File.Create(path);
 
+        public static void Delete(string path) => System.IO.File.Delete(path);
+
         public static FileStream Open(string path, FileMode mode) => System.IO.File.Open(path, mode);
 
         public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);
