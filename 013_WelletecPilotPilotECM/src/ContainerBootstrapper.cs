@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Welletec.Pilot.Client;
 using Welletec.Pilot.Client.AutoImport;
@@ -53,8 +54,10 @@ namespace Welletec.Pilot.PilotECM
 		/// <summary>
 		/// Called from App, so Application.Current is set. Registration order matters: anything a
 		/// type-registered service resolves must already be registered when it is first resolved.
+		/// The container of 013, 065 and 019: each passes its licence type, 065 its own zip manager
+		/// and 019 its own registrations, made last.
 		/// </summary>
-		public static IUnityContainer BuildContainer(App app)
+		public static IUnityContainer BuildContainer(ClientApp app, int licenseType = 101, IZipManager ownZipManager = null, Action<IUnityContainer> registerOwn = null)
 		{
 			var unityContainer = new UnityContainer();
 
@@ -106,7 +109,7 @@ namespace Welletec.Pilot.PilotECM
 			unityContainer.RegisterInstance<IPilotStorageDialogService>(documentDialogService);
 
 			// Registered by value type so that ClientFeatures itself can be resolved.
-			var clientFeatures = ClientFeaturesByLicense.Get(101);
+			var clientFeatures = ClientFeaturesByLicense.Get(licenseType);
 			unityContainer.RegisterInstance(clientFeatures);
 
 			var dialogService = unityContainer.Resolve<IDialogService>();
@@ -116,7 +119,7 @@ namespace Welletec.Pilot.PilotECM
 			// Not registered; it is used only by the document tracker below.
 			var fileSystemWatcherService = new FileSystemWatcherService();
 
-			var contextWrapper = ContextWrapper.CreateInstance(101);
+			var contextWrapper = ContextWrapper.CreateInstance(licenseType);
 			// Registered under both concrete and interface types, so both resolve to one instance.
 			unityContainer.RegisterInstance(contextWrapper);
 			unityContainer.RegisterInstance<IContextWrapper>(contextWrapper);
@@ -127,7 +130,7 @@ namespace Welletec.Pilot.PilotECM
 			var clientSettingsService = new ClientSettingsService(app, new Registry());
 			unityContainer.RegisterInstance<IClientSettingsService>(clientSettingsService);
 
-			var zipManager = new ZipManager();
+			var zipManager = ownZipManager ?? new ZipManager();
 			unityContainer.RegisterInstance<IZipManager>(zipManager);
 
 			var multiSelectManager = new MultiSelectManager(contextWrapper, dialogService, exceptionInvoker, zipManager, contextDispatcher);
@@ -287,6 +290,7 @@ namespace Welletec.Pilot.PilotECM
 			// The edition the objects view asks for (ObjectsViewModel.IsEnterprise, IsBim).
 			unityContainer.RegisterType<Welletec.Pilot.ClientCore.IFeatureService, Welletec.Pilot.Pilot.PilotIceFeatureService>();
 
+			registerOwn?.Invoke(unityContainer);
 			return unityContainer;
 		}
 	}

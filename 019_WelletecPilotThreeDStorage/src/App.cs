@@ -9,7 +9,8 @@ namespace Welletec.Pilot.ThreeDStorage
     {
         protected override IUnityContainer BuildContainer()
         {
-            return ContainerBootstrapper.BuildContainer(this);
+            return PilotECM.ContainerBootstrapper.BuildContainer(this, LicenseCoreShared.LicenseCodes.PILOT_STORAGE, null,
+                container => container.RegisterType<IFeatureService, ThreeDStorageFeatureService>());
         }
 
         protected override IApplicationSettings InitApplicationSettings()

@@ -17,7 +17,7 @@ namespace Welletec.Pilot.PilotICE
 
         protected override IUnityContainer BuildContainer()
         {
-            return ContainerBootstrapper.BuildContainer(this);
+            return PilotECM.ContainerBootstrapper.BuildContainer(this, LicenseCoreShared.LicenseCodes.PILOT_ICE, new ZipManager());
         }
 
         protected override IApplicationSettings InitApplicationSettings()
