@@ -54,8 +54,6 @@ namespace Welletec.Pilot.DataClasses
         Layer = 9,
         LinkedTo = 10,
         Section = 11,
-        // The desktop client's name for the relation a publish makes (038's EcmStorageController).
-        Execution = Publish,
 
         // Older relation kinds read by the client's local storage (its database upgrade scripts and
         // change parser); the server sends none of them.

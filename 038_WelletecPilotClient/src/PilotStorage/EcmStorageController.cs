@@ -325,7 +325,7 @@ namespace Welletec.Pilot.Client.PilotStorage
                                         stringBuilder.ToString(),
                                         storageItem.StorageItem.Id, storageItem.LastWriteTime, true);
 
-                                    // Execution relations from the document's children are carried
+                                    // Publish relations from the document's children are carried
                                     // over so they stay attached after the appended version is
                                     // created.
                                     CopyRelations(ecmDocBuilder, modifier, parent,
@@ -373,7 +373,7 @@ namespace Welletec.Pilot.Client.PilotStorage
             {
                 var publishedRelation =
                     file.Relations.FirstOrDefault(x =>
-                        x.Type == RelationType.Execution && x.TargetId == ecmDoc.StorageItem.Id &&
+                        x.Type == RelationType.Publish && x.TargetId == ecmDoc.StorageItem.Id &&
                         x.VersionId == currentVersion);
 
                 // FirstOrDefault yields a default relation when nothing matches, and an empty Id
