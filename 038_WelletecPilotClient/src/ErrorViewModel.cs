@@ -18,7 +18,8 @@ namespace Welletec.Pilot.Client
 
         public ErrorViewModel(IDialogService dialogService)
         {
-            ShowMoreInfoCommand = new DelegateCommand(() => dialogService.ShowException(_error), () => _error != null);
+            // Shown only while there is an error (IsMoreButtonVisible).
+            ShowMoreInfoCommand = new DelegateCommand(() => dialogService.ShowException(_error));
             HideErrorCommand = new DelegateCommand(Hide);
         }
 
