@@ -1,7 +1,6 @@
-using Welletec.Pilot.ClientCore.Services;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Dialogs;
-using Welletec.Pilot.Client.Providers;
+using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;

@@ -1,6 +1,5 @@
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
-using Welletec.Pilot.Client.DocumentExplorer.MultiSelect;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.ZipManager;
 using Welletec.Pilot.ProjectionsRepository;

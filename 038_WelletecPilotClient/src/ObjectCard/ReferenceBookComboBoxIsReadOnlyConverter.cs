@@ -3,8 +3,8 @@ namespace Welletec.Pilot.Client.ObjectCard
 {
     using System;
     using System.Globalization;
-    using Pilot.Core.ReferenceBook;
-    using Pilot.Theme.Tools;
+    using Welletec.Pilot.DataClasses;
+    using Welletec.Pilot.Theme.Tools;
 
     public class ReferenceBookComboBoxIsReadOnlyConverter : BaseValueConverter
     {

@@ -4,7 +4,7 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender;
-using Welletec.Pilot.XpsRender.ViewModel;
+using Welletec.Pilot.XpsRender.Merger;
 
 namespace Welletec.Pilot.Client.XpsMerger
 {

@@ -13,7 +13,7 @@ using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.Controls.Access;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.DateRuleControl;
+using DateTimeViewModel = Welletec.Pilot.ClientCore.ObjectCard.DateTimeView.DateTimeViewModel;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Dialogs.SharingSettings
@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings
             _context = context;
             // Any record with an edit limitation makes the whole selection read-only, even when
             // the caller passed isReadonly as false.
-            IsReadonly = isReadonly || selectedAccessRecords.Any(x=>x.EditLimitation != EditLimitation.None);
+            IsReadonly = isReadonly || selectedAccessRecords.Any(x=>x.EditLimitation != EditLimitationReason.None);
 
             DateTimeViewModel = new DateTimeViewModel(context, GetSelectedRecordsValidThrough(), this, Resources.ValidThroughColumnCaption,
                 true, true, () => false, null, false, null);
@@ -238,7 +238,7 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings
 
                 // Changing the type clears every permission flag, so flags chosen for Allow never
                 // carry over to Deny or the other way round; all bindings are then refreshed.
-                SetFlag(AccessLevel.All, false);
+                SetFlag(AccessLevel.Full, false);
                 NotifyOfAllPropertiesChanged();
             }
         }
@@ -269,7 +269,7 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings
                         AccessInheritance.InheritUntilSecret,
                         Client.Properties.Resources.InheritanceUntilSecret, CanSetInheritance));
                     _inheritanceItemsSource.Add(new MultipleValueItem<AccessInheritance>(
-                        AccessInheritance.InheritForAll,
+                        AccessInheritance.InheritWholeSubtree,
                         Client.Properties.Resources.InheritanceWholeSubtree, _isAdmin));
 
                     return _inheritanceItemsSource;

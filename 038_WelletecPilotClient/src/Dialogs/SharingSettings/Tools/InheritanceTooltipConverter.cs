@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings.Tools
                     return Resources.InheritanceNone;
                 case AccessInheritance.InheritUntilSecret:
                     return Resources.InheritanceUntilSecret;
-                case AccessInheritance.InheritForAll:
+                case AccessInheritance.InheritWholeSubtree:
                     return Resources.InheritanceWholeSubtree;
                 default:
                     return null;
