@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Theme.Tools;
+using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.XpsRender.Printer;
 using System.Globalization;
 

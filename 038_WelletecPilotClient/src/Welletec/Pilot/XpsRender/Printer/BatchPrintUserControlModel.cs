@@ -25,6 +25,16 @@ namespace Welletec.Pilot.XpsRender.Printer
         /// </summary>
         public int PageCount { get { return PrintSettings.PageCount; } }
 
+        /// <summary>
+        /// All pages, as the settings pane writes them back when the user leaves a custom range.
+        /// </summary>
+        public string DefaultPageRange { get { return "1-" + PageCount; } }
+
+        /// <summary>
+        /// The page the preview shows, from 1.
+        /// </summary>
+        public int CurrentPage { get { return XpsPrintable.ViewPageNumber; } }
+
         private FormatSettingsParams _activePrintRule;
         public FormatSettingsParams ActivePrintRule
         {
