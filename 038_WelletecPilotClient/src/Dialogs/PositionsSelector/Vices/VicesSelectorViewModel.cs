@@ -7,10 +7,8 @@ using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items;
 using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.ExecutorItems;
-using Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Stages.Vices;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Configuration;
-using Welletec.Pilot.DataObjects;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.Vices
