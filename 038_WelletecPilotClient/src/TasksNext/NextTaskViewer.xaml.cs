@@ -65,6 +65,11 @@ namespace Welletec.Pilot.Client.TasksNext
             }
         }
 
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ViewModel?.SetSelectedNodes(((ListBox)sender).SelectedItems);
+        }
+
         private void SaveState()
         {
             SettingsSerializer.Current.Save(this);
