@@ -1,3 +1,4 @@
+using Welletec.Pilot.BimServer.pBimAdmin.BimServiceController;
 using Welletec.Pilot.BimServer.Worker.Pipe;
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,10 @@ namespace Welletec.Pilot.BimServer.pBimAdmin
         private readonly string _appName;
         private readonly CommandSender _commandSender;
         private readonly List<CommandParams> _commands = new List<CommandParams>();
+        /// <summary>
+        /// The worker's service (systemd unit on Linux, Windows service) that --start and --stop drive.
+        /// </summary>
+        private const string ServiceName = "Pilot-BIM-Server";
 
         public CommandsController(string appName, CommandSender commandSender)
         {
@@ -30,6 +35,8 @@ namespace Welletec.Pilot.BimServer.pBimAdmin
         public void RegisterCommands()
         {
             _commands.Add(new CommandParams { Names = new List<string> { "-h", "-?", "--help" }, Description = "Show help.", Params = new List<string>(), Function = PrintHelpCommand });
+            _commands.Add(new CommandParams { Names = new List<string> { "--start" }, Description = "Start Pilot-BIM-Server service", Params = new List<string>(), Function = args => ControlService(ServiceStatus.Running, c => c.Start()) });
+            _commands.Add(new CommandParams { Names = new List<string> { "--stop" }, Description = "Stop Pilot-BIM-Server service", Params = new List<string>(), Function = args => ControlService(ServiceStatus.Stopped, c => c.Stop()) });
             _commands.Add(new CommandParams { Names = new List<string> { PipeCommandNames.SHORT_CONNECT_COMMAND, PipeCommandNames.CONNECT_COMMAND }, Description = "Connect Pilot-BIM-Server to Pilot-Server and save the connection (without parameters: with the saved one)",
                 Params = new List<string> { "[{url}", "{login}", "{password}]" }, Function = args => SendCommand(args, "url", "login", "password") });
             _commands.Add(new CommandParams { Names = new List<string> { PipeCommandNames.SHORT_VERSION_COMMAND, PipeCommandNames.VERSION_COMMAND }, Description = "Show Pilot-BIM-Server version", Params = new List<string>(), Function = args => SendCommand(args) });
@@ -74,6 +81,31 @@ namespace Welletec.Pilot.BimServer.pBimAdmin
                 command.Args[argNames[i]] = args[i + 1];
 
             _commandSender.SendToServer(command);
+            Console.WriteLine();
+        }
+
+        /// <summary>
+        /// Starts or stops the worker's service unless it is there already, waits for it and prints
+        /// its status; a missing service or service manager is printed as its message.
+        /// </summary>
+        private void ControlService(ServiceStatus status, Action<IBimServiceController> action)
+        {
+            try
+            {
+                using (var controller = new BimServiceControllerFactory().CreateServiceController(ServiceName))
+                {
+                    if (controller.GetStatus() != status)
+                    {
+                        action(controller);
+                        controller.WaitForStatus(status);
+                    }
+                    Console.WriteLine(controller.ServiceName + ": " + controller.GetStatus().StatusToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
             Console.WriteLine();
         }
 

@@ -1,3 +1,5 @@
+using System;
+
 namespace Welletec.Pilot.BimServer.pBimAdmin.BimServiceController
 {
     class BimServiceControllerFactory
@@ -7,7 +9,9 @@ namespace Welletec.Pilot.BimServer.pBimAdmin.BimServiceController
         /// </summary>
         public IBimServiceController CreateServiceController(string serviceName)
         {
-            return null;
+            if (OperatingSystem.IsWindows())
+                return new WindowsBimServiceController(serviceName);
+            return new LinuxBimServiceController(serviceName);
         }
     }
 }
