@@ -15,6 +15,7 @@ using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
+using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
@@ -39,6 +40,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly IUpdateDataService _updateDataService;
         private readonly CoordinationModel _coordinationModel;
         private readonly IContextThreadDispatcher _dispatcher;
+        private readonly RemarksController _remarksController;
         private bool _isProjectLoadingInProgress;
 
         public MainTabViewModel(Guid id, IBimServices bimServices, IPilotServices pilotServices, FilesInUseContainer filesInUseContainer,
@@ -58,6 +60,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             bimServices.SettingsSerializer.Restore(settings);
             ObjectsTree = new ObjectsTreeViewModel(this, _coordinationModel, imageStorage, pilotServices.Repository.GetType("bim_modelPartFolder"));
             var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
+            _remarksController = remarksController;
+            CoordinationModelChats = new CoordinationModelChatsViewModel(pilotServices.ChatControlsProvider);
             RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // No class offers the scene interaction: the render view selects touch points itself.
@@ -73,6 +77,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public IDialogService DialogService { get; }
 
         public RenderViewerViewModel RenderViewerViewModel { get; }
+
+        public CoordinationModelChatsViewModel CoordinationModelChats { get; }
 
         public ISearchItemsService SearchItemsService { get; }
 
@@ -219,6 +225,64 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         /// Remarks are shown from the remarks list, which no viewer tab holds.
         /// </summary>
         public void SetRemarksVisibility(IEnumerable<IfcNode> nodes, bool onUnloadModelPart)
+        {
+        }
+
+        #endregion
+
+        #region Navigation (NavigationRequestHandler)
+
+        public void OpenCoordinationModelChatTab()
+        {
+            if (!CoordinationModelId.HasValue)
+                return;
+            CoordinationModelChats.Initialize(CoordinationModelId.Value);
+            CoordinationModelChats.IsSelected = true;
+        }
+
+        public void SetSelectionAndNavigate(DateTime version, IfcNodeId? nodeId, bool isolate)
+        {
+            if (!nodeId.HasValue)
+                return;
+            ObjectsTree.SetSelectedObjectsAndIsolate(new[] { nodeId.Value }, isolate);
+            RenderViewerViewModel.ZoomToFit(new[] { nodeId.Value });
+        }
+
+        /// <summary>
+        /// The tab holds no journals list: the journal's coordination model is shown.
+        /// </summary>
+        public void SelectJournal(IDataObject journal)
+        {
+        }
+
+        public Task SelectRemarkAsync(IDataObject remark)
+        {
+            _remarksController.SelectRemark(remark.Id, true, true);
+            return Task.CompletedTask;
+        }
+
+        public void NavigateToViewPoint(IDataObject viewpoint)
+        {
+            if (viewpoint.HasCameraPosition())
+                RenderViewerViewModel.SetCameraPosition(viewpoint.GetCameraPositionFromAttributes());
+        }
+
+        /// <summary>
+        /// Selects the relation's object (its "bimModelPartId" and "bimObjectId") and shows it.
+        /// </summary>
+        public void SetObjectTreeSelectionAndViewpoint(IDataObject relationProxy)
+        {
+            var nodeId = relationProxy.GetIfcNodeIdFromAttributes();
+            if (nodeId == Guid.Empty || !relationProxy.Attributes.TryGetValue("bimModelPartId", out var modelPartIdValue)
+                || !Guid.TryParse(modelPartIdValue.ToString(), out var modelPartId))
+                return;
+            SetSelectionAndNavigate(DateTime.MaxValue, new IfcNodeId(nodeId, modelPartId), false);
+        }
+
+        /// <summary>
+        /// The tab holds no search sets list: the search set's coordination model is shown.
+        /// </summary>
+        public void NavigateToSearchSetsTabItem(IDataObject searchSetOrFolder)
         {
         }
 
