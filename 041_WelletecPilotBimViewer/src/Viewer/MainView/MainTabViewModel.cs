@@ -61,7 +61,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             ObjectsTree = new ObjectsTreeViewModel(this, _coordinationModel, imageStorage, pilotServices.Repository.GetType("bim_modelPartFolder"));
             var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
             _remarksController = remarksController;
-            CoordinationModelChats = new CoordinationModelChatsViewModel(pilotServices.ChatControlsProvider);
+            CoordinationModelInfo = new CoordinationModelInfoViewModel(new RemarksViewModel(), pilotServices.ChatControlsProvider);
             RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // No class offers the scene interaction: the render view selects touch points itself.
@@ -78,7 +78,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         public RenderViewerViewModel RenderViewerViewModel { get; }
 
-        public CoordinationModelChatsViewModel CoordinationModelChats { get; }
+        public CoordinationModelInfoViewModel CoordinationModelInfo { get; }
 
         public ISearchItemsService SearchItemsService { get; }
 
@@ -236,8 +236,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         {
             if (!CoordinationModelId.HasValue)
                 return;
-            CoordinationModelChats.Initialize(CoordinationModelId.Value);
-            CoordinationModelChats.IsSelected = true;
+            CoordinationModelInfo.Initialize(CoordinationModelId.Value);
+            CoordinationModelInfo.CoordinationModelChatsViewModel.IsSelected = true;
         }
 
         public void SetSelectionAndNavigate(DateTime version, IfcNodeId? nodeId, bool isolate)
@@ -342,6 +342,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _modelListener.OnModelClosed(this);
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
+            CoordinationModelInfo.Dispose();
         }
     }
 }
