@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -15,6 +16,20 @@ namespace Welletec.Pilot.VisualElements.Controls
     {
         public static readonly DependencyProperty RootNodeProperty = DependencyProperty.Register("RootNode",
             typeof(INodeViewModel), typeof(TreeViewControl), new PropertyMetadata(null, OnRootNodeChanged));
+        public static readonly DependencyProperty SelectedNodeProperty = DependencyProperty.Register("SelectedNode",
+            typeof(INodeViewModel), typeof(TreeViewControl), new PropertyMetadata(null, OnSelectedNodeChanged));
+        public static readonly DependencyProperty SelecteNodeIdsProperty = DependencyProperty.Register("SelecteNodeIds",
+            typeof(IEnumerable), typeof(TreeViewControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty NodesSourceProperty = DependencyProperty.Register("NodesSource",
+            typeof(IEnumerable), typeof(TreeViewControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty AvailableMenuCommandsProperty = DependencyProperty.Register("AvailableMenuCommands",
+            typeof(IEnumerable), typeof(TreeViewControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly",
+            typeof(bool), typeof(TreeViewControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty HighlightedObjectIdProperty = DependencyProperty.Register("HighlightedObjectId",
+            typeof(Guid), typeof(TreeViewControl), new PropertyMetadata(Guid.Empty));
+        public static readonly DependencyProperty FilterRuleProperty = DependencyProperty.Register("FilterRule",
+            typeof(IFilterRule), typeof(TreeViewControl), new PropertyMetadata(null, OnFilterRuleChanged));
 
         public TreeViewControl()
         {
@@ -22,12 +37,14 @@ namespace Welletec.Pilot.VisualElements.Controls
             ListView.SelectionChanged += OnListSelectionChanged;
             ListView.CheckedNodesChanged += (s, e) => CheckedNodesChanged?.Invoke(this, e);
             ListView.ItemDoubleClick += (s, e) => ItemDoubleClick?.Invoke(this, e);
+            ListView.SelectedNodeClicked += (s, e) => SelectedNodeClicked?.Invoke(this, new SelectedNodesChangedEventArgs(SelectedNodes));
             Content = ListView;
         }
 
         public event EventHandler<SelectedNodesChangedEventArgs> SelectedNodesChanged;
         public event EventHandler<TreeNodeEventArgs> CheckedNodesChanged;
         public event EventHandler<TreeNodeEventArgs> ItemDoubleClick;
+        public event EventHandler<SelectedNodesChangedEventArgs> SelectedNodeClicked;
 
         public Theme.Controls.TreeView ListView { get; }
 
@@ -35,6 +52,57 @@ namespace Welletec.Pilot.VisualElements.Controls
         {
             get { return (INodeViewModel)GetValue(RootNodeProperty); }
             set { SetValue(RootNodeProperty, value); }
+        }
+
+        /// <summary>
+        /// The node to select; setting it selects it in the list and scrolls to it.
+        /// </summary>
+        public INodeViewModel SelectedNode
+        {
+            get { return (INodeViewModel)GetValue(SelectedNodeProperty); }
+            set { SetValue(SelectedNodeProperty, value); }
+        }
+
+        public IEnumerable SelecteNodeIds
+        {
+            get { return (IEnumerable)GetValue(SelecteNodeIdsProperty); }
+            set { SetValue(SelecteNodeIdsProperty, value); }
+        }
+
+        /// <summary>
+        /// All nodes of the tree, flattened.
+        /// </summary>
+        public IEnumerable NodesSource
+        {
+            get { return (IEnumerable)GetValue(NodesSourceProperty); }
+            set { SetValue(NodesSourceProperty, value); }
+        }
+
+        public IEnumerable AvailableMenuCommands
+        {
+            get { return (IEnumerable)GetValue(AvailableMenuCommandsProperty); }
+            set { SetValue(AvailableMenuCommandsProperty, value); }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return (bool)GetValue(IsReadOnlyProperty); }
+            set { SetValue(IsReadOnlyProperty, value); }
+        }
+
+        public Guid HighlightedObjectId
+        {
+            get { return (Guid)GetValue(HighlightedObjectIdProperty); }
+            set { SetValue(HighlightedObjectIdProperty, value); }
+        }
+
+        /// <summary>
+        /// The rule the list's filter box matches nodes by.
+        /// </summary>
+        public IFilterRule FilterRule
+        {
+            get { return (IFilterRule)GetValue(FilterRuleProperty); }
+            set { SetValue(FilterRuleProperty, value); }
         }
 
         public IEnumerable<INodeViewModel> SelectedNodes
@@ -51,6 +119,18 @@ namespace Welletec.Pilot.VisualElements.Controls
         {
             var control = (TreeViewControl)d;
             control.ListView.TreeNodesCollection = ((INodeViewModel)e.NewValue)?.Children;
+        }
+
+        private static void OnSelectedNodeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var node = (INodeViewModel)e.NewValue;
+            if (node != null)
+                ((TreeViewControl)d).ListView.SelectAndScrollToNode(node, false);
+        }
+
+        private static void OnFilterRuleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((TreeViewControl)d).ListView.FilterRule = (IFilterRule)e.NewValue;
         }
 
         private void OnListSelectionChanged(object sender, SelectionChangedEventArgs e)
