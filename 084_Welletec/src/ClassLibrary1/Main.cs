@@ -10,6 +10,7 @@ using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Converter;
 using Welletec.Pilot.Themes;
 using Proxy.Net;
+using ContextDispatcher = Welletec.Pilot.Client.ContextDispatcher;
 
 namespace ClassLibrary1
 {

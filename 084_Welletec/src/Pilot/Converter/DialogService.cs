@@ -2,6 +2,8 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Theme.Tools;
 using System.Windows;
+using Welletec.Pilot.VisualElements.Tools;
+using DialogServiceBase = Welletec.Pilot.Client.DialogServiceBase;
 
 namespace Welletec.Pilot.Converter
 {
@@ -25,7 +27,7 @@ namespace Welletec.Pilot.Converter
                 window.PathToShow = path;
             }
 
-            var model = new RemoteFileSystemBrowserViewModel(RemoteFileSystemBrowserMode.SelectDirectory,
+            var model = new RemoteFileSystemBrowserViewModel(RemoteFileSystemBrowserMode.FolderPicker,
                 remoteFileSystem,
                 this,
                 showNetwork,
