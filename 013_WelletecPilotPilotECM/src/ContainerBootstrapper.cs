@@ -159,6 +159,9 @@ namespace Welletec.Pilot.PilotECM
 			unityContainer.RegisterInstance<IPilotStorage>(pilotStorage);
 			unityContainer.RegisterInstance<IPilotStorageMounter>(pilotStorage);
 			unityContainer.RegisterInstance<IPathInfoProvider>(pilotStorage);
+			// The cache management dialog's cleaners: the cached files and the extensions' caches.
+			unityContainer.RegisterInstance<ILocalCacheCleaner>(new Welletec.Pilot.VirtualFileSystem.LocalCacheCleaner(() => contextWrapper.GetFileStorage(), exceptionInvoker, pilotStorage));
+			unityContainer.RegisterInstance<IExtensionsCacheCleaner>(new Welletec.Pilot.Client.LocalCacheCleaner.ExtensionsCacheCleaner(exceptionInvoker));
 
 			var documentTracker = new UserFolderDocumentTracker(documentService,
 																fileSystemWatcherService,

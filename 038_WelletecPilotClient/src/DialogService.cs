@@ -323,6 +323,21 @@ namespace Welletec.Pilot.Client
             ShowAndStoreSingleDialog(extensionsView);
         }
 
+        public void ShowCacheManagementDialog()
+        {
+            if (TryActivateExistingSingle(typeof(Dialogs.CacheManagement.CacheManagement)))
+            {
+                return;
+            }
+
+            var context = _viewModelFactory.Create<ContextWrapper>();
+            var viewModel = _viewModelFactory.Create<Dialogs.CacheManagement.CacheManagementViewModel>(
+                new DependencyOverride<IProjectionsRepository>(context.GetRepository()),
+                new DependencyOverride<Welletec.Pilot.LocalStorage.IFileStorage>(context.GetFileStorage()));
+            var view = new Dialogs.CacheManagement.CacheManagement { DataContext = viewModel };
+            ShowAndStoreSingleDialog(GetWindowToShow(view, new DialogOptions(viewModel.Title, false), false));
+        }
+
         public void ShowSingleDialog(object viewModel, DialogOptions dialogOptions)
         {
             if (TryActivateExistingSingle(viewModel.GetType()))

@@ -44,5 +44,20 @@ namespace Welletec.Pilot.Client
         /// The folder of the local cache in use.
         /// </summary>
         string GetCurrentCachePath();
+
+        bool NeedCheckCacheSize { get; set; }
+
+        int CheckInterval { get; set; }
+
+        int CacheMaxSize { get; set; }
+
+        string GetDesiredCachePath();
+
+        void SetDesiredCachePath(string path);
+
+        /// <summary>
+        /// Writes the cache-check settings to the application settings store.
+        /// </summary>
+        void SaveApplicationSetting();
     }
 }

@@ -70,6 +70,8 @@ namespace Welletec.Pilot.Client
         void ShowClientOptionsDialog(IClientSettingsService clientSettingsService, IClientConnectionInfoProvider clientConnectionInfo);
         void ShowCommonSettingsDialog(IContextWrapper context, IExtensionsService extensionsService);
         void ShowExtensionsExplorer();
+
+        void ShowCacheManagementDialog();
         void ShowUserProfileWindow(UserProfile.UserProfileViewModel viewModel);
 
         void ShowObjectPropertiesDialog(IObject obj, bool showDocumentPreview);

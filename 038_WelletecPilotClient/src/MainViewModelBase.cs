@@ -201,6 +201,7 @@ namespace Welletec.Pilot.Client
             ShowOptionsDialogCommand = ShowClientOptionsDialogCommand;
             ShowCommonSettingsDialogCommand = new DelegateCommand(() => _dialogService.ShowCommonSettingsDialog(_context, _context.GetExtensionsService()), IsOnline);
             ShowExtensionsExplorerCommand = new DelegateCommand(() => _dialogService.ShowExtensionsExplorer());
+            ShowCacheManagementCommand = new DelegateCommand(() => _dialogService.ShowCacheManagementDialog(), IsRepositoryReady);
             ShowDocumentTemplatesManagerCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewDocumentsExplorer), IsRepositoryReady);
             ShowNotificationsCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewNextTaskTab), IsRepositoryReady);
             ShowChatsViewerCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewChatsTab), IsRepositoryReady);
@@ -233,11 +234,7 @@ namespace Welletec.Pilot.Client
         public ICommand ToggleShowNotificationsCommand { get; }
         public ICommand ShowUserProfileCommand { get; }
 
-        /// <summary>
-        /// The cache management dialog is out of the build (README): its cleaners stand in no part,
-        /// so the menu item stays disabled.
-        /// </summary>
-        public ICommand ShowCacheManagementCommand { get; } = new DelegateCommand(() => { }, () => false);
+        public ICommand ShowCacheManagementCommand { get; }
 
         public ITrayProvider TrayProvider => _trayController;
 

@@ -160,6 +160,9 @@ namespace Welletec.Pilot.PilotEnterprise
             container.RegisterInstance<IPilotStorage>(storage);
             container.RegisterInstance<IPilotStorageMounter>(storage);
             container.RegisterInstance<IPathInfoProvider>(storage);
+            // The cache management dialog's cleaners: the cached files and the extensions' caches.
+            container.RegisterInstance<ILocalCacheCleaner>(new Welletec.Pilot.VirtualFileSystem.LocalCacheCleaner(() => contextWrapper.GetFileStorage(), exceptionInvoker, storage));
+            container.RegisterInstance<IExtensionsCacheCleaner>(new Welletec.Pilot.Client.LocalCacheCleaner.ExtensionsCacheCleaner(exceptionInvoker));
 
             var documentMergerService = new DocumentMergerService(storage, projectionsListener, exceptionInvoker, extensionObserver, dispatcher);
             container.RegisterInstance<IDocumentMergerService>(documentMergerService);

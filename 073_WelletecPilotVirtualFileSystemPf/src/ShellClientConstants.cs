@@ -35,6 +35,15 @@ namespace Welletec.Pilot.VirtualFileSystem.ShellServer
         }
 
         /// <summary>
+        /// Whether a drive's file system is a mounted virtual drive: the mount library's formatters
+        /// report "pfmfs." names (the options dialog filters drives the same way).
+        /// </summary>
+        public static bool IsVirtualDriveFormat(string driveFormat)
+        {
+            return driveFormat != null && driveFormat.StartsWith("pfmfs.", System.StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
         /// The name of a client's shell pipe: the pipe's own name ("PilotInfoPipe",
         /// "PilotCommandPipe") and the client's name, so each client and each pipe has its own.
         /// </summary>

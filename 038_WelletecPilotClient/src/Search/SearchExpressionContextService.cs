@@ -308,6 +308,11 @@ namespace Welletec.Pilot.Client.Search
                 throw new NotImplementedException();
             }
 
+            public void ShowCacheManagementDialog()
+            {
+                throw new NotImplementedException();
+            }
+
             public void ShowHelp()
             {
                 throw new NotImplementedException();

@@ -24,6 +24,7 @@ using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.Client.Dialogs.CacheManagement
 {
+    using IProgressListener = Welletec.Pilot.LocalStorage.IProgressListener;
     /// <summary>
     /// Option that picks Pilot cache files whose size on disk satisfies Condition.
     /// </summary>
