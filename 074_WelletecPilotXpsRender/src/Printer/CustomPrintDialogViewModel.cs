@@ -288,8 +288,8 @@ namespace Welletec.Pilot.XpsRender.Printer
                 try
                 {
                     var fixedDocumentStream = new XpsZeroLineDeleter().FixZeroLine(documentStream);
-                    var injectBarcodeLabelsStream = fixedDocumentStream.InjectBarcodeLabels(_barcodeLabelContent);
-                    FileManager.Print(injectBarcodeLabelsStream, printerUserSettings);
+                    var injectBarcodeLabelsStream = fixedDocumentStream.InjectBarcodeLabels(_barcodeLabelContent, null, null);
+                    FileManager.Print(injectBarcodeLabelsStream.CreateMemoryStream(), printerUserSettings);
                 }
                 catch (PrintingCanceledException)
                 {

@@ -12,6 +12,24 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterManager
         /// </summary>
         private const int PERCENTAGE_ERROR = 2;
 
+        public bool NeedPaperSizeAutoSelect { get; set; }
+
+        public PrintCapabilities GetPrintCapabilities(PrintQueue printQueue)
+        {
+            return printQueue.GetPrintCapabilities();
+        }
+
+        /// <summary>
+        /// The ticket's paper; a ticket without a whole media size leaves the page its own size.
+        /// </summary>
+        public Size GetDimensions(Size fixedPageSize, PrintTicket printTicket)
+        {
+            var mediaSize = printTicket.PageMediaSize;
+            return mediaSize != null && mediaSize.Width.HasValue && mediaSize.Height.HasValue
+                ? new Size(mediaSize.Width.Value, mediaSize.Height.Value)
+                : fixedPageSize;
+        }
+
         public PageMediaSize SelectPageMediaSize(IPrintQueue printQueue, Size size)
         {
             var printCapabilities = printQueue.GetPrintCapabilities();

@@ -14,5 +14,13 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterManager
             result.PageMediaSize = pageSize;
             return result;
         }
+
+        /// <summary>
+        /// The given ticket; with paper size auto-select, a copy on the queue's own paper.
+        /// </summary>
+        public IPrintTicket GetPrintTicket(IPrintQueue printQueue, IPrintTicket printTicket, bool needPaperSizeAutoSelect)
+        {
+            return needPaperSizeAutoSelect ? ReplacePaperSize(printTicket, printQueue.UserPrintTicket.PageMediaSize) : printTicket;
+        }
     }
 }
