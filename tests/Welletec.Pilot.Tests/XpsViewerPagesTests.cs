@@ -80,6 +80,26 @@ namespace Welletec.Pilot.Tests
             Assert.False(hasImages);
         }
 
+        // The older print dialog's mend (XpsZeroLineDeleter): printers draw a zero-thickness stroke
+        // that the screen does not show; such a line goes, a filled shape keeps its fill only.
+        [Fact]
+        public void Printing_leaves_out_zero_thickness_lines_and_keeps_the_fill_of_zero_stroked_shapes()
+        {
+            using var xps = MakeXps(Text + "<Path Data='M0,0 L10,10' Stroke='#FF000000' StrokeThickness='0'/>"
+                + "<Path Data='M0,0 L10,0 10,10z' Fill='#FF00FF00' Stroke='#FF000000' StrokeThickness='0.0'/>"
+                + "<Path Data='M0,0 L5,5' Stroke='#FF000000' StrokeThickness='0.5'/>");
+            using var printed = new XpsZeroLineDeleter().FixZeroLine(xps);
+            Assert.Equal("Glyphs Path Path", PageElements(printed));
+            printed.Position = 0;
+            using var package = Package.Open(printed, FileMode.Open, FileAccess.Read);
+            using var page = package.GetPart(new Uri("/Doc/Pages/0.fpage", UriKind.Relative)).GetStream();
+            var paths = XDocument.Load(page).Root.Elements().Where(e => e.Name.LocalName == "Path").ToList();
+            Assert.Null(paths[0].Attribute("Stroke"));
+            Assert.Equal("#FF00FF00", (string)paths[0].Attribute("Fill"));
+            Assert.Equal("#FF000000", (string)paths[1].Attribute("Stroke"));
+            Assert.Equal("Glyphs Path Path Path", PageElements(xps));
+        }
+
         private static string PageElements(Stream xps)
         {
             using var package = Package.Open(xps, FileMode.Open, FileAccess.Read);
