@@ -506,7 +506,7 @@ namespace Welletec.Pilot.Server
             {
                 var backend = new ModifierBackend(new Automation.DatabaseBackend(_database, person, UnsupportedFileStorageHandler.Instanse));
                 backend.Register(new ProvideChanges(resultChanges));
-                return await WriteChangesAsync(writer, changeInfo, changes, resultChanges, person, backend);
+                return await WriteChangesAsync(writer, changeInfo, changes, resultChanges, person, backend, objectLoader);
             });
 
             if (result == null)
@@ -530,7 +530,8 @@ namespace Welletec.Pilot.Server
             DChangesetData changesetData,
             IReadOnlyCollection<DChange> changes,
             INPerson person,
-            IModifierBackend backend)
+            IModifierBackend backend,
+            IObjectLoader objectLoader)
         {
             var modifiedDate = DateTime.UtcNow;
             var snapshotsDeletionResults = new List<SnapshotsDeletionResult>();
@@ -542,7 +543,9 @@ namespace Welletec.Pilot.Server
             {
                 new NumeratorChangeHandler(writer, backend),
                 new LockChangeHandler(),
-                new HistoryItemChangeHandler(writer, new ChangeByPositionCalculator(_database.ObjectSecurity, _database.OrganisationUnits, _database.MetadataStorage), person)
+                new HistoryItemChangeHandler(writer, new ChangeByPositionCalculator(_database.ObjectSecurity, _database.OrganisationUnits, _database.MetadataStorage), person),
+                new ConflictNameChangeHandler(objectLoader, changes.ToDictionary(x => x.New.Id, x => (INChange)x),
+                    (old, renamed) => changeInfo.AddChangedObject(old, renamed, Guid.Empty, person.Id, modifiedDate))
             });
 
             foreach (var change in changes)

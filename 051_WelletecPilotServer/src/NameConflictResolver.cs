@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using IObjectLoader = Welletec.Pilot.DataModifier.IObjectLoader;
 
 namespace Welletec.Pilot.Server
 {
@@ -19,24 +21,24 @@ namespace Welletec.Pilot.Server
         /// Returns a renamed clone of whichever item in the first clash was created later, or the
         /// object itself if there is no clash. Only the first clashing sibling is handled.
         /// </summary>
-        public DObject GetObjectUniqueConflictName(DObject newObject, IEnumerable<DChange> changes)
+        public async Task<DObject> GetObjectUniqueConflictNameAsync(DObject newObject, IDictionary<Guid, INChange> changes)
         {
-            if (newObject.IsInRecycleBin || 
+            if (newObject.IsInRecycleBin() || 
                 IsRootObject(newObject) ||
-                newObject.IsDeleted)
+                newObject.IsDeleted())
             {
                 return newObject;
             }
 
             // The object itself is left out of this list, so it never clashes with its own title.
-            var parentChildren = LoadParentChildren(newObject, changes).ToList();
+            var parentChildren = await LoadParentChildrenAsync(newObject, changes);
             var subFoldersTitles = from st in parentChildren
-                                   where st.Attributes.ContainsKey("Title")
-                                   select st.Attributes["Title"].StrValue;
+                                   where st.Attributes.ContainsKey("$Title")
+                                   select st.Attributes["$Title"].StrValue;
             foreach (var projectObject in parentChildren)
             {
-                var newTitle = newObject.Attributes["Title"].StrValue;
-                var initialTitle = projectObject.Attributes["Title"].StrValue;
+                var newTitle = newObject.Attributes["$Title"].StrValue;
+                var initialTitle = projectObject.Attributes["$Title"].StrValue;
                 var isNameEqual = initialTitle.Equals(newTitle, StringComparison.InvariantCultureIgnoreCase);
                 if (isNameEqual)
                 {
@@ -52,9 +54,9 @@ namespace Welletec.Pilot.Server
                     var conflictedObject = projectObject.Created.CompareTo(newObject.Created) == 1?
                                            projectObject.Clone(): 
                                            newObject.Clone();
-                    newTitle = conflictedObject.Attributes["Title"].StrValue;
+                    newTitle = conflictedObject.Attributes["$Title"].StrValue;
                     var uniqueConflictName = GetUniqueConflictName(newTitle, subFoldersTitles);
-                    conflictedObject.Attributes["Title"].StrValue = uniqueConflictName;
+                    conflictedObject.Attributes["$Title"].StrValue = uniqueConflictName;
                     return conflictedObject;
                 }
             }
@@ -98,15 +100,17 @@ namespace Welletec.Pilot.Server
             return name;
         }
 
-        private IEnumerable<DObject> LoadParentChildren(DObject newObject, IEnumerable<DChange> changes)
+        private async Task<List<INObject>> LoadParentChildrenAsync(DObject newObject, IDictionary<Guid, INChange> changes)
         {
-            var parent = _objectLoader.GetActualObject(newObject.ParentId, changes);
-            var children = parent.Children[LinkType.Child];
+            var result = new List<INObject>();
+            var parent = await _objectLoader.GetActualObjectAsync(newObject.ParentId, changes);
+            var children = parent.Children.Select(x => x.ObjectId);
             foreach (var childId in children)
             {
                 if (childId != newObject.Id)
-                    yield return _objectLoader.GetActualObject(childId, changes);
+                    result.Add(await _objectLoader.GetActualObjectAsync(childId, changes));
             }
+            return result;
         }
     }
 }
