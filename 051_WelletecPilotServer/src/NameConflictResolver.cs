@@ -35,7 +35,9 @@ namespace Welletec.Pilot.Server
             var subFoldersTitles = from st in parentChildren
                                    where st.Attributes.ContainsKey("$Title")
                                    select st.Attributes["$Title"].StrValue;
-            foreach (var projectObject in parentChildren)
+            // Siblings without a title (items other than project folders and files) are passed
+            // over, as in the titles list above.
+            foreach (var projectObject in parentChildren.Where(x => x.Attributes.ContainsKey("$Title")))
             {
                 var newTitle = newObject.Attributes["$Title"].StrValue;
                 var initialTitle = projectObject.Attributes["$Title"].StrValue;
