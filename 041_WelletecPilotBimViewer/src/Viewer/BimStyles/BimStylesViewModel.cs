@@ -18,6 +18,8 @@ using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Tools;
+using LayoutHelper = Welletec.Pilot.VisualElements.Tools.LayoutHelper;
+using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel;
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using IToolbarBuilder = Welletec.Pilot.BimViewer.Controls.ToolbarItems.IToolbarBuilder;
@@ -248,7 +250,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
             return _bimStylesHolder.GetStyle(source.Id);
         }
 
-        protected override (Guid itemId, bool isGroup) CreateNewItemCore()
+        protected override (Guid, bool) CreateNewItemCore()
         {
             var itemId = Guid.NewGuid();
             // The style is created empty in the current folder and saved only through the settings
@@ -258,7 +260,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
             return (itemId, false);
         }
 
-        protected override (Guid groupId, bool isGroup) CreateNewFolderCore()
+        protected override (Guid, bool) CreateNewFolderCore()
         {
             var journalFolderId = Guid.NewGuid();
             _bimStylesService.CreateStyleFolder(_currentDirectory, journalFolderId, GetFolderDefaultName());

@@ -1,4 +1,3 @@
-using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.CollisionsTree;
 using Welletec.Pilot.SDK.Data;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.Bim.SDK.ModelViewer;
@@ -12,6 +13,8 @@ using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Data.Services;
+using Welletec.Pilot.BimViewer.Viewer.BimStyles;
+using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
@@ -66,7 +69,29 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // No class offers the scene interaction: the render view selects touch points itself.
             remarksController.ApplyScene(null, RenderViewerViewModel.PopupsController);
+
+            // The side bar's lists. No class offers the render interaction, the screenshots or the
+            // nodes' visibility states the viewpoints service also takes, so they are not handed on.
+            ViewpointsService = new ViewpointsService(pilotServices.Repository, _dispatcher, pilotServices.Modifier, null, null, null, pilotServices.FileProvider);
+            _stylesManagerTab = new BimStylesManagerTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService, this, DialogService);
+            _viewpointsTab = new ViewpointsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, ViewpointsService,
+                pilotServices.ClientInfo, bimServices.GetService<IExceptionListener>(), pilotServices.FileProvider);
+            SidebarTabs = new List<ISidebarTab>
+            {
+                new BimStylesTabViewModel(pilotServices.Repository, pilotServices.Modifier, _stylesManagerTab.ActiveStylesViewModel, pilotServices.ClientInfo.ConnectionString,
+                    _updateDataService, this, DialogService, pilotServices.FileProvider),
+                _stylesManagerTab,
+                _viewpointsTab
+            };
         }
+
+        private readonly BimStylesManagerTabViewModel _stylesManagerTab;
+        private readonly ViewpointsTabViewModel _viewpointsTab;
+
+        /// <summary>
+        /// The side bar's tabs: the styles list, the active styles, the viewpoints.
+        /// </summary>
+        public List<ISidebarTab> SidebarTabs { get; }
 
         public Guid Id { get; }
 
@@ -126,6 +151,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             {
                 OnProjectLoaded();
             }
+            // The styles holder hands the coordination model on to the styles list.
+            await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, null);
+            await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
+            await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
         }
 
         public Task OpenProjectAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using Welletec.Pilot.Bim.SDK.Parsers;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu;
@@ -12,7 +11,6 @@ using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
-using Welletec.Pilot.RendererCLI;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
 
