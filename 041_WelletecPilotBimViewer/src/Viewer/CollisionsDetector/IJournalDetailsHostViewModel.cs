@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.ViewModel;
 
 namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
 {
