@@ -14,6 +14,7 @@ using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
+using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
@@ -33,7 +34,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// view. It is the viewer's main view model (the render view and its popups report to it) and
     /// the viewer the add-ons are handed for its model.
     /// </summary>
-    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable
+    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
+        IRelationsUpdater
     {
         private readonly IPilotServices _pilotServices;
         private readonly IModelListener _modelListener;
@@ -66,6 +68,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // No class offers the scene interaction: the render view selects touch points itself.
             remarksController.ApplyScene(null, RenderViewerViewModel.PopupsController);
+
+            // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
+            ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
+            _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
         }
 
         public Guid Id { get; }
@@ -79,6 +85,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public RenderViewerViewModel RenderViewerViewModel { get; }
 
         public CoordinationModelInfoViewModel CoordinationModelInfo { get; }
+
+        public ObjectInfoViewModel ObjectInfo { get; }
 
         public ISearchItemsService SearchItemsService { get; }
 
@@ -336,6 +344,22 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         #endregion
 
+        #region IRelationsUpdater
+
+        public void AddOrUpdateRelations(IModelPartInfo modelPartInfo, IReadOnlyList<IDataObject> relations)
+        {
+            foreach (var relation in relations)
+                ObjectInfo.AddOrUpdateRelation(relation);
+        }
+
+        public void DeleteRelations(IModelPartInfo modelPartInfo, IReadOnlyList<Guid> relations)
+        {
+            foreach (var id in relations)
+                ObjectInfo.DeleteRelation(id);
+        }
+
+        #endregion
+
         public void Dispose()
         {
             if (CoordinationModelId.HasValue)
@@ -343,6 +367,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
             CoordinationModelInfo.Dispose();
+            ObjectInfo.Dispose();
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
-using Welletec.Pilot.BimConverters.Core.SearchSets;
 using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
 using Welletec.Pilot.BimViewer.Converters;

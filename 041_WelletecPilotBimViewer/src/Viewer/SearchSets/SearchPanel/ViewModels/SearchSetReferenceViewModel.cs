@@ -70,7 +70,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel.ViewModels
       // Checks the single reference against the root search set; with no panel or root it falls
       // back to Guid.Empty.
       if (!_searchSetReferencesSolver.TryResolveReferences(ParentGroup?.SearchPanelViewModel?.RootSearchSetId ?? Guid.Empty, new[] { state },
-            searchSetStates: null, out var resolveReferencesErrorType, out var referenceWithErrorState))
+            referencesExecutionQueue: null, out var resolveReferencesErrorType, out var referenceWithErrorState))
       {
         errorMessage = SearchSetUiHelper.GetResolveReferencesErrorMessage(resolveReferencesErrorType, referenceWithErrorState);
         return false;
