@@ -25,6 +25,15 @@ namespace Welletec.Pilot.BimViewer.Data
         }
 
         /// <summary>
+        /// The ids of the object's ancestors, which the plug-in loader's data objects carry; null
+        /// for an object without them.
+        /// </summary>
+        public static IReadOnlyCollection<Guid> Context(this IDataObject obj)
+        {
+            return (obj as Welletec.Pilot.PluginLoader.CrossDomainObjects.PluginDataObject)?.Context;
+        }
+
+        /// <summary>
         /// Получить объекты с указанного репозитория объектов.
         /// </summary>
         /// <remarks>Если объект не был получен, он будут отсутствовать в возвращаемом массиве</remarks>

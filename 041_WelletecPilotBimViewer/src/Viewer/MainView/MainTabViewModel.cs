@@ -16,6 +16,7 @@ using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
+using Welletec.Pilot.BimViewer.Viewer.RealView;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
@@ -35,7 +36,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// the viewer the add-ons are handed for its model.
     /// </summary>
     public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
-        IRelationsUpdater
+        IRelationsUpdater, ITabViewModel
     {
         private readonly IPilotServices _pilotServices;
         private readonly IModelListener _modelListener;
@@ -72,6 +73,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
             ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
             _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
+
+            // The photo browser (a side-bar tab), shown for the opened coordination model.
+            RealViewBrowser = new RealViewBrowserViewModel(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
+                DialogService, this, RenderViewerViewModel);
         }
 
         public Guid Id { get; }
@@ -87,6 +92,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public CoordinationModelInfoViewModel CoordinationModelInfo { get; }
 
         public ObjectInfoViewModel ObjectInfo { get; }
+
+        public RealViewBrowserViewModel RealViewBrowser { get; }
 
         public ISearchItemsService SearchItemsService { get; }
 
@@ -129,6 +136,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             try
             {
                 await _coordinationModel.OpenAsync(coordinationModel, modelPartsAndShortcutsToLoadIds);
+                RealViewBrowser.Initialize(coordinationModel);
             }
             finally
             {
@@ -344,6 +352,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         #endregion
 
+        /// <summary>
+        /// The right panel's default tab: the model's chats.
+        /// </summary>
+        public void SelectDefaultRightPanelTab()
+        {
+            OpenCoordinationModelChatTab();
+        }
+
         #region IRelationsUpdater
 
         public void AddOrUpdateRelations(IModelPartInfo modelPartInfo, IReadOnlyList<IDataObject> relations)
@@ -368,6 +384,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _updateDataService.Dispose();
             CoordinationModelInfo.Dispose();
             ObjectInfo.Dispose();
+            RealViewBrowser.Dispose();
         }
     }
 }

@@ -33,6 +33,10 @@ using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.Viewer.RealView.Browser;
 using System.Reactive.Linq;
 using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
+using Welletec.Pilot.SDK.Automation;
+using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
+using SynchronizationState = Welletec.Pilot.LocalStorage.SynchronizationState;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RealView;
 
@@ -1017,7 +1021,7 @@ public class RealViewBrowserViewModel : PropertyChangedBase,
         // Only changed objects that are fully synchronized are passed on, so half-synced states
         // never reach the handlers.
         return _repository.SubscribeObjects(new[] {id })
-            .Where(x => x.State == DataState.Changed && x.SynchronizationState == SynchronizationState.Synced)
+            .Where(x => x.State == DataState.Loaded && x.SynchronizationState == SynchronizationState.Synchronized)
             .Subscribe(action);
     }
 
