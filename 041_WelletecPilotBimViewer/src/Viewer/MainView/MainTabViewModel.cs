@@ -17,7 +17,9 @@ using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
+using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
+using Welletec.Pilot.BimViewer.Viewer.RealView;
 using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
@@ -36,7 +38,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// view. It is the viewer's main view model (the render view and its popups report to it) and
     /// the viewer the add-ons are handed for its model.
     /// </summary>
-    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable
+    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
+        IRelationsUpdater, ITabViewModel
     {
         private readonly IPilotServices _pilotServices;
         private readonly IModelListener _modelListener;
@@ -83,6 +86,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _stylesManagerTab,
                 _viewpointsTab
             };
+            // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
+            ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
+            _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
+
+            // The photo browser (a side-bar tab), shown for the opened coordination model.
+            RealViewBrowser = new RealViewBrowserViewModel(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
+                DialogService, this, RenderViewerViewModel);
+            SidebarTabs.Add(RealViewBrowser);
         }
 
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;
@@ -104,6 +115,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public RenderViewerViewModel RenderViewerViewModel { get; }
 
         public CoordinationModelInfoViewModel CoordinationModelInfo { get; }
+
+        public ObjectInfoViewModel ObjectInfo { get; }
+
+        public RealViewBrowserViewModel RealViewBrowser { get; }
 
         public ISearchItemsService SearchItemsService { get; }
 
@@ -146,6 +161,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             try
             {
                 await _coordinationModel.OpenAsync(coordinationModel, modelPartsAndShortcutsToLoadIds);
+                RealViewBrowser.Initialize(coordinationModel);
             }
             finally
             {
@@ -365,6 +381,30 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         #endregion
 
+        /// <summary>
+        /// The right panel's default tab: the model's chats.
+        /// </summary>
+        public void SelectDefaultRightPanelTab()
+        {
+            OpenCoordinationModelChatTab();
+        }
+
+        #region IRelationsUpdater
+
+        public void AddOrUpdateRelations(IModelPartInfo modelPartInfo, IReadOnlyList<IDataObject> relations)
+        {
+            foreach (var relation in relations)
+                ObjectInfo.AddOrUpdateRelation(relation);
+        }
+
+        public void DeleteRelations(IModelPartInfo modelPartInfo, IReadOnlyList<Guid> relations)
+        {
+            foreach (var id in relations)
+                ObjectInfo.DeleteRelation(id);
+        }
+
+        #endregion
+
         public void Dispose()
         {
             if (CoordinationModelId.HasValue)
@@ -372,6 +412,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
             CoordinationModelInfo.Dispose();
+            ObjectInfo.Dispose();
+            RealViewBrowser.Dispose();
         }
     }
 }
