@@ -162,6 +162,8 @@ namespace Welletec.Pilot.PilotECM
 			// The cache management dialog's cleaners: the cached files and the extensions' caches.
 			unityContainer.RegisterInstance<ILocalCacheCleaner>(new Welletec.Pilot.VirtualFileSystem.LocalCacheCleaner(() => contextWrapper.GetFileStorage(), exceptionInvoker, pilotStorage));
 			unityContainer.RegisterInstance<IExtensionsCacheCleaner>(new Welletec.Pilot.Client.LocalCacheCleaner.ExtensionsCacheCleaner(exceptionInvoker));
+			// One listener for every opening of the dialog, so a reopened dialog follows a running clean.
+			unityContainer.RegisterSingleton<Welletec.Pilot.Client.Dialogs.CacheManagement.CommonCacheCleanerListener>();
 
 			var documentTracker = new UserFolderDocumentTracker(documentService,
 																fileSystemWatcherService,

@@ -338,6 +338,21 @@ namespace Welletec.Pilot.Client
             ShowAndStoreSingleDialog(GetWindowToShow(view, new DialogOptions(viewModel.Title, false), false));
         }
 
+        public void ShowOptionsDialog(IClientConnectionInfoProvider clientConnectionInfo)
+        {
+            if (TryActivateExistingSingle(typeof(OptionsDialogView)))
+            {
+                return;
+            }
+
+            var viewModel = _viewModelFactory.Create<OptionsDialogViewModel>(new DependencyOverride<IClientConnectionInfoProvider>(clientConnectionInfo));
+            var view = new OptionsDialogView { DataContext = viewModel, Title = viewModel.Title };
+            // The cache cleaner part is shown by its data template.
+            view.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/Welletec.Pilot.Desktop;component/038/DialogViewTemplates.xaml", UriKind.Relative) });
+            view.SetParentWindow(LayoutHelper.GetOwnerWindow());
+            ShowAndStoreSingleDialog(view);
+        }
+
         public void ShowSingleDialog(object viewModel, DialogOptions dialogOptions)
         {
             if (TryActivateExistingSingle(viewModel.GetType()))

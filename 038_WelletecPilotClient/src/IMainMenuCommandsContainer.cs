@@ -12,6 +12,7 @@ namespace Welletec.Pilot.Client
         /// </summary>
         ICommand ShowConnectionSettingsCommand { get; }
         ICommand ShowClientOptionsDialogCommand { get; }
+        ICommand ShowOptionsDialogCommand { get; }
         ICommand ShowCommonSettingsDialogCommand { get; }
         ICommand ShowExtensionsExplorerCommand { get; }
         ICommand ShowHelpCommand { get; }

@@ -13,6 +13,7 @@ namespace Welletec.Pilot.Client
     {
         public ICommand ShowConnectionSettingsCommand { get; } = new ForwardingCommand(vm => vm.ShowConnectionSettingsCommand);
         public ICommand ShowClientOptionsDialogCommand { get; } = new ForwardingCommand(vm => vm.ShowClientOptionsDialogCommand);
+        public ICommand ShowOptionsDialogCommand { get; } = new ForwardingCommand(vm => vm.ShowOptionsDialogCommand);
         public ICommand ShowCommonSettingsDialogCommand { get; } = new ForwardingCommand(vm => vm.ShowCommonSettingsDialogCommand);
         public ICommand ShowExtensionsExplorerCommand { get; } = new ForwardingCommand(vm => vm.ShowExtensionsExplorerCommand);
         public ICommand ShowHelpCommand { get; } = new ForwardingCommand(vm => vm.ShowHelpCommand);

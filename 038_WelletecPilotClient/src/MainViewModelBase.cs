@@ -198,7 +198,7 @@ namespace Welletec.Pilot.Client
             ShowAboutDialogCommand = new DelegateCommand(() => _dialogService.ShowAboutDialog(_licenseData, DialogShowMode.Dependent));
             ShowHelpCommand = new DelegateCommand(() => _dialogService.ShowHelp());
             ShowClientOptionsDialogCommand = new DelegateCommand(() => _dialogService.ShowClientOptionsDialog(_clientSettingsService, this));
-            ShowOptionsDialogCommand = ShowClientOptionsDialogCommand;
+            ShowOptionsDialogCommand = new DelegateCommand(() => _dialogService.ShowOptionsDialog(this));
             ShowCommonSettingsDialogCommand = new DelegateCommand(() => _dialogService.ShowCommonSettingsDialog(_context, _context.GetExtensionsService()), IsOnline);
             ShowExtensionsExplorerCommand = new DelegateCommand(() => _dialogService.ShowExtensionsExplorer());
             ShowCacheManagementCommand = new DelegateCommand(() => _dialogService.ShowCacheManagementDialog(), IsRepositoryReady);
@@ -638,7 +638,7 @@ namespace Welletec.Pilot.Client
                 }),
                 new DefaultChunkSizeStrategy(),
                 _connectionSettingsStore,
-                null,
+                _viewModelContext.ViewModelFactory.Create<LocalStorage.ILocalCacheCleaner>(),
                 _clientSettingsService.CompressTraffic);
         }
 

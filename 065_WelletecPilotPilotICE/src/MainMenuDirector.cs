@@ -43,7 +43,7 @@ namespace Welletec.Pilot.PilotICE
                 .WithCommand(_commandsContainer.ShowConnectionSettingsCommand)
                 .WithCommandParameter(DialogShowMode.AttachedToMainWindow);
 
-            lastBlock.AddItem("mniOptions").WithCommand(_commandsContainer.ShowClientOptionsDialogCommand);
+            lastBlock.AddItem("mniOptions").WithCommand(_commandsContainer.ShowOptionsDialogCommand);
 
             lastBlock.AddSeparator();
 

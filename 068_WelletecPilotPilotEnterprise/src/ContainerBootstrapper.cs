@@ -163,6 +163,8 @@ namespace Welletec.Pilot.PilotEnterprise
             // The cache management dialog's cleaners: the cached files and the extensions' caches.
             container.RegisterInstance<ILocalCacheCleaner>(new Welletec.Pilot.VirtualFileSystem.LocalCacheCleaner(() => contextWrapper.GetFileStorage(), exceptionInvoker, storage));
             container.RegisterInstance<IExtensionsCacheCleaner>(new Welletec.Pilot.Client.LocalCacheCleaner.ExtensionsCacheCleaner(exceptionInvoker));
+            // One listener for every opening of the dialog, so a reopened dialog follows a running clean.
+            container.RegisterSingleton<Welletec.Pilot.Client.Dialogs.CacheManagement.CommonCacheCleanerListener>();
 
             var documentMergerService = new DocumentMergerService(storage, projectionsListener, exceptionInvoker, extensionObserver, dispatcher);
             container.RegisterInstance<IDocumentMergerService>(documentMergerService);

@@ -21,6 +21,9 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using IPilotStorage = Welletec.Pilot.VirtualFileSystem.IPilotStorage;
+using ApplicationCultureInfo = Welletec.Pilot.Common.ApplicationCultureInfo;
+using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 
 namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 {
@@ -229,7 +232,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 
         public string Title
         {
-            get { return Welletec.Pilot.VisualElements.LocalizationResources.GeneralSettingsCaption; }
+            get { return Welletec.Pilot.VisualElements.Properties.Resources.GeneralSettingsCaption; }
         }
 
         public ExtensionsExplorerViewModel ExtensionsExplorerViewModel
@@ -265,7 +268,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
                     return null;
 
                 return _commonSettingsManagementViewModel ??
-                       (_commonSettingsManagementViewModel = new CommonSettingsManagementViewModel(_dialogService, repository, _extensionsService));
+                       (_commonSettingsManagementViewModel = new CommonSettingsManagementViewModel(_dialogService, _wrapper, _extensionsService));
             }
         }
 
