@@ -5,8 +5,11 @@
 // Caliburn.Micro's PropertyChangedBase, and implemented the Theme's IRaiseCanExecuteChangedCommand
 // (the client hands its commands out as such). Caption and Icon are the new-tab page's button texts
 // and image (the client and the plug-in host set them); the stand-in builds for net10.0, where WPF's
-// ImageSource is not at hand, so Icon holds the ImageSource as an object.
+// ImageSource is not at hand, so Icon holds the ImageSource as an object. As Prism's own, a
+// CanExecuteChanged raised on another thread is passed to the thread the command was made on (the UI
+// thread's synchronization context), so views may be told from worker threads.
 using System;
+using System.Threading;
 using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism.Commands
@@ -18,6 +21,8 @@ namespace Microsoft.Practices.Prism.Commands
         private bool _isActive;
         private string _caption;
         private object _icon;
+        private readonly SynchronizationContext _synchronizationContext = SynchronizationContext.Current;
+        private readonly int _threadId = Environment.CurrentManagedThreadId;
 
         protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
         {
@@ -74,7 +79,10 @@ namespace Microsoft.Practices.Prism.Commands
 
         protected virtual void OnCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            if (_synchronizationContext != null && Environment.CurrentManagedThreadId != _threadId)
+                _synchronizationContext.Post(_ => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+            else
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void Execute(object parameter)
