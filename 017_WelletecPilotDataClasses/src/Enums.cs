@@ -76,7 +76,9 @@ namespace Welletec.Pilot.DataClasses
         References = 26,
         Assignment = 27,
         ModelPartParentModelPart = 28,
-        BimCoordinationModelBaseModel = 29
+        BimCoordinationModelBaseModel = 29,
+        // Named by 038's linked objects tab.
+        AttachedFile = 30
     }
 
     [ProtoContract]

@@ -35,6 +35,8 @@ namespace Welletec.Pilot.LocalStorage
         MergedWithServer,
         MergedWithOwnChanges,
         // Named by the desktop client's synchronization mark (038): no mark.
-        Unknown
+        Unknown,
+        // Named by the desktop client's linked objects tab (038).
+        Download
     }
 }

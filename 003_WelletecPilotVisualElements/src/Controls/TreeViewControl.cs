@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Theme.Controls;
 
 namespace Welletec.Pilot.VisualElements.Controls
@@ -39,6 +40,7 @@ namespace Welletec.Pilot.VisualElements.Controls
             ListView.ItemDoubleClick += (s, e) => ItemDoubleClick?.Invoke(this, e);
             ListView.SelectedNodeClicked += (s, e) => SelectedNodeClicked?.Invoke(this, new SelectedNodesChangedEventArgs(SelectedNodes));
             Content = ListView;
+            FilterNextCommand = new DelegateCommand(() => ListView.FilterNextCommand.Execute(null));
         }
 
         public event EventHandler<SelectedNodesChangedEventArgs> SelectedNodesChanged;
@@ -104,6 +106,29 @@ namespace Welletec.Pilot.VisualElements.Controls
             get { return (IFilterRule)GetValue(FilterRuleProperty); }
             set { SetValue(FilterRuleProperty, value); }
         }
+
+        /// <summary>
+        /// The rule the reference book's search box matches nodes by (the list's filter rule).
+        /// </summary>
+        public IFilterRule HighlightOnlyFilterRule
+        {
+            get { return FilterRule; }
+            set { FilterRule = value; }
+        }
+
+        /// <summary>
+        /// The text the list's filter matches nodes against.
+        /// </summary>
+        public string Filter
+        {
+            get { return ListView.FilterString; }
+            set { ListView.FilterString = value; }
+        }
+
+        /// <summary>
+        /// Moves to the next node the filter matches (the list's FilterNextCommand).
+        /// </summary>
+        public DelegateCommand FilterNextCommand { get; }
 
         public IEnumerable<INodeViewModel> SelectedNodes
         {

@@ -20,5 +20,8 @@ namespace Welletec.Pilot.Client.TasksNext
         /// Navigates directly unless navigationType says otherwise.
         /// </summary>
         void ShowCustomSearchFilterItem(Theme.Controls.SearchBox.Grammar.ISearchExpression searchExpression, NavigationType navigationType = NavigationType.NavigateDirectly);
+        TaskFilters.CommonSettings.TaskFiltersListSettings TaskFiltersListSettings { get; }
+        void CreatePersonalFilter(string name, string filter, bool select);
+        void UpdateFilter(string oldName, string newName, string filter);
     }
 }

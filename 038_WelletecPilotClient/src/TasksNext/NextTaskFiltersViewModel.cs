@@ -130,6 +130,47 @@ namespace Welletec.Pilot.Client.TasksNext
             SetSelectedFilter(_customFilter);
         }
 
+        public TaskFiltersListSettings TaskFiltersListSettings => _filtersListSettings;
+
+        /// <summary>
+        /// Adds the user's personal filter (a filter of the same name is replaced) to the setting;
+        /// with select it is shown and selected at once, before the setting comes back.
+        /// </summary>
+        public void CreatePersonalFilter(string name, string filter, bool select)
+        {
+            var filters = GetPersonalFilters();
+            filters[name] = filter;
+            SavePersonalFilters(filters);
+            if (!select)
+                return;
+
+            var item = CreateFilter(FilterItemKind.Personal, name, filter);
+            Filters.Add(item);
+            SelectedFilter = item;
+        }
+
+        /// <summary>
+        /// Renames the user's personal filter and gives it the new expression.
+        /// </summary>
+        public void UpdateFilter(string oldName, string newName, string filter)
+        {
+            var filters = GetPersonalFilters();
+            filters.Remove(oldName);
+            filters[newName] = filter;
+            SavePersonalFilters(filters);
+        }
+
+        private Dictionary<string, string> GetPersonalFilters()
+        {
+            return _filtersListSettings.PersonalFiltersNames.ToDictionary(x => x, x => _filtersListSettings.TryGetPersonalFilterValue(x));
+        }
+
+        private void SavePersonalFilters(Dictionary<string, string> filters)
+        {
+            var toCsvConverter = new DictionaryToCsvConverter().WithColumnDelimiter('|').WithEmptyValues().WithEscapingValues();
+            _context.GetSettingsProvider().ChangePersonalSettingValue(Welletec.Pilot.Common.SystemSettingsKeys.TasksFiltersFeatureKey, toCsvConverter.ParseDictionarySync(filters));
+        }
+
         private bool SetSelectedFilter(INextTaskFilterItem value)
         {
             if (ReferenceEquals(_selectedFilter, value))

@@ -42,6 +42,12 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
             _chatCreationListener.Start();
          }
 
+        public NewObjectChatViewModel(IViewModelContext viewModelContext, INObject source, IChatCreateInteraction chatCreateInteraction)
+            : this(viewModelContext, source, chatCreateInteraction, new ThreadSafeBatchMessageLoader(viewModelContext.Context.GetRepository(),
+                viewModelContext.DialogService.UiThreadDispatcher, source.Id, DateTime.MinValue, 30), ChatKind.ObjectRelated)
+        {
+        }
+
         public override bool IsEmpty => true;
 
         /// <summary>

@@ -2,6 +2,8 @@ using Welletec.Pilot.Client.SharingSettings;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure.Pilot;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
 {

@@ -134,7 +134,7 @@ namespace Welletec.Pilot.Client.Dialogs.ReferenceBook
 
         private void SearchEditOnTextChanged(object sender, TextChangedEventArgs e)
         {
-            referenceBookTreeView.treeViewControl.Filter = ((ButtonEdit)sender).Text;
+            referenceBookTreeView.treeViewControl.Filter = ((Welletec.Pilot.Theme.Controls.ButtonEdit)sender).Text;
         }
 
         private void SearchEditOnKeyUp(object sender, KeyEventArgs e)

@@ -330,7 +330,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView
 
         protected override List<string> GetSelectedFolders()
         {
-            var path = _dialogService.ShowSelectSourceFolderDialog(_pilotStorage, Resources.ChooseLinkedElementsCaption);
+            var path = _dialogService.ShowSelectSourceFolderDialog(_pilotStorage, Resources.ChooseLinkedElementsCaption, null);
             // A cancelled dialog returns null, not an empty list.
             if (string.IsNullOrEmpty(path))
                 return null;
@@ -350,7 +350,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView
             var modifier = _repository.NewModifier();
             foreach (var objToPaste in objectsToPaste)
             {
-                modifier.AddRelation(_objectNodeViewModel.StorageItem.Id, objToPaste.Id, RelationType.AttachedFile);
+                modifier.AddRelation(_objectNodeViewModel.StorageItem.Id, objToPaste.Id, RelationType.AttachedFile, null);
             }
 
             return modifier.Apply();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.PluginObjects.CrossDomainWrappers
@@ -17,6 +18,7 @@ namespace Welletec.Pilot.PluginObjects.CrossDomainWrappers
     public bool ShowChatInfo { get; private set; }
     public bool ShowTabHeaders { get; private set; }
     public bool ShowObjectCaption { get; private set; }
+    public List<int> VirtualChatMembers { get; } = new List<int>();
     /// <summary>
     /// Each With method changes this instance and returns it, so calls can be chained and every
     /// holder of the reference sees the change.

@@ -23,6 +23,14 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector
             SelectedPositionsManager = selectedPositionManager;
         }
 
+        protected SelectedPositionViewModelBase(int positionId, string positionDisplayName, ISelectedPositionsManager selectedPositionManager)
+        {
+            PositionId = positionId;
+            DisplayName = positionDisplayName;
+            DisplayContent = positionDisplayName;
+            SelectedPositionsManager = selectedPositionManager;
+        }
+
         public string DisplayName { get; }
         public object DisplayContent { get; }
         public int PositionId { get; }

@@ -1,4 +1,5 @@
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.CopyTo
 {
@@ -9,7 +10,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.CopyTo
     public class TaskAuditorViewModel : TaskExecutorViewModel
     {
         public TaskAuditorViewModel(int positionId, string positionDisplayName, ISelectedPositionsManager selectedPositionManager)
-            : base(positionId, positionDisplayName, null, selectedPositionManager)
+            : base(positionId, positionDisplayName, null, null, selectedPositionManager)
         {
         }
     }

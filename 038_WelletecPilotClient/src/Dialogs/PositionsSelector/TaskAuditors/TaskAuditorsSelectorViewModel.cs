@@ -7,6 +7,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
 {

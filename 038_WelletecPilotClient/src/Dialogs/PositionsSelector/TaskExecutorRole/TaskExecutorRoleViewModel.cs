@@ -1,5 +1,6 @@
 using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
 using System;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
 {

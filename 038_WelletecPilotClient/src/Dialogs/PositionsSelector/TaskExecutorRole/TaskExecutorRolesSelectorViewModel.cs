@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
 {
@@ -46,7 +48,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
             _isDataChanged = false;
         }
 
-        public IEnumerable<Common.Role> Roles { get; set; }
+        public IEnumerable<Welletec.Pilot.Common.Role> Roles { get; set; }
 
         protected override void AddSelectedPosition(int positionId, string positionDisplayName, DateTime? deadline = null)
         {

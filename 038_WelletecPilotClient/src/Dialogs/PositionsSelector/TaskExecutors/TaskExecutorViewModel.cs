@@ -2,7 +2,8 @@ using Welletec.Pilot.Client.Controls.DateTimeView;
 using Microsoft.Practices.Prism.Commands;
 using System;
 using System.Windows.Input;
-using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
+using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 {

@@ -7,6 +7,8 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector;
 
 namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 {
@@ -58,7 +60,13 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
 
         public IEnumerable<TaskExecutorViewModel> Executors => _executors;
 
-        protected override void AddSelectedPosition(int positionId, string positionDisplayName, DateTime? deadline = null)
+        protected override void AddSelectedPosition(int positionId, DateTime? deadline = null)
+        {
+            var orgUnit = _repository.GetOrganisationUnit(positionId);
+            AddSelectedPosition(positionId, OrganisationUtils.GetTitle(orgUnit, _repository.GetPersonOnOrganisationUnit(orgUnit.Id)), deadline);
+        }
+
+        protected virtual void AddSelectedPosition(int positionId, string positionDisplayName, DateTime? deadline = null)
         {
             // Duplicates are ignored, so each position appears at most once.
             if (_executors.Any(x => x.PositionId == positionId))

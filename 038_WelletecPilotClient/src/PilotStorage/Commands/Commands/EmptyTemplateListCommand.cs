@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore.PilotStorage;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
 {
@@ -43,6 +44,21 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
         public bool IsVisible(IEnumerable<PathInfo> paths)
         {
             return true;
+        }
+
+        public bool IsEnabled(IEnumerable<IObject> objects)
+        {
+            return false;
+        }
+
+        public bool IsVisible(IEnumerable<IObject> objects)
+        {
+            return true;
+        }
+
+        public byte[] Invoke(IEnumerable<IObject> objects, string extraArgs)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>
