@@ -77,8 +77,9 @@ namespace Welletec.Pilot.DataClasses
         Assignment = 27,
         ModelPartParentModelPart = 28,
         BimCoordinationModelBaseModel = 29,
-        // Named by 038's linked objects tab.
-        AttachedFile = 30
+        // Named by 038's linked objects and linked tasks tabs.
+        AttachedFile = 30,
+        Task = 31
     }
 
     [ProtoContract]

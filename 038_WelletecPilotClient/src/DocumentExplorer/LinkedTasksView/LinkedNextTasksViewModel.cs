@@ -36,7 +36,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
     /// <summary>
     /// Списки задач документов 
     /// </summary>
-    class LinkedNextTasksViewModel : NextTasksListViewModelBase, ISupportSettingsSerialization, IObjectsListener, ILinkedTab
+    class LinkedNextTasksViewModel : NextTasksListViewModelBase, ISupportSettingsSerialization, IObjectsListener, ILinkedTab, INextTaskViewerViewModel
     {
         private readonly IObjectNodeViewModel _objectNodeViewModel;
         private readonly ITaskNodeFactory _nodeFactory;
@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
                 viewModelContext.Context,
                 _viewModelContext.DialogService,
                 new TaskGroupingSettings(_viewModelContext.DialogService, viewModelContext.Context),
-                settingsName: "LinkedTasksGroupingsViewModel");
+                uniqueName: "LinkedTasksGroupingsViewModel");
             _filtersViewModel.SelectedFilterChanged += OnSelectedFilterChanged;
             // _isInitializing blocks saving and toolbar updates while settings are restored;
             // finally clears it even if a restore throws.
@@ -578,6 +578,23 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 
         #endregion
 
+        // The display options of the task toolbar, as the task viewer has them.
+        public bool ShowSubtasksCollapsed { get; set; }
+        public ICommand ShowCompletedCommand => new DelegateCommand(() => ToggleAndReload(() => IsHidingCompletedChildren = !IsHidingCompletedChildren));
+        public ICommand ShowRevokedCommand => new DelegateCommand(() => ToggleAndReload(() => IsHidingRevokedChildren = !IsHidingRevokedChildren));
+        public ICommand ShowTaskGroupingsCollapsedCommand => new DelegateCommand(() => ToggleAndReload(() => ShowTaskGroupingsCollapsed = !ShowTaskGroupingsCollapsed));
+        public ICommand ShowWorkflowsCollapsedCommand => new DelegateCommand(() => ToggleAndReload(() => _showTaskGroupingsCollapsed = !_showTaskGroupingsCollapsed));
+        public ICommand ShowSubtasksCollapsedCommand => new DelegateCommand(() => ToggleAndReload(() => ShowSubtasksCollapsed = !ShowSubtasksCollapsed));
+        public ICommand ToggleTasksGroupingByWorkflowsAndStagesCommand => new DelegateCommand(() => ToggleAndReload(() => GroupByWorkflowsAndStages = !GroupByWorkflowsAndStages));
+
+        private void ToggleAndReload(Action toggle)
+        {
+            toggle();
+            SettingsSerializer.Current.Save(this);
+            ReloadTasks();
+            UpdateTaskToolbar();
+        }
+
         public override void UpdateTaskToolbar()
         {
             ToolbarItems = new ObservableCollection<object>();
@@ -593,7 +610,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            if (notificationType != NotificationType.ObjectChanged)
+            if (notificationType != NotificationType.Object)
                 return;
 
             var changedIds = ids as Guid[] ?? ids.ToArray();
@@ -659,7 +676,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
                     GetPeopleByPositions,
                     GetUserStates,
                     definition.ComparerType,
-                    isStable: index == sortDefinitions.Count - 1))
+                    enableComparisonBySecondField: index == sortDefinitions.Count - 1))
                 .ToList();
         }
 
