@@ -91,7 +91,8 @@ namespace Welletec.Pilot.DataClasses
         Local = 5,
         Global = 6,
         Objects = 7,
-        SearchAnywhere = 8
+        SearchAnywhere = 8,
+        ByTitleObjectType = 9
     }
 
     /// <summary>

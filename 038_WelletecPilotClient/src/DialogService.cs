@@ -422,10 +422,10 @@ namespace Welletec.Pilot.Client
             // activated instead of opening a second one.
             OnUiThreadAsync(() =>
             {
-                if (ActivateIfExists(typeof(RecycleBinViewModel)))
+                if (ActivateIfExists(typeof(Dialogs.RecycleBin.RecycleBinViewModel)))
                     return;
 
-                ShowStandaloneDialog(_viewModelFactory.Create<RecycleBinViewModel>(), null);
+                ShowStandaloneDialog(_viewModelFactory.Create<Dialogs.RecycleBin.RecycleBinViewModel>(), null);
             });
         }
 

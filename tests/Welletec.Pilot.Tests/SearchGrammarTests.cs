@@ -31,6 +31,10 @@ namespace Welletec.Pilot.Tests
                     return new[] { new PresetItem(SearchContextItemAliases.EntireDatabase, "Database"), new PresetItem(SearchContextItemAliases.CurrentFolder, "Folder") };
                 if (target is DocumentStateArgumentToken)
                     return new[] { new PresetItem(UserStateId, "Approved") };
+                if (target is OrgUnitArgumentTokenBase person)
+                    return person.Kind == OrgUnitArgumentTokenKind.Me
+                        ? new[] { new PresetItem(SearchTokenAliases.OrgUnitMeTokenAlias, "me") }
+                        : new[] { new PresetItem("3", "Ivanov"), new PresetItem("7", "Petrov") };
                 return target is TypeArgumentToken
                     ? new[] { new PresetItem("7", "Document"), new PresetItem("8", "Drawing") }
                     : new IPresetItem[0];
@@ -114,6 +118,20 @@ namespace Welletec.Pilot.Tests
 
             // A level must be a whole number.
             Assert.False(Parse("→level two;").IsValid);
+        }
+
+        [Fact]
+        public void PeopleFiltersOfTheSmartFolderAndTheRecycleBinAreRead()
+        {
+            // What the plug-ins' smart folder writes for its authors, and the changed-by and
+            // deleted-by filters the recycle bin offers.
+            var saved = new PluginLoader.ClientHost.SmartFolderQueryBuilder().WithAuthors(new[] { 3, 7 }).ToString();
+            var expression = Parse(saved + "→changedby me; →deletedby 7;", invariant: true);
+
+            Assert.True(expression.IsValid);
+            Assert.Equal(new[] { "3", "7" }, expression.Tokens.OfType<AuthorArgumentTokenBase>().Select(x => x.Id));
+            Assert.Equal(OrgUnitArgumentTokenKind.Me, expression.Tokens.OfType<ChangedByArgumentTokenBase>().Single().Kind);
+            Assert.Equal("Petrov", expression.Tokens.OfType<DeletedByArgumentTokenBase>().Single().Value);
         }
 
         [Fact]

@@ -269,8 +269,14 @@ namespace Welletec.Pilot.Client.Controls.Search
         }
 
         /// <summary>
-        /// The object states the expression's state tokens name (by the state's name); alive and
-        /// frozen objects when none is required. Never null: the required states.
+        /// The states searched when the expression requires none (the recycle bin's context: its
+        /// deleted objects).
+        /// </summary>
+        protected virtual ObjectState[] DefaultObjectStates => new[] { ObjectState.Alive, ObjectState.Frozen };
+
+        /// <summary>
+        /// The object states the expression's state tokens name (by the state's name);
+        /// DefaultObjectStates when none is required. Never null: the required states.
         /// </summary>
         protected ObjectState[] AddObjectStatesQuery(ISearchExpression expression, IQueryBuilder queryBuilder)
         {
@@ -285,7 +291,7 @@ namespace Welletec.Pilot.Client.Controls.Search
 
             var states = groups.TryGetValue(TermOccur.Must, out var required) && required.Any()
                 ? required
-                : new[] { ObjectState.Alive, ObjectState.Frozen };
+                : DefaultObjectStates;
             queryBuilder?.Must(ObjectFields.ObjectState.BeAnyOf(states));
             if (groups.TryGetValue(TermOccur.MustNot, out var excluded) && excluded.Any())
                 queryBuilder?.MustNot(ObjectFields.ObjectState.BeAnyOf(excluded));

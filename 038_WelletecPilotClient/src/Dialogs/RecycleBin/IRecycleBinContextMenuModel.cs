@@ -1,6 +1,7 @@
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.TasksNext.Templates;
 using System.Windows.Input;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Dialogs.RecycleBin
 {

@@ -2,14 +2,12 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Controls.ListView;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
-using Welletec.Pilot.Client.Controls.PropertyTypeView.PropertyType.Decimal;
 using Welletec.Pilot.Client.Dialogs.RecycleBin.Search;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TasksNext.Templates;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Extensions;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ProjectionsRepository.Data;
 using Welletec.Pilot.Theme;
@@ -17,7 +15,6 @@ using Welletec.Pilot.Themes;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.ShellServer;
 using Welletec.Pilot.VirtualFileSystem.Utils;
-using Microsoft.Practices.Composite.Events;
 using System;
 using System.IO;
 using System.Linq;
@@ -28,6 +25,7 @@ using Welletec.Pilot.Client.TasksNext.Templates;
 using Welletec.Pilot.Themes;
 using Microsoft.Practices.Prism.Commands;
 using static System.String;
+using ITaskTemplateViewModel = Welletec.Pilot.Client.Tasks.TaskTemplates.ITaskTemplateViewModel;
 
 namespace Welletec.Pilot.Client.Dialogs.RecycleBin
 {

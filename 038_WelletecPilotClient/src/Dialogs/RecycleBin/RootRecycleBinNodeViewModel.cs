@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Client.Dialogs.RecycleBin
     /// Top node of the recycle-bin view. It adds nothing to the base view model except reporting
     /// itself as the root.
     /// </summary>
-    internal class RootRecycleBinNodeViewModel : RecycleBinViewModel
+    internal class RootRecycleBinNodeViewModel : Controls.RecycleBinViewModel
     {
         public RootRecycleBinNodeViewModel(
         IViewModelContext viewModelContext, 

@@ -23,6 +23,8 @@ namespace Welletec.Pilot.Client.Dialogs.RecycleBin.Search
         {
         }
 
+        protected override ObjectState[] DefaultObjectStates => new[] { ObjectState.InRecycleBin };
+
         /// <summary>
         /// Only these two types can be searched or offered as type arguments in the bin.
         /// </summary>
