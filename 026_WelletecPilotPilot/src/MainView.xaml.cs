@@ -206,8 +206,7 @@ namespace Welletec.Pilot.Pilot
         public void ShowWindow()
         {
             // Nothing is shown while a full-screen view is open, so that view stays on top.
-            // (038's FullscreenView is not in the build yet: it is told by its type's name.)
-            if(Application.Current.Windows.OfType<Window>().Any(w => w.GetType().FullName == "Welletec.Pilot.Client.FullscreenView.FullscreenView"))
+            if(Application.Current.Windows.OfType<FullscreenView>().Any())
                 return;
             MainWindowHelper.ActivateMainWindow();
 

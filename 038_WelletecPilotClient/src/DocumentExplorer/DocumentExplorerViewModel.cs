@@ -41,6 +41,9 @@ namespace Welletec.Pilot.Client
         private IVersionableObjectNodeViewModel _selectedNode;
         private PreviewModelObserver _previewObserver;
         private ScrollPosition _pendingScrollPosition;
+        private readonly IMultiSelectManager _multiSelectManager;
+        private readonly IViewModelContext _viewModelContext;
+        private readonly ILongProcessDialogManager _longProcessDialogManager;
 
         public DocumentExplorerViewModel(IContextWrapper context,
             IViewModelContext viewModelContext,
@@ -59,6 +62,9 @@ namespace Welletec.Pilot.Client
             _titleChangeProvider = titleChangeProvider;
             _objectListViewerViewModel = objectListViewerViewModel;
             FullscreenListViewModel = fullscreenListViewModel;
+            _multiSelectManager = multiSelectManager;
+            _viewModelContext = viewModelContext;
+            _longProcessDialogManager = longProcessDialogManager;
 
             _objectListViewerViewModel.SetMultiSelectManager(multiSelectManager);
             _objectListViewerViewModel.SetTabsService(tabsService);
@@ -300,6 +306,11 @@ namespace Welletec.Pilot.Client
                 _documentPreviewModel.ClearDisplayedFile();
                 return;
             }
+            // The document's viewer gets its full-screen button: the store opens the full-screen
+            // window on this node.
+            _previewObserver.Files = node.CurrentFiles.ToList();
+            _previewObserver.FullscreenContextStore = new FullscreenContextStore(node, _multiSelectManager, FullscreenListViewModel, _context,
+                _viewModelContext.DialogService, this, _longProcessDialogManager, new EmptySdkRenderCommandsExtender(), _viewModelContext);
             _documentPreviewModel.DisplayFiles(node.CurrentFiles, node.CurrentVersionedObject, null, node.IsActualSelected, node.IsReadOnly);
             if (_pendingScrollPosition != null)
             {
@@ -341,6 +352,10 @@ namespace Welletec.Pilot.Client
 
             public IPreviewModel PreviewModel { get; private set; }
 
+            public IFullscreenContextStore FullscreenContextStore { get; set; }
+
+            public IReadOnlyCollection<INFile> Files { get; set; }
+
             public IExtensionsObserver ExtensionsObserver
             {
                 get => _observer.ExtensionsObserver;
@@ -352,6 +367,10 @@ namespace Welletec.Pilot.Client
                 ISdkRenderCommandsExtender sdkRenderCommandsExtender, IProjectionsRepository repository, IExtensionsService extensionsService,
                 IDialogService dialogService)
             {
+                // A document of the explorer opens in the viewer with its full-screen button.
+                if (FullscreenContextStore != null && Files != null)
+                    return DocumentChanged(GetDisplayedFile(Files), Files, annotationProxy, renderHostApp, FullscreenContextStore, accessChecker,
+                        handlerReciever, longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
                 return PreviewModel = _observer.DocumentChanged(fileName, annotationProxy, renderHostApp, accessChecker, handlerReciever,
                     longProcessDialogManager, sdkRenderCommandsExtender, repository, extensionsService, dialogService);
             }
