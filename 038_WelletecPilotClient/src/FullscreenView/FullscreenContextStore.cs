@@ -315,19 +315,19 @@ namespace Welletec.Pilot.Client.FullscreenView
 
         /// <summary>
         /// Old document controls are cleared before they are removed, so only the new document
-        /// stays in the grid. The order of the two Clear calls is the reverse of the order in
-        /// CloseFullscreen.
+        /// stays in the grid beside the window's toolbar, navigation and list. The order of the
+        /// two Clear calls is the reverse of the order in CloseFullscreen.
         /// </summary>
         public void DocumentChanged(DocumentUserControl newDoc)
         {
-            var docControls = _fullscreenView.grid.Children.OfType<DocumentUserControl>();
+            var docControls = _fullscreenView.grid.Children.OfType<DocumentUserControl>().ToList();
             foreach (var doc in docControls)
             {
                 doc.ViewModel.Clear(false);
                 doc.Clear();
+                _fullscreenView.grid.Children.Remove(doc);
             }
 
-            _fullscreenView.grid.Children.Clear();
             _fullscreenView.grid.Children.Add(newDoc);
         }
 

@@ -118,13 +118,14 @@ namespace Welletec.Pilot.Client.FullscreenView
         }
 
         /// <summary>
-        /// The list shows a node: its folder's documents fill the strip, the node is selected.
+        /// The list shows a node: its folder's documents (those with a file the viewer opens) fill
+        /// the strip, the node is selected.
         /// </summary>
         private void OnListSelectedNodesChanged(object sender, SelectedNodesChangedEventArgs e)
         {
             var parent = ListViewModel.Parent;
             var selected = ListViewModel.SelectedItem;
-            FullscreenListViewModel.SetObjects(parent?.Children.OfType<IVersionableObjectNodeViewModel>().Cast<INodeViewModel>() ?? Enumerable.Empty<INodeViewModel>(), selected);
+            FullscreenListViewModel.SetObjects(parent?.Children.OfType<IVersionableObjectNodeViewModel>().Where(x => DocumentExplorerViewModel.GetDisplayedFile(x.CurrentFiles) != null).Cast<INodeViewModel>() ?? Enumerable.Empty<INodeViewModel>(), selected);
         }
 
         private void ShowSelected()
@@ -148,7 +149,7 @@ namespace Welletec.Pilot.Client.FullscreenView
             var accessChecker = new AccessChecker(repository, _dispatcher, node.StorageItem);
             var dialogService = _store.DialogService;
             CancelLoad();
-            PreviewModel?.Clear(false);
+            // The store clears the document shown before and puts the new one in the window.
             var view = _documentContainerFactory.GetDocumentView(file.Name,
                 new FullscreenAnnotationProxy(this, repository, _dispatcher, node.Id, _viewModelContext, accessChecker),
                 new FullscreenRenderApp(_dispatcher), null, null, null, _store, accessChecker, new DefaultHandlerReciever(),
