@@ -110,6 +110,11 @@ namespace Welletec.Pilot.DataClasses
         Draft = 6,
         Approved = 7,
         Discarded = 8,
+        // Named by the older task generation (038 Tasks/).
+        Active = 9,
+        Notified = 10,
+        Readed = 11,
+        TaskNone = 12,
     }
 
     public static class SystemRelationNames

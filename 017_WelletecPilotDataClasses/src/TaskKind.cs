@@ -7,6 +7,11 @@ namespace Welletec.Pilot.DataClasses
     {
         Task,
         Agreement,
-        Acquaintance
+        Acquaintance,
+        // Named by the older task generation (038 Tasks/).
+        Regular,
+        Review,
+        Performing,
+        Control
     }
 }

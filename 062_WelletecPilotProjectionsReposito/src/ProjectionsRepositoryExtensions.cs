@@ -5,6 +5,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Welletec.Pilot.DataModifier.Objects;
 using Welletec.Pilot.Transport;
+using TaskModifier = Welletec.Pilot.DataModifier.NextTasks.TaskModifier;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -45,6 +46,11 @@ namespace Welletec.Pilot.ProjectionsRepository
         public static IMessageModifier NewMessageModifier(this IProjectionsRepository repository)
         {
             return MessageModifierFactory(repository);
+        }
+
+        public static DataModifier.TaskModifier NewTaskModifier(this IProjectionsRepository repository)
+        {
+            return new DataModifier.TaskModifier(repository.AsBackend());
         }
 
         /// <summary>

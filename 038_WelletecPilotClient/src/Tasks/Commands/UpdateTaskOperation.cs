@@ -6,7 +6,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.DataClasses;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Tools;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;

@@ -2,7 +2,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Client.Tasks.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOperations;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Core;
@@ -133,7 +133,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             return tcs.Task;
         }
 
-        private async void ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
+        private async void ConnectionStateChanged(object sender, global::Welletec.Pilot.Common.Connection.ConnectionStateEventArgs e)
         {
             if (e.State != default(ConnectionState))
                 _wfFolderId = await LoadWorkflowCurrentFolder();

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.Client.Common.TaskUpdate;
 using Welletec.Pilot.Client.Controls.TagsManager;
 using Welletec.Pilot.Client.Tasks.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Supervisions;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 

@@ -9,7 +9,6 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
 
     using Microsoft.Practices.Prism.Commands;
 
-    using Welletec.Pilot.Client.Controls.DateTimeView;
     using Welletec.Pilot.Client.Dialogs.PositionsSelector;
     using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
@@ -17,7 +16,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
     using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.LocalStorage;
-    using Welletec.Pilot.SDK.TaskTemplates;
+    using Welletec.Pilot.Client.Tasks.TaskTemplates;
     using Welletec.Pilot.Theme.Tools;
     using Welletec.Pilot.VisualElements.Dialogs;
     using Welletec.Pilot.VisualElements.Tools;
@@ -100,7 +99,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
             }
         }
 
-        public IEnumerable<Common.Role> Roles { get; set; }
+        public IEnumerable<Client.Dialogs.PositionsSelector.SignatureRequests.Role> Roles { get; set; }
 
         public virtual string Caption
         {

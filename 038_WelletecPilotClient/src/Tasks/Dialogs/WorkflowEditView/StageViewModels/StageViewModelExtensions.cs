@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
             return GetStageKind((object)vm);
         }
 
-        public static SDK.TaskKind GetSdkStageKind(this StageViewModel vm)
+        public static TaskKind GetSdkStageKind(this StageViewModel vm)
         {
             // Returns the client TaskKind where SDK.TaskKind is declared, so the two enums must be
             // the same type or alias.
@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
             }
         }
 
-        public static TaskKind ToClientTaskKind(this SDK.TaskKind kind)
+        public static TaskKind ToClientTaskKind(this TaskKind kind)
         {
             return kind;
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Welletec.Pilot.Client.Controls.TagsManager;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;

@@ -4,8 +4,6 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
-using Welletec.Pilot.Client.Controls.DateTimeView;
-using Welletec.Pilot.Translations;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems
@@ -38,6 +36,9 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
         private INOrganisationUnit _organisationUnit;
         private DateTimeViewModel _dateTimeViewModel;
         private bool _isReadonly;
+
+        // The repository notifies on its own thread (IObjectsListener).
+        public IContextThreadDispatcher Dispatcher => null;
 
         /// <summary>
         /// Subscribes to person changes at once; both public constructors rely on this.

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using Welletec.Pilot.DataClasses;
+
+namespace Welletec.Pilot.DataModifier
+{
+    /// <summary>
+    /// Sets the older generation's task attributes (see DataClasses.TaskExtensions for their names).
+    /// </summary>
+    public interface ITaskChangeBuilder
+    {
+        ITaskChangeBuilder SetTitle(string title);
+        ITaskChangeBuilder SetDescription(string description);
+        ITaskChangeBuilder SetDeadline(DateTime? deadline, bool isRelative);
+        ITaskChangeBuilder SetValidationPhase(bool withValidation);
+        ITaskChangeBuilder SetState(State state);
+        ITaskChangeBuilder SetKind(TaskKind kind);
+        ITaskChangeBuilder SetAuditors(IEnumerable<int> auditors);
+        ITaskChangeBuilder SetTags(IEnumerable<string> tags);
+        ITaskChangeBuilder SetStageOrder(long order);
+        ITaskChangeBuilder SetInitiatorAttachments(IEnumerable<Guid> attachments);
+        ITaskChangeBuilder RemoveInitiatorAttachments(Guid[] attachments);
+    }
+}
