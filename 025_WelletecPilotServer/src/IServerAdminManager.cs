@@ -20,6 +20,12 @@ namespace Welletec.Pilot.Server
         IAdministrator GetAdministrator(string login);
         Task AuthAsync(string login, string password, ISecurityContext securityContext, IPEndPoint ipEndPoint);
         /// <summary>
+        /// The import API's root checks: by login and AES-protected password, and by the SID of a
+        /// Windows sign-in.
+        /// </summary>
+        bool Authorize(string login, string protectedPassword);
+        bool WinAuthorize(string sid);
+        /// <summary>
         /// The password arrives already protected, and the creator's name and IP are recorded for
         /// the audit log.
         /// </summary>

@@ -29,5 +29,12 @@ namespace Welletec.Pilot.Server
         /// Loads and prepares all configured databases.
         /// </summary>
         void InitDatabases();
+        /// <summary>
+        /// Creates the database and returns the importer that fills it; finishing launches it with
+        /// the imported data, cancelling detaches it.
+        /// </summary>
+        IImporter StartImport(string databaseName, string databaseDirectory, string fileArchiveFolder);
+        void FinishImport(IImporter importer);
+        void CancelImport(IImporter importer);
     }
 }

@@ -13,11 +13,10 @@ namespace Welletec.Pilot.Server
     /// </summary>
     internal class Importer : IImporter, IDisposable
     {
-        private readonly IServerStorage _storage;
-        private readonly IFileArchive _fileArchive;
-        private readonly ITransactionStorage _transactionStorage;
+        private readonly IServerStoragePool _storage;
+        private readonly IFileArchiveAsync _fileArchive;
 
-        public Importer(IServerStorage storage, IFileArchive fileArchive, ITransactionStorage transactionStorage)
+        public Importer(string databaseName, IServerStoragePool storage, IFileArchiveAsync fileArchive)
         {
             if (storage == null)
             {
@@ -29,26 +28,16 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("fileArchive");
             }
 
-            if (transactionStorage == null)
-            {
-                throw new ArgumentNullException("transactionStorage");
-            }
-
+            DatabaseName = databaseName;
             _storage = storage;
             _fileArchive = fileArchive;
-            _transactionStorage = transactionStorage;
         }
+
+        public string DatabaseName { get; }
 
         public void Dispose()
         {
-            // An empty transaction is committed before the storage is disposed; the storage is
-            // disposed after it, and it is not reached if the commit throws.
-            using (var t = _transactionStorage.BeginTransaction())
-            {
-                t.Commit();
-            }
-
-            _storage.Dispose();
+            // The storage belongs to the database; the database manager restarts or detaches it.
         }
 
         public void UpsertPerson(DPerson person)
@@ -58,14 +47,10 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("person");
             }
 
-            using (var t = _transactionStorage.BeginTransaction())
-            {
-                // Each imported person gets a hash of a fresh random GUID, so imported passwords
-                // cannot be known until they are reset.
-                var hash = PasswordEx.CreateHash(Guid.NewGuid().ToString());
-                _storage.UpdatePerson(person, hash);
-                t.Commit();
-            }
+            // Each imported person gets a hash of a fresh random GUID, so imported passwords
+            // cannot be known until they are reset.
+            var hash = PasswordEx.CreateHash(Guid.NewGuid().ToString());
+            _storage.UseWriterAsync(w => w.UpdatePersonAsync(person, hash)).GetAwaiter().GetResult();
         }
 
         public void CreateOrganisationUnit(DOrganisationUnit organisationUnit)
@@ -75,11 +60,7 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("organisationUnit");
             }
 
-            using (var t = _transactionStorage.BeginTransaction())
-            {
-                _storage.UpdateOrganisationUnit(organisationUnit);
-                t.Commit();
-            }
+            _storage.UseWriterAsync(w => w.UpdateOrganisationUnitAsync(organisationUnit)).GetAwaiter().GetResult();
         }
 
         public void UpsertType(MType type)
@@ -89,9 +70,9 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("type");
             }
 
-            using (var transaction = _transactionStorage.BeginTransaction())
+            _storage.UseWriterAsync(async writer =>
             {
-                var metadata = _storage.LoadMetadata();
+                var metadata = await writer.LoadMetadataAsync();
 
                 // Upsert by Id: any existing type with the same Id is replaced, and the new type
                 // goes last in the list.
@@ -146,9 +127,8 @@ namespace Welletec.Pilot.Server
 
                 // Nothing is saved if any check throws, because the transaction is disposed
                 // without a commit.
-                _storage.UpdateMetadata(metadata);
-                transaction.Commit();
-            }
+                await writer.UpdateMetadataAsync(metadata);
+            }).GetAwaiter().GetResult();
         }
 
         public void UpsertObject(DObject obj)
@@ -158,11 +138,12 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("obj");
             }
 
-            using (var t = _transactionStorage.BeginTransaction())
+            _storage.UseWriterAsync(async w =>
             {
-                _storage.UpdateObject(obj);
-                t.Commit();
-            }
+                // An object stored before is overwritten at its stored last change.
+                var stored = await w.LoadObjectsAsync(new[] { obj.Id });
+                await w.UpdateObjectAsync(new DChange(null, obj), stored.FirstOrDefault()?.LastChange ?? 0);
+            }).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -170,37 +151,37 @@ namespace Welletec.Pilot.Server
         /// </summary>
         public void PutFileChunk(Guid id, byte[] buffer, long pos)
         {
-            _fileArchive.PutFileChunk(id, buffer, pos);
+            _fileArchive.PutFileChunkAsync(id, buffer, pos).GetAwaiter().GetResult();
         }
 
         public void PutFileInArchive(DFileBody fileBody)
         {
-            _fileArchive.PutFileInArchive(fileBody);
+            _fileArchive.PutFileInArchiveAsync(fileBody).GetAwaiter().GetResult();
         }
 
         public DObject GetRootObject()
         {
-            return _storage.LoadObject(DObject.RootId);
+            return _storage.Reader.LoadObjectAsync(DObject.RootId).GetAwaiter().GetResult();
         }
 
         public DMetadata GetMetadata()
         {
-            return _storage.LoadMetadata();
+            return _storage.Reader.LoadMetadataAsync().GetAwaiter().GetResult();
         }
 
         public long GetDatabaseVersion()
         {
-            return _storage.GetDatabaseVersion();
+            return _storage.Reader.GetDatabaseVersionAsync().GetAwaiter().GetResult();
         }
 
         public Guid GetDatabaseId()
         {
-            return _storage.GetDatabaseId();
+            return _storage.Reader.GetDatabaseIdAsync().GetAwaiter().GetResult();
         }
 
         public DObject GetTasksRootObject()
         {
-            return _storage.LoadObject(DObject.TaskRootId);
+            return _storage.Reader.LoadObjectAsync(DObject.TaskRootId).GetAwaiter().GetResult();
         }
 
         public void UpdateState(IEnumerable<MUserState> states)
@@ -210,12 +191,12 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentNullException("states");
             }
 
-            using (var t = _transactionStorage.BeginTransaction())
+            _storage.UseWriterAsync(async writer =>
             {
                 // Metadata is loaded twice so the edited copy m2 can be validated against the
                 // unchanged copy m1.
-                var m1 = _storage.LoadMetadata();
-                var m2 = _storage.LoadMetadata();
+                var m1 = await writer.LoadMetadataAsync();
+                var m2 = await writer.LoadMetadataAsync();
                 // The given states replace all existing user states; an empty sequence clears
                 // them.
                 m2.UserStates.Clear();
@@ -223,9 +204,8 @@ namespace Welletec.Pilot.Server
 
                 MetadataValidator.Check(m2, m1);
 
-                _storage.UpdateMetadata(m2);
-                t.Commit();
-            }
+                await writer.UpdateMetadataAsync(m2);
+            }).GetAwaiter().GetResult();
         }
     }
 }

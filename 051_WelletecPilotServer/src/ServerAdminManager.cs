@@ -77,6 +77,37 @@ namespace Welletec.Pilot.Server
             return _configuration.GetAdministrator(login);
         }
 
+        /// <summary>
+        /// The import session's root check: the administrator's password (AES-protected, as the
+        /// clients send it) checked as AuthAsync checks it. The import session gives no address,
+        /// so the allowed IP range is not checked here.
+        /// </summary>
+        public bool Authorize(string login, string protectedPassword)
+        {
+            var admin = _configuration.GetAdministrator(login);
+            if (admin == null)
+                return false;
+            try
+            {
+                AuthMethods.AuthAsync(admin, AesEx.DecryptAes(protectedPassword), null, _ldapAuth, _windowsAuth, new ServerAdministratorPasswordValidator(), _configuration.GetAuthenticationMode()).GetAwaiter().GetResult();
+                return true;
+            }
+            catch (InvalidCredentialsException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The SID Windows authentication gave must be an administrator's, with AD sign-in allowed.
+        /// </summary>
+        public bool WinAuthorize(string sid)
+        {
+            return !string.IsNullOrEmpty(sid)
+                   && (_configuration.GetAuthenticationMode() & AuthenticationMode.Ad) == AuthenticationMode.Ad
+                   && _configuration.GetServerAdministrators().Any(a => string.Equals(a.Sid, sid, StringComparison.OrdinalIgnoreCase));
+        }
+
         
         /// <summary>
         /// Any failure is journaled as a failed login and then rethrown. This includes an unknown
