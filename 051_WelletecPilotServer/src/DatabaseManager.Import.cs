@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
@@ -7,8 +8,9 @@ using Welletec.Pilot.DataClasses;
 namespace Welletec.Pilot.Server
 {
     /// <summary>
-    /// Imports into a new database: it is created and launched as the admin API creates one, the
-    /// importer writes through its storage, and finishing restarts it so the data is loaded anew.
+    /// Imports into a new database: it is created and launched as the admin API creates one, then
+    /// held in RunningCommand while the importer writes through its storage; finishing stops and
+    /// starts it, so the imported data is loaded anew.
     /// </summary>
     internal partial class DatabaseManager
     {
@@ -27,6 +29,9 @@ namespace Welletec.Pilot.Server
             File.Create(DatabaseSettings.GetJournalDatabaseFilename(databaseFullPath)).Dispose();
             AddDatabase(databaseName, databaseFullPath, new List<FileArchiveRecord> { new FileArchiveRecord(fileArchiveFolder) });
             WaitQueue(databaseName);
+            // Clients are kept out while the import runs; from this state the database can be
+            // stopped.
+            _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.RunningCommand, true);
 
             var database = GetDatabaseCore(databaseName);
             return new Importer(databaseName, database.ServerStoragePool, database.FileArchive);
@@ -48,11 +53,14 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Returns once the work queued for the database (its launch) is done.
+        /// Returns once the work queued for the database (its launch) is done and its search
+        /// indexes are built (a database can't be stopped while Indexing).
         /// </summary>
         private void WaitQueue(string databaseName)
         {
             _backgroundWorker.EnqueueAsync(databaseName, () => { }).GetAwaiter().GetResult();
+            while (GetDatabaseState(databaseName).Value == DatabaseState.Indexing)
+                Thread.Sleep(100);
         }
     }
 }

@@ -72,6 +72,7 @@ namespace Welletec.Pilot.Server.Host
         private Welletec.Pilot.Core.WeakReference<ServerObject> _serverObjectWeak;
         private Welletec.Pilot.Core.WeakReference<AuthenticationObject> _authObjectWeak;
         private IMessagesAsyncApi _messagesApi;
+        private IImportApi _importApi;
         private readonly IMessageCallbackPool _messageCallbackPool;
         private readonly IDatabaseLogicFactory _databaseLogicFactory;
         private readonly IServerUpdater _serverUpdater;
@@ -241,6 +242,10 @@ namespace Welletec.Pilot.Server.Host
 
             if (interfaceName == "IMessagesApi")
                 return new SyncSurrogateImplementation(GetMessagesAsyncApi(), "IMessagesAsyncApi");
+
+            // The import session checks its root administrator itself (RootAuthorize).
+            if (interfaceName == "IImportApi")
+                return new Implementation(GetImportApi(), interfaceName);
 
             if (interfaceName == "IAuthenticationApi")
                 return new Implementation(GetAuthApi(), interfaceName);
@@ -481,6 +486,24 @@ namespace Welletec.Pilot.Server.Host
                 }
             }
             return _serverUpdateApi;
+        }
+
+        private IImportApi GetImportApi()
+        {
+            if (_importApi == null)
+            {
+                lock (_locker)
+                {
+                    if (_importApi == null)
+                    {
+                        // Dropping the connection cancels an import left unfinished.
+                        var importObject = new ImportObject(_databaseManager, _adminCallbackPool, _windowsAuth, _adminManager, new FileProvider.FileSystemProviderFactory());
+                        _toDispose.Add(new AsyncDisposable(importObject));
+                        _importApi = new ImportApiLogger(importObject, LogManager.GetLogger(typeof(ImportObject)));
+                    }
+                }
+            }
+            return _importApi;
         }
 
         private IAdminServerUpdateApi GetAdminServerUpdateApi()

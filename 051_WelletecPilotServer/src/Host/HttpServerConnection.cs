@@ -82,7 +82,6 @@ namespace Welletec.Pilot.Server.Host
         private Welletec.Pilot.Core.WeakReference<ServerObject> _serverObjectWeak;
         private Welletec.Pilot.Core.WeakReference<AuthenticationObject> _authObjectWeak;
         private IMessagesAsyncApi _messagesApi;
-        private IImportApi _importApi;
 
         /// <summary>
         /// Only objects added here are disposed by DisposeAsync. The file archive, server update,
@@ -284,10 +283,6 @@ namespace Welletec.Pilot.Server.Host
 
             if (interfaceName == nameof(IMessagesAsyncApi))
                 return new Implementation(GetMessagesAsyncApi(), interfaceName);
-
-            // The import session checks its root administrator itself (RootAuthorize).
-            if (interfaceName == nameof(IImportApi))
-                return new Implementation(GetImportApi(), interfaceName);
 
             if (interfaceName == nameof(IMessagesApi))
                 return new SyncSurrogateImplementation(GetMessagesAsyncApi(), nameof(IMessagesAsyncApi));
@@ -565,24 +560,6 @@ namespace Welletec.Pilot.Server.Host
                 }
             }
             return _serverUpdateApi;
-        }
-
-        private IImportApi GetImportApi()
-        {
-            if (_importApi is null)
-            {
-                lock (_locker)
-                {
-                    if (_importApi is null)
-                    {
-                        // Dropping the connection cancels an import left unfinished.
-                        var rawApi = new ImportObject(_databaseManager, _adminCallbackPool, _windowsAuth, _adminManager, new FileProvider.FileSystemProviderFactory());
-                        _toDispose.Add(new AsyncDisposable(rawApi));
-                        _importApi = new ImportApiLogger(rawApi, LogManager.GetLogger(typeof(ImportObject)));
-                    }
-                }
-            }
-            return _importApi;
         }
 
         private IAdminServerUpdateApi GetAdminServerUpdateApi()
