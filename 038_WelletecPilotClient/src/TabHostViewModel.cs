@@ -610,6 +610,8 @@ namespace Welletec.Pilot.Client
                 case TabType.Document:
                     tabView = AddNewTab(_tabHostView.GetMainDocumentPane(), NavigationTarget.NewDocumentsExplorer);
                     break;
+                // The report explorer saves its tab as ReportExplorer.
+                case TabType.ReportExplorer:
                 case TabType.Reports:
                     tabView = AddNewTab(_tabHostView.GetMainDocumentPane(), NavigationTarget.NewReportsTab);
                     break;
