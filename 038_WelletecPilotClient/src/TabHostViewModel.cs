@@ -618,6 +618,8 @@ namespace Welletec.Pilot.Client
                 case TabType.Chats:
                     tabView = AddNewTab(_tabHostView.GetMainDocumentPane(), NavigationTarget.NewChatsTab);
                     break;
+                // The draft search saves its tab as DraftSearch.
+                case TabType.DraftSearch:
                 case TabType.Search:
                     if (clientFunctionalPermittedByLicense == ClientFeatures.Complete ||
                         clientFunctionalPermittedByLicense == ClientFeatures.NoDraftsAbility)
