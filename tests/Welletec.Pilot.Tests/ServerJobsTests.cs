@@ -113,7 +113,8 @@ namespace Welletec.Pilot.Tests
             public void NotifyOrganisationUnitChangeset(OrganisationUnitChangeset changeset) { }
             public void NotifyPersonChangeset(PersonChangeset changeset) { }
             public void NotifyDMetadataChangeset(DMetadataChangeset changeset) { }
-            public void NotifySearchResult(DSearchResult searchResult) { }
+            public readonly TaskCompletionSource<DSearchResult> SearchResult = new TaskCompletionSource<DSearchResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public void NotifySearchResult(DSearchResult searchResult) => SearchResult.TrySetResult(searchResult);
             public void NotifyGeometrySearchResult(DGeometrySearchResult searchResult) { }
             public void NotifyDNotificationChangeset(DNotificationChangeset changeset) { }
             public void NotifyCommandResult(Guid requestId, byte[] data, ServerCommandResult result) { }

@@ -37,8 +37,8 @@ namespace Welletec.Pilot.Core.Search
         }
 
         /// <summary>
-        /// The host of the live searches, set by a subclass; null while there is none (callers
-        /// check for null).
+        /// The host of the live searches on the object index, set by CreateAndUpdate; null before
+        /// it (callers check for null).
         /// </summary>
         public ISearchesHost SearchesHost { get; protected set; }
 
@@ -63,6 +63,7 @@ namespace Welletec.Pilot.Core.Search
 
             var searchIndex = new SearchIndex(indexFolder, _indexFactory, typesCache, fixIndex);
             var messageSearchIndex = new MessageSearchIndex(messageIndexFolder, _indexFactory, _getMessage, fixIndex);
+            SearchesHost = new SearchesHost(searchIndex, CreateAccessLookup());
 
             if (mustRebuildObjectsIndex || mustRebuildMessagesIndex)
             {
