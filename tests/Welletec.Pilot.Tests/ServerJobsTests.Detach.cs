@@ -1,0 +1,29 @@
+using System.IO;
+using System.Threading.Tasks;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Pipes;
+using Xunit;
+
+namespace Welletec.Pilot.Tests
+{
+    public sealed partial class ServerJobsTests
+    {
+        /// <summary>
+        /// ServerAdmin's "-de DATABASE" over the admin pipe stops a launched database and detaches
+        /// it: the server says so and lists it no more.
+        /// </summary>
+        [Fact]
+        public async Task ServerAdmin_detach_stops_a_launched_database_and_removes_it_from_the_server()
+        {
+            var admin = await LoginAdministratorAsync();
+            const string database = "docs";
+            await admin.CreateDatabase2Async(database, Path.Combine(_folder, "Databases"), new FileArchiveRecord(ArchiveFolder));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, database));
+            _factory.GetPipeServer().Start();
+
+            Assert.Equal(PipeResponces.DETACH_SUCCESS, SendAdminCommand(PipeCommandNames.DETACH_DATABASE_COMMAND_SHORT,
+                (PipeConstants.DB_NAME_PARAM, database), (PipeConstants.RESET_DATABASE_ID, string.Empty)));
+            Assert.DoesNotContain(await admin.GetDatabaseInfoListAsync(), d => d.Name == database);
+        }
+    }
+}
