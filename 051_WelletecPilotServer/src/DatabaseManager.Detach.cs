@@ -17,6 +17,8 @@ namespace Welletec.Pilot.Server
             if (!_databaseStateStorage.Exists(databaseName))
                 throw new PilotServerException("Database [" + databaseName + "] not found");
 
+            // The state rules stop a database through a blocking state, whose next state is Stopped.
+            _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.RunningCommand, true);
             _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Stopped, true);
         }
 

@@ -71,16 +71,15 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Accepts only the next state of the local cycle, a blocking state, Indexing (a rebuild may
-        /// start in any state) or Stopped (StopDatabase takes a database offline from any state).
-        /// From Launched, for example, that means Loaded, RunningCommand, NodeBlocked, Updating,
-        /// OfflineMaintenance, Broken, Indexing or Stopped.
+        /// Accepts only the next state of the local cycle, a blocking state or Indexing (a rebuild may
+        /// start in any state). From Stopped, for example, that means Initializing, RunningCommand,
+        /// NodeBlocked, Updating, OfflineMaintenance, Broken or Indexing.
         /// </summary>
         public void SetDatabaseState(string databaseName, DatabaseState databaseState, bool notify = true, string reason = null)
         {
             var currentState = GetDatabaseState(databaseName);
             var next = _stateMachine.GetNextLocalState(currentState.Value);
-            if (databaseState != next && !DatabaseStateMachine.BlockingStates.Contains(databaseState) && databaseState != DatabaseState.Indexing && databaseState != DatabaseState.Stopped)
+            if (databaseState != next && !DatabaseStateMachine.BlockingStates.Contains(databaseState) && databaseState != DatabaseState.Indexing)
                 throw new System.ArgumentOutOfRangeException(nameof(databaseState), databaseState, $"Incorrect state from {currentState.Value} to {databaseState} transition for {databaseName}");
 
             SetDatabaseStateInternal(databaseName, databaseState, notify, reason);
