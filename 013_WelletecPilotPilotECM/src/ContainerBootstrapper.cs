@@ -291,6 +291,8 @@ namespace Welletec.Pilot.PilotECM
 
 			var previewModelBuilder = new PreviewModelBuilder(viewModelContext, contextWrapper);
 			unityContainer.RegisterInstance<IPreviewModelBuilder>(previewModelBuilder);
+			// The new-tab page's 360-degree photo tab asks for it (TabViewModel.AddEnterpriseCommands), as in 068.
+			unityContainer.RegisterInstance<ICamera360TabFeature>(new Welletec.Pilot.Camera360.Camera360Feature());
 
 			// The edition the objects view asks for (ObjectsViewModel.IsEnterprise, IsBim).
 			unityContainer.RegisterType<Welletec.Pilot.ClientCore.IFeatureService, Welletec.Pilot.Pilot.PilotIceFeatureService>();
