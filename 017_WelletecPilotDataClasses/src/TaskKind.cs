@@ -8,10 +8,10 @@ namespace Welletec.Pilot.DataClasses
         Task,
         Agreement,
         Acquaintance,
-        // Named by the older task generation (038 Tasks/).
-        Regular,
-        Review,
-        Performing,
-        Control
+        // Named by the older task generation (038 Tasks/); a regular (performing) task is a Task.
+        Regular = Task,
+        Review = 3,
+        Performing = Task,
+        Control = 4
     }
 }

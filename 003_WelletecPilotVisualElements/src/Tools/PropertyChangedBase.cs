@@ -27,7 +27,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         /// <summary>
         /// Asks the view that shows this view model to close with the given result.
         /// </summary>
-        protected void CloseView(bool? result = null)
+        public void CloseView(bool? result = null)
         {
             CloseResult = result;
             NotifyOfPropertyChange(nameof(CloseResult));

@@ -13,6 +13,8 @@ namespace Welletec.Pilot.VisualElements.Tools.Commands
 
         public string Caption { get; set; }
 
+        public string Hint { get; set; }
+
         public void RaiseCanExecuteChanged()
         {
             CanExecuteChanged?.Invoke(this, EventArgs.Empty);
@@ -48,9 +50,14 @@ namespace Welletec.Pilot.VisualElements.Tools.Commands
             return true;
         }
 
-        protected override bool CanExecuteCore(object parameter)
+        protected virtual bool CanExecute(object parameter)
         {
             return CanExecute();
+        }
+
+        protected override bool CanExecuteCore(object parameter)
+        {
+            return CanExecute(parameter);
         }
 
         protected override void ExecuteCore(object parameter)

@@ -2,6 +2,7 @@ using System;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.SDK.TaskTemplates;
 
 namespace Welletec.Pilot.Client.Tasks.TaskTemplates
@@ -13,7 +14,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
         /// Copies an editor's title, description, auditors, stages, attachments and, for new
         /// agreements, autosign settings into a template.
         /// </summary>
-        public static Workflow ToWorkflow(WorkflowViewModelBase vm)
+        public static Workflow ToWorkflow(this WorkflowViewModelBase vm)
         {
             var wf = new Workflow();
             wf.Kind = GetWorkflowKind(vm);
@@ -68,12 +69,12 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
                 // Project files and folders are tagged as coming from the plan folder, everything
                 // else from storage.
                 var source = attach.StorageItem.Type.IsProjectFileOrFolder()
-                    ? AttachmentSource.PlanFolder
-                    : AttachmentSource.Storage;
+                    ? AttachmentSource.PilotStorage
+                    : AttachmentSource.Object;
                 wf.Attachments.Add(new Attachment() {Id = attach.StorageItem.Id, Source = source});
             }
 
-            if (vm is NewAgreementWorkflowViewModel agreementVm)
+            if (vm is IMixedWorkflowViewModel agreementVm)
             {
                 wf.AutosignOptions.Autosign = agreementVm.IsCheckedSignMeAs;
 
@@ -92,13 +93,13 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
         /// </summary>
         private static WorkflowKind GetWorkflowKind(WorkflowViewModelBase vm)
         {
-            if (vm is NewAgreementWorkflowViewModel || vm is CopyAgreementWorkflowViewModel)
+            if (vm is IMixedWorkflowViewModel)
                 return WorkflowKind.Agreement;
 
             if (vm is NewReviewWorkflowViewModel || vm is CopyReviewWorkflowViewModel)
                 return WorkflowKind.Review;
 
-            return WorkflowKind.Task;
+            return WorkflowKind.Regular;
         }
     }
 }

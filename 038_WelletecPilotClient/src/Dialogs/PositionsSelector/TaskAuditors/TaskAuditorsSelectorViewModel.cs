@@ -17,6 +17,11 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskAuditors
     /// </summary>
     class TaskAuditorsSelectorViewModel : TaskExecutorsSelectorViewModel
     {
+        public TaskAuditorsSelectorViewModel(IContextWrapper context, PositionsSelectorView view, IEnumerable<AuditorExecutorItemInfo> existingExecutorItems)
+            : this(context, existingExecutorItems)
+        {
+        }
+
         public TaskAuditorsSelectorViewModel(
             IContextWrapper context,
             IEnumerable<AuditorExecutorItemInfo> existingExecutorItems)

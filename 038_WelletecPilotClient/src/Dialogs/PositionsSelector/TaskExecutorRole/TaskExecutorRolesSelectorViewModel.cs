@@ -13,6 +13,12 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
 {
     internal class TaskExecutorRolesSelectorViewModel : TaskExecutorsSelectorViewModel
     {
+        public TaskExecutorRolesSelectorViewModel(IContextWrapper context, ISettingsProvider settingsProvider,
+            PositionsSelectorView view, IEnumerable<ExecutorRoleItemInfo> existingExecutorItems)
+            : this(context, existingExecutorItems, false)
+        {
+        }
+
         /// <summary>
         /// Zero is passed to the base constructor, and the executor list built there is replaced.
         /// </summary>

@@ -22,7 +22,12 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
         protected bool _isNew;
         protected ObservableCollection<TaskExecutorViewModel> _executors;
 
-        public TaskExecutorsSelectorViewModel(IContextWrapper context, IEnumerable<ExecutorItemInfo> existingExecutorItems, bool allowRelativeDeadline, int rootId = 0) 
+        public TaskExecutorsSelectorViewModel(IContextWrapper context, PositionsSelectorView view, IEnumerable<ExecutorItemInfo> existingExecutorItems)
+            : this(context, existingExecutorItems, false)
+        {
+        }
+
+        public TaskExecutorsSelectorViewModel(IContextWrapper context, IEnumerable<ExecutorItemInfo> existingExecutorItems, bool allowRelativeDeadline = false, int rootId = 0) 
             : base(context.GetRepository(), rootId)
         {
             _allowRelativeDeadline = allowRelativeDeadline;

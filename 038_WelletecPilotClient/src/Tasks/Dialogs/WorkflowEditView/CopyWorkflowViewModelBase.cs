@@ -1,6 +1,7 @@
 using System;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.DateTimeView;
+using Welletec.Pilot.ClientCore.ObjectCard.DateTimeView;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 

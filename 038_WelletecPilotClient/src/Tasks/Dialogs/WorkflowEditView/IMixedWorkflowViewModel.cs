@@ -8,7 +8,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-    using Welletec.Pilot.Client.Tasks.TaskAttachments;
+    using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
     using DataClasses;
     using Welletec.Pilot.Client.ObjectCard;
     using Welletec.Pilot.Client.Common;

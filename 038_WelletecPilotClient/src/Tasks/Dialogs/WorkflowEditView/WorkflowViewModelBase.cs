@@ -491,7 +491,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             TaskTitle = wf.Title;
             TaskDescription = wf.Description;
 
-            var loader = new ObjectsLoader(_repository, _connectionListener);
+            var loader = new ObjectsLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher);
             // Attachments load asynchronously in a callback, and only objects visible in the
             // repository are attached.
             loader.Load(wf.Attachments.Select(x => x.Id),

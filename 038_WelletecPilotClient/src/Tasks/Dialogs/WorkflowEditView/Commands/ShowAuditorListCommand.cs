@@ -11,6 +11,7 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands

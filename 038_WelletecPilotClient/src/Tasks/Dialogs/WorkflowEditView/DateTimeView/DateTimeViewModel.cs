@@ -19,8 +19,9 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView
 
         // Constructor
 
-        public DateTimeViewModel(DateTime? deadline, IDateTimeInvalidator invalidator, string caption, Func<bool> isReadonly)
+        public DateTimeViewModel(DateTime? deadline, IDateTimeInvalidator invalidator, string caption, Func<bool> isReadonly, bool allowPastDates = true)
         {
+            AllowPastDates = allowPastDates;
             if (invalidator == null)
                 throw new ArgumentNullException("invalidator");
 
@@ -46,6 +47,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView
         // Properties
 
         public string Caption { get; }
+
+        public bool AllowPastDates { get; }
 
         /// <summary>
         /// 23:59:59 marks a date-only deadline; the display converter compares against it too.

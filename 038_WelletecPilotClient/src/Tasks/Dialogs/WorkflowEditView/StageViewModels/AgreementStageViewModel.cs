@@ -9,11 +9,12 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
     using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole;
     using Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors;
     using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
-    using Welletec.Pilot.Client.Tasks.TaskAttachments;
+    using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
     using Welletec.Pilot.ClientCore;
     using Welletec.Pilot.ProjectionsRepository;
     using Welletec.Pilot.Common;
     using Welletec.Pilot.SDK.TaskTemplates;
+    using LocalizationResources = Welletec.Pilot.Client.LocalizationResources;
 
     [Obsolete]
     internal class AgreementStageViewModel : StageViewModel

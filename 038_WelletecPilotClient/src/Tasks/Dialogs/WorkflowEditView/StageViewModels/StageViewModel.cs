@@ -19,6 +19,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
     using Welletec.Pilot.Client.Tasks.TaskTemplates;
     using Welletec.Pilot.Theme.Tools;
     using Welletec.Pilot.VisualElements.Dialogs;
+    using Welletec.Pilot.Controls.Dialogs.DialogService;
+    using LocalizationResources = Welletec.Pilot.Client.LocalizationResources;
     using Welletec.Pilot.VisualElements.Tools;
 
     /// <summary>

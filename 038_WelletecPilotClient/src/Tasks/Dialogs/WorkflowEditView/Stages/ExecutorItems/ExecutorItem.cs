@@ -5,6 +5,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView;
+using Welletec.Pilot.Core;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems
 {
@@ -60,6 +61,11 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
             _executorPositionId = executorPositionId;
 
             UpdateExecutor();
+        }
+
+        public ExecutorItem(IProjectionsRepository repository, IExecutorsManager executorsManager, int executorPositionId, DateTime? deadline) : this(repository, executorsManager, executorPositionId)
+        {
+            Deadline = deadline;
         }
 
         public ExecutorItem(IProjectionsRepository repository, IExecutorsManager executorsManager, IObject sourceTaskObject) : this(repository, executorsManager)

@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
     /// </summary>
     public class ExecutorItemInfo
     {
-        public ExecutorItemInfo(int positionId, DateTime? deadline, bool isRelativeDeadline)
+        public ExecutorItemInfo(int positionId, DateTime? deadline, bool isRelativeDeadline = false)
         {
             PositionId = positionId;
             Deadline = deadline;
@@ -26,6 +26,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
     /// </summary>
     class ExecutorRoleItemInfo : ExecutorItemInfo
     {
+        public ExecutorRoleItemInfo(int positionId, DateTime? deadline, string role) : this(positionId, deadline, false, role)
+        {
+        }
+
         public ExecutorRoleItemInfo(int positionId, DateTime? deadline, bool isRelativeDeadline, string role) : base(positionId, deadline, isRelativeDeadline)
         {
             Role = role;

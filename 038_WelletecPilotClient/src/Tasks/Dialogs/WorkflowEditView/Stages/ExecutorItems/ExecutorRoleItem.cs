@@ -13,10 +13,15 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
         private string _role;
         private string _selectedRole;
 
-        public ExecutorRoleItem(IProjectionsRepository repository, IExecutorsManager executorsManager, int executorPositionId, string role) : base(repository, executorsManager, executorPositionId)
+        public ExecutorRoleItem(IProjectionsRepository repository, IExecutorsManager executorsManager, int executorPositionId, string role = null) : base(repository, executorsManager, executorPositionId)
         {
             _role = role;
             _selectedRole = role;
+        }
+
+        public ExecutorRoleItem(IProjectionsRepository repository, IExecutorsManager executorsManager, int executorPositionId, DateTime? deadline, string role) : this(repository, executorsManager, executorPositionId, role)
+        {
+            Deadline = deadline;
         }
 
         public ExecutorRoleItem(IProjectionsRepository repository, IExecutorsManager executorsManager, IObject sourceTaskObject) : base(repository, executorsManager, sourceTaskObject)

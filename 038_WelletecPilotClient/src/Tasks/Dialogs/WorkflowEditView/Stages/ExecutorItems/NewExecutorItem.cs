@@ -11,6 +11,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorIt
     {
         private readonly Func<bool> _isVisibleFunc;
 
+        public NewExecutorItem(IExecutorsManager executorsManager) : this(executorsManager, () => true)
+        {
+        }
+
         public NewExecutorItem(IExecutorsManager executorsManager, Func<bool> isVisibleFunc) : base(executorsManager)
         {
             _isVisibleFunc = isVisibleFunc;

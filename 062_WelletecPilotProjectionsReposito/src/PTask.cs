@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.LocalStorage;
+
+namespace Welletec.Pilot.ProjectionsRepository
+{
+    /// <summary>
+    /// The older task generation's view of a task object: the next-task view plus the title, state,
+    /// auditors and role the older task attributes hold (see DataClasses.TaskExtensions).
+    /// </summary>
+    internal class PTask : PNextTask, ITask
+    {
+        private readonly IProjectionsRepository _repository;
+
+        public PTask(Guid id, IProjectionsRepository repository, IContextThreadDispatcher dispatcher)
+            : base(id, repository, dispatcher)
+        {
+            _repository = repository;
+        }
+
+        public string Title => Source.GetTaskTitle();
+        public string Description => Source.GetTaskDescription();
+        public bool IsVersion => Source.IsTaskVersion();
+        public State State => Source.GetTaskState();
+        public IEnumerable<INOrganisationUnit> Auditors => Source.GetAuditorPositions().Select(_repository.GetOrganisationUnit).Where(x => x != null).ToList();
+        public string ExecutorRole => Attributes.TryGetValue("ExecutorRole B9628414-E52A-483A-98B0-58C11ED1756B", out var role) ? role?.StrValue : null;
+        public DateTime? DateOfStart => Attributes.TryGetValue("DateOfStart_697B8750-588C-4D70-8BCB-0F0D2BFDDEF0", out var start) ? start?.DateValue : null;
+    }
+
+    /// <summary>
+    /// The older task generation's calls on objects and tasks.
+    /// </summary>
+    public static class PTaskExtensions
+    {
+        public static bool IsTask(this IObject obj)
+        {
+            return obj.Source.IsTask();
+        }
+
+        public static ITask ToTask(this IObject obj)
+        {
+            var task = new PTask(obj.Id, obj.GetRepository(), null);
+            task.Init(obj.Source);
+            return task;
+        }
+
+        public static int GetExecutorPosition(this ITask task)
+        {
+            return task.Source.GetExecutorPosition();
+        }
+    }
+}
