@@ -51,5 +51,11 @@ namespace Welletec.Pilot.ProjectionsRepository
         {
             return task.Source.GetExecutorPosition();
         }
+
+        public static bool IsTaskInitiator(this ITask task, INPerson user)
+        {
+            var initiatorPosition = task.Source.GetInitiatorPosition();
+            return user.Positions.Any(x => x == initiatorPosition);
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Client.Tasks
             _repository = repository;
             _connectionListener = connectionListener;
             _dispatcher = dispatcher;
-            _filter = new TasksTypeFilter(_repository);
+            _filter = new TasksTypeFilter(_repository, _dispatcher);
         }
 
         /// <summary>
@@ -35,10 +35,10 @@ namespace Welletec.Pilot.Client.Tasks
         /// </summary>
         public async Task<IObject> LoadWorkflow(ITask sourcetask)
         {
-            var taskParent = await new AsyncObjectLoader(_repository, _connectionListener, _dispatcher).Load(sourcetask.ParentId);
+            var taskParent = await new AsyncObjectLoader(_repository, _connectionListener, _dispatcher).LoadAsync(sourcetask.ParentId);
             if (taskParent == null) return null;
 
-            return await new AsyncObjectLoader(_repository, _connectionListener, _dispatcher).Load(taskParent.Parent.Id);
+            return await new AsyncObjectLoader(_repository, _connectionListener, _dispatcher).LoadAsync(taskParent.Parent.Id);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Welletec.Pilot.Client.Tasks
         public Task<IEnumerable<IObject>> LoadStages(IEnumerable<Guid> ids)
         {
             // The stages are loaded together and awaited as one result.
-            return new AsyncObjectLoader(new SimultaneousLoader(new ObjectsLoader(_repository, _connectionListener, _dispatcher))).Load(ids);
+            return new AsyncObjectLoader(new SimultaneousLoader(new ObjectsLoader(_repository, _connectionListener, _dispatcher))).LoadAsync(ids);
         }
 
         private void LoadStageTasks(IObject stage)

@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
                 throw new ArgumentNullException(nameof(source));
 
             _source = source;
-            _filter = new TasksTypeFilter(viewModelContext.Context);
+            _filter = new TasksTypeFilter(_repository, _dialogService.UiThreadDispatcher);
             var sourceTask = source.ToTask();
             // Not awaited: the submit command stays unset until the workflow has loaded.
             LoadWorkflowForTask(sourceTask);
@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             TaskDescription = _workFlow.Source.GetTaskDescription();
 
             // Uses the base attachments manager, which this class never replaces.
-            _attachmentsManager.LoadAttachments(_workFlow.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId));
+            _attachmentsManager.LoadAttachments(_workFlow.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(x => x.TargetId));
 
             LoadStages(_workFlow);
 
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
         public override string Title => string.Format(LocalizationResources.AllLinkedTasksDialogCaption, base.Title);
 
-        public override string SubmitCommandCaption => VisualElements.LocalizationResources.ModifyString;
+        public override string SubmitCommandCaption => VisualElements.Properties.Resources.ModifyString;
 
         protected override StageViewModel CreateStageViewModel(long order, IStageManager stageManager, Guid stageId)
         {
