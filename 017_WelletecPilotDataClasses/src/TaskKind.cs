@@ -12,6 +12,9 @@ namespace Welletec.Pilot.DataClasses
         Regular = Task,
         Review = 3,
         Performing = Task,
-        Control = 4
+        Control = 4,
+        // The older generation's agreement stage kinds (038 Tasks/): an agreement stage is an Agreement.
+        Signing = Agreement,
+        Approval = Agreement
     }
 }

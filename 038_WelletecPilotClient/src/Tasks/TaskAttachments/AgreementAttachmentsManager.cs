@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Welletec.Pilot.Client.Common;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements;
@@ -31,7 +33,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskAttachments
             AllowAddFolders = false;
         }
 
-        protected override string GetFileAttachmensFilter()
+        protected override string GetFileAttachmentsFilter()
         {
             // The file dialog offers only XPS documents.
             return LocalizationResources.OpenDocumentXPSDocuments + " (*.xps)|*.xps";

@@ -30,6 +30,8 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
 
         public AutosignOptions AutosignOptions { get; set; }
 
+        public bool IsAdditionalRequests { get; set; }
+
         protected bool Equals(Workflow other)
         {
             // List comparisons are order-sensitive: the same stages in a different order make a
