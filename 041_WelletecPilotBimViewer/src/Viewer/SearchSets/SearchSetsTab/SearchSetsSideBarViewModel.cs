@@ -1,4 +1,5 @@
 using Welletec.Pilot.Bim.SDK;
+using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.Bim.Search.SDK;
 using Welletec.Pilot.Bim.Search.SDK.Serialization;
 using Welletec.Pilot.BimViewer.Controls.Themes;
@@ -73,10 +74,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab
             InitSortToolbar(ref builder);
             InitCreateToolbar(ref builder);
             builder.AddSeparator();
-            _runSearchSetToolbarButtonItem = builder.AddButtonItem("tbiRunSearchSet");
+            _runSearchSetToolbarButtonItem = (ToolbarButtonItem)builder.AddButtonItem("tbiRunSearchSet");
             _runSearchSetToolbarButtonItem.WithCommand(_runSearchSetCommand)
                 .WithShowCaption(false);
-            _rewriteSearchRequestToolbarButtonItem = builder.AddButtonItem("tbiRewriteSearchRequest");
+            _rewriteSearchRequestToolbarButtonItem = (ToolbarButtonItem)builder.AddButtonItem("tbiRewriteSearchRequest");
             _rewriteSearchRequestToolbarButtonItem.WithCommand(_rewriteSearchRequestCommand)
                 .WithShowCaption(false);
             InitCopyLinkToolbar(ref builder);
