@@ -24,6 +24,7 @@ using Welletec.Pilot.BimViewer.Viewer.Remarks;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Options;
+using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel;
 using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.BimViewer.Viewer.Viewpoints;
@@ -39,7 +40,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// the viewer the add-ons are handed for its model.
     /// </summary>
     public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
-        IRelationsUpdater, ITabViewModel
+        IRelationsUpdater, ITabViewModel, ISearchResultListener
     {
         private readonly IPilotServices _pilotServices;
         private readonly IModelListener _modelListener;
@@ -79,12 +80,22 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _stylesManagerTab = new BimStylesManagerTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService, this, DialogService);
             _viewpointsTab = new ViewpointsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, ViewpointsService,
                 pilotServices.ClientInfo, bimServices.GetService<IExceptionListener>(), pilotServices.FileProvider);
+            // The search sets and clash journals of the model, the search panel over them and the search sets tab.
+            SearchItemsService = new SearchItemsService(pilotServices.Repository, pilotServices.Modifier, _dispatcher);
+            CollisionsJournalsService = new CollisionsJournalsService(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
+                _coordinationModel, ObjectsTree, RenderViewerViewModel);
+            SearchSetReferencesSolver = new SearchSetReferencesSolver(SearchItemsService);
+            SearchPanel = new SearchPanelTabViewModel(new SearchPanelViewModel(this, _dispatcher, _updateDataService, DialogService, CollisionsJournalsService,
+                pilotServices.Repository.GetType("bim_clashDetectionJournal"), SearchItemsService, SearchSetReferencesSolver));
+            _searchSetsTab = new SearchSetsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, SearchItemsService,
+                SearchPanel.SearchPanelViewModel, pilotServices.ClientInfo, pilotServices.FileProvider);
             SidebarTabs = new List<ISidebarTab>
             {
                 new BimStylesTabViewModel(pilotServices.Repository, pilotServices.Modifier, _stylesManagerTab.ActiveStylesViewModel, pilotServices.ClientInfo.ConnectionString,
                     _updateDataService, this, DialogService, pilotServices.FileProvider),
                 _stylesManagerTab,
-                _viewpointsTab
+                _viewpointsTab,
+                _searchSetsTab
             };
             // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
             ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
@@ -98,9 +109,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;
         private readonly ViewpointsTabViewModel _viewpointsTab;
+        private readonly SearchSetsTabViewModel _searchSetsTab;
 
         /// <summary>
-        /// The side bar's tabs: the styles list, the active styles, the viewpoints.
+        /// The search panel (a bottom panel tab) the search sets tab runs its sets in.
+        /// </summary>
+        public SearchPanelTabViewModel SearchPanel { get; }
+
+        /// <summary>
+        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets.
         /// </summary>
         public List<ISidebarTab> SidebarTabs { get; }
 
@@ -171,6 +188,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, null);
             await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
+            await _searchSetsTab.InitAsync(coordinationModel, CancellationToken.None);
         }
 
         public Task OpenProjectAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)
@@ -325,10 +343,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         }
 
         /// <summary>
-        /// The tab holds no search sets list: the search set's coordination model is shown.
+        /// Shows the search set (or folder) in the search sets tab; a search set is opened in the search panel.
         /// </summary>
         public void NavigateToSearchSetsTabItem(IDataObject searchSetOrFolder)
         {
+            _searchSetsTab.IsSelected = true;
+            _searchSetsTab.MainViewModel.NavigateToSearchItem(searchSetOrFolder.Id, searchSetOrFolder.Type.Name == "bim_searchSet");
         }
 
         #endregion
@@ -414,6 +434,16 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             CoordinationModelInfo.Dispose();
             ObjectInfo.Dispose();
             RealViewBrowser.Dispose();
+            SearchItemsService.Dispose();
+            CollisionsJournalsService.Dispose();
+        }
+
+        /// <summary>
+        /// A search's result is selected in the objects tree.
+        /// </summary>
+        public void OnSearchSetResult(HashSet<IfcNodeId> result)
+        {
+            ObjectsTree.SetSelectedObjects(result);
         }
     }
 }
