@@ -1,5 +1,4 @@
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
-using Welletec.Pilot.BimViewer.Controls.Selection.ObjectForRemark;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Controls.ToolbarItems;
 using Welletec.Pilot.BimViewer.Controls.Dialogs;
@@ -11,15 +10,11 @@ using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
-using Welletec.Pilot.BimViewer.ViewModels.ListView;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.Bim.SDK;
-using Welletec.Pilot.Bim.ReportCommon.IssuesClassifications;
-using Welletec.Pilot.BimUtils.Commands;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.CollisionsDetector.Interactive3D;
 using Welletec.Pilot.SDK;
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
 using Welletec.Pilot.SDK.Data;
@@ -29,7 +24,6 @@ using Welletec.Pilot.BimUtils;
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab;
-using Welletec.Pilot.Themes.Resources.Localization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,11 +35,12 @@ using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Security;
 using Welletec.Pilot.BimViewer.Tools;
 using Newtonsoft.Json;
-using Welletec.Pilot.Theme.Common.Data;
-using Welletec.Pilot.Bim.SDK.DataClasses;
 using Welletec.Pilot.Theme.Tools;
-using ManualTransition = Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.CollisionsDetector.Interactive3D.ManualTransition;
 using JournalState = Welletec.Pilot.BimConverters.Core.ServerOperations.ServerOperationStatus;
+using ITransitionManager = Welletec.Pilot.SDK.ITransitionManager;
+using Constants = Welletec.Pilot.BimConverters.Core.Constants;
+using LayoutHelper = Welletec.Pilot.VisualElements.Tools.LayoutHelper;
+using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 
 namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
 {
@@ -332,9 +327,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
             }
             try
             {
-                // The state becomes Started before the server call, so the item shows as in
+                // The state becomes Queued before the server call, so the item shows as in
                 // progress and its run and edit commands are disabled during the await.
-                selectedJournal.State = JournalState.Started;
+                selectedJournal.State = JournalState.Queued;
                 selectedJournal.DetectionServerOperationId = await _collisionsJournalsService
                     .DetectCollisionsAsync(journalSource.Id, leftSearchSet, rightSearchSet);
             }
@@ -705,7 +700,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
 
         protected override IBrowserItem CreateItem(IDataObject source) => new JournalItem(source, _repository, this, this);
 
-        protected override (Guid newItemId, bool isFolder) CreateNewItemCore()
+        protected override (Guid, bool) CreateNewItemCore()
         {
             var id = Guid.NewGuid();
             // The journal exists only in memory at this point. The settings window is responsible
@@ -722,7 +717,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
             return (id, false);
         }
 
-        protected override (Guid newItemId, bool isFolder) CreateNewFolderCore()
+        protected override (Guid, bool) CreateNewFolderCore()
         {
             var id = Guid.NewGuid();
             _collisionsJournalsService.CreateJournalFolder(_currentDirectory, id, GetFolderDefaultName());

@@ -9,11 +9,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions
     {
         public BimModelPartKey(Guid id, string displayName)
         {
-            Id = id;
+            ModelPartId = id;
             DisplayName = displayName;
         }
 
-        public Guid Id { get; }
+        public Guid ModelPartId { get; }
 
         public string DisplayName { get; }
     }
