@@ -89,13 +89,17 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 pilotServices.Repository.GetType("bim_clashDetectionJournal"), SearchItemsService, SearchSetReferencesSolver));
             _searchSetsTab = new SearchSetsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, SearchItemsService,
                 SearchPanel.SearchPanelViewModel, pilotServices.ClientInfo, pilotServices.FileProvider);
+            _collisionsTab = new CollisionsDetectorTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService,
+                bimServices.SecurityService, this, DialogService, pilotServices.TabServiceProvider, CollisionsJournalsService, pilotServices.TransitionManager,
+                _searchSetsTab.MainViewModel, pilotServices.FileProvider);
             SidebarTabs = new List<ISidebarTab>
             {
                 new BimStylesTabViewModel(pilotServices.Repository, pilotServices.Modifier, _stylesManagerTab.ActiveStylesViewModel, pilotServices.ClientInfo.ConnectionString,
                     _updateDataService, this, DialogService, pilotServices.FileProvider),
                 _stylesManagerTab,
                 _viewpointsTab,
-                _searchSetsTab
+                _searchSetsTab,
+                _collisionsTab
             };
             // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
             ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
@@ -110,6 +114,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;
         private readonly ViewpointsTabViewModel _viewpointsTab;
         private readonly SearchSetsTabViewModel _searchSetsTab;
+        private readonly CollisionsDetectorTabViewModel _collisionsTab;
 
         /// <summary>
         /// The search panel (a bottom panel tab) the search sets tab runs its sets in.
@@ -117,7 +122,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public SearchPanelTabViewModel SearchPanel { get; }
 
         /// <summary>
-        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets.
+        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets, the clash journals.
         /// </summary>
         public List<ISidebarTab> SidebarTabs { get; }
 
@@ -189,6 +194,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _searchSetsTab.InitAsync(coordinationModel, CancellationToken.None);
+            await _collisionsTab.InitAsync(coordinationModel, CancellationToken.None);
         }
 
         public Task OpenProjectAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)
