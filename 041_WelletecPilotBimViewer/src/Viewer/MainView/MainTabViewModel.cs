@@ -92,6 +92,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _collisionsTab = new CollisionsDetectorTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService,
                 bimServices.SecurityService, this, DialogService, pilotServices.TabServiceProvider, CollisionsJournalsService, pilotServices.TransitionManager,
                 _searchSetsTab.MainViewModel, pilotServices.FileProvider);
+            // The photo browser (a side-bar tab), shown for the opened coordination model.
+            RealViewBrowser = new RealViewBrowserViewModel(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
+                DialogService, this, RenderViewerViewModel);
             SidebarTabs = new List<ISidebarTab>
             {
                 new BimStylesTabViewModel(pilotServices.Repository, pilotServices.Modifier, _stylesManagerTab.ActiveStylesViewModel, pilotServices.ClientInfo.ConnectionString,
@@ -99,16 +102,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _stylesManagerTab,
                 _viewpointsTab,
                 _searchSetsTab,
-                _collisionsTab
+                _collisionsTab,
+                RealViewBrowser
             };
             // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
             ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
             _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
-
-            // The photo browser (a side-bar tab), shown for the opened coordination model.
-            RealViewBrowser = new RealViewBrowserViewModel(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
-                DialogService, this, RenderViewerViewModel);
-            SidebarTabs.Add(RealViewBrowser);
         }
 
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;
@@ -122,7 +121,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public SearchPanelTabViewModel SearchPanel { get; }
 
         /// <summary>
-        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets, the clash journals.
+        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets, the clash journals, the photos.
         /// </summary>
         public List<ISidebarTab> SidebarTabs { get; }
 

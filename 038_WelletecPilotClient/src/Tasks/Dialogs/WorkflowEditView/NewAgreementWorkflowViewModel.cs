@@ -8,7 +8,6 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
-using Welletec.Pilot.Client.Tasks.TaskTemplates;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;

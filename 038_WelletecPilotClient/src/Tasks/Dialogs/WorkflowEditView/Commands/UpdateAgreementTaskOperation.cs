@@ -14,7 +14,6 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
-using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
