@@ -1,8 +1,10 @@
 // Stand-in for the native renderer (Welletec.Pilot.Render.dll) under RendererCLI (050): the renderer and
 // its functions, which 050's Scene calls. Plain: it draws nothing; each function answers its default
-// (Initialize 0, no hit, no box, no camera).
+// (Initialize 0, no hit, no box), the camera is the one last set (a default camera before), a screenshot
+// an empty image of the asked size, the clip boxes none.
 #nullable enable
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -71,7 +73,10 @@ namespace RendererCLI
         public void DeletePtr()
         {
             if (_renderer != null)
+            {
+                NativeScene.CameraPositions.TryRemove((IntPtr)_renderer, out _);
                 NativeMethods.Delete(_renderer, 8UL);
+            }
         }
     }
 
@@ -88,6 +93,11 @@ namespace RendererCLI
     /// </summary>
     public unsafe class NativeScene
     {
+        /// <summary>
+        /// The camera each renderer was last given.
+        /// </summary>
+        internal static readonly ConcurrentDictionary<IntPtr, CameraPosition> CameraPositions = new ConcurrentDictionary<IntPtr, CameraPosition>();
+
         protected static RendererAPI.Renderer* CreateRenderer(RendererAPI.Renderer* memory) => memory;
 
         protected static void Draw(RendererAPI.Renderer* renderer) { }
@@ -160,7 +170,7 @@ namespace RendererCLI
         protected static void MeasurementsCancel(RendererAPI.Renderer* renderer) { }
         protected static string MeasurementsGetSelectedToolsText(RendererAPI.Renderer* renderer) => default;
         protected static void MoveModelPartSpecifyModelPart(RendererAPI.Renderer* renderer, Guid modelPartId) { }
-        protected static List<ClipBoxData>? GetClipBoxesData(RendererAPI.Renderer* renderer) => default;
+        protected static List<ClipBoxData>? GetClipBoxesData(RendererAPI.Renderer* renderer) => new List<ClipBoxData>();
         protected static void AddSphericalPanoramaImage(RendererAPI.Renderer* renderer, Bitmap bitmap, float rotationW, float rotationX, float rotationY, float rotationZ) { }
         protected static void AddPerspectivePanoramaImage(RendererAPI.Renderer* renderer, Bitmap bitmap, float rotationW, float rotationX, float rotationY, float rotationZ, double focalLengthMeters, double principalPointXPx, double principalPointYPx, double pixelWidthMeters, double pixelHeightMeters) { }
         protected static void SetPointCloudPalette(RendererAPI.Renderer* renderer, uint[] argbColors) { }
@@ -168,11 +178,11 @@ namespace RendererCLI
         protected static void SetPointCloudAltitudeRange(RendererAPI.Renderer* renderer, float min, float max, bool isAutoAltitude) { }
         protected static void DeleteTouchPoint(RendererAPI.Renderer* renderer, uint iId, ValueType nodeId) { }
         protected static ClipPlane? GetClipPlaneData(RendererAPI.Renderer* renderer, uint iId) => default;
-        protected static CameraPosition? GetCurrentCameraPosition(RendererAPI.Renderer* renderer) => default;
+        protected static CameraPosition? GetCurrentCameraPosition(RendererAPI.Renderer* renderer) => CameraPositions.GetValueOrDefault((IntPtr)renderer) ?? new CameraPosition();
         protected static NodeViewBox? GetMeshesViewBox(RendererAPI.Renderer* renderer, IfcNodeId[] ids, bool isAbsolutePosition) => default;
         protected static NodeViewBox? GetObjectsBBox(RendererAPI.Renderer* renderer, bool iSelectedOnly, bool isAbsolutePosition) => default;
         protected static Point2dim? GetTouchPointCoordinates(RendererAPI.Renderer* renderer, uint iId) => default;
-        protected static Bitmap? MakeScreenBitmap(RendererAPI.Renderer* renderer, int width, int height, bool transparentColor, ScreenshotOptions screenshotOptions, RenderOptions renderOptions) => default;
+        protected static Bitmap? MakeScreenBitmap(RendererAPI.Renderer* renderer, int width, int height, bool transparentColor, ScreenshotOptions screenshotOptions, RenderOptions renderOptions) => new Bitmap(width, height);
         protected static MousePosIntersect? MouseHover(RendererAPI.Renderer* renderer, double iMouseX, double iMouseY, bool showContour) => default;
         protected static MousePosIntersect? MousePos(RendererAPI.Renderer* renderer, double iMouseX, double iMouseY) => default;
         protected static void RemoveCustomColor(RendererAPI.Renderer* renderer, ValueType iObjectId) { }
@@ -193,7 +203,7 @@ namespace RendererCLI
         protected static void SetModelPartMovementLock(RendererAPI.Renderer* renderer, Guid modelPartId, bool @lock) { }
         protected static ModelPartPlacement GetModelPartPlacement(RendererAPI.Renderer* renderer, Guid modelPartId) => default;
         protected static void SetModelPartPlacement(RendererAPI.Renderer* renderer, Guid modelPartId, ModelPartPlacement placement) { }
-        protected static void SetNewCameraPosition(RendererAPI.Renderer* renderer, CameraPosition newCameraPosition) { }
+        protected static void SetNewCameraPosition(RendererAPI.Renderer* renderer, CameraPosition newCameraPosition) => CameraPositions[(IntPtr)renderer] = newCameraPosition;
         protected static void SetRenderOptions(RendererAPI.Renderer* renderer, RenderOptions iRenderOptions, MeasurementToolsSettings measureSets) { }
         protected static MousePosIntersect.ObjectType SetSelection(RendererAPI.Renderer* renderer, ValueType iMeshId, bool isSelected) => default;
         protected static void SetTouchPointSelection(RendererAPI.Renderer* renderer, uint iPointId, bool isSelected, ValueType id) { }

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.Bim.SDK.ModelViewer;
+using Welletec.Pilot.Bim.SDK.Search;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.BimSearchService;
 using Welletec.Pilot.BimUtils.Database;
@@ -13,6 +14,7 @@ using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Data.Services;
+using Welletec.Pilot.BimViewer.SDK.Search;
 using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
@@ -49,6 +51,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly RemarksController _remarksController;
         private bool _isProjectLoadingInProgress;
+        private IModelSearchService _modelSearchService;
 
         public MainTabViewModel(Guid id, IBimServices bimServices, IPilotServices pilotServices, FilesInUseContainer filesInUseContainer,
             ITypeImagesStorage imageStorage, ICoordinationModelUpdater coordinationModelUpdater, IModelListener modelListener)
@@ -71,12 +74,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             CoordinationModelInfo = new CoordinationModelInfoViewModel(new RemarksViewModel(), pilotServices.ChatControlsProvider);
             RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
-            // No class offers the scene interaction: the render view selects touch points itself.
-            remarksController.ApplyScene(null, RenderViewerViewModel.PopupsController);
+            // The render view model is the scene interaction (a remark's touch point selected in the scene).
+            remarksController.ApplyScene(RenderViewerViewModel, RenderViewerViewModel.PopupsController);
 
-            // The side bar's lists. No class offers the render interaction, the screenshots or the
-            // nodes' visibility states the viewpoints service also takes, so they are not handed on.
-            ViewpointsService = new ViewpointsService(pilotServices.Repository, _dispatcher, pilotServices.Modifier, null, null, null, pilotServices.FileProvider);
+            // The side bar's lists. A viewpoint takes the camera, clip planes and screenshots of the render
+            // view model and the hidden nodes and loaded model parts of the objects tree.
+            ViewpointsService = new ViewpointsService(pilotServices.Repository, _dispatcher, pilotServices.Modifier, RenderViewerViewModel,
+                RenderViewerViewModel, (INodesVisibilityStateOwner)ObjectsTree, pilotServices.FileProvider);
             _stylesManagerTab = new BimStylesManagerTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService, this, DialogService);
             _viewpointsTab = new ViewpointsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, ViewpointsService,
                 pilotServices.ClientInfo, bimServices.GetService<IExceptionListener>(), pilotServices.FileProvider);
@@ -188,8 +192,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             {
                 OnProjectLoaded();
             }
-            // The styles holder hands the coordination model on to the styles list.
-            await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, null);
+            // The styles holder hands the coordination model on to the styles list; a style finds its
+            // elements through the search over the model parts' indexes (the search manager add-ons get).
+            (_modelSearchService as IDisposable)?.Dispose();
+            _modelSearchService = await new ModelSearchManager(_pilotServices.Repository, _pilotServices.FileProvider).GetModelSearchServiceAsync(coordinationModel.Id);
+            await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, _modelSearchService);
             await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _searchSetsTab.InitAsync(coordinationModel, CancellationToken.None);
@@ -436,6 +443,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _modelListener.OnModelClosed(this);
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
+            (_modelSearchService as IDisposable)?.Dispose();
             CoordinationModelInfo.Dispose();
             ObjectInfo.Dispose();
             RealViewBrowser.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
@@ -8,6 +9,7 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Controls.Tools.Commands;
 using Welletec.Pilot.BimViewer.Data;
+using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
 using Welletec.Pilot.BimViewer.Viewer.RealView;
@@ -24,14 +26,16 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 {
     /// <summary>
     /// View model of the render view: holds the scene the view hands it and forwards the viewer's
-    /// requests to it; the scene reports back through ISceneFeedback.
+    /// requests to it; the scene reports back through ISceneFeedback. It is the scene interaction and
+    /// the screenshot source the remarks and the viewpoints service are handed.
     /// </summary>
-    public class RenderViewerViewModel : PropertyChangedBase, IRenderViewerViewModel, ISceneFeedback
+    public class RenderViewerViewModel : PropertyChangedBase, IRenderViewerViewModel, ISceneFeedback, IRenderInteraction, IScreenShotSource
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(RenderViewerViewModel));
 
         private readonly IMainViewModel _mainViewModel;
         private readonly HashSet<uint> _selectedClipPlanes = new HashSet<uint>();
+        private readonly HashSet<uint> _clipPlanes = new HashSet<uint>();
         private SerializableRenderSettings _settings;
         private IScene _scene;
         private bool _showRemarks = true;
@@ -220,6 +224,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 
         public void OnClipPlaneAdded(uint clipPlaneId)
         {
+            _clipPlanes.Add(clipPlaneId);
             ClearClipPlaneSelected();
             ChangeClipPlaneSelected(clipPlaneId, true);
         }
@@ -302,6 +307,126 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
                 foreach (var id in ids)
                     updateScene?.UncolorMeshFromStyle(id);
         }
+
+        #region IRenderInteraction, IScreenShotSource (passed on to the scene)
+
+        public System.Drawing.Bitmap MakeScreenShot(int width, int height, bool transparentColor = false,
+            ScreenshotOptions screenshotOptions = null, RenderOptions renderOptions = null)
+            => _scene?.MakeScreenShot(width, height, transparentColor, screenshotOptions, renderOptions);
+
+        public System.Drawing.Bitmap GetScreenShot(ScreenshotOptions options, string screenShotPath, int width, int height)
+        {
+            using (var capturer = new ScreenShotCapturer(this, ScreenShotOutputType.Png))
+                return capturer.Capture(screenShotPath, options, width, height);
+        }
+
+        public void CleanSingleMesh()
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.CleanSingleMesh();
+        }
+
+        public void SetCustomColor(IEnumerable<IfcNodeId> ids, Color color)
+        {
+            using (var updateScene = UpdateScene(false))
+                foreach (var id in ids)
+                    updateScene?.ColorMesh(id, color.R, color.G, color.B, color.A);
+        }
+
+        public void ClearColors(IEnumerable<IfcNodeId> ids)
+        {
+            using (var updateScene = UpdateScene(false))
+                foreach (var id in ids)
+                    updateScene?.UncolorMesh(id);
+        }
+
+        public void ClearStyleColors(IEnumerable<IfcNodeId> ids) => UnColorStyleObjects(ids);
+
+        /// <summary>
+        /// The scene's controller reports the plane back through OnClipPlaneAdded.
+        /// </summary>
+        public uint AddClipPlane(ClipPlane clipPlane)
+        {
+            using (var updateScene = UpdateScene(false))
+                return updateScene?.AddClipPlane(clipPlane) ?? 0;
+        }
+
+        public uint AddClipBox(ClipBoxData clipBox)
+        {
+            using (var updateScene = UpdateScene(false))
+                return updateScene?.AddClipBox(clipBox) ?? 0;
+        }
+
+        public void InvertClipPlane(uint clipPlaneId)
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.InvertClipPlane(clipPlaneId);
+        }
+
+        public void RemoveClipPlane(uint clipPlaneId)
+        {
+            _clipPlanes.Remove(clipPlaneId);
+            _selectedClipPlanes.Remove(clipPlaneId);
+            using (var updateScene = UpdateScene(false))
+                updateScene?.DeleteClipPlane(clipPlaneId);
+        }
+
+        /// <summary>
+        /// The planes added to the scene that it still knows.
+        /// </summary>
+        public IDictionary<uint, ClipPlane> GetClipPlanes()
+        {
+            return _clipPlanes.Select(id => (id, plane: _scene?.GetClipPlaneData(id))).Where(x => x.plane != null)
+                .ToDictionary(x => x.id, x => x.plane);
+        }
+
+        public void ClearClipPlanes()
+        {
+            _clipPlanes.Clear();
+            ClearClipPlaneSelected();
+            using (var updateScene = UpdateScene(false))
+                updateScene?.ClearClipPlanes();
+        }
+
+        public void ClearClipBoxes()
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.ClearClipBoxes();
+        }
+
+        public IEnumerable<ClipBoxData> GetClipBoxesData() => _scene?.GetClipBoxesData() ?? new List<ClipBoxData>();
+
+        public void ZoomToFit(IEnumerable<IfcNodeId> nodes, bool force)
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.ZoomToFit(nodes.ToArray(), force);
+        }
+
+        public void ZoomToFitMesh(Point3dfm min, Point3dfm max)
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.ZoomToFitMesh(min, max);
+        }
+
+        /// <summary>
+        /// A remark's touch point (RemarkIds) is selected; false when the remark has none in the scene.
+        /// </summary>
+        public bool SelectTouchPoint(Guid remarkId, IfcNodeId nodeId)
+        {
+            if (!RemarkIds.TryGetValue(remarkId, out var touchPointId))
+                return false;
+            using (var updateScene = UpdateScene(false))
+                updateScene?.SelectTouchPoint(touchPointId, false, nodeId);
+            return true;
+        }
+
+        public void UnselectTouchPoint(IfcNodeId id)
+        {
+            using (var updateScene = UpdateScene(false))
+                updateScene?.UnselectTouchPoint();
+        }
+
+        #endregion
 
         public void UpdateObjectsVisibility(IReadOnlyCollection<IfcNodeId> nodes, bool visibility)
         {

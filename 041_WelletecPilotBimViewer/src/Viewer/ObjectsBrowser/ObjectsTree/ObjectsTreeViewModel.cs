@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
@@ -17,9 +18,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
     /// <summary>
     /// The objects tree of a model tab: the coordination model's nodes under its root, and the
     /// selection the render view, its context menu and the side panels read. A selection change is
-    /// shown in the scene and raised through SelectedObjectsChanged.
+    /// shown in the scene and raised through SelectedObjectsChanged. Its hidden nodes and the loaded
+    /// model parts are what a viewpoint stores and restores.
     /// </summary>
-    public class ObjectsTreeViewModel : PropertyChangedBase, IObjectsTree, IObjectNodesOwner
+    public class ObjectsTreeViewModel : PropertyChangedBase, IObjectsTree, IObjectNodesOwner, INodesVisibilityStateOwner
     {
         private readonly IMainViewModel _mainViewModel;
         private readonly ICoordinationModel _coordinationModel;
@@ -189,6 +191,58 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
         public void OnObjectNodeShowChildrenChanged(IEnumerable<ObjectNodeViewModel> objectNode, bool visible)
         {
         }
+
+        #region INodesVisibilityStateOwner
+
+        public bool ShouldDimHiddenNodes { get; set; }
+
+        /// <summary>
+        /// The hidden nodes by model part; a hidden node's children are not shown again one by one.
+        /// </summary>
+        public List<ModelPartNodesVisibilityState> GetNodesVisibilityStates()
+        {
+            return _hiddenIds.GroupBy(id => id.ModelPartId)
+                .Select(g => new ModelPartNodesVisibilityState(g.Key, g.Select(id => id.NodeId).ToList(), new List<Guid>())).ToList();
+        }
+
+        /// <summary>
+        /// The tree's model parts, each with whether it is loaded.
+        /// </summary>
+        public List<(Guid modelPartId, bool state)> GetModelPartsStates()
+        {
+            return _treeNodesMap.GetAllViewModels().Where(n => n.IsModelPart).Select(n => n.ModelPartId).Distinct()
+                .Select(id => (id, _coordinationModel.IsModelPartLoaded(id))).ToList();
+        }
+
+        /// <summary>
+        /// Exactly the given nodes are hidden, the children named shown again.
+        /// </summary>
+        public void SetNodesVisibility(List<ModelPartNodesVisibilityState> states)
+        {
+            ResetHiddenNodes();
+            ChangeNodesVisibility(states.SelectMany(s => s.HiddenNodesIds.Select(id => new IfcNodeId(id, s.ModelPartId))).ToList(), false);
+            ChangeNodesVisibility(states.SelectMany(s => s.VisibleChildrenNodesIds.Select(id => new IfcNodeId(id, s.ModelPartId))).ToList(), true);
+        }
+
+        public async Task SetModelPartsStates(List<(Guid modelPartId, bool state)> states)
+        {
+            foreach (var (modelPartId, _) in states.Where(s => !s.state && _coordinationModel.IsModelPartLoaded(s.modelPartId)))
+                _mainViewModel.OnModelPartUnloadingRequested(modelPartId);
+            await _coordinationModel.ReloadModelPartsAsync(states.Where(s => s.state && !_coordinationModel.IsModelPartLoaded(s.modelPartId))
+                .Select(s => s.modelPartId).ToList());
+        }
+
+        public void IsolateSelectedNodes()
+        {
+            SetSelectedObjectsAndIsolate(SelectedObjects.Select(n => n.NodeId).ToList(), true);
+        }
+
+        public void ResetHiddenNodes()
+        {
+            ChangeNodesVisibility(_hiddenIds.ToList(), true);
+        }
+
+        #endregion
 
         private void SetSelection(IReadOnlyCollection<ObjectNodeViewModel> nodes)
         {
