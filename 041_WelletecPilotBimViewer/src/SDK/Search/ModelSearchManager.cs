@@ -7,6 +7,8 @@ using Welletec.Pilot.Bim.DataProvider.Search;
 using Welletec.Pilot.Bim.SDK.Search;
 using Welletec.Pilot.Bim.Search.SDK.Services;
 using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimUtils.BimSearchService;
+using Welletec.Pilot.BimUtils.CollisionDetector.CollisionSearchService;
 using Welletec.Pilot.BimViewer.Data.DataWrappers;
 using Welletec.Pilot.SDK;
 
@@ -16,18 +18,23 @@ namespace Welletec.Pilot.BimViewer.SDK.Search
     /// The model search the plug-in registers for add-ons: the search indexes of a model's parts, or
     /// of the listed parts, each part's zipped index file (".indexzbm2", as the BIM server adds it)
     /// downloaded and unpacked into the indexes cache. A part without an index is left out of the
-    /// search.
+    /// search. A viewer tab hands its clash journals and search sets for the search panel's references.
     /// </summary>
     public class ModelSearchManager : IModelSearchManager
     {
         private const string IndexFileExtension = ".indexzbm2";
         private readonly IObjectsRepository _repository;
         private readonly IFileProvider _fileProvider;
+        private readonly ICollisionSearchService _collisionSearchService;
+        private readonly ISearchSetReferencesSolver _searchSetReferencesSolver;
 
-        public ModelSearchManager(IObjectsRepository repository, IFileProvider fileProvider)
+        public ModelSearchManager(IObjectsRepository repository, IFileProvider fileProvider,
+            ICollisionSearchService collisionSearchService = null, ISearchSetReferencesSolver searchSetReferencesSolver = null)
         {
             _repository = repository;
             _fileProvider = fileProvider;
+            _collisionSearchService = collisionSearchService;
+            _searchSetReferencesSolver = searchSetReferencesSolver;
         }
 
         public async Task<IModelSearchService> GetModelSearchServiceAsync(Guid modelId)
@@ -51,7 +58,8 @@ namespace Welletec.Pilot.BimViewer.SDK.Search
                     indexFiles[modelPart.Id] = extracted.FilePath;
             }
 
-            return new ModelSearchService(SearchIndexReaderService.GetSearchIndexService(indexFiles), indexStorage);
+            return new ModelSearchService(SearchIndexReaderService.GetSearchIndexService(indexFiles), indexStorage,
+                _collisionSearchService, _searchSetReferencesSolver);
         }
     }
 }

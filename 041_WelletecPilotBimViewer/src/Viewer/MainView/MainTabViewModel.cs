@@ -194,8 +194,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             }
             // The styles holder hands the coordination model on to the styles list; a style finds its
             // elements through the search over the model parts' indexes (the search manager add-ons get).
+            // The search panel gets the same search (its clash journal and search set references through
+            // the tab's services) and the loaded model parts, whose properties it offers.
             (_modelSearchService as IDisposable)?.Dispose();
-            _modelSearchService = await new ModelSearchManager(_pilotServices.Repository, _pilotServices.FileProvider).GetModelSearchServiceAsync(coordinationModel.Id);
+            _modelSearchService = await new ModelSearchManager(_pilotServices.Repository, _pilotServices.FileProvider,
+                CollisionsJournalsService, SearchSetReferencesSolver).GetModelSearchServiceAsync(coordinationModel.Id);
+            _updateDataService.SearchServiceUpdated((IModelSearchServiceEx)_modelSearchService);
+            var modelParts = _coordinationModel.ModelParts.ToDictionary(x => x.Id, x => x.ModelPartName);
+            _updateDataService.ModelPartStateUpdated(new ModelPartsState { IsLatestVersion = true, ModelParts = modelParts, LoadedModelParts = modelParts.Keys.ToList() });
             await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, _modelSearchService);
             await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
@@ -336,10 +342,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             return Task.CompletedTask;
         }
 
-        public void NavigateToViewPoint(IDataObject viewpoint)
+        /// <summary>
+        /// Restores the whole viewpoint (camera, clip planes and boxes, model parts, hidden nodes) as the
+        /// viewpoints list does.
+        /// </summary>
+        public async void NavigateToViewPoint(IDataObject viewpoint)
         {
-            if (viewpoint.HasCameraPosition())
-                RenderViewerViewModel.SetCameraPosition(viewpoint.GetCameraPositionFromAttributes());
+            await ViewpointsService.NavigateToAndSelectViewpointAsync(viewpoint.Id);
         }
 
         /// <summary>
