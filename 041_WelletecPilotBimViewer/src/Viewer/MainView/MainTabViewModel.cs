@@ -17,6 +17,7 @@ using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
+using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree;
 using Welletec.Pilot.BimViewer.Viewer.RealView;
@@ -39,7 +40,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// view. It is the viewer's main view model (the render view and its popups report to it) and
     /// the viewer the add-ons are handed for its model.
     /// </summary>
-    public class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
+    public partial class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
         IRelationsUpdater, ITabViewModel, ISearchResultListener
     {
         private readonly IPilotServices _pilotServices;
@@ -65,12 +66,18 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
             var settings = new SerializableRenderSettings();
             bimServices.SettingsSerializer.Restore(settings);
-            ObjectsTree = new ObjectsTreeViewModel(this, _coordinationModel, imageStorage, pilotServices.Repository.GetType("bim_modelPartFolder"));
             var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
             _remarksController = remarksController;
             CoordinationModelInfo = new CoordinationModelInfoViewModel(new RemarksViewModel(), pilotServices.ChatControlsProvider);
-            RenderViewerViewModel = new RenderViewerViewModel(this, ObjectsTree, remarksController, _dispatcher,
+            RenderViewerViewModel = new RenderViewerViewModel(this, null, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
+            // The tab is the main command source; the objects browser makes the objects tree and the object info panel.
+            InitializeCommands();
+            RenderViewerViewModel.MainCommandSource = this;
+            ObjectsBrowser = new ObjectsBrowserViewModel(RenderViewerViewModel, _coordinationModel, this, DialogService, _updateDataService,
+                pilotServices.Modifier, pilotServices.Repository, this, new NodeStateService(), imageStorage);
+            ObjectsTree = ObjectsBrowser.ObjectsTreeViewModel;
+            RenderViewerViewModel.ObjectsTree = ObjectsTree;
             // No class offers the scene interaction: the render view selects touch points itself.
             remarksController.ApplyScene(null, RenderViewerViewModel.PopupsController);
 
@@ -105,8 +112,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _collisionsTab,
                 RealViewBrowser
             };
-            // The object info panel, made as the objects browser makes it; the model parts' relations reach it through this tab.
-            ObjectInfo = new ObjectInfoViewModel(ObjectsTree, new ObjectInfoViewModelsFactory(_coordinationModel, DialogService, pilotServices.Modifier, pilotServices.Repository, this));
+            // The objects browser's info panel; the model parts' relations reach it through this tab.
+            ObjectInfo = ObjectsBrowser.ObjectInfoViewModel;
             _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
         }
 
@@ -138,6 +145,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public CoordinationModelInfoViewModel CoordinationModelInfo { get; }
 
         public ObjectInfoViewModel ObjectInfo { get; }
+
+        /// <summary>
+        /// The objects tree, the object info panel and the tree's toolbar.
+        /// </summary>
+        public ObjectsBrowserViewModel ObjectsBrowser { get; }
 
         public RealViewBrowserViewModel RealViewBrowser { get; }
 
@@ -437,7 +449,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
             CoordinationModelInfo.Dispose();
-            ObjectInfo.Dispose();
+            ObjectsBrowser.Dispose();
             RealViewBrowser.Dispose();
             SearchItemsService.Dispose();
             CollisionsJournalsService.Dispose();

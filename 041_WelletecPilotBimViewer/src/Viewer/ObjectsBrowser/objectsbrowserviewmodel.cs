@@ -18,7 +18,6 @@ using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.Theme;
-using Welletec.Pilot.Theme.Common.RestrictedEditBox;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Data;
 using DialogService = Welletec.Pilot.BimViewer.Controls.Tools.IDialogService;

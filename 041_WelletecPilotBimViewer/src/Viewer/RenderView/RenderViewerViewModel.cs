@@ -68,7 +68,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 
         public ThemeNames Theme { get; }
 
-        public IObjectsTree ObjectsTree { get; }
+        public IObjectsTree ObjectsTree { get; set; }
 
         public IRemarksController RemarksController { get; }
 

@@ -3,12 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimViewer.Controls.Tools;
+using Welletec.Pilot.BimViewer.Controls.Tools.Commands;
 using Welletec.Pilot.BimViewer.Data.BimModelSource;
+using Welletec.Pilot.BimViewer.Data.DataUpdateService;
+using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeViewModelMap;
 using Welletec.Pilot.BimViewer.Viewer.RenderView.Events;
+using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.ViewModel;
+using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
 
@@ -19,7 +25,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
     /// selection the render view, its context menu and the side panels read. A selection change is
     /// shown in the scene and raised through SelectedObjectsChanged.
     /// </summary>
-    public class ObjectsTreeViewModel : PropertyChangedBase, IObjectsTree, IObjectNodesOwner
+    public class ObjectsTreeViewModel : PropertyChangedBase, IObjectsTree, IObjectNodesOwner, IDisposable
     {
         private readonly IMainViewModel _mainViewModel;
         private readonly ICoordinationModel _coordinationModel;
@@ -38,10 +44,34 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
             _folderType = folderType;
             UnloadSelectedCommand = new DelegateCommand(() => ForSelectedModelParts(_mainViewModel.OnModelPartUnloadingRequested));
             LoadSelectedCommand = new DelegateCommand(() => ForSelectedModelParts(_mainViewModel.OnModelPartLoadingRequested));
+            IsolateSelectedCommand = new DelegateCommand(() => SetSelectedObjectsAndIsolate(SelectedObjects.Select(n => n.NodeId).ToList(), true), () => SelectedObjects.Count > 0);
+            ResetHiddenNodesCommand = new DelegateCommand(() => ChangeNodesVisibility(_hiddenIds.ToList(), true));
+            HideConflictsCommand = new ToggleDelegateCommand(c => NotifyOfPropertyChange(nameof(HideConflicts)));
             Initialize(Guid.Empty);
         }
 
+        /// <summary>
+        /// The objects browser's form: the main command source it is given is the model tab, its main
+        /// view model (the tab implements both); the render view is the tab's.
+        /// </summary>
+        public ObjectsTreeViewModel(IRenderViewerViewModel renderViewerViewModel, IMainCommandSource mainCommandSource, IDialogService dialogService,
+            IUpdateDataService updateDataService, INodeStateService nodeStateService, ICoordinationModel coordinationModel, ITypeImagesStorage imageStorage)
+            : this((IMainViewModel)mainCommandSource, coordinationModel, imageStorage, mainCommandSource.Repository.GetType("bim_modelPartFolder"))
+        {
+        }
+
         public event EventHandler SelectedObjectsChanged;
+
+        /// <summary>
+        /// Raised once model parts were asked to load or unload (the browser's loading commands change).
+        /// </summary>
+        public event EventHandler LoadingModelParts;
+
+        public ICommand IsolateSelectedCommand { get; }
+
+        public ICommand ResetHiddenNodesCommand { get; }
+
+        public ToggleDelegateCommand HideConflictsCommand { get; }
 
         /// <summary>
         /// The tree's top level, for the view: the root node alone.
@@ -58,7 +88,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
 
         public IMainCommandSource MainCommandSource => _mainViewModel.RenderViewerViewModel?.MainCommandSource;
 
-        public bool HideConflicts => false;
+        public bool HideConflicts => HideConflictsCommand.IsChecked;
 
         /// <summary>
         /// A new root for the coordination model; the nodes and the selection of the one before
@@ -219,6 +249,28 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree
         {
             foreach (var modelPartId in SelectedObjects.Where(n => n.IsModelPart).Select(n => n.ModelPartId).Distinct().ToList())
                 action(modelPartId);
+            LoadingModelParts?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The browser's loading commands for the selected model parts, with their item names: load
+        /// where one of them is not loaded, unload where one is.
+        /// </summary>
+        public IReadOnlyList<(ICommand, string)> GetAvailableLoadingCommand()
+        {
+            var modelParts = SelectedObjects.OfType<ModelPartNodeViewModel>().ToList();
+            var commands = new List<(ICommand, string)>();
+            if (modelParts.Any(p => !p.IsLoaded))
+                commands.Add((LoadSelectedCommand, TreeContextMenuItemIds.LoadSelectedNodesCommand));
+            if (modelParts.Any(p => p.IsLoaded))
+                commands.Add((UnloadSelectedCommand, TreeContextMenuItemIds.UnloadSelectedNodesCommand));
+            return commands;
+        }
+
+        public void Dispose()
+        {
+            SelectedObjectsChanged = null;
+            LoadingModelParts = null;
         }
     }
 }
