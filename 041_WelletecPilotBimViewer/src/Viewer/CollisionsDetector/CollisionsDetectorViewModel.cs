@@ -439,7 +439,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
                             // resources.
                             Source =
                                 new Uri(
-                                    "/Welletec.Pilot.BimViewer.ext2;component/Viewer/CollisionsDetector/CollisionsDetectorTemplates.xaml",
+                                    "/Welletec.Pilot.Desktop;component/041/Viewer/CollisionsDetector/CollisionsDetectorTemplates.xaml",
                                     UriKind.RelativeOrAbsolute)
                         }
                     }
