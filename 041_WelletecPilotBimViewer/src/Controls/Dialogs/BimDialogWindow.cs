@@ -17,7 +17,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Dialogs
         {
             // Merges the add-in's theme dictionary into this window's resources so that its
             // controls find their styles when hosted.
-            Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("/Welletec.Pilot.BimViewer.ext2;component/Controls/Themes/Generic.xaml", System.UriKind.Relative) });
+            Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("/Welletec.Pilot.Desktop;component/041/Controls/Themes/DialogWindows.xaml", System.UriKind.Relative) });
             Loaded += OnLoaded;
         }
 

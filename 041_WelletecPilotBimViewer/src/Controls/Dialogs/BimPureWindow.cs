@@ -16,7 +16,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Dialogs
                 new PropertyMetadata(null, OnDialogResultChanged));
         public BimPureWindow()
         {
-            Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("/Welletec.Pilot.BimViewer.ext2;component/Controls/Themes/Generic.xaml", System.UriKind.Relative) });
+            Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new System.Uri("/Welletec.Pilot.Desktop;component/041/Controls/Themes/DialogWindows.xaml", System.UriKind.Relative) });
             Loaded += OnLoaded;
         }
 
