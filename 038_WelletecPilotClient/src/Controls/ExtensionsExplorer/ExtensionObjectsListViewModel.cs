@@ -130,7 +130,7 @@ namespace Welletec.Pilot.Client.Controls.ExtensionsExplorer
         private static ExtractedExtensionInfo GetExtensionInfo(string zipFilePath)
         {
             var (extractor, configSourcePath) =
-                ExtensionInfoExtractionFactory.GetInfoExtractor(ZipExtensionHelper.GetFileEntries(zipFilePath));
+                ExtensionInfoExtractionFabrique.GetInfoExtractor(ZipExtensionHelper.GetFileEntries(zipFilePath));
 
             if (extractor == null)
                 throw new PilotException(NO_CONFIG_SOURCE_MESSAGE);

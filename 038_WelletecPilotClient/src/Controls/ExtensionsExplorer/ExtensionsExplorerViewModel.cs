@@ -7,14 +7,16 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Tools;
+using Unity.Resolution;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 
 namespace Welletec.Pilot.Client.Controls.ExtensionsExplorer
 {
     /// <summary>
     /// The extensions explorer that DialogService.ShowExtensionsExplorer (and the options dialog)
-    /// shows: the titles of the extensions stored under the extensions root, through extension
-    /// folders, kept up to date by an ExtensionsWatcher until the view model is disposed.
+    /// shows: the extension objects' list (ExtensionObjectsListViewModel), where packages are added
+    /// and replaced; and the titles of the extensions stored under the extensions root, through
+    /// extension folders, kept up to date by an ExtensionsWatcher until the view model is disposed.
     /// </summary>
     public class ExtensionsExplorerViewModel : PropertyChangedBase, IExtensionWatcherListener, IDisposable
     {
@@ -28,7 +30,19 @@ namespace Welletec.Pilot.Client.Controls.ExtensionsExplorer
             _repository = context.GetRepository();
             Extensions = new ObservableCollection<string>();
             _watcher = new ExtensionsWatcher(DObject.ExtensionRootId, _repository, connectionListener, dialogService.UiThreadDispatcher, this, false);
+
+            var listViewModel = modelFactory.Create<ExtensionObjectsListViewModel>(
+                new DependencyOverride<ObjectsViewProperties>(new ObjectsViewProperties(new ExtensionsTypeFilter(context, dialogService.UiThreadDispatcher))),
+                new DependencyOverride<INodeViewModelFactory>(new NodeViewModelFactory()));
+            var listViewerViewModel = new ObjectListViewerViewModel(listViewModel, eventAggregator, context, connectionListener, modelFactory, dialogService)
+            {
+                VerticalToolbarViewModel = null
+            };
+            listViewerViewModel.NavigationControlViewModel.UpdateContextMenuViewModel(listViewModel);
+            ObjectListViewerViewModel = listViewerViewModel;
         }
+
+        public IObjectListViewerViewModel ObjectListViewerViewModel { get; }
 
         public ObservableCollection<string> Extensions { get; }
 

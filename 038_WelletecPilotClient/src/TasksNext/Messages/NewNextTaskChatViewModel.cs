@@ -27,7 +27,7 @@ namespace Welletec.Pilot.Client.TasksNext.Messages
 
             // The task projection is only used to read its performers and responsibles.
             var pTask = new PNextTask(sourceObject.Id, _repository, viewModelContext.DialogService.UiThreadDispatcher);
-            pTask.Init(sourceObject, DataState.Unchanged);
+            pTask.Init(sourceObject, DataState.Loaded);
 
             var currentMember = GetCurrentMember(info);
             // Added first so that a performer who is the current user is later skipped as a
@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client.TasksNext.Messages
             members.Add(currentMember);
 
             // Only organisational positions are considered.
-            var performersOrgUnits = pTask.AllOrgUnitsPositions.Where(p => p.Kind == OrgUnitKind.Organisational);
+            var performersOrgUnits = pTask.AllOrgUnitsPositions.Where(p => p.Kind == OrgUnitKind.Position);
             foreach (var orgUnit in performersOrgUnits)
             {
                 var member = GetMember(info, orgUnit.Person);
@@ -96,7 +96,7 @@ namespace Welletec.Pilot.Client.TasksNext.Messages
             var res = new DChatInfo
             {
                 Chat = chat,
-                Relations = new List<DChatRelation> { new DChatRelation { ObjectId = source.Id, Type = ChatRelationType.Source } }
+                Relations = new List<DChatRelation> { new DChatRelation { ObjectId = source.Id, Type = ChatRelationType.Relation } }
             };
             return res;
         }

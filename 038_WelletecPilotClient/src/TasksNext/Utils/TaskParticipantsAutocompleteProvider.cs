@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Client.TasksNext.Utils
     /// Поставщик автокомплита для TaskParticipantsEditor.
     /// Строит список сотрудников только из подразделений выбора.
     /// </summary>
-    public class TaskParticipantsAutocompleteProvider : IOrgUnitAutocompleteProvider, IListener<INPerson>, IListener<INMetadata>
+    public class TaskParticipantsAutocompleteProvider : Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls.Autocomplete.IOrgUnitAutocompleteProvider, IListener<INPerson>, IListener<INMetadata>
     {
         private readonly IProjectionsRepository _repository;
         private readonly int _rootDepartmentId;
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Client.TasksNext.Utils
         }
 
         /// <inheritdoc/>
-        public List<OrgUnitItemAutocompleteItem> GetItems()
+        public List<OrgUnitItemAutocompleteItem> GetItems(Welletec.Pilot.DataClasses.Configuration.OrgUnitAttributeConfiguration attrConfiguration)
         {
             // The list is built lazily on first request and kept until a person or metadata change
             // notification clears it.
