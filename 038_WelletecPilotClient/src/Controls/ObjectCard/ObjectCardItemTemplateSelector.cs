@@ -3,6 +3,7 @@ using Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard;
 using Welletec.Pilot.ClientCore.ObjectCard.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Client.ObjectCard;
+using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard
 {

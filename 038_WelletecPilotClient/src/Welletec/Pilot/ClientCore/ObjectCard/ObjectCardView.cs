@@ -8,8 +8,9 @@ namespace Welletec.Pilot.ClientCore.ObjectCard
     /// <summary>
     /// The attribute card of an object: one row a field of the card view model (its data context)
     /// with the field's caption and editor, as the card's template selectors pick them by attribute
-    /// type. The card scrolls when it gets less height than its fields take; a compact scroll bar
-    /// is narrower (add-ins ask for it through the card's interaction).
+    /// type (the calendar cards' schedule by ObjectCardItemTemplateSelector). The card scrolls
+    /// when it gets less height than its fields take; a compact scroll bar is narrower (add-ins
+    /// ask for it through the card's interaction).
     /// </summary>
     public class ObjectCardView : UserControl
     {
@@ -31,7 +32,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard
             caption.SetValue(ContentPresenter.ContentTemplateSelectorProperty, new CardCaptionTemplateSelector());
             var editor = new FrameworkElementFactory(typeof(ContentPresenter));
             editor.SetBinding(ContentPresenter.ContentProperty, new Binding());
-            editor.SetValue(ContentPresenter.ContentTemplateSelectorProperty, new CardEditorTemplateSelector());
+            editor.SetValue(ContentPresenter.ContentTemplateSelectorProperty, new Welletec.Pilot.Client.Controls.ObjectCard.ObjectCardItemTemplateSelector());
             row.AppendChild(caption);
             row.AppendChild(editor);
 
