@@ -690,7 +690,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Themes {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Welletec.Pilot.BimViewer.ext2;component/controls/themes/icons.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Welletec.Pilot.Desktop;component/041/Controls/Themes/Icons.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\Controls\Themes\Icons.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);

@@ -21,7 +21,7 @@ using ThemeIcons = Welletec.Pilot.Theme.Icons;
 
 namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
 {
-    public class BimStylesEditViewModel : PropertyChangedBase, IBimStylesEditViewModelCommandSource
+    public class BimStylesEditViewModel : PropertyChangedBase, IBimStylesEditViewModelCommandSource, IDialogResultProvider
     {
         private readonly IObjectsRepository _repository;
         private readonly IDialogService _dialogService;

@@ -135,7 +135,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
             settingsWindow.Content = viewModel;
             // The edit templates are merged per window so the view model's DataTemplates resolve
             // in the dialog.
-            settingsWindow.Resources.MergedDictionaries.Add(new SharedResourceDictionary { Source = new Uri("/Welletec.Pilot.BimViewer.ext2;component/Viewer/BimStyles/BimStylesTemplates.xaml", UriKind.RelativeOrAbsolute) });
+            settingsWindow.Resources.MergedDictionaries.Add(new SharedResourceDictionary { Source = new Uri("/Welletec.Pilot.Desktop;component/041/Viewer/BimStyles/BimStylesTemplates.xaml", UriKind.RelativeOrAbsolute) });
             // The window is modeless; the list keeps working while the settings window is open.
             settingsWindow.Show();
         }
