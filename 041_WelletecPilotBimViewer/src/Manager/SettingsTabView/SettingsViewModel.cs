@@ -84,7 +84,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 
             // The optimization tab is always added, so TabItems is never empty and
             // TabItems.First() and SelectedIndex = 0 below cannot fail.
-            TabItems.Add(new OptimizationSettingsViewModel(objectsRepository, modifier, dialogService, securityService, _settingsSerializer, targetObjectId, targetObjectType));
+            TabItems.Add(new MeshProcessorSettingsViewModel(objectsRepository, modifier, dialogService, securityService, _settingsSerializer, targetObjectId, targetObjectType));
 
             TabItems.First().GroupHeaderText = Resources.BimServerComponentName;
             // Fire-and-forget async call: converter tabs are appended after the constructor
