@@ -42,6 +42,9 @@ namespace Welletec.Pilot.Server
             var databaseName = ((Importer)importer).DatabaseName;
             importer.Dispose();
             StopDatabase(databaseName);
+            // The listeners hear of the stop on their own thread, too late to drop the pool's
+            // copy (its metadata read before the import) before the start: dropped here.
+            RemoveDatabase(databaseName);
             StartDatabase(databaseName);
             WaitQueue(databaseName);
         }

@@ -43,13 +43,7 @@ namespace Welletec.Pilot.Tests
             await server.OpenDatabaseAsync();
             var loaded = (await server.GetObjectsAsync(new[] { imported.Id })).Single();
             Assert.Equal("Imported A", loaded.Attributes["$Title"].StrValue);
-            // The relaunched database's metadata may still be loading when the object is read.
             var metadata = await server.GetMetadataAsync(0);
-            for (var i = 0; i < 100 && metadata.Types.All(t => t.Id != loaded.TypeId); i++)
-            {
-                await Task.Delay(100);
-                metadata = await server.GetMetadataAsync(0);
-            }
             Assert.Equal("imported_folder", metadata.Types.Single(t => t.Id == loaded.TypeId).Name);
         }
 
