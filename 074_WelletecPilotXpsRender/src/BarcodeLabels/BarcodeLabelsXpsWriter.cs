@@ -20,7 +20,7 @@ using Welletec.Pilot.XpsRender.Tools;
 
 namespace Welletec.Pilot.XpsRender.BarcodeLabels
 {
-    public class BarcodeLabelsXpsWriter : IBarcodeLabelsXpsWriter
+    public partial class XpsWriter : IBarcodeLabelsXpsWriter
     {   
         public Stream AddTextLabelsAndBarcode(Stream sourceStream, List<Tuple<string, Uri, Stream>> textLabels, Tuple<Tuple<string, Uri, Stream>, HorizontalAlignment, VerticalAlignment, double> barcode = null)
         {
@@ -158,10 +158,11 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
         /// </summary>
         /// <param name="textBlock">текстовый блок</param>
         /// <returns>возвращает тьюпл со строку данных, с тэгом блока и даанных шрифта</returns>
-        public static Tuple<string, Uri, Stream> GenerateGlyphsFromTextBlock(TextBlock textBlock)
+        public static Tuple<string, Uri, Stream, int> GenerateGlyphsFromTextBlock(TextBlock textBlock)
         {
             // With a page size of zero, only Left and Top alignment place the text as given.
-            return GenerateGlyphsFromTextBlock(textBlock, 0, 0, 0);
+            var glyphs = GenerateGlyphsFromTextBlock(textBlock, 0, 0, 0);
+            return new Tuple<string, Uri, Stream, int>(glyphs.Item1, glyphs.Item2, glyphs.Item3, 0);
         }
         public static Tuple<string, Uri, Stream> GenerateGlyphsFromTextBlock(TextBlock textBlock, double pageWidth, double pageHeight, double angle)
         {

@@ -11,7 +11,7 @@ using Welletec.Pilot.XpsRender.Tools;
 namespace Welletec.Pilot.XpsRender.BarcodeLabels
 {
     /// <summary>
-    /// Reads page sizes and named canvases of XPS packages and writes empty XPS documents of given
+    /// Reads page sizes of XPS packages and writes empty XPS documents of given
     /// page sizes (the layer the render draws a PDF's pages over). Sizes are in XPS units (1/96 inch).
     /// </summary>
     public partial class XpsWriter
@@ -57,37 +57,6 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
         public static Size GetFirstPageSizeS(Stream xpsStream)
         {
             return GetPageSize(xpsStream, 0);
-        }
-
-        /// <summary>
-        /// True when a page of the document holds a Canvas with the given Name.
-        /// </summary>
-        public static bool HasCanvasWithName(Stream xpsStream, string canvasName)
-        {
-            xpsStream.Position = 0;
-            try
-            {
-                using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.Read))
-                {
-                    foreach (var uri in XpsImageUtils.GetFixedPageUris(package))
-                    {
-                        using (var reader = XmlReader.Create(package.GetPart(uri).GetStream(FileMode.Open, FileAccess.Read)))
-                        {
-                            while (reader.Read())
-                            {
-                                if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "Canvas" && reader.GetAttribute("Name") == canvasName)
-                                    return true;
-                            }
-                        }
-                    }
-                }
-            }
-            finally
-            {
-                xpsStream.Position = 0;
-            }
-
-            return false;
         }
 
         /// <summary>

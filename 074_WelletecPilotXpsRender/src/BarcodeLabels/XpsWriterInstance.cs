@@ -30,8 +30,6 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
     /// </summary>
     public partial class XpsWriter : IXpsWriter
     {
-        private const string FIXED_PAGE_CONTENT_TYPE = "application/vnd.ms-package.xps-fixedpage+xml";
-        private const string FONT_CONTENT_TYPE = "application/vnd.ms-package.obfuscated-opentype";
         private const string REQUIRED_RESOURCE = "http://schemas.microsoft.com/xps/2005/06/required-resource";
         private const string GRAPHIC_LAYER_RELS = "urn:uuid:A7CF14F5-317C-4AFF-888B-86B2EC3B1890";
         private const string GRAPHIC_LAYER_FILE = "/graphicLayerElement.xml";
@@ -85,13 +83,15 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                 var pageLabels = textLabels?.Where(l => l != null && (l.Item4 == pageIndex || l.Item4 < 0)).ToList();
                 if (pageLabels != null && pageLabels.Any())
                 {
-                    AddCanvas(page, GetLabelsInCanvas(pageLabels, "text_label"));
+                    AddCanvas(page, GetLabelsInCanvas(pageLabels.Select(l => Tuple.Create(l.Item1, l.Item2, l.Item3)).ToList(), "text_label"));
                     fonts.AddRange(pageLabels.Select(l => Tuple.Create(l.Item2, l.Item3)));
                 }
 
                 foreach (var onPage in barcodes.Where(b => b.Page == pageIndex))
                 {
-                    AddCanvas(page, RotateBarcode(onPage.Definition, barcode.Angle));
+                    var rotated = Tuple.Create(Tuple.Create(onPage.Definition, onPage.Uri, onPage.Stream), barcode.HorizontalAlignment, barcode.VerticalAlignment, barcode.Angle);
+                    RotateBarcodeOnPage(ref rotated);
+                    AddCanvas(page, rotated.Item1.Item1);
                     fonts.Add(Tuple.Create(onPage.Uri, onPage.Stream));
                 }
             });
@@ -114,7 +114,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                 if (!pageGlyphs.Any())
                     return;
                 RemoveNamedCanvas(page, xmlAttributeName);
-                AddCanvas(page, GetLabelsInCanvas(pageGlyphs, xmlAttributeName));
+                AddCanvas(page, GetLabelsInCanvas(pageGlyphs.Select(g => Tuple.Create(g.Item1, g.Item2, g.Item3)).ToList(), xmlAttributeName));
                 fonts.AddRange(pageGlyphs.Select(g => Tuple.Create(g.Item2, g.Item3)));
             });
         }
@@ -162,128 +162,6 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             return result;
         }
 
-        /// <summary>
-        /// Glyphs of one TextBlock placed at its Canvas.Left/Top, on page 0.
-        /// </summary>
-        public static Tuple<string, Uri, Stream, int> GenerateGlyphsFromTextBlock(TextBlock textBlock)
-        {
-            return GenerateGlyphsFromTextBlock(textBlock, 0, 0, 0, 0);
-        }
-
-        /// <summary>
-        /// The glyphs of the TextBlock in a Canvas aligned on a page of the given size (offsets
-        /// counted from the aligned side) and turned by the angle about its placed corner; the
-        /// Canvas.Left/Top offsets of the block are moved into the canvas transform.
-        /// </summary>
-        public static Tuple<string, Uri, Stream, int> GenerateGlyphsFromTextBlock(TextBlock textBlock, double pageWidth, double pageHeight, double angle, int pageIndex)
-        {
-            var top = Canvas.GetTop(textBlock);
-            var left = Canvas.GetLeft(textBlock);
-            top = double.IsNaN(top) ? 0 : top;
-            left = double.IsNaN(left) ? 0 : left;
-            Canvas.SetLeft(textBlock, 0);
-            Canvas.SetTop(textBlock, 0);
-
-            var resultBuilder = new StringBuilder();
-            using (var writer = XmlWriter.Create(resultBuilder, new XmlWriterSettings { OmitXmlDeclaration = true, ConformanceLevel = ConformanceLevel.Fragment }))
-            {
-                var layoutSize = new Size(pageWidth > 0 ? pageWidth : double.PositiveInfinity, pageHeight > 0 ? pageHeight : double.PositiveInfinity);
-                textBlock.Measure(layoutSize);
-                textBlock.Arrange(new Rect(textBlock.DesiredSize));
-
-                var dx = left;
-                var dy = top;
-                switch (textBlock.HorizontalAlignment)
-                {
-                    case HorizontalAlignment.Right:
-                        dx = pageWidth + dx - textBlock.DesiredSize.Width;
-                        break;
-                    case HorizontalAlignment.Center:
-                        dx = (pageWidth - textBlock.DesiredSize.Width) / 2 + dx;
-                        break;
-                }
-                switch (textBlock.VerticalAlignment)
-                {
-                    case VerticalAlignment.Bottom:
-                        dy = pageHeight + dy - textBlock.DesiredSize.Height;
-                        break;
-                    case VerticalAlignment.Center:
-                        dy = (pageHeight - textBlock.DesiredSize.Height) / 2 + dy;
-                        break;
-                }
-                var matrix = new Matrix(1, 0, 0, 1, dx, dy);
-                matrix.RotateAt(angle, dx, dy);
-                writer.WriteRaw(string.Format(CultureInfo.InvariantCulture, "<Canvas RenderTransform=\"{0}, {1}, {2}, {3}, {4}, {5}\">",
-                    matrix.M11, matrix.M12, matrix.M21, matrix.M22, matrix.OffsetX, matrix.OffsetY));
-
-                Uri fontUri = null;
-                Stream fontStream = null;
-                using (var written = new MemoryStream())
-                {
-                    WriteVisual(written, textBlock);
-                    written.Position = 0;
-                    using (var package = Package.Open(written, FileMode.Open, FileAccess.Read))
-                    {
-                        var pagePart = package.GetParts().FirstOrDefault(p => p.ContentType == FIXED_PAGE_CONTENT_TYPE);
-                        var fontPart = package.GetParts().FirstOrDefault(p => p.ContentType == FONT_CONTENT_TYPE);
-                        if (fontPart != null)
-                        {
-                            fontUri = fontPart.Uri;
-                            fontStream = IoUtils.CreateMemoryStream(fontPart.GetStream(FileMode.Open, FileAccess.Read));
-                        }
-                        if (pagePart != null)
-                        {
-                            using (var pageReader = XmlReader.Create(pagePart.GetStream(FileMode.Open, FileAccess.Read)))
-                            {
-                                pageReader.MoveToContent();
-                                while (!pageReader.EOF)
-                                {
-                                    if (pageReader.NodeType == XmlNodeType.Element && pageReader.LocalName == "Glyphs")
-                                        writer.WriteRaw(pageReader.ReadOuterXml());
-                                    else
-                                        pageReader.Read();
-                                }
-                            }
-                        }
-                    }
-                }
-                writer.WriteRaw("</Canvas>");
-                writer.Flush();
-                return new Tuple<string, Uri, Stream, int>(resultBuilder.ToString(), fontUri, fontStream, pageIndex);
-            }
-        }
-
-        /// <summary>
-        /// Writes the TextBlock, on a canvas of its own, as the one page of an XPS package.
-        /// </summary>
-        private static void WriteVisual(Stream target, TextBlock textBlock)
-        {
-            var packageUri = IoUtils.GetRandomPackageUri();
-            using (var package = Package.Open(target, FileMode.Create, FileAccess.ReadWrite))
-            {
-                PackageStore.AddPackage(packageUri, package);
-                try
-                {
-                    using (var document = new XpsDocument(package, CompressionOption.Normal, packageUri.AbsoluteUri))
-                    {
-                        var canvas = new Canvas();
-                        canvas.Children.Add(textBlock);
-                        var size = textBlock.DesiredSize;
-                        canvas.Measure(size);
-                        canvas.Arrange(new Rect(size));
-                        canvas.UpdateLayout();
-                        XpsDocument.CreateXpsDocumentWriter(document).Write(canvas);
-                        // A WPF element has one parent only: the block is let go for its caller.
-                        canvas.Children.Clear();
-                    }
-                }
-                finally
-                {
-                    PackageStore.RemovePackage(packageUri);
-                }
-            }
-        }
-
         private List<Tuple<string, Uri, Stream, int>> GenerateGlyphs(string textLabelsConfiguration, Dictionary<string, object> attributesValues,
             Func<TextLabel, List<Tuple<int, Size>>> pagesOfLabel)
         {
@@ -302,12 +180,10 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
 
                 foreach (var page in pagesOfLabel(label))
                 {
-                    var textBlock = BarcodeLabelsDrawer.DrawTextBlock(label);
+                    var textBlock = XpsTools.ParseTextNoteToObject(label.TextLabelXElement.ToString()).TextBlock;
                     textBlock.Text = text ?? string.Empty;
-                    // Offsets are stored in millimetres from the side the label is aligned to.
-                    Canvas.SetLeft(textBlock, label.HorizontalAlignment == HorizontalAlignment.Right ? -OffsetToDpi(label.RightValue) : OffsetToDpi(label.LeftValue));
-                    Canvas.SetTop(textBlock, label.VerticalAlignment == VerticalAlignment.Bottom ? -OffsetToDpi(label.BottomValue) : OffsetToDpi(label.TopValue));
-                    result.Add(GenerateGlyphsFromTextBlock(textBlock, page.Item2.Width, page.Item2.Height, label.Angle, page.Item1));
+                    var glyphs = GenerateGlyphsFromTextBlock(textBlock, page.Item2.Width, page.Item2.Height, label.Angle);
+                    result.Add(new Tuple<string, Uri, Stream, int>(glyphs.Item1, glyphs.Item2, glyphs.Item3, page.Item1));
                 }
             }
 
@@ -326,13 +202,6 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                 ? new[] { 1 }
                 : PagesPrintOrder.Parse(label.PageRange, pageSizes.Count, 1);
             return pages.Distinct().Select(page => Tuple.Create(page - 1, pageSizes[page - 1])).ToList();
-        }
-
-        private static double OffsetToDpi(string millimetres)
-        {
-            return double.TryParse(millimetres, NumberStyles.Float, CultureInfo.InvariantCulture, out var value)
-                ? MillimetreConverter.ToDpi(value)
-                : 0;
         }
 
         private T OnDispatcher<T>(Func<T> func)
@@ -390,14 +259,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                     {
                         var fontUri = PackUriHelper.CreatePartUri(font.Item1);
                         if (!package.PartExists(fontUri))
-                        {
-                            using (var target = package.CreatePart(fontUri, FONT_CONTENT_TYPE).GetStream(FileMode.Create, FileAccess.Write))
-                            {
-                                if (font.Item2.CanSeek)
-                                    font.Item2.Position = 0;
-                                font.Item2.CopyTo(target);
-                            }
-                        }
+                            AddFontResourceToPackage(package, font.Item1, font.Item2);
                         if (!pagePart.GetRelationshipsByType(REQUIRED_RESOURCE).Any(r => r.TargetUri == fontUri))
                             pagePart.CreateRelationship(fontUri, TargetMode.Internal, REQUIRED_RESOURCE);
                     }
@@ -418,113 +280,6 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             var element = XpsTools.TryParseXml(markup);
             if (element != null)
                 page.Add(element);
-        }
-
-        private static string GetLabelsInCanvas(List<Tuple<string, Uri, Stream, int>> textLabels, string canvasName)
-        {
-            var builder = new StringBuilder();
-            builder.AppendFormat(CultureInfo.InvariantCulture, "<Canvas Name=\"{0}\" RenderTransform=\"1, 0, 0, 1, 0, 0\">", canvasName);
-            foreach (var label in textLabels)
-                builder.Append(label.Item1);
-            builder.Append("</Canvas>");
-            return builder.ToString();
-        }
-
-        /// <summary>
-        /// The barcode canvas turned by the angle about its offset; without a transform it is
-        /// given as it is.
-        /// </summary>
-        private static string RotateBarcode(string definition, double angle)
-        {
-            var element = XpsTools.TryParseXml(definition);
-            var renderTransform = element?.Attribute("RenderTransform");
-            if (renderTransform == null || angle == 0)
-                return definition;
-
-            var values = renderTransform.Value.Split(',').Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
-            var matrix = new Matrix(values[0], values[1], values[2], values[3], values[4], values[5]);
-            matrix.RotateAt(angle, values[4], values[5]);
-            renderTransform.SetValue(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", matrix.M11, matrix.M12, matrix.M21, matrix.M22, matrix.OffsetX, matrix.OffsetY));
-            return element.ToString();
-        }
-        public static string GetConstantTextLabel(string xmlString)
-        {
-            return GetFilteredTextLabel(xmlString, true);
-        }
-
-        public static string GetFloatingTextLabel(string xmlString)
-        {
-            return GetFilteredTextLabel(xmlString, false);
-        }
-
-        public static string GetConstantBarcode(string xmlString)
-        {
-            return GetFilteredBarcode(xmlString, false);
-        }
-
-        public static string GetFloatingBarcode(string xmlString)
-        {
-            return GetFilteredBarcode(xmlString, true);
-        }
-
-        /// <summary>
-        /// The same barcode (angle, scale, alignment, floating, position, height, text block's
-        /// font and place) with the new document link as its content.
-        /// </summary>
-        public static string GetBarcodeWithChangedDocumentLink(string oldbarcode, string encodedDocumentLink)
-        {
-            var barcode = XpsTools.GetBarcode(oldbarcode);
-            var stringBuilder = new StringBuilder();
-            stringBuilder.AppendFormat(CultureInfo.InvariantCulture,
-                                       "<Barcode Angle = \"{0}\" Scale = \"{1}\" HorizontalAlignment = \"{2}\" VerticalAlignment = \"{3}\" Floating = \"{4}\">",
-                                       barcode.Angle, barcode.Scale, barcode.HorizontalAlignment, barcode.VerticalAlignment, barcode.IsFloating);
-
-            if (barcode.Barcode != null)
-            {
-                var outText = BarcodeCreator.GetBarcodeDescription(encodedDocumentLink, barcode.Barcode.Data.Bounds.Height.ToString(CultureInfo.InvariantCulture),
-                                                                   barcode.BarcodeOffsetX, barcode.BarcodeOffsetY);
-                stringBuilder.Append(outText);
-            }
-
-            if (barcode.TextBlock != null)
-            {
-                barcode.TextBlock.Text = encodedDocumentLink;
-                var xamlText = System.Windows.Markup.XamlWriter.Save(barcode.TextBlock).Replace("xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"", "").Trim();
-                stringBuilder.Append(xamlText);
-            }
-
-            stringBuilder.Append("</Barcode>");
-            return stringBuilder.ToString();
-        }
-
-        /// <summary>
-        /// The labels kept are the fixed ones (removeFloating) or the floating ones; null when none is left.
-        /// </summary>
-        private static string GetFilteredTextLabel(string xmlString, bool removeFloating)
-        {
-            if (string.IsNullOrEmpty(xmlString))
-                return xmlString;
-
-            var xDocument = XElement.Parse(xmlString);
-            xDocument.Elements().Where(IsFloating(removeFloating)).Remove();
-            return xDocument.Elements().Any() ? xDocument.ToString() : null;
-        }
-
-        private static string GetFilteredBarcode(string xmlString, bool isFloating)
-        {
-            if (string.IsNullOrEmpty(xmlString))
-                return xmlString;
-
-            var xDocument = XElement.Parse(xmlString);
-            return IsFloating(isFloating)(xDocument) ? xDocument.ToString() : null;
-        }
-
-        /// <summary>
-        /// A missing Floating attribute counts as fixed.
-        /// </summary>
-        private static Func<XElement, bool> IsFloating(bool isFloating)
-        {
-            return e => ((bool?)e.Attribute("Floating")).GetValueOrDefault() == isFloating;
         }
     }
 }

@@ -151,6 +151,30 @@ namespace Welletec.Pilot.XpsRender.Tools
         }
 
         /// <summary>
+        /// A stored text label (its TextBlock element) as a TextBlock in the label's font, size and
+        /// alignment, placed at its offsets (stored in millimetres from the side it is aligned to),
+        /// with its stamping rules; null for empty or malformed markup.
+        /// </summary>
+        public static TextLabelTextBlock ParseTextNoteToObject(string textNote)
+        {
+            if (TryParseXml(textNote) == null)
+                return null;
+
+            var label = new TextLabel(textNote);
+            var textBlock = BarcodeLabelsDrawer.DrawTextBlock(label);
+            Canvas.SetLeft(textBlock, label.HorizontalAlignment == HorizontalAlignment.Right ? -OffsetToDpi(label.RightValue) : OffsetToDpi(label.LeftValue));
+            Canvas.SetTop(textBlock, label.VerticalAlignment == VerticalAlignment.Bottom ? -OffsetToDpi(label.BottomValue) : OffsetToDpi(label.TopValue));
+            return new TextLabelTextBlock(textBlock, label.Floating, label.HideIfEmptyValue, label.PageRange);
+        }
+
+        private static double OffsetToDpi(string millimetres)
+        {
+            return double.TryParse(millimetres, NumberStyles.Float, CultureInfo.InvariantCulture, out var value)
+                ? Converters.MillimetreConverter.ToDpi(value)
+                : 0;
+        }
+
+        /// <summary>
         /// Sets the offsets on the first Path; only when there is no Path does the first TextBlock
         /// get them. A null x or y removes that attribute. Returns null for unparsable input.
         /// </summary>
