@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Welletec.Pilot.Bim.ReportCommon;
+using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.SDK;
+using ObjectState = Welletec.Pilot.DataClasses.ObjectState;
 
 namespace Welletec.Pilot.BimViewer.Reports.FastReports
 {
