@@ -1,74 +1,20 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
-using log4net;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.VisualElements.Tools;
 
 namespace Welletec.Pilot.MyAdmin
 {
     /// <summary>
-    /// The Active Directory import dialog (ImportAdUserView): the server's domains, the users of
-    /// the domain selected, and the ones selected, which the subclass imports in Submit. A failed
-    /// load goes to the exception listener.
+    /// The Active Directory import dialog (ImportAdUserView) as its subclasses construct it: 005's
+    /// ImportAdUserViewModelBase (the server's domains, the users of the domain selected, the
+    /// ones selected), the selected users imported when the dialog is accepted. The base loads the
+    /// domains and users itself and hands a failed load to no listener, so the exception listener
+    /// the subclasses pass is not used.
     /// </summary>
-    internal abstract class ImportAdUserViewModel : PropertyChangedBase
+    internal abstract class ImportAdUserViewModel : ImportAdUserViewModelBase
     {
-        private readonly IDomainsProvider _domainsProvider;
-        private readonly IExceptionListener _exceptionListener;
-        protected IEnumerable<AdUserViewModel> _selectedUsers = Enumerable.Empty<AdUserViewModel>();
-        protected ILog _logger = LogManager.GetLogger(typeof(ImportAdUserViewModel));
-        private IEnumerable<string> _domains = Enumerable.Empty<string>();
-        private List<AdUserViewModel> _users = new List<AdUserViewModel>();
-        private string _selectedDomain;
-
         protected ImportAdUserViewModel(IDomainsProvider domainsProvider, IExceptionListener exceptionListener)
+            : base(domainsProvider)
         {
-            _domainsProvider = domainsProvider;
-            _exceptionListener = exceptionListener;
-            LoadDomains();
-        }
-
-        public IEnumerable<string> Domains
-        {
-            get { return _domains; }
-            private set
-            {
-                _domains = value;
-                NotifyOfPropertyChange(nameof(Domains));
-            }
-        }
-
-        public string SelectedDomain
-        {
-            get { return _selectedDomain; }
-            set
-            {
-                _selectedDomain = value;
-                NotifyOfPropertyChange(nameof(SelectedDomain));
-                LoadUsers();
-            }
-        }
-
-        public List<AdUserViewModel> Users
-        {
-            get { return _users; }
-            private set
-            {
-                _users = value;
-                NotifyOfPropertyChange(nameof(Users));
-            }
-        }
-
-        public IEnumerable<AdUserViewModel> SelectedUsers
-        {
-            get { return _selectedUsers; }
-            set
-            {
-                _selectedUsers = value ?? Enumerable.Empty<AdUserViewModel>();
-                NotifyOfPropertyChange(nameof(SelectedUsers));
-            }
         }
 
         /// <summary>
@@ -77,39 +23,6 @@ namespace Welletec.Pilot.MyAdmin
         public Task ImportSelectedAsync()
         {
             return Submit();
-        }
-
-        protected abstract Task Submit();
-
-        private async void LoadDomains()
-        {
-            try
-            {
-                Domains = await Task.Run(() => _domainsProvider.GetDomains().ToList());
-            }
-            catch (Exception e)
-            {
-                _exceptionListener.HandleError(e);
-            }
-        }
-
-        private async void LoadUsers()
-        {
-            var domain = SelectedDomain;
-            Users = new List<AdUserViewModel>();
-            if (string.IsNullOrEmpty(domain))
-                return;
-            try
-            {
-                var users = await Task.Run(() => _domainsProvider.GetAdUsers(domain).ToList());
-                // Only the domain still selected fills the list.
-                if (domain == SelectedDomain)
-                    Users = users.Select(x => new AdUserViewModel(x)).ToList();
-            }
-            catch (Exception e)
-            {
-                _exceptionListener.HandleError(e);
-            }
         }
     }
 }

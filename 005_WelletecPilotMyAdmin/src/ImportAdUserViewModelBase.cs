@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
@@ -31,7 +32,7 @@ namespace Welletec.Pilot.MyAdmin
         protected ImportAdUserViewModelBase(IDomainsProvider domainsProvider)
         {
             _domainsProvider = domainsProvider;
-            _submitCommand = new DelegateCommand(Submit, CanSubmit);
+            _submitCommand = new DelegateCommand(() => Submit(), CanSubmit);
             // Domains load in the background and appear once the continuation runs on the UI
             // thread.
             LoadDomains();
@@ -151,7 +152,7 @@ namespace Welletec.Pilot.MyAdmin
             Users.ReplaceAll(items);
         }
 
-        protected abstract void Submit();
+        protected abstract Task Submit();
             
         private bool CanSubmit()
         {

@@ -60,6 +60,11 @@ namespace Welletec.Pilot.MyAdmin
             get { return GetLocalizedValue("ReferenceBookConfigurationMissingParam"); }
         }
 
+        public static string ImportFromAdTitle
+        {
+            get { return GetLocalizedValue("ImportFromAdTitle"); }
+        }
+
         public static string GetLocalizedValue(string key)
         {
             lock (Dictionary)

@@ -58,10 +58,10 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
                 // so this setter can run only after the constructor has built it.
                 _commercialType = value;
                 _isTrial = _commercialType == CommercialType.Trial;
-                _isTemporary = _commercialType == CommercialType.Temporary ||
-                               _commercialType == CommercialType.TemporaryNonCommercial;
+                _isTemporary = _commercialType == CommercialType.CommercialTemporary ||
+                               _commercialType == CommercialType.NonCommercialTemporary;
                 _nonCommercialUsage = _commercialType == CommercialType.NonCommercial ||
-                                      _commercialType == CommercialType.TemporaryNonCommercial;
+                                      _commercialType == CommercialType.NonCommercialTemporary;
                 ProductsViewModel.IsTrial = _isTrial;
                 // Changing the type overwrites any month count the user entered.
                 MonthCount = _isTrial ? 2 : 12;
@@ -130,7 +130,7 @@ namespace Welletec.Pilot.MyAdmin.ServerSettings.License
 
             ProductsViewModel = new ProductsViewModel();
 
-            ProductsViewModel.Init(LicenseType.FixedForLan);
+            ProductsViewModel.Init(LicenseType.Pilot);
             ProductsViewModel.SetAllChecked();
 
             ProductsViewModel.PropertyChanged += delegate { OnDataChanged(); };

@@ -23,14 +23,14 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.Tools
 
             var autoFill = viewModel.Attribute.ParsedConfiguration().DateTimeAttributeConfiguration.AutoFill;
 
-            // OnFocus fills on every keyboard focus while the value is empty; OnCreate fills once,
+            // OnFocus fills on every keyboard focus while the value is empty; OnOpen fills once,
             // immediately on attach.
             if (autoFill == AttributeAutoFill.OnFocus)
             {
                 frameworkElement.GotKeyboardFocus += (o, e) =>
                     SetCurrentDateIfEmpty(viewModel);
             }
-            if (autoFill == AttributeAutoFill.OnCreate)
+            if (autoFill == AttributeAutoFill.OnOpen)
             {
                 SetCurrentDateIfEmpty(viewModel);
             }
