@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Windows.Media;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -22,7 +24,7 @@ namespace Welletec.Pilot.Controls
             var node = (OrgStructureNodeViewModelBase)value;
             // Only Department maps to DepartmentIcon; every other kind, including any kind added
             // later, gets PositionIcon.
-            if (node.Kind != OrgStructureNodeViewModelKind.Department)
+            if (node.Kind != OrgUnitKind.Department)
                 return this.PositionIcon;
 
             return this.DepartmentIcon;

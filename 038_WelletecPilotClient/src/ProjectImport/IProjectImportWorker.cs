@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using Welletec.Pilot.Client.Xps;
 
 namespace Welletec.Pilot.Client.ProjectImport
 {
