@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 
