@@ -7,6 +7,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Resources = Welletec.Pilot.Client.Properties.Resources;
+using AccessCalculator = Welletec.Pilot.Core.AccessCalculator;
 
 namespace Welletec.Pilot.Client.ProjectImport
 {
@@ -38,7 +39,7 @@ namespace Welletec.Pilot.Client.ProjectImport
         public bool IsObjectExists(Guid id)
         {
             IObject obj = _loadedObjects[id] ?? throw new NullReferenceException(nameof(obj));
-            if (obj.SynchronizationState == SynchronizationState.Rejected)
+            if (obj.SynchronizationState == SynchronizationState.SynchronizationAborted)
                 throw new ImportException(string.Format(Resources.UnableToImportRejectedChangesFormat, obj.Title));
 
             if (obj.IsDeleted)
@@ -49,7 +50,7 @@ namespace Welletec.Pilot.Client.ProjectImport
                     Resources.RestoreObjectIfPossible);
 
             // An object without data counts as not existing, so the import may create it again.
-            if (obj.DataState == DataState.Absent)
+            if (obj.DataState == DataState.NonExistent)
                 return false;
 
             if (AccessCalculator.IsForbidden(obj.Source))

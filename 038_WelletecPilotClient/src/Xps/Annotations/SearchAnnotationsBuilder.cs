@@ -66,7 +66,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 Id = _searchDefinitionId,
                 Request =
                 {
-                    SearchKind = SearchKind.ObjectAndAttributes,
+                    SearchKind = SearchKind.Objects,
                     SearchString = request,
                     MaxResults = _searchResultsToLoad,
                     SortDefinitions = { new DSortDefinition { FieldName = "DObject.Level", Ascending = true } }
