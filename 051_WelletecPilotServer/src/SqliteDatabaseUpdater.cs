@@ -423,6 +423,7 @@ namespace Welletec.Pilot.Server
 				new S201412131(),
 				new S20141214(),
 				new S20141216(),
+				new S20150122(),
 				new S20150330(),
 				new S20150610(),
 				new S20150615(),

@@ -24,34 +24,34 @@ namespace Welletec.Pilot.Server.UpdateScripts
             get { return 20150122; }
         }
 
-        public override void UpdateMain(System.Data.SQLite.SQLiteConnection connection)
+        public override async System.Threading.Tasks.Task UpdateMainAsync(System.Data.SQLite.SQLiteConnection connection)
         {
             // The first ';'-separated part of the connection string is taken to be "key=path",
             // e.g. Data Source="C:\db\a.dbp" gives C:\db\a.dbp once the quotes are trimmed.
             var databaseFilenameDbp = connection.ConnectionString.Split(';')[0];
             var databaseFilename = databaseFilenameDbp.Substring(databaseFilenameDbp.IndexOf('=') + 1).Trim('"');
 
-            var hostConfiguration = new HostConfiguration(SpecialDirectoryProvider.ServerSettingsFilename, SpecialDirectoryProvider.ServerReservationSettingsFilename, SpecialDirectoryProvider.LdapServerSettingsFilename);
+            var hostConfiguration = new Server.Core.ConfigurationSerializer(SpecialDirectoryProvider.ServerSettingsFilename).Deserialize();
             // A database absent from the server settings is skipped without error; the match is on
             // the file name, ignoring case.
-            var databaseParameters = hostConfiguration.DatabasesConfiguration.GetDatabases().FirstOrDefault(x => string.Compare(x.Filename, databaseFilename, StringComparison.InvariantCultureIgnoreCase) == 0);
+            var databaseParameters = hostConfiguration.Databases.FirstOrDefault(x => string.Compare(x.Filename, databaseFilename, StringComparison.InvariantCultureIgnoreCase) == 0);
             if (databaseParameters == null)
                 return;
             // Only the first archive folder is read, and First throws if the list is empty.
             var archiveFolderParameters = databaseParameters.FileArchiveFolders.First();
-            var fileArchive = new FileArchive(archiveFolderParameters.Folder, true);
+            var fileArchive = new FileArchive(archiveFolderParameters.Folder, archiveFolderParameters.Id, true);
 
             var connectionPool = connection.AsConnectionPool();
             using (var objectsAllGuidsSelector = new ObjectsAllGuidsSelector(connectionPool))
-            using (var objectSelector = new ObjectSelector(connectionPool))
-            using (var objectUpdater = new ObjectUpdater(connection))
+            using (var objectSelector = new ObjectSelectorOld(connectionPool))
+            using (var objectUpdater = new ObjectUpdaterOld(connection))
             {
-                var objectsToProcess = objectsAllGuidsSelector.Select().ToList();
+                var objectsToProcess = (await objectsAllGuidsSelector.SelectAsync()).ToList();
 
                 for (int index = 0; index < objectsToProcess.Count; index++)
                 {
                     var objectId = objectsToProcess[index];
-                    var dObject = objectSelector.Select(objectId);
+                    var dObject = await objectSelector.SelectAsync(objectId);
 
                     // Snapshots are processed after the current files, and any one change marks
                     // the whole object for a single Update call.
@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     }
 
                     if (objectIsChanged)
-                        objectUpdater.Update(dObject);
+                        await objectUpdater.UpdateAsync(dObject);
                 }
             }
         }
@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         /// Returns true when the signature-definition file was removed from the list, even if its
         /// contents could not be read. The list is changed in place.
         /// </summary>
-        private static bool ProcessFilesList(List<DFile> files, IFileArchive fileArchive, Guid databaseId)
+        private static bool ProcessFilesList(List<DFile> files, IFileArchiveAsync fileArchive, Guid databaseId)
         {
             bool fileChanged = false;
             // Iterates over a copy because the signature-definition file is removed from files
@@ -93,7 +93,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 fileChanged = true;
                 // The whole body is read as a single chunk, so sizes above int.MaxValue would
                 // overflow the cast.
-                using (var stream = new MemoryStream(fileArchive.GetFileChunk(signatureFile.Body.Id, 0, (int)signatureFile.Body.Size)))
+                using (var stream = new MemoryStream(fileArchive.GetFileChunkAsync(signatureFile.Body.Id, 0, (int)signatureFile.Body.Size, null).GetAwaiter().GetResult()))
                 {
                     List<SignatureDefinition> signaturesDefinitionsList;
                     try
@@ -112,7 +112,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         // Older definitions have no PositionGuid, so an ID is built from the
                         // database ID and the integer position.
                         var destinationId = sd.PositionGuid ?? Id2Guid(databaseId, sd.PositionId);
-                        var signature = new DSignature
+                        var signature = new DSignatureRequest
                         {
                             Id = destinationId,
                             DatabaseId = databaseId,
@@ -125,7 +125,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         if (signatureFileId != null)
                             signature.Sign = signatureFileId.Value.ToString();
 
-                        file.Signatures.Add(signature);
+                        file.SignatureRequests.Add(signature);
                     }
                 }
             }
@@ -137,7 +137,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         /// Id. Any read or parse failure ends the search with null, so files after a corrupt one
         /// are never checked.
         /// </summary>
-        private static Guid? FindSignFileId(Guid spotId, IEnumerable<DFile> files, IFileArchive fileArchive)
+        private static Guid? FindSignFileId(Guid spotId, IEnumerable<DFile> files, IFileArchiveAsync fileArchive)
         {
             foreach (var file in files)
             {
@@ -146,7 +146,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
                 try
                 {
-                    using (var sourceStreem = new MemoryStream(fileArchive.GetFileChunk(file.Body.Id, 0, (int)file.Body.Size)))
+                    using (var sourceStreem = new MemoryStream(fileArchive.GetFileChunkAsync(file.Body.Id, 0, (int)file.Body.Size, null).GetAwaiter().GetResult()))
                     using (var innerMemoryStream = new MemoryStream(((DigitalSignatureSerializer.Deserialize(sourceStreem))).Data))
                     using (var signaturePackage = Package.Open(innerMemoryStream, FileMode.Open, FileAccess.Read))
                     {
