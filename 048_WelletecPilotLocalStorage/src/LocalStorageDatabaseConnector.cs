@@ -80,6 +80,7 @@ CREATE TABLE [localchangesets] (
                     new S20141014(),
                     new S20141112(),
                     new S20141226(),
+                    new S20150122(),
                     new S20150325(),
                     new S20150610(),
                     new S20150731(),
