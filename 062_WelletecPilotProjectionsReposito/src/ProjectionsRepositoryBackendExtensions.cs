@@ -171,6 +171,15 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// </summary>
         private static readonly ConditionalWeakTable<IProjectionsRepository, ProjectionsRepositoryBackendAdapter> Backends = new ConditionalWeakTable<IProjectionsRepository,ProjectionsRepositoryBackendAdapter>();
 
+        /// <summary>
+        /// The repository seen through the dispatcher: a call from the dispatcher's thread runs at
+        /// once, any other is invoked on that thread.
+        /// </summary>
+        public static IProjectionsRepository AsDispatching(this IProjectionsRepository repository, IContextThreadDispatcher dispatcher)
+        {
+            return new ProjectionsRepositoryDispatcher(new[] { new Data.RepositoryContainer(repository, dispatcher) });
+        }
+
         public static IBackend AsBackend(this IProjectionsRepository repository)
         {
             return GetBackend(repository);

@@ -11,8 +11,6 @@ using ChangesetDataSource = Welletec.Pilot.DataClasses.ChangesetDataSource;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
-  using Core.Routing;
-
   /// <summary>
   /// Forwards every IProjectionsRepository and IStateDataLoader call to one of several
   /// repositories. If the calling thread is the dispatcher thread of a container, that container's
@@ -62,11 +60,6 @@ namespace Welletec.Pilot.ProjectionsRepository
       Execute(repository => repository.Initialize());
     }
 
-    public void UpdateObjects(LocalStorage.IDataProviderListener listener)
-    {
-      Execute(repository => repository.UpdateObjects(listener));
-    }
-
     public IEnumerable<INType> GetTypes(IEnumerable<int> ids)
     {
       return Return(repository => repository.GetTypes(ids));
@@ -112,14 +105,29 @@ namespace Welletec.Pilot.ProjectionsRepository
       return Return(repository => repository.GetStateMachine(id));
     }
 
-    public IReadOnlyCollection<INUserState> GetUserStates()
+    public IEnumerable<INUserState> GetUserStates()
     {
       return Return(repository => repository.GetUserStates());
+    }
+
+    public IReadOnlyDictionary<Guid, INUserState> GetUserStatesById()
+    {
+      return Return(repository => repository.GetUserStatesById());
     }
 
     public IObject GetObject(Guid id)
     {
       return Return(repository => repository.GetObject(id));
+    }
+
+    public IObject GetCachedObject(Guid id)
+    {
+      return Return(repository => repository.GetCachedObject(id));
+    }
+
+    public IList<IObject> GetCachedObjects(IEnumerable<Guid> ids)
+    {
+      return Return(repository => repository.GetCachedObjects(ids));
     }
 
     public INPerson GetPerson(int id)
@@ -154,9 +162,9 @@ namespace Welletec.Pilot.ProjectionsRepository
     /// <summary>
     /// The priority defaults to Normal and is passed through unchanged.
     /// </summary>
-    public IEnumerable<IObject> GetObjects(IEnumerable<Guid> ids, LocalStorage.OperationPriority priority = LocalStorage.OperationPriority.Normal)
+    public IEnumerable<IObject> GetObjects(IEnumerable<Guid> ids, IObjectsListener listener = null, LocalStorage.OperationPriority priority = LocalStorage.OperationPriority.Normal)
     {
-      return Return(repository => repository.GetObjects(ids, priority));
+      return Return(repository => repository.GetObjects(ids, listener, priority));
     }
 
     public INOrganisationUnit GetOrganisationUnit(int id)
@@ -187,6 +195,11 @@ namespace Welletec.Pilot.ProjectionsRepository
     public void AddSearch(DSearchDefinition searchDefinition, ISearchListener listener)
     {
       Execute(repository => repository.AddSearch(searchDefinition, listener));
+    }
+
+    public void SearchCachedChats(IReadOnlyCollection<string> titleWords, IReadOnlyCollection<int> personIds, bool skipObjectRelated, IResultListener<INChatInfo> listener)
+    {
+      Execute(repository => repository.SearchCachedChats(titleWords, personIds, skipObjectRelated, listener));
     }
 
     public void SearchMessages(DMessageSearchDefinition searchDefinition, IResultListenerNonCollection<Welletec.Pilot.LocalStorage.Messages.MessageSearchResult> listener, Welletec.Pilot.LocalStorage.Messages.MessageSearchKind searchKind)
@@ -387,26 +400,12 @@ namespace Welletec.Pilot.ProjectionsRepository
       Execute(repository => repository.DeleteAnnotationCorrespondenceHistory(annotationId));
     }
 
-    /// <summary>
-    /// Begin, Apply and End are routed one call at a time. They reach the same repository only when
-    /// made from threads that resolve to the same container.
-    /// </summary>
-    public void BeginApplyChangesTransaction()
-    {
-      Execute(repository => repository.BeginApplyChangesTransaction());
-    }
-
-    public Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.User, MergeChangePolicy mergePolicy = MergeChangePolicy.Fail, Guid? extensionId = null)
+    public Guid Apply(IEnumerable<INChange> changes, string reason, ChangesetDataSource source = ChangesetDataSource.Native, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny, Guid? extensionId = null)
     {
       // Guid.Empty stays the result if the delegate never assigns it.
       Guid result = Guid.Empty;
       Execute(repository => result = repository.Apply(changes, reason, source, mergePolicy, extensionId));
       return result;
-    }
-
-    public void EndApplyChangesTransaction()
-    {
-      Execute(repository => repository.EndApplyChangesTransaction());
     }
 
     public void Apply(IEnumerable<INChange> changes)

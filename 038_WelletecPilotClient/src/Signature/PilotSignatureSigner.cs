@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO.Packaging;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using System.Windows.Xps.Packaging;
 using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -93,20 +94,15 @@ namespace Welletec.Pilot.Client.Signature
         }
 
         /// <summary>
-        /// Every definition passed in is marked checked and added to the manager before signing, so
-        /// all of them are signed in one pass.
+        /// Every definition passed in is signed in one pass (XpsSignatureSettings.SignAs); the new
+        /// signatures are read back from the signatures stream.
         /// </summary>
         internal void SignAndSaveToDatabase(IReadOnlyList<SignatureDisplayParams> signatureDefinitions, ISigningListener signingListener, 
             DocumentContext context, X509Certificate2 certificate)
         {
-            var signMgr = new SignatureManager(signingListener, _signSettings, new DigitalSignatureExporter(), context, _dispatcher);
-
-            signatureDefinitions.ForEach(sd =>
-            {
-                sd.IsChecked = true;
-                signMgr.Signatures.Add(sd);
-            });
-            var sigs = signMgr.SignInternal(certificate, signatureDefinitions, false);
+            var signed = _signSettings.SignAs(signatureDefinitions, context, certificate, false).Select(s => s.SignId).ToList();
+            var sigs = new DigitalSignatureExporter().ExportFromXps(context.GetStream(DocumentUsageArea.Signatures))
+                .Where(s => signed.Contains(s.SpotId)).ToList();
 
             // The listener receives the signatures together with the current signatures stream of
             // the document.
@@ -157,7 +153,7 @@ namespace Welletec.Pilot.Client.Signature
                                SignatureRequest = d
                            }
                            where states.PersonOnPosition != null
-                           select new SignatureDisplayParams(states.SignatureRequest.Id, CadesType.CadesX_Long, false)
+                           select new SignatureDisplayParams(states.SignatureRequest.Id, CadesType.CadesXLT1, false)
                            {
                                ObsoleteCertificate = null,
                                RequestedSigner = states.SignatureRequest.RequestedSigner,

@@ -17,7 +17,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
     public interface ISigner
     {
         void Sign(Stream stream, IBarcodeLabelsMerger barcodeLabelsMerger, IContextWrapper context,
-            IXpsDocumentObject currentObject, X509Certificate2 certificate, IModifierBackend backend,
+            IDocumentObject currentObject, X509Certificate2 certificate, IModifierBackend backend,
             INFile currentFile, IContextThreadDispatcher dispatcher, IDocumentSigner documentSigner);
 
         /// <summary>

@@ -29,12 +29,12 @@ namespace Welletec.Pilot.Client.Xps.Signature
             _orgUnitToSign = orgUnitToSign;
         }
 
-        public void Sign(Stream stream, IBarcodeLabelsMerger barcodeLabelsMerger, IContextWrapper context, IXpsDocumentObject currentObject,
+        public void Sign(Stream stream, IBarcodeLabelsMerger barcodeLabelsMerger, IContextWrapper context, IDocumentObject currentObject,
             X509Certificate2 certificate, IModifierBackend backend, INFile currentFile, IContextThreadDispatcher dispatcher, IDocumentSigner documentSigner)
         {
             // Stored before CreateXpsSignaturesHelper runs, because that helper reads the field.
             _dispatcher = dispatcher;
-            var xpsSignatureSigner = new PilotSignatureSigner(CreateXpsSignaturesHelper(currentObject, context, documentSigner), backend, context,  _dispatcher, context.GetSettingsProvider());
+            var xpsSignatureSigner = new PilotSignatureSigner(CreateXpsSignaturesHelper(currentObject, context, documentSigner), backend, context,  _dispatcher, context.GetSettingsProvider(), context.GetFileStorage());
 
             var exporter = new PilotSignatureExporter(context, currentObject, _dispatcher);
             var importer = new GraphicLayerFactory(currentObject, context, _dispatcher);
@@ -47,7 +47,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
             List<INFile> uselessFiles;
             // Layers and barcode labels are injected first; the resulting document is what gets
             // signed, and the context is disposed once signing ends.
-            using (var documentContext = new DocumentContext(injector.InjectToCurrentFile(labelsFactory, stream, sourceGraphicLayerElements, out uselessFiles)))
+            using (var documentContext = new DocumentContext(injector.InjectToCurrentFile(labelsFactory, stream, sourceGraphicLayerElements, out uselessFiles), new Welletec.Pilot.XpsRender.XpsDocumentStrategy()))
             {
                 // Builds the signature, adds the extra positions and the signer's position, and
                 // records leftover files on the modifier.
@@ -61,12 +61,12 @@ namespace Welletec.Pilot.Client.Xps.Signature
         public IEnumerable<PositionSigner> OrgUnitsToAdd => _orgUnitsToAdd;
 
         /// <summary>
-        /// The factory's proxy is wrapped in settings passed to the signer; a null argument is
-        /// given for one factory parameter.
+        /// The factory's proxy is wrapped in settings passed to the signer; null arguments are
+        /// given for the file saver and the unit picker.
         /// </summary>
-        private XpsSignatureSettings CreateXpsSignaturesHelper(IXpsDocumentObject currentObj, IContextWrapper context, IDocumentSigner documentSigner)
+        private XpsSignatureSettings CreateXpsSignaturesHelper(IDocumentObject currentObj, IContextWrapper context, IDocumentSigner documentSigner)
         {
-            PilotSignatureFactory factory = new PilotSignatureFactory(context, currentObj, documentSigner, null, _dispatcher);
+            PilotSignatureFactory factory = new PilotSignatureFactory(context, currentObj, documentSigner, null, null, _dispatcher);
             return new XpsSignatureSettings(factory.GetProxy());
         }
     }

@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
             _spotId = spotId;
         }
 
-        public void Sign(Stream stream, IBarcodeLabelsMerger barcodeLabelsMerger, IContextWrapper context, IXpsDocumentObject currentObject,
+        public void Sign(Stream stream, IBarcodeLabelsMerger barcodeLabelsMerger, IContextWrapper context, IDocumentObject currentObject,
             X509Certificate2 certificate, IModifierBackend backend, INFile currentFile, IContextThreadDispatcher dispatcher, IDocumentSigner documentSigner)
         {
             var exporter = new PilotSignatureExporter(context, currentObject, dispatcher);
