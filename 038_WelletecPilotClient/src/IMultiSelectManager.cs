@@ -27,6 +27,11 @@ namespace Welletec.Pilot.Client
         /// </summary>
         Task SendByEmailAsync(IEnumerable<IDocumentObject> selectedObjects);
 
+        /// <summary>
+        /// Adds the positions' signature requests to each document, then calls onCompleted.
+        /// </summary>
+        Task AddSignatureRequestsAsync(IEnumerable<IDocumentObject> objs, IEnumerable<AutomationScripts.PositionSigner> addedOrgUnits, Action onCompleted);
+
         ZipManager.IZipManager ZipManager { get; }
         IFileSaveProvider FileSaveProvider { get; }
         IXpsFileContentProvider XpsFileContentProvider { get; }

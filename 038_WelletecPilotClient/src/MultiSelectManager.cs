@@ -161,6 +161,18 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
+        /// The older task operations' form: the positions' requests are added to each document in
+        /// turn, each getting a new version, and onCompleted is called once all are added.
+        /// </summary>
+        public async Task AddSignatureRequestsAsync(IEnumerable<IDocumentObject> objs, IEnumerable<PositionSigner> addedOrgUnits, Action onCompleted)
+        {
+            var positionSigners = addedOrgUnits.ToList();
+            foreach (var obj in objs)
+                await AddSignatureRequestsAsync(obj, positionSigners, CreateVersion.Always);
+            onCompleted?.Invoke();
+        }
+
+        /// <summary>
         /// Grants each signer Agreement when they lack it, and Read as well when the unit is a
         /// position. All grants are saved together in one Apply, and only when something changed.
         /// </summary>

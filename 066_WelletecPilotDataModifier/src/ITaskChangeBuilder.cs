@@ -17,6 +17,13 @@ namespace Welletec.Pilot.DataModifier
         ITaskChangeBuilder SetKind(TaskKind kind);
         ITaskChangeBuilder SetAuditors(IEnumerable<int> auditors);
         ITaskChangeBuilder SetTags(IEnumerable<string> tags);
+        /// <summary>
+        /// The older agreement operations' attributes (038 Tasks/): the role the executor signs
+        /// in, and the initiator's own signing with the role chosen for it.
+        /// </summary>
+        ITaskChangeBuilder SetExecutorRole(string role);
+        ITaskChangeBuilder SetIsCheckedSignMeAs(bool isChecked);
+        ITaskChangeBuilder SetSelectedRole(string role);
         ITaskChangeBuilder SetStageOrder(long order);
         ITaskChangeBuilder SetInitiatorAttachments(IEnumerable<Guid> attachments);
         ITaskChangeBuilder RemoveInitiatorAttachments(Guid[] attachments);

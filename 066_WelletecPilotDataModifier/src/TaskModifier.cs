@@ -99,6 +99,13 @@ namespace Welletec.Pilot.DataModifier
 
             public ITaskChangeBuilder SetTags(IEnumerable<string> tags) => SetAttribute("Tags_BCA19031-E5A1-49D3-A55F-47B30A8F7243", tags.ToArray());
 
+            // Read back as PTask.ExecutorRole and by the agreement update (038 Tasks/).
+            public ITaskChangeBuilder SetExecutorRole(string role) => SetAttribute("ExecutorRole B9628414-E52A-483A-98B0-58C11ED1756B", role ?? string.Empty);
+
+            public ITaskChangeBuilder SetIsCheckedSignMeAs(bool isChecked) => SetAttribute("IsCheckedSignMeAs B5DC6759-C0F2-485C-9707-C261FE2977E3", isChecked.ToString());
+
+            public ITaskChangeBuilder SetSelectedRole(string role) => SetAttribute("SelectedRole 8F3A3A68-1C0E-4BA1-9BF2-79F8830ECAC7", role ?? string.Empty);
+
             public ITaskChangeBuilder SetStageOrder(long order) => SetAttribute("Order F06F94A0-2C3B-4C0C-B900-4AE422F2FAC7", order);
 
             public ITaskChangeBuilder SetInitiatorAttachments(IEnumerable<Guid> attachments)

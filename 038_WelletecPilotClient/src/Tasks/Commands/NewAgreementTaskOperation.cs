@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands;
@@ -27,6 +28,7 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.XpsRender;
@@ -119,7 +121,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 () => model.SelectedRole,
                 () => model.IsAdditionalRequests,
                 () => model.TagsManager,
-                ObjectSecurity.Instance)
+                context.GetRepository().GetObjectSecurity())
         {
         }
 
@@ -136,7 +138,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             // after a progress dialog has been shown.
             if (_getIsCheckedSignMeAs() && !IsSigningCertificateAvaliable())
             {
-                _dialogService.ShowError(XpsRender.LocalizationResources.NoSigningCertificateAvaliable, VisualElements.LocalizationResources.SigningExceptionContext, new NoSigningCertificateDialog());
+                _dialogService.ShowError(XpsRender.LocalizationResources.NoSigningCertificateAvaliable, VisualElements.Properties.Resources.SigningExceptionContext, new NoSigningCertificateDialog());
                 _isWorking = false;
                 return false;
             }
@@ -170,9 +172,9 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             // With no attachments there is nothing to request signatures on, so the command stays
             // disabled.
             if (_getAttachmentsManager().Attachments.Count == 0) return false;
-            return AttachDocumentHelper.CanAttachDocuments(
+            return TasksNext.Agreement.AttachDocumentHelper.CanAttachDocuments(
                 _getAttachmentsManager().Attachments.Select(o => o.StorageItem),
-                _context.GetRepository(), _objectSecurity, AccessLevel.Edit | AccessLevel.Agreement).CanAttachDocuments & canAttach;
+                _context.GetRepository(), AccessLevel.Edit | AccessLevel.Agreement).Item1 & canAttach;
         }
 
         /// <summary>
@@ -196,11 +198,10 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             {
                 _progressViewModel = new ProgressViewModel(_getAttachmentsManager().Attachments.Count);
                 var dialogOptions = DialogOptions.FixedSizeDialogOptions;
-                // The progress dialog is shown standalone and without a result, so this method
-                // does not block on it. The completion callback below closes it.
-                dialogOptions.WithResult = false;
+                // The progress dialog is shown standalone, without a result, so this method does
+                // not block on it. The completion callback below closes it.
                 _dialogService.ShowStandaloneDialog(_progressViewModel, dialogOptions);
-                AddSignatureRequestsTask.StartNew(
+                Dialogs.WorkflowEditView.AgreementTask.AddSignatureRequestsTask.StartNew(
                     _getAttachmentsManager().Attachments,
                     ValidateDocument,
                     (document, signatureRequestKind) =>
@@ -315,7 +316,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             else if (!_getIsCheckedSignMeAs())
             {
                 _getMultiSelectManager().AddSignatureRequestsAsync(
-                    new[] { new XpsDocumentObject(document.StorageItem, readOnly: true) },
+                    new[] { new DocumentObject(document.StorageItem, isActual: true) },
                     agreementPositions, () => tcs.SetResult(true));
             }
             else
@@ -352,8 +353,8 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 // The signature is added only to files whose name looks like XPS.
                 Predicate<INFile> predicate = (p) => p.Name.IsXpsAlike();
                 
-                builder.AddSignature(predicate,
-                    new DSignature()
+                builder.AddSignatureRequest(predicate,
+                    new DSignatureRequest()
                     {
                         Id = spotId ?? SignatureUtils.NewSpotId(),
                         DatabaseId = databaseId,
@@ -400,7 +401,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
 
                 };
 
-                var taskDialogViewModel = new AgreementTaskDialogViewModel(document.Title, documentValidationToken, titlesInfo);
+                var taskDialogViewModel = new TasksNext.Agreement.AgreementTaskDialogViewModel(document.Title, documentValidationToken, titlesInfo);
                 // The user's Continue or Skip choice is returned through the token by the dialog.
                 // This method returns without completing the token itself.
                 _dialogService.OnUiThreadAsync(() => { _dialogService.ShowDialog(taskDialogViewModel, DialogOptions.FixedSizeDialogOptions); });
@@ -423,11 +424,10 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 var auditors = _getAuditors().Select(a => a.ExecutorPositionId);
                 // Only stage index 1 starts at once. Tasks in later stages wait until the earlier
                 // stages are done.
-                var state = stage.Index == 1 ? State.Started : State.WaitingExecution;
-                // NewTask is given Regular/Started as placeholders. The chained SetState and
-                // SetKind then overwrite them with the computed state and Agreement.
-                modifier.NewTask(newState.Id, workflowId, executor.ExecutorPositionId, default(DateTime), true, State.Started, TaskKind.Regular, 
-                        default(int[]), default(string), default(bool))
+                var state = stage.Index == 1 ? State.InProgress : State.Assigned;
+                // NewTask is given InProgress as a placeholder. The chained SetState and
+                // SetKind then set the computed state and Agreement.
+                modifier.NewTask(newState.Id, workflowId, executor.ExecutorPositionId, default(DateTime), true, State.InProgress)
                         .SetDeadline(deadline, executor.IsRelativeDeadline)
                         .SetValidationPhase(true)
                         .SetState(state).SetKind(TaskKind.Agreement)

@@ -6,7 +6,7 @@ namespace Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask
     /// Lets a validation step report its outcome for the current item, either as a result or as an
     /// action.
     /// </summary>
-    public interface IValidationCompleteToken
+    public interface IValidationCompleteToken : VirtualFileSystem.GroupOperations.IValidationCompleteToken
     {
         bool IsLastItem { get; }
         void RaiseValidationCompleted(TaskValidationResult result);

@@ -177,6 +177,20 @@ namespace Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask
             RaiseValidationCompleted(new TaskValidationResult(action, false));
         }
 
+        /// <summary>
+        /// The file operations' form (079), which the task dialogs answer through: its first four
+        /// actions are these, the parameter is handed on.
+        /// </summary>
+        void VirtualFileSystem.GroupOperations.IValidationCompleteToken.RaiseValidationCompleted(VirtualFileSystem.GroupOperations.TaskValidationResult result)
+        {
+            RaiseValidationCompleted(new TaskValidationResult((TaskValidationAction)result.Action, result.DoItForAll) { ActionParameter = result.ActionParameter });
+        }
+
+        void VirtualFileSystem.GroupOperations.IValidationCompleteToken.RaiseValidationCompleted(VirtualFileSystem.GroupOperations.TaskValidationAction action)
+        {
+            RaiseValidationCompleted((TaskValidationAction)action);
+        }
+
         public void SetIsLastItem(bool value)
         {
             _isLastItem = value;

@@ -14,11 +14,13 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
@@ -179,7 +181,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 
             // This query is deferred, so it runs again for every Contains call on the next line.
             // It reflects the workflow's relations in the repository before this save is applied.
-            var relationsIds = _repository.GetObject(workflowId).Relations.Where(r => r.Type == RelationType.Attachment).Select(r => r.TargetId);
+            var relationsIds = _repository.GetObject(workflowId).Relations.Where(r => r.Type == RelationType.TaskAttachments).Select(r => r.TargetId);
             // Attachments that are not yet related to the workflow are the ones added in this
             // edit.
             var clearAttachments = attachments.Where(x => !relationsIds.Contains(x.StorageItem.Id));
@@ -223,8 +225,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                 {
                     hasValidXpsFile = true;
                     var source = attachment.StorageItem.Source;
-                    var documentAccessLevel = ObjectSecurity.Instance.GetAccessByPerson(source, currentUser);
-                    if (!documentAccessLevel.HasFlag(AccessLevel.EditProperties))
+                    var documentAccessLevel = attachment.StorageItem.CalcAccess(_repository, currentUser);
+                    if (!documentAccessLevel.HasFlag(AccessLevel.EditAttributes))
                         return false;
                 }
             }
@@ -251,14 +253,13 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             _progressViewModel = new ProgressViewModel(attachments.Count);
             
             var options = DialogOptions.FixedSizeDialogOptions;
-            options.WithResult = false;
             _dialogService.ShowStandaloneDialog(_progressViewModel, options);
             
             // This must run before the documents are processed, because AddSignatureRequest reads
             // the sign-as flag, role and certificate it sets.
             PrepareCertificate();
             
-            AddSignatureRequestsTask.StartNew(attachments, ValidateDocument,
+            AgreementTask.AddSignatureRequestsTask.StartNew(attachments, ValidateDocument,
                 (document, parameter) => AddSignatureRequest(document, agreementPositions, positionId),
                 isCanceled =>
                 {
@@ -297,7 +298,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             var allAttachments = _getAttachmentsManager().Attachments.Select(a => a.StorageItem).ToList();
             var changedAttachments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated && a.IsActualizeNeeded).ToList();
 
-            var relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.Attachment).Select(r => r.TargetId);
+            var relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.TaskAttachments).Select(r => r.TargetId);
             var existAttachments = allAttachments.Where(x => relationsIds.Contains(x.Id)).ToList();
 
             // Only stages that already exist as children of the workflow are processed. Stage view
@@ -316,7 +317,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                     }
 
                     var stage = _repository.GetObject(stageVm.Id);
-                    var tasks = _repository.GetObjects(stage.Children.Select(x => x.ObjectId), OperationPriority.Normal).Select(x => x.ToTask()).ToList();
+                    var tasks = _repository.GetObjects(stage.Children.Select(x => x.ObjectId), null, OperationPriority.Normal).Select(x => x.ToTask()).ToList();
                     int[] auditors = _getAuditors().Select(a => a.ExecutorPositionId).ToArray();
 
                     foreach (ExecutorItem item in stageVm.ExecutorItems)
@@ -351,13 +352,13 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                         }
                         else
                         {
-                            // A new task starts Ready in the first stage, or when no task in the
-                            // stage is still New. Otherwise it waits as New. For example, a stage
-                            // 2 where one task is New gets a New task.
-                            var state = State.New;
-                            if (stageVm.Index == 1 || tasks.FirstOrDefault(t => t.State == State.New) == null)
+                            // A new task starts InProgress in the first stage, or when no task in
+                            // the stage is still Assigned. Otherwise it waits as Assigned. For
+                            // example, a stage 2 where one task is Assigned gets an Assigned task.
+                            var state = State.Assigned;
+                            if (stageVm.Index == 1 || tasks.FirstOrDefault(t => t.State == State.Assigned) == null)
                             {
-                                state = State.Ready;
+                                state = State.InProgress;
                             }
 
                             modifier.NewTask(
@@ -366,7 +367,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                                     executor.ExecutorPositionId,
                                     DateTime.MinValue,
                                     true,
-                                    State.Ready)
+                                    State.InProgress)
                                 .SetDeadline(executor.Deadline, executor.IsRelativeDeadline)
                                 .SetValidationPhase(true)
                                 .SetState(state)
@@ -400,10 +401,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                 return;
 
             var hasChanges = false;
-            // This uses a separate modifier with OverwriteNewest, which is applied immediately. It
+            // This uses a separate modifier with Allow, which is applied immediately. It
             // is not part of the caller's modifier, so it is saved independently of the task
             // edits.
-            var modifier = _repository.NewModifier(MergeChangePolicy.OverwriteNewest);
+            var modifier = _repository.NewModifier(MergeChangePolicy.Allow);
 
             // Read-only executors are skipped, so they get no new slot.
             foreach (ExecutorRoleItem executor in executors.Where(e => !e.IsReadonly))
@@ -411,8 +412,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                 foreach (var attachment in attachments)
                 {
                     hasChanges = true;
-                    modifier.EditObject(attachment.Id).AddSignature(f => FileExtensionHelper.IsXpsAlike(f.Name),
-                        new DSignature
+                    modifier.EditObject(attachment.Id).AddSignatureRequest(f => FileExtensionHelper.IsXpsAlike(f.Name),
+                        new DSignatureRequest
                         {
                             Id = SignatureUtils.NewSpotId(),
                             DatabaseId = _context.GetRepository().GetDatabaseId(),
@@ -463,7 +464,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             else
             {
                 // The returned task completes only when the multi-select manager calls back.
-                _getMultiSelectManager().AddSignatureRequestsAsync(new[] { new XpsDocumentObject(document.StorageItem, true) }, agreementPositions, () => { tcs.SetResult(true); });
+                _getMultiSelectManager().AddSignatureRequestsAsync(new[] { new DocumentObject(document.StorageItem, true) }, agreementPositions, () => { tcs.SetResult(true); });
             }
 
             // The progress bar advances once per document, after its request has been issued.
@@ -479,7 +480,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             if (firstStage != null)
             {
                 var root = _repository.GetObject(firstStage.Id);
-                var approve = _repository.GetObjects(root.Children.Select(x => x.ObjectId), OperationPriority.Normal).FirstOrDefault();
+                var approve = _repository.GetObjects(root.Children.Select(x => x.ObjectId), null, OperationPriority.Normal).FirstOrDefault();
                 if (approve != null)
                 {
                     var task = approve.ToTask();
@@ -527,7 +528,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 
             // For signed documents, the dialog receives the token and completes it with the user's
             // choice. The call returns before the user answers.
-            var taskDialogViewModel = new AgreementTaskDialogViewModel(document.Title, documentValidationToken, titles);
+            var taskDialogViewModel = new TasksNext.Agreement.AgreementTaskDialogViewModel(document.Title, documentValidationToken, titles);
             _dialogService.OnUiThreadAsync(() => _dialogService.ShowDialog(taskDialogViewModel, DialogOptions.FixedSizeDialogOptions));
         }
     }
