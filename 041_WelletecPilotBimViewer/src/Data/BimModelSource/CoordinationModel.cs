@@ -17,7 +17,8 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 {
     /// <summary>
     /// The coordination model open in a viewer tab, with its loaded model parts by id. Nodes are
-    /// read in the actual version (DateTime.MaxValue) and, while comparing, in the compared one.
+    /// read in the shown version (the actual one, DateTime.MaxValue, until the versions panel shows
+    /// another) and, while comparing, in the compared one.
     /// </summary>
     public class CoordinationModel : ICoordinationModel, IDisposable
     {
@@ -31,7 +32,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         private readonly IBimCacheInitializationService _bimCacheInitializationService;
         private readonly IRebuildOperationsListener _operationsListener;
         private readonly Dictionary<Guid, IModelPart> _modelParts = new Dictionary<Guid, IModelPart>();
-        private readonly DateTime _version = DateTime.MaxValue;
+        private DateTime _version = DateTime.MaxValue;
         private DateTime? _comparedVersion;
 
         public CoordinationModel(IBimDataSourceFactory factory, IObjectsRepository repository, ICoordinationModelUpdater coordinationModelUpdater,
@@ -93,6 +94,23 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
                 modelPart.Initialize();
                 using (var token = new CancellationTokenTaskSource(new CancellationTokenSource()))
                     await modelPart.LoadVersion(DateTime.MinValue, _version, token, new Dictionary<IfcNodeId, (ColorS, bool)>());
+                // The part's versions go to the versions panel (UnloadModelPart takes them out again).
+                _updateDataService.InvalidateVersions(modelPart.Snapshots.SelectMany(x => x.Versions).ToList(), false);
+            }
+            _updateDataService.VersionsLoaded();
+        }
+
+        /// <summary>
+        /// Shows the given model parts (all when none is given) in the version chosen in the versions
+        /// panel; with no versionFrom the parts load the version whole.
+        /// </summary>
+        public async Task ShowVersionAsync(DateTime? versionFrom, DateTime versionTo, IReadOnlyCollection<Guid> modelPartIds)
+        {
+            _version = versionTo;
+            foreach (var modelPart in _modelParts.Values.Where(x => modelPartIds == null || modelPartIds.Contains(x.Id)).ToList())
+            {
+                using (var token = new CancellationTokenTaskSource(new CancellationTokenSource()))
+                    await modelPart.LoadVersion(versionFrom ?? DateTime.MinValue, versionTo, token, new Dictionary<IfcNodeId, (ColorS, bool)>());
             }
         }
 
@@ -111,6 +129,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             foreach (var modelPartId in _modelParts.Keys.ToList())
                 UnloadModelPart(modelPartId);
             _comparedVersion = null;
+            _version = DateTime.MaxValue;
             CoordinationModelId = null;
         }
 

@@ -31,7 +31,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         /// </summary>
         private void InitializeCommands()
         {
-            // The tab holds no versions panel, so the state only toggles.
+            // Its checked state shows the versions panel (MainTabView binds it).
             ToggleVersionsVisibilityCommand = new ToggleDelegateCommand(c => { });
             ZoomToFitSelectedCommand = new DelegateCommand(() => RenderViewerViewModel.ZoomToFit(SelectedNodes.Select(n => n.NodeId).ToArray()), () => !IsNoObjectSelected());
             ZoomToFitCommand = new DelegateCommand(() => RenderViewerViewModel.ZoomToFit(ObjectsTree.GetObjectIdsWithVisibleState().ToArray()));
@@ -44,6 +44,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 () => SelectedNodes.Any(n => ObjectsTree.GetObjectIdsWithHiddenState().Contains(n.NodeId)));
             CopyLinkCommand = new DelegateCommand(() => UriHelper.CopyNodeIdUri(SelectedNodes.FirstOrDefault()?.NodeId, null, _pilotServices.ClientInfo.ConnectionString));
             RebuildModelPartsCommand = new DelegateCommand(RebuildModelParts);
+            ShowIssueItemCommand = new DelegateCommand<Guid?>(ShowIssueItem);
         }
 
         public IObjectsRepository Repository => _pilotServices.Repository;
@@ -82,14 +83,20 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         public IPilotServiceProvider ServiceProvider => _pilotServices.ServiceProvider;
 
-        public bool IsInCollisionDetectorMode => false;
+        private IReadOnlyList<IssueItem> JournalIssues => _collisionsTab?.MainViewModel.JournalDetails?.Issues ?? Array.Empty<IssueItem>();
 
         /// <summary>
-        /// The tab holds no clash list, so no issue refers to the selected node (the show command is not offered).
+        /// True while a clash journal is open in the clash journals tab.
         /// </summary>
-        public List<IssueItem> IssuesForSelectedNode => new List<IssueItem>();
+        public bool IsInCollisionDetectorMode => _collisionsTab?.MainViewModel.IsInDetails == true;
 
-        public ICommand ShowIssueItemCommand => null;
+        /// <summary>
+        /// The open journal's issues of the one selected node.
+        /// </summary>
+        public List<IssueItem> IssuesForSelectedNode => SelectedNodes.Count != 1 ? new List<IssueItem>()
+            : JournalIssues.Where(i => i.FirstIfcNode == SelectedNodes[0].NodeId || i.SecondIfcNode == SelectedNodes[0].NodeId).ToList();
+
+        public ICommand ShowIssueItemCommand { get; private set; }
 
         /// <summary>
         /// Leaves new-remark mode: the checked remark type command is unchecked.
@@ -138,6 +145,18 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         }
 
         public IDataObject GetModelPart(Guid modelPartId) => Repository.GetCachedObject(modelPartId);
+
+        /// <summary>
+        /// The issue's two elements are selected and zoomed to.
+        /// </summary>
+        private void ShowIssueItem(Guid? issueId)
+        {
+            var issue = JournalIssues.FirstOrDefault(i => i.Id == issueId);
+            if (issue == null)
+                return;
+            CollisionsJournalsService.HighlightCollisions(JournalIssues, new[] { issue });
+            CollisionsJournalsService.ZoomToFitCollision(new[] { issue.FirstIfcNode, issue.SecondIfcNode });
+        }
 
         /// <summary>
         /// The source file of the selected model part is shown in the client.

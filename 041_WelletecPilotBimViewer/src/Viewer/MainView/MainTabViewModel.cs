@@ -32,6 +32,7 @@ using Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchSetsTab;
 using Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions;
 using Welletec.Pilot.BimViewer.Viewer.Viewpoints;
 using Welletec.Pilot.BimViewer.ViewModel;
+using Welletec.Pilot.BimViewer.ViewModel.BimObjectVersions;
 using Welletec.Pilot.SDK;
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
 
@@ -43,7 +44,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
     /// the viewer the add-ons are handed for its model.
     /// </summary>
     public partial class MainTabViewModel : PropertyChangedBase, ITab, IMainViewModel, IModelViewer, IRebuildOperationsListener, IDisposable,
-        IRelationsUpdater, ITabViewModel, ISearchResultListener
+        IRelationsUpdater, ITabViewModel, ISearchResultListener, IVersionLoader
     {
         private readonly IPilotServices _pilotServices;
         private readonly IModelListener _modelListener;
@@ -77,6 +78,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             // The tab is the main command source; the objects browser makes the objects tree and the object info panel.
             InitializeCommands();
             RenderViewerViewModel.MainCommandSource = this;
+            // The versions panel: the loaded model parts' versions; a chosen one is shown through this tab.
+            Versions = new ObjectsVersionsViewModel(this, pilotServices.TabServiceProvider, this, DialogService, _updateDataService,
+                pilotServices.Repository, pilotServices.ClientInfo);
             ObjectsBrowser = new ObjectsBrowserViewModel(RenderViewerViewModel, _coordinationModel, this, DialogService, _updateDataService,
                 pilotServices.Modifier, pilotServices.Repository, this, new NodeStateService(), imageStorage);
             ObjectsTree = ObjectsBrowser.ObjectsTreeViewModel;
@@ -167,7 +171,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         public IObjectsTree ObjectsTree { get; }
 
-        public IVersionController VersionController { get; }
+        /// <summary>
+        /// The versions panel, shown while ToggleVersionsVisibilityCommand is checked.
+        /// </summary>
+        public ObjectsVersionsViewModel Versions { get; }
+
+        public IVersionController VersionController => Versions;
 
         public bool IsProjectLoadingInProgress => _isProjectLoadingInProgress;
 
@@ -212,13 +221,18 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _modelSearchService = await new ModelSearchManager(_pilotServices.Repository, _pilotServices.FileProvider,
                 CollisionsJournalsService, SearchSetReferencesSolver).GetModelSearchServiceAsync(coordinationModel.Id);
             _updateDataService.SearchServiceUpdated((IModelSearchServiceEx)_modelSearchService);
-            var modelParts = _coordinationModel.ModelParts.ToDictionary(x => x.Id, x => x.ModelPartName);
-            _updateDataService.ModelPartStateUpdated(new ModelPartsState { IsLatestVersion = true, ModelParts = modelParts, LoadedModelParts = modelParts.Keys.ToList() });
+            UpdateModelPartsState(true);
             await _stylesManagerTab.ActiveStylesViewModel.InitializeStylesAsync(coordinationModel, _modelSearchService);
             await _stylesManagerTab.ActiveStylesViewModel.SubscribeChanges(coordinationModel, CancellationToken.None);
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _searchSetsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _collisionsTab.InitAsync(coordinationModel, CancellationToken.None);
+        }
+
+        private void UpdateModelPartsState(bool isLatestVersion)
+        {
+            var modelParts = _coordinationModel.ModelParts.ToDictionary(x => x.Id, x => x.ModelPartName);
+            _updateDataService.ModelPartStateUpdated(new ModelPartsState { IsLatestVersion = isLatestVersion, ModelParts = modelParts, LoadedModelParts = modelParts.Keys.ToList() });
         }
 
         public Task OpenProjectAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)
@@ -405,6 +419,37 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
 
         #endregion
 
+        #region IVersionLoader (the versions panel)
+
+        /// <summary>
+        /// The model parts of the context (all when none is given) are shown in the chosen version; the
+        /// search panel is told whether it is the actual one.
+        /// </summary>
+        public async void ShowVersion(DateTime? revisionFrom, DateTime revisionTo, List<Guid> modelPartContext = null)
+        {
+            await _coordinationModel.ShowVersionAsync(revisionFrom, revisionTo, modelPartContext);
+            UpdateModelPartsState(Versions.IsVersionActual(revisionTo));
+        }
+
+        public void ShowVersionPanel()
+        {
+            ToggleVersionsVisibilityCommand.IsChecked = true;
+        }
+
+        public void HideVersionPanel()
+        {
+            ToggleVersionsVisibilityCommand.IsChecked = false;
+        }
+
+        /// <summary>
+        /// The panel lists the versions; the tab keeps none of its own.
+        /// </summary>
+        public void OnVersionAdded(DateTime version)
+        {
+        }
+
+        #endregion
+
         #region IRebuildOperationsListener
 
         public void OnRebuildOperationStarted(Guid modelPartId)
@@ -466,6 +511,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _updateDataService.Dispose();
             (_modelSearchService as IDisposable)?.Dispose();
             CoordinationModelInfo.Dispose();
+            Versions.Dispose();
             ObjectsBrowser.Dispose();
             RealViewBrowser.Dispose();
             SearchItemsService.Dispose();

@@ -32,6 +32,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails
         public JournalItem Journal { get; }
 
         /// <summary>
+        /// The journal's issues, as the last read found them.
+        /// </summary>
+        public IReadOnlyList<IssueItem> Issues => _issues;
+
+        /// <summary>
         /// A run's new results reach the journal's files, so the issues are read again.
         /// </summary>
         public void OnJournalUpdated(IDataObject journal)
@@ -48,7 +53,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails
                 DiscardHighlightCollisions();
 
             var results = await _collisionsJournalsService.GetCollisionResults(Journal.Source, new JournalRequest());
-            _issues = results.Select(c => new IssueItem(null, c.Id, c.FirstElementId, c.SecondElementId) { Date = c.DateUtc }).ToList();
+            // Filled from the collision as IssueItem.Update does, but for its state: no host gives the issues' states.
+            _issues = results.Select(c => new IssueItem(null, c.Id, c.FirstElementId, c.SecondElementId)
+            {
+                Date = c.DateUtc, Counter = c.Counter, Volume = c.Volume, FirstNodeType = c.FirstType, SecondNodeType = c.SecondType,
+                FirstModelPartRef = c.FirstModelPartReference, SecondModelPartRef = c.SecondModelPartReference,
+                Mesh = new CollisionMesh(c.Mesh, c.Transformation)
+            }).ToList();
+            NotifyOfPropertyChange(nameof(Issues));
         }
 
         public void DiscardHighlightCollisions()
