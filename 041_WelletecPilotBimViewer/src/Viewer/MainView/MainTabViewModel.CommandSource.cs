@@ -42,7 +42,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 () => SelectedNodes.Any(n => !ObjectsTree.GetObjectIdsWithHiddenState().Contains(n.NodeId)));
             ShowSelectedNodesCommand = new DelegateCommand(() => ObjectsTree.ChangeNodesVisibility(SelectedNodes.Select(n => n.NodeId).ToList(), true),
                 () => SelectedNodes.Any(n => ObjectsTree.GetObjectIdsWithHiddenState().Contains(n.NodeId)));
-            CopyLinkCommand = new DelegateCommand(() => UriHelper.CopyNodeIdUri(SelectedNodes.FirstOrDefault()?.NodeId, null, _pilotServices.ClientInfo.ConnectionString));
+            CopyLinkCommand = new DelegateCommand(() => UriHelper.CopyNodeIdUri(SelectedNodes.FirstOrDefault()?.NodeId, VersionController.SelectedRevision, _pilotServices.ClientInfo.ConnectionString));
             RebuildModelPartsCommand = new DelegateCommand(RebuildModelParts);
             ShowIssueItemCommand = new DelegateCommand<Guid?>(ShowIssueItem);
         }

@@ -347,8 +347,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             CoordinationModelInfo.CoordinationModelChatsViewModel.IsSelected = true;
         }
 
+        /// <summary>
+        /// A link's model part version (MaxValue: the actual one) is chosen in the versions panel, which shows it.
+        /// </summary>
         public void SetSelectionAndNavigate(DateTime version, IfcNodeId? nodeId, bool isolate)
         {
+            if (version != DateTime.MaxValue)
+                Versions.LoadVersion(version);
             if (!nodeId.HasValue)
                 return;
             ObjectsTree.SetSelectedObjectsAndIsolate(new[] { nodeId.Value }, isolate);
