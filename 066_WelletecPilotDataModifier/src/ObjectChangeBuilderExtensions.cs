@@ -10,6 +10,14 @@ namespace Welletec.Pilot.DataModifier
 {
     public static class ObjectChangeBuilderExtensions
     {
+        /// <summary>
+        /// The older callers' form (038 Tasks/): grants the level to the org unit, with no expiry.
+        /// </summary>
+        public static IObjectChangeBuilder ImproveAccessRights(this IObjectChangeBuilder changeBuilder, int orgUnitId, AccessLevel accessLevel)
+        {
+            return changeBuilder.AddAccessRecord(orgUnitId, accessLevel, DateTime.MaxValue);
+        }
+
         public static void AddAccessRecord(this DObject obj, int orgUnitId, AccessLevel accessLevel, DateTime validThough,
             int recordOwnerPosition,
             AccessInheritance inheritance = AccessInheritance.None, AccessType type = AccessType.Allow,

@@ -8,6 +8,16 @@ namespace Welletec.Pilot.DataModifier
 {
     public static class ObjectSecurityExtensions
     {
+        /// <summary>
+        /// The older callers' form (038 Tasks/): the access of an org unit, taken as itself, to the
+        /// object, waited for.
+        /// </summary>
+        public static AccessLevel GetAccessByPosition(this IObjectSecurity objectSecurity, INObject obj, int position,
+            IReadOnlyDictionary<int, INOrganisationUnit> organisationUnits)
+        {
+            return objectSecurity.CalcAccessAsync(obj, AccessSubject.ByPosition(position, organisationUnits)).GetAwaiter().GetResult();
+        }
+
         public static async Task<AccessLevel> CalcAccessPersonAwareAsync(this IObjectSecurity objectSecurity, INObject obj,
             INOrganisationUnit orgUnit,
             IReadOnlyDictionary<int, INOrganisationUnit> organisationUnits,

@@ -43,6 +43,14 @@ namespace Welletec.Pilot.DataModifier
             return builder.SetDeadline(deadline, false).SetValidationPhase(withValidationPhase).SetState(state);
         }
 
+        /// <summary>
+        /// The older commands' form (038 Tasks/Commands): deadline and state follow in the chain.
+        /// </summary>
+        public ITaskChangeBuilder NewTask(Guid stageId, Guid workflowId, int executorPosition, bool validationPhase)
+        {
+            return NewTask(stageId, workflowId, executorPosition, DateTime.MaxValue, validationPhase, State.None);
+        }
+
         public ITaskChangeBuilder EditWorkFlow(Guid workflowId) => Edit(workflowId);
 
         public ITaskChangeBuilder EditStage(Guid stageId) => Edit(stageId);

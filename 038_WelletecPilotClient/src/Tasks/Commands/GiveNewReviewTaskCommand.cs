@@ -1,7 +1,7 @@
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using System;
@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
         /// <summary>
         /// Takes its state from the edit view model instead of from separate delegates.
         /// </summary>
-        public GiveNewReviewTaskCommand(WorkflowEditViewModelBase model, IContextWrapper context, IContextThreadDispatcher dispatcher)
+        public GiveNewReviewTaskCommand(WorkflowViewModelBase model, IContextWrapper context, IContextThreadDispatcher dispatcher)
             : base(model, context, dispatcher)
         {
         }

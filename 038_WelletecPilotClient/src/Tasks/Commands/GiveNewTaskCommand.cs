@@ -6,15 +6,15 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {
@@ -85,7 +85,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             LoadWorkflowCurrentFolder();
         }
 
-        public GiveNewTaskCommand(WorkflowEditViewModelBase model, IContextWrapper context, IContextThreadDispatcher dispatcher)
+        public GiveNewTaskCommand(WorkflowViewModelBase model, IContextWrapper context, IContextThreadDispatcher dispatcher)
             : this(context,
                 dispatcher,
                 () => model.IsReadonly,
@@ -112,16 +112,16 @@ namespace Welletec.Pilot.Client.Tasks.Commands
 
             List<string> tags = _getTagsManager.Invoke().SortedTags.Select(t => t.Value).ToList();
 
-            NObject rootWorkFlow = modifier.NewWorkflow(_wfFolderId ?? Guid.Empty, _getTitle.Invoke(), _getDescription.Invoke(), attachmentsIds);
+            INObject rootWorkFlow = modifier.NewWorkflow(_wfFolderId ?? Guid.Empty, _getTitle.Invoke(), _getDescription.Invoke(), attachmentsIds);
             foreach (StageViewModel stage in _stages.Invoke())
             {
                 // Only tasks of stage index 1 start as Ready. Tasks of later stages stay in
                 // Editing.
-                State workFlowState = State.Editing;
+                State workFlowState = State.Assigned;
                 if (stage.Index == 1)
-                    workFlowState = State.Ready;
+                    workFlowState = State.InProgress;
 
-                NObject workFlowStage = modifier.NewStage(stage.Id, rootWorkFlow.Id, stage.Index);
+                INObject workFlowStage = modifier.NewStage(stage.Id, rootWorkFlow.Id, stage.Index);
                 // The auditor list is the same for every stage. It is read again for each stage
                 // and set on every task.
                 int[] auditors = _getAuditors.Invoke().Select(a => a.ExecutorPositionId).ToArray();
@@ -161,19 +161,19 @@ namespace Welletec.Pilot.Client.Tasks.Commands
         /// </summary>
         public static void ImproveAccessRights(IProjectionsRepository repository, IEnumerable<IObject> attachments, int position)
         {
-            ObjectSecurity security = ObjectSecurity.Instance;
+            IObjectSecurity security = repository.GetObjectSecurity();
             // Organisation units are loaded once per call and then reused for every attachment in
             // the loop.
-            Dictionary<int, DOrganisationUnit> organisationUnits = repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value.DOrganisationUnit());
+            Dictionary<int, INOrganisationUnit> organisationUnits = repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value);
             foreach (IObject obj in attachments)
             {
-                AccessLevel level = security.GetAccessByPosition(obj.Source.DObject(), position, organisationUnits);
+                AccessLevel level = security.GetAccessByPosition(obj.Source, position, organisationUnits);
                 // Positions that already have Add, for example through a broader right, are left
                 // unchanged, so repeated calls do nothing extra.
-                if (!level.HasFlag(AccessLevel.Add))
+                if (!level.HasFlag(AccessLevel.View))
                 {
                     IModifier modifier = repository.NewModifier();
-                    modifier.EditObject(obj.Source).ImproveAccessRights(position, AccessLevel.Add);
+                    modifier.EditObject(obj.Source).ImproveAccessRights(position, AccessLevel.View);
                     modifier.Apply();
                 }
             }
@@ -198,14 +198,14 @@ namespace Welletec.Pilot.Client.Tasks.Commands
         /// </summary>
         protected virtual TaskKind GetTaskKind()
         {
-            return TaskKind.Normal;
+            return TaskKind.Regular;
         }
 
-        private void ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
+        private void ConnectionStateChanged(object sender, global::Welletec.Pilot.Common.Connection.ConnectionStateEventArgs e)
         {
             // Any state other than None reloads the folder. Until the reload finishes, the id goes
             // back to null.
-            if (e.State != ConnectionState.None)
+            if (e.State != default(ConnectionState))
                 LoadWorkflowCurrentFolder();
         }
 

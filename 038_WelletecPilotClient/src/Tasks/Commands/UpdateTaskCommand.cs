@@ -6,11 +6,12 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.WorkFlow;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 
@@ -85,7 +86,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             _validator = new TaskChangeValidator(_repository);
         }
 
-        public UpdateTaskCommand(WorkflowEditViewModelBase model, IProjectionsRepository repository, IObject source)
+        public UpdateTaskCommand(WorkflowViewModelBase model, IProjectionsRepository repository, IObject source)
             : this(repository,
                 source,
                 () => model.IsReadonly,
@@ -227,7 +228,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
         /// </summary>
         private void CreateNewStage(Guid newStageId, TaskModifier modifier, IEnumerable<ExecutorItem> executorItems, long index)
         {
-            NObject stage = modifier.NewStage(newStageId, _workFlow.Source.Id, index);
+            INObject stage = modifier.NewStage(newStageId, _workFlow.Source.Id, index);
             modifier.Apply();
 
             foreach (ExecutorItem executor in executorItems)
@@ -235,7 +236,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 modifier.NewTask(stage.Id, _workFlow.Source.Id, executor.ExecutorPositionId, validationPhase: true)
                     .SetDeadline(executor.Deadline, executor.IsRelativeDeadline)
                     .SetValidationPhase(true)
-                    .SetState(State.Editing);
+                    .SetState(State.Assigned);
             }
 
             modifier.Apply();

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings;
+using SettingsFeatures = Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
@@ -16,9 +16,9 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.SignatureRequests
         /// </summary>
         public static IEnumerable<Role> GetRoleList(ISettingsProvider settingsProvider)
         {
-            var strRoles = settingsProvider.GetSettingValue(SettingsFeatures.DefaultSettingsFeatures.AgreementRolesFeatureKey);
+            var strRoles = settingsProvider.GetSettingValue(SettingsFeatures.DefaultSettingsFeatures.AgreementRolesFeatureKey).Join(";");
             var lstRoles = new List<Role>();
-            lstRoles.Add(new Role(Welletec.Pilot.VisualElements.LocalizationResources.SelectionNone, null));
+            lstRoles.Add(new Role(Welletec.Pilot.VisualElements.Properties.Resources.SelectionNone, null));
 
             if (!string.IsNullOrEmpty(strRoles))
             {
@@ -29,6 +29,15 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.SignatureRequests
                     .Select(x => new Role(x.Trim(), x.Trim())));
             }
             return lstRoles;
+        }
+
+        /// <summary>
+        /// The text a signature request stores as its role (see OnPilotSigningListener.HasSign):
+        /// the role's name.
+        /// </summary>
+        public static string ToString(Roles role)
+        {
+            return role.ToString();
         }
     }
 }

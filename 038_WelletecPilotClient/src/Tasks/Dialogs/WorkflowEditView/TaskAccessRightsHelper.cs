@@ -5,6 +5,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.Core.Notifications;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 {
@@ -24,7 +25,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             int position,
             AccessLevel accessLevel)
         {
-            var security = ObjectSecurity.Instance;
+            var security = repository.GetObjectSecurity();
             var organizationUnits =
                 repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value);
 
@@ -49,7 +50,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             var organizationUnits = repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value);
             // For an org unit that is not a position, rights go to every boss returned by
             // TaskHelper.GetBosses, recursively. Unknown ids and positions are granted directly.
-            if (organizationUnits.TryGetValue(position, out var nOrganisationUnit) && !nOrganisationUnit.IsPosition)
+            if (organizationUnits.TryGetValue(position, out var nOrganisationUnit) && nOrganisationUnit.Kind != OrgUnitKind.Position)
             {
                 foreach (var subPosition in TaskHelper.GetBosses(nOrganisationUnit, organizationUnits))
                 {

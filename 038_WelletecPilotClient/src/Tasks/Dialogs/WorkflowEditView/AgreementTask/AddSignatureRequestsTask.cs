@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.Client.Automation;
 using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask
 {
