@@ -119,6 +119,7 @@ namespace Welletec.Pilot.DataClasses
         Notified = 10,
         Readed = 11,
         TaskNone = 12,
+        Removed = 13,
     }
 
     public static class SystemRelationNames

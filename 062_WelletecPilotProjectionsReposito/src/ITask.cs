@@ -15,6 +15,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         bool IsVersion { get; }
 
         State State { get; }
+        TaskKind Kind { get; }
         IEnumerable<INOrganisationUnit> Auditors { get; }
         String ExecutorRole { get; }
         /// <summary>

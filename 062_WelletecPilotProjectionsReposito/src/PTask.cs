@@ -25,6 +25,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         public string Description => Source.GetTaskDescription();
         public bool IsVersion => Source.IsTaskVersion();
         public State State => Source.GetTaskState();
+        public TaskKind Kind => Attributes.TryGetValue("TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", out var kind) && kind?.IntValue != null ? (TaskKind)kind.IntValue.Value : TaskKind.Task;
         public IEnumerable<INOrganisationUnit> Auditors => Source.GetAuditorPositions().Select(_repository.GetOrganisationUnit).Where(x => x != null).ToList();
         public string ExecutorRole => Attributes.TryGetValue("ExecutorRole B9628414-E52A-483A-98B0-58C11ED1756B", out var role) ? role?.StrValue : null;
         public DateTime? DateOfStart => Attributes.TryGetValue("DateOfStart_697B8750-588C-4D70-8BCB-0F0D2BFDDEF0", out var start) ? start?.DateValue : null;
@@ -50,6 +51,11 @@ namespace Welletec.Pilot.ProjectionsRepository
         public static int GetExecutorPosition(this ITask task)
         {
             return task.Source.GetExecutorPosition();
+        }
+
+        public static bool HasValidationPhase(this ITask task)
+        {
+            return task.Attributes.TryGetValue("TaskWithValidationPhase 7A626A12-E416-4F1C-BC8B-70F178DFD264", out var phase) && bool.Parse(phase.Value.ToString());
         }
 
         public static bool IsTaskInitiator(this ITask task, INPerson user)

@@ -14,6 +14,7 @@ namespace Welletec.Pilot.DataModifier
         ITaskChangeBuilder SetDeadline(DateTime? deadline, bool isRelative);
         ITaskChangeBuilder SetValidationPhase(bool withValidation);
         ITaskChangeBuilder SetState(State state);
+        ITaskChangeBuilder SetDateOfCompletion(DateTime? dateOfCompletion);
         ITaskChangeBuilder SetKind(TaskKind kind);
         ITaskChangeBuilder SetAuditors(IEnumerable<int> auditors);
         ITaskChangeBuilder SetTags(IEnumerable<string> tags);

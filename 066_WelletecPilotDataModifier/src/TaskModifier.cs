@@ -93,6 +93,16 @@ namespace Welletec.Pilot.DataModifier
 
             public ITaskChangeBuilder SetState(State state) => SetAttribute("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", (long)state);
 
+            public ITaskChangeBuilder SetDateOfCompletion(DateTime? dateOfCompletion)
+            {
+                // No date removes it: a task returned to work is not completed.
+                if (dateOfCompletion == null)
+                    _builder.RemoveAttribute("DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082");
+                else
+                    _builder.SetAttribute("DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082", dateOfCompletion.Value);
+                return this;
+            }
+
             public ITaskChangeBuilder SetKind(TaskKind kind) => SetAttribute("TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", (long)kind);
 
             public ITaskChangeBuilder SetAuditors(IEnumerable<int> auditors) => SetAttribute("TaskByCopyTo 6B50090E-67DD-421E-8169-0BE25EB8F2E7", auditors.Select(a => a.ToString()).ToArray());

@@ -21,6 +21,14 @@ namespace Welletec.Pilot.Core
 			_getAllOrgUnits = getAllOrgUnits;
 		}
 
+		/// <summary>
+		/// Over people and org units already at hand (the client's older task list, 038 Tasks/).
+		/// </summary>
+		public OrgUnitProvider(System.Func<IReadOnlyDictionary<int, INPerson>> getPeople, System.Func<IReadOnlyDictionary<int, INOrganisationUnit>> getAllOrgUnits)
+			: this(() => Task.FromResult(getPeople()), () => Task.FromResult(getAllOrgUnits()))
+		{
+		}
+
 		public async Task<List<DPerson>> GetDependentPersonInactiveChangesAsync(INPerson person)
 		{
 			var peopleToUpdate = await GetPeopleToUpdateAsync(person);
@@ -114,6 +122,14 @@ namespace Welletec.Pilot.Core
 			}
 
 			return result;
+		}
+
+		/// <summary>
+		/// The synchronous form of GetCurrentPersonsInPositionAsync, for a provider made over data at hand.
+		/// </summary>
+		public List<INPerson> GetCurrentPersonsInPosition(INOrganisationUnit position)
+		{
+			return GetCurrentPersonsInPositionAsync(position).GetAwaiter().GetResult();
 		}
 
 		public async Task<INPerson> GetActiveViceAsync(INOrganisationUnit position)

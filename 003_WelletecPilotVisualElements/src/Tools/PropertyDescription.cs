@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using System.Reflection;
 
 namespace Welletec.Pilot.VisualElements.Tools
 {
@@ -9,12 +10,18 @@ namespace Welletec.Pilot.VisualElements.Tools
     /// </summary>
     public sealed class PropertyDescription : IEquatable<PropertyDescription>
     {
-        private PropertyDescription(string name)
+        private PropertyDescription(string name, Type type = null)
         {
             Name = name;
+            Type = type;
         }
 
         public string Name { get; }
+
+        /// <summary>
+        /// The type of the property (or field) read; the task lists group dates by range with it.
+        /// </summary>
+        public Type Type { get; }
 
         /// <summary>
         /// The property a lambda reads; a value-type property comes wrapped in a conversion to
@@ -30,7 +37,7 @@ namespace Welletec.Pilot.VisualElements.Tools
                 body = unary.Operand;
 
             if (body is MemberExpression member)
-                return new PropertyDescription(member.Member.Name);
+                return new PropertyDescription(member.Member.Name, (member.Member as PropertyInfo)?.PropertyType ?? (member.Member as FieldInfo)?.FieldType);
 
             throw new ArgumentException($"'{expression}' does not read a property", nameof(expression));
         }

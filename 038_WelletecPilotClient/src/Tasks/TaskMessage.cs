@@ -1,9 +1,12 @@
 using System;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Tools;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -37,6 +40,8 @@ namespace Welletec.Pilot.Client.Tasks
         }
 
         public IObject MessageObj { get { return _messageObj; } }
+
+        public IContextThreadDispatcher Dispatcher => _viewModelContext.DialogService.UiThreadDispatcher;
 
         public string Text
         {
@@ -110,19 +115,19 @@ namespace Welletec.Pilot.Client.Tasks
             var creator = _messageObj.Creator;
             // The current user's own messages are shown with the "you" string instead of a name.
             IsYourMessage = account.Id == creator.Id;
-            Author = IsYourMessage ? Welletec.Pilot.VisualElements.LocalizationResources.YouString : PersonDisplayNameFormatter.Format(creator, _repository);
+            Author = IsYourMessage ? Welletec.Pilot.ProjectionsRepository.Properties.Resources.YouString : PersonDisplayNameFormatter.Format(creator, _repository);
             // The stored time is converted to local time, so grouping by day matches the local
             // date.
             DateTime = _messageObj.Created.ToLocalTime();
 
             // Reference relations are treated as attachments. Without any, the existing manager is
             // kept.
-            var attached = _messageObj.Relations.Any(x => x.Type == RelationType.Reference);
+            var attached = _messageObj.Relations.Any(x => x.Type == RelationType.MessageAttachments);
             if (attached)
             {
                 // Each refresh that finds references builds a new read-only manager, so
                 // attachments are reloaded.
-                AttachmentsManager = new TaskMessageAttachmentsManager(_messageObj.Relations.Where(x => x.Type == RelationType.Reference).Select(x => x.TargetId), _viewModelContext, _messageObj.Id) { IsReadonly = true };
+                AttachmentsManager = new TaskMessageAttachmentsManager(_messageObj.Relations.Where(x => x.Type == RelationType.MessageAttachments).Select(x => x.TargetId), _viewModelContext, _messageObj.Id) { IsReadonly = true };
             }
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Common;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments;
 
 namespace Welletec.Pilot.Client.Tasks
 {

@@ -58,21 +58,21 @@ namespace Welletec.Pilot.Client.Tasks
 
             switch (state)
             {
-                case State.Modified:
+                case State.InProgress:
                     // A validation task, or one without a validation phase, is modified by its
                     // executor; otherwise only the initiator side may modify it.
-                    return task.Kind == TaskKind.Validation
+                    return task.Kind == TaskKind.Control
                         ? executors.Exists(x => x.Id == currentPerson.Id)
                         : !(task).HasValidationPhase()
                             ? executors.Exists(x => x.Id == currentPerson.Id)
                             : controllers.Exists(x => x.Id == currentPerson.Id);
 
                 case State.Completed:
-                case State.Validated:
+                case State.OnValidation:
                     return executors.Exists(x => x.Id == currentPerson.Id);
 
-                case State.Rejected:
-                case State.New:
+                case State.Revoked:
+                case State.Assigned:
                     return controllers.Exists(x => x.Id == currentPerson.Id);
 
                 // Any other state is never offered, whatever the workflow allows.

@@ -4,6 +4,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Microsoft.Practices.ObjectBuilder2;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 
 namespace Welletec.Pilot.Client.Tasks.TaskAttachments
 {

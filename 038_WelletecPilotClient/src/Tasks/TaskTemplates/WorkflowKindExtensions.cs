@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
         {
             switch (kind)
             {
-                    case WorkflowKind.Task: return TaskKind.Task;
+                    case WorkflowKind.Regular: return TaskKind.Task;
                     case WorkflowKind.Agreement: return TaskKind.Agreement;
                     case WorkflowKind.Review: return TaskKind.Review;
             }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -35,7 +36,7 @@ namespace Welletec.Pilot.Client.Tasks.TasksListBase
         {
             // Transition items are offered only when no selected task is in the Resolving state.
             // An empty selection passes All, so transitions are still built.
-            if (selection.All(x => x.SynchronizationState != LocalStorage.SynchronizationState.Resolving))
+            if (selection.All(x => x.SynchronizationState != LocalStorage.SynchronizationState.Local))
             {
                 var builder = new TaskTransitionCommandsBuilder();
                 builder.AddTransitionItems(contextMenu, ViewModel, true);
@@ -43,7 +44,7 @@ namespace Welletec.Pilot.Client.Tasks.TasksListBase
 
             // Discard is offered only when every selected task is Resolving. The Any check keeps
             // an empty selection from getting Discard, because All is true on an empty list.
-            if (selection.Any() && selection.All(node => node.SynchronizationState == LocalStorage.SynchronizationState.Resolving))
+            if (selection.Any() && selection.All(node => node.SynchronizationState == LocalStorage.SynchronizationState.Local))
             {
                 contextMenu.AddItem("miDiscard").WithCommand(ViewModel.DiscardCommand);
             }
@@ -90,7 +91,7 @@ namespace Welletec.Pilot.Client.Tasks.TasksListBase
             // GroupState is null.
             groupingMenu.AddCheckableItem("miGroupingNone")
                 .WithIsChecked(ViewModel.GroupState == null)
-                .WithHeader("(" + Welletec.Pilot.VisualElements.LocalizationResources.NoString + ")")
+                .WithHeader("(" + Welletec.Pilot.VisualElements.Properties.Resources.NoString + ")")
                 .WithCommand(ViewModel.GroupCommand)
                 .WithCommandParameter(null);
 

@@ -10,6 +10,7 @@ using Welletec.Pilot.Controls;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Tasks.Utils
 {
@@ -60,10 +61,10 @@ namespace Welletec.Pilot.Client.Tasks.Utils
             {
                 // Chat loading reports through Notify; the state change below does not wait for
                 // it.
-                _repository.LoadRelatedChats(taskToReturn.Id, ChatRelationType.TaskAndAttachments, this);
+                _repository.LoadRelatedChats(taskToReturn.Id, ChatRelationType.Relation, this);
             }
             modifier.Edit(taskToReturn.Id)
-                .SetState(State.InWork)
+                .SetState(State.InProgress)
                 .SetDeadline(_deadline, false)
                 .SetDateOfCompletion(null);
             modifier.Apply();
@@ -76,9 +77,9 @@ namespace Welletec.Pilot.Client.Tasks.Utils
             _taskToReturn = task;
             if (!string.IsNullOrWhiteSpace(_comment))
             {
-                _repository.LoadRelatedChats(task.Id, ChatRelationType.TaskAndAttachments, this);
+                _repository.LoadRelatedChats(task.Id, ChatRelationType.Relation, this);
             }
-            builder.SetState(State.InWork).SetDateOfCompletion(null);
+            builder.SetState(State.InProgress).SetDateOfCompletion(null);
         }
 
         public void Notify(IEnumerable<INChatInfo> messages, LoadResultKind loadResultKind)

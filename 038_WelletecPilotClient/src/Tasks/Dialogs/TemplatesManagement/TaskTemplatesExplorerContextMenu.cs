@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
     class TaskTemplatesExplorerContextMenu : ObjectsContextMenu
     {
 
-        public TaskTemplatesExplorerContextMenu (IContextMenuModel model, IExtensionsObserver extentions, IContext context)
+        public TaskTemplatesExplorerContextMenu (IContextMenuModel model, IExtensionsObserver extentions, IContextWrapper context)
             : base(model, extentions, context)
         {
         }
@@ -25,7 +25,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
                     .WithDelete(MenuItemsProvider.Separator(MenuItemsProvider
                         .WithPaste(MenuItemsProvider.Separator(MenuItemsProvider
                             .WithCut(MenuItemsProvider.Separator(MenuItemsProvider
-                                .WithSharingSettings(MenuItemsProvider.WithDiscartSent(MenuItemsProvider.WithSortSubmenu(MenuItemsProvider
+                                .WithSharingSettings(MenuItemsProvider.WithDiscartSent(MenuItemsProvider.WithSortableItemsSortSubMenu(MenuItemsProvider
                                     .WithCreateType(menu, menu,
                                         _context.GetRepository()
                                             .GetType("Task_template_folder_A0A09765-E6FB-4272-87EE-37793283DBC5"),
@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
         {
             MenuItemsProvider
                 .WithPaste(MenuItemsProvider.Separator(MenuItemsProvider
-                    .WithSharingSettings(MenuItemsProvider.WithDiscartSent(MenuItemsProvider.WithSortSubmenu(MenuItemsProvider
+                    .WithSharingSettings(MenuItemsProvider.WithDiscartSent(MenuItemsProvider.WithSortableItemsSortSubMenu(MenuItemsProvider
                         .WithCreateType(menu, menu,
                             _context.GetRepository()
                                 .GetType("Task_template_folder_A0A09765-E6FB-4272-87EE-37793283DBC5"),

@@ -23,10 +23,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
             }
         }
 
-        protected override NodeViewModel CreateRootNode(ClientCore.IObject root, IContext context)
+        protected override NodeViewModel CreateRootNode(IObject root, IContext context)
         {
             // The root parameter is ignored; the tree always starts at the template root.
-            return new RootNodeViewModel(context.GetRepository().GetObject(Core.DObject.TaskTemplateRootId), _viewModelContext, _nodeFactory, GetNodeViewModelBehaviorFactory(), _viewProperties);
+            return new RootNodeViewModel(context.GetRepository().GetObject(DataClasses.DObject.TaskTemplateRootId), _viewModelContext, _nodeFactory, GetNodeViewModelBehaviorFactory(), _viewProperties);
         }
 
         protected override ObjectsContextMenuBase GetContextMenu()
