@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
     /// Edit dialog for an existing approval task. Stages keep their number, and only the task's
     /// initiator may make changes.
     /// </summary>
-    internal class EditAgreementWorkflowViewModel : WorkflowEditViewModelBase
+    internal class EditAgreementWorkflowViewModel : WorkflowViewModelBase
     {
         private readonly IMultiSelectManager _multiSelectManager;
         private readonly TasksTypeFilter _filter;

@@ -119,7 +119,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         }
 
         public UpdateAgreementTaskCommand(
-            WorkflowEditViewModelBase model,
+            WorkflowViewModelBase model,
             IDialogService dialogService,
             IContextWrapper context,
             ClientCore.IProjectionsRepository repository,

@@ -18,16 +18,16 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools
         public static async System.Threading.Tasks.Task<IsDocumentLinkedToAgreementResult> IsLinkedToAgreementTask(IList<IObject> objects, IProjectionsRepository repository, IConnectionListener connectionListener)
         {
             // пары объект — связь типа Target
-            var availableObjectRelations = objects.SelectMany(obj => obj.Relations.Where(r => r.Type == RelationType.Target).Select(r => new Tuple<IObject, DRelation>(obj, r))).ToList();
+            var availableObjectRelations = objects.SelectMany(obj => obj.Relations.Where(r => r.Type == RelationType.Task).Select(r => new Tuple<IObject, DRelation>(obj, r))).ToList();
 
             // Relations are checked in order, each with an awaited load. The first unfinished
             // agreement found wins, so Document is the first input object that has one. Reserved
             // tasks count the same as finished or removed ones.
-            var loader = new AsyncObjectLoader(new ObjectsLoader(repository, connectionListener, null, OperationPriority.Foreground));
+            var loader = new AsyncObjectLoader(new ObjectsLoader(repository, connectionListener, null, OperationPriority.High));
             
             foreach (var taskRelation in availableObjectRelations)
             {
-                var taskObject = await loader.Load(taskRelation.Item2.TargetId);
+                var taskObject = await loader.LoadAsync(taskRelation.Item2.TargetId);
                 // Targets that cannot be loaded, or that are not tasks, are skipped.
                 if (taskObject == null || taskObject.IsTask() == false)
                     continue;
@@ -36,9 +36,9 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools
 
                 // согласование, которое ещё не завершено и не удалено
                 if (task.Kind == TaskKind.Agreement &&
-                    task.State != State.Finished &&
+                    task.State != State.Completed &&
                     task.State != State.Removed &&
-                    task.State != State.Reserved)
+                    task.State != State.Draft)
                     return IsDocumentLinkedToAgreementResult.IsLinked(taskRelation.Item1, task); 
             }
 
@@ -47,9 +47,9 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools
 
         public static async System.Threading.Tasks.Task<List<IObject>> LoadTaskAttachments(List<Guid> attachments, IProjectionsRepository repository, IConnectionListener connectionListener)
         {
-            var loader = new AsyncObjectLoader(new ObjectsLoader(repository, connectionListener, null, OperationPriority.Foreground));
+            var loader = new AsyncObjectLoader(new ObjectsLoader(repository, connectionListener, null, OperationPriority.High));
             // An empty id list returns a new empty list without creating a load request.
-            return attachments.Any() ? (await loader.Load(attachments)).ToList() : new List<IObject>();
+            return attachments.Any() ? (await loader.LoadAsync(attachments)).ToList() : new List<IObject>();
         }
 
         /// <summary>
