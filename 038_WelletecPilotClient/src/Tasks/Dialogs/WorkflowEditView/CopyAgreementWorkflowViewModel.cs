@@ -127,7 +127,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
         private Task<Tuple<bool, string>> CanAddObjectsFunc(IEnumerable<IObject> selectedObjects)
         {
             // Attaching requires both Edit and Agreement access to every selected object.
-            return Task.FromResult(AttachDocumentHelper.CanAttachDocuments(selectedObjects, _repository, ObjectSecurity.Instance, AccessLevel.Edit | AccessLevel.Agreement));
+            return Task.FromResult(AttachDocumentHelper.CanAttachDocuments(selectedObjects, _repository, AccessLevel.Edit | AccessLevel.Agreement));
         }
     }
 }

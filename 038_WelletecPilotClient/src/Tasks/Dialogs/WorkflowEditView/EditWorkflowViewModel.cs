@@ -9,6 +9,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments;
 using Welletec.Pilot.Controls;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
@@ -43,7 +44,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
             _multiSelectManager = multiSelectManager;
 
-            _filter = new TasksTypeFilter(viewModelContext.Context);
+            _filter = new TasksTypeFilter(_repository, _dialogService.UiThreadDispatcher);
 
             _source = source;
             var sourceTask = source.ToTask();
@@ -77,7 +78,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             if (linkResult.IsAnyLinked)
                 return new Tuple<bool, string>(false, LocalizationResources.AlreadyAttachedToAgreementTask);
 
-            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, ObjectSecurity.Instance, AccessLevel.Edit | AccessLevel.Agreement);
+            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, AccessLevel.Edit | AccessLevel.Agreement);
         }
 
         private async void LoadWorkflowForTask(ITask sourceTask)
@@ -137,13 +138,13 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             if (allTasks.All(o => o.ToTask().Kind == TaskKind.Review))
                 return TaskKind.Review;
 
-            return TaskKind.Execution;
+            return TaskKind.Regular;
         }
 
         private async Task<IEnumerable<IObject>> LoadExecutors(IEnumerable<Guid> executorTaskIds)
         {
             var loader = new AsyncObjectLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher);
-            return await loader.Load(executorTaskIds);
+            return await loader.LoadAsync(executorTaskIds);
         }
 
         /// <summary>
@@ -157,7 +158,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             if (Stages.All(s => s.GetStageKind() == TaskKind.Review))
                 return TaskKind.Review;
 
-            return TaskKind.Execution;
+            return TaskKind.Regular;
         }
 
         /// <summary>
@@ -188,7 +189,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
         {
             switch (kind)
             {
-                case TaskKind.Execution:
+                case TaskKind.Regular:
                     return new EditStageViewModel(_dialogService, _context, order, stageManager, stageId);
                 case TaskKind.Agreement:
                     // Only agreement stages get the attachments manager and the manager's
@@ -214,10 +215,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             else
             {
                 _attachmentsManager = new AttachmentsManager(_viewModelContext, _source.Id);
-                _submitCommand = new UpdateTaskCommand(this, _workFlow, _dialogService, _context);
+                _submitCommand = new Commands.UpdateTaskCommand(this, _workFlow, _dialogService, _context);
             }
 
-            await _attachmentsManager.LoadAttachmentsAsync(_workFlow.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId));
+            await _attachmentsManager.LoadAttachmentsAsync(_workFlow.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(x => x.TargetId));
 
             // Handlers are attached only after attachments have loaded, so the initial load does
             // not mark the dialog as changed.
@@ -225,7 +226,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             _attachmentsManager.ActualizeNeededChanged += OnActualizeNeededChanged;
             // True when some stage has every executor item in AgrmChecked; a stage with no
             // executor items also counts.
-            _attachmentsManager.HasCompletedTasks = () => Stages.Any(s => s.DisplayExecutorItems.OfType<ExecutorItem>().All(e => e.State == State.AgrmChecked));
+            _attachmentsManager.HasCompletedTasks = () => Stages.Any(s => s.DisplayExecutorItems.OfType<ExecutorItem>().All(e => e.State == State.Completed));
 
             // Clears any change flag raised during loading so the dialog opens unmodified.
             _isDataChanged = false;
@@ -248,7 +249,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             return true;
         }
 
-        public override string SubmitCommandCaption => Welletec.Pilot.VisualElements.LocalizationResources.ModifyString;
+        public override string SubmitCommandCaption => Welletec.Pilot.VisualElements.Properties.Resources.ModifyString;
 
         public override string Title => string.Format(LocalizationResources.AllLinkedTasksDialogCaption, base.Title);
 
@@ -257,7 +258,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
         protected override bool GetIsAttachmentsReadonly()
         {
             // Once any executor has AgrmChecked, attachments are frozen.
-            return Stages.Any(s => s.ExecutorItems.Any(e => e.State == State.AgrmChecked)) || GetIsReadonly();
+            return Stages.Any(s => s.ExecutorItems.Any(e => e.State == State.Completed)) || GetIsReadonly();
         }
 
         public override bool CanAddStages => false;

@@ -14,6 +14,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.SDK.TaskTemplates;
+using Welletec.Pilot.Client.Tasks.TaskTemplates;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 {
@@ -134,7 +135,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
                 return new Tuple<bool, string>(false, LocalizationResources.AlreadyAttachedToAgreementTask);
 
             // Attaching also requires both Edit and Agreement access.
-            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, ObjectSecurity.Instance, AccessLevel.Edit | AccessLevel.Agreement);
+            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, AccessLevel.Edit | AccessLevel.Agreement);
         }
     }
 }
