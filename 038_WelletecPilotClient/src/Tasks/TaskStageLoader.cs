@@ -42,6 +42,15 @@ namespace Welletec.Pilot.Client.Tasks
         }
 
         /// <summary>
+        /// The callers' callback form of LoadWorkflow (EditAgreementWorkflowViewModel): the loaded
+        /// workflow, or null, is handed on once the loads finish.
+        /// </summary>
+        public async void LoadWorkflow(ITask sourcetask, Action<IObject> workflowLoaded)
+        {
+            workflowLoaded(await LoadWorkflow(sourcetask));
+        }
+
+        /// <summary>
         /// The handler is kept in a field, so a later call replaces it and an earlier load reports
         /// to the newest handler.
         /// </summary>

@@ -9,6 +9,7 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Tools;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Core.WorkFlow;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements;
@@ -37,14 +38,14 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
                 throw new ArgumentNullException(nameof(source));
 
             _multiSelectManager = multiSelectManager;
-            _filter = new TasksTypeFilter(() => _repository);
+            _filter = new TasksTypeFilter(_repository, _dialogService.UiThreadDispatcher);
             _source = source;
 
             // The submit command starts out bound to the source task. WorkFlowLoaded swaps it for
             // one bound to the loaded workflow.
             var sourceTask = source.ToTask();
 
-            _submitCommand = new UpdateAgreementTaskCommand(this, viewModelContext.DialogService, viewModelContext.Context, ((IContext)viewModelContext.Context).GetRepository(), source, multiSelectManager);
+            _submitCommand = new UpdateAgreementTaskCommand(this, viewModelContext.DialogService, viewModelContext.Context, viewModelContext.Context.GetRepository(), source, multiSelectManager);
 
             // The base may already have created an attachments manager. Its handlers are detached
             // before it is replaced, so events from the old list no longer reach this view model.
@@ -77,7 +78,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             if (linkedResult.IsAnyLinked)
                 return new Tuple<bool, string>(false, LocalizationResources.AlreadyAttachedToAgreementTask);
 
-            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, ObjectSecurity.Instance, AccessLevel.ViewerAccess);
+            return AttachDocumentHelper.CanAttachDocuments(objects, _repository, AccessLevel.View);
         }
 
         #region Workflow loading
@@ -97,7 +98,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
                 TaskDescription = workflow.Source.GetTaskDescription();
 
                 _attachmentsManager.LoadAttachments(
-                    workflow.Relations.Where(x => x.Type == RelationType.Attachment).Select(x => x.TargetId), null);
+                    workflow.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(x => x.TargetId), null);
 
                 LoadStages(workflow);
                 WorkFlowLoaded();
@@ -157,16 +158,16 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
         #region WorkflowEditViewModelBase override
 
-        protected override StageViewModel CreateNewStageViewModel()
+        protected override StageViewModel CreateNewStageViewModel(TaskKind? taskKind)
         {
             // A new stage would take the next number after the existing ones. It is never offered
             // here, because CanAddStage always returns false.
-            return new AgreementStageViewModel(_dialogService, _context, _connectionListener, _stages.Count + 1, this, Guid.NewGuid(), true, _attachmentsManager);
+            return new AgreementStageViewModel(_dialogService, _context, _stages.Count + 1, this, Guid.NewGuid(), true, _attachmentsManager);
         }
 
         protected override StageViewModel CreateStageViewModel(long order, IStageManager stageManager, Guid stageId)
         {
-            return new AgreementStageViewModel(_dialogService, _context, _connectionListener, order, stageManager, stageId, stageManager.IsReadonly, _attachmentsManager);
+            return new AgreementStageViewModel(_dialogService, _context, order, stageManager, stageId, stageManager.IsReadonly, _attachmentsManager);
         }
 
         private void WorkFlowLoaded()
@@ -195,7 +196,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
         public override string SubmitCommandCaption
         {
-            get { return LocalizationResources.ModifyString; }
+            get { return VisualElements.Properties.Resources.ModifyString; }
         }
 
         public override string Title
@@ -217,10 +218,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             return Stages.Any(s => s.ExecutorItems.Any(e => e.State == State.Completed)) || GetIsReadonly();
         }
 
-        protected override bool CanAddStage()
-        {
-            return false;
-        }
+        public override bool CanAddStages => false;
 
         protected override bool CanDeleteStage(long? stage)
         {

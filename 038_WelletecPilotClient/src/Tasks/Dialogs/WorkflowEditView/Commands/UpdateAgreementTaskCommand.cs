@@ -16,11 +16,11 @@ using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools.Commands;
-using IContext = Welletec.Pilot.ClientCore.IContext;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
@@ -28,10 +28,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
     class UpdateAgreementTaskCommand : SimpleCommand
     {
         private readonly IDialogService _dialogService;
-        private readonly ClientCore.IProjectionsRepository _repository;
+        private readonly IProjectionsRepository _repository;
         private readonly IContextWrapper _context;
         private readonly LocalStorage.IConnectionListener _connectionListener;
-        private readonly ClientCore.IObject _workFlow;
+        private readonly IObject _workFlow;
         private readonly Func<bool> _getIsReadOnly;
         private readonly Func<bool> _getIsDataChanged;
         private readonly Func<string> _getTitle;
@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         private readonly Func<IMultiSelectManager> _getMultiSelectManager;
         private readonly ClientCore.TaskChangeValidator _validator;
         private ProgressViewModel _progressViewModel;
-        private ClientCore.TaskModifier _modifier;
+        private TaskModifier _modifier;
 
         private Guid? _wfFolderId;
 
@@ -55,8 +55,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         public UpdateAgreementTaskCommand
             (IDialogService dialogService,
             IContextWrapper context,
-            ClientCore.IProjectionsRepository repository,
-            ClientCore.IObject workFlow,
+            IProjectionsRepository repository,
+            IObject workFlow,
             Func<bool> getIsReadOnly,
             Func<bool> getIsDataChanged,
             Func<string> getTitle,
@@ -122,8 +122,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             WorkflowViewModelBase model,
             IDialogService dialogService,
             IContextWrapper context,
-            ClientCore.IProjectionsRepository repository,
-            ClientCore.IObject workFlow,
+            IProjectionsRepository repository,
+            IObject workFlow,
             IMultiSelectManager multiSelectManager
         )
             : this(
@@ -298,10 +298,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// </summary>
         private void SubmitTask()
         {
-            List<ClientCore.IObject> newAttachmnets = _getAttachmentsManager().Attachments.Select(a => a.StorageItem).ToList();
+            List<IObject> newAttachmnets = _getAttachmentsManager().Attachments.Select(a => a.StorageItem).ToList();
             List<IAttachment> attachments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated && a.IsActualizeNeeded).ToList();
             IEnumerable<Guid> relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.ControlWorkFlow).Select(r => r.TargetId);
-            List<ClientCore.IObject> editAttachments = (from x in newAttachmnets where relationsIds.Contains(x.Id) select x).ToList();
+            List<IObject> editAttachments = (from x in newAttachmnets where relationsIds.Contains(x.Id) select x).ToList();
             List<Guid> stages = _workFlow.Children.Select(x => x.ObjectId).ToList();
 
 
@@ -315,8 +315,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                         //если изменился порядок отображения
                         _modifier.EditStage(stage.Id).SetStageOrder(stage.Index);
 
-                    ClientCore.IObject obj = _repository.GetObject(stage.Id);
-                    List<ClientCore.ITask> tasks = _repository.GetObjects(obj.Children.Select(x => x.ObjectId)).Select(x => x.ToTask()).ToList();
+                    IObject obj = _repository.GetObject(stage.Id);
+                    List<ITask> tasks = _repository.GetObjects(obj.Children.Select(x => x.ObjectId)).Select(x => x.ToTask()).ToList();
                     int[] auditors = _getAuditors().Select(a => a.ExecutorPositionId).ToArray();
 
                     foreach (ExecutorItem executorItem in stage.ExecutorItems)
@@ -324,7 +324,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                         ExecutorRoleItem executor = (ExecutorRoleItem) executorItem;
                         // An existing task is matched to an executor by position alone. If the
                         // stage holds two tasks for one position, only the first is edited.
-                        ClientCore.ITask existExecutorTask = tasks.FirstOrDefault(t => t.GetExecutorPosition() == executor.ExecutorPositionId);
+                        ITask existExecutorTask = tasks.FirstOrDefault(t => t.GetExecutorPosition() == executor.ExecutorPositionId);
 
                         // For an existing task, the outdated attachments are removed first and
                         // then the full current list is set, so that the outdated entries are
@@ -381,7 +381,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                     // Already-linked documents that did not change get additional signature slots
                     // for this stage's executors. Changed documents are left out, because they
                     // received fresh signature requests earlier.
-                    List<ClientCore.IObject> updatedDocuments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated).Select(a => a.StorageItem).ToList();
+                    List<IObject> updatedDocuments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated).Select(a => a.StorageItem).ToList();
                     AddAdditionalSignatureDefinitions(editAttachments.Except(updatedDocuments), stage.ExecutorItems);
                 }
             }
@@ -398,14 +398,14 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// visited. A document without an XPS-like file gets no signature, but still counts as
         /// changed.
         /// </summary>
-        private void AddAdditionalSignatureDefinitions(IEnumerable<ClientCore.IObject> editAttachments, IEnumerable<ExecutorItem> executors)
+        private void AddAdditionalSignatureDefinitions(IEnumerable<IObject> editAttachments, IEnumerable<ExecutorItem> executors)
         {
             bool changed = false;
 
             var modifier = _repository.NewModifier();
             foreach (ExecutorRoleItem executor in executors.Where(e => !e.IsReadonly))
             {
-                foreach (ClientCore.IObject obj in editAttachments)
+                foreach (IObject obj in editAttachments)
                 {
                     changed = true;
                     modifier.EditObject(obj.Id)
@@ -438,7 +438,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// The attribute key must match, character for character, the key under which the task
         /// stored the flag. A missing attribute means false.
         /// </summary>
-        private static bool GetIsCheckedSignedMeAs(ClientCore.ITask task)
+        private static bool GetIsCheckedSignedMeAs(ITask task)
         {
             if (task.Attributes.TryGetValue("IsCheckedSignMeAs B5DC6759-C0F2-485C-9707-C261FE2977E3", out object value))
             {
@@ -451,7 +451,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// <summary>
         /// Same rule as above. A missing or non-string value yields null.
         /// </summary>
-        private string GetSelectedRole(ClientCore.ITask task)
+        private string GetSelectedRole(ITask task)
         {
             task.Attributes.TryGetValue("SelectedRole 8F3A3A68-1C0E-4BA1-9BF2-79F8830ECAC7", out object value);
             return value as string;
