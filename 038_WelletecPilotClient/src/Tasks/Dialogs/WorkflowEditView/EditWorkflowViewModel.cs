@@ -127,7 +127,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
         /// <summary>
         /// A stage counts as Agreement or Review only if every executor task has that kind; any mix
-        /// falls back to Execution. An empty stage satisfies All and is reported as Agreement.
+        /// falls back to Regular. An empty stage satisfies All and is reported as Agreement.
         /// </summary>
         private TaskKind GetStageKind(IEnumerable<IObject> tasks)
         {
@@ -224,7 +224,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             // not mark the dialog as changed.
             _attachmentsManager.Attachments.CollectionChanged += CollectionChanged;
             _attachmentsManager.ActualizeNeededChanged += OnActualizeNeededChanged;
-            // True when some stage has every executor item in AgrmChecked; a stage with no
+            // True when some stage has every executor item in Completed; a stage with no
             // executor items also counts.
             _attachmentsManager.HasCompletedTasks = () => Stages.Any(s => s.DisplayExecutorItems.OfType<ExecutorItem>().All(e => e.State == State.Completed));
 
@@ -257,7 +257,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
         protected override bool GetIsAttachmentsReadonly()
         {
-            // Once any executor has AgrmChecked, attachments are frozen.
+            // Once any executor has Completed, attachments are frozen.
             return Stages.Any(s => s.ExecutorItems.Any(e => e.State == State.Completed)) || GetIsReadonly();
         }
 
