@@ -115,8 +115,8 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             INObject rootWorkFlow = modifier.NewWorkflow(_wfFolderId ?? Guid.Empty, _getTitle.Invoke(), _getDescription.Invoke(), attachmentsIds);
             foreach (StageViewModel stage in _stages.Invoke())
             {
-                // Only tasks of stage index 1 start as Ready. Tasks of later stages stay in
-                // Editing.
+                // Only tasks of stage index 1 start as InProgress. Tasks of later stages stay in
+                // Assigned.
                 State workFlowState = State.Assigned;
                 if (stage.Index == 1)
                     workFlowState = State.InProgress;
@@ -156,7 +156,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
         }
 
         /// <summary>
-        /// Grants the Add right to the position on each attachment where it lacks it. Each grant
+        /// Grants the View right to the position on each attachment where it lacks it. Each grant
         /// uses its own modifier and is applied at once, separate from any TaskModifier batch.
         /// </summary>
         public static void ImproveAccessRights(IProjectionsRepository repository, IEnumerable<IObject> attachments, int position)
@@ -168,7 +168,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             foreach (IObject obj in attachments)
             {
                 AccessLevel level = security.GetAccessByPosition(obj.Source, position, organisationUnits);
-                // Positions that already have Add, for example through a broader right, are left
+                // Positions that already have View, for example through a broader right, are left
                 // unchanged, so repeated calls do nothing extra.
                 if (!level.HasFlag(AccessLevel.View))
                 {

@@ -147,7 +147,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 else if (existStages.Contains(stageViewModel.Id) && !stageViewModel.IsReadonly)
                 {
                     // An editable stage is replaced. It is deleted, given a new Guid that is
-                    // written back to the view model, and recreated with new tasks in Editing.
+                    // written back to the view model, and recreated with new tasks in Assigned.
                     modifier.DeleteStage(_workFlow.Id, stageViewModel.Id);
                     stageViewModel.Id = Guid.NewGuid();
                     CreateNewStage(stageViewModel.Id, modifier, stageViewModel.ExecutorItems, stageViewModel.Index);
@@ -224,7 +224,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
 
         /// <summary>
         /// The stage is applied first and then its tasks in a second Apply, so the stage exists
-        /// before its tasks are added. All new tasks start in Editing whatever their index.
+        /// before its tasks are added. All new tasks start in Assigned whatever their index.
         /// </summary>
         private void CreateNewStage(Guid newStageId, TaskModifier modifier, IEnumerable<ExecutorItem> executorItems, long index)
         {
