@@ -43,6 +43,14 @@ namespace Welletec.Pilot.DataModifier
             return builder.SetDeadline(deadline, false).SetValidationPhase(withValidationPhase).SetState(state);
         }
 
+        /// <summary>
+        /// The older commands' form (038 Tasks/Commands): deadline and state follow in the chain.
+        /// </summary>
+        public ITaskChangeBuilder NewTask(Guid stageId, Guid workflowId, int executorPosition, bool validationPhase)
+        {
+            return NewTask(stageId, workflowId, executorPosition, DateTime.MaxValue, validationPhase, State.None);
+        }
+
         public ITaskChangeBuilder EditWorkFlow(Guid workflowId) => Edit(workflowId);
 
         public ITaskChangeBuilder EditStage(Guid stageId) => Edit(stageId);
@@ -92,6 +100,16 @@ namespace Welletec.Pilot.DataModifier
             public ITaskChangeBuilder SetValidationPhase(bool withValidation) => SetAttribute("TaskWithValidationPhase 7A626A12-E416-4F1C-BC8B-70F178DFD264", withValidation.ToString());
 
             public ITaskChangeBuilder SetState(State state) => SetAttribute("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", (long)state);
+
+            public ITaskChangeBuilder SetDateOfCompletion(DateTime? dateOfCompletion)
+            {
+                // No date removes it: a task returned to work is not completed.
+                if (dateOfCompletion == null)
+                    _builder.RemoveAttribute("DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082");
+                else
+                    _builder.SetAttribute("DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082", dateOfCompletion.Value);
+                return this;
+            }
 
             public ITaskChangeBuilder SetKind(TaskKind kind) => SetAttribute("TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", (long)kind);
 

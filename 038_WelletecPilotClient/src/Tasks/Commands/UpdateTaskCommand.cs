@@ -6,11 +6,12 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
-using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.WorkFlow;
+using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 
@@ -85,7 +86,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             _validator = new TaskChangeValidator(_repository);
         }
 
-        public UpdateTaskCommand(WorkflowEditViewModelBase model, IProjectionsRepository repository, IObject source)
+        public UpdateTaskCommand(WorkflowViewModelBase model, IProjectionsRepository repository, IObject source)
             : this(repository,
                 source,
                 () => model.IsReadonly,
@@ -146,7 +147,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 else if (existStages.Contains(stageViewModel.Id) && !stageViewModel.IsReadonly)
                 {
                     // An editable stage is replaced. It is deleted, given a new Guid that is
-                    // written back to the view model, and recreated with new tasks in Editing.
+                    // written back to the view model, and recreated with new tasks in Assigned.
                     modifier.DeleteStage(_workFlow.Id, stageViewModel.Id);
                     stageViewModel.Id = Guid.NewGuid();
                     CreateNewStage(stageViewModel.Id, modifier, stageViewModel.ExecutorItems, stageViewModel.Index);
@@ -223,11 +224,11 @@ namespace Welletec.Pilot.Client.Tasks.Commands
 
         /// <summary>
         /// The stage is applied first and then its tasks in a second Apply, so the stage exists
-        /// before its tasks are added. All new tasks start in Editing whatever their index.
+        /// before its tasks are added. All new tasks start in Assigned whatever their index.
         /// </summary>
         private void CreateNewStage(Guid newStageId, TaskModifier modifier, IEnumerable<ExecutorItem> executorItems, long index)
         {
-            NObject stage = modifier.NewStage(newStageId, _workFlow.Source.Id, index);
+            INObject stage = modifier.NewStage(newStageId, _workFlow.Source.Id, index);
             modifier.Apply();
 
             foreach (ExecutorItem executor in executorItems)
@@ -235,7 +236,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 modifier.NewTask(stage.Id, _workFlow.Source.Id, executor.ExecutorPositionId, validationPhase: true)
                     .SetDeadline(executor.Deadline, executor.IsRelativeDeadline)
                     .SetValidationPhase(true)
-                    .SetState(State.Editing);
+                    .SetState(State.Assigned);
             }
 
             modifier.Apply();
