@@ -1,3 +1,4 @@
+using System.Linq;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.LocalStorage.CallRecorder;
 using Welletec.Pilot.LocalStorage.Messages;
@@ -137,7 +138,8 @@ namespace Welletec.Pilot.Client
             // and to NodeSortingStorage.
             LocalCacheConnectionPatcher.PatchIfNeeded(ref credentials, ref databaseResolver, ref remoteDatabaseIdResolverFactory); 
             _syncStateProvider = new SyncStateProviderThreadSafe(new SyncStateProvider(_dataProviderListenerAggregator));
-            var externalActivityTypeService = new ExternalActivityTypeService(new AutomationTypesResolver(typeof(CreateWorkflowSignatureRequests).Assembly).Resolve());
+            var externalActivityTypeService = new ExternalActivityTypeService(new AutomationTypesResolver(typeof(CreateWorkflowSignatureRequests).Assembly).Resolve()
+                .Concat(new AutomationTypesResolver(typeof(ContextWrapper).Assembly).Resolve()).ToArray()); // the desktop library's activities too
             // The lambda defers reading _context.FileStorage until it is called, after Build has
             // produced a storage.
             var fileStorageFactory = new Func<IFileStorage>(() => GetFileStorage());

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Client.Extensions
             var obj = repository.GetObject(_spec.ObjectId);
             // Matched by id only; when the object has no file with that id, loading stops with a
             // plugin load error.
-            var file = obj.Files.FirstOrDefault(f => f.Id == _spec.FileId);
+            var file = obj.ActualFileSnapshot.Files.FirstOrDefault(f => f.Id == _spec.FileId);
             if (file == null)
                 throw new PluginLoadException("File not found");
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.LocalStorage;
@@ -26,6 +27,8 @@ namespace Welletec.Pilot.Client.Extensions
         private readonly HashSet<Guid> _subFolderExtensions = new HashSet<Guid>();
 
         private bool _isDisposed;
+
+        public IContextThreadDispatcher Dispatcher => _dispatcher;
 
         public ExtensionFolderNode(IObject obj, IProjectionsRepository repository, IConnectionListener connectionListener, IContextThreadDispatcher dispatcher, IExtensionFolderNodeListener listener)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Extensions
@@ -14,6 +15,9 @@ namespace Welletec.Pilot.Client.Extensions
         private readonly IProjectionsRepository _repository;
         private readonly IExtensionFolderNodeListener _listener;
         private bool _isDisposed;
+
+        // Notified on the dispatcher of the folder node that made it.
+        public IContextThreadDispatcher Dispatcher => (_listener as IDispatchingListener)?.Dispatcher;
 
         public ExtensionNode(IObject obj, IProjectionsRepository repository, IExtensionFolderNodeListener listener)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Welletec.Pilot.ClientCore.Extensions;
 using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PluginLoader.ClientHost;
 
 namespace Welletec.Pilot.Client.Extensions
@@ -31,7 +32,7 @@ namespace Welletec.Pilot.Client.Extensions
         {
             var repository = _context.ContextWrapper.GetRepository();
             var obj = repository.GetObject(_spec.ObjectId);
-            object title;
+            DValue title;
             // The attribute key must match exactly. When it is absent the title is left as it was
             // and no error is raised.
             if (obj.Attributes.TryGetValue("Extension_name 53522556-0749-46DE-913E-EDA195AD1299", out title))

@@ -1,8 +1,8 @@
 using Welletec.Pilot.AutomationScripts;
 using Welletec.Pilot.AutomationScripts.Activities;
-using Welletec.Pilot.ClientCore.Mvvm2;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Controls;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using IAutomationEventContext = Welletec.Pilot.AutomationScripts.IAutomationEventContext;
+using MetadataStateDataLoader = Welletec.Pilot.Core.MetadataStateDataLoader;
 
 namespace Welletec.Pilot.Client.Automation.Activities
 {
@@ -117,7 +119,7 @@ namespace Welletec.Pilot.Client.Automation.Activities
         private static async Task CleanWithoutQuestion(IModifierBase modifier, IModifierBackend backend,
             IDocumentSignerFactory documentSignerFactory, List<INObject> toClean)
         {
-            IDocumentSigner documentSigner = documentSignerFactory.CreateDocumentSigner(backend, true, toClean.Count);
+            var documentSigner = documentSignerFactory.CreateDocumentSigner(backend, true, toClean.Count);
             foreach (var nObject in toClean)
             {
                 await Task.Factory.StartNew(() => documentSigner.CleanDocument(nObject, modifier));
