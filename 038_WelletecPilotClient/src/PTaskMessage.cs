@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client
         public void Init(INObject source)
         {
             _source = source;
-            _dataState = DataState.WithData;
+            _dataState = DataState.Loaded;
             _person = null;
             /* Reset Author */
             _person = null;
@@ -80,9 +80,9 @@ namespace Welletec.Pilot.Client
         /// </summary>
         public IEnumerable<Guid> Attachments
         {
-            // Only relations of type Wormhole count as attachments. Deferred LINQ means the
+            // Only message attachment relations count as attachments. Deferred LINQ means the
             // relations are read again on each enumeration.
-            get { return _source.Relations.Where(x => x.Type == RelationType.Wormhole).Select(x => x.TargetId); }
+            get { return _source.Relations.Where(x => x.Type == RelationType.MessageAttachments).Select(x => x.TargetId); }
         }
 
         public DataState DataState => _dataState;
