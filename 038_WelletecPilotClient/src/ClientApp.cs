@@ -718,6 +718,9 @@ namespace Welletec.Pilot.Client
                 // commands coming in over the pipe run there.
                 var dispatcher = new ContextDispatcher(((DispatcherObject)Current).Dispatcher);
                 var commandsController = _container.Resolve<ICommandsController>(new Unity.Resolution.DependencyOverride<IContextThreadDispatcher>(dispatcher));
+                // The attach commands the shell asks for by their fixed ids (the older drive's controller made them).
+                commandsController.RegisterCommand(new Welletec.Pilot.Client.PilotStorage.Commands.AttachToTaskCommand(storage, _container.Resolve<IContextWrapper>()));
+                commandsController.RegisterCommand(new Welletec.Pilot.Client.PilotStorage.Commands.Commands.AttachToReviewTaskCommand(storage, _container.Resolve<IContextWrapper>()));
                 _shellCommandsServer = new ShellServer(new ShellCommandsStrategy(commandsController, dispatcher, storage),
                     ShellClientConstants.BuildServerAddress("PilotCommandPipe", storage.ClientName));
             }

@@ -87,6 +87,10 @@ namespace Welletec.Pilot.VirtualFileSystem
         PathInfo GetPathInfo(List<Guid> path);
 
     void AttachToSimpleTask(INType type, IEnumerable<string> paths);
+        /// <summary>
+        /// The older drive commands' form: a new task of the given kind in the workflow editor.
+        /// </summary>
+        void AttachToTask(TaskKind kind, IEnumerable<string> paths);
     void AttachToWorkflow(INType type, IEnumerable<string> paths);
         void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> filenames);
         void AttachToTaskFromTemplate(Template template, IEnumerable<string> paths);

@@ -24,6 +24,7 @@ namespace Welletec.Pilot.VirtualFileSystem
 
         void AttachToTaskFromTemplate(Template template, IEnumerable<string> fileNames);
         void AttachToSimpleTask(INType type, IEnumerable<string> paths);
+        void AttachToTask(TaskKind kind, IEnumerable<string> paths);
         void AttachToWorkflow(INType type, IEnumerable<string> paths);
         void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> filenames);
 

@@ -84,6 +84,11 @@ namespace Welletec.Pilot.VirtualFileSystem
             DialogService.AttachToSimpleTask(type, paths);
         }
 
+        public void AttachToTask(TaskKind kind, IEnumerable<string> paths)
+        {
+            DialogService.AttachToTask(kind, paths);
+        }
+
         public void AttachToWorkflow(INType type, IEnumerable<string> paths)
         {
             DialogService.AttachToWorkflow(type, paths);

@@ -267,6 +267,12 @@ namespace Welletec.Pilot.VirtualFileSystem
             _session.AttachToSimpleTask(type, paths);
         }
 
+        public void AttachToTask(DataClasses.TaskKind kind, IEnumerable<string> paths)
+        {
+            CheckMount();
+            _session.AttachToTask(kind, paths);
+        }
+
         public void AttachToWorkflow(INType type, IEnumerable<string> paths)
         {
             CheckMount();

@@ -261,6 +261,11 @@ namespace Welletec.Pilot.VirtualFileSystem
             _controller.AttachToSimpleTask(type, paths);
         }
 
+        public void AttachToTask(DataClasses.TaskKind kind, IEnumerable<string> paths)
+        {
+            _controller.AttachToTask(kind, paths);
+        }
+
         public void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> fileNames)
         {
             _controller.SelectTemplateAndAttach(folder, fileNames);

@@ -182,6 +182,11 @@ namespace Welletec.Pilot.VirtualFileSystem
             _queue.BeginInvoke(() => _session.AttachToSimpleTask(type, paths), (int)Priorities.Interactive);
         }
 
+        public void AttachToTask(DataClasses.TaskKind kind, IEnumerable<string> paths)
+        {
+            _queue.BeginInvoke(() => _session.AttachToTask(kind, paths), (int)Priorities.Interactive);
+        }
+
         public void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> filenames)
         {
             _queue.BeginInvoke(() => _session.SelectTemplateAndAttach(folder, filenames), (int)Priorities.Interactive);

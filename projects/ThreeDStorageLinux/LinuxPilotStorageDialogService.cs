@@ -30,6 +30,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         public void AttachToTaskFromTemplate(Template template, IEnumerable<string> fileNames) => NotAvailable("Tasks", fileNames);
         public void AttachToSimpleTask(INType type, IEnumerable<string> paths) => NotAvailable("Tasks", paths);
+        public void AttachToTask(TaskKind kind, IEnumerable<string> paths) => NotAvailable("Tasks", paths);
         public void AttachToWorkflow(INType type, IEnumerable<string> paths) => NotAvailable("Workflows", paths);
         public void SelectTemplateAndAttach(TemplateFolder folder, IEnumerable<string> filenames) => NotAvailable("Task templates", filenames);
 

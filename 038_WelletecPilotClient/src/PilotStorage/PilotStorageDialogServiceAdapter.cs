@@ -165,6 +165,20 @@ namespace Welletec.Pilot.Client.PilotStorage
             }, System.Windows.Threading.DispatcherPriority.Background);
         }
 
+        public void AttachToTask(DataClasses.TaskKind kind, IEnumerable<string> paths)
+        {
+            _dialogService.OnUiThreadAsync(() =>
+            {
+                // The older task editor: a review task has its own, any other kind the regular one.
+                Tasks.Dialogs.WorkflowEditView.WorkflowViewModelBase vm = kind == DataClasses.TaskKind.Review
+                    ? new Tasks.Dialogs.WorkflowEditView.NewReviewWorkflowViewModel(_viewModelContext)
+                    : new Tasks.Dialogs.WorkflowEditView.NewWorkflowViewModel(_viewModelContext);
+                var storagePaths = paths.Select(f => PathConverter.GetAbsolutePath(f, _storage)).ToList();
+                vm.AttachmentsManager.AddFileAttachments(storagePaths);
+                _dialogService.ShowStandaloneDialog(vm, DialogOptions.PureWindowDialogOptions);
+            }, System.Windows.Threading.DispatcherPriority.Background);
+        }
+
         public void AttachToWorkflow(INType type, IEnumerable<string> paths)
         {
             _dialogService.OnUiThreadAsync(() =>

@@ -432,6 +432,11 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             _dialogService.AttachToSimpleTask(type, paths);
         }
 
+        public void AttachToTask(DataClasses.TaskKind kind, IEnumerable<string> paths)
+        {
+            _dialogService.AttachToTask(kind, paths);
+        }
+
         public void AttachToWorkflow(INType type, IEnumerable<string> paths)
         {
             _dialogService.AttachToWorkflow(type, paths);

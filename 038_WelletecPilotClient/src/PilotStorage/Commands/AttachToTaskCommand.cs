@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Welletec.Pilot.ClientCore.PilotStorage;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Commands;
 using Welletec.Pilot.Client.PilotStorage.Commands.Commands;
 using Welletec.Pilot.Client.Tools;
-using Welletec.Pilot.Core;
+using Welletec.Pilot.DataClasses;
 
 namespace Welletec.Pilot.Client.PilotStorage.Commands
 {
