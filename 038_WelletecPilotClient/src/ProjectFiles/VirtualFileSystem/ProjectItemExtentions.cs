@@ -1,4 +1,5 @@
 using System;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
 namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
 {
