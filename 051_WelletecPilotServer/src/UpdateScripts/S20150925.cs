@@ -14,18 +14,18 @@ namespace Welletec.Pilot.Server.UpdateScripts
             get { return 20150925; }
         }
 
-        public override void UpdateMain(System.Data.SQLite.SQLiteConnection connection)
+        public override async System.Threading.Tasks.Task UpdateMainAsync(System.Data.SQLite.SQLiteConnection connection)
         {
-            SetDateOfCompletionToTasks(connection);
+            await SetDateOfCompletionToTasks(connection);
         }
 
-        private static void SetDateOfCompletionToTasks(System.Data.SQLite.SQLiteConnection connection)
+        private static async System.Threading.Tasks.Task SetDateOfCompletionToTasks(System.Data.SQLite.SQLiteConnection connection)
         {
             var pool = connection.AsConnectionPool();
             List<MType> types;
             using (var selector = new MetadataSelector(pool))
             {
-                DMetadata metadata = selector.Select();
+                DMetadata metadata = await selector.SelectAsync();
                 if (metadata == null)
                     throw new Exception("Failed to read metadata.");
                 types = metadata.Types;
@@ -34,10 +34,10 @@ namespace Welletec.Pilot.Server.UpdateScripts
             var TaskType = types.FirstOrDefault(t => t.Name == @"Task");
             if (TaskType == null)
                 return;
-            using(var objectsAllSelectorLimit = new ObjectsAllSelectorLimit(pool))
+            using(var objectsAllSelectorLimit = new ObjectsAllSelectorLimitOld(pool))
             using(var objectsAllGuidsSelector = new ObjectsAllGuidsSelector(pool))
-            using(var objectSelector = new ObjectSelector(pool))
-            using(var objectUpdater = new ObjectUpdater(connection))
+            using(var objectSelector = new ObjectSelectorOld(pool))
+            using(var objectUpdater = new ObjectUpdaterOld(connection))
             {
                 foreach (var v in objectsAllSelectorLimit.EnumerateToUpdate(objectsAllGuidsSelector, CancellationToken.None, 10000))
                 {
@@ -47,19 +47,19 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     if(v.TypeId == TaskType.Id && v.Attributes.TryGetValue("TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD", out isVersion) && isVersion.IntValue == ((Convert.ToInt32(false))))
                     {
                         DValue taskState;
-                        // A task that has a state is handled only if that state is Unloaded; a
+                        // A task that has a state is handled only if that state is Unloaded (5, State.Completed now); a
                         // task with no state attribute is still handled.
-                        if(v.Attributes.TryGetValue("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", out taskState) && taskState.IntValue != ((long)TaskState.Unloaded))
+                        if(v.Attributes.TryGetValue("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", out taskState) && taskState.IntValue != ((long)State.Completed))
                             continue;
                         DateTime? date = null;
                         // The completion date is the earliest Created time among child tasks that
-                        // are Completed or Unloaded.
+                        // are Completed or Unloaded (4 and 5, State.OnValidation and State.Completed now).
                         foreach(var id in v.OldChildren.Tasks)
                         {
-                            var task = objectSelector.Select(id);
+                            var task = await objectSelector.SelectAsync(id);
                             DValue taskStateValue;
                             if (task != null && task.Attributes.TryGetValue("TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22", out taskStateValue) &&
-                                (taskStateValue.IntValue == ((long) TaskState.Completed) || taskStateValue.IntValue == ((long) TaskState.Unloaded)))
+                                (taskStateValue.IntValue == ((long) State.OnValidation) || taskStateValue.IntValue == ((long) State.Completed)))
                             {
                                 if (date == null)
                                     date = task.Created;
@@ -72,7 +72,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         if(date != null)
                         {
                             v.Attributes["DateOfCompletion_C8FEC8EC-B9DD-4231-A46F-DCD2D0A3D082"] = date;
-                            objectUpdater.Update(v);
+                            await objectUpdater.UpdateAsync(v);
                         }
                     }
                 }

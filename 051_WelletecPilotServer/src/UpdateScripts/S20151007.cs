@@ -10,40 +10,40 @@ namespace Welletec.Pilot.Server.UpdateScripts
             get { return 20151007; }
         }
 
-        public override void UpdateMain(System.Data.SQLite.SQLiteConnection connection)
+        public override async System.Threading.Tasks.Task UpdateMainAsync(System.Data.SQLite.SQLiteConnection connection)
         {
-            using (var selector = new ObjectSelector(connection.AsConnectionPool()))
-            using (var updater = new ObjectUpdater(connection))
+            using (var selector = new ObjectSelectorOld(connection.AsConnectionPool()))
+            using (var updater = new ObjectUpdaterOld(connection))
             {
                 // Walks the tree starting from the extension root; if there is no root, nothing is
                 // changed.
-                var root = selector.Select(DObject.ExtensionRootId);
+                var root = await selector.SelectAsync(DObject.ExtensionRootId);
                 if (root == null)
                     return;
                 // The root is always saved, whereas descendants are saved only when they hold an
                 // entry with OrgUnitId 0.
-                Update(root, updater);
-                UpdateChildren(root, selector, updater);
+                await Update(root, updater);
+                await UpdateChildren(root, selector, updater);
             }
         }
 
-        private static void UpdateChildren(DObject obj, ObjectSelector selector, ObjectUpdater updater)
+        private static async System.Threading.Tasks.Task UpdateChildren(DObject obj, ObjectSelectorOld selector, ObjectUpdaterOld updater)
         {
             foreach (var id in obj.OldChildren.Tree)
             {
-                var dObject = selector.Select(id);
+                var dObject = await selector.SelectAsync(id);
                 if (dObject.Access.Any(x => x.OrgUnitId == 0))
-                    Update(dObject, updater);
+                    await Update(dObject, updater);
                 // Recursion follows OldChildren.Tree to any depth, and a cycle there would never
                 // end.
-                UpdateChildren(dObject, selector, updater);
+                await UpdateChildren(dObject, selector, updater);
             }
         }
 
-        private static void Update(DObject obj, ObjectUpdater updater)
+        private static async System.Threading.Tasks.Task Update(DObject obj, ObjectUpdaterOld updater)
         {
             obj.Access.RemoveAll(x => x.OrgUnitId == 0);
-            updater.Update(obj);
+            await updater.UpdateAsync(obj);
         }
     }
 }

@@ -10,21 +10,21 @@ namespace Welletec.Pilot.Server.UpdateScripts
             get { return 20151208; }
         }
 
-        public override void UpdateMain(System.Data.SQLite.SQLiteConnection connection)
+        public override async System.Threading.Tasks.Task UpdateMainAsync(System.Data.SQLite.SQLiteConnection connection)
         {
             var pool = connection.AsConnectionPool();
             using (var guidSelector = new ObjectsAllGuidsSelector(pool))
-            using (var objectSelector = new ObjectSelector(pool))
-            using (var updater = new ObjectUpdater(connection))
+            using (var objectSelector = new ObjectSelectorOld(pool))
+            using (var updater = new ObjectUpdaterOld(connection))
             {
-                var objects = guidSelector.Select().ToList();
+                var objects = (await guidSelector.SelectAsync()).ToList();
                 foreach(var objId in objects)
                 {
-                    var obj = objectSelector.Select(objId);
+                    var obj = await objectSelector.SelectAsync(objId);
                     // Children whose objects no longer exist are dropped rather than carried over.
                     foreach(var childId in obj.OldChildren.All())
                     {
-                        var childObj = objectSelector.Select(childId);
+                        var childObj = await objectSelector.SelectAsync(childId);
                         if(childObj != null)
                         {
                             obj.Children.Add(new DChild
@@ -37,7 +37,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                     // OldChildren is emptied so the new Children list is the only link set, and
                     // every object is saved.
                     obj.OldChildren.Clear();
-                    updater.Update(obj);
+                    await updater.UpdateAsync(obj);
                 }
             }
         }
