@@ -86,6 +86,8 @@ namespace Welletec.Pilot.Client
         void ShowRecycleBinDialog();
         void ShowUserDetailsDialog(int personId);
         void ShowSaveDocumentDialog(IReadOnlyList<IDocumentObject> documents, Welletec.Pilot.Client.Common.IViewModelContext viewModelContext, IMultiSelectManager multiSelectManager);
+        bool? ShowSaveAsImageDialog(Dialogs.SaveFileDialog.SaveAsImageDialogViewModel viewModel, out string directoryPath, out string quality, out string imageType);
+        bool? ShowSaveProjectDialog(Dialogs.SaveProjectDialog.SaveProjectDialogViewModel viewModel);
         void ShowAutoimportView(Welletec.Pilot.DataModifier.DocumentInfo document, Action<bool> completedCallback);
         void ShowWorkflowDialog(int workflowTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);
         void ShowTaskDialog(int taskTypeId, IReadOnlyDictionary<Guid, INChange> changes, DialogOptions options = null);

@@ -10,6 +10,7 @@ using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls.Commands;
 using Welletec.Pilot.Client.Controls.ObjContextMenu;
 using Welletec.Pilot.Client.Controls.Tools;
+using Welletec.Pilot.Client.Dialogs.SaveFileDialog;
 using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.PilotStorage;
@@ -17,6 +18,7 @@ using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Client.TasksNext.Templates;
 using Welletec.Pilot.Client.Xps.Compare;
+using Welletec.Pilot.Client.Xps.MultiSelect.FileSaver;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -80,11 +82,17 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateCommand<object> _registerCommand;
         private readonly DelegateCommand<object> _attachToTemplateCommand;
         /// <summary>
-        /// The commands whose work this view does not hold yet (saving, e-mail, merger,
-        /// reports, project import/export, discarding sent changes, updating source files): never
-        /// enabled.
+        /// The commands whose work this view does not hold yet (project export, updating source
+        /// files): never enabled.
         /// </summary>
         private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
+        private readonly DelegateCommand<object> _saveFileCommand;
+        private readonly DelegateCommand<object> _saveAsImageCommand;
+        private readonly DelegateCommand<object> _importProjectCommand;
+        private readonly DelegateCommand<object> _sendByEmailCommand;
+        private readonly DelegateCommand<object> _sendToDocumentMergerCommand;
+        private readonly DelegateCommand<object> _buildReportCommand;
+        private readonly DelegateCommand<object> _discardSentCommand;
         private readonly DelegateCommand<object> _saveDocumentCommand;
         private readonly DelegateCommand<object> _batchPrintingSelectedElementsCommand;
         private readonly ICommand _subscribeToChangesCommand;
@@ -150,6 +158,22 @@ namespace Welletec.Pilot.Client.Controls
                 _ => _dialogService.ShowSaveDocumentDialog(GetStorageItems(SelectedNodes).Select(x => (IDocumentObject)new DocumentObject(x, true)).ToList(),
                     _viewModelContext, _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>()),
                 _ => CanSaveDocument());
+            // The files of the selected objects are written, as they are, to the folder the user picks.
+            _saveFileCommand = new DelegateCommand<object>(p => SaveFiles(GetNodes(p)), p => GetNodes(p).AllCanHaveFiles());
+            // The pages of the selected documents are written as images in the format, quality and
+            // folder of the save as image dialog.
+            _saveAsImageCommand = new DelegateCommand<object>(_ => SaveAsImage(), _ => SelectedNodes.AllCanSavableAsImage());
+            // The program's import service asks for the project archive (or its XML description) and
+            // imports it.
+            _importProjectCommand = new DelegateCommand<object>(_ => ImportProject());
+            _sendByEmailCommand = new DelegateCommand<object>(p => SendByEmail(GetNodes(p)), p => GetNodes(p).AllCanHaveFiles());
+            // The selected documents go to the document merger's tab.
+            _sendToDocumentMergerCommand = new DelegateCommand<object>(
+                _ => _viewModelContext.DocumentMergerService.AddDocuments(GetStorageItems(SelectedNodes)),
+                _ => SelectedNodes.AllObjectsOfXpsOrPdfType());
+            // The report menus hand the chosen report as the parameter.
+            _buildReportCommand = new DelegateCommand<object>(p => BuildReport(p as DataClasses.ReportsObserving.ReportObservingItem), p => p is DataClasses.ReportsObserving.ReportObservingItem);
+            _discardSentCommand = new DelegateCommand<object>(p => DiscardSent(GetNodes(p)), p => CanDiscardSent(GetNodes(p)));
             _updateBarcodeLabelsCommand = new UpdateBarcodeLabelsCommand(_context, () => SelectedNodes.OfType<IVersionableObjectNodeViewModel>(), _dialogService);
 
             var commandsController = viewModelContext.CommandsController;
@@ -704,6 +728,122 @@ namespace Welletec.Pilot.Client.Controls
         }
 
         /// <summary>
+        /// Each selected object's files are saved under their document names to the folder the user
+        /// picks, which is then shown.
+        /// </summary>
+        private async void SaveFiles(INodeViewModel[] nodes)
+        {
+            var objects = GetStorageItems(nodes).ToList();
+            string folder;
+            if (!objects.Any() || _dialogService.ShowOpenDirectoryDialog(Resources.ToDisk, null, out folder) != true || string.IsNullOrEmpty(folder))
+            {
+                return;
+            }
+            try
+            {
+                var fileSaveProvider = _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>().FileSaveProvider;
+                foreach (var obj in objects)
+                {
+                    var document = new DocumentObject(obj, true);
+                    // An object of several files keeps each file's own name.
+                    var files = document.Files.Select(f => (SavableFile)new CommonSavableFile(f,
+                        FileSaverUtils.GetSavableFileName(document, f, document.Files.Count > 1 ? f.Name : null))).ToList();
+                    await fileSaveProvider.SaveFilesAsync(document, files, folder, new SDK.FileSaverOptions());
+                }
+                _dialogService.OpenFolderInExplorer(folder);
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowException(e);
+            }
+        }
+
+        private async void SaveAsImage()
+        {
+            var documents = GetStorageItems(SelectedNodes).Select(x => (IDocumentObject)new DocumentObject(x, true)).ToList();
+            if (!documents.Any())
+            {
+                return;
+            }
+            var viewModel = new SaveAsImageDialogViewModel(_dialogService);
+            string directoryPath, quality, imageType;
+            if (_dialogService.ShowSaveAsImageDialog(viewModel, out directoryPath, out quality, out imageType) != true)
+            {
+                return;
+            }
+            try
+            {
+                var multiSelectManager = _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>();
+                await multiSelectManager.FileSaveProvider.SaveAsImageToDiskAsync(documents, directoryPath, quality, imageType, viewModel.ExtractOriginalImages);
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowException(e);
+            }
+        }
+
+        private async void SendByEmail(INodeViewModel[] nodes)
+        {
+            var documents = GetStorageItems(nodes).Select(x => (IDocumentObject)new DocumentObject(x, true)).ToList();
+            if (!documents.Any())
+            {
+                return;
+            }
+            try
+            {
+                await _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>().SendByEmailAsync(documents);
+            }
+            catch (Exception e)
+            {
+                _dialogService.ShowException(e);
+            }
+        }
+
+        private void ImportProject()
+        {
+            _viewModelContext.ImportService.Import(_context, _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>(),
+                new DocumentImport.XpsImportManager(_dialogService.UiThreadDispatcher, _context), _viewModelContext.ConnectionListener,
+                _dialogService, _context.GetNavigationProvider());
+        }
+
+        /// <summary>
+        /// The report opens with the selected objects' ids as its arguments.
+        /// </summary>
+        private void BuildReport(DataClasses.ReportsObserving.ReportObservingItem report)
+        {
+            if (report == null)
+            {
+                return;
+            }
+            var args = GetStorageItems(SelectedNodes).Select(o => (object)o.Id).ToArray();
+            _context.GetNavigationProvider().ShowObject(new NavigationTarget(report.Id, args));
+        }
+
+        /// <summary>
+        /// Objects changed here and not yet accepted by the server (local) lose their local change
+        /// after the user confirms.
+        /// </summary>
+        private bool CanDiscardSent(INodeViewModel[] nodes)
+        {
+            return nodes.Any() && nodes.All(n => n is IObjectNodeViewModel o && o.SynchronizationState == SynchronizationState.Local);
+        }
+
+        private void DiscardSent(INodeViewModel[] nodes)
+        {
+            if (!CanDiscardSent(nodes))
+            {
+                return;
+            }
+            var objects = GetStorageItems(nodes).ToList();
+            if (_dialogService.ShowActionConfirmationDialog(LocalizationResources.MenuDiscardSent,
+                    string.Format(LocalizationResources.DiscardSentConfirmationFormat, objects.Count)) != true)
+            {
+                return;
+            }
+            _context.GetRepository().Discard(objects.Select(o => o.Source));
+        }
+
+        /// <summary>
         /// Favourites are kept as a list of object ids in the person's settings.
         /// </summary>
         private void AddToFavorites(INodeViewModel[] nodes)
@@ -944,16 +1084,16 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand ShowMountedFilesCommand => _showMountedFilesCommand;
         public ICommand ShowSourceFileCommand => _showMountedFilesCommand;
         public ICommand UpdateSourceFileCommand => _notWrittenCommand;
-        public ICommand SaveFileCommand => _notWrittenCommand;
+        public ICommand SaveFileCommand => _saveFileCommand;
         public ICommand SaveDocumentCommand => _saveDocumentCommand;
-        public ICommand SaveAsImageCommand => _notWrittenCommand;
+        public ICommand SaveAsImageCommand => _saveAsImageCommand;
         public ICommand SaveProjectCommand => _notWrittenCommand;
-        public ICommand ImportProjectCommand => _notWrittenCommand;
-        public ICommand SendByEmailCommand => _notWrittenCommand;
-        public ICommand SendToDocumentMergerCommand => _notWrittenCommand;
+        public ICommand ImportProjectCommand => _importProjectCommand;
+        public ICommand SendByEmailCommand => _sendByEmailCommand;
+        public ICommand SendToDocumentMergerCommand => _sendToDocumentMergerCommand;
         public ICommand BatchPrintingSelectedElementsCommand => _batchPrintingSelectedElementsCommand;
         public ICommand UpdateBarcodeLabelsCommand => _updateBarcodeLabelsCommand;
-        public ICommand BuildReportCommand => _notWrittenCommand;
+        public ICommand BuildReportCommand => _buildReportCommand;
         public ICommand FreezeCommand => _freezeCommand;
         public ICommand UnfreezeCommand => _unfreezeCommand;
         public ICommand SubscribeToChangesCommand => _subscribeToChangesCommand;
@@ -965,7 +1105,7 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand AttachToWorkflowCommand => _attachToWorkflowCommand;
         public ICommand AttachToTemplateCommand => _attachToTemplateCommand;
         public ICommand RestoreToOriginalLocationCommand => _restoreToOriginalLocationCommand;
-        public ICommand DiscardSentCommand => _notWrittenCommand;
+        public ICommand DiscardSentCommand => _discardSentCommand;
         public ICommand RegisterCommand => _registerCommand;
 
         /// <summary>
