@@ -82,12 +82,13 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateCommand<object> _registerCommand;
         private readonly DelegateCommand<object> _attachToTemplateCommand;
         /// <summary>
-        /// The commands whose work this view does not hold yet (project export, updating source
-        /// files): never enabled.
+        /// The command whose work this view does not hold yet (updating source files): never
+        /// enabled.
         /// </summary>
         private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
         private readonly DelegateCommand<object> _saveFileCommand;
         private readonly DelegateCommand<object> _saveAsImageCommand;
+        private readonly DelegateCommand<object> _saveProjectCommand;
         private readonly DelegateCommand<object> _importProjectCommand;
         private readonly DelegateCommand<object> _sendByEmailCommand;
         private readonly DelegateCommand<object> _sendToDocumentMergerCommand;
@@ -163,6 +164,9 @@ namespace Welletec.Pilot.Client.Controls
             // The pages of the selected documents are written as images in the format, quality and
             // folder of the save as image dialog.
             _saveAsImageCommand = new DelegateCommand<object>(_ => SaveAsImage(), _ => SelectedNodes.AllCanSavableAsImage());
+            // The selected project (or the selected items of a project) is exported through the
+            // project export dialog.
+            _saveProjectCommand = new DelegateCommand<object>(_ => SaveProject(), _ => MenuItemsProvider.CanExport(this));
             // The program's import service asks for the project archive (or its XML description) and
             // imports it.
             _importProjectCommand = new DelegateCommand<object>(_ => ImportProject());
@@ -799,6 +803,47 @@ namespace Welletec.Pilot.Client.Controls
             }
         }
 
+        private void SaveProject()
+        {
+            var nodes = SelectedNodes.OfType<IVersionableObjectNodeViewModel>().ToList();
+            if (!nodes.Any())
+            {
+                return;
+            }
+            var progressViewModel = new Tasks.Dialogs.WorkflowEditView.AgreementTask.ProgressViewModel(0, Resources.ExportingProject)
+            {
+                CloseOnProgressEqualsTotal = false
+            };
+            var viewModel = new Dialogs.SaveProjectDialog.SaveProjectDialogViewModel(nodes, GetRootProject(nodes), _dialogService, _context,
+                _viewModelContext.ConnectionListener, _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>(), progressViewModel);
+            // On OK the dialog service starts the export, which closes the progress when it finishes.
+            if (_dialogService.ShowSaveProjectDialog(viewModel) == true)
+            {
+                _dialogService.ShowStandaloneDialog(progressViewModel, Welletec.Pilot.Controls.Dialogs.DialogService.DialogOptions.FixedSizeDialogOptions);
+            }
+        }
+
+        /// <summary>
+        /// One selected node is the project exported; of several, the project they lie in (the
+        /// nearest project above them, else their parent).
+        /// </summary>
+        private static IVersionableObjectNodeViewModel GetRootProject(IList<IVersionableObjectNodeViewModel> nodes)
+        {
+            if (nodes.Count == 1)
+            {
+                return nodes[0];
+            }
+            var first = nodes[0] as NodeViewModel;
+            for (var parent = first?.VisualParent; parent != null; parent = parent.VisualParent)
+            {
+                if (parent is IVersionableObjectNodeViewModel project && project.Type.IsProject)
+                {
+                    return project;
+                }
+            }
+            return first?.VisualParent as IVersionableObjectNodeViewModel ?? nodes[0];
+        }
+
         private void ImportProject()
         {
             _viewModelContext.ImportService.Import(_context, _viewModelContext.ViewModelFactory.Create<IMultiSelectManager>(),
@@ -1087,7 +1132,7 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand SaveFileCommand => _saveFileCommand;
         public ICommand SaveDocumentCommand => _saveDocumentCommand;
         public ICommand SaveAsImageCommand => _saveAsImageCommand;
-        public ICommand SaveProjectCommand => _notWrittenCommand;
+        public ICommand SaveProjectCommand => _saveProjectCommand;
         public ICommand ImportProjectCommand => _importProjectCommand;
         public ICommand SendByEmailCommand => _sendByEmailCommand;
         public ICommand SendToDocumentMergerCommand => _sendToDocumentMergerCommand;

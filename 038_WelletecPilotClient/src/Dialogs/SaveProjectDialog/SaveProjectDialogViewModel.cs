@@ -58,6 +58,44 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
         private IConnectionListener _connectionListener;
         private INodeSortingService _contextSortingService;
 
+        /// <summary>
+        /// The dialog over the selected nodes of the root project: every type under them listed
+        /// (checked), names limited to 100 characters, the organisation's logo by default; Save
+        /// closes the dialog, and the export then reports to the progress listener.
+        /// </summary>
+        public SaveProjectDialogViewModel(IEnumerable<IVersionableObjectNodeViewModel> selectedNodes, IVersionableObjectNodeViewModel rootProject,
+            IDialogService dialogService, IContextWrapper context, IConnectionListener connectionListener, IMultiSelectManager multiSelectManager,
+            IProgressListener progressListener)
+        {
+            SelectedNodes = selectedNodes.ToList();
+            RootProject = rootProject;
+            _dialogService = dialogService;
+            _context = context;
+            _connectionListener = connectionListener;
+            _multiSelectManager = multiSelectManager;
+            _contextSortingService = context.SortingService;
+            _exceptionListener = new ExceptionInvoker();
+            _validSymbolsRange = new IntRangeChecker { Minimum = 1, Maximum = 255 };
+            _browseCommand = new DelegateCommand(Browse);
+            _loadFromDiskCommand = new DelegateCommand(LoadFromDisk);
+            _saveCommand = new ExportProjectCommand(() => CloseView(true),
+                () => (Errors == null || Errors.Count == 0) && !string.IsNullOrEmpty(SelectedPath),
+                this, progressListener, () => AllObjectsCount);
+
+            SignSaveModes = System.Enum.GetValues(typeof(SignSaveMode)).Cast<SignSaveMode>().ToList();
+            SelectedPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+            ProjectName = rootProject?.StorageItem.Title;
+            FileMaxNumberOfSymbols = 100;
+            FolderMaxNumberOfSymbols = 100;
+            SelectedLogo = DEFUALT_LOGO;
+            GenerateHtml = true;
+            GenerateXml = true;
+            AllObjectsCount = SelectedNodes.Count();
+            TypesViewModel = new TypesViewModel(SelectedNodes.Select(n => n.Type).Distinct(), context.GetRepository(), this);
+            EnabledIncludeSourceFile = TypesViewModel.IsSourceFilesExportEnabled;
+            SetUpSecretFilesCheckBox(SelectedNodes);
+        }
+
         public Dictionary<object, IList<string>> Errors { get; set; }
         /// <summary>
         /// Called whenever a type row is checked or unchecked, so the save command can re-evaluate

@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask
     /// Progress dialog model. It closes itself when Progress reaches Total, unless
     /// CloseOnProgressEqualsTotal is cleared.
     /// </summary>
-    public class ProgressViewModel : PropertyChangedBase, ITitleProvider, IProgressListener
+    public class ProgressViewModel : PropertyChangedBase, ITitleProvider, IProgressListener, Client.Dialogs.SaveProjectDialog.IProgressListener
     {
         private int _total;
         private int _progress;
@@ -237,6 +237,11 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.AgreementTask
         /// Explicit implementation routes listener close requests to the base view closing.
         /// </summary>
         void IProgressListener.CloseView(bool result)
+        {
+            base.CloseView(result);
+        }
+
+        void Client.Dialogs.SaveProjectDialog.IProgressListener.CloseView(bool result)
         {
             base.CloseView(result);
         }
