@@ -81,11 +81,8 @@ namespace Welletec.Pilot.Client.Controls
         private readonly DelegateCommand<object> _restoreToOriginalLocationCommand;
         private readonly DelegateCommand<object> _registerCommand;
         private readonly DelegateCommand<object> _attachToTemplateCommand;
-        /// <summary>
-        /// The command whose work this view does not hold yet (updating source files): never
-        /// enabled.
-        /// </summary>
-        private readonly DelegateCommand<object> _notWrittenCommand = new DelegateCommand<object>(_ => { }, _ => false);
+        private readonly DelegateCommand<object> _updateSourceFileCommand;
+        private readonly DelegateCommand<object> _showSourceFileCommand;
         private readonly DelegateCommand<object> _saveFileCommand;
         private readonly DelegateCommand<object> _saveAsImageCommand;
         private readonly DelegateCommand<object> _saveProjectCommand;
@@ -164,6 +161,10 @@ namespace Welletec.Pilot.Client.Controls
             // The pages of the selected documents are written as images in the format, quality and
             // folder of the save as image dialog.
             _saveAsImageCommand = new DelegateCommand<object>(_ => SaveAsImage(), _ => SelectedNodes.AllCanSavableAsImage());
+            // The source link menus hand the kind of item to link (a drive file or folder) as the
+            // parameter.
+            _updateSourceFileCommand = new DelegateCommand<object>(p => UpdateSourceFile((SourceItemKind)p), p => p is SourceItemKind && CanShowSourceFile(SelectedNodes));
+            _showSourceFileCommand = new DelegateCommand<object>(_ => ShowSourceFile(), _ => GetSourceFileLinkKind(SelectedNodes) != null);
             // The selected project (or the selected items of a project) is exported through the
             // project export dialog.
             _saveProjectCommand = new DelegateCommand<object>(_ => SaveProject(), _ => MenuItemsProvider.CanExport(this));
@@ -803,6 +804,52 @@ namespace Welletec.Pilot.Client.Controls
             }
         }
 
+        /// <summary>
+        /// The selected documents are linked to the drive file or folder the user picks as their
+        /// source (the link replaces an earlier one).
+        /// </summary>
+        private void UpdateSourceFile(SourceItemKind kind)
+        {
+            var objects = GetStorageItems(SelectedNodes).ToList();
+            var storage = _viewModelContext.PilotStorage;
+            var path = kind == SourceItemKind.File
+                ? _dialogService.ShowSelectSourceFileDialog(storage, Resources.LinkToSourceFileCommandCaption, false, "SourceFileLinkDialogPath", null)?.FirstOrDefault()
+                : _dialogService.ShowSelectSourceFolderDialog(storage, Resources.LinkToSourceDirectoryCommandCaption, "SourceFileLinkDialogPath");
+            if (!objects.Any() || string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+            var sourceId = storage.GetStorageItemId(path);
+            if (sourceId == Guid.Empty)
+            {
+                return;
+            }
+            var modifier = _context.GetRepository().NewModifier();
+            foreach (var obj in objects.Where(o => o.Id != sourceId))
+            {
+                modifier.ReplaceSourceFileLink(obj.Id, sourceId);
+            }
+            modifier.Apply();
+        }
+
+        private static Guid GetSourceLinkTargetId(IObject obj)
+        {
+            return obj.Relations.Where(r => r.Type == RelationType.Source).Select(r => r.TargetId).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The source the one selected document is linked to is shown in the file manager.
+        /// </summary>
+        private void ShowSourceFile()
+        {
+            var obj = GetStorageItems(SelectedNodes).FirstOrDefault();
+            var path = obj == null ? null : _viewModelContext.PilotStorage.GetStoragePath(GetSourceLinkTargetId(obj));
+            if (!string.IsNullOrEmpty(path))
+            {
+                _dialogService.ShowAndSelectProjectFile(path);
+            }
+        }
+
         private void SaveProject()
         {
             var nodes = SelectedNodes.OfType<IVersionableObjectNodeViewModel>().ToList();
@@ -1127,8 +1174,8 @@ namespace Welletec.Pilot.Client.Controls
         public ICommand ShowPropertiesCommand => _showPropertiesCommand;
         public ICommand ShowSharingSettingsCommand => _showSharingSettingsCommand;
         public ICommand ShowMountedFilesCommand => _showMountedFilesCommand;
-        public ICommand ShowSourceFileCommand => _showMountedFilesCommand;
-        public ICommand UpdateSourceFileCommand => _notWrittenCommand;
+        public ICommand ShowSourceFileCommand => _showSourceFileCommand;
+        public ICommand UpdateSourceFileCommand => _updateSourceFileCommand;
         public ICommand SaveFileCommand => _saveFileCommand;
         public ICommand SaveDocumentCommand => _saveDocumentCommand;
         public ICommand SaveAsImageCommand => _saveAsImageCommand;
@@ -1187,20 +1234,24 @@ namespace Welletec.Pilot.Client.Controls
             {
                 return null;
             }
-            if (ProjectionsRepository.IObjectExtensions.IsProjectFolder(items[0]))
+            // The kind of the item the document's source link points at; null without a link.
+            var targetId = GetSourceLinkTargetId(items[0]);
+            if (targetId == Guid.Empty)
             {
-                return SourceItemKind.Directory;
+                return null;
             }
-            if (ProjectionsRepository.IObjectExtensions.IsProjectFile(items[0]))
-            {
-                return SourceItemKind.File;
-            }
-            return null;
+            var target = _context.GetRepository().GetCachedObject(targetId);
+            return target != null && ProjectionsRepository.IObjectExtensions.IsProjectFolder(target) ? SourceItemKind.Directory : SourceItemKind.File;
         }
 
+        /// <summary>
+        /// Documents (objects with files, not drive files or folders themselves) may be linked to
+        /// their source on the drive.
+        /// </summary>
         public bool CanShowSourceFile(INodeViewModel[] selectedNodes)
         {
-            return GetSourceFileLinkKind(selectedNodes) != null && CanShowMountedFiles(selectedNodes, true);
+            var items = GetStorageItems(selectedNodes).ToList();
+            return items.Any() && items.All(o => o.Type.HasFiles && !o.Type.IsProjectFileOrFolder());
         }
 
         public virtual bool CanShowFavoritesMenu() => GetStorageItems(SelectedNodes).Any();
