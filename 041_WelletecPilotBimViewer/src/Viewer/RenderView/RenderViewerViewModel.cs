@@ -51,8 +51,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
             _settings = settings;
             Theme = theme;
             PopupsController = new RenderPopupsController(mainViewModel, dispatcher);
-            ToggleAddClipPlaneModeCommand = new ToggleDelegateCommand(c => { });
-            ToggleAddClipBoxCommand = new ToggleDelegateCommand(c => { });
+            ToggleAddClipPlaneModeCommand = new ToggleDelegateCommand(c => OnAddClipModeChanged(c, ToggleAddClipBoxCommand));
+            ToggleAddClipBoxCommand = new ToggleDelegateCommand(c => OnAddClipModeChanged(c, ToggleAddClipPlaneModeCommand));
             ToggleTranslateModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Translate));
             ToggleRotateModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Rotate));
             ToggleAlignModelPartCommand = new ToggleDelegateCommand(c => SetMoveModelPartType(c, MoveModelPartType.Align));
@@ -213,6 +213,22 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
                 return;
             }
             _scene?.MoveModelPartSetType((int)type);
+        }
+
+        /// <summary>
+        /// While a clip mode is checked, the controller places a clip plane or box at the next click on an element and
+        /// unchecks it. The controller hands a click to the model part move, then to the new remark mode, then to the
+        /// clip plane mode, so checking a clip mode ends the move, the new remark mode and the other clip mode.
+        /// </summary>
+        private void OnAddClipModeChanged(ToggleDelegateCommand command, IToggleDelegateCommand other)
+        {
+            if (!command.IsChecked)
+                return;
+            other.IsChecked = false;
+            if (ToggleTranslateModelPartCommand.IsChecked || ToggleRotateModelPartCommand.IsChecked || ToggleAlignModelPartCommand.IsChecked)
+                CancelMoveModelPart();
+            if (CheckedToggleAddPointRemarkModeCommand != null)
+                CheckedToggleAddPointRemarkModeCommand.IsChecked = false;
         }
 
         public TouchPointColorSchemeClass GetTouchPointColorByType(IType remarkType) => new TouchPointColorSchemeClass();
