@@ -34,7 +34,8 @@ namespace Welletec.Pilot.BimViewer.Data
             IRebuildOperationsListener operationsListener)
         {
             return new CoordinationModel(this, _repository, _coordinationModelUpdater, updateDataService, dispatcher,
-                fileProvider, filesInUseContainer, bimCacheInitializationService, operationsListener);
+                fileProvider, filesInUseContainer, bimCacheInitializationService, operationsListener,
+                new BimCoordinationModelObjectChangeWatcher(_repository, _exceptionListener, new BimCoordinationModelWatcherUtils(_repository, dispatcher, _exceptionListener)));
         }
 
         public IModelPart CreateModelPart(IDataObject modelPart, Guid coordinationModelId, IUpdateDataService updateDataService,

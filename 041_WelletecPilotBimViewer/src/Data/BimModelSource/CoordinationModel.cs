@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Controls.Tools;
+using Welletec.Pilot.BimViewer.Data.ChangeWatcher;
 using Welletec.Pilot.BimViewer.Data.DataUpdateService;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
@@ -20,7 +21,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
     /// read in the shown version (the actual one, DateTime.MaxValue, until the versions panel shows
     /// another) and, while comparing, in the compared one.
     /// </summary>
-    public class CoordinationModel : ICoordinationModel, IDisposable
+    public class CoordinationModel : ICoordinationModel, ICoordinationModelChangeWatcherListener, IDisposable
     {
         private readonly IBimDataSourceFactory _factory;
         private readonly IObjectsRepository _repository;
@@ -31,6 +32,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         private readonly IFilesInUseContainer _filesInUseContainer;
         private readonly IBimCacheInitializationService _bimCacheInitializationService;
         private readonly IRebuildOperationsListener _operationsListener;
+        private readonly IBimObjectChangeWatcher<ICoordinationModelChangeWatcherListener> _watcher;
         private readonly Dictionary<Guid, IModelPart> _modelParts = new Dictionary<Guid, IModelPart>();
         private DateTime _version = DateTime.MaxValue;
         private DateTime? _comparedVersion;
@@ -38,7 +40,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         public CoordinationModel(IBimDataSourceFactory factory, IObjectsRepository repository, ICoordinationModelUpdater coordinationModelUpdater,
             IUpdateDataService updateDataService, IContextThreadDispatcher dispatcher, IFileProvider fileProvider,
             IFilesInUseContainer filesInUseContainer, IBimCacheInitializationService bimCacheInitializationService,
-            IRebuildOperationsListener operationsListener)
+            IRebuildOperationsListener operationsListener, IBimObjectChangeWatcher<ICoordinationModelChangeWatcherListener> watcher)
         {
             _factory = factory;
             _repository = repository;
@@ -49,6 +51,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             _filesInUseContainer = filesInUseContainer;
             _bimCacheInitializationService = bimCacheInitializationService;
             _operationsListener = operationsListener;
+            _watcher = watcher;
         }
 
         public Guid? CoordinationModelId { get; private set; }
@@ -69,6 +72,8 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             CoordinationModelId = coordinationModel.Id;
             await _coordinationModelUpdater.TryUpdateCoordinationModelIfNeededAsync(coordinationModel);
             await ReloadModelPartsAsync(modelPartIds ?? coordinationModel.Children);
+            // The model, its folders, model parts and shortcut targets are watched: a new version of a loaded part is appended.
+            _watcher.Subscribe(coordinationModel.Id, this);
         }
 
         public bool IsModelPartLoaded(Guid modelPartId) => _modelParts.ContainsKey(modelPartId);
@@ -126,6 +131,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 
         public void Close()
         {
+            _watcher.Unsubscribe();
             foreach (var modelPartId in _modelParts.Keys.ToList())
                 UnloadModelPart(modelPartId);
             _comparedVersion = null;
@@ -181,6 +187,47 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
         public void Dispose()
         {
             Close();
+            _watcher.Dispose();
         }
+
+        #region ICoordinationModelChangeWatcherListener
+
+        /// <summary>
+        /// A changed object of the open model: a loaded model part (or a shortcut's target) appends its new version,
+        /// which goes to the versions panel. False once the model is closed, so the watcher follows it no further.
+        /// </summary>
+        public Task<bool> OnBimObjectChangedAsync(IDataObject value, bool shouldLoad)
+        {
+            if (!CoordinationModelId.HasValue)
+                return Task.FromResult(false);
+            _dispatcher.Invoke(() =>
+            {
+                foreach (var modelPart in _modelParts.Values.Where(x => x.Id == value.Id).ToList())
+                    modelPart.AppendVersion(value);
+            });
+            return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// A loaded model part deleted or forbidden is unloaded.
+        /// </summary>
+        public Task OnBimObjectIsUnavailable(IDataObject dataObject)
+        {
+            _dispatcher.Invoke(() =>
+            {
+                foreach (var modelPart in _modelParts.Where(x => x.Value.Id == dataObject.Id).ToList())
+                    UnloadModelPart(modelPart.Key);
+            });
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Nothing in the viewer raises it; the open model keeps the shortcut's part as loaded.
+        /// </summary>
+        public void OnShortcutModelPartCannotBeUpdated(Guid externalModelPartId, UpdateCoordinationModelResult updateResult)
+        {
+        }
+
+        #endregion
     }
 }
