@@ -32,6 +32,13 @@ namespace Welletec.Pilot.Client
         /// </summary>
         Task AddSignatureRequestsAsync(IEnumerable<IDocumentObject> objs, IEnumerable<AutomationScripts.PositionSigner> addedOrgUnits, Action onCompleted);
 
+        /// <summary>
+        /// Adds the positions' signature requests to each document and signs orgUnitToSign's
+        /// request with the certificate at once, then calls onCompleted.
+        /// </summary>
+        Task AddSignatureRequestsAndSignAsync(IEnumerable<IDocumentObject> objs, IEnumerable<AutomationScripts.PositionSigner> addedOrgUnits,
+            AutomationScripts.PositionSigner orgUnitToSign, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted);
+
         ZipManager.IZipManager ZipManager { get; }
         IFileSaveProvider FileSaveProvider { get; }
         IXpsFileContentProvider XpsFileContentProvider { get; }

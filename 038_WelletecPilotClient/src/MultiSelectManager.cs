@@ -173,6 +173,40 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
+        /// The older task commands' form with signing: each document's signers get their rights as
+        /// in AddSignatureRequestsAsync, then Signer adds the positions' requests to its displayed
+        /// file and signs orgUnitToSign's one with the certificate; onCompleted is called once all
+        /// are done. Failures are reported to the listener and rethrown.
+        /// </summary>
+        public async Task AddSignatureRequestsAndSignAsync(IEnumerable<IDocumentObject> objs, IEnumerable<PositionSigner> addedOrgUnits,
+            PositionSigner orgUnitToSign, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted)
+        {
+            var positionSigners = addedOrgUnits.ToList();
+            var backend = _context.GetRepository().AsBackend();
+            foreach (var obj in objs)
+            {
+                var file = obj.Files.GetDisplayedFile();
+                if (file == null)
+                    continue;
+                try
+                {
+                    ImproveAccessRights(obj, backend, positionSigners);
+                    using (var stream = await _context.GetFileLoadOperationFactory().LoadFileAsync(file))
+                    {
+                        new Xps.Signature.Signer(positionSigners, orgUnitToSign)
+                            .Sign(stream, _barcodeMerger, _context, obj, certificate, backend, file, _dispatcher, this);
+                    }
+                }
+                catch (Exception e)
+                {
+                    ExceptionListener.HandleError(e);
+                    throw;
+                }
+            }
+            onCompleted?.Invoke();
+        }
+
+        /// <summary>
         /// Grants each signer Agreement when they lack it, and Read as well when the unit is a
         /// position. All grants are saved together in one Apply, and only when something changed.
         /// </summary>

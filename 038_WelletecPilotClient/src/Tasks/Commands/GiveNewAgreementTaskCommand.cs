@@ -27,6 +27,9 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Client.Xps.Signature;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.AutomationScripts;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Tasks.Commands
 {
@@ -102,7 +105,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 () => model.IsCheckedSignMeAs,
                 () => model.SelectedRole,
                 () => model.TagsManager,
-                ObjectSecurity.Instance)
+                context.GetRepository().GetObjectSecurity())
         {
         }
 
@@ -122,14 +125,14 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             if (_getIsCheckedSignMeAs() && !IsSigningCertificateAvaliable())
             {
                 var message = new NoSigningCertificateDialog();
-                _dialogService.ShowError(Welletec.Pilot.XpsRender.LocalizationResources.NoSigningCertificateAvaliable, Welletec.Pilot.VisualElements.LocalizationResources.SigningExceptionContext, message);
+                _dialogService.ShowError(Welletec.Pilot.XpsRender.LocalizationResources.NoSigningCertificateAvaliable, Welletec.Pilot.VisualElements.Properties.Resources.SigningExceptionContext, message);
                 IsWorking = false;
                 return;
             }
 
             // Every executor item is cast to ExecutorRoleItem, so a stage holding any other item
             // type throws here. Each executor becomes one signing unit with its position and role.
-            var positions = _stages().SelectMany(stage => stage.ExecutorItems.Cast<ExecutorRoleItem>()).Select(x => new SigningOrganisationUnit(x.ExecutorPositionId, x.Role)).ToList();
+            var positions = _stages().SelectMany(stage => stage.ExecutorItems.Cast<ExecutorRoleItem>()).Select(x => new PositionSigner(x.ExecutorPositionId, x.Role)).ToList();
 
             // This only starts background work and returns at once. The workflow is created later,
             // in OnAddingRequestsTaskCompleted, and only if adding signature requests was not
@@ -164,9 +167,9 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                     var deadline = !executor.Deadline.HasValue ? DateTime.MaxValue : executor.Deadline.Value.ToUniversalTime();
                     var auditorsIds = _getAuditors().Select(a => a.ExecutorPositionId);
                     // Only tasks of the stage with Index 1 start active. Tasks of later stages
-                    // wait on hold.
-                    var state = stage.Index == 1 ? State.Active : State.Hold;
-                    var task = modifier.NewTask(wfStage.Id, wf.Id, executor.ExecutorPositionId)
+                    // wait as assigned.
+                    var state = stage.Index == 1 ? State.Active : State.Assigned;
+                    var task = modifier.NewTask(wfStage.Id, wf.Id, executor.ExecutorPositionId, true)
                                        .SetDeadline(deadline, executor.IsRelativeDeadline)
                                        .SetValidationPhase(true)
                                        .SetState(state)
@@ -185,12 +188,12 @@ namespace Welletec.Pilot.Client.Tasks.Commands
 
         internal static void ImproveAccessRights(IProjectionsRepository repository, IEnumerable<IObject> attachments, int position)
         {
-            var accessor = ObjectSecurity.Instance;
-            var units = repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value.DOrganisationUnit());
-            DOrganisationUnit ou = null;
+            var accessor = repository.GetObjectSecurity();
+            var units = repository.GetOrganisationUnits().ToDictionary(x => x.Key, x => x.Value);
+            INOrganisationUnit ou = null;
             // A unit that is not a position, such as a department, cannot hold rights itself.
             // Rights go to its bosses instead, recursively.
-            if (units.TryGetValue(position, out ou) && !ou.IsPosition)
+            if (units.TryGetValue(position, out ou) && ou.Kind != OrgUnitKind.Position)
             {
                 var executors = TaskHelper.GetBosses(ou, units);
                 foreach (var executor in executors)
@@ -202,7 +205,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             {
                 foreach (var attachment in attachments)
                 {
-                    var access = accessor.GetAccessByPosition(attachment.Source.DObject(), position, units);
+                    var access = accessor.GetAccessByPosition(attachment.Source, position, units);
                     // Positions that already have Agreement access are skipped, so no modifier is
                     // applied for them. The new level keeps the existing rights and adds Agreement
                     // to them.
@@ -226,13 +229,13 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             // allow Edit and Agreement access for the current user.
             if (_getAttachmentsManager().Attachments.Count == 0)
                 return false;
-            bool attachIsValid = AttachDocumentHelper.CanAttachDocuments(_getAttachmentsManager().Attachments.Select(o => o.StorageItem), _context.GetRepository(), _objectSecurity, AccessLevel.Edit | AccessLevel.Agreement).Item1;
+            bool attachIsValid = AttachDocumentHelper.CanAttachDocuments(_getAttachmentsManager().Attachments.Select(o => o.StorageItem), _context.GetRepository(), AccessLevel.Edit | AccessLevel.Agreement).Item1;
             return modelIsValid && attachIsValid;
         }
 
-        private void AddSignaturesRequestAsync(IEnumerable<SigningOrganisationUnit> agreementPositions)
+        private void AddSignaturesRequestAsync(IEnumerable<PositionSigner> agreementPositions)
         {
-            var positionId = _context.GetRepository().CurrentPerson().MainPosition;
+            var positionId = _context.GetRepository().CurrentPerson().MainPosition();
             Task.Factory.StartNew(() =>
             {
                 X509Certificate2 certificate = null;
@@ -295,7 +298,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             return selectedCertificate;
         }
 
-        private Task AddSignatureRequest(IAttachment document, IEnumerable<SigningOrganisationUnit> agreementPositions, int positionId, X509Certificate2 certificate, object createNew)
+        private Task AddSignatureRequest(IAttachment document, IEnumerable<PositionSigner> agreementPositions, int positionId, X509Certificate2 certificate, object createNew)
         {
             var tcs = new TaskCompletionSource<bool>();
 
@@ -329,14 +332,14 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             if (!_getIsCheckedSignMeAs())
             {
                 _getMultiSelectManager().AddSignatureRequestsAsync(
-                    new[] { new CacheObject(document.StorageItem, true) }, agreementPositions, () => { tcs.SetResult(true); });
+                    new[] { new DocumentObject(document.StorageItem, true) }, agreementPositions, () => { tcs.SetResult(true); });
             }
             else
             {
                 var role = _getSelectedRole();
-                var executor = new SigningOrganisationUnit(positionId, role);
+                var executor = new PositionSigner(positionId, role);
                 _getMultiSelectManager().AddSignatureRequestsAndSignAsync(
-                    new[] { new CacheObject(document.StorageItem, true) }, agreementPositions.Union(new[] { new SigningOrganisationUnit(positionId, role) }), executor, certificate, () => { tcs.SetResult(true); });
+                    new[] { new DocumentObject(document.StorageItem, true) }, agreementPositions.Union(new[] { new PositionSigner(positionId, role) }), executor, certificate, () => { tcs.SetResult(true); });
             }
             _dialogService.OnUiThreadAsync(() =>
             {
@@ -346,7 +349,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             return tcs.Task;
         }
 
-        private void AddAdditionalSignatureDefinitions(IObject attachment, IEnumerable<SigningOrganisationUnit> agreementPositions, TaskCompletionSource<bool> tcs)
+        private void AddAdditionalSignatureDefinitions(IObject attachment, IEnumerable<PositionSigner> agreementPositions, TaskCompletionSource<bool> tcs)
         {
             var changed = false;
             var modifier = _repository.NewModifier();
@@ -359,13 +362,11 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                     var requestedSigner = OrganisationUtils.GetTitle(organisationUnit, person);
                     var databaseId = _context.GetRepository().GetDatabaseId();
 
-                    modifier.EditObject(attachment.Id).MakeChange(o =>
-                    {
-                        // Only the first XPS-like file of the current snapshot gets the additional
-                        // signature definitions. With no such file the edit adds nothing, but the
-                        // modifier is still applied.
-                        o.ActualFileSnapshot.Files.FirstOrDefault(p => FileExtensionHelper.IsXpsAlike(p.Name))
-                            ?.Signatures.Add(new DSignature
+                    // Only the first XPS-like file of the current snapshot gets the additional
+                    // signature definitions. With no such file the edit adds nothing, but the
+                    // modifier is still applied.
+                    modifier.EditObject(attachment.Id).AddSignatureRequest(p => FileExtensionHelper.IsXpsAlike(p.Name),
+                            new DSignatureRequest
                             {
                                 Id = SignatureUtils.NewSpotId(),
                                 DatabaseId = databaseId,
@@ -374,7 +375,6 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                                 RequestedSigner = requestedSigner,
                                 IsAdditional = true
                             });
-                    });
                 }
             }
             if (changed)
@@ -415,7 +415,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                     SkipSubtitle = string.Empty
                 };
 
-                var conflictDialog = new AgreementTaskDialogViewModel(
+                var conflictDialog = new TasksNext.Agreement.AgreementTaskDialogViewModel(
                     document.Title,
                     documentValidationToken,
                     titlesInfo);
@@ -450,7 +450,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
             });
         }
 
-        private void ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
+        private void ConnectionStateChanged(object sender, global::Welletec.Pilot.Common.Connection.ConnectionStateEventArgs e)
         {
             // The folder is reloaded after each reconnect, because loading it depends on the
             // connection.

@@ -22,6 +22,9 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.AutomationScripts;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
 {
@@ -173,7 +176,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             // signature requests.
             List<IAttachment> attachments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated && a.IsActualizeNeeded).ToList();
                 //все измененные документы
-            IEnumerable<Guid> relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.ControlWorkFlow).Select(r => r.TargetId);
+            IEnumerable<Guid> relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.TaskAttachments).Select(r => r.TargetId);
             //id всех привязанных документов
             IEnumerable<IAttachment> newAttachments = editList.Where(x => !relationsIds.Contains(x.StorageItem.Id));
             //новые добавленные к существующему вф документы
@@ -219,8 +222,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                 if (attachment.StorageItem.ActualFileSnapshot.Files.FirstOrDefault(f => FileExtensionHelper.IsXpsAlike(f.Name)) != null)
                 {
                     someFileChangedAndHasRights = true;
-                    var dObject = attachment.StorageItem.Source.DObject();
-                    var hasAccess = ObjectSecurity.Instance.CheckAccess(dObject, person.DPerson());
+                    var hasAccess = attachment.StorageItem.CalcAccess(_repository, person);
                     if (!hasAccess.HasFlag(AccessLevel.Edit))
                         return false;
                 }
@@ -236,11 +238,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// </summary>
         private void AddSignaturesRequests(List<IAttachment> attachments)
         {
-            int positionId = _context.GetRepository().CurrentPerson().MainPosition;
-            var agreementPositions = _stages().SelectMany(stage => stage.ExecutorItems.Cast<ExecutorRoleItem>()).Select(x => new SigningOrganisationUnit(x.ExecutorPositionId, x.Role)).ToList();
+            int positionId = _context.GetRepository().CurrentPerson().MainPosition();
+            var agreementPositions = _stages().SelectMany(stage => stage.ExecutorItems.Cast<ExecutorRoleItem>()).Select(x => new PositionSigner(x.ExecutorPositionId, x.Role)).ToList();
             _progressViewModel = new ProgressViewModel(attachments.Count);
             DialogOptions dlgOptions = DialogOptions.FixedSizeDialogOptions;
-            dlgOptions.WithResult = false;
             _dialogService.ShowStandaloneDialog(_progressViewModel, dlgOptions);
 
             // The certificate is chosen only when there is something to sign, so the user is not
@@ -300,7 +301,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         {
             List<IObject> newAttachmnets = _getAttachmentsManager().Attachments.Select(a => a.StorageItem).ToList();
             List<IAttachment> attachments = _getAttachmentsManager().Attachments.Where(a => a.IsOutdated && a.IsActualizeNeeded).ToList();
-            IEnumerable<Guid> relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.ControlWorkFlow).Select(r => r.TargetId);
+            IEnumerable<Guid> relationsIds = _repository.GetObject(_workFlow.Id).Relations.Where(r => r.Type == RelationType.TaskAttachments).Select(r => r.TargetId);
             List<IObject> editAttachments = (from x in newAttachmnets where relationsIds.Contains(x.Id) select x).ToList();
             List<Guid> stages = _workFlow.Children.Select(x => x.ObjectId).ToList();
 
@@ -343,21 +344,18 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                         }
                         else
                         {
-                            // A new task starts Ready in stage 1, or when no task of the stage is
-                            // still Idle. Otherwise it waits as Idle. The State.Ready passed to
-                            // NewTask is overridden by SetState below.
-                            State taskState = State.Idle;
-                            if (stage.Index == 1 || tasks.FirstOrDefault(t => t.State == State.Idle) == null)
-                                taskState = State.Ready;
+                            // A new task starts InProgress in stage 1, or when no task of the stage
+                            // is still Assigned. Otherwise it waits as Assigned. The
+                            // State.InProgress passed to NewTask is overridden by SetState below.
+                            State taskState = State.Assigned;
+                            if (stage.Index == 1 || tasks.FirstOrDefault(t => t.State == State.Assigned) == null)
+                                taskState = State.InProgress;
 
                             _modifier.NewTask(
                                 stage.Id,
                                 _workFlow.Id,
                                 executor.ExecutorPositionId,
-                                default (DateTime), true, State.Ready, TaskKind.Task,
-                                null,
-                                null,
-                                false)
+                                default (DateTime), true, State.InProgress)
                                 .SetDeadline(executor.Deadline, executor.IsRelativeDeadline)
                                 .SetValidationPhase(true)
                                 .SetState(taskState)
@@ -408,14 +406,11 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                 foreach (IObject obj in editAttachments)
                 {
                     changed = true;
+                    // Each slot is marked IsAdditional and gets a new spot id, so repeated
+                    // saves add further slots rather than reusing existing ones.
                     modifier.EditObject(obj.Id)
-                        .MakeChange(o =>
-                        {
-                            DFile file = o.ActualFileSnapshot.Files.FirstOrDefault(p => FileExtensionHelper.IsXpsAlike(p.Name));
-
-                            // Each slot is marked IsAdditional and gets a new spot id, so repeated
-                            // saves add further slots rather than reusing existing ones.
-                            file?.Signatures.Add(new DSignature
+                        .AddSignatureRequest(p => FileExtensionHelper.IsXpsAlike(p.Name),
+                            new DSignatureRequest
                             {
                                 Id = SignatureUtils.NewSpotId(),
                                 DatabaseId = _context.GetRepository().GetDatabaseId(),
@@ -424,7 +419,6 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                                 RequestedSigner = executor.PersonName,
                                 IsAdditional = true
                             });
-                        });
                 }
             }
 
@@ -440,9 +434,9 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// </summary>
         private static bool GetIsCheckedSignedMeAs(ITask task)
         {
-            if (task.Attributes.TryGetValue("IsCheckedSignMeAs B5DC6759-C0F2-485C-9707-C261FE2977E3", out object value))
+            if (task.Attributes.TryGetValue("IsCheckedSignMeAs B5DC6759-C0F2-485C-9707-C261FE2977E3", out DValue value))
             {
-                return Convert.ToBoolean(value);
+                return Convert.ToBoolean(value.Value);
             }
 
             return false;
@@ -453,15 +447,15 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         /// </summary>
         private string GetSelectedRole(ITask task)
         {
-            task.Attributes.TryGetValue("SelectedRole 8F3A3A68-1C0E-4BA1-9BF2-79F8830ECAC7", out object value);
-            return value as string;
+            task.Attributes.TryGetValue("SelectedRole 8F3A3A68-1C0E-4BA1-9BF2-79F8830ECAC7", out DValue value);
+            return value?.StrValue;
         }
 
         /// <summary>
         /// The returned task completes only when the multi-select manager invokes the callback. If
         /// it never does, the batch never finishes.
         /// </summary>
-        private Task AddSignatureRequest(IAttachment document, IEnumerable<SigningOrganisationUnit> agreementPositions, int positionId)
+        private Task AddSignatureRequest(IAttachment document, IEnumerable<PositionSigner> agreementPositions, int positionId)
         {
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 
@@ -472,10 +466,10 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             // exists for the signature about to be made.
             if (_isCheckedSignMeAs && _certificate != null)
             {
-                var sendingFile = new SigningOrganisationUnit(positionId, _selectedRole);
+                var sendingFile = new PositionSigner(positionId, _selectedRole);
                 _getMultiSelectManager().AddSignatureRequestsAndSignAsync(
-                    new[] { new CacheObject(document.StorageItem, true) },
-                    agreementPositions.Union(new[] { new SigningOrganisationUnit(positionId, _selectedRole) }),
+                    new[] { new DocumentObject(document.StorageItem, true) },
+                    agreementPositions.Union(new[] { new PositionSigner(positionId, _selectedRole) }),
                     sendingFile,
                     _certificate,
                     () => tcs.SetResult(true));
@@ -483,7 +477,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             else
             {
                 _getMultiSelectManager().AddSignatureRequestsAsync(
-                new[] { new CacheObject(document.StorageItem, true) },
+                new[] { new DocumentObject(document.StorageItem, true) },
                 agreementPositions,
                 () => tcs.SetResult(true));
             }
@@ -555,7 +549,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                     SkipSubtitle = string.Empty
                 };
 
-                var taskDialogViewModel = new AgreementTaskDialogViewModel(document.Title, documentValidationToken, titlesInfo);
+                var taskDialogViewModel = new TasksNext.Agreement.AgreementTaskDialogViewModel(document.Title, documentValidationToken, titlesInfo);
                 _dialogService.OnUiThreadAsync(() => _dialogService.ShowDialog(taskDialogViewModel, DialogOptions.FixedSizeDialogOptions));
             }
             else
@@ -565,11 +559,11 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
         }
 
         /// <summary>
-        /// Any state other than Disconnected reloads the folder, including repeated reconnects.
+        /// Any state other than Offline reloads the folder, including repeated reconnects.
         /// </summary>
-        private void ConnectionStateChanged(object sender, Core.ConnectionStateEventArgs e)
+        private void ConnectionStateChanged(object sender, global::Welletec.Pilot.Common.Connection.ConnectionStateEventArgs e)
         {
-            if (e.State != Core.ConnectionState.Disconnected)
+            if (e.State != Core.ConnectionState.Offline)
             {
                 LoadWorkflowCurrentFolder();
             }
