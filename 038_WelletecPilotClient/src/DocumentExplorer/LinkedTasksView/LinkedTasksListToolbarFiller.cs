@@ -48,7 +48,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
         public static void AddCreateCommand(IToolbarBuilder builder, ITasksListViewModel vm)
         {
             var menuCreate = builder.AddMenuItem("tbiCreate")
-                .WithHeader(Welletec.Pilot.VisualElements.LocalizationResources.CreateString)
+                .WithHeader(Welletec.Pilot.VisualElements.Properties.Resources.CreateString)
                 .WithIcon(Icons.Instance.CreateIcon)
                 .WithIsEnabled(vm.CanCreateNewTask);
             // The create submenu is filled only when it is opened, so its items use the view
@@ -106,7 +106,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             {
                 e.Builder.AddToggleItem("miGroupingNone")
                     .WithIsChecked(vm.GroupState == null)
-                    .WithHeader(String.Format("({0})", Welletec.Pilot.VisualElements.LocalizationResources.NoString))
+                    .WithHeader(String.Format("({0})", Welletec.Pilot.VisualElements.Properties.Resources.NoString))
                     .WithCommand(vm.GroupCommand)
                     .WithCommandParameter(null);
                 foreach (var property in TasksListViewContextMenuDirectorBase.SortProperties)

@@ -12,6 +12,7 @@ using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.VisualElements;
 using Welletec.Pilot.VisualElements.Tools;
+using Welletec.Pilot.Common;
 
 namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
 {
