@@ -4,6 +4,9 @@ using System.Linq;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.Core.Notifications;
+using Welletec.Pilot.ProjectionsRepository.Properties;
 
 namespace Welletec.Pilot.ProjectionsRepository
 {
@@ -51,6 +54,56 @@ namespace Welletec.Pilot.ProjectionsRepository
         public static int GetExecutorPosition(this ITask task)
         {
             return task.Source.GetExecutorPosition();
+        }
+
+        public static int GetInitiatorPosition(this ITask task)
+        {
+            return task.Source.GetInitiatorPosition();
+        }
+
+        /// <summary>
+        /// True when the user holds a boss position of the task's execution department (the
+        /// executor's position when the task names none).
+        /// </summary>
+        public static bool IsBossOfOrgUnitExecutor(this ITask task, INPerson user, IReadOnlyDictionary<int, INOrganisationUnit> orgUnits)
+        {
+            var department = task.Attributes.TryGetValue("ExecutionDepartment E3BA8854-0E65-4F1F-9E9B-53EC11A97161", out var value) ? int.Parse(value.Value.ToString()) : task.ExecutorPosition.Id;
+            return orgUnits.TryGetValue(department, out var orgUnit) && TaskHelper.GetBosses(orgUnit, orgUnits).Any(boss => user.Positions.Contains(boss.Id));
+        }
+
+        public static string GetInitiatorDisplayName(this ITask task, IProjectionsRepository repository)
+        {
+            return task.Initiator == null
+                ? repository.GetOrganisationUnit(task.InitiatorPosition.Id).Title
+                : GetDisplayName(task.Initiator, task.InitiatorPosition, repository);
+        }
+
+        public static string GetExecutorDisplayName(this ITask task, IProjectionsRepository repository)
+        {
+            return task.Executor == null
+                ? repository.GetOrganisationUnit(task.ExecutorPosition.Id).Title
+                : GetDisplayName(task.Executor, task.ExecutorPosition, repository);
+        }
+
+        /// <summary>
+        /// One entry per auditor unit, in task order; unstaffed units show the unit title.
+        /// </summary>
+        public static List<string> GetAuditorsDisplayNames(this ITask task, IProjectionsRepository repository)
+        {
+            return task.Auditors.Select(orgUnit =>
+            {
+                var person = repository.GetPersonOnOrganisationUnit(orgUnit.Id);
+                return person == null ? orgUnit.Title : GetDisplayName(person, orgUnit, repository);
+            }).ToList();
+        }
+
+        // "You" for the current person, else the name; an active vice of the position follows in brackets.
+        private static string GetDisplayName(INPerson person, INOrganisationUnit position, IProjectionsRepository repository)
+        {
+            var current = repository.CurrentPerson().Id;
+            var name = person.Id == current ? Resources.YouString : person.ActualName();
+            var vice = new OrgUnitProvider(repository.GetPeople, repository.GetOrganisationUnits).GetActiveViceAsync(position).GetAwaiter().GetResult();
+            return vice == null ? name : name + " (" + Resources.Vice + " " + (vice.Id == current ? Resources.YouString : vice.ActualName()) + ")";
         }
 
         public static bool HasValidationPhase(this ITask task)

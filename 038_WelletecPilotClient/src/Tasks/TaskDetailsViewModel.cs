@@ -7,6 +7,10 @@ using Welletec.Pilot.Client.PilotStorage;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Auditors;
 using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels;
 using Welletec.Pilot.Client.Tasks.TaskAttachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments;
+using Welletec.Pilot.Client.Controls.ObjectCard.Attachments.Interfaces;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Controls;
@@ -94,6 +98,8 @@ namespace Welletec.Pilot.Client.Tasks
 
 
         public IList<ITask> Tasks => _tasks;
+
+        public IContextThreadDispatcher Dispatcher => _dialogService.UiThreadDispatcher;
 
         public StringEditItem Title
         {
@@ -228,7 +234,7 @@ namespace Welletec.Pilot.Client.Tasks
             IsEditMode = false;
             var captionmessage = LocalizationResources.SavingChangesDialogCaption;
             var questionmessage = LocalizationResources.SaveTaskChangesDialogQuestion;
-            if (_dialogService.ShowActionConfirmationDialog(captionmessage, questionmessage))
+            if (_dialogService.ShowActionConfirmationDialog(captionmessage, questionmessage) == true)
             {
                 Save();
             }
@@ -387,7 +393,7 @@ namespace Welletec.Pilot.Client.Tasks
         /// <summary>
         /// Runs without blocking the caller: the manager starts with HasCompletedTasks returning
         /// true and only switches to false once every stage's child tasks are loaded and none is
-        /// Completed or JobCompleted. Any completed child ends the scan early, leaving it locked.
+        /// Completed or OnValidation. Any completed child ends the scan early, leaving it locked.
         /// </summary>
         private async void UnlockActualizingAttachmentsIfNoCompletedStages(ITask sourceTask, AttachmentsManager attachmentsManager)
         {
@@ -396,17 +402,17 @@ namespace Welletec.Pilot.Client.Tasks
             if (mainWorkflow == null)
                 return;
 
-            var taskTypeFilter = new TasksTypeFilter(_context);
+            var taskTypeFilter = new TasksTypeFilter(_repository, _dialogService.UiThreadDispatcher);
             var loadResult = await new TaskStageLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher)
                 .LoadStages(mainWorkflow.Children.Filter(taskTypeFilter));
 
             foreach (var stage in loadResult)
             {
                 if ((await new AsyncObjectLoader(_repository, _connectionListener, _dialogService.UiThreadDispatcher)
-                    .Load(stage.Children.Filter(taskTypeFilter)))
+                    .LoadAsync(stage.Children.Filter(taskTypeFilter)))
                     .Select(x => x.ToTask().State)
                     .ToList()
-                    .Any(x => x == State.Completed || x == State.JobCompleted)) return;
+                    .Any(x => x == State.Completed || x == State.OnValidation)) return;
             }
 
             attachmentsManager.HasCompletedTasks = () => false;

@@ -11,13 +11,14 @@ using Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Stages.ExecutorItems;
 using Welletec.Pilot.Client.Tasks.TaskDetails;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Commands;
 
 namespace Welletec.Pilot.Client.Tasks.TaskDetails
 {
     [System.Obsolete]
-    class ShowDetailsAuditorListCommand : SimpleCommand
+    class ShowDetailsAuditorListCommand : SimpleCommand, Welletec.Pilot.Theme.Tools.IRaiseCanExecuteChangedCommand
     {
         private readonly TaskDetailsViewModel _model;
         private readonly IDialogService _dialogService;
