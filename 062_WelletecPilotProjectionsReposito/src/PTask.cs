@@ -106,6 +106,14 @@ namespace Welletec.Pilot.ProjectionsRepository
             return vice == null ? name : name + " (" + Resources.Vice + " " + (vice.Id == current ? Resources.YouString : vice.ActualName()) + ")";
         }
 
+        /// <summary>
+        /// Every task is treated as revocable, whatever its state or the caller.
+        /// </summary>
+        public static bool CanRevoke(this ITask task)
+        {
+            return true;
+        }
+
         public static bool HasValidationPhase(this ITask task)
         {
             return task.Attributes.TryGetValue("TaskWithValidationPhase 7A626A12-E416-4F1C-BC8B-70F178DFD264", out var phase) && bool.Parse(phase.Value.ToString());

@@ -22,5 +22,13 @@ namespace Welletec.Pilot.VisualElements.Tools
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+
+        /// <summary>
+        /// Appends the items with one reset notification (038's task lists add loaded tasks so).
+        /// </summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            InsertRange(Count, items);
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Client.Tasks
     /// A task of the older task generation as a row of a task list: the values the list shows,
     /// sorts and groups by, read from the task when the node is made.
     /// </summary>
-    internal class TaskNodeViewModel : PropertyChangedBase, ITaskNodeViewModel, ISynchronizationStateModel
+    internal class TaskNodeViewModel : PropertyChangedBase, ITaskNodeViewModel, ISynchronizationStateModel, ClientCore.IStorageItemModel
     {
         private const string TaskKindAttribute = "TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC";
 
@@ -38,6 +38,9 @@ namespace Welletec.Pilot.Client.Tasks
         }
 
         public IObject StorageItem { get; }
+
+        // The task itself is where navigation to it goes (the linked tasks tab opens it there).
+        public Guid NavigationId => StorageItem.Id;
 
         public bool IsSelected
         {

@@ -19,6 +19,10 @@ using Welletec.Pilot.Transport;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
+using Welletec.Pilot.Client.Tasks.TaskTemplates;
+using TaskTemplate = Welletec.Pilot.Client.Tasks.TaskTemplates.TaskTemplate;
 
 namespace Welletec.Pilot.Client.Tasks
 {
@@ -119,6 +123,10 @@ namespace Welletec.Pilot.Client.Tasks
         #region prorties
 
         public IProjectionsRepository Repository { get; private set; }
+
+        public IViewModelContext ViewModelContext => _viewModelContext;
+
+        public IContextThreadDispatcher Dispatcher => _viewModelContext.DialogService.UiThreadDispatcher;
 
         public CollectionViewSource Tasks
         {
@@ -334,7 +342,7 @@ namespace Welletec.Pilot.Client.Tasks
                     viewModelAgreement.Fill(template.Workflow);
                     viewModelContext.DialogService.ShowStandaloneDialog(viewModelAgreement, DialogOptions.PureWindowDialogOptions);
                     return viewModelAgreement;
-                case WorkflowKind.Simple:
+                case WorkflowKind.Regular:
                     var viewModel = new NewWorkflowViewModel(viewModelContext);
                     viewModel.Fill(template.Workflow);
                     viewModelContext.DialogService.ShowStandaloneDialog(viewModel, DialogOptions.PureWindowDialogOptions);

@@ -202,7 +202,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             _tasks.Clear();
 
             var taskIds = _objectNodeViewModel.StorageItem.Relations
-                .Where(x => x.Type == RelationType.Task || x.Type == RelationType.AgreementTask)
+                .Where(x => x.Type == RelationType.Task || x.Type == RelationType.Task)
                 .Where(x => x.VersionId == default(DateTime) || x.VersionId == (_selectedVersion?.DateUtc ?? _objectNodeViewModel.StorageItem.ActualFileSnapshot.Created))
                 .Select(x => x.TargetId)
             .ToList();
@@ -212,7 +212,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             {
                 IsLoading = true;
                 _loadingIds.UnionWith(taskIds);
-                new ObjectsLoader(Repository, _viewModelContext.ConnectionListener, _viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.Foreground)
+                new ObjectsLoader(Repository, _viewModelContext.ConnectionListener, _viewModelContext.DialogService.UiThreadDispatcher, OperationPriority.High)
                     .Load(taskIds, TasksLoaded);
             }
         }
@@ -276,7 +276,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             // a later change to one can bring it back on reload.
             Repository.Subscribe(tasksForAdd.Select(x => x.StorageItem.Id), this);
             _tasks.AddRange(tasksForAdd
-                .Where(x => x.State != TaskState.Removed).ToList());
+                .Where(x => x.State != State.Removed).ToList());
 
             // Sorting is queued at Background priority, so it runs after the current batch has
             // been added.
@@ -292,7 +292,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
         {
             // This assumes SortState is not null. FillDefaultValues supplies a DateOfAssignment
             // descending default.
-            _tasksViewSource.SetSort(SortState.PropertyName, SortState.SortDirection);
+            _tasksViewSource.SetSort<TaskNodeViewModel>(SortState.PropertyName, SortState.SortDirection);
             UpdateTaskToolbar();
         }
 
