@@ -95,7 +95,13 @@ namespace Welletec.Pilot.DataClasses
         Global = 6,
         Objects = 7,
         SearchAnywhere = 8,
-        ByTitleObjectType = 9
+        ByTitleObjectType = 9,
+        // Named by the older task list (038 Tasks/): its filter tabs.
+        Work = 10,
+        Incoming = 11,
+        InControl = 12,
+        Completed = 13,
+        Canceled = 14
     }
 
     /// <summary>
@@ -120,6 +126,7 @@ namespace Welletec.Pilot.DataClasses
         Readed = 11,
         TaskNone = 12,
         Removed = 13,
+        Delegated = 14,
     }
 
     public static class SystemRelationNames

@@ -1,15 +1,13 @@
 using System;
 using Welletec.Pilot.Client.Controls.Search;
-using Welletec.Pilot.Client.Controls.Search.ExpressionIntervals;
 using Welletec.Pilot.Client.Search;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Controls.PersonControl.PersonQuery;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.PresetItems;
 using System.Linq;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Controls.Search.Tools;
@@ -25,6 +23,15 @@ namespace Welletec.Pilot.Client.Tasks
         public TaskSearchExpressionContext(IContextWrapper context) : base(context)
         {
             
+        }
+
+        public override ISearchExpressionFactory SearchExpressionFactory { get; } = new NextTasksSearchExpressionFactory();
+
+        protected override string TypesFilter => "tasks";
+
+        protected override IReadOnlyCollection<INType> GetSearchBrowsableTypes()
+        {
+            return _context.TaskTypesService.TaskRootChildTypes.ToList();
         }
 
         public string GetSearchRequest(ISearchExpression expression)
@@ -166,7 +173,7 @@ namespace Welletec.Pilot.Client.Tasks
         /// <summary>
         /// This context serves as its own invariant-culture context.
         /// </summary>
-        protected override VisualElements.Controls.SearchBox.PresetItems.ISearchExpressionContext InvariantCultureContext 
+        public override ISearchExpressionContext InvariantCultureContext 
             => this;
     }
 

@@ -36,7 +36,7 @@ namespace Welletec.Pilot.Client.Tasks
             throw new NotImplementedException();
         }
 
-        protected override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
+        protected internal override void Construct(IContextMenuBuilder contextMenu, FrameworkElement target)
         {
             // Only the concrete TaskViewerViewModel has the commands used below; other view models
             // get an empty menu.

@@ -23,7 +23,9 @@ using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.VisualElements.Tools.Behaviors;
 using Microsoft.Practices.Prism.Commands;
-using Unity.Interception.Utilities;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
+using ITaskTemplatesProvider = Welletec.Pilot.ProjectionsRepository.ITaskTemplatesProvider;
 using Application = System.Windows.Application;
 
 namespace Welletec.Pilot.Client.Tasks
@@ -35,7 +37,7 @@ namespace Welletec.Pilot.Client.Tasks
         private readonly IExtensionsObserver _extensions;
         private readonly ITitleChangeProvider _titleChangeProvider;
         private readonly TaskSearchExpressionContext _searchExpressionConverter;
-        private readonly DelegateCommand<VisualElements.Controls.SearchBox.Grammar.ISearchExpression> _searchCommand;
+        private readonly DelegateCommand<ISearchExpression> _searchCommand;
 
         private TaskFiltersViewModel _taskFiltersViewModel;
         private TaskDetailsViewModel _taskDetailsViewModel;
@@ -80,7 +82,7 @@ namespace Welletec.Pilot.Client.Tasks
             _titleChangeProvider = titleChangeProvider;
             
             _searchCommand =
-                new DelegateCommand<VisualElements.Controls.SearchBox.Grammar.ISearchExpression>(Search,
+                new DelegateCommand<ISearchExpression>(Search,
                     CanSearch);
             _searchExpressionConverter = new TaskSearchExpressionContext(viewModelContext.Context);
             _showTaskTemplatesManagementViewCommand = new DelegateCommand(ShowTaskTemplatesManagementView)
@@ -128,7 +130,7 @@ namespace Welletec.Pilot.Client.Tasks
             get { return _searchExpressionConverter; }
         }
 
-        public DelegateCommand<VisualElements.Controls.SearchBox.Grammar.ISearchExpression> SearchCommand
+        public DelegateCommand<ISearchExpression> SearchCommand
         {
             get { return _searchCommand; }
         }
@@ -519,7 +521,7 @@ namespace Welletec.Pilot.Client.Tasks
             }
         }
 
-        private void Search(VisualElements.Controls.SearchBox.Grammar.ISearchExpression searchExpression)
+        private void Search(ISearchExpression searchExpression)
         {
             if (searchExpression.IsEmpty || searchExpression.IsIncomplete)
             {
@@ -528,12 +530,12 @@ namespace Welletec.Pilot.Client.Tasks
 
             // A typed query is not tied to any status tab, so the tab selection is cleared before
             // the query is run.
-            TaskFiltersViewModel.SelectedFilter = SearchKind.Unknown;
+            TaskFiltersViewModel.SelectedFilter = SearchKind.Custom;
             var searchRequest = SearchExpressionConverter.GetSearchRequest(searchExpression);
             Search(searchRequest);
         }
 
-        private bool CanSearch(VisualElements.Controls.SearchBox.Grammar.ISearchExpression expression)
+        private bool CanSearch(ISearchExpression expression)
         {
             return expression != null && expression.IsValid;
         }
@@ -668,15 +670,15 @@ namespace Welletec.Pilot.Client.Tasks
             // to the incoming tab.
             switch (task.State)
             {
-                case State.New:
+                case State.Assigned:
                     return SearchKind.Work;
-                case State.Running:
+                case State.InProgress:
                     return SearchKind.Work;
-                case State.Paused:
+                case State.OnValidation:
                     return SearchKind.Work;
                 case State.Completed:
                     return SearchKind.Completed;
-                case State.Canceled:
+                case State.Revoked:
                     return SearchKind.Canceled;
                 case State.Delegated:
                     return SearchKind.Incoming;
@@ -698,9 +700,9 @@ namespace Welletec.Pilot.Client.Tasks
             TaskDetailsViewModel = viewModel;
         }
 
-        private IEnumerable<ClientCore.ITask> GetTasksToShowDetails()
+        private IEnumerable<ITask> GetTasksToShowDetails()
         {
-            var tasks = new List<ClientCore.ITask>();
+            var tasks = new List<ITask>();
             foreach (var taskNode in SelectedNodes.OfType<TaskNodeViewModel>())
             {
                 var taskToShow = taskNode.TaskVersionsViewModel?.SelectedVersion != null

@@ -6,7 +6,7 @@ using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
-using Welletec.Pilot.VisualElements.Tools.SettingsSerialization.Serializable;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 
 namespace Welletec.Pilot.Client.Tasks
