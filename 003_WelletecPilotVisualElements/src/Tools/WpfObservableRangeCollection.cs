@@ -30,5 +30,19 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             InsertRange(Count, items);
         }
+
+        /// <summary>
+        /// Removes the items with one reset notification; items not in the collection are skipped.
+        /// </summary>
+        public void RemoveRange(IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            foreach (var item in items)
+                Items.Remove(item);
+
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace Welletec.Pilot.Client.Tasks
     [Obsolete]
     public class TaskSearchExpressionContext : SearchExpressionContextBase
     {
-        public TaskSearchExpressionContext(IContextWrapper context) : base(context)
+        public TaskSearchExpressionContext(IContextWrapper context, IDialogService dialogService) : base(context, dialogService)
         {
             
         }
@@ -56,8 +56,8 @@ namespace Welletec.Pilot.Client.Tasks
 
             // Plain phrases are escaped as keywords and quoted phrases as whole phrases; all of
             // them must appear in the object's text.
-            var titleSearchPhrases = expression.Tokens.OfType<SearchPhraseToken>().Select(x => EscapeKeyword(x.Value)).ToList();
-            titleSearchPhrases.AddRange(expression.Tokens.OfType<QuotedSearchPhraseToken>().Select(x => EscapeSearchPhrase(x.Value)));
+            var titleSearchPhrases = expression.Tokens.OfType<SearchPhraseToken>().Select(x => SearchExpressionBase.EscapeKeyword(x.Value)).ToList();
+            titleSearchPhrases.AddRange(expression.Tokens.OfType<QuotedSearchPhraseToken>().Select(x => SearchExpressionBase.EscapeSearchPhrase(x.Value)));
 
             // With no text tokens no text condition is added, so an empty search returns every
             // task in the user's scope.
@@ -135,9 +135,9 @@ namespace Welletec.Pilot.Client.Tasks
             if (target is TaskInitiatorMeArgumentToken || target is TaskExecutorMeArgumentToken || target is TaskAuditorMeArgumentToken)
                 return new List<IPresetItem> 
                 {
-                    new PresetItem(SearchTokenAliases.AuthorMeTokenAlias,
-                        VisualElements.LocalizationResources.AuthorMeTokenAlias,
-                        VisualElements.LocalizationResources.AuthorMeTokenHint)
+                    new PresetItem(SearchTokenAliases.OrgUnitMeTokenAlias,
+                        VisualElements.Properties.Resources.OrgUnitMeTokenAlias,
+                        VisualElements.Properties.Resources.AttributeMeTokenHint)
                 };
 
             // Suggestions use unique display names; deleted people stay listed with a deleted
@@ -152,11 +152,11 @@ namespace Welletec.Pilot.Client.Tasks
             if (target is TaskStateArgumentToken)
                 return new List<IPresetItem> 
                 { 
-                    new PresetItem(State.NotFormed.ToString(), State.NotFormed.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Active.ToString(), State.Active.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Denied.ToString(), State.Denied.ToRepresentationString().ToLower()),
+                    new PresetItem(State.Assigned.ToString(), State.Assigned.ToRepresentationString().ToLower()),
+                    new PresetItem(State.InProgress.ToString(), State.InProgress.ToRepresentationString().ToLower()),
+                    new PresetItem(State.Revoked.ToString(), State.Revoked.ToRepresentationString().ToLower()),
                     new PresetItem(State.Completed.ToString(), State.Completed.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Closed.ToString(), State.Closed.ToRepresentationString().ToLower())
+                    new PresetItem(State.OnValidation.ToString(), State.OnValidation.ToRepresentationString().ToLower())
                 };
 
             if (target is TaskKindArgumentToken)
@@ -180,7 +180,7 @@ namespace Welletec.Pilot.Client.Tasks
     [Obsolete]
     public class InvariantCultureTaskSearchExpressionContext : TaskSearchExpressionContext
     {
-        public InvariantCultureTaskSearchExpressionContext(IContextWrapper context) : base(context)
+        public InvariantCultureTaskSearchExpressionContext(IContextWrapper context, IDialogService dialogService) : base(context, dialogService)
         {   
         }
         

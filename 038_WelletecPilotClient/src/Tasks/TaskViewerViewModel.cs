@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Client.Tasks
             _searchCommand =
                 new DelegateCommand<ISearchExpression>(Search,
                     CanSearch);
-            _searchExpressionConverter = new TaskSearchExpressionContext(viewModelContext.Context);
+            _searchExpressionConverter = new TaskSearchExpressionContext(viewModelContext.Context, viewModelContext.DialogService);
             _showTaskTemplatesManagementViewCommand = new DelegateCommand(ShowTaskTemplatesManagementView)
             {
                 Caption = LocalizationResources.TaskTemplatesManagementMenuHeader,
@@ -689,7 +689,7 @@ namespace Welletec.Pilot.Client.Tasks
 
         private void ShowTaskTemplatesManagementView()
         {
-            var viewModel = new TaskTemplatesManagementViewModel(_viewModelContext);
+            var viewModel = new TaskTemplatesManagementViewModel(_viewModelContext, (TasksNext.TemplateFolder)null);
             _viewModelContext.DialogService.ShowDialog(viewModel);
         }
 
@@ -756,7 +756,7 @@ namespace Welletec.Pilot.Client.Tasks
                     converter = new DatesRangeGroupConverter();
                 }
                 // Tags grouping overrides the date converter when both conditions hold.
-                if (propertyName == nameof(ITaskNodeViewModel.Tags))
+                if (propertyName == nameof(TaskNodeViewModel.Tags))
                 {
                     converter = new TagsGroupConverter();
                 }

@@ -331,6 +331,66 @@ namespace Welletec.Pilot.Client.Controls.Search
         }
 
         /// <summary>
+        /// The older task search's form (038 Tasks/TaskSearchExpressionContext, over the client's
+        /// older query builder): the objects must fall in any one of the ranges; the files term is
+        /// not used there.
+        /// </summary>
+        protected void AddDateSearch(
+            Func<IToken, bool> tokenFilter,
+            Func<DatesRangeLimits, Client.Search.ISearchTerm> toObjectSearchTerm,
+            Func<DatesRangeLimits, Client.Search.ISearchTerm> toFileSearchTerm,
+            ISearchExpression expression,
+            Client.Search.IQueryBuilder queryBuilder)
+        {
+            var ranges = expression.Tokens.Where(tokenFilter)
+                .GroupBy(x => x.Context[RangeToken.RangeGroupKey].Value)
+                .Where(x => x.Key != null)
+                .Select(x => GetDatesRange(x.ToList()))
+                .Where(x => x != null)
+                .ToList();
+            if (ranges.Any())
+                queryBuilder.MustAnyOf(ranges.Select(toObjectSearchTerm).ToArray());
+        }
+
+        /// <summary>
+        /// The older task search's enum filters: the values of the expression's T tokens (their
+        /// preset ids, the enum names), any of which the objects must hold.
+        /// </summary>
+        protected void AddEnumFieldSearch<T, TEnum>(Func<TEnum[], Client.Search.ISearchTerm> toSearchTerm, ISearchExpression expression, Client.Search.IQueryBuilder queryBuilder)
+            where T : ArgumentTokenBase where TEnum : struct
+        {
+            var values = expression.Tokens.OfType<T>()
+                .Select(x => Enum.TryParse<TEnum>(x.Id ?? x.Value, true, out var value) ? (TEnum?)value : null)
+                .Where(x => x.HasValue)
+                .Select(x => x.Value)
+                .Distinct()
+                .ToArray();
+            if (values.Any())
+                queryBuilder.Must(toSearchTerm(values));
+        }
+
+        /// <summary>
+        /// The older task search's people filters: the ids of the expression's T tokens (people
+        /// picked by id; a "me" token has none), turned by getIds into positions, added by add with
+        /// the tokens' occur.
+        /// </summary>
+        protected void AddIntFieldSearch<T>(Func<int[], int[]> getIds, Action<Client.Search.IQueryBuilder, int[], TermOccur> add, ISearchExpression expression, Client.Search.IQueryBuilder queryBuilder)
+            where T : ArgumentTokenBase
+        {
+            var tokens = expression.Tokens.OfType<T>().ToList();
+            if (!tokens.Any())
+                return;
+
+            var ids = tokens.Select(x => int.TryParse(x.Id ?? x.Value, out var id) ? (int?)id : null)
+                .Where(x => x.HasValue)
+                .Select(x => x.Value)
+                .ToArray();
+            var positions = getIds(ids);
+            if (positions.Any())
+                add(queryBuilder, positions, tokens.First().Context.GetTermOccur());
+        }
+
+        /// <summary>
         /// People or positions of the expression's T tokens, as getIds gives them, added by add
         /// with the tokens' occur.
         /// </summary>
