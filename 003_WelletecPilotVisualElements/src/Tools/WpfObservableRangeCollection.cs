@@ -22,5 +22,27 @@ namespace Welletec.Pilot.VisualElements.Tools
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+
+        /// <summary>
+        /// Appends the items with one reset notification (038's task lists add loaded tasks so).
+        /// </summary>
+        public void AddRange(IEnumerable<T> items)
+        {
+            InsertRange(Count, items);
+        }
+
+        /// <summary>
+        /// Removes the items with one reset notification; items not in the collection are skipped.
+        /// </summary>
+        public void RemoveRange(IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            foreach (var item in items)
+                Items.Remove(item);
+
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
     }
 }

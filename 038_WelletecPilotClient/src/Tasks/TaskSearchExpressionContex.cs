@@ -1,15 +1,13 @@
 using System;
 using Welletec.Pilot.Client.Controls.Search;
-using Welletec.Pilot.Client.Controls.Search.ExpressionIntervals;
 using Welletec.Pilot.Client.Search;
 using Welletec.Pilot.Common;
-using Welletec.Pilot.Controls.PersonControl.PersonQuery;
 using Welletec.Pilot.Client.Tasks.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression.Tokens;
+using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.TasksSearchExpression;
 using Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.Tokens;
-using Welletec.Pilot.VisualElements.Controls.SearchBox.PresetItems;
 using System.Linq;
 using System.Collections.Generic;
 using Welletec.Pilot.Client.Controls.Search.Tools;
@@ -22,9 +20,18 @@ namespace Welletec.Pilot.Client.Tasks
     [Obsolete]
     public class TaskSearchExpressionContext : SearchExpressionContextBase
     {
-        public TaskSearchExpressionContext(IContextWrapper context) : base(context)
+        public TaskSearchExpressionContext(IContextWrapper context, IDialogService dialogService) : base(context, dialogService)
         {
             
+        }
+
+        public override ISearchExpressionFactory SearchExpressionFactory { get; } = new NextTasksSearchExpressionFactory();
+
+        protected override string TypesFilter => "tasks";
+
+        protected override IReadOnlyCollection<INType> GetSearchBrowsableTypes()
+        {
+            return _context.TaskTypesService.TaskRootChildTypes.ToList();
         }
 
         public string GetSearchRequest(ISearchExpression expression)
@@ -49,8 +56,8 @@ namespace Welletec.Pilot.Client.Tasks
 
             // Plain phrases are escaped as keywords and quoted phrases as whole phrases; all of
             // them must appear in the object's text.
-            var titleSearchPhrases = expression.Tokens.OfType<SearchPhraseToken>().Select(x => EscapeKeyword(x.Value)).ToList();
-            titleSearchPhrases.AddRange(expression.Tokens.OfType<QuotedSearchPhraseToken>().Select(x => EscapeSearchPhrase(x.Value)));
+            var titleSearchPhrases = expression.Tokens.OfType<SearchPhraseToken>().Select(x => SearchExpressionBase.EscapeKeyword(x.Value)).ToList();
+            titleSearchPhrases.AddRange(expression.Tokens.OfType<QuotedSearchPhraseToken>().Select(x => SearchExpressionBase.EscapeSearchPhrase(x.Value)));
 
             // With no text tokens no text condition is added, so an empty search returns every
             // task in the user's scope.
@@ -128,9 +135,9 @@ namespace Welletec.Pilot.Client.Tasks
             if (target is TaskInitiatorMeArgumentToken || target is TaskExecutorMeArgumentToken || target is TaskAuditorMeArgumentToken)
                 return new List<IPresetItem> 
                 {
-                    new PresetItem(SearchTokenAliases.AuthorMeTokenAlias,
-                        VisualElements.LocalizationResources.AuthorMeTokenAlias,
-                        VisualElements.LocalizationResources.AuthorMeTokenHint)
+                    new PresetItem(SearchTokenAliases.OrgUnitMeTokenAlias,
+                        VisualElements.Properties.Resources.OrgUnitMeTokenAlias,
+                        VisualElements.Properties.Resources.AttributeMeTokenHint)
                 };
 
             // Suggestions use unique display names; deleted people stay listed with a deleted
@@ -145,11 +152,11 @@ namespace Welletec.Pilot.Client.Tasks
             if (target is TaskStateArgumentToken)
                 return new List<IPresetItem> 
                 { 
-                    new PresetItem(State.NotFormed.ToString(), State.NotFormed.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Active.ToString(), State.Active.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Denied.ToString(), State.Denied.ToRepresentationString().ToLower()),
+                    new PresetItem(State.Assigned.ToString(), State.Assigned.ToRepresentationString().ToLower()),
+                    new PresetItem(State.InProgress.ToString(), State.InProgress.ToRepresentationString().ToLower()),
+                    new PresetItem(State.Revoked.ToString(), State.Revoked.ToRepresentationString().ToLower()),
                     new PresetItem(State.Completed.ToString(), State.Completed.ToRepresentationString().ToLower()),
-                    new PresetItem(State.Closed.ToString(), State.Closed.ToRepresentationString().ToLower())
+                    new PresetItem(State.OnValidation.ToString(), State.OnValidation.ToRepresentationString().ToLower())
                 };
 
             if (target is TaskKindArgumentToken)
@@ -166,14 +173,14 @@ namespace Welletec.Pilot.Client.Tasks
         /// <summary>
         /// This context serves as its own invariant-culture context.
         /// </summary>
-        protected override VisualElements.Controls.SearchBox.PresetItems.ISearchExpressionContext InvariantCultureContext 
+        public override ISearchExpressionContext InvariantCultureContext 
             => this;
     }
 
     [Obsolete]
     public class InvariantCultureTaskSearchExpressionContext : TaskSearchExpressionContext
     {
-        public InvariantCultureTaskSearchExpressionContext(IContextWrapper context) : base(context)
+        public InvariantCultureTaskSearchExpressionContext(IContextWrapper context, IDialogService dialogService) : base(context, dialogService)
         {   
         }
         
