@@ -325,8 +325,8 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                 var selectedPosition = new PositionSigner(positionId, role);
                 // The current user's position is merged into the signer set without duplicates,
                 // through Union.
-                var signerWithRequests = new Signer(agreementPositions.Union(new[] { new PositionSigner(positionId, role) }),
-                    selectedPosition); 
+                _getMultiSelectManager().AddSignatureRequestsAndSignAsync(new[] { new DocumentObject(document.StorageItem, isActual: true) },
+                    agreementPositions.Union(new[] { new PositionSigner(positionId, role) }), selectedPosition, certificate, () => tcs.SetResult(true));
             }
 
             _dialogService.OnUiThreadAsync(() => { _progressViewModel.IncrementProgress(); });

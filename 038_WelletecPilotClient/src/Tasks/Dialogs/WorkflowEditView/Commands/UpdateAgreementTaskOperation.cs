@@ -459,7 +459,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             if (_isCheckedSignMeAs && _certificate != null)
             {
                 var positionSigner = new PositionSigner(positionId, _selectedRole);
-                var signer = new Client.Xps.Signature.Signer(agreementPositions.Union(new[] { new PositionSigner(positionId, _selectedRole) }), positionSigner);
+                _getMultiSelectManager().AddSignatureRequestsAndSignAsync(new[] { new DocumentObject(document.StorageItem, true) },
+                    agreementPositions.Union(new[] { new PositionSigner(positionId, _selectedRole) }), positionSigner, _certificate, () => { tcs.SetResult(true); });
             }
             else
             {
