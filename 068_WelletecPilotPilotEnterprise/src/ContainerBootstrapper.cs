@@ -197,7 +197,7 @@ namespace Welletec.Pilot.PilotEnterprise
             var barcodeSearchService = new BarcodeSearchService();
             container.RegisterInstance<IBarcodeSearchService>(barcodeSearchService);
 
-            var importService = new ImportService();
+            var importService = new Welletec.Pilot.EnterpriseFeatures.ProjectImport.ImportService();
             container.RegisterInstance<IImportService>(importService);
 
             container.RegisterInstance<IExtensionContextMenuFiller>(new ExtensionContextMenuFiller(extensionObserver, storage, dispatcher));

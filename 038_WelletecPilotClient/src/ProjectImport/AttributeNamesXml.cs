@@ -30,6 +30,10 @@ namespace Welletec.Pilot.Client.ProjectImport
         FileCreated,
         FileAccessed,
         FileModified,
-        ShortSignId
+        ShortSignId,
+        // Read by the Enterprise import (070) where a package holds them; the GOST export
+        // does not write them.
+        SelectedMainFileVersionId,
+        CopiedObjectId
     }
 }

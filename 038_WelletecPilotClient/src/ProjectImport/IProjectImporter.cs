@@ -2,10 +2,8 @@ using System;
 using Welletec.Pilot.Client.ZipManager;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
-using Welletec.Pilot.Core.Ftp;
 
 using Welletec.Pilot.DataClasses;
-using Welletec.Pilot.Logging;
 
 namespace Welletec.Pilot.Client.ProjectImport
 {

@@ -16,6 +16,14 @@ namespace Welletec.Pilot.Client.ProjectImport
 
             return attr;
         }
+
+        /// <summary>
+        /// The form the Enterprise import (070) calls on the nodes of the package's info.xml.
+        /// </summary>
+        public static string TryToGetAttribute(this XmlNode node, AttributeNamesXml attrName, bool throwException = false)
+        {
+            return TryToGetAttribute(node, attrName, "info.xml", throwException);
+        }
     }
 
     /// <summary>

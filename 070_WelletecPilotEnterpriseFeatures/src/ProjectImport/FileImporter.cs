@@ -16,6 +16,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.UpdateManager;
 using Welletec.Pilot.XpsRender.Signatures;
 using Welletec.Pilot.Updater.Interface;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
 
 namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 {
@@ -141,7 +142,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         /// </summary>
         public static ImportAction GetAction(XmlNode node, IObject currentObject, bool isObjectExist)
         {
-            var shortcut = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ShortcutId);
+            var shortcut = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ShortCutId);
             // Guid.Parse throws on a shortcut attribute that is not a valid Guid.
             if (!string.IsNullOrEmpty(shortcut) && Guid.Parse(shortcut) != Guid.Empty) 
             {
@@ -152,7 +153,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                 return ImportAction.Create;
             }
 
-            var file = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.File);
+            var file = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.FileName);
             if (string.IsNullOrEmpty(file))
             {
                 return ImportAction.CreateEmpty;

@@ -12,6 +12,7 @@ using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.VisualElements.Dialogs;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
 
 namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 {
@@ -33,7 +34,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         /// Starts as Continue without DoItForAll and is replaced whenever the dialog completes, so
         /// later items reuse the last answer once DoItForAll is set.
         /// </summary>
-        public TaskValidationResult ValidationResult = new TaskValidationResult(TaskValidationAction.Continue, false);
+        public TaskValidationResult ValidationResult = new TaskValidationResult(TaskValidationAction.Accept, false);
 
         public ImportDeleteObjectsManager(IDialogService dialogService, IModifier modifier, ImportReport importReport, ILoadedObjectsManager loadedObjects, IFileStorageProvider fileStorageProvider)
         {
@@ -178,11 +179,11 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                         ShowDialog(element.Title);
                     }
 
-                    if (ValidationResult.Action.Equals(TaskValidationAction.Continue))
+                    if (ValidationResult.Action.Equals(TaskValidationAction.Accept))
                     {
                         DeleteObjectWithChildren(element);
                     }
-                    else if (ValidationResult.Action.Equals(TaskValidationAction.Cancel))
+                    else if (ValidationResult.Action.Equals(TaskValidationAction.AbortTask))
                     {
                         // Cancel stops the whole run; objects already moved stay in the recycle
                         // bin.
@@ -212,12 +213,12 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         {
             var taskDialogTitles = new TaskDialogTitlesInfo
             {
-                Title = Client.Properties.Resources.RemoveByProjectImport,
-                SubTitle = string.Format(Client.Properties.Resources.RemoveByProjectImportSubtitle, title),
-                ContinueTitle = Client.Properties.Resources.DeleteElement,
-                ContinueSubtitle = Client.Properties.Resources.ElementWillBeRemoveToCart,
-                SkipTitle = Client.Properties.Resources.SkipDeleting,
-                SkipSubtitle = Client.Properties.Resources.ElementRemainsInDataBase
+                Title = Client.LocalizationResources.RemoveByProjectImport,
+                SubTitle = string.Format(Client.LocalizationResources.RemoveByProjectImportSubtitle, title),
+                ContinueTitle = Client.LocalizationResources.DeleteElement,
+                ContinueSubtitle = Client.LocalizationResources.ElementWillBeRemoveToCart,
+                SkipTitle = Client.LocalizationResources.SkipDeleting,
+                SkipSubtitle = Client.LocalizationResources.ElementRemainsInDataBase
             };
 
             var viewModel = new TaskDialogViewModel(title, _completeToken, taskDialogTitles);

@@ -28,6 +28,8 @@ using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.VisualElements.Dialogs;
 using Welletec.Pilot.XpsMerger;
 using Welletec.Pilot.XpsRender.Tools;
+using Welletec.Pilot.Controls.Dialogs.DialogService;
+using AccessCalculator = Welletec.Pilot.Core.AccessCalculator;
 
 namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 {
@@ -189,7 +191,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     // When the top-level object is unreadable or deleted on the server, the parent
                     // is taken from the package instead of the loaded object. A missing parent
                     // returns silently, though finally still runs.
-                    if (topLevelObject.DataState == DataState.LoadedNoAccess || topLevelObject.IsDeleted)
+                    if (topLevelObject.DataState == DataState.NonExistent || topLevelObject.IsDeleted)
                     {
                         var projectParent = this.GetProjectParent(projectNode, objects);
                         if (projectParent != null)
@@ -252,7 +254,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                 var report = await _importWorker.RunAsync(projectNode, parentGuid.Value, _allIds, parentType, _cancellationTokenSource, new XpsEqualityResolver(), _connectionListener);
                 var importReport = report;
 
-                var organisationName = package.TryToGetAttribute(AttributeNamesXml.OrganizationName, false);
+                var organisationName = package.TryToGetAttribute(AttributeNamesXml.Organization, false);
                 if (!string.IsNullOrEmpty(organisationName))
                 {
                     importReport.OrganisationName = string.Format(Resources.OrganisationFormatString, organisationName);
@@ -295,7 +297,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             var parentAccess = parent.CalcAccess(_repository);
 
             // Access must be strictly above ReadWriteDelete; equal access is refused.
-            if ((selectedObjects.Count() != 1 || !CanImport(projectType, parent.Type)) || parentAccess <= AccessLevel.ReadWriteDelete)
+            if ((selectedObjects.Count() != 1 || !CanImport(projectType, parent.Type)) || parentAccess <= AccessLevel.ViewEdit)
             {
                 return Task.FromResult(Tuple.Create(false, Resources.CantImportInErrorMessage));
             }
@@ -400,7 +402,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     }
                 }
 
-                var originalFileNameAttr = root.TryToGetAttribute(AttributeNamesXml.OriginalFileName, false);
+                var originalFileNameAttr = root.TryToGetAttribute(AttributeNamesXml.FileName, false);
                 if (!string.IsNullOrEmpty(originalFileNameAttr) && FileExtensionHelper.IsXpsAlike(originalFileNameAttr))
                 {
                     // Throws when the referenced file is absent from the package.
@@ -443,7 +445,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                         ids[dAnnotation.AnnotationId] = null;
                         continue;
                     }
-                    var containers = dAnnotation.ReadAnnotationContainers();
+                    var containers = ExportImportUtils.ReadAnnotationContainers(dAnnotation);
                     if (containers.Any())
                     {
                         var annotatioId = containers.OrderByDescending(x =>x.Version).First().AnnotationId;

@@ -9,12 +9,13 @@ using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ClientCore.Signature;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
-using Welletec.Pilot.Common.Annotations.AnnotationSerializers;
+using static Welletec.Pilot.Common.Annotations.AnnotationSerializers;
 using Welletec.Pilot.Common.Signatures;
 using Welletec.Pilot.Common.Utils;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.DocumentComparer;
 using Welletec.Pilot.LocalStorage;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.XpsRender.GraphicLayer;
@@ -30,6 +31,8 @@ using System.Threading.Tasks;
 using System.Xml;
 using ImportedSignature = Welletec.Pilot.ClientCore.Signature.ImportedSignature;
 using MemoryStream = System.IO.MemoryStream;
+using DocumentInfo = Welletec.Pilot.DataModifier.DocumentInfo;
+using ExportGostEntities = Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities;
 
 namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 {
@@ -67,7 +70,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             _addedObsoleteRelations = new List<(Guid, Guid, RelationType)>();
             _addedRelations = new List<(Guid, ExportGostEntities.Relation)>();
             _cancellationTokenSource = cancellationTokenSource;
-            _rootId = Guid.Parse(XmlAttrReader.TryToGetAttribute(root, AttributeNamesXml.ObjectId, "info.xml", true));
+            _rootId = Guid.Parse(XmlAttrReader.TryToGetAttribute(root, AttributeNamesXml.Id, "info.xml", true));
             // Children are imported first and relations are applied only afterwards, so a relation
             // can point at an object created later in the same package.
             await ImportObjectAsync(root, parentGuid, parentType, level);
@@ -122,7 +125,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         private async Task<(Guid, INType)> ProcessExportObjectAsync(XmlNode node, Guid parentId, INType parentType, CancellationTokenSource cancellationTokenSource, int level)
         {
             cancellationTokenSource.Token.ThrowIfCancellationRequested();
-            var nodeId = Guid.Parse(XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ObjectId, "info.xml", true));
+            var nodeId = Guid.Parse(XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.Id, "info.xml", true));
             // A node whose id is the empty Guid is skipped and its children are attached to the
             // current parent.
             if (nodeId == Guid.Empty)
@@ -156,7 +159,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         private void SetParent(XmlNode node, ref Guid parentId, ref INType parentType)
         {
             // With no parent package id the caller's parent and type stay unchanged.
-            var packageId = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ParentPackageId, "info.xml", false);
+            var packageId = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ParentId, "info.xml", false);
             if (string.IsNullOrEmpty(packageId))
                 return;
 
@@ -238,7 +241,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         {
             // The target must be an alien object in the Normal state, or be part of this package;
             // any other target gets no relation.
-            if (target.DataState == DataState.Alien && target.StateInfo.State == ObjectState.Normal ||
+            if (target.DataState == DataState.Loaded && target.StateInfo.State == ObjectState.Alive ||
                 _packageIds.TryGetValue(target.Id, out _))
             {
                 // A relation already on the source, or already queued in the reverse direction
@@ -254,7 +257,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
         private bool IsRelationAppropriate(IObject target, ExportGostEntities.Relation xmlRelation, IEnumerable<DRelation> relations)
         {
-            if (target.DataState == DataState.Alien && target.StateInfo.State == ObjectState.Normal ||
+            if (target.DataState == DataState.Loaded && target.StateInfo.State == ObjectState.Alive ||
                 _packageIds.TryGetValue(target.Id, out _))
             {
                 // Queued relations are compared as whole (target, relation) tuples, so only an
@@ -275,7 +278,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             // a TreeParent relation.
             var notObsolete = node.ChildNodes.Count != 2;
             if (notObsolete && Guid.TryParse(node.InnerText, out var id))
-                return (RelationType.TreeParent, id);
+                return (RelationType.Child, id);
 
             var keyText = node.ChildNodes.Item(0)?.InnerText;
             var valueValueText = node.ChildNodes.Item(1)?.InnerText;
@@ -283,7 +286,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                 return (relType, relId);
 
             // The empty Guid marks this entry as unreadable for the caller.
-            return (RelationType.TreeParent, Guid.Empty);
+            return (RelationType.Child, Guid.Empty);
         }
 
         private static IReadOnlyList<ExportGostEntities.Relation> ReadDRelations(XmlNode node)
@@ -292,7 +295,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
             foreach (XmlNode relationNode in node.ChildNodes)
             {
-                var sourceIdText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.ObjectId, "info.xml", true);
+                var sourceIdText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.Id, "info.xml", true);
                 var targetIdText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.TargetId, "info.xml", true);
                 // An element without a parsable source id or target id is dropped and does not
                 // fail the whole list.
@@ -300,10 +303,10 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     !Guid.TryParse(targetIdText, out var targetId))
                     continue;
 
-                var typeText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.RelationType, "info.xml", true);
+                var typeText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.Type, "info.xml", true);
                 var name = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.Name, "info.xml", false);
                 
-                var createdText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.RelationCreated, "info.xml", false);
+                var createdText = XmlAttrReader.TryToGetAttribute(relationNode, AttributeNamesXml.VersionId, "info.xml", false);
                 
                 // A missing or unknown relation type drops the element.
                 if (string.IsNullOrWhiteSpace(typeText) || 
@@ -347,7 +350,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
         private bool IsHelperObject(XmlNode root)
         {
-            var helperObject = XmlAttrReader.TryToGetAttribute(root, AttributeNamesXml.HelperObject, "info.xml", false);
+            var helperObject = XmlAttrReader.TryToGetAttribute(root, AttributeNamesXml.IsHelperObject, "info.xml", false);
             return !string.IsNullOrEmpty(helperObject) && bool.Parse(helperObject);
         }
 
@@ -382,7 +385,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
         private void CreateShortCut(XmlNode node, Guid nodeId, Guid parentId)
         {
-            var sourceId = Guid.Parse(XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.HelperObjectId, "info.xml", false));
+            var sourceId = Guid.Parse(XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.ShortCutId, "info.xml", false));
             // When an object with the helper object id already exists, nothing is created for the
             // shortcut.
             if (_loadedObjectsManager.IsObjectExists(sourceId))
@@ -514,8 +517,8 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     {
                         FileName = XmlAttrReader.TryToGetAttribute(fileNode, AttributeNamesXml.FileName, "info.xml", false),
                         Created = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.Created),
-                        Accessed = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.Accessed),
-                        Modified = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.Modified),
+                        Accessed = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.FileAccessed),
+                        Modified = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.FileModified),
                         SignatureRequests = GetSignatureRequsets(fileNode),
                     };
                     files.Add(importFile);
@@ -533,8 +536,8 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     {
                         FileName = oldName,
                         Created = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.Created),
-                        Accessed = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.Accessed),
-                        Modified = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.Modified),
+                        Accessed = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.FileAccessed),
+                        Modified = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.FileModified),
                     });
             }
 
@@ -608,15 +611,15 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     var importReq = new ImportSignatureRequest
                     {
                         PublicKeyOid = XmlAttrReader.TryToGetAttribute(fileNode, 
-                            AttributeNamesXml.SignaturePublicKeyOid, "info.xml", false),
+                            AttributeNamesXml.PublicKeyOid, "info.xml", false),
                         CadesType = XmlAttrReader.TryToGetAttribute(fileNode, 
-                            AttributeNamesXml.SignatureCadesType, "info.xml", false),
+                            AttributeNamesXml.CadesType, "info.xml", false),
                         SignatureFileName = XmlAttrReader.TryToGetAttribute(fileNode, 
                             AttributeNamesXml.SignatureFileName, "info.xml", false),
                         Id = new Guid(XmlAttrReader.TryToGetAttribute(fileNode, 
-                            AttributeNamesXml.ObjectId, "info.xml", false)),
+                            AttributeNamesXml.Id, "info.xml", false)),
                         ShortSignId = XmlAttrReader.TryToGetAttribute(fileNode, 
-                            AttributeNamesXml.SignatureShortId, "info.xml", false)
+                            AttributeNamesXml.ShortSignId, "info.xml", false)
                     };
                     requests.Add(importReq);
                 }
@@ -674,7 +677,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
         private string GetSnapshotReason(XmlNode node)
         {
-            var obsoleteReason = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.LastObsoleteReasonId, "info.xml", false);
+            var obsoleteReason = XmlAttrReader.TryToGetAttribute(node, AttributeNamesXml.SnapshotReason, "info.xml", false);
             // Without a stored reason the snapshot uses the general import reason.
             obsoleteReason = string.IsNullOrEmpty(obsoleteReason) ? _importReason : obsoleteReason;
             return obsoleteReason;
@@ -706,7 +709,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             builder.SetAttributes(attributesToImportValues);
             // Access attributes are set for the current person's main position on every new
             // object.
-            ExportImportUtils.SetAccessAttributes(type, builder, _repository.CurrentPerson().MainPosition());
+            ExportImportUtils.SetAccessAttributes(type, builder, Core.ImmutableExtensions.MainPosition(_repository.CurrentPerson()));
 
             var newObject = builder.GetNewObject();
             if (nodeId == _rootId)
@@ -794,7 +797,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     var result = 0;
                     // The old request with the same id is removed before the merged one is added,
                     // so a request never appears twice on the file.
-                    builder.RemoveSignatureRequest(x => x.Id == file.FileId, x => x.Id == dSignatureRequest.Id, ref result);
+                    builder.RemoveSignatureRequest(x => x.Id == file.FileId, x => x.Id == dSignatureRequest.Id, out result);
                     // A change is reported only for an existing object whose request was actually
                     // replaced.
                     if (result > 0 && importParams.CurrentObject != null)
