@@ -516,7 +516,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     var importFile = new ImportFile
                     {
                         FileName = XmlAttrReader.TryToGetAttribute(fileNode, AttributeNamesXml.FileName, "info.xml", false),
-                        Created = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.Created),
+                        Created = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.FileCreated),
                         Accessed = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.FileAccessed),
                         Modified = GetDateFromTicksInXmlAttribute(fileNode, AttributeNamesXml.FileModified),
                         SignatureRequests = GetSignatureRequsets(fileNode),
@@ -535,7 +535,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     files.Add(new ImportFile
                     {
                         FileName = oldName,
-                        Created = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.Created),
+                        Created = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.FileCreated),
                         Accessed = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.FileAccessed),
                         Modified = GetDateFromTicksInXmlAttribute(node, AttributeNamesXml.FileModified),
                     });
