@@ -39,6 +39,13 @@ namespace Welletec.Pilot.Client
         Task AddSignatureRequestsAndSignAsync(IEnumerable<IDocumentObject> objs, IEnumerable<AutomationScripts.PositionSigner> addedOrgUnits,
             AutomationScripts.PositionSigner orgUnitToSign, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted);
 
+        /// <summary>
+        /// Signs each document's displayed file with the signer and the certificate, then calls
+        /// onCompleted.
+        /// </summary>
+        Task SignAsync(IEnumerable<IDocumentObject> objs, Xps.Signature.ISigner signer,
+            System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted);
+
         ZipManager.IZipManager ZipManager { get; }
         IFileSaveProvider FileSaveProvider { get; }
         IXpsFileContentProvider XpsFileContentProvider { get; }

@@ -181,7 +181,16 @@ namespace Welletec.Pilot.Client
         public async Task AddSignatureRequestsAndSignAsync(IEnumerable<IDocumentObject> objs, IEnumerable<PositionSigner> addedOrgUnits,
             PositionSigner orgUnitToSign, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted)
         {
-            var positionSigners = addedOrgUnits.ToList();
+            await SignAsync(objs, new Xps.Signature.Signer(addedOrgUnits.ToList(), orgUnitToSign), certificate, onCompleted);
+        }
+
+        /// <summary>
+        /// Gives the signer's positions their rights on each document, then signs its displayed
+        /// file with the signer and the certificate; then calls onCompleted.
+        /// </summary>
+        public async Task SignAsync(IEnumerable<IDocumentObject> objs, Xps.Signature.ISigner signer,
+            System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, Action onCompleted)
+        {
             var backend = _context.GetRepository().AsBackend();
             foreach (var obj in objs)
             {
@@ -190,11 +199,10 @@ namespace Welletec.Pilot.Client
                     continue;
                 try
                 {
-                    ImproveAccessRights(obj, backend, positionSigners);
+                    ImproveAccessRights(obj, backend, signer.OrgUnitsToAdd);
                     using (var stream = await _context.GetFileLoadOperationFactory().LoadFileAsync(file))
                     {
-                        new Xps.Signature.Signer(positionSigners, orgUnitToSign)
-                            .Sign(stream, _barcodeMerger, _context, obj, certificate, backend, file, _dispatcher, this);
+                        signer.Sign(stream, _barcodeMerger, _context, obj, certificate, backend, file, _dispatcher, this);
                     }
                 }
                 catch (Exception e)

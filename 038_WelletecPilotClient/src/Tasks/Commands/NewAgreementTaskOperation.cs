@@ -293,9 +293,8 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                             new[] { new PositionSigner(positionId, role) },
                             spotId);
 
-                        // This object is created and not kept. In this branch tcs is not completed
-                        // here.
-                        new SignerWithoutRequest(spotId);
+                        _getMultiSelectManager().SignAsync(new[] { new DocumentObject(document.StorageItem, isActual: true) },
+                            new SignerWithoutRequest(spotId), certificate, () => tcs.SetResult(true));
                     }
                     else
                     {
