@@ -10,9 +10,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
     /// </summary>
     public class BimModelCheckerSearchItem
     {
+        private readonly IBimModelCheckerCommandSource _parent;
+        private bool _isSelectedVM;
+
         public BimModelCheckerSearchItem(Guid id, Guid parentId, string name, string searchRequest, string selectionRequests,
-            string searchSetReferences, BimCardinality bimCardinality, bool isImported)
+            string searchSetReferences, BimCardinality bimCardinality, bool isImported, IBimModelCheckerCommandSource parent = null)
         {
+            _parent = parent;
             Id = id;
             ParentId = parentId;
             Name = name;
@@ -33,8 +37,17 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         public bool IsImported { get; set; }
 
         /// <summary>
-        /// Selected in the schema's list of checks (the delete and preview commands act on it).
+        /// Selected in the schema's list of checks (the delete and preview commands act on it, so the
+        /// owner that made the item re-evaluates them).
         /// </summary>
-        public bool IsSelectedVM { get; set; }
+        public bool IsSelectedVM
+        {
+            get => _isSelectedVM;
+            set
+            {
+                _isSelectedVM = value;
+                _parent?.InvalidateCommands();
+            }
+        }
     }
 }

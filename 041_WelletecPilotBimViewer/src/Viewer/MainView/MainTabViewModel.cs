@@ -17,6 +17,8 @@ using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.SDK.Search;
 using Welletec.Pilot.BimViewer.Viewer.BimStyles;
 using Welletec.Pilot.Bim.SDK.ModelTab.SidebarTab;
+using Welletec.Pilot.BimViewer.Viewer.BimModelChecker;
+using Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data;
 using Welletec.Pilot.BimViewer.Viewer.CollisionsDetector;
 using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser;
@@ -107,6 +109,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             _collisionsTab = new CollisionsDetectorTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService,
                 bimServices.SecurityService, this, DialogService, pilotServices.TabServiceProvider, CollisionsJournalsService, pilotServices.TransitionManager,
                 _searchSetsTab.MainViewModel, pilotServices.FileProvider);
+            // The model check journals: checks run on the BIM server, their schemas saved through the journals modifier.
+            _modelCheckerTab = new BimModelCheckerTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, this,
+                new BimModelCheckerService(pilotServices.Repository, pilotServices.FileProvider), _searchSetsTab.MainViewModel, pilotServices.TabServiceProvider,
+                new BimJournalsModifier(pilotServices.Modifier, pilotServices.Repository, DialogService, new JournalsTypeProvider(pilotServices.Repository)),
+                pilotServices.ClientInfo, pilotServices.FileProvider);
             // The photo browser (a side-bar tab), shown for the opened coordination model.
             RealViewBrowser = new RealViewBrowserViewModel(pilotServices.Repository, pilotServices.Modifier, _dispatcher, pilotServices.FileProvider,
                 DialogService, this, RenderViewerViewModel);
@@ -118,6 +125,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _viewpointsTab,
                 _searchSetsTab,
                 _collisionsTab,
+                _modelCheckerTab,
                 RealViewBrowser
             };
             // The objects browser's info panel; the model parts' relations reach it through this tab.
@@ -129,6 +137,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly ViewpointsTabViewModel _viewpointsTab;
         private readonly SearchSetsTabViewModel _searchSetsTab;
         private readonly CollisionsDetectorTabViewModel _collisionsTab;
+        private readonly BimModelCheckerTabViewModel _modelCheckerTab;
 
         /// <summary>
         /// The search panel (a bottom panel tab) the search sets tab runs its sets in.
@@ -136,7 +145,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         public SearchPanelTabViewModel SearchPanel { get; }
 
         /// <summary>
-        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets, the clash journals, the photos.
+        /// The side bar's tabs: the styles list, the active styles, the viewpoints, the search sets, the clash journals, the model
+        /// check journals, the photos.
         /// </summary>
         public List<ISidebarTab> SidebarTabs { get; }
 
@@ -227,6 +237,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             await _viewpointsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _searchSetsTab.InitAsync(coordinationModel, CancellationToken.None);
             await _collisionsTab.InitAsync(coordinationModel, CancellationToken.None);
+            await _modelCheckerTab.InitAsync(coordinationModel, CancellationToken.None);
         }
 
         private void UpdateModelPartsState(bool isLatestVersion)
