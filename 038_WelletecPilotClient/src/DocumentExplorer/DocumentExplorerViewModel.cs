@@ -1,15 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Controls.Navigation;
+using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedChatsView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView;
 using Welletec.Pilot.Client.DocumentPreview;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.FullscreenView;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TabDocumentPreview;
+using Welletec.Pilot.Client.TasksNext.TaskNode;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -24,6 +30,7 @@ using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.PluginLoader.ClientHost.TabsExtension;
 
 namespace Welletec.Pilot.Client
 {
@@ -44,6 +51,8 @@ namespace Welletec.Pilot.Client
         private readonly IMultiSelectManager _multiSelectManager;
         private readonly IViewModelContext _viewModelContext;
         private readonly ILongProcessDialogManager _longProcessDialogManager;
+        private readonly ObservableCollection<ILinkedTab> _linkedTabs = new ObservableCollection<ILinkedTab>();
+        private ILinkedTab _selectedLinkedTab;
 
         public DocumentExplorerViewModel(IContextWrapper context,
             IViewModelContext viewModelContext,
@@ -84,6 +93,22 @@ namespace Welletec.Pilot.Client
         public IObjectListViewerViewModel ObjectListViewerViewModel => _objectListViewerViewModel;
 
         public FullscreenListViewModel FullscreenListViewModel { get; }
+
+        /// <summary>
+        /// The selected object's tabs below the preview (the SDK's TabIds): linked objects, files,
+        /// chats, tasks; empty unless one object is selected.
+        /// </summary>
+        public ObservableCollection<ILinkedTab> LinkedTabs => _linkedTabs;
+
+        public ILinkedTab SelectedLinkedTab
+        {
+            get => _selectedLinkedTab;
+            set
+            {
+                _selectedLinkedTab = value;
+                NotifyOfPropertyChange(nameof(SelectedLinkedTab));
+            }
+        }
 
         /// <summary>
         /// The preview control takes the preview through this model; the models it builds for each
@@ -270,6 +295,7 @@ namespace Welletec.Pilot.Client
             {
                 _objectListViewerViewModel.SelectedNodesChanged -= OnSelectedNodesChanged;
                 _objectListViewerViewModel.CurrentParentChanged -= OnCurrentParentChanged;
+                UpdateLinkedTabs(null);
             }
             _documentPreviewModel.Clear(isClose);
         }
@@ -286,6 +312,7 @@ namespace Welletec.Pilot.Client
             var nodes = e.SelectedNodes?.ToList() ?? new List<INodeViewModel>();
             _selectedNode = nodes.Count == 1 ? nodes[0] as IVersionableObjectNodeViewModel : null;
             DisplaySelected();
+            UpdateLinkedTabs(nodes.Count == 1 ? nodes[0] as IObjectNodeViewModel : null);
             UpdateTitle();
         }
 
@@ -317,6 +344,28 @@ namespace Welletec.Pilot.Client
                 _previewObserver.PreviewModel?.PresetScrollPosition(_pendingScrollPosition);
                 _pendingScrollPosition = null;
             }
+        }
+
+        /// <summary>
+        /// The linked tabs are made anew for each selected object; the tab chosen before stays
+        /// chosen (by its id). The tabs of the object selected before are disposed.
+        /// </summary>
+        private void UpdateLinkedTabs(IObjectNodeViewModel node)
+        {
+            var selectedTabId = _selectedLinkedTab?.TabId;
+            foreach (var tab in _linkedTabs.OfType<IDisposable>())
+                tab.Dispose();
+            _linkedTabs.Clear();
+            if (node?.StorageItem == null)
+            {
+                SelectedLinkedTab = null;
+                return;
+            }
+            _linkedTabs.Add(new LinkedObjectsViewModel(_viewModelContext, node));
+            _linkedTabs.Add(new DocumentFilesViewModel(node.StorageItem, _viewModelContext));
+            _linkedTabs.Add(new LinkedChatsViewModel(node.StorageItem.Source, _viewModelContext));
+            _linkedTabs.Add(new LinkedNextTasksViewModel(_viewModelContext, _multiSelectManager, node, new NextTaskNodeFactory(_viewModelContext)));
+            SelectedLinkedTab = _linkedTabs.FirstOrDefault(t => t.TabId == selectedTabId) ?? _linkedTabs[0];
         }
 
         /// <summary>
