@@ -31,6 +31,8 @@ using Welletec.Pilot.XpsRender.Viewer;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.PluginLoader.ClientHost.TabsExtension;
+using Welletec.Pilot.PluginLoader.CrossDomainObjects;
+using Welletec.Pilot.SDK.Tabs;
 
 namespace Welletec.Pilot.Client
 {
@@ -53,6 +55,8 @@ namespace Welletec.Pilot.Client
         private readonly ILongProcessDialogManager _longProcessDialogManager;
         private readonly ObservableCollection<ILinkedTab> _linkedTabs = new ObservableCollection<ILinkedTab>();
         private ILinkedTab _selectedLinkedTab;
+        private readonly Dictionary<ExtensionTab, ITabsExtension<DocumentExplorerDetailsTabsContext>> _extensionTabs =
+            new Dictionary<ExtensionTab, ITabsExtension<DocumentExplorerDetailsTabsContext>>();
 
         public DocumentExplorerViewModel(IContextWrapper context,
             IViewModelContext viewModelContext,
@@ -96,7 +100,7 @@ namespace Welletec.Pilot.Client
 
         /// <summary>
         /// The selected object's tabs below the preview (the SDK's TabIds): linked objects, files,
-        /// chats, tasks; empty unless one object is selected.
+        /// chats, tasks; then the plug-ins' tabs. Empty unless one object is selected.
         /// </summary>
         public ObservableCollection<ILinkedTab> LinkedTabs => _linkedTabs;
 
@@ -105,7 +109,9 @@ namespace Welletec.Pilot.Client
             get => _selectedLinkedTab;
             set
             {
+                SetExtensionTabIsActive(_selectedLinkedTab, false);
                 _selectedLinkedTab = value;
+                SetExtensionTabIsActive(_selectedLinkedTab, true);
                 NotifyOfPropertyChange(nameof(SelectedLinkedTab));
             }
         }
@@ -353,19 +359,74 @@ namespace Welletec.Pilot.Client
         private void UpdateLinkedTabs(IObjectNodeViewModel node)
         {
             var selectedTabId = _selectedLinkedTab?.TabId;
+            SelectedLinkedTab = null;
             foreach (var tab in _linkedTabs.OfType<IDisposable>())
                 tab.Dispose();
+            foreach (var extensionTab in _extensionTabs)
+                extensionTab.Value.OnDisposed(extensionTab.Key.TabId);
+            _extensionTabs.Clear();
             _linkedTabs.Clear();
             if (node?.StorageItem == null)
-            {
-                SelectedLinkedTab = null;
                 return;
-            }
             _linkedTabs.Add(new LinkedObjectsViewModel(_viewModelContext, node));
             _linkedTabs.Add(new DocumentFilesViewModel(node.StorageItem, _viewModelContext));
             _linkedTabs.Add(new LinkedChatsViewModel(node.StorageItem.Source, _viewModelContext));
             _linkedTabs.Add(new LinkedNextTasksViewModel(_viewModelContext, _multiSelectManager, node, new NextTaskNodeFactory(_viewModelContext)));
+            // The plug-ins add their tabs after the built-in ones, which they may also remove by
+            // the SDK's TabIds.
+            foreach (var extension in _viewModelContext.ExtensionsObserver.GetService<ITabsExtension<DocumentExplorerDetailsTabsContext>>().ToList())
+                extension.BuildTabs(new LinkedTabsBuilder(this, extension), new DocumentExplorerDetailsTabsContext());
+            if (_linkedTabs.Count == 0)
+                return;
             SelectedLinkedTab = _linkedTabs.FirstOrDefault(t => t.TabId == selectedTabId) ?? _linkedTabs[0];
+        }
+
+        private void SetExtensionTabIsActive(ILinkedTab tab, bool isActive)
+        {
+            if (tab is ExtensionTab extensionTab && _extensionTabs.TryGetValue(extensionTab, out var extension))
+            {
+                extensionTab.IsActive = isActive;
+                extension.OnIsActiveChanged(extensionTab.TabId, isActive);
+            }
+        }
+
+        /// <summary>
+        /// The builder a plug-in's details tabs extension gets: its views become tabs of the
+        /// selected object; it sees and removes the tabs there by id.
+        /// </summary>
+        private class LinkedTabsBuilder : ITabsBuilder
+        {
+            private readonly DocumentExplorerViewModel _owner;
+            private readonly ITabsExtension<DocumentExplorerDetailsTabsContext> _extension;
+
+            public LinkedTabsBuilder(DocumentExplorerViewModel owner, ITabsExtension<DocumentExplorerDetailsTabsContext> extension)
+            {
+                _owner = owner;
+                _extension = extension;
+            }
+
+            public void AddTab(Guid id, string title, System.Windows.FrameworkElement view)
+            {
+                var tab = new ExtensionTab(id, title, view);
+                _owner._extensionTabs[tab] = _extension;
+                _owner._linkedTabs.Add(tab);
+            }
+
+            public SDK.Tabs.ITab[] GetTabs()
+            {
+                return _owner._linkedTabs.Select(t => DataObjects.Convert(t)).ToArray();
+            }
+
+            public void RemoveTab(Guid id)
+            {
+                var tab = _owner._linkedTabs.FirstOrDefault(t => t.TabId == id);
+                if (tab == null)
+                    return;
+                _owner._linkedTabs.Remove(tab);
+                (tab as IDisposable)?.Dispose();
+                if (tab is ExtensionTab extensionTab)
+                    _owner._extensionTabs.Remove(extensionTab);
+            }
         }
 
         /// <summary>
