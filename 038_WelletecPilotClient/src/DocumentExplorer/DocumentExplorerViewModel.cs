@@ -1,15 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Compare;
 using Welletec.Pilot.Client.Controls;
 using Welletec.Pilot.Client.Controls.Navigation;
+using Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedChatsView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView;
+using Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView;
 using Welletec.Pilot.Client.DocumentPreview;
 using Welletec.Pilot.Client.Extensions;
 using Welletec.Pilot.Client.FullscreenView;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.Client.TabDocumentPreview;
+using Welletec.Pilot.Client.TasksNext.TaskNode;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -24,6 +30,9 @@ using Welletec.Pilot.XpsRender.Tools;
 using Welletec.Pilot.XpsRender.Viewer;
 using Welletec.Pilot.DocumentComparer.Compare;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.PluginLoader.ClientHost.TabsExtension;
+using Welletec.Pilot.PluginLoader.CrossDomainObjects;
+using Welletec.Pilot.SDK.Tabs;
 
 namespace Welletec.Pilot.Client
 {
@@ -44,6 +53,10 @@ namespace Welletec.Pilot.Client
         private readonly IMultiSelectManager _multiSelectManager;
         private readonly IViewModelContext _viewModelContext;
         private readonly ILongProcessDialogManager _longProcessDialogManager;
+        private readonly ObservableCollection<ILinkedTab> _linkedTabs = new ObservableCollection<ILinkedTab>();
+        private ILinkedTab _selectedLinkedTab;
+        private readonly Dictionary<ExtensionTab, ITabsExtension<DocumentExplorerDetailsTabsContext>> _extensionTabs =
+            new Dictionary<ExtensionTab, ITabsExtension<DocumentExplorerDetailsTabsContext>>();
 
         public DocumentExplorerViewModel(IContextWrapper context,
             IViewModelContext viewModelContext,
@@ -84,6 +97,24 @@ namespace Welletec.Pilot.Client
         public IObjectListViewerViewModel ObjectListViewerViewModel => _objectListViewerViewModel;
 
         public FullscreenListViewModel FullscreenListViewModel { get; }
+
+        /// <summary>
+        /// The selected object's tabs below the preview (the SDK's TabIds): linked objects, files,
+        /// chats, tasks; then the plug-ins' tabs. Empty unless one object is selected.
+        /// </summary>
+        public ObservableCollection<ILinkedTab> LinkedTabs => _linkedTabs;
+
+        public ILinkedTab SelectedLinkedTab
+        {
+            get => _selectedLinkedTab;
+            set
+            {
+                SetExtensionTabIsActive(_selectedLinkedTab, false);
+                _selectedLinkedTab = value;
+                SetExtensionTabIsActive(_selectedLinkedTab, true);
+                NotifyOfPropertyChange(nameof(SelectedLinkedTab));
+            }
+        }
 
         /// <summary>
         /// The preview control takes the preview through this model; the models it builds for each
@@ -270,6 +301,7 @@ namespace Welletec.Pilot.Client
             {
                 _objectListViewerViewModel.SelectedNodesChanged -= OnSelectedNodesChanged;
                 _objectListViewerViewModel.CurrentParentChanged -= OnCurrentParentChanged;
+                UpdateLinkedTabs(null);
             }
             _documentPreviewModel.Clear(isClose);
         }
@@ -286,6 +318,7 @@ namespace Welletec.Pilot.Client
             var nodes = e.SelectedNodes?.ToList() ?? new List<INodeViewModel>();
             _selectedNode = nodes.Count == 1 ? nodes[0] as IVersionableObjectNodeViewModel : null;
             DisplaySelected();
+            UpdateLinkedTabs(nodes.Count == 1 ? nodes[0] as IObjectNodeViewModel : null);
             UpdateTitle();
         }
 
@@ -316,6 +349,83 @@ namespace Welletec.Pilot.Client
             {
                 _previewObserver.PreviewModel?.PresetScrollPosition(_pendingScrollPosition);
                 _pendingScrollPosition = null;
+            }
+        }
+
+        /// <summary>
+        /// The linked tabs are made anew for each selected object; the tab chosen before stays
+        /// chosen (by its id). The tabs of the object selected before are disposed.
+        /// </summary>
+        private void UpdateLinkedTabs(IObjectNodeViewModel node)
+        {
+            var selectedTabId = _selectedLinkedTab?.TabId;
+            SelectedLinkedTab = null;
+            foreach (var tab in _linkedTabs.OfType<IDisposable>())
+                tab.Dispose();
+            foreach (var extensionTab in _extensionTabs)
+                extensionTab.Value.OnDisposed(extensionTab.Key.TabId);
+            _extensionTabs.Clear();
+            _linkedTabs.Clear();
+            if (node?.StorageItem == null)
+                return;
+            _linkedTabs.Add(new LinkedObjectsViewModel(_viewModelContext, node));
+            _linkedTabs.Add(new DocumentFilesViewModel(node.StorageItem, _viewModelContext));
+            _linkedTabs.Add(new LinkedChatsViewModel(node.StorageItem.Source, _viewModelContext));
+            _linkedTabs.Add(new LinkedNextTasksViewModel(_viewModelContext, _multiSelectManager, node, new NextTaskNodeFactory(_viewModelContext)));
+            // The plug-ins add their tabs after the built-in ones, which they may also remove by
+            // the SDK's TabIds.
+            foreach (var extension in _viewModelContext.ExtensionsObserver.GetService<ITabsExtension<DocumentExplorerDetailsTabsContext>>().ToList())
+                extension.BuildTabs(new LinkedTabsBuilder(this, extension), new DocumentExplorerDetailsTabsContext());
+            if (_linkedTabs.Count == 0)
+                return;
+            SelectedLinkedTab = _linkedTabs.FirstOrDefault(t => t.TabId == selectedTabId) ?? _linkedTabs[0];
+        }
+
+        private void SetExtensionTabIsActive(ILinkedTab tab, bool isActive)
+        {
+            if (tab is ExtensionTab extensionTab && _extensionTabs.TryGetValue(extensionTab, out var extension))
+            {
+                extensionTab.IsActive = isActive;
+                extension.OnIsActiveChanged(extensionTab.TabId, isActive);
+            }
+        }
+
+        /// <summary>
+        /// The builder a plug-in's details tabs extension gets: its views become tabs of the
+        /// selected object; it sees and removes the tabs there by id.
+        /// </summary>
+        private class LinkedTabsBuilder : ITabsBuilder
+        {
+            private readonly DocumentExplorerViewModel _owner;
+            private readonly ITabsExtension<DocumentExplorerDetailsTabsContext> _extension;
+
+            public LinkedTabsBuilder(DocumentExplorerViewModel owner, ITabsExtension<DocumentExplorerDetailsTabsContext> extension)
+            {
+                _owner = owner;
+                _extension = extension;
+            }
+
+            public void AddTab(Guid id, string title, System.Windows.FrameworkElement view)
+            {
+                var tab = new ExtensionTab(id, title, view);
+                _owner._extensionTabs[tab] = _extension;
+                _owner._linkedTabs.Add(tab);
+            }
+
+            public SDK.Tabs.ITab[] GetTabs()
+            {
+                return _owner._linkedTabs.Select(t => DataObjects.Convert(t)).ToArray();
+            }
+
+            public void RemoveTab(Guid id)
+            {
+                var tab = _owner._linkedTabs.FirstOrDefault(t => t.TabId == id);
+                if (tab == null)
+                    return;
+                _owner._linkedTabs.Remove(tab);
+                (tab as IDisposable)?.Dispose();
+                if (tab is ExtensionTab extensionTab)
+                    _owner._extensionTabs.Remove(extensionTab);
             }
         }
 
