@@ -54,6 +54,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly CoordinationModel _coordinationModel;
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly RemarksController _remarksController;
+        private readonly DispatchingNodesUpdater _nodesUpdater;
         private bool _isProjectLoadingInProgress;
         private IModelSearchService _modelSearchService;
 
@@ -89,6 +90,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             RenderViewerViewModel.ObjectsTree = ObjectsTree;
             // The render view model is the scene interaction (a remark's touch point selected in the scene).
             remarksController.ApplyScene(RenderViewerViewModel, RenderViewerViewModel.PopupsController);
+            // The render view model is the scene's nodes updater: the model parts' nodes reach the scene and the
+            // objects tree on the UI thread (the service holds its listeners weakly: the tab keeps the wrapper).
+            _nodesUpdater = new DispatchingNodesUpdater(RenderViewerViewModel, _dispatcher);
+            _updateDataService.Subscribe(_nodesUpdater);
 
             // The side bar's lists. A viewpoint takes the camera, clip planes and screenshots of the render
             // view model and the hidden nodes and loaded model parts of the objects tree.

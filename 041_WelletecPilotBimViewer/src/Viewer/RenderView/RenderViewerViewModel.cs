@@ -29,7 +29,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
     /// requests to it; the scene reports back through ISceneFeedback. It is the scene interaction and
     /// the screenshot source the remarks and the viewpoints service are handed.
     /// </summary>
-    public class RenderViewerViewModel : PropertyChangedBase, IRenderViewerViewModel, ISceneFeedback, IRenderInteraction, IScreenShotSource
+    public partial class RenderViewerViewModel : PropertyChangedBase, IRenderViewerViewModel, ISceneFeedback, IRenderInteraction, IScreenShotSource
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(RenderViewerViewModel));
 
@@ -234,9 +234,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
         public TouchPointColorSchemeClass GetTouchPointColorByType(IType remarkType) => new TouchPointColorSchemeClass();
 
         /// <summary>
-        /// A click on a touch point that is not a remark's; none such is handled here.
+        /// A click on a touch point that is not a remark's: a custom touch point (AddCustomTouchPoint) runs its click action on the scene.
         /// </summary>
-        public bool TryHandleTouchPointClick(uint touchPointId) => false;
+        public bool TryHandleTouchPointClick(uint touchPointId)
+        {
+            if (!_customTouchPoints.TryGetValue(touchPointId, out var onClick))
+                return false;
+            onClick?.Invoke(_scene);
+            return true;
+        }
 
         public void OnClipPlaneAdded(uint clipPlaneId)
         {
