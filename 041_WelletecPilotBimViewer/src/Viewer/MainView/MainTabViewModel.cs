@@ -55,6 +55,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly RemarksController _remarksController;
         private readonly DispatchingNodesUpdater _nodesUpdater;
+        private readonly DispatchingRemarksUpdater _remarksUpdater;
         private bool _isProjectLoadingInProgress;
         private IModelSearchService _modelSearchService;
 
@@ -75,9 +76,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             bimServices.SettingsSerializer.Restore(settings);
             var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
             _remarksController = remarksController;
-            CoordinationModelInfo = new CoordinationModelInfoViewModel(new RemarksViewModel(), pilotServices.ChatControlsProvider);
             RenderViewerViewModel = new RenderViewerViewModel(this, null, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
+            // The remarks list: the loaded model parts' remarks shown in the scene on the UI thread, and the new remark commands.
+            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices.Repository);
+            _remarksUpdater = new DispatchingRemarksUpdater(remarks, _dispatcher);
+            _updateDataService.Subscribe(_remarksUpdater);
+            CoordinationModelInfo = new CoordinationModelInfoViewModel(remarks, pilotServices.ChatControlsProvider);
             // The tab is the main command source; the objects browser makes the objects tree and the object info panel.
             InitializeCommands();
             RenderViewerViewModel.MainCommandSource = this;
@@ -530,6 +535,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _modelListener.OnModelClosed(this);
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
+            _remarksUpdater.Dispose();
             (_modelSearchService as IDisposable)?.Dispose();
             CoordinationModelInfo.Dispose();
             Versions.Dispose();

@@ -1,21 +1,125 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Welletec.Pilot.BimUtils;
+using Welletec.Pilot.BimUtils.Database;
+using Welletec.Pilot.BimViewer.Controls.Tools.Commands;
+using Welletec.Pilot.BimViewer.Data;
+using Welletec.Pilot.BimViewer.Tools;
+using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
+using Welletec.Pilot.BimViewer.Viewer.RenderView;
 using Welletec.Pilot.BimViewer.ViewModel;
+using Welletec.Pilot.SDK;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Remarks
 {
     /// <summary>
-    /// The remarks part of the coordination model's info side bar. The model tab shows its remarks
-    /// in the render view through its remarks controller and holds no remarks list, so this part
-    /// has nothing to load or to release.
+    /// The remarks of the coordination model's info side bar: the remarks of the loaded model parts
+    /// (the model tab subscribes it to its data update service through a DispatchingRemarksUpdater),
+    /// each shown in the scene by a touch point at its placement on its object, which the remarks
+    /// controller selects and opens; and the new remark commands, one a remark type: the checked one
+    /// is the render view's remark placement command.
     /// </summary>
-    public class RemarksViewModel : PropertyChangedBase, IDisposable
+    public class RemarksViewModel : PropertyChangedBase, IRemarksUpdater, IDisposable
     {
+        private readonly RenderViewerViewModel _renderViewerViewModel;
+        private readonly RemarksController _remarksController;
+        private readonly Dictionary<Guid, IfcNodeId> _remarkNodes = new Dictionary<Guid, IfcNodeId>();
+
+        public RemarksViewModel(RenderViewerViewModel renderViewerViewModel, RemarksController remarksController, IObjectsRepository repository)
+        {
+            _renderViewerViewModel = renderViewerViewModel;
+            _remarksController = remarksController;
+            NewRemarkCommands = repository.GetRemarksTypesByName().Values
+                .Select(type => (INewRemarkToggleDelegateCommand)new NewRemarkToggleDelegateCommand(type, OnNewRemarkCommandChanged))
+                .ToList();
+        }
+
+        /// <summary>
+        /// The new remark commands, one a remark type.
+        /// </summary>
+        public IReadOnlyList<INewRemarkToggleDelegateCommand> NewRemarkCommands { get; }
+
         public void Initialize()
         {
         }
 
+        /// <summary>
+        /// A checked command becomes the render view's remark placement command (the next click on an
+        /// element places a remark of its type) and unchecks the others; unchecked, placement ends.
+        /// </summary>
+        private void OnNewRemarkCommandChanged(ToggleDelegateCommand command)
+        {
+            var newRemarkCommand = (INewRemarkToggleDelegateCommand)command;
+            if (newRemarkCommand.IsChecked)
+            {
+                foreach (var other in NewRemarkCommands.Where(c => c != newRemarkCommand && c.IsChecked))
+                    other.IsChecked = false;
+                _renderViewerViewModel.CheckedToggleAddPointRemarkModeCommand = newRemarkCommand;
+            }
+            else if (_renderViewerViewModel.CheckedToggleAddPointRemarkModeCommand == newRemarkCommand)
+            {
+                _renderViewerViewModel.CheckedToggleAddPointRemarkModeCommand = null;
+            }
+        }
+
+        /// <summary>
+        /// A remark with a placement gets (again) a touch point on its object; one without stays out
+        /// of the scene.
+        /// </summary>
+        public void AddOrUpdateRemarks(IModelPartInfo modelPartInfo, IReadOnlyList<IDataObject> remarks)
+        {
+            using (var updateScene = _renderViewerViewModel.UpdateScene(false))
+            {
+                foreach (var remark in remarks)
+                {
+                    RemoveTouchPoint(updateScene, remark.Id);
+                    var placement = remark.GetPlacementFromAttributes();
+                    if (placement == null || updateScene == null)
+                        continue;
+                    var nodeId = new IfcNodeId(remark.GetIfcNodeIdFromAttributes(), modelPartInfo.Id);
+                    _renderViewerViewModel.RemarkIds[remark.Id] = updateScene.AddTouchPoint(placement,
+                        _renderViewerViewModel.GetTouchPointColorByType(remark.Type), TouchPointType.Remark, nodeId);
+                    _remarkNodes[remark.Id] = nodeId;
+                    _remarksController.AddRemark(remark.Id, nodeId, remark.Type);
+                }
+            }
+        }
+
+        public void DeleteRemarks(IModelPartInfo modelPartInfo, IReadOnlyList<Guid> remarks)
+        {
+            using (var updateScene = _renderViewerViewModel.UpdateScene(false))
+                foreach (var remarkId in remarks)
+                    RemoveTouchPoint(updateScene, remarkId);
+        }
+
+        /// <summary>
+        /// The remarks on the unloaded nodes leave the scene.
+        /// </summary>
+        public void CleanRemarks(IEnumerable<IfcNodeId> nodesUnloaded)
+        {
+            var nodes = new HashSet<IfcNodeId>(nodesUnloaded);
+            var remarks = _remarkNodes.Where(x => nodes.Contains(x.Value)).Select(x => x.Key).ToList();
+            using (var updateScene = _renderViewerViewModel.UpdateScene(false))
+                foreach (var remarkId in remarks)
+                    RemoveTouchPoint(updateScene, remarkId);
+        }
+
+        private void RemoveTouchPoint(IUpdateScene updateScene, Guid remarkId)
+        {
+            if (!_remarkNodes.TryGetValue(remarkId, out var nodeId))
+                return;
+            if (_renderViewerViewModel.RemarkIds.TryGetValue(remarkId, out var touchPointId))
+                updateScene?.DeleteTouchPoint(touchPointId, nodeId);
+            _renderViewerViewModel.RemarkIds.Remove(remarkId);
+            _remarkNodes.Remove(remarkId);
+            _remarksController.RemoveRemark(remarkId);
+        }
+
         public void Dispose()
         {
+            foreach (var command in NewRemarkCommands.Where(c => c.IsChecked))
+                command.IsChecked = false;
         }
     }
 }

@@ -12,9 +12,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
 {
     /// <summary>
     /// The model tab's remarks controller: selects a remark's touch point through the scene
-    /// interaction and opens the remark's popup through the render view's popups controller. The
-    /// tab holds no remarks list, so the controller knows only the remarks placed in the scene
-    /// since the tab opened (their object node and type) and has no remark item for them.
+    /// interaction and opens the remark's popup through the render view's popups controller. It
+    /// knows the remarks the remarks list shows in the scene and those placed since the tab opened
+    /// (their object node and type); there are no remark items for them.
     /// </summary>
     public class RemarksController : IRemarksController
     {
@@ -48,6 +48,21 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
             }
         }
 
+        /// <summary>
+        /// A remark of a loaded model part, shown in the scene by the remarks list.
+        /// </summary>
+        public void AddRemark(Guid remarkId, IfcNodeId nodeId, IType remarkType)
+        {
+            _remarks[remarkId] = (nodeId, remarkType);
+        }
+
+        public void RemoveRemark(Guid remarkId)
+        {
+            _remarks.Remove(remarkId);
+            if (_selectedRemarkId == remarkId)
+                _selectedRemarkId = null;
+        }
+
         public void ApplyScene(IRenderInteraction renderInteraction, IRenderPopupsController popupsController)
         {
             _renderInteraction = renderInteraction;
@@ -56,7 +71,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
 
         /// <summary>
         /// Unselects the selected remark's touch point and selects the given remark's; a null id
-        /// also closes the remark popup. There is no remarks list to show the remark in.
+        /// also closes the remark popup. The remarks list shows no items to show the remark in.
         /// </summary>
         public void SelectRemark(Guid? remarkId, bool restoreViewPoint, bool showInList)
         {
@@ -76,8 +91,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
         }
 
         /// <summary>
-        /// Remark items come from the remarks list, which the tab does not hold; the render view
-        /// shows a remark without one as new.
+        /// The remarks list keeps no remark items (IRemarkItem); the render view shows a remark
+        /// without one as new.
         /// </summary>
         public IRemarkItem GetRemarkItem(Guid remarkId) => null;
 
