@@ -56,6 +56,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly RemarksController _remarksController;
         private readonly DispatchingNodesUpdater _nodesUpdater;
         private readonly DispatchingRemarksUpdater _remarksUpdater;
+        private readonly DispatchingRelationsUpdater _relationsUpdater;
         private bool _isProjectLoadingInProgress;
         private IModelSearchService _modelSearchService;
 
@@ -140,7 +141,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             };
             // The objects browser's info panel; the model parts' relations reach it through this tab.
             ObjectInfo = ObjectsBrowser.ObjectInfoViewModel;
-            _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
+            _relationsUpdater = new DispatchingRelationsUpdater(this, _dispatcher);
+            _updateDataService.Subscribe(_relationsUpdater);
         }
 
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;

@@ -73,11 +73,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
             {
                 foreach (var remark in remarks)
                 {
+                    var nodeId = new IfcNodeId(remark.GetIfcNodeIdFromAttributes(), modelPartInfo.Id);
+                    // A remark placed in this tab has its touch point already: it is replaced as well.
+                    if (_renderViewerViewModel.RemarkIds.ContainsKey(remark.Id) && !_remarkNodes.ContainsKey(remark.Id))
+                        _remarkNodes[remark.Id] = nodeId;
                     RemoveTouchPoint(updateScene, remark.Id);
                     var placement = remark.GetPlacementFromAttributes();
                     if (placement == null || updateScene == null)
                         continue;
-                    var nodeId = new IfcNodeId(remark.GetIfcNodeIdFromAttributes(), modelPartInfo.Id);
                     _renderViewerViewModel.RemarkIds[remark.Id] = updateScene.AddTouchPoint(placement,
                         _renderViewerViewModel.GetTouchPointColorByType(remark.Type), TouchPointType.Remark, nodeId);
                     _remarkNodes[remark.Id] = nodeId;
