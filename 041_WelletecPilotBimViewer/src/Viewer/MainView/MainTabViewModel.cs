@@ -54,6 +54,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         private readonly CoordinationModel _coordinationModel;
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly RemarksController _remarksController;
+        private readonly DispatchingNodesUpdater _nodesUpdater;
+        private readonly DispatchingRemarksUpdater _remarksUpdater;
+        private readonly DispatchingRelationsUpdater _relationsUpdater;
         private bool _isProjectLoadingInProgress;
         private IModelSearchService _modelSearchService;
 
@@ -74,9 +77,13 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             bimServices.SettingsSerializer.Restore(settings);
             var remarksController = new RemarksController(_coordinationModel, pilotServices.ObjectCardControlProvider);
             _remarksController = remarksController;
-            CoordinationModelInfo = new CoordinationModelInfoViewModel(new RemarksViewModel(), pilotServices.ChatControlsProvider);
             RenderViewerViewModel = new RenderViewerViewModel(this, null, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
+            // The remarks list: the loaded model parts' remarks shown in the scene on the UI thread, and the new remark commands.
+            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices.Repository);
+            _remarksUpdater = new DispatchingRemarksUpdater(remarks, _dispatcher);
+            _updateDataService.Subscribe(_remarksUpdater);
+            CoordinationModelInfo = new CoordinationModelInfoViewModel(remarks, pilotServices.ChatControlsProvider);
             // The tab is the main command source; the objects browser makes the objects tree and the object info panel.
             InitializeCommands();
             RenderViewerViewModel.MainCommandSource = this;
@@ -89,6 +96,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             RenderViewerViewModel.ObjectsTree = ObjectsTree;
             // The render view model is the scene interaction (a remark's touch point selected in the scene).
             remarksController.ApplyScene(RenderViewerViewModel, RenderViewerViewModel.PopupsController);
+            // The render view model is the scene's nodes updater: the model parts' nodes reach the scene and the
+            // objects tree on the UI thread (the service holds its listeners weakly: the tab keeps the wrapper).
+            _nodesUpdater = new DispatchingNodesUpdater(RenderViewerViewModel, _dispatcher);
+            _updateDataService.Subscribe(_nodesUpdater);
 
             // The side bar's lists. A viewpoint takes the camera, clip planes and screenshots of the render
             // view model and the hidden nodes and loaded model parts of the objects tree.
@@ -130,7 +141,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             };
             // The objects browser's info panel; the model parts' relations reach it through this tab.
             ObjectInfo = ObjectsBrowser.ObjectInfoViewModel;
-            _updateDataService.Subscribe(new DispatchingRelationsUpdater(this, _dispatcher));
+            _relationsUpdater = new DispatchingRelationsUpdater(this, _dispatcher);
+            _updateDataService.Subscribe(_relationsUpdater);
         }
 
         private readonly BimStylesManagerTabViewModel _stylesManagerTab;
@@ -525,6 +537,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
                 _modelListener.OnModelClosed(this);
             _coordinationModel.Dispose();
             _updateDataService.Dispose();
+            _remarksUpdater.Dispose();
             (_modelSearchService as IDisposable)?.Dispose();
             CoordinationModelInfo.Dispose();
             Versions.Dispose();
