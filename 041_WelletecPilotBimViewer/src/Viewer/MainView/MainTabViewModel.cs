@@ -105,6 +105,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             // view model and the hidden nodes and loaded model parts of the objects tree.
             ViewpointsService = new ViewpointsService(pilotServices.Repository, _dispatcher, pilotServices.Modifier, RenderViewerViewModel,
                 RenderViewerViewModel, (INodesVisibilityStateOwner)ObjectsTree, pilotServices.FileProvider);
+            remarks.ViewpointsService = ViewpointsService;
             _stylesManagerTab = new BimStylesManagerTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService, this, DialogService);
             _viewpointsTab = new ViewpointsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, ViewpointsService,
                 pilotServices.ClientInfo, bimServices.GetService<IExceptionListener>(), pilotServices.FileProvider);

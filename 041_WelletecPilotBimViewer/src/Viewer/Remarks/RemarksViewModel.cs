@@ -7,7 +7,9 @@ using Welletec.Pilot.BimViewer.Controls.Tools.Commands;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
+using Welletec.Pilot.BimViewer.Viewer.Remarks.Items;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
+using Welletec.Pilot.BimViewer.Viewer.Viewpoints;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
 
@@ -25,11 +27,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         private readonly RenderViewerViewModel _renderViewerViewModel;
         private readonly RemarksController _remarksController;
         private readonly Dictionary<Guid, IfcNodeId> _remarkNodes = new Dictionary<Guid, IfcNodeId>();
+        private readonly Dictionary<Guid, IRemarkItem> _remarkItems = new Dictionary<Guid, IRemarkItem>();
+        private readonly IObjectsRepository _repository;
 
         public RemarksViewModel(RenderViewerViewModel renderViewerViewModel, RemarksController remarksController, IObjectsRepository repository)
         {
             _renderViewerViewModel = renderViewerViewModel;
             _remarksController = remarksController;
+            _repository = repository;
+            _remarksController.RemarkItems = _remarkItems;
             NewRemarkCommands = repository.GetRemarksTypesByName().Values
                 .Select(type => (INewRemarkToggleDelegateCommand)new NewRemarkToggleDelegateCommand(type, OnNewRemarkCommandChanged))
                 .ToList();
@@ -39,6 +45,16 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         /// The new remark commands, one a remark type.
         /// </summary>
         public IReadOnlyList<INewRemarkToggleDelegateCommand> NewRemarkCommands { get; }
+
+        /// <summary>
+        /// Gives the remark items their viewpoints (the tab makes it after the remarks list).
+        /// </summary>
+        public IViewpointsService ViewpointsService { get; set; }
+
+        /// <summary>
+        /// The remark items of the loaded model parts' remarks, by id.
+        /// </summary>
+        public IReadOnlyDictionary<Guid, IRemarkItem> RemarkItems => _remarkItems;
 
         public void Initialize()
         {
@@ -73,6 +89,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
             {
                 foreach (var remark in remarks)
                 {
+                    AddOrUpdateRemarkItem(modelPartInfo, remark);
                     var nodeId = new IfcNodeId(remark.GetIfcNodeIdFromAttributes(), modelPartInfo.Id);
                     // A remark placed in this tab has its touch point already: it is replaced as well.
                     if (_renderViewerViewModel.RemarkIds.ContainsKey(remark.Id) && !_remarkNodes.ContainsKey(remark.Id))
@@ -89,11 +106,38 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
             }
         }
 
+        /// <summary>
+        /// A remark's item is made once and updated from each new version of its object.
+        /// </summary>
+        private void AddOrUpdateRemarkItem(IModelPartInfo modelPartInfo, IDataObject remark)
+        {
+            if (!_remarkItems.TryGetValue(remark.Id, out var item))
+            {
+                item = new RemarkItem(modelPartInfo.Id, _repository, ViewpointsService, null);
+                _remarkItems[remark.Id] = item;
+            }
+
+            item.ModelPartId = modelPartInfo.Id;
+            item.UpdateOrInitialize(remark);
+            item.InitViewPoint(remark);
+        }
+
+        private void RemoveRemarkItem(Guid remarkId)
+        {
+            if (!_remarkItems.TryGetValue(remarkId, out var item))
+                return;
+            _remarkItems.Remove(remarkId);
+            item.Dispose();
+        }
+
         public void DeleteRemarks(IModelPartInfo modelPartInfo, IReadOnlyList<Guid> remarks)
         {
             using (var updateScene = _renderViewerViewModel.UpdateScene(false))
                 foreach (var remarkId in remarks)
+                {
                     RemoveTouchPoint(updateScene, remarkId);
+                    RemoveRemarkItem(remarkId);
+                }
         }
 
         /// <summary>
@@ -102,10 +146,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         public void CleanRemarks(IEnumerable<IfcNodeId> nodesUnloaded)
         {
             var nodes = new HashSet<IfcNodeId>(nodesUnloaded);
-            var remarks = _remarkNodes.Where(x => nodes.Contains(x.Value)).Select(x => x.Key).ToList();
+            var remarks = _remarkNodes.Where(x => nodes.Contains(x.Value)).Select(x => x.Key)
+                .Union(_remarkItems.Values.Where(x => nodes.Contains(x.NodeId)).Select(x => x.Id)).ToList();
             using (var updateScene = _renderViewerViewModel.UpdateScene(false))
                 foreach (var remarkId in remarks)
+                {
                     RemoveTouchPoint(updateScene, remarkId);
+                    RemoveRemarkItem(remarkId);
+                }
         }
 
         private void RemoveTouchPoint(IUpdateScene updateScene, Guid remarkId)
@@ -123,6 +171,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         {
             foreach (var command in NewRemarkCommands.Where(c => c.IsChecked))
                 command.IsChecked = false;
+            foreach (var item in _remarkItems.Values)
+                item.Dispose();
+            _remarkItems.Clear();
         }
     }
 }

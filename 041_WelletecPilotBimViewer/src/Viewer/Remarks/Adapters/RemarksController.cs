@@ -14,7 +14,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
     /// The model tab's remarks controller: selects a remark's touch point through the scene
     /// interaction and opens the remark's popup through the render view's popups controller. It
     /// knows the remarks the remarks list shows in the scene and those placed since the tab opened
-    /// (their object node and type); there are no remark items for them.
+    /// (their object node and type), and the remarks list's remark items.
     /// </summary>
     public class RemarksController : IRemarksController
     {
@@ -63,6 +63,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
                 _selectedRemarkId = null;
         }
 
+        /// <summary>
+        /// The remarks list's remark items, by id (set by the remarks list).
+        /// </summary>
+        public IReadOnlyDictionary<Guid, IRemarkItem> RemarkItems { get; set; }
+
         public void ApplyScene(IRenderInteraction renderInteraction, IRenderPopupsController popupsController)
         {
             _renderInteraction = renderInteraction;
@@ -91,10 +96,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters
         }
 
         /// <summary>
-        /// The remarks list keeps no remark items (IRemarkItem); the render view shows a remark
-        /// without one as new.
+        /// The remarks list's item of the remark; null for a remark not (yet) received, which the
+        /// render view shows as new.
         /// </summary>
-        public IRemarkItem GetRemarkItem(Guid remarkId) => null;
+        public IRemarkItem GetRemarkItem(Guid remarkId)
+        {
+            if (RemarkItems != null && RemarkItems.TryGetValue(remarkId, out var item))
+                return item;
+            return null;
+        }
 
         public void ShowRemarkPopup(Guid remarkId)
         {
