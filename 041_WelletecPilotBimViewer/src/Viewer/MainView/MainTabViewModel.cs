@@ -80,7 +80,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             RenderViewerViewModel = new RenderViewerViewModel(this, null, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // The remarks list: the loaded model parts' remarks shown in the scene on the UI thread, and the new remark commands.
-            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices.Repository);
+            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices, this);
             _remarksUpdater = new DispatchingRemarksUpdater(remarks, _dispatcher);
             _updateDataService.Subscribe(_remarksUpdater);
             CoordinationModelInfo = new CoordinationModelInfoViewModel(remarks, pilotServices.ChatControlsProvider);

@@ -5,7 +5,9 @@ using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
 using Welletec.Pilot.BimViewer.Controls.Tools.Commands;
 using Welletec.Pilot.BimViewer.Data;
+using Welletec.Pilot.BimViewer.Data.Services;
 using Welletec.Pilot.BimViewer.Tools;
+using Welletec.Pilot.BimViewer.Viewer.MainView;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Adapters;
 using Welletec.Pilot.BimViewer.Viewer.Remarks.Items;
 using Welletec.Pilot.BimViewer.Viewer.RenderView;
@@ -29,9 +31,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         private readonly Dictionary<Guid, IfcNodeId> _remarkNodes = new Dictionary<Guid, IfcNodeId>();
         private readonly Dictionary<Guid, IRemarkItem> _remarkItems = new Dictionary<Guid, IRemarkItem>();
         private readonly IObjectsRepository _repository;
+        private readonly IPilotServices _pilotServices;
+        private readonly MainTabViewModel _mainTab;
 
-        public RemarksViewModel(RenderViewerViewModel renderViewerViewModel, RemarksController remarksController, IObjectsRepository repository)
+        public RemarksViewModel(RenderViewerViewModel renderViewerViewModel, RemarksController remarksController, IPilotServices pilotServices,
+            MainTabViewModel mainTab)
         {
+            var repository = pilotServices.Repository;
+            _pilotServices = pilotServices;
+            _mainTab = mainTab;
             _renderViewerViewModel = renderViewerViewModel;
             _remarksController = remarksController;
             _repository = repository;
@@ -107,18 +115,20 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         }
 
         /// <summary>
-        /// A remark's item is made once and updated from each new version of its object.
+        /// A remark's item is made once, with its commands, and updated from each new version of its object.
         /// </summary>
         private void AddOrUpdateRemarkItem(IModelPartInfo modelPartInfo, IDataObject remark)
         {
             if (!_remarkItems.TryGetValue(remark.Id, out var item))
             {
-                item = new RemarkItem(modelPartInfo.Id, _repository, ViewpointsService, null);
+                var commands = new RemarkCommandsSource(_remarksController, _renderViewerViewModel, _pilotServices, () => ViewpointsService, _mainTab);
+                item = new RemarkItem(modelPartInfo.Id, _repository, ViewpointsService, commands);
                 _remarkItems[remark.Id] = item;
             }
 
             item.ModelPartId = modelPartInfo.Id;
             item.UpdateOrInitialize(remark);
+            item.RemarkCommandsSource.InvalidateCommands(item);
             item.InitViewPoint(remark);
         }
 
