@@ -80,7 +80,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             RenderViewerViewModel = new RenderViewerViewModel(this, null, remarksController, _dispatcher,
                 bimServices.GetService<IExceptionListener>(), settings, pilotServices.PilotDialogService.Theme);
             // The remarks list: the loaded model parts' remarks shown in the scene on the UI thread, and the new remark commands.
-            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices.Repository);
+            var remarks = new RemarksViewModel(RenderViewerViewModel, remarksController, pilotServices, this);
             _remarksUpdater = new DispatchingRemarksUpdater(remarks, _dispatcher);
             _updateDataService.Subscribe(_remarksUpdater);
             CoordinationModelInfo = new CoordinationModelInfoViewModel(remarks, pilotServices.ChatControlsProvider);
@@ -105,6 +105,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
             // view model and the hidden nodes and loaded model parts of the objects tree.
             ViewpointsService = new ViewpointsService(pilotServices.Repository, _dispatcher, pilotServices.Modifier, RenderViewerViewModel,
                 RenderViewerViewModel, (INodesVisibilityStateOwner)ObjectsTree, pilotServices.FileProvider);
+            remarks.ViewpointsService = ViewpointsService;
             _stylesManagerTab = new BimStylesManagerTabViewModel(pilotServices.Repository, pilotServices.Modifier, pilotServices.ClientInfo.ConnectionString, _updateDataService, this, DialogService);
             _viewpointsTab = new ViewpointsTabViewModel(pilotServices.Repository, pilotServices.Modifier, DialogService, _updateDataService, ViewpointsService,
                 pilotServices.ClientInfo, bimServices.GetService<IExceptionListener>(), pilotServices.FileProvider);
