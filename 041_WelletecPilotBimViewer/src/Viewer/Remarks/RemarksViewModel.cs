@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimUtils.Database;
@@ -64,6 +65,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         /// </summary>
         public IReadOnlyDictionary<Guid, IRemarkItem> RemarkItems => _remarkItems;
 
+        /// <summary>
+        /// The same remark items as a list the remarks list view binds to (the dictionary tells no view of changes).
+        /// </summary>
+        public ObservableCollection<IRemarkItem> Items { get; } = new ObservableCollection<IRemarkItem>();
+
         public void Initialize()
         {
         }
@@ -124,6 +130,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
                 var commands = new RemarkCommandsSource(_remarksController, _renderViewerViewModel, _pilotServices, () => ViewpointsService, _mainTab);
                 item = new RemarkItem(modelPartInfo.Id, _repository, ViewpointsService, commands);
                 _remarkItems[remark.Id] = item;
+                Items.Add(item);
             }
 
             item.ModelPartId = modelPartInfo.Id;
@@ -137,6 +144,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
             if (!_remarkItems.TryGetValue(remarkId, out var item))
                 return;
             _remarkItems.Remove(remarkId);
+            Items.Remove(item);
             item.Dispose();
         }
 
@@ -184,6 +192,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
             foreach (var item in _remarkItems.Values)
                 item.Dispose();
             _remarkItems.Clear();
+            Items.Clear();
         }
     }
 }

@@ -32,6 +32,16 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools.ContextMenu
 
         public int Count => _list.Count;
 
+        public static void SetDirector(DependencyObject element, IContextMenuDirector value)
+        {
+            element.SetValue(DirectorProperty, value);
+        }
+
+        public static IContextMenuDirector GetDirector(DependencyObject element)
+        {
+            return (IContextMenuDirector)element.GetValue(DirectorProperty);
+        }
+
         private static void OnDirectorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (!(d is FrameworkElement element))
