@@ -22,7 +22,7 @@ namespace Welletec.Pilot.MyAdmin
         private readonly IDomainsProvider _domainsProvider;
         private IEnumerable<string> _domains;
         private readonly DelegateCommand _submitCommand;
-        private readonly RangeObservableCollection<AdUserViewModel> _users = new RangeObservableCollection<AdUserViewModel>();
+        private readonly WpfObservableRangeCollection<AdUserViewModel> _users = new WpfObservableRangeCollection<AdUserViewModel>();
         protected IEnumerable<AdUserViewModel> _selectedUsers = Enumerable.Empty<AdUserViewModel>();
         private bool _isLoading;
         protected ILog _logger = LogManager.GetLogger(typeof(ImportAdUserViewModelBase));
@@ -62,7 +62,7 @@ namespace Welletec.Pilot.MyAdmin
             }
         }
 
-        public RangeObservableCollection<AdUserViewModel> Users
+        public WpfObservableRangeCollection<AdUserViewModel> Users
         {
             get { return _users; }
         }

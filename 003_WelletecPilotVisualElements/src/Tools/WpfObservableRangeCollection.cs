@@ -24,6 +24,15 @@ namespace Welletec.Pilot.VisualElements.Tools
         }
 
         /// <summary>
+        /// Replaces the whole content with one reset notification (005's AD import list).
+        /// </summary>
+        public void ReplaceAll(IEnumerable<T> items)
+        {
+            Items.Clear();
+            InsertRange(0, items);
+        }
+
+        /// <summary>
         /// Appends the items with one reset notification (038's task lists add loaded tasks so).
         /// </summary>
         public void AddRange(IEnumerable<T> items)
