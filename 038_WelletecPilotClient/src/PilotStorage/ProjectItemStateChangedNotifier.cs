@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Welletec.Pilot.Client.PilotStorage
+namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {
     /// <summary>
     /// Listeners are held weakly, so subscribing does not keep them alive. Collected ones are
@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Client.PilotStorage
             _listeners.RemoveAll(x => listener == x.Target);
         }
 
-        public void Notify(Action<IProjectItemStateListener> notification)
+        public virtual void Notify(Action<IProjectItemStateListener> notification)
         {
             // The loop works on a snapshot, so removing dead entries, or callbacks that subscribe
             // or unsubscribe, do not break it.
