@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using LongPath = Pri.LongPath;
 
-namespace Welletec.Pilot.Client.PilotStorage
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Holds deleted project items for a while instead of deleting them at once. Items are hidden
@@ -43,7 +44,7 @@ namespace Welletec.Pilot.Client.PilotStorage
                 _items.Add(item, item.FullPath);
             }
 
-            item.SetHideFlag(HideFlags.MarkedAsDeleted, true);
+            item.SetHideFlag(HideFlags.MarkedAsDeleted, true, NotificationMode.Notify);
 
             // Only non-stored items with DeleteContent are deleted at once. StoredProjectItem
             // always waits for Clean.
@@ -75,7 +76,7 @@ namespace Welletec.Pilot.Client.PilotStorage
 
             // Clearing the flag and removing the item keeps a later Clean from deleting a restored
             // file.
-            item.SetHideFlag(HideFlags.MarkedAsDeleted, false);
+            item.SetHideFlag(HideFlags.MarkedAsDeleted, false, NotificationMode.Notify);
             _items.Remove(item);
             return true;
         }
@@ -94,7 +95,7 @@ namespace Welletec.Pilot.Client.PilotStorage
 
             // ToList is needed because Remove changes the dictionaries being enumerated. Items
             // with a non-zero Handle are left in place and retried on later ticks.
-            foreach (var deleted in _items.Where(x => x.Handle == 0).ToList())
+            foreach (var deleted in _items.Where(x => !x.IsOpened).ToList())
             {
                 if (!IsDeletionRedundant(deleted))
                 {

@@ -3,16 +3,16 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
-using Welletec.Pilot.Client.PilotStorage.Commands.Commands;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.Commands;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.ClientCore.PilotStorage;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
+using SystemSettingsKeys = Welletec.Pilot.ProjectionsRepository.SystemSettingsKeys;
+using PilotException = Welletec.Pilot.Common.PilotException;
 
-namespace Welletec.Pilot.Client.PilotStorage.Queues
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Commits, or commits and publishes, a tracked file after it closes. The choice depends on the
@@ -37,10 +37,10 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             _storage = storage;
             _settingsProvider = settingsProvider;
 
-            _settingsProvider.Subscribe(DefaultSettingsFeatures.AutoPublishingFeatureKey, this);
-            _settingsProvider.Subscribe(DefaultSettingsFeatures.AutoCommitingFilesFeatureKey, this);
-            UpdateExtensionsToPublishList(_settingsProvider.GetSettingValue(DefaultSettingsFeatures.AutoPublishingFeatureKey));
-            UpdateExtensionsToCommitOnlyList(_settingsProvider.GetSettingValue(DefaultSettingsFeatures.AutoCommitingFilesFeatureKey));
+            _settingsProvider.Subscribe(SystemSettingsKeys.AutoPublishingExtensionsFeatureKey, this);
+            _settingsProvider.Subscribe(SystemSettingsKeys.AutoCommitingFileExtensionsFeatureKey, this);
+            UpdateExtensionsToPublishList(_settingsProvider.GetSettingValue(SystemSettingsKeys.AutoPublishingExtensionsFeatureKey));
+            UpdateExtensionsToCommitOnlyList(_settingsProvider.GetSettingValue(SystemSettingsKeys.AutoCommitingFileExtensionsFeatureKey));
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
         {
             // Only files that are writable and hold a live handle are tracked. Files rejected here
             // never reach ProcessClose.
-            return item.Handle != 0 && !item.IsReadOnly;
+            return item.IsOpened && !item.IsReadOnly;
         }
 
         protected override bool ProcessClose(ProjectFile projectFile)
@@ -93,7 +93,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
                     {
                         return false;
                     }
-                    _commitCommand.Invoke(new[] { projectFile.FullPath });
+                    _commitCommand.Invoke(new[] { projectFile.FullPath }, null);
                     return true;
 
                 case PublishControllerAction.CommitAndPublish:
@@ -101,7 +101,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
                     {
                         return false;
                     }
-                    _commitAndPublishCommand.Invoke(new[] { projectFile.FullPath });
+                    _commitAndPublishCommand.Invoke(new[] { projectFile.FullPath }, null);
                     // Set only after the publish call returns. IsReady measures
                     // MinLastPublishPeriod from this moment.
                     _lastPublishTime = DateTime.UtcNow;
@@ -178,12 +178,12 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
 
         private bool CanAutoCommit(ProjectFile projectFile, PathInfo[] infos)
         {
-            if (infos.Any(x => x.Icon == PilotStorageIcon.Deleted))
+            if (projectFile.IsDeleted)
             {
                 return false;
             }
 
-            if (projectFile.State != ProjectFileState.LockedBySelf)
+            if (infos.Any(x => !x.LockInfo.IsLockedMyself))
             {
                 return false;
             }
@@ -198,7 +198,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
 
         private bool CanAutoPublish(ProjectFile projectFile, PathInfo[] infos)
         {
-            if (projectFile.State != ProjectFileState.LockedBySelf)
+            if (infos.Any(x => !x.LockInfo.IsLockedMyself))
             {
                 return false;
             }
@@ -242,12 +242,12 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
         /// </summary>
         public void Notify(string key, ISettingValue value)
         {
-            if (key == DefaultSettingsFeatures.AutoPublishingFeatureKey)
+            if (key == SystemSettingsKeys.AutoPublishingExtensionsFeatureKey)
             {
                 UpdateExtensionsToPublishList(value);
             }
 
-            if (key == DefaultSettingsFeatures.AutoCommitingFilesFeatureKey)
+            if (key == SystemSettingsKeys.AutoCommitingFileExtensionsFeatureKey)
             {
                 UpdateExtensionsToCommitOnlyList(value);
             }
@@ -256,8 +256,8 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
         public override void Dispose()
         {
             base.Dispose();
-            _settingsProvider.Unsubscribe(DefaultSettingsFeatures.AutoPublishingFeatureKey, this);
-            _settingsProvider.Unsubscribe(DefaultSettingsFeatures.AutoCommitingFilesFeatureKey, this);
+            _settingsProvider.Unsubscribe(SystemSettingsKeys.AutoPublishingExtensionsFeatureKey, this);
+            _settingsProvider.Unsubscribe(SystemSettingsKeys.AutoCommitingFileExtensionsFeatureKey, this);
         }
 
         /// <summary>

@@ -2,14 +2,15 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
+using SystemSettingsKeys = Welletec.Pilot.ProjectionsRepository.SystemSettingsKeys;
 
-namespace Welletec.Pilot.Client.PilotStorage.Queues
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Locks a file on open when its extension is in the auto-lock list, and unlocks it after it
@@ -38,17 +39,17 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             _controller = controller;
             _settingsProvider = settingsProvider;
 
-            _settingsProvider.Subscribe(DefaultSettingsFeatures.AutoBlockingFilesFeatureKey, this);
-            UpdateExtensionsToLockList(_settingsProvider.GetSettingValue(DefaultSettingsFeatures.AutoBlockingFilesFeatureKey));
+            _settingsProvider.Subscribe(SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, this);
+            UpdateExtensionsToLockList(_settingsProvider.GetSettingValue(SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey));
         }
 
         protected override bool ProcessOpen(ProjectFile item)
         {
             // With the default 5 s MinOpenPeriod, the file must have been open at least 4.5 s. The
             // margin lets a timer that fires just before a full 5 s still lock.
-            if (item.Handle == 0 || item.OpenAccess < 5
+            if (!item.IsOpened || !item.WriteAccessDemanded
                 || item.IsReadOnly
-                || item.OpenPeriod < MinOpenPeriod.Subtract(TimeSpan.FromMilliseconds(500))
+                || OpenPeriod(item) < MinOpenPeriod.Subtract(TimeSpan.FromMilliseconds(500))
                 || !CanLockFile(item.Name))
             {
                 return false;
@@ -115,7 +116,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
 
         public void Notify(string key, ISettingValue value)
         {
-            if (key != DefaultSettingsFeatures.AutoBlockingFilesFeatureKey)
+            if (key != SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey)
             {
                 return;
             }
@@ -126,7 +127,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
         public override void Dispose()
         {
             base.Dispose();
-            _settingsProvider.Unsubscribe(DefaultSettingsFeatures.AutoBlockingFilesFeatureKey, this);
+            _settingsProvider.Unsubscribe(SystemSettingsKeys.AutoBlockingFileExtensionsFeatureKey, this);
         }
     }
 }

@@ -1,17 +1,18 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.ProjectionsRepository;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
-namespace Welletec.Pilot.Client.PilotStorage.Queues
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Feeds opens and closes into two blocking queues, each drained by its own thread. The real
     /// work runs on the prioritized queue. The threads are foreground threads, so they keep the
     /// process alive until Dispose completes both queues.
     /// </summary>
-    abstract class OpenCloseQueue : IOpenCloseController
+    abstract partial class OpenCloseQueue : IOpenCloseController
     {
         private readonly IExceptionListener _exceptionListener;
         private readonly IPrioritizedQueue _prioritizedQueue;
@@ -55,6 +56,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             {
                 return;
             }
+            Opened(projectFile);
 
             if (_openedIds.Contains(projectFile.StorageItem.Id))
             {
@@ -84,6 +86,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             {
                 return;
             }
+            Closed(projectFile);
 
             // Closes of files never accepted on open are ignored.
             if (!_openedIds.Contains(projectFile.StorageItem.Id))
@@ -137,7 +140,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
                     {
                         // A live handle means the file was reopened. The close is dropped but the
                         // id is kept, so the next close is handled.
-                        if (projectFile.Handle != 0)
+                        if (projectFile.IsOpened)
                         {
                             return;
                         }
@@ -161,7 +164,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             }
         }
 
-        protected virtual bool IsReady(ProjectFile projectFile) => projectFile.ClosePeriod > MaxClosedPeriod;
+        protected virtual bool IsReady(ProjectFile projectFile) => ClosePeriod(projectFile) > MaxClosedPeriod;
 
         protected abstract bool ProcessClose(ProjectFile projectFile);
 

@@ -1,6 +1,6 @@
-using Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 
-namespace Welletec.Pilot.Client.ProjectFiles.Tools.GroupOperationResult
+namespace Welletec.Pilot.VirtualFileSystem.GroupOperations
 {
     /// <summary>
     /// A group operation result whose items are virtual drive nodes.
