@@ -1,5 +1,7 @@
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VirtualFileSystem.GroupOperations;
+using Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask;
+using IValidationCompleteToken = Welletec.Pilot.VirtualFileSystem.GroupOperations.IValidationCompleteToken;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -126,9 +126,12 @@ namespace Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask
             switch (action)
             {
                 case TaskValidationAction.AbortTask:
+                case TaskValidationAction.FinishValidate:
                     TaskCanceled();
                     break;
                 case TaskValidationAction.Accept:
+                case TaskValidationAction.ContinueValidate:
+                case TaskValidationAction.Signed:
                     // The item is removed right after processing starts. ProcessItem then runs on
                     // the captured synchronization context whether the task succeeded or failed.
                     var task = _processingAction(CurrentItem, actionParameter);

@@ -28,6 +28,11 @@ namespace Welletec.Pilot.Client.Dialogs.TaskDialog.ProcesingTask
         Accept,
         AbortTask,
         SkipItem,
-        RetryValidation
+        RetryValidation,
+        // The outcomes 079's GroupOperations token family adds (DocumentValidator's and the
+        // agreement dialog's); the token casts them across by number.
+        ContinueValidate,
+        FinishValidate,
+        Signed
     }
 }
