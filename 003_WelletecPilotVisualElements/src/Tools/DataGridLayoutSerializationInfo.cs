@@ -1,6 +1,7 @@
 using Welletec.Pilot.Common;
 using System;
 using System.Windows.Controls;
+using LayoutSerializationInfo = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.LayoutSerializationInfo;
 
 
 // ReSharper disable once CheckNamespace

@@ -1,5 +1,6 @@
 using Welletec.Pilot.Common;
 using System.Windows.Controls;
+using LayoutSerializationInfo = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.LayoutSerializationInfo;
 
 // ReSharper disable once CheckNamespace
 namespace Welletec.Pilot.VisualElements.Tools

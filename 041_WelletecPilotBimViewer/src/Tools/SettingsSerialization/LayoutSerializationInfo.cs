@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace Welletec.Pilot.BimViewer.Tools.SettingsSerialization
 {
-    public abstract class LayoutSerializationInfo : ISupportSettingsSerialization
+    public abstract class LayoutSerializationInfo : ISupportSettingsSerialization, Welletec.Pilot.Common.ISupportSettingsSerialization
     {
         /// <summary>
         /// A weak reference, so a stored layout does not keep its element alive. Target becomes
