@@ -156,6 +156,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
             // The controller is created before the resource checks, so Controller is non-null even
             // when initialization is skipped below.
             _controller = new RenderViewerController(this, (RenderViewerViewModel)DataContext);
+            popupItemsControl.ItemsSource = _controller.RenderViewerViewModel.PopupsController.Popups;
 
             var fontFamily = TryFindResource("DefaultFontFamily") as FontFamily;
             var fontFamilyName = fontFamily?.ToString();

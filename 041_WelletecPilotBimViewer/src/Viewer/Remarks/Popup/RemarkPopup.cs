@@ -20,13 +20,24 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Popup
         public IRemarkPopupViewModel ViewModel { get; }
 
         /// <summary>
-        /// A popup closed for good tells its view model, so an unsaved new remark is dropped.
+        /// The commands of the remark's item in the remarks list (its sticker button's menu); null
+        /// for a remark not yet created.
+        /// </summary>
+        public IRemarkCommandsSource RemarkCommandsSource =>
+            _renderViewerViewModel.RemarksController?.GetRemarkItem(ViewModel.Id)?.RemarkCommandsSource;
+
+        /// <summary>
+        /// A popup closed for good tells its view model, so an unsaved new remark is dropped, and
+        /// its remark's commands.
         /// </summary>
         public override void Hide(bool isDisposing)
         {
             base.Hide(isDisposing);
             if (isDisposing)
+            {
                 ViewModel.OnClosing();
+                RemarkCommandsSource?.OnRemarkPopupClosing(ViewModel);
+            }
         }
     }
 }
