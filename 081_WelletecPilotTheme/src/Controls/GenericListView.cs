@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.Theme.Tools;
+using IGenericListScroller = Welletec.Pilot.BimViewer.Controls.IGenericListScroller;
 
 namespace Welletec.Pilot.Theme.Controls
 {

@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Welletec.Pilot.Theme.Controls;
+using IGenericListScroller = Welletec.Pilot.BimViewer.Controls.IGenericListScroller;
+using ScrollDirection = Welletec.Pilot.BimViewer.Controls.Tools.Behaviors.ScrollDirection;
 
 namespace Welletec.Pilot.Theme.Tools
 {

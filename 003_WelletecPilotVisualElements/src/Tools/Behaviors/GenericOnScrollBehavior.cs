@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
+using IGenericListScroller = Welletec.Pilot.BimViewer.Controls.IGenericListScroller;
+using ScrollDirection = Welletec.Pilot.BimViewer.Controls.Tools.Behaviors.ScrollDirection;
 
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {

@@ -6,6 +6,8 @@ using System.Windows.Input;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.Theme.Tools;
+using IGenericListScroller = Welletec.Pilot.BimViewer.Controls.IGenericListScroller;
+using ScrollDirection = Welletec.Pilot.BimViewer.Controls.Tools.Behaviors.ScrollDirection;
  
 namespace Welletec.Pilot.VisualElements.Tools.Behaviors
 {

@@ -16,6 +16,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.Theme.Controls.SearchBox.Grammar;
 using Welletec.Pilot.Theme.Tools;
+using ScrollDirection = Welletec.Pilot.BimViewer.Controls.Tools.Behaviors.ScrollDirection;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.Client.Chats.Chat;
