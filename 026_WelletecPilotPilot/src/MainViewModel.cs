@@ -33,6 +33,7 @@ using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using Unity;
 using IClientSettingsService = Welletec.Pilot.Client.IClientSettingsService;
+using ReconnectEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectEventArgs;
 
 namespace Welletec.Pilot.Pilot
 {

@@ -19,6 +19,7 @@ using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using Connection = Welletec.Pilot.Common.Connection;
 using IChangeProcessor = Welletec.Pilot.ProjectionsRepository.IChangeProcessor;
+using UniquenessCheckService = Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification.UniquenessCheckService;
 
 namespace Welletec.Pilot.Client
 {

@@ -23,6 +23,7 @@ using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.Client.Services.UnsavedChangesService;
 using StandardTabType = Welletec.Pilot.SDK.StandardTabType;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
+using ReconnectBeginEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectBeginEventArgs;
 
 namespace Welletec.Pilot.Client
 {

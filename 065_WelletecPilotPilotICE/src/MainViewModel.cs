@@ -21,6 +21,7 @@ using Welletec.Pilot.Client.Services;
 using Welletec.Pilot.XpsRender.Signatures;
 using Microsoft.Practices.Prism.Commands;
 using IConnectionListener = Welletec.Pilot.LocalStorage.IConnectionListener;
+using ReconnectEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectEventArgs;
 
 namespace Welletec.Pilot.PilotICE
 {

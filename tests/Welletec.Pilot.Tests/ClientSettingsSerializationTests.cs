@@ -5,6 +5,7 @@ using System.IO;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Xunit;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Tests
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.SettingsSerialization.Serializable;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Common
 {

@@ -1,4 +1,5 @@
 using System;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Common
 {

@@ -15,6 +15,7 @@ using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
 using Welletec.Pilot.Theme;
 using NavigationTarget = Welletec.Pilot.ProjectionsRepository.NavigationTarget;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Client.Chats
 {

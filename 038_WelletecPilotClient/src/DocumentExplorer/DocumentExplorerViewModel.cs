@@ -33,6 +33,7 @@ using Welletec.Pilot.SDK;
 using Welletec.Pilot.PluginLoader.ClientHost.TabsExtension;
 using Welletec.Pilot.PluginLoader.CrossDomainObjects;
 using Welletec.Pilot.SDK.Tabs;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Client
 {

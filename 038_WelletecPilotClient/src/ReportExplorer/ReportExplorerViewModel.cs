@@ -10,6 +10,7 @@ using System;
 using System.Linq;
 using Welletec.Pilot.Theme;
 using Welletec.Pilot.VisualElements.Controls;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Client.ReportExplorer
 {

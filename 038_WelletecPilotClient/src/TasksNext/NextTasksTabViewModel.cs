@@ -6,6 +6,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Welletec.Pilot.VisualElements.Tools;
+using GuidListS = Welletec.Pilot.BimViewer.Tools.SettingsSerialization.GuidListS;
 
 namespace Welletec.Pilot.Client.TasksNext
 {

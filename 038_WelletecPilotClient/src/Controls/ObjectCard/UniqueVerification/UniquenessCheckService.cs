@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
     /// Creates a fresh checker per call, so concurrent checks for different cards share no checker
     /// state.
     /// </summary>
-    class UniquenessCheckService : IUniquenessCheckService
+    partial class UniquenessCheckService : IUniquenessCheckService
     {
         private readonly IProjectionsRepository _repository;
         private readonly IConnectionListener _connectionListener;

@@ -29,6 +29,7 @@ using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
 using VirtualDrivePathsHelper = Welletec.Pilot.VirtualFileSystem.ObjectPathExtensions;
 using Welletec.Pilot.Client.PilotStorage;
+using ReconnectEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectEventArgs;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {

@@ -21,6 +21,7 @@ using System.Windows.Media;
 using Welletec.Pilot.Client.Properties;
 using Welletec.Pilot.VisualElements.Tools;
 using INotification = Welletec.Pilot.Controls.Notifications.INotification;
+using ReconnectEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectEventArgs;
 
 namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
 {
