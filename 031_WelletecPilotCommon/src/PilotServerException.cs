@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Welletec.Pilot.Common
+namespace Welletec.Pilot.DataClasses
 {
     [Serializable]
     public class PilotServerException : Exception

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace Welletec.Pilot.Common
+namespace Welletec.Pilot.DataClasses
 {
     /// <summary>
     /// Handlers catching PilotServerException also catch this, so catch this type first to treat an
