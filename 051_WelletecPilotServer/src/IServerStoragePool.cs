@@ -1,7 +1,7 @@
 using System;
 using Welletec.Pilot.Server.Core;
 
-namespace Welletec.Pilot.Server
+namespace Welletec.Pilot.Server.Core
 {
     public interface IServerStoragePool : IStoragePool<IServerStorageReader, IServerStorage, IJournalStorage>, IDisposable
     {
