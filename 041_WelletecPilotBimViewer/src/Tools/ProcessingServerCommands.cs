@@ -4,6 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Constants = Welletec.Pilot.BimConverters.Core.Constants;
 using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
+using BimModelCheckExternalTaskData = Welletec.Pilot.Server.ExternalTasks.BimPretender.BimModelCheckExternalTaskData;
+using CollisionDetectorExternalTaskData = Welletec.Pilot.Server.ExternalTasks.BimPretender.CollisionDetectorExternalTaskData;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using Welletec.Pilot.BimViewer.Data.AsyncServices;
 using Welletec.Pilot.SDK;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Welletec.Pilot.BimConverters.Core.ExternalQueue.ExternalTask;
+using Welletec.Pilot.Server.ExternalTasks.BimPretender;
 using Welletec.Pilot.BimServer.Process.CollisionDetector;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;

@@ -1,6 +1,6 @@
-namespace Welletec.Pilot.Client.Search.Tools
+namespace Welletec.Pilot.ClientCore.Search
 {
-    public class SearchRequest
+    public partial class SearchRequest
     {
         /// <summary>
         /// A single search string defaults to context search with no file search string.
