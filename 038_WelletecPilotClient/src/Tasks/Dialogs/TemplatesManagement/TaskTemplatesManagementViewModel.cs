@@ -2,9 +2,10 @@ using System;
 using System.Linq;
 using Welletec.Pilot.Client.Common;
 using Welletec.Pilot.Client.Controls;
+using Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement;
 using Welletec.Pilot.ClientCore;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.ProjectionsRepository;
-using Welletec.Pilot.ClientCore.TypeFilters;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.VisualElements.Controls;
 using Welletec.Pilot.VisualElements.Tools;
@@ -12,13 +13,13 @@ using Microsoft.Practices.Prism.Commands;
 using Welletec.Pilot.VisualElements.Controls.Windows;
 using Unity.Resolution;
 
-namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
+namespace Welletec.Pilot.Client.TasksNext
 {
     /// <summary>
     /// Dialog that lists task template objects. When opened with template data, it saves that data
     /// either as a new template in the open folder or over a selected template.
     /// </summary>
-    public class TaskTemplatesManagementViewModel : PropertyChangedBase, ITitleProvider
+    public partial class TaskTemplatesManagementViewModel : PropertyChangedBase, ITitleProvider
     {
         private readonly IContextWrapper _context;
         private readonly ObjectListViewerViewModel _objectsListViewerViewModel;
@@ -36,13 +37,13 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
             // each call.
             var listViewModel = viewModelContext.ViewModelFactory.Create<TaskTemplatesObjectsListViewModel>(
                 new DependencyOverride<ObjectsViewProperties>(
-                    new ObjectsViewProperties(new TaskTemplatesTypeFilter(() => _context.GetRepository()), true)),
+                    new ObjectsViewProperties(new TaskTemplatesTypeFilter(_context, viewModelContext.DialogService.UiThreadDispatcher), true)),
                 new DependencyOverride<INodeViewModelFactory>(new NodeViewModelFactory()));
 
             _objectsListViewerViewModel = new ObjectListViewerViewModel(listViewModel, viewModelContext.EventAggregator,
                 _context, viewModelContext.ConnectionListener, viewModelContext.ViewModelFactory,
-                viewModelContext.DialogService.UiThreadDispatcher) { VerticalToolbarViewModel = null };
-            _objectsListViewerViewModel.SetMultiSelectManager(new MultiSelectManager(_context, new ExceptionInvoker(),
+                viewModelContext.DialogService) { VerticalToolbarViewModel = null };
+            _objectsListViewerViewModel.SetMultiSelectManager(new MultiSelectManager(_context, viewModelContext.DialogService, new ExceptionInvoker(),
                 new Welletec.Pilot.Client.ZipManager.EmptyZipManager(),
                 viewModelContext.DialogService.UiThreadDispatcher));
             _submitCommand = new DelegateCommand(Submit, CanSubmit);
@@ -103,7 +104,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.TemplatesManagement
                 var modifier = repo.NewModifier();
                 // The new template gets a fresh id, is placed under the open folder and is made
                 // secret, matching the create caption.
-                modifier.CreateObject(Guid.NewGuid(), currentParent.Id, repo.GetType("Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5"))
+                modifier.CreateObject(Guid.NewGuid(), currentParent.Id, repo.GetType("Task_template_05339782-CCBA-4786-80C3-0F6C7E0EF3C5").Id)
                     .MakeSecret()
                     .SetAttribute("Task_template_name_CE25F101-E758-4A68-9F16-E73B72F39FBC", TemplateName)
                     .SetAttribute("Task_template_value_3C190DF3-3644-47F4-AF64-45C140207054", _templateData);
