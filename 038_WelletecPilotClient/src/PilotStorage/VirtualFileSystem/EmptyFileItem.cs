@@ -1,10 +1,11 @@
 using System;
 using System.IO;
-using Welletec.Pilot.Client.PilotStorage.Queues;
-using Welletec.Pilot.Client.PilotStorage.Tools;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.VirtualFileSystem.Settings;
+using GroupOperationResult = Welletec.Pilot.VirtualFileSystem.GroupOperations;
 using Welletec.Pilot.SDK;
 
-namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {
     /// <summary>
     /// A placeholder file with a fixed name and no content. Size is always 0, and every operation
@@ -13,8 +14,8 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
     class EmptyFileItem : ProjectItem, IFileItem
     {
         private readonly string _name;
-        public EmptyFileItem(string name, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings) 
-            : base(itemStateChangedNotifier, settings)
+        public EmptyFileItem(string name, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings, IContextThreadDispatcher storageDispatcher) 
+            : base(itemStateChangedNotifier, settings, storageDispatcher)
         {
             _name = name;
         }
@@ -136,18 +137,18 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
         /// <summary>
         /// Change notification throws; only add and remove are reported for this item.
         /// </summary>
-        protected internal override void NotifyChanged(NotificationTrigger trigger)
+        public override void NotifyChanged(NotificationTrigger trigger)
         {
             throw new NotSupportedException();
         }
 
-        protected internal override void NotifyAdded(NotificationTrigger trigger)
+        public override void NotifyAdded(NotificationTrigger trigger)
         {
             // Guid.Empty is passed because this item has no stored object behind it.
             _itemStateChangedNotifier.FileAdded(Guid.Empty, FullPath, State, trigger, Shown);
         }
 
-        protected internal override void NotifyRemoved(NotificationTrigger trigger)
+        public override void NotifyRemoved(NotificationTrigger trigger)
         {
             _itemStateChangedNotifier.FileRemoved(Guid.Empty, FullPath, trigger, Shown);
         }
