@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.SDK;
 
-namespace Welletec.Pilot.Client.PilotStorage.Tools
+namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {
     // ProjectFile and ProjectFolder can have conflict names at the same time
     public class ProjectItemCollection
@@ -60,13 +59,13 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
 
             // A rename waits while the item has an open handle or refuses the move, unless the
             // caller overrides that; the item is held until OnClosed.
-            if ((projectItem.Handle == 0 && projectItem.DemandMove()) || ignoreOpenedHandle)
+            if ((!projectItem.IsOpened && projectItem.DemandMove()) || ignoreOpenedHandle)
             {
-                RemoveName(oldName, resolveConflicts);
+                RemoveName(oldName, resolveConflicts, NotificationMode.Notify);
                 // An empty desired name only removes the item, which leaves it with no name.
                 if (!string.IsNullOrEmpty(name))
                 {
-                    AddName(projectItem, name, NotificationTrigger.Move);
+                    AddName(projectItem, name, NotificationTrigger.Update, NotificationMode.Notify);
                 }
             }
             else
@@ -75,23 +74,23 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
             }
         }
 
-        public void Add(ProjectItem item, NotificationTrigger trigger)
+        public void Add(ProjectItem item, NotificationTrigger trigger, NotificationMode notificationMode)
         {
             if (Exists(item) || !item.IsVisible)
             {
                 return;
             }
 
-            AddName(item, trigger);
+            AddName(item, trigger, notificationMode);
             if (item is StoredProjectItem stored)
             {
                 _storedItems[stored.StorageItem.Id] = stored;
             }
         }
 
-        public void Remove(ProjectItem item)
+        public void Remove(ProjectItem item, NotificationMode notificationMode)
         {
-            Hide(item);
+            Hide(item, notificationMode);
           
             if (item is StoredProjectItem stored)
             {
@@ -99,12 +98,12 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
             }
         }
 
-        public void Hide(ProjectItem item)
+        public void Hide(ProjectItem item, NotificationMode notificationMode)
         {
             var name = GetName(item);
             if (name != null)
             {
-                RemoveName(name, true);
+                RemoveName(name, true, notificationMode);
             }
         }
 
@@ -112,7 +111,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
         {
             if (_storedItems.TryGetValue(id, out var stored))
             {
-                Remove(stored);
+                Remove(stored, NotificationMode.Notify);
             }
         }
 
@@ -140,32 +139,32 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
             return _storedItems.ContainsKey(id);
         }
 
-        private void AddName(ProjectItem item, NotificationTrigger trigger)
+        private void AddName(ProjectItem item, NotificationTrigger trigger, NotificationMode notificationMode)
         {
             var desiredName = item.GetDesiredName();
             if (!string.IsNullOrEmpty(desiredName))
             {
-                AddName(item, desiredName, trigger);
+                AddName(item, desiredName, trigger, notificationMode);
             }
         }
 
-        private void AddName(ProjectItem item, string desiredName, NotificationTrigger trigger)
+        private void AddName(ProjectItem item, string desiredName, NotificationTrigger trigger, NotificationMode notificationMode)
         {
             if (!_nameTable.ContainsKey(desiredName))
             {
-                AddToNameTable(item, desiredName, trigger);
+                AddToNameTable(item, desiredName, trigger, notificationMode);
             }
             else
             {
                 _conflictedItems.Add(item);
                 var conflictName = GetConflictName(desiredName);
-                AddToNameTable(item, conflictName, trigger);
+                AddToNameTable(item, conflictName, trigger, notificationMode);
             }
         }
 
-        private void RemoveName(string name, bool resolveConflicts)
+        private void RemoveName(string name, bool resolveConflicts, NotificationMode notificationMode)
         {
-            RemoveNameFromNameTable(name);
+            RemoveNameFromNameTable(name, notificationMode);
 
             if (resolveConflicts)
             {
@@ -179,18 +178,20 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
             }
         }
 
-        private void AddToNameTable(ProjectItem item, string name, NotificationTrigger trigger)
+        private void AddToNameTable(ProjectItem item, string name, NotificationTrigger trigger, NotificationMode notificationMode)
         {
             _nameTable[name] = item;
             _nameTableInversed[item] = name;
-            item.NotifyItemAdded(trigger);
+            if (notificationMode == NotificationMode.Notify)
+                item.NotifyItemAdded(trigger);
         }
 
-        private void RemoveNameFromNameTable(string name)
+        private void RemoveNameFromNameTable(string name, NotificationMode notificationMode)
         {
             if (_nameTable.TryGetValue(name, out var removedItem))
             {
-                removedItem.NotifyItemRemoved(NotificationTrigger.Move);
+                if (notificationMode == NotificationMode.Notify)
+                    removedItem.NotifyItemRemoved(NotificationTrigger.Update);
                 _nameTable.Remove(name);
                 _nameTableInversed.Remove(removedItem);
             }
