@@ -23,5 +23,17 @@ namespace Pri.LongPath
         public static void WriteAllBytes(string path, byte[] bytes) => System.IO.File.WriteAllBytes(path, bytes);
 
         public static void Copy(string sourceFileName, string destFileName) => System.IO.File.Copy(sourceFileName, destFileName);
+
+        public static System.DateTime GetLastAccessTimeUtc(string path) => System.IO.File.GetLastAccessTimeUtc(path);
+
+        public static System.DateTime GetLastWriteTimeUtc(string path) => System.IO.File.GetLastWriteTimeUtc(path);
+
+        public static System.DateTime GetCreationTimeUtc(string path) => System.IO.File.GetCreationTimeUtc(path);
+
+        public static void SetLastAccessTimeUtc(string path, System.DateTime time) => System.IO.File.SetLastAccessTimeUtc(path, time);
+
+        public static void SetLastWriteTimeUtc(string path, System.DateTime time) => System.IO.File.SetLastWriteTimeUtc(path, time);
+
+        public static void SetCreationTimeUtc(string path, System.DateTime time) => System.IO.File.SetCreationTimeUtc(path, time);
     }
 }

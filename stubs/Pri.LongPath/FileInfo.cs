@@ -15,6 +15,8 @@ namespace Pri.LongPath
 
         public bool Exists => _info.Exists;
 
+        public long Length => _info.Length;
+
         public FileStream Create() => _info.Create();
     }
 }

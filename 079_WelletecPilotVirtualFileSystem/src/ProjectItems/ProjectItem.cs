@@ -50,6 +50,17 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             _storageDispatcher = storageDispatcher;
         }
 
+        /// <summary>
+        /// Derived constructors call this once their own fields are set (038's TempFile): the
+        /// state, children state and icon are taken without notices.
+        /// </summary>
+        protected void Initialized()
+        {
+            _state = CalculateState();
+            _childrenState = CalculateChildrenState();
+            _icon = CalculateIcon(_state);
+        }
+
         public abstract string GetDesiredName();
 
         public abstract bool IsDirectory { get; }
@@ -150,6 +161,8 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         public virtual bool IsEcm => false;
 
         public virtual bool IsSystem => false;
+
+        public virtual bool IsTempItem => false;
 
         /// <summary>
         /// Any hide flag makes the item invisible.

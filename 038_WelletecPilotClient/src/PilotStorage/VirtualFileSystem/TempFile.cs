@@ -1,4 +1,6 @@
-using Welletec.Pilot.Client.PilotStorage.Tools.GroupOperationResult;
+using Welletec.Pilot.VirtualFileSystem.GroupOperations;
+using Welletec.Pilot.VirtualFileSystem.Settings;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.SDK;
 using Pri.LongPath;
@@ -7,7 +9,7 @@ using System.IO;
 using File = Pri.LongPath.File;
 using FileInfo = Pri.LongPath.FileInfo;
 
-namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {
 	/// <summary>
 	/// Local temporary file placed in a project folder. Its content and timestamps come straight
@@ -20,14 +22,32 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 		private readonly ITempFileStorage _storage;
 		private string _name;
 
-		public TempFile(string filePath, string name, Guid id, ITempFileStorage storage, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings)
-			: base(itemStateChangedNotifier, settings)
+		public TempFile(string filePath, string name, Guid id, ITempFileStorage storage, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
+			: base(itemStateChangedNotifier, settings, storageDispatcher)
 		{
 			_filePath = filePath;
 			_id = id;
 			_storage = storage;
 			_name = name;
 			Initialized();
+		}
+
+		/// <summary>
+		/// The form 079's temp file storage makes it in: the name, then the content's path, whose
+		/// file name is the id.
+		/// </summary>
+		public TempFile(string name, string localPath, ITempFileStorage storage, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
+			: this(localPath, name, Guid.TryParse(System.IO.Path.GetFileNameWithoutExtension(localPath), out var id) ? id : Guid.Empty, storage, itemStateChangedNotifier, settings, storageDispatcher)
+		{
+		}
+
+		/// <summary>
+		/// Where the content lies on the local disk; the storage moves it.
+		/// </summary>
+		public string LocalPath
+		{
+			get { return _filePath; }
+			set { _filePath = value; }
 		}
 
 		public Guid Id
@@ -102,17 +122,17 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 		/// <summary>
 		/// Temp files have no server object, so Guid.Empty is passed as the id.
 		/// </summary>
-		protected internal override void NotifyChanged(NotificationTrigger trigger)
+		public override void NotifyChanged(NotificationTrigger trigger)
 		{
 			_itemStateChangedNotifier.FileStateChanged(Guid.Empty, FullPath, State, trigger, Shown);
 		}
 
-		protected internal override void NotifyAdded(NotificationTrigger trigger)
+		public override void NotifyAdded(NotificationTrigger trigger)
 		{
 			_itemStateChangedNotifier.FileAdded(Guid.Empty, FullPath, State, trigger, Shown);
 		}
 
-		protected internal override void NotifyRemoved(NotificationTrigger trigger)
+		public override void NotifyRemoved(NotificationTrigger trigger)
 		{
 			_itemStateChangedNotifier.FileRemoved(Guid.Empty, FullPath, trigger, Shown);
 		}
@@ -125,14 +145,14 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 		public override void Move(string newName, IFolderItem oldParent, IFolderItem newParent)
 		{
 			SetParent(newParent);
-			_filePath = _storage.Move(this, newName, oldParent, newParent);
+			_storage.Move(this, newName, oldParent, newParent);
 			_name = newName;
 			Parent.InvalidateName(this, true);
 		}
 
 		public override void Rename(string newTitle)
 		{
-			_filePath = _storage.Rename(this, newTitle);
+			_storage.Rename(this, newTitle);
 			_name = newTitle;
 			Parent.InvalidateName(this, true);
 		}
