@@ -9,5 +9,7 @@ namespace Pri.LongPath
         public static bool Exists(string path) => System.IO.Directory.Exists(path);
 
         public static System.IO.DirectoryInfo CreateDirectory(string path) => System.IO.Directory.CreateDirectory(path);
+
+        public static string[] GetFiles(string path) => System.IO.Directory.GetFiles(path);
     }
 }

@@ -12,6 +12,12 @@ namespace Pri.LongPath
 
         public static void Delete(string path) => System.IO.File.Delete(path);
 
+        public static void Move(string sourceFileName, string destFileName) => System.IO.File.Move(sourceFileName, destFileName);
+
+        public static FileAttributes GetAttributes(string path) => System.IO.File.GetAttributes(path);
+
+        public static void SetAttributes(string path, FileAttributes fileAttributes) => System.IO.File.SetAttributes(path, fileAttributes);
+
         public static FileStream Open(string path, FileMode mode) => System.IO.File.Open(path, mode);
 
         public static FileStream Open(string path, FileMode mode, FileAccess access) => System.IO.File.Open(path, mode, access);

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Welletec.Pilot.Common;
+using Welletec.Pilot.VirtualFileSystem.Settings;
 using Directory = Pri.LongPath.Directory;
 using File = Pri.LongPath.File;
 using Path = Pri.LongPath.Path;
 
-namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
+namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 {
     // файлы временно хранятся так: {Pilot}\TempFiles\{parentId}\{fileName}.{guid}.~tmp
     // и их атрибуты так: {Pilot}\TempFiles\{parentId}\attr\{fileName}.{guid}.~tmp
@@ -19,12 +21,16 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
         private const string TEMP_FILE_EXTENSION = ".~tmp";
 
         private readonly string _rootFolder;
-        private readonly IShellHelper _shellHelper;
+        private readonly IProjectItemStateChangedNotifier _itemStateChangedNotifier;
+        private readonly IStorageSettings _settings;
+        private readonly IContextThreadDispatcher _storageDispatcher;
 
-        public TempFileStorage(string rootFolder, IShellHelper shellHelper)
+        public TempFileStorage(string rootFolder, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
         {
             _rootFolder = rootFolder;
-            _shellHelper = shellHelper;
+            _itemStateChangedNotifier = itemStateChangedNotifier;
+            _settings = settings;
+            _storageDispatcher = storageDispatcher;
         }
 
         /// <summary>
@@ -48,9 +54,9 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
             string attrFilePath = GetAttrFilePath(parent.StorageItem.Id, name, id);
             CreateIfNotExists(attrFilePath);
 
-            var tempFile = new TempFile(filePath, name, id, this, _shellHelper);
+            var tempFile = new TempFile(filePath, name, id, this, _itemStateChangedNotifier, _settings, _storageDispatcher);
             tempFile.Parent = parent;
-            parent.AddChild(tempFile);
+            parent.AddChild(tempFile, NotificationMode.Notify);
             return tempFile;
         }
 
@@ -96,6 +102,7 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
             // left split across folders.
             File.Move(filePath, newFilePath);
             File.Move(attrFilePath, newAttrFilePath);
+            tempFile.LocalPath = newFilePath;
             return newFilePath;
         }
 
@@ -114,6 +121,7 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
 
             File.Move(filePath, newFilePath);
             File.Move(attrFilePath, newAttrFilePath);
+            tempFile.LocalPath = newFilePath;
             return newFilePath;
         }
 
@@ -176,7 +184,7 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
                 string filename = path.Substring(0, lastIndexOfDot);
                 // Throws if the text after the last dot is not a guid.
                 var id = new Guid(path.Substring(lastIndexOfDot + 1));
-                return new TempFile(filePath, filename, id, this, _shellHelper);
+                return new TempFile(filePath, filename, id, this, _itemStateChangedNotifier, _settings, _storageDispatcher);
             });
         }
 
