@@ -25,12 +25,12 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         IEnumerable<TempFile> GetTempFiles(IFolderItem parent);
 
         /// <summary>
-        /// Returns the resulting name, which may differ from newTitle.
+        /// Returns the file's new local path.
         /// </summary>
         string Move(TempFile tempFile, string newTitle, IFolderItem oldParent, IFolderItem newParent);
 
         /// <summary>
-        /// Returns the resulting name after the rename.
+        /// Returns the file's new local path after the rename.
         /// </summary>
         string Rename(TempFile tempFile, string newTitle);
 

@@ -32,24 +32,6 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 			Initialized();
 		}
 
-		/// <summary>
-		/// The form 079's temp file storage makes it in: the name, then the content's path, whose
-		/// file name is the id.
-		/// </summary>
-		public TempFile(string name, string localPath, ITempFileStorage storage, IProjectItemStateChangedNotifier itemStateChangedNotifier, IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
-			: this(localPath, name, Guid.TryParse(System.IO.Path.GetFileNameWithoutExtension(localPath), out var id) ? id : Guid.Empty, storage, itemStateChangedNotifier, settings, storageDispatcher)
-		{
-		}
-
-		/// <summary>
-		/// Where the content lies on the local disk; the storage moves it.
-		/// </summary>
-		public string LocalPath
-		{
-			get { return _filePath; }
-			set { _filePath = value; }
-		}
-
 		public Guid Id
 		{
 			get { return _id; }
@@ -145,14 +127,14 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 		public override void Move(string newName, IFolderItem oldParent, IFolderItem newParent)
 		{
 			SetParent(newParent);
-			_storage.Move(this, newName, oldParent, newParent);
+			_filePath = _storage.Move(this, newName, oldParent, newParent);
 			_name = newName;
 			Parent.InvalidateName(this, true);
 		}
 
 		public override void Rename(string newTitle)
 		{
-			_storage.Rename(this, newTitle);
+			_filePath = _storage.Rename(this, newTitle);
 			_name = newTitle;
 			Parent.InvalidateName(this, true);
 		}

@@ -102,7 +102,6 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             // left split across folders.
             File.Move(filePath, newFilePath);
             File.Move(attrFilePath, newAttrFilePath);
-            tempFile.LocalPath = newFilePath;
             return newFilePath;
         }
 
@@ -121,7 +120,6 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
             File.Move(filePath, newFilePath);
             File.Move(attrFilePath, newAttrFilePath);
-            tempFile.LocalPath = newFilePath;
             return newFilePath;
         }
 
