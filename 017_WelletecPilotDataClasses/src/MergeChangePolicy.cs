@@ -15,6 +15,8 @@ namespace Welletec.Pilot.DataClasses
         LoadToQueue = 3,
         Intersect = 4,
         // Named by the desktop client's publish to the drive (038's EcmStorageController).
-        ServerPriority = 5
+        ServerPriority = 5,
+        // Named by the drive's commit queue (038's, built as 079's) for the unlock after a commit.
+        OriginFirst = 6
     }
 }

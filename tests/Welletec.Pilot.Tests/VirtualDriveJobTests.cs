@@ -240,7 +240,8 @@ namespace Welletec.Pilot.Tests
             OnQueue(queue, () => drive.Write(P("/Project A/Docs/~new.tmp"), 0, saved, ref temp));
             OnQueue(queue, () => { drive.Release(P("/Project A/Docs/~new.tmp"), ref temp); return 0; });
             Assert.Equal(0, OnQueue(queue, () => drive.Rename(P("/Project A/Docs/~new.tmp"), P("/Project A/Docs/new.txt"), 0)));
-            await Until(() => repository.GetCachedObject(newId).PreviousFileSnapshots.Count == 2
+            // The first version goes to the history (a new file's first commit is that version).
+            await Until(() => repository.GetCachedObject(newId).PreviousFileSnapshots.Count == 1
                 && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the saved content is sent");
             Assert.Equal(2, repository.GetCachedObject(docsId).Children.Count);
 

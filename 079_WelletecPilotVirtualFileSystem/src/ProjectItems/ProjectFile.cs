@@ -28,6 +28,10 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
         private bool _isInCommitQueue;
 
+        private bool _isInDownloadQueue;
+
+        private DateTime _openTime;
+
         public ProjectFile(IObject storageItem, IVDriveProjectionsRepository repository, IFileStorage fileStorage,
             ICommitQueue commitQueue, IDownloadQueue downloadQueue, IProjectItemStateChangedNotifier itemStateChangedNotifier,
             IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
@@ -72,6 +76,34 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             }
         }
 
+        /// <summary>
+        /// Set while 038's download queue holds the file; the state is taken again on each change.
+        /// </summary>
+        public bool IsInDownloadQueue
+        {
+            get => _isInDownloadQueue;
+            set
+            {
+                _isInDownloadQueue = value;
+                InvalidateState(NotificationTrigger.Update);
+            }
+        }
+
+        /// <summary>
+        /// The object has a body on the server (038's commit queue snapshots it before a new one).
+        /// </summary>
+        public bool IsCommited => StorageItem.ActualFileSnapshot.Files.Any();
+
+        /// <summary>
+        /// Set by the commit queue's EnqueueWithUnlock: the lock goes once the commit is applied.
+        /// </summary>
+        public bool UnlockAfterCommit { get; set; }
+
+        /// <summary>
+        /// How long the file has been open since its first handle (read while IsOpened).
+        /// </summary>
+        public TimeSpan OpenPeriod => DateTime.UtcNow - _openTime;
+
         public override DateTime CreationTime => StorageItem.Created;
 
         public override DateTime LastAccessTime => LastWriteTime;
@@ -81,6 +113,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         protected override void OnOpened()
         {
             base.OnOpened();
+            _openTime = DateTime.UtcNow;
             _stream.AddRef();
         }
 

@@ -3,7 +3,8 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
+using Welletec.Pilot.VirtualFileSystem.Utils;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.Extensions;
@@ -12,7 +13,7 @@ using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.LocalStorage;
 
-namespace Welletec.Pilot.Client.PilotStorage.Queues
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {   
     /// <summary>
     /// Commits edited files on a dedicated thread once writing has settled; readiness checks and
@@ -185,7 +186,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
             // a snapshot is taken before the new file goes in.
             if (projectFile.IsCommited)
             {
-                AddThumbnailIfNotExist(change, projectFile.BaseFileId);
+                AddThumbnailIfNotExist(change, _fileStorage.GetBaseFileId(fileId));
                 change.CreateSnapshot(string.Empty);
             }
 
@@ -235,7 +236,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
                 return;
             }
 
-            var thumbnail = _thumbnailProvider.GetThumbnail(actualFile.Id, Path.GetExtension(actualFile.Name));
+            var thumbnail = _thumbnailProvider?.GetThumbnail(actualFile.Id, Path.GetExtension(actualFile.Name));
             if (thumbnail != null)
             {
                 change.AddOrReplaceFile(thumbnail, thumbnail.Name, _fileStorage);
@@ -255,7 +256,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Queues
                 return false;
             }
 
-            if (file.Handle != 0 && file.OpenPeriod < MinOpenPeriod)
+            if (file.IsOpened && file.OpenPeriod < MinOpenPeriod)
             {
                 return false;
             }

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
+using Welletec.Pilot.VirtualFileSystem.ProjectItems;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.LocalStorage;
+using Welletec.Pilot.ProjectionsRepository;
 
-namespace Welletec.Pilot.Client.PilotStorage.Queues
+namespace Welletec.Pilot.VirtualFileSystem.Queues
 {
     /// <summary>
     /// Downloads files in chunks on a background thread, optionally copying them to a local path.
