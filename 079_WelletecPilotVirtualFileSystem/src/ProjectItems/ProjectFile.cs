@@ -77,7 +77,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         }
 
         /// <summary>
-        /// Set while 038's download queue holds the file; the state is taken again on each change.
+        /// Set while the download queue holds the file; the state is taken again on each change.
         /// </summary>
         public bool IsInDownloadQueue
         {
@@ -90,7 +90,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         }
 
         /// <summary>
-        /// The object has a body on the server (038's commit queue snapshots it before a new one).
+        /// The object has a body on the server (the commit queue snapshots it before a new one).
         /// </summary>
         public bool IsCommited => StorageItem.ActualFileSnapshot.Files.Any();
 

@@ -493,6 +493,10 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
         public void Dispose()
         {
+            // The queues' workers end first (038's commit queue runs a foreground thread), as 038's
+            // controller disposed them.
+            _commitQueue.Dispose();
+            _downloadQueue.Dispose();
             _diskRoot.Dispose();
         }
     }
