@@ -16,9 +16,7 @@ namespace Welletec.Pilot.Client.TasksNext
     /// Task templates: their folder tree for menus, the objects a template holds (the task or
     /// workflow, its stages and their tasks, each a change of the template), and filling a new task
     /// or workflow dialog from a template. A template menu item runs the given command with the
-    /// template's value as its parameter; every template of a folder is listed (the drive's menu
-    /// ends a full level in the template picker, but the picker over a folder,
-    /// TaskTemplatesManagementViewModel(context, folder), stands in no part). Filling a dialog
+    /// template's value as its parameter; every template of a folder is listed. Filling a dialog
     /// from a template is in TemplateFiller.Fill.cs.
     /// </summary>
     internal static partial class TemplateFiller
