@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
 using Welletec.Pilot.BimViewer.Controls.Tools;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Data
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Welletec.Pilot.BimViewer.Data
+namespace Welletec.Pilot.Common
 {
     public interface IExceptionListener
     {

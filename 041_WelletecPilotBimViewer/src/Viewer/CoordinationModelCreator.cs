@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Welletec.Pilot.BimViewer.Data;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.SDK;
-using IExceptionListener = Welletec.Pilot.BimViewer.Data.IExceptionListener;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer
 {

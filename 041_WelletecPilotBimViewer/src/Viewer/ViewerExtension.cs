@@ -29,6 +29,7 @@ using Welletec.Pilot.SDK.HotKey;
 using Welletec.Pilot.BimViewer.SDK.Storage;
 using Welletec.Pilot.BimViewer.SDK.Collisions;
 using Welletec.Pilot.Themes;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer
 {

@@ -27,6 +27,7 @@ using Welletec.Pilot.Theme.Controls;
 using Welletec.Pilot.BimViewer.Converters;
 using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Tools;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 {

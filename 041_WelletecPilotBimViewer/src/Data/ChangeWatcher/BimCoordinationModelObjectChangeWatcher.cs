@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
 {

@@ -6,6 +6,7 @@ using Welletec.Pilot.BimViewer.Viewer.ModelMetadataUpdater;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.BimViewer.Controls.Tools;
 using System.Collections.Concurrent;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
 {

@@ -3,6 +3,7 @@ using DataState = Welletec.Pilot.ProjectionsRepository.DataState;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
 {

@@ -37,6 +37,7 @@ using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.BimViewer.ViewModel.BimObjectVersions;
 using Welletec.Pilot.SDK;
 using IDataObject = Welletec.Pilot.SDK.IDataObject;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer.MainView
 {

@@ -21,6 +21,7 @@ using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Themes;
 using Welletec.Prism.Commands;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 {

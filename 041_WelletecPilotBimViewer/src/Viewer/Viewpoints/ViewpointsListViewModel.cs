@@ -13,6 +13,7 @@ using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.Viewer.BrowserControl;
 using Welletec.Pilot.SDK;
 using Welletec.Prism.Commands;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
 {

@@ -11,6 +11,7 @@ using Welletec.Pilot.BimViewer.Properties;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.Theme.Tools;
+using IExceptionListener = Welletec.Pilot.Common.IExceptionListener;
 
 namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
 {
