@@ -32,6 +32,8 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
         private DateTime _openTime;
 
+        private DateTime _closeTime;
+
         public ProjectFile(IObject storageItem, IVDriveProjectionsRepository repository, IFileStorage fileStorage,
             ICommitQueue commitQueue, IDownloadQueue downloadQueue, IProjectItemStateChangedNotifier itemStateChangedNotifier,
             IStorageSettings settings, IContextThreadDispatcher storageDispatcher)
@@ -104,6 +106,11 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         /// </summary>
         public TimeSpan OpenPeriod => DateTime.UtcNow - _openTime;
 
+        /// <summary>
+        /// How long the file has been closed since its last handle (read while not IsOpened).
+        /// </summary>
+        public TimeSpan ClosePeriod => DateTime.UtcNow - _closeTime;
+
         public override DateTime CreationTime => StorageItem.Created;
 
         public override DateTime LastAccessTime => LastWriteTime;
@@ -120,6 +127,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         protected override void OnClosed()
         {
             base.OnClosed();
+            _closeTime = DateTime.UtcNow;
             _stream.RemoveRef();
             // An edited file goes to the server once its last handle closes.
             if (_stream.IsEdited && !_isInCommitQueue)

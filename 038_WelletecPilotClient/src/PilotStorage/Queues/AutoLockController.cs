@@ -49,7 +49,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             // margin lets a timer that fires just before a full 5 s still lock.
             if (!item.IsOpened || !item.WriteAccessDemanded
                 || item.IsReadOnly
-                || OpenPeriod(item) < MinOpenPeriod.Subtract(TimeSpan.FromMilliseconds(500))
+                || item.OpenPeriod < MinOpenPeriod.Subtract(TimeSpan.FromMilliseconds(500))
                 || !CanLockFile(item.Name))
             {
                 return false;

@@ -12,7 +12,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
     /// work runs on the prioritized queue. The threads are foreground threads, so they keep the
     /// process alive until Dispose completes both queues.
     /// </summary>
-    abstract partial class OpenCloseQueue : IOpenCloseController
+    abstract class OpenCloseQueue : IOpenCloseController
     {
         private readonly IExceptionListener _exceptionListener;
         private readonly IPrioritizedQueue _prioritizedQueue;
@@ -56,7 +56,6 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             {
                 return;
             }
-            Opened(projectFile);
 
             if (_openedIds.Contains(projectFile.StorageItem.Id))
             {
@@ -86,7 +85,6 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             {
                 return;
             }
-            Closed(projectFile);
 
             // Closes of files never accepted on open are ignored.
             if (!_openedIds.Contains(projectFile.StorageItem.Id))
@@ -164,7 +162,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             }
         }
 
-        protected virtual bool IsReady(ProjectFile projectFile) => ClosePeriod(projectFile) > MaxClosedPeriod;
+        protected virtual bool IsReady(ProjectFile projectFile) => projectFile.ClosePeriod > MaxClosedPeriod;
 
         protected abstract bool ProcessClose(ProjectFile projectFile);
 
