@@ -386,10 +386,19 @@ namespace Welletec.Pilot.BimViewer.Viewer.MainView
         }
 
         /// <summary>
-        /// The tab holds no journals list: the journal's coordination model is shown.
+        /// Shows the journal's side-bar panel (the model check journals for a model check, else the clash journals)
+        /// and selects the journal in its folder there.
         /// </summary>
-        public void SelectJournal(IDataObject journal)
+        public async void SelectJournal(IDataObject journal)
         {
+            if (journal.Type.Name == "bim_informationModelCheck")
+            {
+                _modelCheckerTab.IsSelected = true;
+                await _modelCheckerTab.MainViewModel.NavigateToItem(journal.Id);
+                return;
+            }
+            _collisionsTab.IsSelected = true;
+            await _collisionsTab.MainViewModel.NavigateToItem(journal.Id);
         }
 
         public Task SelectRemarkAsync(IDataObject remark)
