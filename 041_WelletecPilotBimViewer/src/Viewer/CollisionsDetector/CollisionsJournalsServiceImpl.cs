@@ -197,11 +197,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
         {
         }
 
-        /// <summary>
-        /// No collision mesh is drawn by this service, so there is none to clean.
-        /// </summary>
         public void CleanSingleMesh()
         {
+            _renderViewer.CleanSingleMesh();
         }
 
         public IEnumerable<IDataObject> GetModelParts()
