@@ -1,5 +1,8 @@
+using System.Windows;
 using System.Windows.Controls;
 using Welletec.Pilot.BimViewer.Viewer.MainView;
+using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties;
+using Welletec.Prism.Commands;
 
 namespace Welletec.Pilot.BimViewer.Controls.Views
 {
@@ -17,6 +20,22 @@ namespace Welletec.Pilot.BimViewer.Controls.Views
         {
             get => DataContext as MainTabViewModel;
             set => DataContext = value;
+        }
+
+        /// <summary>
+        /// The object info panel's relations list: its selection is the relations tab's SelectedRelations, whose
+        /// commands are then re-evaluated.
+        /// </summary>
+        private void OnRelationsSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource != sender || !((sender as FrameworkElement)?.DataContext is IRelationsViewModel relations))
+                return;
+            foreach (var item in e.RemovedItems)
+                relations.SelectedRelations.Remove(item);
+            foreach (var item in e.AddedItems)
+                relations.SelectedRelations.Add(item);
+            (relations.NavigateToCommand as DelegateCommand)?.RaiseCanExecuteChanged();
+            (relations.RemoveRelationCommand as DelegateCommand)?.RaiseCanExecuteChanged();
         }
     }
 }
