@@ -4,8 +4,10 @@ using System.IO;
 using System.IO.Packaging;
 using System.Linq;
 using System.Windows.Annotations;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.XpsRender.Annotations;
 using Welletec.Pilot.XpsRender.Annotations.Chat;
 using Welletec.Pilot.XpsRender.GraphicLayer;
@@ -38,6 +40,9 @@ namespace Welletec.Pilot.XpsViewer
         private const string MessagesRelationship = "urn:uuid:46AD7525-2E6C-4172-99CA-D2CC7F387BCD";
         private const string MessagesPart = "/AnnotationMessages.xml";
         private const string MessagesContentType = "application/x-welletec.annotationmessages+xml";
+        // The annotation's text attribute (the client's remark text) and the type of a new one.
+        internal const string TextAttribute = "text";
+        internal const string DefaultTypeName = "doc_remark";
 
         // Changes already written into the context by Process but not yet saved to a file.
         private bool _hasProcessedChanges;
@@ -137,7 +142,10 @@ namespace Welletec.Pilot.XpsViewer
                 {
                     result = result.InjectGraphicLayerElements(_graphicLayerElements.Values.ToList(), null);
                 }
-                XpsSignatureHelper.MergeDigitalSignatures(DigitalSignatures, result);
+                var signResult = XpsSignatureHelper.MergeDigitalSignatures(DigitalSignatures, result);
+                // A failed signature merge fails the save: nothing is written into the context.
+                if (!signResult.IsResultOk())
+                    throw new SignatureException(Client.Properties.Resources.IncorrectDefinitionDigitalSignaturesMessage + ". Error: " + signResult);
 
                 var target = context.ModifyStream(DocumentUsageArea.Original);
                 target.SetLength(0);
@@ -161,8 +169,8 @@ namespace Welletec.Pilot.XpsViewer
 
         /// <summary>
         /// The document's annotation part (the one the client's export writes and its import
-        /// reads): the annotations deleted or saved anew leave it, the saved ones are written with
-        /// their markups; a part left empty is removed.
+        /// reads): the annotations deleted or saved anew leave it, the saved ones are written in
+        /// the client's export form; a part left empty is removed.
         /// </summary>
         private void WriteAnnotations(Package package, List<AnnotationContainerWithAttributes> annotations)
         {
@@ -171,18 +179,43 @@ namespace Welletec.Pilot.XpsViewer
             DAnnotations stored;
             using (var stream = package.GetStreamInPackage(AnnotationsRelationship, AnnotationsPart, AnnotationsContentType, false))
                 stored = stream == null ? new DAnnotations() : DAnnotations.Deserialize(stream);
+            var written = annotations.Select(a => GetAnnotation(a, stored.Annotations.FirstOrDefault(x => x.AnnotationId == a.Id))).ToList();
             stored.Annotations.RemoveAll(a => _deletedAnnotations.Contains(a.AnnotationId) || annotations.Any(x => x.Id == a.AnnotationId));
-            stored.Annotations.AddRange(annotations.Select(a => new DAnnotation
-            {
-                AnnotationId = a.Id,
-                Annotation = AnnotationSerializers.SerializeToString(a.Markups),
-                Author = a.Author,
-                CreationDate = a.CreatedDate.ToString("o")
-            }));
+            stored.Annotations.AddRange(written);
             if (stored.Annotations.Count > 0)
                 stored.Serialize(package.GetStreamInPackage(AnnotationsRelationship, AnnotationsPart, AnnotationsContentType, true));
             else
                 package.DeletePartAndRelationship(AnnotationsPart, AnnotationsRelationship);
+        }
+
+        /// <summary>
+        /// The form the client's export writes (ClientFileSaver.GetAnnotation): a markup annotation
+        /// (as the client's modifier tells one) its latest markups, else its latest container in
+        /// the older form; the type name, text, author and creation date. An annotation read from
+        /// the document keeps its type name and states; a new one is a doc_remark, the type the
+        /// client's import takes for one it does not know.
+        /// </summary>
+        private static DAnnotation GetAnnotation(AnnotationContainerWithAttributes annotation, DAnnotation stored)
+        {
+            var dAnnotation = new DAnnotation { AnnotationId = annotation.Id };
+            if (annotation.Annotation == null || annotation.Annotation.Kind == AnnotationContainer.MARKUP_NAME)
+            {
+                var markups = MarkupFactory.FromCompact(annotation.Markups.Select(m => m.Markup).ToList());
+                dAnnotation.Markups = Client.ClientFileSaver.GetMarkupString(new MarkupCollection(new[] { new MarkupVersion(0, markups) }));
+            }
+            else
+            {
+                dAnnotation.Annotation = AnnotationSerializers.SerializeToString(annotation.Markups.OrderByDescending(c => c.Version).Take(1).ToList());
+            }
+            dAnnotation.AnnotationText = annotation.Attributes != null && annotation.Attributes.TryGetValue(TextAttribute, out var text)
+                ? text?.DValue?.StrValue
+                : null;
+            dAnnotation.TypeName = stored?.TypeName ?? DefaultTypeName;
+            if (stored != null)
+                dAnnotation.States = stored.States;
+            dAnnotation.CreationDate = annotation.CreatedDate.ToString("o");
+            dAnnotation.Author = annotation.Author;
+            return dAnnotation;
         }
 
         /// <summary>

@@ -409,8 +409,15 @@ namespace Welletec.Pilot.Client
                 return string.Empty;
             }
 
-            var savedMarkups = MarkupSerializer.Deserialize(dValue.ArrayByteValue);
+            return GetMarkupString(MarkupSerializer.Deserialize(dValue.ArrayByteValue));
+        }
 
+        /// <summary>
+        /// The markups as the annotation part holds them: the latest version only, Base64 (the XPS
+        /// viewer's saver writes its annotations in this form too).
+        /// </summary>
+        public static string GetMarkupString(MarkupCollection savedMarkups)
+        {
             // Only the latest markup version is exported, and it is renumbered to 0. Note that
             // this renumbering changes the deserialized object in place.
             savedMarkups.GetLatestVersion().Version = 0;

@@ -11,10 +11,10 @@ using Welletec.Pilot.XpsRender.Viewer;
 namespace Welletec.Pilot.XpsViewer.Annotations
 {
     /// <summary>
-    /// The viewer's annotations: changes go to the file saver, which writes them into the
-    /// document's annotation part when it is saved. The viewer reads none back (no builder, no
-    /// filters). The manager is 074's AnnotationManager; AnnotationHandler asks
-    /// for it only once a builder is given.
+    /// The viewer's annotations: the builder reads those of the document's annotation part, the
+    /// manager is 074's AnnotationManager; changes go to the file saver (an annotation added or
+    /// changed on the manager, one deleted with its messages), which writes them into that part
+    /// when the document is saved. The viewer has no filters.
     /// </summary>
     internal class ViewerAnnotationFactory : IAnnotationFactory
     {
@@ -30,7 +30,9 @@ namespace Welletec.Pilot.XpsViewer.Annotations
         public IAnnotationManager GetManager(IDocumentViewer documentViewerEx, IAnnotationProxy annotationProxy, IAccessChecker accessChecker,
             DocumentContext context, IAnnotationBuilder builder, ISdkRenderHandler sdkRenderHandler, AnnotationsListContextMenuDirector contextMenuDecorator)
         {
-            return new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
+            var manager = new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
+            manager.AnnotationAddedOrModified += (sender, args) => _fileSaver.SaveAnnotations(manager.GetAnnotations());
+            return manager;
         }
 
         public IXpsRenderAnnotationModifier GetModifier()
@@ -45,7 +47,7 @@ namespace Welletec.Pilot.XpsViewer.Annotations
 
         public IAnnotationBuilder GetBuilder(IOnAnnotationLoadListener listener, IAnnotationProxy annotationProxy, DocumentContext context)
         {
-            return null;
+            return new ViewerAnnotationBuilder(listener, context);
         }
 
         public IAnnotationBuilder GetCountBuilder(IOnAnnotationLoadListener listener)
@@ -70,6 +72,7 @@ namespace Welletec.Pilot.XpsViewer.Annotations
             public void DeleteFromDb(Guid annotationId, IAnnotationProxy annotationProxy)
             {
                 _fileSaver.DeleteAnnotation(annotationId);
+                _fileSaver.DeleteAllMessagesFromAnnotation(annotationId);
             }
 
             /// <summary>

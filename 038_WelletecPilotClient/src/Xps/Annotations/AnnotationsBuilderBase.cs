@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.ProjectionsRepository;
 using Standard;
 using Welletec.Pilot.ClientCore;
@@ -257,16 +258,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 if (markupVersion == null)
                     return null;
             
-                var markups = markupVersion.Markups.Select(markup => new AnnotationContainer()
-                {
-                    Markup = markup,
-                    AnnotationId = source.Id,
-                    Kind = "Markup",
-                    PageNumber = markup.Page - 1,
-                    Version = new DateTime(markupVersion.Version),
-                    PositionX = (double)DpiHelper.STextToDpi(markup.X == 0f ? (markup.Points?[0] ?? 0f) : markup.X),
-                    PositionY = (double)DpiHelper.STextToDpi(markup.Y == 0f ? (markup.Points?[1] ?? 0f) : markup.Y)
-                }).ToArray();
+                var markups = ToAnnotationContainers(source.Id, markupVersion);
 
                 return ToContainerWithAttributes(source, markups);
             }
@@ -276,6 +268,24 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 // tracked and listed.
                 return ToContainerWithAttributes(source, new AnnotationContainer[0]);
             }
+        }
+
+        /// <summary>
+        /// One container a markup of the version (the XPS viewer reads the markups of its
+        /// document's annotation part so too).
+        /// </summary>
+        public static AnnotationContainer[] ToAnnotationContainers(Guid annotationId, CompactMarkupVersion markupVersion)
+        {
+            return markupVersion.Markups.Select(markup => new AnnotationContainer()
+            {
+                Markup = markup,
+                AnnotationId = annotationId,
+                Kind = "Markup",
+                PageNumber = markup.Page - 1,
+                Version = new DateTime(markupVersion.Version),
+                PositionX = (double)DpiHelper.STextToDpi(markup.X == 0f ? (markup.Points?[0] ?? 0f) : markup.X),
+                PositionY = (double)DpiHelper.STextToDpi(markup.Y == 0f ? (markup.Points?[1] ?? 0f) : markup.Y)
+            }).ToArray();
         }
 
         private AnnotationContainerWithAttributes ToContainerWithAttributes(IObject source, IEnumerable<AnnotationContainer> markups)
