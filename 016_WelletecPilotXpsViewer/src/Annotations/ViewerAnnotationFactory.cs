@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.XpsRender.Annotations;
@@ -31,7 +32,25 @@ namespace Welletec.Pilot.XpsViewer.Annotations
             DocumentContext context, IAnnotationBuilder builder, ISdkRenderHandler sdkRenderHandler, AnnotationsListContextMenuDirector contextMenuDecorator)
         {
             var manager = new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
-            manager.AnnotationAddedOrModified += (sender, args) => _fileSaver.SaveAnnotations(manager.GetAnnotations());
+            var saved = new HashSet<Guid>();
+            manager.AnnotationAddedOrModified += (sender, args) =>
+            {
+                var annotations = manager.GetAnnotations();
+                saved.UnionWith(annotations.Select(a => a.Id));
+                _fileSaver.SaveAnnotations(annotations);
+            };
+            // The event names no annotation: those saved or read that the manager no longer
+            // holds were deleted (an adorner's delete reaches no modifier).
+            manager.AnnotationDeleted += (sender, args) =>
+            {
+                var shown = manager.GetAnnotations().Select(a => a.Id);
+                foreach (var id in saved.Concat(builder.GetAnnotations().Select(a => a.Id)).Except(shown).ToList())
+                {
+                    saved.Remove(id);
+                    _fileSaver.DeleteAnnotation(id);
+                    _fileSaver.DeleteAllMessagesFromAnnotation(id);
+                }
+            };
             return manager;
         }
 
