@@ -66,6 +66,10 @@ namespace Welletec.Pilot.XpsViewer.Annotations
 
         public IAnnotationBuilder GetBuilder(IOnAnnotationLoadListener listener, IAnnotationProxy annotationProxy, DocumentContext context)
         {
+            // A document that is no XPS package (an image the viewer opened as PDF) has no
+            // annotation part to read or write: it gets no annotations.
+            if (!context.GetStream(DocumentUsageArea.Original).CreateMemoryStream().IsValidXps())
+                return null;
             return new ViewerAnnotationBuilder(listener, context);
         }
 
