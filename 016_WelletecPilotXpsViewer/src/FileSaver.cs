@@ -192,7 +192,7 @@ namespace Welletec.Pilot.XpsViewer
         /// The form the client's export writes (ClientFileSaver.GetAnnotation): a markup annotation
         /// (as the client's modifier tells one) its latest markups, else its latest container in
         /// the older form; the type name, text, author and creation date. An annotation read from
-        /// the document keeps its type name and states; a new one is a doc_remark, the type the
+        /// the document keeps its type name, states and message text; a new one is a doc_remark, the type the
         /// client's import takes for one it does not know.
         /// </summary>
         private static DAnnotation GetAnnotation(AnnotationContainerWithAttributes annotation, DAnnotation stored)
@@ -212,7 +212,10 @@ namespace Welletec.Pilot.XpsViewer
                 : null;
             dAnnotation.TypeName = stored?.TypeName ?? DefaultTypeName;
             if (stored != null)
+            {
                 dAnnotation.States = stored.States;
+                dAnnotation.MessageText = stored.MessageText;
+            }
             dAnnotation.CreationDate = annotation.CreatedDate.ToString("o");
             dAnnotation.Author = annotation.Author;
             return dAnnotation;
