@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Annotations.Filters;
 using Welletec.Pilot.XpsRender.Annotations;
@@ -11,10 +12,10 @@ using Welletec.Pilot.XpsRender.Viewer;
 namespace Welletec.Pilot.XpsViewer.Annotations
 {
     /// <summary>
-    /// The viewer's annotations: changes go to the file saver, which writes them into the
-    /// document's annotation part when it is saved. The viewer reads none back (no builder, no
-    /// filters). The manager is 074's AnnotationManager; AnnotationHandler asks
-    /// for it only once a builder is given.
+    /// The viewer's annotations: the builder reads those of the document's annotation part, the
+    /// manager is 074's AnnotationManager; changes go to the file saver (an annotation added or
+    /// changed on the manager, one deleted with its messages), which writes them into that part
+    /// when the document is saved. The viewer has no filters.
     /// </summary>
     internal class ViewerAnnotationFactory : IAnnotationFactory
     {
@@ -30,7 +31,27 @@ namespace Welletec.Pilot.XpsViewer.Annotations
         public IAnnotationManager GetManager(IDocumentViewer documentViewerEx, IAnnotationProxy annotationProxy, IAccessChecker accessChecker,
             DocumentContext context, IAnnotationBuilder builder, ISdkRenderHandler sdkRenderHandler, AnnotationsListContextMenuDirector contextMenuDecorator)
         {
-            return new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
+            var manager = new AnnotationManager(documentViewerEx, annotationProxy, accessChecker, context, builder, sdkRenderHandler, contextMenuDecorator);
+            var saved = new HashSet<Guid>();
+            manager.AnnotationAddedOrModified += (sender, args) =>
+            {
+                var annotations = manager.GetAnnotations();
+                saved.UnionWith(annotations.Select(a => a.Id));
+                _fileSaver.SaveAnnotations(annotations);
+            };
+            // The event names no annotation: those saved or read that the manager no longer
+            // holds were deleted (an adorner's delete reaches no modifier).
+            manager.AnnotationDeleted += (sender, args) =>
+            {
+                var shown = manager.GetAnnotations().Select(a => a.Id);
+                foreach (var id in saved.Concat(builder.GetAnnotations().Select(a => a.Id)).Except(shown).ToList())
+                {
+                    saved.Remove(id);
+                    _fileSaver.DeleteAnnotation(id);
+                    _fileSaver.DeleteAllMessagesFromAnnotation(id);
+                }
+            };
+            return manager;
         }
 
         public IXpsRenderAnnotationModifier GetModifier()
@@ -45,7 +66,11 @@ namespace Welletec.Pilot.XpsViewer.Annotations
 
         public IAnnotationBuilder GetBuilder(IOnAnnotationLoadListener listener, IAnnotationProxy annotationProxy, DocumentContext context)
         {
-            return null;
+            // A document that is no XPS package (an image the viewer opened as PDF) has no
+            // annotation part to read or write: it gets no annotations.
+            if (!context.GetStream(DocumentUsageArea.Original).CreateMemoryStream().IsValidXps())
+                return null;
+            return new ViewerAnnotationBuilder(listener, context);
         }
 
         public IAnnotationBuilder GetCountBuilder(IOnAnnotationLoadListener listener)
@@ -70,6 +95,7 @@ namespace Welletec.Pilot.XpsViewer.Annotations
             public void DeleteFromDb(Guid annotationId, IAnnotationProxy annotationProxy)
             {
                 _fileSaver.DeleteAnnotation(annotationId);
+                _fileSaver.DeleteAllMessagesFromAnnotation(annotationId);
             }
 
             /// <summary>
