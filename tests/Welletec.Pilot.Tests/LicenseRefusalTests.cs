@@ -57,13 +57,13 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
-        public async Task A_licence_folder_holding_only_an_unsigned_licence_falls_back_to_the_free_licence()
+        public async Task A_licence_folder_holding_only_an_unsigned_licence_refuses_every_session()
         {
             var holder = LicenseHolderFactory.Create(new List<(Stream, string)> { (LicenseXml(signWithForeignKey: false), "unsigned") }, null, null, Product);
 
-            var installed = Assert.Single(await holder.GetLicenseDataExAsync());
-            Assert.Null(installed.LicenseData.License);
-            Assert.NotNull((await holder.ConsumeAsync(Session(103))).consumedSessions);
+            // No free licence stands in for it: only an empty licence folder gives the free licence.
+            Assert.Empty(await holder.GetLicenseDataExAsync());
+            await Assert.ThrowsAnyAsync<Exception>(() => holder.ConsumeAsync(Session(103)));
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Tests
 
             await Assert.ThrowsAsync<LicenseException>(() => holder.ConsumeAsync(Session(103)));
             await Assert.ThrowsAsync<CheatedLicenseException>(() => holder.CheckClientUpdatePermissionAsync());
-            // It took the free licence's place (on Linux too) and is listed as corrupted.
+            // It is the only licence held and is listed as corrupted.
             var installed = Assert.Single(await holder.GetLicenseDataExAsync());
             Assert.True(installed.IsCorrupted);
             Assert.NotNull(installed.LicenseData.License);

@@ -36,9 +36,6 @@ namespace Licensing
             // unlike DateTime.Now in the default constructor.
             var currentVersion = File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
             _helper = new LicenseHolderLogic(new LicenseFactory(currentVersion, reservedProvider, storage));
-            // The free licence holds the place until the first licence that loads replaces it, so
-            // streams that all fail leave the free licence, as no streams do.
-            ApplyLicense(new LicenseData(Guid.Empty, default(OrganizationInfo), null, false, store, null), false);
             AddLicenseStreams(licenseStreams);
         }
 
