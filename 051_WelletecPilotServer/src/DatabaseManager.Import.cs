@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Server
     /// <summary>
     /// Imports into a new database: it is created and launched as the admin API creates one, then
     /// held in RunningCommand while the importer writes through its storage; finishing stops and
-    /// starts it, so the imported data is loaded anew.
+    /// starts it, so the imported data is loaded anew, and rebuilds its object search index.
     /// </summary>
     internal partial class DatabaseManager
     {
@@ -46,6 +46,10 @@ namespace Welletec.Pilot.Server
             // copy (its metadata read before the import) before the start: dropped here.
             RemoveDatabase(databaseName);
             StartDatabase(databaseName);
+            WaitQueue(databaseName);
+            // StartImport made the search index empty and a start rebuilds only a missing one: the
+            // imported objects are indexed here, as the admin API's rebuild does.
+            ReindexDatabase(databaseName);
             WaitQueue(databaseName);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Welletec.Pilot.Client.Search;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Xunit;
@@ -14,7 +15,7 @@ namespace Welletec.Pilot.Tests
         /// The converter's export (084 ConnectionManager, Exporter) through HttpPilotClient.GetImportApi:
         /// the root administrator authorizes, an import into a new database starts, a type and an
         /// object are upserted and the import finishes; a person then reads the object from that
-        /// database through the server API.
+        /// database through the server API and finds it by a search on its title.
         /// </summary>
         [Fact]
         public async Task The_converter_imports_a_type_and_an_object_into_a_new_database_that_a_person_then_reads()
@@ -45,6 +46,15 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("Imported A", loaded.Attributes["$Title"].StrValue);
             var metadata = await server.GetMetadataAsync(0);
             Assert.Equal("imported_folder", metadata.Types.Single(t => t.Id == loaded.TypeId).Name);
+
+            var listener = new ChangesetListener();
+            var searcher = CreateClientApi(PersonPassword);
+            searcher.RegisterServerCallback(listener);
+            searcher.Connect();
+            searcher.OpenDatabase();
+            var query = QueryBuilderImpl.CreateEmptyQueryBuilder().Must(ObjectFields.AllText.ContainsAll("imported")).ToString();
+            searcher.AddSearch(new DSearchDefinition(Guid.NewGuid(), new DSearchRequest(query, SearchKind.Objects, 100, null, null, null)));
+            Assert.Equal(new[] { imported.Id }, (await listener.SearchResult.Task.WaitAsync(TimeSpan.FromSeconds(30))).Found);
         }
 
         [Fact]
