@@ -23,8 +23,8 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Stops the database and removes it from this server: the pool, the saved configuration
-        /// and its archive entries. Other nodes are then told to detach it as well. With
+        /// Stops the database and removes it from this server: the pool, the saved configuration,
+        /// its state and its archive entries. Other nodes are then told to detach it as well. With
         /// resetDatabaseId the stored database id is set to empty first, so the files are taken as
         /// a new database when attached again. The call blocks until the removal is done.
         /// </summary>
@@ -45,6 +45,7 @@ namespace Welletec.Pilot.Server
             {
                 _databasePool.RemoveDatabase(databaseName);
                 _databasesConfiguration.DeleteDatabase(databaseName);
+                _databaseStateStorage.Remove(databaseName);
                 _fileArchivesFactory.DeleteDatabase(databaseName);
                 _databaseRemoveNotifier.NotifyDatabaseRemoved(databaseName);
                 _backgroundWorker.RemoveQueue(databaseName);

@@ -171,6 +171,11 @@ namespace Welletec.Pilot.Server
             _databaseStates[newName] = database;
         }
 
+        public void Remove(string databaseName)
+        {
+            _databaseStates.TryRemove(databaseName, out _);
+        }
+
         public IDatabaseConnectionData GetDatabaseConnectionData(string databaseName)
         {
             return _databasesConfiguration.GetDatabaseConnectionData(databaseName);

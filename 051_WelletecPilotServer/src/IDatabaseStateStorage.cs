@@ -22,6 +22,11 @@ namespace Welletec.Pilot.Server
         /// </summary>
         void Rename(string oldName, string newName, bool save = true);
 
+        /// <summary>
+        /// Forgets the name of a database that left this server.
+        /// </summary>
+        void Remove(string databaseName);
+
         IDatabaseConnectionData GetDatabaseConnectionData(string databaseName);
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Tests
     {
         /// <summary>
         /// ServerAdmin's "-de DATABASE" over the admin pipe stops a launched database and detaches
-        /// it: the server says so and lists it no more.
+        /// it: the server says so and lists it no more, nor does ServerAdmin's "-l".
         /// </summary>
         [Fact]
         public async Task ServerAdmin_detach_stops_a_launched_database_and_removes_it_from_the_server()
@@ -24,6 +24,7 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(PipeResponces.DETACH_SUCCESS, SendAdminCommand(PipeCommandNames.DETACH_DATABASE_COMMAND_SHORT,
                 (PipeConstants.DB_NAME_PARAM, database), (PipeConstants.RESET_DATABASE_ID, string.Empty)));
             Assert.DoesNotContain(await admin.GetDatabaseInfoListAsync(), d => d.Name == database);
+            Assert.DoesNotContain(database, SendAdminCommand(PipeCommandNames.LIST_DATABASES_COMMAND_SHORT));
         }
     }
 }
