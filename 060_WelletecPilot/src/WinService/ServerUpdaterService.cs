@@ -27,9 +27,6 @@ namespace Welletec.Pilot.WinService
 
         public void StartUpdateServer(string updatePath, string serverTag, string environment)
         {
-            // One client a call: the updater closes the pipe after each message.
-            var pipeClient = new PipeClient("welletec_pilot_updater_pipe");
-            pipeClient.Start(5000);
             var startUpdateCommand =
                 new PipeCommand
                 {
@@ -42,8 +39,18 @@ namespace Welletec.Pilot.WinService
                         ["environment"] = environment
                     }
                 };
-            pipeClient.SendMessage(startUpdateCommand);
-            pipeClient.Stop();
+            // One client a call: the updater closes the pipe after each message. Stop disposes
+            // the client, also when Start times out or SendMessage throws.
+            var pipeClient = new PipeClient("welletec_pilot_updater_pipe");
+            try
+            {
+                pipeClient.Start(5000);
+                pipeClient.SendMessage(startUpdateCommand);
+            }
+            finally
+            {
+                pipeClient.Stop();
+            }
         }
 
         public void Dispose()
