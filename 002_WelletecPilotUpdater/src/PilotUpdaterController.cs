@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
+using System.Text;
+using Welletec.Pilot.Core.IPC;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.Updater.Interfaces;
 
@@ -16,6 +18,9 @@ namespace Welletec.Pilot.Updater
     {
         private static readonly TimeSpan AppExitTimeout = TimeSpan.FromMinutes(2);
         private static readonly TimeSpan ServiceStateTimeout = TimeSpan.FromMinutes(2);
+
+        // The IPC id the visual updater tool (021 App) serves, seen from every session.
+        private const string VisualToolIpcId = "Pilot-UpdaterUI";
 
         private static readonly Lazy<PilotUpdaterController> _instance = new Lazy<PilotUpdaterController>(() => new PilotUpdaterController());
 
@@ -97,7 +102,7 @@ namespace Welletec.Pilot.Updater
                 WaitForExit(attachedApplicationId);
                 try
                 {
-                    Install(packagePath);
+                    Install(packagePath, appPath);
                 }
                 finally
                 {
@@ -154,7 +159,12 @@ namespace Welletec.Pilot.Updater
             }
         }
 
-        private void Install(string installFile)
+        /// <summary>
+        /// Runs the installer and tells the visual updater tool (started by the client that handed
+        /// the installer over) how it ended: the installer could not be run, the application (if
+        /// given) is gone, or the installer's code and log.
+        /// </summary>
+        private void Install(string installFile, string appPath = null)
         {
             var logFolder = _directoryHelper.GetInstallLogFolderPath();
             Directory.CreateDirectory(logFolder);
@@ -167,15 +177,51 @@ namespace Welletec.Pilot.Updater
                 CreateNoWindow = true
             };
             _windowsLogger.WriteLog("Installing " + installFile, EventLogEntryType.Information);
-            using (var process = Process.Start(startInfo))
+            int exitCode;
+            try
             {
-                process.WaitForExit();
-                if (process.ExitCode != 0)
+                using (var process = Process.Start(startInfo))
                 {
-                    throw new PilotUpdaterException("The installer of {0} ended with code {1}, see {2}", installFile, process.ExitCode, LogFilename);
+                    process.WaitForExit();
+                    exitCode = process.ExitCode;
                 }
             }
+            catch (Exception)
+            {
+                SendToVisualTool(IpcCommands.UpdateErrorSeeLog, LogFilename);
+                throw;
+            }
+            if (appPath != null && !File.Exists(appPath))
+            {
+                SendToVisualTool(IpcCommands.ApplicationDeletedAfterUpdate, LogFilename);
+            }
+            else
+            {
+                SendToVisualTool(IpcCommands.Updated, string.Format("{0};{1}", exitCode, LogFilename));
+            }
+            if (exitCode != 0)
+            {
+                throw new PilotUpdaterException("The installer of {0} ended with code {1}, see {2}", installFile, exitCode, LogFilename);
+            }
             _windowsLogger.WriteLog("Installed " + installFile, EventLogEntryType.Information);
+        }
+
+        /// <summary>
+        /// Sends the visual updater tool a command with its text, as 021 App reads it.
+        /// </summary>
+        private void SendToVisualTool(int commandId, string text)
+        {
+            try
+            {
+                using (var client = new IpcClient(VisualToolIpcId, true))
+                {
+                    client.SendCommand(new InterprocessCommand(commandId) { Data = Encoding.UTF8.GetBytes(text ?? string.Empty) });
+                }
+            }
+            catch (Exception ex)
+            {
+                _windowsLogger.WriteLog("Cannot send the visual updater tool command " + commandId, EventLogEntryType.Warning, ex);
+            }
         }
 
         /// <summary>

@@ -1,13 +1,19 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using Welletec.Pilot.Pipes;
 using Welletec.Pilot.Updater.Interface;
+using log4net;
 
 namespace Welletec.Pilot.UpdateManager
 {
     // подключение к загрузчику
     public class PilotUpdaterConnection : IServerUpdater, IDisposable, IClientUpdater
     {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(PilotUpdaterConnection));
+
         private PipeClient _pipeClient;
 
         public PilotUpdaterConnection()
@@ -47,6 +53,36 @@ namespace Welletec.Pilot.UpdateManager
                 }
             };
             _pipeClient.SendMessage(cmdMessage);
+            StartVisualTool();
+        }
+
+        // Starts the updater's progress window from a copy of its files (the install replaces
+        // the ones beside this program); the updater sends it the result and closes it.
+        private static void StartVisualTool()
+        {
+            try
+            {
+                var sourceFolder = AppContext.BaseDirectory;
+                var toolFolder = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(UpdaterConstants.VISUAL_UPDATER_TOOL_EXE_NAME));
+                var toolFiles = new[]
+                {
+                    UpdaterConstants.VISUAL_UPDATER_TOOL_EXE_NAME, UpdaterConstants.VISUAL_UPDATER_TOOL_SATTELITE_ASSEMBLY_NAME,
+                    UpdaterConstants.VISUAL_UPDATER_TOOL_CONFIG_NAME, UpdaterConstants.VISUAL_UPDATER_TOOL_LOG_NAME
+                };
+                foreach (var file in toolFiles.SelectMany(name => Directory.GetFiles(sourceFolder, name, SearchOption.AllDirectories)))
+                {
+                    var copy = Path.Combine(toolFolder, Path.GetRelativePath(sourceFolder, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy, true);
+                }
+                using (Process.Start(new ProcessStartInfo(Path.Combine(toolFolder, UpdaterConstants.VISUAL_UPDATER_TOOL_EXE_NAME)) { UseShellExecute = false, WorkingDirectory = toolFolder }))
+                {
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Warn("Cannot start the visual updater tool", e);
+            }
         }
 
         public string UnzipPackage(string zipPath, string searchTag, string environment)

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Ionic.Zip;
+using Welletec.Pilot.Core.IPC;
 using Welletec.Pilot.Pipes;
 using Welletec.Pilot.UpdateManager;
 using Welletec.Pilot.Updater;
@@ -122,6 +125,56 @@ namespace Welletec.Pilot.Tests
             finally
             {
                 client.Stop();
+            }
+        }
+
+        private string Script(string name, string body)
+        {
+            var path = Path.Combine(_folder, name);
+            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+            File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            return path;
+        }
+
+        /// <summary>
+        /// The progress window (021 App, here its IPC id served in its place) is told how the
+        /// installer the client handed over ended: its code and log, or that the application is gone.
+        /// </summary>
+        [Fact]
+        public void The_progress_window_is_told_how_the_install_ended()
+        {
+            var app = Script("Pilot-ICE", "exit 0");
+            var package = Path.Combine(_folder, "Pilot-ICE_x64.msi");
+            File.WriteAllText(package, "msi");
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _folder + Path.PathSeparator + path);
+            try
+            {
+                using (var window = new IpcServer("Pilot-UpdaterUI", true))
+                {
+                    var received = new BlockingCollection<InterprocessCommand>();
+                    window.CommandReceived += (s, e) => received.Add(e.Command);
+
+                    // an installer stand-in ending with ERROR_INVALID_PARAMETER, then one that removes the application
+                    Script("msiexec", "exit 87");
+                    using (var connection = new PilotUpdaterConnection())
+                        connection.StartUpdateClient(int.MaxValue, "user", app, package);
+                    Assert.True(received.TryTake(out var command, TimeSpan.FromSeconds(30)));
+                    Assert.Equal(IpcCommands.Updated, command.Id);
+                    var log = Path.Combine(new DirectoryHelper().GetInstallLogFolderPath(), "Pilot-ICE_x64_");
+                    Assert.Matches("^87;" + Regex.Escape(log) + "[0-9]{14}\\.log$", Encoding.UTF8.GetString(command.Data));
+
+                    Script("msiexec", "rm " + app);
+                    using (var connection = new PilotUpdaterConnection())
+                        connection.StartUpdateClient(int.MaxValue, "user", app, package);
+                    Assert.True(received.TryTake(out command, TimeSpan.FromSeconds(30)));
+                    Assert.Equal(IpcCommands.ApplicationDeletedAfterUpdate, command.Id);
+                    Assert.StartsWith(log, Encoding.UTF8.GetString(command.Data));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
             }
         }
     }
