@@ -109,7 +109,7 @@ namespace Welletec.Pilot.PilotECM
 			unityContainer.RegisterInstance<IPilotStorageDialogService>(documentDialogService);
 
 			// Registered by value type so that ClientFeatures itself can be resolved.
-			var clientFeatures = ClientFeaturesByLicense.Get(licenseType);
+			const ClientFeatures clientFeatures = ClientFeatures.All;
 			unityContainer.RegisterInstance(clientFeatures);
 
 			var dialogService = unityContainer.Resolve<IDialogService>();

@@ -1,5 +1,3 @@
-using Welletec.Pilot.LicenseCoreShared;
-
 namespace Welletec.Pilot.Common
 {
     /// <summary>
@@ -33,28 +31,5 @@ namespace Welletec.Pilot.Common
         // Named by 038's attachments menu (batch printing).
         SimpleMerge = 1 << 18,
         AdvancedMerge = 1 << 19
-    }
-
-    /// <summary>
-    /// The features a client program gets from the licence type it connects with (LicenseCodes).
-    /// </summary>
-    public static class ClientFeaturesByLicense
-    {
-        public static ClientFeatures Get(int licenseType)
-        {
-            switch (licenseType)
-            {
-                case LicenseCodes.PILOT_ENTERPRISE:
-                    return ClientFeatures.All;
-                case LicenseCodes.PILOT_ICE:
-                    return ClientFeatures.NoDraftsAbility;
-                case LicenseCodes.PILOT_ECM:
-                    return ClientFeatures.ECM;
-                case LicenseCodes.PILOT_STORAGE:
-                    return ClientFeatures.PilotStorage;
-                default:
-                    return ClientFeatures.None;
-            }
-        }
     }
 }

@@ -115,9 +115,9 @@ namespace Welletec.Pilot.PilotEnterprise
             var nullDialogService = new NullablePilotStorageDialogService();
             container.RegisterInstance<IPilotStorageDialogService>(nullDialogService);
 
-            // The features the licence type gives. The same value is also passed to the FastReport
+            // All features are enabled here. The same value is also passed to the FastReport
             // extension factory.
-            var clientFeatures = ClientFeaturesByLicense.Get(ClientTypeCode.ProenterpriseMdiHost);
+            const ClientFeatures clientFeatures = ClientFeatures.All;
             container.RegisterInstance(clientFeatures);
 
             var dialogService = container.Resolve<IDialogService>();
