@@ -338,6 +338,22 @@ namespace Welletec.Pilot.Client
             ShowAndStoreSingleDialog(GetWindowToShow(view, new DialogOptions(viewModel.Title, false), false));
         }
 
+        /// <summary>
+        /// The document templates manager in a window of its own; an open one is brought to the
+        /// front.
+        /// </summary>
+        public void ShowDocumentTemplatesManager()
+        {
+            OnUiThreadAsync(() =>
+            {
+                if (ActivateIfExists(typeof(DocumentTemplates.TemplatesManagerView)))
+                    return;
+
+                var viewModel = _viewModelFactory.Create<DocumentTemplates.TemplatesManagerViewModel>();
+                ShowStandaloneDialog(new DocumentTemplates.TemplatesManagerView { DataContext = viewModel }, new DialogOptions(viewModel.Title, true));
+            });
+        }
+
         public void ShowOptionsDialog(IClientConnectionInfoProvider clientConnectionInfo)
         {
             if (TryActivateExistingSingle(typeof(OptionsDialogView)))

@@ -72,6 +72,7 @@ namespace Welletec.Pilot.Client
         void ShowExtensionsExplorer();
 
         void ShowCacheManagementDialog();
+        void ShowDocumentTemplatesManager();
         void ShowOptionsDialog(IClientConnectionInfoProvider clientConnectionInfo);
         void ShowUserProfileWindow(UserProfile.UserProfileViewModel viewModel);
 

@@ -11,6 +11,7 @@ using Welletec.Pilot.Client.UserProfile;
 using Welletec.Pilot.Client.ZipManager;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.Common.Connection;
+using Welletec.Pilot.Controls.Notifications;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.UpdateManager;
@@ -63,7 +64,7 @@ namespace Welletec.Pilot.Client
         /// <summary>
         /// The notification manager a subclass makes once its tab host stands; disposed on unload.
         /// </summary>
-        protected object _notificationManager;
+        protected INotificationsManager _notificationManager;
 
         private readonly IExtensionsObserver _extensions;
         private readonly ConnectionViewController _connectionViewController;
@@ -202,8 +203,8 @@ namespace Welletec.Pilot.Client
             ShowCommonSettingsDialogCommand = new DelegateCommand(() => _dialogService.ShowCommonSettingsDialog(_context, _context.GetExtensionsService()), IsOnline);
             ShowExtensionsExplorerCommand = new DelegateCommand(() => _dialogService.ShowExtensionsExplorer());
             ShowCacheManagementCommand = new DelegateCommand(() => _dialogService.ShowCacheManagementDialog(), IsRepositoryReady);
-            ShowDocumentTemplatesManagerCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewDocumentsExplorer), IsRepositoryReady);
-            ShowNotificationsCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewNextTaskTab), IsRepositoryReady);
+            ShowDocumentTemplatesManagerCommand = new DelegateCommand(() => _dialogService.ShowDocumentTemplatesManager(), IsRepositoryReady);
+            ShowNotificationsCommand = new DelegateCommand(() => _dialogService.ShowNotifications(_notificationManager, true), IsRepositoryReady);
             ShowChatsViewerCommand = new DelegateCommand(() => Navigate(NavigationTarget.NewChatsTab), IsRepositoryReady);
             ShowProjectsExplorerCommand = new DelegateCommand(() => _dialogService.ShowProjectsExplorer(new string[0]), IsRepositoryReady);
             OpenStorageCommand = new DelegateCommand(OpenStorage, () => _pilotStorage != null && _pilotStorage.IsMounted);

@@ -313,6 +313,11 @@ namespace Welletec.Pilot.Client.Search
                 throw new NotImplementedException();
             }
 
+            public void ShowDocumentTemplatesManager()
+            {
+                throw new NotImplementedException();
+            }
+
             public void ShowOptionsDialog(IClientConnectionInfoProvider clientConnectionInfo)
             {
                 throw new NotImplementedException();
