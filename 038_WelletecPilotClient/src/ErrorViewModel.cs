@@ -1,13 +1,16 @@
 using System;
 using System.Windows.Input;
+using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
+using ControlsResources = Welletec.Pilot.Controls.Properties.Resources;
 
 namespace Welletec.Pilot.Client
 {
     /// <summary>
     /// The red strip at the top of the main window (026's MainView binds it): the licence error the
-    /// connection reports, with "More" showing the server's error and "Close" hiding the strip.
+    /// connection reports, with "More" showing the server's error and "Close" hiding the strip;
+    /// its hint tells when the licence's trial period has ended.
     /// </summary>
     public class ErrorViewModel : PropertyChangedBase
     {
@@ -15,6 +18,7 @@ namespace Welletec.Pilot.Client
         private string _errorDescription;
         private string _errorTip;
         private Exception _error;
+        private bool _expires;
 
         public ErrorViewModel(IDialogService dialogService)
         {
@@ -58,11 +62,28 @@ namespace Welletec.Pilot.Client
         public bool IsMainButtonVisible => false;
         public ICommand MainCommand => null;
         public string MainCommandName => null;
-        public bool Expires => false;
-        public string ExpiresSoonLocalizedString => null;
+        public bool Expires
+        {
+            get => _expires;
+            private set
+            {
+                _expires = value;
+                NotifyOfPropertyChange(nameof(Expires));
+            }
+        }
+
+        public string ExpiresSoonLocalizedString => ControlsResources.TrialPeriodHasExpired;
 
         public ICommand ShowMoreInfoCommand { get; }
         public ICommand HideErrorCommand { get; }
+
+        /// <summary>
+        /// The licence the server sent: the hint shows once its trial period has ended.
+        /// </summary>
+        public void SetLicense(LicenseExternalData license)
+        {
+            Expires = LicenseTrialPeriod.HasEnded(license, DateTime.Now);
+        }
 
         public void Show(string description, string tip, Exception error)
         {
@@ -80,19 +101,49 @@ namespace Welletec.Pilot.Client
     }
 
     /// <summary>
-    /// The attention strip under it (026's MainView binds it); nothing in the client raises an
-    /// attention, so it stays hidden.
+    /// The attention strip under it (026's MainView binds it): shown while the licence's trial
+    /// period runs, with its end date; "More" shows the licence in the about dialog.
     /// </summary>
     public class AttentionViewModel : PropertyChangedBase
     {
-        public bool IsAttentionViewVisible => false;
-        public string AttentionDescription => null;
-        public bool IsMoreButtonVisible => false;
+        private LicenseExternalData _license;
+        private bool _isAttentionViewVisible;
+
+        public AttentionViewModel(IDialogService dialogService)
+        {
+            ShowMoreInfoCommand = new DelegateCommand(() => dialogService.ShowAboutDialog(_license, DialogShowMode.Dependent));
+        }
+
+        public bool IsAttentionViewVisible
+        {
+            get => _isAttentionViewVisible;
+            private set
+            {
+                _isAttentionViewVisible = value;
+                NotifyOfPropertyChange(nameof(IsAttentionViewVisible));
+                NotifyOfPropertyChange(nameof(IsMoreButtonVisible));
+                NotifyOfPropertyChange(nameof(Expires));
+                NotifyOfPropertyChange(nameof(ExpiresSoonLocalizedString));
+            }
+        }
+
+        public string AttentionDescription => LocalizationResources.LicenseWindowTitleTrial;
+        public bool IsMoreButtonVisible => IsAttentionViewVisible;
         public bool IsMainButtonVisible => false;
         public ICommand MainCommand => null;
         public string MainCommandName => null;
-        public ICommand ShowMoreInfoCommand => null;
-        public bool Expires => false;
-        public string ExpiresSoonLocalizedString => null;
+        public ICommand ShowMoreInfoCommand { get; }
+        public bool Expires => IsAttentionViewVisible;
+        public string ExpiresSoonLocalizedString => _license == null ? null
+            : string.Format(ControlsResources.TrialPeriodUntil, _license.ValidTo.ToShortDateString());
+
+        /// <summary>
+        /// The licence the server sent: the strip shows while its trial period runs.
+        /// </summary>
+        public void SetLicense(LicenseExternalData license)
+        {
+            _license = license;
+            IsAttentionViewVisible = LicenseTrialPeriod.IsRunning(license, DateTime.Now);
+        }
     }
 }

@@ -192,7 +192,7 @@ namespace Welletec.Pilot.Client
             updateListener.ClientUpdateStateChanged += OnClientUpdateStateChanged;
             UserProfileViewModel = new UserProfileViewModel();
             ErrorViewModel = new ErrorViewModel(dialogService);
-            AttentionViewModel = new AttentionViewModel();
+            AttentionViewModel = new AttentionViewModel(dialogService);
 
             ExitCommand = new DelegateCommand(Exit);
             ShowConnectionSettingsCommand = new DelegateCommand(RequestAuth);
@@ -535,11 +535,17 @@ namespace Welletec.Pilot.Client
         }
 
         /// <summary>
-        /// Keeps the licence information the server sends, for the about dialog.
+        /// Keeps the licence information the server sends, for the about dialog, and hands it to the
+        /// licence strips (the trial period's end).
         /// </summary>
         LicenseExternalData LocalStorage.ILicenseInfoListener.OnLicenseInfoReceived(LicenseExternalData licenseInfo)
         {
             _licenseData = licenseInfo;
+            _dialogService.OnUiThreadAsync(() =>
+            {
+                ErrorViewModel.SetLicense(licenseInfo);
+                AttentionViewModel.SetLicense(licenseInfo);
+            });
             return licenseInfo;
         }
 

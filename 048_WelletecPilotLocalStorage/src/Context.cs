@@ -337,6 +337,9 @@ namespace Welletec.Pilot.LocalStorage
                     // Exception listeners are set before Start so that errors raised at startup
                     // are reported.
                     _remoteStorageWrapper.Start();
+                    // The licence the server consumed for this client goes to the licence listener
+                    // (the desktop client's about dialog and licence strips).
+                    _remoteStorageWrapper.RemoteStorage.LoadLicenseInformation();
 
                     _dataProviderWrapper.DataProvider.UpdateDatabaseInfo(info);
 
