@@ -12,6 +12,14 @@ namespace Welletec.Pilot.Core
     public static class VirtualDriveTools
     {
         /// <summary>
+        /// The folder above an absolute path on the drive; empty at the drive's root.
+        /// </summary>
+        public static string GetParentPath(string path)
+        {
+            return Path.GetDirectoryName(path) ?? string.Empty;
+        }
+
+        /// <summary>
         /// Letters no drive holds now, from Z down to D (A-C are left to floppies and the system).
         /// </summary>
         public static List<char> GetAllAvailableDriveLetters()

@@ -43,6 +43,14 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
         }
 
         /// <summary>
+        /// The cleanable files found.
+        /// </summary>
+        public IReadOnlyList<Guid> Files
+        {
+            get { return _files; }
+        }
+
+        /// <summary>
         /// Each assignment raises ValueChanged, even when the value does not change.
         /// </summary>
         public bool CheckFinish

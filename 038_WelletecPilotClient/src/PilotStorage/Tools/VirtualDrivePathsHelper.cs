@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Welletec.Pilot.Client.PilotStorage.VirtualFileSystem;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.ProjectionsRepository;
 using Welletec.Pilot.ClientCore.PilotStorage;
+using Welletec.Pilot.Core;
+using Welletec.Pilot.VirtualFileSystem.Utils;
 
-namespace Welletec.Pilot.Client.PilotStorage.Tools
+namespace Welletec.Pilot.VirtualFileSystem
 {
     /// <summary>
     /// Working with a virtual disk paths
@@ -21,7 +22,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
         /// <returns>
         /// The list of file ids.
         /// </returns>
-        public static List<Guid> GetPathToMountedParent(IObject fileObject, ISettingsProvider settingsProvider)
+        public static List<Guid> GetPathToMountedParent(this IObject fileObject, ISettingsProvider settingsProvider)
         {
             // The list starts with the object and adds each parent, ending at the first mounted
             // ancestor; it is empty when none is reached.
@@ -74,7 +75,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
         public static bool IsInEcmDocument(this PathInfo pathInfo, IPilotStorage storage, out Guid id)
         {
             var path = PathConverter.GetAbsolutePath(pathInfo.Path, storage);
-            var item = storage.GetStorageItem(path);
+            var item = storage.GetStorageItem(path, (obj, state, p) => new { DataObject = obj });
             id = Guid.Empty;
             // A path that is itself a mountable document with files does not count as being inside
             // one.
@@ -91,7 +92,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
                     return false;
                 }
 
-                var parentItem = storage.GetStorageItem(folder);
+                var parentItem = storage.GetStorageItem(folder, (obj, state, p) => new { DataObject = obj });
                 // Id is assigned before the check, so on a false result it may hold the last
                 // parent looked at rather than Guid.Empty.
                 id = parentItem.DataObject.Id;
@@ -115,7 +116,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
         public static Guid GetEcmDocumentId(this PathInfo pathInfo, IPilotStorage storage)
         {
             var path = PathConverter.GetAbsolutePath(pathInfo.Path, storage);
-            var item = storage.GetStorageItem(path);
+            var item = storage.GetStorageItem(path, (obj, state, p) => new { DataObject = obj });
             // The same rules as IsInEcmDocument, returning Guid.Empty instead of false.
             if (item.DataObject.Type.IsMountable && item.DataObject.Type.HasFiles)
             {
@@ -130,7 +131,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Tools
                     return Guid.Empty;
                 }
 
-                var parentItem = storage.GetStorageItem(folder);
+                var parentItem = storage.GetStorageItem(folder, (obj, state, p) => new { DataObject = obj });
                 if (parentItem?.DataObject?.Type != null && parentItem.DataObject.Type.IsMountable && parentItem.DataObject.Type.HasFiles)
                 {
                     return parentItem.DataObject.Id;

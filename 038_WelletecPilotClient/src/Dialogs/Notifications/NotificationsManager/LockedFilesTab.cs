@@ -27,7 +27,6 @@ using Welletec.Pilot.VisualElements.Tools;
 using System.Windows.Media;
 using IEventAggregator = Welletec.Pilot.SDK.IEventAggregator;
 using ConnectionStateEventArgs = Welletec.Pilot.Common.Connection.ConnectionStateEventArgs;
-using VirtualDrivePathsHelper = Welletec.Pilot.VirtualFileSystem.ObjectPathExtensions;
 using Welletec.Pilot.Client.PilotStorage;
 using ReconnectEventArgs = Welletec.Pilot.ThreeDStorageLinux.ClientLinux.Common.ReconnectEventArgs;
 
