@@ -620,9 +620,13 @@ namespace Welletec.Pilot.DataModifier
         {
             var file = CreateFile(document, fileStorageProvider);
             // An undated snapshot reads as empty (CreateSnapshot would drop its files): a new
-            // object's first version is dated when its first file comes in.
+            // object's first version is dated, and given the object's creator, when its first
+            // file comes in.
             if (_change.New.ActualFileSnapshot.IsEmpty())
+            {
                 _change.New.ActualFileSnapshot.Created = GetEffectiveCreated();
+                _change.New.ActualFileSnapshot.CreatorId = _change.New.CreatorId;
+            }
             _change.New.ActualFileSnapshot.AddFile(file.Dto, file.CreatorId);
             return file;
         }

@@ -427,6 +427,7 @@ namespace Welletec.Pilot.Tests
                         && repository.GetSynchronizationState(planId) == SynchronizationState.Synchronized, "the closed file is sent");
                     await Until(() => repository.GetCachedObject(planId).StateInfo.GetLockState() == DataClasses.LockState.None, "the closed file is unlocked");
                     Assert.Equal(firstFile, repository.GetCachedObject(planId).PreviousFileSnapshots.Single().Files.Single().Id);
+                    Assert.Equal(person.Id, repository.GetCachedObject(planId).PreviousFileSnapshots.Single().CreatorId);
                     Assert.NotEqual(firstFile, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Id);
                     Assert.Equal(5, repository.GetCachedObject(planId).ActualFileSnapshot.Files.Single().Size);
 
