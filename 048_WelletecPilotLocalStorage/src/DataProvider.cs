@@ -47,6 +47,7 @@ namespace Welletec.Pilot.LocalStorage
         private readonly ChangeDetector _changeDetector;
         private readonly ChangeApplyCache _changeApplyCache = new ChangeApplyCache();
         private readonly List<INChangesetData> _localChangesets = new List<INChangesetData>();
+        private List<INChangesetData> _storedChangesets;
         private readonly HashSet<Guid> _forbidden = new HashSet<Guid>();
         private readonly LocalAccessProvider _accessProvider;
         private readonly LocalTypesCache _typesCache = new LocalTypesCache();
@@ -78,8 +79,10 @@ namespace Welletec.Pilot.LocalStorage
         }
 
         /// <summary>
-        /// The local changesets left from an earlier run go to the upload queue again, as do the
-        /// settings changes not yet saved by the server.
+        /// The local changesets left from an earlier run go to the upload queue again once the
+        /// session has signed in (Connected: the queue sends the file bodies straight to the
+        /// server, which refuses them before); the settings changes not yet saved by the server
+        /// are queued again here.
         /// </summary>
         public void Start()
         {
@@ -91,10 +94,8 @@ namespace Welletec.Pilot.LocalStorage
 
                 _localChangesets.AddRange(_localStorage.LoadLocalChangesets());
                 foreach (var changeset in _localChangesets)
-                {
                     _syncStateProvider?.RegisterChangeset(changeset);
-                    _changesetUploadQueue.Enqueue(changeset);
-                }
+                _storedChangesets = _localChangesets.ToList();
                 _settingsChanges = new LocalSettingsChanges(_localStorage, _listener, _settingsUploadQueue);
             }
         }
@@ -530,17 +531,26 @@ namespace Welletec.Pilot.LocalStorage
 
         /// <summary>
         /// A new session: the database and the person are taken, the changesets made while this
-        /// cache was away are asked for, and newer metadata if there is.
+        /// cache was away are asked for, and newer metadata if there is. On the first, the local
+        /// changesets left from an earlier run go to the upload queue.
         /// </summary>
         public void Connected(DDatabaseInfo info, bool isOnline)
         {
             _isOnline = isOnline;
             UpdateDatabaseInfo(info);
             long localVersion;
+            List<INChangesetData> stored;
             lock (_lock)
             {
                 localVersion = _localStorage.LoadMetadata()?.Version ?? 0;
                 _changeDetector.SetLastChangeset(info.LastChangeset == null ? null : new NChangeset(info.LastChangeset));
+                stored = _storedChangesets?.Where(_localChangesets.Contains).ToList();
+                _storedChangesets = null;
+            }
+            if (stored != null)
+            {
+                foreach (var changeset in stored)
+                    _changesetUploadQueue.Enqueue(changeset);
             }
             if (localVersion < info.MetadataVersion)
                 _remoteStorage.LoadMetadata(localVersion);

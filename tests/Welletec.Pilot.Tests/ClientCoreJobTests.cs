@@ -291,6 +291,7 @@ namespace Welletec.Pilot.Tests
         public class Fake : DispatchProxy
         {
             public Action OpeningDatabase = () => { };
+            public Func<MethodInfo, object> Answer = method => null;
             public readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
 
             protected override object Invoke(MethodInfo method, object[] args)
@@ -301,6 +302,9 @@ namespace Welletec.Pilot.Tests
                     OpeningDatabase();
                     return new DDatabaseInfo();
                 }
+                var answer = Answer(method);
+                if (answer != null)
+                    return answer;
                 return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
             }
 
@@ -323,6 +327,30 @@ namespace Welletec.Pilot.Tests
             new RemoteStorageConnector(server, Fake.Create<IConnector>(), holder).Connect();
             announced.Wait();
             Assert.Equal(new[] { "Connected", "AddChangesets" }, ((Fake)(object)listener).Calls);
+        }
+
+        // Context.Connected starts the data provider before the remote storage thread signs in, and
+        // the upload queue sends file bodies straight to the server, which refuses them before.
+        [Fact]
+        public void A_changeset_stored_by_an_earlier_run_is_queued_for_upload_once_the_session_has_signed_in()
+        {
+            var stored = new Core.NChangesetData(new DChangesetData { Identity = Guid.NewGuid() });
+            var storage = Fake.Create<ILocalStorage>();
+            ((Fake)(object)storage).Answer = method => method.Name switch
+            {
+                nameof(ILocalStorage.LoadLocalChangesets) => new INChangesetData[] { stored },
+                nameof(ILocalStorage.LoadLocalSettingsChanges) => new INSettingsChange[0],
+                _ => null
+            };
+            var queue = Fake.Create<IChangesetUploadQueue>();
+            var dataProvider = new DataProvider(storage, Fake.Create<IRemoteStorage>(), queue, Fake.Create<ISettingsUploadQueue>(),
+                Fake.Create<IInvalidVersionRestorer>(), null, null, Fake.Create<IRemoteObjectLoader>(), Fake.Create<IUploadProgressListener>(),
+                null, null, null, Fake.Create<IDataProviderListener>(), Fake.Create<IExceptionListener>());
+
+            dataProvider.Start();
+            Assert.Empty(((Fake)(object)queue).Calls);
+            new RemoteStorageConnector(Fake.Create<IServerApi>(), Fake.Create<IConnector>(), dataProvider).Connect();
+            Assert.Equal(new[] { "Enqueue" }, ((Fake)(object)queue).Calls);
         }
     }
 }
