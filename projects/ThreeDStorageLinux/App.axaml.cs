@@ -101,6 +101,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         private readonly ConnectionListener _connectionListener = new ConnectionListener();
         private LinuxContextWrapper _contextWrapper;
+        private ConsoleConnectionView _connectionView;
         private ConnectionViewController _connectionViewController;
 
         // Builds the client core (048's Context and 062's repository) on the stored connection
@@ -121,9 +122,14 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             HandleUnhandledExceptions();
             // 006's connection controller shows the connection's states on the application view
             // model and the tray (the listener holds its handler weakly, so the App keeps the controller).
-            var view = new ConsoleConnectionView(_contextWrapper, this, this) { Login = _settings.ConnectionSettings.UserName };
-            CreateTray(view);
-            _connectionViewController = new ConnectionViewController(view, _connectionListener, this, _contextWrapper, Tray);
+            // The view and the tray that reads it are made once; each connection has a controller of
+            // its own on its context, the one before detached, so one state is shown.
+            if (_connectionView == null)
+                _connectionView = new ConsoleConnectionView(() => _contextWrapper, this, this);
+            _connectionView.Login = _settings.ConnectionSettings.UserName;
+            CreateTray(_connectionView);
+            _connectionViewController?.Detach();
+            _connectionViewController = new ConnectionViewController(_connectionView, _connectionListener, this, _contextWrapper, Tray);
             _connectionViewController.CreateContext();
             _contextWrapper.BuildContext(credentials, exceptionListener, null, new ConnectionSettingsStore(this),
                 new Client.EventAggregator(), LocalCachePath,

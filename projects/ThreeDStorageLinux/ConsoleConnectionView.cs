@@ -8,12 +8,13 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 {
     // 006's ApplicationViewModel as the connection view of ConnectionViewController, the client having
     // no main window: the connection's state and errors are also written to the output. The Linux client
-    // has no updater, so an update check is only reported.
+    // has no updater, so an update check is only reported. One view serves every connection: the
+    // context is the client's current one.
     internal class ConsoleConnectionView : ApplicationViewModel
     {
-        private readonly LinuxContextWrapper _context;
+        private readonly Func<LinuxContextWrapper> _context;
 
-        public ConsoleConnectionView(LinuxContextWrapper context, ISupportExit supportExit, IAuthorisationRequest authorisationRequest)
+        public ConsoleConnectionView(Func<LinuxContextWrapper> context, ISupportExit supportExit, IAuthorisationRequest authorisationRequest)
             : base(supportExit, authorisationRequest)
         {
             _context = context;
@@ -43,6 +44,6 @@ namespace Welletec.Pilot.ThreeDStorageLinux
 
         public override void CheatedLicense() => Console.Error.WriteLine("Error: the server's licence is not valid");
         public override void CheckClientIsUpToDate() => Console.Error.WriteLine("Error: the client's version does not match the server's");
-        public override void ForceOfflineMode() => _context.ForceOffline();
+        public override void ForceOfflineMode() => _context().ForceOffline();
     }
 }

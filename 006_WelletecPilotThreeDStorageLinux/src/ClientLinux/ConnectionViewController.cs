@@ -39,6 +39,15 @@ namespace Welletec.Pilot.ThreeDStorageLinux.ClientLinux
         }
 
         /// <summary>
+        /// Stops following the listener's connection events (the client's next context has a
+        /// controller of its own on the same view and tray).
+        /// </summary>
+        public void Detach()
+        {
+            _listener.ConnectionStateChanged -= listener_ConnectionStateChanged;
+        }
+
+        /// <summary>
         /// Call once the repository is ready; it sets view and tray from the listener's current
         /// online state.
         /// </summary>
