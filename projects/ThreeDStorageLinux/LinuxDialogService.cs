@@ -37,7 +37,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux
             => Show(() => _connectionDialogFactory(openFilesValidator));
 
         public Task<bool> ShowOpenFilesDialog(OpenFilesPanelViewModel viewModelObject, string mountPoint)
-            => Show(() => new OpenFilesPanelView { DataContext = viewModelObject, MessageText = mountPoint });
+            => Show(() => new OpenFilesPanelView { DataContext = viewModelObject });
 
         public Task<bool> ShowBusyFilesDialog(OpenFilesPanelViewModel viewModelObject)
             => Show(() => new OpenFilesPanelView { DataContext = viewModelObject });

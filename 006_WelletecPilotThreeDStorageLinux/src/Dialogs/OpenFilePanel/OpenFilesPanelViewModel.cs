@@ -72,6 +72,6 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel
         public List<string> OpenFiles { get; set; }
         public abstract string Title { get; }
 
-        protected abstract string ForceActionCaption { get; }
+        public abstract string ForceActionCaption { get; }
     }
 }

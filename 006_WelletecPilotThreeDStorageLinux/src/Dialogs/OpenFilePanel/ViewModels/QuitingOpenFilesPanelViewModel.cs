@@ -19,6 +19,6 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel.ViewModels
         /// </summary>
         public override string Title => string.Format(Resources.OpenFilesDialogCloseCaption, SpecialDirectoryProvider.ProductName);
 
-        protected override string ForceActionCaption => Resources.OpenFilesDialogCloseForceAction;
+        public override string ForceActionCaption => Resources.OpenFilesDialogCloseForceAction;
     }
 }

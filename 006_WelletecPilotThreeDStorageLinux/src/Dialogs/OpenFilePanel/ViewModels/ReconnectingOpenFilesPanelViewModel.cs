@@ -17,6 +17,6 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel.ViewModels
 
         public override string Title => Resources.OpenFilesDialogReconnectCaption;
 
-        protected override string ForceActionCaption => Resources.OpenFilesDialogReconnectForceAction;
+        public override string ForceActionCaption => Resources.OpenFilesDialogReconnectForceAction;
     }
 }
