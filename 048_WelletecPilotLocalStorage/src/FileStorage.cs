@@ -36,7 +36,7 @@ namespace Welletec.Pilot.LocalStorage
             _syncListener = syncListener;
             _chunkSizeStrategy = chunkSizeStrategy;
             _database = new FileStorageDatabase(fileStorageDatabaseFileName);
-            _databaseThread = new FileStorageDatabaseThread(_database, _database);
+            _databaseThread = new FileStorageDatabaseThread(new FileStorageDatabaseCache(_database), _database);
         }
 
         public bool Exists(Guid fileId)

@@ -279,6 +279,55 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(saved.Length, sent.ActualFileSnapshot.Files.Single().Body.Size);
         }
 
+        [Fact]
+        public async Task A_file_a_session_left_waiting_for_commit_is_sent_at_the_next_start()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            Directory.CreateDirectory(Path.Combine(_folder, "Cache"));
+            var cacheFile = Path.Combine(_folder, "Cache", Guid.NewGuid() + ".dbp");
+            Guid lateId;
+            using (var client = new Client())
+            {
+                client.Build($"{_url}/{Database}", PersonPassword, cacheFile);
+                var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+                await Until(() => repository.IsInitialized, "the repository is initialized");
+                var root = repository.GetObjects(new[] { DObject.RootId }).Single();
+                await Until(() => root.DataState == DataState.Loaded, "the root is loaded");
+                var (project, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Project A");
+                repository.Apply(changeset.Changes, "new project");
+                var (drive, controller) = client.Mount(repository, Path.Combine(_folder, "Drive"));
+                var queue = repository.Queue;
+                await controller.MountAsync(project.Id, MountTarget.DiskRoot, null, DateTime.MaxValue);
+                await Until(() => List(queue, drive, controller, "/")?.Contains("Project A") == true, "the project is on the drive");
+
+                // A new file closed as the session ends (its commit queue stopped before the queue
+                // saved it): it is left waiting for commit in the file store.
+                client.Parts.OfType<CommitQueue>().Single().Dispose();
+                var created = new FuseFileInfo();
+                Assert.Equal(0, OnQueue(queue, () => drive.Create(P("/Project A/late.txt"), 0, ref created)));
+                OnQueue(queue, () => drive.Write(P("/Project A/late.txt"), 0, Encoding.UTF8.GetBytes("late"), ref created));
+                OnQueue(queue, () => { drive.Release(P("/Project A/late.txt"), ref created); return 0; });
+                lateId = OnQueue(queue, () => ((ProjectFile)controller.GetProjectItemByPath(new[] { "Project A", "late.txt" })).StorageItem.Id);
+                await Until(() => repository.GetSynchronizationState(lateId) == SynchronizationState.Synchronized, "the new file's object is sent");
+                Assert.True(client.Context.FileStorage.IsAwaitingForCommit(lateId));
+                Assert.Empty(repository.GetCachedObject(lateId).ActualFileSnapshot.Files);
+            }
+
+            // The next start on the same cache: the file is committed once the drive loads it.
+            using (var client = new Client())
+            {
+                client.Build($"{_url}/{Database}", PersonPassword, cacheFile);
+                var repository = await client.Repository.Task.WaitAsync(TimeSpan.FromSeconds(30));
+                await Until(() => repository.IsInitialized, "the repository is initialized");
+                client.Mount(repository, Path.Combine(_folder, "Drive"));
+                await Until(() => repository.GetCachedObject(lateId)?.ActualFileSnapshot.Files.Count == 1
+                    && repository.GetSynchronizationState(lateId) == SynchronizationState.Synchronized, "the waiting file is sent");
+                Assert.Equal(4, repository.GetCachedObject(lateId).ActualFileSnapshot.Files.Single().Size);
+                Assert.False(client.Context.FileStorage.IsAwaitingForCommit(lateId));
+                Assert.Empty(client.Errors);
+            }
+        }
+
         // What WinFsp lists of a folder: the folder opened, its entries read one by one.
         private static List<string> FspList(FspVirtualDrive drive, string path)
         {

@@ -186,6 +186,13 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
                 _storedChildren[obj.Id] = child;
                 _children.Add(child, trigger, NotificationMode.Notify);
                 _loadedWatchdog.OnItemLoaded(obj.Id);
+                // A file left waiting for commit (by a session before) is queued again, its write
+                // activity marked before, as for a file made on the drive.
+                if (child is ProjectFile file && _fileStorage.IsAwaitingForCommit(obj.Id))
+                {
+                    file.OnWriteActivity();
+                    _commitQueue.Enqueue(file);
+                }
                 added = true;
             }
             if (added)
