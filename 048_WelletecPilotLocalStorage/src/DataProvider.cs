@@ -94,7 +94,9 @@ namespace Welletec.Pilot.LocalStorage
 
                 _localChangesets.AddRange(_localStorage.LoadLocalChangesets());
                 foreach (var changeset in _localChangesets)
+                {
                     _syncStateProvider?.RegisterChangeset(changeset);
+                }
                 _storedChangesets = _localChangesets.ToList();
                 _settingsChanges = new LocalSettingsChanges(_localStorage, _listener, _settingsUploadQueue);
             }
