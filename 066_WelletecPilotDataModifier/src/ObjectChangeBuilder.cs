@@ -722,9 +722,12 @@ namespace Welletec.Pilot.DataModifier
             using (Stream stream = fileStorageProvider.Open(id))
             {
                 var file = CreateFileAndBody(id, stream.Length, stream.ComputeMd5(1048576), created, accessed, modified, name, person);
-                // Dated as AddFile dates a new object's first version.
+                // Dated, and given the object's creator, as AddFile does a new object's first version.
                 if (_change.New.ActualFileSnapshot.IsEmpty())
+                {
                     _change.New.ActualFileSnapshot.Created = GetEffectiveCreated();
+                    _change.New.ActualFileSnapshot.CreatorId = _change.New.CreatorId;
+                }
                 _change.New.ActualFileSnapshot.AddFile(file, person);
                 _isDirty = true;
                 return file;

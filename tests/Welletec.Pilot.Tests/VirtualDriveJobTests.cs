@@ -240,9 +240,11 @@ namespace Welletec.Pilot.Tests
             OnQueue(queue, () => drive.Write(P("/Project A/Docs/~new.tmp"), 0, saved, ref temp));
             OnQueue(queue, () => { drive.Release(P("/Project A/Docs/~new.tmp"), ref temp); return 0; });
             Assert.Equal(0, OnQueue(queue, () => drive.Rename(P("/Project A/Docs/~new.tmp"), P("/Project A/Docs/new.txt"), 0)));
-            // The first version goes to the history (a new file's first commit is that version).
+            // The first version goes to the history (a new file's first commit is that version),
+            // with the person as its creator.
             await Until(() => repository.GetCachedObject(newId).PreviousFileSnapshots.Count == 1
                 && repository.GetSynchronizationState(newId) == SynchronizationState.Synchronized, "the saved content is sent");
+            Assert.Equal(person.Id, repository.GetCachedObject(newId).PreviousFileSnapshots.Single().CreatorId);
             Assert.Equal(2, repository.GetCachedObject(docsId).Children.Count);
 
             // The drive's rules: a file edited here while Pilot got another version is in
