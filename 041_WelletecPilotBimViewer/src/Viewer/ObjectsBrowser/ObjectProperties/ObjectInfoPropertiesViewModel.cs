@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 using Welletec.Pilot.BimViewer.Controls;
+using ChangeTag = Welletec.Pilot.BimViewer.Controls.ChangeTag;
 using Welletec.Pilot.BimViewer.Controls.ToolbarItems;
 using Welletec.Pilot.BimViewer.Tools;
 using Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.ObjectNode;

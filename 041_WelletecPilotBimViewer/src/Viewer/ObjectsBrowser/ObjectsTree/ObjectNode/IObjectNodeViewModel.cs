@@ -1,6 +1,7 @@
 using Welletec.Pilot.Bim.SDK;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Controls;
+using ChangeTag = Welletec.Pilot.BimViewer.Controls.ChangeTag;
 using Welletec.Pilot.BimViewer.Controls.BimTreeView;
 using Welletec.Pilot.Theme.Controls;
 using System;

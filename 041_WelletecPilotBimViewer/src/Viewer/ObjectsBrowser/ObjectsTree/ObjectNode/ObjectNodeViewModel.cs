@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using Welletec.Pilot.BimUtils;
+using ChangeTag = Welletec.Pilot.BimViewer.Controls.ChangeTag;
 using Welletec.Pilot.BimViewer.ViewModel;
 using Welletec.Pilot.Theme.Controls;
 
