@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using Welletec.Pilot.Client.Xps.SdkObjects;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.DataClasses.Markups;
 using Xunit;
 
@@ -50,6 +53,29 @@ namespace Welletec.Pilot.Tests
         public void NoStoredVersionsGiveNoMarkups()
         {
             Assert.Empty(new DocumentMarkupsSerializer().DeserializeMarkups(Store(new CompactMarkupCollection())));
+        }
+
+        [Fact]
+        public void ExportedMarkupsAreTheNewestVersionsRenumberedToZero()
+        {
+            // 038's ClientFileSaver.GetMarkupString (the export; built in the desktop library only,
+            // so not callable here) reads the stored markups through MarkupSerializer, renumbers
+            // the latest version to 0 in place and asks MarkupCollection for the latest version
+            // again to pack it: these are its steps.
+            var saved = MarkupSerializer.Deserialize(Store(new CompactMarkupCollection(new[]
+            {
+                new CompactMarkupVersion(100, new[] { new CompactMarkup { Id = 1, Subtype = MarkupSubtype.Rectangle, W = 1 } }),
+                new CompactMarkupVersion(200, new[] { new CompactMarkup { Id = 2, Subtype = MarkupSubtype.Rectangle, W = 2 } }),
+                new CompactMarkupVersion(300, new[] { new CompactMarkup { Id = 3, Subtype = MarkupSubtype.Rectangle, W = 3 } })
+            })));
+
+            saved.GetLatestVersion().Version = 0;
+            var markupPack = new MarkupCollection(new List<MarkupVersion> { saved.GetLatestVersion() });
+            var exported = Convert.ToBase64String(MarkupSerializer.Serialize(markupPack));
+
+            var version = Assert.Single(MarkupSerializer.Deserialize(Convert.FromBase64String(exported)).Versions);
+            Assert.Equal(0, version.Version);
+            Assert.Equal(3, Assert.Single(version.Markups).Id);
         }
     }
 }

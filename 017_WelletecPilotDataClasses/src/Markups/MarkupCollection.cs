@@ -12,21 +12,24 @@ namespace Welletec.Pilot.DataClasses.Markups
         private readonly List<MarkupVersion> _versions;
 
         /// <summary>
-        /// A null sequence gives an empty collection; null items are dropped.
+        /// A null sequence gives an empty collection; null items are dropped; the versions are kept
+        /// in number order.
         /// </summary>
         public MarkupCollection(IEnumerable<MarkupVersion> versions)
         {
-            _versions = versions?.Where(x => x != null).ToList() ?? new List<MarkupVersion>();
+            _versions = versions?.Where(x => x != null).OrderBy(x => x.Version).ToList() ?? new List<MarkupVersion>();
         }
 
         public IReadOnlyList<MarkupVersion> Versions => _versions;
 
         /// <summary>
-        /// The version with the highest number, or null when the collection is empty.
+        /// The last version in number order (the highest number), or null when the collection is
+        /// empty. A version renumbered in place keeps its place, so it stays the latest (038's
+        /// ClientFileSaver.GetMarkupString renumbers the latest to 0 and then packs the latest).
         /// </summary>
         public MarkupVersion GetLatestVersion()
         {
-            return _versions.OrderByDescending(x => x.Version).FirstOrDefault();
+            return _versions.LastOrDefault();
         }
 
         public MarkupVersion GetVersion(long version)
@@ -35,7 +38,8 @@ namespace Welletec.Pilot.DataClasses.Markups
         }
 
         /// <summary>
-        /// A version with the same number is replaced in place; otherwise the version is appended.
+        /// A version with the same number is replaced in place; otherwise the version is inserted
+        /// in number order.
         /// </summary>
         public void AddOrReplace(MarkupVersion version)
         {
@@ -46,7 +50,7 @@ namespace Welletec.Pilot.DataClasses.Markups
             if (index >= 0)
                 _versions[index] = version;
             else
-                _versions.Add(version);
+                _versions.Insert(_versions.Count(x => x.Version < version.Version), version);
         }
 
         public CompactMarkupCollection ToCompact()
