@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using Welletec.Pilot.Client.Xps.SdkObjects;
 using Welletec.Pilot.Common;
@@ -56,26 +54,20 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
-        public void ExportedMarkupsAreTheNewestVersionsRenumberedToZero()
+        public void TheLatestMarkupVersionStaysTheLatestOnceRenumberedToZero()
         {
-            // 038's ClientFileSaver.GetMarkupString (the export; built in the desktop library only,
-            // so not callable here) reads the stored markups through MarkupSerializer, renumbers
-            // the latest version to 0 in place and asks MarkupCollection for the latest version
-            // again to pack it: these are its steps.
+            // 038's ClientFileSaver.GetMarkupString (the export, in the desktop library) renumbers
+            // the stored collection's latest version to 0 in place, then packs GetLatestVersion().
             var saved = MarkupSerializer.Deserialize(Store(new CompactMarkupCollection(new[]
             {
                 new CompactMarkupVersion(100, new[] { new CompactMarkup { Id = 1, Subtype = MarkupSubtype.Rectangle, W = 1 } }),
-                new CompactMarkupVersion(200, new[] { new CompactMarkup { Id = 2, Subtype = MarkupSubtype.Rectangle, W = 2 } }),
-                new CompactMarkupVersion(300, new[] { new CompactMarkup { Id = 3, Subtype = MarkupSubtype.Rectangle, W = 3 } })
+                new CompactMarkupVersion(300, new[] { new CompactMarkup { Id = 3, Subtype = MarkupSubtype.Rectangle, W = 3 } }),
+                new CompactMarkupVersion(200, new[] { new CompactMarkup { Id = 2, Subtype = MarkupSubtype.Rectangle, W = 2 } })
             })));
 
             saved.GetLatestVersion().Version = 0;
-            var markupPack = new MarkupCollection(new List<MarkupVersion> { saved.GetLatestVersion() });
-            var exported = Convert.ToBase64String(MarkupSerializer.Serialize(markupPack));
 
-            var version = Assert.Single(MarkupSerializer.Deserialize(Convert.FromBase64String(exported)).Versions);
-            Assert.Equal(0, version.Version);
-            Assert.Equal(3, Assert.Single(version.Markups).Id);
+            Assert.Equal(3, Assert.Single(saved.GetLatestVersion().Markups).Id);
         }
     }
 }
