@@ -7,6 +7,8 @@ using System.Text;
 using Welletec.Pilot.Core.IPC;
 using Welletec.Pilot.Updater.Interface;
 using Welletec.Pilot.Updater.Interfaces;
+using log4net;
+using log4net.Appender;
 
 namespace Welletec.Pilot.Updater
 {
@@ -41,6 +43,15 @@ namespace Welletec.Pilot.Updater
         /// The log of the last installer run.
         /// </summary>
         public string LogFilename { get; private set; }
+
+        /// <summary>
+        /// The updater's own log (the file its log4net setup writes, updater.config), which holds
+        /// why an update failed before the installer could write its log.
+        /// </summary>
+        private static string UpdaterLogFilename
+        {
+            get { return LogManager.GetRepository(typeof(PilotUpdaterController).Assembly).GetAppenders().OfType<FileAppender>().Select(a => a.File).FirstOrDefault(); }
+        }
 
         /// <summary>
         /// Unpacks the package's files beside it and returns the path of the installer found for
@@ -90,16 +101,26 @@ namespace Welletec.Pilot.Updater
         /// </summary>
         public void UpdateClient(int attachedApplicationId, string userLogin, string appPath, string packagePath)
         {
-            if (string.IsNullOrEmpty(packagePath) || !File.Exists(packagePath))
-            {
-                throw new PilotUpdaterException("No update package found: {0}", packagePath);
-            }
             var autolaunchConfigFilePath = _directoryHelper.GetAutolaunchConfigFilePath();
             lock (_installLock)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(autolaunchConfigFilePath));
-                File.WriteAllLines(autolaunchConfigFilePath, new[] { appPath, userLogin ?? string.Empty });
-                WaitForExit(attachedApplicationId);
+                // A failure before the install is told to the visual updater tool, as Install
+                // tells one of the installer's start.
+                try
+                {
+                    if (string.IsNullOrEmpty(packagePath) || !File.Exists(packagePath))
+                    {
+                        throw new PilotUpdaterException("No update package found: {0}", packagePath);
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(autolaunchConfigFilePath));
+                    File.WriteAllLines(autolaunchConfigFilePath, new[] { appPath, userLogin ?? string.Empty });
+                    WaitForExit(attachedApplicationId);
+                }
+                catch (Exception)
+                {
+                    SendToVisualTool(IpcCommands.UpdateErrorSeeLog, UpdaterLogFilename);
+                    throw;
+                }
                 try
                 {
                     Install(packagePath, appPath);
@@ -188,7 +209,7 @@ namespace Welletec.Pilot.Updater
             }
             catch (Exception)
             {
-                SendToVisualTool(IpcCommands.UpdateErrorSeeLog, LogFilename);
+                SendToVisualTool(IpcCommands.UpdateErrorSeeLog, UpdaterLogFilename);
                 throw;
             }
             if (appPath != null && !File.Exists(appPath))

@@ -4,7 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Ionic.Zip;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
+using log4net.Repository.Hierarchy;
 using Welletec.Pilot.Core.IPC;
 using Welletec.Pilot.Pipes;
 using Welletec.Pilot.UpdateManager;
@@ -138,7 +144,8 @@ namespace Welletec.Pilot.Tests
 
         /// <summary>
         /// The progress window (021 App, here its IPC id served in its place) is told how the
-        /// installer the client handed over ended: its code and log, or that the application is gone.
+        /// installer the client handed over ended: its code and log, or that the application is gone;
+        /// or, when the update fails before the install, to see the updater's own log.
         /// </summary>
         [Fact]
         public void The_progress_window_is_told_how_the_install_ended()
@@ -148,6 +155,11 @@ namespace Welletec.Pilot.Tests
             File.WriteAllText(package, "msi");
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", _folder + Path.PathSeparator + path);
+            // The updater's own log, a file appender as its updater.config sets one.
+            var updaterLog = new FileAppender { File = Path.Combine(_folder, "updater.log"), Layout = new PatternLayout("%message%newline") };
+            updaterLog.ActivateOptions();
+            var repository = (Hierarchy)LogManager.GetRepository(typeof(PilotUpdaterController).Assembly);
+            BasicConfigurator.Configure(repository, updaterLog);
             try
             {
                 using (var window = new IpcServer("Pilot-UpdaterUI", true))
@@ -170,10 +182,24 @@ namespace Welletec.Pilot.Tests
                     Assert.True(received.TryTake(out command, TimeSpan.FromSeconds(30)));
                     Assert.Equal(IpcCommands.ApplicationDeletedAfterUpdate, command.Id);
                     Assert.StartsWith(log, Encoding.UTF8.GetString(command.Data));
+
+                    // a package gone before the install: no installer log is written, the updater's names why
+                    using (var connection = new PilotUpdaterConnection())
+                        connection.StartUpdateClient(int.MaxValue, "user", app, Path.Combine(_folder, "Pilot-ICE_x86.msi"));
+                    Assert.True(received.TryTake(out command, TimeSpan.FromSeconds(30)));
+                    Assert.Equal(IpcCommands.UpdateErrorSeeLog, command.Id);
+                    // the first file appender of the process: here the daemon's when an earlier test started it
+                    var named = Encoding.UTF8.GetString(command.Data);
+                    Assert.True(File.Exists(named), named);
+                    for (var i = 0; i < 100 && !File.ReadAllText(named).Contains("No update package found"); i++)
+                        Thread.Sleep(100);
+                    Assert.Contains("No update package found: " + Path.Combine(_folder, "Pilot-ICE_x86.msi"), File.ReadAllText(named));
                 }
             }
             finally
             {
+                repository.Root.RemoveAppender(updaterLog);
+                updaterLog.Close();
                 Environment.SetEnvironmentVariable("PATH", path);
             }
         }
