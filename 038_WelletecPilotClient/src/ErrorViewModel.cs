@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.LicenseCoreShared;
 using Welletec.Pilot.VisualElements.Tools;
 using Microsoft.Practices.Prism.Commands;
 using ControlsResources = Welletec.Pilot.Controls.Properties.Resources;
@@ -19,6 +20,7 @@ namespace Welletec.Pilot.Client
         private string _errorTip;
         private Exception _error;
         private bool _expires;
+        private readonly LicenseInformationResolver _licenseResolver = new LicenseInformationResolver();
 
         public ErrorViewModel(IDialogService dialogService)
         {
@@ -78,11 +80,15 @@ namespace Welletec.Pilot.Client
         public ICommand HideErrorCommand { get; }
 
         /// <summary>
-        /// The licence the server sent: the hint shows once its trial period has ended.
+        /// The licence the server sent: the hint shows once its trial period has ended (TrialDemo).
         /// </summary>
         public void SetLicense(LicenseExternalData license)
         {
-            Expires = LicenseTrialPeriod.HasEnded(license, DateTime.Now);
+            if (license == null)
+                _licenseResolver.Reset();
+            else
+                _licenseResolver.Update(license.IsCorrupted, license.IsFreeLicense, license.IsTrial, license.IsExpired, license.IsTemporary, license.IsDamaged);
+            Expires = _licenseResolver.State == LicenseState.TrialDemo;
         }
 
         public void Show(string description, string tip, Exception error)
@@ -108,6 +114,7 @@ namespace Welletec.Pilot.Client
     {
         private LicenseExternalData _license;
         private bool _isAttentionViewVisible;
+        private readonly LicenseInformationResolver _licenseResolver = new LicenseInformationResolver();
 
         public AttentionViewModel(IDialogService dialogService)
         {
@@ -138,12 +145,16 @@ namespace Welletec.Pilot.Client
             : string.Format(ControlsResources.TrialPeriodUntil, _license.ValidTo.ToShortDateString());
 
         /// <summary>
-        /// The licence the server sent: the strip shows while its trial period runs.
+        /// The licence the server sent: the strip shows while its trial period runs (TrialFull).
         /// </summary>
         public void SetLicense(LicenseExternalData license)
         {
             _license = license;
-            IsAttentionViewVisible = LicenseTrialPeriod.IsRunning(license, DateTime.Now);
+            if (license == null)
+                _licenseResolver.Reset();
+            else
+                _licenseResolver.Update(license.IsCorrupted, license.IsFreeLicense, license.IsTrial, license.IsExpired, license.IsTemporary, license.IsDamaged);
+            IsAttentionViewVisible = _licenseResolver.State == LicenseState.TrialFull;
         }
     }
 }
