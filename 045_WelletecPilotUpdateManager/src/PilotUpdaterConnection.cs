@@ -52,12 +52,13 @@ namespace Welletec.Pilot.UpdateManager
                     ["packagePath"] = packagePath
                 }
             };
-            _pipeClient.SendMessage(cmdMessage);
             StartVisualTool();
+            _pipeClient.SendMessage(cmdMessage);
         }
 
         // Starts the updater's progress window from a copy of its files (the install replaces
-        // the ones beside this program); the updater sends it the result and closes it.
+        // the ones beside this program); the updater sends it the result and closes it. The window
+        // takes its IPC id before it first idles, so an update failing at once reaches it too.
         private static void StartVisualTool()
         {
             try
@@ -75,8 +76,9 @@ namespace Welletec.Pilot.UpdateManager
                     Directory.CreateDirectory(Path.GetDirectoryName(copy));
                     File.Copy(file, copy, true);
                 }
-                using (Process.Start(new ProcessStartInfo(Path.Combine(toolFolder, UpdaterConstants.VISUAL_UPDATER_TOOL_EXE_NAME)) { UseShellExecute = false, WorkingDirectory = toolFolder }))
+                using (var window = Process.Start(new ProcessStartInfo(Path.Combine(toolFolder, UpdaterConstants.VISUAL_UPDATER_TOOL_EXE_NAME)) { UseShellExecute = false, WorkingDirectory = toolFolder }))
                 {
+                    window.WaitForInputIdle(30000);
                 }
             }
             catch (Exception e)
