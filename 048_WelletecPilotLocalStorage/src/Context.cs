@@ -281,12 +281,18 @@ namespace Welletec.Pilot.LocalStorage
                         // Extensions are reloaded only while online. Any failure is logged without
                         // stopping the connection.
                         if (isOnline)
+                        {
+                            // The remote storage thread signs _clientApi in only once it starts
+                            // (below), so the reload signs it in itself; that session ends after.
+                            _clientApi.Connect();
                             _extensionsReloader.Reload(_clientApi, _localStorage);
+                        }
                     }
                     catch (Exception e)
                     {
                         Logger.Info(e.Message);
                     }
+                    _clientApi.Disconnect();
 
                     // The file storage sits in the same folder as the object database.
                     _fileStorage.Instance = new FileStorage(folder, _downloadConnection, _syncListener, FileStorageFileName, _chunkSizeStrategy).AsCached();

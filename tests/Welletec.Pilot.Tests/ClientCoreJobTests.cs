@@ -17,6 +17,10 @@ using Welletec.Pilot.Server.Api;
 using Welletec.Pilot.Server.Api.Contracts;
 using Welletec.Pilot.VirtualFileSystem;
 using Welletec.Pilot.VirtualFileSystem.Utils;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Repository.Hierarchy;
 using VirtualDriveThreadProfiler = Welletec.Pilot.Client.ProjectFiles.VirtualDriveThreadProfiler;
 using Xunit;
 
@@ -265,6 +269,38 @@ namespace Welletec.Pilot.Tests
             var project = cached.GetObjects(new[] { created.Id }).Single();
             await Until(() => project.DataState == DataState.Loaded, "the project is read from the cache");
             Assert.Equal("Cached project", project.Attributes["$Title"].StrValue);
+        }
+
+        // Context.Connected reloads the extension folder (ExtensionsReloader) before the remote
+        // storage thread has signed in; a fresh cache holds the folder's objects after connecting,
+        // and its search index is built over them though the metadata comes later.
+        [Fact]
+        public async Task A_connect_reads_the_extension_folder_into_the_cache_on_a_signed_in_session()
+        {
+            var (person, client, repository, _) = await StartAsync();
+            var extensions = repository.GetObjects(new[] { DObject.ExtensionRootId }).Single();
+            await Until(() => extensions.DataState == DataState.Loaded, "the extension folder is loaded");
+            var (created, changeset) = NewProject(repository.GetMetadata().Dto, extensions.Source.Clone(), person.Id, "Tools", "Extension_folder");
+            repository.Apply(changeset.Changes, "extension folder");
+            await Until(() => Saved(repository, created.Id), "the server saved the extension folder");
+            client.Dispose();
+
+            var log = (Hierarchy)LogManager.GetRepository(typeof(Context).Assembly);
+            var logged = new MemoryAppender();
+            BasicConfigurator.Configure(log, logged);
+            try
+            {
+                var (_, again, _, _) = await StartAsync(null, person);
+                again.Dispose();
+                using var cache = new Welletec.Pilot.LocalStorage.LocalStorage(again.Context.StorageFileName);
+                Assert.NotNull(cache.LoadObject(created.Id));
+                Assert.Empty(again.Errors);
+            }
+            finally
+            {
+                log.Root.RemoveAppender(logged);
+            }
+            Assert.DoesNotContain(logged.GetEvents(), e => e.RenderedMessage.Contains("session was closed") || e.RenderedMessage.Contains("index rebuild failed"));
         }
 
         [Fact]

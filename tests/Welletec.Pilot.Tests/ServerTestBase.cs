@@ -208,13 +208,13 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
-        /// A changeset creating a project folder under the root; the parent lists the new child in
-        /// the same changeset.
+        /// A changeset creating a project folder (or a folder of the type named) under the root
+        /// given; the parent lists the new child in the same changeset.
         /// </summary>
-        protected static (DObject, DChangesetData) NewProject(DMetadata metadata, DObject root, int personId, string title)
+        protected static (DObject, DChangesetData) NewProject(DMetadata metadata, DObject root, int personId, string title, string typeName = "Project_folder")
         {
-            var folderType = metadata.Types.Single(t => t.Name == "Project_folder");
-            var created = new DObject { Id = Guid.NewGuid(), TypeId = folderType.Id, ParentId = DObject.RootId, CreatorId = personId, Created = DateTime.UtcNow };
+            var folderType = metadata.Types.Single(t => t.Name == typeName);
+            var created = new DObject { Id = Guid.NewGuid(), TypeId = folderType.Id, ParentId = root.Id, CreatorId = personId, Created = DateTime.UtcNow };
             created.Attributes["$Title"] = title;
             created.Context.AddRange(root.Context.Append(root.Id));
             var changeset = new DChangesetData { Identity = Guid.NewGuid(), CreatorId = personId };

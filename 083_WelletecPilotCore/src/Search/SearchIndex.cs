@@ -279,7 +279,9 @@ namespace Welletec.Pilot.Core.Search
         }
 
         /// <summary>
-        /// Leaves out the attributes the types cache says not to index; every other field passes.
+        /// Leaves out the attributes the types cache says not to index; every other field passes,
+        /// and so does every attribute while the cache has no types yet (a new local cache before
+        /// its metadata).
         /// </summary>
         private sealed class TypesCacheFieldFilter : IFieldFilter
         {
@@ -297,7 +299,7 @@ namespace Welletec.Pilot.Core.Search
 
             public bool AcceptAttr(int typeId, string name)
             {
-                return !_typesCache.ShouldIgnoreAttribute(typeId, name);
+                return _typesCache.Types == null || !_typesCache.ShouldIgnoreAttribute(typeId, name);
             }
         }
     }
