@@ -77,6 +77,22 @@ namespace Welletec.Pilot.Server
             }
         }
 
+        // Returns once the listeners have handled the notices queued before the call (a detach
+        // removes the database only then). Not waited for before StartProcessing, after Dispose or
+        // on the worker itself.
+        public void WaitProcessed()
+        {
+            var processed = new ManualResetEventSlim();
+            lock (_queue)
+            {
+                if (!_started || _stopRequested || Thread.CurrentThread == _workerThread)
+                    return;
+                _queue.Enqueue(l => processed.Set());
+                Monitor.Pulse(_queue);
+            }
+            processed.Wait();
+        }
+
         public void UnsubscribeAll()
         {
             lock (_listeners)

@@ -40,6 +40,10 @@ namespace Welletec.Pilot.Server
             if (resetDatabaseId)
                 ResetDatabaseIdAsync(databaseName).GetAwaiter().GetResult();
 
+            // The listeners handle the stop's notices while the database is still configured, as
+            // after a stop alone; it leaves the configuration after them.
+            (_databaseListener as DatabaseListenerList)?.WaitProcessed();
+
             // Queued behind any work still pending for the database, like RemoveDatabase.
             _backgroundWorker.EnqueueAsync(databaseName, () =>
             {
