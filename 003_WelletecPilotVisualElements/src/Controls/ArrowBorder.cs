@@ -32,7 +32,7 @@ namespace Welletec.Pilot.VisualElements.Controls
 
         public static readonly DependencyProperty ArrowPlacementProperty =
             DependencyProperty.Register("ArrowPlacement", typeof (ArrowPlacement), typeof (ArrowBorder),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(default(ArrowPlacement)));
 
         public static readonly DependencyProperty HandleMouseDownProperty =
             DependencyProperty.Register("HandleMouseDown", typeof(bool), typeof(ArrowBorder),
