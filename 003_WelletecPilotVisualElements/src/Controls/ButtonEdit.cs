@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 
@@ -48,8 +49,8 @@ namespace Welletec.Pilot.VisualElements.Controls
             DependencyProperty.Register("HintMessage", typeof(string), typeof(ButtonEdit), new PropertyMetadata(null));
 
         /// <summary>
-        /// Changing this rebuilds the Enter key binding. The matching command must already be set,
-        /// because the callback runs only when this value changes.
+        /// Changing this rebuilds the Enter key binding. The Enter key follows later changes of
+        /// the matching command.
         /// </summary>
         public static readonly DependencyProperty OnEnterKeyPressedBehaviorProperty =
             DependencyProperty.Register(
@@ -191,23 +192,25 @@ namespace Welletec.Pilot.VisualElements.Controls
 
             if (newBehavior == ButtonEditOnEnterKeyPressedBehavior.ExecuteLeftCommand)
             {
-                // The KeyBinding keeps the command object that is set at this moment. A later
-                // LeftCommand change takes effect only when the behavior changes again.
-                if (LeftCommand == null)
-                    throw new InvalidOperationException("The LeftCommand property value has not been specified.");
-
-                this.InputBindings.Add(new KeyBinding(LeftCommand, Key.Return, ModifierKeys.None));
+                // The KeyBinding follows the LeftCommand property, so a later LeftCommand change
+                // takes effect at once.
+                this.InputBindings.Add(CreateEnterKeyBinding("LeftCommand"));
             }
 
             // Each branch clears first and adds at most one binding, so Enter is never bound to
             // both commands.
             if (newBehavior == ButtonEditOnEnterKeyPressedBehavior.ExecuteRightCommand)
             {
-                if (RightCommand == null)
-                    throw new InvalidOperationException("The RightCommand property value has not been specified.");
-
-                this.InputBindings.Add(new KeyBinding(RightCommand, Key.Return, ModifierKeys.None));
+                this.InputBindings.Add(CreateEnterKeyBinding("RightCommand"));
             }
+        }
+
+        private KeyBinding CreateEnterKeyBinding(string commandPropertyName)
+        {
+            var keyBinding = new KeyBinding { Key = Key.Return, Modifiers = ModifierKeys.None };
+            BindingOperations.SetBinding(keyBinding, InputBinding.CommandProperty,
+                new Binding(commandPropertyName) { Source = this });
+            return keyBinding;
         }
 
         #endregion
