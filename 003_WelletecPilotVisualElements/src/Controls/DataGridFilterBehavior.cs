@@ -104,7 +104,7 @@ namespace Welletec.Pilot.VisualElements.Controls
             "Filter", typeof(string), typeof(DataGridFilterBehavior), new PropertyMetadata(null, OnFilterChanged));
 
         public static readonly DependencyProperty HideFilterProperty = DependencyProperty.RegisterAttached(
-            "HideFilter", typeof(bool), typeof(DataGridFilterBehavior), new PropertyMetadata(null));
+            "HideFilter", typeof(bool), typeof(DataGridFilterBehavior), new PropertyMetadata(false));
 
         public static readonly DependencyProperty FilterRuleProperty = DependencyProperty.RegisterAttached(
             "FilterRule", typeof(IFilterRule), typeof(DataGridFilterBehavior), new PropertyMetadata(null));
