@@ -320,7 +320,7 @@ namespace Welletec.Pilot.VisualElements.Controls
                     break;
             }
 
-            if (columnIndex2 >= grid.ColumnDefinitions.Count)
+            if (columnIndex1 < 0 || columnIndex2 >= grid.ColumnDefinitions.Count)
             {
                 return;
             }
@@ -447,7 +447,7 @@ namespace Welletec.Pilot.VisualElements.Controls
                     break;
             }
 
-            if (rowIndex2 >= grid.RowDefinitions.Count)
+            if (rowIndex1 < 0 || rowIndex2 >= grid.RowDefinitions.Count)
             {
                 return;
             }
