@@ -143,14 +143,10 @@ namespace Welletec.Pilot.VisualElements.Controls
 
                 var uri = new UriBuilder(url).Uri;
 
-                if (uri.IsFile)
-                {
-                    Process.Start(uri.LocalPath);
-                }
-                else
-                {
-                    Process.Start(uri.AbsoluteUri);
-                }
+                if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps && uri.Scheme != Uri.UriSchemeMailto)
+                    return;
+
+                Process.Start(uri.AbsoluteUri);
             }
             catch (Exception)
             {
