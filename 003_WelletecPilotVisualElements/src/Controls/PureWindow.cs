@@ -49,6 +49,7 @@ namespace Welletec.Pilot.VisualElements.Controls
             // After the machine resumes from sleep, the window re-runs layout. The handler is
             // virtual so subclasses can add to it.
             SystemEvents.PowerModeChanged += this.SystemEvents_PowerModeChanged;
+            this.Closed += (s, e) => SystemEvents.PowerModeChanged -= this.SystemEvents_PowerModeChanged;
             // Deferred to SourceInitialized because that event is raised only after the native
             // window handle exists.
             this.SourceInitialized += this.OnPureWindowSourceInitialized;
