@@ -113,7 +113,7 @@ namespace Welletec.Pilot.VisualElements.Controls.ScrollBar
             DoubleCollection perpendicularGuidelines = snapsToDevicePixels ? new DoubleCollection() : null;
 
             // This branch lays ticks out along the Y axis and uses start.Y as the origin.
-            if (Placement == TickBarPlacement.Top || Placement == TickBarPlacement.Right)
+            if (Placement == TickBarPlacement.Left || Placement == TickBarPlacement.Right)
             {
                 //
                 // 1. Ticks
