@@ -30,10 +30,10 @@ namespace Welletec.Pilot.VisualElements.Controls
             DependencyProperty.Register("Mode", typeof(ToolbarButtonMode), typeof(ToolbarButton), new PropertyMetadata(ToolbarButtonMode.ImageAndCaption));
        
         /// <summary>
-        /// The default given here is null though the property is a bool.
+        /// The default given here is false.
         /// </summary>
         public static readonly DependencyProperty ShowBorderProperty = 
-            DependencyProperty.Register("ShowBorder", typeof(bool), typeof(ToolbarButton), new PropertyMetadata(null));
+            DependencyProperty.Register("ShowBorder", typeof(bool), typeof(ToolbarButton), new PropertyMetadata(false));
 
         public ImageSource ImageSource
         {
@@ -72,7 +72,7 @@ namespace Welletec.Pilot.VisualElements.Controls
     public class ToolbarToggleButton : ToolbarButton
     {
         public static readonly DependencyProperty IsCheckedProperty =
-           DependencyProperty.Register("IsChecked", typeof(bool), typeof(ToolbarToggleButton), new PropertyMetadata(null));
+           DependencyProperty.Register("IsChecked", typeof(bool), typeof(ToolbarToggleButton), new PropertyMetadata(false));
 
         public bool IsChecked
         {
