@@ -32,7 +32,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
             
             // Focus is deferred so the grid's own handling of the click, which may take focus,
             // completes first. Each non-null change adds another handler.
-            dataGrid.MouseLeftButtonDown += (s, a) => focusTarget.Dispatcher.RunAsync(() => focusTarget.Focus(), DispatcherPriority.Normal);
+            dataGrid.PreviewMouseLeftButtonDown += (s, a) => focusTarget.Dispatcher.RunAsync(() => focusTarget.Focus(), DispatcherPriority.Normal);
         }
     }
 }
