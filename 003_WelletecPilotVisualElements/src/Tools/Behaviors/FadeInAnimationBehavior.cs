@@ -33,8 +33,9 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
             var oldVM = e.OldValue as IFadeInAnimationSupport;
             if (oldVM != null)
             {
-                // The old model stops starting animations, but its table entry stays.
+                // The old model stops starting animations and its table entry is dropped.
                 oldVM.OnFadeInAnimationStarted -= OnFadeInAnimationStarted;
+                Containers.Remove(oldVM);
             }
 
             var container = sender as FrameworkElement;
@@ -45,7 +46,8 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
             }
 
             // ConditionalWeakTable.Add throws if this model already has an entry, for example when
-            // it is attached to a second element.
+            // it is attached to a second element, so any existing entry is dropped first.
+            Containers.Remove(vm);
             Containers.Add(vm, container);
 
             vm.OnFadeInAnimationStarted += OnFadeInAnimationStarted;
