@@ -59,6 +59,8 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
         {
             me.Dispatcher.RunAsync(() =>
             {
+                Task.Factory.StartNew(() =>
+                {
                 var isFocusedAndLoaded = false;
                 var attempts = 0;
                 while (!isFocusedAndLoaded && attempts < maxTimes)
@@ -84,6 +86,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
                     attempts++;
                     Thread.Sleep(100);
                 }
+                });
             }, DispatcherPriority.ContextIdle);
         }
 
