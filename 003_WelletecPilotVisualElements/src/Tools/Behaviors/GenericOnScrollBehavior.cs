@@ -157,7 +157,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
             if (enabledDirection.HasFlag(ScrollDirection.Down))
             {
                 // A null change comes from the mouse-release path and counts as +1. Down can then
-                // pass, and Up, which gets -1, cannot.
+                // pass, and Up, which gets it as a move toward the top, can pass too.
                 triggerFunc(ScrollDirection.Down, vDelta, verticalChange ?? 1);
             }
 
@@ -165,7 +165,7 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
             {
                 // Up is measured from the top edge, so both the fraction and the change are
                 // mirrored.
-                triggerFunc(ScrollDirection.Up, 1 - vDelta, (verticalChange ?? 1) * -1);
+                triggerFunc(ScrollDirection.Up, 1 - vDelta, (verticalChange ?? -1) * -1);
             }
         }
 
