@@ -62,8 +62,9 @@ namespace Welletec.Pilot.VisualElements.Tools.Behaviors
                 return;
             }
 
-            // The handler is added on every change to a non-null command, so setting Command twice
-            // subscribes twice and one key release runs the command twice. It is never removed.
+            // The handler is removed before being added, so setting Command again keeps a single
+            // subscription. It stays subscribed when Command is cleared.
+            element.PreviewKeyUp -= OnPreviewKeyUp;
             element.PreviewKeyUp += OnPreviewKeyUp;
         }
 
