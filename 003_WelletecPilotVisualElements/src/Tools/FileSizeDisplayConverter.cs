@@ -51,7 +51,7 @@ namespace Welletec.Pilot.VisualElements.Tools
                 if (megabyte < 1024) // MemoryOneGigaByte
                 {
                     // The remainder in the lower unit becomes one decimal digit. 1536 KB gives
-                    // megabyte 1 and remainder 512, and 512 * 0.01 rounds to 5, so the result is
+                    // megabyte 1 and remainder 512, and 512 * 10 / 1024 rounds to 5, so the result is
                     // "1,5 MB".
                     return ConvertToString((long)megabyte, kilobyte % 1024, Resources.Megabytes);
                 }
@@ -71,7 +71,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             // Remainders below 100 drop the fraction entirely, so 1030 KB shows as "1 MB".
             return (subValue >= 100) ?
-                string.Format("{0},{1} {2}", value, Math.Round(subValue*0.01d, MidpointRounding.AwayFromZero), sizeName)
+                string.Format("{0},{1} {2}", value, Math.Min(9d, Math.Round(subValue*10d/1024, MidpointRounding.AwayFromZero)), sizeName)
                 : string.Format("{0} {1}", value, sizeName);
         }
     }
