@@ -205,6 +205,11 @@ namespace Welletec.Pilot.VisualElements.Tools
             }
 
             var mainWindow = Application.Current.MainWindow;
+            if (mainWindow == null)
+            {
+                return null;
+            }
+
             var interopHelper = new WindowInteropHelper(mainWindow);
             IntPtr activeWindowPtr = interopHelper.Handle;
             // GetLastActivePopup picks the most recently active window owned by the main window,
