@@ -58,6 +58,10 @@ namespace Welletec.Pilot.VisualElements.Tools
 
             foreach (System.Reflection.PropertyInfo pi in _properties)
             {
+                if (rtValue == null)
+                {
+                    return null;
+                }
                 rtValue = pi.GetValue(rtValue);
             }
             return rtValue;
