@@ -51,8 +51,12 @@ namespace Welletec.Pilot.VisualElements.Tools
             var menuItem = (MenuItem)d;
             menuItem.Checked += MenuItemChecked;
             List<WeakReference> items;
-            // A null group name is passed as the key here, and Dictionary rejects a null key, so
-            // clearing the property throws.
+            // Dictionary rejects a null key, so a cleared group name adds the item to no group.
+            if (e.NewValue == null)
+            {
+                return;
+            }
+
             if (!ItemsByGroups.TryGetValue((string)e.NewValue, out items))
             {
                 items = new List<WeakReference>();
