@@ -26,7 +26,7 @@ namespace Welletec.Pilot.VisualElements.Tools
 
             if (width == null || double.IsNaN(width.Value) || double.IsInfinity(width.Value) || MinListViewWidth > width)
             {
-                return 0;
+                return 0.0;
             }
 
             // For example, a width of 300 with the default minimum of 40 gives 260.
