@@ -47,8 +47,8 @@ namespace Welletec.Pilot.Bim.Search.SDK.Builders
                     var groupQuery = BuildGroupQuery((SearchSetGroupState)categoryItem);
                     if (groupQuery != null)
                     {
-                        // A connector goes before every item except the first.
-                        if (i != 0)
+                        // A connector goes before every emitted item except the first.
+                        if (resultQuery.Length != 0)
                         {
                             // UNION ALL keeps duplicates, so an element ID can appear more than
                             // once in OR results.
@@ -82,7 +82,7 @@ namespace Welletec.Pilot.Bim.Search.SDK.Builders
                     }
 
                     var expressionQuery = CreateQuery(expression);
-                    if (i != 0)
+                    if (resultQuery.Length != 0)
                     {
                         resultQuery.AppendLine(group.GroupingOperator == SearchSetLogicalOperator.Or ? " " + UNION_ALL + " " : " " + INTERSECT + " ");
                     }
