@@ -50,9 +50,10 @@ namespace Welletec.Pilot.Bim.Search.SDK.ModelProperties
                 }
                 else
                 {
-                    // Three or more parts keep only the first as Name and leave CategoryName null;
-                    // the other parts are dropped.
-                    Name = parts[0];
+                    // Three or more parts take the first as CategoryName and keep the rest, rejoined
+                    // by the splitter, as Name.
+                    CategoryName = parts[0];
+                    Name = string.Join(SearchSystemConstants.CategorySplitter.ToString(), parts, 1, parts.Length - 1);
                 }
             }
             else
