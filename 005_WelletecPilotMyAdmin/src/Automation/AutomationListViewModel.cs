@@ -112,6 +112,11 @@ namespace Welletec.Pilot.MyAdmin.Automation
             // The check runs before the empty-name check, so a name already in the list is
             // rejected even when oldName is empty. Equals is ordinal and case-sensitive, so
             // "Script" and "script" are both accepted.
+            if (string.Equals(oldName, newName))
+            {
+                return true;
+            }
+
             var existing = AutomationScripts.FirstOrDefault(s => s.Name.Equals(newName));
             if (existing != null)
             {
@@ -252,8 +257,8 @@ namespace Welletec.Pilot.MyAdmin.Automation
                 _toggleActiveCommand.Caption = _selectedAutomationScript.IsActive ? Resources.InactivateAutomationScript : Resources.ActivateAutomationScript;
                 _toggleActiveCommand.Hint = _selectedAutomationScript.IsActive ? Resources.InactivateAutomationScript : Resources.ActivateAutomationScript;
                 _toggleActiveCommand.Icon = _selectedAutomationScript.IsActive ? Theme.Icons.Instance.DisactivateAutomationIcon : Theme.Icons.Instance.ActivateAutomationIcon;
-                _toggleActiveCommand.RaiseCanExecuteChanged();
             }
+            _toggleActiveCommand?.RaiseCanExecuteChanged();
         }
 
         private bool HasSelectedScript()
