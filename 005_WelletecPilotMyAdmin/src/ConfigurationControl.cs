@@ -51,10 +51,10 @@ namespace Welletec.Pilot.MyAdmin
 
         public DMetadata Import(string filename)
         {
-            // The added and updated lists are reset per import, but the link dictionary is not, so
-            // links from earlier imports are still merged in.
+            // The added and updated lists and the link dictionary are reset per import.
             _updatesTypes.Clear();
             _addedTypes.Clear();
+            _typeLinks.Clear();
             var loadedMetadata = _serializer.Deserialize(filename);
 
             return Merge(loadedMetadata, _currentMetadata);
