@@ -14,7 +14,7 @@ namespace Welletec.Pilot.MyAdmin
 
         public int GetHashCode(DatabaseInfo obj)
         {
-            return obj.Name.GetHashCode();
+            return obj.Id.GetHashCode();
         }
     }
 }
