@@ -28,7 +28,7 @@ namespace Welletec.Pilot.MyAdmin.ImportExportConfig
             // Export passes the metadata's own collections here, and clearing them first would
             // leave nothing to export.
             var selectedTypesTmp = selectedTypes.Where(t => !t.IsDeleted).ToList();
-            var selectedScriptsTmp = selectedScripts?.ToList();
+            var selectedScriptsTmp = selectedScripts?.ToList() ?? new List<AutomationScript>();
             // This overwrites the current metadata in place, so the held instance keeps only the
             // exported selection after the call.
             _currentMetadata.Types.Clear();
