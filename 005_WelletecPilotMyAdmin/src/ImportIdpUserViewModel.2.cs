@@ -35,8 +35,7 @@ namespace Welletec.Pilot.MyAdmin
         private string _searchRequest;
         private string _exception;
         /// <summary>
-        /// Set exactly once by SubmitAsync, so a second submit after a result would throw from
-        /// SetResult or SetException.
+        /// Set once by SubmitAsync; later submits leave the first outcome in place.
         /// </summary>
         private readonly TaskCompletionSource<IReadOnlyList<DPerson>> _submitCompletion =
             new TaskCompletionSource<IReadOnlyList<DPerson>>();
@@ -158,11 +157,11 @@ namespace Welletec.Pilot.MyAdmin
                 var result = await SubmitCoreAsync();
                 // A failed submit is reported through the awaited task rather than through the
                 // Exception property.
-                _submitCompletion.SetResult(result);
+                _submitCompletion.TrySetResult(result);
             }
             catch (Exception ex)
             {
-                _submitCompletion.SetException(ex);
+                _submitCompletion.TrySetException(ex);
             }
         }
 
