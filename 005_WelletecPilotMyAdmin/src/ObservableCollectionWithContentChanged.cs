@@ -54,6 +54,16 @@ namespace Welletec.Pilot.MyAdmin
                 }
         }
 
+        protected override void ClearItems()
+        {
+            foreach (var item in Items)
+            {
+                if (item != null)
+                    item.PropertyChanged -= ItemOnPropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         private void ItemOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The sender passed on is the changed item, not this collection.
