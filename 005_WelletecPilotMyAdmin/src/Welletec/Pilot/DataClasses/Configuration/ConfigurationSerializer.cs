@@ -40,7 +40,7 @@ namespace Welletec.Pilot.DataClasses.Configuration
 
         private SConfiguration ProtoDeserialize(string filename)
         {
-            using (var stream = System.IO.File.Open(filename, FileMode.Open))
+            using (var stream = System.IO.File.Open(filename, FileMode.Open, FileAccess.Read))
             {
                 var metadata = ProtoSerializer.Deserialize<DMetadata>(stream);
                 // The binary file holds only the metadata, so it is wrapped in a fresh
