@@ -110,6 +110,8 @@ internal abstract class TrayController : ReactiveObject, ITrayController
                 _connectionError = null;
                 _updateRequired = false;
             }
+            if (_connectionState != ClientConnectionState.Error)
+                _connectionError = null;
             InvalidateTray();
         });
     }
@@ -262,8 +264,8 @@ internal abstract class TrayController : ReactiveObject, ITrayController
         var offset = 2;
         if (_connectionState == ClientConnectionState.LoggedOff)
             offset += 13;
-        // The sync icon appears only while logged off: 2 + 13 + 11 = 26.
-        if (_sync.Any() && _connectionState == ClientConnectionState.LoggedOff)
+        // The sync icon is offset + 11: 13 when connected, 2 + 13 + 11 = 26 when logged off.
+        if (_sync.Any())
         {
             SetIconIndex(offset + 11);
             return;
