@@ -107,6 +107,12 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Data
             // Dispose the previous context before replacing it, so a rebuild does not leave two
             // contexts holding the same local cache.
             _context?.Dispose();
+            var previousDataListener = _repository as IDataProviderListener;
+            if (previousDataListener != null)
+                UnregisterDataProviderListener(previousDataListener);
+            var previousMessagesListener = _repository as IMessagesProviderListener;
+            if (previousMessagesListener != null)
+                UnregisterMessagesProviderListener(previousMessagesListener);
             _context = new Context(102);
             _credentials = credentials;
             _localCacheCleaner = localCacheCleaner;
