@@ -230,7 +230,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ConnectionDialog
             var connectionParams = _connectionSettingsStore.ConnectionSettings;
             if (oldOidcAuthority == null && newOidcAuthority != null)
             {
-                if (connectionParams.UseOidc || !connectionParams.IsValid())
+                if (connectionParams == null || connectionParams.UseOidc || !connectionParams.IsValid())
                     IsOidcTabActive = true;
             }
             if (oldOidcAuthority != null && newOidcAuthority == null)
