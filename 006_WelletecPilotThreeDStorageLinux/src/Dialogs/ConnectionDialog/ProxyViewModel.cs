@@ -18,7 +18,7 @@ public class ProxyViewModel : ViewModelBase, ISingleValidationErrorHandler
     private readonly IPasswordHolder _proxyPasswordHolder;
     private string _proxyServer;
     private bool _isValidSettings;
-    private bool _settingsIsValid;
+    private bool _settingsIsValid = true;
     
     public event EventHandler? IsValidSettingsChanged;
 
@@ -145,7 +145,7 @@ public class ProxyViewModel : ViewModelBase, ISingleValidationErrorHandler
             return true;
         }
 
-        var isValid = !_settingsIsValid && IsProxyServerValid();
+        var isValid = _settingsIsValid && IsProxyServerValid();
         // Login is checked only when sign-in is required. The password is never part of validity.
         if (IsAuthorizationRequired)
         {
