@@ -18,6 +18,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ExceptionDialog
 
         public ExceptionDialogViewModel(object additionalContent = null)
         {
+            _additionalContent = additionalContent;
             _copyAdditionalInfoCommand = ReactiveCommand.Create(CopyAdditionalInfo);
             _closeCommand = ReactiveCommand.Create<PilotDialog>(Close);
         }
