@@ -67,6 +67,7 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.OpenFilePanel
             // A new list is assigned each time rather than changing the one the view already
             // holds.
             OpenFiles = openFileNames.ToList();
+            this.RaisePropertyChanged(nameof(OpenFiles));
         }
 
         public List<string> OpenFiles { get; set; }
