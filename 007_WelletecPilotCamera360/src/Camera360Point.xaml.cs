@@ -226,12 +226,12 @@ namespace Welletec.Pilot.Camera360
             _camera360PointCommands.AddFileToAnnotation(_annotation.AnnotationId);
         }
         /// <summary>
-        /// A move above 0.001 on either axis counts as a drag: the new position is written to the
-        /// annotation and saved. A smaller move counts as a click and selects the point.
+        /// On an editable point, a move above 0.001 on either axis counts as a drag: the new position is written to the
+        /// annotation and saved. Otherwise it counts as a click and selects the point.
         /// </summary>
         private void AnnotationThumbDragCompleted(object sender, DragCompletedEventArgs e)
         {
-            if (Math.Abs(e.HorizontalChange) > 0.001 || Math.Abs(e.VerticalChange) > 0.001)
+            if (!IsReadOnly && (Math.Abs(e.HorizontalChange) > 0.001 || Math.Abs(e.VerticalChange) > 0.001))
             {
                 _annotation.PositionX = X;
                 _annotation.PositionY = Y;
