@@ -68,7 +68,7 @@ namespace Welletec.Pilot.Camera360.Panorama.Geometry3D.Helpers
         }
         public static Matrix3D GetProjectionMatrix(this Viewport3D viewport)
         {
-            return viewport.Camera.GetProjectionMatrix(viewport.ActualHeight / viewport.ActualWidth);
+            return viewport.Camera.GetProjectionMatrix(viewport.ActualWidth / viewport.ActualHeight);
         }
 
         /// <summary>
