@@ -117,7 +117,11 @@ namespace Welletec.Pilot.Camera360.Panorama.Geometry3D
         public void UpdateVisualControl(Control control)
         {
             _viewport2DVisual3D.Visual = control;
-            (control.DataContext as PanoramaRemarkViewModelBase).UpdateGeometry += (o, e) =>
+            if (control == null)
+                return;
+            var viewModel = control.DataContext as PanoramaRemarkViewModelBase;
+            if (viewModel != null)
+                viewModel.UpdateGeometry += (o, e) =>
             {
                 // Deferred to the next rendering pass; OnCompositionTargetRendering2 removes
                 // itself after one call.
