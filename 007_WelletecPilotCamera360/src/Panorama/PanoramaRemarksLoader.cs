@@ -133,9 +133,9 @@ namespace Welletec.Pilot.Camera360.Panorama
             if (value.State != DataState.Loaded)
                 return;
 
-            // Each update is first checked for deletion, but the object is then processed by type
-            // whatever that check returned.
-            ProcessDelete(value);
+            // Each update is first checked for deletion; a deleted object is not processed further.
+            if (ProcessDelete(value))
+                return;
             var parent = await _repository.LoadObjectAsync(value.ParentId);
             if (value.Type.Id == _folderType.Id)
                 await ProcessFolder(value);
@@ -164,11 +164,16 @@ namespace Welletec.Pilot.Camera360.Panorama
 
         public void Dispose()
         {
-            // Only ids that have a loaded annotation are unsubscribed here; the panorama and
-            // folder subscriptions are left in place.
+            // Ids that have a loaded annotation are unsubscribed, then every remaining
+            // subscription, including the panorama and folders.
             foreach (var annotation in _loadedAnnotations)
             {
                 Unsubscribe(annotation.Value.AnnotationId);
+            }
+
+            foreach (var id in _subscriptions.Keys)
+            {
+                Unsubscribe(id);
             }
 
             _loadedAnnotations.Clear();
