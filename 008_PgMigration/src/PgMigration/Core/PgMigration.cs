@@ -252,10 +252,8 @@ namespace PgMigration.Core
                 var i = 0;
                 foreach (var message in messages)
                 {
-                    // ServerDate is nullable; .Value throws InvalidOperationException for a
-                    // message without a server date, and that exception is not caught by
-                    // SafeExecute.
-                    message.ServerDate = message.ServerDate.Value.ToUniversalTime();
+                    // ServerDate is nullable; a message without a server date keeps it null.
+                    message.ServerDate = message.ServerDate?.ToUniversalTime();
                     message.LocalDate = message.LocalDate.ToUniversalTime();
                     SafeExecute(() =>
                     {
