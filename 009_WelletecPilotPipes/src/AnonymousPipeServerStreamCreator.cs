@@ -7,7 +7,7 @@ namespace Welletec.Pilot.Pipes
     {
         public static AnonymousPipeServerStream CreateStream()
         {
-            return new AnonymousPipeServerStream(PipeDirection.InOut, HandleInheritability.None, PipeConsts.BufferSize);
+            return new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.None, PipeConsts.BufferSize);
         }
     }
 }
