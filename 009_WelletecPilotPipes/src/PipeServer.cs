@@ -125,6 +125,14 @@ namespace Welletec.Pilot.Pipes
                 }
                 catch (Exception e)
                 {
+                    if (!_isWaitingResponse)
+                    {
+                        _logger.InfoFormat(e.Message);
+                        Stop();
+                        _logger.InfoFormat("Pipe server closed");
+                        Start();
+                        return;
+                    }
                     SendToClient(e.Message);
                 }
             });
