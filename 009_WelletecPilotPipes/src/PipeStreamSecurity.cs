@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Pipes
             {
                 string sidAdministrators = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null).Translate(typeof(NTAccount)).Value;
                 int index = sidAdministrators.LastIndexOf("\\", StringComparison.Ordinal);
-                var windowsUserGroup = sidAdministrators.Substring(index);
+                var windowsUserGroup = sidAdministrators.Substring(index + 1);
                 using (var administratorsGroupIterator = userDirectoryEntry.Children.Find(windowsUserGroup, "group"))
                 {
                     if (FindUserInGroup(administratorsGroupIterator, userName))
