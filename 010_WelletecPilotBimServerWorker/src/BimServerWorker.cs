@@ -20,20 +20,20 @@ namespace Welletec.Pilot.BimServer.Worker
     {
         private readonly ILog _logger = LogManager.GetLogger(typeof(BimServerWorker));
 
-        protected override Task ExecuteAsync(CancellationToken stoppingToken)
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             stoppingToken.ThrowIfCancellationRequested();
+            await Task.Yield();
 
             BimServerProcess.WaitTimeout = TimeSpan.FromMilliseconds(500);
             var bimServerProcess = BimServerProcess.TryToStart();
 
-            if (bimServerProcess != null)
             {
                 // On cancellation the process is asked to close up to 10 times, waiting 1000 ms
                 // each, so shutdown can take about 10 seconds before giving up.
                 stoppingToken.Register(() =>
                 {
-                    if (!bimServerProcess.HasExited)
+                    if (bimServerProcess != null && !bimServerProcess.HasExited)
                     {
                         const int timeout = 1000;
                         const int attempts = 10;
@@ -41,11 +41,11 @@ namespace Welletec.Pilot.BimServer.Worker
                         {
                             // Checked again on each attempt so the loop stops as soon as the
                             // process has exited.
-                            if (bimServerProcess.HasExited)
+                            if (bimServerProcess == null || bimServerProcess.HasExited)
                                 break;
 
-                            bimServerProcess.CloseMainWindow();
-                            bimServerProcess.WaitForExit(timeout);
+                            bimServerProcess?.CloseMainWindow();
+                            bimServerProcess?.WaitForExit(timeout);
                         }
                     }
                 });
@@ -57,7 +57,7 @@ namespace Welletec.Pilot.BimServer.Worker
                 _logger.ErrorFormat("Worker running at: {0}", DateTimeOffset.Now);
 
                 // A failed start leaves the variable null, so every pass of the loop tries again.
-                if (bimServerProcess == null)
+                if (bimServerProcess == null || bimServerProcess.HasExited)
                 {
                     bimServerProcess = BimServerProcess.TryToStart();
                 }
@@ -66,8 +66,8 @@ namespace Welletec.Pilot.BimServer.Worker
                 bimServerProcess?.WaitForExit();
             }
 
-            // The loop runs synchronously, so this task completes only after cancellation.
-            return Task.CompletedTask;
+            // The loop runs after the first yield, so this task completes only after cancellation.
+            return;
         }
         
         public override async Task StopAsync(CancellationToken cancellationToken)
