@@ -12,7 +12,7 @@ namespace Welletec.Pilot.BimServer.Worker
         /// <summary>
         /// The call blocks until the host shuts down.
         /// </summary>
-        public static async void Main(string[] args)
+        public static void Main(string[] args)
         {
             Host.CreateDefaultBuilder(args).ConfigureServices((hostContext, services) =>
                 {
