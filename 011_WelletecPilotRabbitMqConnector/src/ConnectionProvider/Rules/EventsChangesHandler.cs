@@ -43,8 +43,11 @@ namespace Welletec.Pilot.RabbitMqConnector.ConnectionProvider.Rules
             // Add returns false for an identity already seen, so a changeset is handled once per
             // instance even if several rules match it. The identity is recorded before the rule
             // and source checks, so a skipped changeset is never retried.
-            if (!_processedChangesets.Add(data.Identity))
-              return;
+            lock (_processedChangesets)
+            {
+                if (!_processedChangesets.Add(data.Identity))
+                  return;
+            }
             var rule = _rulesManager.GetRule(ruleId);
             if (rule == null)
               return;
