@@ -73,7 +73,6 @@ public class ExternalTaskListenerQueue : IExternalTaskListenerQueue
     public void Dispose()
     {
         UnSubscribeAll();
-        _channel.Dispose();
     }
 
     /// <summary>
@@ -122,7 +121,13 @@ public class ExternalTaskListenerQueue : IExternalTaskListenerQueue
         {
             Logger.Error(ex);
         }
-        _isStarted = false;
+        lock (_lockObject)
+        {
+            if (_listeners.Any())
+                _ = StartListeningAsync();
+            else
+                _isStarted = false;
+        }
     }
         
     /// <summary>
