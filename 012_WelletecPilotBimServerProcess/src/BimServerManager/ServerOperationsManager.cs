@@ -48,8 +48,8 @@ namespace Welletec.Pilot.BimServer.Process.BimServerManager
             // Finished operations keep their final status.
             if (operation.Status.IsCompleteStatus())
                 return;
-            // A running job becomes Aborted; a job not yet started becomes Cancel, which
-            // IsOperationCancellationRequested checks for.
+            // A running job becomes Aborted; a job not yet started becomes Cancel. Both are
+            // recognised by IsOperationCancellationRequested.
             operation.Status = operation.Status == ServerOperationStatus.Processing ? ServerOperationStatus.Aborted : ServerOperationStatus.Cancel;
             _writer.UpdateServerOperation(operation);
         }
@@ -73,8 +73,9 @@ namespace Welletec.Pilot.BimServer.Process.BimServerManager
 
         public bool IsOperationCancellationRequested(Guid operationId)
         {
-            // Only Cancel counts; an Aborted status returns false.
-            return _reader.GetOperation(operationId).Status == ServerOperationStatus.Cancel;
+            // Both Cancel and Aborted count as a cancellation request.
+            var status = _reader.GetOperation(operationId).Status;
+            return status == ServerOperationStatus.Cancel || status == ServerOperationStatus.Aborted;
         }
 
         public ServerOperation GetOperation(Guid operationId)
