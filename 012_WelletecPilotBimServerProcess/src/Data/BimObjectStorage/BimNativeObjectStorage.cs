@@ -280,7 +280,7 @@ namespace Welletec.Pilot.BimServer.Process.Data.BimObjectStorage
                         try
                         {
                             // A time without a zone is taken as UTC.
-                            v = DateTime.Parse(strSharp[0], enUsNumberFormat, DateTimeStyles.AssumeUniversal);
+                            v = DateTime.Parse(strSharp[0], new CultureInfo("en-US", false).DateTimeFormat, DateTimeStyles.AssumeUniversal);
                         }
                         catch (FormatException)
                         {
