@@ -98,6 +98,11 @@ namespace Welletec.Pilot.BimServer.Process.Data
             lock (_locker)
             {
                 var currentObj = _dataSource.GetObject(ifcObjectId);
+                if (currentObj == null)
+                {
+                    return null;
+                }
+
                 // The input may already be the coordination model; it is returned without a
                 // project lookup.
                 if (currentObj.TypeId == _coordinationModelType.Id)
