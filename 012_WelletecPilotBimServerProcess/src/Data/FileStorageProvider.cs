@@ -32,9 +32,9 @@ namespace Welletec.Pilot.BimServer.Process.Data
         {
             var fileName = Path.Combine(_fileArchiveFolder, fileId + ".dat");
             _files[fileId] = fileName;
-            // OpenOrCreate does not truncate. If an older, longer file already exists, its
-            // trailing bytes remain after a shorter write.
-            return new FileStream(fileName, FileMode.OpenOrCreate);
+            // Create truncates an existing file, so no trailing bytes of an older, longer file
+            // remain after a shorter write.
+            return new FileStream(fileName, FileMode.Create);
         }
 
         public Stream Open(Guid id)
@@ -85,7 +85,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
             // The extension comes from the server file name. For example, "model.ifc" gives
             // "<id>.ifc".
             var ext = Path.GetExtension(file.Name);
-            var tmpName = CreateFile(id, ext);
+            var tmpName = Path.Combine(_fileArchiveFolder, id + ext);
             var loadedFile = _fileLoader.Download(file, tmpName);
             return loadedFile;
         }
