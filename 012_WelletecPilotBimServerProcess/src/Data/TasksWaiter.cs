@@ -15,10 +15,9 @@ namespace Welletec.Pilot.BimServer.Process.Data
         public Task WaitAsync(Guid guid)
         {
             var tcs = new TaskCompletionSource();
-            // TryAdd keeps the first source if the guid is already registered. The task returned
-            // in that case is never completed.
-            _waitingTcs.TryAdd(guid, tcs);
-            return tcs.Task;
+            // GetOrAdd keeps the first source if the guid is already registered, and the task
+            // of that stored source is returned.
+            return _waitingTcs.GetOrAdd(guid, tcs).Task;
         }
 
 
