@@ -200,9 +200,9 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
             }
 
             
-            // Cancellation leaves the status as Canceled, not Error, so this branch still runs and
-            // commits after a cancelled parse.
-            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error)
+            // Cancellation leaves the status as Canceled, not Error, so it is checked separately
+            // and a cancelled parse is not committed.
+            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error && !listener.CancellationRequested())
             {
                 listener.ChangeStatus(ServerOperationStatus.IndexWrite);
                 // The solid storage file may be missing or empty, for example when nothing was
