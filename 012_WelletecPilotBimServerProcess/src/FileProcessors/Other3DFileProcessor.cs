@@ -168,7 +168,7 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
             // The temporary solid database, the index directory and the builder files are removed
             // on both the success and the error path.
             ProcessUtils.RemoveFileSafe(solidDatabaseFileName, logger);
-            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory))
+            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory) && Directory.Exists(parsingArguments.IndexDirectory))
             {
                 Directory.Delete(parsingArguments.IndexDirectory, true);
             }
