@@ -113,6 +113,9 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
 
                 Parse3DModelFile(newPath, changeInfo.FileName, changeInfo.IfcObject.Id, listener, ifcParser, cancellationToken);
 
+                if (cancellationToken.IsCancellationRequested || listener.CancellationRequested())
+                    return;
+
                 // Solids are committed and linked before the model database transaction commits,
                 // so the model part never references solids that were not written.
                 if (ifcSolidStorage != null)
