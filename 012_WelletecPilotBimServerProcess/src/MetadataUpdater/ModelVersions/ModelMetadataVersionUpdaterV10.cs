@@ -44,8 +44,10 @@ internal class ModelMetadataVersionUpdaterV10 : IModelMetadataVersionUpdater
 
         var searchSetFolderChild = coordinationModel.Children.FirstOrDefault(c => c.TypeId == searchFolderType.Id);
         var collisionJournalFolderChild = coordinationModel.Children.FirstOrDefault(c => c.TypeId == collisionJournalFolderType.Id);
-        // Assumes the coordination model already has a journals folder and a search sets folder,
-        // since a missing child would make this line throw.
+        if (collisionJournalFolderChild == null)
+            return;
+        // Assumes the coordination model already has a search sets folder; a model without a
+        // journals folder is skipped above.
         var collisionJournalFolder = _dataSource.GetObject(collisionJournalFolderChild.ObjectId);
 
         if (collisionJournalFolder == null)
