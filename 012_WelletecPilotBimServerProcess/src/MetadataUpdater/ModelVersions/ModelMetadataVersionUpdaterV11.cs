@@ -31,8 +31,10 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
 
             var searchFolder = coordinationModel.Children.FirstOrDefault(c => c.TypeId == searchFolderType.Id);
             var collisionJournalFolder = coordinationModel.Children.FirstOrDefault(c => c.TypeId == collisionJournalFolderType.Id);
-            // The journal folder child must exist here; a null result from GetObject ends the step
+            // A missing journal folder child, or a null result from GetObject, ends the step
             // without changes.
+            if (collisionJournalFolder == null)
+                return;
             var collisionJournalFolderObject = _dataSource.GetObject(collisionJournalFolder.ObjectId);
             
             if (collisionJournalFolderObject == null)
