@@ -37,6 +37,7 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
             var journals = _dataSource.GetObjects(journalIds.ToArray()); 
             var modifier = _dataSource.GetModifier();
             var relationsMap = new Dictionary<Guid, INObject>();
+            var splitRelationIds = new HashSet<Guid>();
 
             foreach (var journal in journals)
             {
@@ -50,9 +51,18 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
                         continue;
                     }
                     
-                    // The map still points to the first journal, so with a third copy the first
-                    // journal loses the new relation id created in the previous split.
+                    // After the first split, each later journal with the same id only gets its
+                    // own new relation.
+                    if (splitRelationIds.Contains(relation.Id))
+                    {
+                        modifier.EditObject(journal).RemoveRelationById(relation.Id);
+                        CopyRelation(relation, journal.Id, relation.TargetId, modifier);
+                        modifier.Apply();
+                        continue;
+                    }
+
                     SeparateRelations(relatedJournal, journal, relation, modifier);
+                    splitRelationIds.Add(relation.Id);
                 }
             }
         }
@@ -85,9 +95,10 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
                                               DRelation relation,
                                               IModifier modifier)
         {
-            // Both journals drop the shared id before each gets its own new relation, so no id is
-            // left on two objects.
+            // Both journals and the target drop the shared id before each journal gets its own new
+            // relation, so no id is left on two objects.
             modifier.EditObject(firstJournal).RemoveRelationById(relation.Id);
+            modifier.EditObject(relation.TargetId).RemoveRelationById(relation.Id);
             modifier.EditObject(secondJournal).RemoveRelationById(relation.Id);
 
             CopyRelation(relation, firstJournal.Id, relation.TargetId, modifier);
