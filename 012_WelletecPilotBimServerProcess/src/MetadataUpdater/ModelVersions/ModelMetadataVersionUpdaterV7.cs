@@ -270,11 +270,17 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
         }
 
         /// <summary>
-        /// The version is inferred from the table layout: a "placement" column in nodes means
-        /// version 0, otherwise version 1.
+        /// A user_version at or above the target version is returned as is. Otherwise the version
+        /// is inferred from the table layout: a "placement" column in nodes means version 0,
+        /// otherwise version 1.
         /// </summary>
         private static int GetDatabaseVersion(SQLiteConnection connection)
         {
+            using (var versionCommand = new SQLiteCommand("PRAGMA user_version", connection))
+            {
+                var userVersion = Convert.ToInt32(versionCommand.ExecuteScalar());
+                if (userVersion >= DATABASE_VERSION) return userVersion;
+            }
             using (var command = new SQLiteCommand("PRAGMA table_info (nodes)", connection))
             using (var reader = command.ExecuteReader())
             {
