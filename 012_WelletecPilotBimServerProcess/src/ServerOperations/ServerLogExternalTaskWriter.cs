@@ -16,7 +16,7 @@ namespace Welletec.Pilot.BimServer.Process.ServerOperations
 
         public void UpdateServerOperation(ServerOperation serverOperation)
         {
-            _externalTasksAsyncApi.UpdateExternalTaskAsync(ServerOperationsHelper.Convert(serverOperation));
+            _externalTasksAsyncApi.UpdateExternalTaskAsync(ServerOperationsHelper.Convert(serverOperation)).GetAwaiter().GetResult();
         }
 
         public void Dispose()
