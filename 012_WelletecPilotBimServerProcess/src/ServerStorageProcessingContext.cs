@@ -93,8 +93,7 @@ internal class ServerStorageProcessingContext : IProcessingContext
     public ServerOperationsManager OperationsManager { get; private set; }
 
     /// <summary>
-    /// The model-check queue is neither disposed nor cleared here, so it survives into the next
-    /// Initialize for the same database.
+    /// The model-check queue is disposed and cleared here, so the next Initialize rebuilds it.
     /// </summary>
     public void Dispose()
     {
@@ -104,5 +103,7 @@ internal class ServerStorageProcessingContext : IProcessingContext
         OperationsManager = null;
         CollisionDetectorQueue?.Dispose();
         CollisionDetectorQueue = null;
+        BimModelCheckerQueue?.Dispose();
+        BimModelCheckerQueue = null;
     }
 }
