@@ -84,8 +84,8 @@ namespace Welletec.Pilot.BimServer.Process.SolidStorage
         {
             _queue.Add(Task.Run(() =>
             {
-                // Failed writes are only logged, so Commit succeeds and simply leaves that
-                // element's row out.
+                // Failed writes are logged and rethrown, so Commit fails when the wait observes
+                // the faulted task.
                 try
                 {
                     _solidsAdapter.UpdateSolids(elementId, type, solidBytes, dimensions, placements);
@@ -93,6 +93,7 @@ namespace Welletec.Pilot.BimServer.Process.SolidStorage
                 catch (Exception e)
                 {
                     _logger.Error("Error writing solid to database", e);
+                    throw;
                 }
             }));
             
@@ -314,8 +315,11 @@ namespace Welletec.Pilot.BimServer.Process.SolidStorage
         /// </summary>
         public void UpdateSolids(string elementId, IfcType type, IList<byte[]> solids, double[] dimensions, IList<SolidStoragePlacementItem> placements)
         {
-            using (var upd = new IfcSolidUpdater(_writeConnection))
-                upd.Insert(elementId, type, solids, dimensions, placements);
+            lock (_writeConnection)
+            {
+                using (var upd = new IfcSolidUpdater(_writeConnection))
+                    upd.Insert(elementId, type, solids, dimensions, placements);
+            }
         }
 
         public SolidStorageItem SelectSolid(string id)
