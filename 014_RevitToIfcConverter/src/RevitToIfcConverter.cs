@@ -85,9 +85,9 @@ namespace RevitToIfcConverter
         // Если после запуска Revit не удается установить подключение в течении определенного времени - генерируется исключение
         private void InitRevitConnection()
         {
-            // A running process is reused; a new one starts only when none exists or it has
-            // exited.
-            if (_revitProcess != null && !_revitProcess.HasExited)
+            // A running, initialized process is reused; a new one starts only when none exists,
+            // it has exited or it never signalled readiness.
+            if (_revitProcess != null && !_revitProcess.HasExited && _revitProcessInitialized.WaitOne(0))
                 return;
 
             // Clear any earlier signal so a previous process cannot satisfy this wait.
@@ -106,7 +106,11 @@ namespace RevitToIfcConverter
                 // Blocks for up to 360 seconds, that is six minutes.
                 var initSuccess = _revitProcessInitialized.WaitOne(TimeSpan.FromSeconds(REVIT_APP_INITIALIZATION_TIMEOUT_SECONDS));
                 if (!initSuccess)
+                {
+                    if (!_revitProcess.HasExited)
+                        _revitProcess.Kill();
                     throw new Exception("Revit initialization timeout exceeded.");
+                }
             }
         }
 
