@@ -27,10 +27,10 @@ namespace Welletec.Pilot.XpsMerger
             try
             {
                 // Reads the whole stream into a buffer before decoding; Image.FromStream then
-                // reads from the stream's current position.
+                // decodes from that buffer.
                 var buffer = new byte[stream.Length];
                 stream.Read(buffer, 0, buffer.Length);
-                Image.FromStream(stream).Save(filePath);
+                Image.FromStream(new MemoryStream(buffer)).Save(filePath);
                 return filePath;
             }
             catch
