@@ -157,7 +157,7 @@ namespace Welletec.Pilot.XpsMerger.ViewModels
                     // targets the first page of its first file.
                     if (bookmarkNode.Children.Count == 0)
                     {
-                        ((BookmarkNode)bookmarkNode).PageInfo = (IBookmarkPageInfo)page;
+                        ((BookmarkNode)bookmarkNode).PageInfo = bookmarkPageInfo;
                     }
                 }
 
