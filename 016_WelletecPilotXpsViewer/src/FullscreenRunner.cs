@@ -43,11 +43,16 @@ namespace Welletec.Pilot.XpsViewer
             if (_mainViewModel == null) return;
             if (_isFullscreenMode)
             {
+                if (_mainViewModel.GetCurrentDocumentContext() == null && _openedDocumentContext == null)
+                {
+                    _isFullscreenMode = false;
+                    return;
+                }
                 //go full 
                 _viewHandler.Hide();
                 var fileSaver = _mainViewModel.GetFileSaver();
                 // When no document is open, the context and path from the previous toggle are
-                // reused; on the very first toggle it is still null here.
+                // reused; when none was ever saved, the toggle returns above.
                 if (_mainViewModel.GetCurrentDocumentContext() != null)
                 {
                     _openedDocumentContext = _mainViewModel.GetCompiledDocumentContext();
