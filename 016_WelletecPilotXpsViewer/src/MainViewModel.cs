@@ -457,6 +457,8 @@ namespace Welletec.Pilot.XpsViewer
             // starts.
             new System.Threading.Tasks.TaskFactory().StartNew(() =>
             {
+                try
+                {
                 // Delays the load by one second before the document is read.
                 Thread.Sleep(1000);
                 XpsPreviewModel.IsReadOnly = false;
@@ -474,6 +476,17 @@ namespace Welletec.Pilot.XpsViewer
 
                 XpsPreviewModel.Show(_currentDocumentContext);
                 OnFileOpened(filePath);
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        DialogService.ShowError(ex.Message);
+                        EmptyDocumentViewer(false);
+                        SetCurrentDocumentTitle(null);
+                        RaiseCanExecuteCommands();
+                    }));
+                }
             });
         }
 
