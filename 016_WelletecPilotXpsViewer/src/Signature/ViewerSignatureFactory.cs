@@ -164,11 +164,12 @@ namespace Welletec.Pilot.XpsViewer.Signature
         }
 
         /// <summary>
-        /// Unlike OnSigningCompleted, the isCancelled flag is ignored here, so signatures are saved
-        /// even when signing was cancelled.
+        /// As in OnSigningCompleted, nothing is saved on cancellation and the signatures are not
+        /// reloaded.
         /// </summary>
         public void OnSigningWithoutRequestCompleted(bool isCancelled, List<DigitalSignature> digitalSignature, List<GraphicLayerElement> graphicLayers, IBarcodeLabelContent barcodeLabelContent, Stream updatedStream)
         {
+            if (isCancelled) return;
             _fileSaver.SaveSignatures(digitalSignature);
             ReassembleSignatures(_fileSaver.DigitalSignatures, _context);
             _onSignaturesLoadedListener.ReadAndCheckSignatures();
