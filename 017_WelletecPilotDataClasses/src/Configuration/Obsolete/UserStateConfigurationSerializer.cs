@@ -11,9 +11,12 @@ namespace Welletec.Pilot.DataClasses.Configuration.Obsolete
     /// </summary>
     public static class UserStateConfigurationSerializer
     {
+        private static readonly Lazy<XmlSerializer> CachedSerializer =
+            new Lazy<XmlSerializer>(() => new XmlSerializer(typeof(UserStateConfiguration), GetKnownTypes()));
+
         public static string Serialize(UserStateConfiguration input)
         {
-            var serializer = new XmlSerializer(typeof(UserStateConfiguration), GetKnownTypes());
+            var serializer = CachedSerializer.Value;
             using (var tr = new MemoryStream())
             {
                 serializer.Serialize(tr, input);
@@ -29,7 +32,7 @@ namespace Welletec.Pilot.DataClasses.Configuration.Obsolete
             if (string.IsNullOrEmpty(input))
                 return new UserStateConfiguration();
 
-            var serializer = new XmlSerializer(typeof(UserStateConfiguration), GetKnownTypes());
+            var serializer = CachedSerializer.Value;
             var byteArray = Encoding.UTF8.GetBytes(input);
             using (var stream = new MemoryStream(byteArray))
             {
