@@ -11,9 +11,11 @@ namespace Welletec.Pilot.DataClasses.Configuration.Obsolete
     /// </summary>
     public static class UserStatesConfigurationSerializer
     {
+        private static readonly XmlSerializer CachedSerializer = new XmlSerializer(typeof(UserStatesConfiguration), GetKnownTypes());
+
         public static string Serialize(UserStatesConfiguration input)
         {
-            var serializer = new XmlSerializer(typeof(UserStatesConfiguration), GetKnownTypes());
+            var serializer = CachedSerializer;
             using (var tr = new MemoryStream())
             {
                 serializer.Serialize(tr, input);
@@ -29,7 +31,7 @@ namespace Welletec.Pilot.DataClasses.Configuration.Obsolete
             if (string.IsNullOrEmpty(input))
                 return new UserStatesConfiguration();
 
-            var serializer = new XmlSerializer(typeof(UserStatesConfiguration), GetKnownTypes());
+            var serializer = CachedSerializer;
             var byteArray = Encoding.UTF8.GetBytes(input);
             using (var stream = new MemoryStream(byteArray))
             {
