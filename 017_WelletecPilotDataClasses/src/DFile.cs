@@ -144,7 +144,7 @@ namespace Welletec.Pilot.DataClasses
         protected bool Equals(DFile other)
         {
             if (!string.Equals(Name, other.Name)) return false;
-            if (!Body.Equals(other.Body)) return false;
+            if (!Equals(Body, other.Body)) return false;
             // Whether each list was created is part of equality, so a list that was never read and
             // an empty list compare as different.
             if (HasSignatures != other.HasSignatures || HasInjections != other.HasInjections) return false;
