@@ -68,14 +68,14 @@ namespace Welletec.Pilot.DataClasses
         public override int GetHashCode()
         {
             var hashCode = Id.GetHashCode();
-            hashCode = (hashCode * 397) ^ (Data != null ? Data.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (Data != null ? Data.Aggregate(0, (h, b) => (h * 31) ^ b) : 0);
             hashCode = (hashCode * 397) ^ CreatorId;
             hashCode = (hashCode * 397) ^ ServerDate.GetHashCode();
             hashCode = (hashCode * 397) ^ LocalDate.GetHashCode();
             hashCode = (hashCode * 397) ^ ChatId.GetHashCode();
             hashCode = (hashCode * 397) ^ RelatedMessageId.GetHashCode();
             hashCode = (hashCode * 397) ^ Type.GetHashCode();
-            hashCode = (hashCode * 397) ^ (RelatedMessages != null ? RelatedMessages.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (RelatedMessages != null ? RelatedMessages.Aggregate(0, (h, m) => (h * 397) ^ (m != null ? m.GetHashCode() : 0)) : 0);
             return hashCode;
         }
 
