@@ -28,8 +28,6 @@ namespace Welletec.Pilot.DataClasses
             unchecked
             {
                 var hashCode = Id.GetHashCode();
-                hashCode = (hashCode * 397) ^ (int)ChangeType;
-                hashCode = (hashCode * 397) ^ (FileExtension != null ? FileExtension.GetHashCode() : 0);
                 return hashCode;
             }
         }
