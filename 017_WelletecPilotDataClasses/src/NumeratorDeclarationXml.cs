@@ -12,9 +12,11 @@ namespace Welletec.Pilot.DataClasses
     /// </summary>
     public static class NumeratorDeclarationListSerializer
     {
+        private static readonly XmlSerializer CachedSerializer = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+
         public static string Serialize(CounterDescriptionList input)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+            XmlSerializer serializer = CachedSerializer;
             using (MemoryStream memStm = new MemoryStream())
             {
                 serializer.Serialize(memStm, input);
@@ -30,7 +32,7 @@ namespace Welletec.Pilot.DataClasses
             if(string.IsNullOrEmpty(input))
                 return new CounterDescriptionList();
 
-            XmlSerializer serializer = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+            XmlSerializer serializer = CachedSerializer;
             byte[] byteArray = Encoding.UTF8.GetBytes(input);
             using (var memStm = new MemoryStream(byteArray))
             {
