@@ -38,7 +38,7 @@ namespace Welletec.Pilot.DataClasses.Utils
 
         private SConfiguration ProtoDeserialize(string filename)
         {
-            using (var file = File.Open(filename, FileMode.Open))
+            using (var file = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 var metadata = ProtoSerializer.Deserialize<DMetadata>(file);
                 // The binary format carries only metadata, so the other configuration properties
