@@ -476,7 +476,12 @@ namespace Welletec.Pilot.RedisConnector
                 // is dropped. A later online call on that node then creates a fresh set id.
                 if (ids.Length == 0)
                 {
-                    _db.HashDelete(GetShardedGlobalName(PERSON_STATE_HASH_KEY_NAME), keyValuePair.Name);
+                    // Deleted in one script only if the entry still holds this set id and the set
+                    // is still empty, so a concurrent online call on that node is not lost.
+                    _db.ScriptEvaluate(
+                        "if redis.call('HGET', KEYS[1], ARGV[1]) == ARGV[2] and redis.call('SCARD', KEYS[2]) == 0 then return redis.call('HDEL', KEYS[1], ARGV[1]) else return 0 end",
+                        new[] { (RedisKey)personHashKey, (RedisKey)GetShardedGlobalName(nodeId.ToString()) },
+                        new RedisValue[] { keyValuePair.Name, nodeId });
                 }
 
                 foreach (var id in ids)
