@@ -41,6 +41,12 @@ namespace Welletec.Pilot.RedisConnector
         /// </summary>
         private const string CHANGESETS_LOCK_SCRIPT = "local x = redis.call('INCR', ARGV[1]) if x == 1 then redis.call('EXPIRE', ARGV[1], ARGV[2]) end return x";
 
+        /// <summary>
+        /// Undoes a failed caller's increment only while the counter is above 1, so a missing key
+        /// is never recreated and a holder's value is never lowered.
+        /// </summary>
+        private const string CHANGESETS_LOCK_UNDO_SCRIPT = "local x = tonumber(redis.call('GET', KEYS[1])) if x and x > 1 then return redis.call('DECR', KEYS[1]) end return 0";
+
         private const string STREAM_ADD_EVENT_NAME = "xadd";
         private const string KEY_EXPIRED_EVENT_NAME = "expired";
 
@@ -50,7 +56,8 @@ namespace Welletec.Pilot.RedisConnector
         private const double QUANTUM_SEC = 5.0;
 
         /// <summary>
-        /// Keyspace notification channels for database 0. They fire only if the server has
+        /// Keyspace notification channels written for database 0; SubscribeChannels substitutes
+        /// the configured database number. They fire only if the server has
         /// notify-keyspace-events enabled for stream and expiry events.
         /// </summary>
         private static readonly string ChangesetsStreamKeyEventsChannelName = $"__keyspace@0__:{CHANGESETS_STREAM_KEY_NAME}";
@@ -58,6 +65,7 @@ namespace Welletec.Pilot.RedisConnector
 
         private readonly string _nameSuffix;
         private CancellationTokenSource _expiryExtenderCancellationTokenSource;
+        private volatile bool _disposed;
 
         private readonly ConnectionMultiplexer _multiplexer;
         private readonly IDatabase _db;
@@ -126,10 +134,10 @@ namespace Welletec.Pilot.RedisConnector
             _subscriber.Subscribe(new RedisChannel(GetGlobalName(CHANGESET_PROCESSING_COMPLETED_CHANNEL_NAME), RedisChannel.PatternMode.Pattern), OnChangesetProcessingCompleted);
 
             // GetGlobalName appends the suffix to the whole keyspace channel name, producing a
-            // pattern such as "__keyspace@0__:changesets:<suffix>", which matches the suffixed
+            // pattern such as "__keyspace@<db>__:changesets:<suffix>", which matches the suffixed
             // stream key.
-            _subscriber.Subscribe(new RedisChannel(GetGlobalName(ChangesetsStreamKeyEventsChannelName), RedisChannel.PatternMode.Pattern), OnChangesetAdded);
-            _subscriber.Subscribe(new RedisChannel(GetGlobalName(ChangesetsLockKeyEventsChannelName), RedisChannel.PatternMode.Pattern), OnChangesetsLockKeyExpired);
+            _subscriber.Subscribe(new RedisChannel(GetGlobalName(ChangesetsStreamKeyEventsChannelName.Replace("@0__", $"@{_db.Database}__")), RedisChannel.PatternMode.Pattern), OnChangesetAdded);
+            _subscriber.Subscribe(new RedisChannel(GetGlobalName(ChangesetsLockKeyEventsChannelName.Replace("@0__", $"@{_db.Database}__")), RedisChannel.PatternMode.Pattern), OnChangesetsLockKeyExpired);
         }
 
         public bool IsConnected()
@@ -556,9 +564,8 @@ namespace Welletec.Pilot.RedisConnector
             
             Log($"Lock is not obtained");
             // Undoes this caller's INCR so the counter does not grow with each failed attempt. If
-            // the key had already expired between the script and this call, the decrement creates
-            // the key at -1 with no TTL.
-            _db.StringDecrement(GetGlobalName(CHANGESETS_LOCK_KEY_NAME));
+            // the key is gone or back at 1, nothing is decremented.
+            _db.ScriptEvaluate(CHANGESETS_LOCK_UNDO_SCRIPT, new[] { new RedisKey(GetGlobalName(CHANGESETS_LOCK_KEY_NAME)) });
             return false;
         }
 
@@ -626,16 +633,20 @@ namespace Welletec.Pilot.RedisConnector
                 }
                 finally
                 {
-                    // These steps run on completion, on cancellation and on failure alike. The
+                    // These steps run on completion, on cancellation and on failure alike, unless
+                    // the manager is being disposed. The
                     // entry is recorded as processed, the lock is released, and the stream is
                     // trimmed to entries with IDs at or above changeId. The order matters: the
                     // last-processed ID is stored before the lock is dropped, so the next holder
                     // starts reading after this entry.
-                    _db.StringSet(GetGlobalName(LAST_PROCESSED_CHANGESET_KEY_NAME), changeId);
-                    _db.KeyDelete(GetGlobalName(CHANGESETS_LOCK_KEY_NAME));
-                    // XTRIM MINID keeps changeId itself in the stream. The next StreamRead, which
-                    // is exclusive of the given ID, still skips it.
-                    _db.Execute("XTRIM", GetGlobalName(CHANGESETS_STREAM_KEY_NAME), "MINID", changeId);
+                    if (!_disposed)
+                    {
+                        _db.StringSet(GetGlobalName(LAST_PROCESSED_CHANGESET_KEY_NAME), changeId);
+                        _db.KeyDelete(GetGlobalName(CHANGESETS_LOCK_KEY_NAME));
+                        // XTRIM MINID keeps changeId itself in the stream. The next StreamRead, which
+                        // is exclusive of the given ID, still skips it.
+                        _db.Execute("XTRIM", GetGlobalName(CHANGESETS_STREAM_KEY_NAME), "MINID", changeId);
+                    }
                 }
             });
         }
@@ -690,11 +701,9 @@ namespace Welletec.Pilot.RedisConnector
                 return null;
             }
 
-            // Extends from the current expiry, not from now. For example, an expiry at 12:00:10
-            // becomes 12:00:20, so each call adds a full LOCK_TIMEOUT_SEC on top of any time that
-            // remains.
-            var newExpiry = expiry.Value.AddSeconds(LOCK_TIMEOUT_SEC);
-            _db.KeyExpire(GetGlobalName(CHANGESETS_LOCK_KEY_NAME), newExpiry);
+            // Extends from now, so the lock never outlives the last call by more than
+            // LOCK_TIMEOUT_SEC.
+            _db.KeyExpire(GetGlobalName(CHANGESETS_LOCK_KEY_NAME), TimeSpan.FromSeconds(LOCK_TIMEOUT_SEC));
 
             // Re-reads the expiry, so null is returned if the key vanished in the meantime. That
             // null stops the extender loop.
@@ -748,7 +757,7 @@ namespace Welletec.Pilot.RedisConnector
             var res = new Dictionary<RedisType, List<RedisKey>>(); 
             // Only the first configured server is scanned, so with several endpoints, keys held on
             // the others are not listed.
-            var keys = _multiplexer.GetServers().First().Keys().ToList();
+            var keys = _multiplexer.GetServers().First().Keys(_db.Database).ToList();
             foreach (RedisType type in Enum.GetValues(typeof(RedisType)))
             {
                 // Every RedisType gets an entry, even an empty one, so the indexer below cannot
@@ -816,8 +825,9 @@ namespace Welletec.Pilot.RedisConnector
 
         public virtual void Dispose()
         {
-            // Cancelling here runs the extender's finally block, which still uses _db, while the
-            // multiplexer is being disposed.
+            // Marked disposed before cancelling, so the extender's finally block leaves the
+            // unfinished changeset unrecorded and the lock to expire.
+            _disposed = true;
             _expiryExtenderCancellationTokenSource?.Cancel();
             _multiplexer?.Dispose();
         }
