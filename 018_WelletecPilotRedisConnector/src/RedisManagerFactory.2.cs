@@ -21,6 +21,7 @@ namespace Welletec.Pilot.RedisConnector
 
         private static readonly Dictionary<string, InstanceUsages<IConnectionMultiplexer>> Multiplexers = new Dictionary<string, InstanceUsages<IConnectionMultiplexer>>();
         private static readonly Dictionary<string, InstanceUsages<IRedisManagerBase>> Managers = new Dictionary<string, InstanceUsages<IRedisManagerBase>>();
+        private static readonly Dictionary<string, List<IRedisConnectionListener>> ConnectionListeners = new Dictionary<string, List<IRedisConnectionListener>>();
         private static readonly object Locker = new object();
 
         protected RedisManagerFactory()
@@ -61,6 +62,8 @@ namespace Welletec.Pilot.RedisConnector
                 }
 
                 multiplexer = MultiplexerFactory(options, logger);
+                var listeners = new List<IRedisConnectionListener>();
+                ConnectionListeners[multiplexerKey] = listeners;
                 multiplexer.ConnectionFailed += (s, e) =>
                 {
                     logger.Info("Connection failed to " + e.EndPoint);
@@ -69,7 +72,10 @@ namespace Welletec.Pilot.RedisConnector
                     // connected server reports a healthy cluster.
                     if (!multiplexer.IsConnected || !CheckHealth(multiplexer, logger))
                     {
-                        connectionListener?.OnConnectionLost();
+                        foreach (var listener in SnapshotListeners(listeners))
+                        {
+                            listener.OnConnectionLost();
+                        }
                     }
                 };
 
@@ -80,7 +86,10 @@ namespace Welletec.Pilot.RedisConnector
 
                     if (CheckHealth(multiplexer.GetServer(e.EndPoint), logger))
                     {
-                        connectionListener?.OnConnectionRestored();
+                        foreach (var listener in SnapshotListeners(listeners))
+                        {
+                            listener.OnConnectionRestored();
+                        }
                     }
                 };
 
@@ -98,7 +107,24 @@ namespace Welletec.Pilot.RedisConnector
                 connectionInstance.Usages++;
             }
 
+            if (connectionListener != null)
+            {
+                var registered = ConnectionListeners[multiplexerKey];
+                lock (registered)
+                {
+                    registered.Add(connectionListener);
+                }
+            }
+
             return connectionInstance.Instance;
+        }
+
+        private static IRedisConnectionListener[] SnapshotListeners(List<IRedisConnectionListener> listeners)
+        {
+            lock (listeners)
+            {
+                return listeners.ToArray();
+            }
         }
 
         /// <summary>
@@ -256,7 +282,7 @@ namespace Welletec.Pilot.RedisConnector
 
         /// <summary>
         /// Returns true only when the manager's last usage is released. Channels are unsubscribed
-        /// on every call, even while other users remain.
+        /// only when that last usage is released.
         /// </summary>
         private static bool OnDispose(string multiplexerKey, string managerKey)
         {
@@ -265,9 +291,9 @@ namespace Welletec.Pilot.RedisConnector
             {
                 if (Managers.TryGetValue(managerKey, out var instance))
                 {
-                    instance.Instance.UnsubscribeChannels();
                     if (instance.Usages == 1)
                     {
+                        instance.Instance.UnsubscribeChannels();
                         Managers.Remove(managerKey);
                         connectionMultiplexerDisposed = true;
                     }
@@ -282,6 +308,7 @@ namespace Welletec.Pilot.RedisConnector
                     if (connectionInstance.Usages == 1)
                     {
                         Multiplexers.Remove(multiplexerKey);
+                        ConnectionListeners.Remove(multiplexerKey);
                         connectionInstance.Instance.Dispose();
                     }
                     else
