@@ -17,6 +17,7 @@ namespace Welletec.Pilot.RedisConnector
         public string ChannelName { get; }
         public bool IsListening { get; private set; }
         private readonly ConcurrentHashSet<IRedisListener<T>> _listeners = new ConcurrentHashSet<IRedisListener<T>>();
+        private readonly object _listenersLock = new object();
 
         public RedisPubSub(ISubscriber subscriber, string channelName)
         {
@@ -40,19 +41,25 @@ namespace Welletec.Pilot.RedisConnector
         public void Subscribe(IRedisListener<T> redisListener)
         {
             // The store subscription is made on the first listener only, before it is added.
-            if(!_listeners.Any())
-                Subscribe();
-            _listeners.TryAdd(redisListener);
+            lock (_listenersLock)
+            {
+                if(!_listeners.Any())
+                    Subscribe();
+                _listeners.TryAdd(redisListener);
+            }
 
         }
         
         public void UnSubscribe(IRedisListener<T> redisListener)
         {
-            _listeners.TryRemove(redisListener);
-            // Dropping the last listener drops the store subscription; messages sent meanwhile are
-            // not kept.
-            if (!_listeners.Any())
-                Unsubscribe();
+            lock (_listenersLock)
+            {
+                _listeners.TryRemove(redisListener);
+                // Dropping the last listener drops the store subscription; messages sent meanwhile are
+                // not kept.
+                if (!_listeners.Any())
+                    Unsubscribe();
+            }
            
         }
         
