@@ -51,9 +51,9 @@ namespace Welletec.Pilot.RedisConnector
 
         public void Subscribe(IRedisListener<T> listener)
         {
-            // When no listeners remain the loop was cancelled, so the first new listener starts a
+            // When the loop was cancelled (no listeners remained), the next new listener starts a
             // fresh loop and token.
-            if(!_listeners.Any())
+            if(!IsListening)
                 ListenStream();
             _listeners.TryAdd(listener);
         }
@@ -100,7 +100,14 @@ namespace Welletec.Pilot.RedisConnector
                             if (results.Any())
                             {
                                 var result = results.First();
-                                ProcessResult(result);
+                                try
+                                {
+                                    ProcessResult(result);
+                                }
+                                catch (Exception)
+                                {
+                                    // Unacknowledged entry stays pending and is redelivered later.
+                                }
                             }
                         }
                         catch (Exception e) when (e is RedisConnectionException || e is RedisTimeoutException  )
@@ -116,6 +123,9 @@ namespace Welletec.Pilot.RedisConnector
         /// </summary>
         protected virtual void ProcessResult(StreamEntry entry)
         {
+            // Without listeners the entry is left pending so it is redelivered later.
+            if (!_listeners.Any())
+                return;
             var item = entry.ParseProtoResult<T>();
             NotifyListeners(item);
 
