@@ -438,10 +438,10 @@ namespace Welletec.Pilot.ServerAdmin
             if (string.IsNullOrEmpty(mask))
                 return false;
 
-            // Each ';'-separated entry must be non-empty and free of characters that are invalid
-            // in file names, so "*.pdf;*.docx" passes while "*.pdf;;*.docx" or a trailing ';'
-            // fails.
-            return mask.Split(';').All(field => field.Length != 0 && !field.Any(ch => Path.GetInvalidFileNameChars().Contains(ch)));
+            // Each ';'-separated entry must be non-empty and free of characters, other than the
+            // '*' and '?' wildcards, that are invalid in file names, so "*.pdf;*.docx" passes while
+            // "*.pdf;;*.docx" or a trailing ';' fails.
+            return mask.Split(';').All(field => field.Length != 0 && !field.Any(ch => ch != '*' && ch != '?' && Path.GetInvalidFileNameChars().Contains(ch)));
         }
 
         private static bool IsDateFormat(string val, out DateTime date)
