@@ -180,8 +180,11 @@ namespace Welletec.Pilot.Transport
             return _methods.GetOrAdd(Tuple.Create(methodName, paramCount), name =>
             {
                 var methods = _type.GetMethods()
-                    .Where(m => m.Name == methodName && m.GetParameters().Length == paramCount)
+                    .Where(m => m.Name == methodName && m.GetParameters().Length >= paramCount
+                        && m.GetParameters().Count(p => !p.IsOptional) <= paramCount)
                     .ToList();
+                if (methods.Count > 1)
+                    methods = methods.Where(m => m.GetParameters().Length == paramCount).ToList();
                 if (methods.Count != 1)
                 {
                     throw new InvalidOperationException($"Unable to find appropriate method {methodName} with {paramCount} parameters in type {_type.Name}. Found {methods.Count} methods with this name");
