@@ -49,8 +49,8 @@ namespace Welletec.Pilot.SDK.Automation
         /// </summary>
         public static List<T> GetCollectionOf<T>(this IAutomationActivity activity, string name)
         {
-            // value.GetType() throws NullReferenceException when the key exists with a null value.
-            if (activity.Params.TryGetValue(name, out var value) && value.GetType().IsGenericType)
+            // A key that exists with a null value falls through to the error.
+            if (activity.Params.TryGetValue(name, out var value) && value != null && value.GetType().IsGenericType)
             {
                 if (value is IEnumerable enumerable)
                 {
@@ -87,9 +87,9 @@ namespace Welletec.Pilot.SDK.Automation
         /// </summary>
         public static Dictionary<string, List<V>> GetSetOf<V>(this IAutomationActivity activity, string name)
         {
-            if (activity.Params.TryGetValue(name, out var value))
+            if (activity.Params.TryGetValue(name, out var value) && value != null)
             {
-                // Same NullReferenceException risk as above when the stored value is null.
+                // As above, a null stored value falls through to the error.
                 var type = value.GetType();
                 if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
                 {
