@@ -129,8 +129,9 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                         // SetAttributeValue overwrites any existing value.
                         xDeadline.SetAttributeValue("CalendarSourceAttrName", "executor");
                         deadlineDateAttr.Configuration = xDeadline.ToString();
-                        // This attribute is added again on each run, since there is no check for
-                        // an existing "wdRelativeDeadline".
+                        // This attribute is added only if there is no existing "wdRelativeDeadline",
+                        // so rerunning the script does not duplicate it.
+                        if (!type.Attributes.Any(x => x.Name == "wdRelativeDeadline"))
                         type.Attributes.Add(new MAttribute
                         {
                             Title = isCyrillic ? WORKING_DAYS_RELATIVE_DEADLINE_TITLE_RU : WORKING_DAYS_RELATIVE_DEADLINE_TITLE_EN,
@@ -144,6 +145,7 @@ namespace Welletec.Pilot.Server.Core.UpdateScripts
                         });
                         // The sort order is computed after the previous add, so it lands one above
                         // the attribute just added, for example 7 and then 8.
+                        if (!type.Attributes.Any(x => x.Name == "wdDeadlineTemplate"))
                         type.Attributes.Add(new MAttribute
                         {
                             Title = isCyrillic ? WORKING_DAYS_DEADLINE_DATE_FOR_TEMPLATE_TITLE_RU : WORKING_DAYS_DEADLINE_DATE_FOR_TEMPLATE_TITLE_EN,
