@@ -51,7 +51,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                         return GetNetworkComputers();
 
                     case FileSystemNodeKind.NetworkComputer:
-                        return GetNetworkComputerSharedFolders(node);
+                        return GetNetworkComputerSharedFolders(node).ToList();
 
                     case FileSystemNodeKind.Folder:
                     case FileSystemNodeKind.Disk:
@@ -107,7 +107,7 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
             var di = new DirectoryInfo(path);
-            var acl = di.GetAccessControl(AccessControlSections.All);
+            var acl = di.GetAccessControl(AccessControlSections.Access);
             foreach (FileSystemAccessRule rule in acl.GetAccessRules(true, true, typeof(NTAccount)))
             {
                 if (rule.AccessControlType == AccessControlType.Allow &&
@@ -188,9 +188,9 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                 var files = System.IO.Directory.EnumerateFiles(path);
                 foreach (var file in files)
                 {
-                    // With a null extension, only files with no extension match here, unlike the
-                    // null filter in GetInnerFoldersAndFiles.
-                    if (System.IO.Path.GetExtension(file) == fileExtension)
+                    // A null extension matches every file, like the null filter in
+                    // GetInnerFoldersAndFiles.
+                    if (fileExtension == null || System.IO.Path.GetExtension(file) == fileExtension)
                     {
                         return false;
                     }
