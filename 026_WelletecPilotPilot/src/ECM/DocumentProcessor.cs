@@ -10,8 +10,8 @@ namespace Welletec.Pilot.Pilot.ECM
     {
         private static DocumentFormat GetFormat(string filename)
         {
-            var extension = Path.GetExtension(filename);
-            // Matching is case-sensitive, so ".DOCX" or a name with no extension falls through to
+            var extension = Path.GetExtension(filename)?.ToLowerInvariant();
+            // Matching ignores case; a name with no extension falls through to
             // plain text.
             switch (extension)
             {
