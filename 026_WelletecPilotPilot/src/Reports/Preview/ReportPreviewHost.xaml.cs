@@ -78,6 +78,7 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             _host = new WindowsFormsHost();
             _previewControl = new PreviewControlWinForms();
             _host.Child = _previewControl;
+            _previewControl.SetDesignReportCommand(this.DesignReportCommand);
             // The grid holds only the current host; stale hosts from an earlier report are removed
             // before the new one is added.
             reportPreviewHostLayoutRoot.Children.Clear();
@@ -87,8 +88,7 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
 
         private void OnDesignReportCommandChanged(DelegateCommand designReportCommand)
         {
-            // A command set before any report is open is not stored and so is not applied to a
-            // later preview.
+            // A command set before any report is open is applied when the preview is created.
             _previewControl?.SetDesignReportCommand(designReportCommand);
         }
 
