@@ -1,6 +1,7 @@
 namespace Welletec.Pilot.Pilot.Reports.Preview
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Windows;
@@ -25,6 +26,7 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
     {
         private readonly IObjectNodeViewModel _reportNode;
         private readonly IReportStorage _reportStorage;
+        private readonly List<Parameter> _addedParameters = new List<Parameter>();
         private XtraReport _report;
         private bool _isReportSaved;
         private bool _canClose;
@@ -129,6 +131,10 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             // With no Guid arguments, existing parameter values are kept and no document is built.
             if (!reportArgs.Any()) return;
 
+            foreach (var addedParameter in _addedParameters)
+                Report.Parameters.Remove(addedParameter);
+            _addedParameters.Clear();
+
             for (int i = 0; i < reportArgs.Count; i++)
             {
                 // Only the first argument may fill an existing parameter, and only when that
@@ -141,7 +147,9 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
                 {
                     // Names are one-based, so with three arguments the extra ones are named
                     // "<ReportParameter> 2" and "<ReportParameter> 3".
-                    Report.Parameters.Add(new Parameter { Name = $"{Resources.ReportParameter} {i + 1}", Value = reportArgs[i] });
+                    var parameter = new Parameter { Name = $"{Resources.ReportParameter} {i + 1}", Value = reportArgs[i] };
+                    Report.Parameters.Add(parameter);
+                    _addedParameters.Add(parameter);
                 }
 
             }
