@@ -157,12 +157,23 @@ namespace Welletec.Pilot.Pilot.Reports
                 new SimultaneousLoader(loader).Load(_ids, objs =>
                 {
                     _result.AddRange(objs);
-                    _ev.Set();
+                    Signal();
                 }, () =>
                 {
                     _isOffline = true;
-                    _ev.Set();
+                    Signal();
                 });
+            }
+
+            private void Signal()
+            {
+                try
+                {
+                    _ev.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 
