@@ -22,12 +22,11 @@ namespace Welletec.Pilot.Bim.DataProvider.Data
         public Matrix4x4 Placement { get; }
 
         /// <summary>
-        /// Equality compares only colour and placement; the mesh definition id is ignored, so
-        /// instances of different meshes can be equal.
+        /// Equality compares the mesh definition id, colour and placement.
         /// </summary>
         protected bool Equals(MeshInstance other)
         {
-            return Color.Equals(other.Color) && Placement.Equals(other.Placement);
+            return MeshDefinitionId.MeshId.Equals(other.MeshDefinitionId.MeshId) && MeshDefinitionId.ModelPartId.Equals(other.MeshDefinitionId.ModelPartId) && Color.Equals(other.Color) && Placement.Equals(other.Placement);
         }
 
         public override bool Equals(object obj)
@@ -39,9 +38,9 @@ namespace Welletec.Pilot.Bim.DataProvider.Data
 
         public override int GetHashCode()
         {
-            // 397 is just a multiplier mixing the two hashes, consistent with the fields used in
+            // 397 is just a multiplier mixing the hashes, consistent with the fields used in
             // equality.
-            return (Color.GetHashCode() * 397) ^ Placement.GetHashCode();
+            return (((MeshDefinitionId.MeshId.GetHashCode() * 397) ^ Color.GetHashCode()) * 397) ^ Placement.GetHashCode();
         }
     }
 }
