@@ -282,7 +282,10 @@ namespace Welletec.Pilot.Bim.DataProvider
             // The connection is closed before releasing the file, so the manager's delete is not
             // blocked by an open handle.
             _connection?.Dispose();
-            ModelPartDatabaseManager.DeleteDatabase(_file.Id);
+            if (_connection != null)
+            {
+                ModelPartDatabaseManager.DeleteDatabase(_file.Id);
+            }
             _selectNodeCommand?.Dispose();
             _selectAttributesCommand?.Dispose();
             _selectModelMeshCommand?.Dispose();
