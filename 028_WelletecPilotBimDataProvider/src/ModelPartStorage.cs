@@ -63,9 +63,8 @@ namespace Welletec.Pilot.Bim.DataProvider
         public IEnumerable<IModelElement> LoadElements(DateTime version)
         {
             var versions = new Dictionary<Guid, IModelElement>();
-            // Dictionary order is not sorted, so later versions are not guaranteed to override
-            // earlier ones here.
-            foreach (var ver in _versions.Where(v => v.Key <= version).Select(v => v.Value))
+            // Versions are taken oldest first, so later versions override earlier ones here.
+            foreach (var ver in _versions.Where(v => v.Key <= version).OrderBy(v => v.Key).Select(v => v.Value))
             {
                 foreach (var node in ver.LoadElements())
                 {
