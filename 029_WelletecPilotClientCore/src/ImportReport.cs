@@ -175,7 +175,7 @@ namespace Welletec.Pilot.ClientCore
         }
 
         /// <summary>
-        /// This matches files by type Title, not Name as ObjectCreated does. A changed document
+        /// This matches files by type Name, as ObjectCreated does. A changed document
         /// counts as not signed unless hasSignatures is true.
         /// </summary>
         public void ObjectContentChanged(Guid id, Guid parentGuid, string name, INType type, bool hasSignatures = false)
@@ -183,7 +183,7 @@ namespace Welletec.Pilot.ClientCore
             AddItem(id, parentGuid, name, type, Welletec.Pilot.VisualElements.Properties.Resources.ContentChanged,
                 BLUE_CHANGE_COLOR_CODE);
 
-            if (type.Title == "File")
+            if (type.Name == "File")
                 SourceFilesChanged++;
             else if (type.HasFiles)
             {
@@ -208,14 +208,14 @@ namespace Welletec.Pilot.ClientCore
         }
 
         /// <summary>
-        /// Counts only files or types with files, again matching files by Title.
+        /// Counts only files or types with files, again matching files by Name.
         /// </summary>
         public void AttributesChanged(Guid id, Guid parentGuid, string name, INType type)
         {
             AddItem(id, parentGuid, name, type, Welletec.Pilot.VisualElements.Properties.Resources.AttributesChanged,
                 BLUE_CHANGE_COLOR_CODE);
 
-            if (type.Title == "File")
+            if (type.Name == "File")
                 SourceFilesWithAttributesChanged++;
             else if (type.HasFiles)
             {
