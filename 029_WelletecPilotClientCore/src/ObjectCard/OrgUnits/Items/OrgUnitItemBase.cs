@@ -150,10 +150,12 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Items
 
         public override int GetHashCode()
         {
-            // Modulo throws DivideByZeroException when the list manager id's hash or the Guid's
-            // hash is zero. The % of negative hashes can also be negative, which is still a valid
-            // hash.
-            return PositionId.GetHashCode() % OrgUnitsListManager.Id.GetHashCode() % _itemGuid.GetHashCode();
+            // Combines the position id, the list manager id and the Guid, the fields Equals compares.
+            // The result can be negative, which is still a valid hash.
+            unchecked
+            {
+                return ((PositionId.GetHashCode() * 397) ^ OrgUnitsListManager.Id.GetHashCode()) * 397 ^ _itemGuid.GetHashCode();
+            }
         }
 
         public override string ToString()
