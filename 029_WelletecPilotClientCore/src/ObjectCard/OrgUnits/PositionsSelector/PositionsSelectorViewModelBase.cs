@@ -105,9 +105,9 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector
                 if (orgStructureChildNode.HasChildren)
                 {
                     CheckSelection(orgStructureChildNode);
-                    // A non-checkable branch counts as selected only when its own descendants are
+                    // A branch counts as selected only when its own descendants are
                     // all selected.
-                    if (!orgStructureChildNode.CanBeChecked && !orgStructureChildNode.IsAllChildrenSelected)
+                    if (!orgStructureChildNode.IsAllChildrenSelected)
                     {
                         nodeViewModel.IsAllChildrenSelected = false;
                     }
