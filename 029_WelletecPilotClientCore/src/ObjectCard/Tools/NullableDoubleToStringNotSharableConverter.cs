@@ -35,7 +35,10 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.Tools
             _userSetString = (string)value;
 
             if (string.IsNullOrEmpty(_userSetString))
+            {
+                _userSetDouble = null;
                 return null;
+            }
 
             // Throws on unparsable text; the double validation rule is expected to reject it
             // first.
