@@ -51,9 +51,9 @@ namespace Welletec.Pilot.ClientCore
             {
                 case SynchronizationState.Synchronized:
                     return SDK.SynchronizationState.Synchronized;
-                case SynchronizationState.Waiting:
+                case SynchronizationState.AwaitingForSynchronization:
                     return SDK.SynchronizationState.Waiting;
-                case SynchronizationState.Rejected:
+                case SynchronizationState.SynchronizationAborted:
                     return SDK.SynchronizationState.Rejected;
                 default:
                     throw new ArgumentException(string.Format("{0} is unknown synchronization state", lsValue));
