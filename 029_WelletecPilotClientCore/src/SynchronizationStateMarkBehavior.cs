@@ -15,19 +15,19 @@ namespace Welletec.Pilot.ClientCore
     {
         public static readonly DependencyProperty SynchronizationStateProperty =
           DependencyProperty.RegisterAttached(
-          "SynchronizationState", typeof(SynchronizationState?), typeof(SynchronizationStateMarkBehavior), new PropertyMetadata(null, OnSynchronizationStateChanged));
+          "SynchronizationState", typeof(Welletec.Pilot.SDK.SynchronizationState?), typeof(SynchronizationStateMarkBehavior), new PropertyMetadata(null, OnSynchronizationStateChanged));
 
         private static readonly Brush AwaitingSynchronizationMarkForeground = new SolidColorBrush(Color.FromRgb(127, 127, 127));
         private static readonly Brush SynchronizationAbortedMarkForeground = Brushes.Red;
 
-        public static void SetSynchronizationState(UIElement element, SynchronizationState? value)
+        public static void SetSynchronizationState(UIElement element, Welletec.Pilot.SDK.SynchronizationState? value)
         {
             element.SetValue(SynchronizationStateProperty, value);
         }
 
-        public static SynchronizationState? GetSynchronizationStateInfo(UIElement element)
+        public static Welletec.Pilot.SDK.SynchronizationState? GetSynchronizationStateInfo(UIElement element)
         {
-            return (SynchronizationState?)element.GetValue(SynchronizationStateProperty);
+            return (Welletec.Pilot.SDK.SynchronizationState?)element.GetValue(SynchronizationStateProperty);
         }
 
         /// <summary>
@@ -36,15 +36,15 @@ namespace Welletec.Pilot.ClientCore
         private static void OnSynchronizationStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TextBlock textBlock = (TextBlock)d;
-            SynchronizationState? newState = (SynchronizationState?)e.NewValue;
+            Welletec.Pilot.SDK.SynchronizationState? newState = (Welletec.Pilot.SDK.SynchronizationState?)e.NewValue;
             UpdateAppearance(textBlock, newState);
         }
 
-        private static void UpdateAppearance(TextBlock textBlock, SynchronizationState? state)
+        private static void UpdateAppearance(TextBlock textBlock, Welletec.Pilot.SDK.SynchronizationState? state)
         {
             // A null state stays visible with null text, so the block shows nothing but still
             // takes up layout space.
-            textBlock.Visibility = state == SynchronizationState.Synchronized ? Visibility.Collapsed : Visibility.Visible;
+            textBlock.Visibility = state == Welletec.Pilot.SDK.SynchronizationState.Synchronized ? Visibility.Collapsed : Visibility.Visible;
             textBlock.Text = GetLocalizedText(state);
             if (state == null)
                 return;
@@ -52,11 +52,11 @@ namespace Welletec.Pilot.ClientCore
             // Other states keep whatever Foreground they already had.
             switch (state.Value)
             {
-                case SynchronizationState.Waiting:
+                case Welletec.Pilot.SDK.SynchronizationState.Waiting:
                     textBlock.Visibility = Visibility.Visible;
                     textBlock.Foreground = AwaitingSynchronizationMarkForeground;
                     break;
-                case SynchronizationState.Rejected:
+                case Welletec.Pilot.SDK.SynchronizationState.Rejected:
                     textBlock.Visibility = Visibility.Visible;
                     textBlock.Foreground = SynchronizationAbortedMarkForeground;
                     break;
@@ -66,15 +66,15 @@ namespace Welletec.Pilot.ClientCore
         /// <summary>
         /// Text exists only for Waiting and Rejected; every other state gets null.
         /// </summary>
-        private static string GetLocalizedText(SynchronizationState? state)
+        private static string GetLocalizedText(Welletec.Pilot.SDK.SynchronizationState? state)
         {
             if (state != null)
             {
                 switch (state.Value)
                 {
-                    case SynchronizationState.Waiting:
+                    case Welletec.Pilot.SDK.SynchronizationState.Waiting:
                         return Resources.AwaitingForSynchronizationMark;
-                    case SynchronizationState.Rejected:
+                    case Welletec.Pilot.SDK.SynchronizationState.Rejected:
                         return Resources.SynchronizationAbortedMark;
                 }
             }
