@@ -45,7 +45,9 @@ namespace Welletec.Pilot.ClientCore
         public IEnumerable<int> GetAllVisibleTypes()
         {
             var repository = _getRepository();
-            return TypeNames.Select(x => repository.GetType(x).Id);
+            if (repository == null)
+                return Enumerable.Empty<int>();
+            return TypeNames.Select(x => repository.GetType(x)).Where(t => t != null).Select(t => t.Id);
         }
 
         private bool InitTypes()
