@@ -34,7 +34,7 @@ namespace Welletec.Pilot.ClientCore.TypeFilters
 
          public NextTaskTemplatesTypeFilter(IContext context) : base(context)
          {
-             MessageBox.Show("New tasks template system type names?");
+             System.Diagnostics.Debug.WriteLine("New tasks template system type names?");
          }
      }
 }
