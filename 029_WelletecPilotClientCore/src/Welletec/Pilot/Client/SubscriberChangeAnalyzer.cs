@@ -33,9 +33,9 @@ namespace Welletec.Pilot.Client
             {
                 return false;
             }
-            // Any new file not present in the old list counts as changed; files that were only
-            // removed do not count.
-            return newFiles.Any(file => !oldFiles.Contains(file));
+            // Any new file not present in the old list counts as changed, and so does any old
+            // file no longer present in the new list.
+            return newFiles.Any(file => !oldFiles.Contains(file)) || oldFiles.Any(file => !newFiles.Contains(file));
         }
 
         private bool IsNewSignatureDefinitions()
