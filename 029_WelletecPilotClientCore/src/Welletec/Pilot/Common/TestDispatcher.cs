@@ -137,8 +137,14 @@ namespace Welletec.Pilot.Common
             {
                 dispatcher.Invoke(() =>
                 {
-                    a();
-                    ev.Set();
+                    try
+                    {
+                        a();
+                    }
+                    finally
+                    {
+                        ev.Set();
+                    }
                 });
                 while (!ev.WaitOne(1))
                     Thread.Sleep(10);
