@@ -23,7 +23,7 @@ namespace Welletec.Pilot.Common
                 }
 
                 var duplicationNumber = 1;
-                var headerRoot = param[0];
+                var headerRoot = param[0] = param[0].Trim(new[] { '"' });
                 // Surrounding quotes and the carriage return of CRLF input are stripped, so
                 // "a,\"b\"\r" yields value b.
                 var valueRoot = param[1].Trim(new char[] { '"', '\r' });
@@ -49,8 +49,8 @@ namespace Welletec.Pilot.Common
                     continue;
                 }
 
-                // Quotes are trimmed only when adding, so the duplicate lookup above compares
-                // untrimmed keys.
+                // Quotes are trimmed from the key before the duplicate lookup above, so quoted and
+                // unquoted keys compare equal.
                 dict.Add(key.Trim(new [] {'"'}) , valueRoot);
             }
 
