@@ -42,10 +42,11 @@ namespace Welletec.Pilot.Common
                 if ((index = allowStr.IndexOf("/", StringComparison.InvariantCulture)) != -1)
                 {
                     // Here the parts are not trimmed, so a space around the "/" makes the entry
-                    // invalid. Negative masks pass the bound check and then fail in the byte math.
+                    // invalid. Negative masks fail the bound check.
                     if (IPAddress.TryParse(allowStr.Substring(0, index), out var startIpAllowed)
                         && int.TryParse(allowStr.Substring(index + 1), NumberStyles.Integer, CultureInfo.InvariantCulture,
                             out var bitMaskIpAllowed)
+                        && bitMaskIpAllowed >= 0
                         && bitMaskIpAllowed <= startIpAllowed.GetAddressBytes().Length * 8)
                     {
                         var addressBytes = startIpAllowed.GetAddressBytes();
