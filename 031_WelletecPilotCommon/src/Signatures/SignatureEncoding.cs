@@ -20,7 +20,7 @@ namespace Welletec.Pilot.Common.Signatures
         {
             // Line breaks are removed first so multi-line base64 still matches the whole-string
             // pattern.
-            var str = Encoding.Default.GetString(bytesBuffer).Replace("\r\n", "");
+            var str = Encoding.Default.GetString(bytesBuffer).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
 
             // PEM is detected by its END line alone.
             if (PemEndRegex.IsMatch(str))
