@@ -12,19 +12,24 @@ namespace PilotFilesListener
     internal class QueueByObject
     {
         private readonly ConcurrentDictionary<Guid, Task> _queue = new ConcurrentDictionary<Guid, Task>();
+        private readonly object _sync = new object();
 
         public void Enqueue(Guid objId, Action action)
         {
             // A continuation runs even if the earlier task faulted, so one failed action does not
             // block later actions for the same object.
-            var task = _queue
-                .AddOrUpdate(objId, (id)                           => Task.Factory.StartNew(action), //Create new task for new obj if not added
-                    (id, t) => t.ContinueWith(_ => action.Invoke())); //Enqueue task for new obj operation if obj already added
+            Task task;
+            lock (_sync)
+            {
+                task = _queue
+                    .AddOrUpdate(objId, (id)                           => Task.Factory.StartNew(action), //Create new task for new obj if not added
+                        (id, t) => t.ContinueWith(_ => action.Invoke())); //Enqueue task for new obj operation if obj already added
+            }
 
             // The entry is removed only if it still holds this task. If a newer action was chained
             // meanwhile, the entry stays so that action stays in order.
             task.ContinueWith( // Remove object from Dictionary in end of last task execution
-                t => _queue.RemoveByKeyValue(objId, task));
+                t => { lock (_sync) _queue.RemoveByKeyValue(objId, task); });
         }
     }
 
