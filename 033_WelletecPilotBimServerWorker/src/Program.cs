@@ -9,13 +9,13 @@ namespace Welletec.Pilot.BimServer.Worker
 {
     public class Program
     {
-        public static async void Main(string[] args)
+        public static void Main(string[] args)
         {
             // The worker is driven directly rather than through the host that CreateHostBuilder
             // configures.
             var svc = new BimServerWorker();
-            await svc.StartAsync(CancellationToken.None);
-            await svc.StopAsync(CancellationToken.None);
+            svc.StartAsync(CancellationToken.None).GetAwaiter().GetResult();
+            svc.StopAsync(CancellationToken.None).GetAwaiter().GetResult();
         }
 
         /// <summary>
