@@ -23,10 +23,12 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
         private readonly SQLiteParameter _paramSecondModelPartId;
 
         /// <summary>
-        /// Rebuilt on each call from _command.CommandText, which is then overwritten with the full
-        /// query.
+        /// Rebuilt on each call from _baseCommandText; _command.CommandText is then overwritten with
+        /// the full query.
         /// </summary>
         private StringBuilder _commandTextBuilder;
+
+        private readonly string _baseCommandText;
 
         private readonly long _version = 3;
 
@@ -34,6 +36,7 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
         {
             _version = version;
             _command = CollisionResultCreator.SelectCollissionsCommand(connection, version);
+            _baseCommandText = _command.CommandText;
             _exactCollisionsCommand = CollisionResultCreator.SelectExactCollisionCommand(connection, version);
             _modelPartsCommand = CollisionResultCreator.SelectModelPartsCommand(connection, version);
             _paramFirstId = new SQLiteParameter { DbType = DbType.Guid, ParameterName = "@firstId" };
@@ -79,9 +82,9 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
 
         public ICollisionResults Select(JournalRequest request)
         {
-            // Starts from the command's current text, which after an earlier call already contains
-            // that call's WHERE, ORDER BY and LIMIT.
-            _commandTextBuilder = new StringBuilder(_command.CommandText);
+            // Starts from the command's original text, with no earlier WHERE, ORDER BY or LIMIT.
+            _commandTextBuilder = new StringBuilder(_baseCommandText);
+            _command.Parameters.Clear();
             if (request.HasSearchConditions)
             {
                 // WHERE is added only when a state or search text exists; types without text add
@@ -162,7 +165,7 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
 
         public ICollisionResults Select()
         {
-            _commandTextBuilder = new StringBuilder(_command.CommandText);
+            _commandTextBuilder = new StringBuilder(_baseCommandText);
             // A default request has no conditions, so this always returns every row by date
             // descending.
             var request = new JournalRequest();
