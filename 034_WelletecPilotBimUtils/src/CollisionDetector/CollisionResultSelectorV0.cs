@@ -24,8 +24,9 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
         /// </summary>
         public ClientCollisionResults Select(JournalRequest request)
         {
-            // Rebuilt on every call from the current command text.
-            _commandTextBuilder = new StringBuilder(_command.CommandText);
+            // Rebuilt on every call from the base query.
+            _commandTextBuilder = new StringBuilder("SELECT * FROM [collisions]");
+            _command.Parameters.Clear();
             if (request.HasSearchConditions)
             {
                 _commandTextBuilder.Append("\n WHERE ");
@@ -98,7 +99,8 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
         /// </summary>
         public CollisionResults Select()
         {
-            _commandTextBuilder = new StringBuilder(_command.CommandText);
+            _commandTextBuilder = new StringBuilder("SELECT * FROM [collisions]");
+            _command.Parameters.Clear();
             var journalRequest = new JournalRequest();
             if (journalRequest.HasSearchConditions)
             {
