@@ -136,9 +136,9 @@ namespace Welletec.Pilot.BimUtils.CollisionDetector
             {
                 // A supplied reference overrides any earlier number for this Guid.
                 _modelPartMap[modelPartId] = reference;
-                // The counter is raised only to the reference, not past it, so the next number
-                // handed out can equal an existing reference.
-                _modelPartCtx = Math.Max(_modelPartCtx, reference);
+                // The counter is raised past the reference, so the next number handed out
+                // cannot equal an existing reference.
+                _modelPartCtx = Math.Max(_modelPartCtx, reference + 1);
                 return reference;
             }
 
