@@ -63,7 +63,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 setup.WithCommandParameter("@revision", DbType.Int64)
                     .WithCommandParameter("@id", DbType.Guid)
                     .WithCommandText(
-                        @"SELECT id, MAX(revision) as revision, data FROM tessellations WHERE revision <= @revision AND id = @id GROUP BY id "));
+                        @"SELECT id, object_id, MAX(revision) as revision, data FROM tessellations WHERE revision <= @revision AND id = @id GROUP BY id "));
 
 
             // Used when moving forward in time. For each object changed in (from, to], this
@@ -88,7 +88,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 .WithCommandParameter("@revision", DbType.String)
                 .WithCommandParameter("@id", DbType.Guid)
                 .WithCommandText(
-                    @"SELECT object_id, MAX(revision) as revision, parent_id, name, type, data, placement FROM nodes WHERE revision <= @revision AND object_id = @id"));
+                    @"SELECT object_id, MAX(revision) as revision, parent_id, name, type, data, placement FROM nodes WHERE revision <= @revision AND object_id = @id GROUP BY object_id"));
 
             // Counts the same distinct objects that the ascending node query returns, so it only
             // matches GetNodes when from <= to.
@@ -111,7 +111,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 setup => setup
                     .WithCommandParameter("@revisionFrom", DbType.String)
                     .WithCommandParameter("@revisionTo", DbType.String)
-                    .WithCommandText(@"SELECT A.object_id as object_id, A.type as type, A.revision as new_revision, B.revision as old_revision, A.parent_id as new_parent_id, B.parent_id as old_parent_id, A.name as new_name, B.name as old_name, A.data as new_data, B.data as old_data, A.placement as new_placement, B.placement as old_placement FROM (  SELECT object_id, type, MAX(revision) as revision, parent_id, name, data, placement  FROM nodes  WHERE revision <= @revisionTo AND revision > @revisionFrom  GROUP BY object_id ) as A LEFT JOIN nodes as B ON A.object_id = B.object_id AND B.revision <= @revisionFrom GROUP BY A.object_id"));
+                    .WithCommandText(@"SELECT A.object_id as object_id, A.type as type, A.revision as new_revision, MAX(B.revision) as old_revision, A.parent_id as new_parent_id, B.parent_id as old_parent_id, A.name as new_name, B.name as old_name, A.data as new_data, B.data as old_data, A.placement as new_placement, B.placement as old_placement FROM (  SELECT object_id, type, MAX(revision) as revision, parent_id, name, data, placement  FROM nodes  WHERE revision <= @revisionTo AND revision > @revisionFrom  GROUP BY object_id ) as A LEFT JOIN nodes as B ON A.object_id = B.object_id AND B.revision <= @revisionFrom GROUP BY A.object_id"));
 
             // Keeps only the tessellations whose revision equals the node revision chosen by the
             // ascending node query.
@@ -135,7 +135,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 .WithCommandParameter("@revisionFrom", DbType.String)
                 .WithCommandParameter("@revisionTo", DbType.String)
                 .WithCommandText(
-                    @"SELECT D.id, D.object_id, D.revision, D.data FROM ( SELECT A.object_id as object_id,  A.revision as new_revision,  B.revision as old_revision  FROM  (  SELECT object_id, MAX(revision) as revision   FROM nodes   WHERE revision <= @revisionTo AND revision > @revisionFrom   GROUP BY object_id ) as A  LEFT JOIN nodes as B  ON A.object_id = B.object_id  AND B.revision <= @revisionFrom  GROUP BY A.object_id ) AS C INNER JOIN tessellations as D ON C.object_id = D.object_id AND (new_revision = D.revision OR old_revision = D.revision)"));
+                    @"SELECT D.id, D.object_id, D.revision, D.data FROM ( SELECT A.object_id as object_id,  A.revision as new_revision,  MAX(B.revision) as old_revision  FROM  (  SELECT object_id, MAX(revision) as revision   FROM nodes   WHERE revision <= @revisionTo AND revision > @revisionFrom   GROUP BY object_id ) as A  LEFT JOIN nodes as B  ON A.object_id = B.object_id  AND B.revision <= @revisionFrom  GROUP BY A.object_id ) AS C INNER JOIN tessellations as D ON C.object_id = D.object_id AND (new_revision = D.revision OR old_revision = D.revision)"));
         }
 
         #endregion constructors
