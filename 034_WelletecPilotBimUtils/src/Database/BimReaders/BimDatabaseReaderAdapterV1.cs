@@ -102,13 +102,13 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 .WithCommandParameter("@limit", DbType.Int32)
                 .WithCommandText("SELECT object_id, revision, data FROM nodes WHERE revision >= @revision AND object_id = @object_id ORDER BY revision DESC LIMIT @limit"));
 
-            // A is each object's latest row in (from, to]; B is a row of the same object at or
+            // A is each object's latest row in (from, to]; B is the latest row of the same object at or
             // before from, or NULL if the object did not exist then. The NULLs drive the added,
             // removed or changed decision in GetNodesToCompare.
             _nodesToCompareSelector = new BimDatabaseAdapterCommand(connection, setup => setup
                 .WithCommandParameter("@revisionFrom", DbType.Int64)
                 .WithCommandParameter("@revisionTo", DbType.Int64)
-                .WithCommandText(@"SELECT A.object_id as object_id, A.revision as new_revision, B.revision as old_revision, A.data as new_data, B.data as old_data FROM (  SELECT object_id, MAX(revision) as revision, data  FROM nodes  WHERE revision <= @revisionTo AND revision > @revisionFrom  GROUP BY object_id ) as A LEFT JOIN nodes as B ON A.object_id = B.object_id AND B.revision <= @revisionFrom GROUP BY A.object_id"));
+                .WithCommandText(@"SELECT A.object_id as object_id, A.revision as new_revision, MAX(B.revision) as old_revision, A.data as new_data, B.data as old_data FROM (  SELECT object_id, MAX(revision) as revision, data  FROM nodes  WHERE revision <= @revisionTo AND revision > @revisionFrom  GROUP BY object_id ) as A LEFT JOIN nodes as B ON A.object_id = B.object_id AND B.revision <= @revisionFrom GROUP BY A.object_id"));
 
             // A mesh is matched only when its revision equals the revision of the object's latest
             // change, so meshes are expected to be written with the same revision as their node
