@@ -183,11 +183,11 @@ namespace Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter
             if (_isBroken)
                 return;
 
-            // The value is formatted with CultureInfo.CurrentCulture, and ReadPrecision parses it
-            // with the same culture, so writing and reading must keep using one culture.
+            // The value is formatted with CultureInfo.InvariantCulture, and ReadPrecision parses it
+            // with the same culture, falling back to the current culture for values stored earlier.
             using (var cmd = _updateSettingsCommand.AcquireCommand()
             .WithCommandValue("@name", "precision")
-            .WithCommandValue("@value", precision.ToString(CultureInfo.CurrentCulture))
+            .WithCommandValue("@value", precision.ToString(CultureInfo.InvariantCulture))
             ) cmd.Command.ExecuteNonQuery();
         }
 
@@ -385,11 +385,15 @@ namespace Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter
         {
             var precision = reader.IsDBNull(0) ? string.Empty : reader.GetString(0);
             // An empty or NULL value reads as 0, the same result the caller gets when the setting
-            // row is missing. The stored text is parsed with the current culture, so a file
-            // written under one culture and read under another may not parse, for example "0,001"
-            // against "0.001".
+            // row is missing. The stored text is parsed with the invariant culture. Text that does
+            // not parse that way, such as "0,001" stored under a comma culture, is parsed with the
+            // current culture.
             if (!string.IsNullOrEmpty(precision))
+            {
+                if (double.TryParse(precision, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                    return value;
                 return double.Parse(precision, CultureInfo.CurrentCulture);
+            }
 
             return 0;
         }
