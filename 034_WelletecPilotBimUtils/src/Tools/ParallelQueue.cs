@@ -26,13 +26,17 @@ namespace Welletec.Pilot.BimUtils.Tools
         /// </summary>
         public Task Enqueue(T key, Action action)
         {
-            var newTask = _queue.AddOrUpdate(key,
-                (k) => Task.Run(action, _cts.Token),
-                (k, task) => task.ContinueWith(t => action(), _cts.Token));
+            Task newTask;
+            lock (_queue)
+            {
+                newTask = _queue.AddOrUpdate(key,
+                    (k) => Task.Run(action, _cts.Token),
+                    (k, task) => task.ContinueWith(t => action(), _cts.Token));
+            }
 
             // Removes the entry only if it still maps to this task, so a newer chained task for
             // the same key is not dropped.
-            newTask.ContinueWith(t => _queue.RemoveByKeyValue(key, newTask));
+            newTask.ContinueWith(t => { lock (_queue) _queue.RemoveByKeyValue(key, newTask); });
 
             // The error handler is called only for faulted tasks and is skipped once the queue is
             // disposed.
