@@ -146,7 +146,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
         {
             var objectsToExecute = new List<INObject>();
             var relatedTypes = AutomationEntityHelpers.GetCollectionOf<string>(sourceActivity, AutomationParams.TargetTypes);
-            foreach (var relation in relations)
+            foreach (var relation in relations.Where(x => sourceActivity.RelationType == null || x.Type == sourceActivity.RelationType))
             {
                 // Relation targets are loaded before the type check because only the loaded object
                 // carries its type id.
