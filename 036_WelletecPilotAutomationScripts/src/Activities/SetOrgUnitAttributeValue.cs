@@ -136,7 +136,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
                     break;
                 case OrgUnitAttributeValue.AttributeCopy:
                     var sourceAttributeName = this.GetValue<string>(AutomationParams.SourceAttributeName);
-                    provider = new AttributeCopyProvider(sourceAttributeName, attributeName);
+                    provider = new AttributeCopyProvider(sourceAttributeName, changeListKind == ChangeListKind.Add ? attributeName : string.Empty);
                     break;
                 default:
                     throw new NotSupportedException($"{valueSource} is not supported");                                            
