@@ -34,7 +34,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
                 // Получаем объект файла
                 var attachment = targetId == initAttachment.Id ? initAttachment : await backend.GetObjectAsync(targetId);
                 // Получаем отображаемый файл
-                var file = attachment.ActualFileSnapshot.Files.GetDisplayedFile();
+                var file = attachment?.ActualFileSnapshot.Files.GetDisplayedFile();
                 // Если файла нет, пропускаем итерацию
                 if (file == null)
                     continue;
