@@ -36,7 +36,13 @@ namespace Welletec.Pilot.AutomationScripts
                         return default(T);
                     // Parsing value.ToString() ignoring case accepts a stored name in any case or
                     // a stored number, so "open", "Open" and 1 can all map to a member.
-                    return (T) Enum.Parse(paramType, value.ToString(), true);
+                    try
+                    {
+                        return (T) Enum.Parse(paramType, value.ToString(), true);
+                    }
+                    catch (ArgumentException)
+                    {
+                    }
                 }
 
                 // Non-enum values are not converted. A stored int read as long fails this test and
@@ -67,7 +73,7 @@ namespace Welletec.Pilot.AutomationScripts
             {
                 // Only generic types pass, so a List<string> is read but a string[] is reported as
                 // missing. A string is not split into its chars.
-                if (value.GetType().IsGenericType)
+                if (value != null && value.GetType().IsGenericType)
                 {
                     var collection = value as IEnumerable;
                     if (collection != null)
@@ -110,7 +116,7 @@ namespace Welletec.Pilot.AutomationScripts
             object value;
             if (activity.Params.TryGetValue(name, out value))
             {
-                var type = value.GetType();
+                var type = value?.GetType() ?? typeof (object);
                 // Only a Dictionary<,> is accepted. Other IDictionary types are reported as
                 // missing.
                 if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof (Dictionary<,>))
