@@ -466,9 +466,11 @@ namespace Welletec.Pilot.AutomationScripts
                     metadata.UserStates.FirstOrDefault(x => x.Id == (Guid)attributeResult.OldValue) :
                     metadata.UserStates.First(x => x.Id == SystemStates.NONE_STATE_ID);
 
-                // The cast to Guid assumes the new value is present; a removed state attribute has
-                // no new value to read.
-                var newState = metadata.UserStates.FirstOrDefault(x => x.Id == (Guid)attributeResult.NewValue);
+                // A missing new state value, as for a removed state attribute, is treated as the
+                // system NONE state.
+                var newState = attributeResult.NewValue?.GuidValue.HasValue == true ?
+                    metadata.UserStates.FirstOrDefault(x => x.Id == (Guid)attributeResult.NewValue) :
+                    metadata.UserStates.FirstOrDefault(x => x.Id == SystemStates.NONE_STATE_ID);
                 if (newState == null)
                     continue;
 
