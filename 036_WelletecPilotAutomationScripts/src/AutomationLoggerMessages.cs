@@ -104,8 +104,8 @@ namespace Welletec.Pilot.AutomationScripts
                 StringBuilder sb = new StringBuilder();
                 foreach (var o in list)
                 {
-                    // A null element inside the list throws NullReferenceException here.
-                    sb.Append(o.ToString() + ",");
+                    // A null element inside the list prints as the null placeholder.
+                    sb.Append((o == null ? AutomationLoggerConstants.Null : o.ToString()) + ",");
                 }
                 if (list.Count == 0)
                 {
