@@ -25,7 +25,7 @@ namespace Welletec.Pilot.AutomationScripts
             {
                 // Throws ReflectionTypeLoadException if any type in the assembly cannot be loaded.
                 var assemblyTypes = _assembly.GetTypes();
-                _types = assemblyTypes.Where(t => t.IsClass && typeof(IAutomationActivity).IsAssignableFrom(t)).ToArray();
+                _types = assemblyTypes.Where(t => t.IsClass && !t.IsAbstract && typeof(IAutomationActivity).IsAssignableFrom(t)).ToArray();
             }
 
             return _types;
