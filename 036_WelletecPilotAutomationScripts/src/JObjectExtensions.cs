@@ -27,8 +27,8 @@ namespace Welletec.Pilot.AutomationScripts
                             .Select(a => a.key)
                             .ToList();
 
-            // Each array item is cast to JValue, so an array holding objects or arrays throws.
-            jArrays.ForEach(key => result[key] = ((JArray)result[key]).Values().Select(x => ((JValue)x).Value).ToList());
+            // Each array item is converted by kind: objects to dictionaries, arrays to lists, scalars to values.
+            jArrays.ForEach(key => result[key] = ((JArray)result[key]).Select(x => ToPlainValue(x)).ToList());
             jObjects.ForEach(key => result[key] = (result[key] as JObject).ToDictionary());
 
             return result;
@@ -53,6 +53,17 @@ namespace Welletec.Pilot.AutomationScripts
             jObjects.ForEach(key => result.Add(key, midResult[key] is JObject jo ? jo.ToObject<T>() : default(T)));
 
             return result;
+        }
+
+        private static object ToPlainValue(JToken token)
+        {
+            switch (token)
+            {
+                case JObject jo: return jo.ToDictionary();
+                case JArray ja: return ja.Select(x => ToPlainValue(x)).ToList();
+                case JValue jv: return jv.Value;
+                default: return token;
+            }
         }
     }
 }
