@@ -24,8 +24,8 @@ namespace Welletec.Pilot.AutomationScripts
             writer.WriteStartArray();
             foreach (var item in list)
             {
-                // A null item throws here, because GetType is called on it.
-                var itemType = item.GetType();
+                // A null item is written as a JSON null.
+                var itemType = item?.GetType() ?? typeof(object);
                 WriteObject(ref writer, null, itemType, item, serializer);
             }
             writer.WriteEndArray();
@@ -38,9 +38,8 @@ namespace Welletec.Pilot.AutomationScripts
             foreach (var key in dict.Keys)
             {
                 var value = dict[key];
-                // A null value throws here as well; dictionaries written this way must hold no
-                // nulls.
-                var valueType = value.GetType();
+                // A null value is written as a JSON null as well.
+                var valueType = value?.GetType() ?? typeof(object);
                 WriteObject(ref writer, key.ToString(), valueType, value, serializer);
             }
             writer.WriteEndObject();
