@@ -236,6 +236,7 @@ namespace Welletec.Pilot.AutomationScripts
                     (_, nextStage) = await StartNextTaskAsync(nextStage);
                     break;
                 }
+                break;
             }
         }
         
@@ -258,11 +259,12 @@ namespace Welletec.Pilot.AutomationScripts
                 {
                     continue;
                 }
-                if (!await StartNextTaskCoreAsync(childObj))
+                var startResult = await StartNextTaskAsync(childObj);
+                if (!startResult.result)
                 {
                     continue;
                 }
-                (_, childObj) = await StartNextTaskAsync(childObj);
+                childObj = startResult.obj;
             }
 
             // Reloaded because children were edited after obj was read.
