@@ -57,7 +57,7 @@ namespace Welletec.Pilot.AutomationScripts
 			object value;
 			// Both checks sit in one condition, so an absent name and a non-generic value are
 			// reported in the same way.
-			if (definition.Params.TryGetValue(name, out value) && value.GetType().IsGenericType)
+			if (definition.Params.TryGetValue(name, out value) && value != null && value.GetType().IsGenericType)
 			{
 				var collection = value as IEnumerable;
 				if (collection != null)
