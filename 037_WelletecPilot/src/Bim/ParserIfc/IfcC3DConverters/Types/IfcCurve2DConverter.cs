@@ -144,10 +144,10 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                 arPoints.push_back(IfcGeometryPrimitivesConverter.convPoint2D(point));
             }
 
-            // The flag is true when ClosedCurve converts to 0. It is passed as the closed argument
+            // The flag is true when ClosedCurve converts to 1 (true; unknown stays open). It is passed as the closed argument
             // of SplineCurve. Only the control points go into SplineCurve; degree and form are not
             // passed.
-            var closed = (int)bSplineCurve.ClosedCurve.Value == 0;
+            var closed = (int)bSplineCurve.ClosedCurve.Value == 1;
 
             Net.MbCurve mbCurve = null;
             return Net.action_curve_c.SplineCurve(arPoints, closed, Net.MbePlaneType.pt_Plane, ref mbCurve) == Net.MbResultType.mrOK ? mbCurve : null;
@@ -175,6 +175,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                 }
 
             }
+            contour.CheckClosed(1e-06);
             return contour.AsMbCurve();
         }
 
@@ -265,6 +266,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                     one.AddSegment(arcA.GetMbCurve());
                 }
             }
+            one.CheckClosed(1e-05);
             return one.AsMbCurve();
         }
 
