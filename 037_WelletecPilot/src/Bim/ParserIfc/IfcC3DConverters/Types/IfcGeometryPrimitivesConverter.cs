@@ -107,12 +107,12 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
 
         /// <summary>
         /// Projects a 3D placement onto the XY plane: its Axis is ignored and its location loses Z.
-        /// A RefDirection is used only if it has two ratios. A normal three-ratio RefDirection
-        /// falls back to (1,0).
+        /// A RefDirection with two or three ratios is used, projected onto XY by dropping its Z.
+        /// A missing RefDirection falls back to (1,0).
         /// </summary>
         public static MbPlacement convPlacement3DTo2D(IIfcAxis2Placement3D iPlace)
         {
-            MbDirection dirX = iPlace.RefDirection != null && iPlace.RefDirection.DirectionRatios.Count == D2
+            MbDirection dirX = iPlace.RefDirection != null && iPlace.RefDirection.DirectionRatios.Count >= D2
                 ? new MbDirection(
                     (double)iPlace.RefDirection.DirectionRatios[X].Value,
                     (double)iPlace.RefDirection.DirectionRatios[Y].Value)
