@@ -58,11 +58,12 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
         /// </summary>
         private static void FilletCorners(List<RoundedCorner> corners, MbContour pBorder)
         {
-            // Sorting by Index, then Angle, fixes the order no matter how callers filled the list.
-            // The I-shape list is built as 8, 7, 2, 1 and is filleted as 1, 2, 7, 8. The caller's
-            // list is sorted in place. The index that FilletTwoSegments writes back through ref is
-            // not passed on to the next corner.
+            // Sorting by Index, then Angle, and reversing gives a highest-index-first order no
+            // matter how callers filled the list. The I-shape list is built as 8, 7, 2, 1 and is
+            // filleted as 8, 7, 2, 1. The caller's list is reordered in place. The index that
+            // FilletTwoSegments writes back through ref is not passed on to the next corner.
             corners.Sort();
+            corners.Reverse();
             foreach (var c in corners)
             {
                 var index = c.Index;
@@ -717,8 +718,8 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
 
             if (ipProfile.WebSlope != null || ipProfile.FlangeSlope != null)
             {
-                var middleWebPoint = pnts[1];
-                var middleFlangePoint = pnts[1];
+                var middleWebPoint = new MbCartPoint(pnts[1]);
+                var middleFlangePoint = new MbCartPoint(pnts[1]);
 
                 if (ipProfile.WebSlope != null)
                 {
