@@ -169,8 +169,8 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                     var center = centerGabarit.Centre();
                     var m = new MbMatrix3D();
                     m.ScaleAxes(offset);
-                    solid2.Transform(m);
-                    solid2.Move(new MbVector3D(-center.GetX() * (offset - 1), -center.GetY() * (offset - 1), -center.GetZ() * (offset - 1)));
+                    clonedSolid2.Transform(m);
+                    clonedSolid2.Move(new MbVector3D(-center.GetX() * (offset - 1), -center.GetY() * (offset - 1), -center.GetZ() * (offset - 1)));
                  
                     var result = booleanOperationSolidCore(solid1, clonedSolid2, operation, logger, lable, creationErrorDetails);
                     if (result is not null)
