@@ -1552,10 +1552,9 @@ public class BimParsingContext : IDisposable
         var allDefinitionIds = type.HasPropertySets.Select(x => x.EntityLabel).ToList();
         foreach (var product in pRel.RelatedObjects.OfType<IIfcObject>())
         {
-            // When TryAdd succeeds, the type's label list itself is stored. Later AddRange calls
-            // for that product then also change the list held by every other product added from
-            // the same type.
-            if (ProductToPropertyMap.TryAdd(product.GlobalId, allDefinitionIds))
+            // When TryAdd succeeds, a copy of the type's label list is stored, so later AddRange
+            // calls for that product change only its own list.
+            if (ProductToPropertyMap.TryAdd(product.GlobalId, allDefinitionIds.ToList()))
                 continue;
 
             ProductToPropertyMap[product.GlobalId].AddRange(allDefinitionIds);
@@ -2010,10 +2009,10 @@ public class BimParsingContext : IDisposable
     {
         double wholePart = components[0];
         double fractionalPart1 = components[1] / 60.0;
-        // The fourth component is divided by 10000 before seconds are turned into degrees, so
-        // 500000 adds 50 seconds.
+        // The fourth component is millionths of a second, divided by 1000000 before seconds are
+        // turned into degrees, so 500000 adds 0.5 seconds.
         long fractionalPart2 = components.Length > 3 ? components[3] : 0;
-        double fractionalPart3 = (components[2] + (fractionalPart2 / 10000.0)) / 3600.0;
+        double fractionalPart3 = (components[2] + (fractionalPart2 / 1000000.0)) / 3600.0;
 
         return wholePart + fractionalPart1 + fractionalPart3;
     }
