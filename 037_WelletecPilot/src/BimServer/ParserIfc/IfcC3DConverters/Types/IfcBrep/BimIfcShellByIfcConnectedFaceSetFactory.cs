@@ -92,9 +92,9 @@ internal class BimIfcShellByIfcConnectedFaceSetFactory
                 var conicalFaceSurface = Bim.ParserIfc.IfcC3DConverters.Types.IfcSurfaceConverter.convSurfaceOfRevolution(surfaceOfRevolution, false);
                 var conicalDeviation = conicalFaceSurface is not null ? GetContoursAlignmentWithFaceSurfaceDeviation(bimFace, conicalFaceSurface) : double.MaxValue;
                 // Equal totals happen, for example, when neither surface exists (both MaxValue) or
-                // both fit exactly (both 0). The tie is then broken by how far the contour points
-                // project outside each surface's parameter range.
-                if (conicalDeviation == baseDeviation)
+                // both fit exactly (both 0). When both surfaces exist, the tie is then broken by how
+                // far the contour points project outside each surface's parameter range.
+                if (conicalDeviation == baseDeviation && baseFaceSurface is not null && conicalFaceSurface is not null)
                 {
                     baseDeviation = GetContoursBeyondFaceSurfaceParametricBoundsExtension(bimFace, baseFaceSurface);
                     conicalDeviation = GetContoursBeyondFaceSurfaceParametricBoundsExtension(bimFace, conicalFaceSurface);
@@ -175,9 +175,9 @@ internal class BimIfcShellByIfcConnectedFaceSetFactory
         {
             if (ifcFace.Bounds.All(b => b.Bound is Xbim.Ifc4.Interfaces.IIfcPolyLoop))
             {
-                // With several bounds and no IfcFaceOuterBound among them, First() throws.
-                var outerBound = ifcFace.Bounds.Count == 1 ? ifcFace.Bounds.First() : ifcFace.Bounds.OfType<Xbim.Ifc4.Interfaces.IIfcFaceOuterBound>().First();
-                if (TryGetFacePlane(outerBound, out var plane))
+                // With several bounds and no IfcFaceOuterBound among them, no plane is taken.
+                var outerBound = ifcFace.Bounds.Count == 1 ? ifcFace.Bounds.First() : ifcFace.Bounds.OfType<Xbim.Ifc4.Interfaces.IIfcFaceOuterBound>().FirstOrDefault();
+                if (outerBound is not null && TryGetFacePlane(outerBound, out var plane))
                 {
                     bimFace.SurfaceId = outerBound.EntityLabel;
                     // The outer bound's label serves as the surface id, since planar faces have no
