@@ -234,7 +234,7 @@ public class BimIfcShellData
                     for (ulong i = 0; i < curvePoints.elem_count; i++)
                     {
                         var curvePoint = curvePoints.get_elem(i);
-                        if (surfaceData.BaseSurface.PointRelative(curvePoint, Precision) != MbeItemLocation.MbcNotFound)
+                        if (surfaceData.BaseSurface.PointRelative(curvePoint, Precision) != MbeItemLocation.iLocOnObject)
                         {
                             logger.Warn("Edge curve is too far from face surface");
                             creationErrorDetails.Add(PilotSpecialErrorCodes.EdgeCurveIsTooFarFromFaceSurfaceGeometrySourceError);
@@ -317,7 +317,7 @@ public class BimIfcShellData
         var obContainer = new C3DConvUserObContainer();
         var nextId = 0;
         var surfaceToObSurfaceIdMap = new Dictionary<int, int>();
-        var edgeIdToObEdgeId = new Dictionary<int, int>();
+        var edgeIdToObEdgeId = new Dictionary<IUnorientedEdgeId, int>();
         var vertexIfcIdToObVertexIdMap = new Dictionary<int, int>();
         var faceIds = new StdVectorInt();
         foreach (var ifcFace in _faces)
@@ -347,9 +347,9 @@ public class BimIfcShellData
                 {
                     var obCoedge = new C3DConvUserObCoedge();
                     var obCoedgeId = nextId++;
-                    // Edges are keyed by the hash of their id, so two ids with the same hash would
-                    // share one container edge.
-                    var edgeDataId = tuple.Item1.EdgeDataId.GetHashCode();
+                    // Edges are keyed by their id, so each distinct edge gets its own container
+                    // edge.
+                    var edgeDataId = tuple.Item1.EdgeDataId;
                     if (!edgeIdToObEdgeId.TryGetValue(edgeDataId, out var obEdgeId))
                     {
                         var obCurveId = MbToObConversionHelper.TryGetObCurve3D(tuple.Item1.Curve, obContainer, ref nextId);
