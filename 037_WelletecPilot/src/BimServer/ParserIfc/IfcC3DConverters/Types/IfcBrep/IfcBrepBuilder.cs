@@ -769,6 +769,8 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
 
                                 // проекция точки (ближайшая точка в пространстве параметров)
                                 pArray[j].NearPointProjection(point, ref u, ref v, true);
+                                ppArray[j, coord].SetX(u);
+                                ppArray[j, coord].SetY(v);
                             }
                         }
                     }
