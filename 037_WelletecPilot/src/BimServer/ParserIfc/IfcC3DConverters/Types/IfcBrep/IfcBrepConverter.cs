@@ -1474,6 +1474,8 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                 switch (res)
                 {
                     case MbResultType.MB_OK:
+                        if (contours.elem_count == 1)
+                            contour = contours.get_elem(0);
                         break;
                     case MbResultType.MB_TOO_SMALL_DATA:
                         break;
