@@ -88,8 +88,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                     {
                         _logger.Warn($"Missed surface for IfcFace={ifcFace.EntityLabel}");
                         // Without a surface no loop can be projected. The remaining bounds are
-                        // skipped, and the face is still built from a null surface and whatever
-                        // loops were collected.
+                        // skipped, and the face is not built.
                         break;
                     }
 
@@ -99,6 +98,11 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                         loop.SetSense(isOuter ? +1 : -1);
                         loops.Add(loop);
                     }
+                }
+
+                if (surface == null)
+                {
+                    continue;
                 }
 
                 using (var rcb = C3DHelpers.FromList(loops))
