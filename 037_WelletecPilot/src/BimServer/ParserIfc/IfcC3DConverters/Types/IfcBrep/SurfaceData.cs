@@ -85,16 +85,16 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                 // A single touch at either profile end is allowed, e.g. a profile ending on the
                 // axis forms a closed pole.
                 if (times2list.Count == 1 &&
-                    (System.Math.Abs(times2list[0]) < IntersectAccuracy ||
-                     System.Math.Abs(times2list[0] - curveToRevolve.GetParamLength()) < IntersectAccuracy))
+                    (System.Math.Abs(times2list[0] - curveToRevolve.GetTMin()) < IntersectAccuracy ||
+                     System.Math.Abs(times2list[0] - curveToRevolve.GetTMax()) < IntersectAccuracy))
                 {
                     return;
                 }
                 // Two touches are allowed only at both ends, as when a profile runs from one point
                 // on the axis to another.
                 if (times2list.Count == 2 &&
-                    (System.Math.Abs(times2list[0]) < IntersectAccuracy &&
-                     System.Math.Abs(times2list[1] - curveToRevolve.GetParamLength()) < IntersectAccuracy))
+                    (System.Math.Abs(times2list[0] - curveToRevolve.GetTMin()) < IntersectAccuracy &&
+                     System.Math.Abs(times2list[1] - curveToRevolve.GetTMax()) < IntersectAccuracy))
                 {
                     return;
                 }
