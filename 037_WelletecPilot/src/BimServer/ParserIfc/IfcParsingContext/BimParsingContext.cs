@@ -814,11 +814,10 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 
             bool SetStyleByNameLocal(string name, int targetId)
             {
-                // A style found by name is mapped, and the method returns here.
+                // A style found by name is mapped, and matching named aspects are styled below.
                 if (name != null && namedStyles.TryGetValue(name, out var styleForName))
                 {
                     MaterialToStyleMap[targetId] = styleForName;
-                    return false;
                 }
 
                 if (name != null && namedStyles.TryGetValue(name, out var result2)
@@ -900,7 +899,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                         }
                         else
                         {
-                            SetStyleByRepresentationLocal(matProfile.EntityLabel, profileMatColour);
+                            SetStyleByRepresentationLocal(matProfile.EntityLabel, profileMatColour ?? new List<IIfcMaterialDefinitionRepresentation>());
                         }
 
                         break;
