@@ -654,7 +654,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 
         /// <summary>
         /// Folds an IfcCompoundPlaneAngleMeasure into decimal degrees: components are degrees,
-        /// minutes, seconds and an optional fourth part counted in ten-thousandths of a second.
+        /// minutes, seconds and an optional fourth part counted in millionths of a second.
         /// Example: {10, 30, 36} gives 10 + 30/60 + 36/3600 = 10.51. At least three components are
         /// read, so a shorter array throws.
         /// </summary>
@@ -663,9 +663,9 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             var degrees = components[0];
             var angularMinutes = components[1] / 60d;
             var angularMinutesExtra = components.Count > 3 ? components[3] : 0;
-            // The fourth component is scaled by 1/10000 before joining the seconds, so {0, 0, 1,
-            // 5000} gives 1.5 seconds, that is 1.5/3600 degrees.
-            var angularSeconds = (components[2] + (angularMinutesExtra / 10000d)) / 3600d;
+            // The fourth component is scaled by 1/1000000 before joining the seconds, so {0, 0, 1,
+            // 500000} gives 1.5 seconds, that is 1.5/3600 degrees.
+            var angularSeconds = (components[2] + (angularMinutesExtra / 1000000d)) / 3600d;
             return degrees + angularMinutes + angularSeconds;
         }
 
