@@ -474,7 +474,7 @@ namespace Welletec.Pilot.Client.Annotations
         {
             // Remark types are found through the document type's child "doc_remarksFolder" type;
             // if the document has no such child type, the list is empty.
-            var remarkRootFolderType = GetObject(_objectId).Type.Children.Select(child => _repository.GetType(child))
+            var remarkRootFolderType = GetObject(_objectId)?.Type.Children.Select(child => _repository.GetType(child))
                 .FirstOrDefault(t => t.Name == "doc_remarksFolder");
             var result = new List<RemarkTypeProxy>();
             if (remarkRootFolderType != null)
