@@ -334,9 +334,11 @@ namespace Welletec.Pilot.Client.Annotations
                                             return;
 
                                         // The message is re-added under its original file name.
-                                        // The stream passed to the factory is the one disposed
-                                        // when this using block ends.
-                                        builder.AddFile(new DocumentInfo(e.FileName, () => messageStream, now, now, now), fileStorage);
+                                        // The stream passed to the factory is a fresh copy that
+                                        // outlives this using block.
+                                        var messageCopy = new MemoryStream();
+                                        AnnotationSerializers.MessageSerializer.Serialize(messageCopy, messageFromDb);
+                                        builder.AddFile(new DocumentInfo(e.FileName, () => messageCopy, now, now, now), fileStorage);
                                     }
                                 };
                                 operation.Processing();
