@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client.Annotations
         }
 
         /// <summary>
-        /// A null annotation stops the whole loop, so annotations after it are not saved.
+        /// A null annotation is skipped; the annotations after it are still saved.
         /// </summary>
         public static void SaveToDb(IEnumerable<Annotation> annotations, IObject actualObject, IObjectChangeBuilder builder, IContext context)
         {
@@ -44,8 +44,8 @@ namespace Welletec.Pilot.Client.Annotations
             foreach (var annotation in annotations)
             {
                 var stream = new MemoryStream();
-                var serializer = XmlSerializer.FromTypes(new[] { typeof(Annotation) })[0];
-                if (annotation == null) return;
+                var serializer = new XmlSerializer(typeof(Annotation));
+                if (annotation == null) continue;
                 serializer.Serialize(stream, annotation);
 
                 var now = DateTime.UtcNow;
