@@ -19,6 +19,7 @@ namespace Welletec.Pilot.Client.Annotations
     {
         private readonly IContext _context;
         private IObject _actualObject;
+        private static readonly XmlSerializer AnnotationSerializer = new XmlSerializer(typeof(Annotation));
         /// <summary>
         /// The object passed in is the one whose attached files are scanned; UpdateCurrentObject
         /// replaces it after the object changes.
@@ -57,7 +58,7 @@ namespace Welletec.Pilot.Client.Annotations
                 // The stream is handed to the file as a factory, so it stays open after the loop
                 // iteration ends.
                 var stream = new MemoryStream();
-                serializer = XmlSerializer.FromTypes(new[] { typeof(Annotation) })[0];
+                serializer = AnnotationSerializer;
 
                 if (annotation != null)
                 {
@@ -79,7 +80,7 @@ namespace Welletec.Pilot.Client.Annotations
 
                             using (var str = e.GetStream())
                             {
-                                var ann = XmlSerializer.FromTypes(new[] { typeof(Annotation) })[0].Deserialize(str) as Annotation;
+                                var ann = AnnotationSerializer.Deserialize(str) as Annotation;
                                 if (ann != null)
                                     if (ann.Id.Equals(annCopy.Id))
                                     {
@@ -126,7 +127,7 @@ namespace Welletec.Pilot.Client.Annotations
                     using (var stream = e.GetStream())
                     {
                         var ann =
-                            XmlSerializer.FromTypes(new[] {typeof (Annotation)})[0].Deserialize(stream) as
+                            AnnotationSerializer.Deserialize(stream) as
                             Annotation;
 
                         if (ann != null)
