@@ -149,8 +149,8 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
                 }
             }
             // Saving happens only when no error status was set, whether it came from the catch
-            // block or from a progress report.
-            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error)
+            // block or from a progress report, and the operation was not cancelled.
+            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error && !listener.CancellationRequested())
             {
                 listener.ChangeStatus(ServerOperationStatus.SavingToServer);
                 // The solid database file may be missing or unnamed, for example when nothing was
