@@ -223,7 +223,7 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
             // skips it.
             ProcessUtils.RemoveFileSafe(bimSolidStorageFileName, logger);
 
-            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory))
+            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory) && Directory.Exists(parsingArguments.IndexDirectory))
                 Directory.Delete(parsingArguments.IndexDirectory, true);
 
             modelPartBuilder.DropFilesIfExists();
