@@ -811,5 +811,18 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(ServerOperationStatus.Detection, manager.GetOperation(operation.GetOperationId()).Status);
             Assert.False(manager.IsOperationCancellationRequested(operation.GetOperationId()));
         }
+
+        [Fact]
+        public void A_running_operation_that_the_user_cancels_is_seen_as_cancelled()
+        {
+            using var operations = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), null, null);
+            var manager = new ServerOperationsManager(operations, new NoCallback());
+            var operation = manager.CreateOperation(Guid.NewGuid(), 1, "journal", Guid.NewGuid(), ProcessType.CollisionsDetection);
+            operation.ChangeStatus(ServerOperationStatus.Processing);
+
+            manager.RequestCancelOperation(operation.GetOperationId());
+
+            Assert.True(manager.IsOperationCancellationRequested(operation.GetOperationId()));
+        }
     }
 }
