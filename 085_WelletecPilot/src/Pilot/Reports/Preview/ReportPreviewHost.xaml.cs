@@ -113,11 +113,10 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             _host = new WindowsFormsHost();
             _previewControl = new PreviewControlWinForms();
             _host.Child = _previewControl;
+            _previewControl.SetDesignReportCommand(DesignReportCommand);
             // Clearing before adding keeps the grid holding a single WindowsFormsHost.
             reportPreviewHostLayoutRoot.Children.Clear();
             reportPreviewHostLayoutRoot.Children.Add(_host);
-            // A freshly created control starts with no design command until DesignReportCommand
-            // changes, since the command is only passed on in OnDesignReportCommandChanged.
             _previewControl.OpenReport(report);
         }
 
