@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.Parameters;
@@ -22,6 +23,7 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
         private readonly IObjectsRepository _repository;
         private readonly IReportStorage _reportStorage;
         private readonly IReportParameterProvider _reportParameterProvider;
+        private readonly List<Parameter> _addedParameters = new List<Parameter>();
         private XtraReport _report;
         private bool _isReportSaved;
         private bool _canClose;
@@ -151,6 +153,10 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             var idArgs = args.OfType<Guid>().ToList();
             if (!idArgs.Any()) return;
 
+            foreach (var addedParameter in _addedParameters)
+                Report.Parameters.Remove(addedParameter);
+            _addedParameters.Clear();
+
             for (int i = 0; i < idArgs.Count; i++)
             {
                 var objId = idArgs[i];
@@ -166,9 +172,9 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
                     continue;
                 }
 
-                // Repeated calls keep appending parameters with the same generated names to the
-                // same report.
-                Report.Parameters.Add(new Parameter { Name = $"{Resources.ReportParameter} {i + 1}", Value = value });
+                var parameter = new Parameter { Name = $"{Resources.ReportParameter} {i + 1}", Value = value };
+                Report.Parameters.Add(parameter);
+                _addedParameters.Add(parameter);
             }
 
             // The document is built even when no parameter was set, as long as some Guid was
