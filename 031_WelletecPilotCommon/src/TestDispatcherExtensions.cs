@@ -22,8 +22,14 @@ namespace Welletec.Pilot.Common
             {
                 dispatcher.Invoke(() =>
                 {
-                    a();
-                    ev.Set();
+                    try
+                    {
+                        a();
+                    }
+                    finally
+                    {
+                        ev.Set();
+                    }
                 });
                 // This only polls the event and does not pump, so it needs the dispatcher to run
                 // the queued action on another thread, otherwise it waits forever.
