@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
 
         /// <summary>
         /// Marks a node all-selected only when every tickable descendant is ticked and every
-        /// untickable branch below it is also all-selected.
+        /// branch below it is also all-selected.
         /// </summary>
         private void CheckSelection(INodeViewModel nodeViewModel)
         {
@@ -93,7 +93,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector
                 if (node.HasChildren)
                 {
                     CheckSelection(node);
-                    if (!node.CanBeChecked && !node.IsAllChildrenSelected)
+                    if (!node.IsAllChildrenSelected)
                         nodeViewModel.IsAllChildrenSelected = false;
                 }
                 if (node.CanBeChecked && !node.IsChecked)
