@@ -187,7 +187,7 @@ namespace Welletec.Pilot.Client.SharingSettings
         {
             // The hash depends on the mutable Access, so an instance edited while held in a hashed
             // collection may no longer be found.
-            return _accessRecord.OrgUnitId.GetHashCode() % _accessRecord.Access.GetHashCode();
+            return _accessRecord.OrgUnitId.GetHashCode() ^ _accessRecord.Access.GetHashCode();
         }
 
         private void SetIsInheritable(AccessInheritance inheritance)
