@@ -15,6 +15,7 @@ using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Welletec.Pilot.Client.Xps.Signature;
+using Welletec.Pilot.Common.Signatures;
 using Welletec.Pilot.XpsRender.Signatures;
 using Xunit;
 
@@ -132,6 +133,15 @@ namespace Welletec.Pilot.Tests
             var helper = new Asn1Helper();
             Assert.Equal(tsaCert.GetEncoded(), helper.GetTimeStampCertificate(base64(signature)));
             Assert.Null(helper.GetTimeStampCertificate(base64(token)));
+        }
+
+        [Fact]
+        public void An_attached_signature_saved_as_base64_with_unix_line_ends_loads()
+        {
+            var text = Convert.ToBase64String(Cms(null).Data.GetEncoded(), Base64FormattingOptions.InsertLineBreaks).Replace("\r\n", "\n");
+
+            Assert.True(AttachedSignature.TryLoad(Encoding.ASCII.GetBytes(text), out var signature));
+            Assert.Equal("doc", Encoding.ASCII.GetString(signature.Content));
         }
     }
 }
