@@ -8,8 +8,7 @@ namespace Welletec.Pilot.Theme.Controls
 
         static ToolbarToggleButton()
         {
-            // The default value is null for a bool property.
-            IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool), typeof(ToolbarToggleButton), new PropertyMetadata(null));
+            IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool), typeof(ToolbarToggleButton), new PropertyMetadata(false));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ToolbarToggleButton), new FrameworkPropertyMetadata(typeof(ToolbarToggleButton)));
         }
 
