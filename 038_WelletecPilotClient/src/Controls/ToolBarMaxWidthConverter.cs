@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Client.Controls
             // instead of a negative value.
             if (maxWidth == null || double.IsNaN(maxWidth.Value) || double.IsInfinity(maxWidth.Value) || MinListViewWidth >maxWidth)
             {
-                return 0;
+                return 0.0;
 
             }
             return maxWidth - MinListViewWidth;
