@@ -57,9 +57,9 @@ namespace Welletec.Pilot.Client.Dialogs.VersionSelector
             // whatever the culture.
             if (subValue >= 100)
             {
-                // The cap at 9 keeps one digit: a remainder of 1023 gives 10.23, which would
+                // The cap at 9 keeps one digit: a remainder of 1023 gives 9.99, which would
                 // otherwise round to 10.
-                return string.Format("{0},{1} {2}", value, Math.Min(Math.Round(subValue*0.01, MidpointRounding.AwayFromZero), 9), sizeName);
+                return string.Format("{0},{1} {2}", value, Math.Min(Math.Round(subValue*10d/1024, MidpointRounding.AwayFromZero), 9), sizeName);
             }
             return string.Format("{0} {1}", value, sizeName);
         }
