@@ -26,7 +26,7 @@ namespace Welletec.Pilot.BimServer.Worker.Pipe
                     // differs between system languages.
                     var groupName = sid.Translate(typeof(NTAccount)).Value;
                     var administratorsName =
-                        groupName.Substring(groupName.LastIndexOf("\\", StringComparison.Ordinal));
+                        groupName.Substring(groupName.LastIndexOf("\\", StringComparison.Ordinal) + 1);
                     using (var administrators = root.Children.Find(administratorsName, "group"))
                     {
                         if (FindUserInGroup(administrators, userName))
