@@ -66,7 +66,7 @@ namespace Welletec.Pilot.Server.Messages
             var message = new DMessage();
             message.Data = reader["data"] as byte[];
             message.CreatorId = (int)reader["creator_id"];
-            message.ServerDate = (DateTime)reader["date_time_server_utc"];
+            message.ServerDate = reader["date_time_server_utc"] as DateTime?;
             message.LocalDate = (DateTime)reader["date_time_local_utc"];
             message.ChatId = (Guid)reader["chat_id"];
             message.Type = (MessageType)Convert.ToInt32((reader["type"]));
