@@ -66,7 +66,7 @@ namespace Welletec.Pilot.PostgresConnector
                 _paramData.Value = DBNull.Value;
             }
             _paramCreator.Value = obj.CreatorId;
-            _paramDateTimeServer.Value = obj.ServerDate;
+            _paramDateTimeServer.Value = (object)obj.ServerDate ?? DBNull.Value;
             _paramDateTimeLocal.Value = obj.LocalDate;
             _paramChat.Value = obj.ChatId;
             if (obj.RelatedMessageId != null)
