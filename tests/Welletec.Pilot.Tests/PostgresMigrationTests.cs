@@ -120,6 +120,34 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public async Task A_chat_message_stored_without_a_server_date_is_migrated_without_one()
+        {
+            var source = await MigrationSource.CreateAsync(_folder, _name);
+            var messageId = Guid.NewGuid();
+            using (var messages = new System.Data.SQLite.SQLiteConnection("Data Source=" + DatabaseSettings.GetMessagesDatabaseFilename(source.DatabaseFile)))
+            {
+                messages.Open();
+                using var insert = new System.Data.SQLite.SQLiteCommand(
+                    "INSERT INTO chats (id, name, description, creator_id, type, creation_date_utc) VALUES (@chat, 'Drawings', '', @person, 0, @date);" +
+                    "INSERT INTO messages (id, data, creator_id, date_time_server_utc, date_time_local_utc, chat_id, type) VALUES (@message, NULL, @person, NULL, @date, @chat, 0);", messages);
+                insert.Parameters.AddWithValue("@chat", Guid.NewGuid());
+                insert.Parameters.AddWithValue("@message", messageId);
+                insert.Parameters.AddWithValue("@person", source.Person.Id);
+                insert.Parameters.AddWithValue("@date", new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc));
+                insert.ExecuteNonQuery();
+            }
+
+            var printed = Run(source.SettingsFile, ServerConnectionString, "", _name + "_config");
+
+            Assert.Contains($"Migration of {_name} completed.", printed);
+            await using var connection = new NpgsqlConnection(ConnectionStringOf(_name));
+            await connection.OpenAsync();
+            using var select = new NpgsqlCommand($"SET search_path TO {new LoadSchema(connection).Load()}; SELECT date_time_server_utc FROM messages WHERE id = @id", connection);
+            select.Parameters.AddWithValue("id", messageId);
+            Assert.Equal(DBNull.Value, await select.ExecuteScalarAsync());
+        }
+
+        [Fact]
         public async Task Too_few_arguments_a_missing_settings_file_and_a_connection_string_without_a_database_are_refused()
         {
             var source = await MigrationSource.CreateAsync(_folder, _name, OlderVersion);
