@@ -17,6 +17,9 @@ namespace Welletec.Pilot.RedisConnector
         private static readonly Dictionary<string, InstanceUsages<IRedisManagerBase>> Managers =
             new Dictionary<string, InstanceUsages<IRedisManagerBase>>();
 
+        private static readonly Dictionary<string, List<IRedisConnectionListener>> ConnectionListeners =
+            new Dictionary<string, List<IRedisConnectionListener>>();
+
         private static readonly object Locker = new object();
 
         /// <summary>
@@ -102,7 +105,7 @@ namespace Welletec.Pilot.RedisConnector
 
         /// <summary>
         /// Call only under Locker. The first call creates the multiplexer and later calls add one
-        /// usage each. Only the first caller's connection listener is attached to the events.
+        /// usage each. Every caller's connection listener hears the multiplexer's events.
         /// </summary>
         private static IConnectionMultiplexer GetMultiplexer(RedisConfig config, IRedisLogger logger,
             string multiplexerKey, IRedisConnectionListener connectionListener)
@@ -118,6 +121,8 @@ namespace Welletec.Pilot.RedisConnector
                 if (!string.IsNullOrEmpty(config.ConnectionString.EncryptedPassword))
                     options.Password = AesEx.DecryptAes(config.ConnectionString.EncryptedPassword);
                 multiplexer = MultiplexerFactory(options, logger);
+                var listeners = new List<IRedisConnectionListener>();
+                ConnectionListeners[multiplexerKey] = listeners;
                 multiplexer.ConnectionFailed += (s, e) =>
                 {
                     logger.Info("Connection failed to " + e.EndPoint);
@@ -125,7 +130,8 @@ namespace Welletec.Pilot.RedisConnector
                     // One failed endpoint is not reported on its own. Listeners hear of a loss
                     // only when no connection remains or the cluster reports that it is unhealthy.
                     if (!multiplexer.IsConnected || !CheckHealth(multiplexer, logger))
-                        connectionListener?.OnConnectionLost();
+                        foreach (var listener in SnapshotListeners(listeners))
+                            listener.OnConnectionLost();
                 };
                 multiplexer.ConnectionRestored += (s, e) =>
                 {
@@ -134,7 +140,8 @@ namespace Welletec.Pilot.RedisConnector
                     // A restore is reported only if the endpoint that came back passes the health
                     // check.
                     if (CheckHealth(multiplexer.GetServer(e.EndPoint), logger))
-                        connectionListener?.OnConnectionRestored();
+                        foreach (var listener in SnapshotListeners(listeners))
+                            listener.OnConnectionRestored();
                 };
                 multiplexer.ConfigurationChanged += (s, e) =>
                 {
@@ -148,7 +155,19 @@ namespace Welletec.Pilot.RedisConnector
             {
                 instanceUsages.Usages++;
             }
+            if (connectionListener != null)
+            {
+                var registered = ConnectionListeners[multiplexerKey];
+                lock (registered)
+                    registered.Add(connectionListener);
+            }
             return instanceUsages.Instance;
+        }
+
+        private static IRedisConnectionListener[] SnapshotListeners(List<IRedisConnectionListener> listeners)
+        {
+            lock (listeners)
+                return listeners.ToArray();
         }
         
         /// <summary>
@@ -266,6 +285,7 @@ namespace Welletec.Pilot.RedisConnector
                     if (multiplexerHolder.Usages == 1)
                     {
                         Multiplexers.Remove(multiplexerKey);
+                        ConnectionListeners.Remove(multiplexerKey);
                         multiplexerHolder.Instance.Dispose();
                     }
                     else
