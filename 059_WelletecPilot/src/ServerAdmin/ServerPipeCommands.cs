@@ -447,7 +447,8 @@ namespace Welletec.Pilot.ServerAdmin
 
         /// <summary>
         /// A mask list is separated by ';' and may be wrapped in quotes. Every entry must be
-        /// non-empty and free of invalid file-name characters, so "*.pdf;*.doc" passes, while
+        /// non-empty and free of invalid file-name characters other than the '*' and '?'
+        /// wildcards, so "*.pdf;*.doc" passes, while
         /// "*.pdf;" fails on its empty last entry.
         /// </summary>
         private static bool IsMaskConformsFormat(string mask)
@@ -460,7 +461,7 @@ namespace Welletec.Pilot.ServerAdmin
                 return false;
 
             return mask.Split(';').All(
-                   @field => @field.Length != 0 && !@field.Any(ch => Path.GetInvalidFileNameChars().Contains(ch)));
+                   @field => @field.Length != 0 && !@field.Any(ch => ch != '*' && ch != '?' && Path.GetInvalidFileNameChars().Contains(ch)));
         }
 
         private static bool IsDateFormat(string val, out DateTime date)
