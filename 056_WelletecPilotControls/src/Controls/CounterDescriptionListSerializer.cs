@@ -7,9 +7,11 @@ namespace Welletec.Pilot.Controls.Controls
 {
     public static class CounterDescriptionListSerializer
     {
+        private static readonly XmlSerializer CachedSerializer = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+
         public static string Serialize(CounterDescriptionList input)
         {
-            var ser = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+            var ser = CachedSerializer;
             using (var output = new MemoryStream())
             {
                 ser.Serialize(output, input);
@@ -28,7 +30,7 @@ namespace Welletec.Pilot.Controls.Controls
                 return new CounterDescriptionList();
             }
 
-            var ser = new XmlSerializer(typeof(CounterDescriptionList), GetKnownTypes());
+            var ser = CachedSerializer;
             var bytes = Encoding.UTF8.GetBytes(input);
             using (var ms = new MemoryStream(bytes))
             {

@@ -6,9 +6,11 @@ namespace Welletec.Pilot.Controls.Controls
 {
     public static class NumeratorDeclarationListSerializer
     {
+        private static readonly XmlSerializer CachedSerializer = new XmlSerializer(typeof (CounterDescriptionList), GetKnownTypes());
+
         public static string Serialize(CounterDescriptionList input)
         {
-            var serializer = new XmlSerializer(typeof (CounterDescriptionList), GetKnownTypes());
+            var serializer = CachedSerializer;
 
             using (var memStm = new MemoryStream())
             {
@@ -28,7 +30,7 @@ namespace Welletec.Pilot.Controls.Controls
             }
             // Must use the same root type and extra types as Serialize, or text it wrote may not
             // read back.
-            var serializer = new XmlSerializer(typeof (CounterDescriptionList), GetKnownTypes());
+            var serializer = CachedSerializer;
             using (var memStm = new MemoryStream(Encoding.UTF8.GetBytes(input)))
             {
                 try
