@@ -41,7 +41,7 @@ namespace Welletec.Pilot.MyAdmin.ImportExportConfig
 
         private SConfiguration ProtoDeserialize(string filename)
         {
-            using (var fileStream = File.Open(filename, FileMode.Open))
+            using (var fileStream = File.Open(filename, FileMode.Open, FileAccess.Read))
             {
                 var metadata = ProtoSerializer.Deserialize<DMetadata>(fileStream);
                 // The binary format holds only metadata, so other configuration members stay at
