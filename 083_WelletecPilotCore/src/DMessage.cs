@@ -81,14 +81,13 @@ namespace Welletec.Pilot.Core
             unchecked
             {
                 var hashCode = Id.GetHashCode();
-                hashCode = (hashCode * 397) ^ (Data != null ? Data.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Data != null ? Data.Aggregate(0, (h, b) => (h * 31) ^ b) : 0);
                 hashCode = (hashCode * 397) ^ CreatorId;
                 hashCode = (hashCode * 397) ^ ServerDate.GetHashCode();
                 hashCode = (hashCode * 397) ^ LocalDate.GetHashCode();
                 hashCode = (hashCode * 397) ^ ChatId.GetHashCode();
                 hashCode = (hashCode * 397) ^ RelatedMessageId.GetHashCode();
                 hashCode = (hashCode * 397) ^ (int)Type;
-                hashCode = (hashCode * 397) ^ (RelatedMessages != null ? RelatedMessages.GetHashCode() : 0);
                 return hashCode;
             }
         }
