@@ -36,7 +36,7 @@ namespace Welletec.Pilot.Server
                     case FileSystemNodeKind.NetworkNode:
                         return GetNetworkComputers();
                     case FileSystemNodeKind.NetworkComputer:
-                        return GetNetworkComputerSharedFolders(node);
+                        return GetNetworkComputerSharedFolders(node).ToList();
                     case FileSystemNodeKind.Disk:
                     case FileSystemNodeKind.Folder:
                         return GetInnerFoldersAndFiles(node, fileExtensionFilter);
@@ -107,8 +107,7 @@ namespace Welletec.Pilot.Server
         private static IEnumerable<FileSystemNode> GetNetworkComputerSharedFolders(FileSystemNode node)
         {
             // The path is built as \\server\share. For example, server "PC1" and share "Docs" give
-            // \\PC1\Docs. The enumeration is lazy, so GetChildNodes' try block does not cover
-            // exceptions that happen when the result is later enumerated.
+            // \\PC1\Docs. The enumeration is lazy; GetChildNodes lists it inside its try block.
             return GetSharedFolderNames(node.Name).Select(x =>
                                                           {
                                                               var path = string.Format(@"\\{0}\{1}", node.Name, x);

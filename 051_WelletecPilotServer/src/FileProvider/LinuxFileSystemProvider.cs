@@ -126,7 +126,7 @@ namespace Welletec.Pilot.Server.FileProvider
 
         /// <summary>
         /// A directory with any subfolder counts as non-empty. Otherwise it needs at least one file
-        /// whose extension matches exactly.
+        /// whose extension matches exactly, or any file when no extension is given.
         /// </summary>
         private static bool IsEmpty(string path, string fileExtension)
         {
@@ -138,7 +138,7 @@ namespace Welletec.Pilot.Server.FileProvider
                 var files = Directory.EnumerateFiles(path);
                 foreach (var file in files)
                 {
-                    if (Path.GetExtension(file) == fileExtension)
+                    if (fileExtension == null || Path.GetExtension(file) == fileExtension)
                         return false;
                 }
                 return true;

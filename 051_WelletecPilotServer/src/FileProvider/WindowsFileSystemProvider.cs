@@ -45,7 +45,7 @@ namespace Welletec.Pilot.Server.FileProvider
                    case FileSystemNodeKind.NetworkNode:
                        return GetNetworkComputers();
                    case FileSystemNodeKind.NetworkComputer:
-                       return GetNetworkComputerSharedFolders(node);
+                       return GetNetworkComputerSharedFolders(node).ToList();
                    case FileSystemNodeKind.Folder:
                    case FileSystemNodeKind.Disk:
                        return GetInnerFoldersAndFiles(node, fileExtensionFilter);
@@ -114,7 +114,7 @@ namespace Welletec.Pilot.Server.FileProvider
         /// </summary>
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
-            foreach (FileSystemAccessRule rule in new DirectoryInfo(path).GetAccessControl(AccessControlSections.All).GetAccessRules(true, true, typeof(NTAccount)))
+            foreach (FileSystemAccessRule rule in new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount)))
             {
                
                 // HasFlag with a combined value needs every bit present, so a rule granting only
@@ -197,9 +197,9 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                 foreach (var filePath in Directory.EnumerateFiles(path))
                 {
-                    // With a null extension this comparison fails for every file, so only
-                    // subfolders can make the folder non-empty.
-                    if (Path.GetExtension(filePath) == fileExtension)
+                    // A null extension matches every file, like the null filter for the listed
+                    // files.
+                    if (fileExtension == null || Path.GetExtension(filePath) == fileExtension)
                         return false;
                 }
                 return true;
