@@ -29,8 +29,9 @@ namespace Welletec.Pilot.Transport
         }
 
         /// <summary>
-        /// A request for "Get" with 2 parameters resolves to GetAsync with 2 parameters. No match
-        /// or several matches throw, and a failed lookup is not cached.
+        /// A request for "Get" with 2 parameters resolves to GetAsync with 2 parameters, or with
+        /// optional ones after them. No match or several matches throw, and a failed lookup is not
+        /// cached.
         /// </summary>
         public CachedMethodInfo GetMethod(string methodName, int paramCount)
         {
@@ -40,8 +41,11 @@ namespace Welletec.Pilot.Transport
 
                 var methods =
                     _type.GetMethods()
-                        .Where(m => m.Name == asyncMethodName && m.GetParameters().Length == paramCount)
+                        .Where(m => m.Name == asyncMethodName && m.GetParameters().Length >= paramCount
+                            && m.GetParameters().Count(p => !p.IsOptional) <= paramCount)
                         .ToList();
+                if (methods.Count > 1)
+                    methods = methods.Where(m => m.GetParameters().Length == paramCount).ToList();
 
                 if (methods.Count != 1)
                     throw new InvalidOperationException($"Unable to find appropriate method {asyncMethodName} with {paramCount} parameters in type {_type.Name}. Found {methods.Count} methods with this name");
