@@ -22,6 +22,22 @@ namespace Welletec.Pilot.Tests
             public void Save(DObject obj, string comment, List<int> positions) => Calls.Add(new object[] { obj, comment, positions });
         }
 
+        // A newer server's form of the interface: it adds a trailing optional parameter that an
+        // older client does not send.
+        private static class Newer
+        {
+            public interface ITransportProbe
+            {
+                void Save(DObject obj, string comment, List<int> positions, bool notify = true);
+            }
+
+            public class Probe : ITransportProbe
+            {
+                public readonly List<object[]> Calls = new List<object[]>();
+                public void Save(DObject obj, string comment, List<int> positions, bool notify = true) => Calls.Add(new object[] { obj, comment, positions, notify });
+            }
+        }
+
         // The server's connection plays this part: it names the object that serves an interface.
         private class Host : IImplementationFactory
         {
@@ -65,6 +81,19 @@ namespace Welletec.Pilot.Tests
                 unmarshaller.CallAsync(new ByteCallData(Marshal(p => p.Save(obj, "c", null))), m => Task.CompletedTask));
 
             Assert.Empty(probe.Calls);
+        }
+
+        [Fact]
+        public async Task A_call_from_an_older_client_leaves_a_newer_optional_parameter_at_its_default()
+        {
+            var probe = new Newer.Probe();
+            var unmarshaller = new MarshallingFactory(RpcInputLimits.Default).GetUnmarshaller(new Host(probe));
+
+            await unmarshaller.CallAsync(new ByteCallData(Marshal(p => p.Save(new DObject(), "c", null))), m => Task.CompletedTask);
+
+            var args = Assert.Single(probe.Calls);
+            Assert.Equal("c", args[1]);
+            Assert.Equal(true, args[3]);
         }
 
         [Fact]
