@@ -23,7 +23,7 @@ namespace Welletec.Pilot.MyAdmin
         public DMetadata Deserialize(string filename)
         {
             // FileMode.Open throws if the file does not exist; nothing is created on import.
-            using (var stream = File.Open(filename, FileMode.Open))
+            using (var stream = File.Open(filename, FileMode.Open, FileAccess.Read))
             {
                 return Serializer.Deserialize<DMetadata>(stream);
             }
