@@ -203,6 +203,8 @@ namespace Welletec.Pilot.Client.Tools
                     // A disconnect also drops the last error and the pending-update flag.
                     _updateRequired = false;
                 }
+                if (_connectionState != ClientConnectionState.Error)
+                    _connectionError = null;
                 InvalidateTray();
             });
         }
@@ -391,9 +393,9 @@ namespace Welletec.Pilot.Client.Tools
                 index += 13;
             }
 
-            if (_sync.Any() && _connectionState == ClientConnectionState.Offline)
+            if (_sync.Any())
             {
-                // Sync while disconnected: 15 + 11 = 26.
+                // Sync: 2 + 11 = 13 connected, 15 + 11 = 26 disconnected.
                 SetIconIndex(index + 11);
                 return;
             }
