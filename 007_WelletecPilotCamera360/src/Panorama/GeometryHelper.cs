@@ -7,8 +7,8 @@ namespace Welletec.Pilot.Camera360.Panorama
     public static class GeometryHelper
     {
         /// <summary>
-        /// Spherical to Cartesian with phi measured from the Y axis. Components are reordered for
-        /// the WPF world, where Y is up.
+        /// Spherical to Cartesian with phi measured from the Z axis, which the panorama's camera
+        /// takes as up (PanoramaControl); stored remark positions use the same axes.
         /// </summary>
         public static Point3D GetPosition(double theta, double phi, double radius)
         {
