@@ -135,6 +135,28 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_search_set_whose_first_item_is_an_empty_group_finds_its_elements()
+        {
+            var dir = NewDir();
+            var wall = Guid.NewGuid();
+            var model = Write(dir, (new DateTime(2026, 3, 1), new[]
+            {
+                Node(ProjectId, Guid.Empty, "IfcProject", "Project"),
+                Node(wall, ProjectId, "IfcWall", "Wall"),
+                Node(Guid.NewGuid(), ProjectId, "IfcDoor", "Door")
+            }));
+
+            using var index = Index(dir, model);
+
+            var builder = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.And);
+            builder.NewGroup(SearchSetLogicalOperator.Or);
+            var expressions = ModelSearchExpressionsBuilder.CreateBuilder();
+            expressions.AddExpression(ModelProperty.Type.EqualTo("IfcWall"));
+            builder.AddExpressions(expressions);
+            Assert.Equal(new[] { wall }, index.Find(builder.Build()));
+        }
+
+        [Fact]
         public void The_index_holds_an_elements_newest_revision()
         {
             var dir = NewDir();

@@ -52,5 +52,24 @@ namespace Welletec.Pilot.Tests
             Assert.Equal($"Pilot\n{ThreeDStorageLinux.Properties.Resources.NoConnection} - user1\nthe server refused",
                 tray.TrayIcon.ToolTipText.Replace(Environment.NewLine, "\n"));
         }
+
+        [AvaloniaFact]
+        public void The_tray_drops_the_connection_error_once_the_client_is_online_again()
+        {
+            var client = new Client();
+            var listener = new ProjectionsRepository.ConnectionListener();
+            var view = new ApplicationViewModel(client, client) { Login = "user1" };
+            var tray = new LinuxTrayController(view, new UiThreadDispatcher());
+            var controller = new ConnectionViewController(view, listener, client,
+                new LinuxContextWrapper(listener, client, new DummyDispatcher()), tray);
+
+            controller.CreateContext();
+            listener.ConnectionError(new Exception("the server refused"));
+            listener.Connected();
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(ClientConnectionState.Online, view.ClientConnectionState);
+            Assert.Equal($"Pilot\n{ThreeDStorageLinux.Properties.Resources.Online} - user1",
+                tray.TrayIcon.ToolTipText.Replace(Environment.NewLine, "\n"));
+        }
     }
 }
