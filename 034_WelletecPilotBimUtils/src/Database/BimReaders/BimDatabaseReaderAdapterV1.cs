@@ -84,7 +84,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
             _singleNodeSelector = new BimDatabaseAdapterCommand(connection, setup =>
                 setup.WithCommandParameter("@revision", DbType.Int64)
                     .WithCommandParameter("@object_id", DbType.Guid)
-                    .WithCommandText("SELECT object_id, MAX(revision) as revision, data FROM nodes WHERE revision <= @revision AND object_id = @object_id"));
+                    .WithCommandText("SELECT object_id, MAX(revision) as revision, data FROM nodes WHERE revision <= @revision AND object_id = @object_id GROUP BY object_id"));
 
             _nodesCountSelector = new BimDatabaseAdapterCommand(connection, setup => setup
                 .WithCommandParameter("@revisionFrom", DbType.Int64)
@@ -130,7 +130,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
             _tessellationsToCompareSelector = new BimDatabaseAdapterCommand(connection, setup => setup
                 .WithCommandParameter("@revisionFrom", DbType.Int64)
                 .WithCommandParameter("@revisionTo", DbType.Int64)
-                .WithCommandText(@"SELECT D.id, D.object_id, D.revision, D.data FROM ( SELECT A.object_id as object_id,  A.revision as new_revision,  B.revision as old_revision  FROM  (  SELECT object_id, MAX(revision) as revision   FROM nodes   WHERE revision <= @revisionTo AND revision > @revisionFrom   GROUP BY object_id ) as A  LEFT JOIN nodes as B  ON A.object_id = B.object_id  AND B.revision <= @revisionFrom  GROUP BY A.object_id ) AS C INNER JOIN tessellations as D ON C.object_id = D.object_id AND (new_revision = D.revision OR old_revision = D.revision)"));
+                .WithCommandText(@"SELECT D.id, D.object_id, D.revision, D.data FROM ( SELECT A.object_id as object_id,  A.revision as new_revision,  MAX(B.revision) as old_revision  FROM  (  SELECT object_id, MAX(revision) as revision   FROM nodes   WHERE revision <= @revisionTo AND revision > @revisionFrom   GROUP BY object_id ) as A  LEFT JOIN nodes as B  ON A.object_id = B.object_id  AND B.revision <= @revisionFrom  GROUP BY A.object_id ) AS C INNER JOIN tessellations as D ON C.object_id = D.object_id AND (new_revision = D.revision OR old_revision = D.revision)"));
         }
 
         public IModelPartInfo ModelPartInfo { get; }
@@ -358,8 +358,8 @@ namespace Welletec.Pilot.BimUtils.Database.BimReaders
                 .WithCommandValue("@object_id", nodeId))
             using (var reader = queuedCommand.Command.ExecuteReader())
             {
-                // The MAX aggregate always returns a row, so for an unknown object this yields a
-                // Removed node with an empty id, not null.
+                // GROUP BY gives no row for an object with no revision at or before the version,
+                // so that case yields null.
                 return CheckDisposed() || queuedCommand.Command.Connection.State != ConnectionState.Open || !reader.Read() ? null : ReadNode(reader);
             }
         }
