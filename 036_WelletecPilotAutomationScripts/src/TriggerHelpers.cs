@@ -32,7 +32,13 @@ namespace Welletec.Pilot.AutomationScripts
 						return default(T);
 					// As with activities, the value is parsed from its text ignoring case, and a
 					// null gives default(T).
-					return (T)Enum.Parse(paramType, value.ToString(), true);
+					try
+					{
+						return (T)Enum.Parse(paramType, value.ToString(), true);
+					}
+					catch (ArgumentException)
+					{
+					}
 				}
 
 				if (value is T)
