@@ -280,7 +280,7 @@ namespace Welletec.Pilot.Automation
             // Activity types are the concrete IAutomationActivity classes in its own assembly plus
             // any external types, with duplicates removed by Union.
             var activityTypes = activityTypesFromExecutingAssembly
-                .Where(myType => myType.IsClass && myType.Name != convertSubtypesOfType.Name && convertSubtypesOfType.IsAssignableFrom(myType))
+                .Where(myType => myType.IsClass && !myType.IsAbstract && myType.Name != convertSubtypesOfType.Name && convertSubtypesOfType.IsAssignableFrom(myType))
                 .Union(extensionActivityService.ExternalActivityTypes ?? Array.Empty<Type>())
                 .ToArray();
             var extensionsActivityService = automationServiceProvider.GetService<IExtensionsActivityService>();
