@@ -824,5 +824,37 @@ namespace Welletec.Pilot.Tests
 
             Assert.True(manager.IsOperationCancellationRequested(operation.GetOperationId()));
         }
+
+        private static Collision Clash(Guid modelPart, int reference, double volume) => new Collision
+        {
+            Id = Guid.NewGuid(), DateUtc = DateTime.UtcNow, StateId = Guid.NewGuid(), Mesh = new ModelMesh(), Counter = "1", Volume = volume,
+            FirstElementId = new IfcNodeId(Guid.NewGuid(), modelPart), SecondElementId = new IfcNodeId(Guid.NewGuid(), modelPart),
+            FirstType = "IfcWall", SecondType = "IfcBeam", FirstModelPartReference = reference, SecondModelPartReference = reference
+        };
+
+        /// <summary>
+        /// The journal file as the viewer pages it: one reader answers a second page request, and
+        /// a model part written without a reference after one written with reference 0 keeps its
+        /// own id.
+        /// </summary>
+        [Fact]
+        public void A_journal_file_answers_a_second_page_and_keeps_each_model_part()
+        {
+            var (partA, partB) = (Guid.NewGuid(), Guid.NewGuid());
+            var file = Path.Combine(_folder, "journal.dbp");
+            using (var writer = new Welletec.Pilot.BimUtils.CollisionDetector.CollisionDetectorWriter(file))
+            {
+                writer.InsertOrUpdate(Clash(partA, 0, 1));
+                writer.InsertOrUpdate(Clash(partB, -1, 2));
+                writer.BuildRelations();
+            }
+
+            using var reader = new Welletec.Pilot.BimUtils.CollisionDetector.CollisionDetectorReader(file);
+            var request = new Welletec.Pilot.BimUtils.CollisionDetector.JournalRequest { Count = 1, PropertyName = Welletec.Pilot.BimUtils.CollisionDetector.SortingPropertyName.Volume };
+            Assert.Equal(partA, Assert.Single(reader.GetResults(request)).FirstElementId.ModelPartId);
+            request.Skip = 1;
+            Assert.Equal(partB, Assert.Single(reader.GetResults(request)).FirstElementId.ModelPartId);
+            Assert.Equal(2, reader.GetResults().Count);
+        }
     }
 }
