@@ -2026,8 +2026,8 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 
         /// <summary>
         /// Converts IFC compound plane-angle components to decimal degrees: [0] degrees, [1]
-        /// minutes, [2] seconds, and an optional [3] that is divided by 10000 and added to the
-        /// seconds. Example: {51, 30, 36, 5000} gives 51 + 30/60 + (36 + 0.5)/3600 ≈ 51.510139.
+        /// minutes, [2] seconds, and an optional [3] that is divided by 1000000 and added to the
+        /// seconds. Example: {51, 30, 36, 500000} gives 51 + 30/60 + (36 + 0.5)/3600 ≈ 51.510139.
         /// Arrays shorter than three elements throw.
         /// </summary>
         private static double ConvertLatLonComponentsToDouble(long[] components)
@@ -2035,7 +2035,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             var degs = (double)components[0];
             var mins = (double)components[1] / 60;
             var sign = components.Length > 3 ? components[3] : 0;
-            var secs = ((double)components[2] + ((double)sign / 10000.0)) / 3600;
+            var secs = ((double)components[2] + ((double)sign / 1000000.0)) / 3600;
             var coord = degs + mins + secs;
             return coord;
         }
