@@ -637,6 +637,29 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        /// <summary>The fourth component of a site's latitude counts millionths of a second.</summary>
+        [Fact]
+        public void ASitesLatitudeReadsItsFourthComponentAsMillionthsOfASecond()
+        {
+            var (nodes, reader, _, _) = Parse(House.Replace("(55,45,0,0)", "(55,45,0,500000)"));
+            using (reader)
+            {
+                var site = nodes.Single(n => n.Guid == IfcGuid.FromIfcGuid("1kTvXnbbzCWw8lcMd1dR4o"));
+                var latitude = reader.GetIfcNodeAttributes(site.Guid, site.Revision)
+                    .SelectMany(s => s.Properties).Single(p => p.Name == "RefLatitude");
+                Assert.Equal(55.75 + 0.5 / 3600, Convert.ToDouble(latitude.Value.Value), 6);
+            }
+        }
+
+        /// <summary>A material profile without a name or a material (both optional) leaves the file parsed.</summary>
+        [Fact]
+        public void AMaterialProfileWithoutNameOrMaterialIsParsed()
+        {
+            var (nodes, reader, _, _) = Parse(House.Replace("#90=IFCMATERIAL('Brick',$,$);", "#90=IFCMATERIAL('Brick',$,$);\n#92=IFCMATERIALPROFILE($,$,$,#52,$,$);"));
+            using (reader)
+                Assert.Contains(nodes, n => n.Name == "Wall 1");
+        }
+
         /// <summary>The errors the file processor reports for a file the parser cannot take.</summary>
         [Theory]
         [InlineData("'IFC5'", "#1=IFCWALL('2XQ$n5SLP5MBLyL442paFx',$,'W',$,$,$,$,$,$);", "File cannot be parsed, unsupported IFC schema: IFC5")]
