@@ -677,7 +677,7 @@ public class BimParsingContext : IDisposable
             {
                 MaterialToStyleMap[targetId] = styleId;
             }
-            else if (name != null && namedStyles.TryGetValue(new IfcLabel(name), out var style)
+            if (name != null && namedStyles.TryGetValue(new IfcLabel(name), out var style)
                                   && namedAspects.TryGetValue(new IfcLabel(name), out var representationItems))
             {
                 foreach (var representationItem in representationItems) // could be a single item or represent a whole product
@@ -736,13 +736,13 @@ public class BimParsingContext : IDisposable
 
                     break;
                 case IIfcMaterialProfile profile:
-                    if (profile.Name.HasValue && !profile.Material.HasRepresentation.Any())
+                    if (profile.Name.HasValue && !(profile.Material?.HasRepresentation.Any() ?? false))
                     {
                         SetStyleByNameLocal(profile.Name.Value, profile.EntityLabel);
                     }
                     else
                     {
-                        SetStyleByRepresentationLocal(profile.EntityLabel, profile.Material.HasRepresentation);
+                        SetStyleByRepresentationLocal(profile.EntityLabel, profile.Material?.HasRepresentation ?? Array.Empty<IIfcMaterialDefinitionRepresentation>());
                     }
 
                     break;
