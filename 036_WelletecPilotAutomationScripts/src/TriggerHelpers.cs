@@ -32,7 +32,13 @@ namespace Welletec.Pilot.AutomationScripts
 						return default(T);
 					// As with activities, the value is parsed from its text ignoring case, and a
 					// null gives default(T).
-					return (T)Enum.Parse(paramType, value.ToString(), true);
+					try
+					{
+						return (T)Enum.Parse(paramType, value.ToString(), true);
+					}
+					catch (ArgumentException)
+					{
+					}
 				}
 
 				if (value is T)
@@ -57,7 +63,7 @@ namespace Welletec.Pilot.AutomationScripts
 			object value;
 			// Both checks sit in one condition, so an absent name and a non-generic value are
 			// reported in the same way.
-			if (definition.Params.TryGetValue(name, out value) && value.GetType().IsGenericType)
+			if (definition.Params.TryGetValue(name, out value) && value != null && value.GetType().IsGenericType)
 			{
 				var collection = value as IEnumerable;
 				if (collection != null)

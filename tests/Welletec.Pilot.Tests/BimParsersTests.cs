@@ -637,6 +637,29 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        /// <summary>The fourth component of a site's latitude counts millionths of a second.</summary>
+        [Fact]
+        public void ASitesLatitudeReadsItsFourthComponentAsMillionthsOfASecond()
+        {
+            var (nodes, reader, _, _) = Parse(House.Replace("(55,45,0,0)", "(55,45,0,500000)"));
+            using (reader)
+            {
+                var site = nodes.Single(n => n.Guid == IfcGuid.FromIfcGuid("1kTvXnbbzCWw8lcMd1dR4o"));
+                var latitude = reader.GetIfcNodeAttributes(site.Guid, site.Revision)
+                    .SelectMany(s => s.Properties).Single(p => p.Name == "RefLatitude");
+                Assert.Equal(55.75 + 0.5 / 3600, Convert.ToDouble(latitude.Value.Value), 6);
+            }
+        }
+
+        /// <summary>A material profile without a name or a material (both optional) leaves the file parsed.</summary>
+        [Fact]
+        public void AMaterialProfileWithoutNameOrMaterialIsParsed()
+        {
+            var (nodes, reader, _, _) = Parse(House.Replace("#90=IFCMATERIAL('Brick',$,$);", "#90=IFCMATERIAL('Brick',$,$);\n#92=IFCMATERIALPROFILE($,$,$,#52,$,$);"));
+            using (reader)
+                Assert.Contains(nodes, n => n.Name == "Wall 1");
+        }
+
         /// <summary>The errors the file processor reports for a file the parser cannot take.</summary>
         [Theory]
         [InlineData("'IFC5'", "#1=IFCWALL('2XQ$n5SLP5MBLyL442paFx',$,'W',$,$,$,$,$,$);", "File cannot be parsed, unsupported IFC schema: IFC5")]
@@ -810,6 +833,51 @@ namespace Welletec.Pilot.Tests
             Assert.Null(journal.Error);
             Assert.Equal(ServerOperationStatus.Detection, manager.GetOperation(operation.GetOperationId()).Status);
             Assert.False(manager.IsOperationCancellationRequested(operation.GetOperationId()));
+        }
+
+        [Fact]
+        public void A_running_operation_that_the_user_cancels_is_seen_as_cancelled()
+        {
+            using var operations = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), null, null);
+            var manager = new ServerOperationsManager(operations, new NoCallback());
+            var operation = manager.CreateOperation(Guid.NewGuid(), 1, "journal", Guid.NewGuid(), ProcessType.CollisionsDetection);
+            operation.ChangeStatus(ServerOperationStatus.Processing);
+
+            manager.RequestCancelOperation(operation.GetOperationId());
+
+            Assert.True(manager.IsOperationCancellationRequested(operation.GetOperationId()));
+        }
+
+        private static Collision Clash(Guid modelPart, int reference, double volume) => new Collision
+        {
+            Id = Guid.NewGuid(), DateUtc = DateTime.UtcNow, StateId = Guid.NewGuid(), Mesh = new ModelMesh(), Counter = "1", Volume = volume,
+            FirstElementId = new IfcNodeId(Guid.NewGuid(), modelPart), SecondElementId = new IfcNodeId(Guid.NewGuid(), modelPart),
+            FirstType = "IfcWall", SecondType = "IfcBeam", FirstModelPartReference = reference, SecondModelPartReference = reference
+        };
+
+        /// <summary>
+        /// The journal file as the viewer pages it: one reader answers a second page request, and
+        /// a model part written without a reference after one written with reference 0 keeps its
+        /// own id.
+        /// </summary>
+        [Fact]
+        public void A_journal_file_answers_a_second_page_and_keeps_each_model_part()
+        {
+            var (partA, partB) = (Guid.NewGuid(), Guid.NewGuid());
+            var file = Path.Combine(_folder, "journal.dbp");
+            using (var writer = new Welletec.Pilot.BimUtils.CollisionDetector.CollisionDetectorWriter(file))
+            {
+                writer.InsertOrUpdate(Clash(partA, 0, 1));
+                writer.InsertOrUpdate(Clash(partB, -1, 2));
+                writer.BuildRelations();
+            }
+
+            using var reader = new Welletec.Pilot.BimUtils.CollisionDetector.CollisionDetectorReader(file);
+            var request = new Welletec.Pilot.BimUtils.CollisionDetector.JournalRequest { Count = 1, PropertyName = Welletec.Pilot.BimUtils.CollisionDetector.SortingPropertyName.Volume };
+            Assert.Equal(partA, Assert.Single(reader.GetResults(request)).FirstElementId.ModelPartId);
+            request.Skip = 1;
+            Assert.Equal(partB, Assert.Single(reader.GetResults(request)).FirstElementId.ModelPartId);
+            Assert.Equal(2, reader.GetResults().Count);
         }
     }
 }

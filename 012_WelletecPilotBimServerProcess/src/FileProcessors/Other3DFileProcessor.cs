@@ -149,8 +149,8 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
                 }
             }
             // Saving happens only when no error status was set, whether it came from the catch
-            // block or from a progress report.
-            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error)
+            // block or from a progress report, and the operation was not cancelled.
+            if (listener.GetCurrentOperationStatus() != ServerOperationStatus.Error && !listener.CancellationRequested())
             {
                 listener.ChangeStatus(ServerOperationStatus.SavingToServer);
                 // The solid database file may be missing or unnamed, for example when nothing was
@@ -168,7 +168,7 @@ namespace Welletec.Pilot.BimServer.Process.FileProcessors
             // The temporary solid database, the index directory and the builder files are removed
             // on both the success and the error path.
             ProcessUtils.RemoveFileSafe(solidDatabaseFileName, logger);
-            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory))
+            if (!string.IsNullOrWhiteSpace(parsingArguments.IndexDirectory) && Directory.Exists(parsingArguments.IndexDirectory))
             {
                 Directory.Delete(parsingArguments.IndexDirectory, true);
             }

@@ -814,11 +814,10 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 
             bool SetStyleByNameLocal(string name, int targetId)
             {
-                // A style found by name is mapped, and the method returns here.
+                // A style found by name is mapped, and matching named aspects are styled below.
                 if (name != null && namedStyles.TryGetValue(name, out var styleForName))
                 {
                     MaterialToStyleMap[targetId] = styleForName;
-                    return false;
                 }
 
                 if (name != null && namedStyles.TryGetValue(name, out var result2)
@@ -900,7 +899,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                         }
                         else
                         {
-                            SetStyleByRepresentationLocal(matProfile.EntityLabel, profileMatColour);
+                            SetStyleByRepresentationLocal(matProfile.EntityLabel, profileMatColour ?? new List<IIfcMaterialDefinitionRepresentation>());
                         }
 
                         break;
@@ -2027,8 +2026,8 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
 
         /// <summary>
         /// Converts IFC compound plane-angle components to decimal degrees: [0] degrees, [1]
-        /// minutes, [2] seconds, and an optional [3] that is divided by 10000 and added to the
-        /// seconds. Example: {51, 30, 36, 5000} gives 51 + 30/60 + (36 + 0.5)/3600 ≈ 51.510139.
+        /// minutes, [2] seconds, and an optional [3] that is divided by 1000000 and added to the
+        /// seconds. Example: {51, 30, 36, 500000} gives 51 + 30/60 + (36 + 0.5)/3600 ≈ 51.510139.
         /// Arrays shorter than three elements throw.
         /// </summary>
         private static double ConvertLatLonComponentsToDouble(long[] components)
@@ -2036,7 +2035,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             var degs = (double)components[0];
             var mins = (double)components[1] / 60;
             var sign = components.Length > 3 ? components[3] : 0;
-            var secs = ((double)components[2] + ((double)sign / 10000.0)) / 3600;
+            var secs = ((double)components[2] + ((double)sign / 1000000.0)) / 3600;
             var coord = degs + mins + secs;
             return coord;
         }
