@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
                 }
             }
 
-            using (var stream = Pri.LongPath.File.Open(filepath, FileMode.Open))
+            using (var stream = Pri.LongPath.File.Open(filepath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 return new EmailMessage(Message.Load(stream));
             }
