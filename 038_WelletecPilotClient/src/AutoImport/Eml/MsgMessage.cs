@@ -62,7 +62,9 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
 
         protected void AddAttachement(string attachmentFileName, byte[] attachmentData)
         {
-            var tempFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(attachmentFileName));
+            var tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tempDir);
+            var tempFile = Path.Combine(tempDir, Path.GetFileName(attachmentFileName));
             File.WriteAllBytes(tempFile, attachmentData);
             Attachments.Add(tempFile);
         }
