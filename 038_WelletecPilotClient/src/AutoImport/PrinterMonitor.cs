@@ -159,8 +159,8 @@ namespace Welletec.Pilot.Client.AutoImport
                 if (status.HasFlag(PrintJobStatus.Completed) && _jobInfos != null)
                 {
                     // Jobs in the previous snapshot but missing from this one count as completed.
-                    // The comparison uses PrintJobInfo equality.
-                    var completedJobs = _jobInfos.Except(jobInfos).ToList();
+                    // The comparison uses job ids.
+                    var completedJobs = _jobInfos.Where(p => !jobInfos.Any(j => j.Id.Equals(p.Id))).ToList();
                     if (completedJobs.Any())
                         OnJobPrintStatusCompleted(completedJobs);
                 }
