@@ -163,19 +163,20 @@ namespace Welletec.Pilot.Client.AutoImport
             {
                 return Directory.GetFiles(path);
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException)
             {
                 return null;
             }
         }
 
         /// <summary>
-        /// The source file is always deleted afterwards. On an IO error it is first copied raw into
-        /// the backup folder, so it is not lost; after a conversion error nothing extra is copied.
+        /// The source file is deleted afterwards once it is queued. On an IO error it is first copied
+        /// raw into the backup folder, so it is not lost; after any other error it is left in place.
         /// </summary>
         internal void ProcessNewFile(string filePath)
         {
             var needDeleteFile = false;
+            var converted = false;
             List<string> sourceFiles = null;
             Dictionary<string, string> attributes = null;
 
@@ -199,6 +200,7 @@ namespace Welletec.Pilot.Client.AutoImport
             try
             {
                 ConvertAndAddFile(filePath, Guid.Empty);
+                converted = true;
             }
             catch (IOException)
             {
@@ -224,7 +226,8 @@ namespace Welletec.Pilot.Client.AutoImport
                 // Cleared so that a later file with the same name is not taken for a repeated
                 // event.
                 _prevCreatedFileName = null;
-                DeleteFile(filePath);
+                if (converted || needDeleteFile)
+                    DeleteFile(filePath);
             }
         }
 
@@ -495,11 +498,11 @@ namespace Welletec.Pilot.Client.AutoImport
 
         private void CleanUpBackupFolders()
         {
-            // Matches any subfolder whose path contains "backup_", not only the dated ones.
-            var backupFolders = Directory.EnumerateDirectories(WatchPath).Where(x => x.Contains(BACKUP_FOLDER_NAME_START));
+            // Matches any subfolder whose name starts with "backup_", not only the dated ones.
+            var backupFolders = Directory.EnumerateDirectories(WatchPath).Where(x => Path.GetFileName(x).StartsWith(BACKUP_FOLDER_NAME_START, StringComparison.Ordinal));
             foreach (var backupFolder in backupFolders)
             {
-                if (!Directory.EnumerateFiles(backupFolder).Any())
+                if (!Directory.EnumerateFileSystemEntries(backupFolder).Any())
                 {
                     try
                     {
