@@ -67,9 +67,10 @@ namespace Welletec.Pilot.Client.BatchPrint
                 // handler.
                 _progressViewModel.Canceled -= ProgressViewModelOnCanceled;
                 _progressViewModel.CloseView(false);
-                // Thrown on the thread that raised CalculationFinished; it does not go to
-                // _exceptionListener.
-                throw new Exception("Not calculate document");
+                // Reported to _exceptionListener instead of being thrown on the thread that
+                // raised CalculationFinished.
+                _exceptionListener.HandleError(new Exception("Not calculate document"));
+                return;
             }
 
             // Counting and downloading run off the UI thread so the progress dialog stays
