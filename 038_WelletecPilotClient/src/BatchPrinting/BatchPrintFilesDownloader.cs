@@ -82,6 +82,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
             foreach (var f in obj.ActualFileSnapshot.Files)
             {
                 var downloadedFile = f;
+                var loadFailed = false;
                 var fileLoadOperation = _factory.Create(f);
 
                 // A local function so the same delegate can be detached after Processing. A lambda
@@ -94,6 +95,7 @@ namespace Welletec.Pilot.Client.BatchPrinting
                     }
                     else
                     {
+                        loadFailed = true;
                         if (!_needSkipAll)
                             ShowDialog(obj, downloadedFile);
                     }
@@ -105,11 +107,12 @@ namespace Welletec.Pilot.Client.BatchPrinting
                 // read here.
                 fileLoadOperation.Completed -= Handler;
 
-                // Skip is reset so it applies to this document only. Abort is left set so
-                // DownloadFiles stops.
-                if (_needAbort || _needSkip)
+                // Skip is reset unless it was given for all, so otherwise it applies to this document
+                // only. Abort is left set so DownloadFiles stops.
+                if (_needAbort || (_needSkip && loadFailed))
                 {
-                    _needSkip = false;
+                    if (!_needSkipAll)
+                        _needSkip = false;
                     return;
                 }
             }
