@@ -76,11 +76,10 @@ namespace Welletec.Pilot.Client.BatchPrinting
     public class BatchPrintTasks
     {
         /// <summary>
-        /// Readonly public fields are not written by XmlSerializer, so Time and Tasks are not
-        /// round-tripped; a loaded batch gets the parameterless constructor's current time and an
-        /// empty list.
+        /// Time is a writable public field, so XmlSerializer writes and reads it back; the readonly
+        /// Tasks list is filled in place.
         /// </summary>
-        [XmlAttribute] public readonly DateTime Time;
+        [XmlAttribute] public DateTime Time;
         public readonly List<PrintTask> Tasks = new List<PrintTask>();
 
         public BatchPrintTasks()
