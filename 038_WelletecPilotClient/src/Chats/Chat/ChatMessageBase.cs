@@ -366,8 +366,9 @@ namespace Welletec.Pilot.Client.Chats.Chat
                 _readersList.Add(person.Id, reader);
                 
             }
-            // _nextPage is not reset here, so LoadToUi(0) checks CanLoadMoreReaders against the
-            // page number left over from earlier loads.
+            // _nextPage is reset here, so LoadToUi(0) checks CanLoadMoreReaders against the
+            // first page.
+            _nextPage = 0;
             LoadToUi(0);
         }
 
