@@ -89,14 +89,23 @@ namespace Welletec.Pilot.Client.Chats.Chat
                                                                       // This stays hooked to LayoutUpdated until the
                                                                       // search or filter box of the selected tab appears
                                                                       // in the expanded panel. It then unhooks itself and
-                                                                      // focuses that box.
+                                                                      // focuses that box. It also unhooks itself when there
+                                                                      // is no tab view model or the tab has no such box.
                                                                       action = (sender, e) =>
                                                                           {
                                                                               var chatViewModel = ChatViewModel?.ChatInfoViewModel as ChatTabsViewModel;
+                                                                              if (chatViewModel == null)
+                                                                              {
+                                                                                  LayoutUpdated -= action;
+                                                                                  return;
+                                                                              }
                                                                               var currentViewModel = chatViewModel.ChatInfoTabs[chatViewModel.SelectedTabIndex];
                                                                               var focusElementName = currentViewModel is ChatSearchViewModel ? "messageSearchEdit" : currentViewModel is ChatMembersViewModel ? "membersFilterContainer" : null;
                                                                               if (focusElementName == null)
+                                                                              {
+                                                                                  LayoutUpdated -= action;
                                                                                   return;
+                                                                              }
 
                                                                               var searchEdit = this.FindChildByName<ButtonEdit>(focusElementName) as Control;
                                                                               if (searchEdit != null)
