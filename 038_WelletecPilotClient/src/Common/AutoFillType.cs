@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Client.Common
         {
             // Name is compared with ordinal, case-sensitive string equality. The lists are
             // compared element by element and in order.
-            return string.Equals(Name, other.Name) && Fields.SequenceEqual(other.Fields);
+            return string.Equals(Name, other.Name) && (ReferenceEquals(Fields, other.Fields) || (Fields != null && other.Fields != null && Fields.SequenceEqual(other.Fields)));
         }
 
         public override int GetHashCode()
@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Client.Common
         {
             // Two entries match only when the Extensions strings are identical and the fields are
             // equal in the same order.
-            return string.Equals(Extensions, other.Extensions) && Fields.SequenceEqual(other.Fields);
+            return string.Equals(Extensions, other.Extensions) && (ReferenceEquals(Fields, other.Fields) || (Fields != null && other.Fields != null && Fields.SequenceEqual(other.Fields)));
         }
 
         public override int GetHashCode()
