@@ -319,18 +319,8 @@ namespace Welletec.Pilot.Client.Common.DocumentFormatProcessors
                     if (instrText != null)
                     {
                         string fragment = instrText.Value;
-                        // Inserts a space when a split joins two word characters, so "DOC" +
-                        // "PROPERTY" becomes "DOC PROPERTY" instead of a merged word.
-                        if (!string.IsNullOrEmpty(instruction)
-                            && !string.IsNullOrEmpty(fragment)
-                            && !char.IsWhiteSpace(instruction[instruction.Length - 1])
-                            && !char.IsWhiteSpace(fragment[0])
-                            && char.IsLetterOrDigit(instruction[instruction.Length - 1])
-                            && char.IsLetterOrDigit(fragment[0]))
-                        {
-                            instruction += " ";
-                        }
-
+                        // Fragments are joined as written, so "DOC" + "PROPERTY" becomes
+                        // "DOCPROPERTY" when Word splits a word across runs.
                         instruction += fragment;
                     }
                 }
