@@ -75,6 +75,8 @@ namespace Welletec.Pilot.Client.Common
             {
                 using (var modifiedStream = Process(stream, file, toReplace))
                 {
+                    if (ReferenceEquals(modifiedStream, stream))
+                        return;
                     stream.SetLength(0);
                     // The format processor can leave the stream at its end, so it is rewound
                     // before copying; otherwise nothing would be written.
