@@ -128,6 +128,7 @@ namespace Welletec.Pilot.Client.Common.ObjectsWatcher
                     // from deeper levels through _subFolderLeafs.
                     foreach (var leaf in node.GetAllLeafs())
                     {
+                        _subFolderLeafs.Remove(leaf);
                         _listener.OnRemoved(leaf);
                     }
                 }
