@@ -194,7 +194,7 @@ namespace Welletec.Pilot.Client.Common
 
         /// <summary>
         /// Walks up from the given object itself to the root and returns the first object whose
-        /// type name matches, or null. The given object and its parent must not be null.
+        /// type name matches, or null. The given object must not be null.
         /// </summary>
         private IObject FindParentOfType(string parentTypeName, IObject firstParent)
         {
@@ -203,14 +203,14 @@ namespace Welletec.Pilot.Client.Common
                 return firstParent;
             }
             var currentParent = firstParent.Parent;
-            do
+            while (currentParent != null)
             {
                 if (currentParent.Type.Name == parentTypeName)
                 {
                     return currentParent;
                 }
                 currentParent = currentParent.Parent;
-            } while (currentParent != null);
+            }
             return null;
         }
 
