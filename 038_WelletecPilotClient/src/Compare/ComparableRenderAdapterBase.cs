@@ -27,6 +27,7 @@ namespace Welletec.Pilot.Client.Compare
         /// difference once and not on every page load.
         /// </summary>
         private bool _needToSсroll;
+        private int _diffPageNumber = -1;
         public List<Point> Points { get; } = new List<Point>();
 
         public event EventHandler<ZoomChangedDirectionWatcherEventArgs> ZoomChangedSync;
@@ -148,6 +149,7 @@ namespace Welletec.Pilot.Client.Compare
             // The flag is set before navigating, so the scroll still happens if drawing is
             // deferred to OnPageViewLoaded.
             _needToSсroll = true;
+            _diffPageNumber = diffRect.PageNumber;
             _compareCrossDrawer.SetDiffToShow(diffRect);
             // DiffCooridnate.PageNumber is 0-based and GoToPage is 1-based. For example, a
             // difference on page 0 goes to page 1.
@@ -189,7 +191,8 @@ namespace Welletec.Pilot.Client.Compare
             if (view != null)
             {
                 _differenceDrawer.Draw(Viewer.PageViews, view.PageNumber);
-                DrawCrossAndSpanTo(Viewer, view.PageNumber);
+                if (view.PageNumber == _diffPageNumber)
+                    DrawCrossAndSpanTo(Viewer, view.PageNumber);
             }
         }
 
