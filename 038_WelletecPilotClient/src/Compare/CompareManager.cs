@@ -372,7 +372,7 @@ namespace Welletec.Pilot.Client.Compare
 
         private void StartCompare(object sender, ElapsedEventArgs e)
         {
-            StartCompare(false);
+            _dispatcher.BeginInvoke(() => StartCompare(false));
         }
 
         /// <summary>
