@@ -184,8 +184,8 @@ namespace Welletec.Pilot.Client.Compare
                     .WithIsEnabled(CanCompareDocument(documentId))
                     .CreateSubMenu(null);
                 _subMenuBuilder.AddCompareToggleItem("miCompareMode")
-                    .WithCompareMode(CompareManager.Settings.IsOverlay, CompareManager.Settings.IsText,
-                        CompareManager.Settings.IsManual, CompareManager.Settings.IsByPages)
+                    .WithCompareMode(_compareModeContext.IsOverlay, _compareModeContext.IsText,
+                        _compareModeContext.IsManual, _compareModeContext.IsByPages)
                     .WithIsAutoEnabled(_renderViewModel.ClientFeatures != ClientFeatures.Mobile)
                     .WithCommand(CommandToggleCompareMode);
                 _subMenuBuilder.AddSeparator();
