@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Client.Controls
         {
             get
             {
-                return !_isLeftPanelHidden;
+                return _isLeftPanelHidden;
             }
 
             set
