@@ -135,7 +135,7 @@ namespace Welletec.Pilot.Client.Controls.FilesContextMenu
                 var pluginDataObject = DataObjects.Create(_model.StorageItem);
                 // A node without path info is passed with a null absolute path rather than being
                 // dropped, so plugins see one data object per selected node.
-                var storageObjects = selectedItems.Select(x => new { Item = x, PathInfo = x.GetPathInfo() })
+                var storageObjects = selectedItems.Where(x => x != null).Select(x => new { Item = x, PathInfo = x.GetPathInfo() })
                     .Select(x => DataObjects
                         .Create(x.Item.StorageItem, x.Item.FileState, x.PathInfo == null ? null : Utils.PathConverter.GetAbsolutePath(x.PathInfo.Path, _model.PilotStorage))).ToList();
                 // The third argument tells the plugin whether any file is selected; for an empty
