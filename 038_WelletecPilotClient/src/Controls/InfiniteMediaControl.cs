@@ -15,8 +15,17 @@ namespace Welletec.Pilot.Client.Controls
                 Position = TimeSpan.FromMilliseconds(1);
             };
 
-            // Static event; the instance stays referenced and is never unsubscribed here.
+            // Static event; unsubscribed while unloaded so the instance can be released.
             SystemEvents.PowerModeChanged += OnPowerModeChanged;
+            Loaded += (sender, args) =>
+            {
+                SystemEvents.PowerModeChanged -= OnPowerModeChanged;
+                SystemEvents.PowerModeChanged += OnPowerModeChanged;
+            };
+            Unloaded += (sender, args) =>
+            {
+                SystemEvents.PowerModeChanged -= OnPowerModeChanged;
+            };
         }
 
         private void OnPowerModeChanged(object sender, PowerModeChangedEventArgs e)
