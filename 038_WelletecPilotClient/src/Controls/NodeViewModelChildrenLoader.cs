@@ -113,7 +113,7 @@ namespace Welletec.Pilot.Client.Controls
 
         private void connectionListener_ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            if (e.State == ConnectionState.Online)
+            if (e.State != ConnectionState.Online)
             {
                 CheckCancelLoadChildren();
             }
