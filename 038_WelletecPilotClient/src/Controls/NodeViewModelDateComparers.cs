@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Client.Controls
             var yNode = y as IObjectNodeViewModel;
             if (xNode == null)
             {
-                return 1;
+                return yNode == null ? 0 : 1;
             }
 
             if (yNode == null)
