@@ -255,10 +255,12 @@ namespace Welletec.Pilot.Client.Controls.ObjContextMenu
             foreach (var item in extentions.GetService<IObjectContextMenu>().ToList())
             {
                 var isSubItemsVisible = menu.Model.IsSubItemsVisible;
-                // Unlike the new API, this path does not guard against a null result from
-                // GetSelectedStorageItem. The list is rebuilt for each legacy plugin.
-                var items = ObjectsViewModel.GetSelectedStorageItem(menu.Model.SelectedNodes)
-                    .Select(n => DataObjects.Create(n))
+                // As in the new API, a null result from GetSelectedStorageItem becomes an empty
+                // list. The list is rebuilt for each legacy plugin.
+                var storageItems = ObjectsViewModel.GetSelectedStorageItem(menu.Model.SelectedNodes);
+                var items = ((storageItems == null)
+                    ? Array.Empty<PluginDataObject>()
+                    : storageItems.Select(n => DataObjects.Create(n)))
                     .ToList();
 
                 using (var menuHost = new MenuHostItem(menu, item))
