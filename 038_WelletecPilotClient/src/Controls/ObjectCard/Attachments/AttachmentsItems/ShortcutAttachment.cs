@@ -220,9 +220,8 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems
                 if (_realObjectAttachment == null)
                     return AnnotationIndicatorState.None;
                 var remarksFolder = _repository.GetType("doc_remarksFolder");
-                // The check reads the shortcut's own children, not the target's, although the
-                // early return depends on the target.
-                if (!StorageItem.Children.Any(x => x.TypeId == remarksFolder.Id))
+                // The check reads the target's children.
+                if (!_realObjectAttachment.StorageItem.Children.Any(x => x.TypeId == remarksFolder.Id))
                     return AnnotationIndicatorState.None;
                 return AnnotationIndicatorState.HasAnnotations;
             }
@@ -318,10 +317,12 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems
             // resolving the target; a change to the target refreshes the display.
             foreach (var id in ids.ToList())
             {
-                // A change to the shortcut itself does not call Update, so its own deletion or
-                // recycle-bin change is not refreshed here.
+                // A change to the shortcut itself calls Update, so its own deletion or
+                // recycle-bin change is refreshed here.
                 if (id == StorageItem.Id && _realObjectAttachment == null)
                     CreatRealAttachmentObject();
+                if (id == StorageItem.Id)
+                    Update();
                 if (_realObjectAttachment != null && id == _realObjectAttachment.StorageItem.Id)
                     Update();
             }
