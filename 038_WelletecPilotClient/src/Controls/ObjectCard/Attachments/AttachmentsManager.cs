@@ -811,6 +811,8 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
 
         private void PreprocessExternalFileAnimationAttachment(Stream fileStream, IModifier modifier, IObjectChangeBuilder objectChangeBuilder, string fileName, DateTime timestamp, IFileStorageProvider fileStorageProvider)
         {
+            if (fileStream.CanSeek)
+                fileStream.Position = 0;
             var image = System.Drawing.Image.FromStream(fileStream);
 
             var frameDimension = new System.Drawing.Imaging.FrameDimension(image.FrameDimensionsList[0]);
@@ -1495,7 +1497,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments
             {
                 // Picks the first name not yet in the temp folder. For example "report.pdf", then
                 // "report (1).pdf", then "report (2).pdf".
-                var fileName = attempt == 0 ? attachmentFileName : attachmentFileName.Replace(".", string.Format(" ({0}).", attempt));
+                var fileName = attempt == 0 ? attachmentFileName : string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(attachmentFileName), attempt, Path.GetExtension(attachmentFileName));
                 var filePath = Path.Combine(tempDirPath, fileName);
                 if (!File.Exists(filePath))
                     return filePath;
