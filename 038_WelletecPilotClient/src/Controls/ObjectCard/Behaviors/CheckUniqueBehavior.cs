@@ -59,7 +59,8 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Behaviors
             var commandParameter = textBox.GetValue(CommandParameterProperty);
             // Reads the current Command and parameter at focus loss, so rebinding takes effect
             // without reattaching.
-            command.Execute(commandParameter);
+            if (command != null)
+                command.Execute(commandParameter);
         }
     }
 }
