@@ -67,7 +67,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.CalendarItemObjectCard.Actua
             // The input box is cleared before the item is added; other preset item types are
             // ignored.
             host.Text = null;
-            _actualForListViewModel.AddNewItem(item);
+            _actualForListViewModel?.AddNewItem(item);
         }
     }
 }
