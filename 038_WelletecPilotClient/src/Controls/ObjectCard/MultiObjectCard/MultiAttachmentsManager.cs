@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.MultiObjectCard
             int webThumbWidth = 0,
             int webThumbHeight = 0)
         {
-            var newObject = base.OnExternalFileAttachmentPreprocessingCompleted(fileStream, modifier, objectChangeBuilder, width, height, duration);
+            var newObject = base.OnExternalFileAttachmentPreprocessingCompleted(fileStream, modifier, objectChangeBuilder, width, height, duration, webThumbWidth, webThumbHeight);
             AddAttachments(new List<IObject> { newObject });
             return newObject;
         }
