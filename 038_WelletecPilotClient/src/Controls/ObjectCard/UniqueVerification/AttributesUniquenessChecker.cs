@@ -92,13 +92,14 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
                         x =>
                         {
                             // Cancellation turns the returned task Canceled; any other fault is
-                            // rethrown by Handle and escapes this background task.
+                            // passed on to the returned task as its exception.
                             if (x is OperationCanceledException)
                             {
                                 tcs.TrySetCanceled();
                                 return true;
                             }
-                            return false;
+                            tcs.TrySetException(x);
+                            return true;
                         });
                 }
                 finally
@@ -107,7 +108,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
                     // checkers.
                     _checkers.Clear();
                 }
-            }, cancellationToken);
+            });
             return tcs.Task;
         }
 
