@@ -167,10 +167,10 @@ namespace Welletec.Pilot.Client.Controls.Search
             var levelToken = expression.Tokens.OfType<LevelArgumentToken>().FirstOrDefault();
             if (levelToken != null)
             {
-                if (levelToken.ParsedLevel != null)
+                if (levelToken.ParsedLevel != null && attributesQueryBuilder != null)
                 {
-                    // Unlike the snapshot-reason block, this does not check for a null builder, so
-                    // a level token in a files-only search would reach a null attributes builder.
+                    // Like the snapshot-reason block, a files-only search has no attributes
+                    // builder, so the level filter is dropped instead of added.
                     attributesQueryBuilder.Add(ClientCore.Search.ObjectFields.Level.Be(levelToken.ParsedLevel.Value), levelToken.Context.GetTermOccur());
                 }
 
