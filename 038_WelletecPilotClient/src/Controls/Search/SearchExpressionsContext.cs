@@ -132,7 +132,7 @@ namespace Welletec.Pilot.Client.Controls.Search
                     objectQueryBuilder.Must(Client.Search.ObjectFields.AllText.ContainsAll(keywords.ToArray()));
 
                 if (filesQueryBuilder != null)
-                    filesQueryBuilder.Must(Client.Search.FileFields.FileContent.ContainsAll(keywords.First()));
+                    filesQueryBuilder.Must(Client.Search.FileFields.FileContent.ContainsAll(keywords.ToArray()));
             }
 
             var authorsIds = GetAuthorsIds(expression.Tokens.OfType<AuthorArgumentToken>());
