@@ -151,9 +151,8 @@ namespace Welletec.Pilot.Client.Controls
         public void UpdateSearchResult(Guid searchDefinitionId, IEnumerable<Guid> found, long totalResults, SearchResultKind searchResultsKind)
         {
             // Results from any search other than the current attributes or files search are
-            // dropped, but only when both searches exist; if either is null, results are accepted
-            // whatever their id.
-            if (_attributesSearch != null && _attributesSearch.Id != searchDefinitionId && _filesSearch != null && _filesSearch.Id != searchDefinitionId)
+            // dropped; if neither search exists, results are accepted whatever their id.
+            if ((_attributesSearch != null || _filesSearch != null) && _attributesSearch?.Id != searchDefinitionId && _filesSearch?.Id != searchDefinitionId)
                 return;
 
             if (searchResultsKind == SearchResultKind.Files)
@@ -344,8 +343,8 @@ namespace Welletec.Pilot.Client.Controls
                     typeFilter = _attributesSearch.TypeFilter;
                     sortCriteria = _attributesSearch.SortCriteria;
                     // Page size grows by one page on top of the previous limit, for example 250 +
-                    // 250 = 500 on the first load-more, and grows again by the files search's
-                    // limit when it exists.
+                    // 250 = 500 on the first load-more, or by the files search's limit when only
+                    // that search exists.
                     if (incrementPageSize)
                         pageSize += _attributesSearch.MaxResults;
                 }
@@ -356,7 +355,7 @@ namespace Welletec.Pilot.Client.Controls
                     contextSearchStrings = _filesSearch.ContextSearchStrings;
                     typeFilter = _filesSearch.TypeFilter;
                     sortCriteria = _filesSearch.SortCriteria;
-                    if (incrementPageSize)
+                    if (incrementPageSize && _attributesSearch == null)
                         pageSize += _filesSearch.MaxResults;
                 
                 }
