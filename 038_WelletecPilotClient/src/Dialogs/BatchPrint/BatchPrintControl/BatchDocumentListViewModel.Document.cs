@@ -238,7 +238,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
             var result = _dialogService.ShowSaveFileDialog(Path.GetFileName(fileName), Path.GetDirectoryName(fileName), out path, filter, Resources.SaveDocumentsListDialogTitle);
             if (result != true) return;
             SavePrintQueue(path);
-            CurrentPrintQueueFile = path;
+            CurrentPrintQueueFile = path.IsFileMatchesExtensionMask(".plst") ? path : path + ".plst";
 
             // Reading the saved file back makes the next download fill rows from what was saved.
             Tasks = BatchPrintTasks.Deserialize(CurrentPrintQueueFile);
