@@ -178,10 +178,9 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
                         _selectedDocument.SavePrintTicket();
                     }
 
-                    // Setting null raises no property change, so bindings hold on to the earlier
-                    // row.
-                    NotifyOfPropertyChange(() => SelectedDocument);
                 }
+                // Raised for null as well, so bindings drop the earlier row.
+                NotifyOfPropertyChange(() => SelectedDocument);
             }
         }
 
@@ -481,9 +480,8 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
             batch.PrintUserControlModel.PrintSettings.UpdateSettingsString += (sender, args) => { batch.Refresh(); };
             BatchPrintCollection.Insert(oldDocIndex, batch);
             UpdatePriorities();
-            // Assumes _progressViewModel exists; calling CloneTasks before any progress dialog has
-            // been created throws here.
-            _dialogService.OnUiThread(() => _progressViewModel.IncrementProgress());
+            // Progress is counted only when a progress dialog has been created.
+            _dialogService.OnUiThread(() => _progressViewModel?.IncrementProgress());
             return batch;
         }
 
