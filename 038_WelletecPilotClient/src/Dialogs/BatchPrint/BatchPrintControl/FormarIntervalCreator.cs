@@ -53,9 +53,10 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
             var current = new List<PaperSizeEx>();
             foreach (PaperSizeEx pageInterval in pagesInInterval)
             {
-                // Groups by paper name only, not by the PaperSize instance, so equal names with
+                // Groups consecutive pages by paper name, not by the PaperSize instance, so equal names with
                 // different objects stay in one run.
-                if (!current.Any() || current.LastOrDefault().PaperSize.PaperName == pageInterval.PaperSize.PaperName)
+                if (!current.Any() || (current.LastOrDefault().PaperSize.PaperName == pageInterval.PaperSize.PaperName
+                    && pageInterval.PageNumb - current.LastOrDefault().PageNumb <= 1))
                 {
                     current.Add(pageInterval);
                 }
