@@ -125,6 +125,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint
             {
                 _printedDocsCount = value;
                 NotifyOfPropertyChange(nameof(PrintedDocsCount));
+                NotifyOfPropertyChange(nameof(HasProgress));
             }
         }
 
