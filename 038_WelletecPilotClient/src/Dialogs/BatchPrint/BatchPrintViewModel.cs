@@ -714,6 +714,8 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint
             var result = _dialogService.ShowSaveFileDialog(ref filePath);
             if (result == true)
             {
+                if (!filePath.IsFileMatchesExtensionMask(".plj"))
+                    filePath += ".plj";
                 SavePrintQueue(filePath);
                 _currentPrintQueueFilePath = filePath;
                 // The saved file is read back so that _tasks reflects what is on disk, which is
