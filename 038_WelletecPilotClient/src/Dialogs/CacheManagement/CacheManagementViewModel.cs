@@ -100,8 +100,8 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
         {
             var drive = CacheSettingsViewModel.CacheDrive;
             // The drive is turned into a full cache path before it is stored.
-            var desiredPath = BuildCacheDesiredPath(drive);
-            _clientSettingsService.SetDesiredCachePath(desiredPath);
+            if (drive != null)
+                _clientSettingsService.SetDesiredCachePath(BuildCacheDesiredPath(drive));
             _clientSettingsService.NeedCheckCacheSize = CacheSettingsViewModel.NeedCheckCacheSize;
             _clientSettingsService.CacheMaxSize = CacheSettingsViewModel.CacheMaxSize;
             _clientSettingsService.CheckInterval = CacheSettingsViewModel.SelectedInterval.IntervalInt;
