@@ -137,7 +137,7 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
         {
             // The warning follows the edited drive versus the drive in use, not versus the saved
             // setting, so choosing back the current drive clears it.
-            var hiddenWarning = !_cacheDrive.Equals(CurrentCacheDrive);
+            var hiddenWarning = !Equals(_cacheDrive, CurrentCacheDrive);
             // Compares every edited value with the stored settings, so changing a value and back
             // leaves IsDataChanged false.
             IsDataChanged = hiddenWarning ||
