@@ -320,9 +320,15 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
             }
             Task
                 .Factory
-                .StartNew(() => _files.Where(f => condOpts.Any(o => o.Condition(_fileStorage.GetFileSizeOnDisk(f)))).ToList())
+                .StartNew(() => { lock (_files) { return _files.Where(f => condOpts.Any(o => o.Condition(_fileStorage.GetFileSizeOnDisk(f)))).ToList(); } })
                 .ContinueWith((task =>
                 {
+                    if (task.IsFaulted)
+                    {
+                        LogManager.GetLogger(GetType()).Error(task.Exception);
+                        _dialogService.UiThreadDispatcher.Invoke(() => { InProgress = false; });
+                        return;
+                    }
                     var toDelete = task.Result;
 
                     _commonCacheCleanerListener.RunCleaning(toDelete, extOpts);
@@ -360,7 +366,7 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
                 {
                     var ids = fileIds as Guid[] ?? fileIds.ToArray();
                     // Stored before sizing so a clean can use the ids while counts still fill in.
-                    _files.AddRange(ids);
+                    lock (_files) _files.AddRange(ids);
                     _runCleaningCommand.RaiseCanExecuteChanged();
 
                     // Counts are gathered locally per band and added to the options in batches by
@@ -537,7 +543,7 @@ namespace Welletec.Pilot.Client.Dialogs.CacheManagement
             _dialogService.UiThreadDispatcher.Invoke(() =>
             {
                 // Old ids are dropped before the rescan, which adds to _files again.
-                _files.Clear();
+                lock (_files) _files.Clear();
                 ProgressValue = 0;
                 IsSearchingForFilesAndCalculatingTotalSize = true;
 
