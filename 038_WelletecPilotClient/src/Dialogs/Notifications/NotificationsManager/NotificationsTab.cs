@@ -64,6 +64,7 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager
         public override void Dispose()
         {
             _repository?.Unsubscribe(this);
+            base.Dispose();
         }
 
         /// <summary>
