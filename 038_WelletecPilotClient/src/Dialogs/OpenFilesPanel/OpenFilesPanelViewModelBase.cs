@@ -32,7 +32,7 @@ namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
         protected OpenFilesPanelViewModelBase(IOpenedFilesMonitor openedFilesMonitor, Action continueAction)
         {
             _openedFilesMonitor = openedFilesMonitor;
-            // The subscription is never removed, so the monitor keeps this view model alive.
+            // The subscription is removed in Continue, when the view closes.
             _openedFilesMonitor.OpenedFileNamesChanged += OnOpenedFilesNamesChanged;
             _continueAction = continueAction;
             InitializeCommands();
@@ -54,10 +54,11 @@ namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
         protected virtual void Invalidate()
         {
             var list = _openedFilesMonitor.GetOpenedFileNames();
-            // Each empty list creates and starts a new timer. The earlier timer is not stopped and
-            // can still fire.
+            // Each empty list stops any earlier timer, then creates and starts a new one.
             if (!list.Any())
             {
+                if(_contionueActionTimer != null)
+                    _contionueActionTimer.Stop();
                 _contionueActionTimer = new Timer();
                 _contionueActionTimer.AutoReset = false;
                 _contionueActionTimer.Interval = CONTINUE_TIMER_DELAY;
@@ -66,7 +67,7 @@ namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
             }
             else
             {
-                // When files reappear, only the latest timer is cancelled.
+                // When files reappear, the pending timer is cancelled.
                 if(_contionueActionTimer != null)
                     _contionueActionTimer.Stop();
             }
@@ -97,6 +98,7 @@ namespace Welletec.Pilot.Client.Dialogs.OpenFilesPanel
         {
             if(_contionueActionTimer != null)
                 _contionueActionTimer.Stop();
+            _openedFilesMonitor.OpenedFileNamesChanged -= OnOpenedFilesNamesChanged;
             CloseView(true);
             _continueAction.Invoke();
         }
