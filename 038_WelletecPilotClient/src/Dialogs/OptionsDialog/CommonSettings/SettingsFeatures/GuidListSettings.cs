@@ -88,7 +88,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFea
         public void AppendWith(IEnumerable<Guid> ids)
         {
             // Only the personal part is edited. Common ids cannot be added or removed here.
-            var personalIdsSet = Parse(_currentSettings.Personal ?? string.Empty);
+            var personalIdsSet = Parse(_currentSettings?.Personal ?? string.Empty);
 
             foreach (var id in ids)
             {
@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFea
         {
             // Skips the write when the text is unchanged. Set ordering may still produce a
             // different string for the same ids.
-            if (_currentSettings.Personal == value)
+            if (_currentSettings?.Personal == value)
             {
                 return;
             }
