@@ -386,7 +386,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 
             // The path is rewritten only if the selection or a pending move differs from the
             // current cache drive.
-            if (CacheDrive.Equals(CurrentCacheDrive) && CurrentCacheDrive.Equals(DesiredCacheDrive))
+            if (CacheDrive == null || (Equals(CacheDrive, CurrentCacheDrive) && Equals(CurrentCacheDrive, DesiredCacheDrive)))
             {
                 return;
             }
