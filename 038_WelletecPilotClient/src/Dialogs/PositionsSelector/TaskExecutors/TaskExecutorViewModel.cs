@@ -130,8 +130,9 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
                     // 3 to 5 adds 2. When the current count is null, the full value is added to
                     // the base date.
                     var deadlineDays = (value.Value - DeadlineDays) ?? value.Value;
-                    // With no deadline, counting starts from today at DefaultDeadlineTime.
-                    var deadline = Deadline ?? (DateTime.Today + DateTimeViewModel.DefaultDeadlineTime);
+                    // With no deadline or a past one, counting starts from today, keeping the current
+                    // time of day or DefaultDeadlineTime when there is no deadline.
+                    var deadline = DeadlineDays.HasValue ? Deadline.Value : (DateTime.Today + (DeadlineTime ?? DateTimeViewModel.DefaultDeadlineTime));
                     // Assigns the field directly, so DeadlineDays and DeadlineTime change
                     // notifications are not raised.
                     _deadline = deadline.AddDays(deadlineDays);
