@@ -413,10 +413,10 @@ namespace Welletec.Pilot.Client.Dialogs.SaveDocumentDialog
             return path;
         }
 
-        private void Save()
+        private async void Save()
         {
-            // Not awaited: exceptions after the first await are not seen by the caller.
-            SaveAsync();
+            // Awaited so a failure is rethrown on the calling context instead of being lost.
+            await SaveAsync();
         }
 
         private class DocumentFileName
