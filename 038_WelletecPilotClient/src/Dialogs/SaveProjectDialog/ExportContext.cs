@@ -15,7 +15,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
         public const string INFO_FILE = "info.xml";
         internal const string SOURCE_FILES_FOLDER = "_sourceFiles";
 
-        public ExportContext(IDocumentObject exportingProject, int folderMaxSymbols, int fileMaxSymbols, string exportToDirectorty, string exportingProjectName, AttrsAndTypesMap attributesMap = null)
+        public ExportContext(IDocumentObject exportingProject, int folderMaxSymbols, int fileMaxSymbols, string exportToDirectorty, string exportingProjectName, ProjectImport.AttrsAndTypesMap attributesMap = null)
         {
             FolderMaxSymbols = folderMaxSymbols;
             FileMaxSymbols = fileMaxSymbols;
