@@ -200,10 +200,10 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog.ExportGostEntities
             {
                 Guid signatureFileId = GetSignatureFileId(request);
                 string signatureFileName;
-                // Processing stops at the first request whose signature file was not saved, so any
-                // later requests for this file are skipped.
+                // A request whose signature file was not saved is skipped, and later requests for
+                // this file are still processed.
                 if (!fullNames.TryGetValue(signatureFileId, out signatureFileName))
-                    return;
+                    continue;
 
                 string shortId;
                 signatureShortIds.TryGetValue(signatureFileId, out shortId);
