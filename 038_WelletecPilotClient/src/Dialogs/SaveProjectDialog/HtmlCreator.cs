@@ -282,8 +282,9 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
                 var path = $"{Path.Combine(folder.LocationPath, DATA_FOLDER)}/{folder.LocationName}.svg";
                 SaveIcon(icon, path);
                 str = str.Replace(PILOT_FOLDER_ICON, $"{DATA_FOLDER}/{EscapeSymbols(folder.LocationName)}.svg");
-                str = str.Replace(SHORTCUT_VISIBILITY, "none");
             }
+            str = str.Replace(PILOT_FOLDER_ICON, string.Empty);
+            str = str.Replace(SHORTCUT_VISIBILITY, "none");
             yield return str;
         }
 
