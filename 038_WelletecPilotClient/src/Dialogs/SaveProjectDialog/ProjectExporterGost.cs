@@ -103,6 +103,8 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
             await documentMode.AddRelationsAsync(rootProject.StorageItem);
 
             var rootChildren = HandleRootChildren(nodes);
+            if (rootChildren.Count == 0 && !_package.Project.IsHelperObject)
+                return;
 
             try
             {
