@@ -224,7 +224,11 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
                     catch (Exception ex)
                     {
                         OccuredException = ex;
-                        OnExportFinished();
+                        if (!_isAllSourceTreePassed)
+                        {
+                            _isAllSourceTreePassed = true;
+                            OnExportFinished();
+                        }
                     }
 
                     if (!_visitedList.Any() && !_isAllSourceTreePassed)
