@@ -388,6 +388,13 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings
             // GetSelectedRecordsValidThrough maps back to null, meaning no expiry.
             var deadline = DateTimeViewModel.Deadline ?? DateTime.MaxValue;
 
+            // An empty deadline over records with differing dates keeps each record's own date.
+            if (DateTimeViewModel.Deadline == null &&
+                _selectedAccessRecords.Any(x => x.ValidThrough != _selectedAccessRecords[0].ValidThrough))
+            {
+                return;
+            }
+
             foreach (var record in _selectedAccessRecords)
             {
                 record.ValidThrough = deadline;
