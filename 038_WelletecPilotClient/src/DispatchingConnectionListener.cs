@@ -24,9 +24,10 @@ namespace Welletec.Pilot.Client
         {
             _dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
             _listener = listener ?? throw new ArgumentNullException(nameof(listener));
-            // This subscription keeps the wrapper reachable from the wrapped listener until
-            // Dispose removes it.
+            // These subscriptions keep the wrapper reachable from the wrapped listener until
+            // Dispose removes them.
             listener.ConnectionStateChanged += OnConnectionStateChanged;
+            listener.ConnectionSessionChanged += OnConnectionSessionChanged;
         }
 
         public bool IsOnline => _listener.IsOnline;
@@ -76,6 +77,14 @@ namespace Welletec.Pilot.Client
             remove => _connectionStateChanged.Remove(value);
         }
 
+        private void OnConnectionSessionChanged(object sender, EventArgs e)
+        {
+            _dispatcher.BeginInvoke(() =>
+            {
+                _connectionSessionChanged.Raise(this, e);
+            });
+        }
+
         public event EventHandler ConnectionSessionChanged
         {
             add => _connectionSessionChanged.Add(value);
@@ -85,6 +94,7 @@ namespace Welletec.Pilot.Client
         public void Dispose()
         {
             _listener.ConnectionStateChanged -= OnConnectionStateChanged;
+            _listener.ConnectionSessionChanged -= OnConnectionSessionChanged;
         }
     }
 }
