@@ -139,7 +139,7 @@ namespace Welletec.Pilot.Client
 
         public void UpdateRemoteSettings(Guid requestId, INSettings settings)
         {
-            _dispatcher.BeginInvoke(() => _listener.UpdateLocalSettings(requestId, settings));
+            _dispatcher.BeginInvoke(() => _listener.UpdateRemoteSettings(requestId, settings));
         }
 
         public void SettingsChangeCompleted(Guid identity)
