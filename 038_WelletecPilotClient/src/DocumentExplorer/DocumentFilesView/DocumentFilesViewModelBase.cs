@@ -102,8 +102,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
             _settingsProvider.Subscribe(DefaultSettingsFeatures.DocsAutoFillFeatureKey, this);
 
             // State callbacks reach this instance through the dispatcher, which is built on the UI
-            // thread dispatcher. The listener stays registered for as long as the storage holds
-            // it.
+            // thread dispatcher. It hands nothing on once Dispose has run.
             _dispatcher = new ProjectItemStateListenerDispatcher(this, viewModelContext.DialogService.UiThreadDispatcher, 6);
             viewModelContext.PilotStorage.AddItemStateListener(_dispatcher);
             _modelId = Guid.NewGuid();
@@ -891,7 +890,8 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
 
         public void Dispose()
         {
-           
+            _dispatcher.Dispose();
+            _settingsProvider.Unsubscribe(DefaultSettingsFeatures.DocsAutoFillFeatureKey, this);
         }
 
         /// <summary>
