@@ -221,8 +221,11 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView
             ClipboardHandler.Clear();
 
             // Skips objects already stored under this document and objects already linked, so no
-            // duplicate relation is created. Shortcuts are not resolved here, unlike in CanPaste.
+            // duplicate relation is created. Shortcuts are replaced by their targets, as in CanPaste.
             var objectsToPaste = copiedIds.Select(x => _repository.GetObject(x))
+                .Select(x => x.Type.Name == "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8"
+                    ? _repository.GetObject(ShortcutNodeViewModel.GetTargetId(x))
+                    : x)
                 .Where(x => x.Source.ParentId != destinationObj.Id && _attachments.All(a => a.StorageItem.Id != x.Id))
                 .ToList();
             CreateRelations(objectsToPaste);
