@@ -79,7 +79,7 @@ namespace Welletec.Pilot.Client
         {
             get
             {
-                return GetFirstToDisplayFile(Files.ToArray());
+                return Files == null ? null : GetFirstToDisplayFile(Files.ToArray());
             }
         }
 
