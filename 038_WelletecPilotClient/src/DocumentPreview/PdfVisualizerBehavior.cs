@@ -45,6 +45,12 @@ namespace Welletec.Pilot.Client.DocumentPreview
       Grid hostGrid = this.AssociatedObject;
       if (hostGrid == null || documentStream == null)
         return;
+      PdfPreviewController previousController = PdfVisualizerBehavior.GetController((DependencyObject) hostGrid);
+      if (previousController != null)
+      {
+        previousController.Dispose();
+        PdfVisualizerBehavior.SetController((DependencyObject) hostGrid, (PdfPreviewController) null);
+      }
       PdfPreviewController controller = new PdfPreviewController();
       // If the viewer later exits because no reader is installed, the controller is disposed and
       // the grid's notice text block is shown on the UI thread.
