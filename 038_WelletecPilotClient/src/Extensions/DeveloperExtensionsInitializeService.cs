@@ -41,6 +41,7 @@ namespace Welletec.Pilot.Client.Extensions
                         return false;
                     }
                     TraverseChildren(preloadPath);
+                    NotifyInitialized();
                     return _pathsToWait.Any();
                 }
 
