@@ -110,6 +110,8 @@ namespace Welletec.Pilot.Client.Extensions
             // The original creation time from construction is passed again, not the new snapshot's
             // time.
             InitPreview(_viewControl.ViewModel, projObject, _version);
+            _loadingContext.Dispose();
+            _loadingContext = new LoadingDocumentContext(projObject.Source, _file, _viewModelContext.DialogService, _contextWrapper, _viewControl.ViewModel);
             _loadingContext.LoadAndDisplayFile();
         }
 
