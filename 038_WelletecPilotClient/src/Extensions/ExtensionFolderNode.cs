@@ -44,6 +44,8 @@ namespace Welletec.Pilot.Client.Extensions
         public void Dispose()
         {
             _repository.Unsubscribe(new[] { _obj.Id }, this);
+            if (_unknownChildren.Any())
+                _repository.Unsubscribe(_unknownChildren.ToList(), this);
 
             foreach (var pair in _childExtensions)
                 pair.Value.Dispose();
@@ -103,6 +105,8 @@ namespace Welletec.Pilot.Client.Extensions
 
         private void AddChildren(IEnumerable<IObject> objs)
         {
+            if (_isDisposed)
+                return;
             foreach (var obj in objs)
             {
                 // Skips children removed while the load was in progress.
