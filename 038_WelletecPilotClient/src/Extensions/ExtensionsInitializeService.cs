@@ -20,6 +20,8 @@ namespace Welletec.Pilot.Client.Extensions
         private readonly IExtensionInitListener _initListener;
         private bool _notified;
         private readonly List<Guid> _waitingForIds = new List<Guid>();
+        private readonly HashSet<Guid> _loadedIds = new HashSet<Guid>();
+        private bool _searching;
 
         protected readonly IProjectionsRepository _repository;
         protected readonly IConnectionListener _connectionListener;
@@ -39,6 +41,8 @@ namespace Welletec.Pilot.Client.Extensions
 
         public void OnLoad(Guid extensionId)
         {
+            _loadedIds.Add(extensionId);
+            if (_searching) return;
             _waitingForIds.Remove(extensionId);
             NotifyInitialized();
         }
@@ -50,6 +54,7 @@ namespace Welletec.Pilot.Client.Extensions
         /// </summary>
         public async Task<IObject> FindPreloadFolder(Guid rootId)
         {
+            _searching = true;
             try
             {
                 var loader = new AsyncObjectLoader(_repository, _connectionListener, _dispatcher, OperationPriority.High);
@@ -79,9 +84,9 @@ namespace Welletec.Pilot.Client.Extensions
                 }
 
                 var childrenIds = await TraverseChildren(preloadFolder);
-                // Ids are added only after the traversal finishes, so OnLoad calls that arrive
-                // earlier are lost, and those ids then wait forever.
-                _waitingForIds.AddRange(childrenIds);
+                // Ids are added only after the traversal finishes; those already reported by
+                // OnLoad during it are skipped.
+                _waitingForIds.AddRange(childrenIds.Where(id => !_loadedIds.Contains(id)));
                 // When the folder contains no extensions the list stays empty and this notifies
                 // immediately.
                 NotifyInitialized();
@@ -91,6 +96,10 @@ namespace Welletec.Pilot.Client.Extensions
             {
                 NotifyInitialized();
                 return null;
+            }
+            finally
+            {
+                _searching = false;
             }
         }
 
