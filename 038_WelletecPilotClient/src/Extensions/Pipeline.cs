@@ -68,8 +68,9 @@ namespace Welletec.Pilot.Client.Extensions
                 Logger.Error("extension install", ex);
                 // Uninstall cancels the token first; the error is reported only if nothing had
                 // cancelled the pipeline before this failure.
+                var cancelledBefore = _cts.IsCancellationRequested;
                 Uninstall();
-                if (!_cts.IsCancellationRequested)
+                if (!cancelledBefore)
                     _context.ExceptionListener.HandleError(new PluginLoadException(ex));
                 _installationException = true;
                 return;
