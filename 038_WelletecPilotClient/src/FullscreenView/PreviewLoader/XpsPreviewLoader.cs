@@ -122,12 +122,13 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
 
         public RenderTask<Stream> CreateDownloadTask(IDocumentObject currentObject, Guid id, DateTime created)
         {
+            var token = _cts.Token;
             var downloadTask = new Task<Stream>(() =>
             {
                 try
                 {
                     // Reports null when cancelled, so waiting tiles get an answer.
-                    if (_cts.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                     {
                         _renderCompleted.Raise(this, new PreviewObjectArgs(currentObject.Id, null));
                         return null;
@@ -135,7 +136,7 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
                     
                     var getStreamFunc = _xpsDownloader.DownloadXpsOrPdfBody(currentObject.Files);
 
-                    return !_cts.IsCancellationRequested && getStreamFunc != null
+                    return !token.IsCancellationRequested && getStreamFunc != null
                         ? getStreamFunc()
                         : null;
                 }
@@ -144,13 +145,13 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
                     _renderCompleted.Raise(this, new PreviewObjectArgs(currentObject.Id, null));
                     return null;
                 }
-            }, _cts.Token);
+            }, token);
                         
             downloadTask.ContinueWith(r =>
             {
                 // Renders only when a body arrived and no Clear has happened since the download
                 // began.
-                if (r != null && !r.IsCanceled && r.Result != null && !_cts.IsCancellationRequested)
+                if (r != null && !r.IsCanceled && r.Result != null && !token.IsCancellationRequested)
                 {
                     // Checks again, because another request may have rendered the same file in the
                     // meantime.
@@ -161,7 +162,7 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
                     }
 
                     // Rendering runs on the shared render queue under the current token.
-                    RenderBackgroundQueue.GetInstance.Enqueue(() => Render(r.Result, id, created), _cts.Token);
+                    RenderBackgroundQueue.GetInstance.Enqueue(() => Render(r.Result, id, created), token);
                 }
                 else
                     _renderCompleted.Raise(this, new PreviewObjectArgs(currentObject.Id, null));
