@@ -306,9 +306,10 @@ namespace Welletec.Pilot.Client
 
             // The mail call runs on its own STA thread, because it needs that apartment and would
             // block the caller. The background flag keeps it from holding the process open.
+            var filesToSend = _filesToSend.ToList();
             var thread = new System.Threading.Thread(() =>
             {
-                foreach (var file in _filesToSend)
+                foreach (var file in filesToSend)
                 {
                     _mapi.AddAttachment(file);
                 }
