@@ -333,7 +333,7 @@ namespace Welletec.Pilot.Client.ObjectCard
         {
             // Skipping the modifier entirely when nothing changed keeps an unchanged card from
             // producing an empty edit; the dialog still closes as a successful save.
-            if (!ObjectCardViewModel.IsDataChanged && !ObjectCardViewModel.IsCardUpdated && !_isRotated && !_barcodeLabelsChanged && !_graphicLayerChanged)
+            if (!ObjectCardViewModel.IsDataChanged && !ObjectCardViewModel.IsCardUpdated && !_isRotated && !_barcodeLabelsChanged && !_graphicLayerChanged && !_isNewDocumentLoaded)
             {
                 CloseView(true);
                 return;
