@@ -116,13 +116,19 @@ public class OdtFormatProcessor : IDocumentFormatProcessor
 
         // 3) Сохраняем шаблон поверх исходного потока
         byte[] finalBytes = SimpleZipWriter.Write(items);
-        // The old bytes are truncated first, so a shorter result leaves no stale tail after the
-        // new end-of-central-directory record. Position returns to 0 so the caller can read the
+        // On a seekable stream the old bytes are truncated first, so a shorter result leaves no stale tail after the
+        // new end-of-central-directory record. Position then returns to 0 so the caller can read the
         // result straight away.
-        input.Position = 0;
-        input.SetLength(0);
+        if (input.CanSeek)
+        {
+            input.Position = 0;
+            input.SetLength(0);
+        }
         input.Write(finalBytes, 0, finalBytes.Length);
-        input.Position = 0;
+        if (input.CanSeek)
+        {
+            input.Position = 0;
+        }
     }
 
     // ------------------------------
