@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
 
         public bool IsEnabled(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
