@@ -45,12 +45,12 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
         }
 
         /// <summary>
-        /// Reports itself enabled and visible for objects, yet Invoke for objects throws
+        /// Reports itself disabled and hidden for objects, since Invoke for objects throws
         /// NotSupportedException.
         /// </summary>
         public bool IsEnabled(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
@@ -60,7 +60,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
 
         public bool IsVisible(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public byte[] Invoke(IEnumerable<string> paths, string extraArgs)
