@@ -12,7 +12,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
     internal class DiscardCommand : IPilotStorageCommand
     {
         /// <summary>
-        /// IsVisible requires every one of these flags at once, not any of them.
+        /// IsVisible requires at least one of these flags.
         /// </summary>
         private static readonly ProjectFileState[] VisibleStates = { ProjectFileState.Loaded, ProjectFileState.Edited, ProjectFileState.Aborted, ProjectFileState.Conflicted };
 
@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
         public bool IsEnabled(IEnumerable<IObject> objects) { return false; }
 
         public bool IsVisible(IEnumerable<PathInfo> paths) {
-            return paths.All(x => VisibleStates.All(s => x.State.HasFlag(s)));
+            return paths.All(x => VisibleStates.Any(s => x.State.HasFlag(s)));
         }
 
         public bool IsVisible(IEnumerable<IObject> objects) { return false; }
