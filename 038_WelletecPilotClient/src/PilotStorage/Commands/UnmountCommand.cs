@@ -13,8 +13,8 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
     internal class UnmountCommand : IPilotStorageCommand
     {
         /// <summary>
-        /// Any of these pending-change flags enables unmounting; an item with none of them, for
-        /// example a fully synced one, keeps the command greyed.
+        /// Any of these pending-change flags keeps the command greyed; only an item with none of
+        /// them, for example a fully synced one, can be unmounted.
         /// </summary>
         private static readonly ProjectFileState[] EnabledStates =
             new[]
@@ -47,7 +47,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
         public bool IsEnabled(IEnumerable<PathInfo> paths)
         {
             // Only the item's own State is checked here, not ChildrenState.
-            return paths.All(x => EnabledStates.Any(s => x.State.HasFlag(s)));
+            return paths.All(x => !EnabledStates.Any(s => x.State.HasFlag(s)));
         }
 
         public bool IsEnabled(IEnumerable<Welletec.Pilot.ClientCore.IObject> objects)
