@@ -74,10 +74,10 @@ namespace Welletec.Pilot.Client.PilotStorage
                         try
                         {
                             var parent = _storage.GetFirstEcmDocumentItemByPath(path);
-                            // A path with no managed document ends the whole loop, not just this
-                            // file, so later paths are not published.
+                            // A path with no managed document is skipped, and later paths are
+                            // still published.
                             if (parent == null)
-                                return;
+                                continue;
 
                             var absolutePath = PathConverter.GetAbsolutePath(path, _storage);
 
@@ -241,10 +241,10 @@ namespace Welletec.Pilot.Client.PilotStorage
                         try
                         {
                             var parent = _storage.GetFirstEcmDocumentItemByPath(path);
-                            // A path with no managed document ends the whole loop, so later paths
-                            // are not appended.
+                            // A path with no managed document is skipped, and later paths are
+                            // still appended.
                             if (parent == null)
-                                return;
+                                continue;
 
                             var absolutePath = PathConverter.GetAbsolutePath(path, _storage);
 
@@ -255,10 +255,10 @@ namespace Welletec.Pilot.Client.PilotStorage
                                 _dialogService.UiThreadDispatcher);
 
                             // Only the first xps- or pdf-like file of the document is treated as
-                            // the body to append to. A document without one stops processing.
+                            // the body to append to. A document without one is skipped.
                             var oldFile = document.Files.FirstOrDefault(f => f.Name.IsXpsOrPdfAlike());
                             if (oldFile == null)
-                                return;
+                                continue;
 
                             string oldFileBody = null;
                             var oldFileFunc = downloader.DownloadBody(oldFile);
