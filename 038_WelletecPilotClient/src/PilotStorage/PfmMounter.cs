@@ -45,6 +45,7 @@ namespace Welletec.Pilot.Client.PilotStorage
             // Reset before the first attempt so Unmount waits for this mount rather than a
             // previous one.
             _mountedEvent.Reset();
+            _mountDisposed = false;
             while(true)
             {
                 tryCount++;
@@ -71,6 +72,13 @@ namespace Welletec.Pilot.Client.PilotStorage
 
         public void Unmount()
         {
+            // Unmount can be called while InitPfm is still starting; it waits up to 30 seconds for
+            // the event set just before serving, then throws.
+            if (!_mountedEvent.WaitOne(TimeSpan.FromSeconds(30)))
+            {
+                throw new InvalidOperationException("Unable to wait for virtual drive to be mounted");
+            }
+
             if (DriveLetter != null)
             {
                 var di = new System.IO.DriveInfo(DriveLetter.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -78,13 +86,6 @@ namespace Welletec.Pilot.Client.PilotStorage
 
                 SubstCmd.UnmountSafely(DriveLetter.Value);
                 _driveLetter = null;
-            }
-
-            // Unmount can be called while InitPfm is still starting; it waits up to 30 seconds for
-            // the event set just before serving, then throws.
-            if (!_mountedEvent.WaitOne(TimeSpan.FromSeconds(30)))
-            {
-                throw new InvalidOperationException("Unable to wait for virtual drive to be mounted");
             }
 
             // _mountDisposed is set once ServeDispatch has returned, so a mount that has already
