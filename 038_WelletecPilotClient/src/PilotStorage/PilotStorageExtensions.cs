@@ -32,7 +32,12 @@ namespace Welletec.Pilot.Client.PilotStorage
                 }
                 // The file id, not the object id, is opened. Its path is read only after the
                 // object's path was found.
-                Process.Start(storage.GetStoragePath(fileToOpenId));
+                var filePath = GetAbsolutePath(storage, fileToOpenId);
+                if (string.IsNullOrEmpty(filePath))
+                {
+                    return;
+                }
+                Process.Start(filePath);
             });
         }
 
