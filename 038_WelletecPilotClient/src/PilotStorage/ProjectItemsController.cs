@@ -1479,10 +1479,10 @@ namespace Welletec.Pilot.Client.PilotStorage
 
                                 var dvObject = _storage.GetProjectItem(path) as StoredProjectItem;
 
-                                // The async continuation returns a Task of its own, so task.Wait
-                                // waits only for the conversion, not for the snapshot and label
-                                // update to be applied.
-                                task.ContinueWith(async t =>
+                                // The async continuation returns a Task of its own, so it is
+                                // unwrapped and waited on until the snapshot and label update
+                                // are applied.
+                                var continuation = task.ContinueWith(async t =>
                                 {
                                     var xps = t.Result;
 
@@ -1501,11 +1501,11 @@ namespace Welletec.Pilot.Client.PilotStorage
                                     // recorded changes.
                                     if (modifier.AnyChanges())
                                         modifier.Apply();
-                                }, token);
+                                }, token).Unwrap();
 
                                 // Cancellation ends only the current file, through the empty
                                 // catch; the loop goes on to the next path.
-                                task.Wait(token);
+                                continuation.Wait(token);
 
                                 // EndVerify is skipped when an exception other than cancellation
                                 // leaves the loop.
@@ -1567,7 +1567,7 @@ namespace Welletec.Pilot.Client.PilotStorage
 
                            var dvObject = _storage.GetProjectItem(path) as StoredProjectItem;
 
-                           task.ContinueWith(async t =>
+                           var continuation = task.ContinueWith(async t =>
                            {
                                var xps = t.Result;
                                var provider = new XpsFileContentProvider(this._dialogService.UiThreadDispatcher, _repository.AsDispatching(this._dialogService.UiThreadDispatcher));
@@ -1590,9 +1590,9 @@ namespace Welletec.Pilot.Client.PilotStorage
                                await new PilotBarcodeLabelsUpdater(new[] {parent.StorageItem}, this._repository, this._fileContext, this._dialogService, new ExceptionInvoker(), modifier).UpdateAsync();
                                if (modifier.AnyChanges())
                                    modifier.Apply();
-                           }, token);
+                           }, token).Unwrap();
 
-                           task.Wait(token);
+                           continuation.Wait(token);
 
                            this._dialogService?.OnUiThread(() => attachmentVerificator.EndVerify());
                        }
