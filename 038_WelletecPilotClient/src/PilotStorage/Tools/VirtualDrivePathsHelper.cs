@@ -95,7 +95,7 @@ namespace Welletec.Pilot.VirtualFileSystem
                 var parentItem = storage.GetStorageItem(folder, (obj, state, p) => new { DataObject = obj });
                 // Id is assigned before the check, so on a false result it may hold the last
                 // parent looked at rather than Guid.Empty.
-                id = parentItem.DataObject.Id;
+                id = parentItem?.DataObject?.Id ?? Guid.Empty;
                 if (parentItem?.DataObject?.Type != null && parentItem.DataObject.Type.IsMountable && parentItem.DataObject.Type.HasFiles)
                 {
                     return true;
