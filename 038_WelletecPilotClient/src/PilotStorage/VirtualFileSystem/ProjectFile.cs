@@ -231,7 +231,8 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 
             // Asking for the actual file's id goes through GetLatestVersion; the search of earlier
             // snapshots below still runs and finds no match.
-            if (ProjectFileSelector.GetProjectBodyFile(StorageItem.ActualFileSnapshot.Files).Id == fileId)
+            var actualBodyFile = ProjectFileSelector.GetProjectBodyFile(StorageItem.ActualFileSnapshot.Files);
+            if (actualBodyFile != null && actualBodyFile.Id == fileId)
                 GetLatestVersion(forcibly);
 
             var fileSnapshot = StorageItem.PreviousFileSnapshots.FirstOrDefault(x => ProjectFileSelector.GetProjectBodyFile(x.Files).Id == fileId);
@@ -247,6 +248,8 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 
         public override FileOperationResult GetVersionBySnapshotDateTime(DateTime snapshotCreatedDateTime, bool forcibly)
         {
+            if (!CanGetVersion(forcibly))
+                return new FileOperationResult(this);
             if (StorageItem.ActualFileSnapshot.Created.Equals(snapshotCreatedDateTime))
                 GetLatestVersion(forcibly);
 
