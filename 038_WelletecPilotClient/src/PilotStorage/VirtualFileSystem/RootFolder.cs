@@ -72,9 +72,10 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 
         private void ReloadMountedItems()
         {
-            // If the load completes synchronously, the callback clears this list before the
+            // If the load completes synchronously, the callback removes these ids before the
             // constructor returns.
             _idsToMount = _mountedItems.GetIds().ToList();
+            var requestedIds = _idsToMount;
             ((IProjectionsRepository)_repository).Subscribe(_idsToMount, this);
             _objectsLoader.Load(_idsToMount, loaded =>
             {
@@ -82,7 +83,7 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
                 {
                     AddProject(o.Source, NotificationTrigger.None);
                 }
-                _idsToMount.Clear();
+                _idsToMount = _idsToMount.Except(requestedIds).ToList();
             });
         }
 
@@ -163,7 +164,7 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
             CancellationTokenSource cancellationTokenSource = null;
             // A remount during clearing cancels the pending clear so the new folder's files are
             // not wiped.
-            if (_filesClearingTaskCancellations.TryGetValue(obj.Id, out cancellationTokenSource))
+            if (_filesClearingTaskCancellations.TryRemove(obj.Id, out cancellationTokenSource))
             {
                 cancellationTokenSource.Cancel();
             }
@@ -438,12 +439,14 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 
             if (idsToLoad.Any())
             {
+                _idsToMount = _idsToMount.Union(idsToLoad).ToList();
                 _objectsLoader.Load(idsToLoad, loaded =>
                 {
                     foreach (var o in loaded)
                     {
                         AddProject(o.Source, NotificationTrigger.User);
                     }
+                    _idsToMount = _idsToMount.Except(idsToLoad).ToList();
                 });
             }
         }
