@@ -56,8 +56,8 @@ namespace Welletec.Pilot.Client.PilotStorage.VirtualFileSystem
 
 		public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
 		{
-			// Notifications for objects that are not loaded or do not exist are ignored.
-			if (StorageItem.DataState != DataState.Exists)
+			// Notifications for objects that are not loaded are ignored.
+			if (StorageItem.DataState != DataState.Exists && StorageItem.DataState != DataState.Deleted)
 				return;
 
 			if (notificationType == NotificationType.Changed)
