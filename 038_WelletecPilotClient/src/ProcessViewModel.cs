@@ -124,6 +124,10 @@ namespace Welletec.Pilot.Client
                 {
                     action.Invoke(_cancellationTokenSource.Token);
                 }
+                catch (OperationCanceledException) when (_cancellationTokenSource.IsCancellationRequested)
+                {
+                    // cancelled; the continuation closes the dialog
+                }
                 catch (Exception e)
                 {
                     _loggrer.Error(e);
