@@ -110,6 +110,8 @@ namespace Welletec.Pilot.Client.ProjectFiles
         private void ShowMountedObject(IEnumerable<Guid> pathToShow)
         {
             var itemToShow = GetItemToShow(pathToShow);
+            if (itemToShow == null)
+                return;
 
             var absoliteItemPath = PathConverter.GetProjectItemAbsolutePath(itemToShow, _storage);
             var isDirecory = itemToShow is IFolderItem;
@@ -135,8 +137,8 @@ namespace Welletec.Pilot.Client.ProjectFiles
             ProjectItem currentItem = null;
 
             // Stops early when an intermediate id is not found or resolves to a file; the result
-            // is then null or the deepest item reached, and ShowMountedObject does not check for
-            // null.
+            // is then null or the deepest item reached, and ShowMountedObject ignores a null
+            // result.
             while (stack.Any() && currentParent != null)
             {
                 var currentItemId = stack.Pop();
@@ -351,10 +353,10 @@ namespace Welletec.Pilot.Client.ProjectFiles
                     var rootToTest = path.Path.Any(x => x.Id == objectToUnmount.Id);
                     if (rootToTest)
                     {
-                        // If no root folder matches path.StartId, null is added and FullPath below
-                        // would throw.
+                        // If no root folder matches path.StartId, nothing is added for this path.
                         var host = rootFolders.FirstOrDefault(x => x.StorageItem.Id == path.StartId);
-                        foldersToTest.Add(host);
+                        if (host != null)
+                            foldersToTest.Add(host);
                     }
                 }
                 
