@@ -81,11 +81,9 @@ namespace Welletec.Pilot.Client.ProjectFiles
             {
                 var output = new StringBuilder();
                 var error = new StringBuilder();
-                while (!process.HasExited)
-                {
-                    output.AppendLine(process.StandardOutput.ReadToEnd());
-                    error.AppendLine(process.StandardError.ReadToEnd());
-                }
+                output.AppendLine(process.StandardOutput.ReadToEnd());
+                error.AppendLine(process.StandardError.ReadToEnd());
+                process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
                     // The exception carries both streams; it is always created with
