@@ -341,11 +341,13 @@ namespace Welletec.Pilot.Client.ProjectFiles
                         FillAttributes(child, ref attribs);
                         bool added;
                         listResult.Add(ref attribs, child.Name, out added);
-                        // The buffer is full. The position was already moved past this child in
-                        // finally, so the next call starts after it. This child is therefore not
-                        // sent again.
+                        // The buffer is full. The position is stepped back here so that finally
+                        // leaves it on this child, and the next call starts with it again.
                         if (!added)
+                        {
+                            position--;
                             return PfmError.ok;
+                        }
                     }
                     catch 
                     {
