@@ -21,8 +21,9 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
             using (var stream = file.GetStream())
             {
                 // Copies from the source's current position to the target's, appending over
-                // existing bytes; a shorter source leaves the target's tail in place.
+                // existing bytes; the target is then cut off where the copied data ends.
                 sourceStream.CopyTo(stream);
+                stream.SetLength(stream.Position);
             }
         }
     }
