@@ -62,10 +62,10 @@ namespace Welletec.Pilot.Client.ProjectFiles.VirtualFileSystem
 
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            // Notifications that arrive before the object is loaded are ignored, so the cached
-            // access level and hide flags stay as they were until a notification comes after
-            // loading.
-            if (StorageItem.DataState != DataState.Loaded) return;
+            // Notifications that arrive before the object is loaded or found absent are ignored,
+            // so the cached access level and hide flags stay as they were until a notification
+            // comes after that.
+            if (StorageItem.DataState != DataState.Loaded && StorageItem.DataState != DataState.Absent) return;
 
             // Access rights may have changed with the object, so the cached level is dropped and
             // recomputed on next read.
