@@ -232,6 +232,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             // The old full file name, extension included, becomes the desired name.
             string newFilePath = Path.Combine(Path.GetDirectoryName(filePath), GetFileName(Path.GetFileName(filePath), Guid.NewGuid()));
             File.Move(filePath, newFilePath);
+            CreateIfNotExists(Path.Combine(Path.GetDirectoryName(newFilePath), "attr", Path.GetFileName(newFilePath)));
             return newFilePath;
         }
     }
