@@ -594,8 +594,8 @@ namespace Welletec.Pilot.Client
 
         /// <summary>
         /// Each call gets a unique request id, which is how UpdateCommandResult and
-        /// UpdateCommandError find the caller's task. The entry is never removed from
-        /// _serverCommands, even after it completes.
+        /// UpdateCommandError find the caller's task. The entry is removed from _serverCommands
+        /// when its result or error arrives.
         /// </summary>
         public Task<ServerCommandRequestResult> InvokeServerCommand(string commandName, Byte[] data)
         {
@@ -625,6 +625,7 @@ namespace Welletec.Pilot.Client
             TaskCompletionSource<ServerCommandRequestResult> tcs;
             if (_serverCommands.TryGetValue(requestId, out tcs))
             {
+                _serverCommands.Remove(requestId);
                 tcs.SetResult(new ServerCommandRequestResult(data, (SDK.ServerCommandResult)result));
             }
         }
@@ -634,6 +635,7 @@ namespace Welletec.Pilot.Client
             TaskCompletionSource<ServerCommandRequestResult> tcs;
             if (_serverCommands.TryGetValue(requestId, out tcs))
             {
+                _serverCommands.Remove(requestId);
                 tcs.SetException(exception);
             }
         }
@@ -695,6 +697,7 @@ namespace Welletec.Pilot.Client
         {
             _settings.Init(settings);
             _isSettingsInitialized = true;
+            UpdateIsInitialized();
             _settingsNotifier.Notify(null);
         }
 
