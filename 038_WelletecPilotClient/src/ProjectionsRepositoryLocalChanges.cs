@@ -25,6 +25,14 @@ namespace Welletec.Pilot.Client
             if (!_registeredChangesets.Add(changeset.Identity))
             {
                 _changeApplyCache.InvalidateIdentity(changeset.Identity);
+                var emptied = new List<Guid>();
+                foreach (var item in _changes)
+                {
+                    if (item.Value.Remove(changeset.Identity) && !item.Value.Any())
+                        emptied.Add(item.Key);
+                }
+                foreach (var emptiedId in emptied)
+                    _changes.Remove(emptiedId);
             }
 
             _changesets[changeset.Identity] = changeset;
@@ -38,7 +46,7 @@ namespace Welletec.Pilot.Client
                     objChanges = new Dictionary<Guid, ObjectChange>();
                     _changes[objId] = objChanges;
                 }
-                // Entries for objects dropped from a re-added changeset are not removed here.
+                // Entries for objects dropped from a re-added changeset were removed above.
                 objChanges[changeset.Identity] = new ObjectChange(changeset.Identity, change);
             }
         }
