@@ -746,7 +746,7 @@ namespace Welletec.Pilot.Client
 
         public INUserState GetUserState(string name)
         {
-            lock (this)
+            lock (_lockObject)
             {
                 return Repository.GetUserState(name);
             }
@@ -754,7 +754,7 @@ namespace Welletec.Pilot.Client
 
         public INUserState GetUserState(Guid id)
         {
-            lock (this)
+            lock (_lockObject)
             {
                 return Repository.GetUserState(id);
             }
@@ -762,7 +762,7 @@ namespace Welletec.Pilot.Client
 
         public INUserStateMachine GetStateMachine(Guid id)
         {
-            lock (this)
+            lock (_lockObject)
             {
                 return Repository.GetStateMachine(id);
             }
@@ -770,7 +770,7 @@ namespace Welletec.Pilot.Client
 
         public IEnumerable<INUserState> GetUserStates()
         {
-            lock (this)
+            lock (_lockObject)
             {
                 return Repository.GetUserStates();
             }
@@ -1037,7 +1037,7 @@ namespace Welletec.Pilot.Client
         {
             lock (_lockObject)
             {
-                _repository.UpdateLocalSettings(requestId, settings);
+                _repository.UpdateRemoteSettings(requestId, settings);
             }
         }
 
