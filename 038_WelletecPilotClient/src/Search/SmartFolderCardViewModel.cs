@@ -84,11 +84,12 @@ namespace Welletec.Pilot.Client.Search
             set
             {
                 // The text is stored before parsing, so validity is first computed against the
-                // previous expression and is not recomputed after the new one is set.
+                // previous expression and is recomputed after the new one is set.
                 UpdateSearchCriteria(value);
 
                 UpdateSearchExpression(_searchExpressionContext.ToLocalizedExpression(_searchCriteria,
                     _searchExpressionFactory));
+                InvalidateIsValid();
             }
         }
 
