@@ -52,8 +52,8 @@ namespace Welletec.Pilot.Client
 
         /// <summary>
         /// Applies only the change between the old and new result of one kind. Example: old {A,B},
-        /// new {B,C} adds C and removes A. An id found by both kinds is removed when either kind
-        /// drops it.
+        /// new {B,C} adds C and removes A. An id found by both kinds stays while the other kind
+        /// still reports it.
         /// </summary>
         private void UpdateSearchResult(Guid searchDefinitionId, HashSet<Guid> oldSearchResult, HashSet<Guid> newSearchResult, long total, SearchResultKind kind)
         {
@@ -66,7 +66,7 @@ namespace Welletec.Pilot.Client
             var mergedSearchResults = _mergedSearchResults;
 
             mergedSearchResults.UnionWith(newSearchResult.Except(oldSearchResult));
-            mergedSearchResults.ExceptWith(oldSearchResult.Except(newSearchResult));
+            mergedSearchResults.ExceptWith(oldSearchResult.Except(newSearchResult).Except(kind == SearchResultKind.Local ? _remoteSearchResults : _localSearchResults));
 
             // The same set instance is passed every time and changes on later updates.
             listener.UpdateSearchResult(searchDefinitionId, mergedSearchResults, total, kind);
