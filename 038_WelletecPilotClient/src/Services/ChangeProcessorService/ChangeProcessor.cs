@@ -71,10 +71,10 @@ namespace Welletec.Pilot.Client.Services.ChangeProcessorService
         private IReadOnlyList<INChange> MergeChanges(IEnumerable<INChange> changes)
         {
             var list = changes.ToList();
-            // An empty list is rejected here; ProcessChanges can reach this with an empty input
+            // An empty list is returned as is; ProcessChanges can reach this with an empty input
             // once an extension is installed.
             if (!list.Any())
-                throw new ArgumentException("No changes to merge");
+                return list;
             if (list.Count == 1)
                 return list;
             // Changes are grouped by the new object's id; a group with several changes becomes one
