@@ -516,6 +516,8 @@ namespace Welletec.Pilot.Client.Services
                     return NavTargetType.Messenger;
                 case PluginNavTargetType.Chat:
                     return NavTargetType.Chat;
+                case PluginNavTargetType.TaskInFilters:
+                    return NavTargetType.TaskInFilters;
                 default:
                     throw new ArgumentOutOfRangeException(navTargetType.GetType().Name);
             }
