@@ -88,7 +88,8 @@ namespace Welletec.Pilot.Client.Signature
                     needSign = true;
             }
 
-            // With no requests this is 0/0, which gives NaN.
+            // With no requests the progress is 0.
+            if (totalCount == 0) return 0;
             return Math.Round((double) signedCount / (double) totalCount * 100);
         }
     }
