@@ -117,7 +117,7 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
 
             // The preview model is replaced before InitPreview, which configures the new one.
             _previewModel = _documentObserver.DocumentChanged(
-                _currentDisplayFile.Name,
+                _currentDisplayFile?.Name,
                 new BaseAnnotationProxy(),
                 new PilotHostApp(XpsRenderType.History, _dialogService.UiThreadDispatcher),
                 accessChecker,
@@ -160,8 +160,8 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
         {
             _statusBar.SetFileDownloadProgressVisible(false);
 
-            // Without a selected item, only the progress bar is hidden.
-            if (_selectedItem == null)
+            // Without a load operation, only the progress bar is hidden.
+            if (_fileLoadOperation == null)
             {
                 return;
             }
@@ -171,6 +171,7 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
             {
                 _fileLoadOperation.Cancel();
                 _fileLoadOperation.Dispose();
+                _fileLoadOperation = null;
             }
         }
 
@@ -229,7 +230,7 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
             var annotationFactory =
                 new PilotAnnotationFactory(_context, _dialogService, documentObject,
                     new ChatControlProvider(new ExtensionChatControlsProvider(_viewModelContext)), 
-                    currentDisplayedObject.ActualFileSnapshot.Created);
+                    currentDisplayedObject != null ? currentDisplayedObject.ActualFileSnapshot.Created : default);
 
             var barcodeLabelsFactory = new PilotBarcodeLabelsFactory(documentObject, _context,
                 _dialogService.UiThreadDispatcher,
@@ -273,7 +274,13 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
             DelayedExecutor.Schedule(() =>
             {
                 var factory = _context.GetFileLoadOperationFactory();
+                var previousOperation = _fileLoadOperation;
                 _fileLoadOperation = factory.Create(copy);
+                if (previousOperation != null && previousOperation.State == FileLoadOperationState.Running)
+                {
+                    previousOperation.Cancel();
+                    previousOperation.Dispose();
+                }
                 _fileLoadOperation.Completed += OnFileLoadFileLoadOperationCompleted;
                 _fileLoadOperation.Progress += _statusBar.OnFileLoadOperationProgress;
                 _statusBar.SetFileDownloadProgressVisible(true);
@@ -289,6 +296,13 @@ namespace Welletec.Pilot.Client.TabDocumentPreview
             // the status bar.
             loadOperation.Completed -= OnFileLoadFileLoadOperationCompleted;
             loadOperation.Progress -= _statusBar.OnFileLoadOperationProgress;
+
+            // A result from an operation that was cancelled, or that a newer load has replaced, is
+            // not shown.
+            if (loadOperation != _fileLoadOperation)
+            {
+                return;
+            }
 
             // Taken before switching to the UI thread. If Clear ran first, this is null and the
             // result is dropped.
