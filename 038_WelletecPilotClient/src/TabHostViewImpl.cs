@@ -127,7 +127,7 @@ namespace Welletec.Pilot.Client
                         return (_layoutDocumentPaneGroup.Children.ElementAtOrDefault(i + 1) ?? _layoutDocumentPaneGroup.Children.ElementAt(i - 1)) as LayoutDocumentPane;
                 }
 
-                return _layoutDocumentPaneGroup.Children.FirstOrDefault(c => c is LayoutDocumentPane child && child.SelectedContent.Equals(lastTab)) as LayoutDocumentPane;
+                return _layoutDocumentPaneGroup.Children.OfType<LayoutDocumentPane>().FirstOrDefault();
             }
             else
             {
