@@ -114,7 +114,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                     .Select(a => a.StorageItem.Id)
                     .ToArray();
 
-            var existStages = stagesList.Select(x => x.Id).ToList();
+            var existStages = _repository.GetObject(workflowId).Children.Select(x => x.ObjectId).ToList();
 
             var deleted = existStages.Where(s => !stagesList.Select(x => x.Id).Contains(s)).ToArray();
             var notExist = stagesList.Where(s => !existStages.Contains(s.Id)).ToArray();
