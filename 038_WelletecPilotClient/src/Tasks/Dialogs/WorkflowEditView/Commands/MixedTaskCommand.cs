@@ -90,6 +90,12 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
             return _operations.Values.All(c => c.CanExecute());
         }
 
+        // Every subclass overrides CanExecute(object), so the running check sits here.
+        protected override bool CanExecuteCore(object parameter)
+        {
+            return !IsWorking && base.CanExecuteCore(parameter);
+        }
+
         private async Task Initialize()
         {
             _wfFolderId = await LoadWorkflowCurrentFolder();
