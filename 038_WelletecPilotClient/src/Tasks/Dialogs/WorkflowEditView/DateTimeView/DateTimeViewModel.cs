@@ -133,7 +133,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.DateTimeView
                 // Shifts by the difference from the current count and keeps the time. For example,
                 // 3 days set to 5 adds 2. With no deadline it adds the value to today at 23:59:59.
                 int days = (value - DeadlineDays) ?? value.Value;
-                var dateTime = Deadline ?? DateTime.Today + DeafultDeadlineTime;
+                var dateTime = DeadlineDays == null ? DateTime.Today + (Deadline?.TimeOfDay ?? DeafultDeadlineTime) : Deadline.Value;
                 Deadline = dateTime.AddDays(days);
             }
         }
