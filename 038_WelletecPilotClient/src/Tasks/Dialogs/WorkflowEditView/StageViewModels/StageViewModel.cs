@@ -410,17 +410,19 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
             if (result != true)
                 return;
 
-            // The whole list is rebuilt from the dialog's result, so deadline handlers attached to
-            // earlier items are not carried over.
+            // The whole list is rebuilt from the dialog's result, so each new item gets its own
+            // deadline handler.
             DisplayExecutorItems.Clear();
             foreach (TaskExecutorViewModel tevm in model.Executors.ToList())
             {
                 var item = CreateExecutorItem(tevm.PositionId);
                 FillExecutorItemFromViewModel(item, tevm);
+                item.DateTimeViewModel.DeadlineChanged += OnExecutorDeadlineChanged;
                 DisplayExecutorItems.Add(item);
             }
             // The placeholder is re-added last to keep the list invariant.
             DisplayExecutorItems.Add(new NewExecutorItem(this, CanAddExecutors));
+            _isExecutorsChanged = !_executorItems.SequenceEqualIgnoreOrder(_loadedExecutorItems);
             Invalidate();
         }
 
@@ -495,6 +497,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.StageViewModels
             // A new assignee inherits the current stage deadline. Invalidate then recomputes the
             // stage deadline, possibly to a later assignee's value.
             item.Deadline = StageDeadline;
+            item.DateTimeViewModel.DeadlineChanged += OnExecutorDeadlineChanged;
             DisplayExecutorItems.Insert(executorsEndIndex - 1, item);
             // Adding and then removing the same position brings this flag back to false.
             _isExecutorsChanged = !_executorItems.SequenceEqualIgnoreOrder(_loadedExecutorItems);
