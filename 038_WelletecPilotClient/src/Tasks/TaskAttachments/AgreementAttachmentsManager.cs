@@ -49,11 +49,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskAttachments
         {
             var idsToDrop = GetIdsToDrop(data);
             var objectsToDrop = idsToDrop.Select(x => _repository.GetObject(x)).ToList();
-            var canDrop = false;
-            new Action(async () =>
-            {
-                canDrop = (await _canOkFunc(objectsToDrop)).Item1;
-            })();
+            var canDrop = Task.Run(() => _canOkFunc(objectsToDrop)).GetAwaiter().GetResult().Item1;
             // 0 maps to DragDropEffects.None and 1 to DragDropEffects.Copy; no drop text is shown
             // when the drop is refused.
             var allowDrop = IsReadonly || !canDrop ? 0 : 1;
