@@ -251,9 +251,12 @@ namespace Welletec.Pilot.Client.Tasks.TaskAttachments
                 // The shortcut attribute may be missing when the object is first loaded; retry
                 // resolving the target when the shortcut object itself is updated, but only while
                 // no target is resolved yet.
-                if (id == StorageItem.Id && _realObjectAttachment == null)
+                if (id == StorageItem.Id)
                 {
-                    CreatRealAttachmentObject();
+                    StorageItem = _repository.GetObject(StorageItem.Id);
+                    if (_realObjectAttachment == null)
+                        CreatRealAttachmentObject();
+                    Update();
                 }
                 // The target's id is subscribed separately, so changes to the target object arrive
                 // here without any change to the shortcut itself; refresh on those too.
