@@ -488,6 +488,7 @@ namespace Welletec.Pilot.Client.Tasks
 
         public void Dispose()
         {
+            _repository.Unsubscribe(_tasks.Select(t => t.Id), this);
             _taskMessagesViewModel?.Dispose();
         }
     }
