@@ -171,10 +171,10 @@ namespace Welletec.Pilot.Client.Tasks
         }
 
         /// <summary>
-        /// This context serves as its own invariant-culture context.
+        /// Returns the invariant-culture variant of this context.
         /// </summary>
         public override ISearchExpressionContext InvariantCultureContext 
-            => this;
+            => new InvariantCultureTaskSearchExpressionContext(_context, _dialogService);
     }
 
     [Obsolete]
