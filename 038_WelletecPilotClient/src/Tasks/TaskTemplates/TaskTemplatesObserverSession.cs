@@ -75,9 +75,9 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
             {
                 var name = (string) obj.Attributes["Task_template_name_CE25F101-E758-4A68-9F16-E73B72F39FBC"];
                 var workflow = WorkflowSerializer.Deserialize((string) obj.Attributes["Task_template_value_3C190DF3-3644-47F4-AF64-45C140207054"]);
-                // Templates the current user created count as User. Every other creator's,
-                // including shared ones, count as System.
-                var kind = obj.Creator.Id == _currentUserId ? TaskTemplateKind.User : TaskTemplateKind.System;
+                // Templates the current user created count as Personal. Every other creator's,
+                // including shared ones, count as Common.
+                var kind = obj.Creator.Id == _currentUserId ? TaskTemplateKind.Personal : TaskTemplateKind.Common;
                 return new TaskTemplate(obj.Id, name, workflow, kind);
             }
             catch (Exception ex)
