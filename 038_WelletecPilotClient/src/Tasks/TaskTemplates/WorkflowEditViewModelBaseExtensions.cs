@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
                         executor.IsDeadlineSet = true;
                         // Deadline is stored as days from today, e.g. a deadline three days ahead
                         // becomes 3, a past one negative.
-                        executor.DeadlineDays = (deadline.Date.ToLocalTime() - DateTime.Today).Days;
+                        executor.DeadlineDays = ((deadline.Kind == DateTimeKind.Utc ? deadline.ToLocalTime() : deadline).Date - DateTime.Today).Days;
                         // The full value is kept too, but only its time part stays meaningful
                         // beside DeadlineDays.
                         executor.DeadlineTime = deadline;
