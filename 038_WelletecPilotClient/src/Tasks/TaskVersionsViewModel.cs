@@ -82,7 +82,7 @@ namespace Welletec.Pilot.Client.Tasks
         /// </summary>
         private void ChildrenLoadedHandler(IEnumerable<IObject> children)
         {
-            var fullVersionsList = _versions.Select(x => x.Task).ToList();
+            var fullVersionsList = _versions.Select(x => x.Task).Where(x => x.Id != _task.Id).ToList();
             var newVersions = children.Where(x => _versions.All(v => v.Task.Id != x.Id) && x.IsTask()).Select(child => child.ToTask());
              
             // The whole list is rebuilt from the earlier tasks plus the new ones, so each pass
@@ -151,7 +151,8 @@ namespace Welletec.Pilot.Client.Tasks
         // Меняем местами даты создания между верхом коллекции и низом.
         private void ResortCreatedDateVersions()
         {
-            // This needs at least one entry, because First() throws on an empty collection.
+            // With no entries there is nothing to move.
+            if (_versions.Count == 0) return;
             var topDate = _versions.First().Created;
             var topCreator = _versions.First().Creator;
             // Created and Creator move up one place, and the first entry's values go to the last.
