@@ -68,9 +68,8 @@ namespace Welletec.Pilot.Client.Tasks
                 return;
             }
             var loader = new ObjectsLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Low);
-            // No failure handler is passed for the year and month loads, so a failure there
-            // reaches no caller.
-            loader.Load(yearIds, RootChildrenLoaded, null);
+            // The caller's failure handler is passed for the year and month loads as well.
+            loader.Load(yearIds, RootChildrenLoaded, _loadFailedHandler);
         }
 
         private void RootChildrenLoaded(IEnumerable<IObject> children)
@@ -91,7 +90,7 @@ namespace Welletec.Pilot.Client.Tasks
                 return;
             }
             var loader = new ObjectsLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Low);
-            loader.Load(monthIds, MonthFoldersLoaded, null);
+            loader.Load(monthIds, MonthFoldersLoaded, _loadFailedHandler);
         }
 
         private void MonthFoldersLoaded(IEnumerable<IObject> monthFolders)
