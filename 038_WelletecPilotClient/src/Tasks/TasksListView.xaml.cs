@@ -40,8 +40,9 @@ namespace Welletec.Pilot.Client.Tasks
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-           // Loaded can fire again after the view is reattached, and each time adds another
-           // handler, so later events may be forwarded more than once.
+           // Loaded can fire again after the view is reattached, so the handler is removed
+           // first to keep it attached only once.
+           tasksListView.SelectionChanged -= TasksListViewSelectionChanged;
            tasksListView.SelectionChanged += TasksListViewSelectionChanged;
         }
 
