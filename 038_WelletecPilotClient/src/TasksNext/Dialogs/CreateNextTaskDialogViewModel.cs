@@ -239,9 +239,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
             }
             foreach (var attribute in type.Attributes)
             {
-                // Files, service attributes, a missing parent, or a value the parent lacks are
-                // never copied.
-                if (attribute.Type == MAttrType.attachedFile || attribute.IsService || parent == null || parent.Attributes.TryGetValue(attribute.Name, out var value) == false)
+                // Files, service attributes, a missing parent, a value the parent lacks, or an
+                // attribute already set above are never copied.
+                if (attribute.Type == MAttrType.attachedFile || attribute.IsService || parent == null || values.ContainsKey(attribute.Name) || parent.Attributes.TryGetValue(attribute.Name, out var value) == false)
                 {
                     continue;
                 }
@@ -252,8 +252,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
                 {
                     value = new DValue { DateValue = value.DateValue?.ToLocalTime() };
                 }
-                // Add cannot fail on a duplicate here unless the type declares a second
-                // "initiator"; attribute names are otherwise unique per type.
+                // Add cannot fail on a duplicate here: keys already present are skipped above.
                 values.Add(attribute.Name, value);
             }
 
