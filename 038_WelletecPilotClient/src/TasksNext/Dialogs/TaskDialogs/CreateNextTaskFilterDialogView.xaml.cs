@@ -43,6 +43,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.TaskDialogs
                 if (index >= 0)
                 {
                     _viewModel.ErrorsList.RemoveAt(index);
+                    _viewModel.SubmitCommand.RaiseCanExecuteChanged();
                 }
             }
         }
