@@ -400,8 +400,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
                 return;
             oldEmptyDetailsViewModel.AttachmentsManager.RemoveAttachments(oldEmptyDetailsViewModel.AttachmentsManager.Attachments);
             oldEmptyDetailsViewModel.AttachmentsManager.LoadAttachments(e.NewAttachmentsIds,null);
-            // SetAttachments adds nodes to _attachmentNodes without clearing it, so nodes loaded
-            // earlier stay in the list.
+            // SetAttachments adds nodes to _attachmentNodes without clearing it, so the list is
+            // cleared first.
+            _attachmentNodes.Clear();
             SetAttachments(e.NewAttachmentsIds);
         }
 
@@ -437,8 +438,8 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
         /// <summary>
         /// Runs on a worker thread inside the long-process dialog. The async validation is started
         /// on the UI thread, because the validators read card contexts. This thread then blocks on
-        /// Result until the validation finishes. If the validation throws, Result wraps the error
-        /// in an AggregateException, not an OperationCanceledException.
+        /// the result until the validation finishes. If the validation throws, the original
+        /// exception is rethrown unwrapped.
         /// </summary>
         private bool ValidateAttributesBeforeSubmit(CancellationToken token)
         {
@@ -450,7 +451,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs
             {
                 task = ValidateAttributesBeforeSubmitAsync(token);
             });
-            return task.Result;
+            return task.GetAwaiter().GetResult();
         }
 
         /// <summary>
