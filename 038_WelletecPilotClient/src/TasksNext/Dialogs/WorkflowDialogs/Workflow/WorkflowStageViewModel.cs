@@ -460,7 +460,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
             var leftWofr = (TaskExecutorItem)left;
             var rightWofr = (NextTaskWorkflowExecutorViewModel)right;
 
-            return base.AreItemsEqual(left, right) && leftWofr.TaskType.Id == rightWofr.SelectedTaskType.Id;
+            return base.AreItemsEqual(left, right) && leftWofr.TaskType?.Id == rightWofr.SelectedTaskType?.Id;
         }
 
         /// <summary>
