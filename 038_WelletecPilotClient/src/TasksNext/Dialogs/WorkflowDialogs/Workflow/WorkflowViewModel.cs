@@ -193,9 +193,9 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
             var stageIndex = Convert.ToInt32(index);
             var stage = _stages[stageIndex - 1];
             // Union adds the stage's tasks to the current selection without repeating items.
-            // _selectedExecutors is null until SelectedExecutors has been assigned once, and Union
-            // throws on null.
-            var selectedExecutors = _selectedExecutors.Union(stage.OrgUnitItems.OfType<TaskExecutorItem>()).ToList();
+            // _selectedExecutors is null until SelectedExecutors has been assigned once, so an
+            // empty selection is used in that case.
+            var selectedExecutors = (_selectedExecutors ?? new List<TaskExecutorItem>()).Union(stage.OrgUnitItems.OfType<TaskExecutorItem>()).ToList();
             SelectedExecutors = selectedExecutors;
         }
 
