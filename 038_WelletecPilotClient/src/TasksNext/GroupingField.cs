@@ -18,8 +18,8 @@ namespace Welletec.Pilot.Client.TasksNext
         }
 
         /// <summary>
-        /// Equality uses Title only, while the hash also mixes in AttributeType. Two fields with
-        /// the same title but different types are equal yet hash differently.
+        /// Equality and the hash both use Title only. Two fields with
+        /// the same title but different types are equal and hash alike.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Client.TasksNext
 
         public override int GetHashCode()
         {
-            return (Title ?? string.Empty).GetHashCode() ^ (int)AttributeType;
+            return (Title ?? string.Empty).GetHashCode();
         }
     }
 }
