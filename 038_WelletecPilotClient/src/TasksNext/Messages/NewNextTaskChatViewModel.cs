@@ -46,8 +46,7 @@ namespace Welletec.Pilot.Client.TasksNext.Messages
 
                 members.Add(member);
 
-                // Responsible persons get admin rights. Every member created by GetMember is
-                // already an admin, so this does not change the result.
+                // Responsible persons get admin rights; other performers are ordinary members.
                 if (pTask.Responsible.Select(x => x.Id).Contains(member.PersonId))
                 {
                     member.IsAdmin = true;
@@ -74,7 +73,7 @@ namespace Welletec.Pilot.Client.TasksNext.Messages
                 return null;
             }
 
-            return new DChatMember { PersonId = personId, ChatId = info.Chat.Id, IsAdmin = true };
+            return new DChatMember { PersonId = personId, ChatId = info.Chat.Id, IsAdmin = false };
         }
 
         /// <summary>
