@@ -31,7 +31,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
                 .Union(argsRemoved)
                 .ToArray();
 
-            // The current list is passed as the old value and the rebuilt earlier list as the new
+            // The rebuilt earlier list is passed as the old value and the current list as the new
             // one.
             object oldValue = allIds;
 
