@@ -113,8 +113,8 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
             var attrs = GetEffectiveAttrsValues();
             var currentPerson = _viewModelContext.Context.GetRepository().CurrentPerson();
             var isReadOnlyAttribute = IsReadOnly || !respAttr.CanEdit(currentPerson, attrs);
-            // The read-only flag is passed as the edit-mode argument too.
-            var respViewModel = new TaskResponsibleCardControlViewModel(respAttr, attrs, Type, initValue, isReadOnlyAttribute, _viewModelContext, this, this, this, isReadOnlyAttribute);
+            // The edit-mode argument is set as CreateCard sets it: whether an existing object is edited.
+            var respViewModel = new TaskResponsibleCardControlViewModel(respAttr, attrs, Type, initValue, isReadOnlyAttribute, _viewModelContext, this, this, this, _editedObject != null);
             if (respViewModel.ShowOnCard)
                 newViewModelCollection.Insert(respIndex, respViewModel);
 
