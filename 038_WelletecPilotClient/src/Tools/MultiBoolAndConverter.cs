@@ -19,7 +19,7 @@ namespace Welletec.Pilot.Client.Tools
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            return values.OfType<bool>().Any(x => x);
+            return values.OfType<bool>().All(x => x);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
