@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Client.Tools
         public static bool IsPersonOnRequiredPosition(this IPerson person, Guid databaseId, Guid? requiredId)
         {
             return person.Positions
-                         .Any(unit => SignatureUtils.Id2Guid(databaseId, unit.Position).Equals(requiredId));
+                         .Any(unit => SignatureUtils.Id2Guid(databaseId, unit).Equals(requiredId));
         }
     }
 }
