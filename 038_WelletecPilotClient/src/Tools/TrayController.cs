@@ -319,6 +319,7 @@ namespace Welletec.Pilot.Client.Tools
             _dispatcher.BeginInvoke(() =>
             {
                 _icon = null;
+                _iconIndex = -1;
                 _tooltip = null;
                 _notificationsCount = 0;
                 _connectionState = ClientConnectionState.Unavailable;
