@@ -86,14 +86,15 @@ namespace Welletec.Pilot.Client.UserProfile
             // PointToScreen returns device pixels while Left and Top are in device-independent
             // units; at 150% scale a point at 300 becomes 200.
             var scale = Dpi.GetScale();
-            var point = placementTarget.PointToScreen(new Point(0, 0));
+            var screenPoint = placementTarget.PointToScreen(new Point(0, 0));
+            var point = screenPoint;
             point.X /= scale;
             point.Y /= scale;
                 
             // Places the popup's top edge on the anchor's bottom edge.
             point.Y += placementTarget.ActualHeight;
 
-            var workingArea = MonitorsHelper.GetWorkingAreaForPoint(point);
+            var workingArea = MonitorsHelper.GetWorkingAreaForPoint(screenPoint);
             // A negative overhang is how far the popup passes the right edge of the monitor;
             // shifting by it aligns the popup to that edge.
             var overHang = workingArea.Right/scale - (point.X + ActualWidth);
