@@ -85,11 +85,14 @@ namespace Welletec.Pilot.Client.Xps.Annotations
             {
                 StartAddingAnnotationChatMessagesFromDataBase(_fileLoadOperationWorker, _existedChatFiles, messagesForDeletion, chatFiles);
             }, _cancellationTokenSource.Token);
-            _backgroundTasks.Enqueue(task);
-
-            if (_backgroundTasks.Count == 1)
+            lock (_backgroundTasks)
             {
-                task.Start();
+                _backgroundTasks.Enqueue(task);
+
+                if (_backgroundTasks.Count == 1)
+                {
+                    task.Start();
+                }
             }
         }
 
@@ -117,12 +120,24 @@ namespace Welletec.Pilot.Client.Xps.Annotations
 
             var array = tasks.ToArray();
 
-            Task.WaitAll(array);
+            try
+            {
+                Task.WaitAll(array);
+            }
+            catch (AggregateException)
+            {
+                // Loads that did not complete are skipped below.
+            }
 
             var editedMessages = new List<DAnnotationMessage>();
 
             foreach (var task in tasks)
             {
+                if (task.Status != TaskStatus.RanToCompletion)
+                {
+                    continue;
+                }
+
                 var result = task.Result;
 
                 if (result.Item2 == null)
@@ -253,12 +268,15 @@ namespace Welletec.Pilot.Client.Xps.Annotations
 
             // Removes the finished task from the queue head and starts the next queued build, if
             // any.
-            if (_backgroundTasks.Count != 0)
+            lock (_backgroundTasks)
             {
-                _backgroundTasks.Dequeue();
-                if (_backgroundTasks.Count > 0)
+                if (_backgroundTasks.Count != 0)
                 {
-                    _backgroundTasks.Peek().Start();
+                    _backgroundTasks.Dequeue();
+                    if (_backgroundTasks.Count > 0)
+                    {
+                        _backgroundTasks.Peek().Start();
+                    }
                 }
             }
         }
