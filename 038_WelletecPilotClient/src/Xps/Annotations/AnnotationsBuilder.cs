@@ -148,6 +148,12 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 _foldersChildren.TryRemove(folder, out _);
             }
 
+            if (idsToDelete.Any())
+            {
+                DeleteAnnotations(idsToDelete);
+                _listener.AnnotationIdListUpdated();
+            }
+
             _currentObject = obj;
         }
 
