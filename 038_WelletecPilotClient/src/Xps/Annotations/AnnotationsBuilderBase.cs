@@ -137,6 +137,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
             var newAddedAnnotations = new List<AnnotationContainerWithAttributes>();
             var editedAnnotations = new List<AnnotationContainerWithAttributes>();
             var deletedAnnotations = new List<Guid>();
+            var loadToken = _cancellationTokenSource.Token;
             // Snapshot of the loaded state taken before this pass, cloned so that replacing
             // entries below cannot change it; edited remarks are compared against it afterwards.
             var oldAnnotations = _loadedAnnotations
@@ -186,6 +187,9 @@ namespace Welletec.Pilot.Client.Xps.Annotations
                 RemarkProcessed(remark);
             }
             
+            if (loadToken.IsCancellationRequested)
+                return;
+
             LoadAnnotationFromDatabaseCompleted(newAddedAnnotations, editedAnnotations, deletedAnnotations, oldAnnotations);
         }
         
