@@ -27,10 +27,10 @@ namespace Welletec.Pilot.Client.Xps.GraphicLayer
 
         public IGraphicLayerImporter GetImporter(IObject source)
         {
-            // Replaces the document used by later calls, so GetImporter() and GetModifier() then
-            // work on the source object.
-            _obj = new DocumentObject(source, true);
-            return new PilotGraphicLayerImporter(_obj, _factory, _contextDispatcher);
+            // Uses the source object for this importer only; the factory's own document is kept
+            // for GetImporter() and GetModifier().
+            var sourceObj = new DocumentObject(source, true);
+            return new PilotGraphicLayerImporter(sourceObj, _factory, _contextDispatcher);
         }
 
         public IGraphicLayerModifier GetModifier()
