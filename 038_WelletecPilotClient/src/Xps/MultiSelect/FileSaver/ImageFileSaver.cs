@@ -109,9 +109,9 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                         // The stream is disposed only through the document context built from it
                         // below.
                         var stream = await _context.GetFileLoadOperationFactory().LoadFileAsync(savableFile);
-                        // Every file is opened under the first file's name, so the format is
-                        // inferred from that name.
-                        using (var context = DocumentInfoExtensions.ToDocumentContext(() => stream, fileName))
+                        // Each file is opened under its own name, so the format is inferred from
+                        // that name.
+                        using (var context = DocumentInfoExtensions.ToDocumentContext(() => stream, savableFile.Name.ToLower()))
                         {
                             var additionalContent = new BarcodeLabelContent(barcodelabelcontent.TextLabels,
                                 barcodelabelcontent.Barcode, (Dictionary<string, object>)barcodelabelcontent.Values, barcodelabelcontent.Attributes);
