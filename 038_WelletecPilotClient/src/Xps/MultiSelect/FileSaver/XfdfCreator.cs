@@ -82,9 +82,9 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                     {
                         await WriteObsoleteAnnotationAsync(writer, tilesManager, container, annotation,
                             annotationName, hasAnnotationText, annotationText);
-                        // The legacy path reports a single name on the container's page, even when
-                        // nothing was written, for example a TextNote without text. In that case
-                        // no fallback note is added.
+                        // The legacy path reports a single name on the container's page. When it
+                        // has no geometry, for example a TextNote without text, it writes a
+                        // zero-size note there instead.
                         writtenAnnotations = new[] { (annotationName, container.PageNumber) };
                     }
 
@@ -142,7 +142,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
         }
 
         private static void WriteAnnotationWithoutMarkups(XfdfBuilder writer, IObject annotation,
-            string annotationName, string annotationText)
+            string annotationName, string annotationText, int page = FIRST_PAGE)
         {
             writer.AddTextAnnotation()
                 .WithColor("#FFD100")
@@ -150,7 +150,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                 .WithFlags("print", "nozoom", "norotate")
                 .WithName(annotationName)
                 .WithIcon("Comment")
-                .WithPage(FIRST_PAGE)
+                .WithPage(page)
                 .WithRect(0, 0, 0, 0)
                 .WithTitle(annotation.Creator.ActualName())
                 .WithContent(annotationText ?? string.Empty)
@@ -361,8 +361,8 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                 return false;
             }
 
-            // Shape geometry is in bottom-left S-text space; it is flipped with page.Height and
-            // then scaled by DpiToSText.
+            // Shape geometry is in bottom-left S-text space; it is flipped with the S-text page
+            // height.
             var gestures = ConvertPathToPoints(geometry)
                 .Select(figure => figure.Select(p => ConvertBottomLeftPointToPdf((float)p.X, (float)p.Y, page)).ToList())
                 .Where(figure => figure.Count > 1)
@@ -556,9 +556,10 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             {
                 case "TextNote":
                 {
-                    // A legacy text note without text writes nothing.
+                    // A legacy text note without text writes only a zero-size note.
                     if (!hasAnnotationText)
                     {
+                        WriteAnnotationWithoutMarkups(writer, annotation, annotationName, annotationText, container.PageNumber);
                         break;
                     }
 
@@ -587,9 +588,12 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                 {
                     var highlightRect = await GetHighlightRect(container, tilesManager, pageWidth, pageHeight, pageRotation);
                     // An all-zero rect marks a range that could not be parsed, so the highlight is
-                    // skipped.
+                    // skipped and a zero-size note is written instead.
                     if (highlightRect.Item1 == 0f && highlightRect.Item2 == 0f && highlightRect.Item3 == 0f && highlightRect.Item4 == 0f)
+                    {
+                        WriteAnnotationWithoutMarkups(writer, annotation, annotationName, annotationText, container.PageNumber);
                         break;
+                    }
 
                     var highlightBuilder = writer.AddHighlight()
                         .WithColor("#FFD100")
@@ -854,7 +858,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
 
         private static (float, float) ConvertBottomLeftPointToPdf(float sourceX, float sourceY, PageInfo page)
         {
-            return ConvertTopLeftPointToPdf(sourceX, page.Height - sourceY, page.Width, page.Height,
+            return ConvertTopLeftPointToPdfSText(sourceX, page.Height.DpiToSText() - sourceY, page.Width, page.Height,
                 page.Rotation);
         }
 
