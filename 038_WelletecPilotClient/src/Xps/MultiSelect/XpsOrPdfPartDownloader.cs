@@ -257,11 +257,16 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 
 			if (alreadyListedGraphicElement == null)
 			{
-				GraphicLayerElements.Add(actualGraphicElement);
-
-				// Unlike GraphicLayerLoadingCompleted, a missing content file is not checked here,
-				// so the element is listed and Create receives null.
+				// As in GraphicLayerLoadingCompleted, the element is listed only once its content
+				// file exists; otherwise the load is reported as failed.
 				var file = _files.FirstOrDefault(f => f.Name.Equals("PILOT_CONTENT_GRAPHIC_LAYER_ELEMENT_" + actualGraphicElement.ContentId));
+				if (file == null)
+				{
+					OnGraphicLayerElementLoaded?.Invoke(this, null);
+					return;
+				}
+
+				GraphicLayerElements.Add(actualGraphicElement);
 				var operation2 = _factory.Create(file);
 				operation2.Completed += GraphicElementContentLoadingCompleted;
 				operation2.Processing();
@@ -279,6 +284,12 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 		{
 			var operation = (IFileLoadOperation)sender;
 			operation.Completed -= GraphicElementContentLoadingCompleted;
+
+			if (!operation.IsCompletedSuccessfully())
+			{
+				OnGraphicLayerElementLoaded?.Invoke(this, null);
+				return;
+			}
 
 			GraphicLayerElement element;
 			using (var stream = e.GetStream())
