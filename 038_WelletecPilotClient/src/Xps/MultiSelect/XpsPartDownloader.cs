@@ -207,6 +207,10 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
         {
             var operation2 = (IFileLoadOperation)sender;
             operation2.Completed -= GraphicLayerContentLoadingCompleted;
+            if (!operation2.IsCompletedSuccessfully())
+            {
+                return;
+            }
             using (var stream = e.GetStream.Invoke())
             {
                 // The content is copied into memory so it stays readable after the source stream
@@ -245,10 +249,15 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
                     var exitedGraphicElement = GraphicLayerElements.FirstOrDefault(g => g.ElementId == actualGraphicElement.ElementId);
                     if (exitedGraphicElement == null)
                     {
-                        GraphicLayerElements.Add(actualGraphicElement);
                         var file = _files.FirstOrDefault(f =>
                             f.Name.Equals(
                                 "PILOT_CONTENT_GRAPHIC_LAYER_ELEMENT_" + actualGraphicElement.ContentId));
+                        if (file == null)
+                        {
+                            OnGraphicLayerElementLoaded?.Invoke(this, null);
+                            return;
+                        }
+                        GraphicLayerElements.Add(actualGraphicElement);
                         var operation2 = _factory.Create(file);
                         operation2.Completed += GraphicElementContentLoadingCompleted;
                         operation2.Processing();
@@ -278,6 +287,11 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
         {
             var operation2 = (IFileLoadOperation)sender;
             operation2.Completed -= GraphicElementContentLoadingCompleted;
+            if (!operation2.IsCompletedSuccessfully())
+            {
+                OnGraphicLayerElementLoaded?.Invoke(this, null);
+                return;
+            }
             GraphicLayerElement graphicElement;
             using (var stream = e.GetStream.Invoke())
             {
