@@ -27,12 +27,12 @@ namespace Welletec.Pilot.Client.Xps.SdkObjects
         public IList<string> SaveFile(IDataObject dataObject, string outputFilePath)
         {
             // Blocks the caller until the async save finishes.
-            return SaveFileAsync(dataObject, outputFilePath, null).GetAwaiter().GetResult();
+            return Task.Run(() => SaveFileAsync(dataObject, outputFilePath, null)).GetAwaiter().GetResult();
         }
 
         public IList<string> SaveFile(IDataObject dataObject, string outputFilePath, FileSaverOptions options)
         {
-            return SaveFileAsync(dataObject, outputFilePath, options).GetAwaiter().GetResult();
+            return Task.Run(() => SaveFileAsync(dataObject, outputFilePath, options)).GetAwaiter().GetResult();
         }
 
         public async Task<IList<string>> SaveFileAsync(IDataObject dataObject, string outputFilePath, FileSaverOptions options = null)
