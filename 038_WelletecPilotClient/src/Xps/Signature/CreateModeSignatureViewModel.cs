@@ -13,11 +13,12 @@ namespace Welletec.Pilot.Client.Xps.Signature
 {
     /// <summary>
     /// Viewer model for creating a signature on a package being opened; being read-only and being
-    /// signed are the same flag here.
+    /// signed are tracked as separate flags here.
     /// </summary>
     internal class CreateModeSignatureViewModel : SignatureViewModel
     {
         private readonly bool _isReadonly;
+        private readonly bool _isSigned;
 
         public CreateModeSignatureViewModel(
             DocumentContext context,
@@ -41,8 +42,9 @@ namespace Welletec.Pilot.Client.Xps.Signature
             {
                 // Read-only when the format can't carry embedded signatures or the original
                 // package already holds one.
-                _isReadonly = !context.Strategy.SupportsEmbeddedSignatures ||
-                              context.UseOriginalPackage(SignatureUtils.HasSignature);
+                _isSigned = context.Strategy.SupportsEmbeddedSignatures &&
+                            context.UseOriginalPackage(SignatureUtils.HasSignature);
+                _isReadonly = !context.Strategy.SupportsEmbeddedSignatures || _isSigned;
             }
             catch (Exception)
             {
@@ -55,8 +57,8 @@ namespace Welletec.Pilot.Client.Xps.Signature
         public override bool IsReadOnly => _isReadonly;
 
         /// <summary>
-        /// A document counts as signed only through the same check that makes it read-only.
+        /// A document counts as signed only when the original package already holds a signature.
         /// </summary>
-        public override bool IsSigned => _isReadonly;
+        public override bool IsSigned => _isSigned;
     }
 }
