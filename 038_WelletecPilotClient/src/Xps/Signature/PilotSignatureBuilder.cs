@@ -273,12 +273,15 @@ namespace Welletec.Pilot.Client.Xps.Signature
 
          var task = new Task(() => { ReadSignaturesAsync(documentContext, _currentObject, skipChecking, signatureCheсkedListener); }, _loadNewSignaturesCanceltaionSource.Token);
 
-         _backgroundTasks.Enqueue(task);
+         lock (_backgroundTasks)
+         {
+            _backgroundTasks.Enqueue(task);
 
-         // Only the first queued task is started here. Later tasks are started one by one from the
-         // finally block of ReadSignaturesAsync.
-         if (_backgroundTasks.Count == 1)
-            task.Start();
+            // Only the first queued task is started here. Later tasks are started one by one from the
+            // finally block of ReadSignaturesAsync.
+            if (_backgroundTasks.Count == 1)
+               task.Start();
+         }
       }
 
       bool IsSdkSignature(IDataObject dataObject, string sign)
@@ -365,12 +368,15 @@ namespace Welletec.Pilot.Client.Xps.Signature
          }
          finally
          {
-            if (_backgroundTasks.Count != 0)
+            lock (_backgroundTasks)
             {
-               _backgroundTasks.Dequeue();
+               if (_backgroundTasks.Count != 0)
+               {
+                  _backgroundTasks.Dequeue();
 
-               if (_backgroundTasks.Count > 0)
-                  _backgroundTasks.Peek().Start();
+                  if (_backgroundTasks.Count > 0)
+                     _backgroundTasks.Peek().Start();
+               }
             }
          }
       }
