@@ -60,7 +60,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
             XpsSignatureHelper.SignAsWithoutRequest(ms, certificate, out sighned, _spotId);
 
             // Files left over after injection are attached to the object as injected files
-            // matching XPS-like names; this modifier is never applied in this method.
+            // matching XPS-like names, and the modifier is then applied.
             if (uselessFiles.Any())
             {
                 var objectModifier = modifier.EditObject(currentObject.Id);
@@ -68,6 +68,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
                 {
                     objectModifier.AddInjectedFile(f => f.Name.IsXpsAlike(), file.Id);
                 }
+                modifier.Apply();
             }
 
             // Signatures are read back from the signed memory copy and reported as completed
