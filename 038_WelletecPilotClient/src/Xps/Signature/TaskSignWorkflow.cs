@@ -91,6 +91,7 @@ namespace Welletec.Pilot.Client.Xps.Signature
             var task = obj.ToTask();
             
             string executorRole = task.ExecutorRole;
+            var state = task.State;
             
             IList<IObject> actualVersionAttachemnts = attachments as IList<IObject> ?? attachments.ToList();
                 
@@ -101,12 +102,12 @@ namespace Welletec.Pilot.Client.Xps.Signature
                 tm.Edit(task.Id).SetState(State.AwaitingConsideration);
                 tm.Apply();
 
-                // Re-reads the task so the second check sees the state just applied.
-                task = obj.ToTask();
+                // Records the state just applied so the second check sees it.
+                state = State.AwaitingConsideration;
             }
 
             //Если есть подпись и задача на согласовании,перемещаем ее на контроль
-            if (actualVersionAttachemnts.All(a => HasSign(a, person, executorRole)) && task.State == State.AwaitingConsideration)
+            if (actualVersionAttachemnts.All(a => HasSign(a, person, executorRole)) && state == State.AwaitingConsideration)
             {
                 var tm = repository.NewTaskModifier();
                     
