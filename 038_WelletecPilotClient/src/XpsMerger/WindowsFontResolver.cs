@@ -38,12 +38,13 @@ namespace Welletec.Pilot.Client.XpsMerger
 
             var index = new Dictionary<string, string>();
 
-            using (var pfc = new System.Drawing.Text.PrivateFontCollection())
             {
                 foreach (var file in fontFiles)
                 {
                     try
                     {
+                        using (var pfc = new System.Drawing.Text.PrivateFontCollection())
+                        {
                         pfc.AddFontFile(file);
                         // Takes the last family in the collection, which is assumed to be the
                         // family the file just added.
@@ -64,6 +65,7 @@ namespace Welletec.Pilot.Client.XpsMerger
                                                       style.HasFlag(System.Drawing.FontStyle.Italic));
                                 index[key] = file;
                             }
+                        }
                         }
                     }
                     catch
