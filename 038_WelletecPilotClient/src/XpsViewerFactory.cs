@@ -106,7 +106,7 @@ namespace Welletec.Pilot.Client
 
         public void UnsubscribeLeftMouseClick(IMouseLeftClickListener leftMouseClickListener)
         {
-            _previewModel.SubscribeLeftMouseClick(leftMouseClickListener);
+            _previewModel.UnsubscribeLeftMouseClick(leftMouseClickListener);
         }
 
         public void SetGraphicLayerElementsVisibility(System.Collections.Generic.IList<Guid> elementIds, bool hidden)
