@@ -34,11 +34,11 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
     }
 
     /// <summary>
-    /// The file name is ignored: this commits exactly as the single-argument overload does.
+    /// The file name is passed on to the wrapped storage's file-name overload.
     /// </summary>
     public void CommitChanges(Guid reportId, string fileName)
     {
-      CommitChanges(reportId);
+      _reportStorage.CommitChanges(reportId, fileName);
     }
 
     public void RevertChanges(Guid reportId)
