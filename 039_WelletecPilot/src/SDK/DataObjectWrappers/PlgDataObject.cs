@@ -50,6 +50,10 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             Files = new ReadOnlyCollection<IFile>(dataObject.Files.Select(f => new PlgFile(f)).ToList<IFile>());
             Access2 = new ReadOnlyCollection<IAccessRecord>(dataObject.Access2.Select(a => new PlgAccessRecord(a)).ToList<IAccessRecord>());
             IsSecret = dataObject.IsSecret;
+            IsDeleted = dataObject.IsDeleted;
+            IsInRecycleBin = dataObject.IsInRecycleBin;
+            // Kept as returned by the source, without a Plg wrapper.
+            LockInfo = dataObject.LockInfo;
             ActualFileSnapshot = new PlgFilesSnapshot(dataObject.ActualFileSnapshot);
             // Every earlier snapshot and every file inside it is copied here, so the cost grows
             // with the full file history.
