@@ -46,6 +46,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             DateOfCompletion = task.DateOfCompletion;
             DateOfStart = task.DateOfStart;
             DisplayTitle = task.DisplayTitle;
+            IsAgreementTask = task.IsAgreementTask;
             SynchronizationState = task.SynchronizationState;
             ChatId = task.ChatId;
             IsVersion = task.IsVersion;
