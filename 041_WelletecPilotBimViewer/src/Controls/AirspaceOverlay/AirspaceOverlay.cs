@@ -339,6 +339,11 @@ namespace Welletec.Pilot.BimViewer.Controls.AirspaceOverlay
 
             // Shared static entries are cleared so other tabs never reach this disposed instance.
             UndockedTabs.Remove(_tabId);
+            if (_floatingWindow != null)
+            {
+                _floatingWindow.LocationChanged -= ParentWindow_LocationChanged;
+                _floatingWindow.Closing -= ParentWindow_Closing;
+            }
             _floatingWindow = null;
 
             if (_currentActiveTab == this)
