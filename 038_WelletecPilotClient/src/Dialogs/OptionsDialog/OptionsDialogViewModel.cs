@@ -196,9 +196,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
                                        _selectedCulture.Name==ApplicationCultureInfo.GetCurrentCultureFromSupported().Name);
 
                 var themeChanged = _selectedTheme != _settingsProvider.Settings.Theme;
-                // Throws if no cache drive is selected, for example when the desired cache root is
-                // not among the listed drives.
-                var cacheChanged = !_cacheDrive.Equals(CurrentCacheDrive);
+                var cacheChanged = !Equals(_cacheDrive, CurrentCacheDrive);
                 return cultureChanged || cacheChanged || themeChanged ? LocalizationResources.RestartRequired : null;
             }
         }
