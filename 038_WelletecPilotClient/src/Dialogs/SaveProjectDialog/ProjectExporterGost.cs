@@ -30,7 +30,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 
         private Package _package;
 
-        private AttrsAndTypesMap _attrAndTypesMap;
+        private ProjectImport.AttrsAndTypesMap _attrAndTypesMap;
         private readonly IProcessStarter _processStarter;
         private readonly IExceptionListener _exceptionListener;
         private readonly IConnectionListener _connectionListener;
@@ -242,7 +242,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
             if (_exportInfo.CompressToZip)
                 _selectedPath = Path.Combine(SpecialDirectoryProvider.GetTempPath(), Path.GetRandomFileName());
 
-            _attrAndTypesMap = new AttrsAndTypesMap(_context as IContextWrapper);
+            _attrAndTypesMap = new ProjectImport.AttrsAndTypesMap(_context as IContextWrapper);
         }
 
         private IList<Guid> GetRootChildren(IVersionableObjectNodeViewModel selectedNode, bool isProjectFolder)
