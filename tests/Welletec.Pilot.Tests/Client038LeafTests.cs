@@ -158,4 +158,34 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(Welletec.Pilot.XpsRender.Tools.EUpdateFlag.UpdateDisplay, logics.GetUpdateMask(new[] { changed }, null, new DValue[0]));
         }
     }
+
+    // 038 options: the personal id list setting (GuidListSettings) the client edits by adding ids.
+    public class Client038GuidListSettingsTests
+    {
+        private sealed class Settings : Welletec.Pilot.ProjectionsRepository.ISettingsProvider
+        {
+            public readonly List<string> Written = new List<string>();
+            public Welletec.Pilot.ProjectionsRepository.ISettingValue GetSettingValue(string key) => Welletec.Pilot.ProjectionsRepository.SettingValue.Null;
+            public void Subscribe(string key, Welletec.Pilot.ProjectionsRepository.ISettingsListener listener) { }
+            public void Unsubscribe(string key, Welletec.Pilot.ProjectionsRepository.ISettingsListener listener) { }
+            public void ChangePersonalSettingValue(string key, string value) => Written.Add(key + "=" + value);
+        }
+
+        /// <summary>
+        /// The settings provider reports a dropped key with a null value; ids added afterwards are
+        /// still written as the personal value.
+        /// </summary>
+        [Fact]
+        public void IdsAddedAfterTheSettingWasDroppedAreWritten()
+        {
+            var settings = new Settings();
+            var list = new Welletec.Pilot.Client.Dialogs.OptionsDialog.CommonSettings.SettingsFeatures.GuidListSettings(settings, "Favorites");
+            list.Notify("Favorites", null);
+            var id = Guid.NewGuid();
+
+            list.AppendWith(new[] { id });
+
+            Assert.Equal(new[] { "Favorites=" + id }, settings.Written);
+        }
+    }
 }
