@@ -152,9 +152,7 @@ namespace Welletec.Pilot.ClientCore
 
         private void connectionListener_ConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            // This checks again only when the state becomes Online, where IsOnline is probably
-            // true and so cancelling does not happen.
-            if (e.State == Common.Connection.ConnectionState.Online)
+            if (e.State != Common.Connection.ConnectionState.Online)
             {
                 CheckCancelLoadChildren();
             }
