@@ -200,6 +200,9 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 			var operation = (IFileLoadOperation)sender;
 			operation.Completed -= GraphicLayerContentLoadingCompleted;
 
+			if (!operation.IsCompletedSuccessfully())
+				return;
+
 			using (var stream = e.GetStream())
 			{
 				// The content is copied into memory so it stays readable after the source stream
