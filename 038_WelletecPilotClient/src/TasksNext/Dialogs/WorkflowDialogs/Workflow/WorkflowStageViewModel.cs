@@ -385,6 +385,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
                 _orgUnitItemsCollection.Remove(deleted);
             }
 
+            _isExecutorsChanged = !SequenceExtensions.SequenceEqualIgnoreOrder(_orgUnitItemsCollection.OrgUnitItems, _loadedExecutorItems);
             Invalidate();
         }
 
