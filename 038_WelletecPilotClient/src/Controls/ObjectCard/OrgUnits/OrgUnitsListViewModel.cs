@@ -243,6 +243,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.OrgUnits
                 _orgUnitItemsCollection.Remove(orgUnitItem);
             }
 
+            _isExecutorsChanged = !_orgUnitItemsCollection.OrgUnitItems.SequenceEqualIgnoreOrder(_loadedExecutorItems);
             Invalidate();
         }
 
