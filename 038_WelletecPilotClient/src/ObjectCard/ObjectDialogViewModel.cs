@@ -305,7 +305,7 @@ namespace Welletec.Pilot.Client.ObjectCard
         {
             Task<bool> task = null;
             dialogService.OnUiThread(() => task = objectCard.ValidateAttributesBeforeSubmitAsync(token));
-            return task.Result;
+            return task.GetAwaiter().GetResult();
         }
 
         /// <summary>
