@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Welletec.Pilot.Client.TasksNext;
 using Welletec.Pilot.Client.TasksNext.TaskGroupings;
 using Welletec.Pilot.Client.TasksNext.Utils;
 using Welletec.Pilot.DataClasses;
@@ -118,6 +119,16 @@ namespace Welletec.Pilot.Tests
 
             states.UpdateDefaultState(true);
             Assert.True(states.GetGroupExpandedState("By deadline/Later"));
+        }
+
+        [Fact]
+        public void Grouping_fields_equal_by_title_are_found_in_a_set_whatever_their_type()
+        {
+            var stored = new GroupingField { Title = "Deadline", AttributeType = MAttrType.DateTime };
+            var chosen = new GroupingField { Title = "Deadline", AttributeType = MAttrType.String };
+
+            Assert.Equal(stored, chosen);
+            Assert.Contains(chosen, new HashSet<GroupingField> { stored });
         }
     }
 }
