@@ -631,7 +631,7 @@ namespace Welletec.Pilot.Client.Common
             
             var parent = firstParent.Parent;
 
-            do
+            while (parent != null)
             {
                 if (parent.Type.Name == parentTypeName)
                 {
@@ -639,7 +639,7 @@ namespace Welletec.Pilot.Client.Common
                 }
                 
                 parent = parent.Parent;
-            } while (parent != null);
+            }
             
             return null;
         }
