@@ -56,6 +56,8 @@ namespace Welletec.Pilot.Client.Common
             {
                 using (var outputStream = _context.DocumentProcessor.Process(documentStream, fileName, toReplace))
                 {
+                    if (ReferenceEquals(outputStream, documentStream))
+                        return;
                     // The file is cut to zero length before the copy, so a shorter result leaves
                     // no old bytes at the end.
                     documentStream.SetLength(0);
