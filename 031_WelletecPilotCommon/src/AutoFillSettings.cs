@@ -60,8 +60,7 @@ namespace Welletec.Pilot.Common
 
         protected bool Equals(AutoFillType other)
         {
-            // Fields has no default list, so comparing two types with null Fields throws.
-            return string.Equals(Name, other.Name) && Fields.SequenceEqual(other.Fields);
+            return string.Equals(Name, other.Name) && (ReferenceEquals(Fields, other.Fields) || (Fields != null && other.Fields != null && Fields.SequenceEqual(other.Fields)));
         }
 
         public override int GetHashCode()
@@ -107,7 +106,7 @@ namespace Welletec.Pilot.Common
 
         protected bool Equals(AutofillFieldsList other)
         {
-            return string.Equals(Extensions, other.Extensions) && Fields.SequenceEqual(other.Fields);
+            return string.Equals(Extensions, other.Extensions) && (ReferenceEquals(Fields, other.Fields) || (Fields != null && other.Fields != null && Fields.SequenceEqual(other.Fields)));
         }
 
         public override int GetHashCode()
