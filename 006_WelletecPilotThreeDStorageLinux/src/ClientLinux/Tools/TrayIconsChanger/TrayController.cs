@@ -212,9 +212,8 @@ internal abstract class TrayController : ReactiveObject, ITrayController
     {
         _dispatcher.BeginInvoke(() =>
         {
-            // Clearing the icon alone does not reset _iconIndex, so if the next index equals the
-            // old one no new icon is built or announced.
             _windowIcon = null;
+            _iconIndex = -1;
             // Set through the field, so no change notification fires here; the InvalidateTray call
             // below raises it.
             _tooltip = null;
