@@ -68,6 +68,8 @@ namespace Welletec.Pilot.Client.Common.ObjectsWatcher
         public void Dispose()
         {
             _repository.Unsubscribe(new[] { _obj.Id }, this);
+            if (_unknownChildren.Any())
+                _repository.Unsubscribe(_unknownChildren.ToList(), this);
             foreach (var keyValuePair in _childLeafs)
             {
                 keyValuePair.Value.Dispose();
@@ -142,6 +144,8 @@ namespace Welletec.Pilot.Client.Common.ObjectsWatcher
 
         private void AddChildren(IEnumerable<IObject> objs)
         {
+            if (_isDisposed)
+                return;
             foreach (var obj in objs)
             {
                 // The loader calls back later, so an object may no longer be a child or may
