@@ -96,7 +96,10 @@ namespace Welletec.Pilot.Client.Extensions
                     // Removing a folder also reports every package it collected from its own
                     // nested folders, so the listener keeps no stale ids.
                     foreach (var extension in node.GetAllExtensions())
+                    {
+                        _subFolderExtensions.Remove(extension);
                         _listener.OnRemoved(extension);
+                    }
                 }
                 if (_unknownChildren.Contains(removeId))
                     _unknownChildren.Remove(removeId);
