@@ -90,6 +90,33 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        // Two attachments with one file name both stay, each in its own file.
+        [Fact]
+        public void Eml_attachments_with_one_name_keep_both_contents()
+        {
+            var input = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".eml");
+            File.WriteAllText(input,
+                "From: ann@example.org\r\nTo: bob@example.org\r\nSubject: Two\r\nMIME-Version: 1.0\r\n" +
+                "Content-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\n\r\nbody\r\n" +
+                "--b1\r\nContent-Type: text/plain; name=\"terms.txt\"\r\nContent-Disposition: attachment; filename=\"terms.txt\"\r\n\r\nfirst\r\n" +
+                "--b1\r\nContent-Type: text/plain; name=\"terms.txt\"\r\nContent-Disposition: attachment; filename=\"terms.txt\"\r\n\r\nsecond\r\n" +
+                "--b1--\r\n");
+            try
+            {
+                new EmailConverter(null).ConvertEmaillToXps("<settings />", input, "out.xps", new List<IHtmlRenderer>(), out var sourceFiles, out _);
+
+                Assert.Equal(2, sourceFiles.Distinct().Count());
+                Assert.All(sourceFiles, f => Assert.Equal("terms.txt", Path.GetFileName(f)));
+                Assert.Equal(new[] { "first", "second" }, sourceFiles.Select(f => File.ReadAllText(f).Trim()));
+                sourceFiles.ForEach(File.Delete);
+            }
+            finally
+            {
+                File.Delete(input);
+            }
+        }
+
         [Fact]
         public void Render_flag_is_off_unless_the_setting_says_true()
         {
@@ -127,6 +154,30 @@ namespace Welletec.Pilot.Tests
                 Assert.Equal(new[] { "2", "3" }, props.Select(p => (string)p.Attribute("pid")));
                 Assert.Equal("A-12", props[0].Value);
             }
+        }
+
+        // Word may split a field's instruction between runs inside a word; the parts join as written.
+        [Fact]
+        public void Docx_field_whose_keyword_is_split_across_runs_is_updated()
+        {
+            XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                void Put(string name, string xml) { using (var s = new StreamWriter(zip.CreateEntry(name).Open())) s.Write(xml); }
+                Put("[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/word/document.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml\"/></Types>");
+                Put("_rels/.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument\" Target=\"word/document.xml\"/></Relationships>");
+                Put("word/document.xml", $"<w:document xmlns:w=\"{w}\"><w:body><w:p>"
+                    + "<w:r><w:fldChar w:fldCharType=\"begin\"/></w:r><w:r><w:instrText xml:space=\"preserve\"> DOCPROP</w:instrText></w:r>"
+                    + "<w:r><w:instrText xml:space=\"preserve\">ERTY Number </w:instrText></w:r><w:r><w:fldChar w:fldCharType=\"separate\"/></w:r>"
+                    + "<w:r><w:t>old</w:t></w:r><w:r><w:fldChar w:fldCharType=\"end\"/></w:r></w:p></w:body></w:document>");
+            }
+
+            new DocxFormatProcessor().UpdateDocumentProperties(stream, new Dictionary<string, string> { ["Number"] = "A-12" });
+
+            using (var zip = new ZipArchive(new MemoryStream(stream.ToArray()), ZipArchiveMode.Read))
+            using (var s = zip.GetEntry("word/document.xml").Open())
+                Assert.Equal("A-12", string.Concat(XDocument.Load(s).Descendants(w + "t").Select(x => x.Value)));
         }
     }
 }
