@@ -20,9 +20,9 @@ namespace Welletec.Pilot.ProjectionsRepository
         {
             _dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
             _listener = listener ?? throw new ArgumentNullException(nameof(listener));
-            // This subscription is held until Dispose. ConnectionSessionChanged of the inner
-            // listener is not forwarded, so handlers added here never hear it.
+            // These subscriptions are held until Dispose.
             listener.ConnectionStateChanged += OnConnectionStateChanged;
+            listener.ConnectionSessionChanged += OnConnectionSessionChanged;
         }
 
         /// <summary>
@@ -73,6 +73,14 @@ namespace Welletec.Pilot.ProjectionsRepository
             remove => _connectionStateChanged.Remove(value);
         }
 
+        private void OnConnectionSessionChanged(object sender, EventArgs e)
+        {
+            _dispatcher.BeginInvoke(() =>
+            {
+                _connectionSessionChanged.Raise(this, e);
+            });
+        }
+
         public event EventHandler ConnectionSessionChanged
         {
             add => _connectionSessionChanged.Add(value);
@@ -82,6 +90,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         public void Dispose()
         {
             _listener.ConnectionStateChanged -= OnConnectionStateChanged;
+            _listener.ConnectionSessionChanged -= OnConnectionSessionChanged;
         }
     }
 }
