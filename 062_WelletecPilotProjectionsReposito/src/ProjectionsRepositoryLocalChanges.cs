@@ -32,6 +32,14 @@ namespace Welletec.Pilot.ProjectionsRepository
                 if (_changesets.ContainsKey(changeset.Identity))
                 {
                     _changeApplyCache.InvalidateIdentity(changeset.Identity);
+                    var emptied = new List<Guid>();
+                    foreach (var obj in _changes)
+                    {
+                        if (obj.Value.Remove(changeset.Identity) && !obj.Value.Any())
+                            emptied.Add(obj.Key);
+                    }
+                    foreach (var objId in emptied)
+                        _changes.Remove(objId);
                 }
 
                 _changesets[changeset.Identity] = changeset;
@@ -46,8 +54,8 @@ namespace Welletec.Pilot.ProjectionsRepository
                         _changes[objectId] = objectChanges;
                     }
 
-                    // Entries for objects that the new version no longer changes are not removed
-                    // here.
+                    // Entries for objects that the new version no longer changes were removed
+                    // above.
                     objectChanges[changeset.Identity] = new ObjectChange(changeset.Identity, change);
                 }
             }
