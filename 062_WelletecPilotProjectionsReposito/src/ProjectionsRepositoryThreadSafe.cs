@@ -639,32 +639,27 @@ namespace Welletec.Pilot.ProjectionsRepository
                 return Repository.GetTypes();
         }
 
-        /// <summary>
-        /// This method and the three after it lock on this, not on _lockObject, so they are not
-        /// serialized with the other members. They can run at the same time as a call holding
-        /// _lockObject. Outside code that locks this instance also contends with them.
-        /// </summary>
         public INUserState GetUserState(string name)
         {
-            lock (this)
+            lock (_lockObject)
                 return Repository.GetUserState(name);
         }
 
         public INUserState GetUserState(Guid id)
         {
-            lock (this)
+            lock (_lockObject)
                 return Repository.GetUserState(id);
         }
 
         public INUserStateMachine GetStateMachine(Guid id)
         {
-            lock (this)
+            lock (_lockObject)
                 return Repository.GetStateMachine(id);
         }
 
         public IReadOnlyCollection<INUserState> GetUserStates()
         {
-            lock (this)
+            lock (_lockObject)
                 return Repository.GetUserStates();
         }
 
@@ -881,10 +876,8 @@ namespace Welletec.Pilot.ProjectionsRepository
 
         public void UpdateRemoteSettings(Guid requestId, INSettings settings)
         {
-            // The remote settings are forwarded to UpdateLocalSettings. The inner repository never
-            // receives an UpdateRemoteSettings call from this class.
             lock (_lockObject)
-                _repository.UpdateLocalSettings(requestId, settings);
+                _repository.UpdateRemoteSettings(requestId, settings);
         }
 
         public void SettingsChangeCompleted(Guid identity)
