@@ -10,7 +10,7 @@ namespace Welletec.Pilot.ProjectionsRepository
 {
     /// <summary>
     /// Merges local and remote results into one set; an id stays while either source still reports
-    /// it, unless a source drops it.
+    /// it.
     /// </summary>
     internal class SearchResultKeeper : DispatchingNotifier, ISearchResultsKeeper
     {
@@ -52,13 +52,14 @@ namespace Welletec.Pilot.ProjectionsRepository
             if (_listener.Target is ISearchListener target == false)
                 return;
 
-            // Example: old {A,B}, new {B,C}: C is added, A removed, B untouched. Removal ignores
-            // whether the other source still has A.
+            // Example: old {A,B}, new {B,C}: C is added, A removed, B untouched. A stays while the
+            // other source still has it.
             foreach (var id in newSearchResult.Where(x => !oldSearchResult.Contains(x)))
             {
                 _mergedSearchResults[id] = 0;
             }
-            foreach (var id in oldSearchResult.Where(x => !newSearchResult.Contains(x)))
+            var otherSearchResult = kind == SearchResultKind.Local ? _remoteSearchResults : _localSearchResults;
+            foreach (var id in oldSearchResult.Where(x => !newSearchResult.Contains(x) && !otherSearchResult.Contains(x)))
             {
                 _mergedSearchResults.TryRemove(id, out _);
             }
