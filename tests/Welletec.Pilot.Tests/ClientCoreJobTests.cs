@@ -65,6 +65,51 @@ namespace Welletec.Pilot.Tests
         }
     }
     /// <summary>
+    /// The client core's overlay of pending local changes (062 ProjectionsRepositoryLocalChanges)
+    /// and its merge of local and remote search results (062 SearchResultKeeper).
+    /// </summary>
+    public sealed class ClientCoreLocalChangesAndSearchTests
+    {
+        private sealed class Found : ISearchListener
+        {
+            public IContextThreadDispatcher Dispatcher => null;
+            public Guid[] Last;
+            public void UpdateSearchResult(Guid searchDefinitionId, System.Collections.Generic.IEnumerable<Guid> found, long totalResults, SearchResultKind searchResultsKind) => Last = found.ToArray();
+        }
+
+        [Fact]
+        public void A_changeset_saved_again_without_an_object_no_longer_shows_that_object()
+        {
+            var changes = new ProjectionsRepositoryLocalChanges();
+            var kept = new DObject { Id = Guid.NewGuid() };
+            var dropped = new DObject { Id = Guid.NewGuid() };
+            var first = new DChangesetData { Identity = Guid.NewGuid() };
+            first.Changes.Add(new DChange(null, kept));
+            first.Changes.Add(new DChange(null, dropped));
+            changes.AddChangeset(first);
+            var again = new DChangesetData { Identity = first.Identity };
+            again.Changes.Add(new DChange(null, kept));
+            changes.AddChangeset(again);
+
+            Assert.Null(changes.ApplyChanges(dropped.Id, null, _ => null));
+            Assert.Equal(kept.Id, changes.ApplyChanges(kept.Id, null, _ => null).Id);
+        }
+
+        [Fact]
+        public void An_id_both_searches_found_stays_when_only_one_of_them_drops_it()
+        {
+            var listener = new Found();
+            var keeper = new SearchResultKeeper(listener);
+            var definition = Guid.NewGuid();
+            var both = Guid.NewGuid();
+            keeper.UpdateLocalSearchResult(new DSearchResult { SearchDefinitionId = definition, Found = new[] { both }, TotalResults = 1 });
+            keeper.UpdateRemoteSearchResult(new DSearchResult { SearchDefinitionId = definition, Found = new[] { both }, TotalResults = 1 });
+            keeper.UpdateLocalSearchResult(new DSearchResult { SearchDefinitionId = definition, Found = new Guid[0], TotalResults = 0 });
+
+            Assert.Equal(new[] { both }, listener.Last);
+        }
+    }
+    /// <summary>
     /// The client's chats cache (048 MessagesStorage in the messages database the connector opens
     /// and upgrades): the unread counters the server sends are kept, a chat change of another
     /// kind leaves them alone, and a delivered and a read message move them.

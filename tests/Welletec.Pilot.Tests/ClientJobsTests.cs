@@ -179,5 +179,43 @@ namespace Welletec.Pilot.Tests
             using (var s = zip.GetEntry("word/document.xml").Open())
                 Assert.Equal("A-12", string.Concat(XDocument.Load(s).Descendants(w + "t").Select(x => x.Value)));
         }
+
+        // A stream that cannot seek (read from one buffer, written to another) is read into memory
+        // first, and the updated .odt is written back to it.
+        [Fact]
+        public void Odt_on_a_stream_that_cannot_seek_gets_its_attributes_written_back()
+        {
+            XNamespace office = "urn:oasis:names:tc:opendocument:xmlns:office:1.0", meta = "urn:oasis:names:tc:opendocument:xmlns:meta:1.0";
+            var source = new MemoryStream();
+            using (var zip = new ZipArchive(source, ZipArchiveMode.Create, true))
+            {
+                void Put(string name, string text) { using (var s = new StreamWriter(zip.CreateEntry(name).Open())) s.Write(text); }
+                Put("mimetype", "application/vnd.oasis.opendocument.text");
+                Put("meta.xml", $"<office:document-meta xmlns:office=\"{office}\" xmlns:meta=\"{meta}\"><office:meta><meta:user-defined meta:name=\"Number\">old</meta:user-defined></office:meta></office:document-meta>");
+            }
+            var written = new MemoryStream();
+
+            new OdtFormatProcessor().UpdateDocumentProperties(new OneWayStream(new MemoryStream(source.ToArray()), written), new Dictionary<string, string> { ["Number"] = "A-12" });
+
+            using (var zip = new ZipArchive(new MemoryStream(written.ToArray()), ZipArchiveMode.Read))
+            using (var s = zip.GetEntry("meta.xml").Open())
+                Assert.Equal("A-12", XDocument.Load(s).Descendants(meta + "user-defined").Single().Value);
+        }
+
+        private sealed class OneWayStream : Stream
+        {
+            private readonly Stream _from, _to;
+            public OneWayStream(Stream from, Stream to) { _from = from; _to = to; }
+            public override bool CanRead => true;
+            public override bool CanSeek => false;
+            public override bool CanWrite => true;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override void Flush() { }
+            public override int Read(byte[] buffer, int offset, int count) => _from.Read(buffer, offset, count);
+            public override void Write(byte[] buffer, int offset, int count) => _to.Write(buffer, offset, count);
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+        }
     }
 }
