@@ -50,7 +50,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public bool IsEnabled(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
