@@ -49,12 +49,12 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
         }
 
         /// <summary>
-        /// Unlike the simple-task command, this reports enabled and visible for object selections,
-        /// but invoking it with objects throws NotSupportedException.
+        /// Like the simple-task command, this reports disabled and hidden for object selections,
+        /// since invoking it with objects throws NotSupportedException.
         /// </summary>
         public bool IsEnabled(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
@@ -64,7 +64,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public bool IsVisible(IEnumerable<IObject> objects)
         {
-            return true;
+            return false;
         }
 
         public byte[] Invoke(IEnumerable<string> paths, string extraArgs)
