@@ -8,8 +8,8 @@ using Welletec.Pilot.ProjectionsRepository.Properties;
 namespace Welletec.Pilot.VirtualFileSystem.Commands
 {
     /// <summary>
-    /// Discards local changes; shown only when every path carries the Edited, Outdated and Conflict
-    /// flags at once.
+    /// Discards local changes; shown only when every path carries at least one of the Edited,
+    /// Outdated and Conflict flags.
     /// </summary>
     internal class DiscardCommand : IPilotStorageCommand
     {
@@ -48,9 +48,8 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public bool IsVisible(IEnumerable<PathInfo> paths)
         {
-            // All must match, not any, so a path with just one of these flags hides the item; an
-            // empty selection shows it.
-            return paths.All(x => VisibleStates.All(s => x.State.HasFlag(s)));
+            // Any one of these flags on each path shows the item; an empty selection shows it.
+            return paths.All(x => VisibleStates.Any(s => x.State.HasFlag(s)));
         }
 
         public bool IsVisible(IEnumerable<IObject> objects)
