@@ -1453,10 +1453,10 @@ namespace Welletec.Pilot.Client.PilotStorage
                             try
                             {
                                 var parent = this.GetFirstEcmDocumentItemByPath(path);
-                                // The return leaves the whole loop, so a path with no ECM document
-                                // also stops every path after it.
+                                // A path with no ECM document is skipped, and later paths are
+                                // still published.
                                 if (parent == null)
-                                    return;
+                                    continue;
 
                                 IAttachmentsVerifier attachmentVerificator = null;
                                 Task<bool> verifyTask = null;
@@ -1529,7 +1529,7 @@ namespace Welletec.Pilot.Client.PilotStorage
                        {
                            var parent = this.GetFirstEcmDocumentItemByPath(path);
                            if (parent == null)
-                               return;
+                               continue;
 
                            IAttachmentsVerifier attachmentVerificator = null;
                            Task<bool> verifyTask = null;
@@ -1545,10 +1545,13 @@ namespace Welletec.Pilot.Client.PilotStorage
                            var downloader = new UpdatableXpsPartDownloader(doc.DObject, this._fileContext.GetFileLoadOperationFactory(),
                                this._repository, new GraphicElementContentFactory(this._dialogService.UiThreadDispatcher), this._dialogService.UiThreadDispatcher);
                            // A null body factory means there is no existing XPS to append to, and
-                           // the whole batch stops.
+                           // only this file is skipped.
                            var valueFactory = downloader.DownloadXpsBody(doc.Files);
                            if (valueFactory == null)
-                               return;
+                           {
+                               this._dialogService?.OnUiThread(() => attachmentVerificator.EndVerify());
+                               continue;
+                           }
 
                            // The current document body is copied to a temp file so the new content
                            // can be merged after it.
