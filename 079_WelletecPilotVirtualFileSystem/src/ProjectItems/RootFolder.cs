@@ -70,6 +70,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         private void ReloadMountedItems()
         {
             _idsToMount = _mountedItems.GetIds().ToList();
+            var requestedIds = _idsToMount;
             // Subscription goes in before the load so change notifications for these ids are not
             // lost while loading.
             _repository.Subscribe(_idsToMount, this);
@@ -79,9 +80,9 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
                 {
                     AddProject(o.Source, NotificationTrigger.Loading);
                 }
-                // Cleared only after the loaded projects are added, so until then they still count
+                // Removed only after the loaded projects are added, so until then they still count
                 // as present in the settings handler.
-                _idsToMount.Clear();
+                _idsToMount = _idsToMount.Except(requestedIds).ToList();
             }, null);
         }
 
@@ -337,12 +338,14 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
             if (idsToMount.Any())
             {
+                _idsToMount = _idsToMount.Union(idsToMount).ToList();
                 _objectsLoader.Load(idsToMount, loaded =>
                 {
                     foreach (var o in loaded)
                     {
                         AddProject(o.Source, NotificationTrigger.Update);
                     }
+                    _idsToMount = _idsToMount.Except(idsToMount).ToList();
                 }, null);
             }
         }
