@@ -53,9 +53,9 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
 
         public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
         {
-            // Ignores notifications until the object is loaded, so state is never built from
-            // partial data.
-            if (StorageItem.DataState != DataState.Loaded)
+            // Ignores notifications until the object is loaded or found non-existent, so state is
+            // never built from partial data.
+            if (StorageItem.DataState != DataState.Loaded && StorageItem.DataState != DataState.NonExistent)
                 return;
             if (notificationType == NotificationType.Object)
             {
