@@ -88,11 +88,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                 StringBuilder output = new StringBuilder();
                 StringBuilder error = new StringBuilder();
 
-                while (!process.HasExited)
-                {
-                    output.AppendLine(process.StandardOutput.ReadToEnd());
-                    error.AppendLine(process.StandardError.ReadToEnd());
-                }
+                output.AppendLine(process.StandardOutput.ReadToEnd());
+                error.AppendLine(process.StandardError.ReadToEnd());
+                process.WaitForExit();
 
                 if (process.ExitCode != 0)
                 {
