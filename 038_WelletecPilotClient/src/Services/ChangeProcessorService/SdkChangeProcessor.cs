@@ -110,15 +110,15 @@ namespace Welletec.Pilot.Client.Services.ChangeProcessorService
         }
         
         /// <summary>
-        /// Collapses several changes to the same object into one change each. Throws on empty
-        /// input. A single change is returned as it is.
+        /// Collapses several changes to the same object into one change each. An empty or single
+        /// change list is returned as it is.
         /// </summary>
         private IReadOnlyList<INChange> MergeChanges(IEnumerable<INChange> changes, IProjectionsRepository repository)
         {
             var changesList = changes.ToList();
             if (!changesList.Any())
             {
-                throw new ArgumentException("No changes to merge");
+                return changesList;
             }
 
             if (changesList.Count == 1)
