@@ -108,6 +108,47 @@ namespace Welletec.Pilot.Tests
             Assert.Empty(((DriveProbe)(object)signers).Calls);
         }
 
+        /// <summary>
+        /// A temp file left in the old layout (no guid, no ~tmp) is renamed when its folder lists
+        /// it; deleting it afterwards removes it, its attribute twin included.
+        /// </summary>
+        [Fact]
+        public void TempFileStorage_deletes_an_old_layout_temp_file_once_its_folder_listed_it()
+        {
+            var folderId = Guid.NewGuid();
+            var directory = Path.Combine(_folder, "TempFiles", folderId.ToString());
+            Directory.CreateDirectory(directory);
+            File.WriteAllText(Path.Combine(directory, "~notes.txt"), "draft");
+            var storage = new Welletec.Pilot.VirtualFileSystem.ProjectItems.TempFileStorage(_folder, Blank.Create<Welletec.Pilot.VirtualFileSystem.ProjectItems.IProjectItemStateChangedNotifier>(),
+                Blank.Create<Welletec.Pilot.VirtualFileSystem.Settings.IStorageSettings>(), Blank.Create<Welletec.Pilot.Common.IContextThreadDispatcher>());
+            var projectObject = Blank.Create<Welletec.Pilot.ProjectionsRepository.IObject>();
+            ((Blank)(object)projectObject).Id = folderId;
+
+            var folder = new Welletec.Pilot.VirtualFileSystem.ProjectItems.ProjectFolder(projectObject, Blank.Create<Welletec.Pilot.ProjectionsRepository.IVDriveProjectionsRepository>(),
+                null, Blank.Create<IObjectsLoader>(), null, null, Blank.Create<Welletec.Pilot.VirtualFileSystem.ProjectItems.IProjectItemStateChangedNotifier>(), storage, null,
+                Blank.Create<Welletec.Pilot.ProjectionsRepository.ITypeFilter>(), Blank.Create<Welletec.Pilot.VirtualFileSystem.Settings.IStorageSettings>(), Blank.Create<Welletec.Pilot.Common.IContextThreadDispatcher>());
+            var tempFile = folder.Children.OfType<Welletec.Pilot.VirtualFileSystem.ProjectItems.TempFile>().Single();
+            tempFile.Delete();
+
+            Assert.Empty(Directory.GetFiles(directory, "*", SearchOption.AllDirectories));
+        }
+
+        public class Blank : DispatchProxy
+        {
+            public Guid Id;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "get_Id")
+                    return Id;
+                if (targetMethod.ReturnType == typeof(IReadOnlyList<DChild>))
+                    return new List<DChild>();
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            }
+
+            public static T Create<T>() => DispatchProxy.Create<T, Blank>();
+        }
+
         public class DriveProbe : DispatchProxy
         {
             public readonly TaskCompletionSource<List<Guid>> Cleared = new TaskCompletionSource<List<Guid>>(TaskCreationOptions.RunContinuationsAsynchronously);
