@@ -44,6 +44,8 @@ namespace Welletec.Pilot.Client.Extensions
         public void Dispose()
         {
             _repository.Unsubscribe(new[] { _obj.Id }, this);
+            if (_unknownChildren.Any())
+                _repository.Unsubscribe(_unknownChildren.ToList(), this);
 
             foreach (var pair in _childExtensions)
                 pair.Value.Dispose();
@@ -94,7 +96,10 @@ namespace Welletec.Pilot.Client.Extensions
                     // Removing a folder also reports every package it collected from its own
                     // nested folders, so the listener keeps no stale ids.
                     foreach (var extension in node.GetAllExtensions())
+                    {
+                        _subFolderExtensions.Remove(extension);
                         _listener.OnRemoved(extension);
+                    }
                 }
                 if (_unknownChildren.Contains(removeId))
                     _unknownChildren.Remove(removeId);
@@ -103,6 +108,8 @@ namespace Welletec.Pilot.Client.Extensions
 
         private void AddChildren(IEnumerable<IObject> objs)
         {
+            if (_isDisposed)
+                return;
             foreach (var obj in objs)
             {
                 // Skips children removed while the load was in progress.

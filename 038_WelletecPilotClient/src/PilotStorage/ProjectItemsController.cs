@@ -1453,10 +1453,10 @@ namespace Welletec.Pilot.Client.PilotStorage
                             try
                             {
                                 var parent = this.GetFirstEcmDocumentItemByPath(path);
-                                // The return leaves the whole loop, so a path with no ECM document
-                                // also stops every path after it.
+                                // A path with no ECM document is skipped, and later paths are
+                                // still published.
                                 if (parent == null)
-                                    return;
+                                    continue;
 
                                 IAttachmentsVerifier attachmentVerificator = null;
                                 Task<bool> verifyTask = null;
@@ -1479,10 +1479,10 @@ namespace Welletec.Pilot.Client.PilotStorage
 
                                 var dvObject = _storage.GetProjectItem(path) as StoredProjectItem;
 
-                                // The async continuation returns a Task of its own, so task.Wait
-                                // waits only for the conversion, not for the snapshot and label
-                                // update to be applied.
-                                task.ContinueWith(async t =>
+                                // The async continuation returns a Task of its own, so it is
+                                // unwrapped and waited on until the snapshot and label update
+                                // are applied.
+                                var continuation = task.ContinueWith(async t =>
                                 {
                                     var xps = t.Result;
 
@@ -1501,11 +1501,11 @@ namespace Welletec.Pilot.Client.PilotStorage
                                     // recorded changes.
                                     if (modifier.AnyChanges())
                                         modifier.Apply();
-                                }, token);
+                                }, token).Unwrap();
 
                                 // Cancellation ends only the current file, through the empty
                                 // catch; the loop goes on to the next path.
-                                task.Wait(token);
+                                continuation.Wait(token);
 
                                 // EndVerify is skipped when an exception other than cancellation
                                 // leaves the loop.
@@ -1529,7 +1529,7 @@ namespace Welletec.Pilot.Client.PilotStorage
                        {
                            var parent = this.GetFirstEcmDocumentItemByPath(path);
                            if (parent == null)
-                               return;
+                               continue;
 
                            IAttachmentsVerifier attachmentVerificator = null;
                            Task<bool> verifyTask = null;
@@ -1545,10 +1545,13 @@ namespace Welletec.Pilot.Client.PilotStorage
                            var downloader = new UpdatableXpsPartDownloader(doc.DObject, this._fileContext.GetFileLoadOperationFactory(),
                                this._repository, new GraphicElementContentFactory(this._dialogService.UiThreadDispatcher), this._dialogService.UiThreadDispatcher);
                            // A null body factory means there is no existing XPS to append to, and
-                           // the whole batch stops.
+                           // only this file is skipped.
                            var valueFactory = downloader.DownloadXpsBody(doc.Files);
                            if (valueFactory == null)
-                               return;
+                           {
+                               this._dialogService?.OnUiThread(() => attachmentVerificator.EndVerify());
+                               continue;
+                           }
 
                            // The current document body is copied to a temp file so the new content
                            // can be merged after it.
@@ -1567,7 +1570,7 @@ namespace Welletec.Pilot.Client.PilotStorage
 
                            var dvObject = _storage.GetProjectItem(path) as StoredProjectItem;
 
-                           task.ContinueWith(async t =>
+                           var continuation = task.ContinueWith(async t =>
                            {
                                var xps = t.Result;
                                var provider = new XpsFileContentProvider(this._dialogService.UiThreadDispatcher, _repository.AsDispatching(this._dialogService.UiThreadDispatcher));
@@ -1590,9 +1593,9 @@ namespace Welletec.Pilot.Client.PilotStorage
                                await new PilotBarcodeLabelsUpdater(new[] {parent.StorageItem}, this._repository, this._fileContext, this._dialogService, new ExceptionInvoker(), modifier).UpdateAsync();
                                if (modifier.AnyChanges())
                                    modifier.Apply();
-                           }, token);
+                           }, token).Unwrap();
 
-                           task.Wait(token);
+                           continuation.Wait(token);
 
                            this._dialogService?.OnUiThread(() => attachmentVerificator.EndVerify());
                        }

@@ -196,9 +196,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
                                        _selectedCulture.Name==ApplicationCultureInfo.GetCurrentCultureFromSupported().Name);
 
                 var themeChanged = _selectedTheme != _settingsProvider.Settings.Theme;
-                // Throws if no cache drive is selected, for example when the desired cache root is
-                // not among the listed drives.
-                var cacheChanged = !_cacheDrive.Equals(CurrentCacheDrive);
+                var cacheChanged = !Equals(_cacheDrive, CurrentCacheDrive);
                 return cultureChanged || cacheChanged || themeChanged ? LocalizationResources.RestartRequired : null;
             }
         }
@@ -386,7 +384,7 @@ namespace Welletec.Pilot.Client.Dialogs.OptionsDialog
 
             // The path is rewritten only if the selection or a pending move differs from the
             // current cache drive.
-            if (CacheDrive.Equals(CurrentCacheDrive) && CurrentCacheDrive.Equals(DesiredCacheDrive))
+            if (CacheDrive == null || (Equals(CacheDrive, CurrentCacheDrive) && Equals(CurrentCacheDrive, DesiredCacheDrive)))
             {
                 return;
             }

@@ -385,6 +385,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
                 _orgUnitItemsCollection.Remove(deleted);
             }
 
+            _isExecutorsChanged = !SequenceExtensions.SequenceEqualIgnoreOrder(_orgUnitItemsCollection.OrgUnitItems, _loadedExecutorItems);
             Invalidate();
         }
 
@@ -460,7 +461,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
             var leftWofr = (TaskExecutorItem)left;
             var rightWofr = (NextTaskWorkflowExecutorViewModel)right;
 
-            return base.AreItemsEqual(left, right) && leftWofr.TaskType.Id == rightWofr.SelectedTaskType.Id;
+            return base.AreItemsEqual(left, right) && leftWofr.TaskType?.Id == rightWofr.SelectedTaskType?.Id;
         }
 
         /// <summary>
