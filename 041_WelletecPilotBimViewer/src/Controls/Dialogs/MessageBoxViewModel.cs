@@ -18,7 +18,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Dialogs
             // The No button only shows for YesNoCancel; for YesNo the Cancel button shows instead
             // and carries the No caption.
             IsNoButtonVisible = buttonsType == MessageBoxButton.YesNoCancel;
-            IsCancelButtonVisible = buttonsType == MessageBoxButton.OKCancel || buttonsType == MessageBoxButton.YesNoCancel;
+            IsCancelButtonVisible = buttonsType == MessageBoxButton.OKCancel || buttonsType == MessageBoxButton.YesNoCancel || buttonsType == MessageBoxButton.YesNo;
             // Default captions are set first so that non-null overrides below replace them.
             UpdateButtonCaptions(buttonsType);
             if (yesCaption != null)
