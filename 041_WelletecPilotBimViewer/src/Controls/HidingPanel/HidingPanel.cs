@@ -169,9 +169,9 @@ namespace Welletec.Pilot.BimViewer.Controls.HidingPanel
 
         private void RightContentOnMouseMove(object sender, MouseEventArgs e)
         {
-            // The position is taken relative to the element that raised the event. A
+            // The position is taken relative to the right content presenter handling the event. A
             // MouseMoveEventArgs carries its own Position, which replaces it.
-            var position = e.GetPosition((e.Source as UIElement));
+            var position = e.GetPosition((sender as UIElement));
             if (e is MouseMoveEventArgs args)
             {
                 position = args.Position;
