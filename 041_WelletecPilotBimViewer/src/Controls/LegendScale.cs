@@ -75,10 +75,10 @@ namespace Welletec.Pilot.BimViewer.Controls
             };
             thumb.DragDelta += (_, e) =>
             {
-                // The drag position is accumulated in pixels from the handle's value at drag start
-                // rather than read back from the settings, so rounding or clamping of earlier
-                // steps does not make the handle lag behind the pointer.
-                _dragY += e.VerticalChange;
+                // The thumb reports the change relative to where it is currently drawn, so the
+                // drag position is the handle's current value position plus that change; rounding
+                // or clamping of earlier steps then does not make the handle lag behind the pointer.
+                _dragY = ToY(lower ? Settings.Minimum : Settings.Maximum) + e.VerticalChange;
                 SetBoundary(lower, FromY(_dragY), roundToScale: true);
             };
             thumb.DragCompleted += (_, _) => Owner?.CompleteInteraction();
