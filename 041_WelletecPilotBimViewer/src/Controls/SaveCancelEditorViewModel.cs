@@ -67,6 +67,7 @@ namespace Welletec.Pilot.BimViewer.Controls
             // Save and Cancel have no CanExecute, so raising these only prompts UI re-queries.
             _saveCommand.RaiseCanExecuteChanged();
             _cancelCommand.RaiseCanExecuteChanged();
+            _goToEditModeCommand.RaiseCanExecuteChanged();
         }
     }
 }
