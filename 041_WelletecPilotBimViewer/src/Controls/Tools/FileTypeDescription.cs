@@ -76,7 +76,7 @@ namespace Welletec.Pilot.BimViewer.Controls.Tools
 
         #region DllImports
 
-        [DllImport("shell32", EntryPoint = "SHGetFileInfo")]
+        [DllImport("shell32", EntryPoint = "SHGetFileInfo", CharSet = CharSet.Unicode)]
         private static extern IntPtr SHGetFileInfo(
             string pszPath,
             uint dwFileAttributes,
