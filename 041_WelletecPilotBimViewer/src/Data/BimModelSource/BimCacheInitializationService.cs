@@ -42,10 +42,11 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
                            {
                                if (t.IsFaulted)
                                    _handleError(t.Exception);
-                               return _initializationQueue.TryRemove(id, out var ts);
+                               lock (_lock)
+                                   return _initializationQueue.TryRemove(id, out var ts);
                            })
-                           .ContinueWith(t => _handleError(t.Exception),
-                               _cts.Token, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.Current);
+                           .ContinueWith(t => { if (t.IsFaulted) _handleError(t.Exception); },
+                               _cts.Token, TaskContinuationOptions.None, TaskScheduler.Current);
                 //и добавляем Id модели, на случай очистки кэша
                 _initializationQueue.TryAdd(id, task); 
 
