@@ -94,8 +94,8 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             {
                 // RunSingle is keyed by snapshot id. The cache is built, and the reader is created
                 // only once that build has finished.
-                await _bimCacheSyncService.RunSingle(context.SnapshotId, () => InitSnapshotCache(context))
-                    .ContinueWith(x => BuildReader(context));
+                await _bimCacheSyncService.RunSingle(context.SnapshotId, () => InitSnapshotCache(context));
+                BuildReader(context);
             }
 
             var effectiveVersionTo = versionTo;
@@ -274,8 +274,8 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             // context is expected to be ready from loading.
             if (contextTo != null && !contextTo.IsReady)
             {
-                await _bimCacheSyncService.RunSingle(contextTo.SnapshotId, () => InitSnapshotCache(contextTo))
-                    .ContinueWith(x => BuildReader(contextTo));
+                await _bimCacheSyncService.RunSingle(contextTo.SnapshotId, () => InitSnapshotCache(contextTo));
+                BuildReader(contextTo);
             }
 
             if (contextTo == null && contextFrom != null)
@@ -506,7 +506,7 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             var node = GetIfcNode(nodeId, version);
 
             // The root node's common set also carries the part's creation and modification times.
-            var commonSet = node.IsRootNode()
+            var commonSet = node != null && node.IsRootNode()
                 ? (node?.CommonAttributes(string.Format(Resources.CommonPropertiesFormatString, "Common_Properties"), Source.Created, _modelPartModified))
                 : node?.CommonAttributes(string.Format(Resources.CommonPropertiesFormatString, "Common_Properties"));
 
