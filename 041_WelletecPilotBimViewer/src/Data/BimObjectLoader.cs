@@ -27,8 +27,10 @@ namespace Welletec.Pilot.BimViewer.Data
 
         public Task<IDataObject> GetBimObjectAsync(IDataObject project)
         {
-            // Each call replaces the shared completion source, so overlapping calls leave the
-            // earlier task unfinished.
+            // Each call replaces the shared completion source; an earlier call still pending is
+            // cancelled and its subscription released.
+            _bimObjectSubscription?.Dispose();
+            _tcs?.TrySetCanceled();
             _tcs = new TaskCompletionSource<IDataObject>();
             if (_bimObjectType == null)
             {
