@@ -24,14 +24,14 @@ namespace Welletec.Pilot.BimViewer.Data
 
         public void AddOrUpdateRelations(IModelPartInfo modelPartInfo, IReadOnlyList<IDataObject> remarks)
         {
-            // No null check on the updater: an action still queued when Dispose runs throws when
-            // it executes.
-            RunAsync(() => _updater.AddOrUpdateRelations(modelPartInfo, remarks));
+            // The updater is read when the action runs, so an action still queued when Dispose
+            // runs does nothing.
+            RunAsync(() => _updater?.AddOrUpdateRelations(modelPartInfo, remarks));
         }
 
         public void DeleteRelations(IModelPartInfo modelPartInfo, IReadOnlyList<Guid> remarks)
         {
-            RunAsync(() => _updater.DeleteRelations(modelPartInfo, remarks));
+            RunAsync(() => _updater?.DeleteRelations(modelPartInfo, remarks));
         }
 
         private void RunAsync(Action action)
@@ -40,8 +40,8 @@ namespace Welletec.Pilot.BimViewer.Data
         }
 
         /// <summary>
-        /// Only drops the references; actions already queued keep their captured calls, and any
-        /// call made after this throws because _dispatcher is null.
+        /// Only drops the references; actions already queued then do nothing, and any call made
+        /// after this throws because _dispatcher is null.
         /// </summary>
         public void Dispose()
         {
