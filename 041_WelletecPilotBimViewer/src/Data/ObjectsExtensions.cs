@@ -50,9 +50,10 @@ namespace Welletec.Pilot.BimViewer.Data
             return repository.SubscribeObjects(keys)
                 .TakeUntil(cancelled)
                 .ObserveOn(scheduler)
-                .Where(o => o.State == DataState.Loaded)
+                .Where(o => o.State == DataState.Loaded || o.State == DataState.NonExistent)
                 .Distinct(o => o.Id)
                 .Take(keys.Count)
+                .Where(o => o.State == DataState.Loaded)
                 .ToList()
                 .ToTask(ct);
         }
