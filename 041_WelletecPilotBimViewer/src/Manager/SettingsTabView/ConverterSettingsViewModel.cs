@@ -232,7 +232,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
         {
             // An empty stored string means no value was set, and it maps to the defaults instead
             // of being deserialized.
-            var data = targetObject.Attributes[_attributeName].ToString();
+            var data = targetObject.Attributes.ContainsKey(_attributeName) ? targetObject.Attributes[_attributeName].ToString() : string.Empty;
             return data == string.Empty? new ConverterSettingsValue().ToDefault() : _settingsSerializer.DeserializeConverter(data);
         }
 
