@@ -334,6 +334,8 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 
         private MeshProcessorSettings ReadSettings(IDataObject targetObject)
         {
+            if (!targetObject.Attributes.ContainsKey("bim_mesh_processor_settings"))
+                return new MeshProcessorSettings().ToDefault();
             var serializedSettings = targetObject.Attributes["bim_mesh_processor_settings"].ToString();
             var result = _settingsSerializer.DeserializeMesh(serializedSettings);
             return result;
@@ -370,9 +372,12 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
             Tolerance = settings.Tolerance;
             SaveMeshes = settings.SaveMeshes;
 
-            // An empty class list leaves the previous IfcClasses text in place rather than
-            // clearing it.
-            if (settings.IfcClasses.Any())
+            // An empty class list clears the IfcClasses text.
+            if (!settings.IfcClasses.Any())
+            {
+                IfcClasses = string.Empty;
+            }
+            else
             {
                 // Each class goes on its own line, e.g. [IfcWall, IfcSlab] gives "IfcWall;"
                 // newline "IfcSlab;".
