@@ -127,6 +127,8 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
         /// </summary>
         async void GetConverterSettings(Guid targetObjectId)
         {
+            try
+            {
             var globalSettingsObj = await _objectsRepository.GetObjectAsync(BimGlobalSettings.SettingsObjectId, new ContextDispatcher(Application.Current.Dispatcher));
             var targetObject = await _objectsRepository.GetObjectAsync(targetObjectId, new ContextDispatcher(Application.Current.Dispatcher));
             var fileExt = await GetSourceFileExt(targetObject);
@@ -148,6 +150,11 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
                     fileExt = pair.Key.Substring(0, pair.Key.IndexOf('_'));
                     PopulateConverterViewModels(fileExt, targetObject, globalSettingsObj);
                 }
+            }
+            }
+            catch (Exception e)
+            {
+                OnError(e);
             }
         }
 
