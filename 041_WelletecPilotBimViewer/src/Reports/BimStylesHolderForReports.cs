@@ -34,7 +34,7 @@ namespace Welletec.Pilot.BimViewer.Reports
 
 		public Task<Dictionary<IfcNodeId, (ColorS color, bool apply)>> StyleStateAsync()
 		{
-			return null;
+			return Task.FromResult(new Dictionary<IfcNodeId, (ColorS color, bool apply)>());
 		}
 
 		public void ChangeView()
