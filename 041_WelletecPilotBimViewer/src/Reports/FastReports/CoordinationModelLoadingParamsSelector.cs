@@ -50,7 +50,7 @@ namespace Welletec.Pilot.BimViewer.Reports.FastReports
 
             // A resolved coordination model among the selection wins over any parent search. If
             // several are selected, only the first one found is used.
-            var coordModelFromChildren = realObjects.Values.FirstOrDefault(x => x.Type.Name == CoordModelTypeName);
+            var coordModelFromChildren = realObjects.Values.FirstOrDefault(x => x?.Type.Name == CoordModelTypeName);
             if (coordModelFromChildren != null)
             {
                 return await GetParamsFromSubtTree(coordModelFromChildren);
