@@ -32,12 +32,16 @@ namespace Welletec.Pilot.BimViewer.Reports
         public IModelStorage InitStorage()
         {
             _modelStorage = new ModelStorage(_repository, _fileProvider, _modelId);
+            // The handler is attached before IsLoaded is checked, so a load that ends between
+            // the subscription and the check still sets the event.
+            _modelStorage.Loaded += OnLoaded;
             if (!_modelStorage.IsLoaded)
             {
-                // The handler is attached after IsLoaded is checked, so a load that ends between
-                // the check and the subscription leaves Wait blocked.
-                _modelStorage.Loaded += OnLoaded;
                 _loadedEvent.Wait();
+            }
+            else
+            {
+                _modelStorage.Loaded -= OnLoaded;
             }
 
             return _modelStorage;
