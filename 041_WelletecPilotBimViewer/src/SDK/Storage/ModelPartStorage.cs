@@ -46,7 +46,7 @@ namespace Welletec.Pilot.BimViewer.SDK.Storage
             {
                 foreach (var ie in e.LoadElements())
                 {
-                    if (ie != null && !elements.ContainsKey(ie.Id.ElementId))
+                    if (ie != null && !elements.ContainsKey(ie.Id.ElementId) && GetElementVersion(ie.Id.ElementId, version) != null)
                     {
                         elements.Add(ie.Id.ElementId, ie);
                     }
