@@ -76,14 +76,16 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
             string id = Guid.NewGuid().ToString();
             var separator = new ToolbarSeparator(id);
 
-            // The builder change runs on the dispatcher thread while the lock is held, so both
-            // lists change together; calling from that thread into a locked section elsewhere
-            // could deadlock.
-            lock (_itemsLocker)
+            // The builder change and the list change run together on the dispatcher thread under
+            // the lock, so both lists change together.
+            _dispatcher.Invoke(() =>
             {
-                _dispatcher.Invoke(() => { _toolbarBuilder.Insert(index, separator); });
-                _items.Insert(index, new PluginToolbarSeparator(id));
-            }
+                lock (_itemsLocker)
+                {
+                    _toolbarBuilder.Insert(index, separator);
+                    _items.Insert(index, new PluginToolbarSeparator(id));
+                }
+            });
         }
 
         public IToolbarButtonItem AddToolbarButtonItem(int index)
@@ -97,11 +99,14 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
             // later.
             var toolbarButtonItem = new ToolbarButtonItem(id);
             var item = new PluginToolbarButtonItem(id, toolbarButtonItem, _dispatcher);
-            lock (_itemsLocker)
+            _dispatcher.Invoke(() =>
             {
-                _dispatcher.Invoke(() => { _toolbarBuilder.Insert(index, toolbarButtonItem); });
-                _items.Insert(index, item);
-            }
+                lock (_itemsLocker)
+                {
+                    _toolbarBuilder.Insert(index, toolbarButtonItem);
+                    _items.Insert(index, item);
+                }
+            });
             return item;
         }
 
@@ -114,11 +119,14 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
             string id = Guid.NewGuid().ToString();
             var toolbarToggleItem = new ToolbarToggleButtonItem(id);
             var item = new PluginToolbarToggleItem(id, toolbarToggleItem, _dispatcher);
-            lock (_itemsLocker)
+            _dispatcher.Invoke(() =>
             {
-                _dispatcher.Invoke(() => { _toolbarBuilder.Insert(index, toolbarToggleItem); });
-                _items.Insert(index, item);
-            }
+                lock (_itemsLocker)
+                {
+                    _toolbarBuilder.Insert(index, toolbarToggleItem);
+                    _items.Insert(index, item);
+                }
+            });
             return item;
         }
 
@@ -131,11 +139,14 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
             string id = Guid.NewGuid().ToString();
             var toolbarMenuItem = new ToolbarMenuButtonItem(id);
             var item = new PluginToolbarMenuItem(id, toolbarMenuItem, _dispatcher);
-            lock (_itemsLocker)
+            _dispatcher.Invoke(() =>
             {
-                _dispatcher.Invoke(() => { _toolbarBuilder.Insert(index, toolbarMenuItem); });
-                _items.Insert(index, item);
-            }
+                lock (_itemsLocker)
+                {
+                    _toolbarBuilder.Insert(index, toolbarMenuItem);
+                    _items.Insert(index, item);
+                }
+            });
             return item;
         }
 
@@ -144,11 +155,14 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
         /// </summary>
         public void RemoveToolbarItem(int index)
         {
-            lock (_itemsLocker)
+            _dispatcher.Invoke(() =>
             {
-                _dispatcher.Invoke(() => { _toolbarBuilder.RemoveItemAt(index); });
-                _items.RemoveAt(index);
-            }
+                lock (_itemsLocker)
+                {
+                    _toolbarBuilder.RemoveItemAt(index);
+                    _items.RemoveAt(index);
+                }
+            });
         }
 
         public void Dispose()
