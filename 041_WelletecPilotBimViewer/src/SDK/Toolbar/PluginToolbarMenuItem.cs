@@ -76,10 +76,38 @@ namespace Welletec.Pilot.BimViewer.SDK.Toolbar
         private void InvalidateItems(IToolbarBuilder builder)
         {
             _toolbarBuilder.Clear();
+            var previous = _items.ToList();
+            _items.Clear();
             var items = builder.Items.ToList();
+            var position = 0;
             for (int index = 0; index < items.Count; index++)
             {
-                _toolbarBuilder.Insert(index, items[index]);
+                var pluginItem = previous.FirstOrDefault(x => x.Id == items[index].Name) ?? CreatePluginItem(items[index]);
+                if (pluginItem == null)
+                {
+                    continue;
+                }
+                _toolbarBuilder.Insert(position, items[index]);
+                _items.Insert(position, pluginItem);
+                position++;
+            }
+        }
+
+        private IToolbarItem CreatePluginItem(object entry)
+        {
+            var item = entry as ThemeToolbarItem;
+            switch (item)
+            {
+                case ToolbarSeparator separator:
+                    return new PluginToolbarSeparator(separator.Name);
+                case ToolbarMenuButtonItem menu:
+                    return new PluginToolbarMenuItem(item.Name, menu, _dispatcher);
+                case ToolbarToggleButtonItem toggle:
+                    return new PluginToolbarToggleItem(item.Name, toggle, _dispatcher);
+                case ToolbarButtonItem button:
+                    return new PluginToolbarButtonItem(item.Name, button, _dispatcher);
+                default:
+                    return null;
             }
         }
 
