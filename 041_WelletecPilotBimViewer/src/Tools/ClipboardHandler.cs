@@ -71,8 +71,8 @@ namespace Welletec.Pilot.BimViewer.Tools
                         case 5:     //CF_COPY
                             return (output == 2);
                         default:
-                            // Any byte other than the two known values is treated as cut.
-                            return true;
+                            // Any byte other than the two known values is treated as copy.
+                            return false;
                     }
                 }
             }
