@@ -28,6 +28,16 @@ namespace Welletec.Pilot.BimViewer.Tools.SettingsSerialization
             return (double)element.GetValue(DefaultSizePartProperty);
         }
 
+        public static void SetDefaultSizePart(DependencyObject element, double value)
+        {
+            element.SetValue(DefaultSizePartProperty, value);
+        }
+
+        public static double GetDefaultSizePart(DependencyObject element)
+        {
+            return (double)element.GetValue(DefaultSizePartProperty);
+        }
+
         public static GridInfoS GetDefaultGridInfo(this Grid grid)
         {
             var gridInfo = new GridInfoS();
