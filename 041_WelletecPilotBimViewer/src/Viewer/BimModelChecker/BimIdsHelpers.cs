@@ -111,7 +111,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                     break;
 
                 case MaterialFacet materialFacet:
-                    description = string.Format(Resources.MaterialDescription, materialFacet?.Value.GetShortDescription());
+                    description = string.Format(Resources.MaterialDescription, materialFacet.Value?.GetShortDescription() ?? Resources.AnyDescription);
                     break;
                 // Classification and part-of facets fall through with an empty description.
                 case IfcClassificationFacet classificationFacet:
