@@ -270,9 +270,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         }
         private static T GetSingleValue<T>(IBimIdsSingeValue value) where T : IComparable
         {
-            // Convert.ChangeType parses the bound with the current culture and throws when the
+            // Convert.ChangeType parses the bound with the invariant culture and throws when the
             // text is not a number of type T, for example "2.5" as long.
-            var changedValue = (T)Convert.ChangeType(value.Value, typeof(T));
+            var changedValue = (T)Convert.ChangeType(value.Value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             return changedValue;
         }
         private static PropertyDataType GetTypeFromRestriction(NetTypeName netTypeName)
