@@ -1004,6 +1004,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
                     _modelCheckerParent.SetCancelButton(journal.Id);
                     SetProgress(journal);
                }
+               else
+               {
+                    IsInProgress = false;
+                    if (State != ServerOperationStatus.Failed)
+                        SetUpdated(journal);
+                    _modelCheckerParent.SetLoaded(this);
+                    _modelCheckerParent.SetRunButton(journal.Id);
+               }
 
                if (State == ServerOperationStatus.Failed)
                {
@@ -1303,7 +1311,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
             }
             _journalsModifier.Cancel();
             
-            if(_treeChanged)
+            if(_treeChanged && _source != null)
                 LoadFrom(_source);
         }
 
