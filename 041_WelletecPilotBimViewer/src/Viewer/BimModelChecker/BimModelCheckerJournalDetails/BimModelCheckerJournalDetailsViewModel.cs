@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using log4net;
 using Welletec.Pilot.BimConverters.Core.ServerOperations;
 using Welletec.Pilot.BimUtils;
 using Welletec.Pilot.BimViewer.Controls.Tools;
@@ -31,6 +32,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.BimModelCheckerJournal
     /// </summary>
     public class BimModelCheckerJournalDetailsViewModel : PropertyChangedBase, IDisposable
     {
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(BimModelCheckerJournalDetailsViewModel));
         private readonly IType _searchSetType;
         private readonly IType _analyticSchemaType;
         private readonly IType _analyticSchemaFolderType;
@@ -211,7 +213,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.BimModelCheckerJournal
         public void Update(BimModelCheckerJournal journal)
         {
             _journal = journal;
-            FillData();
+            FillData().ContinueWith(t =>
+            {
+                Logger.Error("Failed to load the check results", t.Exception);
+                IsLoading = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void BuildCommands()
@@ -310,6 +316,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.BimModelCheckerJournal
                 
                 // The structure is built first so that _treeList already holds the folder ids when
                 // the schema results are placed.
+                _treeList.Clear();
                 FillTreeRecursive(res.AnalyticSchemaStructureNode.ToList(), RootItemDetails);
 
                 HashSet<Guid> unloadedParts = _checkerSource.GetUnloadedParts();
