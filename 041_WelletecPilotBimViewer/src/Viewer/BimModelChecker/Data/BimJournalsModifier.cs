@@ -336,9 +336,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data
                     check.IsImported = false;
                 }
 
-                // New links get the bare role name with no cardinality part, unlike links made at
+                // New links combine the role name with the item's cardinality, like links made at
                 // creation.
-                _modifier.AddTwoWayRelation(analyticSchemaSource.Id, check.Id, type: ObjectRelationType.Assignment, name: relationType);
+                _modifier.AddTwoWayRelation(analyticSchemaSource.Id, check.Id, type: ObjectRelationType.Assignment, name: BimCardinalityToRelationConverter.GetRelation(relationType, check.BimCardinality));
             }
         }
 
