@@ -243,9 +243,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker.Data
                     CreateSearchSet(check.Id, check.ParentId, check.Name, check.SearchRequest);
                     check.IsImported = false;
                 }
-                // New links use the bare relation type with no cardinality, unlike
-                // CreateAnalyticSchema.
-                _modifier.AddTwoWayRelation(analyticSchemaSource.Id, check.Id, ObjectRelationType.References, relationType);
+                // New links carry the item's cardinality, as in CreateAnalyticSchema.
+                _modifier.AddTwoWayRelation(analyticSchemaSource.Id, check.Id, ObjectRelationType.References, BimCardinalityToRelationConverter.GetRelation(relationType, check.BimCardinality));
             }
             _modifier.Apply();
         }
