@@ -184,9 +184,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
                 }
             }
 
-            // This replaces every existing subscription with only the newly found sets, so earlier
-            // ones are disposed.
-            Subscribe(searchSetList.Select(x => x.Id).ToArray());
+            // This resubscribes to the earlier sets together with the newly found ones.
+            Subscribe(searchSetSubscriptions.Keys.Concat(searchSetList.Select(x => x.Id)).Distinct().ToArray());
             return searchSetList;
         }
 
