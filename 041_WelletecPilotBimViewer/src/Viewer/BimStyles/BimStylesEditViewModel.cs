@@ -381,7 +381,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
         /// </summary>
         public async void Save()
         {
-            await EditStyleAsync();
+            try
+            {
+                await EditStyleAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             CloseView(true);
         }
 
