@@ -71,16 +71,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
 
         private void UpdateStyleRelations(IObjectModifier modifier, IDataObject journalSource, IList<(Guid, string)> newRelationIds, string relationName)
         {
-            // ToDictionary throws if two relations with this name share a target, and the same
-            // holds for duplicate ids in newRelationIds on the next line.
-            var oldRelations = journalSource.Relations.Where(x => x.Name == relationName).ToDictionary(x=> x.TargetId);
+            // ToDictionary throws for duplicate ids in newRelationIds.
+            var oldRelations = journalSource.Relations.Where(x => x.Name.StartsWith(relationName + ":", StringComparison.Ordinal)).ToList();
             var newRelations = newRelationIds.ToDictionary(x => x.Item1, x => x.Item2);
-            // Only ids absent from the old set get a new link; an id kept with a different link
-            // type keeps its old relation, because the type part of the name is not compared.
-            var newRelationsIds = newRelations.Keys.Except(oldRelations.Keys);
+            // Links are compared by target and whole name, so an unchanged link stays, and a link
+            // whose target was dropped or whose link type changed is replaced.
+            var newRelationsIds = newRelations.Keys.Where(id => !oldRelations.Any(x => x.TargetId == id && x.Name == $"{relationName}:{newRelations[id]}")).ToList();
 
-            // The ContainsKey filter always passes, since the keys come from oldRelations itself.
-            var relationsToRemove = oldRelations.Keys.Except(newRelations.Keys).Where(oldRelations.ContainsKey).Select(y => oldRelations[y]).ToList();
+            var relationsToRemove = oldRelations.Where(x => !newRelations.TryGetValue(x.TargetId, out var linkType) || x.Name != $"{relationName}:{linkType}").ToList();
             foreach (var objectRelation in relationsToRemove)
             {
                 modifier.RemoveLink(journalSource, objectRelation);
@@ -89,8 +87,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
             foreach (var id in newRelationsIds)
             {
                 // The relation name carries the link type after a colon, for example
-                // "bimStyleRelation:someType"; UpdateStyleRelations compares on the exact name, so
-                // the prefix must stay identical.
+                // "bimStyleRelation:someType"; UpdateStyleRelations finds the old links by that
+                // prefix, so the prefix must stay identical.
                 modifier.AddTwoWayRelation(journalSource.Id, id, ObjectRelationType.SimpleLink, $"{relationName}:{newRelations[id]}");
             }
         }
