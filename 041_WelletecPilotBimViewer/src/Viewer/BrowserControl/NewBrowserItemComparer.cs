@@ -56,13 +56,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
                         return result2;
                     return -result2;
                 case "Date":
-                    // An entry without a Source has no Date, and sorting by date then throws
-                    // instead of placing it.
-                    if (o1.Date == null || o2.Date == null)
-                    {
-                        throw new ArgumentException();
-                    }
-                    var result = (DateTime.Compare(o1.Date.Value, o2.Date.Value));
+                    // An entry without a Source has no Date, and sorts before entries that have
+                    // one.
+                    var result = Nullable.Compare(o1.Date, o2.Date);
                     if (SortState.SortDirection == ListSortDirection.Ascending)
                         return result;
                     return -result;
