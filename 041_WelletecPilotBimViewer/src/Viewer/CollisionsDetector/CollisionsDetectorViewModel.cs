@@ -144,14 +144,17 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
 
                 if (isOnline)
                 {
-                    await RunValidationCore(selected?.Source, new List<Guid>(), new List<Guid>());
+                    await RunValidationCore(selected, new List<Guid>(), new List<Guid>());
                 }
                 else
                 {
-                    // This branch dereferences the selection without a null check, so it relies on
-                    // a journal being selected when the server is offline.
-                    selected.Error = error;
-                    selected.State = JournalState.Failed;
+                    // This branch marks the selected journal, if any, as failed while the server
+                    // is offline.
+                    if (selected != null)
+                    {
+                        selected.Error = error;
+                        selected.State = JournalState.Failed;
+                    }
                 }
             });
 
@@ -213,10 +216,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
                 foreach (var selectedJournal in selectedJournals)
                 {
                     selectedJournal.Error = null;
-                    // RunValidationCore updates the current SelectedItem, not selectedJournal.
-                    // With several journals selected, each run starts with that journal's source
-                    // and search sets, but the state and operation id are written to SelectedItem.
-                    await RunValidationCore(selectedJournal.Source,
+                    // RunValidationCore writes the state and operation id to the journal it is
+                    // given.
+                    await RunValidationCore(selectedJournal,
                         selectedJournal.LeftSearchSets.Keys.ToList(),
                         selectedJournal.RightSearchSets.Keys.ToList());
                     // Swaps the toolbar button only when this journal is the current SelectedItem.
@@ -317,11 +319,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
             return _repository.GetServerCommandProxy<IBimOperationsManager>(Constants.BimServerName).GetOperation(operationId);
         }
 
-        private async Task RunValidationCore(IDataObject journalSource, List<Guid> leftSearchSet, List<Guid> rightSearchSet)
+        private async Task RunValidationCore(JournalItem selectedJournal, List<Guid> leftSearchSet, List<Guid> rightSearchSet)
         {
-            // Skips the run when the source is null or the current selection is not a journal. No
-            // error is shown in that case.
-            if (journalSource == null || !(SelectedItem is JournalItem selectedJournal))
+            // Skips the run when no journal is given or its source is null. No error is shown in
+            // that case.
+            var journalSource = selectedJournal?.Source;
+            if (journalSource == null)
             {
                 return;
             }
