@@ -136,6 +136,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails
             // The source id is copied into a local so the background query uses the value at the
             // time loading starts.
             var nodeId = _historyItemsSourceNodeId;
+            var targetItems = HistoryItems;
             // The history query runs off the UI thread. The continuation resumes on the captured
             // context, so HistoryItems is changed on the caller's thread.
             var items = await Task.Run(() =>
@@ -143,6 +144,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector.JournalDetails
                 return HostViewModel.MainViewModel.GetHistoryIfRemarkIsOutdated(nodeId,
                     DateTime.MinValue);
             });
+            // The source may have changed while the query ran; the result then belongs to an old list.
+            if (targetItems == null || !ReferenceEquals(targetItems, HistoryItems))
+            {
+                return;
+            }
             // On no history the loading placeholder stays in the list, so later menu openings see
             // a non-empty list and do not query again.
             if (items == null || !items.Any())
