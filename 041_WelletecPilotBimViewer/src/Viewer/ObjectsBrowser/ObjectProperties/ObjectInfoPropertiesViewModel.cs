@@ -260,7 +260,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 				}
 
 				// Add throws if two sets share a name within one version.
-				newDictionary.Add(newSet.Name, newSet.Properties);
+				newDictionary.Add(newSet.Name, newSet.Properties ?? Array.Empty<ElementProperty>());
 			}
 			var oldDictionary = new Dictionary<string, ElementProperty[]>();
 			foreach (var oldSet in oldAttributes)
@@ -270,7 +270,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 					continue;
 				}
 
-				oldDictionary.Add(oldSet.Name, oldSet.Properties);
+				oldDictionary.Add(oldSet.Name, oldSet.Properties ?? Array.Empty<ElementProperty>());
 			}
 			// Union of set names from both versions, so sets present in only one version still
 			// appear.
@@ -303,10 +303,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 
 		private static void ParseElementProperty(ObservableCollection<ObjectPropertyItem> properties, string propertyName, ElementProperty propertyNew, ElementProperty propertyOld, string propertyGroup)
 		{
-			// Compares by reference. A property present in only one version, or a different
-			// instance in each, yields a "new" row followed by an "[old]" row; a missing side
+			// Compares by displayed value. A property present in only one version, or with a
+			// different value in each, yields a "new" row followed by an "[old]" row; a missing side
 			// shows a null value.
-			if ((propertyNew != null || propertyOld != null) && (propertyNew != propertyOld))
+			if ((propertyNew != null || propertyOld != null) && (propertyNew == null || propertyOld == null || propertyNew.Value?.ToString() != propertyOld.Value?.ToString()))
 			{
 				properties.Add(new ObjectPropertyItem(propertyName, propertyNew?.Value?.ToString(), propertyGroup)
 						.WithChanged(AttributeChangedType.New));
@@ -317,7 +317,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 			}
 			else
 			{
-				// Reached only when the same instance is in both versions.
+				// Reached only when both versions hold the property with the same value.
 				properties.Add(new ObjectPropertyItem(propertyName, propertyNew?.Value?.ToString(), propertyGroup));
 			}
 		}
