@@ -173,6 +173,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
             }
             else
             {
+                _waitingConnection.Remove(oldNode.NodeId);
                 // A re-parented node takes its new parent's checked state so the tree's checkboxes
                 // stay consistent.
                 oldNode.IsChecked = newParentNode.IsChecked;
@@ -200,6 +201,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
             }
             else
             {
+                _waitingConnection.Remove(oldNode.NodeId);
                 oldNode.IsChecked = newParentNode.IsChecked;
             }
         }
@@ -356,6 +358,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
             }
 
             _nodesMap.Clear();
+            _waitingConnection.Clear();
+            _nodesToModelPartMap.Clear();
+            _nodesMap[_root.NodeId] = _root;
             _root.ClearChildren();
         }
 
@@ -433,7 +438,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
             // Костыль для добавления операционных уровней к объектам, которые встречаются в нескольких частях модели
             // смотри #13064 для деталей
             var modelPartsDictionary = _nodesMap.Values.OfType<ModelPartNodeViewModel>()
-                .ToDictionary(x => x.ModelPartInfo.Id);
+                .GroupBy(x => x.ModelPartInfo.Id)
+                .ToDictionary(g => g.Key, g => g.First());
 
             var newParentNodes = new Dictionary<Guid, ObjectNodeViewModel>();
             
