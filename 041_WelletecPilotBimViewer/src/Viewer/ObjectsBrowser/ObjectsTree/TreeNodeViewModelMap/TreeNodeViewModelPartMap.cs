@@ -60,6 +60,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
                     return; // The tree is already built and it contains this node
                 }
                 
+                _updatedMap.Remove(node.Guid);
                 Remove(node.Id());
             }
 
@@ -231,7 +232,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
         {
             yield return node;
             foreach (var child in node.Children)
-                yield return child;
+                foreach (var descendant in EnumerateSubtree(child))
+                    yield return descendant;
         }
 
         /// <summary>
@@ -239,7 +241,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectsTree.TreeNodeVie
         /// </summary>
         public void Clear()
         {
+            var root = _map[Guid.Empty];
             _map.Clear();
+            _map[Guid.Empty] = root;
             _parentlessByParentId.Clear();
             _parentlessById.Clear();
             _modelPartDuplicatesManager.Clear();
