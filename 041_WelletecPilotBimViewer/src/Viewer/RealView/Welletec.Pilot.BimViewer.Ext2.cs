@@ -1200,7 +1200,7 @@ public class RealViewBrowserViewModel : PropertyChangedBase,
         else if (child.Type.Id == _fileType.Id)
         {
             var extension = child.DisplayName.Split('.').Last();
-            if (extension == "jpeg" || extension == "jpg")
+            if (string.Equals(extension, "jpeg", StringComparison.OrdinalIgnoreCase) || string.Equals(extension, "jpg", StringComparison.OrdinalIgnoreCase))
             {
                 var photoItem = new BrowserPhotoItem(child, this, _photoLoader);
                 AddChildItem(photoItem);
