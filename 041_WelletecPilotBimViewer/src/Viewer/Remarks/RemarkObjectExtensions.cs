@@ -32,7 +32,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         public static Guid GetIfcNodeIdFromAttributes(this IDataObject remarkObject)
         {
             // The id may be stored as a Guid or as its string form; ToString lets both parse.
-            if (remarkObject.Attributes.TryGetValue("bimObjectId", out var obj) && Guid.TryParse(obj.ToString(), out var guid))
+            if (remarkObject.Attributes.TryGetValue("bimObjectId", out var obj) && obj != null && Guid.TryParse(obj.ToString(), out var guid))
             {
                 return guid;
             }
