@@ -29,10 +29,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
 
         public override int GetHashCode()
         {
-            return FilterString.GetHashCode()
-                   % StatesIds.GetHashCode()
-                   % PhrasesFilterString.GetHashCode()
-                   % TypeIds.GetHashCode();
+            unchecked
+            {
+                return (FilterString.GetHashCode() * 397) ^ PhrasesFilterString.GetHashCode();
+            }
         }
 
         public override bool Equals(object obj)
