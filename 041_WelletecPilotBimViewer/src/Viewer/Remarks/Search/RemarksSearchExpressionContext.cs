@@ -318,9 +318,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
             foreach (var kvp in expression.Tokens.OfType<UserStateAttributeValueToken>().ToList().GroupByAttributeAndOccur(attributesQueryBuilder, contextQueryBuilders, _searchService))
             {
                 var field = AttributeFields.State(kvp.Key.AttributeName);
-                // Guid.Parse throws on an id that is not a Guid. This term always goes to the main
-                // builder, not to kvp.Key.QueryBuilder.
-                attributesQueryBuilder.Add(field.BeAnyOf(kvp.Select(x => Guid.Parse(x.Id)).Distinct().ToArray()), kvp.Key.Occur);
+                // Guid.Parse throws on an id that is not a Guid. This term goes to
+                // kvp.Key.QueryBuilder.
+                kvp.Key.QueryBuilder.Add(field.BeAnyOf(kvp.Select(x => Guid.Parse(x.Id)).Distinct().ToArray()), kvp.Key.Occur);
             }
 
             // даты
