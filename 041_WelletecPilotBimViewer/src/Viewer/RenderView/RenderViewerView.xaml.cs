@@ -1577,7 +1577,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
 
             (PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource)?.Dispose();
 
-            _controller.Dispose();
+            _controller?.Dispose();
             ((IDisposable)_sceneControl).Dispose();
         }
 
