@@ -63,10 +63,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView.ScreenShots
             // closes below.
             if (_dialogService.SaveFileRequest("jpg files (*.jpg)|*.jpg", out string filepath))
             {
-                // int.Parse throws on empty or oversized text; the view filters out non-digits but
-                // cannot stop an empty box.
-                var intWidth = int.Parse(Width);
-                var intHeight = int.Parse(Height);
+                // Empty or oversized text cannot be parsed; the view filters out non-digits but
+                // cannot stop an empty box, so it stays open for the size to be corrected.
+                if (!int.TryParse(Width, out var intWidth) || !int.TryParse(Height, out var intHeight))
+                {
+                    return;
+                }
 
                 var img = _makeScreenShotDelegate.Invoke(intWidth, intHeight);
 
