@@ -73,8 +73,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.Dialogs
       {
         return _isChecked;
       }
-      // Checking and selecting both write to the same selection set in the type provider, so
-      // clearing either removes the id even if the other is still set.
+      // Checking writes to the selection set in the type provider; selecting only keeps the set
+      // in line with the checked state.
       set
       {
         _isChecked = value;
@@ -135,7 +135,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.Dialogs
       set
       {
         _isSelected = value;
-        if (_isSelected)
+        if (_isChecked)
         {
           _typeProvider.AddSelectionId(Source);
         }
