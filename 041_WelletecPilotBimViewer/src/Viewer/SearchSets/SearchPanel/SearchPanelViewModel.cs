@@ -424,7 +424,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel
             }
             var expressionViewModel = new ExpressionViewModel(_fieldsInfoProvider, parentGroup)
             {
-                SelectedCategory = (categoryViewModel == null && string.IsNullOrEmpty(categoryName)) ? defaultCategory : categoryViewModel,
+                SelectedCategory = (categoryViewModel == null && string.IsNullOrEmpty(property.CategoryName)) ? defaultCategory : categoryViewModel,
                 SelectedCategoryName = categoryName,
                 SelectedProperty = property,
                 SelectedPropertyName = propertyName,
@@ -847,6 +847,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel
         public void SearchServiceUpdated(IModelSearchServiceEx service)
         {
             _modelSearchService = service;
+            InvalidateSearchCommands();
         }
         /// <summary>
         /// При изменении множества исходных объектов фильтра, необходимо пересоздать список свойств и категорий
