@@ -220,8 +220,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Versions.BimObjectVersions
         private async Task<IFilesSnapshot> GetVersionSnapshot()
         {
             var sourceFile = await _repository.GetObjectAsync(_sourceFileId, _dispatcher);
+            if (sourceFile == null)
+                return null;
             // Both sets of snapshots are searched, so a match is found whether the version is
-            // older or is the current one; no match yields null.
+            // older or is the current one; no match yields null. A .bm file's Accessed time holds
+            // the Created time of its source snapshot.
             return sourceFile.PreviousFileSnapshots
                 .Union(new[] {sourceFile.ActualFileSnapshot})
                 .FirstOrDefault(filesSnapshot => filesSnapshot.Created.Equals(_file.Accessed));
