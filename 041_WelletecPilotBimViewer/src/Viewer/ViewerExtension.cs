@@ -179,15 +179,18 @@ namespace Welletec.Pilot.BimViewer.Viewer
         }
 
         /// <summary>
-        /// When the active tab already shows this model, it is returned without loading
-        /// modelPartIdToAdd. Only a non-active matching tab gets the part reloaded, and only if it
-        /// is not yet loaded.
+        /// The active tab is preferred when it already shows this model. A matching tab, active or
+        /// not, gets modelPartIdToAdd reloaded, and only if it is not yet loaded.
         /// </summary>
         public async Task<MainTabViewModel> ActivateOrCreateTabAndAddModelPartAsync(IDataObject coordinationModel, Guid modelPartIdToAdd)
         {
             var activeTabId = _pilotServices.TabServiceProvider.GetActiveTabPageId();
             if (_tabs.TryGetValue(activeTabId, out var vm) && vm.CoordinationModelId == coordinationModel.Id)
+            {
+                if (!vm.CoordinationModel.IsModelPartLoaded(modelPartIdToAdd))
+                    await vm.CoordinationModel.ReloadModelPartsAsync(new[] { modelPartIdToAdd });
                 return vm;
+            }
 
             foreach (var tab in _tabs)
             {
