@@ -296,7 +296,7 @@ public static class ViewpointObjectExtensions
         if (viewpointObject.Attributes.TryGetValue("image", out var data) && data != null)
         {
             using var reader = new StringReader(data.ToString());
-            using var stream = new MemoryStream((byte[])ByteArraySerializer.Deserialize(reader));
+            var stream = new MemoryStream((byte[])ByteArraySerializer.Deserialize(reader));
             return new Bitmap(stream);
         }
 
