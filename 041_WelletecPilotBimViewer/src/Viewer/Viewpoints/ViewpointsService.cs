@@ -296,15 +296,18 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
             if (ids.Any(x => !HasRightsToEditViewpoint(x)))
                 return;
 
+            var idsToDelete = new List<Guid>();
             foreach (var id in ids)
             {
                 var existingViewpoint = await RetrieveViewpoint(id);
-                // Returning here skips Apply, so deletions already queued for earlier ids in this
-                // call are not applied.
+                // Returning here skips Apply. No deletions have been queued yet in this call.
                 if (!HasRightsToCreateViewpoints(existingViewpoint.ParentId))
                     return;
-                _modifier.DeleteById(existingViewpoint.Id);
+                idsToDelete.Add(existingViewpoint.Id);
             }
+
+            foreach (var deleteId in idsToDelete)
+                _modifier.DeleteById(deleteId);
 
             _modifier.Apply();
         }
