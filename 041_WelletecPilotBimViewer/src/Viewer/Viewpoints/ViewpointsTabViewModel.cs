@@ -96,11 +96,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
 
     public async Task InitAsync(IDataObject coordinationModel, CancellationToken ct)
     {
-      // Title and Icon are re-announced only after the list has finished initialising; the counter
-      // is not re-announced here.
+      // Title, Icon and the counter are re-announced only after the list has finished initialising.
       await MainViewModel.InitializeAsync(coordinationModel, ct);
       NotifyOfPropertyChange(nameof(Title));
       NotifyOfPropertyChange(nameof(Icon));
+      NotifyOfPropertyChange(nameof(CounterText));
     }
 
     public override string ToString()
