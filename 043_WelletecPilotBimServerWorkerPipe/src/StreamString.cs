@@ -26,7 +26,16 @@ namespace Welletec.Pilot.BimServer.Worker.Pipe
             length += _ioStream.ReadByte();
             var inBuffer = new byte[length];
             // One Read call may return fewer bytes than requested.
-            _ioStream.Read(inBuffer, 0, length);
+            var offset = 0;
+            while (offset < length)
+            {
+                var read = _ioStream.Read(inBuffer, offset, length - offset);
+                if (read == 0)
+                {
+                    break;
+                }
+                offset += read;
+            }
 
             return _streamEncoding.GetString(inBuffer);
         }
