@@ -97,6 +97,8 @@ namespace Welletec.Pilot.UpdateManager
                     break;
 
                 var additionalBytes = _serverUpdateApi.UploadUpdatePackageToClient(stream.Length, chunkSize, packagePathOnServer);
+                if (additionalBytes.Length == 0)
+                    throw new PilotUpdateException("Update package download was interrupted. Please try again later");
                 stream.Write(additionalBytes, 0, additionalBytes.Length);
                 var percentage = (double)stream.Length / fullLength * 100;
                 _clientUpdateMngrCallbacks.ReceiveDownload((int)percentage);
