@@ -97,21 +97,22 @@ namespace Welletec.Pilot.UpdateManager
         {
             try
             {
-                if (_clientUpdateManager == null)
+                var clientUpdateManager = _clientUpdateManager;
+                if (clientUpdateManager == null)
                     return;
 
                 if (connectionStateEvent.State != ClientUpdateState.UpToDate
                     && connectionStateEvent.State != ClientUpdateState.ServerVersionUnavailable)
                     RaiseUpdateRequired();
 
-                PanelFields = _panelResolver.GetFields(connectionStateEvent, _clientUpdateManager.AvailableVersion);
+                PanelFields = _panelResolver.GetFields(connectionStateEvent, clientUpdateManager.AvailableVersion);
 
                 if (connectionStateEvent.State == ClientUpdateState.DownloadError)
                 {
-                    if (_clientUpdateManager.AvailableVersion != null)
-                        ServerVersion = _clientUpdateManager.AvailableVersion.ToString();
-                    _clientUpdateManager.Dispose();
-                    _clientUpdateManager = null;
+                    if (clientUpdateManager.AvailableVersion != null)
+                        ServerVersion = clientUpdateManager.AvailableVersion.ToString();
+                    if (Interlocked.CompareExchange(ref _clientUpdateManager, null, clientUpdateManager) == clientUpdateManager)
+                        clientUpdateManager.Dispose();
                     RaiseUpdateFailed();
                 }
 
@@ -130,7 +131,7 @@ namespace Welletec.Pilot.UpdateManager
 
         private void RetryDownloadUpdate()
         {
-            _clientUpdateManager.StartDownloadUpdate();
+            _clientUpdateManager?.StartDownloadUpdate();
         }
 
         public void CheckClientIsUpToDate(ConnectionParams serverParams, CancellationToken token, bool checkAvailability)
