@@ -71,7 +71,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
                 var member = dChatMembers.FirstOrDefault(m => m.PersonId == change.PersonId) ?? new DChatMember { PersonId = change.PersonId, ChatId = message.ChatId, IsNotifiable = true };
                 // This comparison runs before the member's flag is overwritten below, because
                 // afterwards the two values would always match.
-                if (change.IsViewerOnly != null && member.IsViewerOnly != change.IsViewerOnly.Value)
+                if (change.PersonId.Equals(_personId) && change.IsViewerOnly != null && member.IsViewerOnly != change.IsViewerOnly.Value)
                 {
                     chatInfo.IsViewerOnly = change.IsViewerOnly.Value;
                     _storage.UpdateChatInfo(chatInfo, false);
