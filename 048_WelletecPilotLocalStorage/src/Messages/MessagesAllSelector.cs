@@ -56,7 +56,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
             // A null data column becomes a null array rather than throwing.
             message.Data = reader["data"] as byte[];
             message.CreatorId = (int)reader["creator_id"];
-            message.ServerDate = (DateTime?)reader["date_time_server_utc"];
+            message.ServerDate = reader["date_time_server_utc"] as DateTime?;
             message.LocalDate = (DateTime)reader["date_time_local_utc"];
             message.ChatId = (Guid)reader["chat_id"];
             message.Type = (MessageType)Convert.ToInt32(reader["type"]);
