@@ -11,9 +11,9 @@ namespace Welletec.Pilot.LocalStorage
         public static string Calculate(INObject obj, INType type, int maxLengthProjectFolderNamed = 40)
         {
             DValue title;
-            // An explicit title attribute is returned unchanged, with no path character cleanup.
+            // An explicit title attribute is returned with invalid path characters replaced.
             if (obj.Attributes.TryGetValue("$Title", out title) && !string.IsNullOrEmpty(title.StrValue))
-                return (string)title;
+                return ((string)title).ReplaceInvalidPathCharacters('_');
             var name = obj.GetTitle(type);
             if (type.IsProjectFileOrFolder())
                 return name.TrimEnd().ReplaceInvalidPathCharacters('_');
