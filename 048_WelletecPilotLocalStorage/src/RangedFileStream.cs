@@ -37,8 +37,8 @@ namespace Welletec.Pilot.LocalStorage
         {
             get
             {
-                // Once full, it stays full until ClearData. Write and SetLength only add or trim
-                // ranges, so the cached answer holds.
+                // The cached full state holds until ClearData, a resize or a write past the end
+                // resets it.
                 if (_wasFull)
                     return true;
 
@@ -87,6 +87,8 @@ namespace Welletec.Pilot.LocalStorage
 
         public override void Write(byte[] buffer, int offset, int count)
         {
+            if (_stream.Position + count > _stream.Length)
+                _wasFull = false;
             _stream.Write(buffer, offset, count);
             // After the write, Position is just past the written bytes, so the range starts count
             // bytes back. The map is rewritten on every write.
@@ -119,6 +121,7 @@ namespace Welletec.Pilot.LocalStorage
         /// </summary>
         public void SetLengthCore(long value)
         {
+            _wasFull = false;
             _stream.SetLength(value);
         }
 
