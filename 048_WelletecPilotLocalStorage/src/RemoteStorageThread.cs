@@ -79,6 +79,7 @@ namespace Welletec.Pilot.LocalStorage
 
         public void Stop()
         {
+            _waitDisconnect.Reset();
             StopQueue(_fastQueue);
             StopQueue(_slowQueue);
 
