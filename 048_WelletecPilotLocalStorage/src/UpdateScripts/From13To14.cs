@@ -106,6 +106,8 @@ PRAGMA user_version = 20141014;
                     FileStorageStream stream;
 
                     var baseFileId = fileChanges.GetEditingFile();
+                    if (baseFileId != Guid.Empty && obj == null)
+                        continue;
 
                     // An empty id means the edit started from an empty file; otherwise the base is
                     // taken from the current files or the snapshots, and First throws if no body
