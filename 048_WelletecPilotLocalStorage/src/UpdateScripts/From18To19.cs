@@ -40,8 +40,12 @@ PRAGMA user_version = 20150610;
                     {
                         foreach (var change in cs.Changes)
                         {
-                            bool newUpdated = IsUpdated(types, change.New);
-                            bool oldUpdated = IsUpdated(types, change.Old);
+                            bool newUpdated = false;
+                            while (IsUpdated(types, change.New))
+                                newUpdated = true;
+                            bool oldUpdated = false;
+                            while (IsUpdated(types, change.Old))
+                                oldUpdated = true;
 
                             // IsUpdated renames attributes in place, so it has to run on both New
                             // and Old before the changeset is saved; without the separate
@@ -62,7 +66,10 @@ PRAGMA user_version = 20150610;
                     foreach (Guid objectId in guidsList)
                     {
                         var obj = objectSelector.Select(objectId);
-                        if (IsUpdated(types, obj))
+                        bool updated = false;
+                        while (IsUpdated(types, obj))
+                            updated = true;
+                        if (updated)
                         {
                             updater.Update(obj);
                         }
