@@ -23,7 +23,7 @@ PRAGMA user_version = 201406191;
             using (var indexCreator = new IndexCreator(connection))
             {
                 // The index must exist before IndexUpdater writes entries into it below.
-                indexCreator.Create("indx_project_items");
+                indexCreator.Create("indx_full_text_search");
             }
             using (var allObjectsSelector = new ObjectsAllSelector(connection))
             using (var indexUpdater = new IndexUpdater(connection))
