@@ -7,13 +7,14 @@ namespace Welletec.Pilot.LocalStorage.WinAPI
     public class HardLinkWrapper : IDisposable
     {
         private readonly string _hardlinkFilePath;
+        private readonly bool _linkCreated;
 
         private HardLinkWrapper(string hardlinkFilePath, string filePath)
         {
             _hardlinkFilePath = hardlinkFilePath;
-            // The result of CreateHardLink is ignored, so a failed link surfaces only later, when
-            // the link path is opened.
-            Kernel32.CreateHardLink(hardlinkFilePath, filePath, IntPtr.Zero);
+            // A failed link surfaces only later, when the link path is opened; the result of
+            // CreateHardLink is kept so that only a link created here is removed on dispose.
+            _linkCreated = Kernel32.CreateHardLink(hardlinkFilePath, filePath, IntPtr.Zero);
         }
 
         /// <summary>
@@ -30,7 +31,7 @@ namespace Welletec.Pilot.LocalStorage.WinAPI
             // Any error while deleting the link is swallowed, so Dispose never throws.
             try
             {
-                if(File.Exists(_hardlinkFilePath))
+                if(_linkCreated && File.Exists(_hardlinkFilePath))
                 {
                     File.Delete(_hardlinkFilePath);    
                 }                
