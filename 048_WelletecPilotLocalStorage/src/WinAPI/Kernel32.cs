@@ -4,7 +4,7 @@ namespace Welletec.Pilot.LocalStorage.WinAPI
 {
     internal class Kernel32
     {
-        [DllImport("kernel32.dll", PreserveSig = true)]
+        [DllImport("kernel32.dll", SetLastError = true, PreserveSig = true)]
         static extern uint GetCompressedFileSizeW(
             [In, MarshalAs(UnmanagedType.LPWStr)] string lpFileName, 
             [Out, MarshalAs(UnmanagedType.U4)] out uint lpFileSizeHigh);
@@ -33,6 +33,14 @@ namespace Welletec.Pilot.LocalStorage.WinAPI
             // GetCompressedFileSizeW returns the low 32 bits of the size and writes the high 32
             // bits to hosize.
             var losize = GetCompressedFileSizeW(file, out hosize);
+            if (losize == 0xFFFFFFFF)
+            {
+                var error = Marshal.GetLastWin32Error();
+                if (error != 0)
+                {
+                    throw new System.ComponentModel.Win32Exception(error);
+                }
+            }
             var size = (long) hosize << 32 | losize;
             // Rounds the size up to a whole number of clusters, for example 5000 bytes with
             // 4096-byte clusters gives 8192.
