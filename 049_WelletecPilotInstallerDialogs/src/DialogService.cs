@@ -121,17 +121,17 @@ namespace Welletec.Pilot.Installer.Dialogs
         {
             // If the handle is not backed by a WPF window, the owner is null and the box is shown
             // without an owner.
-            MessageBox.Show(FromHandle(this.mainViewModel.Hwnd), info, mainViewModel.ProductName, MessageBoxButton.OK, MessageBoxImage.Information);
+            ShowMessage(info, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public bool ShowQuestionDialog(string info)
         {
-            return MessageBox.Show(FromHandle(this.mainViewModel.Hwnd), info, mainViewModel.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
+            return ShowMessage(info, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
 
         public void ShowErrorDialog(string info)
         {
-            MessageBox.Show(FromHandle(this.mainViewModel.Hwnd), info, mainViewModel.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
+            ShowMessage(info, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public bool ShowOpenDirectoryDialog(string description, string currentDir, out string directory)
@@ -161,6 +161,14 @@ namespace Welletec.Pilot.Installer.Dialogs
             var hwndSource = HwndSource.FromHwnd(handle);
             return hwndSource == null ? null : hwndSource.RootVisual as Window;
         }   
+
+        private MessageBoxResult ShowMessage(string info, MessageBoxButton button, MessageBoxImage image)
+        {
+            var owner = FromHandle(this.mainViewModel.Hwnd);
+            return owner == null
+                ? MessageBox.Show(info, mainViewModel.ProductName, button, image)
+                : MessageBox.Show(owner, info, mainViewModel.ProductName, button, image);
+        }
         
         /// <summary>
         /// Walks up the parents until one exists, e.g. C:\A\B\C becomes C:\A if only C:\A exists.
