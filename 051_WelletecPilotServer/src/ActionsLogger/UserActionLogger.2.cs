@@ -100,6 +100,10 @@ namespace Welletec.Pilot.Server.ActionsLogger
             {
                 action.PluginAdditional = AuditText.Join(processorAdditional);
             }
+            else
+            {
+                action.PluginAdditional = null;
+            }
 
             var additional = new DPositionChangeAdditional()
             {
