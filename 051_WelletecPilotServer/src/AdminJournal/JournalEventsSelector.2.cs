@@ -32,6 +32,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             // The SQL text is rebuilt on every call, so filters from the last query are not kept
             // in the text.
             _commandTextBuilder = new StringBuilder(SELECT_SQL_PART);
+            _command.Parameters.Clear();
 
             if (!string.IsNullOrEmpty(userName))
                 AddUserNameFilter(userName);
