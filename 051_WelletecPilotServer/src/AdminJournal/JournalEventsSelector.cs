@@ -35,6 +35,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             AdminEventKind[] events, ulong? fromId, int count)
         {
             _commandTextBuilder = new StringBuilder(SELECT_SQL_PART);
+            _command.Parameters.Clear();
 
             if (!string.IsNullOrEmpty(userName)) AddUserNameFilter(userName);
             if (startDate.HasValue) AddStartDateFilter(startDate.Value);
