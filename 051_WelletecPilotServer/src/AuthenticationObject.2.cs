@@ -421,7 +421,7 @@ namespace Welletec.Pilot.Server
                 Scope = settings.Scope,
                 RedirectUri = redirectUrl,
                 LoadProfile = false,
-                Policy = { Discovery = { RequireHttps = false } },
+                Policy = { Discovery = { RequireHttps = Uri.TryCreate(settings.Authority, UriKind.Absolute, out var authorityUri) && authorityUri.Scheme == Uri.UriSchemeHttps } },
                 DisablePushedAuthorization = settings.DisablePushedAuthorization,
             };
 
