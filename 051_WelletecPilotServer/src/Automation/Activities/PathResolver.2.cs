@@ -96,12 +96,12 @@ class PathResolver
                     return new[] { new ObjectPartResolver(parent, _backend) };
             }
 
-            // The person is not null-checked here, so a creator the backend cannot find reaches
-            // PersonPartResolver as null.
+            // A creator the backend cannot find yields nothing.
             if (part == Parts.CREATOR)
             {
                 var person = _backend.GetPerson(_obj.CreatorId);
-                return new[] { new PersonPartResolver(person, _backend) };
+                if (person != null)
+                    return new[] { new PersonPartResolver(person, _backend) };
             }
 
             // All referenced objects are loaded in parallel before the type check, so they are
@@ -114,17 +114,19 @@ class PathResolver
                     .Select(r => _backend.GetObjectAsync(r.TargetId)));
 
                 if (type != null)
-                    return new[] { new TaskAttachmentsResolver(tasks) };
+                    return new[] { new TaskAttachmentsResolver(tasks.Where(x => x != null).ToArray()) };
             }
 
             if (part == Parts.SUBSCRIBERS)
             {
                 var resolvers = new List<IPartResolver>();
-                // One resolver per subscriber, in the order the backend returns them; an object
-                // without subscribers yields an empty list.
+                // One resolver per subscriber the backend can find, in the order the backend returns
+                // them; an object without subscribers yields an empty list.
                 foreach (var personId in await _backend.GetSubscribersAsync(_obj))
                 {
-                    resolvers.Add(new PersonPartResolver(_backend.GetPerson(personId), _backend));
+                    var person = _backend.GetPerson(personId);
+                    if (person != null)
+                        resolvers.Add(new PersonPartResolver(person, _backend));
                 }
                 return resolvers;
 
@@ -231,8 +233,11 @@ class PathResolver
                         if (value.ArrayIntValue == null)
                             return Enumerable.Empty<IPartResolver>();
 
-                        // Positions are not null-checked here, unlike in PersonPartResolver.
-                        return value.ArrayIntValue.Select(x => new OrgUnitPartResolver(_backend.GetOrganisationUnit(x), _backend));
+                        // Positions that do not resolve to an org unit are skipped, as in PersonPartResolver.
+                        return value.ArrayIntValue
+                            .Select(x => _backend.GetOrganisationUnit(x))
+                            .Where(x => x != null)
+                            .Select(x => new OrgUnitPartResolver(x, _backend));
 
                     case MAttrType.ArrayOfObjectReferences:
                         if (value.ArrayValue == null)
@@ -244,7 +249,8 @@ class PathResolver
                             // resolution.
                             var objId = Guid.Parse(stringObjId);
                             var refObject = await _backend.GetObjectAsync(objId);
-                            result.Add(new ObjectPartResolver(refObject, _backend));
+                            if (refObject != null)
+                                result.Add(new ObjectPartResolver(refObject, _backend));
                         }
                         return result;
 
@@ -436,9 +442,8 @@ class PathResolver
 
         private IEnumerable<IPartResolver> Resolve(string part)
         {
-            // A leaf has no children, so it returns null instead of an empty sequence. A path that
-            // goes past a simple value makes AddRange in ResolveAsync throw.
-            return null;
+            // A leaf has no children, so it returns an empty sequence.
+            return Enumerable.Empty<IPartResolver>();
         }
 
         public Task<IEnumerable<IPartResolver>> ResolveAsync(string part)
