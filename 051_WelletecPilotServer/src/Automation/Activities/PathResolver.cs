@@ -261,7 +261,8 @@ namespace Welletec.Pilot.Server.Automation.Activities
                                 // FormatException. Objects are fetched one by one, in array order.
                                 var id = Guid.Parse(item);
                                 var obj = await _backend.GetObjectAsync(id);
-                                result.Add(new ObjectPartResolver(obj, _backend));
+                                if (obj != null)
+                                    result.Add(new ObjectPartResolver(obj, _backend));
                             }
 
                             return result;
