@@ -204,12 +204,19 @@ namespace Welletec.Pilot.Server.Automation.Activities
             var stringHost = this.GetValue<string>(AutomationParams.Host);
 
             // An IP host is swapped for its DNS name through a blocking reverse lookup, and a
-            // failed lookup throws. When the server certificate names the host, this lets it
+            // failed lookup keeps the IP. When the server certificate names the host, this lets it
             // match.
             IPAddress.TryParse(stringHost, out var hostIpAddress);
             if (hostIpAddress != null)
             {
-                stringHost = Dns.GetHostEntry(hostIpAddress).HostName;
+                try
+                {
+                    stringHost = Dns.GetHostEntry(hostIpAddress).HostName;
+                }
+                catch (System.Net.Sockets.SocketException ex)
+                {
+                    Logger.Debug($"Reverse lookup for \"{stringHost}\" failed, the IP address is used.", ex);
+                }
             }
 
             // The default is 25. The numeric parameter wins when it is in the range 1–65535, then
