@@ -14,11 +14,14 @@ namespace Welletec.Pilot.Server.Automation
         /// <summary>
         /// Returns a fresh array on every read, so callers can iterate while others subscribe.
         /// </summary>
-        public IReadOnlyList<IPostCommitListener> PostCommitListeners => _listeners.ToArray();
+        public IReadOnlyList<IPostCommitListener> PostCommitListeners
+        {
+            get { lock (_listeners) return _listeners.ToArray(); }
+        }
 
         public void SubscribePostCommit(IPostCommitListener listener)
         {
-            _listeners.Add(listener);
+            lock (_listeners) _listeners.Add(listener);
         }
     }
 }
