@@ -149,7 +149,7 @@ namespace Welletec.Pilot.Server
         public void UnregisterClientByLogin(string databaseName, string login)
         {
             // Runs on the worker thread, so notifications queued before this call are still
-            // delivered to these sessions. Matches on login only; databaseName is not used.
+            // delivered to these sessions. Matches on database and login, both ignoring case.
             EnqueueAction(() =>
             {
                 lock (_callbacks)
@@ -157,7 +157,8 @@ namespace Welletec.Pilot.Server
                     var forRemoveKeys = new List<IServerCallback>();
                     foreach (var item in _callbacks)
                     {
-                        if (string.Compare(item.Value.Login, login, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (string.Compare(item.Value.Database, databaseName, StringComparison.OrdinalIgnoreCase) == 0 &&
+                            string.Compare(item.Value.Login, login, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             item.Value.SetNullCallback();
                             forRemoveKeys.Add(item.Key);
