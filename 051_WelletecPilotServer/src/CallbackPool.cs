@@ -122,16 +122,16 @@ namespace Welletec.Pilot.Server
         {
             lock (_callbacks)
             {
-                IServerCallback key = null;
+                var keys = new List<IServerCallback>();
                 foreach (KeyValuePair<IServerCallback, CallbackItem> pair in _callbacks)
                 {
                     if (string.Compare(pair.Value.Database, database, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         pair.Value.SetNullCallback();
-                        key = pair.Key;
+                        keys.Add(pair.Key);
                     }
                 }
-                if (key != null)
+                foreach (IServerCallback key in keys)
                 {
                     _callbacks.Remove(key);
                 }
@@ -146,16 +146,17 @@ namespace Welletec.Pilot.Server
             {
                 lock (_callbacks)
                 {
-                    IServerCallback key = null;
+                    var keys = new List<IServerCallback>();
                     foreach (KeyValuePair<IServerCallback, CallbackItem> pair in _callbacks)
                     {
-                        if (string.Compare(pair.Value.Login, login, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (string.Compare(pair.Value.Login, login, StringComparison.OrdinalIgnoreCase) == 0 &&
+                            string.Compare(pair.Value.Database, databaseName, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             pair.Value.SetNullCallback();
-                            key = pair.Key;
+                            keys.Add(pair.Key);
                         }
                     }
-                    if (key != null)
+                    foreach (IServerCallback key in keys)
                     {
                         _callbacks.Remove(key);
                     }
