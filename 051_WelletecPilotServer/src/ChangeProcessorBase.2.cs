@@ -47,10 +47,15 @@ namespace Welletec.Pilot.Server
             var result = await _databaseLogicFactory.Create(_database).ChangeAsync(changesetData, person, address);
 
             // Notifications are started without being awaited, so the answer returns as soon as
-            // the change is applied. When Result is null nothing clears the two notifier
-            // registrations made above.
+            // the change is applied. When Result is null the two notifier registrations made
+            // above are cleared here.
             if (result.Result != null)
                 SendNotificationsAsync(result.Result, changesetData, person, changesetData.Identity);
+            else
+            {
+                _database.AutomationServiceProvider.ClearService<IAutomationNotifierExt>(changesetData.Identity);
+                _database.AutomationServiceProvider.ClearService<ServerExtensions.SDK.IAutomationNotifier>(changesetData.Identity);
+            }
 
             return result;
         }
