@@ -54,6 +54,11 @@ internal class ChangeProcessorBase
         // Notifications run only when the change produced a result.
         if (answer.Result != null)
             SendNotificationsAsync(answer.Result, changesetData, person, changesetData.Identity);
+        else
+        {
+            _database.AutomationServiceProvider.ClearService<IAutomationNotifierExt>(changesetData.Identity);
+            _database.AutomationServiceProvider.ClearService<IAutomationNotifier>(changesetData.Identity);
+        }
         return answer;
     }
 
