@@ -46,7 +46,10 @@ namespace Welletec.Pilot.Server
             // Register before publishing so a fast completion still finds its listener;
             // Dictionary.Add throws on a repeated Identity, so each changeset can be queued only
             // once.
-            _resultListeners.Add(changesetData.Identity, new Tuple<IDatabaseChangeResultListener, DChangesetData>(this, changesetData));
+            lock (_resultListeners)
+            {
+                _resultListeners.Add(changesetData.Identity, new Tuple<IDatabaseChangeResultListener, DChangesetData>(this, changesetData));
+            }
             await _database.RedisManager.NotifyChangesetCreatedAsync(new RedisChangesetData(changesetData, _ipAddress, _serverVersion));
         }
         /// <summary>
@@ -77,16 +80,28 @@ namespace Welletec.Pilot.Server
         {
             // Completions from nodes of another version are ignored; when nothing is pending,
             // every completion is skipped without a lookup.
-            if (!_resultListeners.Any() || _serverVersion.CompareTo(data.Result.ServerVersion) != 0)
+            lock (_resultListeners)
             {
-                return Task.CompletedTask;
+                if (!_resultListeners.Any() || (data.Result != null && _serverVersion.CompareTo(data.Result.ServerVersion) != 0))
+                {
+                    return Task.CompletedTask;
+                }
             }
             var res = new DatabaseAnswer<DatabaseChangeResult>(data.Error, data.Identity) { Result = data.Result?.ConvertToModel() };
             // Completions for changesets queued by other nodes find no entry here and are dropped.
-            if (_resultListeners.TryGetValue(res.Identity, out var entry))
+            Tuple<IDatabaseChangeResultListener, DChangesetData> entry;
+            bool found;
+            lock (_resultListeners)
+            {
+                found = _resultListeners.TryGetValue(res.Identity, out entry);
+                if (found)
+                {
+                    _resultListeners.Remove(res.Identity);
+                }
+            }
+            if (found)
             {
                 entry.Item1.OnDatabaseChangeResult(res, entry.Item2);
-                _resultListeners.Remove(res.Identity);
             }
 
             return Task.CompletedTask;
