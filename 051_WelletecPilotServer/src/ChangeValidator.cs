@@ -470,11 +470,10 @@ namespace Welletec.Pilot.Server
                     {
                         var oldParentId = change.Old.ParentId;
                         var newObjectId = change.New.Id;
-                        var newChildren = change.New.Children;
                         var isDeleted = changesById.Values.Any(c => c.Old != null &&
                             c.Old.Id == oldParentId &&
                             c.Old.Children.Any(x => x.ObjectId == newObjectId) &&
-                            newChildren.All(x => x.ObjectId != newObjectId));
+                            c.New.Children.All(x => x.ObjectId != newObjectId));
                         if (!isDeleted)
                             throw new ChangeObjectException("Deleted object is not deleted from parent.Children", change.New.Id, changesetIdentity);
                     }
@@ -554,7 +553,8 @@ namespace Welletec.Pilot.Server
                 return false;
 
             INObject parent = obj;
-            while (parent != null)
+            var visited = new HashSet<Guid>();
+            while (parent != null && visited.Add(parent.Id))
             {
                 if (parent.ParentId == Guid.Empty && parent.StateInfo.State == ObjectState.InRecycleBin)
                     return true;
