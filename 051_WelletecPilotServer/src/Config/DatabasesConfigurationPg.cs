@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Server.Config
 
         /// <summary>
         /// The whole Configuration is serialized to XML and written as server settings; failures
-        /// are only printed to the console, so callers cannot see that the save failed.
+        /// are logged and passed on to the caller.
         /// </summary>
         public void Save()
         {
@@ -59,7 +59,8 @@ namespace Welletec.Pilot.Server.Config
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex);
+                Logger.Error(ex);
+                throw;
             }
         }
 
