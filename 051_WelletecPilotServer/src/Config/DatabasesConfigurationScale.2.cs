@@ -36,8 +36,8 @@ namespace Welletec.Pilot.Server.Config
 
         public void Save()
         {
-            // Any serialization or write failure goes to the console only; callers are not told
-            // the save failed and the in-memory state stays changed.
+            // Any serialization or write failure goes to the console and is rethrown to the caller;
+            // the in-memory state stays changed.
             try
             {
                 using (var ms = new MemoryStream())
@@ -55,6 +55,7 @@ namespace Welletec.Pilot.Server.Config
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
         }
 
