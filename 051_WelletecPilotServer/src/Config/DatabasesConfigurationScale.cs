@@ -37,8 +37,7 @@ namespace Welletec.Pilot.Server.Config
 
         /// <summary>
         /// Serializes the entire Configuration to XML and stores it as SettingsKind.Configuration.
-        /// Any exception is printed to the console and not rethrown, so callers never learn that a
-        /// save failed.
+        /// Any exception is logged and rethrown, so callers learn that a save failed.
         /// </summary>
         public void Save()
         {
@@ -52,7 +51,8 @@ namespace Welletec.Pilot.Server.Config
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex);
+                Logger.Error(ex);
+                throw;
             }
         }
 
