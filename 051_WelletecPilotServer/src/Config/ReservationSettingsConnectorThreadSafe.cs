@@ -94,7 +94,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get();
+                return new List<DReservation>(_reservationSettingsConnector.Get());
             });
         }
 
@@ -102,7 +102,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get(databaseId, productId);
+                return new List<DReservation>(_reservationSettingsConnector.Get(databaseId, productId));
             });
         }
 
@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get(databaseId);
+                return new List<DReservation>(_reservationSettingsConnector.Get(databaseId));
             });
         }
 
