@@ -83,10 +83,13 @@ namespace Welletec.Pilot.Server.Config
                             result.CompletionPortThreads = int.Parse(val, CultureInfo.InvariantCulture);
                             break;
                         case StartupCommandNames.CONFIGURE_PARAM_COMMAND:
-                            // Clears any index path given earlier; an index path given after this
+                            // When true, clears any index path given earlier; an index path given after this
                             // option still takes effect.
-                            result.IndexPath = "";
                             result.IsConfigureMode = bool.Parse(val);
+                            if (result.IsConfigureMode)
+                            {
+                                result.IndexPath = "";
+                            }
                             break;
                         case StartupCommandNames.CONFIGURE_DB_NAME_COMMAND:
                             result.ConfigureDatabaseName = val;
