@@ -29,6 +29,8 @@ namespace Welletec.Pilot.Server.Config.UpdateScripts
                     {
                         XmlNode fileArchivesNode = db.ChildNodes[0];
                         XmlNodeList faNodeList = fileArchivesNode.ChildNodes;
+                        if (faNodeList.Count == 0)
+                            continue;
                         // Only the first archive entry is touched; any further entries get neither
                         // Id nor IsWritable.
                         XmlAttributeCollection faNodeAttributes = faNodeList[0].Attributes;
