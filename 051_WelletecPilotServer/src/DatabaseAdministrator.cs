@@ -623,7 +623,7 @@ namespace Welletec.Pilot.Server
             if (adUser.IsLockout || adUser.IsDisabled)
                 person.IsInactive = true;
 
-            _storage.UpdatePerson(person, AesEx.EncryptAes(string.Empty));
+            UpdateStoragePerson(person);
             result.Add(person);
         }
 
