@@ -110,9 +110,9 @@ namespace Welletec.Pilot.Server
 
                 lock (_queue)
                 {
-                    // Rechecked under the lock so a stop signalled after the drain does not leave
-                    // the worker waiting forever.
-                    if (!_stopRequested)
+                    // Rechecked under the lock so a stop or an event signalled after the drain does
+                    // not leave the worker waiting forever.
+                    if (!_stopRequested && _queue.IsEmpty)
                     {
                         Monitor.Wait(_queue);
                     }
