@@ -487,9 +487,9 @@ namespace Welletec.Pilot.Server
             var updater = ServerStorageFactory.GetDatabaseUpdater(config, archives, _redisEventsManager?.NodeId,
                 _redisDatabaseManagerFactory);
 
-            // NpgsqlException is taken as a failed lock and PrepareDatabase is retried until it
-            // succeeds. Any other exception leaves the loop and reaches the caller before the
-            // state becomes Updating.
+            // A transient NpgsqlException is taken as a failed lock and PrepareDatabase is retried
+            // until it succeeds. Any other exception leaves the loop and reaches the caller before
+            // the state becomes Updating.
             var lockError = true;
             while (lockError)
             {
@@ -499,7 +499,7 @@ namespace Welletec.Pilot.Server
                     _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Updating, true);
                     lockError = false;
                 }
-                catch (NpgsqlException)
+                catch (NpgsqlException e) when (e.IsTransient)
                 {
                     Logger.InfoFormat("Failed to lock database: {0}", databaseName);
                 }
