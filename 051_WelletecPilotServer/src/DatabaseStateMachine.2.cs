@@ -32,8 +32,8 @@ namespace Welletec.Pilot.Server
                 // From alive we go to stopping
                 {DatabaseState.Alive, DatabaseState.Stopping},
                     
-                // From starting, we go to stopped
-                {DatabaseState.Starting, DatabaseState.Stopped},
+                // From starting, we go to started
+                {DatabaseState.Starting, DatabaseState.Started},
                     
                 // From stopping, we go to starting
                 {DatabaseState.Stopping, DatabaseState.Starting},
