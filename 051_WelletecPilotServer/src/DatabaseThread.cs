@@ -63,6 +63,16 @@ namespace Welletec.Pilot.Server
                 call = _queue.Take();
             }
 
+            // Calls that slipped in after the stop signal still run; this ends once adding is
+            // completed and the queue is empty.
+            foreach (var pending in _queue.GetConsumingEnumerable())
+            {
+                if (pending != null)
+                {
+                    Execute(pending);
+                }
+            }
+
             // The wrapped database is disposed on the worker thread, the same thread that ran
             // every call.
             _logic.Dispose();
