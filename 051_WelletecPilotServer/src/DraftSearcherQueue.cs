@@ -25,6 +25,7 @@ namespace Welletec.Pilot.Server
         private IDraftSearch _proxy;
         private bool _isConnected;
         private readonly bool _isForceOffline;
+        private volatile bool _isDisposing;
 
         private readonly Queue<Action> _actions = new Queue<Action>();
         private readonly Thread _thread;
@@ -57,7 +58,11 @@ namespace Welletec.Pilot.Server
                 if (!_isConnected)
                 {
                     // With no link the same job is retried every five seconds until Connect
-                    // succeeds.
+                    // succeeds, unless Dispose has been called.
+                    if (_isDisposing)
+                    {
+                        break;
+                    }
                     Thread.Sleep(MILLISECONDS_TIMEOUT);
                 }
                 else
@@ -131,6 +136,12 @@ namespace Welletec.Pilot.Server
         {
             try
             {
+                var oldChannel = _proxy as IClientChannel;
+                if (oldChannel != null)
+                {
+                    oldChannel.Faulted -= ChannelOnFaulted;
+                    oldChannel.Abort();
+                }
                 _proxy = DraftSearchConnection.InitProxyInstance(this, DraftSearchConnection.GetUrl(BindingProtocol.NetTcp));
                 if (_proxy == null)
                     return;
@@ -315,8 +326,9 @@ namespace Welletec.Pilot.Server
 
         public void Dispose()
         {
-            // The null job queued here stops the worker once the jobs queued before it have run;
-            // Join then waits for that.
+            // The null job queued here stops the worker once the jobs queued before it have run,
+            // or at once if the link is down; Join then waits for that.
+            _isDisposing = true;
             lock (_actions)
             {
                 _actions.Enqueue(null);
