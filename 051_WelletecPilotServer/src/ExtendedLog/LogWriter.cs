@@ -16,26 +16,32 @@ CREATE TABLE [changes] (
 );";
 
         /// <summary>
-        /// One queue and one thread serve every LogWriter in the process. All SQLite work therefore
-        /// runs on that single thread, in the order it was queued.
+        /// One queue and one thread serve every open LogWriter in the process. All SQLite work
+        /// therefore runs on that single thread, in the order it was queued.
         /// </summary>
-        private static readonly BlockingCollection<Action> Actions = new BlockingCollection<Action>();
+        private static BlockingCollection<Action> Actions;
         private readonly SQLiteConnection _connection;
         private readonly Updater _updater;
         private static readonly ILog Logger = LogManager.GetLogger(typeof(LogWriter));
-
-        static LogWriter()
-        {
-            // The thread is not marked as background, so it runs until CompleteAdding ends the
-            // consuming loop.
-            var thread = new Thread(Processing);
-            thread.Start();
-        }
+        private static readonly object WritersLock = new object();
+        private static int _openWriters;
 
         public LogWriter(string logFilePath)
         {
             _connection = OpenConnection(logFilePath);
             _updater = new Updater(_connection);
+            lock (WritersLock)
+            {
+                // The first writer, and the first after the last one was disposed, starts the
+                // queue and its thread.
+                if (_openWriters++ == 0)
+                {
+                    var actions = Actions = new BlockingCollection<Action>();
+                    // The thread is not marked as background, so it runs until CompleteAdding ends
+                    // the consuming loop.
+                    new Thread(() => Processing(actions)).Start();
+                }
+            }
         }
 
         private SQLiteConnection OpenConnection(string logFilePath)
@@ -60,9 +66,9 @@ CREATE TABLE [changes] (
             return connection;
         }
 
-        private static void Processing()
+        private static void Processing(BlockingCollection<Action> actions)
         {
-            foreach (var action in Actions.GetConsumingEnumerable())
+            foreach (var action in actions.GetConsumingEnumerable())
             {
                 try
                 {
@@ -121,7 +127,11 @@ CREATE TABLE [changes] (
                 _updater.Dispose();
                 _connection.Close();
             });
-            Actions.CompleteAdding();
+            lock (WritersLock)
+            {
+                if (--_openWriters == 0)
+                    Actions.CompleteAdding();
+            }
         }
 
         private class Updater : IDisposable
