@@ -164,7 +164,7 @@ namespace Welletec.Pilot.Server.Extensions
         {
             _changedByModifier.Add(ecmDocId);
             _changedByModifier.Add(sourceFileId);
-            return _modifier.CreatePublishRelation(ecmDocId, reason, sourceFileId, lastFileChangedDate, true);
+            return _modifier.CreatePublishRelation(ecmDocId, reason, sourceFileId, lastFileChangedDate, createSnapshot);
         }       
 
         public bool AnyChanges()
