@@ -321,6 +321,8 @@ namespace Welletec.Pilot.Server.Extensions
                                 throw new IOException($"Archive entry {entry.FullName} is outside of the extraction directory");
                             var dir = Path.GetDirectoryName(extractedName);
                             Directory.CreateDirectory(dir);
+                            if (string.IsNullOrEmpty(entry.Name))
+                                continue;
                             using (var entryStream = entry.Open())
                             using (var fileStream = File.Create(extractedName))
                                 entryStream.CopyTo(fileStream);
