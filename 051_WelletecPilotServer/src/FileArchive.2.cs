@@ -70,9 +70,12 @@ namespace Welletec.Pilot.Server
                 CheckFile(file, fileBody);
 
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                // Throws when the target already exists; the finally still deletes the temp file,
+                // Moves only when the target is absent; the finally still deletes the temp file,
                 // so a failed check or move discards the upload.
-                File.Move(sourcePath, path);
+                if (file == sourcePath)
+                {
+                    File.Move(sourcePath, path);
+                }
             }
             finally
             {
