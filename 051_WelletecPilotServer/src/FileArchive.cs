@@ -54,7 +54,8 @@ namespace Welletec.Pilot.Server
                 var destFilename = DirectoryHelper.GetFileArchivePath(fileBody.Id, RootFolder);
                 CheckFile(File.Exists(destFilename) ? destFilename : sourceFilename, fileBody);
                 Directory.CreateDirectory(Path.GetDirectoryName(destFilename));
-                File.Move(sourceFilename, destFilename);
+                if (!File.Exists(destFilename))
+                    File.Move(sourceFilename, destFilename);
             }
             finally
             {
