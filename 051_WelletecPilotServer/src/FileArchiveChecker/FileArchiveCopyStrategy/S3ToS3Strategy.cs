@@ -69,7 +69,7 @@ internal class S3ToS3Strategy : IArchiveCopyStrategy
                 await faTo.S3FileHelper.DownloadFileAsync(destFile, tempStorageTo);
 
                 // Скачиваем файл из исходного хранилища
-                tempStorageFrom = Path.Combine(faFrom.TempFolder, fileId.ToString());
+                tempStorageFrom = Path.Combine(faFrom.TempFolder, fileId.ToString() + ".from");
                 await faFrom.S3FileHelper.DownloadFileAsync(sourceFile, tempStorageFrom);
 
                 // Сравниваем MD5 хеши файлов
