@@ -89,8 +89,8 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
                             else
                             {
                                 // If the copy fails, the record and the source file stay as they
-                                // are, so nothing is lost. The state is still logged as Ok, and
-                                // HasErrors is not set.
+                                // are, so nothing is lost. The record is logged as a copy failure,
+                                // and HasErrors is set.
                                 var success = await CopyFileAsync(file.Id, _fromArchive, _toArchive);
                                 if (success)
                                 {
@@ -102,6 +102,10 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
                                     // TotalSize counts only files whose copy reported success,
                                     // while MatchedCount also counts failures.
                                     TotalSize += file.Size;
+                                }
+                                else
+                                {
+                                    throw new InvalidOperationException($"File {file.Id} was not copied to FileArchive {_toArchive.Id}");
                                 }
                             }
                             state = FileState.Ok;
