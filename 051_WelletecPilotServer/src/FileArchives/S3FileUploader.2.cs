@@ -46,26 +46,34 @@ namespace Welletec.Pilot.Server.FileArchives
             // call can try again.
             var multipart = await _objectIdToMultipartRequest.GetOrAdd(fileId, _ => CreateMultipartAsync(fileId, s3TempPath));
 
-            // Bytes appended since the last part. For example, a 12 MB file with 5 MB already
-            // uploaded gives a 7 MB part.
-            var currentPartSize = new FileInfo(tempFilePath).Length - multipart.UploadedBytes;
-
-            // The last call always uploads, even a tiny remainder, because S3 allows the final
-            // part to be under 5 MB.
-            if (currentPartSize < GOLD_CHUNK_SIZE && !isLast)
-                return;
-
-            using (var filestream = new FileStream(tempFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            await multipart.UploadLock.WaitAsync();
+            try
             {
-                filestream.Seek(multipart.UploadedBytes, SeekOrigin.Begin);
-                // The whole pending part is read into memory at once, so the part size is limited
-                // only by how often this method is called.
-                byte[] buffer = new byte[currentPartSize];
-                var count = await filestream.ReadAsync(buffer, 0, buffer.Length);
-                await PutFileChunkToS3Async(buffer, count, multipart);
+                // Bytes appended since the last part. For example, a 12 MB file with 5 MB already
+                // uploaded gives a 7 MB part.
+                var currentPartSize = new FileInfo(tempFilePath).Length - multipart.UploadedBytes;
+
+                // The last call always uploads, even a tiny remainder, because S3 allows the final
+                // part to be under 5 MB.
+                if (currentPartSize < GOLD_CHUNK_SIZE && !isLast)
+                    return;
+
+                using (var filestream = new FileStream(tempFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    filestream.Seek(multipart.UploadedBytes, SeekOrigin.Begin);
+                    // The whole pending part is read into memory at once, so the part size is limited
+                    // only by how often this method is called.
+                    byte[] buffer = new byte[currentPartSize];
+                    var count = await filestream.ReadAsync(buffer, 0, buffer.Length);
+                    await PutFileChunkToS3Async(buffer, count, multipart);
+                }
+                if (isLast)
+                    await CompleteFileUploadAsync(fileId);
             }
-            if (isLast)
-                await CompleteFileUploadAsync(fileId);
+            finally
+            {
+                multipart.UploadLock.Release();
+            }
         }
 
 
@@ -145,5 +153,6 @@ namespace Welletec.Pilot.Server.FileArchives
         public int PartNumber { get; set; } = 1;
         public List<PartETag> PartETags = new List<PartETag>();
         public long UploadedBytes;
+        public SemaphoreSlim UploadLock { get; } = new SemaphoreSlim(1, 1);
     }
 }
