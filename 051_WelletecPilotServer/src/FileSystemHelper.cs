@@ -202,10 +202,10 @@ namespace Welletec.Pilot.Server
                 if (NetServerEnum(null, 100, ref pServerInfo, -1, out entriesRead, out totalEntries, 3, null, out resume) ==
                     0)
                 {
-                    // The loop is bounded by totalEntries, not entriesRead. With a preferred
+                    // The loop is bounded by entriesRead, not totalEntries. With a preferred
                     // length of -1 the whole list is expected in one buffer, so the two counts
                     // should match.
-                    for (int i = 0; i < totalEntries; i++)
+                    for (int i = 0; i < entriesRead; i++)
                     {
                         ServerInfo data1 = (ServerInfo) Marshal.PtrToStructure(new IntPtr(pServerInfo.ToInt64() + (i*workstationInfoSize)), typeof (ServerInfo));
                         data.Add(data1.name);
