@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Server.Journal.DAL
             // PluginAdditional is left as the caller set it.
             if (pluginAdditional.Any())
                 userAction.PluginAdditional = string.Join(Environment.NewLine, pluginAdditional);
-            await _storage.AddUserActionAsync(userAction);
+            _storage.AddUserAction(userAction);
         }
 
         public List<DUserAction> GetUserActions(int? personId, EventKind[] eventKinds, DateTime? startDate, 
