@@ -70,6 +70,7 @@ namespace Welletec.Pilot.Server.Journal.DAL
             // with Encoding.Unicode. A null value stays null rather than becoming an empty blob.
             _paramPluginAdditional.Value = userAction.PluginAdditional != null ? Encoding.Unicode.GetBytes(userAction.PluginAdditional) : null;
 
+            _command.Parameters.Clear();
             _command.Parameters.Add(_paramPerson);
             _command.Parameters.Add(_paramIp);
             _command.Parameters.Add(_paramServerDateTime);
