@@ -59,7 +59,7 @@ namespace Welletec.Pilot.Server
 
                     action.Action.Invoke();
                 }
-                catch (InvalidOperationException)
+                catch (InvalidOperationException) when (_queue.IsCompleted)
                 {
                     break;
                 }
