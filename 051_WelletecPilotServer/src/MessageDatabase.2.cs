@@ -487,9 +487,9 @@ namespace Welletec.Pilot.Server
                 await _storagePool.Reader.GetMessagesCountAsync(message.ChatId, DateTime.MinValue, DateTime.UtcNow, message.CreatorId, MessageType.Text) == 0)
             {
                 var modifier = new MessageModifierAsync(backend, message.CreatorId);
-                // The author is made a notifiable, full, admin member in one chat-members message,
+                // The author is made a notifiable, full member in one chat-members message,
                 // sent under the author's own id.
-                modifier.EditMember(chat.Id, message.CreatorId).SetNotifications(true).SetIsViewerOnly(false).SetIsAdmin(true);
+                modifier.EditMember(chat.Id, message.CreatorId).SetNotifications(true).SetIsViewerOnly(false);
 
                 await modifier.SendChatMembersMessageAsync(chat.Name, DateTime.UtcNow);
             }            
