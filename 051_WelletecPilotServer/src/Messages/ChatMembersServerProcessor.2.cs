@@ -97,7 +97,7 @@ namespace Welletec.Pilot.Server.Messages
         public static async Task<bool> IsNotifiableAsync(this DChatMember member, INMessage message, Func<Guid, Task<INMessage>> loadMessage, Func<int, Task<INPerson>> loadPerson)
         {
             
-            if (member.IsNotifiable)
+            if (member.IsNotifiable && !member.IsDeleted)
             {
                 if (message.Type == MessageType.Base ||  message.Type == MessageType.TaskResult)
                 {
