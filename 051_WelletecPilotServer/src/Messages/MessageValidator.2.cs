@@ -58,13 +58,13 @@ namespace Welletec.Pilot.Server.Messages
                         foreach (var member in memberChanges.Changes)
                         {
                             // A person who is not yet a member is being added, which needs an
-                            // admin. The return skips checks on the remaining changes in the
-                            // batch.
+                            // admin. The checks below do not apply to this change; the remaining
+                            // changes in the batch are still checked.
                             var chatMember = await storage.GetChatMemberAsync(message.ChatId, member.PersonId);
                             if (chatMember == null)
                             {
                                 ValidateAdminPermissions(message, currentChat);
-                                return;
+                                continue;
                             }
 
                             // Anyone may remove themselves; removing someone else needs an admin.
