@@ -44,13 +44,12 @@ namespace Welletec.Pilot.Server.Messages
                         {
                             DChatMember currentMember = await storage.GetChatMemberAsync(message.ChatId, member.PersonId);
 
-                            // Adding someone who is not yet a member needs admin rights. The
-                            // return ends validation at once, so later entries in Changes are not
-                            // examined.
+                            // Adding someone who is not yet a member needs admin rights. Later
+                            // entries in Changes are still examined.
                             if (currentMember == null)
                             {
                                 ValidateAdminPermissions(message, currentChat);
-                                return;
+                                continue;
                             }
                             
                             // A member may remove themselves. Removing anyone else needs admin
@@ -71,10 +70,10 @@ namespace Welletec.Pilot.Server.Messages
                                 if (currentMember.IsDeleted) throw new PilotServerException("Impossible to change notifications");
                             }
 
-                            // A non-admin cannot promote themselves. Promoting others is not
-                            // checked here.
+                            // A non-admin cannot promote themselves. Promoting others needs admin
+                            // rights.
                             if (!currentMember.IsAdmin && member.IsAdmin == true &&
-                                message.CreatorId == member.PersonId) throw new PilotServerAccessDeniedException("You do not have permission to make the change");
+                                (message.CreatorId == member.PersonId || !currentChat.IsAdmin)) throw new PilotServerAccessDeniedException("You do not have permission to make the change");
 
                             // Demoting an active admin needs admin rights. It is refused while the
                             // chat has only its last admin left.
