@@ -75,9 +75,9 @@ namespace Welletec.Pilot.Server.Messages
             }
 
             var notifiableMessages = messagesToSend.Count(x => x.Item1.IsNotifiable);
-            // Hidden messages are subtracted from the count here even though they were never
-            // counted as notifiable. For example, 5 notifiable and 2 hidden give 3.
-            var allMessagesCount = notifiableMessages - hiddenMessages.Count;
+            // Hidden messages are not counted here, as they were never counted as notifiable.
+            // For example, 5 notifiable and 2 hidden give 5.
+            var allMessagesCount = notifiableMessages;
             // This covers all unsent messages, hidden ones included, so the caller's next select
             // date moves past all of them.
             var lastSentMessageDateTime = unsentMessages.Max(x => x.Item1.ServerDate);
