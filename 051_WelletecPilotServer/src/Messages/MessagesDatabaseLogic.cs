@@ -79,10 +79,10 @@ namespace Welletec.Pilot.Server.Messages
 
             var toSendCount = messagesToSend.Count(x => x.Item1.IsNotifiable);
             // Example: 12 notifiable, 3 hidden and a limit of 10 give tooManyMissedMessages true
-            // (12 >= 10) and messagesCount 9, so the loop below still adds the messages. The limit
-            // test does not change inside the loop, so messages of non-deleted members are added
-            // all together or not at all.
-            var messagesCount = toSendCount - hiddenMessages.Count;
+            // (12 >= 10) and messagesCount 12, so the loop below adds no messages of non-deleted
+            // members. The limit test does not change inside the loop, so messages of non-deleted
+            // members are added all together or not at all.
+            var messagesCount = toSendCount;
             var maxServerDate = unsentMessages.Max(x => x.Item1.ServerDate);
             var tooManyMissedMessages = toSendCount >= maxNotificationCount;
             foreach (var message in messagesToSend)
