@@ -31,7 +31,7 @@ public class MessagesTextRangeSelector : IDisposable
             CommandText = $"SELECT id, data, creator_id, date_time_server_utc, date_time_local_utc, chat_id, related_message_id, type" +
                           $" FROM [messages]" +
                           $" WHERE date_time_server_utc > @dateFrom AND date_time_server_utc <= @dateTo and ({MessageTypeHelper.GetTypesToLoadInSearchSqlRequest("type")})" +
-                          $"LIMIT @limit"
+                          $" ORDER BY date_time_server_utc LIMIT @limit"
         };
         _paramFromDate = new SQLiteParameter { DbType = System.Data.DbType.DateTime, ParameterName = "@dateFrom" };
         _paramToDate = new SQLiteParameter { DbType = System.Data.DbType.DateTime, ParameterName = "@dateTo" };
