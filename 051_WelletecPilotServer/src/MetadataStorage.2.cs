@@ -171,15 +171,11 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentException("changedOrgUnits collection must contain elements");
             }
 
-            // This returns only existing units whose position-related fields changed. Newly added
-            // units are stored but not returned, so they neither advance the watermark nor update
-            // the position cache here.
+            // This returns newly added units and existing units whose position-related fields
+            // changed. The watermark advances from every stored unit in the batch.
             var updatedOrgUnits = UpdateOrgUnitIfNewer(changedOrgUnits, _organisationUnits);
 
-            if (updatedOrgUnits.Any())
-            {
-                InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, updatedOrgUnits.Max(p => p.LastChange), out _);
-            }
+            InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, changedOrgUnits.Max(ou => _organisationUnits[ou.Id].LastChange), out _);
 
             _peopleByPositionsCache.SetCurrentData(_organisationUnits, _people);
             foreach (var orgUnit in updatedOrgUnits)
@@ -229,7 +225,7 @@ namespace Welletec.Pilot.Server
                 if (!stored.TryGetValue(orgUnit.Id, out var old) || old.LastChange <= orgUnit.LastChange)
                 {
                     stored[orgUnit.Id] = orgUnit;
-                    if (old != null && OrgUnitHasPositionRelatedChanges(old, orgUnit))
+                    if (old == null || OrgUnitHasPositionRelatedChanges(old, orgUnit))
                     {
                         updatedOrgUnits.Add(orgUnit);
                     }
@@ -347,6 +343,7 @@ namespace Welletec.Pilot.Server
         {
             _metadata.Reset();
             _typesCache.Reset();
+            _userStatesByIds.Reset();
         }
     }
 }
