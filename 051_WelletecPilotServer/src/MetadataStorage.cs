@@ -187,9 +187,9 @@ namespace Welletec.Pilot.Server
             // New units are stored but not listed.
             var updatedOrgUnits = UpdateOrgUnitIfNewer(changedOrgUnits, _organisationUnits);
 
-            if (updatedOrgUnits.Any())
+            if (changedOrgUnits.Any())
             {
-                InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, updatedOrgUnits.Max(p => p.LastChange), out _);
+                InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, changedOrgUnits.Max(p => p.LastChange), out _);
             }
 
             _peopleByPositionsCache.SetCurrentData(_organisationUnits.Where(ou => !ou.Value.IsDeleted).ToDictionary(x => x.Key, x => x.Value), _people);
@@ -254,6 +254,12 @@ namespace Welletec.Pilot.Server
         {
             foreach (var person in changed)
             {
+                foreach (var entry in stored.ToList())
+                {
+                    if (entry.Value.RemoveAll(x => x.Id == person.Id && !string.Equals(x.Login, person.Login, StringComparison.OrdinalIgnoreCase)) > 0 && entry.Value.Count == 0)
+                        stored.Remove(entry.Key);
+                }
+
                 // The lookup uses the comparer of the dictionary passed in, which is
                 // case-insensitive for _peopleByLogin.
                 if (stored.TryGetValue(person.Login, out var existingPeople))
@@ -345,7 +351,7 @@ namespace Welletec.Pilot.Server
             _peopleChangedListener = listener;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             _metadataChangedListeners.Clear();
             _peopleChangedListener = null;
@@ -358,6 +364,7 @@ namespace Welletec.Pilot.Server
         {
             _metadata.Reset();
             _typesCache.Reset();
+            _userStatesByIds.Reset();
         }
     }
 
@@ -415,7 +422,7 @@ namespace Welletec.Pilot.Server
         {
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             _redisCallbackSubscription.Dispose();
             base.Dispose();
