@@ -45,9 +45,9 @@ namespace Welletec.Pilot.Server.Notifications
         public void UnregisterCallback(string databaseName, int personId, IMessageCallback callback)
         {
             RemoveCallback(databaseName, personId, new MessageCallbackSafeWrapper(callback));
-            // Offline is broadcast even if the person still has other callbacks or nothing was
-            // removed.
-            NotifyOffline(databaseName, personId);
+            // Offline is broadcast only when the person has no callbacks left.
+            if (!CheckIsOnline(databaseName, personId))
+                NotifyOffline(databaseName, personId);
         }
         
         private void RemoveCallback(string databaseName, int personId, MessageCallbackSafeWrapper callback)
