@@ -36,11 +36,12 @@ namespace Welletec.Pilot.Server.Notifications
 
         public void UnregisterCallback(string databaseName, int personId, IMessageCallback callback)
         {
-            // Others get the offline notice even when the callback was not found or the person
-            // still has other callbacks. Listeners hear "offline" only when the last callback
-            // goes.
+            // Others get the offline notice only when this removal takes away the person's last
+            // callback. Listeners hear "offline" only when the last callback goes.
+            var wasOnline = CheckIsOnline(databaseName, personId);
             RemoveCallback(databaseName, personId, new MessageCallbackSafeWrapper(callback));
-            NotifyOffline(databaseName, personId);
+            if (wasOnline && !CheckIsOnline(databaseName, personId))
+                NotifyOffline(databaseName, personId);
         }
 
         private void RemoveCallback(string databaseName, int personId, MessageCallbackSafeWrapper callback)
