@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Server
             _selectObjCommand = new SQLiteCommand { CommandText = " SELECT data, last_change FROM [objects] WHERE id IN " };
             _fastCommand = new SQLiteCommand();
 
-            _paramLastId = new SQLiteParameter(DbType.Guid);
+            _paramLastId = new SQLiteParameter("@lastId", DbType.Guid);
             _fastCommand.Parameters.Add(_paramLastId);
             // The limit parameter object is shared with _command, so setting it in one query also
             // sets it for the other.
@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Server
         FROM objects 
         {0}
         ORDER BY id 
-        LIMIT @limit";
+        LIMIT ?";
 
         /// <summary>
         /// Offset paging: offset 200 with limit 100 returns rows 201 to 300 in id order. Deep
@@ -88,19 +88,19 @@ namespace Welletec.Pilot.Server
 
         public async Task<IReadOnlyList<DObject>> SelectByLastIdAsync(int limit, Guid? lastId, CancellationToken ct)
         {
-            return await _connectionPool.ExecuteCommandAsync(_command, async () =>
+            return await _connectionPool.ExecuteCommandAsync(_fastCommand, async () =>
             {
                 var lastIdFilter = lastId.HasValue ? "WHERE id > @lastId" : "";
-                // This overwrites the shared command's text, so after this call the offset-based
-                // SelectAsync runs the last-id query instead of its own.
-                _command.CommandText = string.Format(_baseQuery, lastIdFilter);
+                // This sets the text of the last-id command only, so the offset-based
+                // SelectAsync keeps its own query.
+                _fastCommand.CommandText = string.Format(_baseQuery, lastIdFilter);
 
                 _paramLimit.Value = limit;
                 // With no lastId the filter is left out, so the first page starts from the lowest
                 // id and the null value is never used.
                 _paramLastId.Value = lastId.HasValue ? (object)lastId.Value : DBNull.Value;
 
-                using (var reader = await _command.ExecuteReaderAsync(ct))
+                using (var reader = await _fastCommand.ExecuteReaderAsync(ct))
                 {
                     var result = new List<DObject>();
 
