@@ -69,6 +69,8 @@ namespace Welletec.Pilot.Server.ObjectsWatcher
                 if (_leafTypeNames.Contains(type.Name) || _folderTypeNames.Contains(type.Name))
                 {
                     var obj = await _cachingLayer.GetObjectAsync(child.ObjectId);
+                    if (obj == null)
+                        continue;
                     await ProcessTreeObjectAsync(obj);
                 }
             }
