@@ -77,6 +77,7 @@ namespace Welletec.Pilot.Server.ObjectsWatcher
                 // A child of any other type is skipped together with its whole subtree.
                 if (type == null || (!_leafTypeNames.Contains(type.Name) && !_folderTypeNames.Contains(type.Name))) continue;
                 var obj = await _cachingLayer.GetObjectAsync(child.ObjectId);
+                if (obj == null) continue;
                 await ProcessTreeObjectAsync(obj);
             }
         }
