@@ -167,6 +167,7 @@ namespace Welletec.Pilot.Server
                     while (objectReader.TryRead(out var obj) ||
                            await objectReader.WaitToReadAsync())
                     {
+                        if (obj == null) continue;
                         // Up to 4 workers call index.Update at the same time, so the index has to
                         // accept concurrent updates.
                         index.Update(DChange.NChange(null, obj));
