@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Channels;
 using Welletec.Pilot.Core.Search;
 using Welletec.Pilot.DataClasses;
@@ -80,6 +81,16 @@ internal static class ParallelObjectIndexUpdater
         var produceIdsTask = ProduceIdsAsync(ids, idChannel.Writer);
         var readTasks = StartReadWorkers(readWorkers, idChannel.Reader, objectChannel.Writer, cachingLayer);
         var indexTasks = StartIndexWorkers(indexWorkers, objectChannel.Reader, index);
+
+        // A failed worker completes both channels so that stages waiting on them stop.
+        foreach (var task in readTasks.Concat(indexTasks))
+        {
+            _ = task.ContinueWith(t =>
+            {
+                idChannel.Writer.TryComplete(t.Exception);
+                objectChannel.Writer.TryComplete(t.Exception);
+            }, TaskContinuationOptions.OnlyOnFaulted);
+        }
 
         try
         {
