@@ -27,7 +27,18 @@ namespace Welletec.Pilot.Server.Pipes
             if (_service == null)
                 return "not installed";
 
-            switch (_service.Status)
+            ServiceControllerStatus status;
+            try
+            {
+                _service.Refresh();
+                status = _service.Status;
+            }
+            catch (InvalidOperationException)
+            {
+                return "not installed";
+            }
+
+            switch (status)
             {
                 case ServiceControllerStatus.Running:
                     return "running";
