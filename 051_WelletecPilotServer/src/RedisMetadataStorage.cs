@@ -11,7 +11,7 @@ namespace Welletec.Pilot.Server
     /// Feeds Redis notifications into MetadataStorage. The subscription is made in the constructor,
     /// after the base has loaded all data, so callbacks never see an empty store.
     /// </summary>
-    internal class RedisMetadataStorage : MetadataStorage, IRedisCallbackListener
+    internal class RedisMetadataStorage : MetadataStorage, IRedisCallbackListener, IDisposable
     {
         private readonly IDisposable _redisCallbackSubscription;
 
