@@ -75,7 +75,7 @@ namespace Welletec.Pilot.Server
         public void OnServerCommandProcessed(Guid requestId, byte[] data, ServerCommandResult result)
         {
             // Results for requests made on other servers find no entry and are ignored.
-            if (_processing.TryGetValue(requestId, out var callback))
+            if (_processing.TryRemove(requestId, out var callback))
             {
                 callback.NotifyCommandResult(requestId, data, result);
             }
