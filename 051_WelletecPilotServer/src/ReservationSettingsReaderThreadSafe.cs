@@ -43,9 +43,9 @@ namespace Welletec.Pilot.Server
 
         public IEnumerable<DReservation> Get(Guid databaseId, int productId)
         {
-            // The lock covers only building the query; enumeration runs unlocked and may race with
-            // writers that change the list.
-            return SafeGet(() => _reservationSettingsReader.Get(databaseId, productId));
+            // The result is copied under the read lock, so callers enumerate a snapshot that
+            // writers cannot change.
+            return SafeGet(() => new List<DReservation>(_reservationSettingsReader.Get(databaseId, productId)));
         }
 
         private void SafeSet(Action setAction)
