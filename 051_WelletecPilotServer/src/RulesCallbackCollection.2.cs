@@ -59,8 +59,8 @@ namespace Welletec.Pilot.Server
         }
 
         /// <summary>
-        /// Removing any one rule drops the callback's whole list from _rules, while its other rule
-        /// ids stay in _callbacks. Unknown ids are skipped.
+        /// Removing a rule drops its id from the callback's list in _rules, and drops the list once
+        /// it is empty. Unknown ids are skipped.
         /// </summary>
         public void UnregisterCallback(Guid[] rules)
         {
@@ -72,7 +72,14 @@ namespace Welletec.Pilot.Server
                     {
                         var callback = _callbacks[rule];
                         _callbacks.Remove(rule);
-                        _rules.Remove(callback);
+                        if (_rules.TryGetValue(callback, out var ruleIds))
+                        {
+                            ruleIds.RemoveAll(id => id == rule);
+                            if (ruleIds.Count == 0)
+                            {
+                                _rules.Remove(callback);
+                            }
+                        }
                     }
                 }
             }
@@ -84,9 +91,8 @@ namespace Welletec.Pilot.Server
             {
                 if (_rules.TryGetValue(callback, out var rules))
                 {
-                    // Returns the live list, not a copy, so a caller enumerating it outside the
-                    // lock can see later registrations.
-                    return rules;
+                    // Returns a copy, so a caller can enumerate it outside the lock.
+                    return new List<Guid>(rules);
                 }
 
                 return new List<Guid>();
