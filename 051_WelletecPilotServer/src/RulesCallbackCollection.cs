@@ -49,8 +49,8 @@ class RulesCallbackCollection : IRulesCallbackCollection
     }
 
     /// <summary>
-    /// Unknown ids are ignored. Removing any rule of a callback drops that callback's whole rule
-    /// list, so GetRules then returns an empty list for it.
+    /// Unknown ids are ignored. Removing a rule drops it from its callback's rule list, and a
+    /// callback with no rules left is dropped, so GetRules then returns an empty list for it.
     /// </summary>
     public void UnregisterCallback(Guid[] rules)
     {
@@ -62,7 +62,12 @@ class RulesCallbackCollection : IRulesCallbackCollection
                 {
                     var cb = _callbacks[rule];
                     _callbacks.Remove(rule);
-                    _rules.Remove(cb);
+                    if (_rules.TryGetValue(cb, out var ruleIds))
+                    {
+                        ruleIds.RemoveAll(id => id == rule);
+                        if (ruleIds.Count == 0)
+                            _rules.Remove(cb);
+                    }
                 }
             }
         }
