@@ -91,7 +91,7 @@ namespace Welletec.Pilot.Server.Security
             // usually tighter than MaxCollectionCount. It runs before the walk, so an over-long
             // changeset fails without visiting anything. The walk in Validate then also applies
             // MaxCollectionCount to the same list.
-            if (value.Changes.Count > MaxChangeCount) Fail("Changes", MaxChangeCount, value.Changes.Count);
+            if (value.Changes != null && value.Changes.Count > MaxChangeCount) Fail("Changes", MaxChangeCount, value.Changes.Count);
             Validate(value);
         }
 
