@@ -61,7 +61,7 @@ namespace Welletec.Pilot.Server.Security {
 		/// The change count is held to MaxChangeCount before the walk. The walk then also applies
 		/// MaxCollectionCount to the same list, so the lower of the two decides.
 		/// </summary>
-		public static void Changeset(DChangesetData value) { if (value == null) throw new ArgumentNullException(nameof(value)); if (value.Changes.Count > MaxChangeCount) Fail("Changes", MaxChangeCount, value.Changes.Count); Validate(value); }
+		public static void Changeset(DChangesetData value) { if (value == null) throw new ArgumentNullException(nameof(value)); if (value.Changes != null && value.Changes.Count > MaxChangeCount) Fail("Changes", MaxChangeCount, value.Changes.Count); Validate(value); }
 		public static void Validate(DChangesetData value) => Root(value, Visit);
 		public static void Validate(DObject value) => Root(value, Visit);
 		public static void Validate(DMetadata value) => Root(value, Visit);
