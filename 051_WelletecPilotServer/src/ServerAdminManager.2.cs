@@ -334,6 +334,9 @@ namespace Welletec.Pilot.Server
             if (toUpdate == null)
                 throw new PilotServerException("Administrator not found");
 
+            if (_configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && a.Login.Equals(admin.Login, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same login already exists");
+
             EnsureCanModify(toUpdate, creatorUserName);
 
             // The rights checks run only when the normalized rights differ, so editing other
