@@ -382,6 +382,15 @@ namespace Welletec.Pilot.Server
             if (!string.IsNullOrEmpty(admin.UidDn) && !_configuration.GetServerAdministrators().Any(a => string.Equals(a.UidDn, admin.UidDn, StringComparison.InvariantCultureIgnoreCase)))
                 throw new PilotServerException("Administrator not found");
 
+            if (_configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && string.Equals(a.Login, admin.Login, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same login already exists");
+
+            if (!string.IsNullOrEmpty(admin.Sid) && _configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && string.Equals(a.Sid, admin.Sid, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same SID already exists");
+
+            if (!string.IsNullOrEmpty(admin.UidDn) && _configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && string.Equals(a.UidDn, admin.UidDn, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same UidDN already exists");
+
             var existedAdmin = ExistedAdmin(admin);           
             if (existedAdmin == null)
                 throw new PilotServerException("Administrator not found");
