@@ -195,7 +195,18 @@ namespace Welletec.Pilot.Server.ServerCommandApi
                 // Removed before re-invoking because InvokeCommand adds the entry back; a request
                 // already answered or cancelled by then is skipped.
                 if (_processingCommands.TryRemove(request.ProcessId, out var resultCallback))
-                    InvokeCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                {
+                    try
+                    {
+                        InvokeCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                    }
+                    catch (Exception ex)
+                    {
+                        // Kept pending so a later registration can resend it.
+                        _processingCommands.AddCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                        Logger.Error(ex);
+                    }
+                }
             }
         }
 
