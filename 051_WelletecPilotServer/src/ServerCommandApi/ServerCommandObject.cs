@@ -19,6 +19,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         protected readonly ConcurrentHashSet<string> _supportedCommands = new ConcurrentHashSet<string>();
         protected readonly ConcurrentDictionary<Guid, IServerCommandResultCallback> _processing = new ConcurrentDictionary<Guid, IServerCommandResultCallback>();
         protected readonly IDatabase _database;
+        readonly ConcurrentBag<object> _registrations = new ConcurrentBag<object>();
         protected bool _isDisposed;
 
         public ServerCommandObject(IClosableServerCommandCallback callback, IDatabaseManager databaseManager, IAuthenticationObject auth)
@@ -48,7 +49,8 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         public void RegisterCommandHandler(string commandName)
         {
             _supportedCommands.TryAdd(commandName);
-            _database.ServerCommandService.RegisterCommandHandler(commandName, this);
+            var registration = _database.ServerCommandService.RegisterCommandHandler(commandName, this);
+            _registrations.Add(registration);
         }
 
         public virtual void PublishCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
@@ -62,15 +64,21 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         void OnClosed(object sender, EventArgs e)
         {
             // Unsubscribes first so a second Closed event cannot dispose again. The returned
-            // ValueTask is already completed.
+            // ValueTask is not awaited.
             _callback.Closed -= OnClosed;
             DisposeAsync();
         }
 
-        public ValueTask DisposeAsync()
+        public async ValueTask DisposeAsync()
         {
             _isDisposed = true;
-            return default(ValueTask);
+            while (_registrations.TryTake(out var registration))
+            {
+                if (registration is IAsyncDisposable asyncDisposable)
+                    await asyncDisposable.DisposeAsync();
+                else if (registration is IDisposable disposable)
+                    disposable.Dispose();
+            }
         }
     }
 
