@@ -333,7 +333,18 @@ namespace Welletec.Pilot.Server.ServerCommandApi
                     // Each request is removed before InvokeCommand records it again, so one pass
                     // sends it only once.
                     if (_processingCommands.TryRemove(request.ProcessId, out var resultCallback))
-                        InvokeCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                    {
+                        try
+                        {
+                            InvokeCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                        }
+                        catch (Exception e)
+                        {
+                            // Kept pending so a later ownership change can send it again.
+                            _processingCommands.AddCommand(commandName, request.ProcessId, request.Data, resultCallback);
+                            Logger.Error(e);
+                        }
+                    }
                 }
             }
         }
