@@ -38,7 +38,7 @@ namespace Welletec.Pilot.Server
                 return;
             
             // Stored before notifying the session so a result published straight away can still
-            // find its requester; entries are never removed here.
+            // find its requester; PublishCommandResult removes the entry.
             _processing[requestId] = callback;
             _callback.NotifyCommandRequested(commandName, requestId, data);
         }
@@ -55,7 +55,7 @@ namespace Welletec.Pilot.Server
         {
             // Unknown request ids and null callbacks are ignored, so a late or duplicate result is
             // dropped.
-            if (_processing.TryGetValue(requestId, out var callback) && callback != null)
+            if (_processing.TryRemove(requestId, out var callback) && callback != null)
             {
                 callback.NotifyCommandResult(requestId, data, result);
             }
