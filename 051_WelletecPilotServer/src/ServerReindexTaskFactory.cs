@@ -46,7 +46,14 @@ namespace Welletec.Pilot.Server
             // Cancel only stops a run that has not started yet; an action already running is
             // waited for to the end.
             _cts.Cancel();
-            WaitForCompleted(TimeSpan.FromMilliseconds(Timeout.Infinite));
+            try
+            {
+                WaitForCompleted(TimeSpan.FromMilliseconds(Timeout.Infinite));
+            }
+            catch (AggregateException)
+            {
+                // A faulted or cancelled last run still lets disposal complete.
+            }
         }
 
         public bool WaitForCompleted(TimeSpan timeout)
