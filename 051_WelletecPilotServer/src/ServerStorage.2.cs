@@ -298,7 +298,7 @@ internal class ServerStorage : ServerStorageReader, IServerStorage
     public async Task AddChangesetRuleAsync(Guid ruleId, DChangesetData changeset)
     {
         using var l = await _writeLock.LockAsync();
-        using var tran = await BeginTransactionAsync();
+        using ITransaction tran = new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted));
         await _changesetDataUpdater.UpdateAsync(changeset);
         await _ruleChangesetDataUpdater.UpdateAsync(ruleId, changeset.Identity);
         
@@ -312,7 +312,7 @@ internal class ServerStorage : ServerStorageReader, IServerStorage
     public async Task DeleteChangesetDataAsync(Guid changesetDataId, Guid ruleId)
     {
         using var l = await _writeLock.LockAsync();
-        using var tran = await BeginTransactionAsync();
+        using ITransaction tran = new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted));
         await _ruleChangesetDataDeletor.DeleteAsync(ruleId, changesetDataId);
         if (!await _ruleChangesetChecker.CheckAsync(changesetDataId))
             await _changesetDataDeletor.DeleteAsync(changesetDataId);
