@@ -347,7 +347,7 @@ namespace Welletec.Pilot.Server
         {
             using (await _writeLock.LockAsync())
             {
-                using (var tran = await BeginTransactionAsync())
+                using (ITransaction tran = new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted)))
                 {
                     await _changesetDataUpdater.UpdateAsync(changeset);
                     await _ruleChangesetDataUpdater.UpdateAsync(ruleId, changeset.Identity);
@@ -364,7 +364,7 @@ namespace Welletec.Pilot.Server
         {
             using(await _writeLock.LockAsync())
             {
-                using(var tran = await BeginTransactionAsync())
+                using(ITransaction tran = new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted)))
                 {
                     await _ruleChangesetDataDeletor.DeleteAsync(ruleId, changesetDataId);
                     if(!await _ruleChangesetChecker.CheckAsync(changesetDataId))
