@@ -1,3 +1,4 @@
+#if NET5_0_OR_GREATER
 namespace System.Runtime.CompilerServices
 {
     /// <summary>
@@ -8,3 +9,4 @@ namespace System.Runtime.CompilerServices
         public IsReadOnlyAttribute() { }
     }
 }
+#endif
