@@ -32,10 +32,10 @@ namespace Welletec.Pilot.Server
                 if (!taskObj.IsAgreement())
                     continue;
 
-                // This returns, not continues, so the tasks after one that needs a signature are
-                // left unprocessed.
+                // A task that needs a signature is skipped; the tasks after it are still
+                // processed.
                 if (taskObj.IsSignNeeded(_context))
-                    return;
+                    continue;
 
                 if (taskObj.Attributes["TaskState B65D6C5B-7D8E-4055-852F-D1AAB060CD22"].IntValue != (int)State.Assigned)
                     continue;
