@@ -114,7 +114,17 @@ namespace Welletec.Pilot.Server.FileProvider
         /// </summary>
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
-            foreach (FileSystemAccessRule rule in new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount)))
+            AuthorizationRuleCollection rules;
+            try
+            {
+                rules = new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount));
+            }
+            catch (System.Exception)
+            {
+                // a folder whose rules can't be read is listed as read-only
+                return false;
+            }
+            foreach (FileSystemAccessRule rule in rules)
             {
                
                 // HasFlag with a combined value needs every bit present, so a rule granting only

@@ -107,8 +107,17 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
             var di = new DirectoryInfo(path);
-            var acl = di.GetAccessControl(AccessControlSections.Access);
-            foreach (FileSystemAccessRule rule in acl.GetAccessRules(true, true, typeof(NTAccount)))
+            AuthorizationRuleCollection rules;
+            try
+            {
+                rules = di.GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount));
+            }
+            catch (Exception)
+            {
+                // a folder whose rules can't be read is listed as read-only
+                return false;
+            }
+            foreach (FileSystemAccessRule rule in rules)
             {
                 if (rule.AccessControlType == AccessControlType.Allow &&
                     rule.FileSystemRights.HasFlag(FileSystemRights.Write))
