@@ -230,6 +230,8 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
         private async void InitHeader(Guid targetObjectId, Guid shortcutId)
         {
             ShowHeader = true;
+            try
+            {
             var targetObject = await _objectsRepository.GetObjectAsync(targetObjectId, new ContextDispatcher(Application.Current.Dispatcher));
             TargetObject = targetObject;
             if (shortcutId != Guid.Empty)
@@ -244,6 +246,11 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
 
             // Created is taken to be UTC and shown in local time.
             ObjectDate = TargetObject.Created.ToLocalTime();
+            }
+            catch (Exception e)
+            {
+                OnError(e);
+            }
         }
 
         public ICommand ShowModelInViewerCommand
