@@ -64,7 +64,7 @@ namespace Welletec.Pilot.VisualElements.Tools
 
         /// <summary>
         /// Returns false when there is no drop-effect stream. Any byte other than 2 or 5 is treated
-        /// as a cut, and so is an empty stream, where ReadByte gives -1.
+        /// as a copy, and so is an empty stream, where ReadByte gives -1.
         /// </summary>
         public static bool IsCut(IDataObject data)
         {
@@ -79,7 +79,7 @@ namespace Welletec.Pilot.VisualElements.Tools
                     {
                         return value == 2;
                     }
-                    return true;
+                    return false;
                 }
             }
             return false;
