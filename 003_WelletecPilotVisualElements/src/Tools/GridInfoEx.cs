@@ -37,6 +37,16 @@ namespace Welletec.Pilot.VisualElements.Tools
             return (double) element.GetValue(DefaultSizePartProperty);
         }
 
+        public static void SetDefaultSizePart(DependencyObject element, double value)
+        {
+            element.SetValue(DefaultSizePartProperty, value);
+        }
+
+        public static double GetDefaultSizePart(DependencyObject element)
+        {
+            return (double) element.GetValue(DefaultSizePartProperty);
+        }
+
         /// <summary>
         /// A part P gives a length of ActualWidth / P, so 600 wide with P = 3 gives 200. A part of
         /// zero or less adds no entry.
