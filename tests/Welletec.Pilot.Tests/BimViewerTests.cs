@@ -175,6 +175,25 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_range_bound_of_an_IDS_file_reads_the_same_on_a_machine_whose_culture_writes_a_decimal_comma()
+        {
+            var wall = "<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>";
+            var width = "<ids:property dataType=\"IFCLENGTHMEASURE\"><ids:propertySet><ids:simpleValue>Pset_WallCommon</ids:simpleValue></ids:propertySet>" +
+                        "<ids:baseName><ids:simpleValue>Width</ids:simpleValue></ids:baseName><ids:value>" +
+                        "<xs:restriction base=\"xs:double\"><xs:minExclusive value=\"0.12\"/><xs:maxInclusive value=\"0.3\"/></xs:restriction></ids:value></ids:property>";
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                Assert.Equal(new[] { _fireWall }, Find(Ids(wall + width)));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void A_remarks_filter_is_the_same_whatever_the_order_of_its_types_and_states()
         {
             // The remarks list is filtered again only when the filter changed: types and states
@@ -310,6 +329,20 @@ namespace Welletec.Pilot.Tests
             model.OnNext(Fake.Of<IDataObject>());
             Assert.True(opening.Wait(5000));
             Assert.True(opening.Result.IsLoaded);
+        }
+
+        [Fact]
+        public void A_snapshot_cache_build_that_ends_well_is_awaited_without_error_and_a_later_call_builds_again()
+        {
+            var errors = new List<Exception>();
+            var builds = 0;
+            var service = new BimViewer.Data.BimModelSource.BimCacheInitializationService(errors.Add);
+            var snapshot = Guid.NewGuid();
+
+            Assert.True(service.RunSingle(snapshot, () => builds++).Wait(5000));
+            Assert.True(service.RunSingle(snapshot, () => builds++).Wait(5000));
+            Assert.Equal(2, builds);
+            Assert.Empty(errors);
         }
 
         [Fact]
