@@ -416,5 +416,42 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(BimViewer.Properties.Resources.YesString, new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(flag, "Pset").PropertyValue);
             Assert.Equal("A1", new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(plain, "Pset").PropertyValue);
         }
+        [Fact]
+        public void Editing_a_style_keeps_its_unchanged_links_and_replaces_a_dropped_or_recoloured_one()
+        {
+            // Links as the style dialog writes them: "bimStyleRelation:" + "A,R,G,B:Hidden".
+            var repository = Fake.Of<IObjectsRepository>(("GetType", (Func<string, IType>)(name => Fake.Of<IType>(("Name", name)))));
+            Guid kept = Guid.NewGuid(), recoloured = Guid.NewGuid(), dropped = Guid.NewGuid(), added = Guid.NewGuid();
+            IRelation Link(Guid target, string linkType) => Fake.Of<IRelation>(("Id", Guid.NewGuid()), ("TargetId", target), ("Name", "bimStyleRelation:" + linkType));
+            var style = Fake.Of<IDataObject>(("Id", Guid.NewGuid()), ("Relations", new ReadOnlyCollection<IRelation>(new[]
+                { Link(kept, "255,255,0,0:False"), Link(recoloured, "255,255,0,0:False"), Link(dropped, "255,0,0,255:True") })));
+            var modifier = ModifierCalls.Of(out var calls);
+
+            new BimViewer.Viewer.BimStyles.BimStylesService(repository, modifier).EditStyle("Walls", false,
+                new List<(Guid, string)> { (kept, "255,255,0,0:False"), (recoloured, "255,0,255,0:False"), (added, "255,0,0,255:True") }, style);
+
+            Assert.Equal(new[] { recoloured, dropped }.OrderBy(g => g), calls.Where(c => c.Method == "RemoveLink").Select(c => ((IRelation)c.Args[1]).TargetId).OrderBy(g => g));
+            Assert.Equal(new[] { (recoloured, "bimStyleRelation:255,0,255,0:False"), (added, "bimStyleRelation:255,0,0,255:True") }.OrderBy(l => l.Item1),
+                calls.Where(c => c.Method == "CreateLink").Select(c => (((IRelation)c.Args[0]).TargetId, ((IRelation)c.Args[0]).Name)).OrderBy(l => l.Item1));
+        }
+
+        /// <summary>An object modifier that only notes the calls made to it (test double).</summary>
+        public class ModifierCalls : DispatchProxy
+        {
+            private List<(string Method, object[] Args)> _calls;
+
+            public static IObjectModifier Of(out List<(string Method, object[] Args)> calls)
+            {
+                var proxy = Create<IObjectModifier, ModifierCalls>();
+                calls = ((ModifierCalls)(object)proxy)._calls = new List<(string Method, object[] Args)>();
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                _calls.Add((method.Name, args));
+                return method.ReturnType == typeof(IObjectBuilder) ? Fake.Of<IObjectBuilder>() : null;
+            }
+        }
     }
 }
