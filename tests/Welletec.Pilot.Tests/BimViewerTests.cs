@@ -435,6 +435,17 @@ namespace Welletec.Pilot.Tests
                 calls.Where(c => c.Method == "CreateLink").Select(c => (((IRelation)c.Args[0]).TargetId, ((IRelation)c.Args[0]).Name)).OrderBy(l => l.Item1));
         }
 
+        [Fact]
+        public void A_remark_tied_to_no_element_has_the_empty_element_id()
+        {
+            // A remark whose element id attribute is there but empty, next to one tied to an element.
+            var element = Guid.NewGuid();
+            IDataObject Remark(object id) => Fake.Of<IDataObject>(("Attributes", (IDictionary<string, object>)new Dictionary<string, object> { ["bimObjectId"] = id }));
+
+            Assert.Equal(Guid.Empty, BimViewer.Viewer.Remarks.RemarkObjectExtensions.GetIfcNodeIdFromAttributes(Remark(null)));
+            Assert.Equal(element, BimViewer.Viewer.Remarks.RemarkObjectExtensions.GetIfcNodeIdFromAttributes(Remark(element.ToString())));
+        }
+
         /// <summary>An object modifier that only notes the calls made to it (test double).</summary>
         public class ModifierCalls : DispatchProxy
         {
