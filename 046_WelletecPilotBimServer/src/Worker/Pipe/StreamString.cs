@@ -37,7 +37,14 @@ namespace Welletec.Pilot.BimServer.Worker.Pipe
             int byteLength = BitConverter.ToInt16(bufLength, 0);
 
             byte[] inBuffer = new byte[byteLength];
-            ioStream.Read(inBuffer, 0, byteLength);
+            int offset = 0;
+            while (offset < byteLength)
+            {
+                int read = ioStream.Read(inBuffer, offset, byteLength - offset);
+                if (read == 0)
+                    break;
+                offset += read;
+            }
 
             string answer = Encoding.UTF8.GetString(inBuffer, 0, byteLength);
             return answer;
