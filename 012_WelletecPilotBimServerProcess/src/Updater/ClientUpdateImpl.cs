@@ -82,6 +82,8 @@ namespace Welletec.Pilot.BimServer.Process.Updater
                 }
 
                 byte[] chunkData = _serverUpdateApi.UploadUpdatePackageToClient(stream.Length, requestedChunkSize, packagePathOnServer);
+                if (chunkData.Length == 0)
+                    throw new UpdateException("Update package download was interrupted. Please try again later");
                 stream.Write(chunkData, 0, chunkData.Length);
                 var percentage = (double)stream.Length / fullLength * 100;
                 _downloadUpdatePackCallback?.ReceiveDownload((int)percentage);
