@@ -18,10 +18,10 @@ namespace Welletec.Pilot.Client.ProjectFiles.Tools
 
         public static string Calculate(NObject obj, NType type)
         {
-            // Project files and folders keep their stored Title as is, with no trimming or length
-            // limit.
+            // Project files and folders keep their stored Title without invalid path characters,
+            // with no trimming or length limit.
             if (ObjectClassHelper.IsProjectFileOrFolderType(type))
-                return (string)obj.Attributes["Title"];
+                return ((string)obj.Attributes["Title"]).RemoveInvalidPathCharacters();
 
             var name = ObjectClassHelper.GetTitle(obj, type);
             return GetValidFileSystemName(name);
