@@ -11,9 +11,9 @@ PRAGMA user_version = 20140618;
 ";
         public static void PreUpdate(SQLiteConnection connection)
         {
-            // indx_project_items is created again here, before objects are re-indexed.
+            // The full-text index is created here, before objects are re-indexed into it.
             using (var creator = new IndexCreator(connection))
-                creator.Create("indx_project_items");
+                creator.Create("indx_full_text_search");
 
             using (var selector = new ObjectsAllSelector(connection))
             using (var updater = new IndexUpdater(connection))
