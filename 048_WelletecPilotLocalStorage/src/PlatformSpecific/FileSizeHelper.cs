@@ -38,7 +38,7 @@ namespace Welletec.Pilot.LocalStorage.PlatformSpecific
 
         #region Windows file size determination 
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         static extern uint GetCompressedFileSizeW([In, MarshalAs(UnmanagedType.LPWStr)]
                                                   string lpFileName,
                                                   [Out, MarshalAs(UnmanagedType.U4)]
@@ -94,6 +94,8 @@ namespace Welletec.Pilot.LocalStorage.PlatformSpecific
             uint hosize;
             // The result is split across two 32-bit halves; the high half is joined back in below.
             uint losize = GetCompressedFileSizeW(file, out hosize);
+            if (losize == 0xFFFFFFFF && Marshal.GetLastWin32Error() != 0)
+                throw new System.ComponentModel.Win32Exception();
             long size;
             size = (long)hosize << 32 | losize;
             // Rounds up to whole clusters, e.g. with 4096-byte clusters 5000 bytes becomes 8192
