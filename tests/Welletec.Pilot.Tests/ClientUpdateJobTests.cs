@@ -163,6 +163,54 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(installer, File.ReadAllBytes(downloaded));
         }
 
+        // The installer on the server is replaced by a shorter one once the client has read its size.
+        private sealed class ShrinkingInstaller : LocalStorage.IChunkSizeStrategy
+        {
+            private readonly string _installer;
+            public ShrinkingInstaller(string installer) => _installer = installer;
+            public int GetUploadChunkSize() => 524288;
+            public int GetDownloadChunkSize()
+            {
+                if (new FileInfo(_installer).Length > 1000)
+                    File.WriteAllBytes(_installer, new byte[1000]);
+                return 524288;
+            }
+        }
+
+        [Fact]
+        public async Task A_download_the_server_stops_short_of_ends_in_a_download_error()
+        {
+            var package = new MemoryStream();
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("source/Pilot-ICE_x64.msi", new byte[300 * 1024]);
+                zip.Save(package);
+            }
+            var admin = new HttpPilotClient(_url);
+            _toDispose.Add(admin);
+            await admin.ConnectAsync();
+            await admin.Get<IAuthenticationAsyncApi>().LoginServerAdministratorAsync(AdminLogin, AdminPassword.EncryptAes());
+            admin.Get<IAdminServerUpdateApi>().UploadUpdatePackageToServer("25.2.0.0", package.ToArray(), 0);
+            string installer;
+            using (var connection = new PilotUpdaterConnection())
+                installer = connection.UnzipPackage(UpdateUtils.GetUpdatePackage("25.2.0.0"), "Pilot-ICE_", "x64");
+
+            var localUpdates = Path.Combine(_folder, "LocalUpdate");
+            Directory.CreateDirectory(localUpdates);
+            var states = new List<ClientUpdateStateEventArgs>();
+            var updateListener = new ClientUpdateListener();
+            updateListener.ClientUpdateStateChanged += (s, e) => states.Add(e);
+            var connectionCreds = ConnectionCredentials.GetConnectionCredentials(new ConnectionParams { Server = _url + "/docs", UserName = "user" });
+            using (var manager = new ClientUpdateManager(connectionCreds.GetConnectionString(), connectionCreds.GetConnectionProxy(),
+                       new ShrinkingInstaller(installer), new Version(24, 1), updateListener, new ClientApp(localUpdates)))
+            {
+                var check = Task.Run(() => manager.CheckIfClientIsUpToDate(manager.GetServerVersion()));
+                Assert.True(check.Wait(TimeSpan.FromSeconds(30)), "the download never ends");
+            }
+
+            Assert.Equal(ClientUpdateState.DownloadError, states.Last().State);
+        }
+
         private sealed class DownloadErrors : IServerUpdateCallback
         {
             public readonly List<string> Messages = new List<string>();
