@@ -82,6 +82,8 @@ namespace Welletec.Pilot.Server.ActionsLogger
                 action.EventKind, action.ServerDateTime, changedByLogin, changedByIp, data));
             if (pluginAdditional.Any())
                 action.PluginAdditional = AuditText.Join(pluginAdditional);
+            else
+                action.PluginAdditional = null;
 
             var additional = new DPositionChangeAdditional{PositionId = data.PositionId, AdminLogin = changedByLogin};
             // Runs after PositionId and AdminLogin are set, so the callback adds the per-person
