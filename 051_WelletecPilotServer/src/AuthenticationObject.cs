@@ -471,7 +471,7 @@ namespace Welletec.Pilot.Server
                 Scope = oidcServer.Scope,
                 RedirectUri = redirectUrl,
                 LoadProfile = false,
-                Policy = { Discovery = { RequireHttps = false } },
+                Policy = { Discovery = { RequireHttps = Uri.TryCreate(oidcServer.Authority, UriKind.Absolute, out var authorityUri) && authorityUri.Scheme == Uri.UriSchemeHttps } },
                 DisablePushedAuthorization = oidcServer.DisablePushedAuthorization
             };
 
