@@ -131,7 +131,9 @@ namespace Welletec.Pilot.Server.Automation.Activities
 
                 if (part == Parts.CREATOR)
                 {
-                    return new[] { new PersonPartResolver(_backend.GetPerson(_obj.CreatorId), _backend) };
+                    var person = _backend.GetPerson(_obj.CreatorId);
+                    if (person != null)
+                        return new[] { new PersonPartResolver(person, _backend) };
                 }
 
                 if (part == Parts.TASKATTACHMENTS)
@@ -141,19 +143,21 @@ namespace Welletec.Pilot.Server.Automation.Activities
                     // When the type is unknown, nothing is returned.
                     var relations = await Task.WhenAll(_obj.Relations.Where(x => x.Type == RelationType.TaskAttachments).Select(r => _backend.GetObjectAsync(r.TargetId)));
                     if (type != null)
-                        return new[] { new TaskAttachmentsResolver(relations) };
+                        return new[] { new TaskAttachmentsResolver(relations.Where(x => x != null).ToArray()) };
                 }
 
 
-                // There is one person node per subscriber, so later parts fan out across all of
-                // them. No subscribers gives an empty result.
+                // There is one person node per subscriber the backend can find, so later parts fan
+                // out across all of them. No subscribers gives an empty result.
                 if (part == Parts.SUBSCRIBERS)
                 {
                     List<IPartResolver> resolvers = new List<IPartResolver>();
                     var subscribers = await _backend.GetSubscribersAsync(_obj);
                     foreach (var subscriber in subscribers)
                     {
-                        resolvers.Add(new PersonPartResolver(_backend.GetPerson(subscriber), _backend));
+                        var person = _backend.GetPerson(subscriber);
+                        if (person != null)
+                            resolvers.Add(new PersonPartResolver(person, _backend));
                     }
 
                     return resolvers;
@@ -248,8 +252,8 @@ namespace Welletec.Pilot.Server.Automation.Activities
                             if (value.ArrayIntValue == null)
                                 return Enumerable.Empty<IPartResolver>();
                             // Each int is an organisation unit id. The lookups run lazily, when
-                            // the caller enumerates.
-                            return value.ArrayIntValue.Select(x => new OrgUnitPartResolver(_backend.GetOrganisationUnit(x), _backend));
+                            // the caller enumerates; ids with no organisation unit are skipped.
+                            return value.ArrayIntValue.Select(x => _backend.GetOrganisationUnit(x)).Where(x => x != null).Select(x => new OrgUnitPartResolver(x, _backend));
                         case MAttrType.ElementBook:
                             if (value.ArrayValue == null)
                                 return Enumerable.Empty<IPartResolver>();
@@ -430,8 +434,8 @@ namespace Welletec.Pilot.Server.Automation.Activities
         }
 
         /// <summary>
-        /// Leaf node holding one value. Resolve returns null, so a path must end at a leaf:
-        /// AddRange in ResolveAsync throws ArgumentNullException on null.
+        /// Leaf node holding one value. Resolve returns an empty sequence, so a path that goes on
+        /// past a leaf resolves to nothing.
         /// </summary>
         private class SimplePartResolver<T> : IPartResolver
         {
@@ -444,7 +448,7 @@ namespace Welletec.Pilot.Server.Automation.Activities
 
             private IEnumerable<IPartResolver> Resolve(string part)
             {
-                return null;
+                return Enumerable.Empty<IPartResolver>();
             }
 
             public Task<IEnumerable<IPartResolver>> ResolveAsync(string part) => Task.FromResult(Resolve(part));
