@@ -184,12 +184,19 @@ namespace Welletec.Pilot.Server.Automation.Activities
                 return;
 
             var host = this.GetValue<string>(AutomationParams.Host);
-            // An IP literal is replaced by its reverse-DNS host name. If the lookup fails it
-            // throws, and RunAsync logs the error.
+            // An IP literal is replaced by its reverse-DNS host name. If the lookup fails the IP
+            // is kept.
             if (IPAddress.TryParse(host, out var hostIp))
             {
-                var hostEntry = Dns.GetHostEntry(hostIp);
-                host = hostEntry.HostName;
+                try
+                {
+                    var hostEntry = Dns.GetHostEntry(hostIp);
+                    host = hostEntry.HostName;
+                }
+                catch (System.Net.Sockets.SocketException ex)
+                {
+                    Logger.Debug($"Reverse lookup for \"{host}\" failed, the IP address is used.", ex);
+                }
             }
 
             // Port precedence: a numeric parameter in 1..65535 is used first, then a string that
