@@ -64,6 +64,8 @@ internal class ChangesetProcessor : ChangeProcessorBase, IChangesetProcessor, ID
             _metricsEvents.RaiseOnChangeset(result.Identity, ChangesetStatus.Error, e);
             _callback.NotifyChangeAsyncError(result.Identity, result.Error);
             _logger.Error("Database change result error: ", e);
+            _database.AutomationServiceProvider.ClearService<IAutomationNotifierExt>(changeset.Identity);
+            _database.AutomationServiceProvider.ClearService<IAutomationNotifier>(changeset.Identity);
         }
         else
         {
