@@ -50,15 +50,17 @@ namespace Welletec.Pilot.Server
 
         public void OnDatabaseChangeResult(DatabaseAnswer<DatabaseChangeResult> result, DChangesetData changeset)
         {
-            // On error the client and metrics get the failure and nothing else runs: no changeset
-            // listener call, no notifications and no clearing of the automation notifier
-            // registrations.
+            // On error the client and metrics get the failure, the automation notifier
+            // registrations are cleared and nothing else runs: no changeset listener call and no
+            // notifications.
             if (result.Error != null)
             {
                 var exception = ProtoExceptionInfo.Deserialize(result.Error);
                 _metricsEvents.RaiseOnChangeset(result.Identity, ChangesetStatus.Rejected, exception);
                 _callback.NotifyChangeAsyncError(result.Identity, result.Error);
                 _logger.Error("Database change result error: ", exception);
+                _database.AutomationServiceProvider.ClearService<IAutomationNotifierExt>(changeset.Identity);
+                _database.AutomationServiceProvider.ClearService<ServerExtensions.SDK.IAutomationNotifier>(changeset.Identity);
                 return;
             }
 
