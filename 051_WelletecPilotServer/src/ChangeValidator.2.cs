@@ -550,13 +550,11 @@ namespace Welletec.Pilot.Server
                         // check if parent's change exists
                         var parentId = change.Old.ParentId;
                         var newObjectId = change.New.Id;
-                        var newChildren = change.New.Children;
-                        // The parent's change must show the object in its old children list. The
-                        // last condition tests this object's own new children, not the parent's
-                        // new children.
+                        // The parent's change must show the object in its old children list and
+                        // no longer in its new one.
                         if (!changesById.Values.Any(c => c.Old?.Id == parentId
                                                    && c.Old.Children.Any(x => x.ObjectId == newObjectId)
-                                                   && newChildren.All(x => x.ObjectId != newObjectId)))
+                                                   && c.New.Children.All(x => x.ObjectId != newObjectId)))
                         {
                             throw new ChangeObjectException("Deleted object is not deleted from parent.Children", change.New.Id, changesetIdentity);
                         }
@@ -646,7 +644,8 @@ namespace Welletec.Pilot.Server
             if (obj == null || obj.StateInfo.State != ObjectState.InRecycleBin)
                 return false;
             var currentObj = obj;
-            while (currentObj != null)
+            var visited = new HashSet<Guid>();
+            while (currentObj != null && visited.Add(currentObj.Id))
             {
                 if (currentObj.ParentId == Guid.Empty && currentObj.StateInfo.State == ObjectState.InRecycleBin)
                     return true;
