@@ -69,20 +69,19 @@ namespace Welletec.Pilot.Server.Config
 
         public IReadOnlyList<DReservation> Get()
         {
-            // The lock covers only obtaining the list; the live list it returns is read after the
-            // lock is released.
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get());
+            // The list is copied under the lock, so the caller reads a snapshot.
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get()));
         }
 
         public IEnumerable<DReservation> Get(Guid databaseId, int productId)
         {
-            // The deferred query is built under the lock but enumerated by the caller outside it.
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get(databaseId, productId));
+            // The query is run under the lock, so the caller enumerates a snapshot.
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get(databaseId, productId)));
         }
 
         public IEnumerable<DReservation> Get(Guid databaseId)
         {
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get(databaseId));
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get(databaseId)));
         }
 
         public void OnReservationChanged()
