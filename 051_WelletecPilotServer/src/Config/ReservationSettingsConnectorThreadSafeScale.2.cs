@@ -102,17 +102,17 @@ namespace Welletec.Pilot.Server.Config
 
         public IReadOnlyList<DReservation> Get()
         {
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get());
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get()));
         }
 
         public IEnumerable<DReservation> Get(Guid databaseId, int productId)
         {
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get(databaseId, productId));
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get(databaseId, productId)));
         }
 
         public IEnumerable<DReservation> Get(Guid databaseId)
         {
-            return _locker.SafeRead(() => _reservationSettingsConnector.Get(databaseId));
+            return _locker.SafeRead(() => new List<DReservation>(_reservationSettingsConnector.Get(databaseId)));
         }
 
         /// <summary>
