@@ -109,7 +109,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get();
+                return new List<DReservation>(_reservationSettingsConnector.Get());
             });
         }
 
@@ -117,7 +117,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get(databaseId, productId);
+                return new List<DReservation>(_reservationSettingsConnector.Get(databaseId, productId));
             });
         }
 
@@ -125,7 +125,7 @@ namespace Welletec.Pilot.Server.Config
         {
             return _locker.SafeRead(() =>
             {
-                return _reservationSettingsConnector.Get(databaseId);
+                return new List<DReservation>(_reservationSettingsConnector.Get(databaseId));
             });
         }
 
