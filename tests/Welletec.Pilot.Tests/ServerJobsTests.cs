@@ -285,5 +285,40 @@ namespace Welletec.Pilot.Tests
 
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => client.Get<IServerAsyncApi>().OpenDatabaseAsync());
         }
+
+        /// <summary>
+        /// The same login is a person of two databases. The administrator deletes the person of
+        /// one of them: the login's session in the other database keeps getting its changes on
+        /// the server's callback.
+        /// </summary>
+        [Fact]
+        public async Task Deleting_a_person_in_one_database_leaves_the_same_login_connected_to_another()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            var other = Database + "_b";
+            await admin.CreateDatabase2Async(other, Path.Combine(_folder, "Databases"), new FileArchiveRecord(Path.Combine(_folder, "FileArchiveB")));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, other));
+            var otherPerson = await AddPersonAsync(admin, other);
+
+            var listener = new ChangesetListener();
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{other}", PersonLogin, PersonPassword.ConvertToSecureString());
+            var client = new ClientApi(new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true), credentials, null, 0, null);
+            _toDispose.Add(client);
+            client.RegisterServerCallback(listener);
+            client.Connect();
+            Assert.Equal(otherPerson.Id, client.OpenDatabase().Person.Id);
+
+            var deleted = (await admin.LoadPeopleAsync(Database)).Single(p => p.Login == PersonLogin);
+            var changed = deleted.Clone();
+            changed.IsDeleted = true;
+            await admin.ChangePeopleAsync(Database, new DPersonChangeset(new DPersonChangeData(deleted, changed)));
+
+            var (_, changeset) = NewProject(client.GetMetadata(0), client.GetObjects(new[] { DObject.RootId }).Single(), otherPerson.Id, "Project C");
+            client.Change(changeset);
+
+            var notified = await listener.Changeset.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, notified.Identity);
+        }
     }
 }
