@@ -75,10 +75,10 @@ namespace Welletec.Pilot.Server.Config
                         result.CompletionPortThreads = int.Parse(val, CultureInfo.InvariantCulture);
                         break;
                     case StartupCommandNames.CONFIGURE_PARAM_COMMAND:
-                        // Clears IndexPath, so an index path given before this option is discarded
-                        // and one given after it is kept.
-                        result.IndexPath = "";
+                        // When true, clears IndexPath, so an index path given before this option is
+                        // discarded and one given after it is kept.
                         result.IsConfigureMode = bool.Parse(val);
+                        if (result.IsConfigureMode) result.IndexPath = "";
                         break;
                     case StartupCommandNames.CONFIGURE_DB_NAME_COMMAND:
                         result.ConfigureDatabaseName = val;
