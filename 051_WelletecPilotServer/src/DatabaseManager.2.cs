@@ -470,7 +470,7 @@ namespace Welletec.Pilot.Server
 
         private void InitDatabase(string databaseName, Action afterUpdate = null)
         {
-            // Preparing the database is retried with no limit while it throws NpgsqlException,
+            // Preparing the database is retried with no limit while it throws a transient NpgsqlException,
             // because another node may hold the lock. Any other exception escapes before anything
             // is queued.
             var connection = _databaseStateStorage.GetDatabaseConnectionData(databaseName);
@@ -485,7 +485,7 @@ namespace Welletec.Pilot.Server
                     _databaseStateStorage.SetDatabaseState(databaseName, DatabaseState.Updating, true);
                     locked = false;
                 }
-                catch (NpgsqlException)
+                catch (NpgsqlException e) when (e.IsTransient)
                 {
                     Logger.InfoFormat("Failed to lock database: {0}", databaseName);
                 }
