@@ -62,6 +62,16 @@ namespace Welletec.Pilot.Server
                 call = _queue.Take();
             }
 
+            // Calls that slipped in after the stop signal still run; this ends once adding is
+            // completed and the queue is empty.
+            foreach (var pending in _queue.GetConsumingEnumerable())
+            {
+                if (pending != null)
+                {
+                    Execute(pending);
+                }
+            }
+
             // Disposal happens on the worker thread, the same thread that ran every call.
             _databaseAdmin.Dispose();
             // Clearing the field makes later RunAction calls fail with the offline exception
@@ -99,7 +109,7 @@ namespace Welletec.Pilot.Server
         private void RunAction(Action action)
         {
             // This check does not stop a call queued after the stop signal; such a call sits
-            // behind the null.
+            // behind the null and still runs before the worker stops.
             if (_databaseAdmin == null)
             {
                 throw new PilotServerOfflineException("Database is unavailable");
