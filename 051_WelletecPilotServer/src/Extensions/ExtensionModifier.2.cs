@@ -166,9 +166,7 @@ namespace Welletec.Pilot.Server.Extensions
         {
             _changedByModifier.Add(ecmDocId);
             _changedByModifier.Add(sourceFileId);
-            // createSnapshot is not forwarded, so the wrapped modifier always uses its own default
-            // for it.
-            return _modifier.CreatePublishRelation(ecmDocId, reason, sourceFileId, lastFileChangedDate);
+            return _modifier.CreatePublishRelation(ecmDocId, reason, sourceFileId, lastFileChangedDate, createSnapshot);
         }
 
         public bool AnyChanges() => _modifier.AnyChanges();
