@@ -75,7 +75,7 @@ namespace Welletec.Pilot.Server.FileArchiveChecker.FileArchiveCopyStrategy
                     tempStorageTo = Path.Combine(faTo.TempFolder, fileId.ToString());
                     await faTo.S3FileHelper.DownloadFileAsync(destFile, tempStorageTo);
 
-                    tempStorageFrom = Path.Combine(faFrom.TempFolder, fileId.ToString());
+                    tempStorageFrom = Path.Combine(faFrom.TempFolder, fileId.ToString() + ".from");
                     await faFrom.S3FileHelper.DownloadFileAsync(sourceFile, tempStorageFrom);
 
                     if (FileHelper.ComputeMd5(tempStorageTo).Equals(FileHelper.ComputeMd5(tempStorageFrom)))
