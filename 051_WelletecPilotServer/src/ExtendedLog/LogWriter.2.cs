@@ -23,27 +23,32 @@ CREATE TABLE [changes] (
 );";
 
         /// <summary>
-        /// Static: one queue and one thread serve every LogWriter in the process.
+        /// Static: one queue and one thread serve every open LogWriter in the process.
         /// </summary>
-        private static readonly BlockingCollection<Action> Actions = new BlockingCollection<Action>();
+        private static BlockingCollection<Action> Actions;
         private readonly SQLiteConnection _connection;
         private readonly Updater _updater;
         private static readonly ILog Logger = LogManager.GetLogger(typeof(LogWriter));
+        private static readonly object WritersLock = new object();
+        private static int _openWriters;
 
         /// <summary>
-        /// The thread is started once per process and is not a background thread, so it can keep
-        /// the process alive while the queue stays open.
+        /// The first writer, and the first after the last one was disposed, starts the queue and
+        /// its thread. The thread is not a background thread, so it can keep the process alive
+        /// while the queue stays open.
         /// </summary>
-        static LogWriter()
-        {
-            var thread = new Thread(Processing);
-            thread.Start();
-        }
-
         public LogWriter(string logFilePath)
         {
             _connection = OpenConnection(logFilePath);
             _updater = new Updater(_connection);
+            lock (WritersLock)
+            {
+                if (_openWriters++ == 0)
+                {
+                    var actions = Actions = new BlockingCollection<Action>();
+                    new Thread(() => Processing(actions)).Start();
+                }
+            }
         }
 
         private SQLiteConnection OpenConnection(string logFilePath)
@@ -68,9 +73,9 @@ CREATE TABLE [changes] (
         /// Failures are logged at Debug level and skipped, so one bad write does not stop the
         /// queue.
         /// </summary>
-        private static void Processing()
+        private static void Processing(BlockingCollection<Action> actions)
         {
-            foreach (var action in Actions.GetConsumingEnumerable())
+            foreach (var action in actions.GetConsumingEnumerable())
             {
                 try
                 {
@@ -126,8 +131,8 @@ CREATE TABLE [changes] (
         }
 
         /// <summary>
-        /// The close runs on the queue after every earlier write, but CompleteAdding ends the
-        /// shared queue, so all writers stop accepting work after any one is disposed.
+        /// The close runs on the queue after every earlier write; the shared queue is completed
+        /// only when the last open writer is disposed.
         /// </summary>
         public void Dispose()
         {           
@@ -136,7 +141,11 @@ CREATE TABLE [changes] (
                 _updater.Dispose();
                 _connection.Close();
             });
-            Actions.CompleteAdding();
+            lock (WritersLock)
+            {
+                if (--_openWriters == 0)
+                    Actions.CompleteAdding();
+            }
         }
 
         /// <summary>
