@@ -79,12 +79,14 @@ namespace Welletec.Pilot.Server.FileArchiveChecker
             // Only files that went through the copy branch add to TotalSize.
             TotalSize += file.Size;
           }
+          else
+            throw new InvalidOperationException($"File {file.Id} was not copied to FileArchive {_toArchive.Id}");
           state = FileState.Ok;
         }
         catch (Exception e)
         {
-          // A failure in the tables or in deletion is logged, and the run goes on with the next
-          // record.
+          // A failure in the copy, the tables or deletion is logged, and the run goes on with the
+          // next record.
           HasErrors = true;
           state = FileState.CopyFailure;
           LogManager.GetLogger(typeof(FileArchiveMigrationOperationStorageBased)).Error($"File {fileId} moving failure while tables data interchange or deletion: {e.Message}");
