@@ -636,7 +636,7 @@ namespace Welletec.Pilot.Server
             person.DisplayName = ldapUser.DisplayName;
             person.Email = ldapUser.Email;
             
-            _storage.UpdatePerson(person, AesEx.EncryptAes(string.Empty));
+            UpdateStoragePerson(person);
             result.Add(person);
         }
 
