@@ -89,6 +89,22 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(AuthenticationMode.Ldap, read.AuthenticationMode);
         }
 
+        [Fact]
+        public void ClusterOptions_WithConfigureFalseAfterTheIndexPath_KeepTheIndexPathAndPassTheStartCheck()
+        {
+            var index = Path.Combine(_folder, "index");
+            // As Main parses them and GetScalableConfiguration checks them.
+            var param = StartupCommandController.GetServerStartupParameters(new[]
+            {
+                "--pgconnectionstring=" + new NpgsqlConnectionStringBuilder(ServerConnectionString) { Database = _configName },
+                "--indexpath=" + index, "--configure=false"
+            });
+            StartupCommandController.ValidateStartParamScale(param);
+
+            Assert.False(param.IsConfigureMode);
+            Assert.Equal(index, param.IndexPath);
+        }
+
         public void Dispose()
         {
             Directory.Delete(_folder, true);
