@@ -241,9 +241,9 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
                 if (NetApi32.NetServerEnum(null, 100, ref buffPtr, -1, out entriesRead, out totalEntries, 3, null, out resumehandle)
                     == NERR_Success)
                 {
-                    // totalEntries is used as the loop bound, so this relies on the single call
-                    // having returned every entry.
-                    for (int i = 0; i < totalEntries; i++)
+                    // entriesRead is used as the loop bound: only that many records are in the
+                    // buffer.
+                    for (int i = 0; i < entriesRead; i++)
                     {
                         var serverInfo =
                             (NetApi32.ServerInfo)Marshal.PtrToStructure(new IntPtr((long)(buffPtr) + (i * sizeOfSiStruct)),
