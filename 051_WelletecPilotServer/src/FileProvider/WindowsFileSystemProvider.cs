@@ -246,12 +246,12 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                 // Level 100 returns the ServerInfo records read below, and -1 requests the whole
                 // list in one buffer.
-                var ret = NetApi32.NetServerEnum(null, 100, ref bufPtr, -1, out _,
-                    out int totalEntries, 3, null, out _);
+                var ret = NetApi32.NetServerEnum(null, 100, ref bufPtr, -1, out int entriesRead,
+                    out _, 3, null, out _);
 
                 if (ret == 0)
                 {
-                    for (int i = 0; i < totalEntries; ++i)
+                    for (int i = 0; i < entriesRead; ++i)
                     {
                         // Records are packed end to end, so record i starts at the buffer base
                         // plus i times the structure size.
