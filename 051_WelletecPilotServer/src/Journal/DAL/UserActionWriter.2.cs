@@ -116,6 +116,7 @@ namespace Welletec.Pilot.Server.Journal.DAL
             // becomes 4 bytes. A null value stays null.
             _paramPluginAdditional.Value = userAction.PluginAdditional != null ? Encoding.Unicode.GetBytes(userAction.PluginAdditional) : null;
 
+            _command.Parameters.Clear();
             _command.Parameters.Add(_paramPerson);
             _command.Parameters.Add(_paramIp);
             _command.Parameters.Add(_paramServerDateTime);
