@@ -78,8 +78,8 @@ namespace Welletec.Pilot.PostgresConnector.Journal
             else
                 _paramPluginAdditional.Value = Encoding.Unicode.GetBytes(userAction.PluginAdditional);
 
-            // Parameters are added on every call without clearing the collection, so each call
-            // appends the same objects again.
+            // The collection is cleared first, so each call binds the same eleven parameters once.
+            _command.Parameters.Clear();
             _command.Parameters.Add(_paramPerson);
             _command.Parameters.Add(_paramIp);
             _command.Parameters.Add(_paramServerDateTime);
