@@ -77,7 +77,7 @@ namespace Welletec.Pilot.Server
                     // next item, so one failing job never stops the queue.
                     item.Action.Invoke();
                 }
-                catch (InvalidOperationException) { break; }
+                catch (InvalidOperationException) when (_queue.IsCompleted) { break; }
                 catch (Exception e)
                 {
                     Logger.Info("LongRunningProcesses failed with exception", e);
