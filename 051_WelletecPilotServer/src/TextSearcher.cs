@@ -81,7 +81,7 @@ namespace Welletec.Pilot.Server
 
                     action();
                 }
-                catch (InvalidOperationException) // если выключаем пооцесс, закрывая очередь
+                catch (InvalidOperationException) when (_queue.IsCompleted) // если выключаем пооцесс, закрывая очередь
                 {
                     break;
                 }
