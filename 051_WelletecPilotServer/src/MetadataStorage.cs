@@ -183,8 +183,8 @@ namespace Welletec.Pilot.Server
             if (changedOrgUnits == null || !changedOrgUnits.Any())
                 throw new ArgumentException("changedOrgUnits collection must contain elements");
 
-            // The result lists only previously known units whose position-related fields changed.
-            // New units are stored but not listed.
+            // The result lists new units and previously known units whose position-related fields
+            // changed.
             var updatedOrgUnits = UpdateOrgUnitIfNewer(changedOrgUnits, _organisationUnits);
 
             if (changedOrgUnits.Any())
@@ -243,7 +243,7 @@ namespace Welletec.Pilot.Server
 
                 stored[newOrgUnit.Id] = newOrgUnit;
 
-                if (oldOrgUnit != null && OrgUnitHasPositionRelatedChanges(oldOrgUnit, newOrgUnit))
+                if (oldOrgUnit == null || OrgUnitHasPositionRelatedChanges(oldOrgUnit, newOrgUnit))
                     orgUnitsWithUpdatedPositions.Add(newOrgUnit);
             }
 
