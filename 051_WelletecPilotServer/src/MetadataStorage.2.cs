@@ -239,8 +239,14 @@ namespace Welletec.Pilot.Server
         {
             foreach (var person in changed)
             {
-                // The Login key is taken from the new record. If a person's login changes, the old
-                // entry stays under the previous login.
+                foreach (var entry in stored.ToList())
+                {
+                    if (entry.Value.RemoveAll(x => x.Id == person.Id && !string.Equals(x.Login, person.Login, StringComparison.OrdinalIgnoreCase)) > 0 && entry.Value.Count == 0)
+                        stored.Remove(entry.Key);
+                }
+
+                // The Login key is taken from the new record. If a person's login changes, the
+                // entry under the previous login is removed above.
                 if (stored.TryGetValue(person.Login, out var existPersons))
                 {
                     var existPerson = existPersons.FirstOrDefault(x => x.Id == person.Id);
