@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core.Search;
@@ -86,6 +87,16 @@ namespace Welletec.Pilot.Server
             var producer = ProduceIdsAsync(ids, idChannel.Writer);
             var readTasks = StartReadWorkers(readDop, idChannel.Reader, objectChannel.Writer, cachingLayer);
             var indexTasks = StartIndexWorkers(indexDop, objectChannel.Reader, index);
+
+            // A failed worker completes both channels, so stages waiting on them stop.
+            foreach (var task in readTasks.Concat(indexTasks))
+            {
+                _ = task.ContinueWith(t =>
+                {
+                    idChannel.Writer.TryComplete(t.Exception);
+                    objectChannel.Writer.TryComplete(t.Exception);
+                }, TaskContinuationOptions.OnlyOnFaulted);
+            }
 
             try
             {
