@@ -97,9 +97,9 @@ namespace Welletec.Pilot.Tests
         /// The client's api as the local storage (048 Context) builds it: HttpPilotClient from the
         /// credentials of a database address, and ClientApi signing in on Connect.
         /// </summary>
-        private ClientApi CreateClientApi(string password)
+        private ClientApi CreateClientApi(string password, string login = PersonLogin)
         {
-            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, password.ConvertToSecureString());
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", login, password.ConvertToSecureString());
             var client = new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true);
             var api = new ClientApi(client, credentials, null, 0, null);
             _toDispose.Add(api);
@@ -154,6 +154,24 @@ namespace Welletec.Pilot.Tests
             CreateDatabaseWithPersonAsync().GetAwaiter().GetResult();
 
             Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi("wrong-pass").Connect());
+        }
+
+        /// <summary>
+        /// The administrator renames a person's login: the person signs in by the new login, and
+        /// the old one is refused as an unknown login.
+        /// </summary>
+        [Fact]
+        public async Task A_person_whose_login_the_administrator_changed_signs_in_by_the_new_login_only()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            person.Login = "petrov";
+            await admin.UpdatePersonAsync(Database, person);
+
+            var renamed = CreateClientApi(PersonPassword, "petrov");
+            renamed.Connect();
+            Assert.Equal(person.Id, renamed.OpenDatabase().Person.Id);
+            Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi(PersonPassword).Connect());
         }
 
         /// <summary>
