@@ -337,6 +337,12 @@ namespace Welletec.Pilot.Server
             if (_configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && a.Login.Equals(admin.Login, StringComparison.InvariantCultureIgnoreCase)))
                 throw new PilotServerException("Administrator with the same login already exists");
 
+            if (!string.IsNullOrEmpty(admin.Sid) && _configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && !string.IsNullOrEmpty(a.Sid) && a.Sid.Equals(admin.Sid, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same SID already exists");
+
+            if (!string.IsNullOrEmpty(admin.UidDn) && _configuration.GetServerAdministrators().Any(a => a.Id != admin.Id && !string.IsNullOrEmpty(a.UidDn) && a.UidDn.Equals(admin.UidDn, StringComparison.InvariantCultureIgnoreCase)))
+                throw new PilotServerException("Administrator with the same UidDN already exists");
+
             EnsureCanModify(toUpdate, creatorUserName);
 
             // The rights checks run only when the normalized rights differ, so editing other
