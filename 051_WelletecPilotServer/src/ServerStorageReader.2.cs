@@ -172,6 +172,7 @@ namespace Welletec.Pilot.Server
                 _lastChangesetSelector.Dispose();
                 _rulesSelector.Dispose();
                 _changesetByRuleSelector.Dispose();
+                _changesetByRuleWithLimitSelector.Dispose();
                 _historyItemSelector.Dispose();
                 _fasSelector.Dispose();
                 _faMediatorSelector.Dispose();
