@@ -79,7 +79,7 @@ class RulesCallbackCollection : IRulesCallbackCollection
         {
             if (_rules.TryGetValue(callback, out var rules))
             {
-                return rules;
+                return new List<Guid>(rules);
             }
             // An unknown callback gets an empty list.
             return new List<Guid>();
