@@ -31,6 +31,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         /// its result is published, so a repeated result is ignored.
         /// </summary>
         protected readonly ConcurrentDictionary<Guid, IServerCommandResultCallback> _processing = new ConcurrentDictionary<Guid, IServerCommandResultCallback>();
+        private readonly ConcurrentBag<IDisposable> _registrations = new ConcurrentBag<IDisposable>();
 
         public ServerCommandObject(
             IClosableServerCommandCallback callback,
@@ -63,9 +64,9 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         public void RegisterCommandHandler(string commandName)
         {
             _supportedCommands.TryAdd(commandName);
-            // The registration handle returned by the service is not kept, so this call never
-            // removes the handler from the service.
-            _database.ServerCommandService.RegisterCommandHandler(commandName, this);
+            // The registration handle is kept and disposed with this object, which removes the
+            // handler from the service.
+            _registrations.Add(_database.ServerCommandService.RegisterCommandHandler(commandName, this));
         }
 
         public virtual void PublishCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
@@ -85,6 +86,8 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         public ValueTask DisposeAsync()
         {
             _isDisposed = true;
+            while (_registrations.TryTake(out var registration))
+                registration.Dispose();
             return ValueTask.CompletedTask;
         }
     }
