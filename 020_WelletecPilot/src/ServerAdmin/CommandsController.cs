@@ -292,7 +292,7 @@ namespace Welletec.Pilot.ServerAdmin
 
         private void PrintStatusCommand(string[] args)
         {
-            // Reads the Status of the cached ServiceController. No Refresh() call is made here.
+            // GetStatus refreshes the cached ServiceController before reading its Status.
             Console.WriteLine(_serviceController.ServiceName +
                               " service is " + _serviceController.GetStatus());
             Console.WriteLine();

@@ -30,12 +30,22 @@ namespace Welletec.Pilot.ServerAdmin
         public string GetStatus()
         {
             // Outside Windows there is no controller. On Windows a missing service shows up
-            // instead when Status is read.
+            // instead when Status is read, which is refreshed on each call.
             if (_service == null)
             {
                 return "not installed";
             }
-            switch (_service.Status)
+            ServiceControllerStatus status;
+            try
+            {
+                _service.Refresh();
+                status = _service.Status;
+            }
+            catch (InvalidOperationException)
+            {
+                return "not installed";
+            }
+            switch (status)
             {
                 case ServiceControllerStatus.Running:
                     return "running";
