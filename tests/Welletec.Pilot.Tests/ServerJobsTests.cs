@@ -272,6 +272,28 @@ namespace Welletec.Pilot.Tests
             return answer;
         }
 
+        /// <summary>
+        /// A SQLite database as the server makes it, with a rule: a match of the rule is stored (as
+        /// ChangeRuleProcessor stores it) and accepted (as DatabaseLogic.AcceptChangeAsync removes
+        /// it) through the storage pool's writer; neither write waits for the write lock it holds.
+        /// </summary>
+        [Fact]
+        public async Task A_rule_match_is_stored_and_accepted_in_a_sqlite_database()
+        {
+            var source = await MigrationSource.CreateAsync(Path.Combine(_folder, "rules"), "rules");
+            using var storage = new ServerStorageFactory();
+            var pool = storage.GetStoragePool(new SqliteConnectionData(source.DatabaseFile, "rules"));
+            var ruleId = Guid.NewGuid();
+            await pool.UseWriterAsync(writer => writer.AddRuleAsync(new DRule { Id = ruleId, ChangeType = ChangeType.Update, FileExtension = ".xps" }));
+            var changeset = new DChangesetData(Guid.NewGuid(), DateTime.UtcNow, source.Person.Id, "renamed", new[] { new DChange(source.Object, source.Object) });
+
+            await pool.UseWriterAsync(writer => writer.AddChangesetRuleAsync(ruleId, changeset)).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, (await pool.Reader.GetChangesetsByRuleAsync(ruleId)).Single().Identity);
+
+            await pool.UseWriterAsync(writer => writer.DeleteChangesetDataAsync(changeset.Identity, ruleId)).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Empty(await pool.Reader.GetChangesetsByRuleAsync(ruleId));
+        }
+
         [Fact]
         public async Task An_administrator_login_with_a_wrong_password_is_refused_and_leaves_the_session_without_admin_rights()
         {
