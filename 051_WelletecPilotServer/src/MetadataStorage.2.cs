@@ -171,15 +171,11 @@ namespace Welletec.Pilot.Server
                 throw new ArgumentException("changedOrgUnits collection must contain elements");
             }
 
-            // This returns only existing units whose position-related fields changed. Newly added
-            // units are stored but not returned, so they neither advance the watermark nor update
-            // the position cache here.
+            // This returns newly added units and existing units whose position-related fields
+            // changed. The watermark advances from every stored unit in the batch.
             var updatedOrgUnits = UpdateOrgUnitIfNewer(changedOrgUnits, _organisationUnits);
 
-            if (updatedOrgUnits.Any())
-            {
-                InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, updatedOrgUnits.Max(p => p.LastChange), out _);
-            }
+            InterlockedEx.TryUpdateIfGreater(ref _lastOrgUnitsChangeId, changedOrgUnits.Max(ou => _organisationUnits[ou.Id].LastChange), out _);
 
             _peopleByPositionsCache.SetCurrentData(_organisationUnits, _people);
             foreach (var orgUnit in updatedOrgUnits)
@@ -229,7 +225,7 @@ namespace Welletec.Pilot.Server
                 if (!stored.TryGetValue(orgUnit.Id, out var old) || old.LastChange <= orgUnit.LastChange)
                 {
                     stored[orgUnit.Id] = orgUnit;
-                    if (old != null && OrgUnitHasPositionRelatedChanges(old, orgUnit))
+                    if (old == null || OrgUnitHasPositionRelatedChanges(old, orgUnit))
                     {
                         updatedOrgUnits.Add(orgUnit);
                     }
@@ -243,8 +239,14 @@ namespace Welletec.Pilot.Server
         {
             foreach (var person in changed)
             {
-                // The Login key is taken from the new record. If a person's login changes, the old
-                // entry stays under the previous login.
+                foreach (var entry in stored.ToList())
+                {
+                    if (entry.Value.RemoveAll(x => x.Id == person.Id && !string.Equals(x.Login, person.Login, StringComparison.OrdinalIgnoreCase)) > 0 && entry.Value.Count == 0)
+                        stored.Remove(entry.Key);
+                }
+
+                // The Login key is taken from the new record. If a person's login changes, the
+                // entry under the previous login is removed above.
                 if (stored.TryGetValue(person.Login, out var existPersons))
                 {
                     var existPerson = existPersons.FirstOrDefault(x => x.Id == person.Id);
@@ -347,6 +349,7 @@ namespace Welletec.Pilot.Server
         {
             _metadata.Reset();
             _typesCache.Reset();
+            _userStatesByIds.Reset();
         }
     }
 }

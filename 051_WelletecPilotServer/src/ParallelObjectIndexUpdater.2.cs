@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core.Search;
@@ -87,6 +88,16 @@ namespace Welletec.Pilot.Server
             var readTasks = StartReadWorkers(readDop, idChannel.Reader, objectChannel.Writer, cachingLayer);
             var indexTasks = StartIndexWorkers(indexDop, objectChannel.Reader, index);
 
+            // A failed worker completes both channels, so stages waiting on them stop.
+            foreach (var task in readTasks.Concat(indexTasks))
+            {
+                _ = task.ContinueWith(t =>
+                {
+                    idChannel.Writer.TryComplete(t.Exception);
+                    objectChannel.Writer.TryComplete(t.Exception);
+                }, TaskContinuationOptions.OnlyOnFaulted);
+            }
+
             try
             {
                 // The awaits run in stage order: the object channel is completed only after every
@@ -167,6 +178,7 @@ namespace Welletec.Pilot.Server
                     while (objectReader.TryRead(out var obj) ||
                            await objectReader.WaitToReadAsync())
                     {
+                        if (obj == null) continue;
                         // Up to 4 workers call index.Update at the same time, so the index has to
                         // accept concurrent updates.
                         index.Update(DChange.NChange(null, obj));

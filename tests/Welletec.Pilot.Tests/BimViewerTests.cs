@@ -175,6 +175,25 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_range_bound_of_an_IDS_file_reads_the_same_on_a_machine_whose_culture_writes_a_decimal_comma()
+        {
+            var wall = "<ids:entity><ids:name><ids:simpleValue>IFCWALL</ids:simpleValue></ids:name></ids:entity>";
+            var width = "<ids:property dataType=\"IFCLENGTHMEASURE\"><ids:propertySet><ids:simpleValue>Pset_WallCommon</ids:simpleValue></ids:propertySet>" +
+                        "<ids:baseName><ids:simpleValue>Width</ids:simpleValue></ids:baseName><ids:value>" +
+                        "<xs:restriction base=\"xs:double\"><xs:minExclusive value=\"0.12\"/><xs:maxInclusive value=\"0.3\"/></xs:restriction></ids:value></ids:property>";
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                Assert.Equal(new[] { _fireWall }, Find(Ids(wall + width)));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void A_remarks_filter_is_the_same_whatever_the_order_of_its_types_and_states()
         {
             // The remarks list is filtered again only when the filter changed: types and states
@@ -313,6 +332,20 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_snapshot_cache_build_that_ends_well_is_awaited_without_error_and_a_later_call_builds_again()
+        {
+            var errors = new List<Exception>();
+            var builds = 0;
+            var service = new BimViewer.Data.BimModelSource.BimCacheInitializationService(errors.Add);
+            var snapshot = Guid.NewGuid();
+
+            Assert.True(service.RunSingle(snapshot, () => builds++).Wait(5000));
+            Assert.True(service.RunSingle(snapshot, () => builds++).Wait(5000));
+            Assert.Equal(2, builds);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void An_attributes_edit_permission_names_positions_by_id_and_by_the_objects_org_unit_attributes()
         {
             // "&Owner" names an attribute holding positions, "12" a position; the rest is ignored.
@@ -382,6 +415,54 @@ namespace Welletec.Pilot.Tests
                 new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(length, "Pset").PropertyValue);
             Assert.Equal(BimViewer.Properties.Resources.YesString, new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(flag, "Pset").PropertyValue);
             Assert.Equal("A1", new BimViewer.Viewer.ObjectsBrowser.ObjectProperties.ObjectPropertyItem(plain, "Pset").PropertyValue);
+        }
+        [Fact]
+        public void Editing_a_style_keeps_its_unchanged_links_and_replaces_a_dropped_or_recoloured_one()
+        {
+            // Links as the style dialog writes them: "bimStyleRelation:" + "A,R,G,B:Hidden".
+            var repository = Fake.Of<IObjectsRepository>(("GetType", (Func<string, IType>)(name => Fake.Of<IType>(("Name", name)))));
+            Guid kept = Guid.NewGuid(), recoloured = Guid.NewGuid(), dropped = Guid.NewGuid(), added = Guid.NewGuid();
+            IRelation Link(Guid target, string linkType) => Fake.Of<IRelation>(("Id", Guid.NewGuid()), ("TargetId", target), ("Name", "bimStyleRelation:" + linkType));
+            var style = Fake.Of<IDataObject>(("Id", Guid.NewGuid()), ("Relations", new ReadOnlyCollection<IRelation>(new[]
+                { Link(kept, "255,255,0,0:False"), Link(recoloured, "255,255,0,0:False"), Link(dropped, "255,0,0,255:True") })));
+            var modifier = ModifierCalls.Of(out var calls);
+
+            new BimViewer.Viewer.BimStyles.BimStylesService(repository, modifier).EditStyle("Walls", false,
+                new List<(Guid, string)> { (kept, "255,255,0,0:False"), (recoloured, "255,0,255,0:False"), (added, "255,0,0,255:True") }, style);
+
+            Assert.Equal(new[] { recoloured, dropped }.OrderBy(g => g), calls.Where(c => c.Method == "RemoveLink").Select(c => ((IRelation)c.Args[1]).TargetId).OrderBy(g => g));
+            Assert.Equal(new[] { (recoloured, "bimStyleRelation:255,0,255,0:False"), (added, "bimStyleRelation:255,0,0,255:True") }.OrderBy(l => l.Item1),
+                calls.Where(c => c.Method == "CreateLink").Select(c => (((IRelation)c.Args[0]).TargetId, ((IRelation)c.Args[0]).Name)).OrderBy(l => l.Item1));
+        }
+
+        [Fact]
+        public void A_remark_tied_to_no_element_has_the_empty_element_id()
+        {
+            // A remark whose element id attribute is there but empty, next to one tied to an element.
+            var element = Guid.NewGuid();
+            IDataObject Remark(object id) => Fake.Of<IDataObject>(("Attributes", (IDictionary<string, object>)new Dictionary<string, object> { ["bimObjectId"] = id }));
+
+            Assert.Equal(Guid.Empty, BimViewer.Viewer.Remarks.RemarkObjectExtensions.GetIfcNodeIdFromAttributes(Remark(null)));
+            Assert.Equal(element, BimViewer.Viewer.Remarks.RemarkObjectExtensions.GetIfcNodeIdFromAttributes(Remark(element.ToString())));
+        }
+
+        /// <summary>An object modifier that only notes the calls made to it (test double).</summary>
+        public class ModifierCalls : DispatchProxy
+        {
+            private List<(string Method, object[] Args)> _calls;
+
+            public static IObjectModifier Of(out List<(string Method, object[] Args)> calls)
+            {
+                var proxy = Create<IObjectModifier, ModifierCalls>();
+                calls = ((ModifierCalls)(object)proxy)._calls = new List<(string Method, object[] Args)>();
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                _calls.Add((method.Name, args));
+                return method.ReturnType == typeof(IObjectBuilder) ? Fake.Of<IObjectBuilder>() : null;
+            }
         }
     }
 }

@@ -97,9 +97,9 @@ namespace Welletec.Pilot.Tests
         /// The client's api as the local storage (048 Context) builds it: HttpPilotClient from the
         /// credentials of a database address, and ClientApi signing in on Connect.
         /// </summary>
-        private ClientApi CreateClientApi(string password)
+        private ClientApi CreateClientApi(string password, string login = PersonLogin)
         {
-            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", PersonLogin, password.ConvertToSecureString());
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{Database}", login, password.ConvertToSecureString());
             var client = new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true);
             var api = new ClientApi(client, credentials, null, 0, null);
             _toDispose.Add(api);
@@ -154,6 +154,24 @@ namespace Welletec.Pilot.Tests
             CreateDatabaseWithPersonAsync().GetAwaiter().GetResult();
 
             Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi("wrong-pass").Connect());
+        }
+
+        /// <summary>
+        /// The administrator renames a person's login: the person signs in by the new login, and
+        /// the old one is refused as an unknown login.
+        /// </summary>
+        [Fact]
+        public async Task A_person_whose_login_the_administrator_changed_signs_in_by_the_new_login_only()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            person.Login = "petrov";
+            await admin.UpdatePersonAsync(Database, person);
+
+            var renamed = CreateClientApi(PersonPassword, "petrov");
+            renamed.Connect();
+            Assert.Equal(person.Id, renamed.OpenDatabase().Person.Id);
+            Assert.Throws<PilotSecurityAccessDeniedException>(() => CreateClientApi(PersonPassword).Connect());
         }
 
         /// <summary>
@@ -254,6 +272,28 @@ namespace Welletec.Pilot.Tests
             return answer;
         }
 
+        /// <summary>
+        /// A SQLite database as the server makes it, with a rule: a match of the rule is stored (as
+        /// ChangeRuleProcessor stores it) and accepted (as DatabaseLogic.AcceptChangeAsync removes
+        /// it) through the storage pool's writer; neither write waits for the write lock it holds.
+        /// </summary>
+        [Fact]
+        public async Task A_rule_match_is_stored_and_accepted_in_a_sqlite_database()
+        {
+            var source = await MigrationSource.CreateAsync(Path.Combine(_folder, "rules"), "rules");
+            using var storage = new ServerStorageFactory();
+            var pool = storage.GetStoragePool(new SqliteConnectionData(source.DatabaseFile, "rules"));
+            var ruleId = Guid.NewGuid();
+            await pool.UseWriterAsync(writer => writer.AddRuleAsync(new DRule { Id = ruleId, ChangeType = ChangeType.Update, FileExtension = ".xps" }));
+            var changeset = new DChangesetData(Guid.NewGuid(), DateTime.UtcNow, source.Person.Id, "renamed", new[] { new DChange(source.Object, source.Object) });
+
+            await pool.UseWriterAsync(writer => writer.AddChangesetRuleAsync(ruleId, changeset)).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, (await pool.Reader.GetChangesetsByRuleAsync(ruleId)).Single().Identity);
+
+            await pool.UseWriterAsync(writer => writer.DeleteChangesetDataAsync(changeset.Identity, ruleId)).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Empty(await pool.Reader.GetChangesetsByRuleAsync(ruleId));
+        }
+
         [Fact]
         public async Task An_administrator_login_with_a_wrong_password_is_refused_and_leaves_the_session_without_admin_rights()
         {
@@ -284,6 +324,41 @@ namespace Welletec.Pilot.Tests
             var client = await ConnectAsync();
 
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => client.Get<IServerAsyncApi>().OpenDatabaseAsync());
+        }
+
+        /// <summary>
+        /// The same login is a person of two databases. The administrator deletes the person of
+        /// one of them: the login's session in the other database keeps getting its changes on
+        /// the server's callback.
+        /// </summary>
+        [Fact]
+        public async Task Deleting_a_person_in_one_database_leaves_the_same_login_connected_to_another()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            var other = Database + "_b";
+            await admin.CreateDatabase2Async(other, Path.Combine(_folder, "Databases"), new FileArchiveRecord(Path.Combine(_folder, "FileArchiveB")));
+            Assert.Equal(DatabaseState.Launched, await WaitStartedAsync(admin, other));
+            var otherPerson = await AddPersonAsync(admin, other);
+
+            var listener = new ChangesetListener();
+            var credentials = ConnectionCredentials.GetConnectionCredentials($"{_url}/{other}", PersonLogin, PersonPassword.ConvertToSecureString());
+            var client = new ClientApi(new HttpPilotClient(credentials.GetConnectionString(), CallServiceDecorator.Undecorated, credentials.GetConnectionProxy(), true), credentials, null, 0, null);
+            _toDispose.Add(client);
+            client.RegisterServerCallback(listener);
+            client.Connect();
+            Assert.Equal(otherPerson.Id, client.OpenDatabase().Person.Id);
+
+            var deleted = (await admin.LoadPeopleAsync(Database)).Single(p => p.Login == PersonLogin);
+            var changed = deleted.Clone();
+            changed.IsDeleted = true;
+            await admin.ChangePeopleAsync(Database, new DPersonChangeset(new DPersonChangeData(deleted, changed)));
+
+            var (_, changeset) = NewProject(client.GetMetadata(0), client.GetObjects(new[] { DObject.RootId }).Single(), otherPerson.Id, "Project C");
+            client.Change(changeset);
+
+            var notified = await listener.Changeset.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Equal(changeset.Identity, notified.Identity);
         }
     }
 }

@@ -114,7 +114,17 @@ namespace Welletec.Pilot.Server.FileProvider
         /// </summary>
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
-            foreach (FileSystemAccessRule rule in new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount)))
+            AuthorizationRuleCollection rules;
+            try
+            {
+                rules = new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount));
+            }
+            catch (System.Exception)
+            {
+                // a folder whose rules can't be read is listed as read-only
+                return false;
+            }
+            foreach (FileSystemAccessRule rule in rules)
             {
                
                 // HasFlag with a combined value needs every bit present, so a rule granting only
@@ -236,12 +246,12 @@ namespace Welletec.Pilot.Server.FileProvider
             {
                 // Level 100 returns the ServerInfo records read below, and -1 requests the whole
                 // list in one buffer.
-                var ret = NetApi32.NetServerEnum(null, 100, ref bufPtr, -1, out _,
-                    out int totalEntries, 3, null, out _);
+                var ret = NetApi32.NetServerEnum(null, 100, ref bufPtr, -1, out int entriesRead,
+                    out _, 3, null, out _);
 
                 if (ret == 0)
                 {
-                    for (int i = 0; i < totalEntries; ++i)
+                    for (int i = 0; i < entriesRead; ++i)
                     {
                         // Records are packed end to end, so record i starts at the buffer base
                         // plus i times the structure size.
