@@ -27,16 +27,6 @@ namespace Welletec.Pilot.VisualElements.Tools
             return (double) element.GetValue(InheritedDefaultSizeParProperty);
         }
 
-        public static void SetDefaultSizePartProperty(DependencyObject element, double value)
-        {
-            element.SetValue(DefaultSizePartProperty, value);
-        }
-
-        public static double GetDefaultSizePartProperty(DependencyObject element)
-        {
-            return (double) element.GetValue(DefaultSizePartProperty);
-        }
-
         public static void SetDefaultSizePart(DependencyObject element, double value)
         {
             element.SetValue(DefaultSizePartProperty, value);

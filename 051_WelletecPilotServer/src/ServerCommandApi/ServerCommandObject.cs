@@ -19,7 +19,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         protected readonly ConcurrentHashSet<string> _supportedCommands = new ConcurrentHashSet<string>();
         protected readonly ConcurrentDictionary<Guid, IServerCommandResultCallback> _processing = new ConcurrentDictionary<Guid, IServerCommandResultCallback>();
         protected readonly IDatabase _database;
-        readonly ConcurrentBag<object> _registrations = new ConcurrentBag<object>();
+        readonly ConcurrentBag<IDisposable> _registrations = new ConcurrentBag<IDisposable>();
         protected bool _isDisposed;
 
         public ServerCommandObject(IClosableServerCommandCallback callback, IDatabaseManager databaseManager, IAuthenticationObject auth)
@@ -49,8 +49,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         public void RegisterCommandHandler(string commandName)
         {
             _supportedCommands.TryAdd(commandName);
-            var registration = _database.ServerCommandService.RegisterCommandHandler(commandName, this);
-            _registrations.Add(registration);
+            _registrations.Add(_database.ServerCommandService.RegisterCommandHandler(commandName, this));
         }
 
         public virtual void PublishCommandResult(Guid requestId, byte[] data, ServerCommandResult result)
@@ -64,21 +63,17 @@ namespace Welletec.Pilot.Server.ServerCommandApi
         void OnClosed(object sender, EventArgs e)
         {
             // Unsubscribes first so a second Closed event cannot dispose again. The returned
-            // ValueTask is not awaited.
+            // ValueTask is already completed.
             _callback.Closed -= OnClosed;
             DisposeAsync();
         }
 
-        public async ValueTask DisposeAsync()
+        public ValueTask DisposeAsync()
         {
             _isDisposed = true;
             while (_registrations.TryTake(out var registration))
-            {
-                if (registration is IAsyncDisposable asyncDisposable)
-                    await asyncDisposable.DisposeAsync();
-                else if (registration is IDisposable disposable)
-                    disposable.Dispose();
-            }
+                registration.Dispose();
+            return default(ValueTask);
         }
     }
 

@@ -18,16 +18,6 @@ namespace Welletec.Pilot.BimViewer.Tools.SettingsSerialization
             typeof(GridInfoS),
             new PropertyMetadata(0.0));
 
-        public static void SetDefaultSizePartProperty(DependencyObject element, double value)
-        {
-            element.SetValue(DefaultSizePartProperty, value);
-        }
-
-        public static double GetDefaultSizePartProperty(DependencyObject element)
-        {
-            return (double)element.GetValue(DefaultSizePartProperty);
-        }
-
         public static void SetDefaultSizePart(DependencyObject element, double value)
         {
             element.SetValue(DefaultSizePartProperty, value);
