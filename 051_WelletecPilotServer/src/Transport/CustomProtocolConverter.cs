@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Server.Transport
             if (appName != null)
             {
                 urlParams.Remove(APP_PARAM);
-                if (System.Uri.CheckSchemeName(appName))
+                if (System.Uri.CheckSchemeName(appName) && !IsScriptScheme(appName))
                     return new HtmlOrUrl { Url = GetHandlerUrl(FormatProtocol(appName), urlParams) };
             }
             
@@ -42,6 +42,9 @@ namespace Welletec.Pilot.Server.Transport
         }
         
         private static string FormatProtocol(string protocolName) => $"{protocolName}://navigate";
+        
+        private static bool IsScriptScheme(string scheme) =>
+            new[] { "javascript", "vbscript", "data" }.Any(s => string.Equals(s, scheme, System.StringComparison.OrdinalIgnoreCase));
         
         private static string BuildHtml(IEnumerable<IUrlHandler> handlers, NameValueCollection urlParams)
         {
