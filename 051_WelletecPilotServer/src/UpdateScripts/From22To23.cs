@@ -156,9 +156,8 @@ PRAGMA user_version = 20150122;
                 }
                 catch
                 {
-                    // Any failure while reading a signature file stops the whole search and
-                    // returns null.
-                    return null;
+                    // A signature file that cannot be read is skipped and the search goes on.
+                    continue;
                 }
             }
 
