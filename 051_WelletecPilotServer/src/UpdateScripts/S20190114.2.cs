@@ -84,9 +84,9 @@ namespace Welletec.Pilot.Server.UpdateScripts
 					foreach (var childGuid in parentToFix.Value)
 					{
 						var child = await selector.SelectAsync(childGuid);
-						// Only links to Processed or Deleted children are dropped; a child that is
+						// Only links to None or Deleted children are dropped; a child that is
 						// not found is left in place because the null check fails.
-						if (child?.StateInfo.State == ObjectState.Processed || child?.StateInfo.State == ObjectState.Deleted)
+						if (child?.StateInfo.State == ObjectState.None || child?.StateInfo.State == ObjectState.Deleted)
 						{
 							parent.Children.RemoveAll(c => c.ObjectId == childGuid);
 							parent.LastChange = buildingChngst.Id;
