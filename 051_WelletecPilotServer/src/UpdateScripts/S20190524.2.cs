@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 				{
 					foreach (var attribute in type.Attributes)
 					{
-						if (attribute.Type != MAttrType.attrUserPickerInternal)
+						if (attribute.Type != MAttrType.attrUserState)
 							continue;
 
 						if (!_createdMachines.ContainsKey(attribute.Configuration))
