@@ -60,7 +60,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                         "Actual|\" →attribute actualFor: me;\"\r\n" +
                         "Outcoming|\" →attribute actualFor: me; →attribute initiator: me;\"\r\n" +
                         "Incoming|\" →attribute actualFor: me; →attribute executor: me;\"\r\n" +
-                        "Outdated|\" →attribute actualFor: me; →attribute deadlineDate: <today;\r\n" +
+                        "Outdated|\" →attribute actualFor: me; →attribute deadlineDate: <today;\"\r\n" +
                         "You are responsible|\" →attribute actualFor: me; →attribute responsible: me;\"\r\n" +
                         "You are an auditor|\" →attribute auditors: me; →attribute dateOfAssignment: →set; -→attribute dateOfCompletion: →set; -→attribute state: " + revokedStateId + ";\"\r\n" +
                         "Revoked| →attribute state: " + revokedStateId + "; my;\r\n" +
