@@ -90,6 +90,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             var stage = await objectSelector.SelectAsync(workflow.Children[0].ObjectId);
             if (stage.Children.Count != 1) return false;
             var task = await objectSelector.SelectAsync(stage.Children[0].ObjectId);
+            if (task == null) return false;
             DValue kind;
             // A missing kind attribute sends the workflow down the common path. GetTaskKind would
             // treat the same task as a plain Task, so it is still converted as a simple task, just
@@ -189,6 +190,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
                 var tasks = stage.Children
                     .Select(x => objectSelector.SelectAsync(x.ObjectId).GetAwaiter().GetResult())
+                    .Where(x => x != null)
                     .ToList();
 
                 foreach (var task in tasks)
