@@ -15,6 +15,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
             using(var metadataUpdater = new MetadataUpdater(connection))
             {
                 var metadata = await metadataSelector.SelectAsync();
+                if (metadata == null)
+                    return;
                 foreach (var automationScript in metadata.AutomationConfig)
                 {
                     // The quotes limit the rename to the exact trigger name, so names that merely
