@@ -131,9 +131,12 @@ FROM [user_actions]";
                 usersActionsCount = Convert.ToUInt64(await countCommand.ExecuteScalarAsync());
             }
 
-            // The original rows are taken to occupy ids 1 to the row count, and the delete below
-            // uses that bound.
-            ulong lastOldUserActionId = usersActionsCount;
+            // The highest original id bounds the delete below, since ids may have gaps.
+            ulong lastOldUserActionId;
+            using (var maxIdCommand = new SQLiteCommand(journalConnection) { CommandText = "SELECT IFNULL(MAX([id]), 0) FROM [user_actions]" })
+            {
+                lastOldUserActionId = Convert.ToUInt64(await maxIdCommand.ExecuteScalarAsync());
+            }
             using (var selectCommand = new SQLiteCommand(journalConnection) { CommandText = SELECT_SCRIPT })
             using (var reader = await selectCommand.ExecuteReaderAsync())
             using (var writer = new UserActionWriterOld(journalConnection))
