@@ -84,8 +84,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         async Task CreateFaListTableAsync(SQLiteConnection connection, Guid uniqueFileArchiveGuid, bool isCyrillic)
         {
-            // Failures here are written only to the console and the update goes on, so the archive
-            // list can be left missing while the version still advances.
+            // Failures here are written to the console and passed on, so the update stops
+            // rather than advancing the version without the archive list.
             try
             {
                 using (FAListCreator faListCreator = new FAListCreator(connection))
@@ -105,6 +105,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
         }
 
