@@ -81,7 +81,7 @@ internal class S20221101 : DatabaseUpdateScript
     private async Task CreateFaListTableAsync(SQLiteConnection connection, Guid uniqueFileArchiveGuid, bool isCyrillic)
     {
         // Any failure while creating or filling the archive list is written to the console and
-        // swallowed, so the upgrade continues without it.
+        // rethrown, so the upgrade stops.
         try
         {
             using FAListCreator faListCreator = new FAListCreator(connection);
@@ -95,7 +95,7 @@ internal class S20221101 : DatabaseUpdateScript
         catch (Exception ex)
         {
             System.Console.WriteLine(ex);
-            return;
+            throw;
         }
     }
 
