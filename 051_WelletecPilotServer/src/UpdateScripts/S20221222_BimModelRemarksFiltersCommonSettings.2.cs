@@ -298,9 +298,11 @@ $@"<UserStateRootNode StateMachineId=""{newStateMachine.Id}"">
             if (remarkType == null)
                 return;
 
-            // First throws if the issue type lacks a state attribute. That case is unreachable
-            // only when the issue step found the attribute.
-            var stateAttr = issueType.Attributes.First(x => x.Name == STATE_ATTRIBUTE_NAME);
+            // The issue type can lack a state attribute when only the remark step changed
+            // metadata. No filter is written then.
+            var stateAttr = issueType.Attributes.FirstOrDefault(x => x.Name == STATE_ATTRIBUTE_NAME);
+            if (stateAttr == null)
+                return;
 
             // The leading minus excludes deleted items from the "all annotations" preset, which
             // covers both issues and remarks.
