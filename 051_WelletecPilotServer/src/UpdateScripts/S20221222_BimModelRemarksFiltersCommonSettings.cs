@@ -258,9 +258,11 @@ namespace Welletec.Pilot.Server.UpdateScripts
             if (remark == null)
                 return;
 
-            // First throws if the issue type has no state attribute. This can happen when only the
-            // remark type was updated.
-            var attribute = issue.Attributes.First(x => x.Name == STATE_ATTRIBUTE_NAME);
+            // The issue type may have no state attribute. This can happen when only the
+            // remark type was updated. No filters are written in that case.
+            var attribute = issue.Attributes.FirstOrDefault(x => x.Name == STATE_ATTRIBUTE_NAME);
+            if (attribute == null)
+                return;
             
             // Entries are separated by Environment.NewLine. "All annotations" and "Deleted" cover
             // both types and use the same deleted state id. Only the first puts a leading '-' on
