@@ -51,9 +51,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 (id, buffer, pos) => fileArchive.PutFileChunkAsync(id, buffer, pos).GetAwaiter().GetResult(),
                 fileBody =>
                 {
-                    // The returned task is not awaited, so this write may still be running when
-                    // the delegate returns.
-                    fileArchive.PutFileInArchiveAsync(fileBody);
+                    // The write completes before the delegate returns.
+                    fileArchive.PutFileInArchiveAsync(fileBody).GetAwaiter().GetResult();
                 }
                 , mediatorUpdater.UpdateAsync, connection.FileName, fileArchive.Id);
         }
