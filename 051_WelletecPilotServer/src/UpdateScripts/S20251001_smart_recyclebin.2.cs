@@ -12,7 +12,7 @@ class S20251001_smart_recyclebin : DatabaseUpdateScript
     /// </summary>
     public override int PragmaToVersion => 20251001;
 
-    public override Task UpdateMainAsync(SQLiteConnection connection)
+    public override async Task UpdateMainAsync(SQLiteConnection connection)
     {
         using var objectSelector = new ObjectSelectorOld(connection.AsConnectionPool());
         using var metadataSelector = new MetadataSelector(connection.AsConnectionPool());
@@ -22,8 +22,8 @@ class S20251001_smart_recyclebin : DatabaseUpdateScript
         using var changesetUpdater = new ChangesetUpdaterOld(connection);
         
         // The base script drives the upgrade; each lambda binds one read or write to this
-        // connection, and the selectors and updaters are disposed when this method returns.
-        return S20251001_smart_recycle_bin_base.UpdateAsync(
+        // connection, and the selectors and updaters are disposed when the update completes.
+        await S20251001_smart_recycle_bin_base.UpdateAsync(
             () => metadataSelector.SelectAsync(),
             id => objectSelector.SelectAsync(id),
             () => lastChangesetSelector.SelectIdAsync(),
