@@ -12,7 +12,7 @@ internal class S20251001_smart_recyclebin : DatabaseUpdateScript
 {
    public override int PragmaToVersion => 20251001;
 
-   public override Task UpdateMainAsync(SQLiteConnection connection)
+   public override async Task UpdateMainAsync(SQLiteConnection connection)
    {
       using (var objectSelector = new ObjectSelectorOld(connection.AsConnectionPool()))
       using (var metadataSelector = new MetadataSelector(connection.AsConnectionPool()))
@@ -21,7 +21,7 @@ internal class S20251001_smart_recyclebin : DatabaseUpdateScript
       using (var metadataUpdater = new MetadataUpdater(connection))
       using (var changesetUpdater = new ChangesetUpdaterOld(connection))
       {
-         return Pilot.Core.UpdateScripts.S20251001_smart_recycle_bin_base.UpdateAsync(
+         await Pilot.Core.UpdateScripts.S20251001_smart_recycle_bin_base.UpdateAsync(
             () => metadataSelector.SelectAsync(),
             (id) => objectSelector.SelectAsync(id),
             () => lastChangesetSelector.SelectIdAsync(),
