@@ -155,6 +155,7 @@ namespace Welletec.Pilot.Server
                 {
                     EventKind = EventKind.SnapshotsDeleting,
                     ServerDateTime = dateTime,
+                    PersonId = person.Id,
                     Ip = address,
                     ObjectId = snapshotsDeletionResult.ObjectId,
                 };
