@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
@@ -143,12 +144,10 @@ public class UserChangesetQueue : IChangesetQueue, IAsyncDisposable
                 if (!entry.TryLockForRemoval(cutoff))
                     continue;
 
-                // If the entry was already replaced by EnqueueChangesetAsync, undo the mark here;
-                // that path handles the old entry's disposal.
-                if (_userQueues.TryRemove(userId, out var removedEntry))
-                    SafeDisposeQueueAsync(removedEntry);
-                else
-                    entry.ClearRemovalFlag();
+                // Removes only this exact entry; if EnqueueChangesetAsync already replaced it, the
+                // mark held here still makes this pass responsible for disposing the old entry.
+                _userQueues.TryRemove(new KeyValuePair<long, UserQueueEntry>(userId, entry));
+                SafeDisposeQueueAsync(entry);
             }
         }
         catch (Exception ex)
