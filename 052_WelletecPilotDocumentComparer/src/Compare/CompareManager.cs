@@ -502,6 +502,8 @@ namespace Welletec.Pilot.DocumentComparer.Compare
                     xps.RemoveCompareRects();
                     xps.ScrollViewer.ScrollChanged -= SynchronizeScroll;
                     xps.ZoomChangedSync -= SynchronizeZoom;
+                    xps.OnCompareRectChanged -= SynchronizeCompareRect;
+                    xps.OnCompareRectResizeCompleted -= StartCompareRect;
                     xps.OnComparablePagesChanged -= SynchronizeCompareByPages;
                 }
 
@@ -544,6 +546,11 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             foreach (var xpsImage in _documentsInComparing.Values)
             {
                 xpsImage.EnableComparisionMode();
+                xpsImage.ZoomChangedSync -= SynchronizeZoom;
+                xpsImage.OnCompareRectChanged -= SynchronizeCompareRect;
+                xpsImage.OnCompareRectResizeCompleted -= StartCompareRect;
+                xpsImage.ScrollViewer.ScrollChanged -= SynchronizeScroll;
+                xpsImage.OnComparablePagesChanged -= SynchronizeCompareByPages;
                 xpsImage.ZoomChangedSync += SynchronizeZoom;
                 xpsImage.OnCompareRectChanged += SynchronizeCompareRect;
                 xpsImage.OnCompareRectResizeCompleted += StartCompareRect;
