@@ -64,6 +64,10 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
         /// Окно поиска в координатах страницы.
         /// </summary>
         private Rect _regionRect = Rect.Empty;
+        /// <summary>
+        /// Окно поиска, которое запрашивали у отрисовки, до обрезки краем страницы.
+        /// </summary>
+        private Rect _regionRequest = Rect.Empty;
 
         /// <summary>
         /// These flags let only one prepare or coarse match run at a time; moves that arrive
@@ -139,10 +143,10 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
             // The window must hold the frame plus twice the radius, so a shift of up to radius
             // still fits the template.
             need.Inflate(2 * radius, 2 * radius);
-            if (_region == null || !_regionRect.Contains(need))
+            if (_region == null || !_regionRequest.Contains(need))
             {
                 // Not awaited; it ends with ContinuePending, which repeats the newest request.
-                PrepareAsync(raw);
+                PrepareAsync(need);
                 return;
             }
 
@@ -153,7 +157,7 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
         /// Готовит картинку образца и окна поиска вокруг области.
         /// </summary>
         /// <param name="around">
-        /// Где область стоит сейчас.
+        /// Где область стоит сейчас, с запасом на её сдвиг.
         /// </param>
         private async Task PrepareAsync(Rect around)
         {
@@ -196,6 +200,7 @@ namespace Welletec.Pilot.DocumentComparer.OverlayEngine
                 // what can be searched.
                 _regionRect = new Rect(_regionOrigin,
                     new Size(_region.Width / _scale, _region.Height / _scale));
+                _regionRequest = region;
             }
             catch (OperationCanceledException)
             {
