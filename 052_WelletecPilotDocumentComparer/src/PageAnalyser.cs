@@ -87,10 +87,9 @@ namespace Welletec.Pilot.DocumentComparer
             th2.SetApartmentState(System.Threading.ApartmentState.STA);
             th1.Start();
             th2.Start();
-            // Each join waits at most two minutes, and its result is not checked. If a reader is
-            // still running, comparison goes on with whatever page list is present at that moment.
-            th1.Join(120000);
-            th2.Join(120000);
+            // Both readers must finish before comparison starts, so each page list is complete.
+            th1.Join();
+            th2.Join();
             var diffTask01 = Task<List<HashSet<ProtoGeometryEx>>>.Factory.StartNew(() =>
             {
                 return GetSimplifiedGeometryForComparision(pageElements1, pageElements2, compareRect);
