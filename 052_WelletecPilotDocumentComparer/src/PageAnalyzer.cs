@@ -83,7 +83,7 @@ namespace Welletec.Pilot.DocumentComparer
                     cancellationToken.ThrowIfCancellationRequested();
                     dataFirst.PrepareData(pageElementsFirst);
                     dataSecond.PrepareData(pageElementsSecond);
-                    var result = GetTextDifference(area.Left, leftPages, rightPages, dataFirst, dataSecond,
+                    var result = GetTextDifference(area.Left, area.Right, leftPages, rightPages, dataFirst, dataSecond,
                         firstTables, secondTables);
                     engine.Step();
                     return result;
@@ -245,12 +245,12 @@ namespace Welletec.Pilot.DocumentComparer
             return diffResult;
         }
 
-        private ComparedDocs GetTextDifference(Rect compareRect, int[] leftPages, int[] rightPages,
+        private ComparedDocs GetTextDifference(Rect compareRect, Rect compareRectSecond, int[] leftPages, int[] rightPages,
             PageAnalyzerData dataFirst, PageAnalyzerData dataSecond, List<DocumentTable> tables1, List<DocumentTable> tables2)
         {
             List<List<ProtoGlyph>> glyphsList1 = dataFirst.GetFilteredGlyphs(compareRect, leftPages);
             
-            List<List<ProtoGlyph>> glyphsList2 = dataSecond.GetFilteredGlyphs(compareRect, rightPages);
+            List<List<ProtoGlyph>> glyphsList2 = dataSecond.GetFilteredGlyphs(compareRectSecond, rightPages);
 
             var tablePlan = TableDiffEngine.Build(tables1, tables2, glyphsList1, glyphsList2, leftPages, rightPages);
 
