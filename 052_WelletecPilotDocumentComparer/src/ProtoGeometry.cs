@@ -57,8 +57,8 @@ namespace Welletec.Pilot.DocumentComparer
             var pg2 = obj as ProtoGeometry;
             if (pg2 == null)
                 return false;
-            // Equality here depends only on the rounded matrix, not on the path data.
-            return GMatrix.Equals(pg2.GMatrix);
+            // Equality here depends on both the path data and the rounded matrix.
+            return GHash.Equals(pg2.GHash) && GMatrix.Equals(pg2.GMatrix);
         }
 
         public override int GetHashCode()
