@@ -31,8 +31,8 @@ namespace Welletec.Pilot.DocumentComparer
             // Each matrix element, including the offsets, may differ by less than 0.05.
             var matrixEquals = AreMatrixesAlmostEqual(GMatrix, pg2.GMatrix, 0.05f);
             // Glyph runs match when their start points are less than 8 units apart and their
-            // transforms are almost equal. The text itself is not compared.
-            return (StartPoint - pg2.StartPoint).Length < 8 && matrixEquals;
+            // transforms are almost equal, and their text is the same.
+            return (StartPoint - pg2.StartPoint).Length < 8 && matrixEquals && Str == pg2.Str;
         }
 
         public override int GetHashCode()
