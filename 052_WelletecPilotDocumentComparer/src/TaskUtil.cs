@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -38,13 +39,23 @@ namespace Welletec.Pilot.DocumentComparer
         {
             if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
             {
+                Exception error = null;
                 var t = new Thread(() =>
                 {
-                    action();
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
                 }) {IsBackground = true};
                 t.SetApartmentState(ApartmentState.STA);
                 t.Start();
                 t.Join(300000);
+                if (error != null)
+                    ExceptionDispatchInfo.Capture(error).Throw();
             }
             else
             {
