@@ -84,7 +84,7 @@ namespace Welletec.Pilot.Controls.Controls
 
         public override int GetHashCode()
         {
-            return Descriptions?.GetHashCode() ?? 0;
+            return Descriptions?.Aggregate(0, (hash, d) => unchecked((hash * 397) ^ (d != null ? d.GetHashCode() : 0))) ?? 0;
         }
     }
 
@@ -124,7 +124,7 @@ namespace Welletec.Pilot.Controls.Controls
         {
             unchecked
             {
-                return ((CounterName != null ? CounterName.GetHashCode() : 0)*397) ^ (Descriptions != null ? Descriptions.GetHashCode() : 0);
+                return ((CounterName != null ? CounterName.GetHashCode() : 0)*397) ^ (Descriptions != null ? Descriptions.Aggregate(0, (hash, d) => unchecked((hash * 397) ^ (d != null ? d.GetHashCode() : 0))) : 0);
             }
         }
     }
