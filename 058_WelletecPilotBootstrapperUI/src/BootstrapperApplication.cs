@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Bootstrapper.UI
         {
             ApplyComplete -= this.OnApplyComplete;
             Engine.Log(LogLevel.Verbose, "STATUS APPLY COMPLETE UNINSTALL - " + applyCompleteEventArgs.Status.ToString());
-            Engine.Quit(0);
+            Engine.Quit(applyCompleteEventArgs.Status);
         }
     }
 }
