@@ -45,13 +45,12 @@ namespace Welletec.Pilot.Daemon
                 Arguments = scriptPath,
                 ErrorDialog = true,
                 UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
+                RedirectStandardOutput = false,
+                RedirectStandardError = false
             };
             
             // The process handle is released straight away and nothing waits for the script.
-            // Redirected output and error are never read, so the script may block if it writes
-            // more than the pipe buffer holds.
+            // Output and error are not redirected, so the script writes to the daemon's own streams.
             Process.Start(processInfo)?.Dispose();
             _logger.Info("Update process started.");
         }
