@@ -70,8 +70,8 @@ namespace Welletec.Pilot.WinService
             SubscribeOnUnhandledExceptions();
 
             var logRepository = LogManager.GetRepository(Assembly.GetEntryAssembly());
-            // The relative file name resolves against the process's current directory.
-            XmlConfigurator.Configure(logRepository, new FileInfo("service.config"));
+            // The file name resolves against the application's base directory.
+            XmlConfigurator.Configure(logRepository, new FileInfo(Path.Combine(AppContext.BaseDirectory, "service.config")));
 
             var version = ServerAssemblyFileVersion.Current;
             Logger.InfoFormat($"Pilot-Server OnStart ({version})");
