@@ -85,6 +85,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         public void Remove(IEnumerable<Guid> ids)
         {
             var currentPersonal = Parse(_currentSettings.Personal ?? string.Empty);
+            currentPersonal.UnionWith(_pendingPersonal);
             currentPersonal.ExceptWith(ids);
             _pendingPersonal.ExceptWith(ids);
             UpdateCurrentSettings(string.Join(Separator, currentPersonal));
