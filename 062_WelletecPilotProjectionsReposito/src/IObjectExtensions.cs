@@ -75,10 +75,10 @@ namespace Welletec.Pilot.ProjectionsRepository
 
             // Blocks on the async security check, so callers wait for it on their own thread.
             var access = repository.GetObjectSecurity().CalcAccessAsync(node.Source, AccessSubject.ByPerson(person)).GetAwaiter().GetResult();
-            // Subtracting assumes Delete is set; if the flag is absent the subtraction changes
-            // other bits instead of clearing one.
+            // An object in the recycle bin loses the Delete right; other bits are left as they
+            // are.
             if(node.StateInfo.State == ObjectState.InRecycleBin)
-                access -= AccessLevel.Delete;
+                access &= ~AccessLevel.Delete;
 
             // A frozen object keeps only View, Freeze and Share, and only those the user already
             // had; all edit rights are dropped.
