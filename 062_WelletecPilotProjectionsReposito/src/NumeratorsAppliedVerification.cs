@@ -61,6 +61,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             var root = _repository.GetObject(targetId);
             if (VerifyNumeratorsApplied(root))
             {
+                _verificationCompleted.Completed(this);
                 _tcs.TrySetResult(true);
             }
             else
