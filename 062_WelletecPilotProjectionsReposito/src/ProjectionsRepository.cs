@@ -996,7 +996,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             InvokeServerCommandAsync("PilotTextSearch.Search", bytes)
                 .ContinueWith((resultTask) =>
                 {
-                    if (resultTask.Exception != null || resultTask.Result == null)
+                    if (resultTask.Exception != null || resultTask.Result == null || resultTask.Result.Result == ServerCommandResult.Error)
                     {
                         listener.UpdateSearchResult(searchDefinition.Id, Array.Empty<Guid>(), -1, SearchResultKind.Files);
                         return;
