@@ -78,6 +78,8 @@ namespace Welletec.Pilot.ClientCore
         }
         private void TryToAddLoader()
         {
+            _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
+            _connectionListener.ConnectionStateChanged += connectionListener_ConnectionStateChanged;
             ActiveLoaders.GetOrCreateValue(_repository).TryAdd(this, 0);
         }
 
@@ -113,6 +115,7 @@ namespace Welletec.Pilot.ClientCore
 
         private void ClearLoader()
         {
+            _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
             if (ActiveLoaders.TryGetValue(_repository, out var loaders))
             {
                 loaders.TryRemove(this, out _);
