@@ -43,8 +43,12 @@ public class ProgressBar : IDisposable, IProgress<double>
         // At 100% the final state is drawn at once and the timer is stopped.
         if (value == 1)
         {
-            Progress();
-            _timer.Dispose();
+            lock (_timer)
+            {
+                Progress();
+                _disposed = true;
+                _timer.Dispose();
+            }
         }
     }
 
