@@ -39,6 +39,11 @@ namespace Welletec.Pilot.PostgresConnector
                 AddUserNameFilter(userName);
             }
 
+            if (!string.IsNullOrEmpty(ip))
+            {
+                AddIpFilter(ip);
+            }
+
             if (startDate.HasValue)
             {
                 AddStartDateFilter(startDate.Value);
@@ -169,6 +174,18 @@ namespace Welletec.Pilot.PostgresConnector
                 Value = startDate
             };
             _command.Parameters.Add(paramStartDate);
+        }
+
+        private void AddIpFilter(string ip)
+        {
+            _commandTextBuilder.Append("\n  AND ip::text = @ip");
+            var paramIp = new NpgsqlParameter()
+            {
+                DbType = DbType.String,
+                ParameterName = "@ip",
+                Value = ip
+            };
+            _command.Parameters.Add(paramIp);
         }
 
         private void AddUserNameFilter(string userName)
