@@ -8,16 +8,23 @@ namespace Welletec.Pilot.PostgresConnector
     {
         public const string DB_DEFAULT_NAME = "postgres";
         /// <summary>
-        /// {2} is either empty or "Password=...;", so a missing password leaves no empty Password
-        /// key.
+        /// {1} and {2} are left empty: the user name and the password are set through the builder,
+        /// which quotes them, and a missing password leaves no Password key.
         /// </summary>
         private static readonly string _connectionString = "Host={0};Username={1};{2}Database={3};Include Error Detail=true;Pooling={4};Connection Lifetime=0;Keepalive=3;";
 
         public static string GetConnectionString(string host, string userName, string password, string database, string pooling = "true")
         {
-            return string.IsNullOrEmpty(password) 
-                ? string.Format(_connectionString, host, userName, string.Empty, database, pooling)
-                : string.Format(_connectionString, host, userName, $"Password={password};", database, pooling);
+            var builder = new NpgsqlConnectionStringBuilder(string.Format(_connectionString, host, string.Empty, string.Empty, database, pooling))
+            {
+                Username = userName
+            };
+            if (!string.IsNullOrEmpty(password))
+            {
+                builder.Password = password;
+            }
+
+            return builder.ToString();
         }
 
         /// <summary>
