@@ -26,7 +26,8 @@ public class FAMediatorFilesCounterByArchive : DisposableCommandBase
 	public async Task<long> CountAsync(Guid toFaId)
 	{
 		_paramToFaId.Value = toFaId;
-		_command.Parameters.Add(_paramToFaId);
+		if (!_command.Parameters.Contains(_paramToFaId))
+			_command.Parameters.Add(_paramToFaId);
 		// PostgreSQL returns COUNT as bigint, which is why the result is unboxed as long.
 		return (long)await _command.ExecuteScalarAsync();
 	}
