@@ -18,6 +18,7 @@ namespace Welletec.Pilot.PostgresConnector
 
         public async Task DeleteAsync(Guid id)
         {
+            _command.Parameters.Clear();
             _command.Parameters.AddWithValue("@id", NpgsqlDbType.Uuid, id);
             await _command.ExecuteNonQueryAsync();
         }
