@@ -26,17 +26,23 @@ namespace Welletec.Pilot.PilotICE
 
             // The using disposes the archive after saving; clearing the field then makes the next
             // call create a new one.
-            using (_zipFile)
+            try
             {
-                // Entries are stored uncompressed.
-                _zipFile.CompressionLevel = CompressionLevel.None;
-                _zipFile.AlternateEncoding = Encoding.UTF8;
-                // UTF-8 is used only for names that the default encoding cannot represent.
-                _zipFile.AlternateEncodingUsage = ZipOption.AsNecessary;
-                _zipFile.AddDirectory(directory);
-                _zipFile.Save(name);
+                using (_zipFile)
+                {
+                    // Entries are stored uncompressed.
+                    _zipFile.CompressionLevel = CompressionLevel.None;
+                    _zipFile.AlternateEncoding = Encoding.UTF8;
+                    // UTF-8 is used only for names that the default encoding cannot represent.
+                    _zipFile.AlternateEncodingUsage = ZipOption.AsNecessary;
+                    _zipFile.AddDirectory(directory);
+                    _zipFile.Save(name);
+                }
             }
-            _zipFile = null;
+            finally
+            {
+                _zipFile = null;
+            }
         }
 
         public void Unzip(string filepath, string outputDirectory)
