@@ -48,7 +48,7 @@ namespace Welletec.Pilot.DataModifier
             string file;
             if (_files.TryGetValue(id, out file))
             {
-                return File.Open(file, FileMode.Open);
+                return File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
 
             // Only registered ids can be opened, even if a file with that name sits under the
