@@ -141,7 +141,16 @@ namespace Welletec.Pilot.DataModifier
 
         public IEnumerable<INObject> GetObjects(Guid[] ids)
         {
-            return _backend.GetObjects(ids);
+            var objects = new List<INObject>();
+            foreach (var id in ids)
+            {
+                // An id that neither the backend nor a provider holds is left out, as the
+                // server's DatabaseBackend.GetObjects leaves it out.
+                var obj = GetObject(id);
+                if (obj != null)
+                    objects.Add(obj);
+            }
+            return objects;
         }
     }
 }
