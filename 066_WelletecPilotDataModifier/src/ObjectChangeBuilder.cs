@@ -644,7 +644,7 @@ namespace Welletec.Pilot.DataModifier
             if (_change.New.ActualFileSnapshot.Created == snapshotCreated)
                 return AddFile(document, fileStorageProvider);
 
-            var file = CreateFile(document, fileStorageProvider);
+            var file = CreateFile(document, fileStorageProvider, snapshotCreated);
 
             // Snapshots edited earlier in this change are reused. Otherwise the stored snapshot is
             // cloned into New, and an untouched clone goes into Old as the baseline.
@@ -702,12 +702,12 @@ namespace Welletec.Pilot.DataModifier
             {
                 if (_change.Old?.PreviousFileSnapshots.Any(x => x.Created == prev.Created) == false)
                 {
-                    _change.Old.PreviousFileSnapshots.Add(prev.Dto);
+                    _change.Old.PreviousFileSnapshots.Add(prev.Dto.Clone());
                     _change.Old.PreviousFileSnapshots.Sort(new HistoryComparer());
                 }
                 if (_change.New?.PreviousFileSnapshots.Any(x => x.Created == prev.Created) == false)
                 {
-                    _change.New.PreviousFileSnapshots.Add(prev.Dto);
+                    _change.New.PreviousFileSnapshots.Add(prev.Dto.Clone());
                     _change.New.PreviousFileSnapshots.Sort(new HistoryComparer());
                 }
             }
@@ -844,7 +844,7 @@ namespace Welletec.Pilot.DataModifier
 
                 foreach (var relationToCopy in relationsToCopyCurrentFileBack)
                 {
-                    CopyRelation(objWithBackRelation.Id, objWithBackRelation.Created, relationToCopy);
+                    CopyRelation(objWithBackRelation.Id, objWithBackRelation.ActualFileSnapshot.Created, relationToCopy);
                 }
             }
             _isDirty = true;
