@@ -340,7 +340,7 @@ namespace Welletec.Pilot.DataModifier
             {
                 // A record with TypeIds = [3, 5] and View|Create yields up to four one-flag
                 // candidates: (3, View), (3, Create), (5, View), (5, Create).
-                foreach (var typeId in record.Access.TypeIds?.Cast<int?>() ?? new int?[] { null })
+                foreach (var typeId in (record.Access.TypeIds?.Length > 0 ? record.Access.TypeIds.Cast<int?>() : null) ?? new int?[] { null })
                 {
                     foreach (var accessLevel in record.Access.AccessLevel.GetSetFlags<AccessLevel>())
                     {
@@ -383,12 +383,12 @@ namespace Welletec.Pilot.DataModifier
                             // A candidate for all types is only covered by a record that also
                             // applies to all types; a record limited to some types never covers
                             // it.
-                            if (!typeId.HasValue && compareToRecord.Access.TypeIds != null)
+                            if (!typeId.HasValue && compareToRecord.Access.TypeIds?.Length > 0)
                                 return false;
 
                             // A candidate for one type is covered by an all-types record or by a
                             // record listing that type.
-                            if (typeId.HasValue && compareToRecord.Access.TypeIds != null && !compareToRecord.Access.TypeIds.Contains(typeId.Value))
+                            if (typeId.HasValue && compareToRecord.Access.TypeIds?.Length > 0 && !compareToRecord.Access.TypeIds.Contains(typeId.Value))
                                 return false;
 
                             return true;
