@@ -194,10 +194,12 @@ namespace Welletec.Pilot.BimServer.ParserOther3D
                         var id = injectedItems[pItem.Item];
                         properties.MeshColor = ToUint(Color.FromArgb(255, r, g, b));
                         properties.MeshPlacement = BimTessellationCreator.MatrixToArray(pItem.Placement);
-                        // Dictionary.Add throws when the id is already present, so a second
-                        // occurrence of a shared item lands in the catch block and the loop stops
-                        // there; AddObject is then skipped.
-                        container.MeshesProperties.Add(id, new List<MeshProperties> { properties });
+                        // A second occurrence of a shared item appends its properties to the list
+                        // already stored under the same id.
+                        if (container.MeshesProperties.TryGetValue(id, out var existingProperties))
+                            existingProperties.Add(properties);
+                        else
+                            container.MeshesProperties.Add(id, new List<MeshProperties> { properties });
                         // The computed value is never used, so the tick count does not affect the
                         // result.
                         if (tickCount > 0)
