@@ -69,7 +69,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             
             foreach (var child in expObj.Children)
             {
-                ImportObject(child, parID, child.TypeName);
+                ImportObject(child, parID, expObj.IsHelperObject ? parentTypeName : expObj.TypeName);
             }
         }
 
@@ -402,7 +402,8 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                     throw e.Error;
                 }
 
-                var filePath = _fileImporter.GetFilePathOrThrow(exportObject.FileNames[0]);
+                var xpsFileName = exportObject.FileNames.FirstOrDefault(p => FileExtensionHelper.IsXpsAlike(p));
+                var filePath = _fileImporter.GetFilePathOrThrow(xpsFileName);
 
                 using (var baseFileStream = e.GetStream())
                 {
@@ -422,7 +423,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                 if (_resolver.NewVersion)
                 {
                     CreateNewVersion(exportObject, _resolver.HasSignatures);
-                    _fileImporter.ImportFile(exportObject.Id, filePath, exportObject.FileNames[0],
+                    _fileImporter.ImportFile(exportObject.Id, filePath, xpsFileName,
                         _resolver.HasSignatures, _modifier);
                     
                     return;
