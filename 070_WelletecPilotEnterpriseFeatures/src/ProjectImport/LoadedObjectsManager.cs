@@ -40,25 +40,26 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         }
 
         /// <summary>
-        /// Throws when the id is not in the loaded list, so call it only for ids that were loaded.
+        /// Returns false for an id that was not loaded, as IsObjectExists does, so such an object
+        /// is created rather than restored.
         /// </summary>
         public bool IsObjectDeleted(Guid id)
         {
             var result = _loadedObjects.FirstOrDefault(o => o.Id == id);
             if (result == null)
-                throw new NullReferenceException("obj");
+                return false;
             return result.IsDeleted;
         }
         
         /// <summary>
-        /// Also throws for an id that was not loaded; rejected, recycle-bin and forbidden objects
+        /// Returns false for an id that was not loaded; rejected, recycle-bin and forbidden objects
         /// stop the import instead of returning false.
         /// </summary>
         public bool IsObjectExists(Guid id)
         {
             var obj = _loadedObjects.FirstOrDefault(o => o.Id == id);
             if (obj == null)
-                throw new NullReferenceException("obj");
+                return false;
             if (obj.SynchronizationState == SynchronizationState.Rejected)
             {
                 throw new ImportException(

@@ -211,7 +211,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
         private void AddRelations(ExportObject exportObject)
         {
             // Relations are added only to targets that exist; a target missing from the loaded
-            // list makes IsObjectExists throw.
+            // list is skipped.
             foreach (var targetLink in exportObject.Relations)
             {
                 if (_loadedObjectsManager.IsObjectExists(targetLink.Value))
