@@ -155,14 +155,14 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             if (exportObject.TypeName == "File")
             {
                 var importingFile = _fileImporter.GetFilePathOrThrow(exportObject.LocationName, Path.Combine(_directoryPath, exportObject.RelativePath));
+                if (string.IsNullOrEmpty(importingFile))
+                    return;
                 // Content that has the same MD5 as the current first file is left alone, so no
                 // snapshot or relation change is made.
                 if (CompareFiles(importingFile, exportObject))
                     return;
                 // The current state is snapshotted before the new file replaces it.
                 _modifier.EditObject(exportObject.Id).CreateSnapshot(LocalizationResources.ImportingProject);
-                if (string.IsNullOrEmpty(importingFile))
-                        return;
                 _importReport.ObjectContentChanged(exportObject.Id, exportObject.ParentId, exportObject.DisplayName, GetNType(exportObject.TypeName), false);
                 AddFile(_modifier.EditObject(exportObject.Id), importingFile);
                 AddRelations(exportObject);
