@@ -32,10 +32,11 @@ namespace Welletec.Pilot.EnterpriseFeatures.XpsMerger
                 return;
             }
 
-            // The merged document is first written to a temporary path and then moved. File.Move
-            // throws if the target file already exists.
+            // The merged document is first written to a temporary path and then copied over the
+            // target, replacing any existing file, before the temporary file is removed.
             var tempPath = await viewModel.XpsMergerViewModel.EditViewModel.SaveTo();
-            File.Move(tempPath, filepath);
+            File.Copy(tempPath, filepath, true);
+            File.Delete(tempPath);
         }
     }
 }
