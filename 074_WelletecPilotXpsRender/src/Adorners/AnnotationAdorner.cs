@@ -362,6 +362,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
 
                 // Text ranges for this page; an empty result adds nothing.
                 var fixedRanges = _annotationSticker.Markup.ReadData<TextStickyNoteData>().GetFixedTextRange(_annotationSticker.Markup.PageNumber);
+                // A repeated update replaces the store entry with the same id.
+                _serviceHelper.GetStore().DeleteAnnotation(annotation.Id);
                 if (fixedRanges.Any())
                 {
                     var annot = AnnotationsHelper.CreateObsolateTextStickyNote(annotation.Id, fixedRanges);
