@@ -110,10 +110,10 @@ namespace Welletec.Pilot.XpsRender.Adorners
                                                 (nextPointY - currentPointY) * (nextPointY - currentPointY));
                 var length3 = Math.Sqrt((afterNextPointnX - nextPointX) * (afterNextPointnX - nextPointX) +
                                                 (afterNextPointY - nextPointY) * (afterNextPointY - nextPointY));
-                // Splits by segment length so longer sides pull the tangent more; two coincident
-                // points give 0/0 and NaN control points.
-                var firstPortion = length1 / (length1 + length2);
-                var secondPortion = length2 / (length2 + length3);
+                // Splits by segment length so longer sides pull the tangent more; when both sides
+                // have zero length the sums being blended are equal, so any portion gives the same result.
+                var firstPortion = (length1 + length2) > 0 ? length1 / (length1 + length2) : 0;
+                var secondPortion = (length2 + length3) > 0 ? length2 / (length2 + length3) : 0;
                 var temp1 = slopne1 + (slopne3 - slopne1) * firstPortion;
                 var temp2 = slopne2 + (slopne4 - slopne2) * firstPortion;
                 var temp3 = slopne3 + (slopne5 - slopne3) * secondPortion;
