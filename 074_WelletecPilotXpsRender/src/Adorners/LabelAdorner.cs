@@ -65,7 +65,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             // Translating the origin to the same element gives the origin, so the control starts
             // at the page's top-left.
             point = AdornedElement.TranslatePoint(point, AdornedElement);
-            _labelControl.Arrange(new Rect(point, _labelControl.DesiredSize));
+            _labelControl?.Arrange(new Rect(point, _labelControl.DesiredSize));
             return finalSize;
         }
 
@@ -74,7 +74,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             return index == 0 ? _labelControl : base.GetVisualChild(index);
         }
 
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _labelControl != null ? 1 : 0;
        
 
         /// <summary>
