@@ -43,7 +43,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
         {
             var documentPageView = adornedElement as DocumentPageView;
             // Without a paginator or adorner layer the constructor returns early, leaving
-            // _inkCanvas and PageCursor null. Clear checks for this, but other members do not.
+            // _inkCanvas and PageCursor null. Clear, layout and rendering check for this.
             if (documentPageView?.DocumentPaginator == null)
                 return;
 
@@ -816,6 +816,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            if (_inkCanvas == null)
+                return finalSize;
             Point p;
             p = new Point();
             // Translating the origin into the element's own coordinates keeps the canvas aligned
@@ -827,6 +829,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            if (_inkCanvas == null)
+                return;
             // The canvas is sized to the page on each render so clipping and hit testing cover the
             // whole page.
             _inkCanvas.Width = AdornedElement.RenderSize.Width;
@@ -841,9 +845,9 @@ namespace Welletec.Pilot.XpsRender.Adorners
         }
 
         /// <summary>
-        /// Always one visual child: the ink canvas.
+        /// One visual child, the ink canvas, or none when construction returned early.
         /// </summary>
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _inkCanvas == null ? 0 : 1;
 
         public static readonly DependencyProperty MarkupStrokeColorProperty = DependencyProperty.Register(
             nameof(MarkupStrokeColor), typeof(Color), typeof(PageAdorner), new PropertyMetadata(default(Color)));
