@@ -282,12 +282,12 @@ namespace Welletec.Pilot.XpsRender.Adorners
         }
 
         /// <summary>
-        /// IsMine is fixed at construction, so this only pushes the same read-only state to the
-        /// control again.
+        /// Recomputes the read-only state from the current placement-edit rights and pushes it to
+        /// the control.
         /// </summary>
         public void InvalidateAccess()
         {
-            IsReadOnly = !IsMine;
+            IsReadOnly = !Access.CanEditPlacement();
             if (_redPencilObjectControl != null)
             {
                 _redPencilObjectControl.IsReadOnly = IsReadOnly;
