@@ -246,9 +246,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
 			{
 				var top = Canvas.GetTop(thumb) + e.VerticalChange;
 				// A top between zero and page height minus stamp height is taken as is; anything
-				// below zero snaps to 0, and everything else, including exactly 0, snaps to the
-				// far edge.
-				if (top < pageViewSize.Height - thumb.Height && top > 0)
+				// below zero snaps to 0, and everything else snaps to the far edge.
+				if (top < pageViewSize.Height - thumb.Height && top >= 0)
 				{
 					Canvas.SetTop(_thumb, top);
 					Canvas.SetTop(_rectangle, top);
@@ -268,7 +267,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
 			if (e.HorizontalChange != 0)
 			{
 				var left = Canvas.GetLeft(thumb) + e.HorizontalChange;
-				if (left < pageViewSize.Width - thumb.Width && left > 0)
+				if (left < pageViewSize.Width - thumb.Width && left >= 0)
 				{
 					Canvas.SetLeft(_thumb, left);
 					Canvas.SetLeft(_rectangle, left);
