@@ -28,13 +28,16 @@ namespace Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters
             Point? startPoint = null;
             foreach (var markupPoint in InkMarkup.Points)
             {
-                // A separator ends the current stroke only if the stroke has a start and at least
-                // one more point; a lone start point is kept and runs into the next stroke.
-                if (float.IsNaN(markupPoint.X) && float.IsNaN(markupPoint.Y) && points.Any() && startPoint != null)
+                // A separator ends the current stroke; the stroke becomes a figure only if it has a
+                // start and at least one more point, and a lone start point is dropped.
+                if (float.IsNaN(markupPoint.X) && float.IsNaN(markupPoint.Y))
                 {
-                    var figure = new PathFigure { StartPoint = startPoint.Value };
-                    figure.Segments.Add(new PolyLineSegment(points, true));
-                    pathGeometry.Figures.Add(figure);
+                    if (points.Any() && startPoint != null)
+                    {
+                        var figure = new PathFigure { StartPoint = startPoint.Value };
+                        figure.Segments.Add(new PolyLineSegment(points, true));
+                        pathGeometry.Figures.Add(figure);
+                    }
                     points.Clear();
                     startPoint = null;
                 }
