@@ -70,8 +70,8 @@ namespace Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters
         }
 
         /// <summary>
-        /// Stores the path bounds converted to page units and the stroke style; only the top-left
-        /// bound is kept as a quad point.
+        /// Stores the path bounds converted to page units and the stroke style; the bounds are kept
+        /// as one quad of four points.
         /// </summary>
         public override CompactMarkup ToCompactMarkup(Path geometry, Size pageSize)
         {
@@ -84,7 +84,13 @@ namespace Welletec.Pilot.XpsRender.Annotations.MarkupGeometryConverters
                     (geometry.Stroke as SolidColorBrush)?.Color.ToIntRgb() ?? AnnotationsHelper.DefaultDrawingAttributes.Color.ToIntRgb(),
                     (float)geometry.StrokeThickness, null, null);
             var markup = TextDecorationMarkup.WithStyle(markupStyle);
-            markup = markup.WithQuadPoints(new MarkupPoint(topLeft.X, topLeft.Y));
+            markup = markup.WithQuadPoints(new[]
+            {
+                new MarkupPoint(topLeft.X, topLeft.Y),
+                new MarkupPoint(bottomRight.X, topLeft.Y),
+                new MarkupPoint(bottomRight.X, bottomRight.Y),
+                new MarkupPoint(topLeft.X, bottomRight.Y)
+            });
            return markup.ToCompact();
         }
     }
