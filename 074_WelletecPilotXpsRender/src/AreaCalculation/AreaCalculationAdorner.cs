@@ -118,6 +118,8 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         /// </summary>
         internal void RemoveVisualChild()
         {
+            this.AreaCalculationControl.DeleteEvent -= OnDeleteEvent;
+            this.AreaCalculationControl.SelectedEvent -= this.OnSelectedEvent;
             RemoveVisualChild(this.AreaCalculationControl);
         }
     }
