@@ -120,6 +120,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     // Only the selected outline reacts to changes in the shared settings panel.
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                     SetLineColor(AreaCalculationConstans.SelectBrush);
 
@@ -664,8 +665,9 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
             if (_pageView != null)
             {
                 _pageView.SizeChanged -= OnSizeChanged;
+                _pageView.MouseMove -= OnMouseMove;
+                _pageView.MouseLeftButtonDown -= PageViewOnLeftMouseDown;
             }
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)
