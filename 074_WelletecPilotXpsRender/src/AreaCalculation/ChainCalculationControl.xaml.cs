@@ -100,6 +100,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     SetLineColorAndThickness(AreaCalculationConstans.SelectBrush, 3);
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                 }
                 else
