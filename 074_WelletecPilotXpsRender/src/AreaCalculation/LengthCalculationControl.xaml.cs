@@ -128,6 +128,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     SetLineColorAndThickness(AreaCalculationConstans.SelectBrush, 3);
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                 }
                 else
@@ -729,8 +730,6 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
             {
                 _pageView.SizeChanged -= OnSizeChanged;
             }
-
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)
