@@ -194,12 +194,15 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                     {
                         //находим позиции начала и конца тегиа Glyphs в сгенерированной странице
                         // Iterate through the child nodes
-                        while (pageReader.Read())
+                        pageReader.Read();
+                        while (!pageReader.EOF)
                         {
                             // ReadOuterXml moves the reader past the element, so the loop resumes
-                            // after each Glyphs element without reading it twice.
-                            if (pageReader.Name.Equals("Glyphs"))
+                            // at the node that follows each Glyphs element.
+                            if (pageReader.NodeType == XmlNodeType.Element && pageReader.Name.Equals("Glyphs"))
                                 resultXmlWriter.WriteRaw(pageReader.ReadOuterXml());
+                            else
+                                pageReader.Read();
                         }
                         // This closes the Canvas opened in GenerateAlignedAndRotatedCanvas.
                         resultXmlWriter.WriteRaw("</Canvas>");
