@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -115,12 +116,13 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             var xmlStr = _textBlockXaml.ToString();
             if (r.IsMatch(xmlStr))
             {
-                string match = r.Match(xmlStr).Groups["value"].Value;
+                var group = r.Match(xmlStr).Groups["value"];
+                string match = group.Value;
                 if (!string.IsNullOrEmpty(match))
                 {
-                    // This removes every occurrence of the matched text in the buffer, including
-                    // any copy inside attributes.
-                    _textBlockXaml.Replace(match, "");
+                    // This removes only the matched content between the tags, leaving any copy
+                    // inside attributes untouched.
+                    _textBlockXaml.Remove(group.Index, group.Length);
                     return RemoveNewLines(match);
                 }
             }
@@ -578,9 +580,8 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             if (attr == null)
                 return 0;
 
-            // Parsing uses the current culture, so a decimal separator that differs from the
-            // culture makes the value read as 0.
-            if (!double.TryParse(attr.Value, out double result))
+            // Parsing uses the invariant culture, matching how the XML setters write the value.
+            if (!double.TryParse(attr.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
                 return 0;
 
             return result;
