@@ -61,9 +61,9 @@ namespace Welletec.Pilot.XpsRender
         public static int ToIntRgb(this Color color)
         {
             int rgb = color.A << 24 | color.R << 16 | color.G << 8 | color.B;
-            // Opaque colours drop the alpha byte so they round-trip through FromRgb as plain RGB
-            // values.
-            if (color.A == 255)
+            // Opaque colours other than black drop the alpha byte so they round-trip through FromRgb
+            // as plain RGB values; opaque black keeps it, since 0 would read as transparent.
+            if (color.A == 255 && (rgb & 0x00ffffff) != 0)
                 rgb &= 0x00ffffff;
             return rgb;
         }
