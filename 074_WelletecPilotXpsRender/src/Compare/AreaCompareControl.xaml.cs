@@ -448,6 +448,8 @@ namespace Welletec.Pilot.XpsRender.Compare
 
         public void SetPageView(DocumentPageView pageView)
         {
+            if (_pageView != null)
+                _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
         }
@@ -509,9 +511,12 @@ namespace Welletec.Pilot.XpsRender.Compare
         public void Dispose()
         {
             if (_pageView != null)
+            {
                 _pageView.SizeChanged -= OnSizeChanged;
-
-            ((IDisposable)_pageView)?.Dispose();
+                _pageView.MouseMove -= PageViewOnMouseMove;
+                _pageView.PreviewMouseLeftButtonDown -= PageViewOnMouseDown;
+                _pageView.PreviewMouseRightButtonDown -= OnPreviewMouseRightButtonDown;
+            }
         }
 
     }
