@@ -15,6 +15,7 @@ namespace Welletec.Pilot.XpsRender.Compare
         public CompareCrossAdorner(DocumentPageView pageView, CompareCrossControl control) : base(pageView)
         {
             Control = control;
+            AddVisualChild(Control.Visual);
         }
 
         internal void RemoveVisualChild()
