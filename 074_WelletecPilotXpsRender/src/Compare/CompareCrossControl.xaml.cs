@@ -78,7 +78,6 @@ namespace Welletec.Pilot.XpsRender.Compare
         {
             if (_pageView != null)
                 _pageView.SizeChanged -= OnSizeChanged;
-            ((IDisposable)_pageView)?.Dispose();
         }
     }
 }
