@@ -190,14 +190,15 @@ namespace Welletec.Pilot.XpsRender.Compare
         }
 
         /// <summary>
-        /// Only the next and previous commands are re-queried. CommandGoToDifference reads the same
-        /// field but is not refreshed here.
+        /// The next, previous and go-to commands are re-queried, since all three read the same
+        /// field.
         /// </summary>
         public void RaiseCommandsCanExecute(CompareResult compareResult)
         {
             _compareResult = compareResult;
             CommandNextDifference.RaiseCanExecuteChanged();
             CommandPreviousDifference.RaiseCanExecuteChanged();
+            CommandGoToDifference.RaiseCanExecuteChanged();
         }
 
         /// <summary>
