@@ -29,6 +29,7 @@ namespace Welletec.Pilot.XpsRender.Controls
 	    private readonly double _scale;
 
         private bool _canMove;
+        private bool _isAligned;
 	    private readonly Size _pageSize;
 
         /// <summary>
@@ -279,7 +280,7 @@ namespace Welletec.Pilot.XpsRender.Controls
 	        element.Measure(_pageSize);
 	        var oldLeft = Canvas.GetLeft(element);
 	        var oldTop = Canvas.GetTop(element);
-	        switch (_horizontalAlignment)
+	        switch (_isAligned ? HorizontalAlignment.Left : _horizontalAlignment)
 	        {
 	            case HorizontalAlignment.Center:
 	                oldLeft = (_pageSize.Width - element.DesiredSize.Width) / 2 + oldLeft;
@@ -288,7 +289,7 @@ namespace Welletec.Pilot.XpsRender.Controls
 	                oldLeft = _pageSize.Width + oldLeft - element.DesiredSize.Width;
 	                break;
 	        }
-	        switch (_verticalAlignment)
+	        switch (_isAligned ? VerticalAlignment.Top : _verticalAlignment)
 	        {
 	            case VerticalAlignment.Center:
 	                oldTop = (_pageSize.Height - element.DesiredSize.Height) / 2 + oldTop;
@@ -300,6 +301,7 @@ namespace Welletec.Pilot.XpsRender.Controls
 
 	        Canvas.SetLeft(element, oldLeft);
 	        Canvas.SetTop(element, oldTop);
+	        _isAligned = true;
 
 	        // After this, X and Y follow the element's Canvas position one way, which replaces any
 	        // value set locally before.
@@ -320,6 +322,8 @@ namespace Welletec.Pilot.XpsRender.Controls
 
 		private void UserControlLoaded(object sender, RoutedEventArgs e)
 		{
+		    PreviewModel.SavingChanges -= PreviewModel_SavingChanges;
+		    PreviewModel.SavingChanges += PreviewModel_SavingChanges;
 			if (_barcode != null)
 			{
 				// The template parts exist only once the template has been applied. Without the
