@@ -476,17 +476,18 @@ namespace Welletec.Pilot.XpsRender.Controls
             double horizontalChangeValue = 0;
             double verticalChangeValue = 0;
 
-            // Below 45 degrees of rotation the horizontal drag drives the resize; at 45 or more
-            // the vertical drag does, with the other axis derived from the aspect ratio. For
+            // When the rotation is nearer the horizontal axis than the vertical one the horizontal
+            // drag drives the resize; otherwise the vertical drag does, with the other axis derived
+            // from the aspect ratio. For
             // example, at 0 degrees (cos 1) with ratio 2, a right-side drag of 10 gives +10 width
             // and +5 height.
-            if (Math.Abs(_rotationAngle) < 45)
+            if (Math.Abs(cosA) > Math.Abs(sinA))
             {
                 horizontalChangeValue = e.HorizontalChange*resizeDirection.X;
 
                 //If we rotate element on some angle, we should make resize, according to rotation angle. 
                 //https://en.wikipedia.org/wiki/Rotation_(mathematics)#Two_dimensions
-                horizontalChangeValue = horizontalChangeValue/cosA;
+                horizontalChangeValue = horizontalChangeValue/Math.Abs(cosA);
 
                 verticalChangeValue = horizontalChangeValue/_widthToHeightRatio;
             }
