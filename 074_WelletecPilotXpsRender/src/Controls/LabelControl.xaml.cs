@@ -336,9 +336,10 @@ namespace Welletec.Pilot.XpsRender.Controls
                 return num;
             }
 
-            // The current CanvasTop is passed as the first argument, the same way CanvasBottom is
-            // for the bottom edge.
-            num = CheckCoordinatesForAdorners.CheckY(labelControl.CanvasTop, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            // Y clamping needs the other axis: the left edge for left-aligned text, otherwise the
+            // right edge.
+            double x = labelControl.TextBlock.HorizontalAlignment == HorizontalAlignment.Left ? labelControl.CanvasLeft : labelControl.CanvasRight;
+            num = CheckCoordinatesForAdorners.CheckY(x, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
             return num;
         }
 
@@ -357,7 +358,8 @@ namespace Welletec.Pilot.XpsRender.Controls
                 return num;
             }
 
-            num = CheckCoordinatesForAdorners.CheckY(labelControl.CanvasBottom, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            double x = labelControl.TextBlock.HorizontalAlignment == HorizontalAlignment.Left ? labelControl.CanvasLeft : labelControl.CanvasRight;
+            num = CheckCoordinatesForAdorners.CheckY(x, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
             return num;
         }
 
