@@ -18,7 +18,7 @@ namespace Welletec.Pilot.XpsRender.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double val;
+            int val;
             try
             {
                 // Text that is not a string makes the cast throw and gives 0.
@@ -26,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.Converters
             }
             catch (Exception)
             {
-                val = 0.0;
+                val = 0;
             }
             return val;
         }
