@@ -19,7 +19,7 @@ namespace Welletec.Pilot.XpsRender.Facsimile
         {
             Size size;
             // Without a paginator the constructor returns before creating the control, which
-            // leaves _facsimileControl null although VisualChildrenCount still reports 1.
+            // leaves _facsimileControl null and VisualChildrenCount at 0.
             if (adornedElement != null && adornedElement.DocumentPaginator != null)
             {
                 // The control gets the document page size, while its own width and height follow
@@ -63,6 +63,9 @@ namespace Welletec.Pilot.XpsRender.Facsimile
             // arranged at the top left of the page.
             point = AdornedElement.TranslatePoint(point, AdornedElement);
 
+            if (_facsimileControl == null)
+                return finalSize;
+
             _facsimileControl.Arrange(new Rect(point,
                                     _facsimileControl.DesiredSize));
 
@@ -78,7 +81,7 @@ namespace Welletec.Pilot.XpsRender.Facsimile
 
         protected override int VisualChildrenCount
         {
-            get { return 1; }
+            get { return _facsimileControl != null ? 1 : 0; }
         }
     }
 }
