@@ -81,6 +81,9 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            if (_graphicLayerElementControl == null)
+                return finalSize;
+
             var offset = new Point();
             // Translating a point to its own element leaves it unchanged, so the control is
             // arranged at the view's origin.
@@ -100,7 +103,7 @@ namespace Welletec.Pilot.XpsRender.GraphicLayer
 
         protected override int VisualChildrenCount
         {
-            get { return 1; }
+            get { return _graphicLayerElementControl == null ? 0 : 1; }
         }
 
         #endregion
