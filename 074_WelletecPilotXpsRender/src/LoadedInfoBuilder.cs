@@ -37,7 +37,7 @@ namespace Welletec.Pilot.XpsRender
                 : string.Empty;
 
             // Loading state is pushed only when a count is set, not when counts change later.
-            _loadingChanger?.SetLoading(IsLoaded);
+            _loadingChanger?.SetLoading(!IsLoaded);
         }
     }
 }
