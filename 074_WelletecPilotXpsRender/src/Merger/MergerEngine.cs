@@ -877,7 +877,7 @@ namespace Welletec.Pilot.XpsRender.Merger
                             }
                             // Elements named numeration_item are skipped, so numbering the same
                             // page again does not stack page numbers.
-                            if (reader.Name.Contains("Canvas"))
+                            if (reader.Name.Contains("Canvas") || reader.Name.Contains("Glyphs"))
                             {
                                 var name = reader.GetAttribute("Name");
                                 if (!string.IsNullOrEmpty(name))
@@ -1273,6 +1273,7 @@ namespace Welletec.Pilot.XpsRender.Merger
         private void RewriteRelations(Stream sourceRelationStream, Stream destinationRelationStream, List<string> includedTypes, Dictionary<string, string> conflictedResources, bool hasNumeration, Uri fontUri)
         {
             bool flag = false;
+            bool isSkipFlag = false;
             using (XmlReader reader = XmlReader.Create(sourceRelationStream))
             using (XmlWriter writer = XmlWriter.Create(destinationRelationStream,
                 new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Auto, OmitXmlDeclaration = false, Indent = true, CloseOutput = true }))
@@ -1282,6 +1283,7 @@ namespace Welletec.Pilot.XpsRender.Merger
 
                 do
                 {
+                    isSkipFlag = false;
                     if (reader.Name != null && reader.Name.Equals("Relationship"))
                     {
                         var id = reader.GetAttribute("Id");
@@ -1293,6 +1295,7 @@ namespace Welletec.Pilot.XpsRender.Merger
                             {
                                 reader.MoveToElement();
                                 reader.Skip();
+                                isSkipFlag = true;
                                 continue;
                             }
                         }
@@ -1312,9 +1315,9 @@ namespace Welletec.Pilot.XpsRender.Merger
                             if (target != null && conflictedResources != null)
                             {
                                 var resourceName = XpsReader.GetFileName(target);
-                                // A target is redirected when any renamed resource ends with the
-                                // same file name.
-                                var key = conflictedResources.Keys.FirstOrDefault(r => r.EndsWith(resourceName));
+                                // A target is redirected when a renamed resource has the same
+                                // file name.
+                                var key = conflictedResources.Keys.FirstOrDefault(r => XpsReader.GetFileName(r).Equals(resourceName));
                                 if (key != null)
                                     target = conflictedResources[key];
                             }
@@ -1324,7 +1327,7 @@ namespace Welletec.Pilot.XpsRender.Merger
                             writer.WriteEndElement();
                         }
                     }
-                } while (reader.Read());
+                } while (isSkipFlag ? !reader.EOF : reader.Read());
 
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
