@@ -28,7 +28,7 @@ namespace Welletec.Pilot.XpsRender.Merger
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        writer.WriteStartElement(reader.Name, reader.NamespaceURI);
+                        writer.WriteStartElement(reader.Prefix, reader.LocalName, reader.NamespaceURI);
                         WriteAttributes(writer, reader, resourceDict);
                         // An empty element yields no EndElement node, so it must be closed here or
                         // the writer's nesting drifts.
