@@ -58,11 +58,16 @@ namespace Welletec.Pilot.XpsRender.Printer
                 // this try.
                 foreach (var visualPagePair in _visualCollection)
                 {
+                    if (!batchControlExists)
+                    {
+                        visualsCollator.BeginBatchWrite();
+                        batchControlExists = true;
+                    }
                     var vis = new ContainerVisual();
                     vis.Children.Add(visualPagePair.Key);
                     visualsCollator.Write(vis, visualPagePair.Value);
                     vis.Children.Clear();
-                    // The batch counts as started only after a successful Write; Cancel and
+                    // The batch counts as started once BeginBatchWrite has run; Cancel and
                     // EndBatchWrite are called only then.
                     batchControlExists = true;
                 }
