@@ -28,6 +28,10 @@ namespace Welletec.Pilot.XpsRender.Printer.PrintHelper
             {
                 throw new Exception("Error create VisualCollator");
             }
+            if (visualCollection.Any())
+            {
+                collator.BeginBatchWrite();
+            }
             foreach (var visualWithTicket in visualCollection)
             {
                 // The page is wrapped in a fresh container so the collator receives a root visual
