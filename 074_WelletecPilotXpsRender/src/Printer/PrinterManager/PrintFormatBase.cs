@@ -61,7 +61,7 @@ namespace Welletec.Pilot.XpsRender.Printer.PrinterManager
             // scale slightly.
             if (IsPreview)
             {
-                Scale *= 1.034;
+                Scale = 1.034;
                 UpperLeftPoint = new Point(2, 2);
             }
             return this;
