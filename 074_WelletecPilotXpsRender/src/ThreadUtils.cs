@@ -18,7 +18,13 @@ namespace Welletec.Pilot.XpsRender
             {
                 var thread = new Thread(() =>
                 {
-                    action();
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 });
                 thread.IsBackground = true;
                 thread.SetApartmentState(ApartmentState.STA);
