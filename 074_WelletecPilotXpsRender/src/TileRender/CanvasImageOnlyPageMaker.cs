@@ -345,6 +345,13 @@ namespace Welletec.Pilot.XpsRender.TileRender
                                     bitImage = ExtractTiffT6(xpsStream, pageNumber);
                                     return;
                                 }
+
+                                xpsStrem.Seek(0, SeekOrigin.Begin);
+                                bitImage.BeginInit();
+                                bitImage.CacheOption = BitmapCacheOption.OnLoad;
+                                bitImage.StreamSource = xpsStrem;
+                                bitImage.EndInit();
+                                bitImage.Freeze();
                             }
                             else
                             {
@@ -483,6 +490,8 @@ namespace Welletec.Pilot.XpsRender.TileRender
         public void Clear()
         {
             _canvas.GetChilds().Clear();
+            _rendered = false;
+            _renderedScale = 0;
             if (_context == null)
                 return;
             _bitmapImage = null;
