@@ -53,10 +53,12 @@ namespace Welletec.Pilot.XpsRender.TileRender
                 return bitmapSource;
             }
 
-            var bitmap = GetBitmap(bitmapSource);
-            ChangeColor(bitmap, Background);
+            using (var bitmap = GetBitmap(bitmapSource))
+            {
+                ChangeColor(bitmap, Background);
 
-            return GetBitmapSource(bitmap, width, height, dpiX, dpiY);
+                return GetBitmapSource(bitmap, width, height, dpiX, dpiY);
+            }
         }
 
         /// <summary>
