@@ -27,6 +27,8 @@ namespace Welletec.Pilot.XpsRender.TileRender
         private Canvas[,] _tiles;
         private int _tilesColumnCount;
         private int _tilesRowCount;
+        private readonly object _batchLock = new object();
+        private int _pendingBatches;
 
         internal OldCanvasTileMaker(TilesManager tilesManager, FixedPage fixedPage, ICanvas canvas)
         {
@@ -69,8 +71,12 @@ namespace Welletec.Pilot.XpsRender.TileRender
                 return;
 
             // Stays false until every queued tile has loaded, and is set back to true by the
-            // waiting work item.
-            _tilesManager.CanDispose = false;
+            // last waiting work item.
+            lock (_batchLock)
+            {
+                _pendingBatches++;
+                _tilesManager.CanDispose = false;
+            }
 
             if (childrenToRemove.Count == 0)
             {
@@ -120,7 +126,11 @@ namespace Welletec.Pilot.XpsRender.TileRender
                         // Stale children are removed only after all new tiles are in, so the old
                         // content stays on screen until it is covered.
                         resetEvent.Wait();
-                        _tilesManager.CanDispose = true;
+                        lock (_batchLock)
+                        {
+                            if (--_pendingBatches == 0)
+                                _tilesManager.CanDispose = true;
+                        }
 
                         _canvas.GetDispatcher().BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                                                  new Action(() =>
