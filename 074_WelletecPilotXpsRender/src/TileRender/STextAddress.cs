@@ -122,25 +122,25 @@ namespace Welletec.Pilot.XpsRender.TileRender
             int characterIndex = CharacterIndex + 1;
 
             // Moving past the last character wraps to the start of the next line.
-            if (page[blockIndex][lineIndex].Count <= characterIndex)
+            while (page[blockIndex][lineIndex].Count <= characterIndex)
             {
                 characterIndex = 0;
                 ++lineIndex;
-            }
 
-            // Checked after the line wrap, so a wrap off the last line also moves to the next
-            // block.
-            if (page[blockIndex].Count <= lineIndex)
-            {
-                lineIndex = 0;
-                ++blockIndex;
-            }
+                // Checked after the line wrap, so a wrap off the last line also moves to the next
+                // block.
+                while (page[blockIndex].Count <= lineIndex)
+                {
+                    lineIndex = 0;
+                    ++blockIndex;
 
-            // Only one step is taken per level, so an empty line or block after the current one is
-            // not skipped; the returned address can point at it.
-            if (page.Count <= blockIndex)
-            {
-                return null;
+                    // Steps repeat until a character is found, so empty lines and blocks are
+                    // skipped.
+                    if (page.Count <= blockIndex)
+                    {
+                        return null;
+                    }
+                }
             }
 
             return new STextAddress(blockIndex, lineIndex, characterIndex);
