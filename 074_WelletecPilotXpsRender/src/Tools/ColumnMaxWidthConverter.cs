@@ -42,14 +42,14 @@ namespace Welletec.Pilot.XpsRender.Tools
             if (!IsValidWidth(mainWidth) || !IsValidWidth(mainPadding) || !IsValidWidth(columnsWidth))
             {
                 // A missing, non-double, NaN or infinite input yields 0 rather than a bad width.
-                return 0;
+                return 0.0;
             }
 
             // Negative space is clamped to 0, e.g. width 300, padding 10, columns 260, compact 40
             // needs 310.
             if (mainPadding + columnsWidth + CompactTabControlWidth > mainWidth)
             {
-                return 0;
+                return 0.0;
             }
 
             // Calculate available width for the last column
