@@ -38,10 +38,11 @@ namespace Welletec.Pilot.XpsRender.Tools
                 return func(null);
             }
 
+            _streams.TryGetValue(DocumentUsageArea.Original, out Stream originalStream);
             if (_cachedPackage.Package == null && _cachedPackage.Stream == null
-                             || _cachedPackage.Stream != stream)
+                             || _cachedPackage.Stream != originalStream)
             {
-                _cachedPackage = (Package.Open(stream, FileMode.Open, FileAccess.Read), stream);
+                _cachedPackage = (Package.Open(stream, FileMode.Open, FileAccess.Read), originalStream);
             }
 
             var apackage = _cachedPackage.Package;
@@ -158,7 +159,11 @@ namespace Welletec.Pilot.XpsRender.Tools
         {
             if (_streams.TryRemove(area, out var stream))
             {
-                stream.Dispose();
+                // A stream shared with another area through CloneStream stays alive for that area.
+                if (!_streams.Values.Contains(stream))
+                {
+                    stream.Dispose();
+                }
             }
         }
 
