@@ -117,7 +117,7 @@ namespace Welletec.Pilot.XpsRender.Tools
                     yPosition = text.Baseline + yOffset;
                     break;
                 case VerticalAlignment.Center:
-                    yPosition = pageHeight / 2 - (text.Height + text.Baseline) / 2 + yOffset;
+                    yPosition = pageHeight / 2 - text.Height / 2 + text.Baseline + yOffset;
                     break;
                 default:
                     yPosition = yOffset;
