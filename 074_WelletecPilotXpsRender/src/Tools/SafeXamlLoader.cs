@@ -47,6 +47,7 @@ namespace Welletec.Pilot.XpsRender.Tools
             #endregion
             #region Примитивы отображения
             typeof(ResourceDictionary),
+            typeof(System.Windows.Documents.FixedPage),
             typeof(System.Windows.Controls.Canvas),
             typeof(System.Windows.Controls.Grid),
             typeof(System.Windows.Controls.StackPanel),
