@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Documents;
 using System.Windows.Markup;
@@ -46,28 +47,41 @@ namespace Welletec.Pilot.XpsRender.Tools
                 // WPF fixed-document objects need an STA thread with a dispatcher. The calling
                 // thread may not be STA, so the work runs on a dedicated thread and the caller
                 // blocks on Join.
+                Exception threadException = null;
                 var thread = new Thread(() =>
                 {
-                    var originalDoc = xpsDocument.GetFixedDocumentSequence()
-                        .References.First().GetDocument(false);
+                    try
+                    {
+                        var originalDoc = xpsDocument.GetFixedDocumentSequence()
+                            .References.First().GetDocument(false);
 
-                    var resultFds = new FixedDocumentSequence();
-                    var docRef = new DocumentReference();
+                        var resultFds = new FixedDocumentSequence();
+                        var docRef = new DocumentReference();
 
-                    CopyPages(docRef, originalDoc.Pages.ToList(), filteredPages);
-                    // Forces the new document to load before it is written.
-                    docRef.GetDocument(true);
-                    resultFds.References.Add(docRef);
-                    XpsDocument.CreateXpsDocumentWriter(xpsDocumentDest).Write(resultFds);
-                    xpsDocumentDest.Close();
-
-                    // Stops the dispatcher created on this thread so the thread can end and Join
-                    // returns.
-                    Dispatcher.CurrentDispatcher.InvokeShutdown();
+                        CopyPages(docRef, originalDoc.Pages.ToList(), filteredPages);
+                        // Forces the new document to load before it is written.
+                        docRef.GetDocument(true);
+                        resultFds.References.Add(docRef);
+                        XpsDocument.CreateXpsDocumentWriter(xpsDocumentDest).Write(resultFds);
+                        xpsDocumentDest.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        threadException = ex;
+                    }
+                    finally
+                    {
+                        // Stops the dispatcher created on this thread so the thread can end and Join
+                        // returns.
+                        Dispatcher.CurrentDispatcher.InvokeShutdown();
+                    }
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 thread.Join();
+                PackageStore.RemovePackage(new Uri(memoryPackageUri));
+                if (threadException != null)
+                    ExceptionDispatchInfo.Capture(threadException).Throw();
             }
 
             return resultDataStream;
