@@ -89,7 +89,10 @@ namespace Welletec.Pilot.XpsRender.Tools
                                 throw new Exception(string.Format(Resources.PageIsNotFound, pageNumberToRotate + 1));
 
                             var pageToRotateName = pageToRotateXml.Attribute("Source").Value;
-                            var pageToRotatePart = pagesList.Where(p => p.Uri.OriginalString.EndsWith(pageToRotateName)).ToList()[i];
+                            // The source is resolved against this fixed document's URI, since two
+                            // documents may both hold a page named "Pages/1.fpage".
+                            var pageToRotateUri = PackUriHelper.ResolvePartUri(sourcePart.Uri, new Uri(pageToRotateName, UriKind.Relative));
+                            var pageToRotatePart = pagesList.FirstOrDefault(p => PackUriHelper.ComparePartUri(p.Uri, pageToRotateUri) == 0);
 
                             if (pageToRotatePart == null)
                                 throw new Exception(string.Format(Resources.PageIsNotFound, pageNumberToRotate + 1));
@@ -97,6 +100,7 @@ namespace Welletec.Pilot.XpsRender.Tools
                             // 1 means a quarter turn clockwise and 3 a quarter turn
                             // counter-clockwise. The page is written back under its own URI.
                             RotateFixedPage(pageToRotatePart, resultPackage, ((isClockwise) ? 1 : 3), pageToRotatePart.Uri);
+                            break;
                         }
                     }
                 }
