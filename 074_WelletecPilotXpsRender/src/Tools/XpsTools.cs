@@ -661,9 +661,8 @@ namespace Welletec.Pilot.XpsRender.Tools
         }
 
         /// <summary>
-        /// The values are inserted without XML escaping, so characters such as &lt; or &amp; in
-        /// UnicodeString produce malformed XML. FontFamily is always "Arial", whatever the
-        /// description holds.
+        /// Numbers are written with the invariant culture and UnicodeString is XML-escaped.
+        /// FontFamily is always "Arial", whatever the description holds.
         /// </summary>
         static string CreateConfiguration(TextGlyphDescription description)
         {
@@ -672,12 +671,12 @@ namespace Welletec.Pilot.XpsRender.Tools
             result.Append("<TextBlock ");
 
             result.Append("FontFamily=\"Arial\" ");
-            result.Append($"FontSize=\"{description.FontSize}\" ");
-            result.Append($"HorizontalAlignment=\"{description.HorizontalAlignment}\" ");
-            result.Append($"VerticalAlignment=\"{description.VerticalAlignment}\" ");
-            result.Append($"Canvas.Left=\"{description.OffsetX}\" ");
-            result.Append($"Canvas.Top=\"{description.OffsetY}\" ");
-            result.Append(">" + description.UnicodeString + "</TextBlock>");
+            result.Append(FormattableString.Invariant($"FontSize=\"{description.FontSize}\" "));
+            result.Append(FormattableString.Invariant($"HorizontalAlignment=\"{description.HorizontalAlignment}\" "));
+            result.Append(FormattableString.Invariant($"VerticalAlignment=\"{description.VerticalAlignment}\" "));
+            result.Append(FormattableString.Invariant($"Canvas.Left=\"{description.OffsetX}\" "));
+            result.Append(FormattableString.Invariant($"Canvas.Top=\"{description.OffsetY}\" "));
+            result.Append(">" + System.Security.SecurityElement.Escape(description.UnicodeString) + "</TextBlock>");
 
             result.Append("</TextBlocks>");
 
