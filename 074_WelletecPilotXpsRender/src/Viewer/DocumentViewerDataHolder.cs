@@ -121,11 +121,8 @@ namespace Welletec.Pilot.XpsRender.Viewer
             var stream1 = Package.Open(filtered);
             var packageAbsoluteUri = new Uri("memorystream://" + Guid.NewGuid());
             
-            // The previous package is released on the old sequence's dispatcher, so pages still
-            // being read from it finish before it goes away.
-            ReleasePackage(_fixedDocumentSequence?.Dispatcher);
-            
-            _packageReference = new PackageReference(stream1, packageAbsoluteUri);
+            var oldDispatcher = _fixedDocumentSequence?.Dispatcher;
+            var packageReference = new PackageReference(stream1, packageAbsoluteUri);
 
             // Create an XpsDocument object.
             var textOnlyXpsDoc = new XpsDocument(stream1, CompressionOption.NotCompressed, packageAbsoluteUri.AbsoluteUri);
@@ -213,6 +210,11 @@ namespace Welletec.Pilot.XpsRender.Viewer
             {
                 throw new RenderException(Welletec.Pilot.VisualElements.Properties.Resources.RenderingError);
             }
+            // The previous package is released on the old sequence's dispatcher, so pages still
+            // being read from it finish before it goes away.
+            ReleasePackage(oldDispatcher);
+            _packageReference = packageReference;
+            _setOfSubscribedPages.Clear();
             _fixedDocumentSequence.DocumentPaginator.GetPageCompleted +=
                 DocumentPaginator_GetPageCompleted;
         }
@@ -252,9 +254,13 @@ namespace Welletec.Pilot.XpsRender.Viewer
 
         private static int GetCompressionType(Image image)
         {
-            // Tag 0x103 is the TIFF Compression tag. If the tag is absent, the index is -1 and
-            // reading PropertyItems throws.
+            // Tag 0x103 is the TIFF Compression tag. If the tag is absent, the TIFF default of
+            // no compression (1) applies.
             var index = Array.IndexOf(image.PropertyIdList, 0x103);
+            if (index < 0)
+            {
+                return 1;
+            }
             return BitConverter.ToInt16(image.PropertyItems[index].Value, 0);
         }
         private void DocumentPaginator_GetPageCompleted(object sender, GetPageCompletedEventArgs e)
