@@ -1726,6 +1726,7 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
 
         foreach (var documentPageView in PageViews.Where(documentPageView => !documentPageView.IsLoaded))
         {
+            documentPageView.Loaded -= DocumentPageViewLoaded;
             documentPageView.Loaded += DocumentPageViewLoaded;
         }
 
@@ -2192,7 +2193,7 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
         // The page elements are just created.
         else
         {
-            // This handler is never removed, so it runs on every later PageViews change as well.
+            // This handler is removed once the page view of the element appears.
             void OnPageViewsChanged(object sender, EventArgs args)
             {
                 var loadedPage = PageViews.FirstOrDefault(p => p.PageNumber == graphicElement.PageNumber);
@@ -2200,9 +2201,11 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
                 {
                     return;
                 }
+                PageViewsChanged -= OnPageViewsChanged;
 
                 void OnPageLoadedHandler(object s, RoutedEventArgs e) 
                 {
+                    loadedPage.Loaded -= OnPageLoadedHandler;
                     ProcessZoomToElement(graphicElementAdorner);
                 }
 
@@ -2339,9 +2342,11 @@ public class DocumentViewerEx : DocumentViewer, IDocumentViewer
             {
                 var loadedPage = PageViews.FirstOrDefault(p => p.PageNumber == pageNumber);
                 if (loadedPage == null) return;
+                PageViewsChanged -= OnPageViewsChanged;
 
                 void OnPageLoadedHandler(object s, RoutedEventArgs e)
                 {
+                    loadedPage.Loaded -= OnPageLoadedHandler;
                     var adorner = adornerHelper
                         .GetAnnotationAdorners(annotation.AnnotationId, pageNumber)
                         .OfType<IBaseAdorner>()
