@@ -51,10 +51,10 @@ namespace Welletec.Pilot.XpsRender.Viewer
             // runs.
             e.GraphicLayerElements.ForEach(x => _elements.Remove(x.ElementId));
 
-            // The detach targets OnGraphicLayersLoaded, while the handlers were attached to
-            // OnSingleGraphicElementLoaded.
+            // The detach targets OnSingleGraphicElementLoaded, the event the handlers were
+            // attached to.
             if (_graphicLayerImporter != null && !_elements.Any())
-                _graphicLayerImporter.OnGraphicLayersLoaded -= OnElementsForHideLoaded;
+                _graphicLayerImporter.OnSingleGraphicElementLoaded -= OnElementsForShowLoaded;
 
             foreach (var element in e.GraphicLayerElements)
             {
@@ -70,7 +70,7 @@ namespace Welletec.Pilot.XpsRender.Viewer
             e.GraphicLayerElements.ForEach(x => _elements.Remove(x.ElementId));
 
             if (_graphicLayerImporter != null && !_elements.Any())
-                _graphicLayerImporter.OnGraphicLayersLoaded -= OnElementsForHideLoaded;
+                _graphicLayerImporter.OnSingleGraphicElementLoaded -= OnElementsForHideLoaded;
 
             foreach (var element in e.GraphicLayerElements)
             {
