@@ -230,13 +230,14 @@ namespace Welletec.Pilot.XpsRender.Viewer
             // a drawing mode takes the click.
             _viewer.Focusable = true;
             _isSelectingViaMouseMove = false;
-            if (PreventTextSelection() || HandleLinkClick(e))
-                return;
+            bool wasDragging = _isMouseCaptured;
             if (_isMouseCaptured)
             {
                 _selectionPage?.ReleaseMouseCapture();
                 _isMouseCaptured = false;
             }
+            if (PreventTextSelection() || (!wasDragging && HandleLinkClick(e)))
+                return;
             // A click on an image without dragging selects the whole image.
             if (_isImageSelected && !_isImageFramed)
                 SelectImagePart(_imageBounds.X0, _imageBounds.Y0, _imageBounds.X1, _imageBounds.Y1);
