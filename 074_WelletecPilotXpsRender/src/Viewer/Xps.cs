@@ -92,7 +92,8 @@ namespace Welletec.Pilot.XpsRender.Viewer
             // notified in both cases.
             divTask.ContinueWith((p) =>
             {
-                IsDevided = true;
+                // Reading Exception observes a fault; a faulted divide stays undivided and may be retried.
+                IsDevided = p.Exception == null;
                 DivideComplete();
             });
 
