@@ -54,26 +54,34 @@ namespace Welletec.Pilot.XpsRender
             DeleteFile(_fileName);
 
             var package = Package.Open(_fileName, FileMode.CreateNew, FileAccess.ReadWrite);
-            var xpsDocument = new XpsDocument(package);
-            var exporter = new XpsExporter();
-            exporter.AddImagesToXpsDocument(_imagesPath, xpsDocument, true);
-
-            var fixedDocInfo = new FixedDocInfo { FixedDocContents = new List<FixedDocContent>() };
-            fixedDocInfo.FixedDocContents.Add(new FixedDocContent { Name = "converted_image", Metadata = "all_pages" });
-            var xmlSerializer = new XmlSerializer(typeof(FixedDocInfo));
-            // Writes an extra part that marks the whole document as converted images.
-            using (Stream stream = XpsTools.GetStreamInPackage(package, "/FixedDocInfo.xml", "/FixedDocInfo.xml", "application/x-welletec.fixeddocinfo+xml", true))
+            XpsDocument xpsDocument = null;
+            try
             {
-                using (StreamWriter streamWrite = new StreamWriter(stream))
+                xpsDocument = new XpsDocument(package);
+                var exporter = new XpsExporter();
+                exporter.AddImagesToXpsDocument(_imagesPath, xpsDocument, true);
+
+                var fixedDocInfo = new FixedDocInfo { FixedDocContents = new List<FixedDocContent>() };
+                fixedDocInfo.FixedDocContents.Add(new FixedDocContent { Name = "converted_image", Metadata = "all_pages" });
+                var xmlSerializer = new XmlSerializer(typeof(FixedDocInfo));
+                // Writes an extra part that marks the whole document as converted images.
+                using (Stream stream = XpsTools.GetStreamInPackage(package, "/FixedDocInfo.xml", "/FixedDocInfo.xml", "application/x-welletec.fixeddocinfo+xml", true))
                 {
-                    xmlSerializer.Serialize(streamWrite, fixedDocInfo);
-                    streamWrite.Flush();
+                    using (StreamWriter streamWrite = new StreamWriter(stream))
+                    {
+                        xmlSerializer.Serialize(streamWrite, fixedDocInfo);
+                        streamWrite.Flush();
+                    }
                 }
             }
-            // The document is closed before the package so its parts are flushed; clearing the
-            // image list makes a second Close do nothing.
-            xpsDocument.Close();
-            package.Close();
+            finally
+            {
+                // The document is closed before the package so its parts are flushed; clearing the
+                // image list makes a second Close do nothing.
+                if (xpsDocument != null)
+                    xpsDocument.Close();
+                package.Close();
+            }
             _imagesPath = null;
         }
 
