@@ -95,7 +95,7 @@ namespace Welletec.Pilot.Bim.ParserCore
             if (iSkip)
                 return;
 
-            MbExactGrid grid = new();
+            using MbExactGrid grid = new();
             // The grid is built from the exact face in double precision and then appended.
             tri_face_c.CalculateGrid(iFace, iStepData, grid.GetMbGrid(), true, false, true, true);
             AddGridTessellation2(ioTessellation, grid);
