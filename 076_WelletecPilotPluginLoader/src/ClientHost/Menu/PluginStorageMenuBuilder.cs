@@ -88,12 +88,13 @@ namespace Welletec.Pilot.PluginLoader.ClientHost.Menu
         }
 
         /// <summary>
-        /// Unlike the main menu builder, a missing name is not checked before removal; the index
-        /// passed on is then -1.
+        /// A missing name removes nothing; the index passed on is then the end of the menu.
         /// </summary>
         private int GetIndexAndRemoveItem(string name)
         {
             var index = ItemNames.ToList().IndexOf(name);
+            if (index < 0)
+                return Count;
             _builder.RemoveItemAt(index);
             return index;
         }
