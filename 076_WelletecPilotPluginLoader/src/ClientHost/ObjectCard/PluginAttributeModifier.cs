@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Welletec.Pilot.SDK.ObjectCard;
 
 namespace Welletec.Pilot.PluginLoader.ClientHost.ObjectCard
@@ -73,7 +74,12 @@ namespace Welletec.Pilot.PluginLoader.ClientHost.ObjectCard
             }
             // Listeners are invoked on a thread-pool thread. The call returns before they run, and
             // any exceptions they throw are not observed.
-            ValueChanged?.BeginInvoke(this, new PluginAttributeChangeEventArgs(name, value), ar => { }, null);    // async raise
+            var handler = ValueChanged;
+            if (handler != null)
+            {
+                var args = new PluginAttributeChangeEventArgs(name, value);
+                Task.Run(() => handler(this, args));    // async raise
+            }
         }
 
         public void Dispose()
