@@ -60,7 +60,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 if (_isDisposed)
                     return;
 
-                var objects = _repository.GetObjects(ids, Welletec.Pilot.LocalStorage.OperationPriority.Medium);
+                var objects = _repository.GetObjects(ids.Intersect(_ids), Welletec.Pilot.LocalStorage.OperationPriority.Medium);
                 ObjectsOnNext(objects);
             }
 
