@@ -54,8 +54,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             }
 
             /// <summary>
-            /// This is async void, so a failed load surfaces through the dispatcher rather than
-            /// through the observer's OnError.
+            /// This is async void; a failed load is reported through the observer's OnError.
             /// </summary>
             private async void ItemsOnNext(Task<IEnumerable<INHistoryItem>> task)
             {
@@ -64,7 +63,19 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                     return;
                 }
 
-                var items = await task;
+                IEnumerable<INHistoryItem> items;
+                try
+                {
+                    items = await task;
+                }
+                catch (Exception e)
+                {
+                    if (!_isDisposed)
+                    {
+                        _observer.OnError(e);
+                    }
+                    return;
+                }
                 foreach (var item in items)
                 {
                     _observer.OnNext(DataObjects.Create(item, _repository.AsBackend()));
