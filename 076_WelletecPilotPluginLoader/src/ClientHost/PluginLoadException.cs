@@ -34,10 +34,10 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         }
 
         /// <summary>
-        /// The exception sequence is passed as the first format argument, and the args array as the
-        /// second. The sequence is not stored as inner exceptions here.
+        /// The message is formatted with the args, and the exception sequence is kept as the
+        /// inner exceptions.
         /// </summary>
-        public PluginLoadException(string message, IEnumerable<Exception> exceptions, params object[] args) : base(string.Format(message, exceptions, args))
+        public PluginLoadException(string message, IEnumerable<Exception> exceptions, params object[] args) : base(string.Format(message, args), exceptions)
         {
         }
 
