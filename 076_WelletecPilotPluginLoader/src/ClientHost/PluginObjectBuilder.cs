@@ -187,12 +187,12 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         }
 
         /// <summary>
-        /// The file to replace is matched by name, and that name is the new file's own name.
+        /// The file to replace is matched by the name of the given file, or by the new file's own name when no file is given.
         /// </summary>
         public IObjectBuilder AddOrReplaceFile(string name, System.IO.Stream stream, IFile file, DateTime creationTime, DateTime lastAccessTime, DateTime lastWriteTime)
         {
             var info = CreateDocumentInfo(name, stream, creationTime, lastAccessTime, lastWriteTime);
-            _changeBuilder.AddOrReplaceFile(info, info.Name, _fileStorage);
+            _changeBuilder.AddOrReplaceFile(info, file?.Name ?? info.Name, _fileStorage);
             return this;
         }
 
