@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using log4net;
 using Welletec.Pilot.ClientCore;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
@@ -35,6 +36,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         private readonly IConnectionListener _connectionListener;
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly IAsyncObjectLoader _loader;
+        private readonly ILog _logger = LogManager.GetLogger(typeof(PluginObjectsRepository));
         /// <summary>
         /// Every observable handed out is registered here, so Dispose disposes them all; each
         /// subscribe call adds a new one, and they accumulate until this repository is disposed.
@@ -428,9 +430,13 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             _disposable.Dispose();
         }
 
+        /// <summary>
+        /// Returns without waiting, for the load completes on the dispatcher's thread, which the
+        /// caller may be on; a failed mount is logged.
+        /// </summary>
         public void Mount(Guid objId)
         {
-            MountAsync(objId);
+            MountAsync(objId).ContinueWith(t => _logger.Error($"Unable to mount object {objId}", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public async Task MountAsync(Guid objId)
