@@ -66,12 +66,6 @@ namespace Welletec.Pilot.PluginLoader
                 {
                     ObjectsOnNext(objects);
                 }));
-
-                foreach (var projection in objects)
-                {
-                    if (projection.DataState != DataState.None)
-                        _observer.OnNext(DataObjects.CreateStage(projection.Source));
-                }
             }
 
             public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
