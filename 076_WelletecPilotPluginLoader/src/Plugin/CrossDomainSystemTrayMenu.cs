@@ -19,6 +19,11 @@ namespace Welletec.Pilot.PluginLoader.Plugin
             _pluginName = AppDomain.CurrentDomain.GetPluginName(); 
         }
 
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
         public void BuildMenu(IMenuHost menuHost)
         {
             try
