@@ -55,6 +55,7 @@ namespace Welletec.Pilot.Bim.Search.Indexer.SQLiteIndex
             {
                 Logger.Fatal(nameof(Connect), e);
                 _transaction?.Dispose();
+                _transaction = null;
                 _command.Dispose();
                 _connection.Dispose();
 
@@ -109,10 +110,13 @@ namespace Welletec.Pilot.Bim.Search.Indexer.SQLiteIndex
         /// </summary>
         public void Dispose()
         {
-            CreateIndexes();
-            _transaction?.Commit();
-            _transaction?.Dispose();
-            VacuumDataBase();
+            if (_transaction != null)
+            {
+                CreateIndexes();
+                _transaction.Commit();
+                _transaction.Dispose();
+                VacuumDataBase();
+            }
             _command.Dispose();
             _connection?.Dispose();
         }
