@@ -89,7 +89,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public byte[] Invoke(IEnumerable<IObject> objects, string extraArgs)
         {
-            throw new NotSupportedException();
+            return null;
         }
     }
 }
