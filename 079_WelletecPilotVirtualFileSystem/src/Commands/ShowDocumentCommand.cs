@@ -33,7 +33,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
 
         public bool IsEnabled(IEnumerable<IObject> objects) => false;
 
-        public bool IsVisible(IEnumerable<PathInfo> paths) => true;
+        public bool IsVisible(IEnumerable<PathInfo> paths) => false;
 
         public bool IsVisible(IEnumerable<IObject> objects) => false;
 
