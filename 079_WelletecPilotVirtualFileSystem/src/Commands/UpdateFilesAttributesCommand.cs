@@ -54,6 +54,11 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             foreach (var pathInfo in paths)
             {
                 var parent = _storage.GetProjectItem(pathInfo.Path);
+                if (parent == null)
+                {
+                    return false;
+                }
+
                 // Extension without dots, e.g. "report.dwg" gives "dwg"; settings entries are
                 // compared against this form.
                 var extentionWithoutDot = Path.GetExtension(pathInfo.Path)?.Replace(".", "");
@@ -153,6 +158,11 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                 }
 
                 var projectItem = _storage.GetProjectItem(pathInfo.Path);
+                if (projectItem == null)
+                {
+                    return false;
+                }
+
                 // Walks up the tree until an ECM ancestor is found; reaching the root or an
                 // unknown path means hidden.
                 while (true)
