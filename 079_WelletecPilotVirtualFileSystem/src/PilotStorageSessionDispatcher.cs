@@ -44,12 +44,19 @@ namespace Welletec.Pilot.VirtualFileSystem
             // queue thread when SetResult is called.
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             // The async lambda becomes an async void Action, so the queue item ends at the first
-            // await, not when mounting completes. If MountAsync throws, SetResult is never reached
-            // and the returned task never completes.
+            // await, not when mounting completes. If MountAsync throws, the exception is passed
+            // to the returned task.
             _queue.BeginInvoke(async () =>
             {
-                await _session.MountAsync(objId, mountTarget, pathToShow, version);
-                tcs.SetResult(true);
+                try
+                {
+                    await _session.MountAsync(objId, mountTarget, pathToShow, version);
+                    tcs.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
             }, (int)Priorities.Interactive);
             return tcs.Task;
         }
@@ -314,11 +321,13 @@ namespace Welletec.Pilot.VirtualFileSystem
         }
 
         /// <summary>
-        /// Disposes the session first, while actions already queued for it may still be running.
-        /// Disposing the queue then waits for its worker thread to drain the remaining items.
+        /// Waits until the actions already queued for the session have run, then disposes the
+        /// session while the queue still runs the work its teardown queues (the delete queue's
+        /// last clean), and the queue last.
         /// </summary>
         public void Dispose()
         {
+            _queue.Invoke(() => { }, VirtualDriveQueuePriority.MIN_PRIORITY);
             _session.Dispose();
             ((IDisposable)_queue).Dispose();
         }
