@@ -9,6 +9,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
     internal class StreamRef : Stream
     {
         private readonly RefStream _stream;
+        private bool _disposed;
 
         public StreamRef(RefStream stream)
         {
@@ -22,8 +23,9 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
         {
             base.Dispose(disposing);
             // RemoveRef runs only on explicit dispose, not from the finalizer path.
-            if (disposing)
+            if (disposing && !_disposed)
             {
+                _disposed = true;
                 _stream.RemoveRef();
             }
         }
