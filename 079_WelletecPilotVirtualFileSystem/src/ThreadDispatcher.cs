@@ -44,8 +44,18 @@ namespace Welletec.Pilot.VirtualFileSystem
             var tcs = new TaskCompletionSource<T>();
 
             // The priority argument is ignored and the default priority is used. If func throws,
-            // the task never completes, because the queue reports the error instead.
-            BeginInvoke(() => tcs.SetResult(func()));
+            // the task completes with that exception.
+            BeginInvoke(() =>
+            {
+                try
+                {
+                    tcs.SetResult(func());
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
+            });
 
             return tcs.Task;
         }
