@@ -43,9 +43,18 @@ namespace Welletec.Pilot.VirtualFileSystem.Utils
         {
             var tcs = new TaskCompletionSource<T>();
 
-            // Ignores the priority argument. An exception from func leaves the task pending
-            // forever.
-            BeginInvoke(() => tcs.SetResult(func()));
+            // Ignores the priority argument. An exception from func faults the task.
+            BeginInvoke(() =>
+            {
+                try
+                {
+                    tcs.SetResult(func());
+                }
+                catch (Exception ex)
+                {
+                    tcs.SetException(ex);
+                }
+            });
 
             return tcs.Task;
         }
