@@ -237,8 +237,8 @@ namespace Welletec.Pilot.BimServer.CollisionDetector
             List<BVHNode> bvhLeafs = new List<BVHNode>(iIndexedObjects.Count());
             foreach (var mortonPair in mortonDictionary)
             {
-                // Sorts by descending volume, so the largest box in a shared Morton cell becomes
-                // the leaf and the smaller ones go into InnerNodes.
+                // Sorts by descending volume, so the largest box in a shared Morton cell comes
+                // first and the smaller ones go into InnerNodes.
                 mortonPair.Value.Sort((a, b) =>
                 {
                     double vb = boxVolume(a.Cube);
@@ -249,8 +249,8 @@ namespace Welletec.Pilot.BimServer.CollisionDetector
                 leaf.Cube = mortonPair.Value[0].Cube;
                 leaf.NodeId = mortonPair.Value[0].NodeId;
                 leaf.Name = mortonPair.Value[0].Name;
-                // InnerNodes are not merged into the leaf's Cube. BoxIntersect only reaches them
-                // when the leaf's own box intersects the query.
+                // With InnerNodes, the leaf's Cube encloses all solids of the cell and the largest
+                // solid moves into LeftNode, so each solid is tested against its own box.
                 if (mortonPair.Value.Count > 1)
                 {
                     leaf.InnerNodes = new List<BVHNode>();
@@ -262,6 +262,12 @@ namespace Welletec.Pilot.BimServer.CollisionDetector
                         node.Name = mortonPair.Value[i].Name;
                         leaf.InnerNodes.Add(node);
                     }
+                    BVHNode first = new BVHNode() { Cube = leaf.Cube, NodeId = leaf.NodeId, Name = leaf.Name };
+                    leaf.LeftNode = first;
+                    leaf.NodeId = IfcNodeId.Empty;
+                    leaf.Name = string.Empty;
+                    leaf.Cube = new MbCube(first.Cube);
+                    leaf.InnerNodes.ForEach(x => MergeCube(leaf.Cube, x.Cube));
                 }
                 bvhLeafs.Add(leaf);
             }
