@@ -265,16 +265,16 @@ namespace Welletec.Pilot.Theme.ColorScheme
         public static Color Spin(Color c, float percent)
         {
             Hsla hsla = Hsla.FromColor(c);
-            float hue = (hsla.H + percent) % 360;
-            hsla.H = hue < 0 ? 360 + hue : hue;
+            float hue = (hsla.H * 60 + percent) % 360;
+            hsla.H = (hue < 0 ? 360 + hue : hue) / 60;
             return hsla.ToColor();
         }
 
         public static Color Spin_(Color c, byte value)
         {
             Hsla hsla = Hsla.FromColor(c);
-            float hue = hsla.H + value;
-            hsla.H = hue < 0 ? 360 + hue : hue;
+            float hue = (hsla.H * 60 + value) % 360;
+            hsla.H = (hue < 0 ? 360 + hue : hue) / 60;
             return hsla.ToColor();
         }
 
