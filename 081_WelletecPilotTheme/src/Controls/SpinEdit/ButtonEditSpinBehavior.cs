@@ -145,6 +145,7 @@ namespace Welletec.Pilot.Theme.Controls.SpinEdit
             buttonEdit.PreviewTextInput += PreviewTextInput;
             buttonEdit.PreviewMouseWheel += PreviewMouseWheel;
             buttonEdit.PreviewKeyDown += PreviewKeyDown;
+            buttonEdit.LostKeyboardFocus += LostKeyboardFocus;
             // ShowButtons is read once here, so changing it after Enable has no effect on the
             // buttons.
             if ((bool)buttonEdit.GetValue(ShowButtonsProperty))
@@ -228,6 +229,20 @@ namespace Welletec.Pilot.Theme.Controls.SpinEdit
             buttonEdit.Text = nvalue.ToString();
         }
 
+        private static void LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            var buttonEdit = (ButtonEdit)sender;
+            if ((string)buttonEdit.GetValue(SourceValueProperty) != DEFAULT_SOURCE_VALUE)
+            {
+                return;
+            }
+            var minimum = (int)buttonEdit.GetValue(MinimumProperty);
+            if (int.TryParse(buttonEdit.Text, out var value) && value < minimum)
+            {
+                buttonEdit.Text = minimum.ToString();
+            }
+        }
+
         private static void PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Only the last character of the composed text is checked, so a paste ending in a
@@ -260,10 +275,11 @@ namespace Welletec.Pilot.Theme.Controls.SpinEdit
             var minimum = (int)buttonEdit.GetValue(MinimumProperty);
             var maximum = (int)buttonEdit.GetValue(MaximumProperty);
             // Out-of-range text is replaced by the nearer limit, e.g. 250 with Maximum 100 becomes
-            // "100", and the accepted text is kept in Tag as the last good value.
+            // "100" (text below Minimum is replaced once typing focus leaves the box), and the
+            // accepted text is kept in Tag as the last good value.
             if (int.TryParse(buttonEdit.Text, out var value))
             {
-                if (value < minimum)
+                if (value < minimum && !buttonEdit.IsKeyboardFocusWithin)
                 {
                     buttonEdit.Text = minimum.ToString();
                 }
