@@ -47,7 +47,7 @@ namespace Welletec.Pilot.Theme.Controls
 
         protected override void OnPreviewKeyUp(KeyEventArgs e)
         {
-            base.OnKeyDown(e);
+            base.OnPreviewKeyUp(e);
             // Down only opens the dropdown; it never closes it.
             if (e.Key == Key.Down)
                 IsDropDownOpen = true;
