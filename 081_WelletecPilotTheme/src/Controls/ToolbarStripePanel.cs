@@ -169,9 +169,9 @@ namespace Welletec.Pilot.Theme.Controls
 
         private void SetOverflowItems()
         {
-            // _overflowItems is null until the first measure pass, so this throws if a host is set
-            // before then.
-            if (OverflowingItemsHost != null)
+            // _overflowItems is null until the first measure pass, so nothing is pushed if a host is
+            // set before then.
+            if (OverflowingItemsHost != null && _overflowItems != null)
             {
                 // An overflow list holding only separators is cleared, so the More button is not
                 // shown for separators alone.
