@@ -496,7 +496,7 @@ namespace Welletec.Pilot.Theme.Controls
                 return;
 
             // Keys typed into the filter box are left to the box.
-            if (FilterEdit.IsKeyboardFocusWithin)
+            if (FilterEdit != null && FilterEdit.IsKeyboardFocusWithin)
                 return;
 
             switch (e.Key)
@@ -692,7 +692,7 @@ namespace Welletec.Pilot.Theme.Controls
             // An explicit request (Ctrl+F3) or an empty filter only moves focus to the filter box.
             if (focusFilterEdit || string.IsNullOrEmpty(FilterString))
             {
-                FilterEdit.Focus();
+                FilterEdit?.Focus();
                 return;
             }
 
@@ -701,7 +701,7 @@ namespace Welletec.Pilot.Theme.Controls
                       itemFindResult = null;
             foreach (var item in Items.OfType<ITreeNode>())
             {
-                if (FilterRule.Matches(item, FilterString))
+                if (FilterRule != null && FilterRule.Matches(item, FilterString))
                 {
                     //если мы уже нашли совпадение, то по логике данной функции это уже готовый ответ. 
                     //только выборку догоним до конца, вдруг найдется проскочивший в фокус
@@ -722,7 +722,7 @@ namespace Welletec.Pilot.Theme.Controls
                         }
                         //фиксируем возможность сразу вернуть найденный вариант, когда фильтр был введен,
                         //но подсветить не был введен и стоит фокус на нем, можно сразу возвращать
-                        if (FilterEdit.IsKeyboardFocused)
+                        if (FilterEdit != null && FilterEdit.IsKeyboardFocused)
                         {
                             break;
                         }
