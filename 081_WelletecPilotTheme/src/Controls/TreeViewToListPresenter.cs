@@ -39,6 +39,7 @@ namespace Welletec.Pilot.Theme.Controls
                 DeinitializeTreeItem(item);
             }
 
+            UnsubscribeToCollectionChanges(_sourceList);
             _sourceList = sourceList;
             SubscribeToCollectionChanges(sourceList);
 
@@ -291,15 +292,13 @@ namespace Welletec.Pilot.Theme.Controls
 
         private void RebuildChildrenTreeItems(IEnumerable<ITreeNode> subtree, int index)
         {
-            var expanded = new List<ITreeNode>();
-            GetTreeViewExpandedSubtree(subtree, ref expanded);
-
-            // The rows are overwritten where they stand; the list's length does not change.
-            for (var i = 0; i < expanded.Count; i++)
+            // The old row count of a reset collection is not known, so the whole flat list is
+            // rebuilt from the root after every current row drops its handlers.
+            foreach (var item in _treeItemsPlain)
             {
-                _treeItemsPlain[i + index] = expanded[i];
+                DeinitializeTreeItem(item);
             }
-            RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            RebuildPlainTree();
         }
 
         public void ClearTreeItems()
@@ -308,8 +307,9 @@ namespace Welletec.Pilot.Theme.Controls
             {
                 DeinitializeTreeItem(item);
             }
-            _treeItemsPlain.Clear();
-            RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            // The source stays watched, since a cleared source is usually filled again; the rows
+            // are taken from the source as it stands, so later changes find their offsets.
+            RebuildPlainTree();
         }
 
         private void NotifyOfCollectionChanged(NotifyCollectionChangedAction action, IList items, int index)
