@@ -129,7 +129,7 @@ namespace Welletec.Pilot.Theme.Tools
         {
             if (d is TabControl tabControl)
             {
-                // When true, every selection change returns focus to the tab control. Add and
+                // When true, every tab selection change returns focus to the tab control. Add and
                 // remove stay paired, as with the mouse-click handler.
                 if ((bool)e.NewValue)
                     tabControl.SelectionChanged += TabControl_SelectionChanged;
@@ -140,7 +140,7 @@ namespace Welletec.Pilot.Theme.Tools
 
         private static void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is TabControl tabControl)
+            if (sender is TabControl tabControl && ReferenceEquals(e.OriginalSource, tabControl))
             {
                 // Focus is queued at Input priority, so it runs after the SelectionChanged
                 // handlers and the selection change itself have finished, not in the middle of
