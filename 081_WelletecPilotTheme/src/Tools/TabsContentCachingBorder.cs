@@ -70,9 +70,10 @@ namespace Welletec.Pilot.Theme.Tools
           private static void TabControlAssigned(DependencyObject sender, DependencyPropertyChangedEventArgs e)
           {
                var container = (TabsContentCachingBorder)sender;
-               // When the binding resolves to null this cast yields null and GetContentManager on
-               // it throws.
+               // When the binding resolves to null this cast yields null and there is nothing to
+               // manage.
                var tabControl = (TabControl)e.NewValue;
+               if (tabControl == null) return;
 
                InvalidateContentManager(tabControl, container);
           }
@@ -111,6 +112,11 @@ namespace Welletec.Pilot.Theme.Tools
                     // The handler lives as long as the selector and is never removed; it always
                     // writes into the border current at that time.
                     _selector.SelectionChanged += (sender, args) => UpdateSelectedTab();
+                    _selector.ItemContainerGenerator.StatusChanged += (sender, args) =>
+                    {
+                         if (_selector.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated)
+                              UpdateSelectedTab();
+                    };
                }
 
                public void ReplaceContainer(Decorator newBorder)
@@ -135,7 +141,7 @@ namespace Welletec.Pilot.Theme.Tools
 
                     var selectedContainer = _selector.ItemContainerGenerator.ContainerFromItem(selectedItem);
                     // Returns null when the selected item's container is not generated yet,
-                    // leaving the border empty until the next selection change.
+                    // leaving the border empty until the containers are generated.
                     if (selectedContainer == null) return null;
 
                     var cachedContent = GetCachedContent(selectedContainer);
@@ -145,9 +151,13 @@ namespace Welletec.Pilot.Theme.Tools
                          // reused, so its visual tree and control state persist between
                          // selections.
                          cachedContent = new ContentControl {DataContext = selectedItem};
-                         // An empty binding makes Content the DataContext itself, which is the
-                         // selected item.
-                         cachedContent.SetBinding(ContentControl.ContentProperty, new Binding());
+                         var tabItem = selectedItem as TabItem;
+                         if (tabItem != null)
+                              cachedContent.Content = new ContentPresenter {Content = tabItem.Content, ContentTemplate = tabItem.ContentTemplate};
+                         else
+                              // An empty binding makes Content the DataContext itself, which is the
+                              // selected item.
+                              cachedContent.SetBinding(ContentControl.ContentProperty, new Binding());
                          SetCachedContent(selectedContainer, cachedContent);
                     }
 
