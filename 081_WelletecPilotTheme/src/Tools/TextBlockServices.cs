@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Theme.Tools
         private static void OnMaxLinesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var textBlock = (FrameworkElement) d;
-            if (e.NewValue != DependencyProperty.UnsetValue || !e.NewValue.Equals(int.MaxValue))
+            if (e.NewValue != DependencyProperty.UnsetValue && !e.NewValue.Equals(int.MaxValue))
             {
                 if (e.OldValue == DependencyProperty.UnsetValue || e.OldValue.Equals(int.MaxValue))
                     textBlock.SizeChanged += OnTextBlockSizeChanged_MaxLinesHandler;
@@ -60,7 +60,13 @@ namespace Welletec.Pilot.Theme.Tools
                 SetMaxHeight(textBlock, (int) e.NewValue);
             }
             else
+            {
                 textBlock.SizeChanged -= OnTextBlockSizeChanged_MaxLinesHandler;
+                // Back at no limit, the cap written for the old limit is lifted too.
+                textBlock.ClearValue((bool)textBlock.GetValue(MaxLinesSetsAbsoluteHeightProperty)
+                    ? FrameworkElement.HeightProperty
+                    : FrameworkElement.MaxHeightProperty);
+            }
         }
 
         /// <summary>
