@@ -65,7 +65,7 @@ namespace Welletec.Pilot.Theme.Tools
             // Every value must be a Visibility. Cast throws on anything else, including
             // DependencyProperty.UnsetValue.
             var all = values.Cast<Visibility>().All(v => Equals(v, TrueValue));
-            return Convert(all, targetType, parameter, culture);
+            return Convert(all ? TrueValue : FalseValue, targetType, parameter, culture);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
