@@ -529,10 +529,13 @@ namespace Welletec.Pilot.Core.ConfigurationController
                     mergedType.Attributes.Add(new_attribute);
                 }
 
-                // For attributes the current type lacks, existingCurrentAttr is null, so only
-                // matched attributes register counters. The null-conditional check in
-                // RegisterNumerator covers this.
-                RegisterNumerator(existingCurrentAttr);
+            }
+
+            // Every attribute of the merged type registers its counters, whether it came from
+            // the import, the current type, or both.
+            foreach (var mergedAttr in mergedType.Attributes)
+            {
+                RegisterNumerator(mergedAttr);
             }
 
             MergeEditableForPositionsSource(mergedType.Attributes);
