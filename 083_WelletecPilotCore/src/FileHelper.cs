@@ -97,6 +97,7 @@ namespace Welletec.Pilot.Core
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
