@@ -341,6 +341,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 return false;
 
             var task = await objectSelector.SelectAsync(stage.Children[0].ObjectId);
+            if (task == null)
+                return false;
             // A missing kind attribute, or any kind other than 0, sends the workflow down the full
             // conversion path.
             if (!task.Attributes.TryGetValue("TaskKind_A87C8C5E-18EC-4D2A-B92B-8E596C8F3BDC", out var taskKindAttr) ||
@@ -444,6 +446,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 var stageState = new WorkflowStateAggregator(metadata);
                 var oldTasks = stage.Children
                     .Select(x => objectSelector.SelectAsync(x.ObjectId).GetAwaiter().GetResult())
+                    .Where(x => x != null)
                     .ToList();
                 foreach (var task in oldTasks)
                 {
