@@ -134,8 +134,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         /// <summary>
         /// Returns the body ID of the first digital-signature file whose package carries the given
-        /// Id. Any read or parse failure ends the search with null, so files after a corrupt one
-        /// are never checked.
+        /// Id. A file that cannot be read or parsed is skipped and the search goes on.
         /// </summary>
         private static Guid? FindSignFileId(Guid spotId, IEnumerable<DFile> files, IFileArchiveAsync fileArchive)
         {
@@ -156,7 +155,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 }
                 catch
                 {
-                    return null;
+                    continue;
                 }
             }
 
@@ -165,8 +164,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
 
         private static Guid GetSignatureId(Package signaturePackage)
         {
-            // First throws if the package has no .psdsxs part; the caller's catch turns that into
-            // null.
+            // First throws if the package has no .psdsxs part; the caller's catch skips that file.
             using (var signatureStream = signaturePackage.GetParts().First(IsDigitalSignature).GetStream())
             {
                 var idAttribute = XElement.Load(signatureStream).Attribute(XName.Get("Id"));
