@@ -18,6 +18,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
             using (var metadataUpdater = new MetadataUpdater(connection))
             {
                 var metadata = await metadataSelector.SelectAsync();
+                if (metadata == null)
+                    return;
                 foreach (var automationScript in metadata.AutomationConfig)
                 {
                     // The quotes make only the whole quoted name match; scripts with no triggers
