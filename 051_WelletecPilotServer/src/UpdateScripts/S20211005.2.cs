@@ -55,9 +55,12 @@ FROM [user_actions]";
                 usersActionsCount = Convert.ToUInt64(await countCommand.ExecuteScalarAsync());
             }
 
-            // The old row count is used as the highest old id; this holds only if old ids run from
-            // 1 without gaps.
-            ulong lastOldUserActionId = usersActionsCount;
+            // The highest old id bounds the delete below, since old ids may have gaps.
+            ulong lastOldUserActionId;
+            using (var maxIdCommand = new SQLiteCommand(journalConnection) { CommandText = "SELECT IFNULL(MAX([id]), 0) FROM [user_actions]" })
+            {
+                lastOldUserActionId = Convert.ToUInt64(await maxIdCommand.ExecuteScalarAsync());
+            }
 
             countCommand = new SQLiteCommand(journalConnection) { CommandText = SELECT_SCRIPT };
             using (countCommand)
