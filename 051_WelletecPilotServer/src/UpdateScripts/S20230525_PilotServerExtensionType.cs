@@ -54,7 +54,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                                   metadataSelector.SelectAsync,
                                   metadataUpdater.UpdateAsync,
                                   (id, buffer, pos) => fileArchive.PutFileChunkAsync(id, buffer, pos).GetAwaiter().GetResult(),
-                                  body => fileArchive.PutFileInArchiveAsync(body),
+                                  body => fileArchive.PutFileInArchiveAsync(body).GetAwaiter().GetResult(),
                                   mediatorFilesUpdater.UpdateAsync,
                                   connection.FileName,
                                   fileArchive.Id);
