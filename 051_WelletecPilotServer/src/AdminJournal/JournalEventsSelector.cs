@@ -38,6 +38,7 @@ namespace Welletec.Pilot.Server.AdminJournal
             _command.Parameters.Clear();
 
             if (!string.IsNullOrEmpty(userName)) AddUserNameFilter(userName);
+            if (!string.IsNullOrEmpty(ip)) AddIpFilter(ip);
             if (startDate.HasValue) AddStartDateFilter(startDate.Value);
             if (endDate.HasValue) AddEndDateFilter(endDate.Value);
             if (events != null && events.Length > 0) AddActionTypeFilter(events);
@@ -131,6 +132,13 @@ namespace Welletec.Pilot.Server.AdminJournal
            _commandTextBuilder.Append("\n  AND server_date_time_utc >= @startDate");
             var startDateParam = new SQLiteParameter { DbType = DbType.DateTime, ParameterName = "@startDate", Value = startDate };
             _command.Parameters.Add(startDateParam);
+        }
+
+        private void AddIpFilter(string ip)
+        {
+            _commandTextBuilder.Append("\n  AND ip = @ip");
+            var ipParam = new SQLiteParameter { DbType = DbType.String, ParameterName = "@ip", Value = ip };
+            _command.Parameters.Add(ipParam);
         }
 
         /// <summary>
