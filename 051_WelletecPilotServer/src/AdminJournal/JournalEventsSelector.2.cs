@@ -37,6 +37,9 @@ namespace Welletec.Pilot.Server.AdminJournal
             if (!string.IsNullOrEmpty(userName))
                 AddUserNameFilter(userName);
 
+            if (!string.IsNullOrEmpty(ip))
+                AddIpFilter(ip);
+
             if (startDate.HasValue)
                 AddStartDateFilter(startDate.Value);
 
@@ -134,6 +137,13 @@ namespace Welletec.Pilot.Server.AdminJournal
         {
             _commandTextBuilder.Append("\n  AND server_date_time_utc >= @startDate");
             var param = new SQLiteParameter { DbType = DbType.DateTime, ParameterName = "@startDate", Value = startDate};
+            _command.Parameters.Add(param);
+        }
+
+        private void AddIpFilter(string ip)
+        {
+            _commandTextBuilder.Append("\n  AND ip = @ip");
+            var param = new SQLiteParameter { DbType = DbType.String, ParameterName = "@ip", Value = ip };
             _command.Parameters.Add(param);
         }
 
