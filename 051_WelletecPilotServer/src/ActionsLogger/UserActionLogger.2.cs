@@ -332,6 +332,7 @@ namespace Welletec.Pilot.Server.ActionsLogger
                 {
                     EventKind = EventKind.SnapshotsDeletion,
                     ServerDateTime = dateTimeUtc,
+                    PersonId = person.Id,
                     Ip = ipAddress,
                     ObjectId = snapshotsDeletionResult.ObjectId
                 };
