@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -167,15 +168,10 @@ public class UserChangesetQueue : IChangesetQueue, IAsyncDisposable
                     // timeout 10 min, now 12:00, so entries last used before 11:50 qualify.
                     if (entry.TryLockForRemoval(cutoffTime))
                     {
-                        if (_userQueues.TryRemove(userId, out var removedEntry))
-                        {
-                            _ = SafeDisposeQueueAsync(removedEntry);
-                        }
-                        else
-                        {
-                            // The key no longer maps to an entry here, so the mark is undone.
-                            entry.ClearRemovalFlag();
-                        }
+                        // Removes only this exact entry; if an enqueue already replaced it, the
+                        // mark held here still makes this pass dispose the old entry.
+                        _userQueues.TryRemove(new KeyValuePair<long, UserQueueEntry>(userId, entry));
+                        _ = SafeDisposeQueueAsync(entry);
                     }
                 } 
             }
