@@ -6,6 +6,7 @@ using Welletec.Pilot.Common;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.PostgresConnector;
+using Welletec.Pilot.Server.AdminJournal;
 using Welletec.Pilot.Server.Core;
 using Xunit;
 
@@ -231,6 +232,28 @@ namespace Welletec.Pilot.Tests
             Assert.True(read.IsExtendedLoggingEnabled);
             Assert.Equal(configuration.Databases[0].Id, Assert.Single(read.Databases).Id);
             Assert.Equal("root", Assert.Single(read.AdministratorsPg).Login);
+        }
+
+        /// <summary>
+        /// The administrators' journal of a cluster server (AdminJournalPg on the configuration
+        /// database, as PilotServiceFactory makes it): entries asked for by IP address are those
+        /// logged from that address.
+        /// </summary>
+        [Fact]
+        public async Task The_admin_journal_asked_for_one_ip_address_returns_only_the_entries_from_it()
+        {
+            var configName = _name + "_config";
+            _created.Add(configName);
+            ConfigurationDatabaseWriter.CreateConfigDb(ServerConnectionString, configName, new Configuration { DefaultDbName = _name });
+            using var journal = new AdminJournalPg(ConnectionSettings.GetPgConnectionString(ConnectionStringOf(configName)));
+            await journal.InitializeAsync();
+            var now = DateTime.UtcNow;
+            await journal.LogEventAsync(AdminEventKind.Login, "root", "10.0.0.1", now);
+            await journal.LogEventAsync(AdminEventKind.Login, "root", "10.0.0.2", now);
+
+            var actions = await journal.GetAdminActionsAsync(null, "10.0.0.2", null, null, null, null, 100);
+
+            Assert.Equal("10.0.0.2", Assert.Single(actions).Ip);
         }
     }
 }
