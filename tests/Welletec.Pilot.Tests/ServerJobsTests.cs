@@ -294,6 +294,45 @@ namespace Welletec.Pilot.Tests
             Assert.Empty(await pool.Reader.GetChangesetsByRuleAsync(ruleId));
         }
 
+        /// <summary>
+        /// A SQLite database as the server made it up to 20210921, whose journal has lost an entry
+        /// (ids 1 and 3 left). The journal step of 20211005 copies every entry to the end of the
+        /// table and deletes the originals: no original is left beside its copy.
+        /// </summary>
+        [Fact]
+        public async Task The_journal_step_of_20211005_leaves_no_original_entry_beside_its_copy_when_the_ids_have_a_gap()
+        {
+            var source = await MigrationSource.CreateAsync(Path.Combine(_folder, "journal"), "journal", 20210921);
+            var journalFile = Welletec.Pilot.Core.DatabaseSettings.GetJournalDatabaseFilename(source.DatabaseFile);
+            using (var journal = new Welletec.Pilot.Server.DatabaseConnector().Connect(journalFile))
+            {
+                using (var writer = new Welletec.Pilot.Server.UpdateScripts.UserActionWriterOld(journal))
+                {
+                    foreach (var title in new[] { "A-1", "A-2", "A-3" })
+                        writer.InsertUserAction(new DUserAction { PersonId = 1, Ip = "127.0.0.1", ServerDateTime = new DateTime(2021, 9, 30, 10, 0, 0, DateTimeKind.Utc), ChangesetId = Guid.NewGuid(), EventKind = EventKind.SessionOpened, ObjectId = Guid.NewGuid(), ObjectTitle = title, ErrorString = string.Empty });
+                }
+                using var delete = new System.Data.SQLite.SQLiteCommand("DELETE FROM [user_actions] WHERE [object_title] = 'A-2'", journal);
+                delete.ExecuteNonQuery();
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+            var fileArchives = new List<Welletec.Pilot.Server.Core.IFileArchiveParameter> { new Welletec.Pilot.Server.Core.FileArchiveParameters { Folder = Path.Combine(_folder, "journal", "archive"), Id = Guid.NewGuid(), IsWritable = true } };
+            using (new Welletec.Pilot.Server.DatabaseConnector().Connect(new SqliteConnectionData(source.DatabaseFile, "journal"), fileArchives, 20211005))
+            {
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+            var titles = new List<string>();
+            using (var journal = new Welletec.Pilot.Server.DatabaseConnector().Connect(journalFile, true))
+            using (var select = new System.Data.SQLite.SQLiteCommand("SELECT [object_title] FROM [user_actions] ORDER BY [id]", journal))
+            using (var reader = select.ExecuteReader())
+            {
+                while (reader.Read())
+                    titles.Add(reader.GetString(0));
+            }
+            Assert.Equal(new[] { "A-1", "A-3" }, titles);
+        }
+
         [Fact]
         public async Task An_administrator_login_with_a_wrong_password_is_refused_and_leaves_the_session_without_admin_rights()
         {
