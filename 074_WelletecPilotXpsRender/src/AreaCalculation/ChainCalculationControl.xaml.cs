@@ -733,7 +733,6 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 _pageView.MouseRightButtonDown -= PageViewOnRightMouseDown;
                 _pageView.MouseLeftButtonDown -= PageViewOnLeftMouseDown;
             }
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)
