@@ -46,6 +46,9 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         /// </summary>
         internal void RemoveVisualChild()
         {
+            LengthControl.DeleteEvent -= OnDeleteEvent;
+            LengthControl.CreatedEvent -= OnCreatedEvent;
+            LengthControl.SelectedEvent -= OnSelectedEvent;
             RemoveVisualChild(LengthControl);
         }
 
