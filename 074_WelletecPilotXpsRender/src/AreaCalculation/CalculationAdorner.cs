@@ -52,6 +52,9 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         {
             // Must be called before the adorner is dropped from its layer, or the control stays
             // parented to it and cannot be attached elsewhere.
+            Control.DeleteEvent -= OnDeleteEvent;
+            Control.SelectedEvent -= OnSelectedEvent;
+            Control.CreatedEvent -= OnCreatedEvent;
             RemoveVisualChild(Control.Visual);
         }
 
