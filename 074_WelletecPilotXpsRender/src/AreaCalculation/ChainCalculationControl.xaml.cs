@@ -80,6 +80,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
 
         public void SetPageView(DocumentPageView pageView)
         {
+            _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
             _pageView.MouseLeftButtonDown += PageViewOnLeftMouseDown;
