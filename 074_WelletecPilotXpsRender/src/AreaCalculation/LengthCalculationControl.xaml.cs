@@ -699,6 +699,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         /// </summary>
         public void SetPageView(DocumentPageView pageView)
         {
+            _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
             _pageView.MouseLeftButtonDown += PageViewOnLeftMouseDown;
