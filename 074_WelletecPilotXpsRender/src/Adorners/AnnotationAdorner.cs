@@ -99,9 +99,9 @@ namespace Welletec.Pilot.XpsRender.Adorners
         }
 
         /// <summary>
-        /// Exactly one visual child, the sticker, matching GetVisualChild index 0.
+        /// One visual child, the sticker, matching GetVisualChild index 0; none without a paginator.
         /// </summary>
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _annotationSticker != null ? 1 : 0;
 
         public AnnotationAdorner(DocumentPageView pageView, AnnotationContainer markupContainer, AnnotationContainerWithAttributes annotation,
             AnnotationsListContextMenuDirector contextMenuDecorator, IAnnotationAccess access, IAnnotationProxy annotationProxy, bool isGraphicNote,
@@ -270,7 +270,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            _annotationSticker.Arrange(new Rect(new Point(), _annotationSticker.DesiredSize));
+            _annotationSticker?.Arrange(new Rect(new Point(), _annotationSticker.DesiredSize));
             return finalSize;
         }
 
