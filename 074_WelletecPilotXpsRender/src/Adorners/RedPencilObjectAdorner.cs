@@ -256,7 +256,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             // Translating the origin to the same element always yields (0,0), so the control sits
             // at the page's top-left.
             point = AdornedElement.TranslatePoint(point, AdornedElement);
-            _redPencilObjectControl.Arrange(new Rect(point, _redPencilObjectControl.DesiredSize));
+            _redPencilObjectControl?.Arrange(new Rect(point, _redPencilObjectControl.DesiredSize));
             return finalSize;
         }
 
@@ -265,7 +265,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             return index == 0 ? _redPencilObjectControl : base.GetVisualChild(index);
         }
 
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _redPencilObjectControl != null ? 1 : 0;
 
         public double PathWidth => _redPencilObjectControl.pathThumb.ActualWidth;
 
