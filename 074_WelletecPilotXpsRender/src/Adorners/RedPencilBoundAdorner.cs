@@ -25,8 +25,8 @@ namespace Welletec.Pilot.XpsRender.Adorners
             ,bool canHandleThumbDrag)
             : base(adornedElement)
         {
-            // A page without a paginator leaves the control null; afterwards only RedrawBound
-            // tolerates that, while arrange and SetFocusBack would throw.
+            // A page without a paginator leaves the control null; afterwards RedrawBound and
+            // layout tolerate that, while SetFocusBack would throw.
             if (adornedElement.DocumentPaginator == null)
             {
                 return;
@@ -96,7 +96,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             // Translating the origin to the same element always yields (0,0), so the control is
             // placed at the page's top-left.
             point = AdornedElement.TranslatePoint(point, AdornedElement);
-            _redPencilBoundControl.Arrange(new Rect(point, _redPencilBoundControl.DesiredSize));
+            _redPencilBoundControl?.Arrange(new Rect(point, _redPencilBoundControl.DesiredSize));
             return finalSize;
         }
 
@@ -105,6 +105,6 @@ namespace Welletec.Pilot.XpsRender.Adorners
             return index == 0 ? _redPencilBoundControl : base.GetVisualChild(index);
         }
 
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _redPencilBoundControl != null ? 1 : 0;
     }
 }
