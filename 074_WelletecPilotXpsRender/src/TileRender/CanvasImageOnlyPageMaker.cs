@@ -374,6 +374,9 @@ namespace Welletec.Pilot.XpsRender.TileRender
         {
             // TIFF tag 259 is Compression, and its value is read as a 16-bit integer.
             var prop1Index = Array.IndexOf(image.PropertyIdList, 259);
+            // Without the tag, the TIFF default of no compression (1) applies.
+            if (prop1Index < 0)
+                return 1;
             return BitConverter.ToInt16(image.PropertyItems[prop1Index].Value, 0);
         }
 
