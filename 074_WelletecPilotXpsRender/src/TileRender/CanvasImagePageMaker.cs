@@ -24,6 +24,8 @@ namespace Welletec.Pilot.XpsRender.TileRender
         private Tile _backgroundTile;
         private int _pageScaledWidth;
         private int _pageScaledHeight;
+        private readonly object _batchLock = new object();
+        private int _pendingBatches;
 
         public CanvasImagePageMaker(ITilesManager tilesManager, FixedPage fixedPage, ICanvas canvas)
         {
@@ -63,7 +65,11 @@ namespace Welletec.Pilot.XpsRender.TileRender
             // The manager must not be disposed while the worker is still reading the page, so
             // disposal stays blocked until every wait handle is signalled.
             _tilesManager.LoadPage(_pageNumber, true);
-            _tilesManager.CanDispose = false;
+            lock (_batchLock)
+            {
+                _pendingBatches++;
+                _tilesManager.CanDispose = false;
+            }
 
             var locks = new WaitHandle[]
                 {
@@ -81,7 +87,12 @@ namespace Welletec.Pilot.XpsRender.TileRender
             var tileThread = new Thread(() =>
             {
                 WaitHandle.WaitAll(locks);
-                _tilesManager.CanDispose = true;
+                // Only the last pending update allows disposal again.
+                lock (_batchLock)
+                {
+                    if (--_pendingBatches == 0)
+                        _tilesManager.CanDispose = true;
+                }
                 // Removal runs at idle priority, after the new tile has been added at Send
                 // priority, so the page is never left empty between the two pictures.
                 _canvas.GetDispatcher().BeginInvoke(System.Windows.Threading.DispatcherPriority.SystemIdle,
