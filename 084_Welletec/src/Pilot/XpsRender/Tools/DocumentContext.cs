@@ -140,7 +140,11 @@ namespace Welletec.Pilot.XpsRender.Tools
         {
             if (_streams.TryRemove(area, out var stream))
             {
-                stream.Dispose();
+                // A stream shared with another area through CloneStream stays alive for that area.
+                if (!_streams.Values.Contains(stream))
+                {
+                    stream.Dispose();
+                }
             }
         }
     }
