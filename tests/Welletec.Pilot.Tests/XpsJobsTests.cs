@@ -78,6 +78,23 @@ namespace Welletec.Pilot.Tests
             Assert.Equal("/Resources/merged_1.png", copy.Descendants(Xps + "ImageBrush").Single().Attribute("ImageSource").Value);
         }
 
+        // A page whose elements carry a namespace prefix (xps:FixedPage) is copied as written.
+        [Fact]
+        public void XpsReader_copies_a_page_written_with_a_namespace_prefix()
+        {
+            const string page = "<xps:FixedPage xmlns:xps=\"http://schemas.microsoft.com/xps/2005/06\" Width=\"100\" Height=\"100\">"
+                + "<xps:Glyphs UnicodeString=\"a\" FontUri=\"/r/f.ttf\" OriginX=\"0\" OriginY=\"10\" FontRenderingEmSize=\"10\" /></xps:FixedPage>";
+
+            var output = new StringWriter();
+            using (var reader = XmlReader.Create(new StringReader(page)))
+            using (var writer = XmlWriter.Create(output))
+                XpsReader.RenameResource(reader, writer, new Dictionary<string, string> { ["/r/f.ttf"] = "/Resources/merged_f.ttf" });
+
+            var glyphs = XDocument.Parse(output.ToString()).Root.Element(Xps + "Glyphs");
+            Assert.Equal("a", glyphs.Attribute("UnicodeString").Value);
+            Assert.Equal("/Resources/merged_f.ttf", glyphs.Attribute("FontUri").Value);
+        }
+
         [Fact]
         public void XpsReader_matches_resources_by_file_name_so_two_with_one_name_fail()
         {
