@@ -295,6 +295,8 @@ namespace Welletec.Pilot.Client.Compare
                     element.RemoveCompareRects();
                     element.ScrollViewer.ScrollChanged -= SynchronizeScroll;
                     element.ZoomChangedSync -= SynchronizeZoom;
+                    element.OnCompareRectChanged -= SynchronizeCompareRect;
+                    element.OnCompareRectResizeCompleted -= StartCompareRect;
                     element.OnComparablePagesChanged -= SynchronizeCompareByPages;
                 }
             });
@@ -337,9 +339,14 @@ namespace Welletec.Pilot.Client.Compare
         {
             foreach (var element in _documentsInComparing.Values)
             {
-                // Handlers are added once per call; a view passed through InitCompare twice
-                // without removal gets duplicate subscriptions.
+                // Handlers are removed before they are added, so a view that stays in the
+                // comparison across a document swap gets them once.
                 element.EnableComparisionMode();
+                element.ZoomChangedSync -= SynchronizeZoom;
+                element.OnCompareRectChanged -= SynchronizeCompareRect;
+                element.OnCompareRectResizeCompleted -= StartCompareRect;
+                element.ScrollViewer.ScrollChanged -= SynchronizeScroll;
+                element.OnComparablePagesChanged -= SynchronizeCompareByPages;
                 element.ZoomChangedSync += SynchronizeZoom;
                 element.OnCompareRectChanged += SynchronizeCompareRect;
                 element.OnCompareRectResizeCompleted += StartCompareRect;
