@@ -226,6 +226,8 @@ namespace Welletec.Pilot.DocumentComparer.Compare
         public void EnableComparisionMode()
         {
             _renderViewModel.IsFullScreenModeAllowed = false;
+            _renderViewModel.OnPageViewLoaded -= OnPageViewLoaded;
+            _renderViewModel.OnZoomChangedDirectionWatcher -= OnOnZoomChangedDirectionWatcher;
             _renderViewModel.OnPageViewLoaded += OnPageViewLoaded;
             _renderViewModel.OnZoomChangedDirectionWatcher += OnOnZoomChangedDirectionWatcher;
             _renderViewModel.IsRotationAllowed = false;
