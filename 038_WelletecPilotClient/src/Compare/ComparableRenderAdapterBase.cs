@@ -100,11 +100,13 @@ namespace Welletec.Pilot.Client.Compare
 
         /// <summary>
         /// The handlers added here must be removed in DisableComparisionMode. Calling Enable twice
-        /// subscribes twice.
+        /// subscribes once.
         /// </summary>
         public void EnableComparisionMode()
         {
             _renderViewModel.IsFullScreenModeAllowed = false;
+            _renderViewModel.OnPageViewLoaded -= OnPageViewLoaded;
+            _renderViewModel.OnZoomChangedDirectionWatcher -= OnOnZoomChangedDirectionWatcher;
             _renderViewModel.OnPageViewLoaded += OnPageViewLoaded;
             _renderViewModel.OnZoomChangedDirectionWatcher += OnOnZoomChangedDirectionWatcher;
             _renderViewModel.IsRotationAllowed = false;
