@@ -100,7 +100,7 @@ namespace Welletec.Pilot.DataClasses
 
         public override int GetHashCode()
         {
-            return (Descriptions != null ? Descriptions.GetHashCode() : 0);
+            return (Descriptions != null ? Descriptions.Aggregate(0, (hash, d) => unchecked((hash * 397) ^ (d != null ? d.GetHashCode() : 0))) : 0);
         }
     }
 
@@ -148,7 +148,7 @@ namespace Welletec.Pilot.DataClasses
         {
             unchecked
             {
-                return ((CounterName != null ? CounterName.GetHashCode() : 0) * 397) ^ (Descriptions != null ? Descriptions.GetHashCode() : 0);
+                return ((CounterName != null ? CounterName.GetHashCode() : 0) * 397) ^ (Descriptions != null ? Descriptions.Aggregate(0, (hash, d) => unchecked((hash * 397) ^ (d != null ? d.GetHashCode() : 0))) : 0);
             }
         }
     }
