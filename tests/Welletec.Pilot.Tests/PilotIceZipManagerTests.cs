@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using Welletec.Pilot.Client.ZipManager;
 using Xunit;
 
@@ -39,6 +40,25 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal("a", File.ReadAllText(Path.Combine(target, "план.txt")));
             Assert.Equal("b", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
+        }
+
+        [Fact]
+        public void PackAfterAFailedSaveMakesANewArchive()
+        {
+            var first = Directory.CreateDirectory(Path.Combine(_dir, "first")).FullName;
+            File.WriteAllText(Path.Combine(first, "a.txt"), "a");
+            var second = Directory.CreateDirectory(Path.Combine(_dir, "second")).FullName;
+            File.WriteAllText(Path.Combine(second, "b.txt"), "b");
+
+            IZipManager zip = new PilotICE.ZipManager();
+            // the folder to save into does not exist, so this save fails
+            Assert.ThrowsAny<Exception>(() => zip.CompressToZip(Path.Combine(_dir, "missing", "a.zip"), first));
+            var archive = Path.Combine(_dir, "b.zip");
+            zip.CompressToZip(archive, second);
+
+            var target = Path.Combine(_dir, "out");
+            zip.Unzip(archive, target);
+            Assert.Equal(new[] { "b.txt" }, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Select(Path.GetFileName));
         }
 
         [Fact]
