@@ -143,6 +143,26 @@ namespace Welletec.Pilot.Tests
             Assert.True(BimCollissionDetectorUtils.IsBBoxInsersects(new XbimRect3D(0, 0, 0, 1, 1, 1), new XbimRect3D(1.05, 0, 0, 1, 1, 1), 0.1));
             Assert.False(BimCollissionDetectorUtils.IsBBoxInsersects(new XbimRect3D(0, 0, 0, 1, 1, 1), new XbimRect3D(1.3, 0, 0, 1, 1, 1), 0.1));
         }
+
+        [Fact]
+        public void A_smaller_element_sharing_a_cell_is_found_where_it_reaches_past_the_larger_one()
+        {
+            IfcDimensionsSolidStorageItem Item(XbimRect3D box) => new IfcDimensionsSolidStorageItem
+            {
+                NodeId = new IfcNodeId(Guid.NewGuid(), Guid.Empty),
+                Dimensions = box
+            };
+            // Both boxes centre on (5, 5, 5), so they share a Morton cell; the thin post reaches
+            // y = 15, past the block's y = 10.
+            var block = Item(new XbimRect3D(0, 0, 0, 10, 10, 10));
+            var post = Item(new XbimRect3D(4.5, -5, 4.5, 1, 20, 1));
+            var items = new[] { block, post, Item(new XbimRect3D(20, 0, 0, 1, 1, 1)) };
+            var tree = new BimBVHTree();
+            tree.BuildTree(items, null);
+
+            var found = tree.BoxIntersect(BimBVHTree.GetBbox(new XbimRect3D(4.75, 12.5, 4.75, 0.5, 0.5, 0.5))).Select(x => x.Item1).ToList();
+            Assert.Equal(new[] { post.NodeId }, found);
+        }
     }
 }
 
