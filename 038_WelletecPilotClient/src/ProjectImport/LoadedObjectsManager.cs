@@ -21,14 +21,14 @@ namespace Welletec.Pilot.Client.ProjectImport
 
         public IObject GetObject(Guid id)
         {
-            // Returns null for an unknown id, unlike the checks below, whose indexer throws
-            // KeyNotFoundException.
+            // Returns null for an unknown id; the checks below give false for it.
             return _loadedObjects.TryGetValue(id, out var obj) ? obj : null;
         }
 
         public bool IsObjectDeleted(Guid id)
         {
-            IObject obj = _loadedObjects[id] ?? throw new NullReferenceException(nameof(obj));
+            if (!_loadedObjects.TryGetValue(id, out var obj))
+                return false;
             return obj.IsDeleted;
         }
 
@@ -38,7 +38,8 @@ namespace Welletec.Pilot.Client.ProjectImport
         /// </summary>
         public bool IsObjectExists(Guid id)
         {
-            IObject obj = _loadedObjects[id] ?? throw new NullReferenceException(nameof(obj));
+            if (!_loadedObjects.TryGetValue(id, out var obj))
+                return false;
             if (obj.SynchronizationState == SynchronizationState.SynchronizationAborted)
                 throw new ImportException(string.Format(Resources.UnableToImportRejectedChangesFormat, obj.Title));
 
