@@ -39,7 +39,6 @@ namespace Welletec.Pilot.ClientCore
             _listener = listener;
             _connectionListener = connectionListener;
             _priority = priority;
-            // This handler is never removed, so the connection listener keeps the loader alive.
             _connectionListener.ConnectionStateChanged += connectionListener_ConnectionStateChanged;
         }
 
@@ -78,6 +77,8 @@ namespace Welletec.Pilot.ClientCore
 
         private void TryToAddLoader()
         {
+            _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
+            _connectionListener.ConnectionStateChanged += connectionListener_ConnectionStateChanged;
             HashSet<NodeViewModelChildrenLoader> set;
             if (ActiveLoaders.TryGetValue(_repository, out set))
             {
@@ -117,6 +118,7 @@ namespace Welletec.Pilot.ClientCore
 
         private void ClearLoaders()
         {
+            _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
             HashSet<NodeViewModelChildrenLoader> objects;
             if (ActiveLoaders.TryGetValue(_repository, out objects))
             {
@@ -129,6 +131,7 @@ namespace Welletec.Pilot.ClientCore
             if (!_connectionListener.IsOnline && HaveOnlyNoData(_loadingObjects))
             {
                 _listener.CancelLoadChildren(_loadingObjects.Select(x => x.Id));
+                _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
                 HashSet<NodeViewModelChildrenLoader> objects;
                 if (ActiveLoaders.TryGetValue(_repository, out objects))
                 {
