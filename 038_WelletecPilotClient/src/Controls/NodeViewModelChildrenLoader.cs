@@ -48,6 +48,8 @@ namespace Welletec.Pilot.Client.Controls
         public void LoadChildren(IEnumerable<Guid> children)
         {
             ActiveLoaders.TryAdd(this); 
+            _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
+            _connectionListener.ConnectionStateChanged += connectionListener_ConnectionStateChanged;
 
             var loadedObjects = _repository.GetObjects(children, _priority).ToList();
             var notNoDataLoadedObjects = loadedObjects.Where(o => o.DataState == DataState.Actual || o.DataState == DataState.HeadlessActual).ToList();
@@ -89,6 +91,7 @@ namespace Welletec.Pilot.Client.Controls
             if (!_loadingObjects.Any())
             {
                 ActiveLoaders.TryRemove(this);
+                _connectionListener.ConnectionStateChanged -= connectionListener_ConnectionStateChanged;
             }
         }
 
