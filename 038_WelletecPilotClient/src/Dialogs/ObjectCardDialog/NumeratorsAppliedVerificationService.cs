@@ -100,6 +100,7 @@ namespace Welletec.Pilot.Client.Dialogs.ObjectCardDialog
             // subscribing.
             if (VerifyNumeratorsApplied(obj))
             {
+                _verificationCompleted.Completed(this);
                 _tcs.TrySetResult(true);
             }
             else
