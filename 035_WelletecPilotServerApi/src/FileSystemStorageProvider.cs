@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Server.Api
         public Stream Open(Guid id)
         {
             if (_files.TryGetValue(id, out var path))
-                return File.Open(path, FileMode.Open);
+                return File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 
             throw new Exception($"File {id} not registered. Register it before opening");
         }
