@@ -41,7 +41,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
         {
             if (_files.TryGetValue(id, out string physicalPath))
             {
-                return File.Open(physicalPath, FileMode.Open);
+                return File.Open(physicalPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
 
             throw new FileNotFoundException("File not found", id.ToString());
