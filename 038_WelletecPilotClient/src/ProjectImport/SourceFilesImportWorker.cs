@@ -107,6 +107,10 @@ namespace Welletec.Pilot.Client.ProjectImport
             if (exportObject.TypeName == "File")
             {
                 var filePath = GetFilePathOrThrow(Path.Combine(_directoryPath, exportObject.RelativePath), exportObject.LocationName);
+                if (String.IsNullOrEmpty(filePath))
+                {
+                    return;
+                }
                 // An identical checksum means the stored file is kept and no snapshot is taken.
                 if (CompareFiles(filePath, exportObject))
                 {
@@ -115,10 +119,6 @@ namespace Welletec.Pilot.Client.ProjectImport
                 // A snapshot is created before the new file is attached so the previous content
                 // stays as an earlier version.
                 _modifier.EditObject(exportObject.Id).CreateSnapshot(LocalizationResources.ImportingProject);
-                if (String.IsNullOrEmpty(filePath))
-                {
-                    return;
-                }
                 
                 AddFile(_modifier.EditObject(exportObject.Id), filePath);
                 AddRelations(exportObject);
