@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Welletec.Pilot.Core;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.LocalStorage;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -69,6 +71,26 @@ namespace Welletec.Pilot.Tests
 
             Assert.False(edit.Item1);
             Assert.True(creation.Item1);
+        }
+
+        [Fact]
+        public async Task Without_Share_no_grant_is_added_whether_its_type_list_is_missing_or_empty()
+        {
+            var security = new ObjectSecurity(new ContextAwareInheritableAccessStorage(new InMemoryInheritableAccessDataStorage()));
+            var subject = AccessSubject.ByPerson(Person(3));
+            var obj = Obj(ObjectState.Alive);
+            obj.Access.Add(new AccessRecord(3, 1, Guid.Empty, new Access(AccessLevel.View | AccessLevel.Edit, DateTime.MaxValue, AccessInheritance.None)));
+
+            foreach (var typeIds in new[] { null, new int[0] })
+            {
+                var changed = obj.Clone();
+                changed.Access.Add(new AccessRecord(3, 3, Guid.Empty, new Access(AccessLevel.View, DateTime.MaxValue, AccessInheritance.None, AccessType.Allow, typeIds)));
+
+                var result = await security.DemandChangeAsync(obj, new DChange(obj, changed), subject,
+                    new Dictionary<Guid, INChange>(), new Dictionary<int, INOrganisationUnit>());
+
+                Assert.False(result.Item1);
+            }
         }
 
         [Fact]
