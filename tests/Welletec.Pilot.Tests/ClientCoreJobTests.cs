@@ -252,6 +252,25 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public async Task A_person_who_did_not_delete_an_object_gets_no_rights_to_it_in_the_recycle_bin()
+        {
+            var (person, client, repository, root) = await StartAsync();
+            using var disposeClient = client;
+            var (created, changeset) = NewProject(repository.GetMetadata().Dto, root.Source.Clone(), person.Id, "Deleted project");
+            repository.Apply(changeset.Changes, "new project");
+            var deleted = created.Clone();
+            deleted.StateInfo.SetState(ObjectState.InRecycleBin, person.Id, 1);
+            repository.Apply(new[] { new DChange(created, deleted) }, "delete");
+            var node = repository.GetCachedObject(created.Id);
+            Assert.Equal(ObjectState.InRecycleBin, node.StateInfo.State);
+
+            var other = new DPerson { Id = person.Id + 100 };
+            other.Positions.Add(2);
+            other.AllOrgUnits.Add(2);
+            Assert.Equal(AccessLevel.None, node.CalcAccess(repository, other));
+        }
+
+        [Fact]
         public async Task A_change_made_offline_is_kept_in_the_cache_and_uploaded_when_the_client_is_back_online()
         {
             var cacheFile = CacheFile;
