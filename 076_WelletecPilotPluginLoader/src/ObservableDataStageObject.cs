@@ -74,7 +74,7 @@ namespace Welletec.Pilot.PluginLoader
                 // store is deferred to the UI thread.
                 if (_isDisposed)
                     return;
-                var objects = _repository.GetObjects(ids, OperationPriority.Normal);
+                var objects = _repository.GetObjects(ids.Intersect(_ids), OperationPriority.Normal);
                 ObjectsOnNext(objects);
             }
 
