@@ -51,6 +51,8 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
             foreach (var path in paths)
             {
                 var pathToFileItem = _storage.GetProjectItem(path.Path);
+                if (pathToFileItem == null)
+                    return false;
                 var extension = Path.GetExtension(path.Path);
                 // Dots are stripped so "a.pdf" gives "pdf", matching how Extensions entries are
                 // compared.
@@ -134,6 +136,8 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands.Commands
 
 
                 var pathToFileItem = _storage.GetProjectItem(pathInfo.Path);
+                if (pathToFileItem == null)
+                    return false;
 
                 while (true)
                 {
