@@ -291,7 +291,9 @@ namespace Welletec.Pilot.Client.PilotStorage
         public void Dispose()
         {
             // Keep this order: the session took _queue in its constructor, so the queue is
-            // disposed only after the session.
+            // disposed only after the session. The actions already queued for the session run
+            // before it is disposed.
+            _queue.Invoke(() => { }, VirtualDriveQueuePriority.MIN_PRIORITY);
             _session.Dispose();
             _queue.Dispose();
         }
