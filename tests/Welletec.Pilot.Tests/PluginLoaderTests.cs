@@ -333,4 +333,29 @@ public class CheckTitleCommand : ICommandHandler
                 new Welletec.Pilot.DataClasses.DChatRelation { Type = Welletec.Pilot.DataClasses.ChatRelationType.Relation }));
         }
     }
+
+    /// <summary>
+    /// 076's PluginAttributeModifier as the object card (038 ObjectCardViewModel) hands it to a
+    /// plug-in's card handler: the card listens to ValueChanged, and the handler sets a value.
+    /// </summary>
+    public class PluginAttributeModifierTests
+    {
+        [Fact]
+        public async Task A_value_a_card_handler_sets_reaches_the_context_and_the_cards_listener()
+        {
+            var context = new SDK.ObjectCard.ObjectCardContext(Guid.NewGuid(), Array.Empty<IAttribute>(),
+                new System.Collections.Generic.Dictionary<string, object> { ["$Title"] = "Draft" }, null, null, null, false);
+            var modifier = new Welletec.Pilot.PluginLoader.ClientHost.ObjectCard.PluginAttributeModifier(context);
+            var changed = new TaskCompletionSource<Welletec.Pilot.PluginLoader.ClientHost.ObjectCard.PluginAttributeChangeEventArgs>(
+                TaskCreationOptions.RunContinuationsAsynchronously);
+            modifier.ValueChanged += (sender, e) => changed.TrySetResult(e);
+
+            modifier.SetValue("$Title", "Final");
+
+            Assert.Equal("Final", context.AttributesValues["$Title"]);
+            var change = await changed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal("$Title", change.Name);
+            Assert.Equal("Final", change.Value);
+        }
+    }
 }
