@@ -509,9 +509,13 @@ namespace Welletec.Pilot.Server
                     mergedType.Attributes.Remove(attr);
                     mergedType.Attributes.Add(currentAttr);
                 }
-                // attr is the imported match or null; null is ignored by RegisterNumerator, so
-                // current-only numerator attributes register no counters.
-                RegisterNumerator(attr);
+            }
+
+            // Every attribute of the merged type registers its counters, whether it came from
+            // the import, the current type, or both.
+            foreach (var mergedAttr in mergedType.Attributes)
+            {
+                RegisterNumerator(mergedAttr);
             }
 
             MergeEditableForPositionsSource(mergedType.Attributes);
