@@ -175,6 +175,30 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
+        /// The administrator imports a user type, then imports it again with a counter attribute
+        /// added: the second import's result carries that attribute's counter.
+        /// </summary>
+        [Fact]
+        public async Task A_configuration_import_adding_a_counter_attribute_to_an_existing_type_returns_its_counter()
+        {
+            await CreateDatabaseWithPersonAsync();
+            var admin = await LoginAdministratorAsync();
+            var type = new MType { Id = 1000, Name = "drawing", Title = "Drawing", Kind = TypeKind.User };
+            type.Attributes.Add(new MAttribute { Name = "name", Title = "Name", Type = MAttrType.String });
+            var imported = new DMetadata();
+            imported.Types.Add(type);
+            await admin.ImportConfigurationAsync(imported, Database);
+
+            var counters = new CounterDescriptionList();
+            counters.Descriptions.Add(new CounterDescription { CounterName = "drawing_number" });
+            type.Attributes.Add(new MAttribute { Name = "number", Title = "Number", Type = MAttrType.Numerator, Configuration = NumeratorDeclarationListSerializer.Serialize(counters) });
+            var result = await admin.ImportConfigurationAsync(imported, Database);
+
+            Assert.Equal(new[] { "Drawing" }, result.UpdatedTypes);
+            Assert.Contains(result.Counters, c => c.Name == "drawing_number");
+        }
+
+        /// <summary>
         /// ServerAdmin's "-b DATABASE FILE" over the admin pipe backs up a SQLite database (the kind
         /// the admin API creates) to that file and its messages database beside it; the copy
         /// opens through the server's storage with the root object in it.
