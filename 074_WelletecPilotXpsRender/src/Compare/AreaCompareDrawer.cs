@@ -338,7 +338,7 @@ namespace Welletec.Pilot.XpsRender.Compare
         }
 
         /// <summary>
-        /// Switches off the other viewer tools and select mode so the next left click starts an
+        /// Switches off the other viewer tools, back to select mode, so the next left click starts an
         /// area.
         /// </summary>
         public void Draw(bool singlePage)
