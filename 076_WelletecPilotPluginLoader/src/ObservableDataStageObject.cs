@@ -66,12 +66,6 @@ namespace Welletec.Pilot.PluginLoader
                 {
                     ObjectsOnNext(objects);
                 }));
-
-                foreach (var projection in objects)
-                {
-                    if (projection.DataState != DataState.None)
-                        _observer.OnNext(DataObjects.CreateStage(projection.Source));
-                }
             }
 
             public void Notify(IEnumerable<Guid> ids, NotificationType notificationType)
@@ -80,7 +74,7 @@ namespace Welletec.Pilot.PluginLoader
                 // store is deferred to the UI thread.
                 if (_isDisposed)
                     return;
-                var objects = _repository.GetObjects(ids, OperationPriority.Normal);
+                var objects = _repository.GetObjects(ids.Intersect(_ids), OperationPriority.Normal);
                 ObjectsOnNext(objects);
             }
 

@@ -256,7 +256,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             // Translating the origin to the same element always yields (0,0), so the control sits
             // at the page's top-left.
             point = AdornedElement.TranslatePoint(point, AdornedElement);
-            _redPencilObjectControl.Arrange(new Rect(point, _redPencilObjectControl.DesiredSize));
+            _redPencilObjectControl?.Arrange(new Rect(point, _redPencilObjectControl.DesiredSize));
             return finalSize;
         }
 
@@ -265,7 +265,7 @@ namespace Welletec.Pilot.XpsRender.Adorners
             return index == 0 ? _redPencilObjectControl : base.GetVisualChild(index);
         }
 
-        protected override int VisualChildrenCount => 1;
+        protected override int VisualChildrenCount => _redPencilObjectControl != null ? 1 : 0;
 
         public double PathWidth => _redPencilObjectControl.pathThumb.ActualWidth;
 
@@ -282,12 +282,12 @@ namespace Welletec.Pilot.XpsRender.Adorners
         }
 
         /// <summary>
-        /// IsMine is fixed at construction, so this only pushes the same read-only state to the
-        /// control again.
+        /// Recomputes the read-only state from the current placement-edit rights and pushes it to
+        /// the control.
         /// </summary>
         public void InvalidateAccess()
         {
-            IsReadOnly = !IsMine;
+            IsReadOnly = !Access.CanEditPlacement();
             if (_redPencilObjectControl != null)
             {
                 _redPencilObjectControl.IsReadOnly = IsReadOnly;

@@ -97,6 +97,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
 
         public void SetPageView(DocumentPageView pageView)
         {
+            _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
             _pageView.MouseLeftButtonDown += PageViewOnLeftMouseDown;
@@ -120,6 +121,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     // Only the selected outline reacts to changes in the shared settings panel.
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                     SetLineColor(AreaCalculationConstans.SelectBrush);
 
@@ -664,8 +666,9 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
             if (_pageView != null)
             {
                 _pageView.SizeChanged -= OnSizeChanged;
+                _pageView.MouseMove -= OnMouseMove;
+                _pageView.MouseLeftButtonDown -= PageViewOnLeftMouseDown;
             }
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)

@@ -80,6 +80,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
 
         public void SetPageView(DocumentPageView pageView)
         {
+            _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
             _pageView.MouseLeftButtonDown += PageViewOnLeftMouseDown;
@@ -100,6 +101,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     SetLineColorAndThickness(AreaCalculationConstans.SelectBrush, 3);
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                 }
                 else
@@ -732,7 +734,6 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 _pageView.MouseRightButtonDown -= PageViewOnRightMouseDown;
                 _pageView.MouseLeftButtonDown -= PageViewOnLeftMouseDown;
             }
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)

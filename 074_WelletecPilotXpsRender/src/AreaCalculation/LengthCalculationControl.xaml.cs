@@ -128,6 +128,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
                 if (_isSelected)
                 {
                     SetLineColorAndThickness(AreaCalculationConstans.SelectBrush, 3);
+                    _measureSettings.Changed -= ChangeMeasureSettings;
                     _measureSettings.Changed += ChangeMeasureSettings;
                 }
                 else
@@ -698,6 +699,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         /// </summary>
         public void SetPageView(DocumentPageView pageView)
         {
+            _pageView.SizeChanged -= OnSizeChanged;
             _pageView = pageView;
             _pageView.SizeChanged += OnSizeChanged;
             _pageView.MouseLeftButtonDown += PageViewOnLeftMouseDown;
@@ -729,8 +731,6 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
             {
                 _pageView.SizeChanged -= OnSizeChanged;
             }
-
-            ((IDisposable)_pageView)?.Dispose();
         }
 
         void ICalculationControl.Arrange(Rect rect)

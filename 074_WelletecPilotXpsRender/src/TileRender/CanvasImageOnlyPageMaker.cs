@@ -345,6 +345,13 @@ namespace Welletec.Pilot.XpsRender.TileRender
                                     bitImage = ExtractTiffT6(xpsStream, pageNumber);
                                     return;
                                 }
+
+                                xpsStrem.Seek(0, SeekOrigin.Begin);
+                                bitImage.BeginInit();
+                                bitImage.CacheOption = BitmapCacheOption.OnLoad;
+                                bitImage.StreamSource = xpsStrem;
+                                bitImage.EndInit();
+                                bitImage.Freeze();
                             }
                             else
                             {
@@ -367,6 +374,9 @@ namespace Welletec.Pilot.XpsRender.TileRender
         {
             // TIFF tag 259 is Compression, and its value is read as a 16-bit integer.
             var prop1Index = Array.IndexOf(image.PropertyIdList, 259);
+            // Without the tag, the TIFF default of no compression (1) applies.
+            if (prop1Index < 0)
+                return 1;
             return BitConverter.ToInt16(image.PropertyItems[prop1Index].Value, 0);
         }
 
@@ -483,6 +493,8 @@ namespace Welletec.Pilot.XpsRender.TileRender
         public void Clear()
         {
             _canvas.GetChilds().Clear();
+            _rendered = false;
+            _renderedScale = 0;
             if (_context == null)
                 return;
             _bitmapImage = null;
