@@ -44,22 +44,20 @@ namespace Welletec.Pilot.Core
             var matches = FormatRegex.Matches(formatString);
             foreach (Match match in matches)
             {
+                if (replacements.ContainsKey(match.Value))
+                {
+                    continue;
+                }
                 var keyword = match.Value.Trim('{');
                 var value = _keywordProvider.GetValue(obj, keyword);
                 // Rewrites "{name" to "{index" so string.Format can apply any format spec after
-                // it. A repeated placeholder throws on Add, since the same match text is added
-                // twice.
+                // it. A repeated placeholder reuses the index of its first occurrence.
                 replacements.Add(match.Value, match.Value.Replace(keyword, sortedKeywords.Count.ToString()));
                 sortedKeywords.Add(value);
             }
 
-            var newFormatString = formatString;
-            foreach (var replacement in replacements)
-            {
-                // Plain text replacement also hits every other occurrence of the same
-                // brace-and-name text, so names that prefix others may be rewritten wrongly.
-                newFormatString = newFormatString.Replace(replacement.Key, replacement.Value);
-            }
+            // Each whole match is rewritten in place, so names that prefix others stay intact.
+            var newFormatString = FormatRegex.Replace(formatString, m => replacements[m.Value]);
             // Unmatched braces or bad specs make string.Format throw FormatException.
             return string.Format(System.Globalization.CultureInfo.CurrentUICulture, newFormatString, sortedKeywords.ToArray());
         }
