@@ -51,8 +51,8 @@ namespace Welletec.Pilot.Core.Search
             // Task versions are never in the result, so a change to one cannot alter it.
             if (change.IsTaskVersion())
                 return false;
-            // Refresh only when the change moves the object into or out of the person's task set.
-            return IsInAllTasks(change.Old) != IsInAllTasks(change.New);
+            // Refresh when the object belongs to the person's task set before or after the change.
+            return IsInAllTasks(change.Old) || IsInAllTasks(change.New);
         }
 
         private bool IsInAllTasks(INObject obj)
