@@ -78,7 +78,7 @@ namespace Welletec.Pilot.Core.Search
                 if (queryText.StartsWith(NUMERIC_PREFIX_DOUBLE))
                 {
                     var str = queryText.Substring(NUMERIC_PREFIX_DOUBLE.Length);
-                    var value = Double.Parse(str, CultureInfo.CurrentCulture);
+                    var value = Double.Parse(str, CultureInfo.InvariantCulture);
                     // Doubles are indexed as sortable longs, so the value is converted before
                     // prefix coding.
                     var valueAsInt64 = NumericUtils.DoubleToSortableInt64(value);
@@ -131,8 +131,8 @@ namespace Welletec.Pilot.Core.Search
 
                     if(part1.StartsWith(NUMERIC_PREFIX_DOUBLE) && part2.StartsWith(NUMERIC_PREFIX_DOUBLE))
                     {
-                        var value1 = Double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.CurrentCulture);
-                        var value2 = Double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.CurrentCulture);
+                        var value1 = Double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
+                        var value2 = Double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
                         var rangeQuery = NumericRangeQuery.NewDoubleRange(field, PrecisionStepOf(field), value1, value2, startInclusive, endInclusive);
                         return rangeQuery;
                     }
