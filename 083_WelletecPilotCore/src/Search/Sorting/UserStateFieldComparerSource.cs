@@ -82,9 +82,9 @@ namespace Welletec.Pilot.Core.Search.Sorting
             var userStateStringGuid = GetUserStateStringGuidFromTemp();
             var userStateTitle = GetTitle(userStateStringGuid);
 
-            // The shared temp BytesRef instance is stored, not a copy, so every slot filled by
-            // Copy points at the same object that the next SetTempBytesRef overwrites.
-            _values[slot] = (userStateTitle, _tempBR);
+            // Each slot keeps its own copy of the temp BytesRef; the missing markers are kept by
+            // reference so CompareValues can still tell them apart.
+            _values[slot] = (userStateTitle, _tempBR.Bytes == MISSING_BYTES || _tempBR.Bytes == NON_MISSING_BYTES ? new BytesRef(_tempBR.Bytes, 0, 0) : BytesRef.DeepCopyOf(_tempBR));
         }
 
         public override FieldComparer SetNextReader(AtomicReaderContext context)
