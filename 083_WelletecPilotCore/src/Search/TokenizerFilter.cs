@@ -46,7 +46,7 @@ namespace Welletec.Pilot.Core.Search
                 RestoreState(_capturedState);
                 var term = _termAtt.Subsequence(offset.Start, offset.End - offset.Start);
                 _termAtt.SetEmpty().Append(term);
-                _offsetAtt.SetOffset(offset.Start, offset.End);
+                _offsetAtt.SetOffset(_offsetAtt.StartOffset + offset.Start, _offsetAtt.StartOffset + offset.End);
                 // Only the first part shares the word's position; later parts advance by one.
                 _posIncrementAtt.PositionIncrement = _samePosition ? 0 : 1;
                 _samePosition = false;
