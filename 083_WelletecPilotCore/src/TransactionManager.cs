@@ -50,9 +50,21 @@ namespace Welletec.Pilot.Core
         {
             if (_currentTransaction == null)
                 throw new InvalidOperationException();
-            _host.Commit(_currentTransaction.State);
-            _currentTransaction.State.Dispose();
-            _currentTransaction = null;
+            try
+            {
+                _host.Commit(_currentTransaction.State);
+            }
+            finally
+            {
+                try
+                {
+                    _currentTransaction.State.Dispose();
+                }
+                finally
+                {
+                    _currentTransaction = null;
+                }
+            }
         }
 
         public void Dispose()
