@@ -34,12 +34,15 @@ namespace Welletec.Pilot.Core.WorkFlow
         }
 
         /// <summary>
-        /// Lookup by action skips the permission check; only lookups by state and CanMoveNext are
-        /// filtered.
+        /// Lookup by action is filtered by the permission check, like lookups by state and CanMoveNext.
         /// </summary>
         public Transition GetTransitionTo(Action proposedAction)
         {
-            return _stateVerifier.GetTransitionTo(proposedAction);
+            var transition = _stateVerifier.GetTransitionTo(proposedAction);
+
+            return transition != null && _checkPermission(transition)
+                ? transition
+                : null;
         }
 
         public bool CanMoveNext(DataClasses.State state)
