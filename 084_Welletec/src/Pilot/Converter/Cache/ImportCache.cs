@@ -111,7 +111,7 @@ namespace Welletec.Pilot.Converter.Cache
         }
 
         /// <summary>
-        /// The pattern captures only one digit after TabOrder=. "TabOrder=12" yields 1. When the
+        /// The pattern captures all the digits after TabOrder=, so "TabOrder=12" yields 12. When the
         /// attribute appears several times, the last match wins, and the result is 0 if none is
         /// found.
         /// </summary>
@@ -126,7 +126,7 @@ namespace Welletec.Pilot.Converter.Cache
                 string asString = infoAboutCard.AsString("_NAME");
                 if (asString == attrName)
                 {
-                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(TabOrder=)+(\\d)", System.Text.RegularExpressions.RegexOptions.Compiled);
+                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(TabOrder=)+(\\d+)", System.Text.RegularExpressions.RegexOptions.Compiled);
                     System.Text.RegularExpressions.Match match = regex.Match(infoAboutCard.AsString("_PROPERTIES"));
                     if (!string.IsNullOrEmpty(match.Value))
                     {
@@ -152,7 +152,7 @@ namespace Welletec.Pilot.Converter.Cache
                 string asString = infoAboutCard.AsString("_NAME");
                 if (asString == attrName)
                 {
-                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(TabOrder=)+(\\d)", System.Text.RegularExpressions.RegexOptions.Compiled);
+                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(TabOrder=)+(\\d+)", System.Text.RegularExpressions.RegexOptions.Compiled);
                     System.Text.RegularExpressions.Match match = regex.Match(infoAboutCard.AsString("_PROPERTIES"));
                     if (!string.IsNullOrEmpty(match.Value))
                     {
