@@ -96,7 +96,10 @@ namespace Welletec.Pilot.Converter
             {
                 _cancelled = value;
                 _dataSetExporter.Cancelled = value;
-                _logReportLogger.Dispose();
+                if (_logReportLogger != null)
+                {
+                    _logReportLogger.Dispose();
+                }
             }
         }
 
@@ -450,7 +453,7 @@ namespace Welletec.Pilot.Converter
                     builder.AppendLine(string.Format("<Attr Kind=\"{0}\" IsEditable=\"{1}\">", refBookItem.Kind, refBookItem.IsEditable));
                     foreach (var value in refBookItem.Values)
                     {
-                        builder.AppendLine(string.Format("<Item>{0}</Item>", value.Trim()));
+                        builder.AppendLine(string.Format("<Item>{0}</Item>", System.Security.SecurityElement.Escape(value.Trim())));
                     }
 
                     builder.AppendLine("</Attr>");
