@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Converter
 
                 // Sorting by link type, then link id, fixes which parent gets the real object: the
                 // first pair after sorting.
-                var distinctedPairs = idPairs.OrderBy(i => i.Item3).ThenBy(i => i.Item1).ToList();
+                var distinctedPairs = idPairs.OrderBy(i => i.Item3).ThenBy(i => i.Item1).GroupBy(i => i.Item2).Select(g => g.First()).ToList();
                 
                 for (int index = 0; index < distinctedPairs.Count; index++)
                 {
