@@ -110,7 +110,7 @@ namespace Welletec.Pilot.Converter.Tasks
 
         public TaskObjectBuilder AddInitiatorAttachments(DObject attachment)
         {
-            AddAttachment(RelationType.Versions, attachment);
+            AddAttachment(RelationType.TaskInitiatorAttachments, attachment);
             return this;
         }
 
