@@ -17,6 +17,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
     {
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly XmlStreamStore _instance;
+        private readonly Package _package;
         private bool _storeClosed;
 
         public EventHandler<StoreContentChangedEventArgs> AnnotationsStoreContentChanged { get; set; }
@@ -48,7 +49,8 @@ namespace Welletec.Pilot.XpsRender.Annotations
 
             // fileAccess is passed straight to Package.Open; with Read, creating a missing
             // annotations part in GetAnnotationPart will throw.
-            _instance = GetStreamStoreAnnotations(Package.Open(opt, FileMode.Open, fileAccess));
+            _package = Package.Open(opt, FileMode.Open, fileAccess);
+            _instance = GetStreamStoreAnnotations(_package);
         }
 
         private void OnStoreContentChanged(object sender, StoreContentChangedEventArgs storeContentChangedEventArgs)
@@ -214,6 +216,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _instance.StoreContentChanged -= OnStoreContentChanged;
             _instance.Flush();
             _instance.Dispose();
+            _package?.Close();
         }
 
         public void AddAnnotationWithoutDispathcer(Annotation annotation)
