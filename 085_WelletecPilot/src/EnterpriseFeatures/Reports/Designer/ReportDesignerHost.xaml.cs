@@ -92,6 +92,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
             // The control is exposed only after Loaded, so bindings never get a designer that is
             // not yet hosted.
             ReportDesignerControl = _designer;
+            _isUnloaded = false;
         }
 
         private void OnClosed()
