@@ -11,10 +11,9 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             // This matches by suffix, so a name shared by several resources returns the first one
             // listed. Having no match throws.
             var resourceName = assembly.GetManifestResourceNames().First(x => x.EndsWith(name));
-            using (var manifestResourceStream = assembly.GetManifestResourceStream(resourceName))
-            {
-                return Image.FromStream(manifestResourceStream);
-            }
+            // The stream must stay open for the lifetime of the returned image.
+            var manifestResourceStream = assembly.GetManifestResourceStream(resourceName);
+            return Image.FromStream(manifestResourceStream);
         }
     }
 }
