@@ -12,12 +12,17 @@ namespace Welletec.Pilot.Core
 
         public void Dispose()
         {
-            // Commits then disposes each transaction in array order. If one Commit throws, the
-            // transactions after it are neither committed nor disposed.
-            foreach (ITransaction t in _transactions)
+            // Commits each transaction in array order. If one Commit throws, the transactions after
+            // it are not committed; all of them are still disposed, so none stays open.
+            try
             {
-                t.Commit();
-                t.Dispose();
+                foreach (ITransaction t in _transactions)
+                    t.Commit();
+            }
+            finally
+            {
+                foreach (ITransaction t in _transactions)
+                    t.Dispose();
             }
         }
     }
