@@ -112,6 +112,27 @@ namespace Welletec.Pilot.Tests
             Assert.Contains("<string>Design</string>", stateAttribute.Configuration);
             Assert.Equal(new[] { "Design" }, states.Select(s => s.Name));
         }
+
+        [Fact]
+        public void A_card_tab_order_of_two_digits_is_read_whole()
+        {
+            var main = PdmHost.Create<IAppMain>(new Answers
+            {
+                ["GetInfoAboutType"] = _ => new Table(Row(("_NAME", "Карточка документа"))),
+                ["GetInfoAboutCard"] = _ => new Table(Row(("_NAME", "Обозначение"), ("_PROPERTIES", "TabOrder=12"))),
+            });
+            var configurator = PdmHost.Create<IAppConfigurator>(new Answers
+            {
+                ["GetSortTypes"] = _ => new Table(),
+                ["GetSortTree"] = _ => new Table(),
+                ["GetSortTable"] = _ => new Table(),
+            });
+            var app = PdmHost.Create<IAppProvider>(new Answers { ["get_AppMain"] = _ => main, ["get_AppConfigurator"] = _ => configurator });
+
+            new ImportCache(app).GetAttrCardSortOrderAndHeight("Обозначение", "Документ", out var sortOrder, out _);
+
+            Assert.Equal(12, sortOrder);
+        }
     
 
         private class FileReport : IFileReportLogger
