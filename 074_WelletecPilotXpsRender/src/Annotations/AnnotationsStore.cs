@@ -14,6 +14,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
     {
         private readonly IContextThreadDispatcher _dispatcher;
         private readonly XmlStreamStore _instance;
+        private readonly Package _package;
         public EventHandler<StoreContentChangedEventArgs> AnnotationsStoreContentChanged { get; set; }
         public AnnotationsStore(DocumentContext context, IContextThreadDispatcher dispatcher)
             : this(context, dispatcher, FileAccess.ReadWrite)
@@ -30,7 +31,8 @@ namespace Welletec.Pilot.XpsRender.Annotations
             if (context.StreamExists(DocumentUsageArea.Annotations))
                 context.RemoveStream(DocumentUsageArea.Annotations);
             var newStream = context.Strategy.CreateDefaultAnnotationsStream(context);
-            _instance = GetStreamStoreAnnotations(Package.Open(newStream, FileMode.Open, fileAccess));
+            _package = Package.Open(newStream, FileMode.Open, fileAccess);
+            _instance = GetStreamStoreAnnotations(_package);
         }
 
         private bool _storeClosed;
@@ -188,6 +190,7 @@ namespace Welletec.Pilot.XpsRender.Annotations
             _instance.StoreContentChanged -= OnStoreContentChanged;
             _instance.Flush();
             _instance.Dispose();
+            _package?.Close();
         }
 
         /// <summary>
