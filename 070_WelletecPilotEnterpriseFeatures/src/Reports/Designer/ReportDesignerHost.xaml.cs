@@ -67,6 +67,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             ReportDesignerControl = _designer;
+            _isUnloaded = false;
         }
 
         private void OnClosed()
