@@ -12,12 +12,9 @@ namespace Welletec.Pilot.Pilot.Reports.Preview
             // Matches the first resource whose name ends with the given name; throws if none, and
             // similar suffixes can pick the wrong one.
             var id = assembly.GetManifestResourceNames().First(x => x.EndsWith(name));
-            using (var stream = assembly.GetManifestResourceStream(id))
-            {
-                // The stream is disposed after loading, which GDI+ images from streams may still
-                // need when used later.
-                return Image.FromStream(stream);
-            }
+            // The stream must stay open for the lifetime of the returned image.
+            var stream = assembly.GetManifestResourceStream(id);
+            return Image.FromStream(stream);
         }
     }
 }
