@@ -44,12 +44,12 @@ namespace Welletec.Pilot.SDK.Search.Fields
         }
 
         /// <summary>
-        /// The parser reads doubles in the current culture, so they are written in it too; "R"
+        /// The parser reads doubles in the invariant culture, so they are written in it too; "R"
         /// keeps every digit.
         /// </summary>
         protected static string DoubleValue(double value)
         {
-            return DOUBLE_PREFIX + value.ToString("R", CultureInfo.CurrentCulture);
+            return DOUBLE_PREFIX + value.ToString("R", CultureInfo.InvariantCulture);
         }
     }
 }
