@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Lucene.Net.QueryParsers;
 using Lucene.Net.Analysis;
 using Lucene.Net.Util;
@@ -51,7 +52,7 @@ namespace Welletec.Pilot.Core.Search
 
                 if (queryText.StartsWith(NUMERIC_PREFIX_DOUBLE))
                 {
-                    var _parsedDouble = double.Parse(queryText.Substring(NUMERIC_PREFIX_DOUBLE.Length));
+                    var _parsedDouble = double.Parse(queryText.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
                     var _prefixedDouble = NumericUtils.DoubleToPrefixCoded(_parsedDouble);
                     return new TermQuery(new Term(field, _prefixedDouble));
                 }
@@ -91,8 +92,8 @@ namespace Welletec.Pilot.Core.Search
 
                 if (part1.StartsWith(NUMERIC_PREFIX_DOUBLE) && part2.StartsWith(NUMERIC_PREFIX_DOUBLE))
                 {
-                    var _parsed1 = double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length));
-                    var _parsed2 = double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length));
+                    var _parsed1 = double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
+                    var _parsed2 = double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
                     return NumericRangeQuery.NewDoubleRange(field, _parsed1, _parsed2, inclusive, inclusive);
                 }
             }
