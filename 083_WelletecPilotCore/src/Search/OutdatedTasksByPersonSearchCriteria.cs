@@ -61,10 +61,10 @@ namespace Welletec.Pilot.Core.Search
         {
             if (change.IsTaskVersion())
                 return false;
-            // Refresh only when the change flips whether the object counts as overdue for the
-            // person; the state set below must stay in step with the states the initiator branch
+            // Refresh when the object counts as overdue for the person before or after the
+            // change; the state set below must stay in step with the states the initiator branch
             // of the query accepts.
-            return IsOutdated(change.Old) != IsOutdated(change.New);
+            return IsOutdated(change.Old) || IsOutdated(change.New);
         }
 
         private bool IsOutdated(INObject obj)
