@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Welletec.Pilot.ClientCore.Search;
 using Welletec.Pilot.Core.Search;
@@ -41,6 +42,35 @@ namespace Welletec.Pilot.Tests
             Directory.Delete(dir, true);
 
             Assert.Equal(new[] { wanted.Id }, result);
+        }
+
+        [Fact]
+        public void Double_range_written_in_one_culture_finds_the_object_when_parsed_in_another()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "wp-index-" + Guid.NewGuid().ToString("N"));
+            var index = new SearchIndex(dir, false);
+            var wanted = Doc(12, "Beam", 1);
+            wanted.Attributes["weight"] = 2.0;
+            index.Update(new DChange { New = wanted });
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                foreach (var (writer, reader) in new[] { ("en-US", "de-DE"), ("de-DE", "en-US") })
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo(writer);
+                    var (query, _) = QueryBuilderFactory.CreateObjectQueryBuilder(new[] { ObjectState.Alive })
+                        .Must(AttributeFields.Double("weight").BeInRange(1.5, 2.5))
+                        .Build();
+                    CultureInfo.CurrentCulture = new CultureInfo(reader);
+                    Assert.Equal(new[] { wanted.Id }, index.Search(query.ParseQuery(index.Analyzer), null, null, null, 10));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                index.Dispose();
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
