@@ -415,14 +415,14 @@ namespace Welletec.Pilot.Client.AutoImport
                 return;
             }
 
-            var info1 = new DocumentInfo
+            var documentInfo = new DocumentInfo
             {
                 AttachedSourceFiles = sourceFiles,
                 Attributes = attributes,
                 TargetParentId = targetParentId
             };
-            _documentToFilenameMap[info1] = filePath;
-            OnDocumentFound(info1);
+            _documentToFilenameMap[documentInfo] = filePath;
+            OnDocumentFound(documentInfo);
         }
 
         private void ConvertEmaillToXps(string input, string output, out List<string> sourceFiles, out Dictionary<string, string> attributes)

@@ -116,10 +116,10 @@ namespace Welletec.Pilot.Client.Automation
             // signatures.
             var cleanedFiles = document.ActualFileSnapshot.Files.Where(x =>
                 !x.IsAnyDigitalSignatureFile(document.ActualFileSnapshot.Files));
-            var document2 = _backend.GetDocumentObject(document.Id);
+            var documentObject = _backend.GetDocumentObject(document.Id);
             // The new version is made from the freshly fetched object, while the file list and
             // creation time come from the passed snapshot.
-            _signatureRequest.CreateCleanedDocumentVersion(document2, modifier, cleanedFiles.ToList(), document.ActualFileSnapshot.Created);
+            _signatureRequest.CreateCleanedDocumentVersion(documentObject, modifier, cleanedFiles.ToList(), document.ActualFileSnapshot.Created);
             _progressListener.IncrementProgress();
         }
 
