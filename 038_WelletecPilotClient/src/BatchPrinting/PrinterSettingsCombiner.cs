@@ -160,20 +160,20 @@ namespace Welletec.Pilot.Client.BatchPrinting
             }
         }
 
-        private void IntersectPrintSettings(IPrintable doc1, IPrintable doc2)
+        private void IntersectPrintSettings(IPrintable intersectedSettings, IPrintable currentSettings)
         {
-            if (doc1.SelectedQuality != doc2.SelectedQuality)
-                doc1.SelectedQuality = doc2.SelectedQuality;
-            if (doc1.NeedFitToPaper != doc2.NeedFitToPaper)
-                doc1.NeedFitToPaper = doc2.NeedFitToPaper;
-            if (doc1.NeedAutoRotateAndCenter != doc2.NeedAutoRotateAndCenter)
-                doc1.NeedAutoRotateAndCenter = doc2.NeedAutoRotateAndCenter;
-            if (doc1.NeedAutoSelectPaperSource != doc2.NeedAutoSelectPaperSource)
-                doc1.NeedAutoSelectPaperSource = doc2.NeedAutoSelectPaperSource;
-            if (doc1.NeedPrintAsImage != doc2.NeedPrintAsImage)
-                doc1.NeedPrintAsImage = doc2.NeedPrintAsImage;
-            if (doc1.NeedToPrintAnnotations != doc2.NeedToPrintAnnotations)
-                doc1.NeedToPrintAnnotations = doc2.NeedToPrintAnnotations;
+            if (intersectedSettings.SelectedQuality != currentSettings.SelectedQuality)
+                intersectedSettings.SelectedQuality = currentSettings.SelectedQuality;
+            if (intersectedSettings.NeedFitToPaper != currentSettings.NeedFitToPaper)
+                intersectedSettings.NeedFitToPaper = currentSettings.NeedFitToPaper;
+            if (intersectedSettings.NeedAutoRotateAndCenter != currentSettings.NeedAutoRotateAndCenter)
+                intersectedSettings.NeedAutoRotateAndCenter = currentSettings.NeedAutoRotateAndCenter;
+            if (intersectedSettings.NeedAutoSelectPaperSource != currentSettings.NeedAutoSelectPaperSource)
+                intersectedSettings.NeedAutoSelectPaperSource = currentSettings.NeedAutoSelectPaperSource;
+            if (intersectedSettings.NeedPrintAsImage != currentSettings.NeedPrintAsImage)
+                intersectedSettings.NeedPrintAsImage = currentSettings.NeedPrintAsImage;
+            if (intersectedSettings.NeedToPrintAnnotations != currentSettings.NeedToPrintAnnotations)
+                intersectedSettings.NeedToPrintAnnotations = currentSettings.NeedToPrintAnnotations;
         }
     }
 }

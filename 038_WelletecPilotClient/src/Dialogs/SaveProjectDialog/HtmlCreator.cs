@@ -154,14 +154,14 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
 
             var foldersContainer = GetFoldersContainer(html);
             var folderTemplate = GetFolderTemplate(foldersContainer);
-            var str = new List<string>();
+            var docsStr = new List<string>();
             var dirsStr = new List<string>();
 
             foreach (var doc in exportObjectGost.Children.Document)
             {
                 if(doc.StorageObject.Type.IsService)
                     continue;
-                str.AddRange(ProcessFiles(doc, docTemplate));
+                docsStr.AddRange(ProcessFiles(doc, docTemplate));
             }
 
             foreach (var folder in exportObjectGost.Children.Folder)
@@ -182,7 +182,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
             {
                 foldersContainer.Add(XElement.Parse(s));
             }
-            foreach (var s in str)
+            foreach (var s in docsStr)
             {
                 docsContainer.Add(XElement.Parse(s));
             }
@@ -261,10 +261,10 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
                                                                  && el.Attribute("class").Value == "sourceLink");
         }
 
-        private IEnumerable<string> ProcessFolders(Folder folder, XElement docTemplate)
+        private IEnumerable<string> ProcessFolders(Folder folder, XElement folderTemplate)
         {
-            string str = docTemplate.ToString().Replace(PILOT_FOLDER_NAME, XmlConvert.EncodeName(WebUtility.HtmlEncode(folder.StorageObject.GetTitle())));
-            str = str.Replace(PILOT_FOLDER_URL, $"{EscapeSymbols(folder.LocationName)}/{START_PAGE}");
+            string folderHtml = folderTemplate.ToString().Replace(PILOT_FOLDER_NAME, XmlConvert.EncodeName(WebUtility.HtmlEncode(folder.StorageObject.GetTitle())));
+            folderHtml = folderHtml.Replace(PILOT_FOLDER_URL, $"{EscapeSymbols(folder.LocationName)}/{START_PAGE}");
             string count = "";
             // With either collection null the sum is null and the comparison is false, so the
             // count stays empty; an empty folder also shows no count.
@@ -273,7 +273,7 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
                 count = (folder.Children.Folder?.Count + folder.Children.Document?.Count).ToString();
             }
 
-            str = str.Replace(PILOT_CHILDREN_COUNT, count);
+            folderHtml = folderHtml.Replace(PILOT_CHILDREN_COUNT, count);
             var icon = folder.StorageObject.Type?.Icon;
             if (icon != null)
             {
@@ -281,11 +281,11 @@ namespace Welletec.Pilot.Client.Dialogs.SaveProjectDialog
                 // e.g. "My Docs" is saved as "My Docs.svg" and linked as "My%20Docs.svg".
                 var path = $"{Path.Combine(folder.LocationPath, DATA_FOLDER)}/{folder.LocationName}.svg";
                 SaveIcon(icon, path);
-                str = str.Replace(PILOT_FOLDER_ICON, $"{DATA_FOLDER}/{EscapeSymbols(folder.LocationName)}.svg");
+                folderHtml = folderHtml.Replace(PILOT_FOLDER_ICON, $"{DATA_FOLDER}/{EscapeSymbols(folder.LocationName)}.svg");
             }
-            str = str.Replace(PILOT_FOLDER_ICON, string.Empty);
-            str = str.Replace(SHORTCUT_VISIBILITY, "none");
-            yield return str;
+            folderHtml = folderHtml.Replace(PILOT_FOLDER_ICON, string.Empty);
+            folderHtml = folderHtml.Replace(SHORTCUT_VISIBILITY, "none");
+            yield return folderHtml;
         }
 
         private IEnumerable<string> ProcessFiles(Document document, XElement docTemplate)
