@@ -306,11 +306,11 @@ namespace Welletec.Pilot.Client.Chats.ChatInfo
             return new ChatViewModel.MessageDisplayContent(data.Text, true, data.Attachments.Where(x => !x.IsDeleted).Select(x => x.ObjectId).ToList(), true);
         }
 
-        private static string BuidSearchString(string str)
+        private static string BuidSearchString(string searchText)
         {
             // Splits on single spaces; every word becomes a required term, so all words must
             // appear in the message text.
-            var words = str.Trim().Split(' ');
+            var words = searchText.Trim().Split(' ');
             var builder = QueryBuilderFactory.CreateEmptyQueryBuilder();
 
             foreach (var word in words)
