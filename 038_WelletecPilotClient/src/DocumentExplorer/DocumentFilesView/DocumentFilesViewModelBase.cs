@@ -142,9 +142,9 @@ namespace Welletec.Pilot.Client.DocumentExplorer.DocumentFilesView
                 {
                     // A node with no path info gets a null path. With no selection the list is
                     // empty, and the context then reports that nothing is selected.
-                    var items2 = (SelectedNodes ?? new DocumentFileNodeViewModel[0]).Select(x => DataObjects.Create(x.StorageItem, x.FileState, x.GetPathInfo() is null ? null :  PathConverter.GetAbsolutePath(x.GetPathInfo().Path, PilotStorage))).ToList();
+                    var selectedFiles = (SelectedNodes ?? new DocumentFileNodeViewModel[0]).Select(x => DataObjects.Create(x.StorageItem, x.FileState, x.GetPathInfo() is null ? null :  PathConverter.GetAbsolutePath(x.GetPathInfo().Path, PilotStorage))).ToList();
                     var toolbarContext =
-                        new DocumentFilesContext(DataObjects.Create(StorageItem), items2, items2.Any(), IsMounted, DocumentFilesUsage);
+                        new DocumentFilesContext(DataObjects.Create(StorageItem), selectedFiles, selectedFiles.Any(), IsMounted, DocumentFilesUsage);
                     // Each plugin gets its own builder, and that builder is disposed as soon as
                     // the plugin's Build returns.
                     using (var toolbarBuilder = new PluginToolbarBuilder<DocumentFilesContext>(builder, toolbar, toolbarContext))

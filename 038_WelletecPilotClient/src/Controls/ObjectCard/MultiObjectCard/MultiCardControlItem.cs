@@ -62,10 +62,10 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.MultiObjectCard
         {
             // Integer sequences are compared by element, since two distinct lists with the same
             // ids are not Equals. For example, {1,2} and {1,2} count as the same.
-            var arr1 = x as IEnumerable<int>;
-            var arr2 = y as IEnumerable<int>;
-            if (arr2 != null && arr1 != null)
-                return arr1.SequenceEqual(arr2);
+            var xSequence = x as IEnumerable<int>;
+            var ySequence = y as IEnumerable<int>;
+            if (ySequence != null && xSequence != null)
+                return xSequence.SequenceEqual(ySequence);
 
             return Equals(x, y);
         }
