@@ -156,11 +156,11 @@ namespace Welletec.Pilot.Client.Extensions
             var updatedObjects = idsList.Intersect(_unknownChildren).Select(x => _repository.GetObject(x)).Where(x => !AccessCalculator.IsForbidden(x.Source)).ToList();
             if (updatedObjects.Any())
             {
-                var ids2 = updatedObjects.Select(x => x.Id).ToList();
-                _repository.Unsubscribe(ids2, this);
+                var updatedIds = updatedObjects.Select(x => x.Id).ToList();
+                _repository.Unsubscribe(updatedIds, this);
                 // Removed before AddChildren, because AddChildren skips ids still in the unknown
                 // set.
-                _unknownChildren.RemoveWhere(ids2.Contains);
+                _unknownChildren.RemoveWhere(updatedIds.Contains);
                 AddChildren(updatedObjects);
             }
         }

@@ -21,16 +21,16 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
             if (notificationType != NotificationType.Object)
                 return;
 
-            var ids2 = Children.OfType<ClientCore.INextTaskTreeNode>().Select(x => x.StorageItem.Id).ToList();
+            var childIds = Children.OfType<ClientCore.INextTaskTreeNode>().Select(x => x.StorageItem.Id).ToList();
             // Edited ids not already shown as children, excluding this workflow itself, mean new
             // child items have appeared.
-            var ids3 = ids.Except(ids2).Except(new[] { StorageItem.Id }).ToList();
-            if (ids3.Any())
+            var newIds = ids.Except(childIds).Except(new[] { StorageItem.Id }).ToList();
+            if (newIds.Any())
             {
                 // Rebuild only when every newly seen item is cached in extended state; otherwise
                 // skip and wait for a later edit notification, since building child nodes from
                 // partly loaded items would show incomplete tasks.
-                if (_repository.GetCachedObjects(ids3).All(x => x.DataState == DataState.Loaded))
+                if (_repository.GetCachedObjects(newIds).All(x => x.DataState == DataState.Loaded))
                     Invalidate();
 
                 return;

@@ -199,8 +199,8 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
         /// </summary>
         public override void OnFinalizeFillingFromTemplate(DObject templateTask)
         {
-            var r = templateTask.Attributes.TryGetValue("responsible", out var r1) ? r1.ArrayIntValue : null;
-            ReloadResponsibleControl(r);
+            var responsibleIds = templateTask.Attributes.TryGetValue("responsible", out var responsibleValue) ? responsibleValue.ArrayIntValue : null;
+            ReloadResponsibleControl(responsibleIds);
         }
 
         /// <summary>
