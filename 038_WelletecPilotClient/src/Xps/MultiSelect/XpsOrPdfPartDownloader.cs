@@ -190,9 +190,9 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 			// The element is listed only once its content file exists; content loading relies on
 			// finding it here by ContentId.
 			GraphicLayerElements.Add(graphicElement);
-			var operation2 = _factory.Create(file);
-			operation2.Completed += GraphicLayerContentLoadingCompleted;
-			operation2.Processing();
+			var contentOperation = _factory.Create(file);
+			contentOperation.Completed += GraphicLayerContentLoadingCompleted;
+			contentOperation.Processing();
 		}
 
 		internal void GraphicLayerContentLoadingCompleted(object sender, FileLoadOperationCompletedEventArgs e)
@@ -270,9 +270,9 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect
 				}
 
 				GraphicLayerElements.Add(actualGraphicElement);
-				var operation2 = _factory.Create(file);
-				operation2.Completed += GraphicElementContentLoadingCompleted;
-				operation2.Processing();
+				var contentOperation = _factory.Create(file);
+				contentOperation.Completed += GraphicElementContentLoadingCompleted;
+				contentOperation.Processing();
 			}
 			else
 			{

@@ -212,12 +212,12 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             {
                 using (var stream = await loader.LoadFileAsync(signatureFile.File))
                 {
-                    var content2 = ReadAllBytes(stream);
-                    signatures.Add(content2);
+                    var signatureContent = ReadAllBytes(stream);
+                    signatures.Add(signatureContent);
                     relatedFiles.Add(new RelatedSignatureFile
                     {
                         File = signatureFile.File,
-                        ShortId = AttachedSignature.GetShortId(content2)
+                        ShortId = AttachedSignature.GetShortId(signatureContent)
                     });
                 }
             }
