@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Tests
     /// contracts (035). Each test
     /// gets a fresh PostgreSQL database, created as PostgresMigration (063) creates one, and drops it.
     /// The settings list no database: one listed there is not opened yet (its connection data is
-    /// never built from the settings, issue 5), so the test attaches it through the admin API.
+    /// never built from the settings), so the test attaches it through the admin API.
     /// </summary>
     public sealed partial class ServerJobsTests : ServerTestBase
     {
