@@ -104,8 +104,8 @@ namespace Welletec.Pilot.BimViewer
 			if (name == FORCE_CONVERT_COMMAND_NAME)
 			{
 				// Files are processed one after another, each awaited before the next.
-				foreach (var obj in context.SelectedObjects)
-					await InvokeCommand(obj);
+				foreach (var storageObject in context.SelectedObjects)
+					await InvokeCommand(storageObject);
 			}
 
 			if (name == PROCESS_AUTOMATICALLY_COMMAND_NAME)
@@ -114,9 +114,9 @@ namespace Welletec.Pilot.BimViewer
 				// This works as a toggle. If all objects are on, all are turned off, otherwise all
 				// are turned on. Example: with 2 of 3 on, all 3 are set to 1.
 				var enable = context.SelectedObjects.All(s=> s.DataObject.Attributes.GetValueOrDefault("pilot_bim_file_auto_processing") as long? == 1) ? 0L : 1L;
-				foreach (var obj in context.SelectedObjects)
+				foreach (var storageObject in context.SelectedObjects)
 				{
-					_modifier.Edit(obj.DataObject).SetAttribute("pilot_bim_file_auto_processing", enable);
+					_modifier.Edit(storageObject.DataObject).SetAttribute("pilot_bim_file_auto_processing", enable);
 					modified = true;
 				}
 
@@ -128,8 +128,8 @@ namespace Welletec.Pilot.BimViewer
 				// not.
 				if (enable == 1)
 				{
-					foreach (var obj in context.SelectedObjects)
-						await InvokeCommand(obj);
+					foreach (var storageObject in context.SelectedObjects)
+						await InvokeCommand(storageObject);
 				}
 			}
 		}
@@ -142,11 +142,11 @@ namespace Welletec.Pilot.BimViewer
 				await ProcessingServerCommands.ForceProcessFile(_repository, dataObject.DataObject.Id, cmd);
 		}
 
-		private bool IsReadyToForceProcessing(IStorageDataObject obj)
+		private bool IsReadyToForceProcessing(IStorageDataObject storageObject)
 		{
 			// Forced processing needs state info, synchronization state 0 and at least one file in
 			// the actual snapshot.
-			return obj.DataObject.ObjectStateInfo != null && obj.DataObject.SynchronizationState == 0 && obj.DataObject.ActualFileSnapshot.Files.Any();
+			return storageObject.DataObject.ObjectStateInfo != null && storageObject.DataObject.SynchronizationState == 0 && storageObject.DataObject.ActualFileSnapshot.Files.Any();
 		}
 
         public void Handle(UnloadedEventArgs message)

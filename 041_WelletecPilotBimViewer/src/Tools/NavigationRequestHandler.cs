@@ -109,17 +109,17 @@ namespace Welletec.Pilot.BimViewer.Tools
             }
 
             // GetObject blocks the calling thread until the repository answers.
-            var obj = GetObject(navigationTarget.ObjectId, dispatcher);
+            var targetObject = GetObject(navigationTarget.ObjectId, dispatcher);
 
-            if (obj.State == DataState.NonExistent || obj.ObjectStateInfo.State == ObjectState.Frozen ||
-                obj.ObjectStateInfo.State == ObjectState.Revised)
+            if (targetObject.State == DataState.NonExistent || targetObject.ObjectStateInfo.State == ObjectState.Frozen ||
+                targetObject.ObjectStateInfo.State == ObjectState.Revised)
             {
                 return false; ;
             }
 
             // The order of checks matters. Settings and coordination models are matched on the
             // object itself, and the later handlers need a parent coordination model.
-            if (TryProcessBimSettings(obj, dispatcher))
+            if (TryProcessBimSettings(targetObject, dispatcher))
             {
                 return true;
             }
@@ -132,12 +132,12 @@ namespace Welletec.Pilot.BimViewer.Tools
                 return false;
             }
 
-            if (TryProcessCoordinationModel(obj, dispatcher, navigationTarget, navigationArgument))
+            if (TryProcessCoordinationModel(targetObject, dispatcher, navigationTarget, navigationArgument))
             {
                 return true;
             }
 
-            var coordinationModel = FindParentCoordinationModel(obj, dispatcher);
+            var coordinationModel = FindParentCoordinationModel(targetObject, dispatcher);
 
             if (coordinationModel == null)
             {
@@ -146,20 +146,20 @@ namespace Welletec.Pilot.BimViewer.Tools
 
             // The first handler that matches wins, so an object whose type fits two handlers goes
             // to the earlier one.
-            if (TryProcessModelPart(obj, coordinationModel, dispatcher, navigationTarget)) return true;
-            if (TryProcessCollisionJournal(obj, coordinationModel, dispatcher)) return true;
-            if (TryProcessRemarks(obj, coordinationModel, dispatcher)) return true;
-            if (TryProcessViewPoint(obj, coordinationModel, dispatcher)) return true;
-            if (TryProcessRelationProxy(obj, coordinationModel, dispatcher)) return true;
-            if (TryProcessSearchSetsTabItem(obj, coordinationModel, dispatcher)) return true;
+            if (TryProcessModelPart(targetObject, coordinationModel, dispatcher, navigationTarget)) return true;
+            if (TryProcessCollisionJournal(targetObject, coordinationModel, dispatcher)) return true;
+            if (TryProcessRemarks(targetObject, coordinationModel, dispatcher)) return true;
+            if (TryProcessViewPoint(targetObject, coordinationModel, dispatcher)) return true;
+            if (TryProcessRelationProxy(targetObject, coordinationModel, dispatcher)) return true;
+            if (TryProcessSearchSetsTabItem(targetObject, coordinationModel, dispatcher)) return true;
             return false;
         }
 
-        private bool TryProcessBimSettings(IDataObject obj, IContextThreadDispatcher dispatcher)
+        private bool TryProcessBimSettings(IDataObject targetObject, IContextThreadDispatcher dispatcher)
         {
             // Each handler returns true as soon as the type matches; the UI work runs later on the
             // dispatcher, and its outcome is not reflected in the result.
-            if (obj.Type.Name == "bim_settings")
+            if (targetObject.Type.Name == "bim_settings")
             {
                 dispatcher.BeginInvoke(() => { ManagerTabPlugin.Instance.ActivateGlobalSettingsSection(); });
                 return true;
@@ -168,10 +168,10 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessCoordinationModel(IDataObject obj, IContextThreadDispatcher dispatcher,
+        private bool TryProcessCoordinationModel(IDataObject targetObject, IContextThreadDispatcher dispatcher,
             INavigationTarget navigationTarget, string navigationArgument)
         {
-            if (obj.Type.Name == "bim_coordinationModel")
+            if (targetObject.Type.Name == "bim_coordinationModel")
             {
                 var viewerExtension = ViewerExtension.Instance;
                 var modelPartShortcutIdsToLoad =
@@ -183,7 +183,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                     {
                         MainWindowHelper.ActivateMainWindow();
                         var tabViewModel =
-                            await viewerExtension.ActivateOrCreateTabAsync(obj,
+                            await viewerExtension.ActivateOrCreateTabAsync(targetObject,
                                 modelPartShortcutIdsToLoad);
                         // The chat tab opens for any navigation mode except modelInViewer,
                         // including when no mode is given.
@@ -204,10 +204,10 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessModelPart(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessModelPart(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher, INavigationTarget navigationTarget)
         {
-            if (BimSystemTypeNames.AllModelParts().Any(x => x == obj.Type.Name))
+            if (BimSystemTypeNames.AllModelParts().Any(x => x == targetObject.Type.Name))
             {
                 // Missing parameters fall back to MaxValue and Guid.Empty, so the casts below
                 // never see null.
@@ -220,7 +220,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                 // also added to the tab.
                 if ((Guid)nodeId != Guid.Empty)
                 {
-                    nodeIdToSelect = new IfcNodeId((Guid)nodeId, obj.Id);
+                    nodeIdToSelect = new IfcNodeId((Guid)nodeId, targetObject.Id);
                 }
 
                 var viewerExtension = ViewerExtension.Instance;
@@ -242,12 +242,12 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessCollisionJournal(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessCollisionJournal(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher)
         {
             // A check journal is recognised by its parent folder type, not by its own type. This
             // costs a second blocking lookup for every object that reaches this point.
-            var parent = GetObject(obj.ParentId, dispatcher);
+            var parent = GetObject(targetObject.ParentId, dispatcher);
             if (parent.Type.Name == "bim_modelCheckerJournalsFolder")
             {
                 var viewerExtension = ViewerExtension.Instance;
@@ -256,7 +256,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                     MainWindowHelper.ActivateMainWindow();
                     var tabModel = await viewerExtension.ActivateOrCreateTabAsync(coordinationModel,
                         null);
-                    tabModel.SelectJournal(obj);
+                    tabModel.SelectJournal(targetObject);
                 });
 
                 return true;
@@ -265,11 +265,11 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessRemarks(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessRemarks(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher)
         {
             // Remark types are looked up by type id, not by type name.
-            if (_repository.GetRemarksTypes().ContainsKey(obj.Type.Id))
+            if (_repository.GetRemarksTypes().ContainsKey(targetObject.Type.Id))
             {
                 var viewerExtension = ViewerExtension.Instance;
                 dispatcher.BeginInvoke(
@@ -278,7 +278,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                         MainWindowHelper.ActivateMainWindow();
                         var tabModel = await viewerExtension.ActivateOrCreateTabAsync(coordinationModel,
                             null);
-                        await tabModel.SelectRemarkAsync(obj);
+                        await tabModel.SelectRemarkAsync(targetObject);
                     });
 
                 return true;
@@ -287,10 +287,10 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessViewPoint(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessViewPoint(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher)
         {
-            if (obj.Type.Name == "bim_viewPoint")
+            if (targetObject.Type.Name == "bim_viewPoint")
             {
                 var viewerExtension = ViewerExtension.Instance;
                 dispatcher.BeginInvoke(async () =>
@@ -298,7 +298,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                     MainWindowHelper.ActivateMainWindow();
                     var tabModel = await viewerExtension.ActivateOrCreateTabAsync(coordinationModel,
                         null);
-                    tabModel.NavigateToViewPoint(obj);
+                    tabModel.NavigateToViewPoint(targetObject);
                 });
 
                 return true;
@@ -307,14 +307,14 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessRelationProxy(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessRelationProxy(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher)
         {
-            if (obj.Type.Name == "bim_relationProxy") //relationProxy
+            if (targetObject.Type.Name == "bim_relationProxy") //relationProxy
             {
                 var viewerExtension = ViewerExtension.Instance;
                 var modelPartId = Guid.Empty;
-                if (obj.Attributes.TryGetValue("bimModelPartId", out var modelPartIdStr))
+                if (targetObject.Attributes.TryGetValue("bimModelPartId", out var modelPartIdStr))
                 {
                     // If the attribute does not parse, modelPartId stays Guid.Empty and the tab
                     // opens without adding a part.
@@ -328,7 +328,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                         ? await viewerExtension.ActivateOrCreateTabAsync(coordinationModel, null)
                         : await viewerExtension.ActivateOrCreateTabAndAddModelPartAsync(coordinationModel,
                             modelPartId);
-                    tabModel.SetObjectTreeSelectionAndViewpoint(obj);
+                    tabModel.SetObjectTreeSelectionAndViewpoint(targetObject);
                 });
                 return true;
             }
@@ -336,11 +336,11 @@ namespace Welletec.Pilot.BimViewer.Tools
             return false;
         }
 
-        private bool TryProcessSearchSetsTabItem(IDataObject obj, IDataObject coordinationModel,
+        private bool TryProcessSearchSetsTabItem(IDataObject targetObject, IDataObject coordinationModel,
             IContextThreadDispatcher dispatcher)
         {
-            if (obj.Type.Name == "bim_searchSetsFolder"
-                || obj.Type.Name == "bim_searchSet")
+            if (targetObject.Type.Name == "bim_searchSetsFolder"
+                || targetObject.Type.Name == "bim_searchSet")
             {
                 var viewerExtension = ViewerExtension.Instance;
                 dispatcher.BeginInvoke(async () =>
@@ -348,7 +348,7 @@ namespace Welletec.Pilot.BimViewer.Tools
                     MainWindowHelper.ActivateMainWindow();
                     var tabModel = await viewerExtension.ActivateOrCreateTabAsync(coordinationModel,
                         null);
-                    tabModel.NavigateToSearchSetsTabItem(obj);
+                    tabModel.NavigateToSearchSetsTabItem(targetObject);
                 });
                 return true;
             }
@@ -360,12 +360,12 @@ namespace Welletec.Pilot.BimViewer.Tools
         /// Walks up the ancestor chain one blocking lookup per level. The walk stops at an empty
         /// parent id or a deleted or missing parent.
         /// </summary>
-        private IDataObject FindParentCoordinationModel(IDataObject obj, IContextThreadDispatcher dispatcher)
+        private IDataObject FindParentCoordinationModel(IDataObject targetObject, IContextThreadDispatcher dispatcher)
         {
-            if (obj.ParentId == Guid.Empty)
+            if (targetObject.ParentId == Guid.Empty)
                 return null;
 
-            var parent = GetObject(obj.ParentId, dispatcher);
+            var parent = GetObject(targetObject.ParentId, dispatcher);
             if (parent == null || parent.State == DataState.NonExistent)
                 return null;
 

@@ -765,13 +765,12 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
             if (!_watcher.IsValidModelPartType(dataObject.Type))
                 return;
 
-            var obj = dataObject;
-            if (_watcher.IsRelationType(obj.Type))
+            if (_watcher.IsRelationType(dataObject.Type))
             {
                 // A relation with no remaining relations is treated like a deleted one and removed
                 // from the view.
-                if (_watcher.IsDeletedOrForbidden(obj) || !obj.Relations.Any())
-                    RemoveRelation(obj.Id);
+                if (_watcher.IsDeletedOrForbidden(dataObject) || !dataObject.Relations.Any())
+                    RemoveRelation(dataObject.Id);
                 else
                     _updateDataService.AddOrUpdateRelations(this,
                         new[] { dataObject });
@@ -780,30 +779,30 @@ namespace Welletec.Pilot.BimViewer.Data.BimModelSource
 
             // A relation folder only records its id; its contents arrive as separate relation
             // changes.
-            if (_watcher.IsRelationFolderType(obj.Type))
+            if (_watcher.IsRelationFolderType(dataObject.Type))
             {
-                RelationProxyFolderId = obj.Id;
+                RelationProxyFolderId = dataObject.Id;
                 return;
             }
 
-            if (_watcher.IsRemarkType(obj.Type))
+            if (_watcher.IsRemarkType(dataObject.Type))
             {
-                if (_watcher.IsDeletedOrForbidden(obj))
-                    RemoveRemark(obj.Id);
+                if (_watcher.IsDeletedOrForbidden(dataObject))
+                    RemoveRemark(dataObject.Id);
                 else
                     _updateDataService.AddOrUpdateRemarks(this,
                         new[] { dataObject });
                 return;
             }
 
-            if (_watcher.IsFileType(obj.Type))
+            if (_watcher.IsFileType(dataObject.Type))
             {
                 // A change in the source file is only evaluated after
                 // InitializeSourceFileRelationAsync has set the part time; before that, the
                 // MinValue default would make every source look newer.
-                if (!_watcher.IsDeletedOrForbidden(obj) && _modelPartModified != DateTime.MinValue)
+                if (!_watcher.IsDeletedOrForbidden(dataObject) && _modelPartModified != DateTime.MinValue)
                 {
-                    _sourceFileModified = obj.ModifiedDate ?? obj.Created;
+                    _sourceFileModified = dataObject.ModifiedDate ?? dataObject.Created;
                     CheckSourceFile();
                 }
             }

@@ -40,15 +40,15 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
             while (processingQueue.Any())
             {
                 var id = processingQueue.Dequeue();
-                var obj = await _repository.GetObjectAsync(id, _dispatcher);
+                var ancestor = await _repository.GetObjectAsync(id, _dispatcher);
 
-                if (typeProvider.IsCoordinationModelType(obj.Type))
+                if (typeProvider.IsCoordinationModelType(ancestor.Type))
                 {
-                    return obj;
+                    return ancestor;
                 }
-                else if (typeProvider.IsValidCoordinationModelType(obj.Type))
+                else if (typeProvider.IsValidCoordinationModelType(ancestor.Type))
                 {
-                    processingQueue.Enqueue(obj.ParentId);
+                    processingQueue.Enqueue(ancestor.ParentId);
                 }
             }
             return null;
@@ -120,14 +120,14 @@ namespace Welletec.Pilot.BimViewer.Data.ChangeWatcher
             {
                 foreach (var id in typesByChildren.Keys)
                 {
-                    var obj = await _repository.GetObjectAsync(id, _dispatcher);
-                    if (typeProvider.IsCoordinationModelFolderType(obj.Type))
+                    var child = await _repository.GetObjectAsync(id, _dispatcher);
+                    if (typeProvider.IsCoordinationModelFolderType(child.Type))
                     {
-                        inQueue.Enqueue(obj);
+                        inQueue.Enqueue(child);
                     }
-                    else if (typeProvider.IsValidCoordinationModelType(obj.Type))
+                    else if (typeProvider.IsValidCoordinationModelType(child.Type))
                     {
-                        outResult.Add(obj);
+                        outResult.Add(child);
                     }
                 }
             }

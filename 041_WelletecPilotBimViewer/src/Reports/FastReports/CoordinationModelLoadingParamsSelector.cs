@@ -41,10 +41,10 @@ namespace Welletec.Pilot.BimViewer.Reports.FastReports
 
             foreach (var id in modelIds)
             {
-                var obj = await _repository.LoadObjectAsync(id);
-                sourceObjects.Add(obj);
+                var sourceObject = await _repository.LoadObjectAsync(id);
+                sourceObjects.Add(sourceObject);
 
-                var realObject = await GetRealObjectAsync(obj);
+                var realObject = await GetRealObjectAsync(sourceObject);
                 realObjects[id] = realObject;
             }
 
@@ -165,13 +165,13 @@ namespace Welletec.Pilot.BimViewer.Reports.FastReports
             // The target id is read from the shortcut's object id attribute.
             _ = shortCutObj.Attributes.TryGetValue(ShortcutObjectIdAttributeName, out var shortObjId);
 
-            var obj = await _repository.LoadObjectAsync(Guid.Parse(shortObjId.ToString()));
+            var target = await _repository.LoadObjectAsync(Guid.Parse(shortObjId.ToString()));
             // Targets in the recycle bin or deleted permanently count as absent, and null is
             // returned.
-            if (obj.ObjectStateInfo.State != ObjectState.InRecycleBin &&
-                obj.ObjectStateInfo.State != ObjectState.DeletedPermanently)
+            if (target.ObjectStateInfo.State != ObjectState.InRecycleBin &&
+                target.ObjectStateInfo.State != ObjectState.DeletedPermanently)
             {
-                return obj;
+                return target;
             }
 
             return null;

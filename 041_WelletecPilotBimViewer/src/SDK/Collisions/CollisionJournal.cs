@@ -64,9 +64,9 @@ namespace Welletec.Pilot.BimViewer.SDK.Collisions
             _journalSubscription = observable.Subscribe(OnJournalUpdated);
         }
 
-        private void OnJournalUpdated(IDataObject obj)
+        private void OnJournalUpdated(IDataObject journal)
         {
-            _journal = obj;
+            _journal = journal;
             // Loaded is raised only on the first update; later updates only refresh the stored
             // object.
             if (IsLoaded)

@@ -975,7 +975,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             // A missing state attribute counts as 0, which is then cast to ServerOperationStatus
             // whatever member that value is.
-            var state = journal.Attributes.TryGetValue("issuesDetectionProcessState", out var obj) ? Convert.ToInt32(obj) : 0;
+            var state = journal.Attributes.TryGetValue("issuesDetectionProcessState", out var storedState) ? Convert.ToInt32(storedState) : 0;
             State = (ServerOperationStatus)state;
             // With a known operation id the server is asked about it first; if that call throws,
             // the error is shown, progress is cleared and no state handling follows.
@@ -1118,7 +1118,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             // The stored error is prefixed with a line break; a known solid start-up failure is
             // swapped for a localized message.
-            string lastError = journal.Attributes.TryGetValue("issuesDetectionProcessLastError", out var obj) ? Environment.NewLine + obj?.ToString() : null;
+            string lastError = journal.Attributes.TryGetValue("issuesDetectionProcessLastError", out var storedError) ? Environment.NewLine + storedError?.ToString() : null;
             if (lastError == null)
                 return null;
             if (lastError.Contains("SolidInitializeException"))

@@ -96,14 +96,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
         /// </summary>
         public virtual List<BrowserSettingItemBase> GetFileds()
         {
-            var str = new BrowserStringItem(BrowserCommandSource, "AUIDNameText")
+            var nameItem = new BrowserStringItem(BrowserCommandSource, "AUIDNameText")
             {
                 Title = string.Empty,
                 Value = Name,
             };
             var list = new List<BrowserSettingItemBase>()
             {
-                str
+                nameItem
             };
             return list;
         }

@@ -51,10 +51,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
                         return StrCmpLogicalW(o1.Name, o2.Name);
                     return -StrCmpLogicalW(o1.Name, o2.Name);
                 case "UserName":
-                    var result2 = StringComparer.Ordinal.Compare(o1.UserName, o2.UserName);
+                    var userNameComparison = StringComparer.Ordinal.Compare(o1.UserName, o2.UserName);
                     if (SortState.SortDirection == ListSortDirection.Ascending)
-                        return result2;
-                    return -result2;
+                        return userNameComparison;
+                    return -userNameComparison;
                 case "Date":
                     // An entry without a Source has no Date, and sorts before entries that have
                     // one.

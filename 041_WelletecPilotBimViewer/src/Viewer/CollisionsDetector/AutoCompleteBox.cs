@@ -80,9 +80,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.CollisionsDetector
             _trie = new Trie<IPresetItem>();
             foreach (var item in (BimUtils.IfcType[])Enum.GetValues(typeof(BimUtils.IfcType)))
             {
-                var str = item.ToString();
-                _trie.Add(str, new PresetItem(str, str));
-                _trie.Add(str.ToLower(), new PresetItem(str, str));
+                var typeName = item.ToString();
+                _trie.Add(typeName, new PresetItem(typeName, typeName));
+                _trie.Add(typeName.ToLower(), new PresetItem(typeName, typeName));
             }
         }
 

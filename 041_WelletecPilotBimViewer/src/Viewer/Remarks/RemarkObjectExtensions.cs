@@ -17,7 +17,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
     {
         public static DateTime GetIfcNodeVersionFromAttributes(this IDataObject remarkObject)
         {
-            if (remarkObject.Attributes.TryGetValue("bimObjectVersion", out var obj) && obj is DateTime ifcModelVersion)
+            if (remarkObject.Attributes.TryGetValue("bimObjectVersion", out var value) && value is DateTime ifcModelVersion)
             {
                 // Stored versions are normalized to UTC so comparisons against other version
                 // stamps do not depend on the local time zone.
@@ -32,7 +32,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         public static Guid GetIfcNodeIdFromAttributes(this IDataObject remarkObject)
         {
             // The id may be stored as a Guid or as its string form; ToString lets both parse.
-            if (remarkObject.Attributes.TryGetValue("bimObjectId", out var obj) && obj != null && Guid.TryParse(obj.ToString(), out var guid))
+            if (remarkObject.Attributes.TryGetValue("bimObjectId", out var value) && value != null && Guid.TryParse(value.ToString(), out var guid))
             {
                 return guid;
             }
@@ -42,9 +42,9 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
 
         public static string GetTitleFromAttributes(this IDataObject remarkObject)
         {
-            if (remarkObject.Attributes.TryGetValue("title", out var obj))
+            if (remarkObject.Attributes.TryGetValue("title", out var value))
             {
-                return obj.ToString();
+                return value.ToString();
             }
 
             return string.Empty;
@@ -52,7 +52,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
 
         public static IUserState GetStateFromAttributes(this IDataObject remarkObject, IReadOnlyCollection<IUserState> userStates)
         {
-            if (remarkObject.Attributes.TryGetValue("state", out var obj) && obj is Guid id)
+            if (remarkObject.Attributes.TryGetValue("state", out var value) && value is Guid id)
             {
                 // SingleOrDefault throws if two user states share the same id.
                 var state = userStates.SingleOrDefault(s => s.Id == id);
@@ -70,14 +70,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         /// </summary>
         public static ModelPartPlacement GetTransformationFromAttributes(this IDataObject modelPartSource)
         {
-            if (modelPartSource.Attributes.TryGetValue("bim_transformation", out var obj))
+            if (modelPartSource.Attributes.TryGetValue("bim_transformation", out var value))
             {
-                if (obj == null)
+                if (value == null)
                 {
                     return new ModelPartPlacement();
                 }
 
-                using (TextReader textReader = new StringReader(obj.ToString()))
+                using (TextReader textReader = new StringReader(value.ToString()))
                 {
                     return (ModelPartPlacement)ModelPartPlacement.Serializer.Deserialize(textReader);
                 }
@@ -88,10 +88,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
 
         public static double? GetScalingFromAttributes(this IDataObject modelPartSource)
         {
-            if (modelPartSource.Attributes.TryGetValue("bim_scaling", out var obj))
+            if (modelPartSource.Attributes.TryGetValue("bim_scaling", out var value))
             {
                 // Direct unboxing: the stored value must be a boxed double, or this throws.
-                return (double)obj;
+                return (double)value;
             }
 
             return null;
@@ -102,14 +102,14 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
         /// </summary>
         public static Point3dfm GetPlacementFromAttributes(this IDataObject remarkObject)
         {
-            if (remarkObject.Attributes.TryGetValue("placement", out var obj))
+            if (remarkObject.Attributes.TryGetValue("placement", out var value))
             {
-                if (obj == null)
+                if (value == null)
                 {
                     return new Point3dfm();
                 }
 
-                using (TextReader textReader = new StringReader(obj.ToString()))
+                using (TextReader textReader = new StringReader(value.ToString()))
                 {
                     return (Point3dfm)Point3dfm.Serializer.Deserialize(textReader);
                 }
@@ -120,18 +120,18 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks
 
         public static IEnumerable<int> GetRemarkResponsiblePositionsFromAttributes(this IDataObject remarkObject)
         {
-            if (remarkObject.Attributes.TryGetValue("remark_responsible", out var obj))
+            if (remarkObject.Attributes.TryGetValue("remark_responsible", out var value))
             {
-                if (obj == null)
+                if (value == null)
                 {
                     return Array.Empty<int>();
                 }
 
                 // Only an int[] survives the cast; any other array type makes this return null
                 // rather than an empty array.
-                if (obj is Array)
+                if (value is Array)
                 {
-                    return obj as int[];
+                    return value as int[];
                 }
             }
 

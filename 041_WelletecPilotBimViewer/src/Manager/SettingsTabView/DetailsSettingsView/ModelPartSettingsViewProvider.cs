@@ -51,14 +51,14 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView.DetailsSettingsView
             if (context.SelectedObjects.Count() != 1)
                 return null;
 
-            var obj = context.SelectedObjects.First();
+            var selectedObject = context.SelectedObjects.First();
             // First() throws if Shortcuts is non-null but empty; only a null collection falls back
             // to Guid.Empty.
             var shortcutId = context.Shortcuts?.First()?.Id ?? Guid.Empty;
             var serverSettingsProvider = _repository.GetServerCommandProxy<IBimSettingsProvider>(Constants.BimServerName);
 
             // No exception listener is passed, so errors go to the panel's own ErrorText.
-            var dataContext = new SettingsViewModel(_repository, _dialogService, _securityService, serverSettingsProvider, _modifier, obj.Id, shortcutId, obj.Type);
+            var dataContext = new SettingsViewModel(_repository, _dialogService, _securityService, serverSettingsProvider, _modifier, selectedObject.Id, shortcutId, selectedObject.Type);
             var settingsView = new SettingsView {DataContext = dataContext};
             settingsView.SetValue(AutomationProperties.AutomationIdProperty, "AUIDBimModelSettingsView");
             return settingsView;

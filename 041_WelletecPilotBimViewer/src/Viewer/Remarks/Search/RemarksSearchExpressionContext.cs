@@ -643,15 +643,15 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
                         ? id
                         : (displayName + " (" + id + ")").Trim();
 
-                int num = 2;
+                int suffixNumber = 2;
                 while (dictionary.ContainsKey(key))
                 {
                     // Replace acts on every "(n-1)" in the key, so a display name or id that
                     // itself contains that text is changed as well.
-                    key = num == 2
-                        ? $"{key} ({num})"
-                        : key.Replace($"({num - 1})", $"({num})");
-                    ++num;
+                    key = suffixNumber == 2
+                        ? $"{key} ({suffixNumber})"
+                        : key.Replace($"({suffixNumber - 1})", $"({suffixNumber})");
+                    ++suffixNumber;
                 }
 
                 dictionary.Add(key, t);

@@ -25,10 +25,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.Dialogs
         private async void LoadRootSearchDirectoryAsync(Guid coordinationModel, IObjectsRepository repository,
             IDialogService dialogService)
         {
-            var obj = await repository.GetObjectAsync(coordinationModel, dialogService.Dispatcher);
-            if (obj.Children != null)
+            var coordinationModelObject = await repository.GetObjectAsync(coordinationModel, dialogService.Dispatcher);
+            if (coordinationModelObject.Children != null)
             {
-                var objects = await repository.GetObjectsAsync(obj.Children.ToArray(), dialogService.Dispatcher);
+                var objects = await repository.GetObjectsAsync(coordinationModelObject.Children.ToArray(), dialogService.Dispatcher);
                 // SingleOrDefault throws if the model holds more than one search-sets folder, and
                 // gives null if it holds none.
                 var item = objects.SingleOrDefault(o => o.Type.Name == "bim_searchSetsFolder");

@@ -385,7 +385,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel
         {
             // The default set opened at startup has Guid.Empty and never shows a name.
             RootSearchSetName = RootSearchSetId != Guid.Empty
-                ? (_searchItemsService.RepositoryFolderObserver.TryGetDataObjectById(RootSearchSetId, out var obj) ? obj.DisplayName : null)
+                ? (_searchItemsService.RepositoryFolderObserver.TryGetDataObjectById(RootSearchSetId, out var rootSearchSet) ? rootSearchSet.DisplayName : null)
                 : null;
         }
         /// <summary>

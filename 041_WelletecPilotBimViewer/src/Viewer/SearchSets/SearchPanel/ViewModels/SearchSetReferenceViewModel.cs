@@ -25,12 +25,12 @@ namespace Welletec.Pilot.BimViewer.Viewer.SearchSets.SearchPanel.ViewModels
     /// </summary>
     public SearchSetReferenceExpressionState GetExpressionState()
     {
-      var num = ParentGroup.Items.IndexOf(this); // порядковый номер от начала строки
+      var sequenceNumber = ParentGroup.Items.IndexOf(this); // порядковый номер от начала строки
       return new SearchSetReferenceExpressionState
       {
         Value = SelectedOption?.Value ?? Guid.Empty,
         Name = SelectedOption?.DisplayName,
-        SequenceNumber = num
+        SequenceNumber = sequenceNumber
       };
     }
 
