@@ -32,8 +32,8 @@ namespace Welletec.Pilot.VisualElements.Tools
         {
             if (value is bool)
             {
-                var flag = (bool) value;
-                return flag ? TrueValue : FalseValue;
+                var isTrue = (bool) value;
+                return isTrue ? TrueValue : FalseValue;
             }
 
             // Non-bool input, including null, yields null rather than either visibility.

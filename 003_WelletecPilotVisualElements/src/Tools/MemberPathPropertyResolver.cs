@@ -20,7 +20,7 @@ namespace Welletec.Pilot.VisualElements.Tools
         /// Property lookups run once, against the type of the first object seen. Later objects
         /// reuse them.
         /// </summary>
-        private void InitProperties(object obj)
+        private void InitProperties(object source)
         {
             
             if (_properties != null)
@@ -29,7 +29,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             }
 
             _properties = new List<System.Reflection.PropertyInfo>();
-            Type type = obj.GetType();
+            Type type = source.GetType();
 
             // An empty path splits into one empty name, which is not found and throws.
             string[] deepProps = _memberPath.Split('.');
@@ -38,7 +38,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             {                
                 System.Reflection.PropertyInfo pi = type.GetProperty(propertyName);
                 if (pi == null)
-                    throw new InvalidOperationException("MemberPath "+_memberPath+" is not resolved on type " + obj.GetType().Name);
+                    throw new InvalidOperationException("MemberPath "+_memberPath+" is not resolved on type " + source.GetType().Name);
                 _properties.Add(pi);
                 // Each step resolves against the declared property type, not the runtime type of
                 // the value.

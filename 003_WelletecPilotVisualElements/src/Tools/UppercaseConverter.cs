@@ -9,11 +9,11 @@ namespace Welletec.Pilot.VisualElements.Tools
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Non-string and null input become an empty string, never null.
-            string str = "";
+            string text = "";
             if (value is string) {
-                str = value as string;
+                text = value as string;
             }
-            return str.ToUpperInvariant();
+            return text.ToUpperInvariant();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
