@@ -42,12 +42,12 @@ namespace Welletec.Pilot.XpsRender.Annotations
 
         public IObject GetObject(Guid id)
         {
-            var obj = _repository?.GetObject(id);
+            var repositoryObject = _repository?.GetObject(id);
             // Returns null both when the object is absent and when it exists but is not fully
             // loaded, so callers cannot tell those cases apart.
-            if (obj == null || obj.DataState != DataState.Loaded)
+            if (repositoryObject == null || repositoryObject.DataState != DataState.Loaded)
                 return null;
-            return obj;
+            return repositoryObject;
         }
 
         public IAnnotationAccess GetAccessForAdorner(AnnotationContainerWithAttributes annotation)

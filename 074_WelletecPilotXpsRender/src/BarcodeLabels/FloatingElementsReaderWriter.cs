@@ -100,17 +100,17 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                         // Attribute values are resolved per label, because HideIfEmptyValue can
                         // differ from one label to the next.
                         var attrValues = XpsWriter.GetAttributesValues(objectType.Attributes, attributes, textLabel.HideIfEmptyValue, repository);
-                        var str = DictionaryStringFormatterEx.Format(textLabel.TextLabelXElement.ToString(), attrValues);
+                        var formattedLabel = DictionaryStringFormatterEx.Format(textLabel.TextLabelXElement.ToString(), attrValues);
                         // A label is dropped only when some attribute value starts with the
                         // deferred marker and the filled text still contains it. A deferred value
                         // that the template does not use does not suppress the label.
-                        if (attrValues.Any(e => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred)) && str.Contains(NumeratorDescription.Deferred))
+                        if (attrValues.Any(e => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred)) && formattedLabel.Contains(NumeratorDescription.Deferred))
                         {
                             continue;
                         }
                         // The filled markup is parsed again so that Value reflects the substituted
                         // text and not the template placeholders.
-                        var textLabelAfterStringFormat = new TextLabel(str);
+                        var textLabelAfterStringFormat = new TextLabel(formattedLabel);
                         // Labels whose text is only whitespace are dropped, but only if they ask
                         // to be hidden. Other empty labels are kept.
                         if (string.IsNullOrEmpty(textLabelAfterStringFormat.Value.Trim()) && textLabel.HideIfEmptyValue)
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
                             continue;
                         }
 
-                        textLabelListWithout0.Add(new TextLabel(str));
+                        textLabelListWithout0.Add(new TextLabel(formattedLabel));
                     }
 
                     // If every label was filtered out, nothing is written to the part.

@@ -62,9 +62,9 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             return _textBlockXaml.ToString();
         }
 
-        private static string RemoveNewLines(string str)
+        private static string RemoveNewLines(string text)
         {
-            return str.Trim('\r', '\n');
+            return text.Trim('\r', '\n');
         }
 
         private void SetValue(string value)

@@ -90,7 +90,7 @@ namespace Welletec.Pilot.XpsRender.Controls
             Dictionary<string, object> attributesValues = XpsWriter.GetAttributesValues(attributes, values, textLabel.HideIfEmptyValue, repository);
             // True when any attribute value begins with the Deferred marker; together with the
             // check below this hides a label whose number is not yet assigned.
-            bool flag = attributesValues.Any((KeyValuePair<string, object> e) => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred));
+            bool hasDeferredValue = attributesValues.Any((KeyValuePair<string, object> e) => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred));
             TextBlock = BarcodeLabelsDrawer.DrawTextBlock(textLabel);
             // Start position is taken from the drawn TextBlock so that TLPosition has a value
             // before any drag.
@@ -111,7 +111,7 @@ namespace Welletec.Pilot.XpsRender.Controls
 
             // Only hidden when the formatted text itself still contains the marker, so a deferred
             // value the template never uses leaves the label visible.
-            if (flag && stringBuilder.ToString().Contains(NumeratorDescription.Deferred))
+            if (hasDeferredValue && stringBuilder.ToString().Contains(NumeratorDescription.Deferred))
             {
                 Text = string.Empty;
                 base.Visibility = Visibility.Collapsed;
@@ -281,86 +281,86 @@ namespace Welletec.Pilot.XpsRender.Controls
         /// </summary>
         private static object CoerceCanvasLeftPropertyValue(DependencyObject d, object baseValue)
         {
-            double num = (double)baseValue;
+            double left = (double)baseValue;
             LabelControl labelControl = (LabelControl)d;
             if (labelControl.TextLabel?.KeepWithinPageBounds != true)
             {
-                return num;
+                return left;
             }
 
             TextBlock textBlock = labelControl.textNoteThumb.Template.FindName("FormattedTextBlock", labelControl.textNoteThumb) as TextBlock;
             if (textBlock == null)
             {
-                return num;
+                return left;
             }
 
             // X clamping needs the other axis: the top edge for top-aligned text, otherwise the
             // bottom edge.
             double y = labelControl.TextBlock.VerticalAlignment == VerticalAlignment.Top ? labelControl.CanvasTop : labelControl.CanvasBottom;
-            num = CheckCoordinatesForAdorners.CheckX(num, y, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
-            return num;
+            left = CheckCoordinatesForAdorners.CheckX(left, y, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            return left;
         }
 
         private static object CoerceCanvasRightPropertyValue(DependencyObject d, object baseValue)
         {
-            double num = (double)baseValue;
+            double right = (double)baseValue;
             LabelControl labelControl = (LabelControl)d;
             if (labelControl.TextLabel?.KeepWithinPageBounds != true)
             {
-                return num;
+                return right;
             }
 
             TextBlock textBlock = labelControl.textNoteThumb.Template.FindName("FormattedTextBlock", labelControl.textNoteThumb) as TextBlock;
             if (textBlock == null)
             {
-                return num;
+                return right;
             }
 
             double y = labelControl.TextBlock.VerticalAlignment == VerticalAlignment.Top ? labelControl.CanvasTop : labelControl.CanvasBottom;
-            num = CheckCoordinatesForAdorners.CheckX(num, y, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
-            return num;
+            right = CheckCoordinatesForAdorners.CheckX(right, y, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            return right;
         }
 
         private static object CoerceCanvasTopPropertyValue(DependencyObject d, object baseValue)
         {
-            double num = (double)baseValue;
+            double top = (double)baseValue;
             LabelControl labelControl = (LabelControl)d;
             if (labelControl.TextLabel?.KeepWithinPageBounds != true)
             {
-                return num;
+                return top;
             }
 
             TextBlock textBlock = labelControl.textNoteThumb.Template.FindName("FormattedTextBlock", labelControl.textNoteThumb) as TextBlock;
             if (textBlock == null)
             {
-                return num;
+                return top;
             }
 
             // Y clamping needs the other axis: the left edge for left-aligned text, otherwise the
             // right edge.
             double x = labelControl.TextBlock.HorizontalAlignment == HorizontalAlignment.Left ? labelControl.CanvasLeft : labelControl.CanvasRight;
-            num = CheckCoordinatesForAdorners.CheckY(x, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
-            return num;
+            top = CheckCoordinatesForAdorners.CheckY(x, top, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            return top;
         }
 
         private static object CoerceCanvasBottomPropertyValue(DependencyObject d, object baseValue)
         {
-            double num = (double)baseValue;
+            double bottom = (double)baseValue;
             LabelControl labelControl = (LabelControl)d;
             if (labelControl.TextLabel?.KeepWithinPageBounds != true)
             {
-                return num;
+                return bottom;
             }
 
             TextBlock textBlock = labelControl.textNoteThumb.Template.FindName("FormattedTextBlock", labelControl.textNoteThumb) as TextBlock;
             if (textBlock == null)
             {
-                return num;
+                return bottom;
             }
 
             double x = labelControl.TextBlock.HorizontalAlignment == HorizontalAlignment.Left ? labelControl.CanvasLeft : labelControl.CanvasRight;
-            num = CheckCoordinatesForAdorners.CheckY(x, num, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
-            return num;
+            bottom = CheckCoordinatesForAdorners.CheckY(x, bottom, textBlock.DesiredSize, labelControl._pageSize, labelControl._rotateAngle);
+            return bottom;
         }
 
         private void PositionChangedInvoke(double top, double left, double right, double bottom)
@@ -381,8 +381,8 @@ namespace Welletec.Pilot.XpsRender.Controls
 
             // The angle is converted from degrees to radians, e.g. 90° gives π/2, so the thumb's
             // delta can be mapped through the rotation.
-            double num = Math.PI * _rotateAngle / 180.0;
-            Vector offset = AdornerHelper.GetOffset(e, num);
+            double angleInRadians = Math.PI * _rotateAngle / 180.0;
+            Vector offset = AdornerHelper.GetOffset(e, angleInRadians);
             _horizontalSide.AddHorizontalOffset(offset.X);
             _verticalSide.AddVerticalOffset(offset.Y);
             e.Handled = true;
@@ -503,7 +503,7 @@ namespace Welletec.Pilot.XpsRender.Controls
             Dictionary<string, object> attributesValues = XpsWriter.GetAttributesValues(attributes, values, TextLabel.HideIfEmptyValue, _repository);
             // Add throws if the attribute values already hold a "creation_time" key.
             attributesValues.Add("creation_time", DateTime.Now);
-            bool flag = attributesValues.Any((KeyValuePair<string, object> e) => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred));
+            bool hasDeferredValue = attributesValues.Any((KeyValuePair<string, object> e) => e.Value != null && e.Value.ToString().StartsWith(NumeratorDescription.Deferred));
             foreach (Inline inline in TextBlock.Inlines)
             {
                 if (inline is Run run)
@@ -518,7 +518,7 @@ namespace Welletec.Pilot.XpsRender.Controls
             }
 
             string text;
-            if (flag && stringBuilder.ToString().Contains(NumeratorDescription.Deferred))
+            if (hasDeferredValue && stringBuilder.ToString().Contains(NumeratorDescription.Deferred))
             {
                 text = string.Empty;
             }
@@ -528,16 +528,16 @@ namespace Welletec.Pilot.XpsRender.Controls
             }
 
             Size size = BarcodeLabelsDrawer.MeasureTextblock(TextBlock, text);
-            double num = _horizontalSide.HorizontalOffset;
-            double num2 = _verticalSide.VerticalOffset;
-            Point point = new Point(num, num2);
-            Point point2 = new Point(num, num2 + size.Height);
-            Point point3 = new Point(num + size.Width, num2);
-            Point point4 = new Point(num + size.Width, num2 + size.Height);
+            double horizontalOffset = _horizontalSide.HorizontalOffset;
+            double verticalOffset = _verticalSide.VerticalOffset;
+            Point point = new Point(horizontalOffset, verticalOffset);
+            Point point2 = new Point(horizontalOffset, verticalOffset + size.Height);
+            Point point3 = new Point(horizontalOffset + size.Width, verticalOffset);
+            Point point4 = new Point(horizontalOffset + size.Width, verticalOffset + size.Height);
             Matrix identity = Matrix.Identity;
             // Rotation is about the label's origin, so the unrotated top-left point stays fixed
             // and needs no transform.
-            identity.RotateAtPrepend(TextLabel.Angle, num, num2);
+            identity.RotateAtPrepend(TextLabel.Angle, horizontalOffset, verticalOffset);
             Point point5 = identity.Transform(point2);
             Point point6 = identity.Transform(point3);
             Point point7 = identity.Transform(point4);

@@ -21,12 +21,12 @@ namespace Welletec.Pilot.XpsRender.Converters
 
         protected override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var str = (string)value;
+            var text = (string)value;
             // Empty text goes back as null; double.Parse uses the current culture, not the
             // converter's culture argument.
-            return string.IsNullOrEmpty(str)
+            return string.IsNullOrEmpty(text)
                 ? null
-                : (object)double.Parse(str);
+                : (object)double.Parse(text);
         }
     }
 }

@@ -21,12 +21,12 @@ namespace Welletec.Pilot.XpsRender.Converters
 
         protected override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var str = (string)value;
+            var text = (string)value;
             // Empty text goes back as null, meaning the default; non-numeric text makes int.Parse
             // throw.
-            return string.IsNullOrEmpty(str)
+            return string.IsNullOrEmpty(text)
                 ? null
-                : (object)int.Parse(str);
+                : (object)int.Parse(text);
         }
     }
 }

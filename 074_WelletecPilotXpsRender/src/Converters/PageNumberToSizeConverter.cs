@@ -25,7 +25,7 @@ namespace Welletec.Pilot.XpsRender.Converters
                     return 0;
                 }
 
-                var num = (int)value;
+                var pageNumber = (int)value;
                 if (!(parameter is DocumentViewerEx viewer) || viewer.Document == null)
                 {
                     return null;
@@ -33,11 +33,10 @@ namespace Welletec.Pilot.XpsRender.Converters
 
                 // Page numbers start at 1 and the paginator starts at 0. A value of 0 is read as
                 // the first page, so both 0 and 1 give page index 0.
-                var page = viewer.Document.DocumentPaginator.GetPage(num == 0 ? 0 : num - 1);
+                var page = viewer.Document.DocumentPaginator.GetPage(pageNumber == 0 ? 0 : pageNumber - 1);
                 var width = page.Size.Width;
                 var height = page.Size.Height;
-                var num1 = num;
-                var flag1 = viewer.Document.DocumentPaginator.PageCount > 1;
+                var hasSeveralPages = viewer.Document.DocumentPaginator.PageCount > 1;
                 var currentFileSize = viewer.CurrentFileSize;
                 // The PDF/A conformance label wins over the document kind. The hint is filled only
                 // when that label is present.
@@ -49,8 +48,8 @@ namespace Welletec.Pilot.XpsRender.Converters
                 {
                     p1 = width,
                     p2 = height,
-                    p3 = num1,
-                    p4 = flag1,
+                    p3 = pageNumber,
+                    p4 = hasSeveralPages,
                     p5 = currentFileSize,
                     p6 = type,
                     p7 = hint

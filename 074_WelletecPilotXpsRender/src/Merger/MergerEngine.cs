@@ -1272,7 +1272,7 @@ namespace Welletec.Pilot.XpsRender.Merger
 
         private void RewriteRelations(Stream sourceRelationStream, Stream destinationRelationStream, List<string> includedTypes, Dictionary<string, string> conflictedResources, bool hasNumeration, Uri fontUri)
         {
-            bool flag = false;
+            bool fontRelationWritten = false;
             bool isSkipFlag = false;
             using (XmlReader reader = XmlReader.Create(sourceRelationStream))
             using (XmlWriter writer = XmlWriter.Create(destinationRelationStream,
@@ -1299,14 +1299,14 @@ namespace Welletec.Pilot.XpsRender.Merger
                                 continue;
                             }
                         }
-                        if (hasNumeration && !flag)
+                        if (hasNumeration && !fontRelationWritten)
                         {
                             writer.WriteStartElement("Relationship");
                             writer.WriteAttributeString("Target", fontUri.OriginalString);
                             writer.WriteAttributeString("Id", "F0");
                             writer.WriteAttributeString("Type", "http://schemas.microsoft.com/xps/2005/06/required-resource");
                             writer.WriteEndElement();
-                            flag = true;
+                            fontRelationWritten = true;
                         }
                         if (includedTypes.Contains(reader.GetAttribute("Type")))
                         {

@@ -68,17 +68,17 @@ namespace Welletec.Pilot.XpsRender.Signatures.Dialogs
         /// Otherwise the text after '=' in the first match is used, e.g. "CN=Ivanov, O=X" gives
         /// "Ivanov".
         /// </summary>
-        private string GetCNPart(string str)
+        private string GetCNPart(string subjectName)
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(subjectName))
             {
                 return string.Empty;
             }
 
-            MatchCollection matches = _cnRegex.Matches(str);
+            MatchCollection matches = _cnRegex.Matches(subjectName);
             if (matches.Count == 0)
             {
-                return str;
+                return subjectName;
             }
 
             string subStr = matches[0].Value.Split('=')[1];
@@ -89,24 +89,24 @@ namespace Welletec.Pilot.XpsRender.Signatures.Dialogs
         /// Strings shorter than 3 characters are left as they are. Enclosing quotes are stripped
         /// and doubled quotes become single, e.g. "\"A \"\"B\"\"\"" becomes "A \"B\"".
         /// </summary>
-        private string EscapeQuetes(string str)
+        private string EscapeQuetes(string text)
         {
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(text))
             {
                 return string.Empty;
             }
 
-            if (str.Length < 3)
+            if (text.Length < 3)
             {
-                return str;
+                return text;
             }
 
-            if (str[0] == '\"' && str[str.Length - 1] == '\"')
+            if (text[0] == '\"' && text[text.Length - 1] == '\"')
             {
-                str = str.Substring(1, str.Length - 2);
+                text = text.Substring(1, text.Length - 2);
             }
 
-            return str.Replace("\"\"", "\"");
+            return text.Replace("\"\"", "\"");
         }
     }
 
