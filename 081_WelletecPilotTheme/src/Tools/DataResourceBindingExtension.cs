@@ -103,15 +103,15 @@ namespace Welletec.Pilot.Theme.Tools
         /// Only InvalidCastException is caught, and then the raw value is passed on.
         /// FormatException or OverflowException from ChangeType still propagate.
         /// </summary>
-        private object Convert(object obj, Type toType)
+        private object Convert(object value, Type toType)
         {
             try
             {
-                return System.Convert.ChangeType(obj, toType);
+                return System.Convert.ChangeType(value, toType);
             }
             catch (InvalidCastException)
             {
-                return obj;
+                return value;
             }
         }
     }

@@ -9,12 +9,12 @@ namespace Welletec.Pilot.Theme.Tools
         protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Non-string values, as well as null, give null.
-            var str = value as string;
-            if (str == null)
+            var text = value as string;
+            if (text == null)
                 return null;
 
             // The invariant culture is used, not the culture argument.
-            return str.ToLowerInvariant();
+            return text.ToLowerInvariant();
         }
     }
 }
