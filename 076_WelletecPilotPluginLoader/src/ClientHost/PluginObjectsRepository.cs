@@ -444,18 +444,18 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             // The object is loaded through a new loader with background priority rather than
             // through the injected _loader.
             var loader = new AsyncObjectLoader(_repository, _connectionListener, _dispatcher, OperationPriority.Min);
-            var obj = await loader.LoadAsync(objId);
+            var objectToMount = await loader.LoadAsync(objId);
             // Non-mountable types are rejected before anything is passed to the mounter, so the
             // mounter only ever receives mountable objects.
-            if (!obj.Type.IsMountable)
+            if (!objectToMount.Type.IsMountable)
             {
                 throw new InvalidOperationException(
-                    $"Unable to mount object {objId} because type {obj.Type.Name} is not mountable");
+                    $"Unable to mount object {objId} because type {objectToMount.Type.Name} is not mountable");
             }
 
             // ECM documents are mounted as file content; every other mountable type is mounted as
             // a container.
-            MountTarget target = obj.Type.IsEcmDocument() ? MountTarget.EcmLibrary : MountTarget.Storage;
+            MountTarget target = objectToMount.Type.IsEcmDocument() ? MountTarget.EcmLibrary : MountTarget.Storage;
             await _mounter.MountAsync(objId, target, new List<Guid>(), DateTime.MinValue);
         }
     }
