@@ -21,12 +21,12 @@ namespace Welletec.Pilot.MyAdmin
             {
                 return result;
             }
-            var obj = expression.DataItem as UserStateAttributeOptions;
-            if (obj == null)
+            var options = expression.DataItem as UserStateAttributeOptions;
+            if (options == null)
             {
                 return result;
             }
-            if (obj.StateMachine != null && obj.StateMachine.Id != System.Guid.Empty)
+            if (options.StateMachine != null && options.StateMachine.Id != System.Guid.Empty)
             {
                 return ValidationResult.ValidResult;
             }
