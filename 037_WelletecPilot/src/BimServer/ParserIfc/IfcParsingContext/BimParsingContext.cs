@@ -820,12 +820,12 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                     MaterialToStyleMap[targetId] = styleForName;
                 }
 
-                if (name != null && namedStyles.TryGetValue(name, out var result2)
+                if (name != null && namedStyles.TryGetValue(name, out var styleForAspects)
                                  && namedAspects.TryGetValue(name, out var styledAspects))
                 {
                     foreach (var item in styledAspects)
                     {
-                        SurfaceStyles[item.EntityLabel] = result2;
+                        SurfaceStyles[item.EntityLabel] = styleForAspects;
                     }
                 }
 
@@ -1077,9 +1077,9 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             {
                 var foundMaterials = FindMaterials(rel.RelatingMaterial);
 
-                foreach (var obj in rel.RelatedObjects)
+                foreach (var relatedObject in rel.RelatedObjects)
                 {
-                    if (!(obj is IIfcProduct o))
+                    if (!(relatedObject is IIfcProduct o))
                     {
                         continue;
                     }
@@ -2063,14 +2063,14 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
         /// <summary>
         /// Does nothing unless the context was built with needToIndex.
         /// </summary>
-        private void IndexIfcObject(IIfcRoot obj)
+        private void IndexIfcObject(IIfcRoot ifcObject)
         {
             if (_searchIndexer == null)
             {
                 return;
             }
 
-            var properties = GetPropertiesToIndex(obj, out var elementId);
+            var properties = GetPropertiesToIndex(ifcObject, out var elementId);
             _searchIndexer.IndexProperties(elementId, properties, PropertiesContext.PropertiesTypesCache);
         }
 
@@ -2078,19 +2078,19 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
         /// Builds the common property set (model part, ids, name, type, parent) and follows it with
         /// the object's attribute sets.
         /// </summary>
-        private IReadOnlyCollection<ElementPropertySet> GetPropertiesToIndex(IIfcRoot obj, out Guid elementId)
+        private IReadOnlyCollection<ElementPropertySet> GetPropertiesToIndex(IIfcRoot ifcObject, out Guid elementId)
         {
             var properties = new List<ElementProperty>();
-            var globalId = obj.GlobalId.ToString();
+            var globalId = ifcObject.GlobalId.ToString();
             elementId = IfcGuid.FromIfcGuid(globalId);
 
             properties.Add(new ElementProperty { Name = PropertyNames.ModelPartId, Value = _parsingArgs.ModelPartId });
             properties.Add(new ElementProperty { Name = PropertyNames.ModelPartName, Value = _parsingArgs.ModelPartName });
             properties.Add(new ElementProperty { Name = PropertyNames.GlobalId, Value = globalId });
             properties.Add(new ElementProperty { Name = PropertyNames.GlobalIdReadable, Value = elementId });
-            properties.Add(new ElementProperty { Name = PropertyNames.Name, Value = obj.Name.ToString() });
-            properties.Add(new ElementProperty { Name = PropertyNames.Type, Value = obj.ExpressType.ExpressName });
-            properties.Add(new ElementProperty { Name = PropertyNames.ParentId, Value = GetParentGuid(globalId, obj) });
+            properties.Add(new ElementProperty { Name = PropertyNames.Name, Value = ifcObject.Name.ToString() });
+            properties.Add(new ElementProperty { Name = PropertyNames.Type, Value = ifcObject.ExpressType.ExpressName });
+            properties.Add(new ElementProperty { Name = PropertyNames.ParentId, Value = GetParentGuid(globalId, ifcObject) });
 
             var commonPropertySet = new ElementPropertySet
             {
@@ -2098,7 +2098,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
                 Properties = properties.ToArray()
             };
             var result = new List<ElementPropertySet> { commonPropertySet };
-            result.AddRange(BimIfcAttributeReader.GetAttributesByType(obj, this, IgnoreEmptyProperties));
+            result.AddRange(BimIfcAttributeReader.GetAttributesByType(ifcObject, this, IgnoreEmptyProperties));
             return result;
         }
 
