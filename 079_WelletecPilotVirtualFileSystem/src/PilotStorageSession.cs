@@ -455,11 +455,11 @@ namespace Welletec.Pilot.VirtualFileSystem
         /// </summary>
         public string GetStoragePath(Guid objId)
         {
-            var obj = _repository.GetObject(objId);
-            if (obj.DataState == DataState.NonExistent)
+            var dataObject = _repository.GetObject(objId);
+            if (dataObject.DataState == DataState.NonExistent)
                 return null;
 
-            var pathToBeUnmounted = obj.GetPathToMountedParent(_context.GetSettingsProvider());
+            var pathToBeUnmounted = dataObject.GetPathToMountedParent(_context.GetSettingsProvider());
             if (!pathToBeUnmounted.Any())
                 return null;
 

@@ -95,12 +95,12 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
                     // The cast assumes every ECM item returned by the storage is a
                     // StoredProjectItem.
                     StoredProjectItem parentProjectItem = (StoredProjectItem) grandParentObject;
-                    ISettingValue obj = _context.GetSettingsProvider().GetSettingValue(SystemSettingsKeys.DocsAutoFillFeatureKey);
+                    ISettingValue autoFillSetting = _context.GetSettingsProvider().GetSettingValue(SystemSettingsKeys.DocsAutoFillFeatureKey);
                     var typeName = parentProjectItem.StorageItem.Type.Name;
 
                     // Each non-null settings entry is parsed on its own; the first one matching
                     // both the parent's type name and the extension enables the command.
-                    foreach (var xmlSerializationData in obj.Common)
+                    foreach (var xmlSerializationData in autoFillSetting.Common)
                     {
                         if (xmlSerializationData == null) continue;
                         var xmlSerializer = new XmlSerializer(typeof(AutoFillSettings));
