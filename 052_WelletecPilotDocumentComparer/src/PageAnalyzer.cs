@@ -273,12 +273,12 @@ namespace Welletec.Pilot.DocumentComparer
             
             // The full glyph lists only give the page count. Highlights come from the table-free
             // streams plus the table plan.
-            var result1 = Compare(glyphsList1, cleanGlyphs1, cleanGlyphs2, diffList, tablePlan);
+            var comparedDoc1 = Compare(glyphsList1, cleanGlyphs1, cleanGlyphs2, diffList, tablePlan);
             // The second side reuses the same diff with inserts and deletes swapped and the table
             // plan reversed, so both sides highlight their own removed text.
-            var result2 = Compare(glyphsList2, cleanGlyphs2, cleanGlyphs1, TableDiffEngine.InvertDiffs(diffList), tablePlan.Reverse());
+            var comparedDoc2 = Compare(glyphsList2, cleanGlyphs2, cleanGlyphs1, TableDiffEngine.InvertDiffs(diffList), tablePlan.Reverse());
 
-            var result = new ComparedDocs(result1, result2, DocPointsSortMode.InterleavedByPage);
+            var result = new ComparedDocs(comparedDoc1, comparedDoc2, DocPointsSortMode.InterleavedByPage);
             result.IsIdentical = IsIdentical(result.Doc1, result.Doc2);
             result.Alignment = AlignmentMapBuilder.Build(cleanGlyphs1, cleanGlyphs2, diffList, tablePlan);
             return result;
@@ -775,13 +775,13 @@ namespace Welletec.Pilot.DocumentComparer
 
         private string GetGlyphsString(List<List<ProtoGlyph>> glyphs)
         {
-            var str = new StringBuilder();
+            var builder = new StringBuilder();
             foreach (var glyph in glyphs.SelectMany(x => x))
             {
-                str.Append(glyph.Str);
+                builder.Append(glyph.Str);
             }
 
-            return str.ToString();
+            return builder.ToString();
         }
 
         private const int OVERLAY_RENDER_SCALE = 2;
