@@ -123,15 +123,15 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
             foreach (var id in children)
             {
-                var obj = _loadedObjects.GetObject(id);
-                if (obj.Type.Id.Equals(1))
+                var childObject = _loadedObjects.GetObject(id);
+                if (childObject.Type.Id.Equals(1))
                     continue;
-                if (obj.Type.Name == "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8")
+                if (childObject.Type.Name == "Shortcut_E67517F1-93F5-4756-B651-133B816D43C8")
                 {
                     continue;
                 }
 
-                if (obj.Type.Name == "File")
+                if (childObject.Type.Name == "File")
                 {
                     // This checks the parent's type, not the child's, unlike the same test in
                     // SetFilteredObjectsOnlyAtLevel.
@@ -143,14 +143,14 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
                 {
                     Id = id,
                     ParentId = currentObject.Id,
-                    Title = obj.Title,
+                    Title = childObject.Title,
                     Level = level,
-                    Type = obj.Type
+                    Type = childObject.Type
                 });
 
                 // The pre-increment changes level for later siblings too, so each sibling lands
                 // one level deeper than the one before.
-                CalculateExistsObjects(obj, filter, ++level);
+                CalculateExistsObjects(childObject, filter, ++level);
             }
         }
 

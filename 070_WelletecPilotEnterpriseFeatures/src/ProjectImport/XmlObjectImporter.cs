@@ -648,23 +648,23 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
 
         private void ImportEmptyObject(XmlNode node, Guid nodeId, Guid parentId)
         {
-            var obj = _repository.GetObject(nodeId);
+            var nodeObject = _repository.GetObject(nodeId);
             if (nodeId == _rootId)
-                _importReport.ProjectName = obj.Title;
+                _importReport.ProjectName = nodeObject.Title;
 
             IObjectChangeBuilder builder = null;
-            if (obj.ActualFileSnapshot.Files.Any(p => FileExtensionHelper.IsSupportedDocument(p.Name)))
+            if (nodeObject.ActualFileSnapshot.Files.Any(p => FileExtensionHelper.IsSupportedDocument(p.Name)))
             {
                 var obsoleteReason = GetSnapshotReason(node);
                 builder = _modifier.EditObject(nodeId).CreateSnapshot(obsoleteReason);
                 
-                _importReport.EmptyDocAdded(nodeId, parentId, obj.Title, obj.Type);
-                ModifyAttributes(node, obj.Type, parentId, builder);
+                _importReport.EmptyDocAdded(nodeId, parentId, nodeObject.Title, nodeObject.Type);
+                ModifyAttributes(node, nodeObject.Type, parentId, builder);
             }
             else
             {
                 // не нужно создавать снапшот, если это не документ
-                EditAttributes(node, obj, parentId, builder);
+                EditAttributes(node, nodeObject, parentId, builder);
             }
         }
 
