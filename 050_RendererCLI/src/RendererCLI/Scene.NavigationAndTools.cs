@@ -495,10 +495,10 @@ namespace RendererCLI
 		{
 			// The native type is a single-bit flag, and its bit position plus one gives the
 			// managed index, e.g. 0x8 maps to 4.
-			uint flag = (uint)type;
+			uint typeBit = (uint)type;
 			for (int index = 1; index <= 11; index++)
 			{
-				if (flag == 1u << (index - 1))
+				if (typeBit == 1u << (index - 1))
 				{
 					return (Welletec.Pilot.BimUtils.MousePosIntersect.ObjectType)index;
 				}
