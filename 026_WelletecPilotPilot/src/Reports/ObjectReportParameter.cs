@@ -62,9 +62,9 @@ namespace Welletec.Pilot.Pilot.Reports
 
         public string SerializeData(object data)
         {
-            var obj = (RObject) data;
+            var reportObject = (RObject) data;
             // A null object is stored as the empty Guid, which deserializes back to null.
-            return (obj?.Id ?? Guid.Empty).ToString();
+            return (reportObject?.Id ?? Guid.Empty).ToString();
         }
 
         public bool CanDeserialize(string value, string typeName)

@@ -16,8 +16,8 @@ namespace Welletec.Pilot.Pilot.Reports
 
         public string SerializeData(object data, XtraReport report)
         {
-            var obj = (RObject)data;
-            return (obj?.Id ?? Guid.Empty).ToString();
+            var reportObject = (RObject)data;
+            return (reportObject?.Id ?? Guid.Empty).ToString();
         }
 
         public bool CanDeserialize(string value, string typeName)
