@@ -51,9 +51,9 @@ namespace Welletec.Pilot.Camera360.ObjectCardDialog
         /// </summary>
         private void Save()
         {
-            foreach (var obj in _objectCardControl.Interaction.GetValues())
+            foreach (var attribute in _objectCardControl.Interaction.GetValues())
             {
-                _modifier.EditById(EditedObjectId).SetAttributeAsObject(obj.Key, obj.Value.Value);
+                _modifier.EditById(EditedObjectId).SetAttributeAsObject(attribute.Key, attribute.Value.Value);
             }
             _modifier.Apply();
         }
