@@ -73,9 +73,9 @@ namespace Welletec.Pilot.ThreeDStorageLinux.Dialogs.ExceptionDialog
         private void CopyAdditionalInfo()
         {
             // A null value, or a ToString that returns null, copies an empty string.
-            var str = _additionalInfo != null ? _additionalInfo.ToString() ?? string.Empty : string.Empty;
+            var infoText = _additionalInfo != null ? _additionalInfo.ToString() ?? string.Empty : string.Empty;
 
-            ClipboardService.SetText(str);
+            ClipboardService.SetText(infoText);
         }
 
         private void Close(PilotDialog window)
