@@ -43,11 +43,11 @@ namespace Welletec.Pilot.BimUtils.BimSearchService
         {
             var selectionRequest = source.Attributes[AttributeNames.SearchRequest].ToString();
             var searchSetState = SearchSetsUtils.SearchSetSerializer.DeserializeFromJson(selectionRequest);
-            source.Attributes.TryGetValue("collisionSearchRequest", out var value);
-            var collisionJournalsString = value?.ToString();
+            source.Attributes.TryGetValue("collisionSearchRequest", out var collisionSearchRequest);
+            var collisionJournalsString = collisionSearchRequest?.ToString();
             var collisionJournalReferencesState = SearchSetsUtils.DeserializeCollisionJournals(collisionJournalsString);
-            source.Attributes.TryGetValue("searchSetReference", out var value2);
-            var searchSetReferencesString = value2?.ToString();
+            source.Attributes.TryGetValue("searchSetReference", out var searchSetReference);
+            var searchSetReferencesString = searchSetReference?.ToString();
             var searchSetReferencesState = SearchSetsUtils.DeserializeSearchSetReferences(searchSetReferencesString);
 
             return new SearchSetStateEx(source.Id, searchSetState, collisionJournalReferencesState,
