@@ -372,9 +372,9 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             }
             catch (Exception e)
             {
-                var ex2 = new AggregateException($"Unexpected failure during context initialization", e);
-                ex = ex2;
-                _logger.Error(ex2);
+                var initializationError = new AggregateException($"Unexpected failure during context initialization", e);
+                ex = initializationError;
+                _logger.Error(initializationError);
                 return false;
             }
         }
