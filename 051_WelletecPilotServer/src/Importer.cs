@@ -193,18 +193,17 @@ namespace Welletec.Pilot.Server
 
             _storage.UseWriterAsync(async writer =>
             {
-                // Metadata is loaded twice so the edited copy m2 can be validated against the
-                // unchanged copy m1.
-                var m1 = await writer.LoadMetadataAsync();
-                var m2 = await writer.LoadMetadataAsync();
+                // Metadata is loaded twice so the edited copy can be validated against an unchanged one.
+                var originalMetadata = await writer.LoadMetadataAsync();
+                var editedMetadata = await writer.LoadMetadataAsync();
                 // The given states replace all existing user states; an empty sequence clears
                 // them.
-                m2.UserStates.Clear();
-                m2.UserStates.AddRange(states);
+                editedMetadata.UserStates.Clear();
+                editedMetadata.UserStates.AddRange(states);
 
-                MetadataValidator.Check(m2, m1);
+                MetadataValidator.Check(editedMetadata, originalMetadata);
 
-                await writer.UpdateMetadataAsync(m2);
+                await writer.UpdateMetadataAsync(editedMetadata);
             }).GetAwaiter().GetResult();
         }
     }

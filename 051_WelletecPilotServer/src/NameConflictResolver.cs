@@ -89,7 +89,7 @@ namespace Welletec.Pilot.Server
             }
 
             var lowerCollection = new HashSet<string>(nameList.Select(x => x.ToLowerInvariant()));
-            for (var num = 2; num < int.MaxValue; num++)
+            for (var conflictNumber = 2; conflictNumber < int.MaxValue; conflictNumber++)
             {
                 var newTitle = string.Format("{0} [Conflicted{1}]{2}", nameWithoutExtension, conflictedText, extension);
                 if (!lowerCollection.Contains(newTitle.ToLowerInvariant()))
@@ -97,7 +97,7 @@ namespace Welletec.Pilot.Server
                     return newTitle;
                 }
                 // The first attempt has no number, so numbering begins at 2.
-                conflictedText = string.Format(" {0}", num);
+                conflictedText = string.Format(" {0}", conflictNumber);
             }
             return name;
         }

@@ -24,7 +24,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 ? cyrName
                 : latName;
 
-        bool GetIsCyrillic(string str) =>
-            Regex.IsMatch(str, @"\p{IsCyrillic}");
+        bool GetIsCyrillic(string text) =>
+            Regex.IsMatch(text, @"\p{IsCyrillic}");
     }
 }

@@ -48,9 +48,9 @@ namespace Welletec.Pilot.Server.UpdateScripts
             return meta?.Types.Any(x=>IsCyrillic(x.Title)) == true;
         }
 
-        static bool IsCyrillic(string str)
+        static bool IsCyrillic(string text)
         {
-            return Regex.IsMatch(str, @"\p{IsCyrillic}");
+            return Regex.IsMatch(text, @"\p{IsCyrillic}");
         }
     }
 }

@@ -108,13 +108,13 @@ namespace Welletec.Pilot.Server.UpdateScripts
         /// Returns the start of each non-overlapping match. Searching resumes after each match, and
         /// the list is empty when nothing matches.
         /// </summary>
-        private static List<int> AllIndicesOf(string str, string value)
+        private static List<int> AllIndicesOf(string text, string value)
         {            
             var indexes = new List<int>();
             int index = 0;
             while (true)
             {
-                index = str.IndexOf(value, index, System.StringComparison.InvariantCulture);
+                index = text.IndexOf(value, index, System.StringComparison.InvariantCulture);
                 if (index == -1)
                     return indexes;
                 indexes.Add(index);

@@ -148,14 +148,14 @@ namespace Welletec.Pilot.Server.UpdateScripts
             return input.Substring(startIndex, index - startIndex);
         }
 
-        private static List<int> AllIndicesOf(string str, string value)
+        private static List<int> AllIndicesOf(string text, string value)
         {
             var indexes = new List<int>();
             int index = 0;
 
             while (true)
             {
-                index = str.IndexOf(value, index, StringComparison.InvariantCulture);
+                index = text.IndexOf(value, index, StringComparison.InvariantCulture);
                 if (index == -1)
                     return indexes;
 

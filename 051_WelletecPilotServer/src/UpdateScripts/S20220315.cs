@@ -962,11 +962,11 @@ All Deleted| →context allVersions; →type {_issueType.Id}, {_remarkType.Id}; 
             }
         }
 
-        private static IEnumerable<string> SplitMessage(string str, int maxChunkSize)
+        private static IEnumerable<string> SplitMessage(string message, int maxChunkSize)
         {
             // Yields nothing for an empty string; the final chunk holds the remainder.
-            for (var i = 0; i < str.Length; i += maxChunkSize)
-                yield return str.Substring(i, Math.Min(maxChunkSize, str.Length - i));
+            for (var i = 0; i < message.Length; i += maxChunkSize)
+                yield return message.Substring(i, Math.Min(maxChunkSize, message.Length - i));
         }
 
         private Guid GetId(string annotationText)
