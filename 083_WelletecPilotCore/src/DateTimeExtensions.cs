@@ -24,12 +24,12 @@ namespace Welletec.Pilot.Core
         public static DateTime StartOfWeek(this DateTime dt)
         {
             var dayOfWeek = Thread.CurrentThread.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
-            var num = (int) dt.DayOfWeek - (int) dayOfWeek;
-            if (num < 0)
+            var daysSinceWeekStart = (int) dt.DayOfWeek - (int) dayOfWeek;
+            if (daysSinceWeekStart < 0)
             {
-                num += 7;
+                daysSinceWeekStart += 7;
             }
-            return dt.AddDays(-1 * num).Date;
+            return dt.AddDays(-1 * daysSinceWeekStart).Date;
         }
 
         /// <summary>

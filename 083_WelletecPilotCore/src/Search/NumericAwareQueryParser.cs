@@ -53,40 +53,37 @@ namespace Welletec.Pilot.Core.Search
 
                 if (queryText.StartsWith(NUMERIC_PREFIX_INT_32))
                 {
-                    var str = queryText.Substring(NUMERIC_PREFIX_INT_32.Length);
-                    var value = Int32.Parse(str,  CultureInfo.InvariantCulture);
+                    var numberText = queryText.Substring(NUMERIC_PREFIX_INT_32.Length);
+                    var value = Int32.Parse(numberText,  CultureInfo.InvariantCulture);
                     var bytesRef = new BytesRef();
                     // Shift 0 produces the full-precision term a numeric field indexes for this
                     // value, so the TermQuery means exact equality.
                     NumericUtils.Int32ToPrefixCoded(value, 0, bytesRef);
                     var term = new Term(field, bytesRef);
-                    TermQuery query = new TermQuery(term);
-                    return query;
+                    return new TermQuery(term);
                 }
 
                 if (queryText.StartsWith(NUMERIC_PREFIX_INT_64))
                 {
-                    var str = queryText.Substring(NUMERIC_PREFIX_INT_64.Length);
-                    var value = Int64.Parse(str, CultureInfo.InvariantCulture);
+                    var numberText = queryText.Substring(NUMERIC_PREFIX_INT_64.Length);
+                    var value = Int64.Parse(numberText, CultureInfo.InvariantCulture);
                     var bytesRef = new BytesRef();
                     NumericUtils.Int64ToPrefixCoded(value, 0, bytesRef);
                     var term = new Term(field, bytesRef);
-                    TermQuery query = new TermQuery(term);
-                    return query;
+                    return new TermQuery(term);
                 }
 
                 if (queryText.StartsWith(NUMERIC_PREFIX_DOUBLE))
                 {
-                    var str = queryText.Substring(NUMERIC_PREFIX_DOUBLE.Length);
-                    var value = Double.Parse(str, CultureInfo.InvariantCulture);
+                    var numberText = queryText.Substring(NUMERIC_PREFIX_DOUBLE.Length);
+                    var value = Double.Parse(numberText, CultureInfo.InvariantCulture);
                     // Doubles are indexed as sortable longs, so the value is converted before
                     // prefix coding.
                     var valueAsInt64 = NumericUtils.DoubleToSortableInt64(value);
                     var bytesRef = new BytesRef();
                     NumericUtils.Int64ToPrefixCoded(valueAsInt64, 0, bytesRef);
                     var term = new Term(field, bytesRef);
-                    TermQuery query = new TermQuery(term);
-                    return query;
+                    return new TermQuery(term);
                 }
             }
             catch
@@ -113,28 +110,25 @@ namespace Welletec.Pilot.Core.Search
                 {
                     if (part1.StartsWith(NUMERIC_PREFIX_INT_32) && part2.StartsWith(NUMERIC_PREFIX_INT_32))
                     {
-                        var value1 = Int32.Parse(part1.Substring(NUMERIC_PREFIX_INT_32.Length), CultureInfo.InvariantCulture);
-                        var value2 = Int32.Parse(part2.Substring(NUMERIC_PREFIX_INT_32.Length), CultureInfo.InvariantCulture);
+                        var lowerBound = Int32.Parse(part1.Substring(NUMERIC_PREFIX_INT_32.Length), CultureInfo.InvariantCulture);
+                        var upperBound = Int32.Parse(part2.Substring(NUMERIC_PREFIX_INT_32.Length), CultureInfo.InvariantCulture);
                         // The precision step must match the one the field was indexed with, or the
                         // range misses terms.
-                        var rangeQuery = NumericRangeQuery.NewInt32Range(field, PrecisionStepOf(field), value1, value2, startInclusive, endInclusive);
-                        return rangeQuery;
+                        return NumericRangeQuery.NewInt32Range(field, PrecisionStepOf(field), lowerBound, upperBound, startInclusive, endInclusive);
                     }
 
                     if (part1.StartsWith(NUMERIC_PREFIX_INT_64) && part2.StartsWith(NUMERIC_PREFIX_INT_64))
                     {
-                        var value1 = Int64.Parse(part1.Substring(NUMERIC_PREFIX_INT_64.Length), CultureInfo.InvariantCulture);
-                        var value2 = Int64.Parse(part2.Substring(NUMERIC_PREFIX_INT_64.Length), CultureInfo.InvariantCulture);
-                        var rangeQuery = NumericRangeQuery.NewInt64Range(field, PrecisionStepOf(field), value1, value2, startInclusive, endInclusive);
-                        return rangeQuery;
+                        var lowerBound = Int64.Parse(part1.Substring(NUMERIC_PREFIX_INT_64.Length), CultureInfo.InvariantCulture);
+                        var upperBound = Int64.Parse(part2.Substring(NUMERIC_PREFIX_INT_64.Length), CultureInfo.InvariantCulture);
+                        return NumericRangeQuery.NewInt64Range(field, PrecisionStepOf(field), lowerBound, upperBound, startInclusive, endInclusive);
                     }
 
                     if(part1.StartsWith(NUMERIC_PREFIX_DOUBLE) && part2.StartsWith(NUMERIC_PREFIX_DOUBLE))
                     {
-                        var value1 = Double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
-                        var value2 = Double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
-                        var rangeQuery = NumericRangeQuery.NewDoubleRange(field, PrecisionStepOf(field), value1, value2, startInclusive, endInclusive);
-                        return rangeQuery;
+                        var lowerBound = Double.Parse(part1.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
+                        var upperBound = Double.Parse(part2.Substring(NUMERIC_PREFIX_DOUBLE.Length), CultureInfo.InvariantCulture);
+                        return NumericRangeQuery.NewDoubleRange(field, PrecisionStepOf(field), lowerBound, upperBound, startInclusive, endInclusive);
                     }
                 }
             }

@@ -24,15 +24,15 @@ namespace Welletec.Pilot.Core.UpdateScripts
         {
             // Both the current snapshot and each earlier one are converted; the result is true if
             // any file in any of them changed.
-            var flag = ProcessFilesList(obj.ActualFileSnapshot.Files);
+            var anyChanged = ProcessFilesList(obj.ActualFileSnapshot.Files);
             foreach (var snapshot in obj.PreviousFileSnapshots)
-                if (ProcessFilesList(snapshot.Files)) flag = true;
-            return flag;
+                if (ProcessFilesList(snapshot.Files)) anyChanged = true;
+            return anyChanged;
         }
 
         private static bool ProcessFilesList(List<DFile> files)
         {
-            var flag = false;
+            var changed = false;
             // Files without an old checksum are skipped, so already converted files are not
             // touched and a rerun changes nothing.
             foreach (var file in files.ToList())
@@ -42,9 +42,9 @@ namespace Welletec.Pilot.Core.UpdateScripts
                 file.Body.Md5 = md5Old.ToMd5Struct();
                 // Clearing the old value is what marks the file as converted for a later run.
                 file.Body.Md5Old = null;
-                flag = true;
+                changed = true;
             }
-            return flag;
+            return changed;
         }
     }
 }

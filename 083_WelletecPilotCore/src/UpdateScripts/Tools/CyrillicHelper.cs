@@ -23,10 +23,9 @@ namespace Welletec.Pilot.Core.UpdateScripts.Tools
             return IsCyrillic ? cyrName : latName;
         }
 
-        private bool GetIsCyrillic(string str)
+        private bool GetIsCyrillic(string text)
         {
-            var result = Regex.IsMatch(str, "\\p{IsCyrillic}");
-            return result;
+            return Regex.IsMatch(text, "\\p{IsCyrillic}");
         }
     }
 }
