@@ -18,8 +18,8 @@ namespace Welletec.Pilot.Converter
             if (value != null)
             {
                 var invalidChars = Path.GetInvalidFileNameChars();
-                var str = value.ToString();
-                var wrongChars = invalidChars.Where(a => str.Contains(a));
+                var name = value.ToString();
+                var wrongChars = invalidChars.Where(a => name.Contains(a));
 
                 // Returns on the first invalid character found, so only one is reported.
                 foreach (var wrongChar in wrongChars)
@@ -27,7 +27,7 @@ namespace Welletec.Pilot.Converter
                     return new ValidationResult(false, $"Имя базы данных не должно содержать символ {wrongChar}");
                 }
 
-                if (str.Contains(' '))
+                if (name.Contains(' '))
                 {
                     return new ValidationResult(false, $"Имя базы данных не должно содержать пробелов");
                 }

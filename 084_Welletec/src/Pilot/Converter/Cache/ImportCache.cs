@@ -91,23 +91,23 @@ namespace Welletec.Pilot.Converter.Cache
 
         public int GetTypeSortOrder(string typeName)
         {
-            if (!_typesSort.TryGetValue(typeName, out int num))
+            if (!_typesSort.TryGetValue(typeName, out int sortOrder))
             {
                 // Unlike the attribute lookups, a missing type order is treated as fatal.
                 throw new Exception($"Не найден порядок сортировки для типа {typeName}");
             }
 
-            return num;
+            return sortOrder;
         }
 
         public int? GetAttrDisplayOrder(string attrName)
         {
-            if (!_attrsDisplayOrder.TryGetValue(attrName, out int num))
+            if (!_attrsDisplayOrder.TryGetValue(attrName, out int displayOrder))
             {
                 return null;
             }
 
-            return num;
+            return displayOrder;
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Welletec.Pilot.Converter.Cache
         public int GetAttrCardSortOrder1(string attrName, string typeName)
         {
             var cardName = GetCardName(typeName);
-            int num = 0;
+            int tabOrder = 0;
             var infoAboutCard = _appProvider.AppMain.GetInfoAboutCard(cardName, (int)CommonObjectType.CT_CARDS);
             infoAboutCard.First();
             while (!infoAboutCard.Eof)
@@ -130,13 +130,13 @@ namespace Welletec.Pilot.Converter.Cache
                     System.Text.RegularExpressions.Match match = regex.Match(infoAboutCard.AsString("_PROPERTIES"));
                     if (!string.IsNullOrEmpty(match.Value))
                     {
-                        num = Convert.ToInt32(match.Value.Split('=')[1]);
+                        tabOrder = Convert.ToInt32(match.Value.Split('=')[1]);
                     }
                 }
                 infoAboutCard.Next();
             }
 
-            return num;
+            return tabOrder;
         }
 
         public void GetAttrCardSortOrderAndHeight(string attrName, string typeName, out int sortOrder, out int height)
