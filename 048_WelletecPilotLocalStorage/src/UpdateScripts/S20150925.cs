@@ -52,11 +52,11 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                         allChanges.AddRange(cs.Changes);
                         foreach (var chd in cs.Changes)
                         {
-                            var changed = IsUpdated(chd.New, task, objectSelector, cs.Changes);
-                            var changed2 = IsUpdated(chd.Old, task, objectSelector, cs.Changes);
+                            var newChanged = IsUpdated(chd.New, task, objectSelector, cs.Changes);
+                            var oldChanged = IsUpdated(chd.Old, task, objectSelector, cs.Changes);
                             // The change set is saved once per changed entry, so a set with
                             // several changed entries is written several times.
-                            if (changed || changed2)
+                            if (newChanged || oldChanged)
                                 changesetUpdater.Update(cs);
                         }
                     }

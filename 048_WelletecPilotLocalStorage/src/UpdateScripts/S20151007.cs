@@ -30,9 +30,9 @@ namespace Welletec.Pilot.LocalStorage.UpdateScripts
                 {
                     foreach (var chd in cs.Changes)
                     {
-                        var changed = IsUpdated(chd.New);
-                        var changed2 = IsUpdated(chd.Old);
-                        if (changed || changed2)
+                        var newChanged = IsUpdated(chd.New);
+                        var oldChanged = IsUpdated(chd.Old);
+                        if (newChanged || oldChanged)
                             changesetUpdater.Update(cs);
                     }
                 }
