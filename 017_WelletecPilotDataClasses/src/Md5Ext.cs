@@ -42,16 +42,16 @@ namespace Welletec.Pilot.DataClasses
         /// Lazily yields pieces of at most chunkSize characters. For a hex string without spaces,
         /// these are plain consecutive pairs.
         /// </summary>
-        private static IEnumerable<string> Split(this string str, int chunkSize)
+        private static IEnumerable<string> Split(this string text, int chunkSize)
         {
             var lastWhitespace = 0;
 
-            for (int i = 0; i < str.Length; i += chunkSize)
+            for (int i = 0; i < text.Length; i += chunkSize)
             {
                 if (lastWhitespace != -1)
                     i = lastWhitespace;
 
-                var substring = str.Substring(i, Math.Min(chunkSize, str.Length - i));
+                var substring = text.Substring(i, Math.Min(chunkSize, text.Length - i));
                 var indexWs = substring.LastIndexOf(" ", StringComparison.Ordinal);
 
                 if (indexWs == -1 || substring.Length < chunkSize)
@@ -62,7 +62,7 @@ namespace Welletec.Pilot.DataClasses
                 else
                 {
                     lastWhitespace += indexWs;
-                    var substr = str.Substring(i, Math.Min(indexWs, str.Length - i));
+                    var substr = text.Substring(i, Math.Min(indexWs, text.Length - i));
                     yield return substr;
                 }
             }
