@@ -87,10 +87,9 @@ namespace Welletec.Pilot.AutomationScripts
                 if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>) && val is System.Collections.IDictionary dict)
                 {
                     var result = new Dictionary<string, List<V>>();
-                    foreach (var pair in dict.Keys)
+                    foreach (var key in dict.Keys)
                     {
-                        var str = pair;
-                        var lst = dict[pair];
+                        var lst = dict[key];
                         if (lst is System.Collections.IList list)
                         {
                             var res = new List<V>();
@@ -109,17 +108,17 @@ namespace Welletec.Pilot.AutomationScripts
                                     else
                                         res.Add((V)Enum.Parse(val_type, item.ToString(), true));
                                 }
-                                result.Add(str.ToString(), res);
+                                result.Add(key.ToString(), res);
                             }
                             else
                             {
                                 // Non-enum items that are not of type V are dropped.
-                                result.Add(str.ToString(), list.OfType<V>().ToList());
+                                result.Add(key.ToString(), list.OfType<V>().ToList());
                             }
                         }
                         else
                         {
-                            result.Add(str.ToString(), new List<V>());
+                            result.Add(key.ToString(), new List<V>());
                         }
                     }
                     return result;

@@ -107,18 +107,18 @@ namespace Welletec.Pilot.AutomationScripts.Activities
         {
             // Rising power of two, compared against each enum value in turn; combined members such
             // as 3 never equal a single bit and are dropped.
-            ulong flag = 1;
+            ulong singleBit = 1;
             // Relies on Enum.GetValues returning values in ascending unsigned order so the flag
             // only ever moves up.
             foreach (var value in Enum.GetValues(flags.GetType()).Cast<Enum>())
             {
                 ulong bits = Convert.ToUInt64(value);
-                while (flag < bits)
+                while (singleBit < bits)
                 {
-                    flag <<= 1;
+                    singleBit <<= 1;
                 }
 
-                if (flag == bits && flags.HasFlag(value))
+                if (singleBit == bits && flags.HasFlag(value))
                 {
                     yield return (AccessLevel)value;
                 }
