@@ -127,9 +127,9 @@ namespace Welletec.Pilot.DataModifier
         /// </summary>
         private static bool IsChanged(DPersonChangeData change, Func<INPerson, IEnumerable<int>> getValue)
         {
-            var values1 = change.Old == null ? Array.Empty<int>() : getValue(change.Old);
-            var values2 = getValue(change.New);
-            return !values1.SequenceEqual(values2);
+            var oldValues = change.Old == null ? Array.Empty<int>() : getValue(change.Old);
+            var newValues = getValue(change.New);
+            return !oldValues.SequenceEqual(newValues);
         }
     }
 }
