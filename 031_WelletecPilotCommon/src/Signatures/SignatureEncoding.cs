@@ -20,14 +20,14 @@ namespace Welletec.Pilot.Common.Signatures
         {
             // Line breaks are removed first so multi-line base64 still matches the whole-string
             // pattern.
-            var str = Encoding.Default.GetString(bytesBuffer).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
+            var text = Encoding.Default.GetString(bytesBuffer).Replace("\r\n", "").Replace("\n", "").Replace("\r", "");
 
             // PEM is detected by its END line alone.
-            if (PemEndRegex.IsMatch(str))
+            if (PemEndRegex.IsMatch(text))
             {
-                return ConvertPemToBase64ArrayBuffer(str);
+                return ConvertPemToBase64ArrayBuffer(text);
             }
-            else if (Base64Regex.IsMatch(str))
+            else if (Base64Regex.IsMatch(text))
             {
                 // Input that is already base64 is returned unchanged.
                 return bytesBuffer;
