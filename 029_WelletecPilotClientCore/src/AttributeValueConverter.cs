@@ -41,8 +41,8 @@ namespace Welletec.Pilot.ClientCore
                 task = Task.FromResult((object)AttributeValueConverter.GetUserStateTitle(attributeValue, repository));
             else if (attribute.Type == MAttrType.ElementBook)
             {
-                string str = await AttributeValueConverter.GetElementBookTitleAsync(attributeValue, attribute, repository, loader, depth, objectsListener);
-                task = Task.FromResult((object)str);
+                string elementBookTitle = await AttributeValueConverter.GetElementBookTitleAsync(attributeValue, attribute, repository, loader, depth, objectsListener);
+                task = Task.FromResult((object)elementBookTitle);
             }
             else
                 task = attribute.Type != MAttrType.OrgUnit ? Task.FromResult(attributeValue) : Task.FromResult((object)AttributeValueConverter.GetUserDisplayName(attributeValue, repository));

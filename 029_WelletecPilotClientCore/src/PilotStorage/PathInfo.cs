@@ -53,25 +53,25 @@ namespace Welletec.Pilot.ClientCore.PilotStorage
         public static bool IsConflictedFolders(this IEnumerable<PathInfo> paths)
         {
             // Materialized once so the two passes below do not enumerate the source twice.
-            var enumerable = paths.ToList();
+            var pathList = paths.ToList();
             // Applies only when every path is a directory. An empty list passes All but fails Any,
             // so the result is false.
-            if (enumerable.All(p => p.IsDirectory))
-                return enumerable.Any(x => x.State.HasFlag(ProjectFileState.Conflicted));
+            if (pathList.All(p => p.IsDirectory))
+                return pathList.Any(x => x.State.HasFlag(ProjectFileState.Conflicted));
             return false;
         }
 
         public static bool IsConflicted(this IEnumerable<PathInfo> paths)
         {
-            var enumerable = paths.ToList();
-            return enumerable.Any(x => x.State.HasFlag(ProjectFileState.Conflicted));
+            var pathList = paths.ToList();
+            return pathList.Any(x => x.State.HasFlag(ProjectFileState.Conflicted));
         }
 
         public static bool IsAbortedFolders(this IEnumerable<PathInfo> paths)
         {
-            var enumerable = paths.ToList();
-            if (enumerable.All(p => p.IsDirectory))
-                return enumerable.Any(x => x.State.HasFlag(ProjectFileState.Aborted));
+            var pathList = paths.ToList();
+            if (pathList.All(p => p.IsDirectory))
+                return pathList.Any(x => x.State.HasFlag(ProjectFileState.Aborted));
             return false;
         }
     }

@@ -23,11 +23,11 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.Tools
                            currentDecimal.HasValue &&
                            _userSetDecimal.Equals(currentDecimal);
 
-            var str = currentDecimal.HasValue
+            var formattedValue = currentDecimal.HasValue
                 ? ((decimal)currentDecimal).ToString(Thread.CurrentThread.CurrentUICulture)
                 : null;
 
-            return fromUser ? _userSetString : str;
+            return fromUser ? _userSetString : formattedValue;
         }
 
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

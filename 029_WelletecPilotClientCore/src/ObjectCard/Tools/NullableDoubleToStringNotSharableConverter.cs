@@ -23,11 +23,11 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.Tools
                            currentDouble.HasValue &&
                            _userSetDouble.Equals(currentDouble);
 
-            var str = currentDouble.HasValue
+            var formattedValue = currentDouble.HasValue
                 ? ((double)currentDouble).ToString(Thread.CurrentThread.CurrentUICulture)
                 : null;
 
-            return fromUser ? _userSetString : str;
+            return fromUser ? _userSetString : formattedValue;
         }
 
         object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
