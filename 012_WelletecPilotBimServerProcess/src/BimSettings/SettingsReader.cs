@@ -85,17 +85,17 @@ namespace Welletec.Pilot.BimServer.Process.BimSettings
             var targetObject = _dataSource.GetObject(targetObjectId);
             // Mesh and optimization settings are resolved separately, so each may come from a
             // different level of the hierarchy.
-            var (obj1, type1) = FindSettingsStorage(targetObject, "bim_mesh_processor_settings");
+            var (meshSettingsObject, meshSettingsSource) = FindSettingsStorage(targetObject, "bim_mesh_processor_settings");
             parserSettings.MeshProcessorSettings = _settingsSerializer
-                .DeserializeMesh(obj1.Attributes["bim_mesh_processor_settings"].StrValue);
-            var (obj2, type2) = FindSettingsStorage(targetObject, "bim_optimization_settings");
+                .DeserializeMesh(meshSettingsObject.Attributes["bim_mesh_processor_settings"].StrValue);
+            var (optimizationSettingsObject, optimizationSettingsSource) = FindSettingsStorage(targetObject, "bim_optimization_settings");
             parserSettings.OptimizationSettings = _settingsSerializer
-                .DeserializeOptimization(obj2.Attributes["bim_optimization_settings"].StrValue);
+                .DeserializeOptimization(optimizationSettingsObject.Attributes["bim_optimization_settings"].StrValue);
             // The enum order Global < CoordinationModel < ModelPart < ModelPartFolder decides
             // which source is reported; for example, mesh settings from a model part and
             // optimization settings from global report the model part's id. Reordering SourceType
             // changes this choice.
-            parserSettings.SettingsSource = type1 > type2 ? obj1.Id : obj2.Id;
+            parserSettings.SettingsSource = meshSettingsSource > optimizationSettingsSource ? meshSettingsObject.Id : optimizationSettingsObject.Id;
             return parserSettings;
         }
 

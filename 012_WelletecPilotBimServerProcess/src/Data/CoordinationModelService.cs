@@ -303,11 +303,11 @@ namespace Welletec.Pilot.BimServer.Process.Data
                 }
                 else
                 {
-                    if (model.Attributes.TryGetValue("virtualOriginSourceId", out var v2))
+                    if (model.Attributes.TryGetValue("virtualOriginSourceId", out var storedSourceId))
                     {
                         // The stored value is compared through its text form. Writing the same id
                         // again is skipped, so no empty change set is produced.
-                        if (sourceId.Value.Equals(Guid.Parse($"{v2}")))
+                        if (sourceId.Value.Equals(Guid.Parse($"{storedSourceId}")))
                         {
                             return;
                         }

@@ -53,7 +53,7 @@ internal static class BimDefaultObjectCreator
         AddStyle(modifier, styleName, stylesFolderId, styleType.Id, createdSpacesSearchSetId);
     }
 
-    private static bool GetIsCyrillic(string str) => Regex.IsMatch(str, @"\p{IsCyrillic}");
+    private static bool GetIsCyrillic(string text) => Regex.IsMatch(text, @"\p{IsCyrillic}");
 
     /// <summary>
     /// Создание стилей с указанными параметрами
