@@ -141,16 +141,16 @@ namespace Welletec.Pilot.ProjectionsRepository
             Uri uri;
             if (Uri.TryCreate(url, UriKind.Absolute, out uri))
             {
-                var q1 = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.Id.GetStringValue());
-                returnValues.Add(q1);
+                var idText = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.Id.GetStringValue());
+                returnValues.Add(idText);
 
-                var q2 = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.Version.GetStringValue());
+                var versionText = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.Version.GetStringValue());
                 // A missing version becomes "-1" and a missing annotation becomes the empty Guid,
                 // so the array always has three entries when the URI parses.
-                returnValues.Add(q2 ?? "-1");
+                returnValues.Add(versionText ?? "-1");
 
-                var q3 = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.AnnotationId.GetStringValue());
-                returnValues.Add(q3 ?? Guid.Empty.ToString());
+                var annotationIdText = HttpUtility.ParseQueryString(uri.Query).Get(UriParameters.AnnotationId.GetStringValue());
+                returnValues.Add(annotationIdText ?? Guid.Empty.ToString());
             }
             return returnValues.ToArray();
         }

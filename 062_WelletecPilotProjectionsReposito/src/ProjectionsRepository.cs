@@ -930,9 +930,9 @@ namespace Welletec.Pilot.ProjectionsRepository
                     return personId == 0 ? null : GetPerson(personId);
                 case PersonOnPositionKind.Active:
                 {
-                    foreach (var id1 in enumerable)
+                    foreach (var candidateId in enumerable)
                     {
-                        var person = GetPerson(id1);
+                        var person = GetPerson(candidateId);
                         if (person != null && !person.IsInactive)
                         {
                             return person;
