@@ -378,9 +378,9 @@ namespace Welletec.Pilot.Daemon.CommandLine
             }
         }
 
-        private bool IsFileName(string str)
+        private bool IsFileName(string pathOrConnectionString)
         {
-            if (!StartupCommandController.ValidatePathSafe(str))
+            if (!StartupCommandController.ValidatePathSafe(pathOrConnectionString))
             {
                 return false;
             }
@@ -388,7 +388,7 @@ namespace Welletec.Pilot.Daemon.CommandLine
             // An extension is the only sign used to tell a file path from a connection string. The
             // same rule appears in ReadConfiguration, where the target path must have an
             // extension.
-            return !string.IsNullOrEmpty(Path.GetExtension(str));
+            return !string.IsNullOrEmpty(Path.GetExtension(pathOrConnectionString));
         }
 
         private void AddServerAdministratorPg(string configConnectionString, string login, string password)
