@@ -61,20 +61,20 @@ namespace Welletec.Pilot.ClientCore.Search
 
         public IQueryBuilder Must(ISearchTerm term)
         {
-            var str = term.ToLuceneString();
+            var luceneText = term.ToLuceneString();
             // Terms that render as null or empty are skipped. Without this check a bare "+" would
             // be appended.
-            if (!string.IsNullOrEmpty(str))
-                _query.Append(" +" + str);
+            if (!string.IsNullOrEmpty(luceneText))
+                _query.Append(" +" + luceneText);
 
             return this;
         }
 
         public IQueryBuilder MustNot(ISearchTerm term)
         {
-            var str = term.ToLuceneString();
-            if (!string.IsNullOrEmpty(str))
-                _query.Append(" -" + str);
+            var luceneText = term.ToLuceneString();
+            if (!string.IsNullOrEmpty(luceneText))
+                _query.Append(" -" + luceneText);
 
             return this;
         }
