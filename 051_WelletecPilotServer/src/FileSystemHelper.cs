@@ -207,8 +207,8 @@ namespace Welletec.Pilot.Server
                     // should match.
                     for (int i = 0; i < entriesRead; i++)
                     {
-                        ServerInfo data1 = (ServerInfo) Marshal.PtrToStructure(new IntPtr(pServerInfo.ToInt64() + (i*workstationInfoSize)), typeof (ServerInfo));
-                        data.Add(data1.name);
+                        ServerInfo serverInfo = (ServerInfo) Marshal.PtrToStructure(new IntPtr(pServerInfo.ToInt64() + (i*workstationInfoSize)), typeof (ServerInfo));
+                        data.Add(serverInfo.name);
                     }
                 }
                 
