@@ -104,12 +104,12 @@ internal static class BimDefaultObjectCreator
     /// </summary>
     private static SearchSetState BuildSearchSetSpaces()
     {
-        var builderSearchSetGroup2 = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.Or);
-        var builderSearchExpression2 = ModelSearchExpressionsBuilder.CreateBuilder();
+        var builderSearchSetGroup = ModelSearchSetBuilder.CreateBuilder(SearchSetLogicalOperator.Or);
+        var builderSearchExpression = ModelSearchExpressionsBuilder.CreateBuilder();
         // Only the IfcSpace type is matched, so Or has a single operand here.
-        builderSearchExpression2.AddExpression(ModelProperty.Type.EqualTo("IfcSpace"));
-        builderSearchSetGroup2.AddExpressions(builderSearchExpression2);
-        return builderSearchSetGroup2.Build();
+        builderSearchExpression.AddExpression(ModelProperty.Type.EqualTo("IfcSpace"));
+        builderSearchSetGroup.AddExpressions(builderSearchExpression);
+        return builderSearchSetGroup.Build();
     }
 
     /// <summary>

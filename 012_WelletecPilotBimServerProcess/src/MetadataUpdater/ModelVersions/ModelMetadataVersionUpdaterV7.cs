@@ -312,20 +312,20 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
             var cmd = new SQLiteCommand(
                 $"UPDATE [nodes] SET [{column}]=@data WHERE [object_id]=@object_id;",
                 connection);
-            var param = new SQLiteParameter
+            var objectIdParameter = new SQLiteParameter
             {
                 ParameterName = "@object_id",
                 DbType = System.Data.DbType.Guid,
                 Value = id
             };
-            var param2 = new SQLiteParameter
+            var dataParameter = new SQLiteParameter
             {
                 ParameterName = "@data",
                 DbType = System.Data.DbType.Binary,
                 Value = data
             };
-            cmd.Parameters.Add(param);
-            cmd.Parameters.Add(param2);
+            cmd.Parameters.Add(objectIdParameter);
+            cmd.Parameters.Add(dataParameter);
             return cmd;
         }
 

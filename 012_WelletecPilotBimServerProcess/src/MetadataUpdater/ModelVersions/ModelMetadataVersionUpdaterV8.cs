@@ -42,23 +42,23 @@ namespace Welletec.Pilot.BimServer.Process.MetadataUpdater.ModelVersions
                 {
                     // Each attribute is applied by its own modifier, so a failure on the origin
                     // still leaves the scaling in place.
-                    var modifier1 = _dataSource.GetModifier();
-                    modifier1.EditObject(pointCloudModelPartObject)
+                    var scalingModifier = _dataSource.GetModifier();
+                    scalingModifier.EditObject(pointCloudModelPartObject)
                         .SetAttribute("bim_scaling", 1.0);
-                    modifier1.Apply();
+                    scalingModifier.Apply();
                 }
 
                 if (!pointCloudModelPartObject.Attributes.ContainsKey("virtualOrigin"))
                 {
-                    var modifier2 = _dataSource.GetModifier();
-                    modifier2.EditObject(pointCloudModelPartObject)
+                    var originModifier = _dataSource.GetModifier();
+                    originModifier.EditObject(pointCloudModelPartObject)
                         .SetAttribute("virtualOrigin", JsonConvert.SerializeObject(new VirtualOrigin
                         {
                             X = 0,
                             Y = 0,
                             Z = 0
                         }));
-                    modifier2.Apply();
+                    originModifier.Apply();
                 }
             }
         }
