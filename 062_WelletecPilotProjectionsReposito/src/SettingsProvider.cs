@@ -116,15 +116,15 @@ namespace Welletec.Pilot.ProjectionsRepository
             // that order; for units 3 and 7, unit 7's value comes first.
             foreach (var ouId in person.AllOrgUnits.OrderByDescending(x => x).ToArray())
             {
-                if (_source.Source.CommonSettings.TryGetValue(ouId, out var kvp))
-                    foreach (var kvp2 in kvp.Values)
+                if (_source.Source.CommonSettings.TryGetValue(ouId, out var orgUnitSettings))
+                    foreach (var entry in orgUnitSettings.Values)
                     {
-                        if (!settings.TryGetValue(kvp2.Key, out var value))
+                        if (!settings.TryGetValue(entry.Key, out var value))
                         {
                             value = new SettingValue();
-                            settings[kvp2.Key] = value;
+                            settings[entry.Key] = value;
                         }
-                        value.Common.Add(kvp2.Value);
+                        value.Common.Add(entry.Value);
                     }
             }
 
