@@ -41,10 +41,10 @@ namespace Welletec.Pilot.VisualElements.SpinEdit
             {
                 return;
             }
-            var num = func(value);
-            if (num >= 0)
+            var result = func(value);
+            if (result >= 0)
             {
-                buttonEdit.Text = num.ToString(CultureInfo.InvariantCulture);
+                buttonEdit.Text = result.ToString(CultureInfo.InvariantCulture);
             }
         }
 
