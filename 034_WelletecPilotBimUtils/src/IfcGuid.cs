@@ -17,20 +17,20 @@ namespace Welletec.Pilot.BimUtils
             var data2 = BitConverter.ToUInt16(b, 4);
             var data3 = BitConverter.ToUInt16(b, 6);
 
-            var num = new uint[6];
-            num[0] = data1 / 16777216;
-            num[1] = data1 % 16777216;
-            num[2] = (uint)(data2 * 256 + data3 / 256);
-            num[3] = (uint)((data3 % 256) * 65536 + b[8] * 256 + b[9]);
-            num[4] = (uint)(b[10] * 65536 + b[11] * 256 + b[12]);
-            num[5] = (uint)(b[13] * 65536 + b[14] * 256 + b[15]);
+            var groups = new uint[6];
+            groups[0] = data1 / 16777216;
+            groups[1] = data1 % 16777216;
+            groups[2] = (uint)(data2 * 256 + data3 / 256);
+            groups[3] = (uint)((data3 % 256) * 65536 + b[8] * 256 + b[9]);
+            groups[4] = (uint)(b[10] * 65536 + b[11] * 256 + b[12]);
+            groups[5] = (uint)(b[13] * 65536 + b[14] * 256 + b[15]);
 
             var result = new char[22];
             var position = 0;
             for (var i = 0; i < 6; i++)
             {
                 var length = i == 0 ? 2 : 4;
-                var value = num[i];
+                var value = groups[i];
                 for (var digit = length - 1; digit >= 0; digit--)
                 {
                     result[position + digit] = Alphabet[(int)(value % 64)];
@@ -50,7 +50,7 @@ namespace Welletec.Pilot.BimUtils
             if (ifcGuid.Length != 22)
                 throw new ArgumentException($"'{ifcGuid}' is not an IFC GlobalId", nameof(ifcGuid));
 
-            var num = new uint[6];
+            var groups = new uint[6];
             var position = 0;
             for (var i = 0; i < 6; i++)
             {
@@ -63,18 +63,18 @@ namespace Welletec.Pilot.BimUtils
                         throw new ArgumentException($"'{ifcGuid}' is not an IFC GlobalId", nameof(ifcGuid));
                     value = value * 64 + (uint)index;
                 }
-                num[i] = value;
+                groups[i] = value;
                 position += length;
             }
 
-            var data1 = num[0] * 16777216 + num[1];
-            var data2 = (ushort)(num[2] / 256);
-            var data3 = (ushort)((num[2] % 256) * 256 + num[3] / 65536);
+            var data1 = groups[0] * 16777216 + groups[1];
+            var data2 = (ushort)(groups[2] / 256);
+            var data3 = (ushort)((groups[2] % 256) * 256 + groups[3] / 65536);
             var data4 = new[]
             {
-                (byte)((num[3] / 256) % 256), (byte)(num[3] % 256),
-                (byte)(num[4] / 65536), (byte)((num[4] / 256) % 256), (byte)(num[4] % 256),
-                (byte)(num[5] / 65536), (byte)((num[5] / 256) % 256), (byte)(num[5] % 256)
+                (byte)((groups[3] / 256) % 256), (byte)(groups[3] % 256),
+                (byte)(groups[4] / 65536), (byte)((groups[4] / 256) % 256), (byte)(groups[4] % 256),
+                (byte)(groups[5] / 65536), (byte)((groups[5] / 256) % 256), (byte)(groups[5] % 256)
             };
 
             return new Guid(unchecked((int)data1), unchecked((short)data2), unchecked((short)data3), data4);
