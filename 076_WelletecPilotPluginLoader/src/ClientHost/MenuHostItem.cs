@@ -88,7 +88,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
                 .WithCommandParameter(name)
                 .WithIsEnabled(isEnabled);
             if (icon != null)
-                item.WithIcon((System.Windows.Media.ImageSource)ByteImageConverter.Convert(icon));
+                item.WithIcon(ByteImageConverter.Convert(icon));
         }
 
         /// <summary>
