@@ -635,7 +635,7 @@ namespace Welletec.Pilot.Client
                 _trayController,
                 _clientFeatures,
                 _events,
-                _extensions as IExtensionsService,
+                _extensions,
                 _dialogService,
                 _clientSettingsService.GetCurrentCachePath(),
                 () => dispatcher.BeginInvoke(() =>

@@ -86,7 +86,7 @@ namespace Welletec.Pilot.Client
             // The tab is the title provider (the tab layout document), as in the other tabs'
             // previews.
             _documentPreviewModel = new TabDocumentPreviewModel(context, multiSelectManager, viewModelContext.DialogService,
-                titleChangeProvider, statusBar, compareManager, tabProvider, titleChangeProvider as ITab, viewModelContext,
+                titleChangeProvider, statusBar, compareManager, tabProvider, titleChangeProvider, viewModelContext,
                 longProcessDialogManager, extensionsObserver);
 
             _objectListViewerViewModel.SelectedNodesChanged += OnSelectedNodesChanged;

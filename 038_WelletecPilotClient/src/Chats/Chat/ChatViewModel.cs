@@ -100,7 +100,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
 
         public ChatAttachmentsManager AttachmentsManager { get; }
 
-        IChatViewXamlAttachmentsManager IChatViewXamlChatViewModel.AttachmentsManager => AttachmentsManager as IChatViewXamlAttachmentsManager;
+        IChatViewXamlAttachmentsManager IChatViewXamlChatViewModel.AttachmentsManager => AttachmentsManager;
 
         public TypingMessageViewModel TypingMessageViewModel => _typingMessageViewModel;
 
