@@ -60,11 +60,11 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
 
         public bool Update(IDataObject dataObject)
         {
-            var res = !string.Equals(Name, dataObject.DisplayName);
+            var nameChanged = !string.Equals(Name, dataObject.DisplayName);
             Name = dataObject.DisplayName;
             Source = dataObject;
             Id = dataObject.Id;
-            return res;
+            return nameChanged;
         }
 
         public List<BrowserSettingItemBase> GetFileds()
