@@ -48,7 +48,7 @@ namespace Welletec.Pilot.PostgresConnector
         /// </summary>
         public static DMessage GetMessage(DbDataReader reader)
         {
-            var message = new DMessage
+            return new DMessage
             {
                 Id = (Guid)reader["id"],
                 Data = reader["data"] as byte[],
@@ -59,7 +59,6 @@ namespace Welletec.Pilot.PostgresConnector
                 Type = (MessageType)Convert.ToInt32(reader["type"]),
                 RelatedMessageId = reader["related_message_id"] as Guid?
             };
-            return message;
         }
 
         public void Dispose()
