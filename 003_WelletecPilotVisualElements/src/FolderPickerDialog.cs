@@ -334,7 +334,7 @@ namespace Welletec.Pilot.VisualElements
                         {
                             // wParam 1 tells the dialog lParam is a path string rather than an
                             // item list.
-                            SendMessage(hwnd, BffmSetselection, (IntPtr)1, Marshal.StringToHGlobalUni(_directoryPath));
+                            SendMessage(hwnd, BffmSetselection, 1, Marshal.StringToHGlobalUni(_directoryPath));
                             // Blocks the dialog's thread 300 ms, then posts the same selection
                             // again so it is applied after the dialog finishes its own initial
                             // layout.
@@ -362,7 +362,7 @@ namespace Welletec.Pilot.VisualElements
 
                             // OK is enabled only when the selection resolves to a file-system
                             // path, so virtual folders cannot be confirmed.
-                            SendMessage(hwnd, BFFM_ENABLEOK, IntPtr.Zero, bRes ? (IntPtr)1 : IntPtr.Zero);
+                            SendMessage(hwnd, BFFM_ENABLEOK, IntPtr.Zero, bRes ? 1 : IntPtr.Zero);
                         }
                     }
                     break;

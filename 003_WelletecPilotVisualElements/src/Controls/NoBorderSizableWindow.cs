@@ -126,7 +126,7 @@ namespace Welletec.Pilot.VisualElements.Controls
         {
             // SendMessage returns only after the system's modal sizing loop ends. The button-up
             // message that follows then releases the mouse state left over from that loop.
-            SendMessage(handle, WM_SYSCOMMAND, (IntPtr)(SC_SIZE + (int)sizingAction), IntPtr.Zero);
+            SendMessage(handle, WM_SYSCOMMAND, SC_SIZE + (int)sizingAction, IntPtr.Zero);
             SendMessage(handle, WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
         }
 

@@ -67,7 +67,7 @@ namespace Welletec.Pilot.VisualElements.Controls
                     handled = true;
                     break;
             }
-            return (IntPtr)0;
+            return 0;
         }
 
         private void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)

@@ -36,14 +36,14 @@ namespace Welletec.Pilot.VisualElements.Tools
                 // kilobyte 1 and displays as "1 KB".
                 if (fileSize < 1024) // MemoryOneKiloByte
                 {
-                    return ConvertToString((long)fileSize, 0, Resources.Bytes);
+                    return ConvertToString(fileSize, 0, Resources.Bytes);
                 }
 
                 var kilobyte = fileSize / 1024;
 
                 if (kilobyte < 1024) // MemoryOneMegaByte
                 {
-                    return ConvertToString((long)kilobyte, 0, Resources.Kilobytes);
+                    return ConvertToString(kilobyte, 0, Resources.Kilobytes);
                 }
 
                 var megabyte = kilobyte / 1024;
@@ -53,13 +53,13 @@ namespace Welletec.Pilot.VisualElements.Tools
                     // The remainder in the lower unit becomes one decimal digit. 1536 KB gives
                     // megabyte 1 and remainder 512, and 512 * 10 / 1024 rounds to 5, so the result is
                     // "1,5 MB".
-                    return ConvertToString((long)megabyte, kilobyte % 1024, Resources.Megabytes);
+                    return ConvertToString(megabyte, kilobyte % 1024, Resources.Megabytes);
                 }
 
 
                 var gigabyte = megabyte / 1024;
                 // Gigabytes are the top unit, so larger sizes still display as a gigabyte count.
-                return ConvertToString((long)gigabyte, megabyte % 1024, Resources.Gigabytes);
+                return ConvertToString(gigabyte, megabyte % 1024, Resources.Gigabytes);
             }
             catch
             {

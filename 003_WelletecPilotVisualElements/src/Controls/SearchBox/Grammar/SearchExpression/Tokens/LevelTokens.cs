@@ -35,7 +35,7 @@ namespace Welletec.Pilot.VisualElements.Controls.SearchBox.Grammar.SearchExpress
         /// <summary>
         /// The level typed; null when the value is not a whole number.
         /// </summary>
-        public int? ParsedLevel => int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var level) ? level : (int?)null;
+        public int? ParsedLevel => int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var level) ? level : null;
 
         protected override bool ValidateAttributeValue(Welletec.Pilot.Theme.Controls.SearchBox.PresetItems.IPresetItem argumentValue)
         {
