@@ -86,7 +86,7 @@ namespace Welletec.Pilot.BimServer.Process
             if (_processingQueue.HasQueuedOrRunningOperation(groupId, modelPartSourceObject.Id, processType,
                 processType == ProcessType.Update
                 ? modelPartSourceObject.ActualFileSnapshot.Created
-                : (DateTime?)null))
+                : null))
             {
                 fileProcessListener.ChangeStatus(ServerOperationStatus.Canceled);
                 _logger.Info($"Processing ({processType}) of this file (fileObjectId: {modelPartSourceObject.Id}) is canceled because there is same operation (queued or running) already");

@@ -33,7 +33,7 @@ namespace Welletec.Pilot.BimServer.Process.CollisionDetector
                 {
                     // Every result item must provide a Collision DTO; any other item throws on the
                     // cast.
-                    _writer.InsertOrUpdate(((DataClasses.IProvideDto<Collision>)item).Dto);
+                    _writer.InsertOrUpdate(item.Dto);
                 }
                 _writer.BuildRelations();
                 trans.Commit();

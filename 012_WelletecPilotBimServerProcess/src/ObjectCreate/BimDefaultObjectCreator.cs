@@ -29,7 +29,7 @@ internal static class BimDefaultObjectCreator
         var styleType = dataSource.GetType("bim_style");
         // This cast assumes the data source also implements IModifierBackend; any other
         // implementation throws InvalidCastException here.
-        var types = ((IModifierBackend)dataSource).GetTypes();
+        var types = dataSource.GetTypes();
         // Russian names are used when any existing type title has a Cyrillic letter; if the
         // backend returns no type list, the default is Russian.
         var isCyrillic =  types == null || types.Any(x => GetIsCyrillic(x.Value.Title));

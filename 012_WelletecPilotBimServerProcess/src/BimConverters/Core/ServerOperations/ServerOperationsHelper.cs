@@ -40,7 +40,7 @@ namespace Welletec.Pilot.BimConverters.Core.ServerOperations
                 State = GetTaskState(operation.Status),
                 InitiatorId = operation.UserId,
                 DateStarted = operation.TimeStampUtc,
-                DateFinished = isComplete ? operation.DateFinished : (DateTime?)null,
+                DateFinished = isComplete ? operation.DateFinished : null,
                 Handler = operation.Handler,
                 IsCanceled = operation.Status == ServerOperationStatus.Cancel || operation.Status == ServerOperationStatus.Aborted,
                 Progress = operation.ProgressValue.ToString(),
