@@ -89,7 +89,7 @@ namespace Welletec.Pilot.DataClasses
                     ? ReferenceBookAttributeEditorType.Dialog
                     : (ReferenceBookAttributeEditorType)Enum.Parse(typeof(ReferenceBookAttributeEditorType), editorTypeAttribute.Value, true),
                 DefaultValueIndex = defaultValueIndexAttribute == null
-                    ? (int?)null
+                    ? null
                     : int.Parse(defaultValueIndexAttribute.Value, CultureInfo.InvariantCulture)
             };
             config.Kind = kindAttribute != null

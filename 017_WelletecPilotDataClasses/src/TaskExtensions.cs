@@ -106,7 +106,7 @@ namespace Welletec.Pilot.DataClasses
 
         public static bool IsTaskVersion(this INObject obj)
         {
-            return obj.Attributes.ContainsKey("TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD") && obj.Attributes["TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD"].IntValue == (long)1;
+            return obj.Attributes.ContainsKey("TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD") && obj.Attributes["TaskIsVersion_EECBDB6A-E16B-4BE6-B901-AF895301C8BD"].IntValue == 1;
         }
 
         public static void ClearTaskVersions(this DObject obj)

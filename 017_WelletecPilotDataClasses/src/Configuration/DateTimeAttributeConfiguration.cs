@@ -79,7 +79,7 @@ namespace Welletec.Pilot.DataClasses.Configuration
         private static bool? GetBool(XElement root, string name)
         {
             var attribute = root.GetAttributeIgnoreCase(name);
-            return attribute == null ? (bool?)null : bool.Parse(attribute.Value);
+            return attribute == null ? null : bool.Parse(attribute.Value);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Welletec.Pilot.DataClasses.Configuration
                     var prohibitedAttribute = element.GetAttributeIgnoreCase("IsProhibited");
                     var limit = new Limit
                     {
-                        MaxSize = maxSizeAttribute == null ? (long?)null : long.Parse(maxSizeAttribute.Value, CultureInfo.InvariantCulture),
+                        MaxSize = maxSizeAttribute == null ? null : long.Parse(maxSizeAttribute.Value, CultureInfo.InvariantCulture),
                         IsProhibited = prohibitedAttribute != null && bool.Parse(prohibitedAttribute.Value)
                     };
                     if (limit.MaxSize == null && !limit.IsProhibited)

@@ -24,7 +24,7 @@ namespace Welletec.Pilot.DataClasses.Markups.Primitives
         {
             // Returns null for anything but Cloud, so the flags field stays unset and FromFlags
             // reads it back as None.
-            return effect == BorderEffect.Cloud ? (byte)0x01 : (byte?)null;
+            return effect == BorderEffect.Cloud ? 0x01 : null;
         }
     }
 }
