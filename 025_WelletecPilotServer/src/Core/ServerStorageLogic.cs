@@ -124,12 +124,12 @@ namespace Welletec.Pilot.Server.Core
         /// </summary>
         public Task<IReadOnlyList<AccessRecord>> LoadInheritableAccessAsync(Guid objectId)
         {
-            return ((IServerStorageReader)Storage).LoadInheritableAccessAsync(objectId);
+            return Storage.LoadInheritableAccessAsync(objectId);
         }
 
         public Task<IReadOnlyDictionary<Guid, IReadOnlyList<AccessRecord>>> LoadInheritableAccessAsync(IEnumerable<Guid> objIds)
         {
-            return ((IServerStorageReader)Storage).LoadInheritableAccessAsync(objIds);
+            return Storage.LoadInheritableAccessAsync(objIds);
         }
 
         public Task UpdateInheritableAccessAsync(Guid objectId, List<AccessRecord> records)
@@ -159,7 +159,7 @@ namespace Welletec.Pilot.Server.Core
 
         public Task<IReadOnlyList<DObject>> LoadObjectsAsync(int limit, int offset, CancellationToken ct)
         {
-            return ((IServerStorageReader)Storage).LoadObjectsAsync(limit, offset, ct);
+            return Storage.LoadObjectsAsync(limit, offset, ct);
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace Welletec.Pilot.Server.Core
 
         public Task<IReadOnlyList<DObject>> LoadObjectsAsync(IReadOnlyList<Guid> ids)
         {
-            return ((IServerStorageReader)Storage).LoadObjectsAsync(ids);
+            return Storage.LoadObjectsAsync(ids);
         }
 
         public Task<IReadOnlyList<DChangeset>> LoadChangesetsAsync(long first, long last)
@@ -265,12 +265,12 @@ namespace Welletec.Pilot.Server.Core
         /// </summary>
         public Task<(DPerson, string)> LoadPersonAsync(string login)
         {
-            return ((IServerStorageReader)Storage).LoadPersonAsync(login);
+            return Storage.LoadPersonAsync(login);
         }
 
         public Task<(DPerson, string)> LoadPersonAsync(int id)
         {
-            return ((IServerStorageReader)Storage).LoadPersonAsync(id);
+            return Storage.LoadPersonAsync(id);
         }
 
         public async Task UpdatePersonAsync(DPerson person, string hash)
@@ -417,12 +417,12 @@ namespace Welletec.Pilot.Server.Core
 
         public Task<IReadOnlyList<DChangesetData>> GetChangesetsByRuleAsync(Guid rule)
         {
-            return ((IServerStorageReader)Storage).GetChangesetsByRuleAsync(rule);
+            return Storage.GetChangesetsByRuleAsync(rule);
         }
 
         public Task<IReadOnlyList<DChangesetData>> GetChangesetsByRuleAsync(Guid rule, int changesetsLimit)
         {
-            return ((IServerStorageReader)Storage).GetChangesetsByRuleAsync(rule, changesetsLimit);
+            return Storage.GetChangesetsByRuleAsync(rule, changesetsLimit);
         }
 
         #endregion
@@ -449,12 +449,12 @@ namespace Welletec.Pilot.Server.Core
 
         public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync(Guid faId)
         {
-            return ((IServerStorageReader)Storage).GetAllFilesArchiveEntriesAsync(faId);
+            return Storage.GetAllFilesArchiveEntriesAsync(faId);
         }
 
         public Task<IReadOnlyList<(Guid FileId, Guid ObjectId, Guid FaId)>> GetAllFilesArchiveEntriesAsync()
         {
-            return ((IServerStorageReader)Storage).GetAllFilesArchiveEntriesAsync();
+            return Storage.GetAllFilesArchiveEntriesAsync();
         }
 
         public Task<IReadOnlyList<(Guid Id, string Name, DateTime CreationDate, bool IsWritable)>> GetFileArchivesAsync()
