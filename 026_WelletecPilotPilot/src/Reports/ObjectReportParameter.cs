@@ -46,12 +46,12 @@ namespace Welletec.Pilot.Pilot.Reports
         {
             // Single choice takes the first picked object; a cancelled or empty choice yields
             // null.
-            return multiValue ? (object)ChooseObjects(true) : ChooseObjects(false)?[0];
+            return multiValue ? ChooseObjects(true) : ChooseObjects(false)?[0];
         }
 
         public IFormatProvider GetFormatProvider(bool multiValue)
         {
-            return multiValue ? new MultiObjectFormatProvider() : (IFormatProvider)new ObjectFormatProvider();
+            return multiValue ? new MultiObjectFormatProvider() : new ObjectFormatProvider();
         }
 
         public bool CanSerialize(object data)

@@ -26,8 +26,8 @@ namespace Welletec.Pilot.Pilot.Reports
             // Dispose.
             ConnectionListener = context.GetConnectionListener(_dispatcher);
             _context.GetDataProvider();
-            var sdkChangeProcessor = new SdkChangeProcessor(context.GetExtensionsService(), ((IFileContext)_context).GetFileStorage(), _dispatcher);
-            _repository = ((IContext)context).GetRepository();
+            var sdkChangeProcessor = new SdkChangeProcessor(context.GetExtensionsService(), _context.GetFileStorage(), _dispatcher);
+            _repository = context.GetRepository();
         }
 
         public ThreadDispatcher Dispatcher => _dispatcher;
