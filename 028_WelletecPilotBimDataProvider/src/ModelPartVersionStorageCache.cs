@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Bim.DataProvider
         /// Children of the empty Guid are the roots; Single throws if that list holds no item or
         /// more than one.
         /// </summary>
-        public Guid? GetRootElementId() => _relationsMap.TryGetValue(Guid.Empty, out var ids) ? ids.Single() : (Guid?)null;
+        public Guid? GetRootElementId() => _relationsMap.TryGetValue(Guid.Empty, out var ids) ? ids.Single() : null;
 
         /// <summary>
         /// An unknown parent yields an empty sequence, not null.
