@@ -19,7 +19,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector
             DisplayName = OrganisationUtils.GetTitle(position, person);
             // Without a person the plain title is shown; otherwise a person-and-position view
             // model is shown.
-            DisplayContent = person == null ? DisplayName : (object)new PersonOnPositionViewModel(position, person);
+            DisplayContent = person == null ? DisplayName : new PersonOnPositionViewModel(position, person);
             SelectedPositionsManager = selectedPositionManager;
         }
 
