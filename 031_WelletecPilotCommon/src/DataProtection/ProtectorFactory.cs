@@ -10,8 +10,8 @@ namespace Welletec.Pilot.Common.DataProtection
         public IProtector GetDataProtector()
         {
             return RuntimeInformation.IsOSPlatform(OSPlatform.Windows)
-                ? (IProtector) new WindowsDataProtector()
-                : (IProtector) new LinuxDataProtector();
+                ? new WindowsDataProtector()
+                : new LinuxDataProtector();
         }
     }
 }

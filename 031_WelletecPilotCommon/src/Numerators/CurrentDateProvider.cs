@@ -28,7 +28,7 @@ namespace Welletec.Pilot.Common.Numerators
                 return null;
 
             var now = _useUtc ? DateTime.UtcNow : DateTime.Now;
-            return string.IsNullOrEmpty(format) ? (object)now : now.ToString(format, CultureInfo.CurrentCulture);
+            return string.IsNullOrEmpty(format) ? now : now.ToString(format, CultureInfo.CurrentCulture);
         }
 
         public IEnumerable<object> GetValues(object obj, string keyword, string format, int depth = 0)

@@ -81,7 +81,7 @@ namespace Welletec.Pilot.Common.Signatures
         private static IList<X509Certificate> FindSignerCertificates(SignerInformation signer, IEnumerable<X509Certificate> certs)
         {
             var result = new List<X509Certificate>();
-            var signerCert = certs.FirstOrDefault(x => ((X509CertStoreSelector)signer.SignerID).Match(x));
+            var signerCert = certs.FirstOrDefault(x => signer.SignerID.Match(x));
             if (signerCert != null)
             {
                 result.Add(signerCert);
