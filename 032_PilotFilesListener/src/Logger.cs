@@ -15,7 +15,7 @@ namespace  PilotFilesListener
         /// <summary>
         /// The logger is built once, on first use of Instance.
         /// </summary>
-        private static readonly Lazy<ILog> InstanceHolder = new Lazy<ILog>((Func<ILog>)(() => InitLog()));
+        private static readonly Lazy<ILog> InstanceHolder = new Lazy<ILog>(() => InitLog());
 
         public static ILog Instance => InstanceHolder.Value;
 
@@ -44,23 +44,23 @@ namespace  PilotFilesListener
             // the log between writes.
             fileAppender.LockingModel = new FileAppender.MinimalLock();
             fileAppender.ActivateOptions();
-            fileAppender.Layout = (log4net.Layout.ILayout)patternLayout;
-            fileAppender.AddFilter((IFilter)levelMatchFilter);
+            fileAppender.Layout = patternLayout;
+            fileAppender.AddFilter(levelMatchFilter);
             fileAppender.Name = "RevitToIfcConverterAppender";
             ILoggerRepository repository = log4net.Core.LoggerManager.GetRepository(Assembly.GetCallingAssembly());
-            BasicConfigurator.Configure(repository, (IAppender)fileAppender);
+            BasicConfigurator.Configure(repository, fileAppender);
             LevelMatchFilter levelMatchFilter1 = new LevelMatchFilter();
             levelMatchFilter1.LevelToMatch = log4net.Core.Level.Error;
             levelMatchFilter1.AcceptOnMatch = true;
             levelMatchFilter1.ActivateOptions();
             ConsoleAppender toFilter = new ConsoleAppender();
             toFilter.ActivateOptions();
-            toFilter.Layout = (log4net.Layout.ILayout)patternLayout;
-            toFilter.AddFilter((IFilter)levelMatchFilter1);
+            toFilter.Layout = patternLayout;
+            toFilter.AddFilter(levelMatchFilter1);
             // DenyAllFilter rejects whatever the Error match did not accept, so the console shows
             // errors only.
-            toFilter.AddFilter((IFilter)new DenyAllFilter());
-            BasicConfigurator.Configure(repository, (IAppender)toFilter);
+            toFilter.AddFilter(new DenyAllFilter());
+            BasicConfigurator.Configure(repository, toFilter);
             return LogManager.GetLogger(loggerName);
         }
     }
