@@ -52,7 +52,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
                 // Yields the source attribute's units not already in the target; a missing or null
                 // source yields nothing.
                 IEnumerable<int> result = obj.Attributes.TryGetValue(_sourceAttributeName, out var sourceAttr) && sourceAttr.ArrayIntValue != null
-                    ? (IEnumerable<int>)sourceAttr.ArrayIntValue
+                    ? sourceAttr.ArrayIntValue
                     : Enumerable.Empty<int>();
 
                 if (obj.Attributes.TryGetValue(_targetAttribute, out var targetAttr) && targetAttr.ArrayIntValue != null)
@@ -117,7 +117,7 @@ namespace Welletec.Pilot.AutomationScripts.Activities
             private IEnumerable<int> GetOgrUnitAttrValue(INObject obj, string attributeName)
             {
                 return obj.Attributes.TryGetValue(attributeName, out var value) && value.ArrayIntValue != null
-                    ? (IEnumerable<int>)value.ArrayIntValue
+                    ? value.ArrayIntValue
                     : Enumerable.Empty<int>();
             }
         }
