@@ -367,7 +367,7 @@ namespace Welletec.Pilot.Client
             foreach (var attribute in stateAttrbutes)
             {
                 DValue dState;
-                Guid? stateId = obj.Attributes.TryGetValue(attribute.Name, out dState) ? dState.GuidValue : (Guid?)null;
+                Guid? stateId = obj.Attributes.TryGetValue(attribute.Name, out dState) ? dState.GuidValue : null;
                 var state = stateId.HasValue ? metadata.UserStates.FirstOrDefault(x => x.Id == stateId) : null;
                 if (state != null)
                 {

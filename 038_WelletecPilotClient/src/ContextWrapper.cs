@@ -454,8 +454,8 @@ namespace Welletec.Pilot.Client
             // Logging goes to the "AutomationLog" logger only when the command-line flag is set;
             // otherwise the adapter is used.
             return CommandLineArgs.LogAutomation ? 
-                new AutomationLogger(log4net.LogManager.GetLogger("AutomationLog")) : 
-                (IAutomationLogger)new AutomationLoggerAdapter();
+                new AutomationLogger(log4net.LogManager.GetLogger("AutomationLog")) :
+                new AutomationLoggerAdapter();
         }
 
         public IConnectionCredentials GetConnectionCredentials()

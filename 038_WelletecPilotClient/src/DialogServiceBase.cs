@@ -205,7 +205,7 @@ namespace Welletec.Pilot.Client
         {
             var viewModel = new YesNoCancelMessageBoxModel(title, message, MessageBoxButton.YesNoCancel, yesButtonCaption, noButtonCaption, cancelButtonCaption);
             var result = ShowDialog(new YesNoCancelMessageBoxView { DataContext = viewModel }, new DialogOptions(title));
-            return viewModel.IsNoPressed ? (bool?)null : result ?? false;
+            return viewModel.IsNoPressed ? null : result ?? false;
         }
 
         public bool? AskDeleteConfirmation(string message)

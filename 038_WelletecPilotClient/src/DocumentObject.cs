@@ -50,7 +50,7 @@ namespace Welletec.Pilot.Client
             }
             // Attribute dates are converted to local time before flattening to raw values. A null
             // attribute set leaves Attributes null.
-            Attributes = obj.Attributes?.FixToLocalDateTimeAttributes().ToDictionary(x => x.Key, x => (object)x.Value.Value);
+            Attributes = obj.Attributes?.FixToLocalDateTimeAttributes().ToDictionary(x => x.Key, x => x.Value.Value);
             Relations = obj.Relations.ToList();
             PreviousFileSnapshots = obj.PreviousFileSnapshots;
             Type = type;

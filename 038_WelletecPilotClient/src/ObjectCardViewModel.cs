@@ -180,7 +180,7 @@ public class ObjectCardViewModel : ObjectCardViewModelBase, IObjectCardViewModel
         }
         // Values are a snapshot taken at this moment. ToDictionary throws if two view models share
         // an attribute name.
-        var attributesValues = ViewModelCollection.ToDictionary(x => x.Attribute.Name, x => (object)x.Value);
+        var attributesValues = ViewModelCollection.ToDictionary(x => x.Attribute.Name, x => x.Value);
         var objectCardContext = new ObjectCardContext(currentObjectId, 
             displayAttributes.Select(a => DataObjects.Create(a)).ToList(), attributesValues,
             DataObjects.Create(Type), DataObjects.Create(_editedObject),

@@ -281,7 +281,7 @@ public class OdtFormatProcessor : IDocumentFormatProcessor
                 WriteU32(ms, centralDirSize);
                 // This is the offset of the first central record, which readers use to find the
                 // directory.
-                WriteU32(ms, (uint)offsetBefore);
+                WriteU32(ms, offsetBefore);
                 WriteU16(ms, 0); // comment len
 
                 return ms.ToArray();

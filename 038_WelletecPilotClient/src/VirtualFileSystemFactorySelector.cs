@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Client
 
             return kind == VirtualFileSystemKind.Fsp
                 ? new FspVirtualFileSystemFactory()
-                : (IVirtualFileSystemFactory)new PfmVirtualFileSystemFactory();
+                : new PfmVirtualFileSystemFactory();
         }
     }
 }

@@ -205,7 +205,7 @@ namespace Welletec.Pilot.Client.AutoImport
             var info = (WinSpool.PRINTER_NOTIFY_INFO)Marshal.PtrToStructure(pNotifyInfo, typeof(WinSpool.PRINTER_NOTIFY_INFO));
             // The data records sit inline after the header, starting at the aData field, packed at
             // the marshalled struct size.
-            var offset = (long)pNotifyInfo + (long)Marshal.OffsetOf(typeof(WinSpool.PRINTER_NOTIFY_INFO), "aData");
+            var offset = pNotifyInfo + (long)Marshal.OffsetOf(typeof(WinSpool.PRINTER_NOTIFY_INFO), "aData");
             var data = new WinSpool.PRINTER_NOTIFY_INFO_DATA[info.Count];
             for (uint i = 0; i < info.Count; i++)
             {

@@ -22,7 +22,7 @@ namespace Welletec.Pilot.Client.Controls
             {
                 return DateTime.MinValue;
             }
-            var item = (IObject)md.StorageItem;
+            var item = md.StorageItem;
             Welletec.Pilot.DataClasses.DValue delDate;
             if (!item.Attributes.TryGetValue("DeleteDate 9349ED7C-C2D7-4B8B-852A-83140F158611", out delDate))
             {

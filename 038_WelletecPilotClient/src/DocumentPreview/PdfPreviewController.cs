@@ -38,11 +38,11 @@ namespace Welletec.Pilot.Client.DocumentPreview
       };
       // Exit code 500 from the viewer means no PDF reader is installed; the callback runs on the
       // process event thread, not the UI thread.
-      _process.Exited += (EventHandler) ((o, e) =>
+      _process.Exited += (o, e) =>
       {
-        if (_process.ExitCode == 500)
-          adobePdfIsNotInstalledCallback();
-      });
+          if (_process.ExitCode == 500)
+              adobePdfIsNotInstalledCallback();
+      };
       // Without this, Exited is never raised, so the not-installed callback would never fire.
       _process.EnableRaisingEvents = true;
       _process.Start();
@@ -101,8 +101,8 @@ namespace Welletec.Pilot.Client.DocumentPreview
     {
       // Converts WPF device-independent units to pixels, e.g. 800 wide at 144 DPI gives 800*144/96
       // = 1200.
-      int a = (int) (width * (double) Welletec.Pilot.VisualElements.Tools.Dpi.X / 96.0);
-      int b = (int) (height * (double) Welletec.Pilot.VisualElements.Tools.Dpi.Y / 96.0);
+      int a = (int) (width * Dpi.X / 96.0);
+      int b = (int) (height * Dpi.Y / 96.0);
       User32.SetWindowPos(this._childHandle, IntPtr.Zero, 0, 0, a, b, User32.Swp.Nozorder | User32.Swp.Noactivate);
     }
 

@@ -142,7 +142,7 @@ namespace Welletec.Pilot.Client.Extensions
 
             // Both the repository and the connection listener are taken once here and shared by
             // every watcher created later.
-            _repository = ((IContext)context).GetRepository();
+            _repository = context.GetRepository();
             _connectionListener = context.GetConnectionListener(dispatcher);
 
             _container.Changed += OnContainerChanged;
@@ -206,7 +206,7 @@ namespace Welletec.Pilot.Client.Extensions
         {
             return _container == null
                 ? Enumerable.Empty<T>()
-                : ((IExtensionProvider)_container).Resolve<T>();
+                : _container.Resolve<T>();
         }
 
         public void OnAdded(Guid objId, Guid fileId)

@@ -52,7 +52,7 @@ namespace Welletec.Pilot.Client.ProjectImport
         public static string GetAnnotationText(IObject obj)
         {
             // Values are collected once so each shown-in-tree attribute can be looked up by name.
-            var attributes = obj.Attributes.ToDictionary(a => a.Key, b => (object)b.Value.Value);
+            var attributes = obj.Attributes.ToDictionary(a => a.Key, b => b.Value.Value);
             var attributesToExportTypes = obj.Type.Attributes.Where(t => AttrToImportMask(t) && t.ShowInTree);
             
             var annotationText = string.Empty;

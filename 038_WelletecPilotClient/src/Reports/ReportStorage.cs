@@ -205,7 +205,7 @@ namespace Welletec.Pilot.Client.Reports
                 return newfileId.Value;
 
             var lastFile = GetLatesFile(obj);
-            return lastFile == null ? (Guid?) null : lastFile.Id;
+            return lastFile == null ? null : lastFile.Id;
         }
 
         /// <summary>

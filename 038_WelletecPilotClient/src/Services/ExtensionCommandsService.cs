@@ -54,7 +54,7 @@ namespace Welletec.Pilot.Client.Services
             // passed sequence, so handlers no longer present are dropped. The cast throws
             // InvalidCastException if the observer is not an IExtensionsService.
             _handlers.Clear();
-            foreach(var handler in ((IExtensionsService)_extensionsObserver).GetService<ICommandHandler>())
+            foreach(var handler in _extensionsObserver.GetService<ICommandHandler>())
             {
                 RegisterHandler(handler);
             }

@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Client.Signature
             var totalCount = displayedFile.SignatureRequests.Count;
             var signedCount =
                 displayedFile.SignatureRequests.Count(signature => signature.IsSigned());
-            var actualPercent = (int) ((double) signedCount / (double) totalCount * 100);
+            var actualPercent = (int) (signedCount / (double) totalCount * 100);
             // A nonzero signed count that rounds down to 0 percent is raised to 1, so any
             // signature moves the result off None; for example 1 of 200 gives 0.5, which becomes
             // 1.
@@ -90,7 +90,7 @@ namespace Welletec.Pilot.Client.Signature
 
             // With no requests the progress is 0.
             if (totalCount == 0) return 0;
-            return Math.Round((double) signedCount / (double) totalCount * 100);
+            return Math.Round(signedCount / (double) totalCount * 100);
         }
     }
 }

@@ -17,8 +17,8 @@ namespace Welletec.Pilot.Client.TasksNext
             // A missing "state" attribute and one without a Guid both map to the none state, so
             // callers always get a state.
             if (!source.Attributes.TryGetValue("state", out var statusValue))
-                return ((IStateDataLoader)repository).GetUserState(SystemStates.NONE_STATE_ID);
-            return ((IStateDataLoader)repository).GetUserState(statusValue.GuidValue ?? SystemStates.NONE_STATE_ID);
+                return repository.GetUserState(SystemStates.NONE_STATE_ID);
+            return repository.GetUserState(statusValue.GuidValue ?? SystemStates.NONE_STATE_ID);
         }
 
         public static INOrganisationUnit GetTaskExecutor(this IObject source, IProjectionsRepository repository)

@@ -53,7 +53,7 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
         private void ReadAttachments()
         {
             Attachments = new List<string>();
-            var attachmentList = ((List<object>) _msgMessage.Attachments).OfType<Attachment>();
+            var attachmentList = _msgMessage.Attachments.OfType<Attachment>();
             foreach (var attachment in attachmentList.Except(_inlineImgAttachments))
             {
                 AddAttachement(attachment.FileName, attachment.Data);
@@ -73,7 +73,7 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
         {
             HtmlBody = _msgMessage.BodyHtml ?? _msgMessage.BodyText ?? string.Empty;
             
-            var attachmentList = ((List<object>)_msgMessage.Attachments).OfType<Attachment>().Where(a => a.IsInline);
+            var attachmentList = _msgMessage.Attachments.OfType<Attachment>().Where(a => a.IsInline);
             foreach (var attachment in attachmentList)
             {
                 var replaced = ReplaceInlineImg(attachment.ContentId, Path.GetExtension(attachment.FileName), attachment.Data);

@@ -62,7 +62,7 @@ namespace Welletec.Pilot.Client.Automation.Activities
                 // Any non-additional request sends the document straight to unconditional
                 // cleaning; the attribute check is only reached when every request is additional
                 // or there are none.
-                if (signatureRequests.Any(x => ((INSignature)x).IsAdditional is false))
+                if (signatureRequests.Any(x => x.IsAdditional is false))
                     toClean.Add(nObject);
                 else if (AttributeName != null && RelatedTasksInState(signatureRequests, backend, initialStates))
                     toAsk.Add(nObject);

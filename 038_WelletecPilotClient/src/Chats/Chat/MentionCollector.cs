@@ -32,7 +32,7 @@ namespace Welletec.Pilot.Client.Chats.Chat
                     toAdd.Add(_inserted[i]);
                 }
 
-                return toAdd != null ? (IReadOnlyList<IMentionCandidate>) toAdd : Empty;
+                return toAdd != null ? toAdd : Empty;
             }
         }
 

@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Client.Chats.ChatsList
             _host = host;
             _chatKinds = chatKinds;
             _repository = viewModelContext.Context.GetRepository();
-            _repository.Subscribe((IListener<INChatInfo>)this);
+            _repository.Subscribe(this);
             LoadChats();
         }
 
@@ -103,7 +103,7 @@ namespace Welletec.Pilot.Client.Chats.ChatsList
             SelectedChat = null;
             if (isClose)
             {
-                _repository.Unsubscribe((IListener<INChatInfo>)this);
+                _repository.Unsubscribe(this);
                 return;
             }
 

@@ -100,7 +100,7 @@ namespace Welletec.Pilot.Client.Common.DocumentFormatProcessors
         private int GetNextPropertyId(Properties props)
         {
             var maxId = props.Elements<CustomDocumentProperty>()
-                .Select(p => (int?)p.PropertyId?.Value)
+                .Select(p => (p.PropertyId?.Value))
                 .Where(id => id != null)
                 .DefaultIfEmpty(1)
                 .Max();

@@ -124,7 +124,7 @@ namespace Welletec.Pilot.Client.Controls.ListView
             var isEnabled = contextNode.SynchronizationState != SynchronizationState.Deleted;
 
             var direction = contextNode.SortState != null
-                            ? (ListSortDirection) contextNode.SortState.SortDirection
+                            ? contextNode.SortState.SortDirection
                             : ListSortDirection.Ascending;
             // The item name carries the current direction, for example "tbiSortAscending". With no
             // sort state it defaults to Ascending and the ascending icon.

@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedObjectsView
 
             // Plugin items are added whether or not anything is selected, after the built-in
             // items, so they appear below them.
-            var plugins = ((IExtensionsService)attachmentsManager.ViewModelContext.ExtensionsObserver)
+            var plugins = attachmentsManager.ViewModelContext.ExtensionsObserver
                 .GetService<Welletec.Pilot.SDK.Menu.IMenu<LinkedObjectsContext>>().ToList();
             foreach (var plugin in plugins)
             {

@@ -35,7 +35,7 @@ namespace Welletec.Pilot.Client.DocumentExplorer.LinkedTasksView
             // Each plug-in toolbar gets its own freshly built list of selected objects, so one
             // plug-in cannot change what the next one sees; the second context argument is true
             // only when the selection is not empty.
-            var toolbars = ((IExtensionsService)vm.ExtensionsObserver).GetService<Welletec.Pilot.SDK.Toolbar.IToolbar<LinkedTasksContext2>>().ToList();
+            var toolbars = vm.ExtensionsObserver.GetService<Welletec.Pilot.SDK.Toolbar.IToolbar<LinkedTasksContext2>>().ToList();
             foreach (var toolbar in toolbars)
             {
                 var objects = vm.SelectedNodes.Select(x => DataObjects.Create(x.StorageItem)).ToList();

@@ -98,7 +98,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskMessages
 
             public void Start()
             {
-                _repository.Subscribe((IListener<INMessage>)this);
+                _repository.Subscribe(this);
             }
 
             public void Notify(IEnumerable<INMessage> messages)
@@ -148,7 +148,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskMessages
                 // listening goes on.
                 if (info.Relations.Exists(r => r.ObjectId == _task.Id))
                 {
-                    _repository.Unsubscribe((IListener<INMessage>)this);
+                    _repository.Unsubscribe(this);
                     _loaded(new[] { info });
                     _created = true;
                 }

@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
                 var hashCode = 0;
 
                 // Starts from 0, so every stage with no executors hashes to 0 and compares equal.
-                hashCode = System.Linq.Enumerable.Aggregate((IEnumerable<Executor>)Executors, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
+                hashCode = System.Linq.Enumerable.Aggregate(Executors, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
 
                 return hashCode;
             }

@@ -66,9 +66,9 @@ namespace Welletec.Pilot.Client.Tasks.TaskTemplates
                 hashCode = (hashCode * 397) ^ (Description != null ? Description.GetHashCode() : 0);
                 // Assumes the lists are not null; a deserializer that sets one to null would throw
                 // here.
-                hashCode = System.Linq.Enumerable.Aggregate((IEnumerable<Stage>)Stages, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
-                hashCode = System.Linq.Enumerable.Aggregate((IEnumerable<Participant>)Auditors, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
-                hashCode = System.Linq.Enumerable.Aggregate((IEnumerable<Attachment>)Attachments, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
+                hashCode = System.Linq.Enumerable.Aggregate(Stages, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
+                hashCode = System.Linq.Enumerable.Aggregate(Auditors, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
+                hashCode = System.Linq.Enumerable.Aggregate(Attachments, hashCode, (current, x) => (current * 397) ^ x.GetHashCode());
                 hashCode = (hashCode * 397) ^ (AutosignOptions != null ? AutosignOptions.GetHashCode() : 0);
 
                 return hashCode;

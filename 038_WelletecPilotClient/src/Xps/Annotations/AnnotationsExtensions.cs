@@ -10,7 +10,7 @@ namespace Welletec.Pilot.Client.Xps.Annotations
         {
             // A missing or null attribute, or one without a date value, gives null, and
             // ProcessFolder then skips the folder.
-            return obj.Attributes.TryGetValue("annotation_version", out var value) && value != null ? value.DateValue?.ToUniversalDateTime() : (DateTime?)null;
+            return obj.Attributes.TryGetValue("annotation_version", out var value) && value != null ? value.DateValue?.ToUniversalDateTime() : null;
         }
     }
 }

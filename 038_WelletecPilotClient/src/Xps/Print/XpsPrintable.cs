@@ -115,7 +115,7 @@ namespace Welletec.Pilot.Client.Xps.Print
                     return;
                 }
 
-                IDocumentStrategy strategy = file.Name.IsPdfAlike() ? new PdfDocumentStrategy() : (IDocumentStrategy)new XpsDocumentStrategy();
+                IDocumentStrategy strategy = file.Name.IsPdfAlike() ? new PdfDocumentStrategy() : new XpsDocumentStrategy();
                 _documentContext = new DocumentContext(e.GetStream(), strategy);
                 result.TrySetResult(_documentContext);
             };

@@ -23,7 +23,7 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint.BatchPrintControl
             builder.AddItem("miClone").WithCommand(ShowLocationCommand);
             var subMenu = builder.AddItem("miClone").WithHeader(Resources.PrintRuleForDocument)
                 .WithIsEnabled(SelectedDocument != null && SelectedDocument.PrintUserControlModel.PrintRules.Any())
-                .CreateSubMenu((Action<IContextMenuBuilder>)null);
+                .CreateSubMenu(null);
             if (SelectedDocument != null)
             {
                 // The null-rule entry clears the row's active rule.

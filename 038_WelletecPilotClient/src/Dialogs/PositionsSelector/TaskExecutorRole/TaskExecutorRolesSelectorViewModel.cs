@@ -40,7 +40,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
                     // The relative flag is kept only when relative deadlines are allowed;
                     // otherwise it is null.
                     var viewModel = new TaskExecutorRoleViewModel(executor.PositionId, defaultDisplayName, executor.Deadline,
-                        _allowRelativeDeadline ? executor.IsRelativeDeadline : (bool?)null, executor.Role, this);
+                        _allowRelativeDeadline ? executor.IsRelativeDeadline : null, executor.Role, this);
                     _executors.Add(viewModel);
                 }
             }
@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutorRole
 
             // New items start with an absolute deadline when relative deadlines are allowed, and
             // with no role.
-            var viewModel = new TaskExecutorRoleViewModel(positionId, positionDisplayName, deadline, _allowRelativeDeadline ? false : (bool?)null, null, this);
+            var viewModel = new TaskExecutorRoleViewModel(positionId, positionDisplayName, deadline, _allowRelativeDeadline ? false : null, null, this);
             _executors.Add(viewModel);
             _isDataChanged = true;
         }

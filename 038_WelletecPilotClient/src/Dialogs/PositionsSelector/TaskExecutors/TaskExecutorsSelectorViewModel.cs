@@ -42,7 +42,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
                     var orgUnit = _repository.GetOrganisationUnit(executorItemInfo.PositionId);
                     var name = OrganisationUtils.GetTitle(orgUnit, _repository.GetPersonOnOrganisationUnit(orgUnit.Id));
                     var info = new TaskExecutorViewModel(executorItemInfo.PositionId, name, executorItemInfo.Deadline,
-                        _allowRelativeDeadline ? executorItemInfo.IsRelativeDeadline : (bool?)null, this);
+                        _allowRelativeDeadline ? executorItemInfo.IsRelativeDeadline : null, this);
                     _executors.Add(info);
                 }
             }
@@ -78,7 +78,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.TaskExecutors
                 return;
 
             var info = new TaskExecutorViewModel(positionId, positionDisplayName, deadline,
-                _allowRelativeDeadline ? false : (bool?)null, this);
+                _allowRelativeDeadline ? false : null, this);
             _executors.Add(info);
             _isDataChanged = true;
         }

@@ -100,7 +100,7 @@ namespace Welletec.Pilot.Client.Dialogs.PositionsSelector.Vices
             var rootNode = _repository.GetOrganisationUnit(RootId);
             // The root unit is cloned so the tree's view models do not work on the repository's
             // instance.
-            RootNode = new Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure.Pilot.OrgStructureNodeViewModel((INOrganisationUnit)rootNode.Clone(), null, this, _repository, this, true, true);
+            RootNode = new Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.PositionsSelector.OrgStructure.Pilot.OrgStructureNodeViewModel(rootNode.Clone(), null, this, _repository, this, true, true);
         }
 
         #endregion

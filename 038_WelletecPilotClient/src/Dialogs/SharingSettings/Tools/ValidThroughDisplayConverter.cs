@@ -23,7 +23,7 @@ namespace Welletec.Pilot.Client.Dialogs.SharingSettings.Tools
             var format = deadlineDateTime.HasValue && deadlineDateTime.Value - deadlineDateTime.Value.Date == DateTimeViewModel.DefaultDeadlineTime ? "d" : "g";
             // Null, a non-DateTime value and DateTime.MaxValue (no expiry) all give null, so
             // nothing is displayed.
-            return deadlineDateTime.HasValue && deadlineDateTime.Value != DateTime.MaxValue ? deadlineDateTime.Value.ToString(format) : (string)null;
+            return deadlineDateTime.HasValue && deadlineDateTime.Value != DateTime.MaxValue ? deadlineDateTime.Value.ToString(format) : null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -26,8 +26,8 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
             TaskDescription = sourceTask.Description;
             // Only the first stage receives the copied deadline. The source is cast to INextTask,
             // which throws if the task does not implement it.
-            Stages[0].StageDeadline = GetCorrectDeadline(((INextTask) sourceTask).DeadlineDate);
-            _attachmentsManager.LoadAttachments(((INextTask) sourceTask).InitiatorAttachments, AttachmentLoadedAction);
+            Stages[0].StageDeadline = GetCorrectDeadline(sourceTask.DeadlineDate);
+            _attachmentsManager.LoadAttachments(sourceTask.InitiatorAttachments, AttachmentLoadedAction);
         }
 
         void AttachmentLoadedAction()

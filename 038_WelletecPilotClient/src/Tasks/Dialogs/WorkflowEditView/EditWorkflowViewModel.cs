@@ -230,7 +230,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView
 
             // Clears any change flag raised during loading so the dialog opens unmodified.
             _isDataChanged = false;
-            ((SimpleCommandBase)_submitCommand).RaiseCanExecuteChanged();
+            _submitCommand.RaiseCanExecuteChanged();
             NotifyOfPropertyChange(() => SubmitCommand);
             NotifyOfPropertyChange(() => AttachmentsManager);
         }

@@ -44,7 +44,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.TaskDialogs
             // attachment is removed from only one list.
             var node = _attachmentNodes.OfType<IObjectNodeViewModel>().FirstOrDefault(a => a.StorageItem.Id == attachment.StorageItem.Id);
             // When node is null, Remove returns false and the fallback to the path list runs.
-            var removed = _attachmentNodes.Remove((INodeViewModel)node);
+            var removed = _attachmentNodes.Remove(node);
             if (!removed)
             {
                 var file = _attachmentFileList.FirstOrDefault(a => _pilotStorage.GetStorageItemId(a) == attachment.StorageItem.Id);
@@ -83,7 +83,7 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.TaskDialogs
                     var factory = new NodeViewModelFactory();
                     var nodeProperties = new ObjectsViewProperties(new PilotStorageTypeFilter(ViewModelContext.Context, ViewModelContext.DialogService.UiThreadDispatcher), true, null);
                     var node = factory.Create(o, ViewModelContext, factory, DummyNodeViewModelBehavior.Factory, nodeProperties);
-                    _attachmentNodes.Add((INodeViewModel)node);
+                    _attachmentNodes.Add(node);
                 }
             }
             return base.AddAttachmentsCore(objectsToAdd);

@@ -119,7 +119,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.DateTimeView
                     return null;
 
                 var days = (_deadline.Value.Date - DateTime.Today).Days;
-                return days < 0 ? (int?)null : days;
+                return days < 0 ? null : days;
             }
             set
             {

@@ -114,7 +114,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
                         using (var context = DocumentInfoExtensions.ToDocumentContext(() => stream, savableFile.Name.ToLower()))
                         {
                             var additionalContent = new BarcodeLabelContent(barcodelabelcontent.TextLabels,
-                                barcodelabelcontent.Barcode, (Dictionary<string, object>)barcodelabelcontent.Values, barcodelabelcontent.Attributes);
+                                barcodelabelcontent.Barcode, barcodelabelcontent.Values, barcodelabelcontent.Attributes);
 
                             // WPF/XPS rendering needs an STA thread, and a new one is started for
                             // each file.

@@ -254,11 +254,11 @@ namespace Welletec.Pilot.Client.TasksNext.Dialogs.WorkflowDialogs.Workflow
 
                 // Attachments are replaced on the UI thread because the plugin event can arrive
                 // from another thread and the attachment collection is bound to the view.
-                _viewModelContext.DialogService.UiThreadDispatcher.BeginInvoke((Action)(() =>
+                _viewModelContext.DialogService.UiThreadDispatcher.BeginInvoke(() =>
                 {
                     AttachmentsManager.RemoveAttachmentsCommand.Execute(AttachmentsManager.Attachments);
                     AttachmentsManager.LoadAttachments(newAttachmentsIds, null);
-                }));
+                });
                 // Attachments are handled here in full, so the base handler never sees this
                 // attribute.
                 return;

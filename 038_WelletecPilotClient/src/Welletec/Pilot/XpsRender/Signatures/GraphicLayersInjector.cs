@@ -65,7 +65,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
 
             // Text labels, values and attributes come from the original content, and only the
             // barcode description is replaced by the freshly generated one.
-            barcodeLabelContent = new BarcodeLabelContent(barcodeLabelContent.TextLabelsDescription, defBarcodeLabelContent.BarcodeDescription, (Dictionary<string, object>)barcodeLabelContent.Values, barcodeLabelContent.Attributes);
+            barcodeLabelContent = new BarcodeLabelContent(barcodeLabelContent.TextLabelsDescription, defBarcodeLabelContent.BarcodeDescription, barcodeLabelContent.Values, barcodeLabelContent.Attributes);
 
             return Inject(barcodeLabelContent, documentStream, graphicLayers, out injectedFiles);
         }
@@ -144,7 +144,7 @@ namespace Welletec.Pilot.XpsRender.Signatures
                     res = merger.Merge(stream, 
                         XpsWriter.GetConstantTextLabel(BarcodeLabelsDrawer.TextLabelListToString(textLabels)), 
                         XpsWriter.GetConstantBarcode(barcode),
-                        (Dictionary<string, object>)barcodeAndTextLabels.Values,
+                        barcodeAndTextLabels.Values,
                         barcodeAndTextLabels.Attributes,
                         _repository);
                 }
