@@ -42,7 +42,7 @@ namespace Welletec.Pilot.PluginObjects.CrossDomainWrappers
     {
       try
       {
-        ((IBaseContextMenu) _storageContextMenu).OnMenuItemClick(itemName);
+                _storageContextMenu.OnMenuItemClick(itemName);
       }
       catch (Exception ex)
       {
