@@ -44,12 +44,12 @@ namespace Welletec.Pilot.BimViewer.Tools
 
         public static async Task UpdateModelMetadataAsync(IObjectsRepository repository, Guid coordinationModelId, Guid operationId)
         {
-            await repository.CreateExternalTaskAsync(operationId, "pilot.bim.metadata.update", null, coordinationModelId, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, (byte[])null);
+            await repository.CreateExternalTaskAsync(operationId, "pilot.bim.metadata.update", null, coordinationModelId, null, null, repository.GetCurrentPerson().Id, DateTime.UtcNow, null);
         }
 
         public static async Task CreateCoordinationModelIfNotExistsAsync(IObjectsRepository repository, Guid projectId)
         {
-            await repository.CreateExternalTaskAsync(Guid.NewGuid(), "pilot.bim.coordination.create", null, null, projectId, null,                repository.GetCurrentPerson().Id, DateTime.UtcNow, (byte[])null);
+            await repository.CreateExternalTaskAsync(Guid.NewGuid(), "pilot.bim.coordination.create", null, null, projectId, null,                repository.GetCurrentPerson().Id, DateTime.UtcNow, null);
         }
 
         /// <summary>

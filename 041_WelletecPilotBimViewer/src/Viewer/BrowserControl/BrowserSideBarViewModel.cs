@@ -83,7 +83,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
             _fileProvider = fileProvider;
             AutomationId = automationId;
             ItemsSource.Source = Items;
-            updateDataService.Subscribe((IVersionsUpdater)this);
+            updateDataService.Subscribe(this);
         }
 
         public string AutomationId { get; }
@@ -570,7 +570,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
         public virtual void Dispose()
         {
             _subscription?.Dispose();
-            _updateDataService.Unsubscribe((IVersionsUpdater)this);
+            _updateDataService.Unsubscribe(this);
         }
     }
 }

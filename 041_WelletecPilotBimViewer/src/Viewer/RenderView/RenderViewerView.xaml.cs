@@ -1578,7 +1578,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.RenderView
             (PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource)?.Dispose();
 
             _controller?.Dispose();
-            ((IDisposable)_sceneControl).Dispose();
+            _sceneControl.Dispose();
         }
 
         private void AirspaceOverlayOnInactivated(object sender, EventArgs e)

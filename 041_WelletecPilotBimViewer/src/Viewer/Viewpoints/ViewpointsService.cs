@@ -59,7 +59,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Viewpoints
 
         public Guid CreateViewpoint(Guid parentId, bool storeLoadedStates)
         {
-            return CreateViewpoint(parentId, (string)null, storeLoadedStates);
+            return CreateViewpoint(parentId, null, storeLoadedStates);
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
         private bool _valueChangedByUser;
 
         public EditableObjectPropertyItem(EditableElementProperty property, string propertySetName, IEditorListener editorListener)
-            : base((ElementProperty)property, propertySetName)
+            : base(property, propertySetName)
         {
             _property = property;
             _editorListener = editorListener;
@@ -90,7 +90,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
 
         public EditableElementProperty ApplyChanges()
         {
-            ((ElementProperty)_property).Value.Value = EditableValue;
+            _property.Value.Value = EditableValue;
             // Rebuilds the cached display text so PropertyValue shows the new value with its unit.
             _propertyValue = GetValueWithUnit(_property);
             NotifyOfPropertyChange(nameof(PropertyValue));
@@ -114,7 +114,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.ObjectsBrowser.ObjectProperties
         {
             // Order matters: the EditableValue setter sets ValueChangedByUser to true, so it must
             // be cleared afterwards.
-            EditableValue = ((ElementProperty)_property).Value.Value;
+            EditableValue = _property.Value.Value;
             ValueChangedByUser = false;
         }
     }

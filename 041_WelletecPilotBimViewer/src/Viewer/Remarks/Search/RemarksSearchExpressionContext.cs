@@ -484,7 +484,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
                 {
                     // The last token of the group holds the from/to values already worked out for
                     // the whole range. A group with either value missing adds no range.
-                    var token = (TokenBase)groupedTokens.Last();
+                    var token = groupedTokens.Last();
                     var from = token.Context[RangeToken.FromValueKey].Value;
                     var to = token.Context[RangeToken.ToValueKey].Value;
                     if (from != null && to != null)
