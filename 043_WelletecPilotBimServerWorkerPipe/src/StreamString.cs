@@ -47,7 +47,7 @@ namespace Welletec.Pilot.BimServer.Worker.Pipe
             if (len > ushort.MaxValue)
             {
                 // Longer payloads are truncated, so the receiver gets only part of the text.
-                len = (int) ushort.MaxValue;
+                len = ushort.MaxValue;
             }
             _ioStream.WriteByte((byte) (len / 256));
             _ioStream.WriteByte((byte) (len & 255));
