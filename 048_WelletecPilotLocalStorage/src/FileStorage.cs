@@ -102,7 +102,7 @@ namespace Welletec.Pilot.LocalStorage
         public Guid? GetBaseFileId(Guid fileId)
         {
             var baseFileId = _databaseThread.GetBaseFileId(fileId);
-            return baseFileId == Guid.Empty ? (Guid?)null : baseFileId;
+            return baseFileId == Guid.Empty ? null : baseFileId;
         }
 
         public void SetBaseFileId(Guid fileId, Guid baseFileId) => _databaseThread.SetBaseFileId(fileId, baseFileId);

@@ -67,7 +67,7 @@ namespace Welletec.Pilot.LocalStorage
         {
             // Works on a clone so the caller's settings stay untouched; later changes in the list
             // overwrite earlier ones for the same key.
-            var result = ((IClonableTo<DSettings>)settings).Clone();
+            var result = settings.Clone();
             foreach (var change in _changes)
             {
                 // -1 means the change has no organization unit or person part; a change may carry
@@ -99,7 +99,7 @@ namespace Welletec.Pilot.LocalStorage
         /// </summary>
         public INSettings MergeSettings(INSettings oldSettings, INSettings settings)
         {
-            var result = ((IClonableTo<DSettings>)oldSettings).Clone();
+            var result = oldSettings.Clone();
             foreach (var kvp in settings.CommonSettings)
             {
                 foreach (var settingsKvp in kvp.Value.Values)

@@ -37,7 +37,7 @@ namespace Welletec.Pilot.LocalStorage
             {
                 // Only objects that implement IProvideDto<DMetadata> can be stored. For anything
                 // else the cast throws InvalidCastException.
-                ProtoSerializer.Serialize(stream, ((IProvideDto<DMetadata>)obj).Dto);
+                ProtoSerializer.Serialize(stream, obj.Dto);
                 stream.Position = 0;
                 _paramData.Value = stream.ToArray();
             }

@@ -58,7 +58,7 @@ namespace Welletec.Pilot.LocalStorage
             
             using (var stream = new MemoryStream())
             {
-                ProtoSerializer.Serialize(stream, ((IProvideDto<DObject>)obj).Dto);
+                ProtoSerializer.Serialize(stream, obj.Dto);
                 stream.Position = 0;
                 _paramData.Value = stream.ToArray();
             }

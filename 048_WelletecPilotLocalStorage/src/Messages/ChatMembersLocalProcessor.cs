@@ -120,7 +120,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
             {
                 if (message.Type == MessageType.TextMessage)
                 {
-                    var dto = ((IProvideDto<DMessage>)message).Dto;
+                    var dto = message.Dto;
                     dto.ChatId = chatId;
                     _storage.UpdateMessage(dto);
                 }

@@ -796,7 +796,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
             {
                 // The message must implement IProvideDto<DMessage>. Any other implementation
                 // throws InvalidCastException before anything is written.
-                ProtoSerializer.Serialize(stream, ((IProvideDto<DMessage>)message).Dto);
+                ProtoSerializer.Serialize(stream, message.Dto);
                 stream.Position = 0;
                 _paramData.Value = stream.ToArray();
             }

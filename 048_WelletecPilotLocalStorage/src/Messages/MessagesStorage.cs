@@ -159,7 +159,7 @@ namespace Welletec.Pilot.LocalStorage.Messages
                 ProtoSerializer.Serialize(stream, dto);
                 data = stream.ToArray();
             }
-            DateTime? lastDate = dto.LastMessage?.ServerDate ?? (dto.Chat.CreationDateUtc == default ? (DateTime?)null : dto.Chat.CreationDateUtc);
+            DateTime? lastDate = dto.LastMessage?.ServerDate ?? (dto.Chat.CreationDateUtc == default ? null : dto.Chat.CreationDateUtc);
 
             // A chat already cached keeps its own unread counters unless the info brings the
             // server's.

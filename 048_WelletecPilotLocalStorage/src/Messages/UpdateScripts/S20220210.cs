@@ -39,7 +39,7 @@ namespace Welletec.Pilot.LocalStorage.Messages.UpdateScripts
                 {
                     // The date kinds are fixed on the DTO itself, so the updater below serialises
                     // the corrected values.
-                    DateTimeAnalyzer.SpecifyDateTimeKind(((IProvideDto<DMessage>)message).Dto);
+                    DateTimeAnalyzer.SpecifyDateTimeKind(message.Dto);
                     updater.Update(message);
                 }
             }
@@ -116,7 +116,7 @@ namespace Welletec.Pilot.LocalStorage.Messages.UpdateScripts
 
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ProtoSerializer.Serialize(ms, ((IProvideDto<DMessage>)message).Dto);
+                    ProtoSerializer.Serialize(ms, message.Dto);
                     // ToArray copies the whole buffer whatever the position, so this reset has no
                     // effect on the result.
                     ms.Position = 0;
