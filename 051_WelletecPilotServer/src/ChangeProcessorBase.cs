@@ -69,13 +69,13 @@ internal class ChangeProcessorBase
     /// </summary>
     protected async Task SendNotificationsAsync(DatabaseChangeResult result, DChangesetData changeset, INPerson person, Guid changesetIdentity)
     {
-        _notificationService.NotifyChangeset(_database.Name, ((IProvideDto<DChangeset>)result.Changeset).Dto);
+        _notificationService.NotifyChangeset(_database.Name, result.Changeset.Dto);
 
         // Rebuilds the changeset from the submitted header plus the changes actually applied and
         // the stored Id. Search updates and rules therefore see what was stored, not what was
         // submitted.
         var resultChangesetData = new DChangesetData(changeset.Identity, changeset.Created, changeset.CreatorId, changeset.Reason
-            , result.Changes.Select(x => ((IProvideDto<DChange>)x).Dto), changeset.Source);
+            , result.Changes.Select(x => x.Dto), changeset.Source);
         resultChangesetData.Id = result.Changeset.Id;
 
         await _database.SearchesHostUpdater.UpdateAsync(resultChangesetData);

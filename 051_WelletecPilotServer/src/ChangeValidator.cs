@@ -518,7 +518,7 @@ namespace Welletec.Pilot.Server
                 var addedRelations = change.New.Relations.Except(change.Old.Relations);
                 foreach (var addedRelation in addedRelations)
                 {
-                    var changed = (changesById.TryGetValue(addedRelation.TargetId, out var ch) ? ch.New : null) as INObject;
+                    var changed = changesById.TryGetValue(addedRelation.TargetId, out var ch) ? ch.New : null;
                     var relatedObject = changed ?? await _objectLoader.LoadObjectAsync(addedRelation.TargetId);
                     if (relatedObject == null)
                         throw new ChangeObjectException("Related object not found", change.New.Id, changesetIdentity);
@@ -535,7 +535,7 @@ namespace Welletec.Pilot.Server
                 // inspected.
                 foreach (var removedRelation in removedRelations)
                 {
-                    var changed = (changesById.TryGetValue(removedRelation.TargetId, out var ch) ? ch.New : null) as INObject;
+                    var changed = changesById.TryGetValue(removedRelation.TargetId, out var ch) ? ch.New : null;
                     var relatedObject = changed ?? await _objectLoader.LoadObjectAsync(removedRelation.TargetId);
                     if (relatedObject == null)
                         throw new ChangeObjectException("Related object not found", change.New.Id, changesetIdentity);

@@ -72,7 +72,7 @@ internal class ChangesetProcessor : ChangeProcessorBase, IChangesetProcessor, ID
             // On success the client is answered first, then the changeset listener, then
             // notifications.
             _metricsEvents.RaiseOnChangeset(changeset.Identity, ChangesetStatus.Completed, null);
-            _callback.NotifyChangeAsyncCompleted(((IProvideDto<DChangeset>)result.Result.Changeset).Dto);
+            _callback.NotifyChangeAsyncCompleted(result.Result.Changeset.Dto);
             _database.ChangesetListener.ChangesetCompleted(result.Result.Changeset);
             SendNotificationsAsync(result.Result, changeset, _auth.Person, changeset.Identity);
         }

@@ -79,7 +79,7 @@ namespace Welletec.Pilot.Server
             serviceProvider.RegisterService<IAutomationFileProvider>(fileProvider);
             AutomationServiceProvider = serviceProvider;
 
-            ServerCommandService = RedisManager == null ? (IServerCommandService)new ServerCommandService()
+            ServerCommandService = RedisManager == null ? new ServerCommandService()
                 : new RedisServerCommandService(RedisManager);
             CustomNotificationManager = new CustomNotificationManager();
 
@@ -140,7 +140,7 @@ namespace Welletec.Pilot.Server
             AutomationEventHandler = new AutomationEventHandler(serviceProvider, new AutomationEventAnalyzer(), Metadata, TriggerType.Server, b => new ModifierBase(b, false));
             MetadataStorage.AddMetadataChangedListener(AutomationEventHandler);
 
-            SearchesHostUpdater = RedisManager == null ? (ISearchesHostUpdater)new MonolithSearchesHostUpdater(indexUpdater)
+            SearchesHostUpdater = RedisManager == null ? new MonolithSearchesHostUpdater(indexUpdater)
                 : new ClusterSearchesHostUpdater(RedisManager, indexUpdater);
 
             serviceProvider.RegisterService<IExternalTaskServiceAsync>(externalTasksService);

@@ -52,9 +52,9 @@ namespace Welletec.Pilot.Server
             {
                 // Empty strings are sent as NULL too, so "" means any type rather than a type of
                 // "".
-                _paramType.Value = !String.IsNullOrEmpty(type) ? (object)type : DBNull.Value;
+                _paramType.Value = !String.IsNullOrEmpty(type) ? type : DBNull.Value;
                 // No initiator given means tasks from all initiators.
-                _paramInitiatorId.Value = initiatorId.HasValue ? (object)initiatorId.Value : DBNull.Value;
+                _paramInitiatorId.Value = initiatorId.HasValue ? initiatorId.Value : DBNull.Value;
                 // BETWEEN includes both ends, so a task created exactly at either bound is
                 // returned.
                 _paramDateCreatedStart.Value = dateCreatedStart;

@@ -107,7 +107,7 @@ namespace Welletec.Pilot.Server
                         // can list it among its own relations. Removing it lets IsNotifiableAsync
                         // judge the related message without the one being added.
                         loaded.RelatedMessages.RemoveAll(x => x.Id == message.Id);
-                        return (INMessage)loaded;
+                        return loaded;
                     },
                     async i => await _loadPersonAsync(i)
                 );

@@ -98,7 +98,7 @@ namespace Welletec.Pilot.Server
                 _paramLimit.Value = limit;
                 // With no lastId the filter is left out, so the first page starts from the lowest
                 // id and the null value is never used.
-                _paramLastId.Value = lastId.HasValue ? (object)lastId.Value : DBNull.Value;
+                _paramLastId.Value = lastId.HasValue ? lastId.Value : DBNull.Value;
 
                 using (var reader = await _fastCommand.ExecuteReaderAsync(ct))
                 {

@@ -183,12 +183,12 @@ public class PilotServiceFactory : IDisposable
     /// </summary>
     public async Task IntiAsync()
     {
-        await ((IStartupInitializable)_reservationSettingsConnector).InitializeAsync();
+        await _reservationSettingsConnector.InitializeAsync();
         await _serverAdminConfiguration.InitializeAsync();
         await _ldapConfiguration.InitializeAsync();
-        await ((IStartupInitializable)_adAttributesMappingManager).InitializeAsync();
+        await _adAttributesMappingManager.InitializeAsync();
         await _urlHandlerConfiguration.InitializeAsync();
-        await ((IStartupInitializable)_adminJournal).InitializeAsync();
+        await _adminJournal.InitializeAsync();
         _ldapAuth = new LdapAuth(_ldapConfiguration);
 
         // Windows authentication is only built on Windows. Other platforms get an implementation
@@ -254,9 +254,9 @@ public class PilotServiceFactory : IDisposable
     {
         _instance = null;
         ((IDisposable)_adAttributesMappingManager).Dispose();
-        ((IDisposable)_serverAdminConfiguration).Dispose();
-        ((IDisposable)_ldapConfiguration).Dispose();
-        ((IDisposable)_urlHandlerConfiguration).Dispose();
+        _serverAdminConfiguration.Dispose();
+        _ldapConfiguration.Dispose();
+        _urlHandlerConfiguration.Dispose();
         _fileArchiveOperationsPool.StopAll();
         // Dispose is synchronous, so the asynchronous disposal is waited for in place.
         _personNotificationDispatcher.DisposeAsync().GetAwaiter().GetResult();
@@ -270,7 +270,7 @@ public class PilotServiceFactory : IDisposable
         _messageCallbackPool.Dispose();
         ((IDisposable)_redisLicenseChangedListener)?.Dispose();
         _redisConsumedLicenseActualizer?.Dispose();
-        ((IDisposable)_reservationSettingsConnector).Dispose();
+        _reservationSettingsConnector.Dispose();
         _storageFactory.Dispose();
         _redisClusterManagerHolder?.Dispose();
         _configuration.Dispose();
@@ -355,7 +355,7 @@ public class PilotServiceFactory : IDisposable
             var licenseFolder = SpecialDirectoryProvider.LicenseFolder;
             var licenseFiles = Directory.GetFiles(licenseFolder);
             if (!licenseFiles.Any())
-                return LicenseHolderFactory.Create((ILicenseStorage)null, INITIAL_LICENSE_KEY);
+                return LicenseHolderFactory.Create(null, INITIAL_LICENSE_KEY);
 
             var licenses = new List<(Stream, string)>();
             try
@@ -377,7 +377,7 @@ public class PilotServiceFactory : IDisposable
         {
             // Any failure, including a missing folder, an unreadable file or an exception from
             // Create, falls back to a holder with no licenses instead of stopping startup.
-            return LicenseHolderFactory.Create((ILicenseStorage)null, INITIAL_LICENSE_KEY);
+            return LicenseHolderFactory.Create(null, INITIAL_LICENSE_KEY);
         }
     }
 }

@@ -306,7 +306,7 @@ namespace Welletec.Pilot.Server
 
             _metricsEvents.RaiseOnChangeset(changesetData.Identity, ChangesetStatus.Completed, null);
             database.ChangesetListener.ChangesetCompleted(answer.Result.Changeset);
-            return ((IProvideDto<DChangeset>)answer.Result.Changeset).Dto;
+            return answer.Result.Changeset.Dto;
         }
 
         /// <summary>

@@ -161,8 +161,8 @@ namespace Welletec.Pilot.Server.ActionsLogger
         /// </summary>
         private void ParseFiles(INChange change, List<ParsedChange> result)
         {
-            var oldFiles = change.Old.ActualFileSnapshot?.Files ?? (IReadOnlyList<INFile>)Array.Empty<INFile>();
-            var newFiles = change.New.ActualFileSnapshot?.Files ?? (IReadOnlyList<INFile>)Array.Empty<INFile>();
+            var oldFiles = change.Old.ActualFileSnapshot?.Files ?? Array.Empty<INFile>();
+            var newFiles = change.New.ActualFileSnapshot?.Files ?? Array.Empty<INFile>();
             var oldVersions = change.Old.PreviousFileSnapshots?.Count ?? 0;
             var newVersions = change.New.PreviousFileSnapshots?.Count ?? 0;
 

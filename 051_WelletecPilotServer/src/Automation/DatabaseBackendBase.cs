@@ -30,12 +30,12 @@ namespace Welletec.Pilot.Server.Automation
         {
             // Assumes the types cache implements ITypesCache. Any other implementation throws
             // InvalidCastException.
-            return ((ITypesCache) _database.MetadataStorage.TypesCache).Types;
+            return _database.MetadataStorage.TypesCache.Types;
         }
 
         public IReadOnlyDictionary<Guid, INUserState> GetUserStates()
         {
-            return ((ITypesCache)_database.MetadataStorage.TypesCache).UserStates;
+            return _database.MetadataStorage.TypesCache.UserStates;
         }
 
         public IReadOnlyDictionary<int, INPerson> GetPeople()

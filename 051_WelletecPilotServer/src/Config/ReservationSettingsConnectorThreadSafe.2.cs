@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Server.Config
         public Task InitializeAsync()
         {
             // Runs without the lock; it is expected to complete before concurrent use starts.
-            return ((IStartupInitializable)_reservationSettingsConnector).InitializeAsync();
+            return _reservationSettingsConnector.InitializeAsync();
         }
 
         public void InsertOrUpdate(DReservation reservation)
@@ -87,12 +87,12 @@ namespace Welletec.Pilot.Server.Config
         public void OnReservationChanged()
         {
             // Reload takes the write lock so no reader sees the list while it is being replaced.
-            _locker.SafeWrite(() => ((IReservationSettingsChangedListener)_reservationSettingsConnector).OnReservationChanged());
+            _locker.SafeWrite(() => _reservationSettingsConnector.OnReservationChanged());
         }
 
         public void Dispose()
         {
-            ((IDisposable)_reservationSettingsConnector).Dispose();
+            _reservationSettingsConnector.Dispose();
             // Disposed after the inner connector; calls racing with disposal may hit a disposed
             // lock.
             _locker.Dispose();

@@ -33,9 +33,9 @@ namespace Welletec.Pilot.Server.Config
         {
             // Loads first, then subscribes, so an incoming change event always has a list to
             // replace.
-            await ((IStartupInitializable)_reservationSettingsConnector).InitializeAsync();
+            await _reservationSettingsConnector.InitializeAsync();
             // Kept so Dispose can unsubscribe.
-            _subscription = _redisEventsManager.Subscribe((IReservationSettingsChangedListener)this);
+            _subscription = _redisEventsManager.Subscribe(this);
         }
 
         public void InsertOrUpdate(DReservation reservation)
@@ -121,7 +121,7 @@ namespace Welletec.Pilot.Server.Config
         /// </summary>
         public void OnReservationChanged()
         {
-            _locker.SafeWrite(() => ((IReservationSettingsChangedListener)_reservationSettingsConnector).OnReservationChanged());
+            _locker.SafeWrite(() => _reservationSettingsConnector.OnReservationChanged());
         }
 
         private void NotifyChanged()

@@ -73,7 +73,7 @@ internal class ServerActivityAdapter : IExtensionActivity
         // Params must be a Dictionary<string, object> at runtime; any other type makes this cast
         // throw InvalidCastException.
         var context = new ServerActivityContext(
-            (Dictionary<string, object>)extensionActivityContext.Params, extensionActivityContext.SourceTypes,
+            extensionActivityContext.Params, extensionActivityContext.SourceTypes,
             (TargetType?)extensionActivityContext.Target, extensionActivityContext.RelationType, (RelationFilterByChangeKind?)extensionActivityContext.RelationFilterByChangeKind,
             extensionActivityContext.Errors,
             automationServiceProvider, automationEventContext.ChangesetIdentity);

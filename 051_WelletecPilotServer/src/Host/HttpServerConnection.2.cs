@@ -392,8 +392,8 @@ namespace Welletec.Pilot.Server.Host
                         // With a Redis cluster configured, commands go through the Redis-backed
                         // variant; otherwise the in-process variant is used.
                         var commandApi = _redisClusterManager == null 
-                            ? (ServerCommandObject)new ServerCommandObject(callback, _databaseManager, _authApi)
-                            : (ServerCommandObject)new RedisServerCommandObject(callback, _databaseManager, _authApi);
+                            ? new ServerCommandObject(callback, _databaseManager, _authApi)
+                            : new RedisServerCommandObject(callback, _databaseManager, _authApi);
                         _toDispose.Add(commandApi);
                         _serverCommandApi = commandApi;
                     }

@@ -33,7 +33,7 @@ namespace Welletec.Pilot.Server.Messages
                                  "messages.related_message_id, messages.type " +
                                  "from [messages] inner join [relations] on [messages].id = [relations].message_id " +
                                  "where [messages].chat_id = @chatId and ( " +
-                                 $"{string.Join(" or ", Constants.ReadableMessageTypes.Select(x => (string) $"messages.[type] = {(int) x} "))}" +
+                                 $"{string.Join(" or ", Constants.ReadableMessageTypes.Select(x => $"messages.[type] = {(int)x} "))}" +
                                  ") and " +
                                  $"[date_time_server_utc] > @dateFrom and " +
                                  $"[date_time_server_utc] <= @dateTo and " +

@@ -13,7 +13,7 @@ namespace Welletec.Pilot.Server.Security
 
             // The message envelope is checked first, then the payload and any related messages
             // recursively.
-            PersistedInputValidator.Validate(((IProvideDto<DMessage>)message).Dto);
+            PersistedInputValidator.Validate(message.Dto);
             ValidateData(message, 0);
         }
 

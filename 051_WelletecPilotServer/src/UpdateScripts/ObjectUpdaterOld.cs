@@ -39,7 +39,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             using (var stream = new MemoryStream())
             {
                 // The object must implement IProvideDto<DObject>, or the cast throws.
-                ProtoSerializer.Serialize(stream, ((IProvideDto<DObject>)obj).Dto);
+                ProtoSerializer.Serialize(stream, obj.Dto);
                 stream.Position = 0;
                 _paramData.Value = stream.ToArray();
             }

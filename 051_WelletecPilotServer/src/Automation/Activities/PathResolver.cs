@@ -334,7 +334,7 @@ namespace Welletec.Pilot.Server.Automation.Activities
 
                 // The person must also be an IAuthUser, or this cast throws InvalidCastException.
                 if (part == Parts.LOGIN)
-                    yield return new SimplePartResolver<string>(((IAuthUser)_person).Login);
+                    yield return new SimplePartResolver<string>(_person.Login);
 
                 if (part == Parts.DISPLAY_NAME)
                     yield return new SimplePartResolver<string>(_person.DisplayName);
