@@ -402,12 +402,12 @@ namespace Welletec.Pilot.DocumentComparer.Compare
 
             try
             {
-                if ((Settings as ICompareMode).IsText || (Settings as ICompareMode).IsOverlay)
+                if (Settings.IsText || Settings.IsOverlay)
                 {
                     RunCompare(moveToDiff);
                 }
 
-                if ((Settings as ICompareMode).IsManual)
+                if (Settings.IsManual)
                 {
                     _dispatcher.BeginInvoke(() => _documentsInComparing.Values.FirstOrDefault()?.ShowCompareSettingsPanel(Settings, _compareResult));
                 }
@@ -568,8 +568,8 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             _compareWorker.Reset();
             // The comparison starts at once only when not filtering by pages and a text or overlay
             // mode is active. Otherwise the panel shows the last result.
-            if (!(Settings as ICompareMode).IsByPages
-                && ((Settings as ICompareMode).IsText || (Settings as ICompareMode).IsOverlay))
+            if (!Settings.IsByPages
+                && (Settings.IsText || Settings.IsOverlay))
             {
                 _documentsInComparing.Values.FirstOrDefault()?.ShowCompareSettingsPanel(_compareSettingsPanelModel, null);
                 StartCompare(true);
@@ -601,15 +601,15 @@ namespace Welletec.Pilot.DocumentComparer.Compare
 
             try
             {
-                if ((Settings as ICompareMode).IsText
-                    || (Settings as ICompareMode).IsOverlay)
+                if (Settings.IsText
+                    || Settings.IsOverlay)
                 {
                     RunCompare(moveToDiff);
                 }
 
-                if ((Settings as ICompareMode).IsManual)
+                if (Settings.IsManual)
                 {
-                    _dispatcher.BeginInvoke((Action)(() =>
+                    _dispatcher.BeginInvoke(() =>
                     {
                         foreach (var document in _documentsInComparing.Values)
                         {
@@ -621,7 +621,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
                         // without differences.
                         _compareResult = new ComparedDocs(new List<DiffResult>(), new List<DiffResult>(), DocPointsSortMode.InterleavedByPage);
                         this.EndCompareProcess(false);
-                    }));
+                    });
                 }
             }
             catch (Exception)
@@ -684,7 +684,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
 
             // A newly drawn area in overlay mode is located on the other document instead of being
             // copied by coordinates.
-            if (e.IsNew && e.PageIndex.HasValue && (Settings as ICompareMode).IsOverlay
+            if (e.IsNew && e.PageIndex.HasValue && Settings.IsOverlay
                 && sender is IComparableRender drawn)
             {
                 var other = _documentsInComparing.Values.FirstOrDefault(d => d != drawn);
@@ -700,7 +700,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
 
             // зажатый Alt отключает привязку области после перетаскивания
             var snapDisabled = (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Alt) != 0;
-            if (e.IsMove && !snapDisabled && (Settings as ICompareMode).IsOverlay && sender is IComparableRender doc)
+            if (e.IsMove && !snapDisabled && Settings.IsOverlay && sender is IComparableRender doc)
             {
                 SnapCompareAreaAsync(doc, e.DragRect, e.SnapRadius);
                 return;
@@ -823,12 +823,12 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             {
                 // If both flags are set, overlay wins because it is assigned last.
                 var modeEngine = CompareEngineMode.None;
-                if ((Settings as ICompareMode).IsText)
+                if (Settings.IsText)
                 {
                     modeEngine = CompareEngineMode.Text;
                 }
 
-                if ((Settings as ICompareMode).IsOverlay)
+                if (Settings.IsOverlay)
                 {
                     modeEngine = CompareEngineMode.Overlay;
                 }
@@ -851,7 +851,7 @@ namespace Welletec.Pilot.DocumentComparer.Compare
             if (cancellationToken.IsCancellationRequested)
             {
                 _compareResult = null;
-                ((ICompareCommands)this.Settings).CommandManualMode.Execute();
+                Settings.CommandManualMode.Execute();
                 Settings.SetInfo(CompareResult.None);
                 foreach (var document in _documentsInComparing.Values.ToArray())
                 {
