@@ -26,7 +26,7 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints
         {
             // Sums widen each node size to long before adding, so large clouds cannot overflow
             // int; chunk sizes below are widened the same way.
-            long totalNodeBytes = nodes.Sum(n => (long)n.DataSize);
+            long totalNodeBytes = nodes.Sum(n => n.DataSize);
             int nodeCount = nodes.Count;
             int chunkCount = chunks.Count;
             long[] chunkBytesArr = chunks.Select(c => (long)c.SizeBytes).ToArray();
@@ -47,10 +47,10 @@ namespace Welletec.Pilot.BimServer.ParserCloudPoints
             int coarseChunks = coarseChunkIds.Count;
             int nearChunks = chunkCount - coarseChunks;
             int coarseNodes = nodes.Count(n => coarseChunkIds.Contains(n.ChunkId));
-            long coarseNodeBytes = nodes.Where(n => coarseChunkIds.Contains(n.ChunkId)).Sum(n => (long)n.DataSize);
+            long coarseNodeBytes = nodes.Where(n => coarseChunkIds.Contains(n.ChunkId)).Sum(n => n.DataSize);
             // Math.Max(1, ...) keeps the percentages at 0 rather than NaN when there are no nodes
             // or no bytes.
-            log.Info($"[ChunkPack] zones: coarseChunks={coarseChunks}, nearChunks={nearChunks}; coarseNodes={coarseNodes}/{nodeCount} ({(double)coarseNodes / Math.Max(1, nodeCount):P0}); coarseBytes={coarseNodeBytes:n0}/{totalNodeBytes:n0} ({(double)coarseNodeBytes / Math.Max(1.0, totalNodeBytes):P0})");
+            log.Info($"[ChunkPack] zones: coarseChunks={coarseChunks}, nearChunks={nearChunks}; coarseNodes={coarseNodes}/{nodeCount} ({(double)coarseNodes / Math.Max(1, nodeCount):P0}); coarseBytes={coarseNodeBytes:n0}/{totalNodeBytes:n0} ({coarseNodeBytes / Math.Max(1.0, totalNodeBytes):P0})");
 
             int shallowNodes = nodes.Count(n => (int)n.level() < effectivePackLevel);
             int shallowInCoarse = nodes.Count(n => (int)n.level() < effectivePackLevel && coarseChunkIds.Contains(n.ChunkId));
