@@ -8,7 +8,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
         {
             // Only Linux gets a file system that mounts; other platforms get one whose Mount does
             // nothing.
-            return RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? (IVirtualFileSystem)new FuseVirtualFileSystem() : new DummyFuseVirtualFileSystem();
+            return RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? new FuseVirtualFileSystem() : new DummyFuseVirtualFileSystem();
         }
     }
 }
