@@ -23,9 +23,9 @@ namespace Welletec.Pilot.ProjectionsRepository
         {
             // The batch is enumerated only when the queued call runs, so a lazy or reused
             // collection may differ by then.
-            _dispatcher.BeginInvoke((Action)(() =>
+            _dispatcher.BeginInvoke(() =>
                 _listener.Notify(e)
-            ));
+            );
         }
     }
 }

@@ -13,13 +13,13 @@ namespace Welletec.Pilot.ProjectionsRepository
         public static void DeletePermanently(this IModifier modifier, Guid id, Guid parentId, IFileStorage fileStorage)
         {
             var provider = new FileStorageProvider(fileStorage);
-            ((IModifierBase)modifier).DeletePermanently(id, parentId, provider);
+            modifier.DeletePermanently(id, parentId, provider);
         }
 
         public static void DeletePermanently(this IModifier modifier, Guid id, IFileStorage fileStorage)
         {
             var provider = new FileStorageProvider(fileStorage);
-            ((IModifierBase)modifier).DeletePermanently(id, provider);
+            modifier.DeletePermanently(id, provider);
         }
 
         public static void DeletePermanently(this IModifierBase modifier, Guid id, IFileStorage fileStorage)

@@ -21,7 +21,7 @@ namespace Welletec.Pilot.ProjectionsRepository
         /// Uses the current person's id at creation time; the person must already be available.
         /// </summary>
         internal static Func<IProjectionsRepository, IMessageModifier> MessageModifierFactory =
-            (repo) => new MessageModifier((IMessagesBackend)repo.AsBackend(), repo.CurrentPerson().Id);
+            (repo) => new MessageModifier(repo.AsBackend(), repo.CurrentPerson().Id);
 
 
         public static IModifier NewModifier(this IProjectionsRepository repository, MergeChangePolicy mergePolicy = MergeChangePolicy.Deny)

@@ -44,14 +44,14 @@ namespace Welletec.Pilot.ProjectionsRepository
                 // First change seen for this object: its DTO is stored as is.
                 if (!_changesByObjectId.TryGetValue(change.New.Id, out var existingDChange))
                 {
-                    var dtoCopy = ((IProvideDto<DChange>)change).Dto;
+                    var dtoCopy = change.Dto;
                     data.Changes.Add(dtoCopy);
                     _changesByObjectId[change.New.Id] = dtoCopy;
                     continue;
                 }
                 // Repeat change: keeps the earliest Old and applies the new change on top of the
                 // accumulated New, so Old to New spans the whole transaction.
-                var changeDto = new DChange(existingDChange.Old, ((INObject)existingDChange.New).ApplyTo(change));
+                var changeDto = new DChange(existingDChange.Old, existingDChange.New.ApplyTo(change));
                 data.Changes.Add(changeDto);
                 _changesByObjectId[change.New.Id] = changeDto;
             }

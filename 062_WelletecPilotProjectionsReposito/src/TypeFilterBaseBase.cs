@@ -59,7 +59,7 @@ namespace Welletec.Pilot.ProjectionsRepository
             // Subscribes once per repository instance, so repeated builds do not stack metadata
             // subscriptions.
             if (_subscribed.Add(repository))
-                repository.Subscribe((IListener<INMetadata>)this);
+                repository.Subscribe(this);
 
             if (!repository.IsInitialized)
             {
