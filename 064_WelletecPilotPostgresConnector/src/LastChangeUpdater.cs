@@ -106,7 +106,7 @@ namespace Welletec.Pilot.PostgresConnector
 
                 bool success = reader.GetBoolean(0);
                 long? changesetId = await reader.IsDBNullAsync(1)
-                                    ? (long?)null
+                                    ? null
                                     : reader.GetInt64(1);
 
                 // A null id with success true cannot come from all_match alone, but both cases

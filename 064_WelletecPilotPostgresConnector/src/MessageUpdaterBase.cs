@@ -58,7 +58,7 @@ namespace Welletec.Pilot.PostgresConnector
             _paramChat.Value               = obj.ChatId;
             // Same for the optional related message: no value means related_message_id is NULL.
             _paramRelatedMessage.Value     = obj.RelatedMessageId.HasValue
-                                             ? (object)obj.RelatedMessageId.Value
+                                             ? obj.RelatedMessageId.Value
                                              : DBNull.Value;
             // The enum goes in as its int value, so renumbering members changes stored rows.
             _paramType.Value               = (int)obj.Type;

@@ -121,7 +121,7 @@ public class ObjectsAllSelectorKeyset: IDisposable
         _paramLimit.Value = limit;
         // The @lastId parameter stays bound even when the WHERE clause doesn't use it, so it gets
         // DBNull.
-        _paramLastId.Value = lastId.HasValue ? (object)lastId.Value : DBNull.Value;
+        _paramLastId.Value = lastId.HasValue ? lastId.Value : DBNull.Value;
 
         using var reader = await _command.ExecuteReaderAsync(ct);
         var objects = new List<DObjectLastChange>();
