@@ -44,7 +44,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks
             var @new = new DObject { Id = obj.Id, TypeId = obj.TypeId, ParentId = obj.ParentId, SecretInfo = obj.SecretInfo, Created = obj.Created };
             obj.StateInfo.AssignTo(@new.StateInfo);
             obj.ActualFileSnapshot.AssignTo(@new.ActualFileSnapshot);
-            @new.Relations.AddRange((IEnumerable<DRelation>)obj.Relations);
+            @new.Relations.AddRange(obj.Relations);
             // Unlike the workflow edit, the task change gets its own new id.
             var changes = new DChange(@new, @new.Clone(), Guid.NewGuid());
             var builder = new NextTaskChangeBuilder(obj, changes, _modifierBackend, this);
@@ -70,9 +70,9 @@ namespace Welletec.Pilot.DataModifier.NextTasks
             var @new = new DObject { Id = obj.Id, TypeId = obj.TypeId, ParentId = obj.ParentId, SecretInfo = obj.SecretInfo, Created = obj.Created };
             obj.StateInfo.AssignTo(@new.StateInfo);
             obj.ActualFileSnapshot.AssignTo(@new.ActualFileSnapshot);
-            @new.Relations.AddRange((IEnumerable<DRelation>)obj.Relations);
+            @new.Relations.AddRange(obj.Relations);
             var changes = new DChange(@new, @new.Clone());
-            var builder = WorkflowChangeBuilder.EditExistingWorkflow(((IProvideDto<DObject>)obj).Dto, changes,
+            var builder = WorkflowChangeBuilder.EditExistingWorkflow(obj.Dto, changes,
                 this);
             Builders[id] = builder;
             return builder;
@@ -119,7 +119,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks
                 return existingBuilder;
             
             var parent = _modifierBackend.GetObject(id);
-            existingBuilder = EditChangeBuilder(parent.Id, ((IProvideDto<DObject>)parent).Dto);
+            existingBuilder = EditChangeBuilder(parent.Id, parent.Dto);
             return existingBuilder;
         }
 
