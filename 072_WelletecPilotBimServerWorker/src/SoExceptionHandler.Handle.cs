@@ -15,7 +15,7 @@ namespace Welletec.Pilot.BimServer.Worker
         {
             var guarantee = StackGuaranteeBytes;
             Kernel32.SetThreadStackGuarantee(&guarantee);
-            var handle = Kernel32.AddVectoredExceptionHandler((IntPtr)1, HandlerDelegate);
+            var handle = Kernel32.AddVectoredExceptionHandler(1, HandlerDelegate);
             try
             {
                 return action();
