@@ -297,7 +297,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Pfm
                     {
                         projectItem = createFileType == CreateFileTypeFile
                            ? _controller.CreateFile(parent, nameParts.Last())
-                           : (ProjectItem)_controller.CreateFolder(parent, nameParts.Last());
+                           : _controller.CreateFolder(parent, nameParts.Last());
                     }
 
                     var accessLevel = AccessLevelWriteData;
