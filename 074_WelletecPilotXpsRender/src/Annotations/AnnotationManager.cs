@@ -163,11 +163,11 @@ namespace Welletec.Pilot.XpsRender.Annotations
             var id = annotation.Markups.Count == 0 ? 1 : annotation.Markups.Max(m => m.Id) + 1;
             var palette = args.Palette;
             var strokeColor = palette?.StrokeColor ?? palette?.BorderColor;
-            int? stroke = strokeColor != null ? Color.FromArgb(strokeColor.A, strokeColor.R, strokeColor.G, strokeColor.B).ToIntRgb() : (int?)null;
+            int? stroke = strokeColor != null ? Color.FromArgb(strokeColor.A, strokeColor.R, strokeColor.G, strokeColor.B).ToIntRgb() : null;
             int? fill = palette?.FillColor != null && palette.FillColor.A != 0
                 ? Color.FromArgb(palette.FillColor.A, palette.FillColor.R, palette.FillColor.G, palette.FillColor.B).ToIntRgb()
-                : (int?)null;
-            int? thickness = palette != null && palette.StrokeThickness > 0 ? palette.StrokeThickness : (int?)null;
+                : null;
+            int? thickness = palette != null && palette.StrokeThickness > 0 ? palette.StrokeThickness : null;
             byte? flags = args.MarkupType == MarkupCommandType.Cloud ? BorderEffectConverter.ToFlags(BorderEffect.Cloud) : null;
 
             var markup = AnnotationsHelper.CreateMarkupAnnotation(annotation.Id, id, point, subtype, page.PageNumber, fill, stroke, thickness, flags);

@@ -24,7 +24,7 @@ namespace Welletec.Pilot.XpsRender.AreaCalculation
         {
             // The snap source always returns null, so no tiles manager is available for snapping
             // here.
-            AreaCalculationControl = new AreaCalculationControl(adornedElement, position, measureSettings, areaCalculationManager.ZIndex, new MeasureSnap(() => (ITilesManager)null));
+            AreaCalculationControl = new AreaCalculationControl(adornedElement, position, measureSettings, areaCalculationManager.ZIndex, new MeasureSnap(() => null));
             this.AreaCalculationControl.DeleteEvent += OnDeleteEvent;
             this.AreaCalculationControl.SelectedEvent += this.OnSelectedEvent;
             AddVisualChild(AreaCalculationControl);

@@ -58,7 +58,7 @@ namespace Welletec.Pilot.XpsRender.Converters
         public static int ToDpi(int value)
         {
             // The divide comes first in double, for example 10 mm gives 37.795 and rounds to 38.
-            return System.Convert.ToInt32((double)value / 25.4 * 96.0);
+            return System.Convert.ToInt32(value / 25.4 * 96.0);
         }
 
         public static int ToDpi(double value)

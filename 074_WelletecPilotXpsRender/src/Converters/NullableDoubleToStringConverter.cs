@@ -26,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.Converters
             // converter's culture argument.
             return string.IsNullOrEmpty(text)
                 ? null
-                : (object)double.Parse(text);
+                : double.Parse(text);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Welletec.Pilot.XpsRender.Converters
             // throw.
             return string.IsNullOrEmpty(text)
                 ? null
-                : (object)int.Parse(text);
+                : int.Parse(text);
         }
     }
 }

@@ -1434,7 +1434,7 @@ namespace Welletec.Pilot.XpsRender.Merger
         public static List<Bookmark> LoadBookmarks(string filePath)
         {
             var bookmarks = new List<Bookmark>();
-            using (var documentContext = ((Welletec.Pilot.DataModifier.IDocumentInfo)new Welletec.Pilot.DataModifier.DocumentInfo(filePath)).ToDocumentContext())
+            using (var documentContext = new Welletec.Pilot.DataModifier.DocumentInfo(filePath).ToDocumentContext())
             using (var originalStream = documentContext.GetStream(DocumentUsageArea.Original))
             using (var tilesManager = new TilesManager(originalStream, documentContext.Strategy.DocumentKind))
             {

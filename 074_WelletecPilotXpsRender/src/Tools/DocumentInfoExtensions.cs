@@ -24,7 +24,7 @@ namespace Welletec.Pilot.XpsRender.Tools
         public static DocumentContext ToDocumentContext(Func<Stream> getStream, string filename)
         {
             IDocumentStrategy strategy = FileExtensionHelper.IsPdfAlike(filename)
-                ? (IDocumentStrategy) new PdfDocumentStrategy(null)
+                ? new PdfDocumentStrategy(null)
                 : new XpsDocumentStrategy();
             return new DocumentContext(getStream(), strategy);
         }

@@ -180,7 +180,7 @@ namespace Welletec.Pilot.XpsRender.Tools
                     availableHeight = PAGE_WIDTH;
                 }
 
-                double imageProportion = (double)imageInfo.Height / (double)imageInfo.Width;
+                double imageProportion = imageInfo.Height / (double)imageInfo.Width;
 
                 double viewportWidth;
                 double viewportHeight;
@@ -224,8 +224,8 @@ namespace Welletec.Pilot.XpsRender.Tools
                 // en-US formatting forces '.' as decimal separator; a comma-decimal culture would
                 // corrupt the numeric attributes in the XAML.
                 string pageSourceForm = string.Format(new CultureInfo("en-US"), format,
-                (float)imageInfo.Width * 96.0 / imageInfo.HorizontalResolution,  //0
-                (float)imageInfo.Height * 96.0 / imageInfo.VerticalResolution,   //1
+                imageInfo.Width * 96.0 / imageInfo.HorizontalResolution,  //0
+                imageInfo.Height * 96.0 / imageInfo.VerticalResolution,   //1
                 imageInfo.Uri,                                          //2, contain the name of image from "\Resources\"
                 pageWidth,                                              //3
                 pageHeight,                                             //4

@@ -23,7 +23,7 @@ namespace Welletec.Pilot.XpsRender.Annotations.Sticker.Palette
 
             return textDecorationOrDefault == textDecoration
                 ? true
-                : (object)false;
+                : false;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
