@@ -225,7 +225,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             // The SDK level is cast straight to the data-layer enum, so both enums must keep the
             // same numeric flag values. Edit always brings Create and View with it, so Edit alone
             // is stored as Edit | Create | View.
-            var accessLevel = (DataClasses.AccessLevel)level;
+            var accessLevel = level;
 
             if (accessLevel.HasFlag(DataClasses.AccessLevel.Edit))
             {
@@ -247,7 +247,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
 
         public IObjectBuilder AddAccessRecords(int orgUnitId, AccessLevel level, DateTime validThrough, AccessInheritance inheritance, AccessType type, int[] typeIds)
         {
-            var accessLevel = (DataClasses.AccessLevel)level;
+            var accessLevel = level;
 
             if (accessLevel.HasFlag(DataClasses.AccessLevel.Edit))
             {
@@ -340,7 +340,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
 
             // Each snapshot file must convert to something that provides a DFile, or the cast
             // throws. The snapshot is identified by its Created time.
-            _changeBuilder.MakeSnapshotActual(reason, snapshot.Files.Select(f => ((IProvideDto<DFile>)DataObjects.Convert(f)).Dto), snapshot.Created);
+            _changeBuilder.MakeSnapshotActual(reason, snapshot.Files.Select(f => DataObjects.Convert(f).Dto), snapshot.Created);
             return this;
         }
 

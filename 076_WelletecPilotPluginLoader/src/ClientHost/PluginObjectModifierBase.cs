@@ -270,6 +270,6 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
         /// The wrapped modifier must also implement IProvideChanges, or reading this property
         /// throws InvalidCastException.
         /// </summary>
-        public IReadOnlyDictionary<Guid, INChange> Changes => ((IProvideChanges)_modifier).Changes;
+        public IReadOnlyDictionary<Guid, INChange> Changes => _modifier.Changes;
     }
 }

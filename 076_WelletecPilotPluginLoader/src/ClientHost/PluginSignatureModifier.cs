@@ -35,7 +35,7 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
             // The index of the removed request is not used; removal is reported only through the
             // returned modifier.
             _changeBuilder.RemoveSignatureRequest(f => _findFiles(CrossDomainObjects.DataObjects.Create(f)),
-                s => findSignature(CrossDomainObjects.DataObjects.Create((INSignatureRequest)s)), out index);
+                s => findSignature(CrossDomainObjects.DataObjects.Create(s)), out index);
             return this;
         }
 

@@ -512,8 +512,8 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Type = Create(type),
         Creator = Create(creator),
         ModifiedBy = Create(backend.GetPerson(@object.ModifiedBy)),
-        ModifiedDate = @object.ModifiedDate == default(DateTime) ? (DateTime?)null : @object.ModifiedDate,
-        Attributes = @object.Attributes.ToDictionary(x => x.Key, x => (object)x.Value.Value),
+        ModifiedDate = @object.ModifiedDate == default(DateTime) ? null : @object.ModifiedDate,
+        Attributes = @object.Attributes.ToDictionary(x => x.Key, x => x.Value.Value),
         Children = new ReadOnlyCollection<Guid>(@object.Children.Select(x => x.ObjectId).ToList()),
         Relations = new ReadOnlyCollection<IRelation>(new List<IRelation>(@object.Relations.Select(Create))),
         TypesByChildren = new Dictionary<Guid, int>(@object.Children.ToDictionary(x => x.ObjectId, x => x.TypeId)),
@@ -575,12 +575,12 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
         Id = obj.Id,
         Created = obj.Created,
         LastChange = obj.LastChange,
-        Attributes = obj.GetAttributesWithInherited(x => (object)x.Value),
+        Attributes = obj.GetAttributesWithInherited(x => x.Value),
         DisplayName = obj.Title,
         Type = Create(obj.Type),
         Creator = Create(obj.Creator),
         ModifiedBy = Create(obj.ModifiedBy),
-        ModifiedDate = obj.ModifiedDate == default(DateTime) ? (DateTime?)null : obj.ModifiedDate,
+        ModifiedDate = obj.ModifiedDate == default(DateTime) ? null : obj.ModifiedDate,
         Children = new ReadOnlyCollection<Guid>(obj.Children.Select(x => x.ObjectId).ToList()),
         Relations = new ReadOnlyCollection<IRelation>(new List<IRelation>(obj.Relations.Select(Create))),
         TypesByChildren = new Dictionary<Guid, int>(obj.Children.ToDictionary(x => x.ObjectId, x => x.TypeId)),
@@ -817,7 +817,7 @@ namespace Welletec.Pilot.PluginLoader.CrossDomainObjects
       foreach (var snaphsotFile in snapshot.Files)
       {
         // The converted file is always a DFile wrapper, and its DTO is taken through IProvideDto.
-        convertedSnapshot.Files.Add(((IProvideDto<DFile>)Convert(snaphsotFile)).Dto);
+        convertedSnapshot.Files.Add(Convert(snaphsotFile).Dto);
       }
 
       return convertedSnapshot;
