@@ -67,7 +67,7 @@ namespace Welletec.Pilot.VirtualFileSystem
             // The context must be an IContext whose repository is an IVDriveProjectionsRepository.
             // Otherwise these casts throw InvalidCastException before the old state is replaced,
             // after the old dispatcher has already been disposed.
-            var repository = (IVDriveProjectionsRepository)((IContext)context).GetRepository();
+            var repository = (IVDriveProjectionsRepository)context.GetRepository();
             var prioritizedQueue = repository.Queue;
             _storageSession = new PilotStorageSession(_virtualFileSystemFactory, _platformSpecifics, context, dialogService, _exceptionListener, _clientName, chunkSizeStrategy, ecmStorageController, _projectItemStateChangedNotifier, repository);
             // All session calls go through the dispatcher, which is built on the repository's
@@ -419,7 +419,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         /// This never throws while unmounted. It returns a fresh NullOpenedFilesMonitor on every
         /// unmounted access, so callers should not rely on getting the same instance back.
         /// </summary>
-        public IOpenedFilesMonitor OpenedFilesMonitor => _session == null ? (IOpenedFilesMonitor)new NullOpenedFilesMonitor() : _session.OpenedFilesMonitor;
+        public IOpenedFilesMonitor OpenedFilesMonitor => _session == null ? new NullOpenedFilesMonitor() : _session.OpenedFilesMonitor;
 
         /// <summary>
         /// Unmount runs first so the session stops producing events before the listeners it feeds

@@ -329,7 +329,7 @@ namespace Welletec.Pilot.VirtualFileSystem
         {
             _queue.Invoke(() => { }, VirtualDriveQueuePriority.MIN_PRIORITY);
             _session.Dispose();
-            ((IDisposable)_queue).Dispose();
+            _queue.Dispose();
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Welletec.Pilot.VirtualFileSystem.Commands
             // the drive disables the command.
             if (iobjects.Select(info => _pilotStorage.GetObjectAccess(info)).Any(access => !access.HasFlag(AccessLevel.Edit)))
                 return false;
-            return iobjects.All(x => ((IStorageObjectProvider) _pilotStorage).GetStoragePath(x.Id) == null);
+            return iobjects.All(x => _pilotStorage.GetStoragePath(x.Id) == null);
         }
 
         public bool IsVisible(IEnumerable<PathInfo> paths)

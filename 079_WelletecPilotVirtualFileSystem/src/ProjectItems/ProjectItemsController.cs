@@ -92,7 +92,7 @@ namespace Welletec.Pilot.VirtualFileSystem.ProjectItems
             IAvailableForMeProvider availableForMeProvider, IPilotStorageInfo storageInfo, ICommitQueue commitQueue, IDeleteQueue deleteQueue,
             IDownloadQueue downloadQueue, ITempFileStorage tempFileStorage, ITempFileDetector tempFileDetector, IStorageSettings settings,
             ILocalCacheCleaner localCacheCleaner, IPlatformSpecifics platformSpecifics, ClientFeatures clientFeatures, ISettingsProvider settingsProvider)
-            : this(repository, ((IFileContext)context).GetFileStorage(), objectsLoader, dialogService, itemStateChangedNotifier, commitQueue,
+            : this(repository, context.GetFileStorage(), objectsLoader, dialogService, itemStateChangedNotifier, commitQueue,
                 deleteQueue, downloadQueue, tempFileStorage, tempFileDetector, settings, platformSpecifics)
         {
             _storageInfo = storageInfo;
