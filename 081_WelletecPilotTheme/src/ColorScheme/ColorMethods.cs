@@ -396,10 +396,10 @@ namespace Welletec.Pilot.Theme.ColorScheme
                     }
                 }
 
-                h *= (double)60;
+                h *= 60;
                 if (h < 0.0)
                 {
-                    h += (double)360;
+                    h += 360;
                 }
             }
             return new Hsv(h, s, (max / 255.0));

@@ -182,7 +182,7 @@ namespace Welletec.Pilot.Theme.Controls
 
                 // An empty list is passed on as null, which the stripe treats as no overflow and
                 // hides the More button.
-                OverflowingItemsHost.OverflowingItems = _overflowItems.Any() ? _overflowItems : (ObservableCollection<object>)null;
+                OverflowingItemsHost.OverflowingItems = _overflowItems.Any() ? _overflowItems : null;
             }
         }
 

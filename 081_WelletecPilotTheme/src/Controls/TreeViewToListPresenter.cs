@@ -524,7 +524,7 @@ namespace Welletec.Pilot.Theme.Controls
 
         public bool Contains(object value)
         {
-            return ((IEnumerable<object>)_treeItemsPlain).Contains(value);
+            return _treeItemsPlain.Contains(value);
         }
 
         public int IndexOf(object value)

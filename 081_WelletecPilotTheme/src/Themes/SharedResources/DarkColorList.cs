@@ -64,7 +64,7 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color11
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)153); }
+            get { return ColorMethods.Darken(_accentColor, 153); }
         }
 
         public Color Color12
@@ -83,22 +83,22 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color14
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)188); }
+            get { return ColorMethods.Lighten(_accentColor, 188); }
         }
 
         public Color Color15
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)80); }
+            get { return ColorMethods.Darken(_accentColor, 80); }
         }
 
         public Color Color16
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)125); }
+            get { return ColorMethods.Darken(_accentColor, 125); }
         }
 
         public Color Color17
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)135); }
+            get { return ColorMethods.Darken(_accentColor, 135); }
         }
 
         /// <summary>
@@ -218,17 +218,17 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color44
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)80); }
+            get { return ColorMethods.Darken(_accentColor, 80); }
         }
 
         public Color Color45
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)125); }
+            get { return ColorMethods.Darken(_accentColor, 125); }
         }
 
         public Color Color46
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)135); }
+            get { return ColorMethods.Darken(_accentColor, 135); }
         }
 
         public Color Color47
@@ -247,12 +247,12 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color49
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)235); }
+            get { return ColorMethods.Darken(_accentColor, 235); }
         }
 
         public Color Color50
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)210); }
+            get { return ColorMethods.Darken(_accentColor, 210); }
         }
 
         public Color Color51
@@ -262,7 +262,7 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
 
         public Color Color52
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)50); }
+            get { return ColorMethods.Lighten(_accentColor, 50); }
         }
     }
 }

@@ -73,12 +73,12 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color13
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)230); }
+            get { return ColorMethods.Darken(_accentColor, 230); }
         }
 
         public Color Color14
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)187); }
+            get { return ColorMethods.Darken(_accentColor, 187); }
         }
 
         /// <summary>
@@ -87,17 +87,17 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color15
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)42); }
+            get { return ColorMethods.Lighten(_accentColor, 42); }
         }
 
         public Color Color16
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)90); }
+            get { return ColorMethods.Lighten(_accentColor, 90); }
         }
 
         public Color Color17
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)110); }
+            get { return ColorMethods.Lighten(_accentColor, 110); }
         }
 
         /// <summary>
@@ -106,12 +106,12 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color19
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)200); }
+            get { return ColorMethods.Lighten(_accentColor, 200); }
         }
 
         public Color Color20
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)175); }
+            get { return ColorMethods.Lighten(_accentColor, 175); }
         }
 
         public Color Color23
@@ -219,17 +219,17 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
         /// </summary>
         public Color Color44
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)80); }
+            get { return ColorMethods.Darken(_accentColor, 80); }
         }
 
         public Color Color45
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)125); }
+            get { return ColorMethods.Darken(_accentColor, 125); }
         }
 
         public Color Color46
         {
-            get { return ColorMethods.Darken(_accentColor, (byte)135); }
+            get { return ColorMethods.Darken(_accentColor, 135); }
         }
 
         public Color Color47
@@ -244,12 +244,12 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
 
         public Color Color49
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)168); }
+            get { return ColorMethods.Lighten(_accentColor, 168); }
         }
 
         public Color Color50
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)155); }
+            get { return ColorMethods.Lighten(_accentColor, 155); }
         }
 
         public Color Color51
@@ -259,7 +259,7 @@ namespace Welletec.Pilot.Theme.Themes.SharedResources
 
         public Color Color52
         {
-            get { return ColorMethods.Lighten(_accentColor, (byte)85); }
+            get { return ColorMethods.Lighten(_accentColor, 85); }
         }
     }
 }

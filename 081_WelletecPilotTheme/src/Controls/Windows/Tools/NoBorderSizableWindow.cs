@@ -26,7 +26,7 @@ namespace Welletec.Pilot.Theme.Controls.Windows.Tools
         private const int WM_LBUTTONUP = 0x0202;
 
         // Found at http://msdn.microsoft.com/en-us/library/aa969708.aspx
-        private const int SC_SIZE = unchecked((int)0xF000);
+        private const int SC_SIZE = unchecked(0xF000);
 
         protected IntPtr CachedHandle { get; set; }
 
@@ -130,7 +130,7 @@ namespace Welletec.Pilot.Theme.Controls.Windows.Tools
         {
             // WM_SYSCOMMAND with SC_SIZE plus an edge code starts the system sizing loop. North is
             // 3, giving 0xF003. SendMessage returns once the loop ends.
-            SendMessage(handle, WM_SYSCOMMAND, (IntPtr)(SC_SIZE + (int)sizingAction), IntPtr.Zero);
+            SendMessage(handle, WM_SYSCOMMAND, SC_SIZE + (int)sizingAction, IntPtr.Zero);
             // The sizing loop consumes the real button-up, so one is sent afterwards.
             SendMessage(handle, WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
         }
