@@ -34,7 +34,7 @@ namespace Welletec.Pilot.Core
             // The login is checked only when names gave nothing at least as good as a login
             // prefix.
             if (rank > Rank.LOGIN_START)
-                rank = Math.Min(rank, RankInLogin(((IAuthUser)person).Login, query));
+                rank = Math.Min(rank, RankInLogin(person.Login, query));
 
             // Email and phone count only when nothing else matched, and both give the same rank.
             if (rank == Rank.NO_MATCH && ContainsAny(person.Email, query))

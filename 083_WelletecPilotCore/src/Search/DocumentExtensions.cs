@@ -142,7 +142,7 @@ namespace Welletec.Pilot.Core.Search
         private static void FillFiles(Document document, INObject obj, IFieldFilter fieldFilter, ObjectsFieldsCache fields)
         {
             var actual = obj.ActualFileSnapshot;
-            var actualFiles = actual?.Files ?? (IReadOnlyList<INFile>)Array.Empty<INFile>();
+            var actualFiles = actual?.Files ?? Array.Empty<INFile>();
 
             long largest = 0;
             long actualSize = 0;
