@@ -133,10 +133,10 @@ namespace Welletec.Pilot.Converter.Tools
 
             var people = new ReadOnlyDictionary<int, INPerson>(_cache.GetPeople().ToDictionary(x => x.Id, x => (INPerson)x));
             // The root is added here by hand because the cache does not hold it.
-            var orgUnits = new Dictionary<int, INOrganisationUnit> { [_root.Id] = (INOrganisationUnit)_root };
+            var orgUnits = new Dictionary<int, INOrganisationUnit> { [_root.Id] = _root };
             foreach (var unit in _cache.GetOrganizationUnits())
             {
-                orgUnits[unit.Id] = (INOrganisationUnit)unit;
+                orgUnits[unit.Id] = unit;
             }
 
             var provider = new OrgUnitProvider(() => Task.FromResult<IReadOnlyDictionary<int, INPerson>>(people), () => Task.FromResult<IReadOnlyDictionary<int, INOrganisationUnit>>(orgUnits));
