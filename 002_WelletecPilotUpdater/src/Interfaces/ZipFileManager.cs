@@ -37,8 +37,7 @@ namespace Welletec.Pilot.Updater.Interfaces
                 return null;
             }
             var expectedFileName = string.Format("{0}{1}.msi", searchTag.ToLower(), environment.ToLower());
-            var file = fileNameList.FirstOrDefault(f => f.ToLower().Contains(expectedFileName));
-            return file;
+            return fileNameList.FirstOrDefault(f => f.ToLower().Contains(expectedFileName));
         }
 
         public void Unzip()
