@@ -100,14 +100,12 @@ namespace Welletec.Pilot.VisualElements.Themes
 
         private static Color Rgba(byte r, byte g, byte b, byte a)
         {
-            var color = new Color { R = r, G = g, B = b, A = a };
-            return color;
+            return new Color { R = r, G = g, B = b, A = a };
         }
 
         private static Color Rgba(byte r, byte g, byte b)
         {
-            var color = new Color { R = r, G = g, B = b, ScA = 1.0f };
-            return color;
+            return new Color { R = r, G = g, B = b, ScA = 1.0f };
         }
 
         /// <summary>

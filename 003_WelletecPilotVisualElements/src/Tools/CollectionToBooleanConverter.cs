@@ -16,8 +16,7 @@ namespace Welletec.Pilot.VisualElements.Tools
             // Expects an IList or null. Null gives false, or true when IsInverted is set.
             var list = (IList) value;
             var result = list != null && list.Count > 0;
-            var convertResult = IsInverted ? !result : result;
-            return convertResult;
+            return IsInverted ? !result : result;
         }
     }
 }

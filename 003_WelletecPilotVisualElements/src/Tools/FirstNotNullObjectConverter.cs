@@ -14,8 +14,7 @@ namespace Welletec.Pilot.VisualElements.Tools
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var firstValue = values.FirstOrDefault(x => x != null);
-            return firstValue;
+            return values.FirstOrDefault(x => x != null);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
