@@ -20,8 +20,7 @@ namespace Welletec.Pilot.BimServer.Process
             part1HashInString = AppendZeros(part1HashInString);
             part2HashInString = AppendZeros(part2HashInString);
 
-            var hashInString = part1HashInString + part2HashInString;
-            return hashInString;
+            return part1HashInString + part2HashInString;
         }
 
         public static Md5 ConvertBack(string hash)

@@ -104,8 +104,7 @@ namespace Welletec.Pilot.BimServer.Process.ChangeProcessor
             var serializer = new SettingsSerializer();
             // Throws when the settings object lacks the "bim_common_settings" attribute.
             var settingsSource = settingsObject.Attributes["bim_common_settings"].StrValue;
-            var settings = serializer.DeserializeCommon(settingsSource);
-            return settings;
+            return serializer.DeserializeCommon(settingsSource);
         }
     }
 

@@ -86,8 +86,7 @@ namespace Welletec.Pilot.BimServer.Process.Data
             // "<id>.ifc".
             var ext = Path.GetExtension(file.Name);
             var tmpName = Path.Combine(_fileArchiveFolder, id + ext);
-            var loadedFile = _fileLoader.Download(file, tmpName);
-            return loadedFile;
+            return _fileLoader.Download(file, tmpName);
         }
     }
 }

@@ -18,8 +18,7 @@ namespace Welletec.Pilot.BimServer.Process.Updater
 
         public IServerUpdateApi GetServerUpdateApi(IServerUpdateCallback callback)
         {
-            var updateApi = _client.GetServerUpdateApi(callback);
-            return updateApi;
+            return _client.GetServerUpdateApi(callback);
         }
 
         public void Dispose()
