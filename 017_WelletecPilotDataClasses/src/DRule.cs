@@ -27,8 +27,7 @@ namespace Welletec.Pilot.DataClasses
         {
             unchecked
             {
-                var hashCode = Id.GetHashCode();
-                return hashCode;
+                return Id.GetHashCode();
             }
         }
 

@@ -18,8 +18,7 @@ namespace Welletec.Pilot.DataClasses
             // Each long is written in machine byte order, Part1 first. This gives 16 bytes, or 32
             // lowercase hex digits without separators.
             var bytes = BitConverter.GetBytes(md5.Part1).Concat(BitConverter.GetBytes(md5.Part2)).ToArray();
-            var md5String = BitConverter.ToString(bytes).Replace("-", String.Empty).ToLower(CultureInfo.InvariantCulture);
-            return md5String;
+            return BitConverter.ToString(bytes).Replace("-", String.Empty).ToLower(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -34,8 +33,7 @@ namespace Welletec.Pilot.DataClasses
             var p1 = BitConverter.ToInt64(bytes, 0);
             var p2 = BitConverter.ToInt64(bytes, 8);
 
-            var md5 = new Md5 { Part1 = p1, Part2 = p2 };
-            return md5;
+            return new Md5 { Part1 = p1, Part2 = p2 };
         }
 
         /// <summary>

@@ -135,20 +135,17 @@ namespace Welletec.Pilot.DataClasses.Configuration
 
         private IReadOnlyCollection<string> GetExcludeFromSearch()
         {
-            var value = GetStringCollection(_configuration, nameof(ExcludeFromSearch));
-            return value;
+            return GetStringCollection(_configuration, nameof(ExcludeFromSearch));
         }
 
         private IReadOnlyCollection<string> GetAttachmentsEditableBy()
         {
-            var value = GetStringCollection(_configuration, nameof(AttachmentsEditableBy));
-            return value;
+            return GetStringCollection(_configuration, nameof(AttachmentsEditableBy));
         }
         
         private bool GetPreferRelativeDeadline()
         {
-            var value = GetBool(_configuration, nameof(PreferRelativeDeadline));
-            return value;
+            return GetBool(_configuration, nameof(PreferRelativeDeadline));
         }
 
         /// <summary>
