@@ -84,8 +84,7 @@ namespace Welletec.Pilot.RedisConnector
         {
             using (var ms = new MemoryStream((byte[])entry))
             {
-                var data = ProtoSerializer.Deserialize<T>(ms);
-                return data;
+                return ProtoSerializer.Deserialize<T>(ms);
             }
         }
 

@@ -134,8 +134,7 @@ namespace Welletec.Pilot.RedisConnector
 
         protected T ParseEntry(StreamEntry entry)
         {
-            var item = entry.ParseProtoResult<T>();
-            return item;
+            return entry.ParseProtoResult<T>();
         }
 
         private void NotifyListeners(T item)
