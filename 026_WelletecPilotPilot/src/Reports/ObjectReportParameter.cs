@@ -27,8 +27,7 @@ namespace Welletec.Pilot.Pilot.Reports
         {
             protected override string Format(RObject[] value)
             {
-                var result = string.Join(", ", value.Select(x => x.Title).ToArray());
-                return result;
+                return string.Join(", ", value.Select(x => x.Title).ToArray());
             }
         }
 
