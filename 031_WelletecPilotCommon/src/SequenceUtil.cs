@@ -13,8 +13,7 @@ namespace Welletec.Pilot.Common
         public static bool IsSequenceEqualsTo(this IEnumerable<Guid> first, IEnumerable<Guid> second)
         {
             if (first.Count() != second.Count()) return false;
-            var isSequenceEquals = first.OrderBy(s => s).SequenceEqual(second.OrderBy(x => x));
-            return isSequenceEquals;
+            return first.OrderBy(s => s).SequenceEqual(second.OrderBy(x => x));
         }
     }
 }

@@ -17,8 +17,7 @@ namespace Welletec.Pilot.Common.DataProtection
         private static IDataProtector GetDataProtector()
         {
             var serviceProvider = DataProtectionProvider.Create(SpecialDirectoryProvider.ProductName);
-            var protector = serviceProvider.CreateProtector("ProtectDataPurpose");
-            return protector;
+            return serviceProvider.CreateProtector("ProtectDataPurpose");
         }
 
         /// <summary>
@@ -33,8 +32,7 @@ namespace Welletec.Pilot.Common.DataProtection
 
             var protectedData = dataProtector.Protect(secureString.ConvertToUnsecureString() + Encoding.Unicode.GetString(salt));
             // The result is the UTF-16 bytes of the protector's text output, not raw ciphertext.
-            var result = Encoding.Unicode.GetBytes(protectedData);
-            return result;
+            return Encoding.Unicode.GetBytes(protectedData);
         }
 
         public SecureString Unprotect(byte[] encryptedData, DataProtectionScope scope, byte[] salt)

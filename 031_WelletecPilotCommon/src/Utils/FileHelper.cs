@@ -40,8 +40,7 @@ namespace Welletec.Pilot.Common.Utils
         
         public static string GetTemplateFilename(string folder, string nameWithExt)
         {
-            var templateFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder, nameWithExt);
-            return templateFileName;
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder, nameWithExt);
         }
 
         /// <summary>
