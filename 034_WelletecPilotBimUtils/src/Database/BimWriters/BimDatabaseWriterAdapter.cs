@@ -173,8 +173,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimWriters
 
                 // The stored ticks turn back into a DateTime with no time zone kind, because Kind
                 // is Unspecified.
-                var version = reader.IsDBNull(0) ? DateTime.MinValue : new DateTime(reader.GetInt64(0));
-                return version;
+                return reader.IsDBNull(0) ? DateTime.MinValue : new DateTime(reader.GetInt64(0));
             }
         }
 

@@ -9,8 +9,7 @@ namespace Welletec.Pilot.BimUtils.Database.BimSolidReaderWriter.Serialization
         /// </summary>
         public static ModelMesh ToModelMesh(this SimpleBimMesh simpleMesh)
         {
-            var modelMesh = new ModelMesh();
-            return modelMesh;
+            return new ModelMesh();
         }
 
         /// <summary>
