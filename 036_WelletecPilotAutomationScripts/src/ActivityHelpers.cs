@@ -49,8 +49,7 @@ namespace Welletec.Pilot.AutomationScripts
                 // is reported as missing, and so is a stored null.
                 if (value is T)
                 {
-                    var result = (T) value;
-                    return result;
+                    return (T) value;
                 }
             }
 

@@ -135,8 +135,7 @@ namespace Welletec.Pilot.AutomationScripts
         /// </summary>
         private T WithDefaultValue<T>(T value, T defaultValue)
         {
-            var r = value.Equals(default(T)) ? defaultValue : value;
-            return r;
+            return value.Equals(default(T)) ? defaultValue : value;
         }
     }
 

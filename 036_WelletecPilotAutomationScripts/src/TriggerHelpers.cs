@@ -43,8 +43,7 @@ namespace Welletec.Pilot.AutomationScripts
 
 				if (value is T)
 				{
-					var result = (T)value;
-					return result;
+					return (T)value;
 				}
 			}
 
