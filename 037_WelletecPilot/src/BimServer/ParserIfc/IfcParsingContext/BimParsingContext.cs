@@ -2036,8 +2036,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcParsingContext
             var mins = (double)components[1] / 60;
             var sign = components.Length > 3 ? components[3] : 0;
             var secs = ((double)components[2] + ((double)sign / 1000000.0)) / 3600;
-            var coord = degs + mins + secs;
-            return coord;
+            return degs + mins + secs;
         }
 
         /// <summary>

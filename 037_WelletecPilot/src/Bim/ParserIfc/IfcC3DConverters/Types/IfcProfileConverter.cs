@@ -199,8 +199,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                 return null;
             }
 
-            var res = new MbSweptData(iPosition, curve);
-            return res;
+            return new MbSweptData(iPosition, curve);
         }
 
         private static MbSweptData convCenterLineProfileDef(IIfcCenterLineProfileDef ipProfile,
@@ -228,8 +227,7 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                 return null;
             }
 
-            var res = new MbSweptData(iPosition, curve);
-            return res;
+            return new MbSweptData(iPosition, curve);
         }
 
         private static MbSweptData convCompositeProfileDef(IIfcCompositeProfileDef ipProfile, MbPlacement3D iPosition)

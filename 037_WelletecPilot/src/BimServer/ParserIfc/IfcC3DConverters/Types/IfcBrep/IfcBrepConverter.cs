@@ -577,8 +577,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
             var faceArray = C3DHelpers.GetFaceArrayUnsafe(faces.Count);
             foreach (var f in faces)
                 faceArray.Add(f);
-            var isConnected = C3D.check_geometry_c.CheckFacesConnection(faceArray);
-            return isConnected;
+            return C3D.check_geometry_c.CheckFacesConnection(faceArray);
         }
 
         private MbSolid AddFacesToSolid(List<MbFace> faces)
@@ -588,8 +587,7 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
                 faceShell.AddFace(face);
             // Faces are not stitched here, so the shell is marked as not closed.
             faceShell.CheckClosed(false);
-            var mbSolid = new MbSolid(faceShell, null);
-            return mbSolid;
+            return new MbSolid(faceShell, null);
         }
 
 
