@@ -666,8 +666,7 @@ namespace Welletec.Pilot.Client
                 return NavigationTarget.NewDocumentsExplorer;
             }
 
-            var targetNew = new NavigationTarget(keyValues);
-            return targetNew;
+            return new NavigationTarget(keyValues);
         }
 
         private void ShowException(object sender, DispatcherUnhandledExceptionEventArgs e)

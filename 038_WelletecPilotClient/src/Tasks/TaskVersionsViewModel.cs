@@ -142,8 +142,7 @@ namespace Welletec.Pilot.Client.Tasks
         {
             var currentVersion = newVersionsList[index];
             var prevVersion = newVersionsList[index + 1];
-            var changes = TaskChangesToRepresentationStringConverter.GetVersionChanges(currentVersion, prevVersion);
-            return changes;
+            return TaskChangesToRepresentationStringConverter.GetVersionChanges(currentVersion, prevVersion);
         }
 
         // Начальной задачи нет в коллекции версий. 

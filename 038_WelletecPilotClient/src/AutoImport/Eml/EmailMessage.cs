@@ -70,8 +70,7 @@ namespace Welletec.Pilot.Client.AutoImport.Eml
             var toHtml = $"<tr><td width=\"5%\" valign=\"top\">{Properties.Resources.To}</td> <td>{toSb}</td></tr>";
             var date = $"<tr><td width=\"5%\">{Properties.Resources.Date}</td> <td>{_mimeMessage.Headers.DateSent.ToString("yyyy-MM-dd HH:mm")}</td></tr>";
 
-            var resultHtml = $"<div><table width=\"1024\">{subject}{fromHtml}{toHtml}{date}</table><hr></div >";
-            return resultHtml;
+            return $"<div><table width=\"1024\">{subject}{fromHtml}{toHtml}{date}</table><hr></div >";
         }
     }
 }

@@ -190,8 +190,7 @@ namespace Welletec.Pilot.Client.Dialogs.ChatForObject
 
             var objectChatCreator = new ObjectChatCreator(_repository);
             // Uses the draft's id, so a storage chat gets the object's id.
-            var chatInfo = objectChatCreator.CreateChat(_source.Id, _chatInfo.Chat.Id, chatName, chatDescription, actualChatMembers, _chatInfo.Chat.Type);
-            return chatInfo;
+            return objectChatCreator.CreateChat(_source.Id, _chatInfo.Chat.Id, chatName, chatDescription, actualChatMembers, _chatInfo.Chat.Type);
         }
 
         /// <summary>

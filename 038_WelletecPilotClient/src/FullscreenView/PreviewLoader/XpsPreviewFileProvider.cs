@@ -15,8 +15,7 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
             var objectPath = Path.Combine(SpecialDirectoryProvider.GetTempPath(), objectId.ToString());
             var fullPath = Path.Combine(objectPath, $"{created.Ticks}.jpg");
 
-            var isExist = File.Exists(fullPath);
-            return isExist;
+            return File.Exists(fullPath);
         }
 
         public string GetPreviewPathForObject(Guid objectId, DateTime created)
@@ -27,8 +26,7 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
             if (!Directory.Exists(objectPath))
                 Directory.CreateDirectory(objectPath);
 
-            var fullPath = Path.Combine(objectPath, $"{created.Ticks}.jpg");
-            return fullPath;
+            return Path.Combine(objectPath, $"{created.Ticks}.jpg");
         }
     }
 }

@@ -38,8 +38,7 @@ namespace Welletec.Pilot.Client.FullscreenView.PreviewLoader
                     Scale = SCALE,
                 };
 
-                var frame = tilesManager.GetPage(tile, false);
-                return frame;
+                return tilesManager.GetPage(tile, false);
             }
         }
 

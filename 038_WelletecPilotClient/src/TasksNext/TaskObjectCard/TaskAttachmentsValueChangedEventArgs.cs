@@ -36,8 +36,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
             object oldValue = allIds;
 
             var attributeToUpdate = new MAttribute { Name = "attachments" };; 
-            var customArgs = new ValueChangedEventArgs(actualIds, oldValue, attributeToUpdate);
-            return customArgs;
+            return new ValueChangedEventArgs(actualIds, oldValue, attributeToUpdate);
         }
     }
 }

@@ -64,8 +64,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard
                     // This card is passed three times as auto-fill, value-changed notifier and
                     // dialog owner, so the executor control can call ReloadResponsibleControl back
                     // on it.
-                    var execViewModel = new TaskExecutorCardControlViewModel(attribute, initAttrsSource, type, initValue, isReadOnlyAttribute, inheritedAttributeInfo, _viewModelContext, this, this, this, isEditMode);
-                    return execViewModel;
+                    return new TaskExecutorCardControlViewModel(attribute, initAttrsSource, type, initValue, isReadOnlyAttribute, inheritedAttributeInfo, _viewModelContext, this, this, this, isEditMode);
                 }
 
                 case "responsible":

@@ -52,8 +52,7 @@ namespace Welletec.Pilot.Client.TasksNext.TaskObjectCard.CardControlViewModels
         {
             InitAttrsSource.TryGetValue("executor", out var executorAttrValue);
             // Only the first executor id counts; a missing or empty value gives null.
-            var value = executorAttrValue?.ArrayIntValue?.FirstOrDefault();
-            return value;
+            return executorAttrValue?.ArrayIntValue?.FirstOrDefault();
         }
 
         private INOrganisationUnit GetExecutorOrgUnit()

@@ -747,8 +747,7 @@ namespace Welletec.Pilot.Client.Xps.MultiSelect.FileSaver
             // Expects the "#AARRGGBB" form: the six characters starting at index 3 are the RGB
             // part, so "#80FF0000" gives "#FF0000". A shorter string throws
             // ArgumentOutOfRangeException.
-            var rgb = "#" + argb.Substring(3, 6);
-            return rgb;
+            return "#" + argb.Substring(3, 6);
         }
 
         private static async System.Threading.Tasks.Task<(float, float, float, float)> GetHighlightRect(AnnotationContainer container, ITilesManager tilesManager,
