@@ -20,8 +20,7 @@ namespace Welletec.Pilot.PluginObjects.CrossDomainObjects
             {
                 // Args holds only the parameter values, as strings and in the dictionary's
                 // enumeration order, with keys dropped.
-                var args = Parameters.Values.ToArray();
-                return args;
+                return Parameters.Values.ToArray();
             }
         }
 

@@ -22,14 +22,12 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
     {
       // The snapshot is passed through as given; any null or missing-file handling is the wrapped
       // provider's.
-      var displayedFile = _documentViewControl.GetDisplayedFile(snapshot);
-      return displayedFile;
+      return _documentViewControl.GetDisplayedFile(snapshot);
     }
 
     public IDocumentViewControl GetDocumentViewControl(Guid objectId)
     {
-      var documentControl = _documentViewControl.GetDocumentViewControl(objectId);
-      return documentControl;
+      return _documentViewControl.GetDocumentViewControl(objectId);
     }
   }
 }

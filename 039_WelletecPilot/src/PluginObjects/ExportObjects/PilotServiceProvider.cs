@@ -21,8 +21,7 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
 
     public IEnumerable<TService> GetServices<TService>()
     {
-      var servises = _extensionsServiceProvider.GetServices<TService>();
-      return servises;
+      return _extensionsServiceProvider.GetServices<TService>();
     }
 
     /// <summary>

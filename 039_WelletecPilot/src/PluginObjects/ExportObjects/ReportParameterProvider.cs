@@ -20,8 +20,7 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
 
     public IReadOnlyList<IReportParameter> GetReportParameters()
     {
-      var result = _reportParameterProvider.GetReportParameters();
-      return result;
+      return _reportParameterProvider.GetReportParameters();
     }
 
     /// <summary>
@@ -29,8 +28,7 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
     /// </summary>
     public bool TryGetParameterValue(Guid id, out object value)
     {
-      var result = _reportParameterProvider.TryGetParameterValue(id, out value);
-      return result;
+      return _reportParameterProvider.TryGetParameterValue(id, out value);
     }
 
     public Type ReportContextType => _reportParameterProvider.ReportContextType;

@@ -29,8 +29,7 @@ namespace Welletec.Pilot.PluginObjects.ExportObjects
     /// </summary>
     public IEnumerable<Stream> RenderXpsToBitmap(Stream stream, double scale)
     {
-      var renderedPageStreams = _xpsRender.RenderXpsToBitmap(stream, scale);
-      return renderedPageStreams;
+      return _xpsRender.RenderXpsToBitmap(stream, scale);
     }
   }
 }
