@@ -23,8 +23,7 @@ namespace Welletec.Pilot.BimViewer.Tools
         private static string GetObjectUriLink(Guid objectId, Uri connectionString)
         {
             var server = GetServerUrl(connectionString);
-            var link = $"{server}/url?id={objectId}";
-            return link;
+            return $"{server}/url?id={objectId}";
         }
 
         public static void SetUriForDataObject(Guid objectId, Uri connectionString, DataObject data)

@@ -218,8 +218,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
             // Throws if the attribute is missing; inside LoadSettings that surfaces through
             // OnError.
             var serializedSettings = targetObject.Attributes["bim_common_settings"].ToString();
-            var result = _settingsSerializer.DeserializeCommon(serializedSettings);
-            return result;
+            return _settingsSerializer.DeserializeCommon(serializedSettings);
         }
 
         private void SetServiceSettings(ServiceSettings serviceSettings, string version)

@@ -256,8 +256,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
                 }
             }
 
-            var settingsObject = await _objectsRepository.GetObjectAsync(BimGlobalSettings.SettingsObjectId, _dialogService.Dispatcher);
-            return settingsObject;
+            return await _objectsRepository.GetObjectAsync(BimGlobalSettings.SettingsObjectId, _dialogService.Dispatcher);
         }
 
         private void SetConverterSettings(ConverterSettingsValue settings)

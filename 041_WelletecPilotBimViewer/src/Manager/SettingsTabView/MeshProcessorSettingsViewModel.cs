@@ -337,8 +337,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
             if (!targetObject.Attributes.ContainsKey("bim_mesh_processor_settings"))
                 return new MeshProcessorSettings().ToDefault();
             var serializedSettings = targetObject.Attributes["bim_mesh_processor_settings"].ToString();
-            var result = _settingsSerializer.DeserializeMesh(serializedSettings);
-            return result;
+            return _settingsSerializer.DeserializeMesh(serializedSettings);
         }
 
         private async Task<IDataObject> GetObjectWithSettings(IDataObject targetObj, string attributeName)
@@ -359,8 +358,7 @@ namespace Welletec.Pilot.BimViewer.Manager.SettingsTabView
                 }
             }
 
-            var globalSettingsObj = await _objectsRepository.GetObjectAsync(BimGlobalSettings.SettingsObjectId, _dialogService.Dispatcher);
-            return globalSettingsObj;
+            return await _objectsRepository.GetObjectAsync(BimGlobalSettings.SettingsObjectId, _dialogService.Dispatcher);
         }
 
         private void SetMeshSettings(MeshProcessorSettings settings)

@@ -83,8 +83,7 @@ namespace Welletec.Pilot.BimViewer.SDK.Collisions
             var lastCacheRevision = _collisionsDatabaseProvider.GetCollisionJournalCacheRevision(journalFolder);
             var files = _collisionDetectorFolderProvider.GetCollisionFiles(journal, lastCacheRevision, false);
             _collisionsDatabaseProvider.MergeJournalFile(journalFolder, files);
-            var collisionResults = _collisionsDatabaseProvider.GetCollisionResults(journalFolder, new JournalRequest());
-            return collisionResults;
+            return _collisionsDatabaseProvider.GetCollisionResults(journalFolder, new JournalRequest());
         }
 
         /// <summary>

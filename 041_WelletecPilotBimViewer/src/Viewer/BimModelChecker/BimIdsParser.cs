@@ -272,8 +272,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimModelChecker
         {
             // Convert.ChangeType parses the bound with the invariant culture and throws when the
             // text is not a number of type T, for example "2.5" as long.
-            var changedValue = (T)Convert.ChangeType(value.Value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-            return changedValue;
+            return (T)Convert.ChangeType(value.Value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
         private static PropertyDataType GetTypeFromRestriction(NetTypeName netTypeName)
         {

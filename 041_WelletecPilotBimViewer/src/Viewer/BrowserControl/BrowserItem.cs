@@ -46,8 +46,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.BrowserControl
         {
             get
             {
-                var img = ByteImageConverter.Convert(Source.Type.SvgIcon);
-                return img;
+                return ByteImageConverter.Convert(Source.Type.SvgIcon);
             }
         }
 

@@ -59,8 +59,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
             }
             else if (target is OrgUnitMeArgumentToken)
             {
-                var result = new List<IPresetItem> { new PresetItem("me", Resources.MeAlias, null, Resources.MeAlias) };
-                return result;
+                return new List<IPresetItem> { new PresetItem("me", Resources.MeAlias, null, Resources.MeAlias) };
             }
             else if (target is OrgUnitAttributeValueToken)
             {
