@@ -80,8 +80,7 @@ namespace Welletec.Pilot.UpdateManager.Commands
                 // "x64" give "clientx64.msi"; matching ignores case.
                 var expectedFileName = $"{_updatableApp.GetTag().ToLower()}{_updatableApp.GetPlatform().ToLower()}.msi";
 
-                var filePath = files.FirstOrDefault(f => new FileInfo(f).Name.ToLower().Equals(expectedFileName));
-                return filePath;
+                return files.FirstOrDefault(f => new FileInfo(f).Name.ToLower().Equals(expectedFileName));
             }
             catch (Exception)
             {
