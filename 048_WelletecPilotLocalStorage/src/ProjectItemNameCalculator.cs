@@ -18,8 +18,7 @@ namespace Welletec.Pilot.LocalStorage
             if (type.IsProjectFileOrFolder())
                 return name.TrimEnd().ReplaceInvalidPathCharacters('_');
             // Other names are cut to the given length, 40 by default.
-            var validName = name.GetValidFileSystemName(maxLengthProjectFolderNamed);
-            return validName;
+            return name.GetValidFileSystemName(maxLengthProjectFolderNamed);
         }
     }
 }

@@ -44,8 +44,7 @@ namespace Welletec.Pilot.LocalStorage.WinAPI
             var size = (long) hosize << 32 | losize;
             // Rounds the size up to a whole number of clusters, for example 5000 bytes with
             // 4096-byte clusters gives 8192.
-            var res = ((size + clusterSize - 1) / clusterSize) * clusterSize;
-            return res;
+            return ((size + clusterSize - 1) / clusterSize) * clusterSize;
         }
     }
 }
