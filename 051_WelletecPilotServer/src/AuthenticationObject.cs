@@ -403,8 +403,7 @@ namespace Welletec.Pilot.Server
                 request.BrowserDisplayMode = DisplayMode.Hidden;
             }
 
-            var result = await _oidcClient.PrepareLogoutAsync(request);
-            return result;
+            return await _oidcClient.PrepareLogoutAsync(request);
         }
 
         public async Task<DOidcLoginResult> ProcessOidcLoginAsync(string data)

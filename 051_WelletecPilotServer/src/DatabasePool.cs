@@ -136,8 +136,7 @@ namespace Welletec.Pilot.Server
                 }
             }
 
-            var serverStoragePool = _serverStorageFactory.GetStoragePool(connectionData);
-            return serverStoragePool;
+            return _serverStorageFactory.GetStoragePool(connectionData);
         }
 
         /// <summary>

@@ -536,8 +536,7 @@ namespace Welletec.Pilot.Server
             try
             {
                 var ctx = new DirectoryContext(DirectoryContextType.Domain, domainMame);
-                var d = Domain.GetDomain(ctx);
-                return d;
+                return Domain.GetDomain(ctx);
             }
             catch (PlatformNotSupportedException ex)
             {

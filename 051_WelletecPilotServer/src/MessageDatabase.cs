@@ -231,14 +231,12 @@ namespace Welletec.Pilot.Server
 
         public async Task<NotifiableDChatInfo> GetChatAsync(int personId, Guid chatId)
         {
-            var chatInfo = await _storagePool.Reader.LoadChatAsync(chatId, personId);
-            return chatInfo;
+            return await _storagePool.Reader.LoadChatAsync(chatId, personId);
         }
 
         public async Task<DChatInfo> GetPersonalChatAsync(int personId, int currentPersonId)
         {
-            var chatInfo = await _storagePool.Reader.LoadPersonalChatAsync(personId, currentPersonId);
-            return chatInfo;
+            return await _storagePool.Reader.LoadPersonalChatAsync(personId, currentPersonId);
         }
 
         public async Task<int> GetMessagesNumberAsync(Guid chatId, DateTime dateFromUtc, DateTime dateToUtc,
@@ -287,8 +285,7 @@ namespace Welletec.Pilot.Server
         public async Task<List<DChatMember>> GetChatMembersAsync(int personId, Guid chatId, DateTime fromDateUtc)
         {
             await ValidateReadAccessAsync(personId, chatId);
-            var members = await _storagePool.Reader.GetChatMembersAsync(chatId, fromDateUtc, false, false);
-            return members;
+            return await _storagePool.Reader.GetChatMembersAsync(chatId, fromDateUtc, false, false);
         }
 
         public Task<List<(DMessage, DChatMember)>> GetUnsentMessagesAsync(int personId, DateTime fromDate)

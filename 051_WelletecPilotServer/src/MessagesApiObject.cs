@@ -98,8 +98,7 @@ namespace Welletec.Pilot.Server
             if (_person.Id != personId)
                 throw new AuthenticationException();
 
-            var chats = await _database.GetChatsAsync(personId, fromDateTimeServer, toDateTimeServer, topN, skipObjectRelated);
-            return chats;
+            return await _database.GetChatsAsync(personId, fromDateTimeServer, toDateTimeServer, topN, skipObjectRelated);
         }
 
 

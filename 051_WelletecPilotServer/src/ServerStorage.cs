@@ -173,8 +173,7 @@ namespace Welletec.Pilot.Server
         {
             using (await _writeLock.LockAsync())
             {
-                var transaction = new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted));
-                return transaction;
+                return new SqliteTransaction(_connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted));
             }
         }
 

@@ -131,8 +131,7 @@ namespace Welletec.Pilot.Server
                 var expectedFileName = $"{searchTag}{environment}.msi".ToLower(CultureInfo.InvariantCulture);
                 // First throws when nothing matches. If several names differ only in case, the
                 // first in directory order wins.
-                var fileName = files.First(f => new FileInfo(f).Name.ToLower(CultureInfo.InvariantCulture).Equals(expectedFileName));
-                return fileName;
+                return files.First(f => new FileInfo(f).Name.ToLower(CultureInfo.InvariantCulture).Equals(expectedFileName));
             }
             catch (Exception)
             {

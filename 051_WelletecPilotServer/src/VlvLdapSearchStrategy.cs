@@ -12,8 +12,7 @@ namespace Welletec.Pilot.Server
         {
             // VLV needs a sort control. Entries are sorted by "cn" and fetched in pages of 100.
             // The maxResults argument is not used here.
-            var searchResults = await ldapConn.SearchUsingVlvAsync(new LdapSortControl(new LdapSortKey("cn"), true), new SearchOptions(searchBase, scope, filter, attrs), 100);
-            return searchResults;
+            return await ldapConn.SearchUsingVlvAsync(new LdapSortControl(new LdapSortKey("cn"), true), new SearchOptions(searchBase, scope, filter, attrs), 100);
         }
     }
 }

@@ -57,8 +57,7 @@ namespace Welletec.Pilot.Server.Auth
             // validator's message, not as PilotSecurityAccessDeniedException.
             if (!validationResult.IsValid) throw new UnauthorizedAccessException(validationResult.Exception.Message, new UnauthorizedException(validationResult.Exception.Message));
 
-            var login = FindLogin(validationResult.ClaimsIdentity.Claims.ToList(), manager);
-            return login;
+            return FindLogin(validationResult.ClaimsIdentity.Claims.ToList(), manager);
         }
 
         private static string FindLogin(IReadOnlyList<System.Security.Claims.Claim> claims, IServerAdminManager manager)
@@ -117,8 +116,7 @@ namespace Welletec.Pilot.Server.Auth
                 ClockSkew = _server.ClockSkew
             };
 
-            var result = await _tokenHandler.ValidateTokenAsync(bearerToken, validationParameters);
-            return result;
+            return await _tokenHandler.ValidateTokenAsync(bearerToken, validationParameters);
         }
 
         private async Task EnsureDiscoveryInformationAsync()

@@ -27,8 +27,7 @@ namespace Welletec.Pilot.Server.Messages
                 // COUNT(*) always yields exactly one row, even for an empty table, so the read
                 // result is not checked.
                 await reader.ReadAsync();
-                var messageCount = reader.GetInt64(0);
-                return messageCount;
+                return reader.GetInt64(0);
             }
         }
 

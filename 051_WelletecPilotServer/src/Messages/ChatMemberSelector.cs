@@ -60,8 +60,7 @@ namespace Welletec.Pilot.Server.Messages
                     {
                         if (!(await reader.ReadAsync()))
                             return null;
-                        var chatMember = GetChatMember(reader);
-                        return chatMember;
+                        return GetChatMember(reader);
                     }
                 }
                 );

@@ -13,8 +13,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
         {
             get
             {
-                var result = "";
-                return result;
+                return "";
             }
         }
 

@@ -118,8 +118,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
             if (string.IsNullOrEmpty(title))
                 title = GetTitle(name);
 
-            var result = new MAttribute { Name = name, Title = title, Type = type, ShowInTree = false };
-            return result;
+            return new MAttribute { Name = name, Title = title, Type = type, ShowInTree = false };
         }
 
         /// <summary>
