@@ -88,8 +88,7 @@ namespace Welletec.Pilot.DocumentComparer
                 - point2.X * point1.Y - point.X * point2.Y - point1.X * point.Y));
             var bottom = System.Math.Sqrt(System.Math.Pow(point1.X - point2.X, 2) + System.Math.Pow(point1.Y - point2.Y, 2));
 
-            var distance = area / bottom * 2;
-            return distance;
+            return area / bottom * 2;
         }
     }
 }
