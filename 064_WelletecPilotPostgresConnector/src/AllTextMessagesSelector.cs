@@ -130,8 +130,7 @@ namespace Welletec.Pilot.PostgresConnector
             // count(*) always yields exactly one row, so the result of ReadAsync is not checked.
             await reader.ReadAsync();
             // count(*) is bigint in PostgreSQL, hence GetInt64.
-            var count = reader.GetInt64(0);
-            return count;
+            return reader.GetInt64(0);
         }
 
         public void Dispose()

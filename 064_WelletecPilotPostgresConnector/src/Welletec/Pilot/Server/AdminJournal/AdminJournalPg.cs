@@ -54,8 +54,7 @@ namespace Welletec.Pilot.Server.AdminJournal
                 using (var loader = new AdminJournalLoader(connection))
                 {
                     // The query runs synchronously on a connection opened asynchronously.
-                    var actions = loader.GetAdminActions(userName, ip, startDate, endDate, events, fromId, count);
-                    return actions;
+                    return loader.GetAdminActions(userName, ip, startDate, endDate, events, fromId, count);
                 }
             }
 
