@@ -23,8 +23,7 @@ namespace Welletec.Pilot.DataModifier
                 var dif = newDeadlineWithTimeZone.Date - utcNow.Date;
 
                 // we should check user time zone, because it can move utcNow 1 day forward or backward, so we get wrong deadline after adding a day
-                var newDeadlineWithNewDate = newDeadlineWithZeroTime.Add(deadlineSplit.Split).AddDays(dif.Days);
-                return newDeadlineWithNewDate;
+                return newDeadlineWithZeroTime.Add(deadlineSplit.Split).AddDays(dif.Days);
             }
             catch
             {

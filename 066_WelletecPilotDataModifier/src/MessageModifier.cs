@@ -28,8 +28,7 @@ namespace Welletec.Pilot.DataModifier
         {
             // The returned info wraps the chat from the creating message, with no unread messages.
             var message = await CreateChatMessageAsync(chatId, chatKind, name, description);
-            var info = CreateChatInfo(message.Dto);
-            return info;
+            return CreateChatInfo(message.Dto);
         }
 
         public async Task<INChatInfo> SendCreatePersonalChatMessageAsync(int personId)
@@ -39,8 +38,7 @@ namespace Welletec.Pilot.DataModifier
             // The other person is added after the chat exists, so the member change refers to a
             // known chat.
             await SendChangeMemberMessageAsync(chatMessage.ChatId, personId);
-            var info = CreateChatInfo(chatMessage);
-            return info;
+            return CreateChatInfo(chatMessage);
         }
 
         public async Task<INChatInfo> SendRenameChatMessageAsync(INChat chat, string name, string description)

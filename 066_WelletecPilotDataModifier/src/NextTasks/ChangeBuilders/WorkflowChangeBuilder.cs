@@ -44,8 +44,7 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
         {
             // The counter is incremented before the call, so the first stage gets order 1.
             _stageCount++;
-            var stage = _modifier.CreateStage(_stageCount, _workflowId, stageType);
-            return stage;
+            return _modifier.CreateStage(_stageCount, _workflowId, stageType);
         }
 
         public IWorkflowChangeBuilder SetInitiator(int positionId)
