@@ -838,8 +838,7 @@ namespace Welletec.Pilot.EnterpriseFeatures.ProjectImport
             // every request gets its own signature file.
             var re = new DocumentInfo($"{file.FileName}{req.Id}.sig", 
                 () => new MemoryStream(sign.Signature), date, date, date);
-            var id = _modifier.EditObject(importParams.ObjId).AddFile(re, storage).Id;
-            return id;
+            return _modifier.EditObject(importParams.ObjId).AddFile(re, storage).Id;
         }
 
         private ImportedSignature GetSignatureFromMergedFile(ImportSignatureRequest req,
