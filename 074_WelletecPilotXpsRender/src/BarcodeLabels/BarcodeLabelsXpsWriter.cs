@@ -432,8 +432,7 @@ namespace Welletec.Pilot.XpsRender.BarcodeLabels
             if (textBlocks.Count == 0)
                 return null;
 
-            var glyphs = GenerateGlyphsFromTextBlocks(textBlocks, pageWidth, pageHeight);
-            return glyphs;
+            return GenerateGlyphsFromTextBlocks(textBlocks, pageWidth, pageHeight);
         }
 
         public static string GetBarcode(XElement barcodeConfiguration, string encodedDocumentLink)

@@ -336,8 +336,7 @@ namespace Welletec.Pilot.XpsRender.Controls
         private Point GetPointPosition(double x, double y)
         {
             var transform = new RotateTransform(_rotationAngle, Position.X, Position.Y);
-            var result = transform.Transform(new Point(x, y));
-            return result;
+            return transform.Transform(new Point(x, y));
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace Welletec.Pilot.XpsRender.Facsimile
             var bf = new BinaryFormatter();
             var binder = new TypeConverter();
             bf.Binder = binder;
-            var ts = (T)bf.Deserialize(stream);
-            return ts;
+            return (T)bf.Deserialize(stream);
         }
     }
 
@@ -33,8 +32,7 @@ namespace Welletec.Pilot.XpsRender.Facsimile
                 typeName = "Welletec.Pilot.XpsRender.Facsimile.Facsimile";
                 assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
             }
-            var typeToDeserialize = System.Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
-            return typeToDeserialize;
+            return System.Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
         }
     }
 }
