@@ -58,7 +58,6 @@ public class BimCollisionDetectorSearchEngine : IBimCollisionDetectorSearchEngin
         // Duplicate hits collapse in the per-part HashSet, and parts with no hits get no
         // dictionary key.
         var groups = result.Select(x => new IfcNodeId(x.GlobalIdReadable, x.ModelPartId)).GroupBy(x => x.ModelPartId);
-        var dict = groups.ToDictionary(x => x.Key, x => new HashSet<IfcNodeId>(x));
-        return dict;
+        return groups.ToDictionary(x => x.Key, x => new HashSet<IfcNodeId>(x));
     }
 }
