@@ -121,8 +121,7 @@ namespace Welletec.Pilot.Theme.Controls.Windows.Tools
         {
             // Reads a private Window field through reflection, because Window exposes no public
             // flag for being shown with ShowDialog.
-            var isModal = (bool)typeof(Window).GetField("_showingAsDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
-            return isModal;
+            return (bool)typeof(Window).GetField("_showingAsDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
         }
     }
 }
