@@ -11,14 +11,12 @@ namespace Welletec.Pilot.Core
         /// </summary>
         public static string GetJournalDatabaseFilename(string mainDatabaseFilename)
         {
-            var filename = mainDatabaseFilename.Replace(".dbp", ".journal.dbp");
-            return filename;
+            return mainDatabaseFilename.Replace(".dbp", ".journal.dbp");
         }
 
         public static string GetMessagesDatabaseFilename(string mainDatabaseFilename)
         {
-            var filename = mainDatabaseFilename.Replace(".dbp", ".messages.dbp");
-            return filename;
+            return mainDatabaseFilename.Replace(".dbp", ".messages.dbp");
         }
 
         /// <summary>
@@ -27,8 +25,7 @@ namespace Welletec.Pilot.Core
         /// </summary>
         public static string GetDatabaseFilename(string messagesDatabaseFilename)
         {
-            var filename = messagesDatabaseFilename.Replace(".messages.dbp", ".dbp");
-            return filename;
+            return messagesDatabaseFilename.Replace(".messages.dbp", ".dbp");
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace Welletec.Pilot.Core.Search
             // Each segment is kept as separate files rather than one compound file.
             conf.UseCompoundFile = false;
 
-            var writer = new IndexWriter(index, conf);
-            return writer;
+            return new IndexWriter(index, conf);
         }
     }
 }

@@ -42,8 +42,7 @@ namespace Welletec.Pilot.Core.Search
                             return bytesRef;
                         }).ToArray();
 
-            var principalsQuery = new CachingWrapperFilter(new TermsFilter("DObject.TypeId", principals));
-            return principalsQuery;
+            return new CachingWrapperFilter(new TermsFilter("DObject.TypeId", principals));
         }
 
         private static bool IsVisibleType(INType type, string typeFilter)

@@ -47,8 +47,7 @@ namespace Welletec.Pilot.Core.UpdateScripts
         private static MAttribute CreateAttribute(string name, MAttrType type, string title = null)
         {
             if (string.IsNullOrEmpty(title)) title = GetTitle(name);
-            var attr = new MAttribute { Name = name, Title = title, Type = type, ShowInTree = false };
-            return attr;
+            return new MAttribute { Name = name, Title = title, Type = type, ShowInTree = false };
         }
 
         /// <summary>

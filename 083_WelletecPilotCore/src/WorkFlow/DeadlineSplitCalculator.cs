@@ -26,8 +26,7 @@ namespace Welletec.Pilot.Core.WorkFlow
 
             // For 23:00 UTC with a +03:00 zone and Split 18:00, the local date is one day ahead,
             // so the deadline is 18:00 UTC the next day.
-            var newDeadlineDate = utcNowDate.Add(deadlineSplit.Split).AddDays(daysDiff.Days);
-            return newDeadlineDate;
+            return utcNowDate.Add(deadlineSplit.Split).AddDays(daysDiff.Days);
         }
     }
 }
