@@ -90,8 +90,7 @@ namespace Welletec.Pilot.Converter
                 Modified = modified.ToUniversalTime(),
                 Accessed = created.ToUniversalTime()
             };
-            var file = new DFile { Name = fileName, Body = body };
-            return file;
+            return new DFile { Name = fileName, Body = body };
         }
 
         public DFile GetUpdatedDFile(DFile file, string filename)
@@ -150,8 +149,7 @@ namespace Welletec.Pilot.Converter
                     Created = document.CreationTimeUtc.ToUniversalTime(),
                     Accessed = document.LastAccessTimeUtc.ToUniversalTime()
                 };
-                var file = new DFile { Name = document.Name, Body = fileBody };
-                return file;
+                return new DFile { Name = document.Name, Body = fileBody };
             }
         }
 
@@ -172,8 +170,7 @@ namespace Welletec.Pilot.Converter
         private string GetTempFilename()
         {
             var appDataCache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Welletec\Temp");
-            var tempFilename = Path.Combine(appDataCache, "file");
-            return tempFilename;
+            return Path.Combine(appDataCache, "file");
         }
 
         private void UploadFileChunk(Guid id, Stream stream)
