@@ -102,7 +102,7 @@ namespace Welletec.Pilot.VisualElements.Controls
 
                 // For the top arrow, the body starts at y=10 and is 1 unit shorter. The base is at
                 // y=11 and the tip at y=0.
-                rect = new Rect(0, rt, ActualWidth - 1, ActualHeight - 10 - 1);
+                rect = new Rect(0, rt, ActualWidth - 1, ActualHeight - ARROW_HEIGHT - 1);
 
                 w = rt + 1;
                 r = 0;

@@ -439,7 +439,7 @@ namespace Welletec.Pilot.XpsRender.Compare
 
         private double Scale => scaleTransform.ScaleX;
 
-        private double PointSize => 8 / scaleTransform.ScaleX;
+        private double PointSize => POINT_SIZE / scaleTransform.ScaleX;
 
         public Visual Visual => this;
 
