@@ -267,10 +267,10 @@ namespace Welletec.Pilot.BimViewer.Viewer.BimStyles
             }
             // Any other state of a parked set is treated as a restore: the setting is reapplied
             // with true and moved back into StyleSettings.
-            if (SearchSetsInRecycleBin.TryGetValue(value.Id, out var val1))
+            if (SearchSetsInRecycleBin.TryGetValue(value.Id, out var parkedSetting))
             {
-                _bimStylesHolder.ApplyStyleSettingAsync(new KeyValuePair<Guid, (ColorS, bool)>(value.Id, val1), true);
-                StyleSettings[value.Id] = val1;
+                _bimStylesHolder.ApplyStyleSettingAsync(new KeyValuePair<Guid, (ColorS, bool)>(value.Id, parkedSetting), true);
+                StyleSettings[value.Id] = parkedSetting;
                 SearchSetsInRecycleBin.Remove(value.Id);
             }
         }

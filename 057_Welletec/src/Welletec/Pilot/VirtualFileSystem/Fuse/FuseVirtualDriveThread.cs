@@ -49,9 +49,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
                 // Pins the path so its address stays valid while another thread reads it. For an
                 // empty span the pointer is null, and new ReadOnlySpan<byte>(null, 0) is still a
                 // valid empty span.
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     // The lambda rebuilds the span from pointer and length. This relies on Call
                     // returning only after the action has run. The pointer is valid only inside
@@ -75,9 +75,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -99,9 +99,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -124,9 +124,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -147,13 +147,13 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
             {
                 // Both paths are pinned in nested fixed blocks, so neither moves while the queued
                 // rename runs.
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    fixed (byte* unsafePath1 = &newPath.GetPinnableReference())
+                    fixed (byte* pinnedNewPath = &newPath.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var newPathPointer = unsafePath1;
+                        var newPathPointer = pinnedNewPath;
                         var newPathLength = newPath.Length;
                         Action action = () =>
                         {
@@ -174,16 +174,16 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
                     // The read buffer is pinned too. The wrapped Read writes straight into the
                     // caller's buffer through the rebuilt span, whose length bounds what it can
                     // write.
-                    fixed (byte* unsafeBuffer1 = &buffer.GetPinnableReference())
+                    fixed (byte* pinnedBuffer = &buffer.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var bufferPointer = unsafeBuffer1;
+                        var bufferPointer = pinnedBuffer;
                         var bufferLength = buffer.Length;
                         Action action = () =>
                         {
@@ -206,9 +206,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -230,15 +230,15 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
                     // The link target is pinned alongside the path, and both must stay fixed until
                     // the queued call finishes.
-                    fixed (byte* unsafeTarget1 = &target.GetPinnableReference())
+                    fixed (byte* pinnedTarget = &target.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var targetPointer = unsafeTarget1;
+                        var targetPointer = pinnedTarget;
                         var targetLength = target.Length;
                         Action action = () =>
                         {
@@ -258,9 +258,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -283,9 +283,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -304,9 +304,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -326,9 +326,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -348,15 +348,15 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
                     // The wrapped ReadLink fills buffer in place. Nothing is copied back because
                     // the span points at the caller's memory.
-                    fixed (byte* unsafeBuffer1 = &buffer.GetPinnableReference())
+                    fixed (byte* pinnedBuffer = &buffer.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var bufferPointer = unsafeBuffer1;
+                        var bufferPointer = pinnedBuffer;
                         var bufferLength = buffer.Length;
                         Action action = () =>
                         {
@@ -376,9 +376,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -398,15 +398,15 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
                     // The data to write is pinned, and the wrapped Write reads it through the
                     // rebuilt span, so it must stay pinned until Call returns.
-                    fixed (byte* unsafeBuffer1 = &buffer.GetPinnableReference())
+                    fixed (byte* pinnedBuffer = &buffer.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var bufferPointer = unsafeBuffer1;
+                        var bufferPointer = pinnedBuffer;
                         var bufferLength = buffer.Length;
                         Action action = () =>
                         {
@@ -429,9 +429,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -451,9 +451,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -473,13 +473,13 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
             unsafe
             {
                 // fromPath and toPath are both pinned for the whole queued call.
-                fixed (byte* unsafePath0 = &fromPath.GetPinnableReference())
+                fixed (byte* pinnedFromPath = &fromPath.GetPinnableReference())
                 {
-                    fixed (byte* unsafePath1 = &toPath.GetPinnableReference())
+                    fixed (byte* pinnedToPath = &toPath.GetPinnableReference())
                     {
-                        var fromPathPointer = unsafePath0;
+                        var fromPathPointer = pinnedFromPath;
                         var fromPathLength = fromPath.Length;
-                        var toPathPointer = unsafePath1;
+                        var toPathPointer = pinnedToPath;
                         var toPathLength = toPath.Length;
                         Action action = () =>
                         {
@@ -502,9 +502,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -526,9 +526,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -550,9 +550,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -572,19 +572,19 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    fixed (byte* unsafeName1 = &name.GetPinnableReference())
+                    fixed (byte* pinnedName = &name.GetPinnableReference())
                     {
                         // Three spans are pinned in nested blocks, and all stay fixed until Call
                         // returns.
-                        fixed (byte* unsafeData2 = &data.GetPinnableReference())
+                        fixed (byte* pinnedData = &data.GetPinnableReference())
                         {
-                            var pathPointer = unsafePath0;
+                            var pathPointer = pinnedPath;
                             var pathLength = path.Length;
-                            var namePointer = unsafeName1;
+                            var namePointer = pinnedName;
                             var nameLength = name.Length;
-                            var dataPointer = unsafeData2;
+                            var dataPointer = pinnedData;
                             var dataLength = data.Length;
                             Action action = () =>
                             {
@@ -605,19 +605,19 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    fixed (byte* unsafeName1 = &name.GetPinnableReference())
+                    fixed (byte* pinnedName = &name.GetPinnableReference())
                     {
                         // The wrapped GetXAttr writes the value into data in place, and its
                         // returned number is passed back unchanged.
-                        fixed (byte* unsafeData2 = &data.GetPinnableReference())
+                        fixed (byte* pinnedData = &data.GetPinnableReference())
                         {
-                            var pathPointer = unsafePath0;
+                            var pathPointer = pinnedPath;
                             var pathLength = path.Length;
-                            var namePointer = unsafeName1;
+                            var namePointer = pinnedName;
                             var nameLength = name.Length;
-                            var dataPointer = unsafeData2;
+                            var dataPointer = pinnedData;
                             var dataLength = data.Length;
                             Action action = () =>
                             {
@@ -638,13 +638,13 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    fixed (byte* unsafeList1 = &list.GetPinnableReference())
+                    fixed (byte* pinnedList = &list.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var listPointer = unsafeList1;
+                        var listPointer = pinnedList;
                         var listLength = list.Length;
                         Action action = () =>
                         {
@@ -666,13 +666,13 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    fixed (byte* unsafeName1 = &name.GetPinnableReference())
+                    fixed (byte* pinnedName = &name.GetPinnableReference())
                     {
-                        var pathPointer = unsafePath0;
+                        var pathPointer = pinnedPath;
                         var pathLength = path.Length;
-                        var namePointer = unsafeName1;
+                        var namePointer = pinnedName;
                         var nameLength = name.Length;
                         Action action = () =>
                         {
@@ -693,9 +693,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -717,9 +717,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -740,9 +740,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -764,9 +764,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
@@ -786,9 +786,9 @@ namespace Welletec.Pilot.VirtualFileSystem.Fuse
 
             unsafe
             {
-                fixed (byte* unsafePath0 = &path.GetPinnableReference())
+                fixed (byte* pinnedPath = &path.GetPinnableReference())
                 {
-                    var pathPointer = unsafePath0;
+                    var pathPointer = pinnedPath;
                     var pathLength = path.Length;
                     Action action = () =>
                     {
