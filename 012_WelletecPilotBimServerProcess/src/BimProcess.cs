@@ -107,6 +107,9 @@ namespace Welletec.Pilot.BimServer.Process
             // The returned task completes only when the queued job runs, not when it is enqueued.
             var completionSource = new TaskCompletionSource<bool>();
 
+            // The status is set to InQueue before Enqueue, so a job that starts at once is not
+            // set back from Processing.
+            operationBuilder.ChangeStatus(ServerOperationStatus.InQueue);
             _processingQueue.Enqueue(groupId, modelPartSourceObject.Id, operationBuilder.GetOperationId(),
                 processType, cancellationToken =>
                 {
@@ -131,9 +134,6 @@ namespace Welletec.Pilot.BimServer.Process
                     }
                 }, modelPartSourceObject.ActualFileSnapshot.Created);
 
-            // The status is set to InQueue after Enqueue; a job that starts at once may report
-            // Processing before this.
-            operationBuilder.ChangeStatus(ServerOperationStatus.InQueue);
             _logger.Info($"Queued: group - {groupId}, item - {modelPartSourceObject.Id}, timestamp - {modelPartSourceObject.ActualFileSnapshot.Created} [{operationBuilder.GetOperationFileName()}] (operation id - {operationBuilder.GetOperationId()})");
 
             return completionSource.Task;

@@ -753,12 +753,19 @@ namespace Welletec.Pilot.Tests
             public readonly List<ServerOperationStatus> States = new List<ServerOperationStatus>();
             public readonly List<(int total, int processed)> Progress = new List<(int, int)>();
             public string Error;
-            public bool UpdateState(Guid journalId, ServerOperationStatus state) { States.Add(state); return true; }
+            public Action<ServerOperationStatus> Writing;
+            public bool UpdateState(Guid journalId, ServerOperationStatus state) { Writing?.Invoke(state); States.Add(state); return true; }
             public bool UpdateProgress(Guid journalId, int total, int processed, int issuesFound) { Progress.Add((total, processed)); return true; }
-            public void SetError(Guid journalId, string errorText) => Error = errorText;
+            public void SetError(Guid journalId, string errorText)
+            {
+                // as 012's CollisionModifier: an error puts the journal in the Error state
+                if (errorText != null)
+                    UpdateState(journalId, ServerOperationStatus.Error);
+                Error = errorText;
+            }
             public Task ApplyAsync() => Task.CompletedTask;
             public void UpdateResults(Guid journalId, ICollisionResults result, bool createSnapshot) => throw new NotSupportedException();
-            public bool SetOperationId(Guid journalId, Guid operationId) => throw new NotSupportedException();
+            public bool SetOperationId(Guid journalId, Guid operationId) => false;
             public bool SetTotalIssuesCount(Guid journalId, int issuesCount) => throw new NotSupportedException();
             public bool SetUpdated(Guid journalId, DateTime updated) => throw new NotSupportedException();
             public ICollisionResults GetResults(Guid journalId, out bool needToCreateSnapshot) => throw new NotSupportedException();
@@ -788,6 +795,13 @@ namespace Welletec.Pilot.Tests
                 nameof(IBimSolidStorage.SetModelPartId) => _modelPartId = (Guid)args[0],
                 _ => throw new NotSupportedException(targetMethod.Name)
             };
+        }
+
+        /// <summary>The coordination model service of a journal whose model parts are not found.</summary>
+        public class NoModelPartsProxy : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(ICoordinationModelService.GetAllModelParts) ? null : throw new NotSupportedException(targetMethod.Name);
         }
 
         private sealed class Storages : IBimSolidStorageFactory
@@ -866,6 +880,34 @@ namespace Welletec.Pilot.Tests
             manager.RequestCancelOperation(operation.GetOperationId());
 
             Assert.True(manager.IsOperationCancellationRequested(operation.GetOperationId()));
+        }
+
+        /// <summary>
+        /// A detection that a worker thread ends (here with an error: the journal's model parts are
+        /// not found) before the journal has taken its Queued state keeps its end state.
+        /// </summary>
+        [Fact]
+        public void A_detection_that_ends_before_the_queued_state_is_written_keeps_its_end_state()
+        {
+            var journal = new Journal();
+            // the journal takes its Queued state slowly, after the worker has had time to end
+            journal.Writing = state =>
+            {
+                if (state == ServerOperationStatus.Queued)
+                    System.Threading.SpinWait.SpinUntil(() => journal.Error != null, 1000);
+            };
+            var dataSource = DispatchProxy.Create<IDataSource, DataSourceProxy>();
+            ((DataSourceProxy)(object)dataSource).Journal = journal;
+            using var operations = new ServerOperationDatabase(Path.Combine(_folder, "pbimjournal.dbp"), null, null);
+            var manager = new ServerOperationsManager(operations, new NoCallback());
+            var detector = new CollisionDetector(dataSource, manager, null, null, DispatchProxy.Create<ICoordinationModelService, NoModelPartsProxy>(), null);
+            using var queue = new CollisionDetectorQueue(detector, 1, log4net.LogManager.GetLogger(typeof(BimCollisionDetectionTests)), manager);
+
+            var operationId = queue.DetectCollisions(Guid.NewGuid(), new List<Guid> { Guid.NewGuid() }, new List<Guid> { Guid.NewGuid() }, 1);
+
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => journal.Error != null, 10000));
+            Assert.Equal(ServerOperationStatus.Error, journal.States.Last());
+            Assert.Equal(ServerOperationStatus.Error, manager.GetOperation(operationId).Status);
         }
 
         private static Collision Clash(Guid modelPart, int reference, double volume) => new Collision

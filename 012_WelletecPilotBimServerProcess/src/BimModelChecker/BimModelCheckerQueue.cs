@@ -41,10 +41,10 @@ namespace Welletec.Pilot.BimServer.Process.BimModelChecker
 
             _detector.OnCheckerOperationCreated(objectId, operationBuilder);
 
+            _detector.OnCheckerOperationQueuedAsync(objectId, operationBuilder).Wait();
+
             _queue.Enqueue(objectId, objectId, operationBuilder.GetOperationId(), processType, 
                 token => { _detector.CheckModelAsync(objectId, operationBuilder).Wait(token); }, DateTime.MinValue);
-
-            _detector.OnCheckerOperationQueuedAsync(objectId, operationBuilder).Wait();
         }
 
         public void RequestCancelProcessing(Guid operationId)

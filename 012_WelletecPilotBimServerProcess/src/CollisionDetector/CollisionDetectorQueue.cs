@@ -59,15 +59,15 @@ namespace Welletec.Pilot.BimServer.Process.CollisionDetector
             // The operation id is written to the journal before enqueuing, so a worker that starts
             // at once finds it already linked.
             _detector.OnDetectionOperationCreated(objectId, operationBuilder);
+            // Marked Queued before enqueueing, so a worker that starts at once is not set back to
+            // Queued.
+            _detector.OnDetectionOperationQueuedAsync(objectId, operationBuilder).Wait();
             _queue.Enqueue(objectId, objectId, operationBuilder.GetOperationId(), processType,
                 token =>
                 {
                     // The token only ends the wait; it does not cancel the running detection.
                     _detector.DetectCollisionsAsync(objectId, leftSearchSet, rightSearchSet, operationBuilder).Wait(token);
                 });
-            // Marking Queued after enqueueing means a worker that has already started may have its
-            // status set back to Queued.
-            _detector.OnDetectionOperationQueuedAsync(objectId, operationBuilder).Wait();
 
             return operationId;
         }
