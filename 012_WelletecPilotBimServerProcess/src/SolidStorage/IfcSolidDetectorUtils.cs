@@ -14,7 +14,7 @@ namespace Welletec.Pilot.BimServer.Process.SolidStorage
 		public static INObject GetModelPartObject(Guid modelPartId, IDataSource dataSource)
 		{
 			INObject obj = dataSource.GetObject(modelPartId);
-			// Objects still in the Create or Destroy state count as absent here, the same as a
+			// Objects in the recycle bin or deleted permanently count as absent here, the same as a
 			// missing object.
 			if (obj == null || obj.StateInfo.State == ObjectState.InRecycleBin || obj.StateInfo.State == ObjectState.DeletedPermanently)
 			{
