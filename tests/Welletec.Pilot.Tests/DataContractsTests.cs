@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.Server.Core;
 using Welletec.Pilot.Transport;
 using Xunit;
 
@@ -38,6 +39,22 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(obj.Access, read.Access);
             Assert.Equal("a.pdf", Assert.Single(read.ActualFileSnapshot.Files).Name);
             Assert.Equal(obj.ActualFileSnapshot.Files[0].Body.Id, read.ActualFileSnapshot.Files[0].Body.Id);
+        }
+
+        [Fact]
+        public void Directory_server_settings_with_their_attribute_names_survive_protobuf()
+        {
+            var server = new LdapServerPg { Url = "ldap://127.0.0.1", UserId = "reader" };
+            server.Parameters.Login = "sAMAccountName";
+            server.Parameters.Scope = LdapScope.Base;
+
+            var read = Common.ProtoSerializer.Deserialize<LdapServerPg>(Common.ProtoSerializer.Serialize(server));
+
+            Assert.Equal("ldap://127.0.0.1", read.Url);
+            Assert.Equal("sAMAccountName", read.Parameters.Login);
+            Assert.Equal("cn", read.Parameters.FullName);
+            Assert.Equal(LdapScope.Base, read.Parameters.Scope);
+            Assert.Equal(Parameters.DEFAULT_MAX_SEARCH_RESULTS, read.Parameters.MaxSearchResults);
         }
     }
 }
