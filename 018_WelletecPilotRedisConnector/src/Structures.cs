@@ -22,9 +22,9 @@ namespace Welletec.Pilot.RedisConnector
     }
 
     /// <summary>
-    /// Fans connection-state events out to every subscribed listener. All list access is under one
-    /// lock, so subscribing or unsubscribing during a notification waits until that notification
-    /// finishes.
+    /// Fans connection-state events out to every subscribed listener. Callbacks run on a snapshot
+    /// of the list, so a listener may subscribe or unsubscribe during a notification; the change
+    /// applies from the next event.
     /// </summary>
     public class RedisConnectionListenerWrapper : IRedisConnectionListener, IRedisConnectionStateProvider
     {
@@ -33,25 +33,29 @@ namespace Welletec.Pilot.RedisConnector
 
         public void OnConnectionLost()
         {
+            IRedisConnectionListener[] listeners;
             lock (_locker)
             {
-                // Listeners run while the lock is held, so a listener that calls Subscribe or
-                // Unsubscribe from another thread while being notified would deadlock.
-                foreach (var l in _listeners)
-                {
-                    l.OnConnectionLost();
-                }
+                listeners = _listeners.ToArray();
+            }
+
+            foreach (var l in listeners)
+            {
+                l.OnConnectionLost();
             }
         }
 
         public void OnConnectionRestored()
         {
+            IRedisConnectionListener[] listeners;
             lock (_locker)
             {
-                foreach (var l in _listeners)
-                {
-                    l.OnConnectionRestored();
-                }
+                listeners = _listeners.ToArray();
+            }
+
+            foreach (var l in listeners)
+            {
+                l.OnConnectionRestored();
             }
         }
 
