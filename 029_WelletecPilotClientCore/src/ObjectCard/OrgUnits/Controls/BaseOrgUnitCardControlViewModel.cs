@@ -40,7 +40,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls
         {
             // Reading ItemsListViewModel here calls the abstract factory from the base
             // constructor, before the derived constructor body runs. If the factory returns null,
-            // as XamlOrgUnitCardControlViewModel does, this throws NullReferenceException.
+            // this throws NullReferenceException.
             ItemsListViewModel.IsReadonly = IsReadOnly;
             ItemsListViewModel.ExecutorsCollectionChanged += ExecutorCollectionItemsCollectionChanged;
             ItemsListViewModel.AttributeTitle = Attribute.Title;

@@ -10,8 +10,8 @@ using Welletec.Pilot.Core;
 namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls
 {
     /// <summary>
-    /// Card control that has no selector dialog and no list view model. No child-dialog owner is
-    /// passed, so SetChildDialogOpen would throw NullReferenceException.
+    /// Card control that has no selector dialog. No child-dialog owner is passed, to it or to its
+    /// list view model, so SetChildDialogOpen would throw NullReferenceException.
     /// </summary>
     public class XamlOrgUnitCardControlViewModel : BaseOrgUnitCardControlViewModel<OrgUnitsListViewModel>
     {
@@ -35,9 +35,7 @@ namespace Welletec.Pilot.ClientCore.ObjectCard.OrgUnits.Controls
 
         protected override OrgUnitsListViewModel CreateItemsListViewModel()
         {
-            // Returning null makes the base constructor throw as soon as it reads
-            // ItemsListViewModel.
-            return null;
+            return new OrgUnitsListViewModel(null, null, _viewModelContext, true, Attribute.ParsedConfiguration().OrgUnitAttributeConfiguration);
         }
     }
 }

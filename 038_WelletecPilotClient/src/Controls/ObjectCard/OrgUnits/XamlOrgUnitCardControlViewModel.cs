@@ -1,5 +1,6 @@
 using Welletec.Pilot.ClientCore.ObjectCard.DependenciesInterfaces;
 using Welletec.Pilot.ClientCore.ObjectCard.ReferenceBook;
+using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using System;
 using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.OrgUnits
 
         protected override OrgUnitsListViewModel CreateItemsListViewModel()
         {
-            return null;
+            return new OrgUnitsListViewModel(null, _viewModelContext, true, Attribute.ParsedConfiguration().OrgUnitAttributeConfiguration);
         }
     }
 }
