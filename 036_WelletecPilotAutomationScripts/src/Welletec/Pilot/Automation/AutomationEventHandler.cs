@@ -18,7 +18,7 @@ namespace Welletec.Pilot.Automation
 {
     /// <summary>
     /// Runs matching automation definitions in repeated passes until a pass makes no changes. It
-    /// keeps an immutable snapshot of definitions that is swapped whenever the metadata is newer.
+    /// keeps an immutable snapshot of definitions that is swapped whenever the metadata is not older.
     /// </summary>
     public class AutomationEventHandler : IAutomationEventHandler, IMetadataChangedListener
     {
@@ -241,7 +241,7 @@ namespace Welletec.Pilot.Automation
 
         /// <summary>
         /// Extension activities changed, so the definitions are rebuilt from the current metadata.
-        /// UpdateSnapshot rejects versions that are not newer, so this call makes no new snapshot.
+        /// UpdateSnapshot takes the equal version, so this call makes a new snapshot.
         /// </summary>
         private void ExternalActivityTypesUpdated(object sender, EventArgs e)
         {
@@ -256,9 +256,9 @@ namespace Welletec.Pilot.Automation
                 return;
 
             var snapshot = Volatile.Read(ref _snapshot);
-            // Skips equal or older versions, so a stale metadata event cannot roll back the
+            // Skips older versions, so a stale metadata event cannot roll back the
             // definitions.
-            if (snapshot != null && snapshot.Metadata.Metadata.Version >= metadata.Version)
+            if (snapshot != null && snapshot.Metadata.Metadata.Version > metadata.Version)
                 return;
 
             // Check-then-write is not atomic; two concurrent updates can both rebuild, and the
