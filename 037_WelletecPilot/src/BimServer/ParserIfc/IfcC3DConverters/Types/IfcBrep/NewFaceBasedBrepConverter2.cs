@@ -344,8 +344,9 @@ namespace Welletec.Pilot.BimServer.ParserIfc.IfcC3DConverters.Types.IfcBrep
 
             var result = new SptrMbSolid();
             var solids = C3DHelpers.GetSolidVector();
+            solids.push_back(notCompletedShellSolid);
             var stitchParams = new MbShellStitchParams(NameMakerFactory.Create(), true, _precision, true);
-            // The solid vector handed to stitching is new and empty here. Any failure falls back
+            // The solid vector handed to stitching holds the open shell. Any failure falls back
             // to the open shell, so a solid is always returned.
             if (action_shell_c.StitchShells(solids, stitchParams, result) != MbeStitchResType.RES_OK || result == null)
             {
