@@ -74,13 +74,13 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.UniqueVerification
                 _local.AddRange(ids);
             }
             
-            _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
             // Online, local results are interim; the method waits for the server answer instead of
             // finishing now.
             if (_connectionListener.IsOnline && searchResultsKind == SearchResultKind.Local)
             {
                 return;
             }
+            _connectionListener.ConnectionStateChanged -= OnConnectionStateChanged;
 
             // An empty hit list already completes the task here, so the loader's later result is
             // ignored.
