@@ -205,15 +205,14 @@ namespace Welletec.Pilot.Client
                     // Initialized handlers and ConnectionStateChanged see a ready repository.
                     _repository.Initialize();
                     IsInitialized = true;
-                    _initialized.Raise(this, EventArgs.Empty);
 
-                    // These are created after Initialized is raised. On the first build,
-                    // Initialized handlers still see null for these services, and the
-                    // available-for-me provider is still the dummy.
+                    // These are created before Initialized is raised, so its handlers see these
+                    // services and the real available-for-me provider.
                     _uniquenessCheckService = new UniquenessCheckService(_repository, dispatcher, connectionListener);
                     _numeratorsAppliedVerificationService = new NumeratorsAppliedVerificationService(this, dispatcher, connectionListener);
                     _taskTypesService = new RepositoryTaskTypesService(_repository, dispatcher);
                     _availableForMeProvider = new AvailableForMeProvider();
+                    _initialized.Raise(this, EventArgs.Empty);
 
                     onBuildCompleted();
                     Logger.Info("context build finish");
