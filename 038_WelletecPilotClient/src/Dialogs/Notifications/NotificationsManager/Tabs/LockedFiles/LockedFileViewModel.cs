@@ -46,9 +46,9 @@ namespace Welletec.Pilot.Client.Dialogs.Notifications.NotificationsManager.Tabs.
             switch (State)
             {
                 case ProjectFileState.Opened:
-                    return Icons.Instance.ProjectItemStateComplete;
+                    return Icons.Instance.ProjectItemStateEdited;
                 case ProjectFileState.ResyncCompleted:
-                    return Icons.Instance.ProjectItemStateEdited;                
+                    return Icons.Instance.ProjectItemStateComplete;                
                 case ProjectFileState.Outdated:
                     return Icons.Instance.ProjectItemStateOutdated;
                 case ProjectFileState.NotSent:
