@@ -169,5 +169,14 @@ namespace Welletec.Pilot.Tests
                 Assert.Empty(PagesPrintOrder.Parse(ranges, 10));
             }
         }
+
+        // The binder a facsimile is read with binds the types a facsimile holds and refuses others.
+        [Fact]
+        public void Facsimile_binder_binds_only_the_types_a_facsimile_holds()
+        {
+            var binder = new Welletec.Pilot.XpsRender.Facsimile.TypeConverter();
+            Assert.Equal(typeof(Guid), binder.BindToType(typeof(Guid).Assembly.FullName, "System.Guid"));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => binder.BindToType(typeof(Version).Assembly.FullName, "System.Version"));
+        }
     }
 }

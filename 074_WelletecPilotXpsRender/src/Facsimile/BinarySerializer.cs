@@ -25,6 +25,15 @@ namespace Welletec.Pilot.XpsRender.Facsimile
 
     public class TypeConverter : SerializationBinder
     {
+        /// <summary>
+        /// The types a facsimile's fields hold; any other type in the stream is refused.
+        /// </summary>
+        private static readonly string[] FacsimileFieldTypes =
+        {
+            "System.Guid", "System.IO.Stream", "System.IO.MemoryStream", "System.Windows.Point",
+            "System.Windows.VerticalAlignment", "System.Windows.HorizontalAlignment"
+        };
+
         public override System.Type BindToType(string assemblyName, string typeName)
         {
             if (assemblyName.Contains("Welletec") || typeName.Contains("Welletec"))
@@ -32,6 +41,8 @@ namespace Welletec.Pilot.XpsRender.Facsimile
                 typeName = "Welletec.Pilot.XpsRender.Facsimile.Facsimile";
                 assemblyName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
             }
+            else if (System.Array.IndexOf(FacsimileFieldTypes, typeName) < 0)
+                throw new SerializationException("Type not allowed in facsimile data: " + typeName);
             return System.Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
         }
     }
