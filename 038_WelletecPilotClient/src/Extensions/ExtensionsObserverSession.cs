@@ -318,10 +318,11 @@ namespace Welletec.Pilot.Client.Extensions
             }
             finally
             {
-                // The container is emptied even if disposing a watcher or pipeline throws.
+                // The container is emptied and the thread stopped even if disposing a watcher or
+                // pipeline throws.
                 _container.RemoveAll();
+                StopSessionThread();
             }
-            StopSessionThread();
         }
 
         /// <summary>
