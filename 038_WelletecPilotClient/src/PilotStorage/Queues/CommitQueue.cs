@@ -82,19 +82,19 @@ namespace Welletec.Pilot.VirtualFileSystem.Queues
             var id = projectFile.StorageItem.Id;
             _fileStorage.AddAwaitingForCommit(id);
 
-            // The flag is set after Add, so the worker can pick the file up before IsInCommitQueue
-            // becomes true.
-            EnqueueCore(projectFile);
+            // The flag and the id are set before Add, so the worker's finally clears both even when
+            // it commits the file at once.
             projectFile.IsInCommitQueue = true;
             _committing.TryAdd(projectFile.StorageItem.Id);        
+            EnqueueCore(projectFile);
         }
 
         public void EnqueueWithUnlock(ProjectFile projectFile)
         {            
-            // The flag is set after Enqueue, so a commit that starts quickly may not see the
-            // unlock request yet.
-            Enqueue(projectFile);
+            // The flag is set before Enqueue, so a commit that starts at once sees the unlock
+            // request.
             projectFile.UnlockAfterCommit = true;
+            Enqueue(projectFile);
         }
 
         private void Processing()
