@@ -431,6 +431,7 @@ namespace Welletec.Pilot.Client.Tasks.Commands
                         .SetValidationPhase(true)
                         .SetState(state).SetKind(TaskKind.Agreement)
                         .SetAuditors(auditors.ToArray())
+                        .SetInitiatorAttachments(_getAttachmentsManager().Attachments.Select(a => a.StorageItem.Id))
                         .SetExecutorRole(executor.Role)
                         .SetIsCheckedSignMeAs(_getIsCheckedSignMeAs())
                         .SetSelectedRole(_getSelectedRole())

@@ -361,6 +361,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                                 .SetState(taskState)
                                 .SetKind(TaskKind.Agreement)
                                 .SetAuditors(auditors.ToArray())
+                                .SetInitiatorAttachments(newAttachmnets.Select(a => a.Id))
                                 .SetExecutorRole(executor.Role)
                                 .SetSelectedRole(executor.SelectedRole)
                                 .SetTags(_getTags().Select(t => t.Value));

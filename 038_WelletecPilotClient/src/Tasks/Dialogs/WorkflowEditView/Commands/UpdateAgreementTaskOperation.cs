@@ -373,6 +373,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands
                                 .SetState(state)
                                 .SetKind(TaskKind.Agreement)
                                 .SetAuditors(auditors.ToArray())
+                                .SetInitiatorAttachments(allAttachments.Select(a => a.Id))
                                 .SetExecutorRole(executor.Role)
                                 .SetSelectedRole(executor.SelectedRole)
                                 .SetTags(_getTags().Select(t => t.Value));

@@ -98,6 +98,7 @@ namespace Welletec.Pilot.Client.Tasks.Dialogs.WorkflowEditView.Commands.TaskOper
                         .SetValidationPhase(true)
                         .SetState(state)
                         .SetAuditors(auditors)
+                        .SetInitiatorAttachments(attach.Select(a => a.Id))
                         .SetTags(tags)
                         .SetKind(GetTaskKind());
                 }
