@@ -530,14 +530,10 @@ namespace Welletec.Pilot.Client.TasksNext.TaskNode
             };
             IList<UserStateItem> tags = StorageItem.UserObjectStates.Where(x => x.Key.Name != "state")
                 .CreateUserStateItems(popupcommands, _repository.GetMetadataVersion(), _enablePopupCommands);
-            // An empty result does not clear Tags, so previously shown tags stay until a non-empty
-            // list arrives.
-            if (tags.Count > 0)
-            {
-                // Assigned through the UI dispatcher, so the value appears asynchronously after
-                // this method returns.
-                _dialogService.UiThreadDispatcher.BeginInvoke(() => { Tags = tags; });
-            }
+            // An empty result clears Tags, so tags removed from the object are no longer shown.
+            // Assigned through the UI dispatcher, so the value appears asynchronously after this
+            // method returns.
+            _dialogService.UiThreadDispatcher.BeginInvoke(() => { Tags = tags; });
         }
 
         private void CreateElementBookLinks()
