@@ -357,6 +357,51 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { "A-1", "A-3" }, titles);
         }
 
+        /// <summary>
+        /// A SQLite database as the server made it up to 20180717, holding a task whose creator is
+        /// also its executor and whose chat has one message. Updated to 20190227 (the step of
+        /// 20180811 moves the chat to the messages database), the creator stays the chat's
+        /// administrator.
+        /// </summary>
+        [Fact]
+        public async Task The_chat_step_of_20180811_keeps_the_task_creator_as_admin_when_the_creator_is_also_the_executor()
+        {
+            var source = await MigrationSource.CreateAsync(Path.Combine(_folder, "chats"), "chats", 20180717);
+            using (var db = new Welletec.Pilot.Server.DatabaseConnector().Connect(source.DatabaseFile))
+            using (var objects = new Welletec.Pilot.Server.UpdateScripts.ObjectUpdaterOld(db))
+            using (var people = new Welletec.Pilot.Server.UpdateScripts.PersonUpdaterOld(db))
+            using (var metadataSelector = new Welletec.Pilot.Server.MetadataSelector(db.AsConnectionPool()))
+            {
+                var types = (await metadataSelector.SelectAsync()).Types;
+                int TypeId(string name) => types.Single(t => t.Name == name).Id;
+                var person = new DPerson { Id = 77, Login = "jsmith" };
+                person.Positions.Add(12);
+                await people.UpdateAsync(person, string.Empty);
+                var created = new DateTime(2018, 8, 1, 10, 0, 0, DateTimeKind.Utc);
+                var message = new DObject { Id = Guid.NewGuid(), TypeId = TypeId("Chat_message_type"), CreatorId = 77, Created = created };
+                var chat = new DObject { Id = Guid.NewGuid(), TypeId = TypeId("Chat_type"), CreatorId = 77, Created = created };
+                chat.Children.Add(new DChild { ObjectId = message.Id, TypeId = message.TypeId });
+                var task = new DObject { Id = Guid.NewGuid(), TypeId = TypeId("Task"), ParentId = DObject.RootId, CreatorId = 77, Created = created };
+                task.Attributes["Title 578C65E3-A95E-44A5-942A-D3FA04956B82"] = "Check the drawings";
+                task.Attributes["Executor 7620B1D4-B476-4169-8401-6A0C3D3A22F3"] = "12";
+                task.Children.Add(new DChild { ObjectId = chat.Id, TypeId = chat.TypeId });
+                foreach (var obj in new[] { message, chat, task })
+                    await objects.UpdateAsync(obj);
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+            var fileArchives = new List<Welletec.Pilot.Server.Core.IFileArchiveParameter> { new Welletec.Pilot.Server.Core.FileArchiveParameters { Folder = Path.Combine(_folder, "chats", "archive"), Id = Guid.NewGuid(), IsWritable = true } };
+            using (new Welletec.Pilot.Server.DatabaseConnector().Connect(new SqliteConnectionData(source.DatabaseFile, "chats"), fileArchives, 20190227))
+            {
+            }
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+            var messagesFile = Welletec.Pilot.Core.DatabaseSettings.GetMessagesDatabaseFilename(source.DatabaseFile);
+            using var messages = new Welletec.Pilot.Server.DatabaseConnector().Connect(messagesFile, true);
+            using var select = new System.Data.SQLite.SQLiteCommand("SELECT [is_admin] FROM [chat_members] WHERE [person_id] = 77", messages);
+            Assert.True(Convert.ToBoolean(select.ExecuteScalar()));
+        }
+
         [Fact]
         public async Task An_administrator_login_with_a_wrong_password_is_refused_and_leaves_the_session_without_admin_rights()
         {

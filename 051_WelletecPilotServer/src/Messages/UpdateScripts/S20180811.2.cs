@@ -224,20 +224,21 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
             };
             memberUpdater.UpdateAsync(chatMember).GetAwaiter().GetResult();
 
-            AddPersonOnPosition(GetExecutorPosition(taskObj), memberUpdater, people, chat, taskObj.Created);
+            AddPersonOnPosition(GetExecutorPosition(taskObj), memberUpdater, people, chat, taskObj.Created, taskObj.CreatorId);
             foreach (var auditorPosition in GetAuditorPositions(taskObj))
             {
-                AddPersonOnPosition(auditorPosition, memberUpdater, people, chat, taskObj.Created);
+                AddPersonOnPosition(auditorPosition, memberUpdater, people, chat, taskObj.Created, taskObj.CreatorId);
             }
         }
 
         private static void AddPersonOnPosition(int positionId, ChatMemberUpdater memberUpdater, IReadOnlyList<DPerson> people, 
-            DChat chat, DateTime date)
+            DChat chat, DateTime date, int creatorId)
         {
             // Only a person's first position is matched. When several people share that position,
-            // the first one in the list wins, and when no one matches, nothing is added.
+            // the first one in the list wins, and when no one matches, nothing is added. The
+            // creator is skipped, because the creator's admin row is already written.
             var person = people.FirstOrDefault(x => x.Positions.FirstOrDefault() == positionId);
-            if (person != null)
+            if (person != null && person.Id != creatorId)
             {
                 var executorTaskMember = new DChatMember
                 {

@@ -230,20 +230,21 @@ namespace Welletec.Pilot.Server.Messages.UpdateScripts
             memberUpdater.UpdateAsync(creator).GetAwaiter().GetResult();
 
             //add executor
-            AddPersonOnPosition(GetExecutorPosition(taskObj), memberUpdater, people, chat, taskObj.Created);
+            AddPersonOnPosition(GetExecutorPosition(taskObj), memberUpdater, people, chat, taskObj.Created, taskObj.CreatorId);
             
             //add auditors
             foreach (var auditor in GetAuditorPositions(taskObj))
             {
-                AddPersonOnPosition(auditor, memberUpdater, people, chat, taskObj.Created);
+                AddPersonOnPosition(auditor, memberUpdater, people, chat, taskObj.Created, taskObj.CreatorId);
             }
         }
-        private static void AddPersonOnPosition(int positionId, ChatMemberUpdater memberUpdater, System.Collections.Generic.IReadOnlyList<DPerson> people, DChat chat, DateTime date)
+        private static void AddPersonOnPosition(int positionId, ChatMemberUpdater memberUpdater, System.Collections.Generic.IReadOnlyList<DPerson> people, DChat chat, DateTime date, int creatorId)
         {
             // Only a person's first position is compared, and a person with no positions compares
-            // as 0. When no one matches, the position is skipped.
+            // as 0. When no one matches, the position is skipped, and so is the creator, whose
+            // admin row is already written.
             var targetPerson = people.FirstOrDefault(x => x.Positions.FirstOrDefault() == positionId);
-            if (targetPerson != null)
+            if (targetPerson != null && targetPerson.Id != creatorId)
             {
                 var personOnPosition = new DChatMember
                 {
