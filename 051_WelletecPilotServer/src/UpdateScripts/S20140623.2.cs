@@ -11,8 +11,8 @@ namespace Welletec.Pilot.Server.UpdateScripts
         }
 
         /// <summary>
-        /// Marks the "File" and "Project_folder" metadata types as object types and saves the
-        /// metadata again. Missing metadata aborts the upgrade.
+        /// Marks the "File" and "Project_folder" metadata types as system (folder) types and saves
+        /// the metadata again. Missing metadata aborts the upgrade.
         /// </summary>
         public override async Task UpdateMainAsync(SQLiteConnection connection)
         {
@@ -29,7 +29,7 @@ namespace Welletec.Pilot.Server.UpdateScripts
                 {
                     // Names are matched exactly and case-sensitively.
                     if (metaType.Name == "File" || metaType.Name == "Project_folder")
-                        metaType.Kind = Welletec.Pilot.DataClasses.TypeKind.ObjectType;
+                        metaType.Kind = Welletec.Pilot.DataClasses.TypeKind.System;
                 }
                 await metadataUpdater.UpdateAsync(metadata);
             }
