@@ -25,11 +25,15 @@ namespace Welletec.Pilot.ProjectionsRepository
         public NavigationTarget(Guid objectId, DateTime version, Dictionary<string, string> parameters)
         {
             Parameters = parameters;
-            // FillFromParemeters then overwrites Version, so this ticks value never survives.
+            // FillFromParemeters then overwrites Version; a given version is set again below.
             Version = version.Ticks;
             FillFromParemeters();
             if (objectId != Guid.Empty)
                 ObjectId = objectId;
+            // A given version wins over the map's, as a given id does; DateTime.MinValue keeps the
+            // map's version, or -1 when the map has none.
+            if (version != DateTime.MinValue)
+                Version = version.Ticks;
             // Args holds only the parameters that remain after id, version and annotation were
             // extracted.
             object[] args = Parameters.Values.ToArray();
