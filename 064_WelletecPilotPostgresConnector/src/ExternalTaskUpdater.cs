@@ -7,8 +7,9 @@ using System.Threading.Tasks;
 namespace Welletec.Pilot.PostgresConnector
 {
     /// <summary>
-    /// Writes every column of one external task row from a DExternalTask, and changes the row only
-    /// when at least one column differs from what is stored.
+    /// Writes the changing columns of one external task row from a DExternalTask, and changes the
+    /// row only when at least one of them differs from what is stored. Type, group_id,
+    /// initiator_id, date_created and is_canceled are never changed here.
     /// </summary>
     internal class ExternalTaskUpdater : DisposableCommandBase
     {
