@@ -71,7 +71,8 @@ namespace Welletec.Pilot.Server
 
         public void Dispose()
         {
-            _queue.Dispose();
+            // The queue is shared by the searchers of every database, so disposing one searcher
+            // leaves it running for the others.
         }
     }
 }
