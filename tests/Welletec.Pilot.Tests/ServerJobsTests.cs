@@ -468,5 +468,25 @@ namespace Welletec.Pilot.Tests
             var notified = await listener.Changeset.Task.WaitAsync(TimeSpan.FromSeconds(30));
             Assert.Equal(changeset.Identity, notified.Identity);
         }
+
+        /// <summary>
+        /// The person creates a group chat, its first message carrying the chat as the client's
+        /// MessageModifier sends it; the chat loaded back, alone and in the person's list, names
+        /// that message by its id as its last one.
+        /// </summary>
+        [Fact]
+        public async Task A_loaded_chat_names_its_last_message_by_its_id()
+        {
+            var person = await CreateDatabaseWithPersonAsync();
+            var client = CreateClientApi(PersonPassword);
+            client.Connect();
+            client.OpenDatabase();
+            var creation = new DMessage { Id = Guid.NewGuid(), Type = MessageType.ChatCreation, LocalDate = DateTime.UtcNow, CreatorId = person.Id };
+            creation.SetChatData(new DChat { Id = Guid.NewGuid(), Name = "Survey", Type = ChatKind.Group, CreatorId = person.Id, CreationDateUtc = DateTime.UtcNow, LastMessageId = creation.Id });
+            client.SendMessage(creation);
+
+            Assert.Equal(creation.Id, client.GetChat(creation.ChatId).LastMessage.Id);
+            Assert.Equal(creation.Id, client.GetChats(person.Id, DateTime.MinValue, DateTime.MaxValue, 10).Single().LastMessage.Id);
+        }
     }
 }

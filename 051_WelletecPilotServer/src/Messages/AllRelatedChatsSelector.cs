@@ -81,6 +81,7 @@ namespace Welletec.Pilot.Server.Messages
                     var chat = ChatSelector.GetChat(reader);
                     chat.Id = reader.GetGuid(0);
                     var lastMessage = MessageSelector.GetMessage(reader);
+                    lastMessage.Id = (Guid)reader["id"];
                     // IsViewerOnly keeps its default here, because this query selects no
                     // chat_members columns.
                     var chatInfo = new DChatInfo

@@ -62,6 +62,7 @@ namespace Welletec.Pilot.Server.Messages
                     var chat = ChatSelector.GetChat(reader);
                     chat.Id = id;
                     var lastMessage = MessageSelector.GetMessage(reader);
+                    lastMessage.Id = (Guid)reader["id"];
                     DChatInfo chatInfo = new DChatInfo()
                     {
                         Chat = chat,

@@ -313,6 +313,7 @@ namespace Welletec.Pilot.Server.Messages
                         while (await reader.ReadAsync())
                         {
                             var message = MessageSelector.GetMessage(reader);
+                            message.Id = (Guid)reader["id"];
                             var chatMember = new DChatMember
                             {
                                 ChatId = (Guid)reader["chat_mem_chat_id"],

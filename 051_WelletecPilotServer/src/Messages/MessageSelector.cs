@@ -64,6 +64,7 @@ namespace Welletec.Pilot.Server.Messages
                         if (!(await reader.ReadAsync()))
                             return null;
                         var message = MessageSelector.GetMessage(reader);
+                        message.Id = (Guid)reader["id"];
                         return message;
                     }
                 }
@@ -168,6 +169,7 @@ namespace Welletec.Pilot.Server.Messages
                         while (await reader.ReadAsync())
                         {
                             DMessage message = MessageSelector.GetMessage(reader);
+                            message.Id = (Guid)reader["id"];
                             list.Add(message);
                         }
                     }

@@ -56,6 +56,7 @@ namespace Welletec.Pilot.Server.Messages
                     var chat = ChatSelector.GetChat(reader);
                     chat.Id = reader.GetGuid(0);
                     var lastMessage = MessageSelector.GetMessage(reader);
+                    lastMessage.Id = (Guid)reader["id"];
                     DChatInfo chatInfo = new DChatInfo()
                     {
                         Chat = chat,

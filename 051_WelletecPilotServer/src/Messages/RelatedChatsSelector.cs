@@ -93,6 +93,7 @@ namespace Welletec.Pilot.Server.Messages
                     // column selected.
                     chat.Id = reader.GetGuid(0);
                     var lastMessage = MessageSelector.GetMessage(reader);
+                    lastMessage.Id = (Guid)reader["id"];
                     // Both counts cover only this person's message_person rows still marked
                     // unread. mentions_count is the part of those flagged as mentions, so it never
                     // exceeds count.
