@@ -21,8 +21,11 @@ namespace Welletec.Pilot.PostgresConnector
         /// The next sequence is the highest non-NULL sequence plus one. An empty table or only
         /// NULLs gives 1, and a maximum of 41 gives 42. A conflicting id inserts nothing, so the
         /// fallback branch returns the existing row's sequence, giving one row either way.
+        /// The transaction-level advisory lock, taken in a statement of its own, makes a second
+        /// connection wait until the first commits, so the maximum it then reads includes that row.
         /// </summary>
         private const string COMMAND = @"
+        DO $$ BEGIN PERFORM pg_advisory_xact_lock(77788889998); END $$;
         WITH ins AS (
             INSERT INTO messages (
                 id, data, creator_id, date_time_server_utc, date_time_local_utc,

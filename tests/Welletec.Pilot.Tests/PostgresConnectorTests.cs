@@ -235,6 +235,35 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
+        /// Two connections add new messages at once: the second waits until the first commits and
+        /// takes the next sequence number.
+        /// </summary>
+        [Fact]
+        public async Task Messages_added_at_once_on_two_connections_get_sequences_in_turn()
+        {
+            StartDatabase(ServerVersion);
+            using var pool = OpenStoragePool();
+            await using var first = await _dataSource.OpenConnectionAsync();
+            await using var second = await _dataSource.OpenConnectionAsync();
+            var chatId = Guid.NewGuid();
+            await using (var chat = new NpgsqlCommand("insert into chats (id, creator_id, type, creation_date_utc) values (@id, 1, 0, now())", first))
+            {
+                chat.Parameters.AddWithValue("id", chatId);
+                await chat.ExecuteNonQueryAsync();
+            }
+            DataClasses.DMessage Message() => new DataClasses.DMessage { Id = Guid.NewGuid(), ChatId = chatId, CreatorId = 1, LocalDate = DateTime.UtcNow, ServerDate = DateTime.UtcNow, Type = DataClasses.MessageType.TextMessage };
+            using var firstUpdater = new MessageWithSequenceUpdater(first);
+            using var secondUpdater = new MessageWithSequenceUpdater(second);
+
+            await using var transaction = await first.BeginTransactionAsync();
+            Assert.Equal(1L, await firstUpdater.UpdateAsync(Message()));
+            var secondSequence = secondUpdater.UpdateAsync(Message());
+            await transaction.CommitAsync();
+
+            Assert.Equal(2L, await secondSequence);
+        }
+
+        /// <summary>
         /// The administrators' journal of a cluster server (AdminJournalPg on the configuration
         /// database, as PilotServiceFactory makes it): entries asked for by IP address are those
         /// logged from that address.
