@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.DataModifier.NextTasks;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -84,6 +86,30 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal("Final", replayed.Attributes["name"].StrValue);
             Assert.Null(Change.ApplyTo(null, new INChange[] { rename }));
+        }
+
+        [Fact]
+        public void A_stage_added_to_an_edited_workflow_is_ordered_after_its_stages()
+        {
+            var workflow = Stored();
+            workflow.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 11 });
+            workflow.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 11 });
+            var backend = DispatchProxy.Create<IModifierBackend, Backend>();
+            ((Backend)(object)backend).Stored = workflow;
+            var modifier = new TaskModifierBase(backend);
+
+            var stage = modifier.EditWorkflow(workflow.Id).AddStage(new MType { Id = 11, Name = "stage_common" });
+
+            Assert.Equal(3L, modifier.Changes[stage.Id].New.Attributes["order"].IntValue);
+        }
+
+        public class Backend : DispatchProxy
+        {
+            public DObject Stored;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IModifierBackend.GetObject) ? Stored
+                : targetMethod.Name == nameof(IModifierBackend.CurrentPerson) ? new DPerson { Id = 2 } : null;
         }
     }
 }

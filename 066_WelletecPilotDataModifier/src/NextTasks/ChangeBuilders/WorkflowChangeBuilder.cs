@@ -17,9 +17,9 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
         {
             _modifier = modifier;
             _workflowId = obj.Id;
-            // The counter starts at 0 even for an edited workflow, so stages added there are
-            // numbered from 1 again.
-            _stageCount = 0;
+            // The counter starts at the stages the workflow already has, so stages added to an
+            // edited workflow are numbered after them and a new workflow's from 1.
+            _stageCount = obj.Children.Count;
         }
 
         public static WorkflowChangeBuilder CreateNewWorkflow(DObject obj, IWorkflowModifier modifier)
@@ -42,7 +42,8 @@ namespace Welletec.Pilot.DataModifier.NextTasks.ChangeBuilders
 
         public IStageChangeBuilder AddStage(INType stageType)
         {
-            // The counter is incremented before the call, so the first stage gets order 1.
+            // The counter is incremented before the call, so the first stage of a new workflow gets
+            // order 1.
             _stageCount++;
             return _modifier.CreateStage(_stageCount, _workflowId, stageType);
         }
