@@ -99,9 +99,9 @@ namespace Welletec.Pilot.DataModifier
         {
             MarkupCollection collection;
 
-            // Without updatePosition any stored markups are discarded and the collection starts
-            // empty.
-            if (updatePosition && prevValue != null && prevValue.Attributes.TryGetValue("markups", out var attribute))
+            // The stored markups are kept and the given version is added to them or replaced; with
+            // no stored markups the collection starts empty.
+            if (prevValue != null && prevValue.Attributes.TryGetValue("markups", out var attribute))
             {
                 collection = MarkupSerializer.Deserialize(attribute.ArrayByteValue);
             }

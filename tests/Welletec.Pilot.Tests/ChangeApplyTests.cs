@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.DataModifier;
 using Welletec.Pilot.DataModifier.NextTasks;
 using Xunit;
@@ -101,6 +103,19 @@ namespace Welletec.Pilot.Tests
             var stage = modifier.EditWorkflow(workflow.Id).AddStage(new MType { Id = 11, Name = "stage_common" });
 
             Assert.Equal(3L, modifier.Changes[stage.Id].New.Attributes["order"].IntValue);
+        }
+
+        [Fact]
+        public void Markups_saved_without_a_position_update_keep_the_stored_versions()
+        {
+            var stored = Stored();
+            stored.Attributes["markups"] = MarkupSerializer.Serialize(new MarkupCollection(new[] { new MarkupVersion(1, null) }));
+            var builder = ObjectChangeBuilder.EditExisting(stored, DispatchProxy.Create<IModifierBackend, Backend>(), null);
+
+            builder.SetMarkupAttribute(new DateTime(2, DateTimeKind.Utc), Array.Empty<Markup>(), stored, updatePosition: false);
+
+            var saved = MarkupSerializer.Deserialize(((IChangeHost)builder).Change.New.Attributes["markups"].ArrayByteValue);
+            Assert.Equal(new[] { 1L, 2L }, saved.Versions.Select(v => v.Version));
         }
 
         public class Backend : DispatchProxy
