@@ -46,10 +46,10 @@ namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
 
             using (var stream = new MemoryStream())
             {
-                // The layout is serialized before the extension association, so the association is
-                // not part of the saved bytes.
-                report.SaveLayoutToXml(stream);
+                // The report is associated with the extension before its layout is serialized, so
+                // the association is part of the saved bytes.
                 ReportDesignExtension.AssociateReportWithExtension(report, "PilotReportContext");
+                report.SaveLayoutToXml(stream);
                 _reportStorage.SetData(guid, _ => stream.ToArray());
             }
         }

@@ -45,11 +45,11 @@ namespace Welletec.Pilot.EnterpriseFeatures.Reports.Designer
 
             using (var ms = new MemoryStream())
             {
-                // The layout is saved before the report is associated with the context. Both steps
-                // happen on every save.
-                report.SaveLayoutToXml(ms);
-
+                // The report is associated with the context before its layout is saved, so the
+                // saved layout carries the association. Both steps happen on every save.
                 ReportDesignExtension.AssociateReportWithExtension(report, "PilotReportContext");
+
+                report.SaveLayoutToXml(ms);
 
                 var bytes = ms.ToArray();
                 // The bytes are captured so the storage callback can merge the source-type
