@@ -96,8 +96,7 @@ namespace Welletec.Pilot.VisualElements.Controls
         }
 
         /// <summary>
-        /// Only text changes rebuild the document. Highlighting is not reapplied here, so new text
-        /// shows no highlights until a highlight property changes.
+        /// Only text changes rebuild the document; the rebuilt text is highlighted again.
         /// </summary>
         private static void OnHighlightableTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -174,6 +173,7 @@ namespace Welletec.Pilot.VisualElements.Controls
             Markdown.Transform(Document, HighlightableText);
 
             EndChange();
+            Highligth();
         }
 
         private static void NavigateUrl(string url)

@@ -185,13 +185,14 @@ namespace Welletec.Pilot.BimViewer.Controls
         }
 
         /// <summary>
-        /// Replaces the document content; existing highlights are lost and are not reapplied here.
+        /// Replaces the document content and highlights the search words in it again.
         /// </summary>
         private void UpdateText()
         {
             BeginChange();
             Markdown.Transform(Document, HighlightableText);
             EndChange();
+            Highligth();
         }
 
         /// <summary>
