@@ -111,7 +111,7 @@ namespace Welletec.Pilot.BimViewer.Tools
             // GetObject blocks the calling thread until the repository answers.
             var targetObject = GetObject(navigationTarget.ObjectId, dispatcher);
 
-            if (targetObject.State == DataState.NonExistent || targetObject.ObjectStateInfo.State == ObjectState.Frozen ||
+            if (targetObject == null || targetObject.State == DataState.NonExistent || targetObject.ObjectStateInfo.State == ObjectState.Frozen ||
                 targetObject.ObjectStateInfo.State == ObjectState.Revised)
             {
                 return false; ;
