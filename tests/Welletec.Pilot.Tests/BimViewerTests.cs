@@ -206,6 +206,30 @@ namespace Welletec.Pilot.Tests
             Assert.NotEqual(filter, new RemarksFilterString("door", null, new[] { 1, 2 }, new[] { open, Guid.Empty }));
         }
 
+        /// <summary>What the remarks search context offers the grammar: one remark state and one yes/no attribute.</summary>
+        private class RemarkPresets : Theme.Controls.SearchBox.Grammar.ISearchExpressionContext
+        {
+            public bool IsInvariantCulture { get; set; }
+
+            public IEnumerable<Theme.Controls.SearchBox.PresetItems.IPresetItem> GetPresetItems(Theme.Controls.SearchBox.Grammar.IToken target) =>
+                target is BimViewer.Viewer.Remarks.Search.Tokens.RemarkStateArgumentToken ? new[] { new Theme.Controls.SearchBox.PresetItems.PresetItem("open", "Open") }
+                : target is BimViewer.Tools.Search.BooleanAttributeNameToken ? new[] { new Theme.Controls.SearchBox.PresetItems.PresetItem("ready", "Ready") }
+                : new Theme.Controls.SearchBox.PresetItems.IPresetItem[0];
+
+            public IList<Theme.Controls.SearchBox.Grammar.IToken> ValidateNextTokens(Theme.Controls.SearchBox.Grammar.ISearchExpression expression,
+                Theme.Controls.SearchBox.Grammar.IToken token, IList<Theme.Controls.SearchBox.Grammar.IToken> nextTokens) => nextTokens;
+        }
+
+        [Fact]
+        public void A_remarks_query_filters_on_a_yes_no_attribute()
+        {
+            var expression = new RemarksSearchExpressionFactory().Parse(
+                $"{BimViewer.Properties.Resources.AttributeTokenAlias} Ready: {BimViewer.Properties.Resources.YesString};", new RemarkPresets());
+
+            Assert.True(expression.IsValid, expression.GetValidationErrorText());
+            Assert.Equal("ready", expression.Tokens.OfType<BimViewer.Tools.Search.BooleanAttributeNameToken>().Single().Id);
+        }
+
         [Fact]
         public void The_conditions_wizards_checked_items_tell_each_entry_added_or_removed_once()
         {

@@ -19,6 +19,7 @@ namespace Welletec.Pilot.BimViewer.Tools.Search
             typeof(UserStateAttributeNameToken),
             typeof(OrgUnitAttributeNameToken),
             typeof(ElementBookAttributeNameToken),
+            typeof(BooleanAttributeNameToken),
         };
     }
 

@@ -733,6 +733,8 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search
                 return new List<AttributeType> { AttributeType.OrgUnit };
             if (token is ElementBookAttributeNameToken)
                 return new List<AttributeType> { AttributeType.ElementBook };
+            if (token is BooleanAttributeNameToken)
+                return new List<AttributeType> { AttributeType.Boolean };
             return new List<AttributeType>();
         }
 

@@ -32,6 +32,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search.Tokens
             typeof(UserStateAttributeNameToken),
             typeof(OrgUnitAttributeNameToken),
             typeof(ElementBookAttributeNameToken),
+            typeof(BooleanAttributeNameToken),
         };
     }
 }
