@@ -231,6 +231,15 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_remarks_query_filters_on_the_remarks_state()
+        {
+            var expression = new RemarksSearchExpressionFactory().Parse($"{BimViewer.Properties.Resources.IssueStateTokenAlias} Open; wall", new RemarkPresets());
+
+            Assert.True(expression.IsValid, expression.GetValidationErrorText());
+            Assert.Equal("open", expression.Tokens.OfType<BimViewer.Viewer.Remarks.Search.Tokens.RemarkStateArgumentToken>().Single().Id);
+        }
+
+        [Fact]
         public void The_conditions_wizards_checked_items_tell_each_entry_added_or_removed_once()
         {
             // The export wizard's Move is enabled again on each change of its checked items.

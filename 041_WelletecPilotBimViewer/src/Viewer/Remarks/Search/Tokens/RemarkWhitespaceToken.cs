@@ -16,6 +16,7 @@ namespace Welletec.Pilot.BimViewer.Viewer.Remarks.Search.Tokens
             typeof(RemarkSearchPhraseToken),
             typeof(RemarkStartQuotedSearchPhraseToken),
             typeof(RemarkTypeToken),
+            typeof(RemarkStateToken),
             typeof(RemarkAttributeToken),
         };
     }
