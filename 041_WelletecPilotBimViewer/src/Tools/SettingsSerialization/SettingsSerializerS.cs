@@ -62,12 +62,12 @@ namespace Welletec.Pilot.BimViewer.Tools.SettingsSerialization
 
             var serializable = (ISupportSettingsSerialization)obj;
 
-            // Settings are grouped by Kind and user-specific flag; each group is serialized as one
-            // SerializableObjectInfo under the object's UniqueName.
+            // Settings are grouped by Kind and user-specific flag; all groups are serialized as one
+            // SerializableObjectInfo under the object's UniqueName, which Restore reads for each group.
             var allGroups = GetPropertiesMarkedWithAttribute(serializable).GroupBy(x => Tuple.Create(x.Kind, x.IsUserSpecific));
+            var serializableProperties = new List<SerializablePropertyInfo>();
             foreach (var g in allGroups)
             {
-                var serializableProperties = new List<SerializablePropertyInfo>();
                 foreach (var info in g)
                 {
                     var property = serializable.GetType().GetProperty(info.Name, BindingFlags.Instance | BindingFlags.Public);
@@ -83,17 +83,17 @@ namespace Welletec.Pilot.BimViewer.Tools.SettingsSerialization
                         Version = info.Version
                     });
                 }
-                var serializableObjectInfo = new SerializableObjectInfo
-                {
-                    Properties = serializableProperties.ToArray()
-                };
+            }
+            var serializableObjectInfo = new SerializableObjectInfo
+            {
+                Properties = serializableProperties.ToArray()
+            };
 
-                using (var ms = new MemoryStream())
-                {
-                    _serializer.Serialize(ms, serializableObjectInfo);
-                    if (serializable == null) throw new NullReferenceException("serializableObject");
-                    _store.Save(serializable.UniqueName, ms.ToArray());
-                }
+            using (var ms = new MemoryStream())
+            {
+                _serializer.Serialize(ms, serializableObjectInfo);
+                if (serializable == null) throw new NullReferenceException("serializableObject");
+                _store.Save(serializable.UniqueName, ms.ToArray());
             }
         }
 
