@@ -1,8 +1,12 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Welletec.Pilot.Common;
+using Welletec.Pilot.Common.Annotations;
 using Welletec.Pilot.DataClasses;
+using Welletec.Pilot.DataClasses.Markups;
 using Welletec.Pilot.DataModifier;
+using Welletec.Pilot.DataModifier.NextTasks;
 using Xunit;
 
 namespace Welletec.Pilot.Tests
@@ -84,6 +88,43 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal("Final", replayed.Attributes["name"].StrValue);
             Assert.Null(Change.ApplyTo(null, new INChange[] { rename }));
+        }
+
+        [Fact]
+        public void A_stage_added_to_an_edited_workflow_is_ordered_after_its_stages()
+        {
+            var workflow = Stored();
+            workflow.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 11 });
+            workflow.Children.Add(new DChild { ObjectId = Guid.NewGuid(), TypeId = 11 });
+            var backend = DispatchProxy.Create<IModifierBackend, Backend>();
+            ((Backend)(object)backend).Stored = workflow;
+            var modifier = new TaskModifierBase(backend);
+
+            var stage = modifier.EditWorkflow(workflow.Id).AddStage(new MType { Id = 11, Name = "stage_common" });
+
+            Assert.Equal(3L, modifier.Changes[stage.Id].New.Attributes["order"].IntValue);
+        }
+
+        [Fact]
+        public void Markups_saved_without_a_position_update_keep_the_stored_versions()
+        {
+            var stored = Stored();
+            stored.Attributes["markups"] = MarkupSerializer.Serialize(new MarkupCollection(new[] { new MarkupVersion(1, null) }));
+            var builder = ObjectChangeBuilder.EditExisting(stored, DispatchProxy.Create<IModifierBackend, Backend>(), null);
+
+            builder.SetMarkupAttribute(new DateTime(2, DateTimeKind.Utc), Array.Empty<Markup>(), stored, updatePosition: false);
+
+            var saved = MarkupSerializer.Deserialize(((IChangeHost)builder).Change.New.Attributes["markups"].ArrayByteValue);
+            Assert.Equal(new[] { 1L, 2L }, saved.Versions.Select(v => v.Version));
+        }
+
+        public class Backend : DispatchProxy
+        {
+            public DObject Stored;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IModifierBackend.GetObject) ? Stored
+                : targetMethod.Name == nameof(IModifierBackend.CurrentPerson) ? new DPerson { Id = 2 } : null;
         }
     }
 }
