@@ -67,10 +67,9 @@ namespace Welletec.Pilot.XpsRender.Annotations.InlineObjectCard
         public void AddNewMarkup(AnnotationContainer markupContainer)
         {
             Items.Add(new MarkupListItem(this, markupContainer));
-            // The flag is set before selecting, because the item's selection callback clears it
-            // again.
-            IsNewMarkupSelected = true;
+            // The flag is set after selecting, because the item's selection callback clears it.
             Items.Last().IsSelected = true;
+            IsNewMarkupSelected = true;
         }
     }
 }
