@@ -541,8 +541,12 @@ namespace Welletec.Pilot.XpsRender.Controls
             Point point5 = identity.Transform(point2);
             Point point6 = identity.Transform(point3);
             Point point7 = identity.Transform(point4);
-            PositioningHelper.CheckFarestCoordinate(point.X, point6.X, point7.X, point5.X, _pageSize.Width);
-            PositioningHelper.CheckFarestCoordinate(point.Y, point6.Y, point7.Y, point5.Y, _pageSize.Height);
+            // As in the edge coercions, only a label kept within the page is pulled back inside it.
+            if (TextLabel?.KeepWithinPageBounds == true)
+            {
+                point.X = PositioningHelper.CheckFarestCoordinate(point.X, point6.X, point7.X, point5.X, _pageSize.Width);
+                point.Y = PositioningHelper.CheckFarestCoordinate(point.Y, point6.Y, point7.Y, point5.Y, _pageSize.Height);
+            }
             // Offsets are only additive, so each is zeroed by subtracting its current value and
             // then set to point's coordinates.
             _horizontalSide.AddHorizontalOffset(-_horizontalSide.HorizontalOffset);
