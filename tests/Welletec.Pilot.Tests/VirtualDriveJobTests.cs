@@ -568,6 +568,20 @@ namespace Welletec.Pilot.Tests
             Assert.Empty(observer.GetTemplates());
         }
 
+        /// <summary>
+        /// An extension filler reaching an existing item through GetItem: what it adds there lands in
+        /// that item's submenu of the menu sent to the drive.
+        /// </summary>
+        [Fact]
+        public void Items_added_through_GetItem_reach_the_named_items_submenu()
+        {
+            var builder = new PilotStorageMenuBuilder();
+            builder.AddItem("miCreate").CreateSubmenu().AddItem("miFolder").WithCommand(CommandIds.Lock);
+            var extensionCommand = Guid.NewGuid();
+            builder.GetItem("miCreate").InsertItem("miExtension", 0).WithCommand(extensionCommand);
+            Assert.Equal(new[] { extensionCommand, CommandIds.Lock }, builder.ToMenuData().Items.Single().Subitems.Select(x => x.CommandId));
+        }
+
         private sealed class NoListeners : IProjectItemStateListenerFactory
         {
             public IEnumerable<IProjectItemStateListener> CreateListeners(IPilotStorageInfo storage) => new IProjectItemStateListener[0];

@@ -55,15 +55,15 @@ namespace Welletec.Pilot.VirtualFileSystem.ContextMenu
         }
 
         /// <summary>
-        /// Returns a new builder over a copy of the named item's subitems. Items added to it do not
-        /// change that item's submenu. An unknown name gives an empty builder instead of null.
+        /// Returns the named item's own submenu builder, so items added to it reach that item's
+        /// submenu. An unknown name gives an empty builder instead of null.
         /// </summary>
         public IPilotStorageMenuBuilder GetItem(string name)
         {
             var item = _items.FirstOrDefault(i => i.Name == name);
             return item == null
                        ? new PilotStorageMenuBuilder(new PilotStorageMenuItem[] {})
-                       : new PilotStorageMenuBuilder(item.Subitems.Cast<PilotStorageMenuItem>());
+                       : item.CreateSubmenu();
         }
         
 

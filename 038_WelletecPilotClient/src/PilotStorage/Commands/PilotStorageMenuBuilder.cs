@@ -56,9 +56,8 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
         }
 
         /// <summary>
-        /// Returns a builder over a copy of the first matching item's subitems; changes made
-        /// through it do not reach the item. An unknown name yields an empty builder rather than
-        /// null.
+        /// Returns the first matching item's own submenu builder; changes made through it reach the
+        /// item. An unknown name yields an empty builder rather than null.
         /// </summary>
         public IPilotStorageMenuBuilder GetItem(string name)
         {
@@ -68,7 +67,7 @@ namespace Welletec.Pilot.Client.PilotStorage.Commands
                 return new PilotStorageMenuBuilder(new PilotStorageMenuItem[0]);
             }
 
-            return new PilotStorageMenuBuilder(item.Subitems.Cast<PilotStorageMenuItem>());
+            return item.CreateSubmenu();
         }
 
         /// <summary>
