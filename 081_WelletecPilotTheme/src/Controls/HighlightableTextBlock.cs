@@ -226,12 +226,10 @@ namespace Welletec.Pilot.Theme.Controls
             if (string.IsNullOrEmpty(text) && string.IsNullOrEmpty(Text))
                 return;
 
-            // Text is assigned only when it actually differs, so unchanged content does not
-            // replace the inlines again.
-            if (!string.Equals(Text, text, System.StringComparison.Ordinal))
-            {
-                Text = text;
-            }
+            // Text reads the runs joined, so after a highlight pass it equals the same text while
+            // the highlighted runs are still shown; they are cleared before the text is assigned.
+            Inlines.Clear();
+            Text = text;
 
             // Clears the automation status that Highligth sets to the first highlighted fragment.
             SetValue(AutomationProperties.ItemStatusProperty, string.Empty);
