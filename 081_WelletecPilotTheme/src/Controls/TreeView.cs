@@ -68,9 +68,9 @@ namespace Welletec.Pilot.Theme.Controls
             set { SetValue(TreeNodesCollectionProperty, value); }
         }
 
-        public ObservableCollection<string> GroupDescriptionsCollection
+        public ObservableCollection<PropertyGroupDescription> GroupDescriptionsCollection
         {
-            get { return (ObservableCollection<string>)GetValue(GroupDescriptionsCollectionProperty); }
+            get { return (ObservableCollection<PropertyGroupDescription>)GetValue(GroupDescriptionsCollectionProperty); }
             set { SetValue(GroupDescriptionsCollectionProperty, value); }
         }
 
