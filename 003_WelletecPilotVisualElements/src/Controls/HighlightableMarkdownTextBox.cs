@@ -96,7 +96,8 @@ namespace Welletec.Pilot.VisualElements.Controls
         }
 
         /// <summary>
-        /// Only text changes rebuild the document; the rebuilt text is highlighted again.
+        /// Text and highlight changes rebuild the document, which clears earlier highlights; the
+        /// rebuilt text is highlighted again.
         /// </summary>
         private static void OnHighlightableTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -105,7 +106,7 @@ namespace Welletec.Pilot.VisualElements.Controls
 
         private static void OnAffectsUpdatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((HighlightableMarkdownTextBox)d).Highligth();
+            ((HighlightableMarkdownTextBox)d).UpdateText();
         }
 
         /// <summary>

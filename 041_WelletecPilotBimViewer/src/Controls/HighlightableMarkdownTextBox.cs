@@ -129,12 +129,12 @@ namespace Welletec.Pilot.BimViewer.Controls
         }
 
         /// <summary>
-        /// Highlighting only adds formatting; it does not remove earlier highlights when the words
-        /// change or highlighting is switched off.
+        /// Highlighting only adds formatting, so the document is rebuilt first: earlier highlights
+        /// go when the words change or highlighting is switched off.
         /// </summary>
         private static void OnAffectsUpdatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((HighlightableMarkdownTextBox)d).Highligth();
+            ((HighlightableMarkdownTextBox)d).UpdateText();
         }
 
         private void Highligth()
