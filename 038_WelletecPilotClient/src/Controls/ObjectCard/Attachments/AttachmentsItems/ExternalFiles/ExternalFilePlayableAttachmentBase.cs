@@ -11,6 +11,7 @@ using Welletec.Pilot.ProjectionsRepository;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Win32;
 using Welletec.Pilot.Client.Properties;
+using Welletec.Pilot.Theme.Tools;
 
 namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems.ExternalFiles
 {
@@ -57,7 +58,7 @@ namespace Welletec.Pilot.Client.Controls.ObjectCard.Attachments.AttachmentsItems
 
             _timer.Tick += (s, e) => UpdateProgress();
 
-            SystemEvents.PowerModeChanged += OnPowerModeChanged;
+            WeakEvents.SubscribePowerModeChanged(this, (o, e) => o.OnPowerModeChanged(o, e));
         }
 
         public ICommand PlayCommand
