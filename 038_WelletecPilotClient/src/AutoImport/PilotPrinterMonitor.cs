@@ -52,6 +52,8 @@ namespace Welletec.Pilot.Client.AutoImport
             try
             {
                 var _checkPeriod = TimeSpan.FromMilliseconds(1);
+                // As the printer document tracker waits for the output, about 2 seconds.
+                var emptyDeadline = DateTime.UtcNow + TimeSpan.FromSeconds(2);
                 while (true)
                 {
                     try
@@ -63,9 +65,14 @@ namespace Welletec.Pilot.Client.AutoImport
 
                         var fi = new FileInfo(_printerTmpFilePath);
                         // An empty file means the printer is still writing, so the loop polls
-                        // every millisecond with no upper limit.
+                        // every millisecond; still empty after the deadline, the job wrote nothing
+                        // (it failed or was cancelled).
                         if (fi.Length == 0)
                         {
+                            if (DateTime.UtcNow > emptyDeadline)
+                            {
+                                return false;
+                            }
                             Thread.Sleep(_checkPeriod);
                             continue;
                         }
