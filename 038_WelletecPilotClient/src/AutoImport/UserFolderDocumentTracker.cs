@@ -461,8 +461,9 @@ namespace Welletec.Pilot.Client.AutoImport
 
         /// <summary>
         /// Polls every 200 ms until the file opens for shared reading, with no time limit; a file
-        /// kept locked blocks the caller, and the lock with it. OpenOrCreate creates an empty file
-        /// if the path is gone.
+        /// kept locked blocks the caller, and the lock with it. Only a lock (an IO error) is waited
+        /// out; a file that may not be read at all throws to the caller. OpenOrCreate creates an
+        /// empty file if the path is gone.
         /// </summary>
         private static void WaitForFileUnlocked(string filePath)
         {
@@ -477,7 +478,7 @@ namespace Welletec.Pilot.Client.AutoImport
                         break;
                     }
                 }
-                catch (Exception)
+                catch (IOException)
                 {
                     Thread.Sleep(delay);
                 }
