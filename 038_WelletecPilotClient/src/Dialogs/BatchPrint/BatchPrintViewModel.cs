@@ -568,9 +568,9 @@ namespace Welletec.Pilot.Client.Dialogs.BatchPrint
                         param.PrintUserControlModel.SetPrintTicket(ms);
                     }
 
-                    // A true PrintAllPages restores the All range; otherwise Current is selected
-                    // and the saved user range is set.
-                    var pageRange = task.PrintAllPages ? PrintPageRange.All : PrintPageRange.Current;
+                    // A true PrintAllPages restores the All range; otherwise the user range is
+                    // selected and the saved user range is set.
+                    var pageRange = task.PrintAllPages ? PrintPageRange.All : PrintPageRange.UserPages;
                     param.PrintUserControlModel.PrintPageRangeSelection = pageRange;
                     param.PrintUserControlModel.UserPageRange = task.Range;
                     param.PrintUserControlModel.NeedFitToPaper = task.FitToPage;
