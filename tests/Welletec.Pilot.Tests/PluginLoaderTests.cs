@@ -358,4 +358,34 @@ public class CheckTitleCommand : ICommandHandler
             Assert.Equal("Final", change.Value);
         }
     }
+
+    /// <summary>
+    /// 039's PlgDataObject, the copy a task's data object takes (PlgTaskObject): the per-org-unit
+    /// Access map comes across with the rest of the object.
+    /// </summary>
+    public class PlgDataObjectTests
+    {
+        [Fact]
+        public void A_copied_data_object_keeps_the_access_of_each_org_unit()
+        {
+            var source = new Welletec.Pilot.PluginLoader.CrossDomainObjects.PluginDataObject
+            {
+                Attributes = new System.Collections.Generic.Dictionary<string, object>(), Children = Array.AsReadOnly(new Guid[0]),
+                Relations = Array.AsReadOnly(new IRelation[0]), RelatedSourceFiles = Array.AsReadOnly(new Guid[0]),
+                RelatedTaskInitiatorAttachments = Array.AsReadOnly(new Guid[0]), RelatedTaskExecutorAttachments = Array.AsReadOnly(new Guid[0]),
+                RelatedTaskMessageAttachments = Array.AsReadOnly(new Guid[0]),
+                TypesByChildren = new System.Collections.Generic.Dictionary<Guid, int>(), Files = Array.AsReadOnly(new IFile[0]),
+                Access2 = Array.AsReadOnly(new IAccessRecord[0]), PreviousFileSnapshots = Array.AsReadOnly(new IFilesSnapshot[0]),
+                Subscribers = Array.AsReadOnly(new int[0]),
+                Access = new System.Collections.Generic.Dictionary<int, IAccess>
+                {
+                    [7] = new Welletec.Pilot.PluginLoader.CrossDomainObjects.PluginDataAccess { AccessLevel = AccessLevel.View }
+                },
+            };
+
+            var copy = new SDK.DataObjectWrappers.PlgDataObject(source);
+
+            Assert.Equal(AccessLevel.View, copy.Access[7].AccessLevel);
+        }
+    }
 }

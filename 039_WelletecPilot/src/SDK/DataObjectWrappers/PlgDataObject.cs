@@ -48,6 +48,7 @@ namespace Welletec.Pilot.SDK.DataObjectWrappers
             ObjectStateInfo = new PlgStateInfo(dataObject.ObjectStateInfo);
             SynchronizationState = dataObject.SynchronizationState;
             Files = new ReadOnlyCollection<IFile>(dataObject.Files.Select(f => new PlgFile(f)).ToList<IFile>());
+            Access = dataObject.Access.ToDictionary(a => a.Key, a => (IAccess)new PlgAccess(a.Value));
             Access2 = new ReadOnlyCollection<IAccessRecord>(dataObject.Access2.Select(a => new PlgAccessRecord(a)).ToList<IAccessRecord>());
             IsSecret = dataObject.IsSecret;
             IsDeleted = dataObject.IsDeleted;
