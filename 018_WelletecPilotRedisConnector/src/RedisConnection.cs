@@ -137,9 +137,9 @@ namespace Welletec.Pilot.RedisConnector
         {
             var result = new Dictionary<RedisType, List<RedisKey>>();
             var server = _multiplexer.GetServers().First();
-            // Keys() scans the whole keyspace of that server; every matching key then costs one
-            // extra KeyType round trip.
-            var keys = server.Keys().ToList();
+            // Keys() scans the whole keyspace of this connection's database on that server; every
+            // matching key then costs one extra KeyType round trip.
+            var keys = server.Keys(_db.Database).ToList();
             var redisTypes = (RedisType[]) Enum.GetValues(typeof(RedisType));
             foreach (var type in redisTypes)
             {

@@ -92,6 +92,17 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { 5 }, received.OrganisationUnitIds);
         }
 
+        [Fact]
+        public void ConnectionListsAndDeletesTheKeysOfItsConfiguredDatabase()
+        {
+            using var connection = new RedisConnection(new Welletec.Pilot.DataClasses.RedisConfig { ConnectionString = ConnectionString, DatabaseNo = 5, NameSuffix = _clusterId }, Guid.NewGuid());
+            connection.SetField("field", "value", TimeSpan.FromMinutes(1));
+
+            Assert.Contains((RedisKey)connection.FormatName("field"), connection.GetKeys()[RedisType.String]);
+            connection.DeleteKeys();
+            Assert.Null(connection.GetField<string>("field"));
+        }
+
         public void Dispose()
         {
             // The managers' own key scan finds the keys carrying this cluster id (node list, version).
