@@ -657,6 +657,15 @@ namespace Welletec.Pilot.Tests
             }
         }
 
+        /// <summary>A product whose geometry differs only in a list of values (its extrusion's direction ratios) is changed.</summary>
+        [Fact]
+        public void ADeltaParseWritesAProductWhoseDirectionRatiosChanged()
+        {
+            var (nodes, reader, _, _) = Parse(House.Replace("#53=IFCDIRECTION((0.,0.,1.));", "#53=IFCDIRECTION((0.,1.,1.));"), House);
+            using (reader)
+                Assert.Equal("Wall 1", Assert.Single(nodes).Name);
+        }
+
         /// <summary>The fourth component of a site's latitude counts millionths of a second.</summary>
         [Fact]
         public void ASitesLatitudeReadsItsFourthComponentAsMillionthsOfASecond()

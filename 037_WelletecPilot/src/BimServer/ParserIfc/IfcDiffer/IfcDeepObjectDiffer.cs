@@ -297,7 +297,7 @@ public class IfcDeepObjectDiffer : IfcDiffer
 
 		
         if (first.Item2.EntityAttribute.EntityType == EntityAttributeType.List)
-            return string.Intern(firstValue.ToString() ?? string.Empty) == string.Intern(secondValue.ToString() ?? string.Empty);
+            return AreCollectionEqual(firstValue as System.Collections.IEnumerable, secondValue as System.Collections.IEnumerable, toCompare);
 		
 
         // Enumerable values are compared item by item in order, so a reordered collection counts
