@@ -605,6 +605,7 @@ namespace Welletec.Pilot.RedisConnector
         {
             Task.Run(async () =>
             {
+                var lockLost = false;
                 try
                 {
                     {
@@ -619,8 +620,10 @@ namespace Welletec.Pilot.RedisConnector
                             expiry = ExtendExpiry();
                         } while (expiry.HasValue);
                         // The loop only exits normally when the lock key has no expiry, meaning
-                        // the key is gone or no longer has a TTL. The work is then treated as
-                        // failed, but the finally block still runs.
+                        // the key is gone or no longer has a TTL. The lock is lost and may be
+                        // another instance's by now, so the finally block leaves it and the
+                        // changeset alone.
+                        lockLost = true;
                         throw new Exception("Expiry was not extended");
                     }
                 }
@@ -634,12 +637,12 @@ namespace Welletec.Pilot.RedisConnector
                 finally
                 {
                     // These steps run on completion, on cancellation and on failure alike, unless
-                    // the manager is being disposed. The
+                    // the manager is being disposed or the lock was lost. The
                     // entry is recorded as processed, the lock is released, and the stream is
                     // trimmed to entries with IDs at or above changeId. The order matters: the
                     // last-processed ID is stored before the lock is dropped, so the next holder
                     // starts reading after this entry.
-                    if (!_disposed)
+                    if (!_disposed && !lockLost)
                     {
                         _db.StringSet(GetGlobalName(LAST_PROCESSED_CHANGESET_KEY_NAME), changeId);
                         _db.KeyDelete(GetGlobalName(CHANGESETS_LOCK_KEY_NAME));
