@@ -388,4 +388,54 @@ public class CheckTitleCommand : ICommandHandler
             Assert.Equal(AccessLevel.View, copy.Access[7].AccessLevel);
         }
     }
+
+    /// <summary>
+    /// 076's PluginXpsMerger as the client hands it to plug-ins (038 ExtensionsContainer): a save
+    /// that fails is raised on the caller's synchronization context (the client's dispatcher)
+    /// instead of staying in an unobserved task.
+    /// </summary>
+    public class PluginXpsMergerTests
+    {
+        [Fact]
+        public void A_failed_save_is_raised_on_the_callers_synchronization_context()
+        {
+            var context = new RecordingContext();
+            var listener = new Listener();
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                new PluginXpsMerger(new FailingTab()).SaveMergedXps("merged.xps", listener);
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.IsType<IOException>(context.Raised);
+            Assert.False(listener.Completed);
+        }
+
+        private sealed class FailingTab : Welletec.Pilot.ClientCore.IDocumentMergerTab
+        {
+            public Task SaveToAsync(string filepath) => Task.FromException(new IOException("The disk is full."));
+        }
+
+        private sealed class Listener : IXpsMergerSaveListener
+        {
+            public bool Completed;
+            public void OnSaveCompleted(string filePath) => Completed = true;
+        }
+
+        private sealed class RecordingContext : System.Threading.SynchronizationContext
+        {
+            public Exception Raised;
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state)
+            {
+                try { d(state); }
+                catch (Exception ex) { Raised = ex; }
+            }
+        }
+    }
 }

@@ -26,10 +26,10 @@ namespace Welletec.Pilot.PluginLoader.ClientHost
 #pragma warning restore CS4014
         }
 
-        private async Task SaveMergedXpsAsync(string filepath, IXpsMergerSaveListener saveListener)
+        private async void SaveMergedXpsAsync(string filepath, IXpsMergerSaveListener saveListener)
         {
-            // If saving throws, OnSaveCompleted is never called and the exception stays in the
-            // unobserved task.
+            // If saving throws, OnSaveCompleted is never called and the exception is raised on the
+            // caller's synchronization context (the client's dispatcher shows it).
             await _documentMergerTab.SaveToAsync(filepath);
             saveListener.OnSaveCompleted(filepath);
         }
