@@ -358,4 +358,84 @@ public class CheckTitleCommand : ICommandHandler
             Assert.Equal("Final", change.Value);
         }
     }
+
+    /// <summary>
+    /// 039's PlgDataObject, the copy a task's data object takes (PlgTaskObject): the per-org-unit
+    /// Access map comes across with the rest of the object.
+    /// </summary>
+    public class PlgDataObjectTests
+    {
+        [Fact]
+        public void A_copied_data_object_keeps_the_access_of_each_org_unit()
+        {
+            var source = new Welletec.Pilot.PluginLoader.CrossDomainObjects.PluginDataObject
+            {
+                Attributes = new System.Collections.Generic.Dictionary<string, object>(), Children = Array.AsReadOnly(new Guid[0]),
+                Relations = Array.AsReadOnly(new IRelation[0]), RelatedSourceFiles = Array.AsReadOnly(new Guid[0]),
+                RelatedTaskInitiatorAttachments = Array.AsReadOnly(new Guid[0]), RelatedTaskExecutorAttachments = Array.AsReadOnly(new Guid[0]),
+                RelatedTaskMessageAttachments = Array.AsReadOnly(new Guid[0]),
+                TypesByChildren = new System.Collections.Generic.Dictionary<Guid, int>(), Files = Array.AsReadOnly(new IFile[0]),
+                Access2 = Array.AsReadOnly(new IAccessRecord[0]), PreviousFileSnapshots = Array.AsReadOnly(new IFilesSnapshot[0]),
+                Subscribers = Array.AsReadOnly(new int[0]),
+                Access = new System.Collections.Generic.Dictionary<int, IAccess>
+                {
+                    [7] = new Welletec.Pilot.PluginLoader.CrossDomainObjects.PluginDataAccess { AccessLevel = AccessLevel.View }
+                },
+            };
+
+            var copy = new SDK.DataObjectWrappers.PlgDataObject(source);
+
+            Assert.Equal(AccessLevel.View, copy.Access[7].AccessLevel);
+        }
+    }
+
+    /// <summary>
+    /// 076's PluginXpsMerger as the client hands it to plug-ins (038 ExtensionsContainer): a save
+    /// that fails is raised on the caller's synchronization context (the client's dispatcher)
+    /// instead of staying in an unobserved task.
+    /// </summary>
+    public class PluginXpsMergerTests
+    {
+        [Fact]
+        public void A_failed_save_is_raised_on_the_callers_synchronization_context()
+        {
+            var context = new RecordingContext();
+            var listener = new Listener();
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                new PluginXpsMerger(new FailingTab()).SaveMergedXps("merged.xps", listener);
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            Assert.IsType<IOException>(context.Raised);
+            Assert.False(listener.Completed);
+        }
+
+        private sealed class FailingTab : Welletec.Pilot.ClientCore.IDocumentMergerTab
+        {
+            public Task SaveToAsync(string filepath) => Task.FromException(new IOException("The disk is full."));
+        }
+
+        private sealed class Listener : IXpsMergerSaveListener
+        {
+            public bool Completed;
+            public void OnSaveCompleted(string filePath) => Completed = true;
+        }
+
+        private sealed class RecordingContext : System.Threading.SynchronizationContext
+        {
+            public Exception Raised;
+
+            public override void Post(System.Threading.SendOrPostCallback d, object state)
+            {
+                try { d(state); }
+                catch (Exception ex) { Raised = ex; }
+            }
+        }
+    }
 }
