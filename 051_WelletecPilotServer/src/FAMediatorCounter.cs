@@ -21,11 +21,9 @@ namespace Welletec.Pilot.Server
 
         public async Task<long> CountAsync(Guid toFaId)
         {
-            // Unlike the other selectors, the value is set before the pool takes the command, so
-            // two calls sharing this instance can overwrite each other's id before it runs.
-            _paramToFaId.Value = toFaId;
             return await _connectionPool.ExecuteCommandAsync(_command, async () =>
             {
+                _paramToFaId.Value = toFaId;
                 using (var reader = await _command.ExecuteReaderAsync())
                 {
                     return await SQLiteCommandHelper.ToLongAsync(reader);

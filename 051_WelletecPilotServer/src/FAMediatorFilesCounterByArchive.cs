@@ -21,11 +21,11 @@ namespace Welletec.Pilot.Server
 
         public async Task<long> CountAsync(Guid toFaId)
         {
-            _paramToFaId.Value = toFaId;
             return await _connectionPool
                 .ExecuteCommandAsync(_command,
                 async () =>
                 {
+                    _paramToFaId.Value = toFaId;
                     using (var reader = await _command.ExecuteReaderAsync())
                     {
                         // COUNT(*) always returns one row, so an archive with no files gives zero

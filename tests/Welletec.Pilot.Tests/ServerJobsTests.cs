@@ -488,5 +488,38 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(creation.Id, client.GetChat(creation.ChatId).LastMessage.Id);
             Assert.Equal(creation.Id, client.GetChats(person.Id, DateTime.MinValue, DateTime.MaxValue, 10).Single().LastMessage.Id);
         }
+
+        /// <summary>
+        /// Two counts by archive on one counter, asked for two archives while the database
+        /// connection is busy, each give the number of files of their own archive.
+        /// </summary>
+        [Fact]
+        public async Task Two_waiting_counts_by_archive_each_count_their_own_archive()
+        {
+            Directory.CreateDirectory(_folder);
+            var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(_folder, "famediator.db"));
+            connection.Open();
+            using (var creator = new FAMediatorCreator(connection))
+                creator.Execute();
+            var first = Guid.NewGuid();
+            var second = Guid.NewGuid();
+            using (var adder = new Welletec.Pilot.Server.FAMediatorFilesAdder(connection))
+            {
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), first);
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), second);
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), second);
+            }
+            using var pool = connection.AsConnectionPool();
+            using var counter = new Welletec.Pilot.Server.FAMediatorFilesCounterByArchive(pool);
+            var busy = new TaskCompletionSource();
+            var holding = pool.UseConnectionAsync(_ => busy.Task);
+
+            var firstCount = counter.CountAsync(first);
+            var secondCount = counter.CountAsync(second);
+            busy.SetResult();
+            await holding;
+
+            Assert.Equal(new[] { 1L, 2L }, new[] { await firstCount, await secondCount });
+        }
     }
 }
