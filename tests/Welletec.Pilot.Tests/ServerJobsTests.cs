@@ -521,5 +521,22 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal(new[] { 1L, 2L }, new[] { await firstCount, await secondCount });
         }
+
+        /// <summary>
+        /// A member removed from a chat, whose notify flag is still set, is not notified of a text
+        /// message in that chat.
+        /// </summary>
+        [Fact]
+        public async Task A_removed_chat_member_is_not_notified_of_a_text_message()
+        {
+            var member = new DChatMember { PersonId = 5, IsNotifiable = true, IsDeleted = true };
+            var message = new DMessage { Id = Guid.NewGuid(), Type = MessageType.TextMessage, CreatorId = 6 };
+            message.SetTextData("The drawings are ready");
+
+            var notifiable = await Welletec.Pilot.Server.Messages.ChatMemberExtension.IsNotifiableAsync(member, message,
+                _ => Task.FromResult<INMessage>(null), _ => Task.FromResult<INPerson>(new DPerson { Id = 5, Login = "jsmith" }));
+
+            Assert.False(notifiable);
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace Welletec.Pilot.Server.Messages
             Func<Guid, Task<INMessage>> loadMessage,
             Func<int, Task<INPerson>> loadPerson)
         {
-            if (member.IsNotifiable &&
+            if (member.IsNotifiable && !member.IsDeleted &&
                 message.Type is MessageType.TextMessage or MessageType.File)
                 return true;
 
