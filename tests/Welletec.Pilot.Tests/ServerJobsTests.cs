@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Npgsql;
@@ -537,6 +538,64 @@ namespace Welletec.Pilot.Tests
                 _ => Task.FromResult<INMessage>(null), _ => Task.FromResult<INPerson>(new DPerson { Id = 5, Login = "jsmith" }));
 
             Assert.False(notifiable);
+        }
+
+        /// <summary>
+        /// A watched folder is moved to the recycle bin while the drawing in it stays unchanged:
+        /// the watcher reports the drawing removed.
+        /// </summary>
+        [Fact]
+        public async Task A_watcher_reports_the_leaves_of_a_binned_folder_removed()
+        {
+            var root = new DObject { Id = Guid.NewGuid() };
+            var folder = new DObject { Id = Guid.NewGuid(), TypeId = 1, ParentId = root.Id };
+            var drawing = new DObject { Id = Guid.NewGuid(), TypeId = 2, ParentId = folder.Id };
+            root.Children.Add(new DChild { ObjectId = folder.Id, TypeId = 1 });
+            folder.Children.Add(new DChild { ObjectId = drawing.Id, TypeId = 2 });
+            var objects = DispatchProxy.Create<ICachingLayer, ObjectsById>();
+            ((ObjectsById)(object)objects).Objects = new[] { root, folder, drawing }.ToDictionary(o => o.Id);
+            var types = DispatchProxy.Create<IServerTypesCache, TypesById>();
+            ((TypesById)(object)types).Types = new Dictionary<int, INType> { [1] = new MType { Id = 1, Name = "folder" }, [2] = new MType { Id = 2, Name = "drawing" } };
+            var notifier = new ChangesetCompletedNotifier();
+            using var watcher = new DrawingsWatcher(root.Id, types, notifier, objects);
+            await watcher.InitAsync();
+
+            folder.StateInfo.State = ObjectState.InRecycleBin;
+            notifier.ChangesetCompleted(new DChangeset(1, Guid.NewGuid(), new[] { folder.Id }));
+
+            Assert.Equal(new[] { drawing.Id }, watcher.Removed);
+        }
+
+        private sealed class DrawingsWatcher : Welletec.Pilot.Server.ObjectsWatcher.ServerObjectsWatcher
+        {
+            public readonly List<Guid> Removed = new List<Guid>();
+
+            public DrawingsWatcher(Guid rootId, IServerTypesCache types, IChangesetCompletedNotifier notifier, ICachingLayer objects)
+                : base(rootId, types, notifier, objects)
+            {
+                SetLeafTypeNames(new[] { "drawing" });
+                SetFolderTypeNames(new[] { "folder" });
+            }
+
+            protected override void HandleAdded(INObject obj) { }
+            protected override void HandleUpdated(INObject obj) { }
+            protected override void HandleRemoved(Guid id) => Removed.Add(id);
+        }
+
+        public class ObjectsById : DispatchProxy
+        {
+            public Dictionary<Guid, DObject> Objects;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(ICachingLayer.GetObjectAsync) ? Task.FromResult(Objects.TryGetValue((Guid)args[0], out var found) ? found : null) : null;
+        }
+
+        public class TypesById : DispatchProxy
+        {
+            public IReadOnlyDictionary<int, INType> Types;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == "get_Types" ? Types : null;
         }
     }
 }

@@ -110,13 +110,34 @@ namespace Welletec.Pilot.Server.ObjectsWatcher
                 {
                     _treeObjects[obj.Id] = 0;
                     // A live folder is walked recursively, so nested leaves get reported as added.
-                    // A dead folder is only untracked, and no removals are raised for its leaves.
+                    // A dead folder is untracked together with everything tracked beneath it, and
+                    // removals are raised for its leaves.
                     await ReloadChildrenAsync(obj);
                 }
                 else
                 {
                     _treeObjects.TryRemove(obj.Id, out b);
+                    await RemoveChildrenAsync(obj);
                 }
+            }
+        }
+
+        private async Task RemoveChildrenAsync(INObject parent)
+        {
+            foreach (var child in parent.Children)
+            {
+                if (!_treeObjects.TryRemove(child.ObjectId, out _))
+                    continue;
+
+                if (_leafTypeNames.Contains(_typesCache.Types[child.TypeId].Name))
+                {
+                    HandleRemoved(child.ObjectId);
+                    continue;
+                }
+
+                var obj = await _cachingLayer.GetObjectAsync(child.ObjectId);
+                if (obj != null)
+                    await RemoveChildrenAsync(obj);
             }
         }
 

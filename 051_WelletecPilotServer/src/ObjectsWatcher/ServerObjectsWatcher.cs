@@ -118,8 +118,8 @@ namespace Welletec.Pilot.Server.ObjectsWatcher
             else //else just reload children
             {
                 // An alive folder is walked again, so every tracked leaf beneath it gets
-                // HandleUpdated once more. A dead folder removes only its own id; the leaves
-                // tracked beneath it stay in the set and get no HandleRemoved here.
+                // HandleUpdated once more. A dead folder removes its own id and everything tracked
+                // beneath it, and each tracked leaf there gets HandleRemoved.
                 if (IsAlive(obj))
                 {
                     _treeObjects[obj.Id] = 0;
@@ -128,9 +128,25 @@ namespace Welletec.Pilot.Server.ObjectsWatcher
                 else
                 {
                     _treeObjects.TryRemove(obj.Id, out c);
+                    await RemoveChildrenAsync(obj);
                 }
             }
 
+        }
+
+        private async Task RemoveChildrenAsync(INObject parent)
+        {
+            foreach (var child in parent.Children)
+            {
+                if (!_treeObjects.TryRemove(child.ObjectId, out _)) continue;
+                if (_leafTypeNames.Contains(_typesCache.Types[child.TypeId].Name))
+                {
+                    HandleRemoved(child.ObjectId);
+                    continue;
+                }
+                var obj = await _cachingLayer.GetObjectAsync(child.ObjectId);
+                if (obj != null) await RemoveChildrenAsync(obj);
+            }
         }
 
         private void OnChangesetCompleted(object sender, ChangesetCompletedEventArgs e)
