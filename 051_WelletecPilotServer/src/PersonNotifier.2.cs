@@ -50,14 +50,15 @@ namespace Welletec.Pilot.Server
         private async Task SendNotificationAsync(IDatabaseLogic logic, IServerCallback[] callbacksSnapshot)
         {
             var notifications = await logic.GetNotificationsAsync(_personId);
-            foreach (var notification in notifications)
-            {
-                EnqueueNotification(notification, callbacksSnapshot);
-            }
-            // Stored rows are deleted only after all of them have been queued for sending.
+            // Stored rows are deleted before they are queued for sending, so a queued item saved
+            // back by a disconnect is not deleted with them.
             if (notifications.Any())
             {
                 await logic.DeleteNotificationsAsync(_personId);
+            }
+            foreach (var notification in notifications)
+            {
+                EnqueueNotification(notification, callbacksSnapshot);
             }
         }
 

@@ -111,16 +111,17 @@ namespace Welletec.Pilot.Server
         private async Task SendSavedNotificationsAsync(IDatabaseLogic logic, IEnumerable<IServerCallback> callbacks)
         {
             var notifications = await logic.GetNotificationsAsync(_personId);
-            foreach (var notification in notifications)
-            {
-                // Resends go to the back of this person's queue. The deletion below happens once
-                // they are queued, not once they are sent.
-                EnqueueNotification(notification, callbacks);
-            }
-
+            // The stored rows are deleted before the resends are queued, so a queued item saved
+            // back by a disconnect is not deleted with them.
             if (notifications.Any())
             {
                 await logic.DeleteNotificationsAsync(_personId);
+            }
+
+            foreach (var notification in notifications)
+            {
+                // Resends go to the back of this person's queue.
+                EnqueueNotification(notification, callbacks);
             }
         }
 

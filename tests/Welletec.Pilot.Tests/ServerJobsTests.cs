@@ -566,6 +566,28 @@ namespace Welletec.Pilot.Tests
             Assert.Equal(new[] { drawing.Id }, watcher.Removed);
         }
 
+        /// <summary>
+        /// The person's saved notification is queued again when a callback connects, and the last
+        /// callback leaves just after that, before the saved rows are cleared: the notification is
+        /// saved back and stays saved.
+        /// </summary>
+        [Fact]
+        public async Task A_resent_notification_saved_back_by_a_disconnect_stays_saved()
+        {
+            var saved = new DNotificationChangeset(Array.Empty<DNotification>(), 3);
+            var logic = DispatchProxy.Create<IDatabaseLogic, SavedNotifications>();
+            ((SavedNotifications)(object)logic).Saved.Add(saved);
+            var queue = new HeldQueue();
+            var notifier = new PersonNotifier(7, DispatchProxy.Create<IDatabaseProvider, Nothing>(), new LogicFactory(logic), queue, "docs");
+            var callback = DispatchProxy.Create<IServerCallback, Nothing>();
+            await notifier.RegisterCallbackAsync(callback);
+            queue.OnNotificationQueued = () => notifier.UnregisterCallbackAsync(callback).GetAwaiter().GetResult();
+
+            queue.Items.Single().Action();
+
+            Assert.Equal(new[] { saved }, ((SavedNotifications)(object)logic).Saved);
+        }
+
         private sealed class DrawingsWatcher : Welletec.Pilot.Server.ObjectsWatcher.ServerObjectsWatcher
         {
             public readonly List<Guid> Removed = new List<Guid>();
@@ -596,6 +618,64 @@ namespace Welletec.Pilot.Tests
 
             protected override object Invoke(MethodInfo targetMethod, object[] args) =>
                 targetMethod.Name == "get_Types" ? Types : null;
+        }
+
+        public class SavedNotifications : DispatchProxy
+        {
+            public readonly List<DNotificationChangeset> Saved = new List<DNotificationChangeset>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case nameof(IDatabaseLogic.GetNotificationsAsync):
+                        return Task.FromResult<IReadOnlyList<DNotificationChangeset>>(Saved.ToList());
+                    case nameof(IDatabaseLogic.SaveNotificationAsync):
+                        Saved.Add((DNotificationChangeset)args[1]);
+                        return Task.CompletedTask;
+                    case nameof(IDatabaseLogic.DeleteNotificationsAsync):
+                        Saved.Clear();
+                        return Task.CompletedTask;
+                }
+                return null;
+            }
+        }
+
+        public class Nothing : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+        }
+
+        private sealed class LogicFactory : IDatabaseLogicFactory
+        {
+            private readonly IDatabaseLogic _logic;
+            public LogicFactory(IDatabaseLogic logic) => _logic = logic;
+            public IDatabaseLogic Create(IDatabase database) => _logic;
+        }
+
+        /// <summary>
+        /// Holds queued items until the test runs them.
+        /// </summary>
+        private sealed class HeldQueue : INotifierQueue
+        {
+            public readonly List<(DNotificationChangeset Notification, Action Action)> Items = new List<(DNotificationChangeset, Action)>();
+            public Action OnNotificationQueued;
+
+            public void Enqueue(int personId, DNotificationChangeset notification, Action action)
+            {
+                Items.Add((notification, action));
+                if (notification != null)
+                    OnNotificationQueued?.Invoke();
+            }
+
+            public IEnumerable<DNotificationChangeset> Unregister(int personId)
+            {
+                var pending = Items.Select(x => x.Notification).Where(x => x != null).ToList();
+                Items.Clear();
+                return pending;
+            }
+
+            public void Dispose() { }
         }
     }
 }
