@@ -96,7 +96,7 @@ namespace Welletec.Pilot.Server.ServerCommandApi
     /// Cluster variant: results go through the shared store instead of a local pending table, so
     /// any node holding the caller can deliver them.
     /// </summary>
-    internal class RedisServerCommandObject : ServerCommandObject
+    internal class RedisServerCommandObject : ServerCommandObject, IServerCommandResultRoutedHandler
     {
         private readonly IServerCommandResultCallback _resultCallback;
 
