@@ -109,27 +109,29 @@ namespace Welletec.Pilot.Server.FileProvider
         }
 
         /// <summary>
-        /// Returns true if any Allow rule, inherited or explicit, grants both CreateDirectories and
-        /// Write; Deny rules are not weighed against it.
+        /// Returns true if any Allow rule, inherited or explicit, for the server's account or one of
+        /// its groups grants both CreateDirectories and Write; Deny rules are not weighed against it.
         /// </summary>
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
             AuthorizationRuleCollection rules;
             try
             {
-                rules = new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount));
+                rules = new DirectoryInfo(path).GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(SecurityIdentifier));
             }
             catch (System.Exception)
             {
                 // a folder whose rules can't be read is listed as read-only
                 return false;
             }
+            using var identity = WindowsIdentity.GetCurrent();
             foreach (FileSystemAccessRule rule in rules)
             {
                
                 // HasFlag with a combined value needs every bit present, so a rule granting only
                 // Write does not count.
-                if (rule.AccessControlType == AccessControlType.Allow && rule.FileSystemRights.HasFlag(FileSystemRights.CreateDirectories | FileSystemRights.Write))
+                if (rule.AccessControlType == AccessControlType.Allow && rule.FileSystemRights.HasFlag(FileSystemRights.CreateDirectories | FileSystemRights.Write)
+                    && (rule.IdentityReference.Equals(identity.User) || identity.Groups.Contains(rule.IdentityReference)))
                     return true;
                 
             }

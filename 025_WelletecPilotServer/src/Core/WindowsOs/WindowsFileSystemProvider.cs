@@ -101,8 +101,8 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
         }
 
         /// <summary>
-        /// True if any Allow rule grants Write, inherited or explicit. Deny rules and whether the
-        /// rule applies to the current identity are not considered.
+        /// True if any Allow rule for the current identity or one of its groups grants Write,
+        /// inherited or explicit. Deny rules are not considered.
         /// </summary>
         public static bool GetHasWritePermissionOnDirectory(string path)
         {
@@ -110,17 +110,19 @@ namespace Welletec.Pilot.Server.Core.WindowsOs
             AuthorizationRuleCollection rules;
             try
             {
-                rules = di.GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(NTAccount));
+                rules = di.GetAccessControl(AccessControlSections.Access).GetAccessRules(true, true, typeof(SecurityIdentifier));
             }
             catch (Exception)
             {
                 // a folder whose rules can't be read is listed as read-only
                 return false;
             }
+            using var identity = WindowsIdentity.GetCurrent();
             foreach (FileSystemAccessRule rule in rules)
             {
                 if (rule.AccessControlType == AccessControlType.Allow &&
-                    rule.FileSystemRights.HasFlag(FileSystemRights.Write))
+                    rule.FileSystemRights.HasFlag(FileSystemRights.Write) &&
+                    (rule.IdentityReference.Equals(identity.User) || identity.Groups.Contains(rule.IdentityReference)))
                 {
                     return true;
                 }
