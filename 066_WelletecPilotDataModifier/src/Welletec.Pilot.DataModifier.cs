@@ -286,9 +286,9 @@ namespace Welletec.Pilot.DataModifier
                 throw new PilotChangeException(change, "File doesn't exist");
 
             // Ids are equal for every file that reaches this point, because callers match files by
-            // Body.Id. So this branch replaces the body only when it differs in ways other than
-            // Id.
-            if (oldFile.Body.Id != newFile.Body.Id)
+            // Body.Id, so the body is compared whole and replaced when its size, hash or dates
+            // changed.
+            if (!Equals(oldFile.Body, newFile.Body))
                 resultFile.Body = newFile.Body;
 
             if (oldFile.StateId != newFile.StateId)

@@ -76,6 +76,21 @@ namespace Welletec.Pilot.Tests
         }
 
         [Fact]
+        public void A_file_body_edited_under_the_same_id_is_written_to_the_result()
+        {
+            var old = Stored();
+            var file = new DFile { Name = "a.pdf", Body = new DFileBody { Id = Guid.NewGuid(), Size = 10 } };
+            old.ActualFileSnapshot.Created = old.Created;
+            old.ActualFileSnapshot.AddFile(file, 2);
+            var edited = old.Clone();
+            edited.ActualFileSnapshot.Files[0].Body.Size = 20;
+
+            var result = old.ApplyTo(new DChange(old, edited));
+
+            Assert.Equal(20L, result.ActualFileSnapshot.Files.Single().Body.Size);
+        }
+
+        [Fact]
         public void History_is_replayed_from_its_creation_record_and_an_edit_without_a_base_gives_nothing()
         {
             var created = Stored();
