@@ -53,14 +53,14 @@ namespace Welletec.Pilot.PostgresConnector
 
         /// <summary>
         /// Inserts the message and returns its (new) sequence number. On
-        /// conflict the existing row's sequence is returned.
+        /// conflict the existing row's sequence is returned, or 0 if that row has none.
         /// </summary>
         public async Task<long> UpdateAsync(DMessage obj)
         {
             BindParameters(obj);
-            // An existing row with a NULL sequence yields DBNull here, which Convert.ToInt64
-            // rejects with an exception.
-            return Convert.ToInt64(await _command.ExecuteScalarAsync());
+            // An existing row with a NULL sequence yields DBNull here, which has no number.
+            var sequence = await _command.ExecuteScalarAsync();
+            return sequence is DBNull ? 0 : Convert.ToInt64(sequence);
         }
     }
 }

@@ -264,6 +264,30 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
+        /// A message first stored without a sequence and sent again with one gets 0 back, the
+        /// stored row having no sequence.
+        /// </summary>
+        [Fact]
+        public async Task A_message_stored_without_a_sequence_and_sent_again_with_one_returns_no_sequence()
+        {
+            StartDatabase(ServerVersion);
+            using var pool = OpenStoragePool();
+            await using var connection = await _dataSource.OpenConnectionAsync();
+            var chatId = Guid.NewGuid();
+            await using (var chat = new NpgsqlCommand("insert into chats (id, creator_id, type, creation_date_utc) values (@id, 1, 0, now())", connection))
+            {
+                chat.Parameters.AddWithValue("id", chatId);
+                await chat.ExecuteNonQueryAsync();
+            }
+            var message = new DataClasses.DMessage { Id = Guid.NewGuid(), ChatId = chatId, CreatorId = 1, LocalDate = DateTime.UtcNow, ServerDate = DateTime.UtcNow, Type = DataClasses.MessageType.TextMessage };
+            using (var withoutSequence = new MessageUpdaterWithoutSequence(connection))
+                await withoutSequence.UpdateAsync(message);
+            using var withSequence = new MessageWithSequenceUpdater(connection);
+
+            Assert.Equal(0L, await withSequence.UpdateAsync(message));
+        }
+
+        /// <summary>
         /// The administrators' journal of a cluster server (AdminJournalPg on the configuration
         /// database, as PilotServiceFactory makes it): entries asked for by IP address are those
         /// logged from that address.

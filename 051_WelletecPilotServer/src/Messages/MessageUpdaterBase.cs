@@ -131,7 +131,7 @@ namespace Welletec.Pilot.Server.Messages
 
             _selectParamId.Value = obj.Id;
             var sequence = await _selectSequenceCommand.ExecuteScalarAsync();
-            return Convert.ToInt64(sequence);
+            return sequence is DBNull ? 0 : Convert.ToInt64(sequence);
         }
 
         public override void Dispose()
