@@ -16,8 +16,8 @@ public partial class MessagesStoragePoolPg : IMessagesStoragePool
     private const int DEFAULT_LOCK_TIMEOUT = 120;
     private readonly SemaphoreSlim _exclusiveLocker = new(1, 1);
     /// <summary>
-    /// Shared and exclusive writers wait on separate semaphores, so holding one does not block
-    /// callers waiting on the other.
+    /// Shared and exclusive writers both wait on this semaphore, so an exclusive writer runs only
+    /// while no ordinary writer holds it, and the other way round.
     /// </summary>
     private readonly SemaphoreSlim _locker = new(1, 15);
 
@@ -64,7 +64,7 @@ public partial class MessagesStoragePoolPg : IMessagesStoragePool
 
     public async Task<T> UseExclusiveWriterAsync<T>(Func<IMessageStorage, Task<T>> action)
     {
-        if (! await _exclusiveLocker.WaitAsync(_writeLockTimeout).ConfigureAwait(false))
+        if (! await _locker.WaitAsync(_writeLockTimeout).ConfigureAwait(false))
             throw new TimeoutException("storage write lock");
         try
         {
@@ -76,7 +76,7 @@ public partial class MessagesStoragePoolPg : IMessagesStoragePool
         }
         finally
         {
-            _exclusiveLocker.Release();
+            _locker.Release();
         }
     }
 

@@ -288,6 +288,27 @@ namespace Welletec.Pilot.Tests
         }
 
         /// <summary>
+        /// An exclusive message write asked for while an ordinary one is running waits until the
+        /// ordinary one has finished.
+        /// </summary>
+        [Fact]
+        public async Task An_exclusive_message_write_waits_for_a_running_ordinary_write()
+        {
+            StartDatabase(ServerVersion);
+            using var serverPool = OpenStoragePool();
+            using var pool = new MessagesStoragePoolPg(_dataSource);
+            var release = new TaskCompletionSource<bool>();
+            var ordinary = pool.UseWriterAsync(async writer => await release.Task);
+
+            var exclusive = pool.UseExclusiveWriterAsync(writer => Task.FromResult(true));
+
+            Assert.NotSame(exclusive, await Task.WhenAny(exclusive, Task.Delay(TimeSpan.FromSeconds(2))));
+            release.SetResult(true);
+            await ordinary;
+            Assert.True(await exclusive);
+        }
+
+        /// <summary>
         /// The administrators' journal of a cluster server (AdminJournalPg on the configuration
         /// database, as PilotServiceFactory makes it): entries asked for by IP address are those
         /// logged from that address.
