@@ -124,6 +124,7 @@ namespace Welletec.Pilot.DocumentComparer.UI
         public RegularDifferenceAdorner(DocumentPageView adornedElement, IDocumentViewer viewer) : base(adornedElement)
         {
             _viewer = viewer;
+            AddVisualChild(_canvas);
 
             // The descriptor holds the handler, which keeps this adorner alive until ClearAdorner
             // removes it. Both the subscription and the removal must stay paired.
