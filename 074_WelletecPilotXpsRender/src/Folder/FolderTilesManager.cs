@@ -29,22 +29,45 @@ namespace Welletec.Pilot.XpsRender.Folder
 
             public FolderDocumentPart Part { get; }
             public TilesManager Manager { get; }
+            /// <summary>
+            /// Targets of this part not yet disposed; changed under the owner's lock.
+            /// </summary>
+            public int Users { get; set; }
+            /// <summary>
+            /// Set when the part is evicted while in use; its last Target then disposes the manager.
+            /// </summary>
+            public bool IsDropped { get; set; }
         }
 
         /// <summary>
         /// Result of mapping a folder page number to one part: its manager and the page index local
-        /// to that part.
+        /// to that part. The part stays in use until the target is disposed.
         /// </summary>
-        private sealed class Target
+        private sealed class Target : IDisposable
         {
-            public Target(TilesManager manager, int page)
+            private readonly OpenedPart _opened;
+            private readonly object _lock;
+
+            public Target(OpenedPart opened, int page, object sync)
             {
-                Manager = manager;
+                _opened = opened;
+                _lock = sync;
                 Page = page;
             }
 
-            public TilesManager Manager { get; }
+            public TilesManager Manager => _opened.Manager;
             public int Page { get; }
+
+            public void Dispose()
+            {
+                lock (_lock)
+                {
+                    if (--_opened.Users == 0 && _opened.IsDropped)
+                    {
+                        _opened.Manager.Dispose();
+                    }
+                }
+            }
         }
         /// <summary>
         /// Одновременно открытых частей не больше.
@@ -94,14 +117,14 @@ namespace Welletec.Pilot.XpsRender.Folder
             }
         }
 
-        public System.Threading.Tasks.Task<(int, int)> LoadPage(int pageNumber, System.Threading.CancellationToken cancellationToken)
+        public async System.Threading.Tasks.Task<(int, int)> LoadPage(int pageNumber, System.Threading.CancellationToken cancellationToken)
         {
             // A page outside every part, a file that fails to open or a disposed manager all give
             // a zero size instead of an exception.
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null
-                ? System.Threading.Tasks.Task.FromResult((0, 0))
-                : target.Manager.LoadPage(target.Page, cancellationToken);
+                ? (0, 0)
+                : await target.Manager.LoadPage(target.Page, cancellationToken);
         }
 
         public (int, int) GetPageSize(int pageNumber)
@@ -125,7 +148,7 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public BitmapSource GetPage(Tile page, bool isPrinting)
         {
-            var target = Resolve(page.PageNum);
+            using var target = Resolve(page.PageNum);
             // The tile is copied with a local page number, so the caller's tile keeps its folder
             // page number.
             return target?.Manager.GetPage(ForPart(page, target.Page), isPrinting);
@@ -133,13 +156,13 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public BitmapSource GetTile(Tile tile, System.Threading.CancellationToken cancellationToken, int dpi = 96, bool isPrinting = false)
         {
-            var target = Resolve(tile.PageNum);
+            using var target = Resolve(tile.PageNum);
             return target?.Manager.GetTile(ForPart(tile, target.Page), cancellationToken, dpi, isPrinting);
         }
 
         public BitmapSource GetPrintTile(Tile tile, int dpi)
         {
-            var target = Resolve(tile.PageNum);
+            using var target = Resolve(tile.PageNum);
             // Printing must not silently skip a page, so an unresolved page throws; the message
             // shows a 1-based page number.
             if (target == null)
@@ -152,13 +175,13 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public HitTestResult HitTestText(int pageNumber, float x, float y)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? HitTestResult.None : target.Manager.HitTestText(target.Page, x, y);
         }
 
         public DocumentLink GetDocumentLink(int pageNumber, float x, float y)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             var link = target?.Manager.GetDocumentLink(target.Page, x, y);
             // Shifts link targets back into folder numbering, for example folder page 12 in a part
             // starting at 10 gives local page 2 and an offset of 10.
@@ -167,25 +190,25 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public FZRectangle GetImageBounds(int pageNumber, float x, float y)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? default : target.Manager.GetImageBounds(target.Page, x, y);
         }
 
         public BitmapSource GetImage(int pageNumber, float x, float y, FZRectangle crop)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target?.Manager.GetImage(target.Page, x, y, crop);
         }
 
         public DataClasses.Quad2D[] GetSelectionQuads(int pageNumber, float x1, float y1, float x2, float y2)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? Array.Empty<Quad2D>() : target.Manager.GetSelectionQuads(target.Page, x1, y1, x2, y2);
         }
 
         public DataClasses.Quad2D SnapSelection(int pageNumber, float x, float y, out Point2D startPoint, out Point2D endPoint)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             if (target == null)
             {
                 startPoint = default;
@@ -198,25 +221,25 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public PageTable GetTableAt(int pageNumber, float x, float y)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target?.Manager.GetTableAt(target.Page, x, y);
         }
 
         public PageGeometry GetPageGeometry(int pageNumber)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target?.Manager.GetPageGeometry(target.Page);
         }
 
         public DataClasses.Quad2D[] GetAreaQuads(int pageNumber, FZRectangle area)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? Array.Empty<Quad2D>() : target.Manager.GetAreaQuads(target.Page, area);
         }
 
         public async System.Threading.Tasks.Task<IReadOnlyList<TextSearchResult>> SearchText(int pageNumber, string text, bool matchCase, bool matchWholeWord)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             if (target == null)
             {
                 return Array.Empty<TextSearchResult>();
@@ -266,49 +289,49 @@ namespace Welletec.Pilot.XpsRender.Folder
 
         public RecognitionResult RecognizePageText(int pageNumber, string language, string dataDirectory, System.Threading.CancellationToken cancellationToken)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? RecognitionResult.NothingToRecognize : target.Manager.RecognizePageText(target.Page, language, dataDirectory, cancellationToken);
         }
 
-        public System.Threading.Tasks.Task<STextPage> LoadSTextPage(int pageNumber)
+        public async System.Threading.Tasks.Task<STextPage> LoadSTextPage(int pageNumber)
         {
-            var target = Resolve(pageNumber);
-            return target == null ? System.Threading.Tasks.Task.FromResult<STextPage>(null) : target.Manager.LoadSTextPage(target.Page);
+            using var target = Resolve(pageNumber);
+            return target == null ? null : await target.Manager.LoadSTextPage(target.Page);
         }
 
         public IReadOnlyList<PdfAnnotation> GetAnnotations(int pageNumber)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target == null ? Array.Empty<PdfAnnotation>() : target.Manager.GetAnnotations(target.Page);
         }
 
         public bool SetAnnotationPosition(int pageNumber, string annotId, double x, double y)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target != null && target.Manager.SetAnnotationPosition(target.Page, annotId, x, y);
         }
 
         public bool DeleteAnnotation(int pageNumber, string annotId)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target != null && target.Manager.DeleteAnnotation(target.Page, annotId);
         }
 
         public int GetPdfPageRotationAngle(int pageNumber)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             return target?.Manager.GetPdfPageRotationAngle(target.Page) ?? 0;
         }
 
         public void CopyArea(int pageNumber, FZRectangle area)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             target?.Manager.CopyArea(target.Page, area);
         }
 
         public void CopySelection(int pageNumber, float x1, float y1, float x2, float y2)
         {
-            var target = Resolve(pageNumber);
+            using var target = Resolve(pageNumber);
             target?.Manager.CopySelection(target.Page, x1, y1, x2, y2);
         }
 
@@ -369,7 +392,8 @@ namespace Welletec.Pilot.XpsRender.Folder
                 }
 
                 // For example, folder page 7 in a part whose FirstPage is 5 becomes local page 2.
-                return new Target(node.Value.Manager, pageNumber - part.FirstPage);
+                node.Value.Users++;
+                return new Target(node.Value, pageNumber - part.FirstPage, _lock);
             }
         }
 
@@ -422,10 +446,14 @@ namespace Welletec.Pilot.XpsRender.Folder
             while (_opened.Count > OPENED_DOCUMENTS_LIMIT)
             {
                 // Disposed after it is removed from the list, so Resolve never returns a disposed
-                // manager.
+                // manager; a part still in use is disposed by its last Target instead.
                 var node = _opened.Last;
                 _opened.RemoveLast();
-                node.Value.Manager.Dispose();
+                node.Value.IsDropped = true;
+                if (node.Value.Users == 0)
+                {
+                    node.Value.Manager.Dispose();
+                }
             }
         }
 
