@@ -112,7 +112,7 @@ namespace Welletec.Pilot.Theme.Controls
         public static readonly DependencyProperty HighlightFromIndexProperty =
             DependencyProperty.Register(
                 nameof(HighlightFromIndex), typeof(int),
-                typeof(HighlightableTextBlock), new PropertyMetadata(0));
+                typeof(HighlightableTextBlock), new PropertyMetadata(0, OnAffectsUpdatePropertyChanged));
 
         public int HighlightFromIndex
         {
