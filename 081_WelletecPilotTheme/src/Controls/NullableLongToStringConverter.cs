@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Windows.Data;
 using Welletec.Pilot.Theme.Tools;
 using Welletec.Pilot.VisualElements.Tools;
 
@@ -7,7 +8,7 @@ namespace Welletec.Pilot.Theme.Controls
 {
     /// <summary>
     /// Turns a long into text and back; with two bindings the second value is a format string that
-    /// is kept for the way back.
+    /// is left unchanged on the way back.
     /// </summary>
     public class NullableLongToStringConverter : BaseValueConverter
     {
@@ -44,8 +45,6 @@ namespace Welletec.Pilot.Theme.Controls
                 return Convert(values[0], targetType, parameter, culture);
             }
             var nullableLong = values[0] as long?;
-            // The format is stored in the instance, so one converter shared between several
-            // bindings hands back whichever format was read last.
             _format = values[1] as string;
             if (nullableLong == null)
             {
@@ -68,7 +67,7 @@ namespace Welletec.Pilot.Theme.Controls
             }
             if (long.TryParse(val, out var l))
             {
-                return new object[] { l, _format };
+                return new object[] { l, Binding.DoNothing };
             }
             return null;
         }
