@@ -551,7 +551,7 @@ namespace Welletec.Pilot.Theme.Tools
 
         public static void SetCopyTextCommand(DependencyObject element, ICommand value)
         {
-            element.SetValue(CopyTextCommandProperty, value);
+            element.SetValue(CopyTextCommandPropertyKey, value);
         }
         public static ICommand GetCopyTextCommand(DependencyObject element)
         {
