@@ -43,7 +43,7 @@ namespace Welletec.Pilot.Client.ProjectImport
                             attrName = eAttr;
                         }
                     }
-                    attrs.Attribute.Add(new Client.Dialogs.SaveProjectDialog.ExportGostEntities.Attribute(attrName, GetCorrectValue(attr.Value)));
+                    attrs.Attribute.Add(new Client.Dialogs.SaveProjectDialog.ExportGostEntities.Attribute(attrName, GetCorrectValue(attr.Value, System.Globalization.CultureInfo.InvariantCulture)));
                 }
             }
             return attrs;
@@ -114,7 +114,11 @@ namespace Welletec.Pilot.Client.ProjectImport
             }
         }
         
-        public static string GetCorrectValue(object value)
+        /// <summary>
+        /// Numbers are written in the given culture (the current one when null); the export passes
+        /// the invariant culture, which TransformToNAttrType reads first.
+        /// </summary>
+        public static string GetCorrectValue(object value, IFormatProvider provider = null)
         {
             if (value is DateTime)
             {
@@ -127,7 +131,7 @@ namespace Welletec.Pilot.Client.ProjectImport
             // value that itself contains ';' would not survive the round trip.
             if (value is string[] array)
                 return string.Join(";", array);
-            return value != null ? value.ToString() : string.Empty;
+            return value != null ? Convert.ToString(value, provider) : string.Empty;
         }
         
         public static void SetAccessAttributes(INType type, IObjectChangeBuilder changBuilder, int position)
@@ -167,9 +171,11 @@ namespace Welletec.Pilot.Client.ProjectImport
                     // Parse calls throw on malformed text; nothing here catches that.
                     return int.Parse(value);
                 case MAttrType.Double:
-                    return double.Parse(value);
+                    // Exports write numbers in the invariant culture; older exports wrote them in
+                    // the exporting machine's culture, which is tried when the invariant form fails.
+                    return double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var doubleValue) ? doubleValue : double.Parse(value);
                 case MAttrType.Decimal:
-                    return decimal.Parse(value);
+                    return decimal.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var decimalValue) ? decimalValue : decimal.Parse(value);
                 case MAttrType.mat_file:
                     return int.Parse(value);
                 case MAttrType.DateTime:
