@@ -689,6 +689,26 @@ namespace Welletec.Pilot.Tests
                 Assert.Contains(nodes, n => n.Name == "Wall 1");
         }
 
+        /// <summary>
+        /// A trapezium profile without its optional Position is built at the profile's origin, as
+        /// the wall's rectangle without one is: both contours go to the kernel (a stand-in here,
+        /// which refuses them alike).
+        /// </summary>
+        [Fact]
+        public void ATrapeziumProfileWithoutPositionIsBuiltLikeARectangle()
+        {
+            var path = Path.Combine(NewFolder(), "house.ifc");
+            File.WriteAllText(path, House.Replace("#53=IFCDIRECTION((0.,0.,1.));",
+                "#53=IFCDIRECTION((0.,0.,1.));\n#56=IFCTRAPEZIUMPROFILEDEF(.AREA.,$,$,4000.,3000.,200.,500.);"));
+            using var model = Xbim.Ifc.IfcStore.Open(path);
+            Exception Build(int label) => Record.Exception(() => Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types.IfcProfileConverter.convProfile(
+                (Xbim.Ifc4.Interfaces.IIfcProfileDef)model.Instances[label], new Net.MbPlacement3D(), null));
+
+            var rectangle = Build(52);
+            Assert.IsType<NotSupportedException>(rectangle);
+            Assert.Equal(rectangle.Message, Build(56)?.Message);
+        }
+
         /// <summary>The errors the file processor reports for a file the parser cannot take.</summary>
         [Theory]
         [InlineData("'IFC5'", "#1=IFCWALL('2XQ$n5SLP5MBLyL442paFx',$,'W',$,$,$,$,$,$);", "File cannot be parsed, unsupported IFC schema: IFC5")]

@@ -660,12 +660,6 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
 
         private static MbSweptData convTrapeziumProfileDef(IIfcTrapeziumProfileDef ipProfile, MbPlacement3D iPosition)
         {
-            // A missing Position yields null here, rather than the unplaced shape.
-            if (ipProfile.Position == null)
-            {
-                return null;
-            }
-
             // BottomXDim 4, TopXOffset 1, TopXDim 2 and YDim 2 give (-2,-1), (-1,1), (1,1) and
             // (2,-1). The top edge starts TopXOffset in from the bottom-left corner.
             var halfYDim = (double)ipProfile.YDim.Value / 2.0;
@@ -679,12 +673,16 @@ namespace Welletec.Pilot.Bim.ParserIfc.IfcC3DConverters.Types
                 new MbCartPoint(halfBottomX, -halfYDim)
             };
 
-            var place = IfcGeometryPrimitivesConverter.convPlacement2D(ipProfile.Position);
             // The placement is applied to each point before the segments are built, so no
-            // PerformTransformation follows.
-            foreach (var point in points)
+            // PerformTransformation follows. A missing Position leaves the shape unplaced, as
+            // PerformTransformation does for the other profiles.
+            if (ipProfile.Position != null)
             {
-                place.TransformFrom(point);
+                var place = IfcGeometryPrimitivesConverter.convPlacement2D(ipProfile.Position);
+                foreach (var point in points)
+                {
+                    place.TransformFrom(point);
+                }
             }
 
             var curve = new MbContour();
