@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Npgsql;
@@ -487,6 +488,194 @@ namespace Welletec.Pilot.Tests
 
             Assert.Equal(creation.Id, client.GetChat(creation.ChatId).LastMessage.Id);
             Assert.Equal(creation.Id, client.GetChats(person.Id, DateTime.MinValue, DateTime.MaxValue, 10).Single().LastMessage.Id);
+        }
+
+        /// <summary>
+        /// Two counts by archive on one counter, asked for two archives while the database
+        /// connection is busy, each give the number of files of their own archive.
+        /// </summary>
+        [Fact]
+        public async Task Two_waiting_counts_by_archive_each_count_their_own_archive()
+        {
+            Directory.CreateDirectory(_folder);
+            var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(_folder, "famediator.db"));
+            connection.Open();
+            using (var creator = new FAMediatorCreator(connection))
+                creator.Execute();
+            var first = Guid.NewGuid();
+            var second = Guid.NewGuid();
+            using (var adder = new Welletec.Pilot.Server.FAMediatorFilesAdder(connection))
+            {
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), first);
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), second);
+                await adder.AddAsync(Guid.NewGuid(), Guid.NewGuid(), second);
+            }
+            using var pool = connection.AsConnectionPool();
+            using var counter = new Welletec.Pilot.Server.FAMediatorFilesCounterByArchive(pool);
+            var busy = new TaskCompletionSource();
+            var holding = pool.UseConnectionAsync(_ => busy.Task);
+
+            var firstCount = counter.CountAsync(first);
+            var secondCount = counter.CountAsync(second);
+            busy.SetResult();
+            await holding;
+
+            Assert.Equal(new[] { 1L, 2L }, new[] { await firstCount, await secondCount });
+        }
+
+        /// <summary>
+        /// A member removed from a chat, whose notify flag is still set, is not notified of a text
+        /// message in that chat.
+        /// </summary>
+        [Fact]
+        public async Task A_removed_chat_member_is_not_notified_of_a_text_message()
+        {
+            var member = new DChatMember { PersonId = 5, IsNotifiable = true, IsDeleted = true };
+            var message = new DMessage { Id = Guid.NewGuid(), Type = MessageType.TextMessage, CreatorId = 6 };
+            message.SetTextData("The drawings are ready");
+
+            var notifiable = await Welletec.Pilot.Server.Messages.ChatMemberExtension.IsNotifiableAsync(member, message,
+                _ => Task.FromResult<INMessage>(null), _ => Task.FromResult<INPerson>(new DPerson { Id = 5, Login = "jsmith" }));
+
+            Assert.False(notifiable);
+        }
+
+        /// <summary>
+        /// A watched folder is moved to the recycle bin while the drawing in it stays unchanged:
+        /// the watcher reports the drawing removed.
+        /// </summary>
+        [Fact]
+        public async Task A_watcher_reports_the_leaves_of_a_binned_folder_removed()
+        {
+            var root = new DObject { Id = Guid.NewGuid() };
+            var folder = new DObject { Id = Guid.NewGuid(), TypeId = 1, ParentId = root.Id };
+            var drawing = new DObject { Id = Guid.NewGuid(), TypeId = 2, ParentId = folder.Id };
+            root.Children.Add(new DChild { ObjectId = folder.Id, TypeId = 1 });
+            folder.Children.Add(new DChild { ObjectId = drawing.Id, TypeId = 2 });
+            var objects = DispatchProxy.Create<ICachingLayer, ObjectsById>();
+            ((ObjectsById)(object)objects).Objects = new[] { root, folder, drawing }.ToDictionary(o => o.Id);
+            var types = DispatchProxy.Create<IServerTypesCache, TypesById>();
+            ((TypesById)(object)types).Types = new Dictionary<int, INType> { [1] = new MType { Id = 1, Name = "folder" }, [2] = new MType { Id = 2, Name = "drawing" } };
+            var notifier = new ChangesetCompletedNotifier();
+            using var watcher = new DrawingsWatcher(root.Id, types, notifier, objects);
+            await watcher.InitAsync();
+
+            folder.StateInfo.State = ObjectState.InRecycleBin;
+            notifier.ChangesetCompleted(new DChangeset(1, Guid.NewGuid(), new[] { folder.Id }));
+
+            Assert.Equal(new[] { drawing.Id }, watcher.Removed);
+        }
+
+        /// <summary>
+        /// The person's saved notification is queued again when a callback connects, and the last
+        /// callback leaves just after that, before the saved rows are cleared: the notification is
+        /// saved back and stays saved.
+        /// </summary>
+        [Fact]
+        public async Task A_resent_notification_saved_back_by_a_disconnect_stays_saved()
+        {
+            var saved = new DNotificationChangeset(Array.Empty<DNotification>(), 3);
+            var logic = DispatchProxy.Create<IDatabaseLogic, SavedNotifications>();
+            ((SavedNotifications)(object)logic).Saved.Add(saved);
+            var queue = new HeldQueue();
+            var notifier = new PersonNotifier(7, DispatchProxy.Create<IDatabaseProvider, Nothing>(), new LogicFactory(logic), queue, "docs");
+            var callback = DispatchProxy.Create<IServerCallback, Nothing>();
+            await notifier.RegisterCallbackAsync(callback);
+            queue.OnNotificationQueued = () => notifier.UnregisterCallbackAsync(callback).GetAwaiter().GetResult();
+
+            queue.Items.Single().Action();
+
+            Assert.Equal(new[] { saved }, ((SavedNotifications)(object)logic).Saved);
+        }
+
+        private sealed class DrawingsWatcher : Welletec.Pilot.Server.ObjectsWatcher.ServerObjectsWatcher
+        {
+            public readonly List<Guid> Removed = new List<Guid>();
+
+            public DrawingsWatcher(Guid rootId, IServerTypesCache types, IChangesetCompletedNotifier notifier, ICachingLayer objects)
+                : base(rootId, types, notifier, objects)
+            {
+                SetLeafTypeNames(new[] { "drawing" });
+                SetFolderTypeNames(new[] { "folder" });
+            }
+
+            protected override void HandleAdded(INObject obj) { }
+            protected override void HandleUpdated(INObject obj) { }
+            protected override void HandleRemoved(Guid id) => Removed.Add(id);
+        }
+
+        public class ObjectsById : DispatchProxy
+        {
+            public Dictionary<Guid, DObject> Objects;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(ICachingLayer.GetObjectAsync) ? Task.FromResult(Objects.TryGetValue((Guid)args[0], out var found) ? found : null) : null;
+        }
+
+        public class TypesById : DispatchProxy
+        {
+            public IReadOnlyDictionary<int, INType> Types;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == "get_Types" ? Types : null;
+        }
+
+        public class SavedNotifications : DispatchProxy
+        {
+            public readonly List<DNotificationChangeset> Saved = new List<DNotificationChangeset>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case nameof(IDatabaseLogic.GetNotificationsAsync):
+                        return Task.FromResult<IReadOnlyList<DNotificationChangeset>>(Saved.ToList());
+                    case nameof(IDatabaseLogic.SaveNotificationAsync):
+                        Saved.Add((DNotificationChangeset)args[1]);
+                        return Task.CompletedTask;
+                    case nameof(IDatabaseLogic.DeleteNotificationsAsync):
+                        Saved.Clear();
+                        return Task.CompletedTask;
+                }
+                return null;
+            }
+        }
+
+        public class Nothing : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+        }
+
+        private sealed class LogicFactory : IDatabaseLogicFactory
+        {
+            private readonly IDatabaseLogic _logic;
+            public LogicFactory(IDatabaseLogic logic) => _logic = logic;
+            public IDatabaseLogic Create(IDatabase database) => _logic;
+        }
+
+        /// <summary>
+        /// Holds queued items until the test runs them.
+        /// </summary>
+        private sealed class HeldQueue : INotifierQueue
+        {
+            public readonly List<(DNotificationChangeset Notification, Action Action)> Items = new List<(DNotificationChangeset, Action)>();
+            public Action OnNotificationQueued;
+
+            public void Enqueue(int personId, DNotificationChangeset notification, Action action)
+            {
+                Items.Add((notification, action));
+                if (notification != null)
+                    OnNotificationQueued?.Invoke();
+            }
+
+            public IEnumerable<DNotificationChangeset> Unregister(int personId)
+            {
+                var pending = Items.Select(x => x.Notification).Where(x => x != null).ToList();
+                Items.Clear();
+                return pending;
+            }
+
+            public void Dispose() { }
         }
     }
 }
