@@ -459,6 +459,10 @@ namespace Welletec.Pilot.Tests
                     var wrapper = app.ContextWrapper;
                     var plan = Path.Combine(storage.MountPoint, "Project A", "Docs", "plan.txt");
                     await Until(() => File.Exists(plan), "the file is on the drive again");
+                    // A start on the cache mounts the drive before the server answers; the file's
+                    // content comes from the server once the client is online.
+                    using (var connection = wrapper.GetConnectionListener(new DummyDispatcher()))
+                        await Until(() => connection.IsOnline, "the client is online");
                     Assert.Equal(new[] { "Docs" }, Directory.GetDirectories(Path.Combine(storage.MountPoint, "Project A")).Select(Path.GetFileName));
                     Assert.Equal(modified, File.GetLastWriteTimeUtc(plan));
                     Assert.Equal("hello", File.ReadAllText(plan));
